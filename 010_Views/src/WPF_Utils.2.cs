@@ -87,6 +87,17 @@ internal abstract class ReportPanelBase : UserControl
     }
 
     /// <summary>
+    /// The report table editor's call when its table changed: the panel is hooked up to the new table.
+    /// </summary>
+    public void ShowPropertiesImpl(Table table) => DataSource_HookupTable(table);
+
+    /// <summary>
+    /// Hooks the panel up to a table (TableChanged, under the name the table view panel overrides to refresh its
+    /// status and column list).
+    /// </summary>
+    public virtual void DataSource_HookupTable(Table value) => TableChanged(value);
+
+    /// <summary>
     /// The view backing a report's output.
     /// </summary>
     public ReportViewBase View

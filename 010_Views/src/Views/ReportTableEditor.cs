@@ -49,6 +49,9 @@ namespace Views
       SetIncludeTitle(table.ShowTitle);
       SetIncludeAnnotation(table.ShowAnnotation);
 
+      tableReportViewTableView.SetPageContext(this);
+      tableReportViewTableView.View = table.TableView;
+
       tableReportViewChartView.SetPageContext(this);
       tableReportViewChartView.View = table.ChartView;
 
@@ -57,8 +60,9 @@ namespace Views
 
     private void showSelectedTableViewGrid()
     {
-      // One of the two panels is visible, chosen by the runtime type of table.View. If it matches
-      // neither (a table view: its panel Views.ReportView is of another version), both are hidden.
+      // Exactly one of the three panels is visible, chosen by the runtime type of table.View. If
+      // it matches none, all three are hidden.
+      WpfUtil.SetVisibility(table.View is ReportTableView, tableReportViewTableView);
       WpfUtil.SetVisibility(table.View is ReportChartView, tableReportViewChartView);
       WpfUtil.SetVisibility(table.View is ReportCrossTableView, tableReportViewCrosstableView);
       GetHost()?.HandlePropertyChanged();
@@ -72,19 +76,22 @@ namespace Views
       if( !IsUpdating() && comboInputTable_SelectedTable() != table.Table)
       {
         SetProperty<ReportTable, Table>(_ => _.Table, table.Table, comboInputTable_SelectedTable());
-        // The chart panel is refreshed for the new table, even when hidden, so switching views
+        // Both panels are refreshed for the new table, even the hidden one, so switching views
         // later shows current data.
-        tableReportViewChartView.TableChanged(comboInputTable_SelectedTable());
+        tableReportViewTableView.ShowPropertiesImpl(comboInputTable_SelectedTable());
+        tableReportViewChartView.ShowPropertiesImpl(comboInputTable_SelectedTable());
         OnCancelled(EventArgs.Empty);
       }
     }
 
     /// <summary>
-    /// This returns null when the view type is unknown or a table view, which is why Title and MiniHelp use
+    /// This returns null when the view type is unknown, which is why Title and MiniHelp use
     /// null-conditional access.
     /// </summary>
     public ReportPanelBase GetActiveView()
     {
+      if(table.View is ReportTableView)
+        return tableReportViewTableView;
       if(table.View is ReportChartView)
         return tableReportViewChartView;
       if(table.View is ReportCrossTableView)
@@ -92,6 +99,18 @@ namespace Views
 
       return null;
     }
+
+    /// <summary>
+    /// Whether the editor is filling its controls from the report object (IsUpdating), when the table view panel
+    /// skips its recalculation of the totals.
+    /// </summary>
+    public bool ArePropertiesBeingSet() => IsUpdating();
+
+    /// <summary>
+    /// The table view panel's notice after a real change of the totals: the host is told, as after the editor's
+    /// own property changes (Cancelled), and shows the report object anew.
+    /// </summary>
+    public void ResumeErrorProvidersUponRealModifications() => OnCancelled(EventArgs.Empty);
 
     private void comboInputAnalysis_SelectionChanged( object sender, SelectionChangedEventArgs e )
     {

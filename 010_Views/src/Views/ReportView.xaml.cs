@@ -5,6 +5,7 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
 using Morph.CSContracts;
+using Table = Morph.CSContracts.Table;
 using Morph.CSContracts.PdfReporting;
 using Morph.CSContracts.FlowManagement;
 using Morph.Engine;
