@@ -145,6 +145,10 @@ internal sealed class AppControlWatcher(IEnumerable? control, Action<EventArgs> 
                     tpc.ValueChanged += ValueChanged;
                     tpc.TypeChanged += ValueChanged;
                     break;
+                case TypifiedDateEditor tde:
+                    tde.ValueChanged += ValueChanged;
+                    tde.TypeChanged += ValueChanged;
+                    break;
                 case TypifiedValueEditor tve:
                     tve.ValueChanged += ValueChanged;
                     tve.TypeChanged += ValueChanged;
@@ -183,11 +187,17 @@ internal sealed class AppControlWatcher(IEnumerable? control, Action<EventArgs> 
                     ItemsControl ic = (ItemsControl)element;
                     ((INotifyCollectionChanged)ic.Items).CollectionChanged += ValueCollectionChanged;
                     break;
+                case CalendarDateRangeControl cdrc:
+                    cdrc.PropertyChanged += ValueChanged;
+                    break;
                 case ColumnPositionRuleControl cprc:
                     cprc.PropertyChanged += ValueChanged;
                     break;
                 case ToggleGroup tg:
                     tg.SelectionChanged += ValueChanged;
+                    break;
+                case CallParametersControl cpc:
+                    cpc.PropertyChanged += ValueChanged;
                     break;
                 case TableSourceSelector tss:
                     tss.ValueChanged += ValueChanged;
@@ -269,6 +279,10 @@ internal sealed class AppControlWatcher(IEnumerable? control, Action<EventArgs> 
                 case CatalogAssetEditor cae:
                     cae.ValueChanged += ValueChanged;
                     cae.TypeChanged += ValueChanged;
+                    break;
+                case TeamsBotChannelEditor tbce:
+                    tbce.AddValueChangedHandler(ValueChanged);
+                    tbce.AddTargetTypeChangedHandler(ValueChanged);
                     break;
                 case SlackChannelSelectionControl scsc:
                     scsc.AddChannelSelectionChanged(ValueChanged);
@@ -426,6 +440,10 @@ internal sealed class AppControlWatcher(IEnumerable? control, Action<EventArgs> 
                     tpc.ValueChanged -= ValueChanged;
                     tpc.TypeChanged -= ValueChanged;
                     break;
+                case TypifiedDateEditor tde:
+                    tde.ValueChanged -= ValueChanged;
+                    tde.TypeChanged -= ValueChanged;
+                    break;
                 case TypifiedValueEditor tve:
                     tve.ValueChanged -= ValueChanged;
                     tve.TypeChanged -= ValueChanged;
@@ -459,11 +477,17 @@ internal sealed class AppControlWatcher(IEnumerable? control, Action<EventArgs> 
                     ItemsControl ic = (ItemsControl)element;
                     ((INotifyCollectionChanged)ic.Items).CollectionChanged -= ValueCollectionChanged;
                     break;
+                case CalendarDateRangeControl cdrc:
+                    cdrc.PropertyChanged -= ValueChanged;
+                    break;
                 case ColumnPositionRuleControl cprc:
                     cprc.PropertyChanged -= ValueChanged;
                     break;
                 case ToggleGroup tg:
                     tg.SelectionChanged -= ValueChanged;
+                    break;
+                case CallParametersControl cpc:
+                    cpc.PropertyChanged -= ValueChanged;
                     break;
                 case TableSourceSelector tss:
                     tss.ValueChanged -= ValueChanged;
@@ -545,6 +569,10 @@ internal sealed class AppControlWatcher(IEnumerable? control, Action<EventArgs> 
                 case CatalogAssetEditor cae:
                     cae.ValueChanged -= ValueChanged;
                     cae.TypeChanged -= ValueChanged;
+                    break;
+                case TeamsBotChannelEditor tbce:
+                    tbce.RemoveValueChangedHandler(ValueChanged);
+                    tbce.RemoveTargetTypeChangedHandler(ValueChanged);
                     break;
                 case SlackChannelSelectionControl scsc:
                     scsc.RemoveChannelSelectionChanged(ValueChanged);

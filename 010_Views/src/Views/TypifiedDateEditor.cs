@@ -100,12 +100,12 @@ namespace Views
 
         public event EventHandler? TypeChanged;
 
-        public event EventHandler? DataChanged;
+        public event EventHandler? ValueChanged;
 
         //--------------------------------------------------------------------------
         protected void RaiseValueChanged(EventArgs e)
         {
-            DataChanged?.Invoke(this, e);
+            ValueChanged?.Invoke(this, e);
         }
 
         //--------------------------------------------------------------------------
