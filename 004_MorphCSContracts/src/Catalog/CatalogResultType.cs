@@ -94,6 +94,35 @@ public enum CatalogResultType
 	Automation = 27,
 	[Description("Embedded automation")]
 	EmbeddedAutomation = 28,
+	// The kinds the desktop catalog page's new-item menu creates (Views.CatalogPage); new values after the last.
+	[Description("Connection")]
+	Connection = 29,
+	[Description("Collection")]
+	Collection = 30,
+	[Description("Controller")]
+	Controller = 31,
+	[Description("File watcher")]
+	FileWatcher = 32,
+	[Description("Data driver")]
+	DataDriver = 33,
+	[Description("File type")]
+	FileType = 34,
+	[Description("Glossary")]
+	Glossary = 35,
+	[Description("Dashboard")]
+	Dashboard = 36,
+	[Description("Mailbox")]
+	Mailbox = 37,
+	[Description("Report")]
+	Report = 38,
+	[Description("AI model")]
+	AiModel = 39,
+	[Description("AI agent")]
+	AiAgent = 40,
+	[Description("Data export")]
+	DataExport = 41,
+	[Description("File copy profile")]
+	FileCopyProfile = 42,
 	// The names the main tabs read for a workflow (opened as a project), a web link (opened as its URL) and a
 	// remote folder (opened in the file manager).
 	WorkflowProject = Workflow,

@@ -272,8 +272,50 @@ namespace Views {
             this.viewModeComboBox.Initialize(b, null);
             this.ApplyViewMode(b);
         }
+        private void OnNewConnectionClick(object b, System.Windows.RoutedEventArgs d) {
+            this.CreateItem(Morph.CSContracts.Catalog.CatalogResultType.Connection, this.client.CurrentFolderId());
+        }
+        private void OnNewCollectionClick(object b, System.Windows.RoutedEventArgs d) {
+            this.CreateItem(Morph.CSContracts.Catalog.CatalogResultType.Collection, this.client.CurrentFolderId());
+        }
+        private void OnNewControllerClick(object b, System.Windows.RoutedEventArgs d) {
+            this.CreateItem(Morph.CSContracts.Catalog.CatalogResultType.Controller, this.client.CurrentFolderId());
+        }
+        private void OnNewFileWatcherClick(object b, System.Windows.RoutedEventArgs d) {
+            this.CreateItem(Morph.CSContracts.Catalog.CatalogResultType.FileWatcher, this.client.CurrentFolderId());
+        }
+        private void OnNewDataDriverClick(object b, System.Windows.RoutedEventArgs d) {
+            this.CreateItem(Morph.CSContracts.Catalog.CatalogResultType.DataDriver, this.client.CurrentFolderId());
+        }
         private void OnNewFolderClick(object b, System.Windows.RoutedEventArgs d) {
             this.CreateItem(Morph.CSContracts.Catalog.CatalogResultType.Folder, this.client.CurrentFolderId());
+        }
+        private void OnNewFileTypeClick(object b, System.Windows.RoutedEventArgs d) {
+            this.CreateItem(Morph.CSContracts.Catalog.CatalogResultType.FileType, this.client.CurrentFolderId());
+        }
+        private void OnNewGlossaryClick(object b, System.Windows.RoutedEventArgs d) {
+            this.CreateItem(Morph.CSContracts.Catalog.CatalogResultType.Glossary, this.client.CurrentFolderId());
+        }
+        private void OnNewDashboardClick(object b, System.Windows.RoutedEventArgs d) {
+            this.CreateItem(Morph.CSContracts.Catalog.CatalogResultType.Dashboard, this.client.CurrentFolderId());
+        }
+        private void OnNewMailboxClick(object b, System.Windows.RoutedEventArgs d) {
+            this.CreateItem(Morph.CSContracts.Catalog.CatalogResultType.Mailbox, this.client.CurrentFolderId());
+        }
+        private void OnNewReportClick(object b, System.Windows.RoutedEventArgs d) {
+            this.CreateItem(Morph.CSContracts.Catalog.CatalogResultType.Report, this.client.CurrentFolderId());
+        }
+        private void OnNewAiModelClick(object b, System.Windows.RoutedEventArgs d) {
+            this.CreateItem(Morph.CSContracts.Catalog.CatalogResultType.AiModel, this.client.CurrentFolderId());
+        }
+        private void OnNewAiAgentClick(object b, System.Windows.RoutedEventArgs d) {
+            this.CreateItem(Morph.CSContracts.Catalog.CatalogResultType.AiAgent, this.client.CurrentFolderId());
+        }
+        private void OnNewDataExportClick(object b, System.Windows.RoutedEventArgs d) {
+            this.CreateItem(Morph.CSContracts.Catalog.CatalogResultType.DataExport, this.client.CurrentFolderId());
+        }
+        private void OnNewFileCopyProfileClick(object b, System.Windows.RoutedEventArgs d) {
+            this.CreateItem(Morph.CSContracts.Catalog.CatalogResultType.FileCopyProfile, this.client.CurrentFolderId());
         }
         /// <summary>
         /// All the new-item menu handlers pass the current folder id, which may be null when no
