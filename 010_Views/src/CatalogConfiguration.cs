@@ -18,6 +18,8 @@ namespace Morph
         private readonly LocationAndSize windowSettings = new LocationAndSize("OpenProjectFromCatalogDialog", 600, 450);
         // The placement of the catalog's search dialog (SearchAndReplaceDialog, which the catalog page opens).
         private readonly LocationAndSize searchDialogSettings = new LocationAndSize("SearchAndReplaceDialog", 600, 450);
+        // The placement of the dialog that adds or edits a catalog item command (Views.CatalogCommandDialog).
+        private readonly LocationAndSize commandDialogSettings = new LocationAndSize("CatalogCommandDialog", 640, 560);
         private readonly ComputationDialogSettings computationDialogSettings = new ComputationDialogSettings();
         // The placement of the window that adds a result to the catalog (AddCatalogItemWindow) and its column widths.
         private readonly MainWindowSettings2 settings = new MainWindowSettings2("AddCatalogItemWindow");
@@ -34,6 +36,8 @@ namespace Morph
         public LocationAndSize GetWindowSettings() => windowSettings;
 
         public LocationAndSize GetSearchDialogSettings() => searchDialogSettings;
+
+        public LocationAndSize GetCommandDialogSettings() => commandDialogSettings;
 
         public ComputationDialogSettings GetComputationDialogSettings() => computationDialogSettings;
 
@@ -64,6 +68,7 @@ namespace Morph
             metricThresholdDialogSettings.Read(element);
             windowSettings.Read(element);
             searchDialogSettings.Read(element);
+            commandDialogSettings.Read(element);
             computationDialogSettings.Read(element);
             settings.Load(element);
             catalogUiStateConfiguration.Load(element);
@@ -82,6 +87,7 @@ namespace Morph
             metricThresholdDialogSettings.Save(element);
             windowSettings.Save(element);
             searchDialogSettings.Save(element);
+            commandDialogSettings.Save(element);
             computationDialogSettings.Save(element);
             settings.Save9(element);
             catalogUiStateConfiguration.Save9(element);

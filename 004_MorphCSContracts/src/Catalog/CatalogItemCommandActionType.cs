@@ -91,4 +91,17 @@ public enum CatalogItemCommandActionType
 	DatasetNewScriptReferenceCommand = 19,
 	[Description("Unit")]
 	Unit = 20,
+	// The actions the desktop's catalog command dialog offers that have no case above (new values after the
+	// last): a report item's default action, the three actions of a special target (the default program, the
+	// web browser, an executable), and the action that makes a run command (CatalogCommandControl).
+	[Description("Open report")]
+	OpenReport = 21,
+	[Description("Start default program")]
+	StartDefaultProgram = 22,
+	[Description("Start web browser")]
+	StartWebBrowser = 23,
+	[Description("Start executable")]
+	StartExecutable = 24,
+	[Description("Sort")]
+	Sort = 25,
 }

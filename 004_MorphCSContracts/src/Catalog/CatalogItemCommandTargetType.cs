@@ -21,4 +21,10 @@ public enum CatalogItemCommandTargetType
 	CatalogItem = Item,
 	[Description("Module")]
 	MorphCommand = Module,
+	// The names the desktop's catalog command dialog uses: a direct target (the item, its action from its result
+	// type) and a special one (a module command, its action picked from the dialog's list).
+	[Description("Asset")]
+	Direct = Item,
+	[Description("Module")]
+	Special = Module,
 }

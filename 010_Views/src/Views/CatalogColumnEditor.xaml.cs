@@ -42,7 +42,7 @@ namespace Views
             }
             // The separator is validated only after the base check passes, so it is not validated
             // when the base already refuses to run.
-            return textSeparatorControl.TryValidate(action);
+            return textSeparatorControl.Validate(action);
         }
 
         public override void ApplyCommandState(CatalogItemCommandActionType? actionType, CatalogResultType? newState, bool isReadOnly)

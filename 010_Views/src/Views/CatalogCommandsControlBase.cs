@@ -76,6 +76,27 @@ abstract class CatalogCommandsControlBase :
     }
 
     private void
+    OnAddButtonClick(
+        object sender,
+        System.Windows.RoutedEventArgs e)
+    {
+        AddCommand();
+    }
+
+    private void
+    OnEditButtonClick(
+        object sender,
+        System.Windows.RoutedEventArgs e)
+    {
+        Morph.Controls.ImageButton button =
+            ((Morph.Controls.ImageButton) (sender));
+
+        EditCommand((
+            (CatalogItemViewModel)
+            (((System.Windows.FrameworkElement) (button)).Tag)));
+    }
+
+    private void
     OnSortButtonClick(
         object sender,
         System.Windows.RoutedEventArgs e)
@@ -104,6 +125,66 @@ abstract class CatalogCommandsControlBase :
         }
 
         return false;
+    }
+
+    private
+        void
+        AddCommand()
+    {
+        Morph.CSContracts.Catalog.Commands.CatalogItemCommandBase command =
+            CreateCommand();
+
+        if (
+            CatalogCommandDialog.
+            ShowEditDialog(
+                GetCatalogItem(),
+                command,
+                true,
+                System.Windows.Window.GetWindow(this)))
+        {
+            OnCommandAdded(command);
+
+            CatalogItemViewModel item = new CatalogItemViewModel(command);
+
+            GetCommandItems().Add(item);
+
+            Morph.Wpf.Common.Utils.WpfUtil.
+            ScrollToItem(CommandList, item);
+
+            UpdateControls();
+
+            RaiseCommandsChanged();
+        }
+    }
+
+    private
+        void
+        EditCommand(CatalogItemViewModel item)
+    {
+        if (item.Command.Action ==
+            Morph.CSContracts.Catalog.CatalogItemCommandActionType.Unit)
+        {
+            MessageDialogs.ShowInformation(
+                "Sorry, this functionality is under construction.",
+                System.Windows.Window.GetWindow(this));
+
+            return;
+        }
+
+        if (
+            CatalogCommandDialog.
+            ShowEditDialog(
+                GetCatalogItem(),
+                item.Command,
+                false,
+                System.Windows.Window.GetWindow(this)))
+        {
+            item.Refresh();
+
+            RaiseCommandsChanged();
+        }
+
+        UpdateControls();
     }
 
     private

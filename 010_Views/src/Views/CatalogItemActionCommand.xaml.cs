@@ -6,7 +6,7 @@ namespace Views;
 /// <summary>
 ///     Interaction logic for CatalogItemActionCommand.xaml
 /// </summary>
-internal sealed partial class CatalogItemCommandView : CommandPageBase
+internal sealed partial class CatalogItemCommandView : CatalogCommandControl
 {
     /// <summary>
     /// Wraps a catalog item command so its two flags show as the primary and secondary toggles.
@@ -16,49 +16,49 @@ internal sealed partial class CatalogItemCommandView : CommandPageBase
         InitializeComponent();
     }
 
-    protected override void OnPrimaryEnabledChanged( bool isEnabled )
+    protected override void SetIsRunCommand( bool isEnabled )
     {
         WpfUtil.EnableControls( isEnabled, PrimaryToggle );
 
         if( !isEnabled )
         {
             // A disabled toggle can't stay checked
-            SetPrimaryChecked( false );
+            SetReloadOnCompletion( false );
         }
     }
 
     /// <summary>
     /// Disabling also unchecks, so a disabled secondary toggle never reports checked.
     /// </summary>
-    protected override void OnSecondaryEnabledChanged( bool isEnabled )
+    protected override void SetIsRefreshable( bool isEnabled )
     {
         WpfUtil.EnableControls( isEnabled, SecondaryToggle );
 
         if( !isEnabled )
         {
-            SetSecondaryChecked( false );
+            SetAlwaysPrompt( false );
         }
     }
 
     /// <summary>
     /// IsChecked is read as non-null, so the toggles must never be put in the indeterminate state.
     /// </summary>
-    protected override bool GetPrimaryChecked()
+    protected override bool GetReloadOnCompletion()
     {
         return PrimaryToggle.IsChecked.Value;
     }
 
-    protected override void SetPrimaryChecked( bool value )
+    protected override void SetReloadOnCompletion( bool value )
     {
         PrimaryToggle.IsChecked = value;
     }
 
-    protected override bool GetSecondaryChecked()
+    protected override bool GetAlwaysPrompt()
     {
         return SecondaryToggle.IsChecked.Value;
     }
 
-    protected override void SetSecondaryChecked( bool value )
+    protected override void SetAlwaysPrompt( bool value )
     {
         SecondaryToggle.IsChecked = value;
     }

@@ -7,8 +7,6 @@ using Morph.CSContracts.CommandParameters;
 using Morph.CSContracts.Parameters;
 using Morph.CSContracts.Util;
 using Morph.DataDrivers.MorphServer;
-using Morph.Global.Configuration;
-using Morph.Wpf.Common.Resources;
 using Morph.Wpf.Common.Utils;
 using System;
 using System.Linq;
@@ -411,7 +409,7 @@ namespace Views
 
             if (CatalogResultBase.IsDataset(catalogItem.ResultType))
             {
-                return CatalogItemCommandActionType.OpenDataset;
+                return CatalogItemCommandActionType.RetrieveDataset;
             }
 
             if (CatalogResultBase.IsFile(catalogItem.ResultType))
@@ -426,12 +424,12 @@ namespace Views
 
             if (CatalogResultBase.IsTableauAsset(catalogItem.ResultType))
             {
-                return CatalogItemCommandActionType.OpenTableauAsset;
+                return CatalogItemCommandActionType.OpenTableauView;
             }
 
             if (CatalogResultBase.IsPowerBiAsset(catalogItem.ResultType))
             {
-                return CatalogItemCommandActionType.OpenPowerBiAsset;
+                return CatalogItemCommandActionType.OpenPowerBiView;
             }
 
             // This is the fallback for any result type that is not matched above.
@@ -473,7 +471,7 @@ namespace Views
 
             if (CommandTarget.TargetType == CatalogItemCommandTargetType.Special)
             {
-                if (!moduleCombo.ExecuteWithGrouping(ResourceStrings.ResolveString(548656884), null))
+                if (!moduleCombo.ValidateSelection(ResourceStrings.ResolveString(548656884), null))
                 {
                     return false;
                 }
@@ -744,7 +742,7 @@ namespace Views
         /// </summary>
         private void SaveConfiguration()
         {
-            ConfigurationUtil.SaveWindowLocationAndSize(this, CatalogConfiguration.GetInstance());
+            ConfigurationUtil.SaveWindowLocationAndSize(this, Morph.Global.Configuration.CatalogConfiguration.GetCommandDialogSettings());
         }
 
         /// <summary>
@@ -752,7 +750,7 @@ namespace Views
         /// </summary>
         private void ReadConfiguration()
         {
-            ConfigurationUtil.ReadWindowLocationAndSize(this, CatalogConfiguration.GetInstance());
+            ConfigurationUtil.ReadWindowLocationAndSize(this, Morph.Global.Configuration.CatalogConfiguration.GetCommandDialogSettings());
         }
 
         #endregion Private Methods

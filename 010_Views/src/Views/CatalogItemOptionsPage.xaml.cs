@@ -7,7 +7,7 @@ using Morph.Wpf.Common.Utils;
 
 namespace Views
 {
-    internal sealed partial class CatalogItemOptionsPage : CommandPageBase
+    internal sealed partial class CatalogItemOptionsPage : CatalogCommandControl
     {
         /// <summary>
         /// Binds the two option toggles of a catalog item command; the base class reads and writes
@@ -18,41 +18,41 @@ namespace Views
             InitializeComponent();
         }
 
-        protected override void SetPrimaryEnabled(bool enabled)
+        protected override void SetIsRunCommand(bool enabled)
         {
             WpfUtil.EnableControls(enabled, PrimaryToggle);
             // Disabling a toggle also unchecks it, so a greyed-out option never stays switched on.
             if (!enabled)
             {
-                SetPrimaryChecked(false);
+                SetReloadOnCompletion(false);
             }
         }
 
-        protected override void SetSecondaryEnabled(bool enabled)
+        protected override void SetIsRefreshable(bool enabled)
         {
             WpfUtil.EnableControls(enabled, SecondaryToggle);
             if (!enabled)
             {
-                SetSecondaryChecked(false);
+                SetAlwaysPrompt(false);
             }
         }
 
         #region Control/Command Binders
-        protected override bool GetPrimaryChecked()
+        protected override bool GetReloadOnCompletion()
         {
             // IsChecked.Value throws if the toggle is ever left in the indeterminate (null) state.
             return this.PrimaryToggle.IsChecked.Value;
         }
-        protected override void SetPrimaryChecked(bool value)
+        protected override void SetReloadOnCompletion(bool value)
         {
             this.PrimaryToggle.IsChecked = value;
         }
 
-        protected override bool GetSecondaryChecked()
+        protected override bool GetAlwaysPrompt()
         {
             return this.SecondaryToggle.IsChecked.Value;
         }
-        protected override void SetSecondaryChecked(bool value)
+        protected override void SetAlwaysPrompt(bool value)
         {
             this.SecondaryToggle.IsChecked = value;
         }

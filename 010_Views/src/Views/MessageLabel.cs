@@ -83,6 +83,11 @@ namespace Views
         public void SetError(Exception ex, Morph.CSContracts.Project project, string heading) => ShowError(ex, project, heading);
 
         /// <summary>
+        /// The name the catalog command dialog calls <see cref="ShowError"/> by.
+        /// </summary>
+        public void ShowErrorMessageBox(Exception ex, Morph.CSContracts.Project project, string heading) => ShowError(ex, project, heading);
+
+        /// <summary>
         /// Whether a message (an error or a plain text) is shown.
         /// </summary>
         public bool HasMessage() => HasText();
