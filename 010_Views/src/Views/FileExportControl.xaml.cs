@@ -4,6 +4,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
+using Morph.CSContracts;
 using Morph.CSContracts.Analysis;
 using Morph.CSContracts.FileBrowser;
 using Morph.CSContracts.Logging;
@@ -389,7 +390,7 @@ namespace Views
                         connection,
                         targetFolderPath,
                         filename,
-                        createSubfolder: false,
+                        false,
                         _cts.Token);
                 }
                 catch (OperationCanceledException)

@@ -41,11 +41,14 @@ namespace Views
 
         private Error error;
         private Morph.CSContracts.Project project;
+        // The exception of the error shown, which NeedsAuthentication reads.
+        private Exception shownException;
         /// <summary>
         /// Shows the given error and sets up its context menu.
         /// </summary>
         public void ShowError(Exception ex, Morph.CSContracts.Project project, string heading)
         {
+            shownException = ex;
             if (ex != null)
             {
                 Loggers.Ui.Error(ex, StringTable.GetString(548476800));
@@ -81,6 +84,23 @@ namespace Views
         /// The name the location dialog and the tree views call <see cref="ShowError"/> by.
         /// </summary>
         public void SetError(Exception ex, Morph.CSContracts.Project project, string heading) => ShowError(ex, project, heading);
+
+        /// <summary>
+        /// Shows a plain status text (the server export panel's result and upload messages); an empty text clears it.
+        /// </summary>
+        public void SetStatus(string text) => Text = text;
+
+        /// <summary>
+        /// The name the issue panel (Views.IssueCreatePanel) calls <see cref="ShowError"/> by: the error that keeps its
+        /// form from loading (null clears it).
+        /// </summary>
+        public void SetOutstandingError(Exception ex, Morph.CSContracts.Project project, string heading) => ShowError(ex, project, heading);
+
+        /// <summary>
+        /// Whether the error shown is the server's refusal of an unauthenticated request (401 Unauthorized): the
+        /// user has to sign in to the server before the form behind this label can load.
+        /// </summary>
+        public bool NeedsAuthentication() => shownException is Morph.Server.Sdk.Exceptions.MorphApiUnauthorizedException;
 
         /// <summary>
         /// The name the catalog command dialog calls <see cref="ShowError"/> by.

@@ -48,9 +48,11 @@ namespace Views
             this.UseLayoutRounding = false;
 
             // The reset button is 75 wide and runs the same ResetForm as external callers.
-            controlBar.AddControlBarButton(ResourceStrings.ResolveString(548666039),
-                                           75,
-                                           doResetClicked);
+            controlBar.AddRowButton(ResourceStrings.ResolveString(548666039),
+                                    75,
+                                    10,
+                                    HorizontalAlignment.Center,
+                                    doResetClicked);
         }
 
 
@@ -174,8 +176,8 @@ namespace Views
         private bool doVerifyInputFields()
         {
             if (!this.boardSelector.IsValid()) return false;
-            if (!this.cb_issueType.ExecuteWithGrouping("Issue type not valid", null)) return false;
-            if (!this.cb_issueState.ExecuteWithGrouping("Issue state cannot be empty", null)) return false;
+            if (!this.cb_issueType.ValidateSelection("Issue type not valid", null)) return false;
+            if (!this.cb_issueState.ValidateSelection("Issue state cannot be empty", null)) return false;
 
             if (!this.txt_issueTitle.ValidateInput("Issue title cannot be empty", false, null, false)) return false;
 

@@ -152,6 +152,26 @@ namespace Views
         }
         protected override void OnClosing(CancelEventArgs e)
         {
+            // A close request is refused while a server export or an issue submission is still
+            // running, but only when that location is the selected one. Otherwise pending work on
+            // both panels is cancelled before the window placement and location are stored.
+            if (SelectedSaveLocation() == ExecutionLevel.Server && serverPanel.IsBusy())
+            {
+                e.Cancel = true;
+                return;
+            }
+
+            if (SelectedSaveLocation() == ExecutionLevel.RaiseIssue && raiseIssuePanel.IsBusy())
+            {
+                e.Cancel = true;
+                return;
+            }
+
+            // Cancellation is requested even when nothing is pending, so a server panel that was
+            // set up but never used is torn down on every close.
+            serverPanel.Cancel2();
+            raiseIssuePanel.CancelPending();
+
             // Also stores the currently selected location, which NavigateSaveLocation restores the
             // next time the dialog opens.
             SaveFormLocation();
@@ -201,12 +221,60 @@ namespace Views
             filePanel.SetExportDirectory(_ProjectValue);
 
             clipboardPanel.SetDataset(_InitialDataset);
+
+            serverPanel.SetDataset(_InitialDataset);
+            serverPanel.SetAnalysisView(_AnalysisView);
+            serverPanel.SetExportName(_AccountValue);
+
+            raiseIssuePanel.SetDataset(_InitialDataset);
+            raiseIssuePanel.SetAnalysisView(_AnalysisView);
+            raiseIssuePanel.SetTitlePrefix(_AccountValue);
+            // The issue form is reset every time the values are applied, so anything typed earlier
+            // in this dialog is cleared when the dataset changes.
+            raiseIssuePanel.ResetForm();
             SetContractType();
         }
+        /// <summary>
+        /// Selecting Server sets up the server panel only if it is not already active. Any other
+        /// branch cancels pending server work, so leaving the Server location stops an export in
+        /// progress.
+        /// </summary>
         private void OnModeChanged(object sender, EventArgs e)
         {
             ValidateButtons();
+            if (SelectedSaveLocation() == ExecutionLevel.Server && !serverPanel.IsActive())
+            {
+                serverPanel.Setup();
+            }
+            else
+            {
+                serverPanel.Cancel2();
+            }
             SetContractType();
+        }
+        private void OnServerStateChanged(object? sender, EventArgs e)
+        {
+            ValidateButtons();
+        }
+        /// <summary>
+        /// The action button is disabled while a panel is busy, so a second send cannot start
+        /// before the first one finishes.
+        /// </summary>
+        private void OnServerBusyStarted(object? sender, EventArgs e)
+        {
+            WpfUtil.EnableControls(false, actionButton);
+        }
+        private void OnServerBusyEnded(object? sender, EventArgs e)
+        {
+            WpfUtil.EnableControls(true, actionButton);
+        }
+        private void OnIssueBusyStarted(object? sender, EventArgs e)
+        {
+            WpfUtil.EnableControls(false, actionButton);
+        }
+        private void OnIssueBusyEnded(object? sender, EventArgs e)
+        {
+            WpfUtil.EnableControls(true, actionButton);
         }
         /// <summary>
         /// The choice is applied by replacing _InitialDataset, because every panel reads only
@@ -304,6 +372,48 @@ namespace Views
                     }
                 }
                     break;
+
+                case ExecutionLevel.Server:
+                {
+                    if (await SendToServer())
+                    {
+                        DialogResult = true;
+                    }
+                }
+                    break;
+
+                case ExecutionLevel.RaiseIssue:
+                    SetRaiseIssueButton();
+                    break;
+            }
+        }
+        /// <summary>
+        /// Contains logic for raising an issue to a server.
+        /// </summary>
+        private async void SetRaiseIssueButton()
+        {
+            try
+            {
+                // Checks the raise issue has completed successfully.
+                bool isIssueRaised = await raiseIssuePanel.SubmitAsync();
+
+                if (isIssueRaised)
+                {
+                    WpfUtil.SetVisibility(false, contentBorder, actionButton);
+                    defaultButton.Content = ResourceStrings.ResolveString(548651664);
+                    defaultButton.IsDefault = true;
+                }
+            }
+            catch (OperationCanceledException)
+            {
+            }
+            catch (Exception e)
+            {
+                errorPanel.ShowError(e, null, ResourceStrings.ResolveString(548408895));
+                WpfUtil.SetVisibility(false, contentBorder, raiseIssuePanel, actionButton);
+                WpfUtil.SetVisibility(true, errorPanel);
+                defaultButton.Content = ResourceStrings.ResolveString(548651664);
+                defaultButton.IsDefault = true;
             }
         }
         /// <summary>
@@ -319,6 +429,29 @@ namespace Views
             {
                 errorPanel.ShowError(e, null, ResourceStrings.ResolveString(548409004));
                 WpfUtil.SetVisibility(false, contentBorder, clipboardPanel, actionButton);
+                WpfUtil.SetVisibility(true, errorPanel);
+                defaultButton.Content = ResourceStrings.ResolveString(548651664);
+                defaultButton.IsDefault = true;
+                return false;
+            }
+        }
+        /// <summary>
+        /// Send the analysis to another server.
+        /// </summary>
+        private async Task<bool> SendToServer()
+        {
+            try
+            {
+                return await serverPanel.RunExportAsync();
+            }
+            catch (OperationCanceledException)
+            {
+                return false;
+            }
+            catch (Exception e)
+            {
+                errorPanel.ShowError(e, null, ResourceStrings.ResolveString(548408953));
+                WpfUtil.SetVisibility(false, contentBorder, serverPanel, actionButton);
                 WpfUtil.SetVisibility(true, errorPanel);
                 defaultButton.Content = ResourceStrings.ResolveString(548651664);
                 defaultButton.IsDefault = true;
@@ -363,6 +496,15 @@ namespace Views
             PopulateSaveOption(ResourceStrings.ResolveString(548408684), ResourceStrings.ResolveString(548408599));
             PopulateSaveOption(ResourceStrings.ResolveString(548408636), ResourceStrings.ResolveString(548471631));
             PopulateSaveOption(ResourceStrings.ResolveString(548408617), ResourceStrings.ResolveString(548666172));
+#pragma warning disable CA1416
+            // The Server and RaiseIssue options are added only when a configured server link is
+            // selected. Without one, only indices 0 to 3 exist.
+            if (ServerLinkManager.GetSelectedServerLink()?.IsConfigured ?? false)
+            {
+                PopulateSaveOption(ResourceStrings.ResolveString(548408529), ResourceStrings.ResolveString(548408572));
+                PopulateSaveOption(ResourceStrings.ResolveString(548408479), ResourceStrings.ResolveString(548408461));
+            }
+#pragma warning restore CA1416
         }
         private void InitFormLocation()
         {
@@ -373,13 +515,16 @@ namespace Views
         /// </summary>
         private void NavigateSaveLocation()
         {
-            // A stored Server or RaiseIssue location falls back to Sandbox, because those options are
-            // not offered. The location is read from configuration twice, once to check it and once
-            // to apply it.
-            if (HelperUtil.IsOneOf(Morph.Global.Configuration.SendSaveDialogConfiguration.GetLocation(), ExecutionLevel.Server, ExecutionLevel.RaiseIssue))
+            // A stored Server location falls back to Sandbox when no configured server link is
+            // selected, because the Server option was not added in that case. The location is read
+            // from configuration twice, once to check it and once to apply it.
+            if (Morph.Global.Configuration.SendSaveDialogConfiguration.GetLocation() == ExecutionLevel.Server)
             {
-                SetSelectedSaveLocation(ExecutionLevel.Sandbox);
-                return;
+                if (ServerLinkManager.GetSelectedServerLink()?.IsConfigured != true)
+                {
+                    SetSelectedSaveLocation(ExecutionLevel.Sandbox);
+                    return;
+                }
             }
             SetSelectedSaveLocation(Morph.Global.Configuration.SendSaveDialogConfiguration.GetLocation());
         }
@@ -397,8 +542,12 @@ namespace Views
             WpfUtil.SetVisibility(SelectedSaveLocation() == ExecutionLevel.Module, modulePanel);
             WpfUtil.SetVisibility(SelectedSaveLocation() == ExecutionLevel.File, filePanel);
             WpfUtil.SetVisibility(SelectedSaveLocation() == ExecutionLevel.Clipboard, clipboardPanel);
-            // Sandbox, Module, File and Clipboard always enable the action button.
-            WpfUtil.EnableControls(true, actionButton);
+            WpfUtil.SetVisibility(SelectedSaveLocation() == ExecutionLevel.Server, serverPanel);
+            WpfUtil.SetVisibility(SelectedSaveLocation() == ExecutionLevel.RaiseIssue, raiseIssuePanel);
+            // Sandbox, Module, File and Clipboard always enable the action button. Otherwise it
+            // depends on the server connection reported by serverPanel.
+            WpfUtil.EnableControls(!HelperUtil.IsOneOf(ExecutionLevel.Server, ExecutionLevel.RaiseIssue) ||
+                                   serverPanel.IsServerConnected(), actionButton);
         }
         /// <summary>
         /// Sets the display text of the Send button.

@@ -47,8 +47,8 @@ namespace Morph.Publish
 			}
 			catch (Exception ex)
 			{
-				Logger.Error(ex);
-				WpfUtil.ShowExceptionBox(ex, null, this);
+				Loggers.Ui.Error(ex, ex.Message);
+				MessageDialogs.ShowException(ex, this);
 			}
 		}
 
@@ -77,8 +77,8 @@ namespace Morph.Publish
 			}
 			catch (Exception ex)
 			{
-				Logger.Warn(ex);
-				WpfUtil.ShowExceptionBox(ex, null, this);
+				Loggers.Ui.Warning(ex, ex.Message);
+				MessageDialogs.ShowException(ex, this);
 			}
 		}
 
@@ -102,8 +102,8 @@ namespace Morph.Publish
 			}
 			catch (Exception ex)
 			{
-				Logger.Warn(ex);
-				WpfUtil.ShowExceptionBox(ex, null, this);
+				Loggers.Ui.Warning(ex, ex.Message);
+				MessageDialogs.ShowException(ex, this);
 			}
 		}
 
@@ -174,7 +174,7 @@ namespace Morph.Publish
 			{
 				IsConnected = false;
 				SetAvailabilityOfControls();
-				OnConnectionFailure(new ExceptionEventArgs(ex));
+				OnConnectionFailure(new global::ExceptionEventArgs(ex));
 			}
 		}
 
@@ -292,7 +292,7 @@ namespace Morph.Publish
 		{
 			ConnectionSuccess?.Invoke(this, e);
 		}
-		protected virtual void OnConnectionFailure(ExceptionEventArgs e)
+		protected virtual void OnConnectionFailure(global::ExceptionEventArgs e)
 		{
 			ConnectionFailure?.Invoke(this, e);
 		}
