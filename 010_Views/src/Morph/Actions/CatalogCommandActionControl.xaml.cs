@@ -121,9 +121,7 @@ namespace Morph.Actions
                     _commandControl = new CatalogCommandDeleteItemControl(CastedAction.CommandDeleteItem);
                     break;
                 case CatalogCommandActionType.DeleteFields:
-                    // Its panel, CatalogCommandDeleteFieldsControl (Morph/Commands), is of another
-                    // version and out of the build: the type gets no panel for now.
-                    _commandControl = null;
+                    _commandControl = new CatalogCommandDeleteFieldsControl(CastedAction.CommandDeleteFields);
                     break;
                 case CatalogCommandActionType.SetMetric:
                     _commandControl = new CatalogCommandSetMetricValueControl(CastedAction.CommandSetMetricValue);

@@ -2,14 +2,10 @@ using System.Threading;
 using Microsoft.FSharp.Control;
 using Morph.CSContracts;
 using Morph.CSContracts.Actions;
-using Morph.CSContracts.ArchitectureBase.Visual.Log;
 using Morph.CSContracts.Catalog;
 using Morph.CSContracts.Commands;
-using Morph.CSContracts.I18N;
 using Morph.CSContracts.Util;
-using Morph.Designer.Utils;
 using Morph.Wpf.Common.Utils;
-using Morph.Wpf.Design.Controls;
 
 namespace Morph.Commands;
 
@@ -57,7 +53,7 @@ partial class CatalogCommandDeleteFieldsControl
         this.Mode = this.CastedCommand.Mode;
         this.SetControlsVisibility();
 
-        if (this.Mode == CatalogCommandDeleteFieldsMode.ShowValues)
+        if (this.Mode == CatalogCommandDeleteFieldsMode.Selected)
         {
             await this.FetchFieldNames(this._fetchFieldNamesCts.Token);
         }
@@ -68,7 +64,7 @@ partial class CatalogCommandDeleteFieldsControl
         {
             propertyChanges.AddItem(
                 this.CastedCommand,
-                Resources.COMMDELETEFIELDSITEMPATH_ACTNCOMMANDDELETEFIELDSCONTROL_GETPROPERTYCHANGES, 
+                nameof(CatalogCommandDeleteFields.ItemPath), 
                 this.CastedCommand.ItemPath, this.ItemPath);
         }
         
@@ -76,7 +72,7 @@ partial class CatalogCommandDeleteFieldsControl
         {
             propertyChanges.AddItem(
                 this.CastedCommand,
-                Resources.COMMDELETEFIELDSMODE_ACTNCOMMANDDELETEFIELDSCONTROL_GETPROPERTYCHANGES, 
+                nameof(CatalogCommandDeleteFields.Mode), 
                 this.CastedCommand.Mode, this.Mode);    
         }
 
@@ -84,7 +80,7 @@ partial class CatalogCommandDeleteFieldsControl
         if (!CollectionUtil.AreSetsEqual(this.CastedCommand.FieldNames, this.FieldNames))
         {
             propertyChanges.AddItem(
-                Resources.COMMDELETEFIELDSFIELDNAMES_ACTNCOMMANDDELETEFIELDSCONTROL_GETPROPERTYCHANGES,
+                nameof(CatalogCommandDeleteFields.FieldNames),
                 this.CastedCommand.FieldNames, this.FieldNames);
         }
     }
@@ -93,10 +89,10 @@ partial class CatalogCommandDeleteFieldsControl
     {
         // The check list shows only in ShowValues mode. The message label shows only while error
         // text exists.
-        WpfUtil.SetVisibility(this.Mode == CatalogCommandDeleteFieldsMode.ShowValues, this.ctlFieldNames);
+        WpfUtil.SetVisibility(this.Mode == CatalogCommandDeleteFieldsMode.Selected, this.ctlFieldNames);
         WpfUtil.SetVisibility(!string.IsNullOrEmpty(this.LastFetchError), this.lblMessage);
 
-        this.ParentOrNullOfType<PopupEditorContainer>().Resize();
+        this.GetActionContainer().Resize();
     }
 
     public override void Apply()
@@ -157,7 +153,7 @@ partial class CatalogCommandDeleteFieldsControl
     {
         this.SetControlsVisibility();
 
-        if (this.Mode == CatalogCommandDeleteFieldsMode.ShowValues)
+        if (this.Mode == CatalogCommandDeleteFieldsMode.Selected)
         {
             await this.FetchFieldNames(this._fetchFieldNamesCts.Token);
         }
@@ -179,7 +175,7 @@ partial class CatalogCommandDeleteFieldsControl
         
         // Checked before waiting so repeat requests do not queue. Checked again after the wait,
         // because an earlier fetch may have loaded this item meanwhile.
-        if (ValueComparison.Equals(this._lastFetchedItem, itemName)) return true;
+        if (string.Equals(this._lastFetchedItem, itemName)) return true;
         
         if (string.IsNullOrWhiteSpace(itemName)) return false;
 
@@ -191,20 +187,20 @@ partial class CatalogCommandDeleteFieldsControl
             
             try
             {
-                if (ValueComparison.Equals(this._lastFetchedItem, itemName))
+                if (string.Equals(this._lastFetchedItem, itemName))
                 {
                     return true;
                 }
                 
                 this.LastFetchError = null;
-                this.ctlFieldNames.ShowProgressIndicator(this.Localize(Resources.MSGFETCHINGFIELDNAMESFORTREEITEM_ACTNCOMMANDDELETEFIELDSCONTROL_FETCHFIELDNAMES));
+                this.ctlFieldNames.ShowProgressIndicator(this.Localize(Properties.Resources.MSGFETCHINGFIELDNAMESFORTREEITEM_ACTNCOMMANDDELETEFIELDSCONTROL_FETCHFIELDNAMES));
 
                 var result = await CatalogOperations.GetItemResultAsync(itemName, token);
                 
                 if (result.IsError)
                 {
                     this.LastFetchError =
-                        $"{this.Localize(Resources.ERRFECTHINGFIELDNAMESFORTREEITEM_ACTNCOMMANDDELETEFIELDSCONTROL_FETCHFIELDNAMES)}: {result.ErrorValue?.Message}";
+                        $"{this.Localize(Properties.Resources.ERRFECTHINGFIELDNAMESFORTREEITEM_ACTNCOMMANDDELETEFIELDSCONTROL_FETCHFIELDNAMES)}: {result.ErrorValue?.Message}";
                     this._lastFetchedItem = string.Empty;
                     return false;
                 }
@@ -235,7 +231,7 @@ partial class CatalogCommandDeleteFieldsControl
         catch (Exception e)
         {
             this.LastFetchError =
-                $"{this.Localize(Resources.ERRFECTHINGFIELDNAMESFORTREEITEM_ACTNCOMMANDDELETEFIELDSCONTROL_FETCHFIELDNAMES)}: {e.Message}";
+                $"{this.Localize(Properties.Resources.ERRFECTHINGFIELDNAMESFORTREEITEM_ACTNCOMMANDDELETEFIELDSCONTROL_FETCHFIELDNAMES)}: {e.Message}";
             return false;
         }
     }
