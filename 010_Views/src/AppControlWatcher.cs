@@ -267,6 +267,9 @@ internal sealed class AppControlWatcher(IEnumerable? control, Action<EventArgs> 
                 case ParameterizedTextControl ptc:
                     ptc.TextChanged += TextValueChanged;
                     break;
+                case ImportODataEditor iode:
+                    iode.AddStateChanged(ValueChanged);
+                    break;
                 case PowerBiWorkspaceEditor pbwe:
                     pbwe.WorkspaceChanged += ValueChanged;
                     break;
@@ -556,6 +559,9 @@ internal sealed class AppControlWatcher(IEnumerable? control, Action<EventArgs> 
                     break;
                 case ParameterizedTextControl ptc:
                     ptc.TextChanged -= TextValueChanged;
+                    break;
+                case ImportODataEditor iode:
+                    iode.RemoveStateChanged(ValueChanged);
                     break;
                 case PowerBiWorkspaceEditor pbwe:
                     pbwe.WorkspaceChanged -= ValueChanged;

@@ -32,7 +32,7 @@ namespace Views
                 base(command) {
             InitializeComponent();
             Connection.HideListOption();
-            Connection.SetParameterKind(ConnectorAction.Pick);
+            Connection.SetParameterKind(HelperKind.Pick);
             Connection.SetPattern(ResourceStrings.ResolveString(548568065));
             Connection.SetDataLoader(ImportEntities);
             Connection.SetPickAction(HandleStop);

@@ -16,6 +16,10 @@ namespace Views {
             Loaded += OnLoaded;
 
             customConditionInput.HideListOption();
+
+            // The operator selector raises one event, SelectionChanged: the page hooks it to
+            // OnoperatiorChanged, and the label follows it here.
+            operatorSelector.SelectionChanged += ViewModelCmp_OnOptionSelectionChangedHandler;
         }
 
         #region Public properties
@@ -148,18 +152,18 @@ namespace Views {
         public void UpdateVisibility() {
             // Visibility follows the stored filter's type and operator, not the editor's current
             // selection, so it only updates after ApplyToFilter or a rebind.
-            WpfUtil.SetVisibility(_odataFilter.FilterType == ODataFilterType.Simple,
+            WpfUtil.SetVisibility(_odataFilter.FilterType == ODataFilterType.SimpleFilter,
                 fieldSelector, comparisonOperatorBox, dateValueInput);
 
-            WpfUtil.SetVisibility(_odataFilter.FilterType == ODataFilterType.Custom,
+            WpfUtil.SetVisibility(_odataFilter.FilterType == ODataFilterType.CustomFilter,
                 customConditionInput);
 
-            WpfUtil.SetVisibility(_odataFilter.FilterType == ODataFilterType.Patterns,
+            WpfUtil.SetVisibility(_odataFilter.FilterType == ODataFilterType.GroupOfFilters,
                 secondaryValueInput, pickButton);
 
             // An OR operator hides the whole value row, including the label and the operator
             // selector.
-            WpfUtil.SetVisibility(_odataFilter.FilterOperator != ODataFilterOperator.OR,
+            WpfUtil.SetVisibility(_odataFilter.FilterOperator != ODataFilterOperator.Or,
                 valueGrid);
         }
 

@@ -120,10 +120,7 @@ internal partial class ImportMicrosoftDataverseActionControl : ActionEditorBase
       }
       else if (this.CommandType == ImportMicrosoftDataverseCommandType.ImportEntity)
       {
-         // Its page, Views.ImportMicrosoftDataverseCommandPage, is out of the build: the type gets
-         // no page for now (the CommandType setter still points Command at the action's own
-         // ImportEntity command).
-         this._commandControl = null;
+         this._commandControl = new ImportMicrosoftDataverseCommandPage(this.CastedAction.ImportEntity);
       }
       else if (this.CommandType == ImportMicrosoftDataverseCommandType.ImportEntityAttributes)
       {

@@ -127,10 +127,7 @@ internal partial class ImportODataActionControl : ActionEditorBase
       }
       else if (this.CommandType == ImportODataCommandType.ImportEntity)
       {
-         // Its page, Views.ImportODataEditor (Views/ImportODataCommandControl.xaml.cs), is out of
-         // the build: the type gets no page for now (the CommandType setter still points Command
-         // at the action's own ImportEntity command).
-         this._commandControl = null;
+         this._commandControl = new ImportODataEditor(this.CastedAction.ImportEntity);
       }
       else if (this.CommandType == ImportODataCommandType.ImportEntityAttributes)
       {

@@ -47,7 +47,7 @@ internal partial class ODataFilterCollectionControl : UserControl
     }
 
     /// <summary>
-    /// The first filter always gets the Unspecified operator, both in the data and in its editor,
+    /// The first filter always gets the None operator, both in the data and in its editor,
     /// so after the head is removed the new first item is reset. Editors are null until the item
     /// containers exist; CtlItems_OnLoaded runs this again once they do.
     /// </summary>
@@ -55,7 +55,7 @@ internal partial class ODataFilterCollectionControl : UserControl
     {
         if (Items != null && Items.Count > 0)
         {
-            Items[0].FilterOperator = ODataFilterOperator.Unspecified;
+            Items[0].FilterOperator = ODataFilterOperator.None;
 
             foreach (var item in Items)
             {
@@ -63,7 +63,7 @@ internal partial class ODataFilterCollectionControl : UserControl
 
                 if (Items.First() == item && ctrl != null)
                 {
-                    ctrl.FilterOperator = ODataFilterOperator.Unspecified;
+                    ctrl.FilterOperator = ODataFilterOperator.None;
                 }
 
                 ctrl?.SetFieldOptions(AttributesList);
@@ -111,14 +111,19 @@ internal partial class ODataFilterCollectionControl : UserControl
 
         switch (menuItem?.Tag as string)
         {
+            // A match and a contains filter are simple filters comparing by Equals and by Contains;
+            // a begins filter is a simple filter whose comparison the row picks (the built
+            // comparisons have no starts-with).
             case "Match":
-                filter.FilterType = ODataFilterType.Match;
+                filter.FilterType = ODataFilterType.SimpleFilter;
+                filter.Condition = ODataFilterComparisonOperator.Equals;
                 break;
             case "Begins":
-                filter.FilterType = ODataFilterType.Begins;
+                filter.FilterType = ODataFilterType.SimpleFilter;
                 break;
             case "Contains":
-                filter.FilterType = ODataFilterType.Contains;
+                filter.FilterType = ODataFilterType.SimpleFilter;
+                filter.Condition = ODataFilterComparisonOperator.Contains;
                 break;
         }
 
@@ -126,7 +131,7 @@ internal partial class ODataFilterCollectionControl : UserControl
 
         if (Items.Count == 0)
         {
-            filter.FilterOperator = ODataFilterOperator.Unspecified;
+            filter.FilterOperator = ODataFilterOperator.None;
         }
 
         Items.Add(filter);
