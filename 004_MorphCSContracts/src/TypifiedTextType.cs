@@ -44,6 +44,9 @@ namespace Morph.CSContracts
         Value = Text,
         // The name the catalog browser gives the item path and parameter values of the retrieve action it builds
         // (the retrieve dialog gives the same values as Text)
-        PossibleNumberExpressionOrString = Text
+        PossibleNumberExpressionOrString = Text,
+        // The name the catalog parameters list gives a new parameter's value (a number, given as text like the
+        // values the catalog dialogs give)
+        Decimal = Text
     }
 }

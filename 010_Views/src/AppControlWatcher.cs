@@ -199,6 +199,9 @@ internal sealed class AppControlWatcher(IEnumerable? control, Action<EventArgs> 
                 case CallParametersControl cpc:
                     cpc.PropertyChanged += ValueChanged;
                     break;
+                case CatalogParametersControl cpc:
+                    cpc.PropertyChanged += ValueChanged;
+                    break;
                 case TableSourceSelector tss:
                     tss.ValueChanged += ValueChanged;
                     break;
@@ -490,6 +493,9 @@ internal sealed class AppControlWatcher(IEnumerable? control, Action<EventArgs> 
                     tg.SelectionChanged -= ValueChanged;
                     break;
                 case CallParametersControl cpc:
+                    cpc.PropertyChanged -= ValueChanged;
+                    break;
+                case CatalogParametersControl cpc:
                     cpc.PropertyChanged -= ValueChanged;
                     break;
                 case TableSourceSelector tss:

@@ -150,7 +150,7 @@ namespace Morph.Actions
             // The items list is refreshed before availability is recomputed, so the enabled state
             // reflects the new parameters.
             _parameters = parameters != null ? new ParameterCollection(parameters) : new ParameterCollection();
-            ctlParameters.RefreshItemsControl();
+            WpfUtil.RefreshItemsControl(ctlParameters);
             SetAvailabilityOfControls();
         }
 
