@@ -160,6 +160,9 @@ internal sealed class AppControlWatcher(IEnumerable? control, Action<EventArgs> 
                 case SelectionOptionControl soc:
                     soc.SelectionChanged += ValueChanged;
                     break;
+                case ExportColumnsControl ecc:
+                    ecc.DataChanged += ValueChanged;
+                    break;
                 case ExportPowerBiColumnsControl ecc:
                     ecc.DataChanged += ValueChanged;
                     break;
@@ -460,6 +463,9 @@ internal sealed class AppControlWatcher(IEnumerable? control, Action<EventArgs> 
                     break;
                 case SelectionOptionControl soc:
                     soc.SelectionChanged -= ValueChanged;
+                    break;
+                case ExportColumnsControl ecc:
+                    ecc.DataChanged -= ValueChanged;
                     break;
                 case ExportPowerBiColumnsControl ecc:
                     ecc.DataChanged -= ValueChanged;

@@ -13,6 +13,9 @@ namespace Morph.DataServices
         Number = 1,
         Date = 2,
         Mixed = 3,
-        Integer = 4
+        Integer = 4,
+        // The type of a column left out of an export, which the desktop's export column list
+        // (Morph.Actions.ExportColumnsControl) shows as Text; a new value after the last.
+        Ignore = 5
     }
 }
