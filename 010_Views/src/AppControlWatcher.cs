@@ -145,6 +145,10 @@ internal sealed class AppControlWatcher(IEnumerable? control, Action<EventArgs> 
                     tpc.ValueChanged += ValueChanged;
                     tpc.TypeChanged += ValueChanged;
                     break;
+                case TypifiedDateEditor tde:
+                    tde.ValueChanged += ValueChanged;
+                    tde.TypeChanged += ValueChanged;
+                    break;
                 case TypifiedValueEditor tve:
                     tve.ValueChanged += ValueChanged;
                     tve.TypeChanged += ValueChanged;
@@ -155,6 +159,9 @@ internal sealed class AppControlWatcher(IEnumerable? control, Action<EventArgs> 
                     break;
                 case SelectionOptionControl soc:
                     soc.SelectionChanged += ValueChanged;
+                    break;
+                case ExportColumnsControl ecc:
+                    ecc.DataChanged += ValueChanged;
                     break;
                 case ExportPowerBiColumnsControl ecc:
                     ecc.DataChanged += ValueChanged;
@@ -183,11 +190,20 @@ internal sealed class AppControlWatcher(IEnumerable? control, Action<EventArgs> 
                     ItemsControl ic = (ItemsControl)element;
                     ((INotifyCollectionChanged)ic.Items).CollectionChanged += ValueCollectionChanged;
                     break;
+                case CalendarDateRangeControl cdrc:
+                    cdrc.PropertyChanged += ValueChanged;
+                    break;
                 case ColumnPositionRuleControl cprc:
                     cprc.PropertyChanged += ValueChanged;
                     break;
                 case ToggleGroup tg:
                     tg.SelectionChanged += ValueChanged;
+                    break;
+                case CallParametersControl cpc:
+                    cpc.PropertyChanged += ValueChanged;
+                    break;
+                case CatalogParametersControl cpc:
+                    cpc.PropertyChanged += ValueChanged;
                     break;
                 case TableSourceSelector tss:
                     tss.ValueChanged += ValueChanged;
@@ -257,6 +273,9 @@ internal sealed class AppControlWatcher(IEnumerable? control, Action<EventArgs> 
                 case ParameterizedTextControl ptc:
                     ptc.TextChanged += TextValueChanged;
                     break;
+                case ImportODataEditor iode:
+                    iode.AddStateChanged(ValueChanged);
+                    break;
                 case PowerBiWorkspaceEditor pbwe:
                     pbwe.WorkspaceChanged += ValueChanged;
                     break;
@@ -269,6 +288,10 @@ internal sealed class AppControlWatcher(IEnumerable? control, Action<EventArgs> 
                 case CatalogAssetEditor cae:
                     cae.ValueChanged += ValueChanged;
                     cae.TypeChanged += ValueChanged;
+                    break;
+                case TeamsBotChannelEditor tbce:
+                    tbce.AddValueChangedHandler(ValueChanged);
+                    tbce.AddTargetTypeChangedHandler(ValueChanged);
                     break;
                 case SlackChannelSelectionControl scsc:
                     scsc.AddChannelSelectionChanged(ValueChanged);
@@ -426,6 +449,10 @@ internal sealed class AppControlWatcher(IEnumerable? control, Action<EventArgs> 
                     tpc.ValueChanged -= ValueChanged;
                     tpc.TypeChanged -= ValueChanged;
                     break;
+                case TypifiedDateEditor tde:
+                    tde.ValueChanged -= ValueChanged;
+                    tde.TypeChanged -= ValueChanged;
+                    break;
                 case TypifiedValueEditor tve:
                     tve.ValueChanged -= ValueChanged;
                     tve.TypeChanged -= ValueChanged;
@@ -436,6 +463,9 @@ internal sealed class AppControlWatcher(IEnumerable? control, Action<EventArgs> 
                     break;
                 case SelectionOptionControl soc:
                     soc.SelectionChanged -= ValueChanged;
+                    break;
+                case ExportColumnsControl ecc:
+                    ecc.DataChanged -= ValueChanged;
                     break;
                 case ExportPowerBiColumnsControl ecc:
                     ecc.DataChanged -= ValueChanged;
@@ -459,11 +489,20 @@ internal sealed class AppControlWatcher(IEnumerable? control, Action<EventArgs> 
                     ItemsControl ic = (ItemsControl)element;
                     ((INotifyCollectionChanged)ic.Items).CollectionChanged -= ValueCollectionChanged;
                     break;
+                case CalendarDateRangeControl cdrc:
+                    cdrc.PropertyChanged -= ValueChanged;
+                    break;
                 case ColumnPositionRuleControl cprc:
                     cprc.PropertyChanged -= ValueChanged;
                     break;
                 case ToggleGroup tg:
                     tg.SelectionChanged -= ValueChanged;
+                    break;
+                case CallParametersControl cpc:
+                    cpc.PropertyChanged -= ValueChanged;
+                    break;
+                case CatalogParametersControl cpc:
+                    cpc.PropertyChanged -= ValueChanged;
                     break;
                 case TableSourceSelector tss:
                     tss.ValueChanged -= ValueChanged;
@@ -533,6 +572,9 @@ internal sealed class AppControlWatcher(IEnumerable? control, Action<EventArgs> 
                 case ParameterizedTextControl ptc:
                     ptc.TextChanged -= TextValueChanged;
                     break;
+                case ImportODataEditor iode:
+                    iode.RemoveStateChanged(ValueChanged);
+                    break;
                 case PowerBiWorkspaceEditor pbwe:
                     pbwe.WorkspaceChanged -= ValueChanged;
                     break;
@@ -545,6 +587,10 @@ internal sealed class AppControlWatcher(IEnumerable? control, Action<EventArgs> 
                 case CatalogAssetEditor cae:
                     cae.ValueChanged -= ValueChanged;
                     cae.TypeChanged -= ValueChanged;
+                    break;
+                case TeamsBotChannelEditor tbce:
+                    tbce.RemoveValueChangedHandler(ValueChanged);
+                    tbce.RemoveTargetTypeChangedHandler(ValueChanged);
                     break;
                 case SlackChannelSelectionControl scsc:
                     scsc.RemoveChannelSelectionChanged(ValueChanged);

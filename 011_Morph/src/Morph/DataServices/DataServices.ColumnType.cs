@@ -16,6 +16,9 @@ namespace Morph.DataServices
         Integer = 4,
         // The suggestion the database command's create-table columns skip (SqlCommandAction.InitializeProperties);
         // the type detector here never gives it.
-        Metadata = 5
+        Metadata = 5,
+        // The type of a column left out of an export, which the desktop's export column list
+        // (Morph.Actions.ExportColumnsControl) shows as Text; a new value after the last.
+        Ignore = 6
     }
 }
