@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using Morph.Engine;
 using Morph.Engine.Types;
-using Morph.Engine.Components;
 using Morph.DataDrivers.SlackBot;
 using Morph.FSContracts;
 using Morph.CSContracts.Errors;

@@ -111,6 +111,11 @@ public class SlackBotAction : ActionBase, IActionWithDataConnector<SlackBotDataC
         }
     }
 
+    /// <summary>
+    ///     The message as the Slack bot driver reads it: the text with the module's parameters put in
+    /// </summary>
+    public TypifiedText Message => new TypifiedText(TypifiedTextType.Text) { Value = Module.Parameters.InsertInText(ParameterizedText) };
+
     protected override void ValidatePropertiesOverride(ErrorCollection res)
     {
         // The labels passed here ("Bot", "Channel", "Message") name the setting in the validation

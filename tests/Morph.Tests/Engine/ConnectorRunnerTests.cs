@@ -39,7 +39,7 @@ public class ConnectorRunnerTests : IDisposable
         return (listener, $"http://{host}:{port}");
     }
 
-    private static async Task<(string url, string body)> Reply(HttpListener listener, string contentType, string body)
+    internal static async Task<(string url, string body)> Reply(HttpListener listener, string contentType, string body)
     {
         var context = await listener.GetContextAsync();
         var seen = (context.Request.RawUrl, await new StreamReader(context.Request.InputStream).ReadToEndAsync());

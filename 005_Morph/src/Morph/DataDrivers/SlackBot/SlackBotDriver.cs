@@ -21,6 +21,9 @@ namespace Morph.DataDrivers.SlackBot
     /// </summary>
     public class SlackBotDriver : IDisposable
     {
+        /// <summary>The Slack Web API address the requests go to (a test points it at a server on this machine).</summary>
+        internal static string ApiBaseUri { get; set; } = "https://slack.com/api";
+
         HttpClient _httpClient;
         private readonly IntegratorRequestService _integratorRequestService;
         private readonly QueryExecutor _integratorPaginator;
@@ -52,8 +55,8 @@ namespace Morph.DataDrivers.SlackBot
                 {
                     var queryString = new StringBuilder();
                     var queryArgs = new List<(string key, string value)>();
-                    // The cursor is read from the Start argument, while the continuation below
-                    // writes the next cursor to Cursor.
+                    // The cursor is read from the Start argument, where the continuation below
+                    // writes the next cursor.
                     var cursor = context.QueryArgs[QueryArg.Start];
                     if (!string.IsNullOrWhiteSpace(cursor))
                     {
@@ -62,11 +65,11 @@ namespace Morph.DataDrivers.SlackBot
                     queryArgs.Add(("types", "public_channel,private_channel"));
                     queryArgs.Add(("limit", 200.ToString()));
                     QueryArgs.BuildQueryString(queryString, queryArgs.ToArray());
-                    return $"https://slack.com/api/conversations.list?{queryString}";
+                    return $"{ApiBaseUri}/conversations.list{queryString}";
                 })
                 .ContinueWhile(
                     (context, token) => !string.IsNullOrWhiteSpace(token.SelectToken("response_metadata.next_cursor")?.Value<string>()),
-                    (context, token) => context.QueryArgs[QueryArg.Cursor] = token.SelectToken("response_metadata.next_cursor")?.Value<string>());
+                    (context, token) => context.QueryArgs[QueryArg.Start] = token.SelectToken("response_metadata.next_cursor")?.Value<string>());
         }
 
         /// <summary>
@@ -74,13 +77,13 @@ namespace Morph.DataDrivers.SlackBot
         /// </summary>
         public async Task<string> SendMessage(SlackBotAction slackBotAction, CancellationToken token)
         {
-            var channelName = slackBotAction.Channel.GetTextValue(slackBotAction.Module.Parameters, slackBotAction.FirstInput, false);
+            var channelName = slackBotAction.Channel.GetTextValue(slackBotAction.Module.Parameters, slackBotAction.FirstInput, true);
             // Fetches every page of channels on each send, so a workspace with many channels costs
             // several requests per message.
             var channels = await GetListOfChannels(token);
             // Matches the channel name exactly and case-sensitively; the first match wins if names
             // repeat.
-            var channel = channels.FirstOrDefault(i => i.Name == slackBotAction.Channel.GetTextValue(slackBotAction.Module.Parameters, slackBotAction.FirstInput, false));
+            var channel = channels.FirstOrDefault(i => i.Name == slackBotAction.Channel.GetTextValue(slackBotAction.Module.Parameters, slackBotAction.FirstInput, true));
             if (channel == null)
             {
                 throw new Exception($"Channel #{channelName} not found");
@@ -89,7 +92,7 @@ namespace Morph.DataDrivers.SlackBot
                 new JProperty("channel", channel.Id),
                 new JProperty("text", slackBotAction.Message.GetTextValue(slackBotAction.Module.Parameters, slackBotAction.FirstInput, false)));
             var response = await _integratorRequestService
-                .PostRequest("https://slack.com/api/chat.postMessage")
+                .PostRequest($"{ApiBaseUri}/chat.postMessage")
                 .AsjSon(body)
                 .ExecuteGetJToken(token);
             // Returns the message timestamp Slack assigns, or null when the response has no "ts"
@@ -117,7 +120,7 @@ namespace Morph.DataDrivers.SlackBot
         /// </summary>
         public async Task Test(CancellationToken token)
         {
-            var testResult = await _integratorRequestService.PostRequest("https://slack.com/api/auth.test").NoBody().ExecuteGetJToken(token);
+            var testResult = await _integratorRequestService.PostRequest($"{ApiBaseUri}/auth.test").NoBody().ExecuteGetJToken(token);
             // A missing "ok" field is treated the same as false, and the error text may then be
             // empty.
             if (!(testResult.SelectToken("ok")?.Value<bool>() ?? false))
