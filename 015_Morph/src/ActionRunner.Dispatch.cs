@@ -450,6 +450,10 @@ internal static partial class ActionRunner
         {
             return AwaitResult(global::ActionRunners2.ExecuteSlackBotAsync(Context, slackBotAction));
         }
+        if (Action is global::Morph.CSContracts.Actions.SendPushoverMessageAction sendPushoverMessageAction)
+        {
+            return AwaitResult(global::Morph.Engine.Pushover.EvaluateSendPushoverMessageAction(Context, sendPushoverMessageAction));
+        }
         if (Action is global::Morph.CSContracts.Actions.AskAiAction askAiAction)
         {
             return AwaitResult(global::AskAiActions.RunAskAiAsync(Context, askAiAction));
@@ -684,7 +688,6 @@ internal static partial class ActionRunner
 //   RaiseIssueAction -> AwaitResult(RaiseIssueActions.ExecuteRaiseIssueAsync(Context, action))  (RaiseIssueActions.cs)
 //   SalesforceCommandAction -> AwaitResult(Morph.Engine.Salesforce.runAsync(Context, action))
 //   SelectDbRowsAction -> AwaitResult(Morph.Engine.ImportDb.Run(Context, action))
-//   SendPushoverMessageAction -> AwaitResult(Morph.Engine.Pushover.EvaluateSendPushoverMessageAction(Context, action))  (Morph/Engine/ProjectMetadata.11.cs)
 //   SharePointCommandAction -> Finish(FieldsResult(ActionCommandDispatcher.RunSharePointCommand(Context, action)))
 //   SharePointListCommandAction -> AwaitResult(SharePointActions.RunSharePointListCommandAsync(Context, action))  (SharePointActions.cs)
 //   SqlCommandAction -> AwaitResult(Morph.Engine.ExportDb.sqlCommandTask(Context, action))  (action type out)

@@ -43,4 +43,28 @@ public class MessageRunnerTests
         Assert.Equal(("C2", "Load done"), ((string)body["channel"], (string)body["text"]));
         Assert.Equal(new[] { "Id" }, result.Fields.Select(f => f.Name));
     }
+
+    // Pushover: the first row goes as "column: value" lines to the recipient's user key with the connector's
+    // application token, the title and the priority (form fields of 1/messages.json); the run gives the input on.
+    [Fact]
+    public async Task Pushover_sends_the_first_row_with_title_and_priority_to_the_recipient()
+    {
+        var (listener, baseUrl) = Listen();
+        using var _ = listener;
+        Morph.DataDrivers.Pushover.PushoverDriver.ApiBaseUri = baseUrl + "/1";
+        var served = Task.Run(() => Reply(listener, "application/json", "{\"status\":1,\"request\":\"5042853c\"}"));
+        var pushover = new SendPushoverMessageAction { Priority = PushoverMessagePriority.High, UseTitle = true };
+        pushover.Recipient.Value = "uQiRzpo4DXghDmr9QzzfQu27cmVRsG";
+        pushover.Title.Value = "Nightly load";
+        var context = Place(pushover, pushover, new PushoverDataConnector { CustomApiKey = "azGDORePK8gMaC0QOYAMyEEuzJnyUi" });
+
+        var result = DispatchedRunnerTests.Dispatch(pushover, context);
+
+        var (url, body) = await served;
+        var form = System.Web.HttpUtility.ParseQueryString(body);
+        Assert.Equal("/1/messages.json", url);
+        Assert.Equal(("azGDORePK8gMaC0QOYAMyEEuzJnyUi", "uQiRzpo4DXghDmr9QzzfQu27cmVRsG"), (form["token"], form["user"]));
+        Assert.Equal(("Id: 1\n", "Nightly load", "1"), (form["message"].Replace("\r", ""), form["title"], form["priority"]));
+        Assert.Equal(new[] { "Id" }, result.Fields.Select(f => f.Name));
+    }
 }

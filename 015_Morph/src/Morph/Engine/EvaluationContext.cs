@@ -73,6 +73,9 @@ namespace Morph.Engine
         /// <summary>Gets the settings of the run session.</summary>
         public RunSessionConfig RunSessionConfig => ConfigValue;
 
+        /// <summary>Gets the settings of the run session (RunSessionConfig, under the name the Pushover sender reads).</summary>
+        public RunSessionConfig Jobs => ConfigValue;
+
         /// <summary>Gets the run's cancellation token, to be passed to drivers.</summary>
         public CancellationToken CancellationToken => TokenValue;
 

@@ -22,5 +22,8 @@ namespace Morph.Engine
 
         /// <summary>Gets the count of steps run so far on the model (StepCount).</summary>
         public FSharpRef<int> progress => StepCountValue;
+
+        /// <summary>Gets the connectors of the project that holds the module (Project.DataConnectors, under the name the Pushover sender reads).</summary>
+        public Morph.CSContracts.DataConnectors.DataConnectorCollection DataConnectors => ModuleValue.Project.DataConnectors;
     }
 }

@@ -19,6 +19,11 @@ namespace Morph.Engine
         internal ExecutionMode CancellationMode => ExecutionMode;
 
         /// <summary>
+        /// The connectors shared by every project of the run (SharedConnectorSet, under the name the Pushover sender reads).
+        /// </summary>
+        public Morph.CSContracts.DataConnectors.DataConnectorCollection DataSources => SharedConnectorSetValue;
+
+        /// <summary>
         /// The shortest time limit a run takes, as the task validators check it: the run's timer
         /// (CancellationTokenSource) takes any span from zero on, and no file gives a longer minimum.
         /// </summary>
