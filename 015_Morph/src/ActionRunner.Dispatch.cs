@@ -70,6 +70,10 @@ internal static partial class ActionRunner
         {
             return Finish(FieldsResult(global::ActionCommandDispatcher.RunGoogleDriveCommand(Context, googleDriveCommandAction)));
         }
+        if (Action is global::Morph.CSContracts.Actions.AzureBlobStorageCommandAction azureBlobStorageCommandAction)
+        {
+            return AwaitResult(global::AzureBlobStorageActions.ExecuteCommandAsync(Context, azureBlobStorageCommandAction));
+        }
         if (Action is global::Morph.CSContracts.Actions.AggregateAction aggregateAction)
         {
             return Finish(global::Morph.Engine.Aggregate.RunAggregate(Context, aggregateAction));
@@ -655,7 +659,6 @@ internal static partial class ActionRunner
 
 // Arms taken out until their runner (or, where marked, their action type) is in the build; until then
 // each of these action kinds ends in ThrowUnsupported. Action type -> what the arm returned:
-//   AzureBlobStorageCommandAction -> AwaitResult(AzureBlobStorageActions.ExecuteCommandAsync(Context, action))  (analysis.Misc_AzureBlobStorageCommandAction.fs.cs)
 //   BulkExportDbAction -> AwaitResult(Morph.Engine.ExportDb.bulkExportDbCSharpTask(Context, action))
 //   CallPythonAction -> AwaitResult(CallPythonActions.RunCallPythonAsync(new ProgressStatusReporter(RunContext), Context, action))  (CallPythonActions.cs)
 //   CompareTablesAction -> Finish(FieldsResult(ColumnDiffs.CompareTables(Context, action)))  (ColumnDiffs.cs)

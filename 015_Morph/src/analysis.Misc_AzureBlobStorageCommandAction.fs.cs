@@ -20,10 +20,11 @@ internal static partial class AzureBlobStorageActions {
   /// <returns>Asynchronous computation (in sync.)</returns>
   internal static global::Ply.Ply<ActionResult> ResolveCommandFields(AzureBlobStorageCommandAction action, Field[] fields) {
     Field[] resultFields;
-    // Only container creation passes its fields through the action's NewFields. Every other
+    // Only the listings (new columns) pass their fields through the action's NewFields. Every other
     // command returns the driver's fields unchanged.
     switch (action.CommandType) {
-    case global::Morph.CSContracts.AzureBlobStorageCommandType.commandType_createBlobContainer:
+    case global::Morph.CSContracts.AzureBlobStorageCommandType.ListFiles:
+    case global::Morph.CSContracts.AzureBlobStorageCommandType.ListFolders:
       resultFields = (action.NewFields(fields));
       break;
     default:
