@@ -74,6 +74,10 @@ internal static partial class ActionRunner
         {
             return AwaitResult(global::AzureBlobStorageActions.ExecuteCommandAsync(Context, azureBlobStorageCommandAction));
         }
+        if (Action is global::Morph.CSContracts.Actions.ExportTableauAction exportTableauAction)
+        {
+            return AwaitResult(global::ExportActions.ExportTableauAsync(Context, exportTableauAction));
+        }
         if (Action is global::Morph.CSContracts.Actions.AggregateAction aggregateAction)
         {
             return Finish(global::Morph.Engine.Aggregate.RunAggregate(Context, aggregateAction));
@@ -671,7 +675,6 @@ internal static partial class ActionRunner
 //   ExportPowerBiAction -> AwaitResult(ActionCommandDispatcher.RunExportPowerBi(Context, action))  (ActionCommandDispatcher.cs)
 //   ExportSalesforceAction -> AwaitResult(Morph.Engine.Salesforce.runAsync(Context, action))
 //   ExportSharePointListAction -> AwaitResult(SharePointActions.RunExportSharePointListAsync(Context, action))  (SharePointActions.cs)
-//   ExportTableauAction -> AwaitResult(ExportActions.ExportTableauAsync(Context, action))  (action type out)
 //   ConcatenateTextAction in Columns mode -> none stands anywhere (Aggregate.RunConcatenateText reads the rows settings only)
 //   ImportDatasetAction -> Finish(ImportHelpers.ExecuteDatasetImport(Context, action))
 //   ImportJiraAction -> AwaitResult(JiraActionRunner.RunJiraImportAsync(Context, action))  (JiraActionRunner.cs)

@@ -154,8 +154,8 @@ namespace Morph.CSContracts.Actions {
       if (CollectionUtil.IsListNullOrEmpty(Columns) && MetaDataset.IsCalculated(FirstInput)) {
         foreach (var field in FirstInput.Dataset.Fields) {
           ColumnType columnType = TypeDetector.SuggestColumnType(field);
-          if (columnType == ColumnType.TimeSpan) {
-            columnType = ColumnType.String;  // no direct match of timestamp type is available
+          if (columnType == ColumnType.Mixed) {
+            columnType = ColumnType.Text;  // no direct match of a mixed type is available
           }
           Columns.Add(new ExportColumn(field.Name, columnType));
         }

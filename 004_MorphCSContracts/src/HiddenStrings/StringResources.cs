@@ -19,4 +19,15 @@ public static class StringResources
 	public const string ListTitle = "_ListTitle";
 	public const string SourceColumn = "_SourceColumn";
 	public const string TargetColumn = "_TargetColumn";
+
+	// Named entries (ExportTableauAction).
+	public const string About = "_About";
+	public const string ColumnsAreNotSpecified = "_ColumnsAreNotSpecified";
+	public const string DataSource = "_DataSource";
+	public const string ExportTableauActionFile = "_ExportTableauActionFile";
+	public const string ExportTableauActionServer = "_ExportTableauActionServer";
+	public const string File = "_File";
+	public const string FileName = "_FileName";
+	public const string ProjectName = "_ProjectName";
+	public const string Server = "_Server";
 }

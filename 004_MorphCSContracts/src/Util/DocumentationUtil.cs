@@ -68,6 +68,14 @@ namespace Morph.CSContracts.Util
         }
 
         /// <summary>
+        /// AddFileExistsOption under the name ExportTableauAction calls.
+        /// </summary>
+        public static void AddDestinationFileExistsOptionDocumentation(this Paragraph paragraph, FileExistsOptionWithRename option)
+        {
+            AddFileExistsOption(paragraph, option);
+        }
+
+        /// <summary>
         /// AddFileExistsOption under the name ExportQlikViewAction calls.
         /// </summary>
         public static void AddRun(this Paragraph paragraph, FileExistsOptionWithRename option)

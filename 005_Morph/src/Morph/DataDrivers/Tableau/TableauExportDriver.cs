@@ -10,7 +10,7 @@ namespace Morph.DataDrivers.Tableau
     /// <summary>
     /// Exports a dataset to a Tableau Hyper file through <see cref="TableauHyperWriter"/>.
     /// </summary>
-    public class TableauExportDriver
+    public partial class TableauExportDriver
     {
         /// <summary>
         /// The folder the Hyper process writes its logs to; null leaves them beside the Hyper
