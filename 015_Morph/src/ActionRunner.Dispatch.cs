@@ -462,6 +462,10 @@ internal static partial class ActionRunner
         {
             return AwaitResult(global::Morph.Engine.Pushover.EvaluateSendPushoverMessageAction(Context, sendPushoverMessageAction));
         }
+        if (Action is global::Morph.CSContracts.Actions.IncomingWebhooksAction incomingWebhooksAction)
+        {
+            return AwaitResult(global::WebhookMessageBuilder.GetWebhookMessagesAsync(Context, incomingWebhooksAction));
+        }
         if (Action is global::Morph.CSContracts.Actions.AskAiAction askAiAction)
         {
             return AwaitResult(global::AskAiActions.RunAskAiAsync(Context, askAiAction));
@@ -685,7 +689,6 @@ internal static partial class ActionRunner
 //   ImportSasAction -> Finish(ImportHelpers.ExecuteSasImport(Context, action))
 //   ImportSharePointListAction -> Finish(FieldsResult(Morph.Engine.SharePoint.importList(Context, action)))
 //   IncomingHttpRequestAction -> AwaitResult(Morph.Engine.IncomingHTTPRequest.Run(Context, action))
-//   IncomingWebhooksAction -> AwaitResult(WebhookMessageBuilder.GetWebhookMessagesAsync(Context, action))
 //   JiraCommandAction -> AwaitResult(JiraActionRunner.RunJiraCommandAsync(Context, action))  (JiraActionRunner.cs)
 //   MorphServerCommandAction -> Finish(FieldsResult(ActionCommandDispatcher.RunMorphServerCommand(Context, action)))
 //   PowerBiCommandAction -> AwaitResult(ActionCommandDispatcher.RunPowerBiCommand(Context, action))  (ActionCommandDispatcher.cs)

@@ -1,7 +1,17 @@
+using System;
 using System.IO;
+using System.Linq;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Hosting.Server;
+using Microsoft.AspNetCore.Hosting.Server.Features;
+using Microsoft.AspNetCore.TestHost;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.FSharp.Core;
 using Morph.CSContracts;
 using Morph.CSContracts.Actions;
+using Morph.CSContracts.DataConnectors;
 using Morph.DataDrivers.Tableau;
+using Morph.Tests.Server.WebConsole;
 using Tableau.HyperAPI;
 using Xunit;
 using static Morph.Tests.Engine.ConnectorRunnerTests;
@@ -9,6 +19,7 @@ using static Morph.Tests.Engine.ConnectorRunnerTests;
 namespace Morph.Tests.Engine;
 
 // Steps whose host is a stand-in that refuses (stubs/): the dispatch reaches it and the run ends in its refusal.
+[Collection("Licensing service")]
 public class RefusingHostRunnerTests
 {
     // Export to a Tableau Hyper file: the driver writes the listed columns through the Hyper API, whose stand-in
@@ -34,5 +45,31 @@ public class RefusingHostRunnerTests
         {
             File.Delete(hyperExe);
         }
+    }
+
+    // Incoming webhooks, receive: the messages are asked of the server the connector names (the started web console),
+    // which, its gateway set up, asks the webhook gateway through its client, whose stand-in has no gateway to reach.
+    [Fact]
+    public void Incoming_webhooks_receive_ends_in_the_gateway_refusal_of_the_server()
+    {
+        var systemFolder = Directory.CreateTempSubdirectory("morph-webhooks-").FullName;
+        using var factory = new StartedWebConsole().WithWebHostBuilder(host => host
+            .UseSetting("sysfolder", systemFolder).UseSetting("port", "0")
+            .ConfigureTestServices(services => services.AddSingleton<IStartupFilter, ServerRepositoryProviderTests.DesktopClientHeaders>()));
+        factory.UseKestrel();
+        factory.StartServer();
+        var address = factory.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>()!.Addresses.First(a => a.StartsWith("http"));
+        var (gateway, gatewayUrl) = Listen();
+        using var _ = gateway;
+        factory.Services.GetRequiredService<Morph.Server.FSLogic.IWebHookGatewaySettingResolver>().Update(new Morph.Server.FSLogic.SaveWebHookGatewaySettingsRequest(
+            FSharpOption<Uri>.Some(new Uri(gatewayUrl)), FSharpOption<string>.Some("tenant-1"), null));
+        var webhooks = new IncomingWebhooksAction();
+        webhooks.CommandReceive.MaxMessages = 5;
+        webhooks.CommandReceive.RequestBody = true;
+        var context = Place(webhooks, webhooks, new WebhookEndpointDataConnector { ServerUrl = address, WebhookId = "wh-1", WebhookSecretKey = "secret" });
+
+        var error = Assert.ThrowsAny<Exception>(() => DispatchedRunnerTests.Dispatch(webhooks, context));
+
+        Assert.Equal("No webhook gateway configured: the gateway clients are not available here", error.Message);
     }
 }
