@@ -70,6 +70,14 @@ internal static partial class ActionRunner
         {
             return Finish(FieldsResult(global::ActionCommandDispatcher.RunGoogleDriveCommand(Context, googleDriveCommandAction)));
         }
+        if (Action is global::Morph.CSContracts.Actions.AzureBlobStorageCommandAction azureBlobStorageCommandAction)
+        {
+            return AwaitResult(global::AzureBlobStorageActions.ExecuteCommandAsync(Context, azureBlobStorageCommandAction));
+        }
+        if (Action is global::Morph.CSContracts.Actions.ExportTableauAction exportTableauAction)
+        {
+            return AwaitResult(global::ExportActions.ExportTableauAsync(Context, exportTableauAction));
+        }
         if (Action is global::Morph.CSContracts.Actions.AggregateAction aggregateAction)
         {
             return Finish(global::Morph.Engine.Aggregate.RunAggregate(Context, aggregateAction));
@@ -470,6 +478,18 @@ internal static partial class ActionRunner
         {
             return AwaitResult(global::TeamsBotActions.RunTeamsBotAction(Context, teamsBotAction));
         }
+        if (Action is global::Morph.CSContracts.Actions.SlackBotAction slackBotAction)
+        {
+            return AwaitResult(global::ActionRunners2.ExecuteSlackBotAsync(Context, slackBotAction));
+        }
+        if (Action is global::Morph.CSContracts.Actions.SendPushoverMessageAction sendPushoverMessageAction)
+        {
+            return AwaitResult(global::Morph.Engine.Pushover.EvaluateSendPushoverMessageAction(Context, sendPushoverMessageAction));
+        }
+        if (Action is global::Morph.CSContracts.Actions.IncomingWebhooksAction incomingWebhooksAction)
+        {
+            return AwaitResult(global::WebhookMessageBuilder.GetWebhookMessagesAsync(Context, incomingWebhooksAction));
+        }
         if (Action is global::Morph.CSContracts.Actions.AskAiAction askAiAction)
         {
             return AwaitResult(global::AskAiActions.RunAskAiAsync(Context, askAiAction));
@@ -719,28 +739,23 @@ internal static partial class ActionRunner
 
 // Arms taken out until their runner (or, where marked, their action type) is in the build; until then
 // each of these action kinds ends in ThrowUnsupported. Action type -> what the arm returned:
-//   AzureBlobStorageCommandAction -> AwaitResult(AzureBlobStorageActions.ExecuteCommandAsync(Context, action))  (analysis.Misc_AzureBlobStorageCommandAction.fs.cs)
 //   BulkExportDbAction -> AwaitResult(Morph.Engine.ExportDb.bulkExportDbCSharpTask(Context, action))  (ExportDb.BulkExport.cs: its driver's options name SqlDataConnector, out)
 //   ExclusiveAccessAction -> AwaitResult(ExclusiveAccessActions.RunExclusiveAccess(Context, action))
 //   ExportDatasetAction -> Finish(ExportActions.ExportDataset(Context, action))  (action type out)
 //   ExportGoogleSheetsAction -> AwaitResult(GoogleSheetsExport.ExportAsync(Context, action))  (Morph.Engine.FSharp.GoogleSheetsExport.cs)
 //   ExportPowerBiAction -> AwaitResult(ActionCommandDispatcher.RunExportPowerBi(Context, action))  (ActionCommandDispatcher.cs)
-//   ExportTableauAction -> AwaitResult(ExportActions.ExportTableauAsync(Context, action))  (action type out)
 //   ImportDatasetAction -> Finish(ImportHelpers.ExecuteDatasetImport(Context, action))
 //   ImportPipedriveAction -> AwaitResult(PipedriveImportRunner.RunImportAsync(Context, action))
 //   ImportPowerBiAction -> AwaitResult(ActionCommandDispatcher.RunImportPowerBi(Context, action))  (ActionCommandDispatcher.cs)
 //   ImportQlikViewAction -> Finish(ImportHelpers.ExecuteQlikViewImport(Context, action))
 //   ImportSasAction -> Finish(ImportHelpers.ExecuteSasImport(Context, action))
 //   IncomingHttpRequestAction -> AwaitResult(Morph.Engine.IncomingHTTPRequest.Run(Context, action))
-//   IncomingWebhooksAction -> AwaitResult(WebhookMessageBuilder.GetWebhookMessagesAsync(Context, action))
 //   MorphServerCommandAction -> Finish(FieldsResult(ActionCommandDispatcher.RunMorphServerCommand(Context, action)))
 //   PowerBiCommandAction -> AwaitResult(ActionCommandDispatcher.RunPowerBiCommand(Context, action))  (ActionCommandDispatcher.cs)
 //   ProjectMetadataAction -> Finish(FieldsResult(ColumnBuilding.BuildMetadataFields(Context, action)))  (action type out)
 //   QlikSenseCommandAction -> Finish(FieldsResult(ActionCommandDispatcher.RunQlikSenseCommand(Context, action)))
 //   RaiseIssueAction -> AwaitResult(RaiseIssueActions.ExecuteRaiseIssueAsync(Context, action))  (RaiseIssueActions.cs)
-//   SendPushoverMessageAction -> AwaitResult(Morph.Engine.Pushover.EvaluateSendPushoverMessageAction(Context, action))  (Morph/Engine/ProjectMetadata.11.cs)
 //   SharePointCommandAction -> Finish(FieldsResult(ActionCommandDispatcher.RunSharePointCommand(Context, action)))
-//   SlackBotAction -> AwaitResult(ActionRunners2.ExecuteSlackBotAsync(Context, action))  (ActionRunners2.cs)
 //   SshCommandAction -> Finish(SshCommandRunner.RunSshCommand(Context, action))  (Morph.Engine.cs)
 //   TestAction -> Finish(FieldsResult(Morph.Engine.ImportFile.Sample(action)))
 //   TestBAction -> AwaitResult(TestActionHandlers.RunTestB(Context, action))
