@@ -103,6 +103,10 @@ internal static partial class ActionRunner
         {
             return Finish(FieldsResult(global::ColumnDiffs.CompareTables(Context, compareTablesAction)));
         }
+        if (Action is global::Morph.CSContracts.Actions.ConvertDataTypesAction convertDataTypesAction)
+        {
+            return Finish(FieldsResult(global::Morph.Engine.ConvertDataTypes.Run(Context, convertDataTypesAction)));
+        }
         if (Action is global::Morph.CSContracts.Actions.CleanUpAction cleanUpAction)
         {
             return Finish(FieldsResult(global::CleanUpEvaluator.CleanUpFields(Context, cleanUpAction)));
@@ -683,10 +687,10 @@ internal static partial class ActionRunner
 
 // Arms taken out until their runner (or, where marked, their action type) is in the build; until then
 // each of these action kinds ends in ThrowUnsupported. Action type -> what the arm returned:
+//   ExclusiveAccessAction -> AwaitResult(ExclusiveAccessActions.RunExclusiveAccess(Context, action))
 //   AzureBlobStorageCommandAction -> AwaitResult(AzureBlobStorageActions.ExecuteCommandAsync(Context, action))  (analysis.Misc_AzureBlobStorageCommandAction.fs.cs)
 //   BulkExportDbAction -> AwaitResult(Morph.Engine.ExportDb.bulkExportDbCSharpTask(Context, action))  (ExportDb.BulkExport.cs: its driver's options name SqlDataConnector, out)
 //   EmailCommandAction -> AwaitResult(EmailActions.RunEmailActionAsync(Context, action))  (EmailActions.cs)
-//   ExclusiveAccessAction -> AwaitResult(ExclusiveAccessActions.RunExclusiveAccess(Context, action))
 //   ExportDatasetAction -> Finish(ExportActions.ExportDataset(Context, action))  (action type out)
 //   ExportGoogleSheetsAction -> AwaitResult(GoogleSheetsExport.ExportAsync(Context, action))  (Morph.Engine.FSharp.GoogleSheetsExport.cs)
 //   ExportPowerBiAction -> AwaitResult(ActionCommandDispatcher.RunExportPowerBi(Context, action))  (ActionCommandDispatcher.cs)

@@ -1,7 +1,13 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
 using Morph.CSContracts;
+using Morph.CSContracts.Actions;
+using Morph.CSContracts.Util;
 using Morph.DataServices.Aux.DateTimeFormat;
+using Morph.DataServices.Aux.DecimalProcessing;
+using Morph.DataServices.Expressions.Library.Evaluation.Functions;
 using Morph.FSContracts;
 
 namespace Morph.Engine
@@ -45,6 +51,104 @@ namespace Morph.Engine
             return DateTimeFormatDetector.DetectFormat(samples.ToArray(), true, out string format) == FormatDetectionResult.Success
                 ? Tuple.Create(true, format)
                 : Tuple.Create(false, string.Empty);
+        }
+
+        /// <summary>
+        /// Runs the Convert data type step: the named columns are converted in place, the other
+        /// columns pass through. Text to date reads the text cells in the step's format (none given:
+        /// detected per value), text to number reads them with the step's decimal and thousand
+        /// separators, everything to text writes numbers in the step's number format (a date format
+        /// for date numbers) and other values as they read, and empty to a value fills the empty
+        /// cells with the step's value. A text that does not convert keeps its value, becomes an
+        /// error value or halts the run, as the failure option says.
+        /// </summary>
+        internal static Field[] Run(EvaluationContext context, ConvertDataTypesAction action)
+        {
+            MetaDataset input = (MetaDataset)action.FirstInput;
+            Func<Cell, Cell> convert;
+            ColumnFormat? format = null;
+            switch (action.Conversion)
+            {
+                case DataTypeConversion.TextToDate:
+                    string dateFormat = action.Format.GetTextValue(context.Model.Parameters, input);
+                    Cell formatCell = string.IsNullOrEmpty(dateFormat) ? Cell.Nothing : Cell.NewText(dateFormat);
+                    convert = cell => cell is Cell.Text && !cell.IsBlank ? FunctionsDateTime.funDate(cell, formatCell) : cell;
+                    break;
+                case DataTypeConversion.TextToNumber:
+                    char decimalSeparator = action.DecimalSeparator.DecimalSeparatorToChar();
+                    char thousandSeparator = action.ThousandSeparator.ThousandSeparatorToChar(action.DecimalSeparator);
+                    convert = cell => !(cell is Cell.Text text) || cell.IsBlank ? cell
+                        : DecimalParser.TryParse(text.Item, decimalSeparator, thousandSeparator, out decimal number) ? Cell.NewNumber(number)
+                        : Cell.NewError("'" + text.Item + "' cannot be read as a number");
+                    break;
+                case DataTypeConversion.EverythingToText:
+                    string numberFormat = Formatter.GetNumberFormatString(action.NumberFormat);
+                    bool isDate = action.NumberFormat >= ColumnFormat.DateMDYY;
+                    format = ColumnFormat.NoFormat;
+                    convert = cell => ToText(cell, numberFormat, isDate);
+                    break;
+                default:
+                    Cell value = action.Value.GetValueAsCell(context.Model.Parameters, input, false);
+                    convert = cell => cell.IsBlank ? value : cell;
+                    break;
+            }
+
+            Field[] fields = input.Dataset.Fields;
+            var result = new Field[fields.Length];
+            for (int i = 0; i < fields.Length; i++)
+            {
+                Field field = fields[i];
+                if (!action.ColumnNames.Contains(field.Name))
+                {
+                    result[i] = field;
+                    continue;
+                }
+                var builder = new ColumnBuilder(field.Name);
+                for (int row = 0; row < field.Length; row++)
+                {
+                    context.CancellationToken.ThrowIfCancellationRequested();
+                    Cell cell = field[row];
+                    Cell converted = convert(cell);
+                    if (converted is Cell.Error error && !(cell is Cell.Error))
+                    {
+                        switch (action.FailureOption)
+                        {
+                            case DataTypeConversionFailureOption.Halt:
+                                throw new Exception(error.Item + " (column " + field.Name + ", row " + (row + 1) + ")");
+                            case DataTypeConversionFailureOption.KeepOriginal:
+                                converted = cell;
+                                break;
+                        }
+                    }
+                    builder.Add(converted);
+                }
+                result[i] = action.NewField(field.Name, builder.ToColumn(), null, null, format);
+            }
+            return result;
+        }
+
+        // A number in the number format (a date format writes it as the date it stands for); an
+        // empty cell stays empty, an error stays an error, and any other value is its text.
+        private static Cell ToText(Cell cell, string numberFormat, bool isDate)
+        {
+            if (cell.IsBlank || cell is Cell.Error || cell is Cell.Text)
+            {
+                return cell;
+            }
+            if (cell is Cell.Number number && numberFormat.Length > 0)
+            {
+                try
+                {
+                    return Cell.NewText(isDate
+                        ? DateTime.FromOADate(Convert.ToDouble(number.Item)).ToString(numberFormat, CultureInfo.InvariantCulture)
+                        : number.Item.ToString(numberFormat, CultureInfo.InvariantCulture));
+                }
+                catch (ArgumentException ex)
+                {
+                    return Cell.NewError(ex.Message);
+                }
+            }
+            return Cell.NewText(cell.Content);
         }
     }
 }
