@@ -65,10 +65,10 @@ static partial class ExclusiveAccessActions
             string cm = PrintfModule.PrintFormatToStringThen<FSharpFunc<string, string>>(format).Invoke(@as.MutexId);
             var @do = new Warning(cm, Morph.CSContracts.Locations.Location.Of(StringLookup.LookupString(-1667701742)));
 
-            // Concat builds a new array holding the old warnings plus this one, and the property
+            // Concat builds a new array holding the old warnings plus this one, and the module's property
             // is reassigned to it. A reference taken earlier to RunWarnings keeps the old
             // contents.
-            v.CSharpCompatProject.RunWarnings = ArrayModule.Concat<Warning>(new Warning[][] { v.CSharpCompatProject.RunWarnings, new Warning[] { @do } });
+            v.Model.Module.RunWarnings = ArrayModule.Concat<Warning>(new Warning[][] { v.Model.Module.RunWarnings, new Warning[] { @do } });
         }
 
         return TplPrimitives.zero;

@@ -89,7 +89,7 @@ namespace FieldProfiling
 
       public override Unit Invoke(KeyValuePair<string, ResourceQueue<AccessResult>> arg)
       {
-        arg.Value.cti(this.ex);
+        arg.Value.FailAll(this.ex);
         return (Unit) null;
       }
     }
@@ -130,8 +130,8 @@ namespace FieldProfiling
     /// </summary>
     static ResourceHelpers()
     {
-      SynchronizedResourceManager.cue = new SynchronizedResourceManager(TimeSpan.FromSeconds(1.0), 60, 600);
-      Volatile.Write(ref SynchronizedResourceManager.cuf, 6);
+      SynchronizedResourceManager.instance = new SynchronizedResourceManager(TimeSpan.FromSeconds(1.0), 60, 600);
+      Volatile.Write(ref SynchronizedResourceManager.initState, 6);
     }
 
     [DebuggerBrowsable(DebuggerBrowsableState.Never)]

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Threading.Tasks;
 using Morph.CSContracts;
 using Morph.CSContracts.Actions;
 using Morph.FSContracts;
@@ -54,5 +55,25 @@ public class WorkflowRunnerTests
         {
             Directory.Delete(folder, true);
         }
+    }
+
+    // Exclusive access: a run that starts it holds the named resource and passes its input through; another run that
+    // starts it waits until the first finishes it.
+    [Fact]
+    public void Exclusive_access_keeps_another_run_waiting_until_the_holder_finishes_it()
+    {
+        var name = new TypifiedText("morph-test-" + Guid.NewGuid().ToString("N"), TypifiedTextType.Text);
+        var start = new ExclusiveAccessAction { Mode = ExclusiveAccessMode.Start, ResourceName = name };
+        var other = new ExclusiveAccessAction { Mode = ExclusiveAccessMode.Start, ResourceName = name };
+        var holder = Place(start, Column("Id", Cell.NewNumber(1m)));
+
+        var result = Dispatch(start, holder);
+        var waiting = Task.Run(() => Dispatch(other, Place(other, Column("Id", Cell.NewNumber(2m)))));
+        Assert.False(waiting.Wait(1500));
+        Dispatch(new ExclusiveAccessAction { Mode = ExclusiveAccessMode.Finish, ResourceName = name, FirstInput = start.FirstInput }, holder);
+
+        Assert.Equal(new[] { Cell.NewNumber(1m) }, Cells(result.Fields[0]));
+        Assert.True(waiting.Wait(5000));
+        Assert.Equal(new[] { Cell.NewNumber(2m) }, Cells(waiting.Result.Fields[0]));
     }
 }

@@ -8,7 +8,7 @@ namespace Morph.DataServices {
   // Summary:
   //     A queue of candidate items all with the same key, used for deduplication.
   [Serializable, CompilationMapping(SourceConstructFlags.ObjectType)]
-  internal sealed class ResourceQueue<AccessResult> {
+  internal sealed partial class ResourceQueue<AccessResult> {
     internal object lockObject = new object();
 
     internal Queue<Candidate<AccessResult>> queue = new Queue<Candidate<AccessResult>>();

@@ -277,7 +277,7 @@ namespace Morph.DataServices
     /// </summary>
     public void Start()
     {
-      this.workerThread = new Thread(new ThreadStart(new ResourceHelpers.WorkerLoop(this).bfa));
+      this.workerThread = new Thread(new ThreadStart(new ResourceHelpers.WorkerLoop(this).Run));
       // A background thread does not keep the process alive at exit.
       this.workerThread.IsBackground = true;
       this.workerThread.Start();
@@ -300,7 +300,7 @@ namespace Morph.DataServices
     {
       // The idle entries are copied into an array before any removal, so the set being removed
       // stays fixed while the dictionary changes.
-      KeyValuePair<string, ResourceInfo>[] kvpArray = SeqModule.ToArray<KeyValuePair<string, ResourceInfo>>(SeqModule.Filter<KeyValuePair<string, ResourceInfo>>((FSharpFunc<KeyValuePair<string, ResourceInfo>, bool>) ResourceHelpers.IdleResourceFilter.bfc, (IEnumerable<KeyValuePair<string, ResourceInfo>>) resources));
+      KeyValuePair<string, ResourceInfo>[] kvpArray = SeqModule.ToArray<KeyValuePair<string, ResourceInfo>>(SeqModule.Filter<KeyValuePair<string, ResourceInfo>>((FSharpFunc<KeyValuePair<string, ResourceInfo>, bool>) ResourceHelpers.ResourceInfoPredicate.Instance, (IEnumerable<KeyValuePair<string, ResourceInfo>>) resources));
       if (kvpArray == null)
         throw new ArgumentNullException(FormatStringSource.awh(-1288351416));
       int index = 0;
@@ -319,18 +319,18 @@ namespace Morph.DataServices
     internal void CleanupAll(Dictionary<string, ResourceQueue<AcquireExclusiveAccessResult>> acquire, Dictionary<string, ResourceQueue<ReleaseExclusiveAccessResult>> release, ConcurrentDictionary<string, ResourceInfo> owners)
     {
       // The two queue maps are handled before idle owners are removed.
-      this.ctm<string, AcquireExclusiveAccessResult>(acquire);
-      this.ctm<string, ReleaseExclusiveAccessResult>(release);
+      this.RemoveEmptyQueues<string, AcquireExclusiveAccessResult>(acquire);
+      this.RemoveEmptyQueues<string, ReleaseExclusiveAccessResult>(release);
       this.RemoveIdleResources(owners);
     }
 
     internal void FailPendingRequests(Exception error)
     {
-      this.ctn<AcquireExclusiveAccessResult>(error, this.acquireQueues);
-      this.ctn<ReleaseExclusiveAccessResult>(error, this.releaseQueues);
+      this.FailQueues<AcquireExclusiveAccessResult>(error, this.acquireQueues);
+      this.FailQueues<ReleaseExclusiveAccessResult>(error, this.releaseQueues);
       ICollection<ResourceInfo> values = this.resourceOwners.Values;
       // Every owner's mutex is disposed, but the entries stay in resourceOwners.
-      SeqModule.Iterate<ResourceInfo>((FSharpFunc<ResourceInfo, Unit>) ResourceHelpers.ResourceInfoDisposer.bfd, (IEnumerable<ResourceInfo>) values);
+      SeqModule.Iterate<ResourceInfo>((FSharpFunc<ResourceInfo, Unit>) ResourceHelpers.ResourceInfoDisposer.Instance, (IEnumerable<ResourceInfo>) values);
     }
   }
 }

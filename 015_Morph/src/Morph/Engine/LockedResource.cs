@@ -26,6 +26,9 @@ namespace Morph.Engine
         [CompilationMapping(SourceConstructFlags.Field, 1)]
         public string CorrelationId => correlationId;
 
+        /// <summary>The name of the named mutex that holds the resource: the resource's name.</summary>
+        public string MutexId => resource;
+
         public override string ToString() => ExtraTopLevelOperators.PrintFormatToString(new PrintfFormat<FSharpFunc<LockedResource, string>, Unit, string, string, LockedResource>("%+A")).Invoke(this);
 
         public bool Equals(LockedResource obj) => obj != null && string.Equals(resource, obj.resource) && string.Equals(correlationId, obj.correlationId);
