@@ -267,6 +267,10 @@ internal static partial class ActionRunner
         {
             return Finish(global::ImportHelpers.ExecuteParquetImport(Context, importApacheParquetAction));
         }
+        if (Action is global::Morph.CSContracts.Actions.ImportDatasetAction importDatasetAction)
+        {
+            return Finish(global::ImportHelpers.ExecuteDatasetImport(Context, importDatasetAction));
+        }
         if (Action is global::Morph.CSContracts.Actions.ExportApacheParquetAction exportApacheParquetAction)
         {
             return Finish(global::ExportActions.ExportParquet(Context, exportApacheParquetAction));
@@ -700,7 +704,6 @@ internal static partial class ActionRunner
 //   ExportSalesforceAction -> AwaitResult(Morph.Engine.Salesforce.runAsync(Context, action))
 //   ExportSharePointListAction -> AwaitResult(SharePointActions.RunExportSharePointListAsync(Context, action))  (SharePointActions.cs)
 //   ExportTableauAction -> AwaitResult(ExportActions.ExportTableauAsync(Context, action))  (action type out)
-//   ImportDatasetAction -> Finish(ImportHelpers.ExecuteDatasetImport(Context, action))
 //   ImportJiraAction -> AwaitResult(JiraActionRunner.RunJiraImportAsync(Context, action))  (JiraActionRunner.cs)
 //   ImportPipedriveAction -> AwaitResult(PipedriveImportRunner.RunImportAsync(Context, action))
 //   ImportPowerBiAction -> AwaitResult(ActionCommandDispatcher.RunImportPowerBi(Context, action))  (ActionCommandDispatcher.cs)

@@ -111,48 +111,6 @@ internal static partial class ImportHelpers
     }
 
     /// <summary>
-    /// A topRows of 0 is what ExecuteQlikViewImport passes when top rows are not used. An empty
-    /// columns array means all columns.
-    /// </summary>
-    internal static Task<Morph.DataDrivers.Common.ImportResult> ImportQlikViewAsync(Morph.Engine.EvaluationContext context,
-        Morph.CSContracts.Actions.ImportQlikViewAction action, string[] columns, int topRows, string filePath,
-        Morph.DataDrivers.Common.ImportContext importContext)
-    {
-        var qvdImportDriver = new QvdImportDriver(action.Mode, action.ImportFileMetadata,
-            action.ImportColumnMetadata, filePath, topRows, columns);
-        return Task.FromResult(
-            new Morph.DataDrivers.Common.ImportResult(
-                qvdImportDriver.LoadDataset(importContext.RowsAlreadyImported, context.CancellationToken)));
-    }
-
-    internal static Morph.Engine.Types.ActionResult ExecuteQlikViewImport(Morph.Engine.EvaluationContext context,
-        Morph.CSContracts.Actions.ImportQlikViewAction action)
-    {
-        // An empty array means all columns are loaded.
-        var array = action.LoadAllColumns
-            ? Array.Empty<string>()
-            : SeqModule.ToArray(action.ColumnNames);
-        // Top rows are evaluated once per action, not once per file.
-        var num = action.UseTopRows
-            ? action.TopRows.GetIntValue(context.Model.Parameters, action.FirstInput).Value
-            : 0;
-        var importDriver = new QlikViewImportState(context, action, array, num).iei;
-        return RunImportAction(context, action, new Morph.DataDrivers.Common.MultipleFilesImporter.FileImporter(importDriver));
-    }
-
-    internal static FSharpFunc<string, Morph.FSContracts.Field[]> CreateSasFieldReader(Morph.CSContracts.Actions.ImportSasAction action,
-        CancellationToken token)
-    {
-        return new SasFieldReader(action, token);
-    }
-
-    internal static Morph.Engine.Types.ActionResult ExecuteSasImport(Morph.Engine.EvaluationContext context,
-        Morph.CSContracts.Actions.ImportSasAction action)
-    {
-        return RunImportAction(context, action, CreateFileImporter(CreateSasFieldReader(action, context.CancellationToken)));
-    }
-
-    /// <summary>
     /// Blocks the calling thread until the server load finishes. The same applies to every
     /// RunSynchronously in this file.
     /// </summary>
@@ -171,7 +129,7 @@ internal static partial class ImportHelpers
         CancellationToken token, Morph.CSContracts.DataConnectors.MorphServerDataConnector connector)
     {
         var computation =
-            FSharpAsync.AwaitTask(context.mdo.mud.GetOrOpenConnectionAsync(ServerSpaceIdentifier.ForConnector(connector), token));
+            FSharpAsync.AwaitTask(context.ServerConnections.GetOrOpenConnectionAsync(ConnectorConnectionSpec.From(connector), token));
         return FSharpAsync.RunSynchronously(computation, null, null);
     }
 
@@ -185,14 +143,14 @@ internal static partial class ImportHelpers
         Morph.DataDrivers.Hibc.DatasetImportDriver driver, Morph.Engine.ServerRunEnv runEnv, string filePath,
         ServerSpaceFileAccessMode accessMode)
     {
-        var serverFileAccessContext = new ServerExecutionContext(runEnv.mwh.InitiatorContextDescriptor,
-            runEnv.mwd, runEnv.mwb, runEnv.mwf);
+        var serverFileAccessContext = new ServerExecutionContext(runEnv.InvocatorDetails.InitiatorContextDescriptor,
+            runEnv.SpaceName, runEnv.SpaceFileResolver, runEnv.InstanceRunId);
         var morphServerHelper = new MorphServerHelper(FSharpOption<ServerExecutionContext>.Some(serverFileAccessContext));
         DatasetImportResult result;
         if (action.UseServerLink)
         {
             var computation =
-                FSharpAsync.AwaitTask(morphServerHelper.ResolveServerFileAsLocalFile(runEnv.mwd, filePath, accessMode));
+                FSharpAsync.AwaitTask(morphServerHelper.ResolveServerFileAsLocalFile(runEnv.SpaceName, filePath, accessMode));
             var serverFileResolveResult = FSharpAsync.RunSynchronously(computation, null, null);
             // Through the server link there is no connection to fall back to, so any result other
             // than Ok is an error.
@@ -260,7 +218,7 @@ internal static partial class ImportHelpers
         FSharpFunc<string, Tuple<Morph.FSContracts.Field[], string[]>> loadDataset = new DatasetFileLoader(datasetImportDriver);
         switch (action.Mode)
         {
-            case DatasetImportExportMode.File:
+            case DatasetImportExportMode.Local:
                 return RunImportAction(context, action, CreateFileImporter(loadDataset));
             case DatasetImportExportMode.Server:
             {
@@ -307,8 +265,8 @@ internal static partial class ImportHelpers
                     default:
                     {
                         var server = (Morph.Engine.EngineClient.Server)engineClient;
-                        result2 = ImportDatasetFromServer(context, action, mdp, datasetImportDriver, server.mdm, filePath,
-                            ServerSpaceFileAccessMode.ExistingServerSpaceFile);
+                        result2 = ImportDatasetFromServer(context, action, mdp, datasetImportDriver, server.Item, filePath,
+                            ServerSpaceFileAccessMode.Read);
                         break;
                     }
                 }
@@ -426,21 +384,6 @@ internal static partial class ImportHelpers
             }
 
             return null;
-        }
-    }
-
-    [Serializable]
-    internal sealed partial class SasFieldReader : FSharpFunc<string, Morph.FSContracts.Field[]>
-    {
-        public ImportSasAction Action;
-
-        public CancellationToken Token;
-
-        [DebuggerNonUserCode]
-        internal SasFieldReader(ImportSasAction action, CancellationToken token)
-        {
-            Action = action;
-            Token = token;
         }
     }
 
@@ -568,28 +511,6 @@ internal static partial class ImportHelpers
         public override string[] Invoke(string line)
         {
             return line.Split(',');
-        }
-    }
-
-    [Serializable]
-    [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
-    [CompilationMapping(SourceConstructFlags.Closure)]
-    internal sealed partial class QlikViewImportState
-    {
-        public Morph.Engine.EvaluationContext Context;
-
-        public ImportQlikViewAction Action;
-
-        public string[] Columns;
-
-        public int TopRows;
-
-        public QlikViewImportState(Morph.Engine.EvaluationContext context, ImportQlikViewAction action, string[] columns, int topRows)
-        {
-            Context = context;
-            Action = action;
-            Columns = columns;
-            TopRows = topRows;
         }
     }
 

@@ -138,4 +138,21 @@ public class FileImportRunnerTests : IDisposable
         Assert.Equal(new[] { "Answer", "BirthDate" }, result.Fields.Select(f => f.Name).ToArray());
         Assert.Equal(new[] { Cell.NewText("Yes"), Cell.NewNumber(3m) }, Column(result.Fields[0]));
     }
+
+    // Import dataset (the engine's own file format) from a file: the table the file holds, through the dispatch.
+    [Fact]
+    public void Import_dataset_reads_the_table_of_a_dataset_file()
+    {
+        string path = Path.Combine(_folder, "shops.dset");
+        var written = new Dataset(new[] { new Field("Shop", new UncompressedColumn(new[] { Cell.NewText("a"), Cell.NewText("b") })), new Field("Amount", new UncompressedColumn(new[] { Cell.NewNumber(1.5m), Cell.Nothing })) });
+        new Morph.DataDrivers.Hibc.DatasetExportDriver(written).ExportToFile(path, FileExistsOptionWithRename.Overwrite, CancellationToken.None);
+        var import = new ImportDatasetAction();
+        import.InputFileDefinition = new InputFileDefinition(import, path);
+
+        var result = DispatchedRunnerTests.Dispatch(import, Context(import));
+
+        Assert.Equal(new[] { "Shop", "Amount" }, result.Fields.Select(f => f.Name));
+        Assert.Equal(new[] { Cell.NewText("a"), Cell.NewText("b") }, Column(result.Fields[0]));
+        Assert.Equal(new[] { Cell.NewNumber(1.5m), Cell.Nothing }, Column(result.Fields[1]));
+    }
 }
