@@ -111,6 +111,14 @@ internal static partial class ActionRunner
         {
             return Finish(FieldsResult(global::ColumnDiffs.CompareTables(Context, compareTablesAction)));
         }
+        if (Action is global::Morph.CSContracts.Actions.ConvertDataTypesAction convertDataTypesAction)
+        {
+            return Finish(FieldsResult(global::Morph.Engine.ConvertDataTypes.Run(Context, convertDataTypesAction)));
+        }
+        if (Action is global::Morph.CSContracts.Actions.ExclusiveAccessAction exclusiveAccessAction)
+        {
+            return AwaitResult(global::ExclusiveAccessActions.RunExclusiveAccess(Context, exclusiveAccessAction));
+        }
         if (Action is global::Morph.CSContracts.Actions.CleanUpAction cleanUpAction)
         {
             return Finish(FieldsResult(global::CleanUpEvaluator.CleanUpFields(Context, cleanUpAction)));
@@ -266,6 +274,10 @@ internal static partial class ActionRunner
         if (Action is global::Morph.CSContracts.Actions.ImportApacheParquetAction importApacheParquetAction)
         {
             return Finish(global::ImportHelpers.ExecuteParquetImport(Context, importApacheParquetAction));
+        }
+        if (Action is global::Morph.CSContracts.Actions.ImportDatasetAction importDatasetAction)
+        {
+            return Finish(global::ImportHelpers.ExecuteDatasetImport(Context, importDatasetAction));
         }
         if (Action is global::Morph.CSContracts.Actions.ExportApacheParquetAction exportApacheParquetAction)
         {
@@ -740,11 +752,9 @@ internal static partial class ActionRunner
 // Arms taken out until their runner (or, where marked, their action type) is in the build; until then
 // each of these action kinds ends in ThrowUnsupported. Action type -> what the arm returned:
 //   BulkExportDbAction -> AwaitResult(Morph.Engine.ExportDb.bulkExportDbCSharpTask(Context, action))  (ExportDb.BulkExport.cs: its driver's options name SqlDataConnector, out)
-//   ExclusiveAccessAction -> AwaitResult(ExclusiveAccessActions.RunExclusiveAccess(Context, action))
 //   ExportDatasetAction -> Finish(ExportActions.ExportDataset(Context, action))  (action type out)
 //   ExportGoogleSheetsAction -> AwaitResult(GoogleSheetsExport.ExportAsync(Context, action))  (Morph.Engine.FSharp.GoogleSheetsExport.cs)
 //   ExportPowerBiAction -> AwaitResult(ActionCommandDispatcher.RunExportPowerBi(Context, action))  (ActionCommandDispatcher.cs)
-//   ImportDatasetAction -> Finish(ImportHelpers.ExecuteDatasetImport(Context, action))
 //   ImportPipedriveAction -> AwaitResult(PipedriveImportRunner.RunImportAsync(Context, action))
 //   ImportPowerBiAction -> AwaitResult(ActionCommandDispatcher.RunImportPowerBi(Context, action))  (ActionCommandDispatcher.cs)
 //   ImportQlikViewAction -> Finish(ImportHelpers.ExecuteQlikViewImport(Context, action))
