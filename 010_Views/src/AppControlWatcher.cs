@@ -199,6 +199,10 @@ internal sealed class AppControlWatcher(IEnumerable? control, Action<EventArgs> 
                 case ToggleGroup tg:
                     tg.SelectionChanged += ValueChanged;
                     break;
+                // A data panel has no change event of its own, so only its Content is walked.
+                case DataPanelBase dpb:
+                    GrabControlSubscribe(new[] {dpb.Content});
+                    break;
                 case CallParametersControl cpc:
                     cpc.PropertyChanged += ValueChanged;
                     break;
@@ -497,6 +501,9 @@ internal sealed class AppControlWatcher(IEnumerable? control, Action<EventArgs> 
                     break;
                 case ToggleGroup tg:
                     tg.SelectionChanged -= ValueChanged;
+                    break;
+                case DataPanelBase dpb:
+                    GrabControlUnsubscribe(new[] {dpb.Content});
                     break;
                 case CallParametersControl cpc:
                     cpc.PropertyChanged -= ValueChanged;
