@@ -12,8 +12,9 @@ namespace Morph.Server.BusinessLogic.Services
     /// with, under the licensing rule). It answers as CachedLicenseManager does for a server without a key
     /// file: the key of no key file (ICachedLicenseKeyBuilder.LoadLicenseKey with no path: no content,
     /// the no-licence context) evaluated by the engine's licensing module, whose refusal is the licence
-    /// status. It reads no key file and makes no key: a reload changes nothing; the signature, debug info and key
-    /// hash, which the licensing module makes (kept out), are not given.
+    /// status. It reads no key file and makes no key: a reload changes nothing; the debug info and key hash, which
+    /// the licensing module makes (kept out), and the signature, which only the dynamic licensing reads (kept out),
+    /// are not given.
     /// </summary>
     public class NoLicenseCachedLicenseManager : ICachedLicenseManager
     {
@@ -38,7 +39,7 @@ namespace Morph.Server.BusinessLogic.Services
             _evaluatedServerLicense = new EvaluatedServerLicense(noLicenseKey, licenseResult, validationResult);
         }
 
-        public string GetSignature() => throw new NotSupportedException("The server signature is made by the licensing module, kept out.");
+        public string GetSignature() => throw new NotSupportedException("The server signature is read only by the dynamic licensing, kept out.");
 
         public string GetDebugInfo() => throw new NotSupportedException("The key debug info is made by the licensing module, kept out.");
 
