@@ -73,6 +73,13 @@ internal abstract class CatalogItemViewBase : UserControl
     public abstract void Reset();
 
     /// <summary>
+    /// Lets go of what the editor holds when its window closes; the base holds nothing.
+    /// </summary>
+    public virtual void Release()
+    {
+    }
+
+    /// <summary>
     /// Lock-free add: combine onto the current delegate and retry whenever another thread swapped
     /// the field between the read and the CompareExchange.
     /// </summary>
@@ -131,6 +138,8 @@ internal abstract class CatalogItemViewBase : UserControl
                 return new FolderSourcePage(item, result);
             case CatalogResultType.State:
                 return new SharedMemoryValueEditor(item, result);
+            case CatalogResultType.TableauAsset:
+                return new TableauAssetEditor(item, result);
             default:
                 return null;
         }

@@ -255,7 +255,20 @@ internal sealed partial class TableauAssetPanel : UserControl
         // The banner is shown only when ShowException left some text in it.
         WpfUtil.SetVisibility(!string.IsNullOrEmpty(errorBanner.Text), errorBanner);
         EnableWidgets();
+        // The page holding the panel hears of a failed connect or load, and of a new attempt clearing it.
+        if (exception is not null) ErrorOccurred?.Invoke(this, new global::ErrorEventArgs(exception));
+        else ErrorCleared?.Invoke(this, EventArgs.Empty);
     }
+
+    /// <summary>
+    /// Raised when the connector's driver or the saved view's state fails to load.
+    /// </summary>
+    public event EventHandler<global::ErrorEventArgs>? ErrorOccurred;
+
+    /// <summary>
+    /// Raised when a new load starts and the earlier error is cleared.
+    /// </summary>
+    public event EventHandler? ErrorCleared;
 
     /// <summary>
     /// The event handler that is called when the user makes a selection.

@@ -113,6 +113,11 @@ namespace Views
         public bool HasMessage() => HasText();
 
         /// <summary>
+        /// Whether the label shows an error (not a plain text and not empty).
+        /// </summary>
+        public bool IsErrorShown() => shownException != null && HasMessage();
+
+        /// <summary>
         /// Plain text is not an error, so the details button is hidden.
         /// </summary>
         public override void OnTextChanged(string val)

@@ -16,7 +16,7 @@ namespace Views
     using System.Windows.Controls;
     using System.Windows.Input;
 
-    internal sealed partial class TableauAssetEditor : CatalogItemPageBase
+    internal sealed partial class TableauAssetEditor : CatalogItemViewBase
     {
         public TableauAssetEditor(Morph.CSContracts.Catalog.CatalogItem item, Morph.CSContracts.Catalog.Results.CatalogResultBase result) :
                 base(item, result)
@@ -34,12 +34,22 @@ namespace Views
             return true;
         }
 
-        public override string GetDisplayName()
+        public string GetDisplayName()
         {
             return StringTable.ResolveString(548550424);
         }
 
-        public override async void LoadDetailsAsync()
+        // The catalog item window reads the tab header, fills the page, checks it and writes it back by
+        // the names of CatalogItemViewBase.
+        public override string GetDescription() => this.GetDisplayName();
+
+        public override void Initialize() => this.LoadDetailsAsync();
+
+        public override void Reset() => this.ApplyChanges();
+
+        public override bool TryRun(System.Action action) => this.Validate(action);
+
+        public async void LoadDetailsAsync()
         {
             if (this.GetTableauAsset() == null)
             {
@@ -51,7 +61,7 @@ namespace Views
             await this.connectorOptions.RefreshAsync();
         }
 
-        public override void ApplyChanges()
+        public void ApplyChanges()
         {
             // The connector name is overwritten only when the selection differs from the original
             // item, so an unchanged pick keeps the stored name.
@@ -73,7 +83,7 @@ namespace Views
             this.ShowError(null);
         }
 
-        public override bool Validate(System.Action onFailed = null)
+        public bool Validate(System.Action onFailed = null)
         {
             if (!this.connectorBox.ValidateSelection(StringTable.ResolveString(548551038), onFailed))
             {

@@ -30,6 +30,7 @@ internal class DataConnectorComboBox : MissableComboBox
     private bool _showCommands = true;
     private MissableListItem<DataConnectorComboBoxItem> _newConnectorItem;
     private int _lastSelectedIndex = -1;
+    private DataConnectorComboBoxItem _originalItem;
     private bool _restoringSelection;
 
     /// <summary>
@@ -67,7 +68,14 @@ internal class DataConnectorComboBox : MissableComboBox
         _project = project;
         _filterOutNonEditableCapsuleMappings = filterOutNonEditableCapsuleMappings;
         Fill(string.IsNullOrEmpty(name) ? null : new DataConnectorComboBoxItem(name, isShared));
+        _originalItem = DataConnectorItem;
     }
+
+    /// <summary>
+    /// The connector selected when the list was initialized (the same item while the selection is unchanged);
+    /// null when none was.
+    /// </summary>
+    public DataConnectorComboBoxItem GetOriginalItem() => _originalItem;
 
     /// <summary>
     /// Lists the connectors again, keeping the selection.
