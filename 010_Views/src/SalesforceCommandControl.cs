@@ -4,6 +4,7 @@ using Morph.CSContracts.Commands;
 using System;
 using System.Windows;
 using System.Windows.Controls;
+using SFM = Morph.DataDrivers.Salesforce.SalesforceObjectExplorer;
 
 using Morph.CSContracts.Util;
 using Morph.Wpf.Common.Utils;
@@ -56,6 +57,11 @@ abstract class SalesforceCommandControl : UserControl
     /// <summary>
     /// The hooks below are empty by default. Derived editors override only the ones they react to.
     /// </summary>
+    public virtual void OnExplorerSelected(SFM se)
+    {
+
+    }
+
     public virtual void OnTypifiedTextChanged(TypifiedText sqlKeywordText)
     {
 
