@@ -724,6 +724,10 @@ internal static partial class ActionRunner
         {
             return AwaitResult(global::ToDoActions.RunToDoAction(Context, toDoAction));
         }
+        if (Action is global::Morph.CSContracts.Actions.ExportGoogleSheetsAction exportGoogleSheetsAction)
+        {
+            return AwaitResult(global::GoogleSheetsExport.ExportAsync(Context, exportGoogleSheetsAction));
+        }
         if (Action is global::Morph.CSContracts.Actions.TestAAction testAAction)
         {
             return AwaitResult(global::TestActionHandlers.RunTestA(Context, testAAction));
@@ -753,7 +757,6 @@ internal static partial class ActionRunner
 // each of these action kinds ends in ThrowUnsupported. Action type -> what the arm returned:
 //   BulkExportDbAction -> AwaitResult(Morph.Engine.ExportDb.bulkExportDbCSharpTask(Context, action))  (ExportDb.BulkExport.cs: its driver's options name SqlDataConnector, out)
 //   ExportDatasetAction -> Finish(ExportActions.ExportDataset(Context, action))  (action type out)
-//   ExportGoogleSheetsAction -> AwaitResult(GoogleSheetsExport.ExportAsync(Context, action))  (Morph.Engine.FSharp.GoogleSheetsExport.cs)
 //   ExportPowerBiAction -> AwaitResult(ActionCommandDispatcher.RunExportPowerBi(Context, action))  (ActionCommandDispatcher.cs)
 //   ImportPipedriveAction -> AwaitResult(PipedriveImportRunner.RunImportAsync(Context, action))
 //   ImportPowerBiAction -> AwaitResult(ActionCommandDispatcher.RunImportPowerBi(Context, action))  (ActionCommandDispatcher.cs)

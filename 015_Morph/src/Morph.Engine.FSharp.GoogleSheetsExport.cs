@@ -46,7 +46,7 @@ internal static partial class GoogleSheetsExport {
     [Serializable()]
     internal sealed partial class SheetNamesStep : FSharpFunc<Unit, Ply.Ply<Morph.Engine.Types.ActionResult>> {
         /// <summary>
-        /// Carries the action together with the awaiter for the pending collection of sheet names.
+        /// Carries the action together with the awaiter for the warnings of the pending export.
         /// </summary>
         public ExportGoogleSheetsAction Action;
         [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]

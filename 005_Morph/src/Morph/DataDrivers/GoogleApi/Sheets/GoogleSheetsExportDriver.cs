@@ -5,6 +5,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Morph.CSContracts;
 using Morph.CSContracts.DataConnectors;
+using Morph.CSContracts.Exceptions;
 using Morph.CSContracts.Util;
 using Morph.FSContracts;
 using Morph.DataDrivers.GoogleApi.Drive;
@@ -137,7 +138,7 @@ namespace Morph.DataDrivers.GoogleApi.Sheets {
             }
             // When the file exists and the option allows it, the existing file is reused. A sheet
             // with the same name is replaced; otherwise a new sheet is added.
-            if (options.SpreadsheetExistsOption == NewGoogleSpreadsheetExistsOption.ReturnError) {
+            if (options.SpreadsheetExistsOption == NewGoogleSpreadsheetExistsOption.Fail) {
                 throw new Exception("Cannot save a new spreadsheet because such file already exists: " + pathInfo.Path);
             }
             Spreadsheet existingSpreadsheet = await GetSpreadsheetAsync(pathInfo);
@@ -160,7 +161,7 @@ namespace Morph.DataDrivers.GoogleApi.Sheets {
             // When the spreadsheet is missing and the option allows it, a new spreadsheet is
             // created, but only if its parent folder exists.
             if (!pathInfo.IsFileExists) {
-                if (options.SpreadsheetNotFoundOption == ExistingGoogleSpreadsheetNotFoundOption.ReturnError) {
+                if (options.SpreadsheetNotFoundOption == ExistingGoogleSpreadsheetNotFoundOption.Fail) {
                     throw new Exception("Google Sheets spreadsheet was not found: " + filePath);
                 }
                 if (!pathInfo.IsParentFolderExists) {
@@ -173,7 +174,7 @@ namespace Morph.DataDrivers.GoogleApi.Sheets {
             // A sheet with this name is either replaced or rejected, depending on
             // SheetExistsOption.
             if (DoesSheetExist(spreadsheet, options.SheetName)) {
-                if (options.SheetExistsOption == NewGoogleSheetExistsOption.ReturnError) {
+                if (options.SheetExistsOption == NewGoogleSheetExistsOption.Fail) {
                     throw new Exception("Cannot create sheet as it already exists: " + options.SheetName);
                 }
                 return await ReplaceSheetAsync(spreadsheet, options.SheetName);
@@ -193,7 +194,7 @@ namespace Morph.DataDrivers.GoogleApi.Sheets {
             GoogleDrivePathInfo pathInfo = await GetPathInfoAsync(filePath);
             // The same rules for a missing spreadsheet apply as when adding a new sheet.
             if (!pathInfo.IsFileExists) {
-                if (options.SpreadsheetNotFoundOption == ExistingGoogleSpreadsheetNotFoundOption.ReturnError) {
+                if (options.SpreadsheetNotFoundOption == ExistingGoogleSpreadsheetNotFoundOption.Fail) {
                     throw new Exception("Google Sheets spreadsheet was not found: " + filePath);
                 }
                 if (!pathInfo.IsParentFolderExists) {
@@ -207,7 +208,7 @@ namespace Morph.DataDrivers.GoogleApi.Sheets {
                 return await ReplaceSheetAsync(spreadsheet, options.SheetName);
             }
             // A missing sheet is either rejected or created, depending on SheetNotFoundOption.
-            if (options.SheetNotFoundOption == ExistingGoogleSheetNotFoundOption.ReturnError) {
+            if (options.SheetNotFoundOption == ExistingGoogleSheetNotFoundOption.Fail) {
                 throw new Exception("Cannot update sheet as sheet with this name was not found: " + options.SheetName);
             }
             await CreateSheetAsync(spreadsheet, options.SheetName, true);
@@ -232,11 +233,11 @@ namespace Morph.DataDrivers.GoogleApi.Sheets {
             var driveFile = pathInfo.FindUniqueFileOrFileShortcut().Item;
             // A shortcut is resolved to its target ID and MIME type, so a shortcut to a
             // spreadsheet behaves like the spreadsheet itself.
-            var (spId, spMimeType) = driveFile.MimeType == GoogleDriveUtil.GDRIVE_SHORTCUT_MIME_TYPE
+            var (spId, spMimeType) = driveFile.MimeType == MimeTypes.Shortcut
                 ? (driveFile.ShortcutDetails.TargetId, driveFile.ShortcutDetails.TargetMimeType)  // find what shortcut points to
                 : (driveFile.Id, driveFile.MimeType);  // the actual file itself was found
             // Only a Google Sheets file is accepted. Any other file type at the path throws.
-            return spMimeType == GoogleSheetsApi.GOOGLE_SHEETS_MIME_TYPE
+            return spMimeType == MimeTypes.Spreadsheet
                 ? restApi.GetSpreadsheetAsync(spId, false, cancellationToken)
                 : throw new Exception("File is not a Google Sheets spreadsheet: " + pathInfo.Path);
         }
@@ -246,7 +247,7 @@ namespace Morph.DataDrivers.GoogleApi.Sheets {
         /// spreadsheet via parsing a Spreadsheet object.
         /// </summary>
         private bool DoesSheetExist(Spreadsheet spreadsheet, string title) =>
-        spreadsheet.Sheets.Where(s => s.Properties.SheetType == GoogleSheetsApi.SPREADSHEET_SHEET_TYPE).Any(s => s.Properties.Title == title);
+        spreadsheet.Sheets.Where(s => s.Properties.SheetType == GoogleApiUtil.rrv).Any(s => s.Properties.Title == title);
 
         /// <summary>
         /// Creates a new Google Sheets spreadsheet with a single sheet with the specified
@@ -507,19 +508,20 @@ namespace Morph.DataDrivers.GoogleApi.Sheets {
         /// <summary>Returns a NumberFormat object that is suitable for a the specified cell format.</summary>
         private static NumberFormat? GetFormat(ColumnFormat format) =>
             format switch {
-                ColumnFormat.Default => null,
-                ColumnFormat.Integer => new NumberFormat { Type = "NUMBER", Pattern = "#0" },
-                ColumnFormat.Float => new NumberFormat { Type = "NUMBER", Pattern = "#0.00" },
-                ColumnFormat.Scientific => new NumberFormat { Type = "NUMBER", Pattern = "#0.00E+00" },
-                ColumnFormat.Currency => new NumberFormat { Type = "NUMBER", Pattern = "[$$-409]#0.00;[$$-409]-#0.00;[$$-409]#0.00" },
-                ColumnFormat.Percent => new NumberFormat { Type = "NUMBER", Pattern = "#.00%;-#.00%;#.00%" },
-                ColumnFormat.Thousands => new NumberFormat { Type = "NUMBER", Pattern = "#,##0" },
-                ColumnFormat.Day => new NumberFormat { Type = "DATE", Pattern = "yyyy-mm-dd" },
-                ColumnFormat.Minute => new NumberFormat { Type = "DATE", Pattern = "hh:mm" },
-                ColumnFormat.Second => new NumberFormat { Type = "DATE", Pattern = "hh:mm:ss.000" },
-                ColumnFormat.DateTime => new NumberFormat { Type = "DATE", Pattern = "yyyy-mm-dd hh:mm:ss.000" },
-                ColumnFormat.Boolean => new NumberFormat { Type = "TEXT", Pattern = "@" },
-                ColumnFormat.Text => new NumberFormat { Type = "TEXT", Pattern = "@" },
+                ColumnFormat.NoFormat => null,
+                ColumnFormat.Number => new NumberFormat { Type = "NUMBER", Pattern = "#0" },
+                ColumnFormat.NumberWithThousandSeparator => new NumberFormat { Type = "NUMBER", Pattern = "#,##0" },
+                ColumnFormat.NumberWithDecimalPoint => new NumberFormat { Type = "NUMBER", Pattern = "#0.00" },
+                ColumnFormat.NumberWithThousandSeparatorAndDecimalPoint => new NumberFormat { Type = "NUMBER", Pattern = "#,##0.00" },
+                ColumnFormat.Percentage => new NumberFormat { Type = "NUMBER", Pattern = "#0%" },
+                ColumnFormat.PercentageWithDecimalPoint => new NumberFormat { Type = "NUMBER", Pattern = "#0.00%" },
+                ColumnFormat.DateMDYY => new NumberFormat { Type = "DATE", Pattern = "m/d/yy" },
+                ColumnFormat.DateYYYYMMDD => new NumberFormat { Type = "DATE", Pattern = "yyyy/mm/dd" },
+                ColumnFormat.DateYYYYMMDD_DashSeparated => new NumberFormat { Type = "DATE", Pattern = "yyyy-mm-dd" },
+                ColumnFormat.DateDDMMMYYYY => new NumberFormat { Type = "DATE", Pattern = "dd-mmm-yyyy" },
+                ColumnFormat.DateDDMMMYYYYHHMMSS => new NumberFormat { Type = "DATE", Pattern = "dd-mmm-yyyy hh:mm:ss" },
+                ColumnFormat.DateDDMMMYYYYHMMSSAMPM => new NumberFormat { Type = "DATE", Pattern = "dd-mmm-yyyy h:mm:ss am/pm" },
+                ColumnFormat.DateDDMMYYYY => new NumberFormat { Type = "DATE", Pattern = "dd/mm/yyyy" },
                 _ => throw new SystemFailureException("Unexpected cell format: " + format.ToString())
             };
     }
