@@ -728,6 +728,10 @@ internal static partial class ActionRunner
         {
             return AwaitResult(global::GoogleSheetsExport.ExportAsync(Context, exportGoogleSheetsAction));
         }
+        if (Action is global::Morph.CSContracts.Actions.RaiseIssueAction raiseIssueAction)
+        {
+            return AwaitResult(global::RaiseIssueActions.ExecuteRaiseIssueAsync(Context, raiseIssueAction));
+        }
         if (Action is global::Morph.CSContracts.Actions.TestAAction testAAction)
         {
             return AwaitResult(global::TestActionHandlers.RunTestA(Context, testAAction));
@@ -767,7 +771,6 @@ internal static partial class ActionRunner
 //   PowerBiCommandAction -> AwaitResult(ActionCommandDispatcher.RunPowerBiCommand(Context, action))  (ActionCommandDispatcher.cs)
 //   ProjectMetadataAction -> Finish(FieldsResult(ColumnBuilding.BuildMetadataFields(Context, action)))  (action type out)
 //   QlikSenseCommandAction -> Finish(FieldsResult(ActionCommandDispatcher.RunQlikSenseCommand(Context, action)))
-//   RaiseIssueAction -> AwaitResult(RaiseIssueActions.ExecuteRaiseIssueAsync(Context, action))  (RaiseIssueActions.cs)
 //   SharePointCommandAction -> Finish(FieldsResult(ActionCommandDispatcher.RunSharePointCommand(Context, action)))
 //   SshCommandAction -> Finish(SshCommandRunner.RunSshCommand(Context, action))  (Morph.Engine.cs)
 //   TestAction -> Finish(FieldsResult(Morph.Engine.ImportFile.Sample(action)))
