@@ -724,6 +724,14 @@ internal static partial class ActionRunner
         {
             return AwaitResult(global::ToDoActions.RunToDoAction(Context, toDoAction));
         }
+        if (Action is global::Morph.CSContracts.Actions.ExportGoogleSheetsAction exportGoogleSheetsAction)
+        {
+            return AwaitResult(global::GoogleSheetsExport.ExportAsync(Context, exportGoogleSheetsAction));
+        }
+        if (Action is global::Morph.CSContracts.Actions.RaiseIssueAction raiseIssueAction)
+        {
+            return AwaitResult(global::RaiseIssueActions.ExecuteRaiseIssueAsync(Context, raiseIssueAction));
+        }
         if (Action is global::Morph.CSContracts.Actions.TestAAction testAAction)
         {
             return AwaitResult(global::TestActionHandlers.RunTestA(Context, testAAction));
@@ -753,7 +761,6 @@ internal static partial class ActionRunner
 // each of these action kinds ends in ThrowUnsupported. Action type -> what the arm returned:
 //   BulkExportDbAction -> AwaitResult(Morph.Engine.ExportDb.bulkExportDbCSharpTask(Context, action))  (ExportDb.BulkExport.cs: its driver's options name SqlDataConnector, out)
 //   ExportDatasetAction -> Finish(ExportActions.ExportDataset(Context, action))  (action type out)
-//   ExportGoogleSheetsAction -> AwaitResult(GoogleSheetsExport.ExportAsync(Context, action))  (Morph.Engine.FSharp.GoogleSheetsExport.cs)
 //   ExportPowerBiAction -> AwaitResult(ActionCommandDispatcher.RunExportPowerBi(Context, action))  (ActionCommandDispatcher.cs)
 //   ImportPipedriveAction -> AwaitResult(PipedriveImportRunner.RunImportAsync(Context, action))
 //   ImportPowerBiAction -> AwaitResult(ActionCommandDispatcher.RunImportPowerBi(Context, action))  (ActionCommandDispatcher.cs)
@@ -764,7 +771,6 @@ internal static partial class ActionRunner
 //   PowerBiCommandAction -> AwaitResult(ActionCommandDispatcher.RunPowerBiCommand(Context, action))  (ActionCommandDispatcher.cs)
 //   ProjectMetadataAction -> Finish(FieldsResult(ColumnBuilding.BuildMetadataFields(Context, action)))  (action type out)
 //   QlikSenseCommandAction -> Finish(FieldsResult(ActionCommandDispatcher.RunQlikSenseCommand(Context, action)))
-//   RaiseIssueAction -> AwaitResult(RaiseIssueActions.ExecuteRaiseIssueAsync(Context, action))  (RaiseIssueActions.cs)
 //   SharePointCommandAction -> Finish(FieldsResult(ActionCommandDispatcher.RunSharePointCommand(Context, action)))
 //   SshCommandAction -> Finish(SshCommandRunner.RunSshCommand(Context, action))  (Morph.Engine.cs)
 //   TestAction -> Finish(FieldsResult(Morph.Engine.ImportFile.Sample(action)))
