@@ -514,6 +514,10 @@ internal static partial class ActionRunner
         {
             return AwaitResult(global::ActionRunners3.RunFileTransfer(Context, fileTransferAction));
         }
+        if (Action is global::Morph.CSContracts.Actions.SshCommandAction sshCommandAction)
+        {
+            return Finish(global::SshCommandRunner.RunSshCommand(Context, sshCommandAction));
+        }
         if (Action is global::Morph.CSContracts.Actions.ParseJsonAction parseJsonAction)
         {
             return Finish(FieldsResult(global::Morph.Engine.TextParser.ParseJson(Context, parseJsonAction)));
@@ -766,6 +770,5 @@ internal static partial class ActionRunner
 //   QlikSenseCommandAction -> Finish(FieldsResult(ActionCommandDispatcher.RunQlikSenseCommand(Context, action)))
 //   RaiseIssueAction -> AwaitResult(RaiseIssueActions.ExecuteRaiseIssueAsync(Context, action))  (RaiseIssueActions.cs)
 //   SharePointCommandAction -> Finish(FieldsResult(ActionCommandDispatcher.RunSharePointCommand(Context, action)))
-//   SshCommandAction -> Finish(SshCommandRunner.RunSshCommand(Context, action))  (Morph.Engine.cs)
 //   TestAction -> Finish(FieldsResult(Morph.Engine.ImportFile.Sample(action)))
 //   TestBAction -> AwaitResult(TestActionHandlers.RunTestB(Context, action))
