@@ -518,6 +518,10 @@ internal static partial class ActionRunner
         {
             return Finish(global::SshCommandRunner.RunSshCommand(Context, sshCommandAction));
         }
+        if (Action is global::Morph.CSContracts.Actions.ImportPipedriveAction importPipedriveAction)
+        {
+            return AwaitResult(global::PipedriveImportRunner.RunImportAsync(Context, importPipedriveAction));
+        }
         if (Action is global::Morph.CSContracts.Actions.ParseJsonAction parseJsonAction)
         {
             return Finish(FieldsResult(global::Morph.Engine.TextParser.ParseJson(Context, parseJsonAction)));
@@ -759,7 +763,6 @@ internal static partial class ActionRunner
 //   ExportDatasetAction -> Finish(ExportActions.ExportDataset(Context, action))  (action type out)
 //   ExportGoogleSheetsAction -> AwaitResult(GoogleSheetsExport.ExportAsync(Context, action))  (Morph.Engine.FSharp.GoogleSheetsExport.cs)
 //   ExportPowerBiAction -> AwaitResult(ActionCommandDispatcher.RunExportPowerBi(Context, action))  (ActionCommandDispatcher.cs)
-//   ImportPipedriveAction -> AwaitResult(PipedriveImportRunner.RunImportAsync(Context, action))
 //   ImportPowerBiAction -> AwaitResult(ActionCommandDispatcher.RunImportPowerBi(Context, action))  (ActionCommandDispatcher.cs)
 //   ImportQlikViewAction -> Finish(ImportHelpers.ExecuteQlikViewImport(Context, action))
 //   ImportSasAction -> Finish(ImportHelpers.ExecuteSasImport(Context, action))

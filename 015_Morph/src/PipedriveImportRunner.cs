@@ -105,7 +105,7 @@ internal static partial class PipedriveImportRunner
             // Only a Deal import carries a deals option. Every other entity passes null.
             switch (Action.Entity)
             {
-                case PipedriveEntity.Deal:
+                case PipedriveEntity.Deals:
                     dealsOption = Action.ImportDealsOption;
                     break;
                 default:

@@ -454,11 +454,20 @@ namespace Morph.CSContracts
     }
     public enum PipedriveEntity
     {
-        [Description("Deals")] Deals
+        [Description("Deals")] Deals,
+        // The other entities the Pipedrive driver (005 PipedriveDriver) reads
+        [Description("Persons")] Persons,
+        [Description("Organizations")] Organizations,
+        [Description("Leads")] Leads
     }
     public enum PipedriveImportDealsOption
     {
-        [Description("All non deleted")] AllNonDeleted
+        [Description("All non deleted")] AllNonDeleted,
+        // The deal statuses the Pipedrive driver asks for
+        [Description("Open")] OpenDeals,
+        [Description("Won")] WonDeals,
+        [Description("Lost")] LostDeals,
+        [Description("Deleted")] DeletedDeals
     }
     public enum PipedriveImportMode
     {

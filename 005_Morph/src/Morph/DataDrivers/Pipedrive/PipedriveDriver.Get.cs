@@ -192,31 +192,6 @@ namespace Morph.DataDrivers.Pipedrive
             return entities;
         }
 
-        private async Task<IList<TEntity>> GetEntities<TEntity>(MappingUriBuilder mappingUriBuilder, int? pageSize, CancellationToken token)
-        {
-            List<TEntity> allEntities = new List<TEntity>();
-            long start = 0;
-            while (true)
-            {
-                PipedriveResponseContainer<IEnumerable<TEntity>> response = await GetPipedriveValuesWithOffsetStart<IEnumerable<TEntity>>(mappingUriBuilder, start, pageSize, token);
-                if (response != null && response.data != null)
-                {
-                    IList<TEntity> entities = response.data as IList<TEntity> ?? response.data.ToList();
-                    // Each page is copied into a new list, which costs O(n²) over many pages but
-                    // keeps earlier results intact.
-                    allEntities = allEntities.Concat(entities).ToList();
-                }
-                // The response is dereferenced here without a null check, even though the data
-                // check above allows a null response.
-                if (PipedriveResponsePagination.IsLastPage(response.additional_data, out long startNext))
-                {
-                    break;
-                }
-                start = startNext;
-            }
-            return allEntities;
-        }
-
         private async Task<PipedriveResponseContainer<TEntity>> GetPipedriveValues<TEntity>(string requestUri, CancellationToken token)
         {
             // The response is disposed once deserialization finishes, whether or not it succeeds.

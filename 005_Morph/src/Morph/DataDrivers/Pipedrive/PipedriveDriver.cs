@@ -1,5 +1,6 @@
 using Morph.CSContracts;
 using Morph.CSContracts.DataConnectors;
+using Morph.DataDrivers.Common;
 using Morph.DataDrivers.Common.ProtoDataset;
 using Morph.DataDrivers.Common.Uri;
 using Morph.DataDrivers.Common.Mapping;
@@ -29,15 +30,15 @@ namespace Morph.DataDrivers.Pipedrive
         private readonly Morph.CSContracts.DataConnectors.PipedriveDataConnector connector;
 
         /// <summary>
-        /// Deal status options that map onto an API status value. The allDeals option is left out
-        /// on purpose, so no status argument is sent and every status is returned.
+        /// Deal status options that map onto an API status value. The AllNonDeleted option is left out
+        /// on purpose, so no status argument is sent and the API's default (all not deleted) applies.
         /// </summary>
         private static readonly Dictionary<PipedriveImportDealsOption, DealStatus> dealStatusParameterMap = new Dictionary<PipedriveImportDealsOption, DealStatus>
         {
-            [PipedriveImportDealsOption.openDeals] = DealStatus.open,
-            [PipedriveImportDealsOption.wonDeals] = DealStatus.won,
-            [PipedriveImportDealsOption.lostDeals] = DealStatus.lost,
-            [PipedriveImportDealsOption.deletedDeals] = DealStatus.deleted,
+            [PipedriveImportDealsOption.OpenDeals] = DealStatus.open,
+            [PipedriveImportDealsOption.WonDeals] = DealStatus.won,
+            [PipedriveImportDealsOption.LostDeals] = DealStatus.lost,
+            [PipedriveImportDealsOption.DeletedDeals] = DealStatus.deleted,
         };
 
         private void ValidateConnectionParameters()
@@ -63,19 +64,19 @@ namespace Morph.DataDrivers.Pipedrive
             MappingUriBuilder uriBuilder = null;
             switch (entityType)
             {
-                case PipedriveEntity.person:
+                case PipedriveEntity.Persons:
                     uriBuilder = new PersonMappingUriBuilder(connector.CompanyDomain);
                     break;
 
-                case PipedriveEntity.organization:
+                case PipedriveEntity.Organizations:
                     uriBuilder = new OrganizationMappingUriBuilder(connector.CompanyDomain);
                     break;
 
-                case PipedriveEntity.deal:
+                case PipedriveEntity.Deals:
                     uriBuilder = new DealMappingUriBuilder(connector.CompanyDomain);
                     break;
 
-                case PipedriveEntity.lead:
+                case PipedriveEntity.Leads:
                     uriBuilder = new LeadMappingUriBuilder(connector.CompanyDomain);
                     break;
 
@@ -192,7 +193,7 @@ namespace Morph.DataDrivers.Pipedrive
             }
             // The status argument only has meaning for deals, so other entities reject it rather
             // than dropping it without notice.
-            if (importDealsOption.HasValue && entityType != PipedriveEntity.deal)
+            if (importDealsOption.HasValue && entityType != PipedriveEntity.Deals)
             {
                 throw new ArgumentException("The deal status option can only be applied to deals.");
             }
@@ -213,7 +214,7 @@ namespace Morph.DataDrivers.Pipedrive
                 {
                     queryArgs[QueryArg.Status] = dealStatus.ToString();
                 }
-                else if (importDealsOption.Value != PipedriveImportDealsOption.allDeals)
+                else if (importDealsOption.Value != PipedriveImportDealsOption.AllNonDeleted)
                 {
                     throw new ArgumentOutOfRangeException(nameof(importDealsOption), importDealsOption, null);
                 }
@@ -245,21 +246,21 @@ namespace Morph.DataDrivers.Pipedrive
                 throw new Exception($"This data retrieval Request requires parameter {nameof(QueryArg.CompanyDomain)}");
             }
                         
-            StringBuilder sbQuery = new StringBuilder($"https://{companyDomain}.pipedrive.com/v1/");
+            StringBuilder sbQuery = new StringBuilder(string.Format(ApiBaseUri, companyDomain));
             switch (entityType)
             {
-                case PipedriveEntity.person:
+                case PipedriveEntity.Persons:
                     sbQuery.Append(@"persons");
                     break;
 
-                case PipedriveEntity.organization:
+                case PipedriveEntity.Organizations:
                     sbQuery.Append(@"organizations");
                     break;
 
-                case PipedriveEntity.deal:
+                case PipedriveEntity.Deals:
                     sbQuery.Append(@"deals");
                     break;
-                case PipedriveEntity.lead:
+                case PipedriveEntity.Leads:
                     sbQuery.Append(@"leads");
                     break;
 
@@ -267,15 +268,14 @@ namespace Morph.DataDrivers.Pipedrive
                     throw new ArgumentOutOfRangeException(nameof(entityType), entityType, null);
             }
 
-            // Order matters. The api token opens the query string with "?", and every later
-            // argument is appended with "&". When the token is absent, as in OAuth2 mode, the
-            // first argument present still gets "&".
+            // The first argument present opens the query string with "?", and every later one is
+            // appended with "&".
             queryArgs.AppendParameterValuesToQuery(sbQuery,
-                    (QueryArg.ApiToken, "?{1}="),
-                    (QueryArg.Filter, "&{1}="), // filter_id - The ID of the filter to use - Optional
-                    (QueryArg.Status, "&{1}="),
-                    (QueryArg.Start, "&{1}="),
-                    (QueryArg.Limit, "&{1}=") // The pagination limit of the request, at most 500 (optional).
+                    (QueryArg.ApiToken, "api_token"),
+                    (QueryArg.Filter, "filter_id"), // filter_id - The ID of the filter to use - Optional
+                    (QueryArg.Status, "status"),
+                    (QueryArg.Start, "start"),
+                    (QueryArg.Limit, "limit") // The pagination limit of the request, at most 500 (optional).
                 );
 
             return sbQuery.ToString();
@@ -290,7 +290,7 @@ namespace Morph.DataDrivers.Pipedrive
                 if (int.TryParse(values.FirstOrDefault() ?? string.Empty, out int retryAfterSeconds))
                 {
                     // The Retry-After seconds are passed as the quota count over a 2000 ms window.
-                    await RateThrottle.RefreshQuotas(totalCount: retryAfterSeconds, timespanMs: 2000, token).ConfigureAwait(false);
+                    await RateThrottle.RefreshQuotas(callQuota: retryAfterSeconds, quotaPeriodMs: 2000, token).ConfigureAwait(false);
                 }
             }
         }
