@@ -514,6 +514,14 @@ internal static partial class ActionRunner
         {
             return AwaitResult(global::ActionRunners3.RunFileTransfer(Context, fileTransferAction));
         }
+        if (Action is global::Morph.CSContracts.Actions.SshCommandAction sshCommandAction)
+        {
+            return Finish(global::SshCommandRunner.RunSshCommand(Context, sshCommandAction));
+        }
+        if (Action is global::Morph.CSContracts.Actions.ImportPipedriveAction importPipedriveAction)
+        {
+            return AwaitResult(global::PipedriveImportRunner.RunImportAsync(Context, importPipedriveAction));
+        }
         if (Action is global::Morph.CSContracts.Actions.ParseJsonAction parseJsonAction)
         {
             return Finish(FieldsResult(global::Morph.Engine.TextParser.ParseJson(Context, parseJsonAction)));
@@ -762,7 +770,6 @@ internal static partial class ActionRunner
 //   BulkExportDbAction -> AwaitResult(Morph.Engine.ExportDb.bulkExportDbCSharpTask(Context, action))  (ExportDb.BulkExport.cs: its driver's options name SqlDataConnector, out)
 //   ExportDatasetAction -> Finish(ExportActions.ExportDataset(Context, action))  (action type out)
 //   ExportPowerBiAction -> AwaitResult(ActionCommandDispatcher.RunExportPowerBi(Context, action))  (ActionCommandDispatcher.cs)
-//   ImportPipedriveAction -> AwaitResult(PipedriveImportRunner.RunImportAsync(Context, action))
 //   ImportPowerBiAction -> AwaitResult(ActionCommandDispatcher.RunImportPowerBi(Context, action))  (ActionCommandDispatcher.cs)
 //   ImportQlikViewAction -> Finish(ImportHelpers.ExecuteQlikViewImport(Context, action))
 //   ImportSasAction -> Finish(ImportHelpers.ExecuteSasImport(Context, action))
@@ -772,6 +779,5 @@ internal static partial class ActionRunner
 //   ProjectMetadataAction -> Finish(FieldsResult(ColumnBuilding.BuildMetadataFields(Context, action)))  (action type out)
 //   QlikSenseCommandAction -> Finish(FieldsResult(ActionCommandDispatcher.RunQlikSenseCommand(Context, action)))
 //   SharePointCommandAction -> Finish(FieldsResult(ActionCommandDispatcher.RunSharePointCommand(Context, action)))
-//   SshCommandAction -> Finish(SshCommandRunner.RunSshCommand(Context, action))  (Morph.Engine.cs)
 //   TestAction -> Finish(FieldsResult(Morph.Engine.ImportFile.Sample(action)))
 //   TestBAction -> AwaitResult(TestActionHandlers.RunTestB(Context, action))
