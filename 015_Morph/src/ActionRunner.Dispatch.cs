@@ -728,6 +728,10 @@ internal static partial class ActionRunner
         {
             return AwaitResult(global::TestActionHandlers.RunTestA(Context, testAAction));
         }
+        if (Action is global::Morph.CSContracts.Actions.MorphServerCommandAction morphServerCommandAction)
+        {
+            return Finish(FieldsResult(global::ActionCommandDispatcher.RunMorphServerCommand(Context, morphServerCommandAction)));
+        }
             return ThrowUnsupported<Ply.Ply<ActionResult>>(null);
         }
 
@@ -760,7 +764,6 @@ internal static partial class ActionRunner
 //   ImportQlikViewAction -> Finish(ImportHelpers.ExecuteQlikViewImport(Context, action))
 //   ImportSasAction -> Finish(ImportHelpers.ExecuteSasImport(Context, action))
 //   IncomingHttpRequestAction -> AwaitResult(Morph.Engine.IncomingHTTPRequest.Run(Context, action))
-//   MorphServerCommandAction -> Finish(FieldsResult(ActionCommandDispatcher.RunMorphServerCommand(Context, action)))
 //   PowerBiCommandAction -> AwaitResult(ActionCommandDispatcher.RunPowerBiCommand(Context, action))  (ActionCommandDispatcher.cs)
 //   ProjectMetadataAction -> Finish(FieldsResult(ColumnBuilding.BuildMetadataFields(Context, action)))  (action type out)
 //   QlikSenseCommandAction -> Finish(FieldsResult(ActionCommandDispatcher.RunQlikSenseCommand(Context, action)))

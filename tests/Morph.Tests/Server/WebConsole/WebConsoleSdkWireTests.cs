@@ -33,7 +33,7 @@ namespace Morph.Tests.Server.WebConsole;
 public class WebConsoleSdkWireTests
 {
     // The requests the started program receives (path and query), as its actions read them.
-    private sealed class Requests : Microsoft.AspNetCore.Hosting.IStartupFilter
+    internal sealed class Requests : Microsoft.AspNetCore.Hosting.IStartupFilter
     {
         public readonly System.Collections.Concurrent.ConcurrentQueue<(string Path, Microsoft.AspNetCore.Http.IQueryCollection Query)> Seen = new();
 
@@ -112,7 +112,7 @@ public class WebConsoleSdkWireTests
     }
 
     // The anonymous user may see, run and edit the default space's tasks, with an agent running and the task feature on.
-    private static async Task AnonymousTaskUser(IServiceProvider services)
+    internal static async Task AnonymousTaskUser(IServiceProvider services)
     {
         await WebConsoleSpaceFilesTests.StartRebuiltIdentities(services);
         using (var scope = services.GetRequiredService<IIdentityManagementDbContext>().CreateScope())

@@ -5,8 +5,6 @@ using Morph.CSContracts.Commands;
 using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.Errors;
 using Morph.CSContracts.Util;
-using Morph.Common.TransitionHelpers;
-using Morph.DataDrivers.MorphServer.Internals;
 using Morph.DataDrivers.MorphServer.Requests;
 using Morph.DataDrivers.RepositoryProviders;
 using Morph.DataDrivers.RepositoryProviders.Model;
@@ -18,7 +16,8 @@ using Morph.FSContracts.RunEnvironments;
 using Morph.Server.Sdk.Client;
 using Morph.Server.Sdk.Exceptions;
 using Morph.Server.Sdk.Model;
-using Morph.Server.Sdk.Model.Http;
+using MorphServerTaskParameterCollection = Morph.CSContracts.Commands.MorphServerTaskParameterCollection;
+using NixBasedPathUtil = Morph.CSContracts.Util.NixBasedPathUtil;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -79,7 +78,7 @@ namespace Morph.DataDrivers.MorphServer
             IServerConnection connection = await serverConnectionProvider.GetOrOpenConnectionAsync(ConnectorConnectionSpec.From(connector), cancellationToken);
             // The flag is true only for ThrowAnError. Any other option passes false for a folder
             // that is not found.
-            await connection.ApiClient.SpaceDeleteFolderAsync(connection.ApiSession, connection.SpaceName, folderPath, command.FolderNotFoundOption == FolderConflictOption.ThrowAnError, cancellationToken);
+            await connection.ApiClient.SpaceDeleteFolderAsync(connection.ApiSession, connection.SpaceName, folderPath, command.FolderNotFoundOption == FolderConflictOption.HaltProjectExecution, cancellationToken);
         }
 
         /// <summary>
@@ -97,7 +96,7 @@ namespace Morph.DataDrivers.MorphServer
             IServerConnection connection = await serverConnectionProvider.GetOrOpenConnectionAsync(ConnectorConnectionSpec.From(connector), cancellationToken);
             // The flag is true only for ThrowAnError. Any other option passes false for a folder
             // that already exists.
-            await connection.ApiClient.SpaceCreateFolderAsync(connection.ApiSession, connection.SpaceName, parentFolderPath, folderName, command.FolderAlreadyExistsOption == FolderConflictOption.ThrowAnError, cancellationToken);
+            await connection.ApiClient.SpaceCreateFolderAsync(connection.ApiSession, connection.SpaceName, parentFolderPath, folderName, command.FolderAlreadyExistsOption == FolderConflictOption.HaltProjectExecution, cancellationToken);
         }
 
         /// <summary>
@@ -121,7 +120,7 @@ namespace Morph.DataDrivers.MorphServer
             IServerConnection connection = await serverConnectionProvider.GetOrOpenConnectionAsync(ConnectorConnectionSpec.From(connector), cancellationToken);
             // Here the flag is true only for Skip, which is the opposite sense to the delete and
             // create calls.
-            await connection.ApiClient.SpaceRenameFolderAsync(connection.ApiSession, connection.SpaceName, directoryPath, fromName, toName, command.FolderNotFoundOption == FolderNotFoundOption.Skip, cancellationToken);
+            await connection.ApiClient.SpaceRenameFolderAsync(connection.ApiSession, connection.SpaceName, directoryPath, fromName, toName, command.FolderNotFoundOption == FolderNotFoundOption.None, cancellationToken);
         }
 
         /// <summary>
@@ -153,7 +152,7 @@ namespace Morph.DataDrivers.MorphServer
                 {
                     // The existence check is made only for ThrowAnError. With Skip, a missing file
                     // surfaces as MorphApiNotFoundException and is handled by the catch below.
-                    if (command.FileNotFoundOption == FileNotFoundOption.ThrowAnError)
+                    if (command.FileNotFoundOption == FileNotFoundOption.HaltProjectExecution)
                     {
                         bool fileExists = await connection.ApiClient.SpaceFileExistsAsync(connection.ApiSession, connection.SpaceName, fromPath, cancellationToken);
                         if (!fileExists) { throw new Exception($"The file {fromPath} does not exist."); }
@@ -166,16 +165,16 @@ namespace Morph.DataDrivers.MorphServer
 
                     // For ThrowAnError no check on the target is made here. The rename below is
                     // attempted directly.
-                    if (command.FileExistsOption != FileExistsOption.ThrowAnError)
+                    if (command.FileExistsOption != FileExistsOption.HaltProjectExecution)
                     {
                         bool targetFileExists = await connection.ApiClient.SpaceFileExistsAsync(connection.ApiSession, connection.SpaceName, toPath, cancellationToken);
                         if (targetFileExists)
                         {
                             switch (command.FileExistsOption)
                             {
-                                case FileExistsOption.Skip:
+                                case FileExistsOption.DoNothing:
                                     return;
-                                case FileExistsOption.WithOverwrite:
+                                case FileExistsOption.Overwrite:
                                     {
                                         // The file already at the target name is renamed aside
                                         // first, not deleted. The name is the new name plus a
@@ -203,7 +202,7 @@ namespace Morph.DataDrivers.MorphServer
                 {
                     // A not-found response from the server is swallowed only when the command is
                     // set to Skip. Any other setting rethrows it.
-                    if (command.FileNotFoundOption != FileNotFoundOption.Skip) { throw; }
+                    if (command.FileNotFoundOption != FileNotFoundOption.None) { throw; }
                 }
             }
             finally
@@ -234,9 +233,9 @@ namespace Morph.DataDrivers.MorphServer
             // clear message. Any other option throws before anything is deleted.
             switch (command.FileNotFoundOption)
             {
-                case FileNotFoundOption.Skip:
+                case FileNotFoundOption.None:
                     break;
-                case FileNotFoundOption.ThrowAnError:
+                case FileNotFoundOption.HaltProjectExecution:
                     bool fileExists = await connection.ApiClient.SpaceFileExistsAsync(connection.ApiSession, connection.SpaceName, serverFilePath, cancellationToken);
                     if (!fileExists) { throw new Exception($"Failed to delete file {connection.SpaceName}/{serverFilePath}: the file does not exist."); }
                     break;
@@ -367,11 +366,11 @@ namespace Morph.DataDrivers.MorphServer
 
             var columns = new FileColumnCollection()
             {
-                FileColumn.FullPath,
-                FileColumn.Name,
-                FileColumn.Extension,
-                FileColumn.SizeInBytes,
-                FileColumn.ModificationTime,
+                FileColumn.FileNameWithPath,
+                FileColumn.FileName,
+                FileColumn.FileExtension,
+                FileColumn.Size,
+                FileColumn.DateModified,
             }.Select(a => (a, new ColumnBuilder(a.GetEnumDescription()))).ToArray();
 
             int offset = 0;
@@ -556,13 +555,13 @@ namespace Morph.DataDrivers.MorphServer
                 {
                     switch (fileExistsOption)
                     {
-                        case FileExistsOption.Skip:
+                        case FileExistsOption.DoNothing:
                             // Returning here still runs the finally block, so a temp file that was
                             // downloaded but not needed is deleted.
                             return;
-                        case FileExistsOption.ThrowAnError:
+                        case FileExistsOption.HaltProjectExecution:
                             throw new Exception($"The file \"{sourceFileName}\" already exists in the folder \"{destinationFolderPath}\", but the command is configured to avoid overwriting it.");
-                        case FileExistsOption.WithOverwrite:
+                        case FileExistsOption.Overwrite:
                             break;
                         default:
                             throw new NotImplementedException($"Unexpected: {fileExistsOption} ({nameof(FileExistsOption)} type).");
@@ -625,18 +624,18 @@ namespace Morph.DataDrivers.MorphServer
 
             // overwrite is true only for WithOverwrite. In the branch where the file does not
             // exist it is passed as false for the other options.
-            bool overwrite = fileExistsOption == FileExistsOption.WithOverwrite;
+            bool overwrite = fileExistsOption == FileExistsOption.Overwrite;
             string filePath = NixBasedPathUtil.Combine(destinationSpaceDir, destinationFileName);
             bool fileExists = await connection.ApiClient.SpaceFileExistsAsync(connection.ApiSession, connection.SpaceName, filePath, cancellationToken);
             if (fileExists)
             {
                 switch (fileExistsOption)
                 {
-                    case FileExistsOption.Skip:
+                    case FileExistsOption.DoNothing:
                         return;
-                    case FileExistsOption.ThrowAnError:
+                    case FileExistsOption.HaltProjectExecution:
                         throw new Exception($"Failed to upload '{destinationFileName}' to '{destinationSpaceDir}' on '{connection.SpaceName}' because the file already exists.");
-                    case FileExistsOption.WithOverwrite:
+                    case FileExistsOption.Overwrite:
                         await UploadFileToServerAsync(sourceFilePath, destinationSpaceDir, destinationFileName, connection, overwrite, cancellationToken);
                         break;
                     default:
@@ -877,19 +876,19 @@ namespace Morph.DataDrivers.MorphServer
             {
                 switch (column.Item1)
                 {
-                    case FileColumn.FullPath:
+                    case FileColumn.FileNameWithPath:
                         column.Item2.Add(Cell.NewText(folderPrefix + fileInfo.Name));
                         return;
-                    case FileColumn.Name:
+                    case FileColumn.FileName:
                         column.Item2.Add(Cell.NewText(fileInfo.Name));
                         return;
-                    case FileColumn.Extension:
+                    case FileColumn.FileExtension:
                         column.Item2.Add(Cell.NewText(fileInfo.Extension));
                         return;
-                    case FileColumn.SizeInBytes:
+                    case FileColumn.Size:
                         column.Item2.Add(Cell.NewNumber((decimal)fileInfo.FileSizeBytes));
                         return;
-                    case FileColumn.ModificationTime:
+                    case FileColumn.DateModified:
                         column.Item2.Add(ConverterHelper.convertDateTime(fileInfo.LastModified));
                         return;
                     default:
@@ -906,24 +905,24 @@ namespace Morph.DataDrivers.MorphServer
             {
                 switch (column.Item1)
                 {
-                    case FileColumn.FullPath:
+                    case FileColumn.FileNameWithPath:
                         // The search gives the folder path without a trailing slash, so one is
                         // added here. This differs from AddFileRow, which uses a normalized
                         // prefix.
                         column.Item2.Add(Cell.NewText(folderItem.Path + "/" + fileItem.Name));
                         return;
-                    case FileColumn.Name:
+                    case FileColumn.FileName:
                         // The search result stores Name without the extension. The folder listing
                         // in AddFileRow keeps the full file name.
                         column.Item2.Add(Cell.NewText(NixBasedPathUtil.GetFileNameWithoutExtension(fileItem.Name)));
                         return;
-                    case FileColumn.Extension:
+                    case FileColumn.FileExtension:
                         column.Item2.Add(Cell.NewText(fileItem.Extension));
                         return;
-                    case FileColumn.SizeInBytes:
+                    case FileColumn.Size:
                         column.Item2.Add(Cell.NewNumber((decimal)fileItem.FileSizeBytes));
                         return;
-                    case FileColumn.ModificationTime:
+                    case FileColumn.DateModified:
                         column.Item2.Add(ConverterHelper.convertDateTime(fileItem.LastModified));
                         return;
                     default:
@@ -938,13 +937,13 @@ namespace Morph.DataDrivers.MorphServer
             {
                 switch (column.Item1)
                 {
-                    case FolderColumn.Name:
+                    case FolderColumn.FolderName:
                         column.Item2.Add(Cell.NewText(folderInfo.Name));
                         return;
-                    case FolderColumn.FullPath:
+                    case FolderColumn.FolderNameWithPath:
                         column.Item2.Add(Cell.NewText(folderPrefix + folderInfo.Name));
                         return;
-                    case FolderColumn.ModificationTime:
+                    case FolderColumn.DateModified:
                         // Folder times are stored as text, unlike file times, which are converted
                         // to date cells.
                         column.Item2.Add(Cell.NewText(folderInfo.LastModified.ToString()));

@@ -64,5 +64,21 @@ namespace Morph.Server.Sdk.Client
         Task SpaceUploadDataStreamAsync(ApiSession apiSession, string spaceName, SpaceUploadDataStreamRequest spaceUploadFileRequest, CancellationToken cancellationToken);
 
         Task<ValidateTasksResult> ValidateTasksAsync(ApiSession apiSession, string spaceName, string projectPath, CancellationToken cancellationToken);
+
+        Task<SpaceTasksList> SpaceTaskListTasksAsync(ApiSession apiSession, string spaceName, CancellationToken cancellationToken);
+
+        Task<SpaceTask> GetTaskAsync(ApiSession apiSession, string spaceName, Guid taskId, CancellationToken cancellationToken);
+
+        Task TaskChangeModeAsync(ApiSession apiSession, string spaceName, Guid taskId, TaskChangeModeRequest request, CancellationToken cancellationToken);
+
+        Task<ComputationDetailedItem> StartTaskAsync(ApiSession apiSession, string spaceName, StartTaskRequest request, CancellationToken cancellationToken);
+
+        Task<ComputationDetailedItem> GetComputationDetailsAsync(ApiSession apiSession, string spaceName, string computationId, CancellationToken cancellationToken);
+
+        Task<WorkflowResultDetails> GetWorkflowResultDetailsAsync(ApiSession apiSession, string spaceName, string resultObtainingToken, CancellationToken cancellationToken);
+
+        Task AcknowledgeWorkflowResultAsync(ApiSession apiSession, string spaceName, string resultObtainingToken, CancellationToken cancellationToken);
+
+        Task CancelComputationAsync(ApiSession apiSession, string spaceName, string computationId, CancellationToken cancellationToken);
     }
 }

@@ -25,7 +25,7 @@ namespace Morph.Server.Sdk.Client
     /// transfer); a call whose session the server no longer accepts is sent once more after the
     /// configuration's session refresher got a new token.
     /// </summary>
-    public class MorphServerApiClient : IMorphServerApiClient, IHasConfig
+    public partial class MorphServerApiClient : IMorphServerApiClient, IHasConfig
     {
         /// <summary>The header a session's token travels in.</summary>
         public const string AuthHeaderName = "X-TordaNix-Auth";
