@@ -29,26 +29,6 @@ using Morph.FSContracts;
 
 internal static partial class ActionCommandDispatcher
 {
-	#region Tableau
-
-	/// <summary>
-	/// Owns the driver. The finally block disposes it whether processing returns or throws, so
-	/// callers must not reuse the driver afterwards.
-	/// </summary>
-	internal static async Task<ActionResult> RunTableauCommandAsync(EvaluationContext context, TableauCommandAction action, TableauServerCommandDriver driver)
-	{
-		try
-		{
-			return await ProcessTableauCommandAction(context, action, driver);
-		}
-		finally
-		{
-			Helper.disposer(driver);
-		}
-	}
-
-	#endregion
-
 	#region Qlik Cloud
 
 	/// <summary>
