@@ -744,6 +744,14 @@ internal static partial class ActionRunner
         {
             return AwaitResult(global::TestActionHandlers.RunTestA(Context, testAAction));
         }
+        if (Action is global::Morph.CSContracts.Actions.MorphServerCommandAction morphServerCommandAction)
+        {
+            return Finish(FieldsResult(global::ActionCommandDispatcher.RunMorphServerCommand(Context, morphServerCommandAction)));
+        }
+        if (Action is global::Morph.CSContracts.Actions.QlikSenseCommandAction qlikSenseCommandAction)
+        {
+            return Finish(FieldsResult(global::ActionCommandDispatcher.RunQlikSenseCommand(Context, qlikSenseCommandAction)));
+        }
             return ThrowUnsupported<Ply.Ply<ActionResult>>(null);
         }
 
@@ -774,10 +782,8 @@ internal static partial class ActionRunner
 //   ImportQlikViewAction -> Finish(ImportHelpers.ExecuteQlikViewImport(Context, action))
 //   ImportSasAction -> Finish(ImportHelpers.ExecuteSasImport(Context, action))
 //   IncomingHttpRequestAction -> AwaitResult(Morph.Engine.IncomingHTTPRequest.Run(Context, action))
-//   MorphServerCommandAction -> Finish(FieldsResult(ActionCommandDispatcher.RunMorphServerCommand(Context, action)))
 //   PowerBiCommandAction -> AwaitResult(ActionCommandDispatcher.RunPowerBiCommand(Context, action))  (ActionCommandDispatcher.cs)
 //   ProjectMetadataAction -> Finish(FieldsResult(ColumnBuilding.BuildMetadataFields(Context, action)))  (action type out)
-//   QlikSenseCommandAction -> Finish(FieldsResult(ActionCommandDispatcher.RunQlikSenseCommand(Context, action)))
 //   SharePointCommandAction -> Finish(FieldsResult(ActionCommandDispatcher.RunSharePointCommand(Context, action)))
 //   TestAction -> Finish(FieldsResult(Morph.Engine.ImportFile.Sample(action)))
 //   TestBAction -> AwaitResult(TestActionHandlers.RunTestB(Context, action))
