@@ -279,6 +279,10 @@ internal static partial class ActionRunner
         {
             return Finish(global::ImportHelpers.ExecuteDatasetImport(Context, importDatasetAction));
         }
+        if (Action is global::Morph.CSContracts.Actions.ExportDatasetAction exportDatasetAction)
+        {
+            return Finish(global::ExportActions.ExportDataset(Context, exportDatasetAction));
+        }
         if (Action is global::Morph.CSContracts.Actions.ExportApacheParquetAction exportApacheParquetAction)
         {
             return Finish(global::ExportActions.ExportParquet(Context, exportApacheParquetAction));
@@ -752,7 +756,6 @@ internal static partial class ActionRunner
 // Arms taken out until their runner (or, where marked, their action type) is in the build; until then
 // each of these action kinds ends in ThrowUnsupported. Action type -> what the arm returned:
 //   BulkExportDbAction -> AwaitResult(Morph.Engine.ExportDb.bulkExportDbCSharpTask(Context, action))  (ExportDb.BulkExport.cs: its driver's options name SqlDataConnector, out)
-//   ExportDatasetAction -> Finish(ExportActions.ExportDataset(Context, action))  (action type out)
 //   ExportGoogleSheetsAction -> AwaitResult(GoogleSheetsExport.ExportAsync(Context, action))  (Morph.Engine.FSharp.GoogleSheetsExport.cs)
 //   ExportPowerBiAction -> AwaitResult(ActionCommandDispatcher.RunExportPowerBi(Context, action))  (ActionCommandDispatcher.cs)
 //   ImportPipedriveAction -> AwaitResult(PipedriveImportRunner.RunImportAsync(Context, action))

@@ -115,6 +115,21 @@ namespace Morph.CSContracts.Util
         }
 
         /// <summary>
+        /// GetDocumentation under the name ExportDatasetAction calls (a null paragraph gives a new one).
+        /// </summary>
+        public static Paragraph ToParagraph(this Paragraph? paragraph, FileExistsOption option) => GetDocumentation(paragraph, option);
+
+        /// <summary>
+        /// The sentence of AddFileExistsOption on the given paragraph, or on a new one when it is null.
+        /// </summary>
+        public static Paragraph ToParagraph(this Paragraph? paragraph, FileExistsOptionWithRename option)
+        {
+            paragraph ??= new Paragraph();
+            AddFileExistsOption(paragraph, option);
+            return paragraph;
+        }
+
+        /// <summary>
         /// Warns that an existing file is overwritten; the other options are told as AddFileExistsAction does.
         /// </summary>
         public static void AddFileExistsCaution(Paragraph paragraph, FileExistsOption option)

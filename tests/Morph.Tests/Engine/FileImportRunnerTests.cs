@@ -155,4 +155,26 @@ public class FileImportRunnerTests : IDisposable
         Assert.Equal(new[] { Cell.NewText("a"), Cell.NewText("b") }, Column(result.Fields[0]));
         Assert.Equal(new[] { Cell.NewNumber(1.5m), Cell.Nothing }, Column(result.Fields[1]));
     }
+
+    // Export dataset to a file: the run writes the input table in the engine's own format, which Import dataset reads
+    // back (both through the dispatch).
+    [Fact]
+    public void Export_dataset_writes_the_input_table_to_a_dataset_file()
+    {
+        string path = Path.Combine(_folder, "shops");
+        var export = new ExportDatasetAction { FileName = new TypifiedPath(path, TypifiedPathType.Path) };
+        var config = new RunSessionConfig(new Morph.CSContracts.DataConnectors.DataConnectorCollection(), null, EngineClient.NewDesktop(new RunEnv(null)), null, null, null);
+        var context = new EvaluationContext(Context(export).Model, config, CancellationToken.None, null, "test");
+        export.FirstInput = new ActionMetaDataset(null) { Dataset = new Dataset(new[] { new Field("Shop", new UncompressedColumn(new[] { Cell.NewText("a"), Cell.NewText("b") })), new Field("Amount", new UncompressedColumn(new[] { Cell.NewNumber(1.5m), Cell.Nothing })) }) };
+
+        var exported = DispatchedRunnerTests.Dispatch(export, context);
+        var import = new ImportDatasetAction();
+        import.InputFileDefinition = new InputFileDefinition(import, path + ".sh");
+        var result = DispatchedRunnerTests.Dispatch(import, Context(import));
+
+        Assert.Equal(new[] { "Shop", "Amount" }, exported.Fields.Select(f => f.Name));
+        Assert.Equal(new[] { "Shop", "Amount" }, result.Fields.Select(f => f.Name));
+        Assert.Equal(new[] { Cell.NewText("a"), Cell.NewText("b") }, Column(result.Fields[0]));
+        Assert.Equal(new[] { Cell.NewNumber(1.5m), Cell.Nothing }, Column(result.Fields[1]));
+    }
 }
