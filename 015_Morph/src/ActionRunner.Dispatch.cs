@@ -732,6 +732,10 @@ internal static partial class ActionRunner
         {
             return AwaitResult(global::TestActionHandlers.RunTestA(Context, testAAction));
         }
+        if (Action is global::Morph.CSContracts.Actions.TestAction testAction)
+        {
+            return Finish(FieldsResult(global::Morph.Engine.ImportFile.Sample(testAction)));
+        }
             return ThrowUnsupported<Ply.Ply<ActionResult>>(null);
         }
 
@@ -770,5 +774,4 @@ internal static partial class ActionRunner
 //   RaiseIssueAction -> AwaitResult(RaiseIssueActions.ExecuteRaiseIssueAsync(Context, action))  (RaiseIssueActions.cs)
 //   SharePointCommandAction -> Finish(FieldsResult(ActionCommandDispatcher.RunSharePointCommand(Context, action)))
 //   SshCommandAction -> Finish(SshCommandRunner.RunSshCommand(Context, action))  (Morph.Engine.cs)
-//   TestAction -> Finish(FieldsResult(Morph.Engine.ImportFile.Sample(action)))
 //   TestBAction -> AwaitResult(TestActionHandlers.RunTestB(Context, action))
