@@ -283,6 +283,10 @@ internal static partial class ActionRunner
         {
             return Finish(global::ExportActions.ExportDataset(Context, exportDatasetAction));
         }
+        if (Action is global::Morph.CSContracts.Actions.IncomingHttpRequestAction incomingHttpRequestAction)
+        {
+            return AwaitResult(global::Morph.Engine.IncomingHTTPRequest.Run(Context, incomingHttpRequestAction));
+        }
         if (Action is global::Morph.CSContracts.Actions.ExportApacheParquetAction exportApacheParquetAction)
         {
             return Finish(global::ExportActions.ExportParquet(Context, exportApacheParquetAction));
@@ -766,7 +770,6 @@ internal static partial class ActionRunner
 //   ImportPowerBiAction -> AwaitResult(ActionCommandDispatcher.RunImportPowerBi(Context, action))  (ActionCommandDispatcher.cs)
 //   ImportQlikViewAction -> Finish(ImportHelpers.ExecuteQlikViewImport(Context, action))
 //   ImportSasAction -> Finish(ImportHelpers.ExecuteSasImport(Context, action))
-//   IncomingHttpRequestAction -> AwaitResult(Morph.Engine.IncomingHTTPRequest.Run(Context, action))
 //   MorphServerCommandAction -> Finish(FieldsResult(ActionCommandDispatcher.RunMorphServerCommand(Context, action)))
 //   PowerBiCommandAction -> AwaitResult(ActionCommandDispatcher.RunPowerBiCommand(Context, action))  (ActionCommandDispatcher.cs)
 //   ProjectMetadataAction -> Finish(FieldsResult(ColumnBuilding.BuildMetadataFields(Context, action)))  (action type out)

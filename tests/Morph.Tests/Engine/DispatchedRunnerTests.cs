@@ -241,4 +241,32 @@ public class DispatchedRunnerTests
         Assert.Equal(new[] { "Amount" }, Array.ConvertAll(selected.Fields, f => f.Name));
         Assert.Equal(new[] { "Shop" }, Array.ConvertAll(removed.Fields, f => f.Name));
     }
+
+    // Incoming HTTP request: a run with no request (no input reader, none kept on the step) gives no table; a server
+    // run reads the request the server decomposed, whose records the step looks up by hidden-string keys that this
+    // build does not decode, so it ends in the step's missing-record error (its message a marker too).
+    [Fact]
+    public void Incoming_request_gives_no_table_without_a_request_and_misses_the_records_of_a_server_request()
+    {
+        var action = new IncomingHttpRequestAction();
+        var project = new Project();
+        var table = new Table("T");
+        project.StartModule.Groups[0].Tables.Add(table);
+        table.Actions.Add(action);
+        var request = new RunSessionInputDataRecord("httpRequest", new[] { new RunSessionInputValueItem("requestUrl", Microsoft.FSharp.Core.FSharpOption<string>.Some("/orders")) });
+        var reader = new RequestReader(IncomingRequestContainer.FromArray(Microsoft.FSharp.Core.FSharpOption<string>.Some("{}"), new[] { request }));
+        EvaluationContext Run(IRunSessionInputContainerBuilder builder) => new EvaluationContext(new Model(project.StartModule),
+            new RunSessionConfig(new Morph.CSContracts.DataConnectors.DataConnectorCollection(), null, null, null, null, builder == null ? null : Microsoft.FSharp.Core.FSharpOption<IRunSessionInputContainerBuilder>.Some(builder)), CancellationToken.None, null, "test");
+
+        var none = Dispatch(action, Run(null));
+        var error = Assert.Throws<Exception>(() => Dispatch(action, Run(reader)));
+
+        Assert.Empty(none.Fields);
+        Assert.Equal("_-1604483389", error.Message);
+    }
+
+    private sealed class RequestReader(IncomingRequestContainer container) : IRunSessionInputContainerBuilder
+    {
+        public System.Threading.Tasks.Task<IncomingRequestContainer> BuildContainerAsync(CancellationToken cancellationToken) => System.Threading.Tasks.Task.FromResult(container);
+    }
 }

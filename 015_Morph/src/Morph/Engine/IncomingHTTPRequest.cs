@@ -220,7 +220,7 @@ namespace Morph.Engine
 		{
 			get
 			{
-				return eq.cif;
+				return typeof(IncomingHttpRequestAction);
 			}
 		}
 
@@ -246,7 +246,7 @@ namespace Morph.Engine
 		{
 			get
 			{
-				return eq.cig;
+				return RequestItemColumns;
 			}
 		}
 
