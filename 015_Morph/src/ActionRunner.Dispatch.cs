@@ -740,6 +740,10 @@ internal static partial class ActionRunner
         {
             return Finish(FieldsResult(global::Morph.Engine.ImportFile.Sample(testAction)));
         }
+        if (Action is global::Morph.CSContracts.Actions.TestBAction testBAction)
+        {
+            return AwaitResult(global::TestActionHandlers.RunTestB(Context, testBAction));
+        }
             return ThrowUnsupported<Ply.Ply<ActionResult>>(null);
         }
 
@@ -777,4 +781,3 @@ internal static partial class ActionRunner
 //   RaiseIssueAction -> AwaitResult(RaiseIssueActions.ExecuteRaiseIssueAsync(Context, action))  (RaiseIssueActions.cs)
 //   SharePointCommandAction -> Finish(FieldsResult(ActionCommandDispatcher.RunSharePointCommand(Context, action)))
 //   SshCommandAction -> Finish(SshCommandRunner.RunSshCommand(Context, action))  (Morph.Engine.cs)
-//   TestBAction -> AwaitResult(TestActionHandlers.RunTestB(Context, action))

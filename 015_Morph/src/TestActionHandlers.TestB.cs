@@ -1,5 +1,5 @@
-// Moved unchanged out of TestActionHandlers.cs: the TestB action's runner, which runs its test through the
-// 005 TestActionDispatcher (see the OutOfBuild reason in part.props).
+// Moved out of TestActionHandlers.cs: the TestB action's runner, which runs its test through the 005
+// TestActionDispatcher; its steps with no body are written in TestActionHandlers.TestB.Steps.cs.
 using Microsoft.FSharp.Core;
 using System;
 using System.Runtime.CompilerServices;

@@ -120,4 +120,31 @@ public class SharePointListRunnerTests
         Assert.Equal(("Title", "Write report"), ((string)body["_-1523452397"]![0]!["_-1523470424"], (string)body["_-1523452397"]![0]!["_-1523457612"]));
         Assert.Equal(new[] { "ID", "Title" }, result.Fields.Select(f => f.Name));
     }
+
+    // The hidden Test B action, its SharePoint payload set to update items: the test dispatcher sends each row to its
+    // item as the list command does, and the run gives the rows it sent.
+    [Fact]
+    public void Test_B_update_items_sends_each_row_to_its_item()
+    {
+        var seen = new List<string>();
+        var action = new TestBAction { ActionPayload = new TestBAction.Sharepoint { Action = TestBAction.Sharepoint.SpAction.ListUpdateItems, ListName = "Tasks", IdColumnName = "ID" } };
+
+        var result = Run(baseUrl =>
+        {
+            var placed = Place(action, baseUrl);
+            action.FirstInput = new ActionMetaDataset(null)
+            {
+                Dataset = new Dataset(new[]
+                {
+                    new Field("ID", new UncompressedColumn(new[] { Cell.NewNumber(7m) })),
+                    new Field("Title", new UncompressedColumn(new[] { Cell.NewText("Write report") })),
+                }),
+            };
+            return DispatchedRunnerTests.Dispatch(action, placed);
+        }, seen, ("/fields", Fields), ("/_-15234518867_-1523452368", "{\"d\":{}}"));
+
+        Assert.Single(seen, s => s.StartsWith("POST /sites/team/_api/web/lists/GetByTitle('Tasks')/_-15234518867_-1523452368"));
+        Assert.Equal(new[] { "ID", "Title" }, result.Fields.Select(f => f.Name));
+        Assert.Equal(Cell.NewNumber(7m), result.Fields[0][0]);
+    }
 }

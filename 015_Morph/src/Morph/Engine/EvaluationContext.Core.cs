@@ -17,6 +17,14 @@ namespace Morph.Engine
         /// <summary>Gets the run's cancellation token (CancellationToken, under the name the test action runner reads).</summary>
         public System.Threading.CancellationToken Ct => TokenValue;
 
+        /// <summary>Gets the project of the model (Project, under the name the test action runner reads).</summary>
+        public Morph.CSContracts.Project CSharpCompatProject => ModelValue.Project;
+
+        /// <summary>
+        /// Gets the run's session config, whose Member the test action runner reads the shared connectors by.
+        /// </summary>
+        public RunSessionConfig DataConnectorsLock => ConfigValue;
+
         /// <summary>Gets the version of the engine that runs the action (its assembly's version).</summary>
         public string EngineVersion => typeof(EvaluationContext).Assembly.GetName().Version.ToString();
 

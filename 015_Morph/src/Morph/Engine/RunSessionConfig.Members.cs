@@ -24,6 +24,12 @@ namespace Morph.Engine
         public Morph.CSContracts.DataConnectors.DataConnectorCollection DataSources => SharedConnectorSetValue;
 
         /// <summary>
+        /// The connectors shared by every project of the run (SharedConnectorSet, under the name the test action runner
+        /// reads through EvaluationContext.DataConnectorsLock).
+        /// </summary>
+        public Morph.CSContracts.DataConnectors.DataConnectorCollection Member => SharedConnectorSetValue;
+
+        /// <summary>
         /// The shortest time limit a run takes, as the task validators check it: the run's timer
         /// (CancellationTokenSource) takes any span from zero on, and no file gives a longer minimum.
         /// </summary>

@@ -7,6 +7,7 @@ using Morph.CSContracts.DataConnectors;
 using Morph.DataDrivers.Integrators;
 using Morph.DataDrivers.Salesforce;
 using Morph.DataDrivers.SharePoint;
+using SharePointHelpers = Morph.DataDrivers.SharePoint.SharePointHelpers;
 using Morph.FSContracts;
 
 namespace Morph.DataDrivers.TestAction;
@@ -72,7 +73,7 @@ public class TestActionDispatcher : IDisposable
 					var sharepointDriver = new SharePointListDriver(connectorCasted);
 					switch (testCasted.Action)
 					{
-						case TestBAction.Sharepoint.SpAction.Extract:
+						case TestBAction.Sharepoint.SpAction.ListImportWithId:
 							var options = SharePointHelpers
 								.SharePointListImportDriverOptions.CreateDefault(testCasted
 									.ListName);
@@ -84,14 +85,14 @@ public class TestActionDispatcher : IDisposable
 								token);
 							return new CommandResult(new Dataset(fields), null);
 
-						case TestBAction.Sharepoint.SpAction.Truncate:
+						case TestBAction.Sharepoint.SpAction.ListTruncate:
 							await sharepointDriver.TruncateList(
 								testCasted.ListName, dataset, token);
 							// Truncate returns no data, so callers get the shared empty result.
 							return CommandResult.Empty;
 
-						case TestBAction.Sharepoint.SpAction.Export:
-							var exportResult = await sharepointDriver.ExportListAsync(
+						case TestBAction.Sharepoint.SpAction.ListInsertItems:
+							var exportResult = await sharepointDriver.InsertItemsAsync(
 								testCasted.ListName,
 								dataset,
 								default,
@@ -100,7 +101,7 @@ public class TestActionDispatcher : IDisposable
 								token);
 							return exportResult;
 
-						case TestBAction.Sharepoint.SpAction.Update:
+						case TestBAction.Sharepoint.SpAction.ListUpdateItems:
 							var updateResult =
 								await sharepointDriver.UpdateItemsAsync(
 									testCasted.ListName,
@@ -111,7 +112,7 @@ public class TestActionDispatcher : IDisposable
 									default,
 									token);
 							return updateResult;
-						case TestBAction.Sharepoint.SpAction.Delete:
+						case TestBAction.Sharepoint.SpAction.ListDeleteItems:
 							var deleteResult = await sharepointDriver.DeleteItemsAsync(
 								testCasted.ListName, dataset, testCasted.IdColumnName,
 								token);
