@@ -279,6 +279,14 @@ internal static partial class ActionRunner
         {
             return Finish(global::ImportHelpers.ExecuteDatasetImport(Context, importDatasetAction));
         }
+        if (Action is global::Morph.CSContracts.Actions.ExportDatasetAction exportDatasetAction)
+        {
+            return Finish(global::ExportActions.ExportDataset(Context, exportDatasetAction));
+        }
+        if (Action is global::Morph.CSContracts.Actions.IncomingHttpRequestAction incomingHttpRequestAction)
+        {
+            return AwaitResult(global::Morph.Engine.IncomingHTTPRequest.Run(Context, incomingHttpRequestAction));
+        }
         if (Action is global::Morph.CSContracts.Actions.ExportApacheParquetAction exportApacheParquetAction)
         {
             return Finish(global::ExportActions.ExportParquet(Context, exportApacheParquetAction));
@@ -752,6 +760,14 @@ internal static partial class ActionRunner
         {
             return Finish(FieldsResult(global::ActionCommandDispatcher.RunQlikSenseCommand(Context, qlikSenseCommandAction)));
         }
+        if (Action is global::Morph.CSContracts.Actions.TestAction testAction)
+        {
+            return Finish(FieldsResult(global::Morph.Engine.ImportFile.Sample(testAction)));
+        }
+        if (Action is global::Morph.CSContracts.Actions.TestBAction testBAction)
+        {
+            return AwaitResult(global::TestActionHandlers.RunTestB(Context, testBAction));
+        }
             return ThrowUnsupported<Ply.Ply<ActionResult>>(null);
         }
 
@@ -776,14 +792,10 @@ internal static partial class ActionRunner
 // Arms taken out until their runner (or, where marked, their action type) is in the build; until then
 // each of these action kinds ends in ThrowUnsupported. Action type -> what the arm returned:
 //   BulkExportDbAction -> AwaitResult(Morph.Engine.ExportDb.bulkExportDbCSharpTask(Context, action))  (ExportDb.BulkExport.cs: its driver's options name SqlDataConnector, out)
-//   ExportDatasetAction -> Finish(ExportActions.ExportDataset(Context, action))  (action type out)
 //   ExportPowerBiAction -> AwaitResult(ActionCommandDispatcher.RunExportPowerBi(Context, action))  (ActionCommandDispatcher.cs)
 //   ImportPowerBiAction -> AwaitResult(ActionCommandDispatcher.RunImportPowerBi(Context, action))  (ActionCommandDispatcher.cs)
 //   ImportQlikViewAction -> Finish(ImportHelpers.ExecuteQlikViewImport(Context, action))
 //   ImportSasAction -> Finish(ImportHelpers.ExecuteSasImport(Context, action))
-//   IncomingHttpRequestAction -> AwaitResult(Morph.Engine.IncomingHTTPRequest.Run(Context, action))
 //   PowerBiCommandAction -> AwaitResult(ActionCommandDispatcher.RunPowerBiCommand(Context, action))  (ActionCommandDispatcher.cs)
 //   ProjectMetadataAction -> Finish(FieldsResult(ColumnBuilding.BuildMetadataFields(Context, action)))  (action type out)
 //   SharePointCommandAction -> Finish(FieldsResult(ActionCommandDispatcher.RunSharePointCommand(Context, action)))
-//   TestAction -> Finish(FieldsResult(Morph.Engine.ImportFile.Sample(action)))
-//   TestBAction -> AwaitResult(TestActionHandlers.RunTestB(Context, action))
