@@ -15,11 +15,21 @@ public abstract class ListBasedFacetView : FacetViewBase
     public abstract FacetViewLine GetLine(int idx);
 
     /// <summary>
+    /// Makes the ordering of the filtered values before lines are read from it; a view that lists
+    /// its values on first read makes the list here.
+    /// </summary>
+    protected virtual void __ensure_initialized()
+    {
+    }
+
+    /// <summary>
     /// Returns a new array with at most <paramref name="count"/> lines of the facet-view.
     /// The starting index is an index into the ordering of the filtered values.
     /// </summary>
     public FacetViewLine[] GetLineRange(int startInclusive, int count)
     {
+        __ensure_initialized();
+        
         if (startInclusive < 0 ||
             startInclusive >= Length)
         {
@@ -49,6 +59,8 @@ public abstract class ListBasedFacetView : FacetViewBase
     /// </summary>
     public int FillLineBuffer(int startInclusive, FacetViewLine[] buffer)
     {
+        __ensure_initialized();
+        
         // A start past the end is not rejected here; the computed count then goes negative, the
         // loop does not run and that negative count is returned.
         if (startInclusive < 0 ||

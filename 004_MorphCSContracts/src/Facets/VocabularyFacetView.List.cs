@@ -83,6 +83,8 @@ public abstract class VocabularyFacetView : ListBasedFacetView
         return ordering;
     }
 
+    protected override void __ensure_initialized() => Ordering();
+
     public override FacetViewLine GetLine(int idx)
     {
         var rows = Ordering();
