@@ -578,7 +578,9 @@ namespace Morph.CSContracts
         [Description("Date with time")] DateTimeForceTimeMode,
         // A whole-number column, as the database rows trigger's column list (024 DbRowsAddedPollerTriggerDtoMapper) names
         // one apart from a number that may have a fraction; the readers here give every number column as Number.
-        [Description("Integer")] Integer
+        [Description("Integer")] Integer,
+        // A Unicode text column (NTEXT), which the PostgreSQL bulk export writes as text like Text.
+        [Description("Unicode text")] NText
     }
     /// <summary>
     /// Members are written in SQL type spelling. DOUBLE_PRECISION stands for the two-word type

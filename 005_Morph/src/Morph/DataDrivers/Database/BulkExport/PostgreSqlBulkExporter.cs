@@ -263,6 +263,7 @@ namespace Morph.DataDrivers.Database.BulkExport
 
                 //Text
                 case DbColumnType.Text:
+                case DbColumnType.NText:
                     // Any non-empty cell kind is written as its text content, so numbers and dates
                     // in text columns are not rejected.
                     writer.Write(cell.Content, npgsqlDbType);
