@@ -20,6 +20,10 @@ namespace Morph.CSContracts
         ///<summary>
         /// A path taken as the text it is, not made absolute
         ///</summary>
-        Text
+        Text,
+        ///<summary>
+        /// Parameter of the environment the project runs in, not resolved when the project is read
+        ///</summary>
+        EnvironmentParameter
     }
 }

@@ -60,7 +60,10 @@ public abstract class TypifiedPathControlBase : UserControl
 
         _cboType = new ComboBox { Margin = new Thickness(0, 0, 4, 0), MinWidth = 90 };
         foreach (TypifiedPathType t in Enum.GetValues(typeof(TypifiedPathType))) {
-            _cboType.Items.Add(t);
+            // An environment parameter path is not offered: nothing resolves one (the dependency views show it unresolved).
+            if (t != TypifiedPathType.EnvironmentParameter) {
+                _cboType.Items.Add(t);
+                }
             }
         _cboType.SelectedItem = TypifiedPathType.Path;
         _cboType.SelectionChanged += cboType_SelectionChanged;

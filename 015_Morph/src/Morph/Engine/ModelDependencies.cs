@@ -716,6 +716,11 @@ namespace Morph.Engine
                         // absolute path is resolved from the current parameter values.
                         paths = new Tuple<string, string>(StringUtil.InCurlyBraces(typifiedProgramPath.Value), typifiedProgramPath.GetAbsolutePathValue(actions[0].Project, parameters, (MetaDataset)null));
                         break;
+                    case TypifiedPathType.EnvironmentParameter:
+                        // An environment parameter is shown in brackets and is not resolved here,
+                        // so its full path is always empty.
+                        paths = new Tuple<string, string>(StringUtil.InBrackets(typifiedProgramPath.Value), string.Empty);
+                        break;
                     default:
                         // Any other path type fails hard.
                         paths = Helper.systemfail<Tuple<string, string>>(StringLookup.LookupString(-1667717876));
