@@ -17,19 +17,21 @@ namespace Morph.Server.BusinessLogic.EventBusHandlers.AwaitableHandlers;
 /// </summary>
 public class UserManagementAwaitableHandler : ValdelioEventHandlerBase<EventBase>
 {
+    private readonly IIdPSignInRegistrationService         _idPSignInRegistrationService;
     private readonly IUserAccountCommandsHandler           _userAccountCommandsHandler;
     private readonly IUserLoginsCommandsHandler            _userLoginsCommandsHandler;
     private readonly IUserIntIdentityCommandsHandler       _userIntIdentityCommandsHandler;
     private readonly IUserAccountBatchOperationsCommandsHandler _userAccountBatchOperationsCommandsHandler;
     private readonly IUserPermissionsCommandsHandler       _userPermissionsCommandsHandler;
 
-    public UserManagementAwaitableHandler(IUserAccountCommandsHandler userAccountCommandsHandler,
+    public UserManagementAwaitableHandler(IIdPSignInRegistrationService idPSignInRegistrationService, IUserAccountCommandsHandler userAccountCommandsHandler,
         IUserLoginsCommandsHandler userLoginsCommandsHandler,
         IUserIntIdentityCommandsHandler userIntIdentityCommandsHandler,
         IUserAccountBatchOperationsCommandsHandler userAccountBatchOperationsCommandsHandler,
         IUserPermissionsCommandsHandler userPermissionsCommandsHandler,
         IMailboxQueue<EventBase> queue, IServerLogger directLogger, IEventBusService eventBus) : base(queue, directLogger, eventBus)
     {
+        _idPSignInRegistrationService = idPSignInRegistrationService;
         _userAccountCommandsHandler   = userAccountCommandsHandler;
         _userLoginsCommandsHandler    = userLoginsCommandsHandler;
         _userIntIdentityCommandsHandler = userIntIdentityCommandsHandler;
