@@ -102,9 +102,7 @@ public partial class PostgreSqlDataConnector : DbDataConnectorBase
         {
             // With integrated security no password is passed. The user name is set only when one
             // is given; otherwise Npgsql chooses it.
-            // Npgsql has no IntegratedSecurity setting any more: GSS/SSPI is always on, so when the
-            // server asks for it Npgsql signs in with the integrated credentials (and takes the user
-            // name from Kerberos when none is set).
+            nsb.IntegratedSecurity = this.IntegratedSecurity;
             if (!string.IsNullOrEmpty(this.UserName))
             {
                 nsb.Username = this.UserName;
