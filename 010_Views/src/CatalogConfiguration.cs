@@ -20,6 +20,8 @@ namespace Morph
         private readonly LocationAndSize searchDialogSettings = new LocationAndSize("SearchAndReplaceDialog", 600, 450);
         // The placement of the dialog that adds or edits a catalog item command (Views.CatalogCommandDialog).
         private readonly LocationAndSize commandDialogSettings = new LocationAndSize("CatalogCommandDialog", 640, 560);
+        // The placement of the window that publishes a project to the catalog (Views.PublishWindow).
+        private readonly LocationAndSize publishWindowLayout = new LocationAndSize("PublishWindow", 600, 450);
         private readonly ComputationDialogSettings computationDialogSettings = new ComputationDialogSettings();
         // The placement of the window that adds a result to the catalog (AddCatalogItemWindow) and its column widths.
         private readonly MainWindowSettings2 settings = new MainWindowSettings2("AddCatalogItemWindow");
@@ -38,6 +40,8 @@ namespace Morph
         public LocationAndSize GetSearchDialogSettings() => searchDialogSettings;
 
         public LocationAndSize GetCommandDialogSettings() => commandDialogSettings;
+
+        public LocationAndSize GetPublishWindowLayout() => publishWindowLayout;
 
         public ComputationDialogSettings GetComputationDialogSettings() => computationDialogSettings;
 
@@ -69,6 +73,7 @@ namespace Morph
             windowSettings.Read(element);
             searchDialogSettings.Read(element);
             commandDialogSettings.Read(element);
+            publishWindowLayout.Read(element);
             computationDialogSettings.Read(element);
             settings.Load(element);
             catalogUiStateConfiguration.Load(element);
@@ -88,6 +93,7 @@ namespace Morph
             windowSettings.Save(element);
             searchDialogSettings.Save(element);
             commandDialogSettings.Save(element);
+            publishWindowLayout.Save(element);
             computationDialogSettings.Save(element);
             settings.Save9(element);
             catalogUiStateConfiguration.Save9(element);

@@ -289,7 +289,7 @@ namespace Views
                     {
                         // The move reassigns result, so the check below covers the move when there
                         // is one and the create or update otherwise.
-                        result = await serverConnection.ApiClient.CatalogMoveItem(serverConnection.ApiSession, serverConnection.SpaceName, catalogItem, catalogDirectory, global::Morph.DataDrivers.ExtendedMorphSdk.ExtendedMorphServerApiClient.OnConflict.OnConflictRename, default);
+                        result = await serverConnection.ApiClient.CatalogMoveItem(serverConnection.ApiSession, serverConnection.SpaceName, catalogItem, catalogDirectory, global::Morph.DataDrivers.ExtendedMorphSdk.ExtendedMorphServerApiClient.OnConflict.ChangeName, default);
                     }
 
                     if (result.IsOk)

@@ -109,6 +109,21 @@ namespace Views
 			return GetCurrentSelection();
 		}
 
+		/// <summary>
+		/// Fails when no table is selected: the callback runs first, then the list takes the focus
+		/// and the error names it ('Foo is not specified.'), as the required combo box check does.
+		/// </summary>
+		public bool ValidateSelection(string name, Action beforeMessageCallback)
+		{
+			if (GetSelectedTable() != null)
+				return true;
+
+			beforeMessageCallback?.Invoke();
+			Focus();
+			MessageDialogs.ShowError($"{name} {Morph.CSContracts.Localization.Localizer.Localize("is not specified")}.", this);
+			return false;
+		}
+
 		public string GetSelectedTableName()
 		{
 			if (GetCurrentSelection() == null)

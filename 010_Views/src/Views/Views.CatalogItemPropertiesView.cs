@@ -10,6 +10,8 @@ using static Morph.CSContracts.Util.EnumUtil;
 using static Morph.CSContracts.Util.HelperUtil;
 using Morph.CSContracts.Catalog.Results;
 using static Morph.Wpf.Common.Utils.WpfUtil;
+// EnableControls and SetVisibility are declared on its base, which a static using does not reach
+using static Morph.CSContracts.Util.WpfUtil;
 using Morph.DataDrivers.MorphServer;
 using System.Windows;
 using System.Windows.Controls;

@@ -365,6 +365,7 @@ namespace Morph.Workflow
    CommandManager.Register(AddRemoveFavoritesCommandName, btnFavorite);
    CommandManager.Register(GenerateDocumentationCommandName, btnGenerateDocumentation);
    CommandManager.Register(PublishCommandName, btnPublish);
+   CommandManager.Register(PublishToCatalogCommandName, btnPublishToCatalog);
    CommandManager.Register(ScheduleCommandName, btnSchedule);
    CommandManager.Register(EmbeddedConnectorsCommandName, btnEmbeddedConnectors);
 
@@ -484,6 +485,7 @@ namespace Morph.Workflow
     case ReloadRunCommandName: e.SetIsHandled(WorkArea.CanReloadRun); break;
     case PublishCommandName: e.SetIsHandled(CanPublishProject); break;
     case GenerateDocumentationCommandName: e.SetIsHandled(CanPublishProject); break;
+    case PublishToCatalogCommandName: e.SetIsHandled(CanPublishProject); break;
     case AddRemoveFavoritesCommandName: e.SetIsHandled(CanAddRemoveFavorite); break;
     case ScheduleCommandName: e.SetIsHandled(CanScheduleProject); break;
     case RunActionCommandName: e.SetIsHandled(WorkArea.CanRunAction); break;
@@ -631,6 +633,7 @@ namespace Morph.Workflow
     case AddRemoveFavoritesCommandName: AddRemoveFavorite(); break;
     case GenerateDocumentationCommandName: GenerateDocumentation(); break;
     case PublishCommandName: PublishProject(); break;
+    case PublishToCatalogCommandName: PublishProjectToCatalog(); break;
     case ScheduleCommandName: ScheduleProject(); break;
     case RemoveCommandName: WorkArea.RemoveSelectedTable(); break;
     case DeriveTableCommandName:
@@ -1511,6 +1514,16 @@ namespace Morph.Workflow
    }
 
    RepositoryProgressController.LoadRepository(() => PublishProjectDialog.ShowPublishProjectDialog(Project, MainWindow), true, null);
+  }
+
+  private void PublishProjectToCatalog()
+  {
+   if (!CanPublishProject)
+   {
+    return;
+   }
+
+   PublishWindow.Open(Project, MainWindow);
   }
 
   public void ReceiveDatasetFromServer()

@@ -52,7 +52,9 @@ public sealed partial class ExtendedMorphServerApiClient : MorphServerApiClient,
     {
         Fail,
         Skip,
-        Overwrite
+        Overwrite,
+        // The item is kept under the first name its folder has free (the server's OnCollision.ChangeName)
+        ChangeName
     }
     
     public partial class SearchOptions
