@@ -117,6 +117,7 @@ namespace Views
                 Dataset dataset = ContractsUtil.IDatasetToDataset(this.GetDataset());
                 resultingInputAction = Global.WorkArea.SendToModule(module, dataset);
                 Mouse.OverrideCursor = null;
+                this.Completed?.Invoke(this, EventArgs.Empty);
                 return true;
             } catch (Exception ex) {
                 // The wait cursor is cleared on both the success path and the error path, so a
@@ -128,6 +129,24 @@ namespace Views
         }
 
         public event EventHandler SelectionChanged;
+
+        /// <summary>
+        /// Raised by a double click on a module: the owner sends the dataset there.
+        /// </summary>
+        public event EventHandler Accepted;
+
+        /// <summary>
+        /// Raised once the dataset has been sent to a module.
+        /// </summary>
+        public event EventHandler Completed;
+
+        private void OnModuleListDoubleClick(object sender, MouseButtonEventArgs e)
+        {
+            if (this.ModuleList.SelectedItem is Module)
+            {
+                this.Accepted?.Invoke(this, EventArgs.Empty);
+            }
+        }
         
         private void OnSelectionChanged()
         {

@@ -24,6 +24,10 @@ namespace Views
         public event EventHandler? SubmitStarted;
         public event EventHandler? SubmitCompleted;
         public event EventHandler? DataChanged;
+        /// <summary>
+        /// Raised once an issue has been created on the server.
+        /// </summary>
+        public event EventHandler? Completed;
 
 
         // -- Attributes --
@@ -545,6 +549,7 @@ namespace Views
                 // Mark as clean...
                 SetIsUploading(true);
 
+                Completed?.Invoke(this, EventArgs.Empty);
                 return true;
             }
             catch (Exception ex)

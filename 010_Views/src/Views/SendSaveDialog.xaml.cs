@@ -252,6 +252,18 @@ namespace Views
             }
             SetContractType();
         }
+        private void OnSandboxAccepted(object? sender, EventArgs e)
+        {
+            SendSave();
+        }
+        private void OnModuleAccepted(object? sender, EventArgs e)
+        {
+            SendSave();
+        }
+        private void OnModuleCompleted(object? sender, EventArgs e)
+        {
+            DialogResult = true;
+        }
         private void OnServerStateChanged(object? sender, EventArgs e)
         {
             ValidateButtons();
@@ -275,6 +287,10 @@ namespace Views
         private void OnIssueBusyEnded(object? sender, EventArgs e)
         {
             WpfUtil.EnableControls(true, actionButton);
+        }
+        private void OnIssueCompleted(object? sender, EventArgs e)
+        {
+            DialogResult = true;
         }
         /// <summary>
         /// The choice is applied by replacing _InitialDataset, because every panel reads only

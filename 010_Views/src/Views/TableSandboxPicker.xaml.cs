@@ -239,6 +239,20 @@ namespace Views
         }
 
         public event EventHandler Changed;
+
+        /// <summary>
+        /// Raised by a double click on a table: the owner sends the dataset to it.
+        /// </summary>
+        public event EventHandler Accepted;
+
+        private void TablesList_DoubleClick(object sender, MouseButtonEventArgs e)
+        {
+            if (tableList.SelectedItem is Table)
+            {
+                useTableRadio.IsChecked = true;
+                Accepted?.Invoke(this, EventArgs.Empty);
+            }
+        }
         protected void RaiseChanged()
         {
             if (Changed != null)
