@@ -5,6 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.Logging;
+using Morph.DataDrivers.Pushover;
 using Views;
 
 namespace Morph.DataConnectors
