@@ -78,6 +78,27 @@ public class DatabaseExportRunnerTests : IDisposable
     }
 
     [Fact]
+    public void A_delete_of_rows_not_matching_removes_the_rows_whose_key_is_not_in_the_input()
+    {
+        var action = new DeleteDbRowsByKeysAction
+        {
+            TableName = new TypifiedText("people", TypifiedTextType.Text),
+            MatchingColumns = new MatchingColumnCollection(new[] { new NamePair("name", "name") }),
+            DeleteNotMatching = true,
+        };
+        var context = Place(action, "insert into people values (1, 'Ann'), (3, 'Cy'), (2, 'Bob'), (4, 'Dee')");
+        // Text keys: the key table the delete matches against takes no number columns.
+        action.FirstInput = new ActionMetaDataset(null) { Dataset = new Dataset(new[]
+        {
+            new Field("name", Compression.compressCells(CancellationToken.None, new[] { Cell.NewText("Ann"), Cell.NewText("Bob") })),
+        }) };
+
+        DispatchedRunnerTests.Dispatch(action, context);
+
+        Assert.Equal("Ann,Bob", _connector.ExecuteScalar("select group_concat(name, ',') from (select name from people order by id)"));
+    }
+
+    [Fact]
     public void A_select_by_keys_run_through_the_dispatch_reads_the_rows_whose_key_is_in_the_input()
     {
         var action = new SelectDbRowsAction

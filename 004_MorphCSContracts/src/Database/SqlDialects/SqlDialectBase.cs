@@ -897,6 +897,7 @@ public abstract partial class SqlDialectBase : ISqlDialect {
             }
             sb.Append(')');
         }
+        sb.Append(')');
         return sb.ToString();
     }
 
@@ -1240,14 +1241,14 @@ public abstract partial class SqlDialectBase : ISqlDialect {
     }
 
     public string GenerateDeleteWhereExistsCommand(DbTable targetTable, DbTable secondTable,
-            Dictionary<string, DbColumn> columnsToMatch, bool matchNulls
+            Dictionary<string, DbColumn> columnsToMatch, bool matchNulls, bool notExists = false
     ) {
         var targetTableWrapped = WrapDbTableName(targetTable);
         var secondTableWrapped = WrapDbTableName(secondTable);
 
         var sb = new System.Text.StringBuilder("DELETE FROM ");
         sb.Append(targetTableWrapped);
-        sb.AppendLine(" WHERE ");
+        sb.AppendLine(notExists ? " WHERE NOT " : " WHERE ");
 
         sb.Append(GenerateSubqueryForExistsCondition(targetTableWrapped, secondTableWrapped, columnsToMatch, matchNulls));
         sb.Append(')');

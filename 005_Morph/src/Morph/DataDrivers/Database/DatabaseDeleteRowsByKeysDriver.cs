@@ -164,7 +164,7 @@ namespace Morph.DataDrivers.Database
             }
             cancellationToken.ThrowIfCancellationRequested();
 
-            string cmd = SqlDialect.GenerateDeleteWhereExistsCommand(table, tempTable, matchedKeys.MatchingColumnsDict, SqlDialect.IsNullAllowedInMatching);
+            string cmd = SqlDialect.GenerateDeleteWhereExistsCommand(table, tempTable, matchedKeys.MatchingColumnsDict, SqlDialect.IsNullAllowedInMatching, notExists: true);
             Exception ee = null;
             try
             {
