@@ -75,6 +75,12 @@ internal sealed class DisplayOptions
     public DecimalSeparator GetDecimalSeparator() => GetNumberSeparator();
 
     /// <summary>
+    /// The number separator under the name the add-data dialog's paste page (Views.ClipboardImportPanel) reads it
+    /// by: its decimal separator choice starts on it.
+    /// </summary>
+    public DecimalSeparator DecimalSeparators() => GetNumberSeparator();
+
+    /// <summary>
     /// The preferences dialog's "Run queries on open" (AutoRunQueries, kept in the auto-fit-columns slot) under the
     /// name the query window reads it by: a new query builder query starts with auto preview (its AutoRunQuery) on.
     /// </summary>

@@ -64,9 +64,9 @@ namespace Views
             {
                 // Actions that read a file start in the default input-file mode before the editor
                 // is bound to their definition.
-                inputFileAction.InputFileDefinition.Mode = InputFileDefinitionMode.Default;
-                this.InputFileHost.SetFileDefinition(inputFileAction.InputFileDefinition);
-                this.InputFileHost.SetFilterPattern(inputFileAction.SearchExtensions);
+                inputFileAction.InputFileDefinition.Mode = InputFileDefinitionMode.Single;
+                this.InputFileHost.SetDefinition(inputFileAction.InputFileDefinition);
+                this.InputFileHost.SetSearchExtensions(inputFileAction.SearchExtensions);
             }
 
             // Runs for every action, including those without an input file, which keeps whatever
@@ -112,7 +112,7 @@ namespace Views
         {
             if (this.selectedAction != null)
             {
-                if (this.InputFileHost.TrySaveDefinition())
+                if (this.InputFileHost.ValidateSource())
                 {
                     Global.WorkArea.AddTableToSelectedWorkspace(new List<ActionBase> { this.selectedAction }, null, null, true, true, null);
                     return true;

@@ -12,7 +12,7 @@ using System.Windows;
 
 namespace Views
 {
-    internal sealed partial class CatalogSearchPanel : PageBase
+    internal sealed partial class CatalogSearchPanel : NotifyingUserControl
     {
         private bool hasResults;
         private bool hasError;
@@ -23,17 +23,26 @@ namespace Views
             InitializeComponent();
             // These three kinds define which search results are kept, since IsIncludedResult reads
             // them back from the browser.
-            this.CatalogBrowser.SetResultTypes(new CatalogResultType[3] { CatalogResultType.Asset, CatalogResultType.Dashboard, CatalogResultType.Query });
-            this.ErrorPanel.Configure(StringTable.ResolveString(548666039), 75.0, 10.0, HorizontalAlignment.Center, OnRetryClick);
+            this.CatalogBrowser.SetResultTypes(new CatalogResultType[3] { CatalogResultType.Dataset, CatalogResultType.Dashboard, CatalogResultType.DatabaseQuery });
+            this.ErrorPanel.AddRowButton(StringTable.ResolveString(548666039), 75.0, 10.0, HorizontalAlignment.Center, OnRetryClick);
         }
 
-        public override void OnDetached()
+        /// <summary>
+        /// The add-data dialog calls this when it shows the page: the catalogue is loaded, as leaving the page
+        /// (OnUnloaded) stops a load still running.
+        /// </summary>
+        public override void OnLoaded()
+        {
+            ReloadCatalogAsync();
+        }
+
+        public override void OnUnloaded()
         {
             // Leaving the page stops any running search, fetch or catalogue load.
             CancelPending();
         }
 
-        public override string GetViewKey()
+        public string GetViewKey()
         {
             return StringTable.ResolveString(548666581);
         }
@@ -83,7 +92,7 @@ namespace Views
             searchCancellation = new CancellationTokenSource();
             try
             {
-                List<CatalogSearchResult> list = await CatalogItemService.SearchRecordsAsync(GetSearchText(), new Guid?(), null, searchCancellation);
+                List<CatalogSearchResult> list = await CatalogOperations.SearchRecordsAsync(GetSearchText(), new Guid?(), null, searchCancellation);
                 List<CatalogSearchResult> source = new List<CatalogSearchResult>();
                 foreach (CatalogSearchResult item in list.Where(IsIncludedResult).ToList())
                 {
@@ -180,7 +189,7 @@ namespace Views
             // catalogue load, and a later search cancels this fetch.
             CancelPending();
             searchCancellation = new CancellationTokenSource();
-            CatalogItem catalogItem = await CatalogItemService.GetItemWithCallbacksAsync(assetId, delegate
+            CatalogItem catalogItem = await CatalogOperations.GetItemWithCallbacksAsync(assetId, delegate
             {
                 ShowBusy(StringTable.ResolveString(548666496));
             }, HideBusy, delegate (Exception ex)

@@ -21,9 +21,9 @@ namespace Views
         {
             this.InitializeComponent();
 
-            TextSeparatorSelector.SetEnumOptionsExcept(new[] { TextSeparatorType.Whitespace, TextSeparatorType.Custom });
+            TextSeparatorSelector.SetEnumOptionsExcept(new[] { TextSeparatorType.Space, TextSeparatorType.Custom });
             DecimalSeparatorSelector.SetEnumOptions(Configuration.Preferences.DecimalSeparators());
-            ThousandSeparatorSelector.SetEnumOptions(ThousandSeparator.DotOrCommaOnInputValue);
+            ThousandSeparatorSelector.SetEnumOptions(ThousandSeparator.Default);
             // Detection runs once here because clipboard change notifications are only subscribed
             // in OnLoaded.
             UpdateDetectedOptionsBasedOnClipboardContent();
@@ -76,12 +76,12 @@ namespace Views
 
             // The current selections go in as hints. If detection fails, the method returns and
             // the user's selections stay as they are.
-            if(!DataDriversUtil.TryDetectParsingOptionsForString(Clipboard.GetText(), GetSelectedTextSeparatorType(), GetSelectedDecimalSeparator(), GetSelectedThousandSeparator(), TextSeparator.GetDefaultSingleCharSeparators(), ref options))
+            if(!DataDriversUtil.TryDetectParsingOptionsForString(Clipboard.GetText(), GetSelectedTextSeparatorType(), GetSelectedDecimalSeparator(), GetSelectedThousandSeparator(), TextSeparator.GetDefaultSingleCharSeparators(), out options))
                 return;
 
             // This excludes the same separator types as the constructor, so detection can never
             // select an option the panel does not offer.
-            TextSeparatorSelector.SetEnumOptionsWithSelection(options.Delimiter, new[] { TextSeparatorType.Whitespace, TextSeparatorType.Custom });
+            TextSeparatorSelector.SetEnumOptionsWithSelection(options.Delimiter, new[] { TextSeparatorType.Space, TextSeparatorType.Custom });
             DecimalSeparatorSelector.SetEnumOptions(options.DecimalSeparator);
             ThousandSeparatorSelector.SetEnumOptions(options.GroupSeparator);
             // A checked toggle means "no header row", which matches how AcquireDatasetAsync reads
@@ -114,7 +114,7 @@ namespace Views
                 // value it needs is read into locals above, because WPF controls may only be read
                 // on the UI thread.
                 var dataset = await Task.Run(() =>
-                    FeatureFlags.UseLegacyCsvParser
+                    Morph.Engine.FeatureFlags.UseLegacyCsvParser
                     ? ClipboardTextImportDriver.ParseDataset(clipboardContent, columnsDontHaveHeaders, textSeparator, decimalSeparator, thousandSeparator)
                     : NewClipboardTextImportDriver.ParseDataset(clipboardContent, columnsDontHaveHeaders, textSeparator, decimalSeparator, thousandSeparator));
 
@@ -138,6 +138,13 @@ namespace Views
         }
 
         TextSeparator GetClipboardTextSeparator() => new(GetSelectedTextSeparatorType());
+
+        // The options chosen on the panel's three separator groups.
+        TextSeparatorType GetSelectedTextSeparatorType() => TextSeparatorSelector.GetSelectedEnum<TextSeparatorType>();
+
+        DecimalSeparator GetSelectedDecimalSeparator() => DecimalSeparatorSelector.GetSelectedEnum<DecimalSeparator>();
+
+        ThousandSeparator GetSelectedThousandSeparator() => ThousandSeparatorSelector.GetSelectedEnum<ThousandSeparator>();
 
         public override string GetDescription() => ResourceStrings.ResolveString(548667011);
 

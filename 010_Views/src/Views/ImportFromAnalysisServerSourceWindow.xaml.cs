@@ -48,7 +48,7 @@ namespace Views
 
             this.UpdateFileFormatSettingsView();
 
-            this._fileSelector.Initialize(Morph.FileTree.FileBrowser.MorphFileTreeViewModel.WidgetIdDefaultForApp, string.Empty);
+            this._fileSelector.Initialize(Import.DatasetFileExtension, string.Empty);
 
             this.SetImportMode(ImportMode.Full);
             this.UpdateDataTransferControlStates();

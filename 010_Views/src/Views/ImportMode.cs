@@ -29,6 +29,11 @@ namespace Views
 
         // The work area's names
         New = FromServerDataset,
-        UpdateSandbox = FromLinkOnlyAnalysisView
+        UpdateSandbox = FromLinkOnlyAnalysisView,
+
+        // The names of the add-data dialog's server page (Views.DatasetImportDialog): an import step
+        // on the server file (Full), or the dataset read at once into a sandbox (Analysis)
+        Full = FromLinkDataset,
+        Analysis = FromLinkOnlyAnalysisView
     }
 }

@@ -93,6 +93,16 @@ namespace Views
             SetPromptTextDependingToMode();
         }
 
+        /// <summary>
+        /// The name the add-data dialog's files page (Views.ActionRunPage) calls once the action's
+        /// definition is set: it shows the definition held (its path, mode and column), as this
+        /// editor keeps no folder path of its own; without a definition nothing changes.
+        /// </summary>
+        public void InitializeFolderPath()
+        {
+            Refresh();
+        }
+
         private void SetVisibilityDependingToMode()
         {
             WpfUtil.SetVisibility(SourceModeSelector.SelectedIndex == 0, FilePathControl);

@@ -118,6 +118,12 @@ namespace Views
         public bool IsErrorShown() => shownException != null && HasMessage();
 
         /// <summary>
+        /// The name the add-data dialog (Views.EditDataCommandControl) asks <see cref="IsErrorShown"/> by: while a
+        /// page's error is shown, the dialog shows this label in place of its pages.
+        /// </summary>
+        public bool HasError() => IsErrorShown();
+
+        /// <summary>
         /// Plain text is not an error, so the details button is hidden.
         /// </summary>
         public override void OnTextChanged(string val)

@@ -61,4 +61,9 @@ namespace Views
     internal sealed class DelayedBusyIndicator : ProgressOverlay
     {
     }
+
+    /// <summary>The overlay as the add-data dialog's paste page (Views.ClipboardImportPanel) shows it while it reads the clipboard.</summary>
+    internal sealed class DelayedMessage : ProgressOverlay
+    {
+    }
 }

@@ -2292,6 +2292,8 @@ namespace Morph.Workflow
 
    WorkArea.SwitchFromAnalysisMode();
    tabCommands.SelectedItem = this.tbiMain;
+
+   AddDataCommands.ShowAddDataDialog(Window.GetWindow(this));
   }
 
   #endregion
