@@ -21,6 +21,7 @@ internal sealed class QvdMetadataLoader
     private long _metaLength;
     private long _metaOffset;
     private List<QvdColumnVocabulary> _fieldMetadata;
+    private XDocument _headerXml;
 
     public QvdMetadataLoader()
     {
@@ -47,6 +48,9 @@ internal sealed class QvdMetadataLoader
 
     public void SetFields(List<QvdColumnVocabulary> value) => _fieldMetadata = value;
 
+    /// <summary>The XML header as read by the last ReadMetadataAsync (the metadata import reads its elements).</summary>
+    public XDocument GetHeaderXml() => _headerXml;
+
     /// <summary>
     /// Fields are appended to the existing list, so calling this twice on one instance doubles the
     /// field list.
@@ -72,6 +76,7 @@ internal sealed class QvdMetadataLoader
                 }
 
                 var xmlDoc = XDocument.Parse(Encoding.UTF8.GetString(memStream.ToArray()));
+                _headerXml = xmlDoc;
                 // The header length excludes the zero byte, since only bytes before it were
                 // written to the buffer.
                 var metaLength = (int)memStream.Length;

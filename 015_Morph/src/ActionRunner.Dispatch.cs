@@ -271,6 +271,10 @@ internal static partial class ActionRunner
         {
             return Finish(global::ImportHelpers.ExecuteSpssImport(Context, importSpssAction));
         }
+        if (Action is global::Morph.CSContracts.Actions.ImportQlikViewAction importQlikViewAction)
+        {
+            return Finish(global::ImportHelpers.ExecuteQlikViewImport(Context, importQlikViewAction));
+        }
         if (Action is global::Morph.CSContracts.Actions.ImportApacheParquetAction importApacheParquetAction)
         {
             return Finish(global::ImportHelpers.ExecuteParquetImport(Context, importApacheParquetAction));
@@ -794,7 +798,6 @@ internal static partial class ActionRunner
 //   BulkExportDbAction -> AwaitResult(Morph.Engine.ExportDb.bulkExportDbCSharpTask(Context, action))  (ExportDb.BulkExport.cs: its driver's options name SqlDataConnector, out)
 //   ExportPowerBiAction -> AwaitResult(ActionCommandDispatcher.RunExportPowerBi(Context, action))  (ActionCommandDispatcher.cs)
 //   ImportPowerBiAction -> AwaitResult(ActionCommandDispatcher.RunImportPowerBi(Context, action))  (ActionCommandDispatcher.cs)
-//   ImportQlikViewAction -> Finish(ImportHelpers.ExecuteQlikViewImport(Context, action))
 //   ImportSasAction -> Finish(ImportHelpers.ExecuteSasImport(Context, action))
 //   PowerBiCommandAction -> AwaitResult(ActionCommandDispatcher.RunPowerBiCommand(Context, action))  (ActionCommandDispatcher.cs)
 //   ProjectMetadataAction -> Finish(FieldsResult(ColumnBuilding.BuildMetadataFields(Context, action)))  (action type out)

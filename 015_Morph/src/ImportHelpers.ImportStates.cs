@@ -35,6 +35,17 @@ internal static partial class ImportHelpers
         }
     }
 
+    internal sealed partial class QlikViewImportState
+    {
+        /// <summary>
+        /// Imports one .qvd file with the step's mode, columns and top rows (evaluated once for the step).
+        /// </summary>
+        internal Task<Morph.DataDrivers.Common.ImportResult> iei(string filePath, Morph.DataDrivers.Common.ImportContext importContext)
+        {
+            return ImportQlikViewAsync(Context, Action, Columns, TopRows, filePath, importContext);
+        }
+    }
+
     internal sealed partial class ExcelImportState
     {
         /// <summary>

@@ -1,5 +1,3 @@
-// The QlikView (QVD) import runner, moved unchanged out of ImportHelpers.cs: QvdImportDriver and the file step of
-// QlikViewImportState (iei) stand nowhere.
 using System;
 using System.Runtime.InteropServices;
 using System.Threading.Tasks;
