@@ -47,6 +47,11 @@ namespace Morph.CSContracts
         PossibleNumberExpressionOrString = Text,
         // The name the catalog parameters list gives a new parameter's value (a number, given as text like the
         // values the catalog dialogs give)
-        Decimal = Text
+        Decimal = Text,
+        // The name the Tableau flow parameter list gives a value picked from the flow parameter's list of values
+        // (the value editor's list option, which sets List when it is chosen)
+        ReadOnlyContentMenu = List,
+        // The name the Tableau flow parameter list gives a value that refers to a project parameter by its name
+        ParameterName = Parameter
     }
 }

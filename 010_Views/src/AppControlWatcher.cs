@@ -209,6 +209,9 @@ internal sealed class AppControlWatcher(IEnumerable? control, Action<EventArgs> 
                 case CatalogParametersControl cpc:
                     cpc.PropertyChanged += ValueChanged;
                     break;
+                case TableauFlowParametersControl tcfpc:
+                    tcfpc.PropertyChanged += ValueChanged;
+                    break;
                 case TableSourceSelector tss:
                     tss.ValueChanged += ValueChanged;
                     break;
@@ -516,6 +519,9 @@ internal sealed class AppControlWatcher(IEnumerable? control, Action<EventArgs> 
                     break;
                 case DataConnectorSelector dcs:
                     dcs.SelectionChanged -= ValueChanged;
+                    break;
+                case TableauFlowParametersControl tcfpc:
+                    tcfpc.PropertyChanged -= ValueChanged;
                     break;
                 case FilteredItemComboBox ficb:
                     ficb.SelectionChanged -= ValueChanged;
