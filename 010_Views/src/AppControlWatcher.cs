@@ -292,6 +292,12 @@ internal sealed class AppControlWatcher(IEnumerable? control, Action<EventArgs> 
                 case PowerBiImportView pbiv:
                     pbiv.AddChangedHandler(ValueChanged);
                     break;
+                case SalesforceQueryPage sqp:
+                    sqp.QueryChanged += ValueChanged;
+                    break;
+                case ColumnMappingView cmv:
+                    cmv.AddMappingChanged(ValueChanged);
+                    break;
                 case CatalogAssetEditor cae:
                     cae.ValueChanged += ValueChanged;
                     cae.TypeChanged += ValueChanged;
@@ -514,14 +520,14 @@ internal sealed class AppControlWatcher(IEnumerable? control, Action<EventArgs> 
                 case CatalogParametersControl cpc:
                     cpc.PropertyChanged -= ValueChanged;
                     break;
+                case TableauFlowParametersControl tcfpc:
+                    tcfpc.PropertyChanged -= ValueChanged;
+                    break;
                 case TableSourceSelector tss:
                     tss.ValueChanged -= ValueChanged;
                     break;
                 case DataConnectorSelector dcs:
                     dcs.SelectionChanged -= ValueChanged;
-                    break;
-                case TableauFlowParametersControl tcfpc:
-                    tcfpc.PropertyChanged -= ValueChanged;
                     break;
                 case FilteredItemComboBox ficb:
                     ficb.SelectionChanged -= ValueChanged;
@@ -596,6 +602,12 @@ internal sealed class AppControlWatcher(IEnumerable? control, Action<EventArgs> 
                     break;
                 case PowerBiImportView pbiv:
                     pbiv.RemoveChangedHandler(ValueChanged);
+                    break;
+                case SalesforceQueryPage sqp:
+                    sqp.QueryChanged -= ValueChanged;
+                    break;
+                case ColumnMappingView cmv:
+                    cmv.RemoveMappingChanged(ValueChanged);
                     break;
                 case CatalogAssetEditor cae:
                     cae.ValueChanged -= ValueChanged;

@@ -12,7 +12,7 @@ using System.Windows.Input;
 using Morph.CSContracts;
 using Morph.DataDrivers.Salesforce;
 using Morph.CSContracts.Util;
-using Morph.Wpf.Common.Util;
+using Morph.Wpf.Common.Utils;
 
 namespace Views
 

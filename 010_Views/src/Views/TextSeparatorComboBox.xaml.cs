@@ -13,7 +13,7 @@ using Morph.CSContracts.Util;
 
 namespace Views
 {
-    internal sealed class SalesforceObjectFieldColumns : ActionTextBox
+    internal sealed class SalesforceColumnSelectionTextBox : ActionTextBox
     {
         public TypifiedText ObjectName
         {
@@ -37,7 +37,7 @@ namespace Views
         public MetaDataset GetMetaDataset() { return _dataset; }
         public void SetMetaDataset(MetaDataset dataset) { _dataset = dataset; } 
 
-        public SalesforceObjectFieldColumns()
+        public SalesforceColumnSelectionTextBox()
         {
             SetActionEnabled(true);
 
@@ -97,7 +97,7 @@ namespace Views
             {
                 if (_objectName != null)
                 {
-                    return _objectName.GetTextValue(Module.Parameters, GetMetaDataset(), addDelimiters: false);
+                    return _objectName.GetTextValue(Morph.Global.Module.Parameters, GetMetaDataset());
                 }
             }
             catch (Exception ex)
@@ -134,7 +134,9 @@ namespace Views
                 // the describe call throw OperationCanceledException.
                 DialogLauncher.ShowBlockingDialog("Retrieving fields", _cts, null, 200);
 
-                var descriptor = await GetObjectExplorer().DescribeObject(name, includeRelationships: true, cancellationToken: _cts.Token);
+                // The explorer's descriptor always carries the object's relationships; a cached
+                // description may serve, as for the object tree.
+                var descriptor = await GetObjectExplorer().DescribeObject(name, true, _cts.Token);
 
                 var fieldNames = descriptor?.FieldNames;
                 
