@@ -52,6 +52,8 @@ namespace Morph.CSContracts
         // (the value editor's list option, which sets List when it is chosen)
         ReadOnlyContentMenu = List,
         // The name the Tableau flow parameter list gives a value that refers to a project parameter by its name
-        ParameterName = Parameter
+        ParameterName = Parameter,
+        // The name the update database action's matching list gives a source column name or value typed as it is
+        TextBox = Text
     }
 }

@@ -203,6 +203,12 @@ internal sealed class AppControlWatcher(IEnumerable? control, Action<EventArgs> 
                 case DataPanelBase dpb:
                     GrabControlSubscribe(new[] {dpb.Content});
                     break;
+                case MatchingColumnsControl mcc:
+                    mcc.PropertyChanged += ValueChanged;
+                    break;
+                case MatchingDbColumnsControl mdbcc:
+                    mdbcc.PropertyChanged += ValueChanged;
+                    break;
                 case CallParametersControl cpc:
                     cpc.PropertyChanged += ValueChanged;
                     break;
@@ -267,6 +273,9 @@ internal sealed class AppControlWatcher(IEnumerable? control, Action<EventArgs> 
                     break;
                 case TypifiedTextPairCollectionControl ttpcc:
                     ttpcc.PropertyChanged += ValueChanged;
+                    break;
+                case NameTextPairCollectionControl nomtcc:
+                    nomtcc.PropertyChanged += ValueChanged;
                     break;
                 case HttpHeaderCollectionControl hhcc:
                     hhcc.PropertyChanged += ValueChanged;
@@ -514,6 +523,12 @@ internal sealed class AppControlWatcher(IEnumerable? control, Action<EventArgs> 
                 case DataPanelBase dpb:
                     GrabControlUnsubscribe(new[] {dpb.Content});
                     break;
+                case MatchingColumnsControl mcc:
+                    mcc.PropertyChanged -= ValueChanged;
+                    break;
+                case MatchingDbColumnsControl mdbcc:
+                    mdbcc.PropertyChanged -= ValueChanged;
+                    break;
                 case CallParametersControl cpc:
                     cpc.PropertyChanged -= ValueChanged;
                     break;
@@ -578,6 +593,9 @@ internal sealed class AppControlWatcher(IEnumerable? control, Action<EventArgs> 
                     break;
                 case TypifiedTextPairCollectionControl ttpcc:
                     ttpcc.PropertyChanged -= ValueChanged;
+                    break;
+                case NameTextPairCollectionControl nomtcc:
+                    nomtcc.PropertyChanged -= ValueChanged;
                     break;
                 case HttpHeaderCollectionControl hhcc:
                     hhcc.PropertyChanged -= ValueChanged;

@@ -31,7 +31,7 @@ namespace Morph.Actions
             MatchingColumns = new MatchingColumnCollection();
 
             ctlMatchingColumns.ItemContainerGenerator.StatusChanged += ctlMatchingColumns_ItemContainerGenerator_StatusChanged;
-            ctlMatchingColumns.Items.CollectionChanged += ctlMatchingColumns_CollectionChanged;
+            ((System.Collections.Specialized.INotifyCollectionChanged)ctlMatchingColumns.Items).CollectionChanged += ctlMatchingColumns_CollectionChanged;
         }
 
         public ActionContainer Container { get; set; }

@@ -24,7 +24,7 @@ namespace Morph.Actions
             InitializeComponent();
 
             ctlMatchingColumns.ItemContainerGenerator.StatusChanged += ctlMatchingColumns_ItemContainerGenerator_StatusChanged;
-            ctlMatchingColumns.Items.CollectionChanged += ctlMatchingColumns_CollectionChanged;
+            ((System.Collections.Specialized.INotifyCollectionChanged)ctlMatchingColumns.Items).CollectionChanged += ctlMatchingColumns_CollectionChanged;
         }
 
         public ActionContainer Container { get; set; }
@@ -44,7 +44,7 @@ namespace Morph.Actions
                     else
                         cboDbColumnName.LoadItemsFromStrings(new[] { matchingColumn.DbColumnName }, matchingColumn.DbColumnName, false);
 
-                    ParameterEditor2 txtColumnNameOrValue = WpfUtil.FindItemControl<ParameterEditor2>(ctlMatchingColumns, matchingColumn, CommonConstants.ColumnNameOrValue, true);
+                    Views.ParameterEditor2 txtColumnNameOrValue = WpfUtil.FindItemControl<Views.ParameterEditor2>(ctlMatchingColumns, matchingColumn, CommonConstants.ColumnNameOrValue, true);
 
                     // Without known source columns, only a plain text value is offered back as a
                     // list choice; constants and other types get no list.
@@ -86,7 +86,7 @@ namespace Morph.Actions
                 // The model is updated first, and the editor is then told to reload so the screen
                 // shows the new value.
                 matchingColumn.ColumnNameOrValue.Value = matchingColumn.DbColumnName;
-                ParameterEditor2 txtColumnNameOrValue = WpfUtil.FindItemControl<ParameterEditor2>(ctlMatchingColumns, matchingColumn, CommonConstants.ColumnNameOrValue, true);
+                Views.ParameterEditor2 txtColumnNameOrValue = WpfUtil.FindItemControl<Views.ParameterEditor2>(ctlMatchingColumns, matchingColumn, CommonConstants.ColumnNameOrValue, true);
                 txtColumnNameOrValue?.ReloadValue();
             }
 
@@ -99,7 +99,7 @@ namespace Morph.Actions
         /// </summary>
         void ctlColumnName_TypeOrValueChanged(object sender, EventArgs e)
         {
-            ParameterEditor2 ctlColumnNameOrValue = (ParameterEditor2)sender;
+            Views.ParameterEditor2 ctlColumnNameOrValue = (Views.ParameterEditor2)sender;
             MatchingDbColumn matchingColumn = (MatchingDbColumn)ctlColumnNameOrValue.Tag;
 
             if (matchingColumn.ColumnNameOrValue.Type == TypifiedTextType.TextBox && matchingColumn.ColumnNameOrValue.HasValue &&
@@ -181,12 +181,12 @@ namespace Morph.Actions
                 {
                     beforeMessageCallback?.Invoke();
 
-                    WpfHelpers.FocusItemControl(ctlMatchingColumns, matchingColumn, CommonConstants.DbColumnName);
+                    WpfHelpers.SetFocusOnFirstAccessibleControl(ctlMatchingColumns, matchingColumn, CommonConstants.DbColumnName);
                     MessageDialogs.ShowError(Localizer.Localize("A destination database matching field is blank."), this);
                     return false;
                 }
 
-                ParameterEditor2 txtColumnNameOrValue = WpfUtil.FindItemControl<ParameterEditor2>(ctlMatchingColumns, matchingColumn, CommonConstants.ColumnNameOrValue, true);
+                Views.ParameterEditor2 txtColumnNameOrValue = WpfUtil.FindItemControl<Views.ParameterEditor2>(ctlMatchingColumns, matchingColumn, CommonConstants.ColumnNameOrValue, true);
 
                 // The editor runs its own check and message only when the row has no value.
                 if (!matchingColumn.ColumnNameOrValue.HasValue &&
@@ -197,7 +197,7 @@ namespace Morph.Actions
             }
 
             // == Check for duplicates in DatabaseFieldName field
-            if (!ValidationHelper.CheckForDuplicates(MatchingColumns.Select(b => b.DbColumnName), GetFirstDbColumnNameControl,
+            if (!ValidationHelper.ValidateUnique(MatchingColumns.Select(b => b.DbColumnName).ToList(), GetFirstDbColumnNameControl,
                                     Localizer.Localize("Duplicate edit fields are now specified. Please enter distinct database edit fields."),
                                     "Duplicate edit fields have been specified.",
                                     null))
@@ -206,8 +206,8 @@ namespace Morph.Actions
             }
 
             // == Check for duplicates in ColumnName field
-            if (!ValidationHelper.CheckForDuplicates(MatchingColumns.Where(b => b.ColumnNameOrValue.Type != TypifiedTextType.Constant)
-                                                         .Select(b => b.ColumnNameOrValue.Value), GetFirstDbColumnNameControl,
+            if (!ValidationHelper.ValidateUnique(MatchingColumns.Where(b => b.ColumnNameOrValue.Type != TypifiedTextType.Constant)
+                                                         .Select(b => b.ColumnNameOrValue.Value).ToList(), GetFirstDbColumnNameControl,
                                     Localizer.Localize("Duplicate edit source columns are now specified. Please enter distinct edit source columns."),
                                     "Duplicate edit source columns have been specified.",
                                     null))

@@ -33,7 +33,7 @@ internal partial class NameTextPairCollectionControl : UserControl
         ctlItems.ItemContainerGenerator.StatusChanged += ctlItems_ItemContainerGenerator_StatusChanged;
         // Adding or removing items changes the count, and the count decides whether the reorder
         // button is enabled.
-        ctlItems.Items.CollectionChanged += ctlItems_CollectionChanged;
+        ((INotifyCollectionChanged)ctlItems.Items).CollectionChanged += ctlItems_CollectionChanged;
     }
 
     #region Events
@@ -116,7 +116,7 @@ internal partial class NameTextPairCollectionControl : UserControl
                 // The callback runs before the cell lookup and the message box. This lets the
                 // caller bring the grid into view first.
                 beforeMessageCallback?.Invoke();
-                WpfHelpers.FindGridCell(ctlItems, nameTargetPair, "Name");
+                WpfHelpers.ScrollToItem(ctlItems, nameTargetPair, "Name");
                 MessageDialogs.ShowError(Localizer.Localize("*Name is required"), this);
                 return false;
             }
@@ -126,7 +126,7 @@ internal partial class NameTextPairCollectionControl : UserControl
                 string.IsNullOrWhiteSpace(nameTargetPair.Text.Value))
             {
                 beforeMessageCallback?.Invoke();
-                WpfHelpers.FindGridCell(ctlItems, nameTargetPair, "TextType");
+                WpfHelpers.ScrollToItem(ctlItems, nameTargetPair, "TextType");
                 MessageDialogs.ShowError(Localizer.Localize("*Text is required"), this);
                 return false;
             }
@@ -150,7 +150,7 @@ internal partial class NameTextPairCollectionControl : UserControl
                 var ctlText = WpfUtil.FindItemControl<Views.ParameterEditor2>
                     (ctlItems, nameTargetPair, "TextType", true);
 
-                ctlText.SetFilePath(Container?.GetFilePath());
+                ctlText.SetFilePath(Container?.GetProjectFilePath());
 
                 // When lists are allowed, the list label and values are only set if ListTypeText
                 // is not empty.
