@@ -203,11 +203,20 @@ internal sealed class AppControlWatcher(IEnumerable? control, Action<EventArgs> 
                 case DataPanelBase dpb:
                     GrabControlSubscribe(new[] {dpb.Content});
                     break;
+                case MatchingColumnsControl mcc:
+                    mcc.PropertyChanged += ValueChanged;
+                    break;
+                case MatchingDbColumnsControl mdbcc:
+                    mdbcc.PropertyChanged += ValueChanged;
+                    break;
                 case CallParametersControl cpc:
                     cpc.PropertyChanged += ValueChanged;
                     break;
                 case CatalogParametersControl cpc:
                     cpc.PropertyChanged += ValueChanged;
+                    break;
+                case TableauFlowParametersControl tcfpc:
+                    tcfpc.PropertyChanged += ValueChanged;
                     break;
                 case TableSourceSelector tss:
                     tss.ValueChanged += ValueChanged;
@@ -265,6 +274,9 @@ internal sealed class AppControlWatcher(IEnumerable? control, Action<EventArgs> 
                 case TypifiedTextPairCollectionControl ttpcc:
                     ttpcc.PropertyChanged += ValueChanged;
                     break;
+                case NameTextPairCollectionControl nomtcc:
+                    nomtcc.PropertyChanged += ValueChanged;
+                    break;
                 case HttpHeaderCollectionControl hhcc:
                     hhcc.PropertyChanged += ValueChanged;
                     break;
@@ -288,6 +300,12 @@ internal sealed class AppControlWatcher(IEnumerable? control, Action<EventArgs> 
                     break;
                 case PowerBiImportView pbiv:
                     pbiv.AddChangedHandler(ValueChanged);
+                    break;
+                case SalesforceQueryPage sqp:
+                    sqp.QueryChanged += ValueChanged;
+                    break;
+                case ColumnMappingView cmv:
+                    cmv.AddMappingChanged(ValueChanged);
                     break;
                 case CatalogAssetEditor cae:
                     cae.ValueChanged += ValueChanged;
@@ -505,11 +523,20 @@ internal sealed class AppControlWatcher(IEnumerable? control, Action<EventArgs> 
                 case DataPanelBase dpb:
                     GrabControlUnsubscribe(new[] {dpb.Content});
                     break;
+                case MatchingColumnsControl mcc:
+                    mcc.PropertyChanged -= ValueChanged;
+                    break;
+                case MatchingDbColumnsControl mdbcc:
+                    mdbcc.PropertyChanged -= ValueChanged;
+                    break;
                 case CallParametersControl cpc:
                     cpc.PropertyChanged -= ValueChanged;
                     break;
                 case CatalogParametersControl cpc:
                     cpc.PropertyChanged -= ValueChanged;
+                    break;
+                case TableauFlowParametersControl tcfpc:
+                    tcfpc.PropertyChanged -= ValueChanged;
                     break;
                 case TableSourceSelector tss:
                     tss.ValueChanged -= ValueChanged;
@@ -567,6 +594,9 @@ internal sealed class AppControlWatcher(IEnumerable? control, Action<EventArgs> 
                 case TypifiedTextPairCollectionControl ttpcc:
                     ttpcc.PropertyChanged -= ValueChanged;
                     break;
+                case NameTextPairCollectionControl nomtcc:
+                    nomtcc.PropertyChanged -= ValueChanged;
+                    break;
                 case HttpHeaderCollectionControl hhcc:
                     hhcc.PropertyChanged -= ValueChanged;
                     break;
@@ -590,6 +620,12 @@ internal sealed class AppControlWatcher(IEnumerable? control, Action<EventArgs> 
                     break;
                 case PowerBiImportView pbiv:
                     pbiv.RemoveChangedHandler(ValueChanged);
+                    break;
+                case SalesforceQueryPage sqp:
+                    sqp.QueryChanged -= ValueChanged;
+                    break;
+                case ColumnMappingView cmv:
+                    cmv.RemoveMappingChanged(ValueChanged);
                     break;
                 case CatalogAssetEditor cae:
                     cae.ValueChanged -= ValueChanged;
