@@ -207,7 +207,8 @@ namespace Morph.Actions
 
             // == Check for duplicates in ColumnName field
             if (!ValidationHelper.ValidateUnique(MatchingColumns.Where(b => b.ColumnNameOrValue.Type != TypifiedTextType.Constant)
-                                                         .Select(b => b.ColumnNameOrValue.Value).ToList(), GetFirstDbColumnNameControl,
+                                                         .Select(b => b.ColumnNameOrValue.Value).ToList(),
+                                    name => WpfUtil.FindItemControl<Views.ParameterEditor2>(ctlMatchingColumns, MatchingColumns.First(b => b.ColumnNameOrValue.Value == name), CommonConstants.ColumnNameOrValue, true),
                                     Localizer.Localize("Duplicate edit source columns are now specified. Please enter distinct edit source columns."),
                                     "Duplicate edit source columns have been specified.",
                                     null))
