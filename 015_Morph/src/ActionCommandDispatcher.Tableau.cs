@@ -1,9 +1,13 @@
+using System.Linq;
 using System.Threading.Tasks;
 
+using Morph.CSContracts;
 using Morph.CSContracts.Actions;
+using Morph.CSContracts.Commands;
 using Morph.DataDrivers.Tableau;
 using Morph.Engine;
 using Morph.Engine.Types;
+using Morph.FSContracts;
 
 internal static partial class ActionCommandDispatcher
 {
@@ -23,6 +27,41 @@ internal static partial class ActionCommandDispatcher
 		{
 			Helper.disposer(driver);
 		}
+	}
+
+	/// <summary>
+	/// Runs the command the action selects on the signed-in driver: the extract refresh task it
+	/// names, the flow it names (with the flow parameters' values resolved against the run's
+	/// parameters and the first row of the input), or the view downloaded as PDF to the file the
+	/// command names. Every command passes the input through.
+	/// </summary>
+	internal static async Task<ActionResult> ProcessTableauCommandAction(EvaluationContext context, TableauCommandAction action, TableauServerCommandDriver driver)
+	{
+		var token = context.CancellationToken;
+		var parameters = context.Model.Parameters;
+		var input = (MetaDataset)action.FirstInput;
+		switch (action.CommandType)
+		{
+			case TableauCommandType.Refresh:
+				await driver.RunExtractRefreshTaskAsync(action.CommandRefresh.Task, token);
+				break;
+			case TableauCommandType.RunFlow:
+				var runFlow = action.CommandRunFlow;
+				var overrides = runFlow.Parameters.Cast<TableauFlowParameter>()
+					.Select(p => (p.ParameterName, p.Value.GetTextValue(parameters, input)))
+					.ToArray();
+				await driver.RunFlowAsync(runFlow.FlowName, overrides, token);
+				break;
+			case TableauCommandType.DownloadWorkbookView:
+				var options = new TableauServerCommandDriver.DownloadViewPdfOptions(action.CommandDownloadWorkbookView, context.Model.Project, parameters, input);
+				await driver.RunDownloadWorkbookViewAsync(options, token);
+				break;
+			default:
+				await Helper.systemfail<Task>("Unknown Tableau command type " + action.CommandType + ".");
+				break;
+		}
+
+		return ActionResults.CreateFromAction(action);
 	}
 
 	#endregion

@@ -12,9 +12,9 @@ using Morph.CSContracts.Parameters;
 using Morph.CSContracts.Util;
 using Morph.DataDrivers.Tableau.RestApi;
 using Morph.DataDrivers.Tableau.RestApi.DTO;
-using Project = Morph.DataDrivers.Tableau.RestApi.DTO.Project;
+using Project = Morph.CSContracts.Project;
 using Morph.DataDrivers.Tableau.RestApi.Exceptions;
-using Morph.DataDrivers.Tableau.RestApi.HttpClients;
+using Morph.DataDrivers.Tableau.Models;
 using FlowParameter = Morph.DataDrivers.Tableau.Models.FlowParameter;
 
 namespace Morph.DataDrivers.Tableau
@@ -325,7 +325,7 @@ namespace Morph.DataDrivers.Tableau
                 {
                     // The value is passed on unescaped here because ConverFilters percent-escapes
                     // the result itself.
-                    return TableauVisFilters.ConvertFilterValue(Value, TypeHint, removeEscapedCharacters: false);
+                    return TableauVisFilters.ConvertFilterValue(Value, TypeHint, escapeForUrl: false);
                 }
             }
         }

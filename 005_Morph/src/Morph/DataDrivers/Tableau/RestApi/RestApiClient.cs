@@ -19,7 +19,7 @@ namespace Morph.DataDrivers.Tableau.RestApi;
 /// reports (capped by the caller). The sign-in is kept on the connector's state, so other clients
 /// of the same connector reuse it until it expires.
 /// </summary>
-public sealed class RestApiClient : IDisposable
+public sealed partial class RestApiClient : IDisposable
 {
     // serverinfo is the first endpoint that needs no sign-in; it exists from API 2.4 on.
     private static readonly Version ServerInfoApiVersion = new Version(2, 4);

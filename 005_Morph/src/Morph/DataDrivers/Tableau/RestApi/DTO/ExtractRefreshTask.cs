@@ -24,11 +24,15 @@ public struct ExtractRefreshTask
         return doc.Descendants(ns + "task")
             .Select(a =>
             {
+                // The documented reply (List Extract Refresh Tasks in Site) holds each task's
+                // settings in an extractRefresh element inside the task element; a task element
+                // without one is read as holding them itself.
+                var r = a.Element(ns + "extractRefresh") ?? a;
                 ExtractRefreshTask t;
-                t.Id = a.Attribute("id").Value;
-                t.Type = a.Attribute("type").Value;
-                var c = a.Element(ns + "workbook");
-                var d = a.Element(ns + "datasource");
+                t.Id = r.Attribute("id").Value;
+                t.Type = r.Attribute("type").Value;
+                var c = r.Element(ns + "workbook");
+                var d = r.Element(ns + "datasource");
 
                 // The ?. covers only a missing element; an element without an id attribute still
                 // throws.
