@@ -764,6 +764,10 @@ internal static partial class ActionRunner
         {
             return Finish(FieldsResult(global::ActionCommandDispatcher.RunQlikSenseCommand(Context, qlikSenseCommandAction)));
         }
+        if (Action is global::Morph.CSContracts.Actions.QlikCloudCommandAction qlikCloudCommandAction)
+        {
+            return Finish(FieldsResult(global::ActionCommandDispatcher.RunQlikCloudCommand(Context, qlikCloudCommandAction)));
+        }
         if (Action is global::Morph.CSContracts.Actions.TestAction testAction)
         {
             return Finish(FieldsResult(global::Morph.Engine.ImportFile.Sample(testAction)));

@@ -310,9 +310,16 @@ namespace Morph.Commands
                     // Only the latest source is kept, so Dispose cancels just the most recent
                     // load.
                     _cts = new CancellationTokenSource();
+                    var driver = new QlikCloudDriver(DataConnector);
 
-                    // The connector's apps are not listed: the Qlik Cloud driver (005 QlikCloudDriver,
-                    // another layout) is out of the build, so the list holds the stored app only.
+                    // A cancelled load is swallowed: no success or error event is raised, and the
+                    // selection shown before the load remains.
+                    var apps = await driver.ListAppsEx(_cts.Token);
+                    var appsNames = apps.Select(x => new QlikCloudApp(x.App.Id, x.App.Name, x.Space == null ? string.Empty : x.Space.Name));
+
+                    _cboValue.InsertSorted(
+                        appsNames,
+                        QlikCloudApp.IsNullOrEmpty(AppDefinition.App) ? null : AppDefinition.App);
 
                     OnShowAppsSuccess(EventArgs.Empty);
                 }

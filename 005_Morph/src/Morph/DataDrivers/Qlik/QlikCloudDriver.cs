@@ -9,16 +9,12 @@ using System.Threading;
 using System.Threading.Tasks;
 using Morph.DataDrivers.Qlik.CloudDTO;
 using Newtonsoft.Json.Linq;
-using Morph.DataDrivers.Common.Exceptions;
 using Morph.CSContracts.Logging;
 using Morph.DataDrivers.Common.Uri;
 using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.Util;
-using Morph.DataDrivers.Common.Dto;
 using Morph.DataDrivers.RestApi.Model;
 using Morph.Server.Sdk.Helper;
-using Morph.DataDrivers.Rest;
-using Morph.CSContracts.DataServices.Network;
 
 namespace Morph.DataDrivers.Qlik
 {
