@@ -775,6 +775,10 @@ internal static partial class ActionRunner
                     await global::Morph.DataDrivers.Tableau.TableauServerCommandDriver.CreateAsync(tableauConnector, tableauContext.CancellationToken));
             return AwaitResult(RunTableauCommand());
         }
+        if (Action is global::Morph.CSContracts.Actions.QlikCloudCommandAction qlikCloudCommandAction)
+        {
+            return Finish(FieldsResult(global::ActionCommandDispatcher.RunQlikCloudCommand(Context, qlikCloudCommandAction)));
+        }
         if (Action is global::Morph.CSContracts.Actions.TestAction testAction)
         {
             return Finish(FieldsResult(global::Morph.Engine.ImportFile.Sample(testAction)));
