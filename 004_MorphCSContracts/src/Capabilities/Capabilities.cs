@@ -459,7 +459,38 @@ public enum ActionCapability
     /// grows if anything is inserted above.
     /// </summary>
     [Description("List fields")]
-    ListFields
+    ListFields,
+
+    // The capabilities the capability discovery's rules (005 CapabilityRules) name for single commands of the
+    // SQL command and file transfer actions; no member above tells these variants apart
+    [Description("Execute SQL without data")]
+    ExecuteNoData,
+    [Description("Execute SQL returning a recordset")]
+    ExecuteReturnsRecordset,
+    [Description("Execute SQL returning a scalar")]
+    ExecuteReturnsScalar,
+    [Description("Execute SQL returning a scalar value or default")]
+    ExecuteReturnsScalarValueOrDefault,
+    [Description("Execute SQL non-query")]
+    ExecuteReturnsNonQuery,
+    [Description("Download file with original name")]
+    DownloadFileWithOriginalName,
+    [Description("Download file with target name")]
+    DownloadFileWithTargetName,
+    [Description("List files with name filter")]
+    ListFilesWithNameFilter,
+    [Description("List files without subentries")]
+    ListFilesWithoutSubentries,
+    [Description("Upload file with original name")]
+    UploadFileWithOriginalName,
+    [Description("Download folder with original name")]
+    DownloadFolderWithOriginalName,
+    [Description("Download folder with target name")]
+    DownloadFolderWithTargetName,
+    [Description("Upload file with target name")]
+    UploadFileWithTargetName,
+    [Description("Upload folder with original name")]
+    UploadFolderWithOriginalName
 }
 
 /// <summary>

@@ -40,4 +40,11 @@ public enum SystemAttributeMode
 	/// number after AllDatabases, so existing stored values stay stable.
 	/// </summary>
 	AllEmailServicesExcept = 4,
+
+	// The names the capability discovery (005 CapabilityQueryService) reads for the modes above
+	In = Include,
+	NotIn = Exclude,
+	AllDB = AllDatabases,
+	NotInAll = AllDatabasesExcept,
+	AllEmail = AllEmailServicesExcept,
 }

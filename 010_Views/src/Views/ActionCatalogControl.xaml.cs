@@ -25,6 +25,13 @@ namespace Views
 
         //------------------------------------------------------------------------------------------------
 
+        private void OnShowCapabilitiesClick(Object eventSender, System.Windows.RoutedEventArgs eventArgs)
+        {
+            CapabilitiesDialog.ShowCapabilitiesDialog(System.Windows.Window.GetWindow(this));
+        }
+
+        //------------------------------------------------------------------------------------------------
+
         private void OnRegisteredActionsChanged(Object eventSender, Morph.CSContracts.ObjectEventArgs<Tuple<String, CategoryInfo>> eventArgs)
         {
             RefreshCategories();

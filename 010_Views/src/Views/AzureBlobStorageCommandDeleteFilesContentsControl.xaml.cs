@@ -66,7 +66,7 @@ internal sealed partial class CloudImportActionPage : NotifyingUserControl
         SetDataConnectorProperties();
     }
 
-    private void ActionEditor_ActionAdded(object sender, ObjectEventArgs e)
+    private void ActionEditor_ActionAdded(object sender, EventArgs e)
     {
         if (ApplyConnector())
         {

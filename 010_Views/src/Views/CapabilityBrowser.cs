@@ -8,6 +8,8 @@ namespace Views {
     using Morph.CSContracts.Util;
     using Morph.DataDrivers.Capabilities.Discovery;
     using Morph.Wpf.Common.Utils;
+    // SetVisibility stands in the contracts' WpfUtil (004 Util/WpfUtil.Desktop.cs)
+    using WpfUtil = Morph.CSContracts.Util.WpfUtil;
     
     
     internal sealed partial class CapabilityBrowser : System.Windows.Controls.UserControl {

@@ -8,7 +8,8 @@ using System.Windows.Controls.Primitives;
 using Morph.CSContracts.Capabilities;
 using Morph.DataDrivers.Capabilities.Discovery;
 using Morph.CSContracts.Util;
-using static Morph.Wpf.Common.Utils.WpfUtil;
+// SetVisibility stands in the contracts' WpfUtil (004 Util/WpfUtil.Desktop.cs)
+using static Morph.CSContracts.Util.WpfUtil;
 
 namespace Views
 {

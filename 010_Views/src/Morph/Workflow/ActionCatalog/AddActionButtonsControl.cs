@@ -109,10 +109,17 @@ namespace Morph.Workflow.ActionCatalog
       WpfUtil.AddGridColumns(_gridHelpMeChoose, GridLength.Auto, GridLength.Auto, new GridLength(1, GridUnitType.Star));
 
       WpfUtil.AddToGrid(ControlFactory.CreateTextBlock(Localizer.Localize("Couldn't find the action to use?"), new Thickness(0, 5, 0, 5), HorizontalAlignment.Stretch, VerticalAlignment.Center, true, false, false, null, null), _gridHelpMeChoose, 0, 0, 3, 1);
+      var btnHelpMeChoose = ControlFactory.CreateImageTextButton("Help me choose", ResourceLoader.GetImage("HelpMeChoose"), null, 36, 24, 24, new Thickness(0), new Thickness(5, 0, 5, 0), HorizontalAlignment.Left, VerticalAlignment.Center, "CommandBarImageButtonStyle", Orientation.Horizontal, null, btnHelpMeChoose_Click);
       var btnAskCommunity = ControlFactory.CreateImageTextButton("Ask the community", ResourceLoader.GetImage("AskCommunity"), null, 36, 24, 24, new Thickness(10, 0, 0, 0), new Thickness(5, 0, 5, 0), HorizontalAlignment.Left, VerticalAlignment.Center, "CommandBarImageButtonStyle", Orientation.Horizontal, null, btnAskCommunity_Click);
+      WpfUtil.AddToGrid(btnHelpMeChoose, _gridHelpMeChoose, 0, 1, 1, 1);
       WpfUtil.AddToGrid(btnAskCommunity, _gridHelpMeChoose, 1, 1, 1, 1);
 
       _stackPanelContainer.Children.Add(_gridHelpMeChoose);
+    }
+
+    private void btnHelpMeChoose_Click(object sender, RoutedEventArgs e)
+    {
+      CapabilitiesDialog.ShowCapabilitiesDialog(Window.GetWindow(this));
     }
 
     private void btnAskCommunity_Click(object sender, RoutedEventArgs e)

@@ -20,7 +20,7 @@ namespace Morph.DataDrivers.Capabilities.Discovery
     /// reading capability and system attributes by reflection and applying CapabilityRules. Every
     /// lookup table is built once, on first use, and is never refreshed afterwards.
     /// </summary>
-    public class CapabilityQueryService
+    public partial class CapabilityQueryService
     {
         // Caching - thread-safe lazy initialization
         private readonly Lazy<Dictionary<Type, ISet<ActionCapability>>> actionCapabilityCache;
@@ -398,12 +398,13 @@ namespace Morph.DataDrivers.Capabilities.Discovery
 
         public static ActionCapability[] GetAllCapabilities()
         {
-            return Enum.GetValues(typeof(ActionCapability)).Cast<ActionCapability>().ToArray();
+            // Distinct: a value the enum names more than once (an alias) is listed once
+            return Enum.GetValues(typeof(ActionCapability)).Cast<ActionCapability>().Distinct().ToArray();
         }
         
         public static KnownSystem[] GetAllSystems()
         {
-            return Enum.GetValues(typeof(KnownSystem)).Cast<KnownSystem>().ToArray();
+            return Enum.GetValues(typeof(KnownSystem)).Cast<KnownSystem>().Distinct().ToArray();
         }
         
         /// <summary>
@@ -563,8 +564,11 @@ namespace Morph.DataDrivers.Capabilities.Discovery
                 var interfaces = actionType.GetInterfaces();
                 // Matches on the name prefix of the generic definition, so any generic interface
                 // whose name begins with ForAll is included.
+                // The built contracts type an action's connectors with IActionWithDataConnector<T1, ...> (004
+                // Actions/IActionWithDataConnectorOf.cs), the ForAll* interfaces of this version under another name.
                 foreach (var iface in interfaces.Where(a => a.IsGenericType &&
-                                                            a.GetGenericTypeDefinition().Name.StartsWith("ForAll")))
+                                                            (a.GetGenericTypeDefinition().Name.StartsWith("ForAll") ||
+                                                             a.GetGenericTypeDefinition().Name.StartsWith("IActionWithDataConnector`"))))
                 {
                     var genericArgs = iface.GetGenericArguments()
                         .Where(ga => typeof(DataConnectorBase).IsAssignableFrom(ga));
