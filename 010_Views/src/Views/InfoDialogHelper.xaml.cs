@@ -96,17 +96,12 @@ namespace Views
             r.ShowDialog();
         }
         /// <summary>
-        /// Shows the document at an address under a title: the address as a link, which opens it.
+        /// Opens the document at an address (the terms and conditions the purchase links to) where the system opens
+        /// addresses, as the links of this dialog do; the title names it for the caller.
         /// </summary>
         public static void OpenDialog(string url, string title, System.Windows.Window owner)
         {
-            var r = new InfoDialogHelper();
-            r.Title = title;
-            r.Owner = owner;
-            var document = new FlowDocument(new System.Windows.Documents.Paragraph(new Hyperlink(new Run(url)) { NavigateUri = new System.Uri(url) }));
-            r.ContentViewer.Document = document;
-            r.HookHyperlinks(document);
-            r.ShowDialog();
+            ProcessLauncher.OpenTarget(url, owner);
         }
         public static void Show(string resourceName, string title, System.Windows.Window owner)
         {

@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
+using Morph.CSContracts.DataConnectors;
 using Morph.DataDrivers.Salesforce;
 using Morph.CSContracts.Logging;
 using Morph.CSContracts.Util;
