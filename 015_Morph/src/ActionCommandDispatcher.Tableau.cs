@@ -14,6 +14,16 @@ internal static partial class ActionCommandDispatcher
 	#region Tableau
 
 	/// <summary>
+	/// Signs in to the connector's server (TableauServerCommandDriver.CreateAsync) and runs the command the step
+	/// selects; RunTableauCommandAsync disposes the driver.
+	/// </summary>
+	internal static async Task<ActionResult> RunTableauCommand(EvaluationContext context, TableauCommandAction action)
+	{
+		var connector = context.RequireConnector<Morph.CSContracts.DataConnectors.TableauDataConnectorBase>(action);
+		return await RunTableauCommandAsync(context, action, await TableauServerCommandDriver.CreateAsync(connector, context.CancellationToken));
+	}
+
+	/// <summary>
 	/// Owns the driver. The finally block disposes it whether processing returns or throws, so
 	/// callers must not reuse the driver afterwards.
 	/// </summary>

@@ -764,16 +764,9 @@ internal static partial class ActionRunner
         {
             return Finish(FieldsResult(global::ActionCommandDispatcher.RunQlikSenseCommand(Context, qlikSenseCommandAction)));
         }
-        // The Tableau command signs in to the connector's server (TableauServerCommandDriver.CreateAsync) and runs the
-        // command the step selects; the runner disposes the driver.
         if (Action is global::Morph.CSContracts.Actions.TableauCommandAction tableauCommandAction)
         {
-            var tableauConnector = Context.RequireConnector<global::Morph.CSContracts.DataConnectors.TableauDataConnectorBase>(tableauCommandAction);
-            var tableauContext = Context;
-            async Task<ActionResult> RunTableauCommand() =>
-                await global::ActionCommandDispatcher.RunTableauCommandAsync(tableauContext, tableauCommandAction,
-                    await global::Morph.DataDrivers.Tableau.TableauServerCommandDriver.CreateAsync(tableauConnector, tableauContext.CancellationToken));
-            return AwaitResult(RunTableauCommand());
+            return AwaitResult(global::ActionCommandDispatcher.RunTableauCommand(Context, tableauCommandAction));
         }
         if (Action is global::Morph.CSContracts.Actions.QlikCloudCommandAction qlikCloudCommandAction)
         {

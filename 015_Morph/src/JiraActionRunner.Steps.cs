@@ -1,7 +1,6 @@
 // The steps RunJiraImportAsync and RunJiraCommandAsync hand the driver to, which stood nowhere: the import
-// reads the list of its mode through the driver (its columns as the action's new fields), the command runs
-// the driver's call of its command type (each passes the input through, as RunJiraCommand declares it), and
-// the driver is disposed after either.
+// reads the list of its mode through the driver, the command runs the driver's call of its command type; the
+// fields go to the first-commit result steps RunJiraImport and RunJiraCommand, and the driver is disposed after either.
 using System;
 using System.Runtime.CompilerServices;
 using System.Threading;
@@ -30,7 +29,7 @@ static partial class JiraActionRunner
             JiraImportMode.ListIssueTypes => jiraDriver.ListIssueTypesAsync(parameters, cancellationToken),
             _ => throw new UnsupportedEnumValueException(ad.ImportMode),
         };
-        return Result(fetched, fields => ad.NewFields(fields));
+        return Then(fetched, fields => RunJiraImport(ad, fields));
     }
 
     internal static Ply<ActionResult> ExecuteJiraCommand(EvaluationContext v, JiraCommandAction ad, CancellationToken cancellationToken, JiraDriver jiraDriver)
@@ -43,16 +42,19 @@ static partial class JiraActionRunner
             JiraCommandType.DeleteIssue => jiraDriver.DeleteIssueAsync(ad.CommandDeleteIssue, parameters, ad.FirstInput, cancellationToken),
             _ => throw new UnsupportedEnumValueException(ad.CommandType),
         };
-        return Result(done, fields => fields);
+        return Then(done, fields => RunJiraCommand(ad, fields));
     }
 
     internal static void DisposeDriver(JiraDriver jiraDriver) => jiraDriver.Dispose();
 
-    private static Ply<ActionResult> Result(Task<Field[]> task, Func<Field[], Field[]> toFields)
+    /// <summary>
+    /// Awaits the driver's fields and hands them to the first-commit result step (RunJiraImport, RunJiraCommand).
+    /// </summary>
+    private static Ply<ActionResult> Then(Task<Field[]> task, Func<Field[], Ply<ActionResult>> next)
     {
         TaskAwaiter<Field[]> awaiter = task.GetAwaiter();
         TaskAwaiter<Field[]> held = awaiter;
         return TplPrimitives.Binder<ActionResult>.Await<TaskAwaiter<Field[]>, Field[]>(ref awaiter, FSharpFunc<Unit, Ply<ActionResult>>.FromConverter(_ =>
-            new Ply<ActionResult>(new ActionResult(toFields(held.GetResult()), Array.Empty<string>(), Array.Empty<Warning>(), null))));
+            next(held.GetResult())));
     }
 }

@@ -82,10 +82,9 @@ namespace Morph.Engine
                         : Cell.NewError("'" + text.Item + "' cannot be read as a number");
                     break;
                 case DataTypeConversion.EverythingToText:
-                    string numberFormat = Formatter.GetNumberFormatString(action.NumberFormat);
-                    bool isDate = action.NumberFormat >= ColumnFormat.DateMDYY;
+                    ColumnFormat textFormat = action.NumberFormat;
                     format = ColumnFormat.NoFormat;
-                    convert = cell => ToText(cell, numberFormat, isDate);
+                    convert = cell => ToText(cell, textFormat);
                     break;
                 default:
                     Cell value = action.Value.GetValueAsCell(context.Model.Parameters, input, false);
@@ -127,28 +126,15 @@ namespace Morph.Engine
             return result;
         }
 
-        // A number in the number format (a date format writes it as the date it stands for); an
-        // empty cell stays empty, an error stays an error, and any other value is its text.
-        private static Cell ToText(Cell cell, string numberFormat, bool isDate)
+        // A number as a column of the number format shows it (004 ContractsUtil.GetCellText: a date format writes the
+        // date it stands for); an empty cell stays empty, an error stays an error, and any other value is its text.
+        private static Cell ToText(Cell cell, ColumnFormat numberFormat)
         {
             if (cell.IsBlank || cell is Cell.Error || cell is Cell.Text)
             {
                 return cell;
             }
-            if (cell is Cell.Number number && numberFormat.Length > 0)
-            {
-                try
-                {
-                    return Cell.NewText(isDate
-                        ? DateTime.FromOADate(Convert.ToDouble(number.Item)).ToString(numberFormat, CultureInfo.InvariantCulture)
-                        : number.Item.ToString(numberFormat, CultureInfo.InvariantCulture));
-                }
-                catch (ArgumentException ex)
-                {
-                    return Cell.NewError(ex.Message);
-                }
-            }
-            return Cell.NewText(cell.Content);
+            return Cell.NewText(cell is Cell.Number ? cell.GetCellText(numberFormat, CultureInfo.InvariantCulture) : cell.Content);
         }
     }
 }
