@@ -19,8 +19,9 @@ internal static partial class CursorFetchFactory
         return TplPrimitives.Binder<T>.Await<TaskAwaiter<T>, T>(ref awaiter, FSharpFunc<Unit, Ply<T>>.FromConverter(_ => new Ply<T>(awaiter.GetResult())));
     }
 
-    /// <summary>Runs the fetch on the mail service the connector opens; the service is closed after.</summary>
-    private static async Task<FetchByCursorResult> RunOnConnectorAsync(EmailCursorService service, CancellationToken cancellationToken, DataConnectorBase connector, EmailFolderDefinition folder, AsyncTasks.IFolderRunner<FetchByCursorResult> runner)
+    /// <summary>Runs the fetch on the mail service the connector opens; the service is closed after (also for the
+    /// e-mail command, EmailWorkflows).</summary>
+    internal static async Task<T> RunOnConnectorAsync<T>(CancellationToken cancellationToken, Morph.CSContracts.Network.ISslCertificateValidator certificateValidator, DataConnectorBase connector, EmailFolderDefinition folder, AsyncTasks.IFolderRunner<T> runner)
     {
         switch (connector)
         {
@@ -30,7 +31,7 @@ internal static partial class CursorFetchFactory
                     return await runner.Run((GmailEmailServiceFactory)factory).ConfigureAwait(false);
                 }
             case EmailDataConnector email:
-                using (IDisposable factory = await ImapFolderSource.OpenAsync(cancellationToken, service.CertificateValidator, email, folder).ConfigureAwait(false))
+                using (IDisposable factory = await ImapFolderSource.OpenAsync(cancellationToken, certificateValidator, email, folder).ConfigureAwait(false))
                 {
                     return await runner.Run((ImapFolderSource)factory).ConfigureAwait(false);
                 }
@@ -95,7 +96,7 @@ internal static partial class CursorFetchFactory
             runner = new InitialStateRunner { Service = service, Token = cancellationToken, Folder = folder, Filter = searchFilter, FetchWindow = fetchWindow };
         }
 
-        public override Ply<FetchByCursorResult> Invoke(Unit unit) => Await(RunOnConnectorAsync(service, cancellationToken, connector, runner.Folder, runner));
+        public override Ply<FetchByCursorResult> Invoke(Unit unit) => Await(RunOnConnectorAsync(cancellationToken, service.CertificateValidator, connector, runner.Folder, runner));
     }
 
     internal sealed class DataConnectorFetchContext : FSharpFunc<Unit, Ply<FetchByCursorResult>>
@@ -113,7 +114,7 @@ internal static partial class CursorFetchFactory
             runner = new NewMessagesRunner { Service = service, Token = cancellationToken, Folder = folder, Filter = searchFilter, LastMessageTimestamp = lastMessageTimestamp, FetchWindow = fetchWindow };
         }
 
-        public override Ply<FetchByCursorResult> Invoke(Unit unit) => Await(RunOnConnectorAsync(service, cancellationToken, connector, runner.Folder, runner));
+        public override Ply<FetchByCursorResult> Invoke(Unit unit) => Await(RunOnConnectorAsync(cancellationToken, service.CertificateValidator, connector, runner.Folder, runner));
     }
 
     /// <summary>The first poll: the messages of the last fetch window; with none the cursor is now.</summary>

@@ -42,21 +42,15 @@ internal static partial class EmailWorkflows
     }
 
     /// <summary>Opens the mail service of the connector on the folder, hands it to the runner and closes it after.</summary>
-    internal static async Task<T> RunOnConnectorAsync<T>(Morph.Engine.EvaluationContext context, FSharpChoice<GmailDataConnector, EmailDataConnector, ExchangeDataConnector> connector, EmailFolderDefinition folder, AsyncTasks.IFolderRunner<T> runner)
+    internal static Task<T> RunOnConnectorAsync<T>(Morph.Engine.EvaluationContext context, FSharpChoice<GmailDataConnector, EmailDataConnector, ExchangeDataConnector> connector, EmailFolderDefinition folder, AsyncTasks.IFolderRunner<T> runner)
     {
-        CancellationToken token = context.CancellationToken;
-        switch (connector)
+        DataConnectorBase mailConnector = connector switch
         {
-            case FSharpChoice<GmailDataConnector, EmailDataConnector, ExchangeDataConnector>.Choice1Of3 gmail:
-                using (GmailEmailServiceFactory factory = await GmailEmailServiceFactory.CreateAsync(token, gmail.Item, folder).ConfigureAwait(false))
-                    return await runner.Run(factory).ConfigureAwait(false);
-            case FSharpChoice<GmailDataConnector, EmailDataConnector, ExchangeDataConnector>.Choice2Of3 email:
-                using (ImapFolderSource factory = await ImapFolderSource.OpenAsync(token, context.RunSessionConfig.CertificateValidator, email.Item, folder).ConfigureAwait(false))
-                    return await runner.Run(factory).ConfigureAwait(false);
-            default:
-                using (ExchangeFolderSource factory = ExchangeFolderSource.Create(((FSharpChoice<GmailDataConnector, EmailDataConnector, ExchangeDataConnector>.Choice3Of3)connector).Item, token))
-                    return await runner.Run(factory).ConfigureAwait(false);
-        }
+            FSharpChoice<GmailDataConnector, EmailDataConnector, ExchangeDataConnector>.Choice1Of3 gmail => gmail.Item,
+            FSharpChoice<GmailDataConnector, EmailDataConnector, ExchangeDataConnector>.Choice2Of3 email => email.Item,
+            _ => ((FSharpChoice<GmailDataConnector, EmailDataConnector, ExchangeDataConnector>.Choice3Of3)connector).Item,
+        };
+        return CursorFetchFactory.RunOnConnectorAsync(context.CancellationToken, context.RunSessionConfig.CertificateValidator, mailConnector, folder, runner);
     }
 
     internal sealed partial class EmailCommandClosure
