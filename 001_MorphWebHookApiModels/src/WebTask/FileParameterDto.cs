@@ -110,8 +110,8 @@ namespace Morph.WebHook.ApiModels.WebTask
 
                 if (extension == null || !fileParameter.AllowedExtensions.Any(e => string.Equals(e, extension, StringComparison.OrdinalIgnoreCase)))
                 {
-                    // This error is thrown, not collected, even when validationException is given.
-                    throw new ValidationException($"Unsupported extension: {extension}");
+                    // This error is collected like the others when validationException is given.
+                    addParameterError($"Unsupported extension: {extension}");
                 }
             }
         }
