@@ -80,10 +80,9 @@ namespace Morph.DataServices.Aux
                     // word.
                     if (bitWidth - bitsInFirstPart > 0)
                     {
-                        // The next word has not been assigned by an offset-0 write yet, so the
-                        // spilled low-order part is ORed onto whatever the destination holds at
-                        // that index.
-                        destination[wordIdx + 1] |= (ulong)value >> bitsInFirstPart;
+                        // The next word never receives an offset-0 write, so the spilled part
+                        // assigns it, clearing any stale content at that index.
+                        destination[wordIdx + 1] = (ulong)value >> bitsInFirstPart;
                     }
                 }
                 // The running bit count is the single source of position for every tail element,
