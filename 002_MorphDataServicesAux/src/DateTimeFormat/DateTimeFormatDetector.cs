@@ -54,7 +54,7 @@ public static partial class DateTimeFormatDetector
         // a real parse.
         for (var i = 0; i < samples.Length && i < 20; i++)
         {
-            if (!DateTime.TryParseExact(samples[i], resultFmt, provider, System.Globalization.DateTimeStyles.None, out _))
+            if (!DateTime.TryParseExact(samples[i], resultFmt, provider, System.Globalization.DateTimeStyles.AllowLeadingWhite | System.Globalization.DateTimeStyles.AllowTrailingWhite, out _))
             {
                 return FormatDetectionResult.Fail;
             }
