@@ -518,7 +518,9 @@ public partial class BufferedDelimitedTextParser
                 _flags &= ~StateFlags.QuoteFollowedBySpecialCharOrSpace;
                 _numTrailingSpaces = 0;
             }
-            else
+            // Without a separator a plain value keeps its spaces, as the main loop keeps them; only
+            // spaces after a closing quote (whose field carries LineInProgress) are trailing.
+            else if (!hasNoSeparator || (_flags & StateFlags.LineInProgress) != 0)
             {
                 _numTrailingSpaces++;
             }
@@ -572,9 +574,10 @@ public partial class BufferedDelimitedTextParser
         {
             if (addCurrentSpan)
             {
+                _currentSpan.Length -= _numTrailingSpaces;
                 _spansOfValues.Add(
                     _currentSpan,
-                    (_flags & StateFlags.EscapedField) == StateFlags.EscapedField
+                    (_flags & StateFlags.EscapedField_Mask) != 0
                 );
             }
 
@@ -860,6 +863,7 @@ public partial class BufferedDelimitedTextParser
                     {
                         WritePartOfValueToBuffer(characters, characters.Length - _numTrailingSpaces);
                     }
+                    _numTrailingSpaces = 0;
                 }
 
                 _flags = StateFlags.FieldInProgress;
@@ -923,10 +927,16 @@ public partial class BufferedDelimitedTextParser
                     MultiCharSeparatorTag,
                     SingleLineModeTag
                 >(ref characters, maxNumberOfValues);
-            else
+            else if (_separator.Length != 0)
                 ParseBufferInternal<
                     ParseQuotesTag,
                     SingleCharSeparatorTag,
+                    SingleLineModeTag
+                >(ref characters, maxNumberOfValues);
+            else
+                ParseBufferInternal<
+                    ParseQuotesTag,
+                    NoCharSeparatorTag,
                     SingleLineModeTag
                 >(ref characters, maxNumberOfValues);
         }
@@ -938,10 +948,16 @@ public partial class BufferedDelimitedTextParser
                     MultiCharSeparatorTag,
                     SingleLineModeTag
                 >(ref characters, maxNumberOfValues);
-            else
+            else if (_separator.Length != 0)
                 ParseBufferInternal<
                     IgnoreQuotesTag,
                     SingleCharSeparatorTag,
+                    SingleLineModeTag
+                >(ref characters, maxNumberOfValues);
+            else
+                ParseBufferInternal<
+                    IgnoreQuotesTag,
+                    NoCharSeparatorTag,
                     SingleLineModeTag
                 >(ref characters, maxNumberOfValues);
         }
@@ -964,6 +980,7 @@ public partial class BufferedDelimitedTextParser
         {
             if (characters.IsEmpty)
             {
+                _currentSpan.Length -= _numTrailingSpaces;
                 _spansOfValues.Add(
                     _currentSpan,
                     (_flags & StateFlags.EscapedField) == StateFlags.EscapedField
@@ -1004,6 +1021,10 @@ public partial class BufferedDelimitedTextParser
     public bool SkipDelimitedLine(ref ReadOnlySpan<char> characters)
     {
         var result = TryFindDelimitedLineEnd(ref characters);
+        if (result.Success)
+        {
+            _flags = StateFlags.NewLine;
+        }
         return result.Success;
     }
 
