@@ -39,7 +39,7 @@ namespace Morph.Agent
 
         /// <summary>
         /// Both hosts are fully configured before either is opened. Exceptions during configuration
-        /// or opening are written to the console and not rethrown.
+        /// or opening are written to the console and then rethrown.
         /// </summary>
         public void Start()
         {
@@ -61,6 +61,7 @@ namespace Morph.Agent
             catch (Exception x)
             {
                 Console.WriteLine(x);
+                throw;
             }
         }
 
