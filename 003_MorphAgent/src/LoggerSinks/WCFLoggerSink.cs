@@ -46,7 +46,7 @@ namespace Morph.Agent.LoggerSinks
             {
                 try
                 {
-                    _logEventReportingService.Report(@event, _formatProvider);
+                    await _logEventReportingService.Report(@event, _formatProvider);
                     break;
                 }
                 catch (Exception)
