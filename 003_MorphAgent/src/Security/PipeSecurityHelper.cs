@@ -45,7 +45,8 @@ namespace Morph.Agent.Security
 			}
 
 			// Grant agent process (current owner) full read/write access
-			var currentSid = WindowsIdentity.GetCurrent().Owner ?? WindowsIdentity.GetCurrent().User;
+			using var currentIdentity = WindowsIdentity.GetCurrent();
+			var currentSid = currentIdentity.Owner ?? currentIdentity.User;
 			// The agent also gets CreateNewInstance so it can open further server instances of the
 			// same pipe; ReadPermissions lets it read this ACL.
 			pipeSecurity.AddAccessRule(new PipeAccessRule(
