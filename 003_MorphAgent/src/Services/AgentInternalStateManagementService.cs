@@ -57,20 +57,22 @@ internal class AgentInternalStateManagementService : IAgentInternalStateManageme
 
   private void _memoryMappedFilesManager_FilesQueueEmpty(object sender, EventArgs e)
   {
-    // This runs without taking _lock, so the check and the shutdown can race with other
+    // This takes _lock, so the check and the shutdown do not race with other
     // transitions. _ShutdownImpl tolerates a repeat call by returning early once ShuttingDown is
     // set.
-    if (_agentInternalState is AgentInternalState.WaitingToComplection &&
-        CanSafelyShutdown())
-      _ShutdownImpl("WaitingToComplection and memory mapped files queue is empty");
+    lock (_lock)
+      if (_agentInternalState is AgentInternalState.WaitingToComplection &&
+          CanSafelyShutdown())
+        _ShutdownImpl("WaitingToComplection and memory mapped files queue is empty");
   }
 
 
   private void _runSessionsAgentProvider_RunSessionsQueueEmpty(object sender, EventArgs e)
   {
-    if (_agentInternalState is AgentInternalState.WaitingToComplection &&
-        CanSafelyShutdown())
-      _ShutdownImpl("WaitingToComplection and runsession queue is empty");
+    lock (_lock)
+      if (_agentInternalState is AgentInternalState.WaitingToComplection &&
+          CanSafelyShutdown())
+        _ShutdownImpl("WaitingToComplection and runsession queue is empty");
   }
 
 
@@ -213,7 +215,7 @@ internal class AgentInternalStateManagementService : IAgentInternalStateManageme
     lock (_lock)
     {
       // The call is idempotent: a second CompletedAndShutdown does not call Complete again.
-      if (_agentInternalState is AgentInternalState.WaitingToComplection)
+      if (_agentInternalState is AgentInternalState.WaitingToComplection or AgentInternalState.ShuttingDown)
         return;
 
       SetAgentInternalState(new AgentInternalState.WaitingToComplection());
