@@ -79,7 +79,14 @@ namespace Morph.Agent.Services
             // stored.
             var cacheable = repositoryToken.ScopeKind != RepositoryCachingScopeKind.Session;
 
-            if (cacheable && _dict.TryGetValue(cacheKey, out var existing))
+            CachedDataConnectorCollection existing = null;
+            bool found;
+            lock (_dict)
+            {
+                found = cacheable && _dict.TryGetValue(cacheKey, out existing);
+            }
+
+            if (found)
             {
                 if (existing.CachingDetails.LastUpdated >= repositoryToken.LastUpdated &&
                     existing.CachingDetails.RepositoryPath == repositoryToken.RepositoryPath)
@@ -144,7 +151,10 @@ namespace Morph.Agent.Services
                     // The entry is keyed by the requested token but holds the received token's
                     // details. Later freshness checks compare against the received LastUpdated and
                     // RepositoryPath.
-                    _dict[cacheKey] = newCollection;
+                    lock (_dict)
+                    {
+                        _dict[cacheKey] = newCollection;
+                    }
                 }
 
                 return newCollection.CloneCollection();
