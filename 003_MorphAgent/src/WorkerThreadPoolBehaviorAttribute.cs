@@ -27,13 +27,13 @@ namespace Morph.Agent
         }
 
         /// <summary>
-        /// Reads the dispatch runtime's SynchronizationContext without changing any dispatch
-        /// settings.
+        /// Sets the dispatch runtime's SynchronizationContext to the shared worker thread pool
+        /// synchronizer.
         /// </summary>
         void IContractBehavior.ApplyDispatchBehavior(ContractDescription contractDescription, ServiceEndpoint endpoint,
             DispatchRuntime dispatchRuntime)
         {
-            var ctx = dispatchRuntime.SynchronizationContext;
+            dispatchRuntime.SynchronizationContext = synchronizer;
         }
 
         void IContractBehavior.Validate(ContractDescription contractDescription, ServiceEndpoint endpoint)
