@@ -286,9 +286,9 @@ namespace Morph.CSContracts.Actions
         {
             // The second table is picked automatically only when the module has exactly two
             // tables. It is the one that is not the target table.
-            if (InputCount == 2 && Module.Tables.Count == 2)
+            if (InputCount == 2 && table.Group.Module.Tables.Count == 2)
             {
-                SecondTable = Module.Tables.SingleOrDefault(t => t != table);
+                SecondTable = table.Group.Module.Tables.SingleOrDefault(t => t != table);
             }
 
             var action = this as IActionWithInitializableColumn;
