@@ -81,7 +81,7 @@ namespace Morph.CSContracts.Actions
             var duplicates = GetDuplicates();
             if (duplicates.Any())
             {
-                var message = string.Format("Duplicate asset parameter{0} '{1}'", duplicates.Count == 1 ? string.Empty : "s", duplicates.ToCommaDelimitedString());
+                var message = string.Format("Duplicate asset parameter{0} '{1}'", duplicates.Count == 1 ? string.Empty : "s", string.Join(", ", duplicates.Select(d => d.Name)));
                 res.Add(message);
             }
         }
@@ -99,6 +99,6 @@ namespace Morph.CSContracts.Actions
         /// <summary>
         /// Loads an asset parameter by name (case sensitive; returns null if not found)
         /// </summary>
-        public AssetParameter FindByName(string name) => this.SingleOrDefault(p => p.Name == name);
+        public AssetParameter FindByName(string name) => this.FirstOrDefault(p => p.Name == name);
     }
 }
