@@ -23,8 +23,8 @@ namespace Morph.CSContracts.Actions
         /// <returns>True if the parameters are equal, false otherwise</returns>
         public bool Equals(AssetParameter x, AssetParameter y)
         {
-            // Two nulls count as unequal, and Label and Note are ignored in the comparison.
-            return x != null && y != null && x.Name == y.Name && x.Type == y.Type && x.Value == y.Value;
+            // Two nulls count as equal, and Label and Note are ignored in the comparison.
+            return ReferenceEquals(x, y) || (x != null && y != null && x.Name == y.Name && x.Type == y.Type && x.Value == y.Value);
         }
 
         /// <summary>
