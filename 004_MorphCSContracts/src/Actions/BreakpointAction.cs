@@ -204,7 +204,7 @@ public class BreakpointAction : ActionBase, IActionWithExecutionCondition
 				step.Description.AddText("if and only if run in Desktop. These 'manual' actions continue with no breaking.");
 				break;
 			case BreakpointChangeStateMode.Constant:
-				step.Description.AddText(BreakOnProjectOpening ? "as soon as the project loads." : "in every case.");
+				step.Description.AddText(BreakOnProjectOpening ? "as soon as the project loads." : "only once activated, as it is deactivated when the project loads.");
 				break;
 			case BreakpointChangeStateMode.OnCondition:
 				step.Description.AddText("if and only if the below condition evaluates to true.");
