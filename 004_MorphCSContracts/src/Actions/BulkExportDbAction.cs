@@ -257,7 +257,7 @@ namespace Morph.CSContracts.Actions
             }
             if (DbType == BulkExportDbType.Sql)
             {
-                if (CheckConstraints)
+                if (!CheckConstraints)
                 {
                     step.AddParagraph("SQL Server NOCHECK option is used, so that check constraints in destination table are not verified during the export.");
                 }
