@@ -75,7 +75,7 @@ namespace Morph.CSContracts.Actions
                 switch (DateFormat)
                 {
                     case CalendarDateFormat.YYYYMMDD: return "yyyy-MM-dd";
-                    case CalendarDateFormat.DMYY: return "dd/MM/yyyy";
+                    case CalendarDateFormat.DMYY: return "d/M/yy";
                     default: return string.Empty;
                 }
             }
