@@ -15,11 +15,11 @@ namespace Morph.CSContracts.Actions
         }
 
         /// <summary>
-        /// Uses the reference hash, so pairs equal under Equals can land in different hash buckets.
+        /// Hashes on the parameter name, so pairs equal under Equals land in the same hash bucket.
         /// </summary>
         public int GetHashCode(CallParameterPair obj)
         {
-            return obj.GetHashCode();
+            return obj.ParameterName == null ? 0 : obj.ParameterName.GetHashCode();
         }
 
         #endregion
