@@ -88,9 +88,9 @@ namespace Morph.CSContracts.Actions
                 // With five selected columns, the text names the first two and adds "3 more
                 // columns".
                 if (Columns.Count == 2)
-                    return $"{ContractsUtil.ColumnName(Columns[0])}” and “{ContractsUtil.ColumnName(Columns[1])}” columns, and outputs the result to “{NewColumnName}";
+                    return $"This action concatenates the “{ContractsUtil.ColumnName(Columns[0])}” and “{ContractsUtil.ColumnName(Columns[1])}” columns, and outputs the result to “{NewColumnName}";
                 else
-                    return ContractsUtil.ColumnName(Columns[0]) + "”, “" + ContractsUtil.ColumnName(Columns[1]) + "” and " + (Columns.Count - 2 == 1 ? "1 more column" : $"{Columns.Count - 2} more columns, and outputs the result to “{NewColumnName}");
+                    return "This action concatenates the “" + ContractsUtil.ColumnName(Columns[0]) + "”, “" + ContractsUtil.ColumnName(Columns[1]) + "” and " + (Columns.Count - 2 == 1 ? "1 more column" : $"{Columns.Count - 2} more columns") + $", and outputs the result to “{NewColumnName}";
             }
             else if (ColumnsMode == ConcatenateColumnsMode.AllExceptSelected)
             {
