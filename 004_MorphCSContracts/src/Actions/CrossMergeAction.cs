@@ -164,8 +164,8 @@ namespace Morph.CSContracts.Actions
             step.Description.AddText(GenUtil.RefLCName(14776021L));
             step.Description.AddTableName(this.SecondTableName, true);
             step.Description.AddText(GenUtil.RefLCName(14763319L));
-            // This is decided by Columns alone, not by MergeAllColumns.
-            if (this.Columns.Any<string>())
+            // The selected columns are listed only when a selection is in use.
+            if (!this.MergeAllColumns && this.Columns.Any<string>())
             {
                 step.AddParagraph(GenUtil.RefLCName(14776164L));
                 step.Items.Add(new Morph.CSContracts.Documentation.List(Documentation.ListType.Unordered, this.Columns.ToColumnNames()));
