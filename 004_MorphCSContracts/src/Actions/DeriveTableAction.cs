@@ -212,13 +212,10 @@ public class DeriveTableAction : ActionBase, IActionWithExecutionCondition
     public override XElement Save(string name)
     {
         XElement res = base.Save(name);
-        // The source name and the conditional flag are written only when a source table is
-        // attached.
-        if ( SourceTable != null )
-        {
-            res.Add(Util.XmlUtil.CreateAttribute(Constants.DERIVE_TABLE_ATTR, SourceTable.Name),
-                    Util.XmlUtil.CreateAttribute(Constants.IS_CONDITIONAL, IsConditional));
-        }
+        // The source name and the conditional flag are always written. The stored name is used
+        // when no source table is attached.
+        res.Add(Util.XmlUtil.CreateAttribute(Constants.DERIVE_TABLE_ATTR, SourceTable?.Name ?? SourceTableName),
+                Util.XmlUtil.CreateAttribute(Constants.IS_CONDITIONAL, IsConditional));
         if ( IsConditional )
         {
             res.Add(ExecutionCondition.Save(Constants.CONDITION));
