@@ -279,7 +279,7 @@ namespace Morph.CSContracts.Actions
 
     public override void GenerateDocumentation(Documentation.Step step, Documentation.Appendices appendices, DataConnectorCollection sharedDataConnectors)
     {
-      DataConnectorDefinition.GenerateDocumentation<MorphServerDataConnector>(step.Description, this.Project, sharedDataConnectors, this.Module.Parameters, dw.alr(14749533), dw.alr(14762718));
+      DataConnectorDefinition.GenerateDocumentation<EmailDataConnector>(step.Description, this.Project, sharedDataConnectors, this.Module.Parameters, dw.alr(14749533), dw.alr(14762718));
       Command.GenerateDocumentation(step, GetCommandKindDescription());
     }
     #endregion
