@@ -128,8 +128,8 @@ namespace Morph.CSContracts.Actions
 
     public override void CollectParameterNames()
     {
-      // Checks only Repeat, not EnumerateInGroups.
-      if (Repeat)
+      // Checks Repeat only outside group mode.
+      if (!EnumerateInGroups && Repeat)
         RepeatAfter.CollectParameterNames(RefParameterNames);
     }
 
