@@ -281,12 +281,12 @@ namespace Morph.CSContracts.Actions
                 Project,
                 sharedDataConnectors,
                 Module.Parameters,
-                "exports the dataset data into Table ",
+                "exports the dataset data into Airtable Base ",
                 "."
                 );
 
             step.Description.AddText(
-                "Export into Table " +
+                " The target is Table " +
                 TableName.ToString(quoted: true) +
                 ".",
                 null
