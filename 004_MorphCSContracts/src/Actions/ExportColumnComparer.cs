@@ -17,7 +17,7 @@ namespace Morph.CSContracts.Actions
 
         public int GetHashCode(ExportColumn obj)
         {
-            return obj.GetHashCode();
+            return HashCode.Combine(obj.Name, obj.Type);
         }
     }
 }
