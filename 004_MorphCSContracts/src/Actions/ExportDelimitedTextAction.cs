@@ -265,8 +265,7 @@ namespace Morph.CSContracts.Actions
 					s += ". " + ActionPropertyNames._DontWriteColumnHeaders;
 				if (PreserveFormatting)
 					s += ". " + ActionPropertyNames._PreserveFormatting;
-				if (PreserveFormatting)
-					s = s + ". " + ActionPropertyNames._ExportFileMode + " is " + (ExportFileMode == ExportFileMode.Create ? "Create" : "Append to end");
+				s = s + ". " + ActionPropertyNames._ExportFileMode + " is " + (ExportFileMode == ExportFileMode.Create ? "Create" : "Append to end");
 				if (Encoding.CanWriteBom && DontWriteBom)
 					s += ". " + ActionPropertyNames._DontWriteBom;
 				s += ".";
