@@ -41,7 +41,7 @@ namespace Morph.CSContracts.Actions
 		protected override void InsertItem(int index, ExportPowerBiColumn item)
 		{
 			if (KeyExists(item.Name))
-				throw new Exception("Column '" + item + "' already exists in Columns");
+				throw new Exception("Column '" + item.Name + "' already exists in Columns");
 			base.InsertItem(index, item);
 		}
 
