@@ -98,7 +98,7 @@ namespace Morph.CSContracts.Actions
 			this.ObjectName.ValidateProperties(res, "Salesforce object name", true, this.Module.Parameters, this.FirstInput);
 
 			if (this.ColumnMappingMode == ExportDbColumnMappingMode.Explicit
-				&& CollectionUtil.IsListNullOrEmpty(this.ColumnMappings))
+				&& this.ColumnMappings != null)
 				this.ColumnMappings.ValidateProperties(res, this.FirstInput);
 		}
 
