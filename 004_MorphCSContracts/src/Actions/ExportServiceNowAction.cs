@@ -167,6 +167,6 @@ public class ExportPowerBiColumnComparer : IEqualityComparer<ExportPowerBiColumn
 
     public int GetHashCode(ExportPowerBiColumn obj)
     {
-        return obj.GetHashCode();
+        return HashCode.Combine(obj.Name, obj.Type);
     }
 }
