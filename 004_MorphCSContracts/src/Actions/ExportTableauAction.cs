@@ -422,7 +422,7 @@ namespace Morph.CSContracts.Actions {
         // of the TableauDataSourceExistsOption members.
         step.Description.AddText("When the data source by the same name already exists: " +
           HelperUtil.Choose((int)DataSourceExistsOption,
-            "Halt project execution.", "Ignore.", "Overwrite.") + ".", null);
+            "Halt project execution.", "Ignore.", "Overwrite."), null);
       }
       // The column table is emitted only when at least one column is defined.
       if (!CollectionUtil.IsListNullOrEmpty(Columns)) {
