@@ -126,7 +126,7 @@ namespace Morph.CSContracts.Actions
                     var connectorName = DataConnectorDefinition.Type == DataConnectorDefinitionType.List
                     ? DataConnectorDefinition.Name
                     : ContractsUtil.ParameterName(DataConnectorDefinition.Name);
-                    return new InputOutputDescription("from data connector {0}", connectorName);
+                    return new InputOutputDescription("to data connector {0}", connectorName);
                 }
                 return null;
             }
