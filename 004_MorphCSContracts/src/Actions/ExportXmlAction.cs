@@ -221,16 +221,16 @@ namespace Morph.CSContracts.Actions {
       step.Description.AddText(".", null);
 
       // Enum descriptions are lowercased so they read as part of the sentence.
-      string nextSentences = "Layout: " + EnumUtil.GetEnumDescription(FileLayout).ToLower() + ".";
-      nextSentences += "For elements with prohibited names: " + EnumUtil.GetEnumDescription(ProhibitedCharacterOption).ToLower() + ".";
+      string nextSentences = " Layout: " + EnumUtil.GetEnumDescription(FileLayout).ToLower() + ".";
+      nextSentences += " For elements with prohibited names: " + EnumUtil.GetEnumDescription(ProhibitedCharacterOption).ToLower() + ".";
       if (IndentElements) {
-        nextSentences += "Elements are indented.";
+        nextSentences += " Elements are indented.";
       } else {
-        nextSentences += "Elements are NOT indented.";
+        nextSentences += " Elements are NOT indented.";
       }
       // The declaration is mentioned only when it is omitted; writing it is the default.
       if (OmitXmlDeclaration) {
-        nextSentences += "The XML declaration is omitted.";
+        nextSentences += " The XML declaration is omitted.";
       }
       step.Description.AddText(nextSentences, null);
 
