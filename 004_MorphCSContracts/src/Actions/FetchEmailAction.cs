@@ -231,8 +231,8 @@ namespace Morph.CSContracts.Actions
         /// <exclude/>
         public override bool CausesSideEffects
         {
-            // True only when attachments are saved to the attachments folder.
-            get { return this.AttachmentsMode != FetchEmailAttachmentsMode.DoNotFetch; }
+            // True when attachments are saved to the attachments folder or messages are changed on the server.
+            get { return this.AttachmentsMode != FetchEmailAttachmentsMode.DoNotFetch || this.AfterFetchOption != AfterFetchEmailOption.DoNothing; }
         }
 
         /// <exclude/>
@@ -389,7 +389,7 @@ namespace Morph.CSContracts.Actions
                 // step.
                 if (this.LastHours.Type == TypifiedNumberType.FirstValue)
                     step.Description.AddText("<b>Fetch</b> from " + step1Text + " on " + this.DataConnectorDefinition.Description + " messages that " +
-                        "were received up to " + "24 hours ago" + " where the amount of hours is equal to the amount provided in the first " +
+                        "were received up to " + "N hours ago" + " where the amount of hours is equal to the amount provided in the first " +
                         "result column of the input step: " + ContractsUtil.ColumnName(this.LastHours.Value) + ".");
                 else
                     step.Description.AddText("<b>Fetch</b> messages from last " + LastHours.ToQuantityString("hour", ContractsUtil.ColumnSuffix) + 
@@ -427,13 +427,13 @@ namespace Morph.CSContracts.Actions
             if (this.AttachmentsMode == FetchEmailAttachmentsMode.SaveIntoOneFolder)
             {
                 attachmentsParagraph = new Paragraph("<b>Save all</b> attachments of fetched messages into same folder ");
-                this.AttachmentsFolderPath.AddFolderToDocumentation(step.Description, "<b>");
+                this.AttachmentsFolderPath.AddFolderToDocumentation(attachmentsParagraph, "<b>");
                 attachmentsParagraph.AddText(" and into subfolders per each sender");
             }
             else if (this.AttachmentsMode == FetchEmailAttachmentsMode.CreateSubfolder)
             {
                 attachmentsParagraph = new Paragraph("<b>Save messages</b> into subfolders ");
-                this.AttachmentsFolderPath.AddFolderToDocumentation(step.Description, "<b>");
+                this.AttachmentsFolderPath.AddFolderToDocumentation(attachmentsParagraph, "<b>");
                 attachmentsParagraph.AddText("in format like " + "'Yyyy-MM-dd HH.mm.ss - Subject'");
             }
             if (attachmentsParagraph != null)
