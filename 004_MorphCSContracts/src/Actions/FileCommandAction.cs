@@ -235,9 +235,9 @@ namespace Morph.CSContracts.Actions
 				case FileCommandType.ZipListOfFiles:
 				{
 					PathInfo[] res = new PathInfo[1];
-					// Only the archive is reported here, and as Command rather than Write; the
+					// Only the archive is reported here, as Write; the
 					// listed files are not reported.
-					res[0] = PathInfo.FromTypifiedPath(CommandZipListOfFiles.ArchivePath, Project, parameters, FirstInput, false, DependencyKind.Command);
+					res[0] = PathInfo.FromTypifiedPath(CommandZipListOfFiles.ArchivePath, Project, parameters, FirstInput, false, DependencyKind.Write);
 					return res;
 				}
 
