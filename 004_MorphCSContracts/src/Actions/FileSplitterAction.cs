@@ -315,7 +315,7 @@ namespace Morph.CSContracts.Actions
                 }
                 else if (SkipLines.Type == TypifiedNumberType.Parameter || (SkipLines.IntNumberValue ?? 0) > 0)
                 {
-                    beginning += " and we skip the first " + SkipLines.ToQuantityString(string.Empty, "line") + " of input.";
+                    beginning += " and we skip the first " + SkipLines.ToQuantityString(string.Empty, "line") + " of input";
                 }
             }
 
