@@ -198,10 +198,11 @@ namespace Morph.CSContracts.Actions
 
             CommandType = data.GetXAttributeEnumValue("commandType", FileTransferCommandType.ListFiles);
 
-            // Loading fails for SCP combined with listing files, listing folders or deleting a
-            // file. The message shows the command's enum description.
+            // Loading fails for SCP combined with any command other than download or upload.
+            // The message shows the command's enum description.
             if (Protocol != FileTransferProtocol.Sftp &&
-                CommandType.IsOneOf(FileTransferCommandType.ListFiles, FileTransferCommandType.ListFolders, FileTransferCommandType.DeleteFile))
+                CommandType.IsOneOf(FileTransferCommandType.ListFiles, FileTransferCommandType.ListFolders, FileTransferCommandType.DeleteFile,
+                    FileTransferCommandType.RenameFile, FileTransferCommandType.CreateFolder, FileTransferCommandType.RenameFolder, FileTransferCommandType.DeleteFolder))
             {
                 throw new Exception("SCP does not support the command '" + CommandType.GetEnumDescription() + "'.");
             }
