@@ -82,9 +82,11 @@ namespace Morph.CSContracts.Actions
 
         public FixedWidthColumn Clone()
         {
-            // MemberwiseClone also copies the handler field, so the copy starts with the
-            // original's subscribers.
-            return (FixedWidthColumn)MemberwiseClone();
+            // MemberwiseClone also copies the handler field, so it is cleared and the copy
+            // starts with no subscribers.
+            var copy = (FixedWidthColumn)MemberwiseClone();
+            copy._propertyChanged = null;
+            return copy;
         }
 
         public event PropertyChangedEventHandler PropertyChanged
