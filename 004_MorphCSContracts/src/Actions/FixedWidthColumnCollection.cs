@@ -50,6 +50,10 @@ namespace Morph.CSContracts.Actions
 
         public void SetItems(IEnumerable<FixedWidthColumn> items)
         {
+            foreach (var item in Items)
+            {
+                item.PropertyChanged -= ItemPropertyChanged;
+            }
             Clear();
             AddRange(items);
         }
