@@ -416,7 +416,7 @@ namespace Morph.CSContracts.Actions
                     new Documentation.Text(message + Resources.DocumentHaltcalculatedAsExpressionColan)
                     , new Documentation.ExpressionText(ErrorExpression));
             }
-            else if (!string.IsNullOrWhiteSpace(ErrorColumnName))
+            else if (ErrorMessageType != HaltWarnMessageType.Text && ErrorMessageType != HaltWarnMessageType.Expression && !string.IsNullOrWhiteSpace(ErrorColumnName))
             {
                 step.AddParagraph(message + " " + ErrorColumnName.ColumnName() + ".");
             }
