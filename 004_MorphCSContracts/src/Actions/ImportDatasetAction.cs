@@ -229,9 +229,9 @@ namespace Morph.CSContracts.Actions
         }
         else if (Mode == DatasetImportExportMode.Server)
         {
-          // The connector is checked here even when UseServerLink is true, unlike in
+          // The connector is checked here only when UseServerLink is false, as in
           // ValidatePropertiesOverride.
-          if (DataConnectorDefinition.ArePropertiesValid(Module.Parameters) && ServerFilePath.ArePropertiesValid(true, Module.Parameters, FirstInput))
+          if ((UseServerLink || DataConnectorDefinition.ArePropertiesValid(Module.Parameters)) && ServerFilePath.ArePropertiesValid(true, Module.Parameters, FirstInput))
           {
             string dataConnectionDesc = UseServerLink ? "server link" : DataConnectorDefinition.Description;
             string desc = ServerFilePath.ToString(string.Empty, "server path", false, string.Empty) + " from " + dataConnectionDesc;
@@ -265,9 +265,9 @@ namespace Morph.CSContracts.Actions
       if (Mode == DatasetImportExportMode.Local)
       {
         InputFileDefinition.CollectColumnNames(RefColumnNames);
-        // The selected column names are collected whenever LoadAllColumns is false, including in
-        // Metadata mode.
-        if (!LoadAllColumns)
+        // The selected column names are collected when LoadAllColumns is false and columns can be
+        // chosen.
+        if (AllowColumns(Mode, ImportMode) && !LoadAllColumns)
         {
           CollectColumnNames(ColumnNames);
         }
@@ -360,10 +360,10 @@ namespace Morph.CSContracts.Actions
       if (Mode == DatasetImportExportMode.Local)
       {
         res.Add(InputFileDefinition.Save(RM.A.Input));
-        if (!LoadAllColumns)
+        if (!LoadAllColumns && !AllowColumns(Mode, ImportMode))
         {
-          // In Local mode the selected columns are written here and may be written again at 358
-          // when AllowColumns holds. ReadOverride reads only the first Columns element it finds.
+          // In Local mode the selected columns are written here only when AllowColumns does not
+          // hold; otherwise they are written below. ReadOverride reads only the first Columns element it finds.
           res.Add(ColumnNames.Save(RM.A.Columns));
         }
       }
