@@ -277,7 +277,7 @@ public class ImportDelimitedTextAction : ActionBase, IActionWithInputFile, IActi
                                                      nameof(SkipLines));
         MaxLines.ValidateProperties(res, nameof(MaxLines), false, Module.Parameters, FirstInput, 0,
                                                      null, false,
-                                                     nameof(SkipLines));
+                                                     nameof(MaxLines));
 
         // Choosing a subset of columns with an empty or null list is an error. With LoadAllColumns
         // true, the list is ignored.
