@@ -288,7 +288,7 @@ namespace Morph.CSContracts.Actions
                 {
                     desc +=
                         ", without offsetting named range reference properties, if there is a " +
-                        "workbook range named by any of the selected columns.";
+                        "workbook range named by any of the selected columns";
                 }
 
                 desc += $", using the {EnumUtil.GetEnumDescription(this.FloatingPointConversionErrorOption)}";
