@@ -144,7 +144,7 @@ namespace Morph.CSContracts.Actions
                 string result = "Send GET request to " + this.WebLocationDefinition.Description;
                 if (this.Path.HasValue)
                 {
-                    result = result + " (Path: " + this.Path.ToString("", "Not specified", false, string.Empty);
+                    result = result + " (Path: " + this.Path.ToString("", "Not specified", false, string.Empty) + ")";
                 }
                 return result;
             }
