@@ -364,11 +364,11 @@ namespace Morph.CSContracts.Actions
                     if (!string.IsNullOrEmpty(SearchString))
                     {
                         string res = "A fájlok neve ";
-                        if (SearchMode == InputFileSearchMode.WildCard)
+                        if (SearchMode == InputFileSearchMode.PlainText)
                         {
                             res += "tartalmazza a kifejezést " + SearchString.InQuotes();
                         }
-                        else if (SearchMode == InputFileSearchMode.PlainText)
+                        else if (SearchMode == InputFileSearchMode.WildCard)
                         {
                             res += "illeszkedik az alábbi minta-karaktersorozatra: " + SearchString.InQuotes();
                         }
