@@ -250,7 +250,7 @@ namespace Morph.CSContracts.Actions
         {
             CallableUnitDefinition.GenerateDocumentation(step.Description, "Available TordaNix", string.Empty);
             step.Description.AddText(", iterate row by row through data in ");
-            step.Description.AddTableName(this.OtherTable.Name, true);
+            step.Description.AddTableName(this.OtherTableName, true);
             step.Description.AddText(" passing the following parameters:");
             var t = new Documentation.Table(2);
             // Header row of the two-column parameter table.
