@@ -15,11 +15,13 @@ namespace Morph.CSContracts.Actions
         }
 
         /// <summary>
-        /// Reference hash, so equal items can hash differently in sets or dictionaries.
+        /// Hash built from the name and the value, so equal items hash alike in sets or dictionaries.
         /// </summary>
         public int GetHashCode(IterationParameter obj)
         {
-            return obj.GetHashCode();
+            object name = obj.ParameterName;
+            object value = obj.Value;
+            return ((name == null ? 0 : name.GetHashCode()) * 31) ^ (value == null ? 0 : value.GetHashCode());
         }
 
         #endregion
