@@ -96,7 +96,7 @@ public class KeepDuplicatesAction : ActionBase
     }
     public override void GenerateDocumentation(Step step, Appendices appendices, DataConnectorCollection sharedDataConnectors)
     {
-        step.Description.AddText("Keep duplicate values " + (CompareAllColumns ? "of the new row" : "across the following columns:"));
+        step.Description.AddText("Keep duplicate values " + (CompareAllColumns ? "across all columns" : "across the following columns:"));
         if (!CompareAllColumns)
             step.Items.Add(new List(ListType.Unordered, ColumnNames.ToColumnNames()));
     }
