@@ -257,7 +257,7 @@ public class LookupAction : ActionBase
  {
   Paragraph par = step.Description;
   par.AddText("Use lookup to enter values of column " + ContractsUtil.ColumnName(ColumnName) + " from lookup table ");
-  par.AddTableName(LookupTable.Name);
+  par.AddTableName(LookupTableName);
   par.AddText(" by column " + ContractsUtil.ColumnName(LookupColumnName) + ". ");
   if (CreateNewColumn)
    par.AddText("New column " + ContractsUtil.ColumnName(ReturnColumnName));
