@@ -183,7 +183,7 @@ public class LookupRenameAction : ActionBase
  {
   Paragraph par = step.Description;
   par.AddText("Rename column names using lookup from table ");
-  par.AddTableName(LookupTable.Name);
+  par.AddTableName(LookupTableName);
   par.AddText($". The old column name {ContractsUtil.ColumnName(OldColumnName)} is assumed to be in the 'old' column names column and the new column name {ContractsUtil.ColumnName(NewColumnName)} is assumed to be in the 'new' column names column.");
  }
 }
