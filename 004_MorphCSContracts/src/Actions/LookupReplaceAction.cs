@@ -239,7 +239,7 @@ namespace Morph.CSContracts.Actions
 
             string columns = this.ReplaceInAllColumns ? "all text type columns" : "columns";
             description.AddText("Find and replace substrings in " + columns + ", using lookup table ");
-            description.AddTableName(this.LookupTable.Name);
+            description.AddTableName(this.LookupTableName);
             description.AddText($"(search column {ContractsUtil.ColumnName(this.SubstringsColumnName)}, replace column {ContractsUtil.ColumnName(this.ReplaceColumnName)}).");
 
             if (!this.ReplaceInAllColumns)
