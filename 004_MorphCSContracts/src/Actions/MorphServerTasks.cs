@@ -334,7 +334,14 @@ public class MorphServerTaskComparer : IEqualityComparer<MorphServerTask>, Syste
 
     public int GetHashCode(MorphServerTask obj)
     {
-        return obj.GetHashCode();
+        return TaskHash(obj);
+    }
+
+    private static int TaskHash(MorphServerTask obj)
+    {
+        if (obj.Type == MorphServerTaskType.List) return HashCode.Combine(obj.Type, obj.Id);
+        if (obj.Type == MorphServerTaskType.Parameter) return HashCode.Combine(obj.Type, obj.ParameterName);
+        return HashCode.Combine(obj.Type, obj.ColumnName);
     }
 
     bool System.Collections.IEqualityComparer.Equals(object x, object y)
@@ -344,7 +351,7 @@ public class MorphServerTaskComparer : IEqualityComparer<MorphServerTask>, Syste
 
     int System.Collections.IEqualityComparer.GetHashCode(object obj)
     {
-        return obj.GetHashCode();
+        return obj is MorphServerTask task ? TaskHash(task) : obj.GetHashCode();
     }
 }
 
