@@ -93,7 +93,7 @@ public class NewGoogleSpreadsheetDefinition
   public void GenerateDocumentation(Step step) {
     // e.g.: Create new Google Sheet file called 'SpreadsheetName.gsheet' with new sheet called 'SheetName'.
     if ( !FolderPath.HasValue ) {
-      step.AddParagraph( ProjectNodeResources.Create_new_Google_Sheet_file_called__ + FileName.ToString( string.Empty, "result", false, string.Empty ) + ProjectNodeResources._with_new_sheet_called__ );
+      step.AddParagraph( ProjectNodeResources.Create_new_Google_Sheet_file_called__ + FileName.ToString( string.Empty, "result", false, string.Empty ) + ProjectNodeResources._with_new_sheet_called__ + SheetName.ToString( "ruleEngine", "functionEvaluatorContext", false, string.Empty ) + "." );
     } else {
       // e.g.: Create new Google Sheet file called 'file.gsheet' in folder '/Shared drives/SharedDrive'.
       var p = step.AddParagraph( ProjectNodeResources.Create_new_Google_Sheet_file_called__ + FileName.ToString( string.Empty, "result", false, string.Empty ) + ProjectNodeResources._in_folder__ );
