@@ -24,7 +24,7 @@ namespace Morph.CSContracts.Actions
 
         public void Refresh()
         {
-            OnCollectionChanged(new(NotifyCollectionChangedAction.Replace));
+            OnCollectionChanged(new(NotifyCollectionChangedAction.Reset));
         }
 
         /// <summary>
