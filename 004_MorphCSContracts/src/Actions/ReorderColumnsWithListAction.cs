@@ -100,7 +100,7 @@ namespace Morph.CSContracts.Actions
 
             // Column existence is only checked once inputs are calculated; before that, only a
             // non-empty column name is required.
-            if (IsFirstInputCalculated)
+            if (IsFirstInputCalculated && IsSecondInputCalculated)
             {
                 ValidationUtil.ValidateColumnExistence(res, SecondInput.Dataset, ColumnName);
             }
@@ -152,7 +152,7 @@ namespace Morph.CSContracts.Actions
         {
             Paragraph d = step.Description;
             d.AddText(Strings.ActionReorderColumnsWithList + ColumnName.ColumnName() + Strings.ActionWithListInTable);
-            d.AddTableName(SecondTable.Name);
+            d.AddTableName(SecondTableName);
 
             d.AddText(Strings.ActionReorderColumnsWithListNotInList);
             var explanation = Strings.ActionReorderColumnsWithListNotInListExplanation;
