@@ -172,7 +172,7 @@ namespace Morph.CSContracts.Actions
             get
             {
                 // Returns null unless the properties are valid and the result is saved to a file.
-                if (ArePropertiesValid && ResultType == RetrieveCatalogItemResultType.File)
+                if (ArePropertiesValid && HasResultType(ItemType) && ResultType == RetrieveCatalogItemResultType.File)
                 {
                     return FilePath.ToInputOutputDescription(MorphText.DescOutputFilePath);
                 }
