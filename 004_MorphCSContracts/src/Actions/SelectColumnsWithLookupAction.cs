@@ -149,7 +149,7 @@ namespace Morph.CSContracts.Actions
 		{
 			Paragraph desc = step.Description;
 			desc.AddText("Select columns which names exist in column " + this.LookupColumnName.ColumnName() + " of table ");
-			desc.AddTableName(this.LookupTable.Name);
+			desc.AddTableName(this.LookupTableName);
 			desc.AddText(".");
 			if (this.IgnoreCase)
 				desc.AddText(" The comparison is case-insensitive.");
