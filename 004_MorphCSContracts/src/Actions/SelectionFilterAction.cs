@@ -163,7 +163,7 @@ namespace Morph.CSContracts.Actions
 
         public override void GenerateDocumentation(Step step, Appendices appendices, DataConnectors.DataConnectorCollection sharedDataConnectors)
         {
-            var content = RemoveSelectedValues ? "Rows with column " : "Rows without column ";
+            var content = RemoveSelectedValues ? "Rows without column " : "Rows with column ";
             step.Description.AddText(content + ContractsUtil.ColumnName(ColumnName) + " equal to any of following values:");
 
             step.Items.Add(new List(ListType.Unordered, Values.ToStrings()));
