@@ -342,17 +342,20 @@ namespace Morph.CSContracts.Actions
 
             // Recipients.Type decides the wording: literal addresses, a parameter name, or
             // otherwise an input column. Cc and Bcc follow the same pattern.
-            if (Recipients.Type == TypifiedTextType.Text)
+            if (Recipients.HasValue)
             {
-                step.Description.AddText($"{Recipients.Value}.");
-            }
-            else if (Recipients.Type == TypifiedTextType.Parameter)
-            {
-                step.Description.AddText($"Recipients are defined in: {ContractsUtil.ParameterName(Recipients.Value)}.");
-            }
-            else
-            {
-                step.Description.AddText($"Recipients are defined in input column: {ContractsUtil.ColumnName(Recipients.Value)}.");
+                if (Recipients.Type == TypifiedTextType.Text)
+                {
+                    step.Description.AddText($"Email will be sent to: {Recipients.Value}.");
+                }
+                else if (Recipients.Type == TypifiedTextType.Parameter)
+                {
+                    step.Description.AddText($"Recipients are defined in: {ContractsUtil.ParameterName(Recipients.Value)}.");
+                }
+                else
+                {
+                    step.Description.AddText($"Recipients are defined in input column: {ContractsUtil.ColumnName(Recipients.Value)}.");
+                }
             }
 
             if (Cc.HasValue)
