@@ -20,11 +20,11 @@ namespace Morph.CSContracts.Actions
 			AddRange(items);
 		}
 		/// <summary>
-		/// Raises a Replace change so bound views redraw after items were edited in place.
+		/// Raises a Reset change so bound views redraw after items were edited in place.
 		/// </summary>
 		public void Refresh()
 		{
-			OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Replace));
+			OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
 		}
 		public void ValidateProperties(ErrorCollection res, ParameterCollection parameters, MetaDataset mds)
 		{
