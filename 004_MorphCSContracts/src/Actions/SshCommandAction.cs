@@ -81,7 +81,7 @@ public partial class SshCommandAction : ActionBase, IActionWithDataConnector<Ssh
     public override void CollectColumnNames()
     {
         if (this.UseCalculatedCommands)
-            this.CollectColumnNames(FormulaModule.CollectParamNames(this.Commands));
+            this.CollectColumnNames(FormulaModule.CollectFieldNames(this.Commands));
     }
     #endregion
 
