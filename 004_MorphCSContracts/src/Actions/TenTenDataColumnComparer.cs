@@ -18,11 +18,19 @@ namespace Morph.CSContracts.Actions
         }
 
         /// <summary>
-        /// The hash comes from the reference, not from the compared fields.
+        /// The hash comes from the compared fields name and type; the format has no value hash.
         /// </summary>
         public int GetHashCode(TenTenDataColumn obj)
         {
-            return obj.GetHashCode();
+            object name = obj.Name;
+            object type = obj.Type;
+            unchecked
+            {
+                int hash = 17;
+                hash = hash * 31 + (name == null ? 0 : name.GetHashCode());
+                hash = hash * 31 + (type == null ? 0 : type.GetHashCode());
+                return hash;
+            }
         }
     }
 }
