@@ -85,8 +85,12 @@ namespace Morph.CSContracts.Actions
             // The path is validated as required text, with parameters resolved against the given
             // collection.
             TablePath.ValidateProperties(res, "table path", true, parameters);
-            // Whatever this check reports is not added to res.
-            ValidationUtil.ValidateTenTenDataTablePath(TablePath.GetTextValue(parameters));
+            // Whatever this check reports is added to res.
+            string pathError = ValidationUtil.ValidateTenTenDataTablePath(TablePath.GetTextValue(parameters));
+            if (!string.IsNullOrEmpty(pathError))
+            {
+                res.Add(pathError);
+            }
 
             // A table with no columns is an error.
             if (Columns.Any() == false)
