@@ -51,7 +51,7 @@ namespace Morph.CSContracts.Actions
 		{
 			get
 			{
-				return "Loading sample data '" + this.DatasetName;
+				return "Loading sample data '" + this.DatasetName + "'";
 			}
 		} // property Description
 
