@@ -136,7 +136,10 @@ namespace Morph.CSContracts.Actions
 
 		public override int GetHashCode()
 		{
-			return base.GetHashCode();
+			int hash = this.EncodingType.GetHashCode();
+			if (this.EncodingType == TextEncodingType.ANSI)
+				hash = (hash * 31) + this.CodePage.GetHashCode();
+			return hash;
 		}
 
 		#endregion
