@@ -144,7 +144,13 @@ namespace Morph.CSContracts.Actions
 
 		public override int GetHashCode()
 		{
-			return base.GetHashCode();
+			unchecked
+			{
+				int hash = this.SeparatorType.GetHashCode();
+				if ((this.SeparatorType == TextSeparatorType.Custom) && (this.CustomSeparator != null))
+					hash = hash * 31 + this.CustomSeparator.GetHashCode();
+				return hash;
+			}
 		}
 
 		#endregion
@@ -168,7 +174,7 @@ namespace Morph.CSContracts.Actions
 
 		public static char[] TextSeparatorToChars(TextSeparatorType separator, string customSeparator)
 		{
-			return TextSeparatorToString(separator, customSeparator).ToCharArray();
+			return (TextSeparatorToString(separator, customSeparator) ?? string.Empty).ToCharArray();
 		}
 
 		public static string TextSeparatorToString(TextSeparatorType separator)
