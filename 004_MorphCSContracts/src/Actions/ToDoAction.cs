@@ -122,7 +122,7 @@ namespace Morph.CSContracts.Actions
 			{
 				if (this.ArePropertiesValid)
 				{
-					string msg = "Add '";
+					string msg = "Add to-do";
 					if (!string.IsNullOrWhiteSpace(this.AssignTo))
 					{
 						msg += " to " + this.AssignTo;
@@ -206,7 +206,7 @@ namespace Morph.CSContracts.Actions
 			results[2] = new Text(this.Text);
 			results[3] = new Text(this.AssignTo);
 			// highlight due dates in the past in red
-			results[4] = (this.DueDate < DateTime.Now) ? new ErrorText(this.DueDate?.ToString("d")) : new Text(this.DueDate?.ToString("d"));
+			results[4] = !this.UseDueDate ? new Text(string.Empty) : (this.DueDate < DateTime.Now) ? new ErrorText(this.DueDate?.ToString("d")) : new Text(this.DueDate?.ToString("d"));
 			return results;
 		}
 		#endregion
