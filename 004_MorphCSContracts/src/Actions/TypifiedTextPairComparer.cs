@@ -32,7 +32,10 @@ namespace Morph.CSContracts.Actions
 
         public int GetHashCode(TypifiedTextPair obj)
         {
-            return obj.GetHashCode(); ;
+            unchecked
+            {
+                return ((obj.Item1?.GetHashCode() ?? 0) * 397) ^ (obj.Item2?.GetHashCode() ?? 0);
+            }
         }
     }
 }
