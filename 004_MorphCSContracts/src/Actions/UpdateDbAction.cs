@@ -190,6 +190,11 @@ public class UpdateDbAction : ActionBase, IActionWithDataConnector<DbDataConnect
     public override void CollectColumnNames()
     {
         MatchingColumns.CollectColumnNames(RefColumnNames);
+
+        foreach (NamePair nameMapping in ColumnMappings)
+        {
+            RefColumnNames.Add(nameMapping.Name1);
+        }
     }
 
     /// <inheritdoc />
