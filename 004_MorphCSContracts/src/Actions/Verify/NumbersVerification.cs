@@ -106,8 +106,8 @@ public class NumbersVerification : VerificationBase
         OnlyNumbers.GenerateDocumentation(list, ["only_numbers"]);
         IsNotNumber.GenerateDocumentation(list, ["is_not_a_number"]);
         NumberType.GenerateDocumentation(list, "values_are_integers");
-        IsGreater.GenerateDocumentation(list, "values_are_integers");
-        IsLess.GenerateDocumentation(list, "values_are_integers");
+        IsGreater.GenerateDocumentation(list, "values_in_the_column");
+        IsLess.GenerateDocumentation(list, "values_in_the_column");
         // The allowance note goes after the list as a step-level item, not as a list entry.
         AddAllowEmptyAndErrorValuesToDocumentation(step, AllowEmptyValues, AllowErrorValues);
     }
