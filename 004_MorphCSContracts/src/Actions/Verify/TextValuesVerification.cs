@@ -76,7 +76,6 @@ namespace Morph.CSContracts.Actions.Verify
             TextLengthLess.CollectColumnNames(refColumnNames);
             TextLengthGreater.CollectColumnNames(refColumnNames);
             Characters.CollectColumnNames(refColumnNames);
-            Characters.CollectColumnNames(refColumnNames);
             WordsMin.CollectColumnNames(refColumnNames);
             WordsMax.CollectColumnNames(refColumnNames);
         }
