@@ -202,7 +202,7 @@ namespace Morph.CSContracts.Actions.Verify
 			{
 				string text = texts[0];
 
-				list.AddText($"{S.Attribute.Kind} {ContainsToString(this.Contains)} {text} {ContractsUtil.ColumnName(this.ColumnName)}");
+				list.AddText($"{StringUtil.UppercaseFirst(ContainsToString(this.Contains))} {text} {ContractsUtil.ColumnName(this.ColumnName)}");
 			}
 		}
 		#endregion
