@@ -171,7 +171,7 @@ namespace Morph.CSContracts.Actions.Verify
 			if (this.IsUsed)
 			{
 				// Value is validated under the Value tag name against the first input.
-				this.Value.ValidateProperties(res, S.Tag.Value, true, parameters, this.FirstInput, null, null, true);
+				this.Value.ValidateProperties(res, S.Tag.Value, true, parameters, this.FirstInput, null, null, this.AllowDecimal);
 			}
 		}
 		#endregion
