@@ -152,6 +152,8 @@ namespace Morph.CSContracts.Actions.Verify
 		/// <param name="data">An XElement of the parent</param>
 		public override void Read(XElement data)
 		{
+			base.Read(data);
+
 			if (this.IsUsed)
 			{
 				// A missing DateKind attribute gives Number.
