@@ -222,11 +222,11 @@ namespace Morph.CSContracts.Actions.Verify
 					}
 					else if (this.Value.Type == TypifiedNumberType.Parameter)
 					{
-						value = $"{text} parameter '{this.Value.ToString(XmlNames.Value)}";
+						value = $"{text} parameter '{this.Value.ToString(XmlNames.Value)}'";
 					}
 					else if (this.Value.Type == TypifiedNumberType.FirstValue)
 					{
-						value = $"{text} first value {XmlNames.Of} '{this.Value.ToString(XmlNames.ColumnName)}";
+						value = $"{text} first value {XmlNames.Of} '{this.Value.ToString(XmlNames.ColumnName)}'";
 					}
 				}
 				else
