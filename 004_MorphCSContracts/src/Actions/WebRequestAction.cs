@@ -567,7 +567,7 @@ namespace Morph.CSContracts.Actions
 
             // The request file is a read dependency and the response file is a write dependency.
             // With neither a File body nor SaveToFile, an empty array is returned.
-            if (BodyType == WebRequestBodyType.File)
+            if (MethodHasBody(Method) && BodyType == WebRequestBodyType.File)
                 paths.Add(PathInfo.FromTypifiedPath(FilePath, this.Project, parameters, 
                     this.FirstInput, false, DependencyKind.Read));
 
