@@ -90,7 +90,7 @@ namespace Morph.CSContracts.Actions
                 project: Project, parameters: Module.Parameters, defaultTypifiedPath: FirstInput, mustExist: true);
 
             OutputFile.ValidateProperties(res, "Output file", isRequired: true, 
-                project: Project, parameters: Module.Parameters, defaultTypifiedPath: FirstInput, mustExist: true);
+                project: Project, parameters: Module.Parameters, defaultTypifiedPath: FirstInput, mustExist: false);
         }
 
         public override string Description
