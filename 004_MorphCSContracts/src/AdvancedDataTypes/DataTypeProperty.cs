@@ -248,6 +248,7 @@ public class IntegerPropertyWithFlag : IntegerProperty
     {
       PropertyName = Name,
       Value = DefaultValue,
+      Flag = IsFlagCheckedByDefault,
     };
   }
 }
@@ -330,6 +331,6 @@ public class IntegerPropertyWithFlagValue : DataTypePropertyValueBase
     {
       return false;
     }
-    return Flag == castedOther.Flag && Value == castedOther.Value;
+    return Flag == castedOther.Flag && ( Flag || Value == castedOther.Value );
   }
 }
