@@ -33,7 +33,7 @@ namespace Morph.CSContracts.ApiServer
             set { responseBodyIsValue = value; }
         }
 
-        [JsonProperty("fileDownloadOptions", DefaultValueHandling = DefaultValueHandling.Populate)]
+        [JsonProperty("fileDownloadOptions")]
         public FileDownloadConfiguration FileDownloadOptions
         {
             get { return fileDownloadOptionsValue; }
