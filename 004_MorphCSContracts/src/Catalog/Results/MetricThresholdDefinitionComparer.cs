@@ -22,7 +22,7 @@ namespace Morph.CSContracts.Catalog.Results
 
         public int GetHashCode(MetricThresholdDefinition obj)
         {
-            return obj.GetHashCode();
+            return System.HashCode.Combine(obj.ThresholdType, obj.FixedValue, obj.ValuePath);
         }
     }
 }
