@@ -28,7 +28,16 @@ namespace Morph.CSContracts.Charting
 
         public int GetHashCode(Category obj)
         {
-            return obj.GetHashCode();
+            var hash = new System.HashCode();
+            foreach (var name in obj.ColumnNames)
+                hash.Add(name);
+            hash.Add(obj.SelectedColumnIndex);
+            hash.Add(obj.SortType);
+            hash.Add(obj.SortOrder);
+            hash.Add(obj.SortSeriesIndex);
+            hash.Add(obj.SortColumnName);
+            hash.Add(obj.SortColumnAggregation);
+            return hash.ToHashCode();
         }
 
         /// <summary>
@@ -39,6 +48,6 @@ namespace Morph.CSContracts.Charting
             Equals(a as Category, b as Category);
 
         int System.Collections.IEqualityComparer.GetHashCode(object a) =>
-            a.GetHashCode();
+            a is Category category ? GetHashCode(category) : a.GetHashCode();
     }
 }
