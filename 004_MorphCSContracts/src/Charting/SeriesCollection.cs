@@ -142,7 +142,9 @@ namespace Morph.CSContracts.Charting
 
         public int GetHashCode(Series obj)
         {
-            return obj.GetHashCode();
+            object aggregation = obj.Aggregation;
+            int h = obj.ColumnName == null ? 0 : obj.ColumnName.GetHashCode();
+            return h * 31 + (aggregation == null ? 0 : aggregation.GetHashCode());
         }
 
         bool IEqualityComparer.Equals(object x, object y)
@@ -153,7 +155,8 @@ namespace Morph.CSContracts.Charting
 
         int IEqualityComparer.GetHashCode(object obj)
         {
-            return obj.GetHashCode();
+            var series = obj as Series;
+            return series != null ? GetHashCode(series) : obj.GetHashCode();
         }
     }
 }
