@@ -61,9 +61,10 @@ namespace Morph.CSContracts.Commands
 		/// <param name="refColumnNames">List of column names to which to add columns</param>
 		public override void CollectColumnNames(List<string> refColumnNames)
 		{
-			// The name is added as stored, including when it is empty. It is the only column this
-			// step refers to directly.
+			// The name is added as stored, including when it is empty. The local folder path may
+			// also refer to a column.
 			refColumnNames.Add(this.FileListColumnName);
+			this.LocalFolderPath.CollectColumnNames(refColumnNames);
 		}
 
 		/// <summary>
