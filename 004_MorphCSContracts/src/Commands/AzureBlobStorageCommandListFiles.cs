@@ -56,7 +56,11 @@ public class AzureBlobStorageCommandListFiles(AzureBlobStorageCommandAction acti
 
     public override string GetDescription() => EC._14761433 + RemoteFolderPath.ToString(EC._14762404, EC._14764031);
 
-    public override void CollectParameterNames(List<string> refParameterNames) => RemoteFolderPath.CollectParameterNames(refParameterNames);
+    public override void CollectParameterNames(List<string> refParameterNames)
+    {
+        base.CollectParameterNames(refParameterNames);
+        RemoteFolderPath.CollectParameterNames(refParameterNames);
+    }
 
     public override void CollectColumnNames(List<string> refColumnNames)
     {
