@@ -245,6 +245,7 @@ namespace Morph.CSContracts.Commands
         /// <param name="refColumnNames">List of column names.</param>
         public override void CollectColumnNames(List<string> refColumnNames)
         {
+            base.CollectColumnNames(refColumnNames);
             this.DestinationPath.CollectColumnNames(refColumnNames);
             this.FolderPath.CollectColumnNames(refColumnNames);
         }
@@ -254,6 +255,7 @@ namespace Morph.CSContracts.Commands
         /// <param name="refParameterNames">List of parameter names.</param>
         public override void CollectParameterNames(List<string> refParameterNames)
         {
+            base.CollectParameterNames(refParameterNames);
             this.DestinationPath.CollectParameterNames(refParameterNames);
             this.FolderPath.CollectParameterNames(refParameterNames);
         }
@@ -446,6 +448,7 @@ namespace Morph.CSContracts.Commands
         /// <param name="refColumnNames">List of column names.</param>
         public override void CollectColumnNames(List<string> refColumnNames)
         {
+            base.CollectColumnNames(refColumnNames);
             this.ParentFolderPath.CollectColumnNames(refColumnNames);
             this.FolderName.CollectColumnNames(refColumnNames);
         }
@@ -455,6 +458,7 @@ namespace Morph.CSContracts.Commands
         /// <param name="refParameterNames">List of parameter names.</param>
         public override void CollectParameterNames(List<string> refParameterNames)
         {
+            base.CollectParameterNames(refParameterNames);
             this.ParentFolderPath.CollectParameterNames(refParameterNames);
             this.FolderName.CollectParameterNames(refParameterNames);
         }
