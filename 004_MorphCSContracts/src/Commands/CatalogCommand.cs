@@ -118,7 +118,7 @@ namespace Morph.CSContracts.Commands
 			if ( DeleteItemFieldsNotOnList ) step.Description.AddText( @"If the item contains any fields that are not in the input, these fields will be removed." );
 			if ( UseDescriptionColumn ) step.Description.AddText( @"If an input column """ + ContractsUtil.ColumnName( DescriptionsColumnName ) + @""" is defined, its value will be used as the field description." );
 			if ( UseIsOptionalColumn ) step.Description.AddText( @"If an input column """ + ContractsUtil.ColumnName( IsOptionalColumnName ) + @""" is defined, its value will be used to indicate if the field is optional." );
-			step.Description.AddText( @"If an input column """ + ContractsUtil.ColumnName( FieldNameColumnName ) + @"""." );
+			step.Description.AddText( @"The value of input column """ + ContractsUtil.ColumnName( FieldNameColumnName ) + @""" will be used as the field name." );
 		}
 
 		public override void Read( XElement data )
