@@ -118,7 +118,7 @@ namespace Morph.CSContracts.Commands
 		/// </summary>
 		public override void GenerateDocumentation(Step step)
 		{
-			step.Description.AddText("Add From: ");
+			step.Description.AddText("GetStateValue From: ");
 
 			this.ItemPath.AddAsFileToDocumentation(step.Description);
 
