@@ -94,6 +94,8 @@ namespace Morph.CSContracts.Commands
 
         public override void Read(XElement data)
         {
+            if (data == null)
+                return;
             // FolderPath is stored in the element "local-folder-path". The names here must match
             // those in Save.
             FolderPath.Read(data.Element("local-folder-path"));
