@@ -89,6 +89,8 @@ namespace Morph.CSContracts.Commands
         public override void Read(XElement data)
         {
             // Element names here must match those in Save, or the values are not found on load.
+            if (data == null)
+                return;
             ParentFolderPath.Read(data.Element("parent-folder-path"));
             FolderName.Read(data.Element("folder-name"));
 
@@ -127,14 +129,14 @@ namespace Morph.CSContracts.Commands
             // while "reports" is shown.
             if (!ParentFolderPath.ToString(string.Empty, "b", false).Trim().IsOneOf(".", @"\", string.Empty))
             {
-                step.Description.AddText(", in the destinatione defined in the Dropbox Connection ");
+                step.Description.AddText(", in the parent folder ");
                 ParentFolderPath.AddAsPathToDocumentation(step.Description, "b", string.Empty, encloseInQuotes: false);
             }
             else
             {
-                step.Description.AddText(", in the destinatione defined in the Dropbox Connection ");
+                step.Description.AddText(", in the root folder");
             }
-            step.Description.AddText(" to the Destination defined in the Dropbox Connection ");
+            step.Description.AddText(" of the destination defined in the Dropbox Connection ");
             // A connection with no name is written as an empty file name. Action must be set.
             step.Description.AddFileName(Action.DataConnectorDefinition.Name ?? string.Empty);
             step.Description.AddText(".");
