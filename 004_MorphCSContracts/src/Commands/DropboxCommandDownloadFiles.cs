@@ -45,6 +45,7 @@ namespace Morph.CSContracts.Commands
         {
             // The column name is added as is, even when it is empty.
             refColumnNames.Add(FileListColumnName);
+            LocalFolderPath.CollectColumnNames(refColumnNames);
         }
 
         //public methods
