@@ -76,7 +76,7 @@ public class DropboxCommandUploadFolder : DropboxCommandBase
     public override void ValidateProperties(ErrorCollection res, ParameterCollection parameters)
     {
         LocalFolderPath.ValidateProperties(res, "$DropboxCommandUploadFolder$", true, Project, parameters, FirstInput, false);
-        RemoteFolderPath.ValidateProperties(res, "$DropboxCommandUploadFile$", false, parameters, FirstInput);
+        RemoteFolderPath.ValidateProperties(res, "$DropboxCommandUploadFolder$", false, parameters, FirstInput);
     }
 
     public override string GetDescription()
