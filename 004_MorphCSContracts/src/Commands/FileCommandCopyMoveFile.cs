@@ -131,8 +131,8 @@ namespace Morph.CSContracts.Commands
             step.AddParagraph("If a file with the same name exists in the destination folder"
                               + HelperUtil.Choose((int)this.FileExistsOption, 
                                                   " it will be overwritten", 
-                                                  " it will be skept", 
-                                                  " it will be renamed automatically")
+                                                  " it will be renamed automatically", 
+                                                  " the project execution will be halted")
                               + ".");
         }
         #endregion
