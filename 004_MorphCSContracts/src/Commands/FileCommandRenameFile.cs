@@ -234,7 +234,7 @@ namespace Morph.CSContracts.Commands
             step.AddParagraph(DocumentationUtil.GetDocumentation(null, FileNotFoundOption, "If any file does not exist, ", true));
             // The integer value of FileExistsOption picks one of the three phrases. Their order
             // must follow the member order of FileExistsOptionWithRename.
-            step.AddParagraph("If file with destination name already exist, throw an error and stop project execution, if " + HelperUtil.Choose((int)FileExistsOption, "a number is attached to file name.", "old file is overwritten.", "iteration of file name is incremented.") + ".");
+            step.AddParagraph("If file with destination name already exist, " + HelperUtil.Choose((int)FileExistsOption, "old file is overwritten.", "a number is attached to file name.", "throw an error and stop project execution."));
         }
         #endregion Methods
     }
