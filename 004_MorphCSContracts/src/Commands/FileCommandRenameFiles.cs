@@ -111,7 +111,7 @@ namespace Morph.CSContracts.Commands
         /// <returns>String representation of current file command</returns>
         public override String GetDescription()
         {
-            return "Rename files using column \"" + FileListColumnName + "\" as file path and column \"" + NewNamesColumnName;
+            return "Rename files using column \"" + FileListColumnName + "\" as file path and column \"" + NewNamesColumnName + "\" as new file name";
         }
 
         /// <summary>
