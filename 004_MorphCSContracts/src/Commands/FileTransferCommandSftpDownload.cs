@@ -126,7 +126,7 @@ namespace Morph.CSContracts.Commands
         public override string GetDescription()
         {
             // Only the SFTP prefix differs from the SCP download description.
-            return "SFTP 'get' or download '" + RemoteFilePath.ToString(Strings.File, Strings.Path, false, string.Empty) + "' to '" + LocalFolderPath.ToString(true, Strings.Folder);
+            return "SFTP 'get' or download '" + RemoteFilePath.ToString(Strings.File, Strings.Path, false, string.Empty) + "' to '" + LocalFolderPath.ToString(true, Strings.Folder) + "'";
         }
 
         /// <summary>
