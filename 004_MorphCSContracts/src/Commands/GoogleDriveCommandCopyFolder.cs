@@ -105,7 +105,7 @@ public class GoogleDriveCommandCopyFolder : GoogleDriveCommandBase
       step.Description.AddText("Copy the folder ", null);
       this.FolderPath.AddAsPathToDocumentation(step.Description, "Folder Path", string.Empty, false);
       step.Description.AddText($"{" to "}", null);
-      this.DestinationPath.AddAsPathToDocumentation(step.Description, "Folder Path", string.Empty, false);
+      this.DestinationPath.AddAsPathToDocumentation(step.Description, "Destination Path", string.Empty, false);
       // The lowercased enum description ends this sentence, so its text must read mid-sentence.
       step.Description.AddText($"{", and if there's already a folder with the same name: "}{EnumUtil.GetEnumDescription((Enum)this.CopyFolderExistsOption).ToLower()}{"."}", null);
     }
