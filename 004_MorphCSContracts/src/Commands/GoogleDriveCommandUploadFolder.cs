@@ -122,9 +122,9 @@ namespace Morph.CSContracts.Commands
             // The value is trimmed before the comparison, so padding around the root text still
             // counts as root.
             string remoteFolderPath = this.RemoteFolderPath.ToString(string.Empty, Resources.NotSpecifiedText, false).Trim();
-            // The root is recognized by the exact root directory resource text alone. Every other
-            // value is printed as a folder path.
-            if (remoteFolderPath == Resources.CaseSensitiveRootDirectory)
+            // The root is recognized by the exact root directory resource text, an empty value or a
+            // plain slash. Every other value is printed as a folder path.
+            if (remoteFolderPath == Resources.CaseSensitiveRootDirectory || string.IsNullOrEmpty(remoteFolderPath) || remoteFolderPath == "/")
             {
                 r.AddText(Resources.ToRootFolderOnTheGoogleDrive);
             }
