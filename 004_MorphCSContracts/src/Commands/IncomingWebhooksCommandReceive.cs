@@ -163,8 +163,9 @@ namespace Morph.CSContracts.Commands
         }
 
         /// <summary>
-        /// Each enabled part adds a column name. The folder path adds its own columns only when the
-        /// body is saved to a file.
+        /// The body and the metadata add the columns they make. Header and URL parameter columns
+        /// are named after what each message brings, so none is known here. The folder path adds
+        /// its own columns only when the body is saved to a file.
         /// </summary>
         public override void CollectColumnNames(List<string> refColumnNames)
         {
@@ -177,17 +178,9 @@ namespace Morph.CSContracts.Commands
                     FolderPath .CollectColumnNames( refColumnNames);
                 }
             }
-            if (Headers)
-            {
-                refColumnNames.AddRange(new string[] { "RequestBody" });
-            }
-            if (UrlParameters)
-            {
-                refColumnNames.AddRange(new string[] { "RequestBody" });
-            }
             if (Metadata)
             {
-                refColumnNames.AddRange(new string[] { "RequestBody" });
+                refColumnNames.AddRange(new string[] { "MessageId", "PushDateTime", "HttpMethod", "Path" });
             }
         }
 
