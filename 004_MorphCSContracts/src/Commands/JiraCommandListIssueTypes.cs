@@ -28,7 +28,7 @@ namespace Morph.CSContracts.Commands
 
         public override string GetDescription()
         {
-            return @"List issue statuses";
+            return @"List issue types";
         }
 
         public override void CollectParameterNames(List<string> refParameterNames)
