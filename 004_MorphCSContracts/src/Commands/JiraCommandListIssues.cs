@@ -29,7 +29,7 @@ namespace Morph.CSContracts.Commands
 
         public override string GetDescription()
         {
-            return @"List issue statuses";
+            return @"List issues";
         }
 
         public override void CollectParameterNames(List<string> refParameterNames)
