@@ -117,7 +117,7 @@ namespace Morph.CSContracts.Commands
         /// </summary>
         public override void GenerateDocumentation(Step step)
         {
-            Paragraph description = new Paragraph("Find files in the folder tree rooted at ");
+            Paragraph description = new Paragraph("Find files");
             int i;
             // With no name terms this loop adds nothing, and the sentence goes straight on to the
             // extension part or to "are in".
@@ -145,16 +145,16 @@ namespace Morph.CSContracts.Commands
                 {
                     if (i == 0)
                     {
-                        description.AddText(" whose name contains \"" + searchFileExtensionTerms[i] + "\"", null);
+                        description.AddText("\"" + searchFileExtensionTerms[i] + "\"", null);
                     }
                     else
                     {
-                        description.AddText(" or contains \"" + searchFileExtensionTerms[i] + "\"", null);
+                        description.AddText(" or \"" + searchFileExtensionTerms[i] + "\"", null);
                     }
                 }
                 description.AddText(" and ", null);
             }
-            description.AddText("are in ", null);
+            description.AddText("are in the folder tree rooted at ", null);
             this.TargetFolderPath.AddAsFolderToDocumentation(description, string.Empty);
             description.AddText(" ", null);
             step.AddParagraph(description);
