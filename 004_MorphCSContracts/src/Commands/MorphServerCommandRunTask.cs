@@ -105,7 +105,7 @@ namespace Morph.CSContracts.Commands
         public override void GenerateDocumentation(Documentation.Step step)
         {
             string actionSentence = "Run " + this.Task.ToDescriptionDocumentationString("the ") + " ";
-            if (IsAsyncRun)
+            if (!IsAsyncRun)
             {
                 actionSentence += " and wait for its completion";
             }
