@@ -223,7 +223,7 @@ namespace Morph.CSContracts.Commands
       Paragraph para = new Paragraph( "Create folder " );
       FolderName.AddAsFolderToDocumentation( para, "folder name" );
       para.AddText( " under parent folder " );
-      ParentFolderPath.AddAsPathToDocumentation( para, "folder name", string.Empty, false );
+      ParentFolderPath.AddAsPathToDocumentation( para, "parent folder path", string.Empty, false );
       para.AddText( ":" );
       // Appends the text for the chosen option, phrased around the condition that the folder
       // already exists.
@@ -566,7 +566,7 @@ namespace Morph.CSContracts.Commands
       Paragraph para = new Paragraph( "Download file " );
       ServerFilePath.AddAsPathToDocumentation( para, "server file path", string.Empty, false );
       para.AddText( " to local folder " );
-      LocalFolderPath.AddToDocumentation( para, "server file path", string.Empty );
+      LocalFolderPath.AddToDocumentation( para, string.Empty, string.Empty );
       para.AddText( ":" );
       para.Document( FileExistsOption );
 
