@@ -204,7 +204,7 @@ namespace Morph.CSContracts.Commands {
         /// firstValueText is followed by a space and the column name. List tasks fall back to the
         /// quoted Name.
         /// </summary>
-        public string ToDescriptionDocumentationString(string firstValueText = "specified by the first value in ") {
+        public string ToDescriptionDocumentationString(string firstValueText = "specified by the first value in") {
             if (this.Type == MorphServerTaskType.Parameter) return ContractsUtil.ParameterName(ParameterName);
             if (this.Type == MorphServerTaskType.FirstValue) return firstValueText + " " + ContractsUtil.ColumnName(this.ColumnName);
             return StringUtil.InQuotes(Name);
