@@ -32,9 +32,10 @@ namespace Morph.CSContracts.Commands
 		/// </summary>
 		public int GetHashCode(MorphServerTaskParameter obj)
 		{
-			// Hashes the whole object, not Name and Value, so equal parameters can land in
-			// different hash buckets.
-			return obj.GetHashCode();
+			// Hashes Name and Value, so equal parameters land in the same hash bucket.
+			int nameHash = obj.Name == null ? 0 : obj.Name.GetHashCode();
+			int valueHash = obj.Value == null ? 0 : obj.Value.GetHashCode();
+			return unchecked(nameHash * 397 ^ valueHash);
 		}
 		#endregion
 	}
