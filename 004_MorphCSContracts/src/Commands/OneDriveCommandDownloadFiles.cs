@@ -75,6 +75,7 @@ namespace Morph.CSContracts.Commands
         public override void CollectColumnNames(List<string> refColumnNames)
         {
             refColumnNames.Add(FileListColumnName);
+            LocalFolderPath.CollectColumnNames(refColumnNames);
         }
 
         /// <summary>
