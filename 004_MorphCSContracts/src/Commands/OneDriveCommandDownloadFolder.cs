@@ -76,7 +76,7 @@ namespace Morph.CSContracts.Commands
         public override void ValidateProperties(ErrorCollection res, ParameterCollection parameters)
         {
             base.ValidateProperties(res, parameters);
-            RemoteFolderPath.ValidateProperties(res, "the remote folder path", true, parameters, FirstInput);
+            RemoteFolderPath.ValidateProperties(res, "the remote folder path", false, parameters, FirstInput);
             LocalFolderPath.ValidateProperties(res, "destination folder", true, Project, parameters, FirstInput, false);
         }
 
@@ -136,7 +136,7 @@ namespace Morph.CSContracts.Commands
             // ListFolders and the upload commands treat all three as the root.
             var downloadFromRoot = RemoteFolderPath.ToString("").Trim() == "\\";
 
-            var description = new Paragraph(downloadFromRoot ? "Download all files on OneDrive in the root folder." : "Download the folder ");
+            var description = new Paragraph(downloadFromRoot ? "Download all files on OneDrive in the root folder" : "Download the folder ");
             if (!downloadFromRoot)
             {
                 RemoteFolderPath.AddAsPathToDocumentation(description, "remote folder path", "", false);
