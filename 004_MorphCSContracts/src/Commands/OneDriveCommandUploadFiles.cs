@@ -135,7 +135,7 @@ namespace Morph.CSContracts.Commands
             // "\\" and gives "to the root folder."
             if (HelperUtil.IsOneOf(remotePath, "\\", "/", ""))      // root
             {
-                description.AddText(" to the root folder.");
+                description.AddText(" to the root folder");
             }
             else
             {
