@@ -73,8 +73,8 @@ public class PowerBiCommandDeleteRows : PowerBiCommandBase
         var par = new Paragraph($@"Delete rows from dataset table [ { TableName.ToString(string.Empty, Constants.TransformTextConstants.RawParameter) } ] in dataset [ { DatasetName.ToString(string.Empty, Constants.TransformTextConstants.RawParameter) } ].");
         // The enum's description text is lowered to fit mid-sentence. For instance, a description
         // "Skip" would read "the command will skip."
-        par.AddText($@"If the dataset is not found, the command will { EnumUtil.GetEnumDescription(DatasetNotFoundOption).ToLower() }.");
-        par.AddText($@"If the table is not found, the command will { EnumUtil.GetEnumDescription(TableNotFoundOption).ToLower() }.");
+        par.AddText($@" If the dataset is not found, the command will { EnumUtil.GetEnumDescription(DatasetNotFoundOption).ToLower() }.");
+        par.AddText($@" If the table is not found, the command will { EnumUtil.GetEnumDescription(TableNotFoundOption).ToLower() }.");
         step.AddParagraph(par);
 
         // Workspace details are added after the paragraph, so they follow it in the step's
