@@ -46,7 +46,7 @@ public class PowerBiCommandListDataflows : PowerBiCommandBase
 
     public override string GetDescription()
     {
-        return $@"List dataflows in workspace [ { WorkspaceName.ToString(Constants.TransformTextConstants.PreQuoted, Constants.TransformTextConstants.RawParameter) }";
+        return $@"List dataflows in workspace [ { WorkspaceName.ToString(Constants.TransformTextConstants.PreQuoted, Constants.TransformTextConstants.RawParameter) } ]";
     }
 
     public override void GenerateDocumentation(Step step)
