@@ -340,7 +340,7 @@ namespace Morph.CSContracts.Commands
             if (this.InSpace)
             {
                 paragraph.AddText(" in space ", null);
-                paragraph.AddText(this.SpaceName.ToString("]", "Remote File Path", false, string.Empty), null);
+                paragraph.AddText(this.SpaceName.ToString(string.Empty, "Space Name", false, string.Empty), null);
             }
             else
                 paragraph.AddText(" outside any spaces", null);
@@ -751,7 +751,7 @@ namespace Morph.CSContracts.Commands
 
         public override void GenerateDocumentation(Step step)
         {
-            step.AddParagraph(this.GetDescription() + ".");
+            step.AddParagraph(this.GetDescription());
         }
     }
 }
