@@ -321,7 +321,7 @@ namespace Morph.CSContracts.Commands
         {
             ValidationUtil.ValidateRequiredStringProperty(res, RecordIdsColumnName, "record IDs", false);
 
-            if (ColumnMappingMode == ExportDbColumnMappingMode.Explicit && CollectionUtil.IsListNullOrEmpty(ColumnMappings))
+            if (ColumnMappingMode == ExportDbColumnMappingMode.Explicit && ColumnMappings != null)
                 ColumnMappings.ValidateProperties(res, FirstInput);
         }
 
