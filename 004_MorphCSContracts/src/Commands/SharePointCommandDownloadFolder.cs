@@ -173,7 +173,7 @@ namespace Morph.CSContracts.Commands
       var top = RemoteFolderPath.ToString(String.Empty, "\"", quoted: false, String.Empty).Trim() == "/";
 
       var p = new Paragraph(top ?
-          "Download the Sharepoint Site Root Folder and all its Subfolders to " :
+          "Download the Sharepoint Site Root Folder and all its Subfolders" :
           "Download Sharepoint folder ");
       // For the root, the path is left out because the opening sentence already names the root
       // folder.
