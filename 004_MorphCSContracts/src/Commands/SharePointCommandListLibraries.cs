@@ -54,7 +54,8 @@ namespace Morph.CSContracts.Commands
 
         public override void GenerateDocumentation(Documentation.Step step, Project proj)
         {
-            step.Description.AddText(Resources.ListFolders);
+            step.Description.AddText(Resources.ListLibraries);
+            step.Description.AddText(Resources.outside_datahub_column);
             step.Description.AddFileName(Action.DataConnectorDefinition.Name ?? string.Empty);
             step.Description.AddText(Resources.column_lower);
         }
