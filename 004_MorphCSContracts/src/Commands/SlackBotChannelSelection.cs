@@ -172,7 +172,7 @@ namespace Morph.CSContracts.Commands
         {
             return this.Type switch
             {
-                SlackBotChannelSelectionType.PickFromList => $@"{this.ChannelName} ({this.ChannelId}",
+                SlackBotChannelSelectionType.PickFromList => $@"{this.ChannelName} ({this.ChannelId})",
                 SlackBotChannelSelectionType.ChannelNameAsParameter => $@"{this.ParameterName.ParameterName()}",
                 SlackBotChannelSelectionType.ChannelNameAsFirstColumnValue => $@"Name of first value from {this.ColumnName.ColumnName()}",
                 _ => string.Empty,
