@@ -40,8 +40,15 @@ namespace Morph.CSContracts.Commands
 
         public override void CollectColumnNames(List<string> refColumnNames)
         {
-            // Only simple column names are reported, whatever DataTypesMode is.
-            refColumnNames.AddRange(this.SimpleColumns.Select(x => x.Name));
+            // Only the column names of the collection selected by DataTypesMode are reported.
+            if (this.DataTypesMode == CreateTableDataTypesMode.Simple)
+            {
+                refColumnNames.AddRange(this.SimpleColumns.Select(x => x.Name));
+            }
+            else
+            {
+                refColumnNames.AddRange(this.AdvancedColumns.Select(x => x.Name));
+            }
         }
 
         public override void CollectParameterNames(List<string> refParameterNames)
