@@ -32,7 +32,9 @@ namespace Morph.CSContracts.Commands
 
         public override string GetDescription(DataConnectorDefinition dataConnectorDefinition)
         {
-            return $"Delete table {this.TableName.Value.TableName()}";
+            return this.TableName.Type == TypifiedTextType.Text
+                ? $"Delete table {this.TableName.Value.TableName()}"
+                : $"Delete table in parameter {this.TableName.Value.ParameterName()}";
         }
 
         public override void GenerateDocumentation(Step step, Appendices appendices)
