@@ -110,11 +110,14 @@ namespace Morph.CSContracts.Commands
             string msg =
                   "A list of all tables is fetched from the database ";
             
-            // Without a schema the sentence has no closing period and continues with " The table
-            // names...".
+            // Without a schema the sentence ends after the word "database".
             if (this.UseSchema)
             {
                 msg += "using the database schema " + StringUtil.InDoubleQuotes(this.Schema) + ".";
+            }
+            else
+            {
+                msg = msg.TrimEnd() + ".";
             }
 
             msg += @" The table names are written to a text file.";
