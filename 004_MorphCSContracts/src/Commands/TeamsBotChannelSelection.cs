@@ -235,7 +235,7 @@ namespace Morph.CSContracts.Commands
             switch (Type)
             {
                 case TeamsBotChannelSelectionType.PickFromList:
-                    return ChannelName + " (" + ChannelId;
+                    return ChannelName + " (" + ChannelId + ")";
                 case TeamsBotChannelSelectionType.ChannelUrl:
                     return wrap + ChannelUrl + wrap;
                 case TeamsBotChannelSelectionType.IdAsParameter:
