@@ -42,7 +42,7 @@ public class ComputationErrorInfo
 		string text = Description;
 		if (!string.IsNullOrEmpty(Location))
 		{
-			text = text + " [" + Location;
+			text = text + " [" + Location + "]";
 		}
 		return text;
 	}
