@@ -57,7 +57,7 @@ public class ComputationWarning
 		string text = Message;
 		if (!string.IsNullOrEmpty(Location))
 		{
-			text = text + " [" + Location;
+			text = text + " [" + Location + "]";
 		}
 		return text;
 	}
