@@ -271,7 +271,8 @@ public partial class ConditionIn
             ListType = ListType,
             Values = Values.Clone(),
             ParameterName = ParameterName,
-            ParameterWithNoValuesOption = ParameterWithNoValuesOption
+            ParameterWithNoValuesOption = ParameterWithNoValuesOption,
+            ValueDataType = ValueDataType
         };
     }
 
