@@ -254,8 +254,11 @@ public class ConditionToken : ConditionTreeItem
 
     public override void GenerateDocumentation(StringBuilder sb)
     {
-        sb.Append(this.Column.Name);
+        sb.Append(this.ColumnDisplayName);
         sb.Append(' ');
-        Condition.GenerateDocumentation(sb, this.IsNegated);
+        if (Condition != null)
+            Condition.GenerateDocumentation(sb, this.IsNegated);
+        else
+            sb.Append(this.DisplayName);
     }
 }
