@@ -151,7 +151,7 @@ namespace Morph.CSContracts.Conditions {
             return xelement;
         }
         public override int GetHashCode() {
-            return base.GetHashCode();
+            return ((Value == null ? 0 : Value.GetHashCode()) * 397) ^ Type.GetHashCode();
         }
         /// <summary>
         /// DataType is not compared. Two operands with the same text and type but different data
