@@ -144,7 +144,7 @@ namespace Morph.CSContracts.DataConnectors
             public static class SharePoint
             {
                 /// <summary>
-                /// CalculatePerSiteScopes treats this exact text as the placeholder it replaces.
+                /// CalculatePerSiteScopes treats the scheme and host of this text as the placeholder it replaces.
                 /// </summary>
                 public const string ClientCredFlowDefault = "https://microsoft.sharepoint-df.com/.default";
                 public const string AllSitesFullControl = "https://microsoft.sharepoint-df.com/AllSites.FullControl";
@@ -154,7 +154,7 @@ namespace Morph.CSContracts.DataConnectors
                 public const string MyFilesRead = "https://microsoft.sharepoint-df.com/MyFiles.Read";
 
                 /// <summary>
-                /// Every occurrence of the full ClientCredFlowDefault text in scopeStub is replaced
+                /// Every occurrence of the scheme and host of ClientCredFlowDefault in scopeStub is replaced
                 /// by the site root. A stub without that text is returned unchanged.
                 /// </summary>
                 public static string CalculatePerSiteScopes(string siteUrl, string scopeStub)
@@ -164,7 +164,7 @@ namespace Morph.CSContracts.DataConnectors
                         // The root keeps scheme, user info, host and a non-default port, and drops
                         // path, query and fragment.
                         string root = new Uri(siteUrl).GetComponents(UriComponents.Scheme | UriComponents.UserInfo | UriComponents.Host | UriComponents.Port, UriFormat.Unescaped);
-                        return scopeStub.Replace(ClientCredFlowDefault, root);
+                        return scopeStub.Replace(new Uri(ClientCredFlowDefault).GetLeftPart(UriPartial.Authority), root);
                     }
                     catch (Exception ex)
                     {
