@@ -365,8 +365,8 @@ public abstract class DataConnectorBase : IXmlPersistable
 
     public async Task<bool> MergeMutableStateAsync(MutableStateProviderBase targetProvider, CancellationToken token)
     {
-        // These checks run before the lock is taken, so the provider can be swapped between them
-        // and the Merge call.
+        // These checks run before the lock is taken and are repeated under it, because the
+        // provider can be swapped while waiting.
         if (!IsMutableStateAvailable || !targetProvider.IsAvailable) return false;
         if (!GetMutableStateProvider().CanBeMerged) return false;
         // Merging a provider with itself is refused.
@@ -375,7 +375,9 @@ public abstract class DataConnectorBase : IXmlPersistable
         await _providerLock.WaitAsync(token);
         try
         {
-            var newProvider = await GetMutableStateProvider().Merge(targetProvider, token);
+            var current = GetMutableStateProvider();
+            if (current == null || !current.IsAvailable || !targetProvider.IsAvailable || !current.CanBeMerged || object.Equals(current, targetProvider)) return false;
+            var newProvider = await current.Merge(targetProvider, token);
             // A null result from Merge leaves the current provider in place and reports false.
             if (newProvider != null)
             {
