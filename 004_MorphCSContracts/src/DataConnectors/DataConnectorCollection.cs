@@ -296,7 +296,9 @@ namespace Morph.CSContracts.DataConnectors
         public virtual DataConnectorCollection Clone()
         {
             // A clone never carries the fail-fast guard: it is a design/serialization vehicle.
-            return new DataConnectorCollection(this.Select(c => c.Clone()), RuntimeCredentialStatuses);
+            var clone = new DataConnectorCollection(Project) { RuntimeCredentialStatuses = RuntimeCredentialStatuses };
+            foreach (var c in this) clone.Add(c.Clone());
+            return clone;
         }
 
         public bool IsShared
