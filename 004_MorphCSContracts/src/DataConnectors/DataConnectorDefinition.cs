@@ -394,7 +394,7 @@ namespace Morph.CSContracts.DataConnectors
                 start += TxtResources.space_;
 
                 p.AddText(start);
-                p.AddText(dc.Name, embeddedOrShared + TxtResources._space + dc.Name);
+                p.AddText(dc?.Name ?? string.Empty, embeddedOrShared + TxtResources._space + dc?.Name);
                 p.AddText(TxtResources._defined_by_ + ContractsUtil.ParameterName(Name) + append);
             }
             else
