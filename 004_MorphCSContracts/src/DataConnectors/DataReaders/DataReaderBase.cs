@@ -112,6 +112,7 @@ namespace Morph.CSContracts.DataConnectors.DataReaders
             catch (Exception)
             {
                 command.Dispose();
+                connection.Dispose();
                 throw;
             }
         }
@@ -125,7 +126,20 @@ namespace Morph.CSContracts.DataConnectors.DataReaders
         {
             using (DbCommand command = this.CreateSqlCommand(commandText, token, parameters))
             {
+                return ExecuteReaderClosingOnFailure(command);
+            }
+        }
+
+        private static DbDataReader ExecuteReaderClosingOnFailure(DbCommand command)
+        {
+            try
+            {
                 return command.ExecuteReader(CommandBehavior.CloseConnection);
+            }
+            catch (Exception)
+            {
+                command.Connection.Dispose();
+                throw;
             }
         }
 
@@ -137,7 +151,7 @@ namespace Morph.CSContracts.DataConnectors.DataReaders
         {
             using (DbCommand command = this.CreateSqlCommand(commandText, token, parameters))
             {
-                using (var reader = command.ExecuteReader(CommandBehavior.CloseConnection))
+                using (var reader = ExecuteReaderClosingOnFailure(command))
                 {
                     token.ThrowIfCancellationRequested();
                     if (reader.HasRows)
@@ -167,7 +181,7 @@ namespace Morph.CSContracts.DataConnectors.DataReaders
             var result = new List<T>();
             using (DbCommand command = this.CreateSqlCommand(commandText, token, parameters))
             {
-                using (var reader = command.ExecuteReader(CommandBehavior.CloseConnection))
+                using (var reader = ExecuteReaderClosingOnFailure(command))
                 {
                     token.ThrowIfCancellationRequested();
                     if (reader.HasRows)
