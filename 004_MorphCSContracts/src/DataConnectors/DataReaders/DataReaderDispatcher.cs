@@ -129,7 +129,7 @@ namespace Morph.CSContracts.DataConnectors.DataReaders
             // The using block disposes this source when the call ends, whether it completes, fails
             // or is cancelled. A later CancelGetTablesAndViews may still call Cancel on the
             // disposed source; that call is wrapped in a catch for this reason.
-            using (this.getTbls_cancel = new CancellationTokenSource())
+            using (var cts = (this.getTbls_cancel = new CancellationTokenSource()))
             {
                 try
                 {
@@ -143,7 +143,7 @@ namespace Morph.CSContracts.DataConnectors.DataReaders
                         return DataReader.GetTablesAndViews(cancelToken);
                     }, cancelToken: cancelToken, delay: delay);
                 }
-                finally { this.getTbls_cancel = null; }
+                finally { if (this.getTbls_cancel == cts) { this.getTbls_cancel = null; } }
             }
         }
 
@@ -188,7 +188,7 @@ namespace Morph.CSContracts.DataConnectors.DataReaders
 
             // Disposed when this call ends. The token is read into a local below so that later
             // changes to the field do not reach this run.
-            using (this.getCols_cancel = new CancellationTokenSource())
+            using (var cts = (this.getCols_cancel = new CancellationTokenSource()))
             {
                 try
                 {
@@ -198,7 +198,7 @@ namespace Morph.CSContracts.DataConnectors.DataReaders
                         return DataReader.GetColumns(table: table, cancelToken: cancelToken);
                     }, cancelToken: cancelToken, delay: delay);
                 }
-                finally { this.getCols_cancel = null; }
+                finally { if (this.getCols_cancel == cts) { this.getCols_cancel = null; } }
             }
         }
 
@@ -244,7 +244,7 @@ namespace Morph.CSContracts.DataConnectors.DataReaders
 
             // Disposed when this call ends. The token is read into a local below so that the field
             // can be replaced safely by a later call.
-            using (this.getExprTypes_cancel = new CancellationTokenSource())
+            using (var cts = (this.getExprTypes_cancel = new CancellationTokenSource()))
             {
                 try
                 {
@@ -254,7 +254,7 @@ namespace Morph.CSContracts.DataConnectors.DataReaders
                         return DataReader.GetExpressionTypes(model: model, parameters: parameters, cancelToken: cancelToken);
                     }, cancelToken: cancelToken, delay: delay);
                 }
-                finally { this.getExprTypes_cancel = null; }
+                finally { if (this.getExprTypes_cancel == cts) { this.getExprTypes_cancel = null; } }
             }
         }
 
@@ -282,7 +282,7 @@ namespace Morph.CSContracts.DataConnectors.DataReaders
 
             // Disposed when the call ends. The field stays non-null while the query runs, which is
             // what IsRunQueryInProgress reports.
-            using (this.runQry_cancel = new CancellationTokenSource())
+            using (var cts = (this.runQry_cancel = new CancellationTokenSource()))
             {
                 try
                 {
@@ -292,7 +292,7 @@ namespace Morph.CSContracts.DataConnectors.DataReaders
                         return DataReader.RunQuery(query, parameters, cancelToken);
                     }, cancelToken: cancelToken, delay: delay);
                 }
-                finally { this.runQry_cancel = null; }
+                finally { if (this.runQry_cancel == cts) { this.runQry_cancel = null; } }
             }
         }
 
@@ -320,7 +320,7 @@ namespace Morph.CSContracts.DataConnectors.DataReaders
 
             // Disposed when the call ends. The token is kept in a local because the field may be
             // cleared while the read is still running.
-            using (this.getColVals_cancel = new CancellationTokenSource())
+            using (var cts = (this.getColVals_cancel = new CancellationTokenSource()))
             {
                 try
                 {
@@ -330,7 +330,7 @@ namespace Morph.CSContracts.DataConnectors.DataReaders
                         return DataReader.GetColumnValues(table: table, columnName: columnName, cancelToken: cancelToken);
                     }, cancelToken: cancelToken, delay: delay);
                 }
-                finally { this.getColVals_cancel = null; }
+                finally { if (this.getColVals_cancel == cts) { this.getColVals_cancel = null; } }
             }
         }
 
@@ -353,13 +353,13 @@ namespace Morph.CSContracts.DataConnectors.DataReaders
         /// <param name="delay">Timeout value</param>
         public async Task<Dataset> GetExpressionValuesAsync(DbTable table, SqlExpression expression, ParameterCollection parameters, int delay)
         {
-            // Only the earlier expression-value read is cancelled. Neither a cascade nor CancelAll
-            // reaches this kind.
+            // Only the earlier expression-value read is cancelled. No cascade reaches this kind;
+            // only CancelAll does.
             this.CancelGetExpressionValues();
 
             // Disposed when the call ends. The token is kept in a local because the field may be
             // cleared while the read is still running.
-            using (this.getExprVals_cancel = new CancellationTokenSource())
+            using (var cts = (this.getExprVals_cancel = new CancellationTokenSource()))
             {
                 try
                 {
@@ -369,7 +369,7 @@ namespace Morph.CSContracts.DataConnectors.DataReaders
                         return DataReader.GetExpressionValues(table: table, expression: expression, parameters: parameters, cancelToken: cancelToken);
                     }, cancelToken: cancelToken, delay: delay);
                 }
-                finally { this.getExprVals_cancel = null; }
+                finally { if (this.getExprVals_cancel == cts) { this.getExprVals_cancel = null; } }
             }
         }
 
@@ -486,7 +486,7 @@ namespace Morph.CSContracts.DataConnectors.DataReaders
         /// </summary>
         public void CancelGetExpressionValues()
         {
-            // Not reached by any cascade or by CancelAll.
+            // Not reached by any cascade, only by direct calls and CancelAll.
             if (this.getExprVals_cancel != null)
             {
                 // Any exception from Cancel on a disposed source is swallowed here, and the field
@@ -506,10 +506,11 @@ namespace Morph.CSContracts.DataConnectors.DataReaders
             // this causes a cascade of cancellations
             this.CancelGetTablesAndViews(true);
 
-            // The table cascade covers tables, columns and the query; column values are added
-            // here. Expression types and expression values are not cancelled by this method, and
-            // therefore not by Dispose either.
+            // The table cascade covers tables, columns and the query; column values, expression
+            // types and expression values are added here, so Dispose cancels them too.
             this.CancelGetColumnValues();
+            this.CancelGetExpressionTypes();
+            this.CancelGetExpressionValues();
         }
 
         #endregion
