@@ -32,17 +32,17 @@ namespace Morph.CSContracts.DataConnectors.DataReaders
         protected override List<DbColumn> _GetColumns(DbTable table, CancellationToken token)
         {
             // Single quotes in names are doubled to stay inside the string literals.
-            var sql = String.Format("select * from information_schema.columns where table_name = '{0}' and table_schema = '{1}' and table_catalog = {2};", table.Name?.Replace("'", "''"), table.Schema?.Replace("'", "''"), this.SqlDialect.TextLiteral(this.SqlDialect.WrapDbTableName(table), true));
+            var sql = String.Format("select * from information_schema.columns where table_name = '{0}' and table_schema = '{1}' and table_catalog = {2};", table.Name?.Replace("'", "''"), table.Schema?.Replace("'", "''"), this.SqlDialect.TextLiteral(DatabaseNameUnsafe, true));
             return this.ReadColumns(sql, 0, 1, 2, token);
         }
 
         public override List<DbColumnComment> GetColumnComments(DbTable table, CancellationToken token)
         {
-            // The pg_class join matches on relation name only, so same-named tables in other
-            // schemas also join.
+            // The pg_class join matches on relation name and on the schema's namespace.
             var sql = String.Format(@"select c.column_name, col_description(pgc.oid, c.ordinal_position) as description from information_schema.columns c 
-left outer JOIN pg_catalog.pg_class pgc ON pgc.relname = c.table_name
-where c.table_name = '{0}' and c.table_schema = '{1}' and table_catalog = {2}", table.Name?.Replace("'", "''"), table.Schema?.Replace("'", "''"), this.SqlDialect.TextLiteral(this.SqlDialect.WrapDbTableName(table), true));
+left outer JOIN pg_catalog.pg_namespace pgn ON pgn.nspname = c.table_schema
+left outer JOIN pg_catalog.pg_class pgc ON pgc.relname = c.table_name and pgc.relnamespace = pgn.oid
+where c.table_name = '{0}' and c.table_schema = '{1}' and table_catalog = {2}", table.Name?.Replace("'", "''"), table.Schema?.Replace("'", "''"), this.SqlDialect.TextLiteral(DatabaseNameUnsafe, true));
             return this.ReadColumnComments(sql, 0, 1, token);
         }
     }
