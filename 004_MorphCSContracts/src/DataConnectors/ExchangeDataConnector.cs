@@ -255,12 +255,13 @@ namespace Morph.CSContracts.DataConnectors
     public virtual bool ShouldDeauthOnClone => false;
 
     /// <summary>
-    /// Returns true only when both UserName and Password are non-whitespace. No request is sent to
-    /// Exchange.
+    /// Returns true when Windows credentials are used, or when both UserName and Password are
+    /// non-whitespace. No request is sent to Exchange.
     /// </summary>
     public virtual Task<bool> IsAuthorizedAsync(CancellationToken token)
     {
-      if (!string.IsNullOrWhiteSpace(this.UserName) && !string.IsNullOrWhiteSpace(this.Password))
+      if (this.UseWindowsCredentials
+        || (!string.IsNullOrWhiteSpace(this.UserName) && !string.IsNullOrWhiteSpace(this.Password)))
       {
         return Task.FromResult(true);
       }
