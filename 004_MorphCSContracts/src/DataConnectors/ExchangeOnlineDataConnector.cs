@@ -115,6 +115,7 @@ namespace Morph.CSContracts.DataConnectors
         /// </summary>
         public void Reset()
         {
+            bool usedLegacyEws = UsesLegacyEws;
             MsalString = string.Empty;
             UserPrincipalName = string.Empty;
             IssueDate = null;
@@ -126,7 +127,7 @@ namespace Morph.CSContracts.DataConnectors
             }
 
             SetAuthorizationVersion(2);
-            if (UsesLegacyEws)
+            if (usedLegacyEws)
             {
                 UseEwsIdOverGraphId = true;
             }
