@@ -315,8 +315,8 @@ public class JiraDataConnector : DataConnectorBase, IOAuth2DataConnector
 
     private IEnumerable<string> ScopeGenerator()
     {
-        var scopes = new List<string> { "read:jira-work", "read:jira-user", "offline_access", "manage:jira-webhook" };
-        if (FullAccess) { scopes.Add("manage:jira-webhook"); }
+        var scopes = new List<string> { "read:jira-work", "read:jira-user", "offline_access" };
+        if (FullAccess) { scopes.Add("write:jira-work"); scopes.Add("manage:jira-webhook"); }
         return scopes;
     }
 }
