@@ -74,9 +74,9 @@ public class MicrosoftDataverseDataConnector : DataConnectorBase, IMsalDataConne
     public bool IsDefaultClientId => StringUtil.AreStringsEqualCaseInsensitive(ClientId, DefaultClientId);
 
     /// <summary>
-    /// Url must be set before this is read, including by documentation. Relative resolution keeps
-    /// the path only up to its last slash: a base path of /api/ gives /api/user_impersonation,
-    /// while /api gives /user_impersonation.
+    /// Url must be set before this is read; documentation leaves the scopes empty without it.
+    /// Relative resolution keeps the path only up to its last slash: a base path of /api/ gives
+    /// /api/user_impersonation, while /api gives /user_impersonation.
     /// </summary>
     public string[] Scopes => [$"{new Uri(new Uri(Url!), "user_impersonation").ToString()}"];
 
@@ -134,6 +134,6 @@ public class MicrosoftDataverseDataConnector : DataConnectorBase, IMsalDataConne
         if (IsDefaultClientId) { clientId += CommonsConstants.CommonsArguments.DefaultAppSuffix; }
         table.AddRow("Client ID", clientId);
         table.AddRow("Tenant", Tenant);
-        table.AddRow("Scopes", string.Join(", ", Scopes));
+        table.AddRow("Scopes", string.IsNullOrEmpty(Url) ? string.Empty : string.Join(", ", Scopes));
     }
 }
