@@ -277,13 +277,13 @@ public partial class OdbcDataConnector : DbDataConnectorBase
         var other = obj as OdbcDataConnector;
 
         // Password is not compared, so connectors differing only in password count as equal.
-        // SqlDialectType is compared by reference, since == on an interface type uses reference
-        // equality.
+        // SqlDialectType is compared by its class name (null when none is set), not by the wrapper
+        // instance; Type throws for a missing or unset dialect.
         return other != null
                && this.Name == other.Name
                && this.DataSourceType == other.DataSourceType
                && this.DataSourceName == other.DataSourceName
-               && this.SqlDialectType == other.SqlDialectType
+               && this.SqlDialectType.ClassName == other.SqlDialectType.ClassName
                && this.AuthenticationType == other.AuthenticationType
                && this.UserName == other.UserName;
     }
