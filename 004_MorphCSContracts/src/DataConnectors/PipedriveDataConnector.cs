@@ -154,7 +154,7 @@ public class PipedriveDataConnector : DataConnectorBase, IOAuth2DataConnector
     {
         // The old refresh token has to be taken before the session is replaced, because a new
         // token may come without one and must then keep the previous refresh token.
-        var refresh = token.RefreshToken ?? OAuth2Session.RefreshToken;
+        var refresh = token.RefreshToken ?? OAuth2Session?.RefreshToken;
 
         OAuth2Session = token;
         OAuth2Session.RefreshToken = refresh;
