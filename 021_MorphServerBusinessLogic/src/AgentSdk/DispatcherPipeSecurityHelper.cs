@@ -13,7 +13,8 @@ namespace Morph.Server.BusinessLogic.AgentSdk
             var worldSid = new SecurityIdentifier(WellKnownSidType.WorldSid, null);
             ps.AddAccessRule(new PipeAccessRule(worldSid, PipeAccessRights.ReadWrite, AccessControlType.Allow));
 
-            var currentOwner = WindowsIdentity.GetCurrent().Owner ?? WindowsIdentity.GetCurrent().User;
+            using var currentIdentity = WindowsIdentity.GetCurrent();
+            var currentOwner = currentIdentity.Owner ?? currentIdentity.User;
             ps.AddAccessRule(new PipeAccessRule(currentOwner,
                 PipeAccessRights.ReadData | PipeAccessRights.WriteData | PipeAccessRights.CreateNewInstance |
                 PipeAccessRights.ReadExtendedAttributes | PipeAccessRights.WriteExtendedAttributes |
