@@ -41,7 +41,14 @@ namespace Morph.Agent.Services
                 throw new ArgumentNullException(nameof(repositoryToken));
             }
 
-            if (_dict.TryGetValue(repositoryToken.SpaceName, out var dataConnectors) &&
+            CachedDataConnectorCollection dataConnectors = null;
+            bool found;
+            lock (_dict)
+            {
+                found = _dict.TryGetValue(repositoryToken.SpaceName, out dataConnectors);
+            }
+
+            if (found &&
                 dataConnectors.CachingDetails.LastUpdated >= repositoryToken.LastUpdated &&
                 dataConnectors.CachingDetails.RepositoryPath == repositoryToken.RepositoryPath)
             {
@@ -85,7 +92,10 @@ namespace Morph.Agent.Services
                     var newCachedDataCollection = new CachedDataConnectorCollection(receivedDataConnectors,
                         receivedRepositoryToken);
 
-                    _dict[receivedRepositoryToken.SpaceName] = newCachedDataCollection;
+                    lock (_dict)
+                    {
+                        _dict[receivedRepositoryToken.SpaceName] = newCachedDataCollection;
+                    }
 
                     return newCachedDataCollection.CloneCollection();
                 });
