@@ -26,6 +26,13 @@ public class FormulaDateFunctionsTests
         Assert.Equal(Cell.NewText("yyyy-MM-dd"), FunctionsDateTime.funDetectFormat(Cell.NewText(rows[0])));
     }
 
+    // The format is detected on the trimmed text, so the text with its spaces reads in it too.
+    [Fact]
+    public void Date_without_a_format_reads_a_text_with_spaces_around_it()
+    {
+        Assert.Equal(Day(2024, 3, 31), FunctionsDateTime.funDate(Cell.NewText(" 2024-03-31 "), Cell.Nothing));
+    }
+
     // 01/02/2024 reads as 1 February and as 2 January: DATE refuses it, ISTEXTDATE still takes it.
     [Fact]
     public void A_day_and_month_that_both_fit_make_no_date()
