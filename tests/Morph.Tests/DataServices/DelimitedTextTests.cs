@@ -76,6 +76,18 @@ public class DelimitedTextTests
         Assert.Equal(new[] { false, true, false }, collector.Quoted.Single());
     }
 
+    // A value's trailing spaces go as before a line break also at the end of the input, and without
+    // a separator a line keeps its spaces wherever the chunks end.
+    [Fact]
+    public void Values_read_the_same_at_the_end_of_input_and_in_any_chunking()
+    {
+        foreach (int chunk in new[] { 4, 100 })
+        {
+            Assert.Equal(new[] { "d", "e" }, Parse("a,b  \nd  ,e  ", chunk).Lines[1]);
+            Assert.Equal("abc   ", Parse("abc   \nx\n", chunk, "").Lines[0].Single());
+        }
+    }
+
     [Fact]
     public void Refuses_a_separator_with_a_line_break()
     {
