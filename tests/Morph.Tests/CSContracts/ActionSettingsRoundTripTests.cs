@@ -29,8 +29,6 @@ public class ActionSettingsRoundTripTests
         ["BreakpointAction.WasBumpedInto"] = "run state",
         ["CallPythonAction.ExpectsOutput"] = "run-time flag; nothing saves or reads it",
         ["CallPythonAction.TestFlag"] = "run-time flag; nothing saves or reads it",
-        ["DeriveTableAction.SourceTableName"] = "saved from the attached SourceTable (a model table)",
-        ["DeriveTableAction.IsConditional"] = "saved only beside an attached SourceTable",
         ["DeriveTableAction.IsConditionFailed"] = "run result",
         ["IterateWebRequestAction.FieldName"] = "saved under three switches at once (body method, File body, upload as is)",
         ["IterateWebRequestAction.UseFileParameters"] = "saved under three switches at once (body method, File body, upload as is)",
