@@ -137,14 +137,16 @@ public class ListAndStatusRunnerTests
         var action = new CalendarAction();
         action.FromDate.Type = CalendarDateType.Today;
         action.ToDate.Type = CalendarDateType.Today;
-        action.Columns = new CalendarColumnCollection { CalendarColumn.Day, CalendarColumn.WeekendFlag };
+        action.Columns = new CalendarColumnCollection { CalendarColumn.Day, CalendarColumn.WeekendFlag, CalendarColumn.FormattedDate };
         var today = DateTime.Now.Date;
 
         var fields = Calendar.BuildFields(action);
         if (DateTime.Now.Date != today) { today = DateTime.Now.Date; fields = Calendar.BuildFields(action); }
 
-        Assert.Equal(new[] { "Day", "Weekend flag" }, fields.Select(f => f.Name));
+        Assert.Equal(new[] { "Day", "Weekend flag", "Formatted date" }, fields.Select(f => f.Name));
         Assert.Equal(new[] { Cell.NewNumber(today.Day) }, Column(fields, "Day"));
         Assert.Equal(new[] { Cell.NewBoolean(today.DayOfWeek is DayOfWeek.Saturday or DayOfWeek.Sunday) }, Column(fields, "Weekend flag"));
+        // The default format, d/M/yy as its label and the documentation name it.
+        Assert.Equal(new[] { Cell.NewText(today.ToString("d/M/yy", System.Globalization.CultureInfo.InvariantCulture)) }, Column(fields, "Formatted date"));
     }
 }
