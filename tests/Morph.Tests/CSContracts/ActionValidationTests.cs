@@ -194,4 +194,18 @@ public class ActionValidationTests
 
         Assert.Equal("generating calendar 2 days starting from today", action.Description);
     }
+
+    // A Salesforce export with explicit column mappings checks them: a mapped dataset column missing from the input is
+    // reported.
+    [Fact]
+    public void Salesforce_export_with_explicit_mappings_needs_their_columns_in_the_input()
+    {
+        var action = Place(new ExportSalesforceAction { ColumnMappingMode = ExportDbColumnMappingMode.Explicit, ObjectName = new TypifiedText("Account", TypifiedTextType.Text) });
+        action.SetDataConnectorReference("sf", true);
+        action.ColumnMappings.Add(new NamePair("Name", "Name"));
+
+        var error = Assert.Single(action.ValidateProperties().Value);
+
+        Assert.Equal("Name", Assert.IsType<MissingColumnError>(error).ColumnName);
+    }
 }
