@@ -412,15 +412,15 @@ namespace Morph.CSContracts.Actions {
         // The connector's runtime type decides how the connection is documented.
         DataConnectorBase connector = DataConnectorDefinition.GetDataConnector(sharedDataConnectors, Project.DataConnectors, Module.Parameters);
         DataConnectorDefinition.GenerateDocumentation(connector.GetType(), step.Description, Project, sharedDataConnectors, Module.Parameters, "Connect", ".");
-        step.Description.AddText("Import source into project " + ProjectName.ToString() + ".", null);
-        step.Description.AddText("Data source name: " + DataSource.ToString() + ".", null);
+        step.Description.AddText(" Import source into project " + ProjectName.ToString() + ".", null);
+        step.Description.AddText(" Data source name: " + DataSource.ToString() + ".", null);
         if (About.HasValue) {
-          step.Description.AddText("Data source description:", null);
+          step.Description.AddText(" Data source description:", null);
           step.Description.AddExpression(About.Value, About.Type == TypifiedExpressionType.Constant);
         }
         // The texts are picked by the option's integer value, so their order must follow the order
         // of the TableauDataSourceExistsOption members.
-        step.Description.AddText("When the data source by the same name already exists: " +
+        step.Description.AddText(" When the data source by the same name already exists: " +
           HelperUtil.Choose((int)DataSourceExistsOption,
             "Halt project execution.", "Ignore.", "Overwrite."), null);
       }
