@@ -276,7 +276,7 @@ namespace Morph.CSContracts.Actions
             {
             // Adds the connector part of the step description, with the given text before it and a
             // full stop after it.
-            DataConnectorDefinition.GenerateDocumentation<DbDataConnectorBase>(
+            DataConnectorDefinition.GenerateDocumentation<AirtableDataConnector>(
                 step.Description,
                 Project,
                 sharedDataConnectors,
