@@ -204,12 +204,12 @@ namespace Morph.CSContracts.Actions
 		{
 			this.DataConnectorDefinition.GenerateDocumentation<DataConnectors.SalesforceDataConnector>(step.Description, this.Project, sharedDataConnectors, this.Module.Parameters, "Connector", ".");
 
-			step.Description.AddText("The following Salesforce object will be targetted: "
+			step.Description.AddText(" The following Salesforce object will be targetted: "
 						+ this.ObjectName.ToString("object", "dataset", false, string.Empty) + ".");
 
 			// The result-handling choice is documented through its enum description, followed by a
 			// full stop.
-			step.Description.AddText(EnumUtil.GetEnumDescription(this.ResultHandlingOption) + ".", null);
+			step.Description.AddText(" " + EnumUtil.GetEnumDescription(this.ResultHandlingOption) + ".", null);
 
 			// Any mode other than Automatic is documented as an explicit mapping table.
 			if (this.ColumnMappingMode == ExportDbColumnMappingMode.Automatic)
