@@ -237,8 +237,8 @@ namespace Morph.CSContracts.Actions {
     /// <param name="appendices">Documentation appendices (supporting topics).</param>
     /// <param name="sharedDataConnectors">A collection of shared data connectors.</param>
     public override void GenerateDocumentation(Step step, Appendices appendices, DataConnectorCollection sharedDataConnectors) {
-      DataConnectorDefinition.GenerateDocumentation<DbDataConnectorBase>(step.Description, Project, sharedDataConnectors, Module.Parameters, "Connection", ".");
-      step.Description.AddText("Titled " + ListTitle.ToString(), null);
+      DataConnectorDefinition.GenerateDocumentation<SharePointDataConnector>(step.Description, Project, sharedDataConnectors, Module.Parameters, "Connection", ".");
+      step.Description.AddText(" Titled " + ListTitle.ToString(), null);
       // Every mode other than Transparent is documented as resolving lookup columns.
       if (LookupResolutionMode != SharePointLookupResolutionMode.Transparent) {
         step.Description.AddText(" with option to resolve lookup columns", null);
