@@ -159,7 +159,7 @@ public class RunProgramAction : ActionBase, IActionWithExternalProgram
     // here.
     if (UseCalculatedArguments)
     {
-      CollectColumnNames(FormulaModule.CollectParamNames(Arguments));
+      CollectColumnNames(FormulaModule.CollectFieldNames(Arguments));
     }
 
     ProgramPath.CollectColumnNames(RefColumnNames);
