@@ -33,8 +33,11 @@ namespace Morph.CSContracts.Commands
 		/// </summary>
 		public int GetHashCode(MorphServerTask obj)
 		{
-			// Throws on null, so a null task cannot be used as a dictionary or set key.
-			return obj.GetHashCode();
+			// Throws on null, so a null task cannot be used as a dictionary or set key. The hash is taken
+			// from the field Equals compares for the task's type, so equal tasks hash alike.
+			if (obj.Type == MorphServerTaskType.List) return HashCode.Combine(obj.Type, obj.Id);
+			if (obj.Type == MorphServerTaskType.Parameter) return HashCode.Combine(obj.Type, obj.ParameterName);
+			return HashCode.Combine(obj.Type, obj.ColumnName);
 		}
 
 		/// <summary>
@@ -52,7 +55,7 @@ namespace Morph.CSContracts.Commands
 		int IEqualityComparer.GetHashCode(object a)
 		{
 			// Throws on null, matching the generic overload.
-			return a.GetHashCode();
+			return a is MorphServerTask task ? this.GetHashCode(task) : a.GetHashCode();
 		}
 		#endregion
 	}
