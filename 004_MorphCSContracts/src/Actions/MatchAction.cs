@@ -331,8 +331,7 @@ namespace Morph.CSContracts.Actions
             // EditDistance.
             p1.AddText(HelperUtil.Choose((int)MatchMode, [dw.alr(14786119), dw.alr(14786133), dw.alr(14786214), dw.alr(14786229) + EditDistance + dw.alr(14786292)]));
             p1.AddText(dw.alr(14786300) + ContractsUtil.ColumnName(LookupColumnName) + dw.alr(14766532));
-            // LookupTable must be attached here, because its Name is read directly.
-            p1.AddTableName(LookupTable.Name, true);
+            p1.AddTableName(LookupTableName, true);
 
             var text2 = (MatchMode == MatchMode.Fuzzy ? dw.alr(14786306) : dw.alr(14786260));
             // The three entries are indexed by NoMatchOption's integer value and must stay in that
