@@ -475,7 +475,7 @@ namespace Morph.CSContracts.Actions
 			{
 				description.AddText(dw.alr(14681624));
 			}
-			description.AddTableName(OtherTable.Name);
+			description.AddTableName(OtherTableName);
 			string str = AppendResults ? dw.alr(14681716) : string.Empty;
 			description.AddText(dw.alr(14681670) + str + dw.alr(14681689));
 			if (RequiresColumns(ColumnsMode))
