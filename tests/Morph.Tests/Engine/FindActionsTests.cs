@@ -217,6 +217,25 @@ public class FindActionsTests
         Assert.Same(action, Assert.Single(UsingColumn(action, "File")));
     }
 
+    // A calculated SSH command (a formula) reads a column: its column, not its parameters, is the one it uses.
+    [Fact]
+    public void An_ssh_command_is_found_by_the_column_its_calculated_commands_read()
+    {
+        var action = new SshCommandAction { UseCalculatedCommands = true, Commands = "\"ls \" & [Folder] & {Options}" };
+
+        Assert.Same(action, Assert.Single(UsingColumn(action, "Folder")));
+        Assert.Empty(UsingColumn(action, "Options"));
+    }
+
+    [Fact]
+    public void A_program_run_is_found_by_the_column_its_calculated_arguments_read()
+    {
+        var action = new RunProgramAction { UseCalculatedArguments = true, Arguments = "\"-f \" & [File] & {Options}" };
+
+        Assert.Same(action, Assert.Single(UsingColumn(action, "File")));
+        Assert.Empty(UsingColumn(action, "Options"));
+    }
+
     // A parameter named in braces in a text template ({name}, ParameterTextTemplate), as a generated text holds it.
     [Fact]
     public void A_generated_text_is_found_by_a_parameter_its_template_names_in_braces()
