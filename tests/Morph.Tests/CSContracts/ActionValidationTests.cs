@@ -208,4 +208,17 @@ public class ActionValidationTests
 
         Assert.Equal("Name", Assert.IsType<MissingColumnError>(error).ColumnName);
     }
+
+    // The list's column is looked for only once the list table has been computed: before that the step is not
+    // reported as missing it.
+    [Fact]
+    public void Reorder_with_a_list_table_not_yet_computed_does_not_report_its_column_missing()
+    {
+        var action = Place(new ReorderColumnsWithListAction { ColumnName = "Order" });
+        var list = new Table("List");
+        action.Module.Groups[0].Tables.Add(list);
+        action.SecondTable = list;
+
+        Assert.Null(action.ValidateProperties());
+    }
 }
