@@ -6,6 +6,7 @@ using Morph.CSContracts.Commands;
 using Morph.CSContracts.Conditions;
 using Morph.CSContracts.Errors;
 using Morph.CSContracts.Queries;
+using Morph.CSContracts.Util;
 using Morph.FSContracts;
 using Xunit;
 
@@ -220,5 +221,19 @@ public class ActionValidationTests
         action.SecondTable = list;
 
         Assert.Null(action.ValidateProperties());
+    }
+
+    // A 10-10 data export to a table path with an empty name in it is reported before the run, in the words the export
+    // driver stops the run with (TenTenDataExportDriver.ValidateTablePath).
+    [Fact]
+    public void A_ten_ten_data_export_to_a_path_with_an_empty_name_is_reported()
+    {
+        var action = Place(new ExportTenTenDataAction());
+        action.SetDataConnectorReference("c", true);
+        action.TableDefinition.TablePath = new TypifiedText("a..b");
+        action.TableDefinition.Columns.Add(new TenTenDataColumn("N", TenTenDataColumnType.Integer, new TenTenDataFormat()));
+        action.FirstInput = new ActionMetaDataset(null) { Dataset = new Dataset(new[] { new Field("N", new UncompressedColumn(new[] { Cell.NewNumber(1m) })) }) };
+
+        Assert.Equal(ValidationUtil.ValidateTenTenDataTablePath("a..b"), Assert.Single(action.ValidateProperties().Value).Message);
     }
 }
