@@ -263,11 +263,11 @@ namespace Morph.CSContracts.Actions.Verify
 				}
 				else if (this.Value.Type == TypifiedNumberType.Parameter)
 				{
-					value = $"{text} {comparison} parameter '{this.Value.ToString(XmlNames.Value)}";
+					value = $"{text} {comparison} parameter '{this.Value.ToString(XmlNames.Value)}'";
 				}
 				else if (this.Value.Type == TypifiedNumberType.FirstValue)
 				{
-					value = $"{text} {comparison} first value {XmlNames.Of} '{this.Value.ToString(XmlNames.ColumnName)}";
+					value = $"{text} {comparison} first value {XmlNames.Of} '{this.Value.ToString(XmlNames.ColumnName)}'";
 				}
 
 				list.AddText(value);
