@@ -187,7 +187,7 @@ namespace Morph.CSContracts.Actions.Verify
 				}
 				else if (this.Date.Type == TypifiedDateType.Parameter)
 				{
-					value = $"{text} {columnName} parameter '{this.Date.ToString(XmlNames.Value)}";
+					value = $"{text} {columnName} parameter '{this.Date.ToString(XmlNames.Value)}'";
 				}
 				else if (this.Date.Type == TypifiedDateType.FirstValue)
 				{
