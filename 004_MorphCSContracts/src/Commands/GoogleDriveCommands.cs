@@ -707,9 +707,10 @@ namespace Morph.CSContracts.Commands
         /// <param name="refColumnNames">Referenced list containing the column names collected so far.</param>
         public override void CollectColumnNames(List<string> refColumnNames)
         {
-            // The file list column is added unchanged, even when empty. It is the only column this
-            // step reports, because the local folder's column references are not collected here.
+            // The file list column is added unchanged, even when empty. The local folder path may
+            // also refer to a column.
             refColumnNames.Add(FileListColumnName);
+            LocalFolderPath.CollectColumnNames(refColumnNames);
         }
 
         /// <summary>
