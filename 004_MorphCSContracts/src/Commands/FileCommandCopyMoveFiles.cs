@@ -116,7 +116,7 @@ namespace Morph.CSContracts.Commands
             step.Description.AddText(".");
             // The sentence is a fixed prefix, one clause chosen from the option's integer value,
             // and a closing period.
-            step.AddParagraph("If a file with the same name exists in the destination folder" + HelperUtil.Choose((int)this.FileExistsOption, " it will be overwritten", " it will be skept", " it will be renamed automatically") + ".");
+            step.AddParagraph("If a file with the same name exists in the destination folder" + HelperUtil.Choose((int)this.FileExistsOption, " it will be overwritten", " it will be renamed automatically", " the project execution will be halted") + ".");
         }
 
         #endregion
