@@ -128,7 +128,7 @@ namespace Morph.CSContracts.Commands
         /// <returns>Returns the description.</returns>
         public override string GetDescription()
         {
-            return "SCP 'get' or download '" + RemoteFilePath.ToString(Strings.File, Strings.Path, false, string.Empty) + "' to '" + LocalFolderPath.ToString(true, Strings.Folder);
+            return "SCP 'get' or download '" + RemoteFilePath.ToString(Strings.File, Strings.Path, false, string.Empty) + "' to '" + LocalFolderPath.ToString(true, Strings.Folder) + "'";
         }
 
         /// <summary>
