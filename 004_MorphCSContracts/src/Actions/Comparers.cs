@@ -15,7 +15,10 @@ public class MorphServerTaskParameterComparer : IEqualityComparer<MorphServerTas
 
     public int GetHashCode(MorphServerTaskParameter obj)
     {
-        return obj.GetHashCode();
+        // Hashes Name and Value, so equal parameters land in the same hash bucket.
+        int nameHash = obj.Name == null ? 0 : obj.Name.GetHashCode();
+        int valueHash = obj.Value == null ? 0 : obj.Value.GetHashCode();
+        return unchecked(nameHash * 397 ^ valueHash);
     }
 }
 
