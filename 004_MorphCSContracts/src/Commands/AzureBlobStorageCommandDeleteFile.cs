@@ -51,7 +51,9 @@ namespace Morph.CSContracts.Commands
 		/// <param name="refColumnNames">List of column names to which to add columns</param>
 		public override void CollectColumnNames(List<string> refColumnNames)
 		{
-			// RemoteFilePath is the only property of this step that can refer to columns.
+			base.CollectColumnNames(refColumnNames);
+			// Besides the container, RemoteFilePath is the only property of this step that can refer
+			// to columns.
 			this.RemoteFilePath.CollectColumnNames(refColumnNames);
 		}
 
@@ -60,6 +62,7 @@ namespace Morph.CSContracts.Commands
 		/// </summary>
 		public override void CollectParameterNames(List<string> refParameterNames)
 		{
+			base.CollectParameterNames(refParameterNames);
 			this.RemoteFilePath.CollectParameterNames(refParameterNames);
 		}
 
