@@ -51,8 +51,10 @@ namespace Morph.CSContracts.Commands
 		/// <param name="refColumnNames">List of column names to which to add columns</param>
 		public override void CollectColumnNames(List<string> refColumnNames)
 		{
+			base.CollectColumnNames(refColumnNames);
 			// The column name is added exactly as stored, even when it is empty. The column's
-			// paths are read at run time, so only this one column is referenced.
+			// paths are read at run time, so besides the container's only this one column is
+			// referenced.
 			refColumnNames.Add(this.FileListColumnName);
 		}
 
