@@ -51,7 +51,9 @@ namespace Morph.CSContracts.Commands
 		/// <param name="refColumnNames">List of column names to which to add columns</param>
 		public override void CollectColumnNames(List<string> refColumnNames)
 		{
-			// FolderPath is the only property here that can refer to columns or parameters.
+			base.CollectColumnNames(refColumnNames);
+			// Besides the container, FolderPath is the only property here that can refer to columns
+			// or parameters.
 			FolderPath.CollectColumnNames(refColumnNames);
 		}
 
@@ -60,6 +62,7 @@ namespace Morph.CSContracts.Commands
 		/// </summary>
 		public override void CollectParameterNames(List<string> refParameterNames)
 		{
+			base.CollectParameterNames(refParameterNames);
 			FolderPath.CollectParameterNames(refParameterNames);
 		}
 
