@@ -58,6 +58,7 @@ namespace Morph.CSContracts.Commands
 		/// <param name="refColumnNames">List of column names to which to add columns</param>
 		public override void CollectColumnNames(List<string> refColumnNames)
 		{
+			base.CollectColumnNames(refColumnNames);
 			// The remote path and the local folder can both refer to columns, so both contribute
 			// names.
 			this.RemoteFilePath.CollectColumnNames(refColumnNames);
@@ -69,6 +70,7 @@ namespace Morph.CSContracts.Commands
 		/// </summary>
 		public override void CollectParameterNames(List<string> refParameterNames)
 		{
+			base.CollectParameterNames(refParameterNames);
 			// Both paths may refer to parameters, so both contribute names.
 			this.RemoteFilePath.CollectParameterNames(refParameterNames);
 			this.LocalFolderPath.CollectParameterNames(refParameterNames);
