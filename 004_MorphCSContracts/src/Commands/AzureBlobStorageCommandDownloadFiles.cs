@@ -48,8 +48,9 @@ namespace Morph.CSContracts.Commands
 		/// </summary>
 		public override void CollectParameterNames(List<string> refParameterNames)
 		{
-			// Only the local folder can refer to parameters. The file list is a column name, not a
-			// parameter.
+			base.CollectParameterNames(refParameterNames);
+			// Besides the container, only the local folder can refer to parameters. The file list is
+			// a column name, not a parameter.
 			this.LocalFolderPath.CollectParameterNames(refParameterNames);
 		}
 
@@ -61,6 +62,7 @@ namespace Morph.CSContracts.Commands
 		/// <param name="refColumnNames">List of column names to which to add columns</param>
 		public override void CollectColumnNames(List<string> refColumnNames)
 		{
+			base.CollectColumnNames(refColumnNames);
 			// The name is added as stored, including when it is empty. The local folder path may
 			// also refer to a column.
 			refColumnNames.Add(this.FileListColumnName);
