@@ -58,6 +58,7 @@ namespace Morph.CSContracts.Commands
 		/// <param name="refColumnNames">List of column names to which to add columns</param>
 		public override void CollectColumnNames(List<string> refColumnNames)
 		{
+			base.CollectColumnNames(refColumnNames);
 			// Both folder paths can refer to columns.
 			this.RemoteFolderPath.CollectColumnNames(refColumnNames);
 			this.LocalFolderPath.CollectColumnNames(refColumnNames);
