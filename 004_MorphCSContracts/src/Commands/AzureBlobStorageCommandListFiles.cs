@@ -64,6 +64,7 @@ public class AzureBlobStorageCommandListFiles(AzureBlobStorageCommandAction acti
 
     public override void CollectColumnNames(List<string> refColumnNames)
     {
+        base.CollectColumnNames(refColumnNames);
         RemoteFolderPath.CollectColumnNames(refColumnNames);
         // Column descriptions are added only when present, so later steps can refer to columns
         // this listing produces.
