@@ -41,10 +41,15 @@ public class AzureBlobStorageCommandListFolders(AzureBlobStorageCommandAction ac
 
     public override string GetDescription() => EC._14694898 + RemoteFolderPath.ToString(EC._14762404, EC._14764031);
 
-    public override void CollectParameterNames(List<string> refParameterNames) => RemoteFolderPath.CollectParameterNames(refParameterNames);
+    public override void CollectParameterNames(List<string> refParameterNames)
+    {
+        base.CollectParameterNames(refParameterNames);
+        RemoteFolderPath.CollectParameterNames(refParameterNames);
+    }
 
     public override void CollectColumnNames(List<string> refColumnNames)
     {
+        base.CollectColumnNames(refColumnNames);
         RemoteFolderPath.CollectColumnNames(refColumnNames);
         // An empty description collection adds nothing to the shared list of column names.
         if (!Columns.Descriptions.IsEnumerableNullOrEmpty())
