@@ -34,12 +34,14 @@ public class AzureBlobStorageCommandUploadFile(AzureBlobStorageCommandAction act
 
     public override void CollectColumnNames(List<string> refColumnNames)
     {
+        base.CollectColumnNames(refColumnNames);
         LocalFilePath.CollectColumnNames(refColumnNames);
         RemoteFolderPath.CollectColumnNames(refColumnNames);
     }
 
     public override void CollectParameterNames(List<string> refParameterNames)
     {
+        base.CollectParameterNames(refParameterNames);
         LocalFilePath.CollectParameterNames(refParameterNames);
         RemoteFolderPath.CollectParameterNames(refParameterNames);
     }
