@@ -30,10 +30,15 @@ public class AzureBlobStorageCommandUploadFiles(AzureBlobStorageCommandAction ac
 
     public TypifiedText RemoteFolderPath { get => _remoteFolderPath; set => _remoteFolderPath = value; }
 
-    public override void CollectParameterNames(List<string> refParameterNames) => RemoteFolderPath.CollectParameterNames(refParameterNames);
+    public override void CollectParameterNames(List<string> refParameterNames)
+    {
+        base.CollectParameterNames(refParameterNames);
+        RemoteFolderPath.CollectParameterNames(refParameterNames);
+    }
 
     public override void CollectColumnNames(List<string> refColumnNames)
     {
+        base.CollectColumnNames(refColumnNames);
         RemoteFolderPath.CollectColumnNames(refColumnNames);
         // The name is added even when it is empty.
         refColumnNames.Add(FileListColumnName);
