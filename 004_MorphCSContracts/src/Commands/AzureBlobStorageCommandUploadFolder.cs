@@ -34,6 +34,7 @@ public class AzureBlobStorageCommandUploadFolder(AzureBlobStorageCommandAction a
 
     public override void CollectColumnNames(List<string> refColumnNames)
     {
+        base.CollectColumnNames(refColumnNames);
         LocalFolderPath.CollectColumnNames(refColumnNames);
         RemoteFolderPath.CollectColumnNames(refColumnNames);
     }
