@@ -85,6 +85,8 @@ namespace Morph.CSContracts.Commands
         // This is the method to be called when loading the component
         public override void Read(XElement data)
         {
+            if (data == null)
+                return;
             // The file path is read from the element "remote-file-path", the name Save writes.
             RemoteFilePath.Read(data.Element("remote-file-path"));
             // The next line will return the default value if the attribute is missing
