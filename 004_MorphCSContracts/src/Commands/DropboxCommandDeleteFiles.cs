@@ -56,6 +56,8 @@ namespace Morph.CSContracts.Commands
 
         public override void Read(XElement data)
         {
+            if (data == null)
+                return;
             FileListColumnName = XmlUtil.GetXAttributeValue(data, "fileListColumnName", true, false);
             FileNotFoundOption = XmlUtil.GetXAttributeEnumValue<FileNotFoundOption>(data, "fileNotFoundOption", FileNotFoundOption.None);
         }
