@@ -64,6 +64,8 @@ namespace Morph.CSContracts.Commands
 
         public override void Read(XElement data)
         {
+            if (data == null)
+                return;
             // The element name must match the one written by Save, or saved projects will not load
             // this path.
             RemoteFolderPath.Read(data.Element("RemoteFolderPath"));
