@@ -70,6 +70,8 @@ namespace Morph.CSContracts.Commands
 
         public override void Read(XElement data)
         {
+            if (data == null)
+                return;
             // The element names read here must match those written by Save.
             RemoteFilePath.Read(data.Element("RemoteFilePath"));
             LocalFolderPath.Read(data.Element("LocalFolderPath"));
