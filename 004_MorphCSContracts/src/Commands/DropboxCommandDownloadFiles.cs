@@ -63,6 +63,8 @@ namespace Morph.CSContracts.Commands
 
         public override void Read(XElement data)
         {
+            if (data == null)
+                return;
             FileListColumnName = XmlUtil.GetXAttributeValue(data, "fileListColumnName", true, false);
             LocalFolderPath.Read(data.Element("LocalFolderPath"));
         }
