@@ -72,6 +72,8 @@ namespace Morph.CSContracts.Commands
 
         public override void Read(XElement data)
         {
+            if (data == null)
+                return;
             RemoteFolderPath.Read(data.Element("RemoteFolderPath"));
             LocalFolderPath.Read(data.Element("LocalFolderPath"));
             // Fail is used when the downloadFolderExistsOption attribute is missing.
