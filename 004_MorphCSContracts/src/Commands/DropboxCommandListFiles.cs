@@ -82,6 +82,8 @@ namespace Morph.CSContracts.Commands
 
         public override void Read(XElement data)
         {
+            if (data == null)
+                return;
             RemoteFolderPath.Read(data.Element("RemoteFolderPath"));
             Columns.Read(data.Element("Columns"));
             // Loading stops with an exception only for ReadOnly. ModifiedBy loads and is reported
