@@ -73,6 +73,8 @@ namespace Morph.CSContracts.Commands
 
         public override void Read(XElement data)
         {
+            if (data == null)
+                return;
             RemoteFolderPath.Read(data.Element("RemoteFolderPath"));
             // Unlike the file list, Read places no restriction on which columns are loaded.
             Columns.Read(data.Element("Columns"));
