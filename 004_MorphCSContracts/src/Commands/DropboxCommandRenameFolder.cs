@@ -67,6 +67,8 @@ namespace Morph.CSContracts.Commands
 
         public override void Read(XElement data)
         {
+            if (data == null)
+                return;
             // The XML element names are FolderPath and NewName, unlike the validation labels.
             // Renaming them breaks loading of saved projects.
             FolderPath.Read(data.Element("FolderPath"));
