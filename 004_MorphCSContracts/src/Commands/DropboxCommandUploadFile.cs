@@ -81,6 +81,8 @@ public class DropboxCommandUploadFile : DropboxCommandBase
 
     public override void Read(XElement data)
     {
+        if (data == null)
+            return;
         // The element is named SourceFileOrFolderPath, the same name the folder command uses.
         // Renaming it would stop saved projects from loading this path.
         LocalFilePath.Read(data.Element("SourceFileOrFolderPath"));
