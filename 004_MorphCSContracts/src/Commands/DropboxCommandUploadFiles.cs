@@ -73,6 +73,8 @@ public class DropboxCommandUploadFiles : DropboxCommandBase
 
     public override void Read(XElement data)
     {
+        if (data == null)
+            return;
         // Pairs with Save, which writes this attribute only when the column name is not empty.
         FileListColumnName = XmlUtil.GetXAttributeValue(data, "FileListColumnName", true, false);
         RemoteFolderPath.Read(data.Element("RemoteFolderPath"));
