@@ -89,6 +89,8 @@ public class DropboxCommandUploadFolder : DropboxCommandBase
 
     public override void Read(XElement data)
     {
+        if (data == null)
+            return;
         // The shared element name means renaming it breaks loading of saved folder and file
         // commands alike.
         LocalFolderPath.Read(data.Element("SourceFileOrFolderPath"));
