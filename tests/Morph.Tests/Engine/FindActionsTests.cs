@@ -256,4 +256,38 @@ public class FindActionsTests
         Assert.Same(action, Assert.Single(UsingColumn(action, "Amount")));
         Assert.Same(action, Assert.Single(UsingParameter(action, "Limit")));
     }
+
+    // An Azure Blob Storage step's container (when the default container is off) can come from a parameter.
+    [Fact]
+    public void An_azure_blob_listing_is_found_by_the_parameter_its_container_comes_from()
+    {
+        var action = new AzureBlobStorageCommandAction();
+        action.CommandListFiles.UseDefaultContainer = false;
+        action.CommandListFiles.Container = new TypifiedText("Box", TypifiedTextType.Parameter);
+
+        Assert.Same(action, Assert.Single(UsingParameter(action, "Box")));
+    }
+
+    [Fact]
+    public void An_azure_blob_download_of_files_is_found_by_the_column_its_local_folder_comes_from()
+    {
+        var action = new AzureBlobStorageCommandAction { CommandType = AzureBlobStorageCommandType.DownloadFiles };
+        action.CommandDownloadFiles.FileListColumnName = "Files";
+        action.CommandDownloadFiles.LocalFolderPath = new TypifiedPath("Target", TypifiedPathType.FirstValue);
+
+        Assert.Same(action, Assert.Single(UsingColumn(action, "Target")));
+    }
+
+    // A webhook receive with metadata makes the MessageId, PushDateTime, HttpMethod and Path columns; headers make
+    // columns named after the headers, not a RequestBody column.
+    [Fact]
+    public void A_webhook_receive_is_found_by_the_metadata_columns_it_creates()
+    {
+        var action = new IncomingWebhooksAction();
+        action.CommandReceive.Metadata = true;
+        action.CommandReceive.Headers = true;
+
+        Assert.Same(action, Assert.Single(UsingColumn(action, "MessageId")));
+        Assert.Empty(UsingColumn(action, "RequestBody"));
+    }
 }
