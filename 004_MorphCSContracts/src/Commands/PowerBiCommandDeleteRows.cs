@@ -65,7 +65,7 @@ public class PowerBiCommandDeleteRows : PowerBiCommandBase
     {
         // The description passes PreQuoted to ToString. The documentation passes an empty string
         // for the same argument.
-        return $@"Delete rows from dataset table [ { TableName.ToString(Constants.TransformTextConstants.PreQuoted, Constants.TransformTextConstants.RawParameter) } ] in dataset [ { DatasetName.ToString(Constants.TransformTextConstants.PreQuoted, Constants.TransformTextConstants.RawParameter) }";
+        return $@"Delete rows from dataset table [ { TableName.ToString(Constants.TransformTextConstants.PreQuoted, Constants.TransformTextConstants.RawParameter) } ] in dataset [ { DatasetName.ToString(Constants.TransformTextConstants.PreQuoted, Constants.TransformTextConstants.RawParameter) } ]";
     }
 
     public override void GenerateDocumentation(Step step)
