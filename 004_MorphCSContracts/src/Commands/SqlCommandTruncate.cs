@@ -43,7 +43,9 @@ namespace Morph.CSContracts.Commands
 
         public override string GetDescription(DataConnectorDefinition dataConnectorDefinition)
         {
-            return "Delete all records from table " + ContractsUtil.TableName(TableName.Value);
+            return TableName.Type == TypifiedTextType.Text
+                ? "Delete all records from table " + ContractsUtil.TableName(TableName.Value)
+                : "Delete all records from table in parameter " + ContractsUtil.ParameterName(TableName.Value);
         }
 
         public override void GenerateDocumentation(Step step, Appendices appendices)
