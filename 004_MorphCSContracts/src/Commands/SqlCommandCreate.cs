@@ -75,7 +75,9 @@ namespace Morph.CSContracts.Commands
 
         public override string GetDescription(DataConnectorDefinition dataConnectorDefinition)
         {
-            return $"Create new table {this.TableName.Value.TableName()}";
+            return this.TableName.Type == TypifiedTextType.Text
+                ? $"Create new table {this.TableName.Value.TableName()}"
+                : $"Create new table in parameter {this.TableName.Value.ParameterName()}";
         }
 
         public override void Read(XElement data)
