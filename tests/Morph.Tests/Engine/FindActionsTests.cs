@@ -1,9 +1,11 @@
 using Morph.CSContracts;
 using Morph.CSContracts.Actions;
 using Morph.CSContracts.Actions.HttpResponse;
+using Morph.CSContracts.AdvancedDataTypes;
 using Morph.CSContracts.Commands;
 using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.FindActions;
+using Morph.DataServices;
 using Morph.Engine;
 using Xunit;
 
@@ -108,6 +110,28 @@ public class FindActionsTests
         action.ResponseFolderPath = new TypifiedPath("Folder", TypifiedPathType.FirstValue, true);
 
         Assert.Same(action, Assert.Single(UsingColumn(action, "Folder")));
+    }
+
+    [Fact]
+    public void A_onedrive_files_download_is_found_by_the_column_its_local_folder_comes_from()
+    {
+        var action = new OneDriveCommandAction { CommandType = OneDriveCommandType.DownloadFiles };
+        action.CommandDownloadFiles.LocalFolderPath = new TypifiedPath("Folder", TypifiedPathType.FirstValue, true);
+
+        Assert.Same(action, Assert.Single(UsingColumn(action, "Folder")));
+    }
+
+    // A database table creation of advanced data types names its columns in AdvancedColumns; its simple columns are unused.
+    [Fact]
+    public void A_table_creation_of_advanced_types_is_found_by_its_advanced_columns_only()
+    {
+        var action = new SqlCommandAction { CommandType = SqlCommandType.Create };
+        action.CommandCreate.DataTypesMode = CreateTableDataTypesMode.Advanced;
+        action.CommandCreate.AdvancedColumns.Add(new AdvancedColumn("Amount", "decimal(10,2)"));
+        action.CommandCreate.SimpleColumns.Add(new ExportColumn("Stale", ColumnType.Text));
+
+        Assert.Same(action, Assert.Single(UsingColumn(action, "Amount")));
+        Assert.Empty(UsingColumn(action, "Stale"));
     }
 
     [Fact]
