@@ -4,6 +4,7 @@ using Morph.CSContracts;
 using Morph.CSContracts.Actions;
 using Morph.CSContracts.Commands;
 using Morph.CSContracts.Conditions;
+using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.Errors;
 using Morph.CSContracts.Queries;
 using Morph.CSContracts.Util;
@@ -69,6 +70,30 @@ public class ActionValidationTests
         var error = Assert.Single(action.ValidateProperties().Value.OfType<MissingParameterError>());
 
         Assert.Equal("RemoteFolderPath", error.PropertyName);
+    }
+
+    // A OneDrive folder download whose remote folder path is left empty downloads the root folder.
+    [Fact]
+    public void Onedrive_folder_download_without_a_remote_folder_takes_the_root()
+    {
+        var action = Place(new OneDriveCommandAction { CommandType = OneDriveCommandType.DownloadFolder });
+        action.DataConnectorDefinition = new DataConnectorDefinition("Drive", true, DataConnectorDefinitionType.List);
+        action.CommandDownloadFolder.LocalFolderPath = new TypifiedPath("out", true);
+
+        Assert.Null(action.ValidateProperties());
+    }
+
+    // A Salesforce update of explicit mappings checks that the input has the columns they map.
+    [Fact]
+    public void Salesforce_update_of_explicit_mappings_needs_the_mapped_column_in_the_input()
+    {
+        var action = Place(new SalesforceCommandAction { CommandType = SalesforceCommandType.Update });
+        action.CommandUpdate.RecordIdsColumnName = "Id";
+        action.CommandUpdate.ColumnMappingMode = ExportDbColumnMappingMode.Explicit;
+        action.CommandUpdate.ColumnMappings.Add(new NamePair("Amount", "Amount__c"));
+        action.FirstInput = new ActionMetaDataset(null) { Dataset = new Dataset(new[] { new Field("Id", new UncompressedColumn(new[] { Cell.NewText("a") })) }) };
+
+        Assert.Equal("Amount", Assert.Single(action.ValidateProperties().Value.OfType<MissingColumnError>()).ColumnName);
     }
 
     [Fact]
