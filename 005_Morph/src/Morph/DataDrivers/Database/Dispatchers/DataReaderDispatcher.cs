@@ -65,7 +65,7 @@ namespace Morph.DataDrivers.Database.Dispatchers {
             //TaskCreationOptions.None - default Value
             //TaskCreationOptions.LongRunning - Creates new Thread (no thread pool is used) - it's useless
             CancelGetTablesAndViews(cancelDepending);
-            using (getTablesCancellation = new CancellationTokenSource()) {
+            using (var cts = getTablesCancellation = new CancellationTokenSource()) {
                 try {
                     var token = getTablesCancellation.Token;
 
@@ -77,9 +77,9 @@ namespace Morph.DataDrivers.Database.Dispatchers {
                     );
                 } finally {
                     // Clearing the field here, before the using block disposes the source, keeps
-                    // Cancel calls from reaching a disposed source; if a newer call has already
-                    // replaced the field, this clears the newer call's source too.
-                    getTablesCancellation = null;
+                    // Cancel calls from reaching a disposed source; a newer call's source that has
+                    // already replaced the field is left in place.
+                    if (getTablesCancellation == cts) getTablesCancellation = null;
                 }
             }
         }
@@ -94,7 +94,7 @@ namespace Morph.DataDrivers.Database.Dispatchers {
             // acts on the new source; the field is set to null in the finally block so the
             // In-progress checks report false once the call ends, whether it completed, threw or
             // was cancelled.
-            using (getColumnsCancellation = new CancellationTokenSource()) {
+            using (var cts = getColumnsCancellation = new CancellationTokenSource()) {
                 try {
                     var token = getColumnsCancellation.Token;
                     return await TaskUtil.AddCancellationAndRun(
@@ -104,14 +104,14 @@ namespace Morph.DataDrivers.Database.Dispatchers {
                         millisecondsDelay: delay
                     );
                 } finally {
-                    getColumnsCancellation = null;
+                    if (getColumnsCancellation == cts) getColumnsCancellation = null;
                 }
             }
         }
 
         public async Task<Dictionary<string, DbColumnType>> GetExpressionTypesAsync(SqlQueryModel model, ParameterCollection parameters, bool cancelDepending = false, int delay = 0) {
             CancelGetExpressionTypes(cancelDepending);
-            using (getExpressionTypesCancellation = new CancellationTokenSource()) {
+            using (var cts = getExpressionTypesCancellation = new CancellationTokenSource()) {
                 try {
                     var token = getExpressionTypesCancellation.Token;
                     var sqlQueryModelWrapper = new SqlQueryModelWrapper(model, parameters, null);
@@ -122,7 +122,7 @@ namespace Morph.DataDrivers.Database.Dispatchers {
                         millisecondsDelay: delay
                     );
                 } finally {
-                    getExpressionTypesCancellation = null;
+                    if (getExpressionTypesCancellation == cts) getExpressionTypesCancellation = null;
                 }
             }
         }
@@ -133,7 +133,7 @@ namespace Morph.DataDrivers.Database.Dispatchers {
         /// </summary>
         public async Task<DbDataset> RunQueryAsync(Query query, ParameterCollection parameters, MetaDataset metaDataset, int delay = 0) {
             CancelRunQuery();
-            using (runQueryCancellation = new CancellationTokenSource()) {
+            using (var cts = runQueryCancellation = new CancellationTokenSource()) {
                 try {
                     var token = runQueryCancellation.Token;
                     return await TaskUtil.AddCancellationAndRun(
@@ -149,7 +149,7 @@ namespace Morph.DataDrivers.Database.Dispatchers {
                         millisecondsDelay: delay
                     );
                 } finally {
-                    runQueryCancellation = null;
+                    if (runQueryCancellation == cts) runQueryCancellation = null;
                 }
             }
         }
@@ -163,7 +163,7 @@ namespace Morph.DataDrivers.Database.Dispatchers {
         ) {
             const int delay = 0;
             CancelGetConditionValues();
-            using (getConditionValuesCancellation = new CancellationTokenSource()) {
+            using (var cts = getConditionValuesCancellation = new CancellationTokenSource()) {
                 try {
                     var token = getConditionValuesCancellation.Token;
                     var sqlQueryModelWrapper = new SqlQueryModelWrapper(sqlQueryModel, parameters, metaDataset);
@@ -174,7 +174,7 @@ namespace Morph.DataDrivers.Database.Dispatchers {
                         millisecondsDelay: delay
                     );
                 } finally {
-                    getConditionValuesCancellation = null;
+                    if (getConditionValuesCancellation == cts) getConditionValuesCancellation = null;
                 }
             }
         }
@@ -269,12 +269,12 @@ namespace Morph.DataDrivers.Database.Dispatchers {
 
         /// <summary>
         /// CancelAll cancels tables with cascade, which reaches columns and the import run, and
-        /// then condition values. Expression types are not part of the cascade, so a pending
-        /// expression-types request is left running.
+        /// then condition values and expression types, which are not part of the cascade.
         /// </summary>
         public void CancelAll() {
             CancelGetTablesAndViews(true);
             CancelGetConditionValues();
+            CancelGetExpressionTypes();
         }
 
         /// <summary>
