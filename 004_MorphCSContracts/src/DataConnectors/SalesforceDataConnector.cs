@@ -147,7 +147,7 @@ namespace Morph.CSContracts.DataConnectors
         {
             // Keeps the earlier refresh token when the new token carries none, as refresh
             // responses often omit it.
-            var refreshToken = token.RefreshToken ?? OAuth2Session.RefreshToken;
+            var refreshToken = token.RefreshToken ?? OAuth2Session?.RefreshToken;
             OAuth2Session = token;
             OAuth2Session.RefreshToken = refreshToken;
             // Missing expiry defaults to one hour, e.g. a token saved at 10:00 UTC expires at
