@@ -69,6 +69,21 @@ public class OAuth2SessionTokenTests
         }
     }
 
+    // The first token of a sign-in may come without a refresh token (the OAuth client leaves it null when the answer
+    // has none); a connector that holds no session yet saves it.
+    [Fact]
+    public void A_first_token_without_a_refresh_token_is_saved()
+    {
+        var pipedrive = new PipedriveDataConnector();
+        var salesforce = new SalesforceDataConnector();
+
+        pipedrive.SaveSessionToken(new OAuth2SessionToken { AccessToken = "a-1", RefreshToken = null });
+        salesforce.SaveSessionTokenAsync(new OAuth2SessionToken { AccessToken = "a-1", RefreshToken = null }, CancellationToken.None).GetAwaiter().GetResult();
+
+        Assert.Equal("a-1", pipedrive.OAuth2Session.AccessToken);
+        Assert.Equal("a-1", salesforce.OAuth2Session.AccessToken);
+    }
+
     private static OAuth2SessionToken ReadBack(DateTime expiration)
     {
         var stored = new OAuth2SessionToken { AccessToken = "a-1", RefreshToken = "r-1", AccessTokenExpiration = expiration }.Save("session");
