@@ -86,6 +86,19 @@ public class DocumentationTests : IDisposable
         Assert.Contains("Warehouse", html);
     }
 
+    // A Microsoft Dataverse connector just added, its URL not yet given, is documented among the project's connectors.
+    [Fact]
+    public void A_dataverse_connector_without_its_url_is_documented()
+    {
+        var (proj, _, _) = ProjectWithTable();
+        proj.DataConnectors.Add(new MicrosoftDataverseDataConnector { Name = "crm" });
+
+        var section = proj.DataConnectors.GenerateDocumentation(proj);
+
+        var subsection = Assert.Single(section.Items.OfType<Subsection>());
+        Assert.StartsWith("crm", string.Concat(subsection.Description.Items.Select(i => i.Text)));
+    }
+
     // The section of the project's own data connectors is titled by them alone.
     [Fact]
     public void The_project_data_connectors_section_is_titled_by_them()
