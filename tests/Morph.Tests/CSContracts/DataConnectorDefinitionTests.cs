@@ -1,5 +1,8 @@
 using System;
+using System.Linq;
+using Morph.CSContracts;
 using Morph.CSContracts.DataConnectors;
+using Morph.CSContracts.Parameters;
 using Xunit;
 
 namespace Morph.Tests.CSContracts;
@@ -28,5 +31,17 @@ public sealed class DataConnectorDefinitionTests
         var error = Assert.Throws<Exception>(() => definition.GetDataConnector(new DataConnectorCollection(), new DataConnectorCollection(), null));
 
         Assert.StartsWith("data connector build server is not defined", error.Message);
+    }
+
+    // A definition by parameter whose parameter is not yet named is documented by the parameter it waits on.
+    [Fact]
+    public void A_parameter_definition_not_yet_named_is_documented()
+    {
+        var definition = new DataConnectorDefinition(string.Empty, true, DataConnectorDefinitionType.Parameter);
+        var paragraph = new Morph.CSContracts.Documentation.Paragraph();
+
+        definition.GenerateDocumentation<SshDataConnector>(paragraph, new Project(), new DataConnectorCollection(), new ParameterCollection());
+
+        Assert.Contains(" defined by ", string.Concat(paragraph.Items.Select(i => i.Text)));
     }
 }
