@@ -242,6 +242,7 @@ namespace App.Controls
             GetPythonTask().ConvertStdoutIntoStatusMessages = GetConvertOutput();
             this.GetTask().PromptParameters = GetPromptParameters();
 
+            ParameterEditor.GetItems().CollectionChanged -= OnParametersChanged;
             this.GetTask().Parameters = ParameterEditor.GetItems();
 
             ScriptOptions.SaveSchedule();
