@@ -84,10 +84,9 @@ namespace App.Controls
             // Setting SelectedIndex before raising the event means a handler reading
             // GetSelectedText sees the new selection.
             SelectedIndex = newSelectedIndex;
-            // Assumes each button's Content is a TextBlock, which ControlFactory is relied on to
-            // produce. A button added through AddButton with other content fails this cast.
-            TextBlock radioButtonTextBlock = (TextBlock)((RadioButton)sender).Content;
-            RaiseSelectionChanged(radioButtonTextBlock.Text);
+            // A TextBlock content gives its Text; any other content gives its string form.
+            string radioButtonText = GetButtonText((RadioButton)sender);
+            RaiseSelectionChanged(radioButtonText);
         }
 
         public string ItemsText
@@ -114,7 +113,10 @@ namespace App.Controls
                 }
             }
         }
-        public string[] GetItems() => GetButtons().Select(radioButton => ((TextBlock)radioButton.Content).Text).ToArray();
+        public string[] GetItems() => GetButtons().Select(GetButtonText).ToArray();
+
+        private static string GetButtonText(RadioButton radioButton) =>
+            radioButton.Content is TextBlock textBlock ? textBlock.Text : radioButton.Content?.ToString() ?? string.Empty;
 
         public void SetItems(string[] items)
         {
@@ -139,7 +141,7 @@ namespace App.Controls
             // of throwing.
             if (NumberUtil.IsBetween(index, 0, GetButtons().Count - 1, true, true))
             {
-                return ((TextBlock)GetButtons()[index].Content).Text;
+                return GetButtonText(GetButtons()[index]);
             }
             else
             {
@@ -172,7 +174,7 @@ namespace App.Controls
         {
             // If the description is not among the items, the index is -1, which clears every
             // button.
-            int index = IndexOfItem(EnumUtil.GetEnumDescription(enumValue)!);
+            int index = IndexOfItem(LocalizedEnumUtil.GetEnumDescription(enumValue!));
             SelectedIndex = index;
         }
 
@@ -208,9 +210,8 @@ namespace App.Controls
 
         public void FocusSelected()
         {
-            // Assumes SelectedIndex is below the button count. A stale index past the end throws
-            // here.
-            if (SelectedIndex > -1)
+            // A stale index past the end falls back to the first button.
+            if (SelectedIndex > -1 && SelectedIndex < GetButtons().Count)
             {
                 GetButtons()[SelectedIndex].Focus();
             }
@@ -292,9 +293,9 @@ namespace App.Controls
         }
         public void SelectByTag(object? tag)
         {
-            // Tags are compared by reference, so a boxed value type never matches another box of
-            // the same value.
-            var found = GetButtons().SingleOrDefault(item => item.Tag == tag);
+            // Tags are compared with Equals, so a boxed value type matches another box of the
+            // same value.
+            var found = GetButtons().SingleOrDefault(item => Equals(item.Tag, tag));
             if (found != null)
             {
                 // Checking the found button fires Item_Checked, which updates SelectedIndex and
