@@ -30,18 +30,18 @@ namespace App.Controls
             // minutes) pairs, with SelectedValuePath bound to Item2.
             int day;
             List<Tuple<string, int>> intervals = [];
-            intervals.Add(new Tuple<string, int>("OnceSchedule_Every" + minutes, 5));
-            intervals.Add(new Tuple<string, int>("OnceSchedule_Every" + minutes, 10));
-            intervals.Add(new Tuple<string, int>("OnceSchedule_Every" + minutes, 15));
-            intervals.Add(new Tuple<string, int>("OnceSchedule_Every" + minutes, 20));
-            intervals.Add(new Tuple<string, int>("OnceSchedule_Every" + minutes, 30));
-            // Each label is the key prefix joined to the already localized unit word, e.g. 120
-            // minutes is shown with the plural hours word.
-            intervals.Add(new Tuple<string, int>("OnceSchedule_Every" + hour, 60));
-            intervals.Add(new Tuple<string, int>("OnceSchedule_Every" + hours, 120));
-            intervals.Add(new Tuple<string, int>("OnceSchedule_Every" + hours, 180));
-            intervals.Add(new Tuple<string, int>("OnceSchedule_Every" + hours, 240));
-            intervals.Add(new Tuple<string, int>("OnceSchedule_Every" + hours, 360));
+            intervals.Add(new Tuple<string, int>(Localize("OnceSchedule_Every") + " 5 " + minutes, 5));
+            intervals.Add(new Tuple<string, int>(Localize("OnceSchedule_Every") + " 10 " + minutes, 10));
+            intervals.Add(new Tuple<string, int>(Localize("OnceSchedule_Every") + " 15 " + minutes, 15));
+            intervals.Add(new Tuple<string, int>(Localize("OnceSchedule_Every") + " 20 " + minutes, 20));
+            intervals.Add(new Tuple<string, int>(Localize("OnceSchedule_Every") + " 30 " + minutes, 30));
+            // Each label is the localized prefix, the count and the localized unit word, e.g. 120
+            // minutes is shown as 2 with the plural hours word.
+            intervals.Add(new Tuple<string, int>(Localize("OnceSchedule_Every") + " 1 " + hour, 60));
+            intervals.Add(new Tuple<string, int>(Localize("OnceSchedule_Every") + " 2 " + hours, 120));
+            intervals.Add(new Tuple<string, int>(Localize("OnceSchedule_Every") + " 3 " + hours, 180));
+            intervals.Add(new Tuple<string, int>(Localize("OnceSchedule_Every") + " 4 " + hours, 240));
+            intervals.Add(new Tuple<string, int>(Localize("OnceSchedule_Every") + " 6 " + hours, 360));
             var intervalItems = intervals;
             IntervalCombo.ItemsSource = intervalItems;
             IntervalCombo.SelectedIndex = 0;
