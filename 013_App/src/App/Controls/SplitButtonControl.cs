@@ -87,6 +87,20 @@ namespace App.Controls
         _buttonExpandMenu.VerticalContentAlignment = VerticalAlignment.Stretch;
         _buttonExpandMenu.Checked += ExpandMenuChecked;
         propertyDescriptor.AddValueChanged(_buttonExpandMenu, ButtonIsPressedChanged);
+        // The pressed-state handlers are detached while the control is unloaded and attached again
+        // when it is loaded, so the descriptor does not keep the control alive.
+        Unloaded += (s, e) =>
+        {
+          propertyDescriptor.RemoveValueChanged(_buttonEdit, ButtonIsPressedChanged);
+          propertyDescriptor.RemoveValueChanged(_buttonExpandMenu, ButtonIsPressedChanged);
+        };
+        Loaded += (s, e) =>
+        {
+          propertyDescriptor.RemoveValueChanged(_buttonEdit, ButtonIsPressedChanged);
+          propertyDescriptor.RemoveValueChanged(_buttonExpandMenu, ButtonIsPressedChanged);
+          propertyDescriptor.AddValueChanged(_buttonEdit, ButtonIsPressedChanged);
+          propertyDescriptor.AddValueChanged(_buttonExpandMenu, ButtonIsPressedChanged);
+        };
         Path _chevronIcon = new Path() { Data = Geometry.Parse("F1 M 0,0 L 2.6041666,0 L 2.6041666,2.0052092 L 4,2.0052092 L 4,4 L 2,6 L 2,4 L 0,4 L 0,2.0052092 L 1.1383929,2.0052092 L 1.1383929,1.1383929 L 0,1.1383929 L 0,0 Z") };
         _chevronIcon.Fill = (Brush)FindResource("AttachedPropertyBrush");
         _chevronIcon.VerticalAlignment = VerticalAlignment.Center;
