@@ -252,6 +252,8 @@ internal sealed partial class StringListEditor : UserControl
             }
         }
 
+        // ValidateEntries acts as AllowDuplicates in the copy App.StringListEditor: true, the default, lets equal
+        // entries through, and false checks them.
         if (!ValidateEntries && !ComboBoxHelper.ValidateValues(_dataList, FindTextBox, fieldName, itemsName, onFailed))
         {
             return false;
@@ -292,6 +294,7 @@ internal sealed partial class StringListEditor : UserControl
         foreach (var dockPanel in _panel.Children.OfType<DockPanel>())
         {
             var box = dockPanel.Children.OfType<ActionTextBox>().FirstOrDefault();
+            // Either way the boxes are read-only; value only chooses between hiding and disabling the buttons.
             if (box != null)
             {
                 box.IsReadOnly = true;
@@ -593,6 +596,7 @@ internal sealed partial class StringListEditor : UserControl
         catch (Exception ex)
         {
             Mouse.OverrideCursor = null;
+            MainWindowState.HideProgress();
             MessageDialogs.ShowError(ResourceStrings.GetString(-1182741954) + ex.Message, this);
             return string.Empty;
         }
