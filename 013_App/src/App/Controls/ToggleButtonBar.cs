@@ -204,6 +204,7 @@ namespace App.Controls
             // longer call back into this bar.
             GetItems().ForEach(Cleanup);
             wrapPanel.Children.Clear();
+            CheckedIndex = -1;
         }
 
         public int GetItemCount() => wrapPanel.Children.Count;
@@ -211,6 +212,7 @@ namespace App.Controls
         public void UncheckAll()
         {
             GetItems().ForEach(x => x.IsChecked = false);
+            CheckedIndex = -1;
         }
 
         /// <summary>
@@ -437,6 +439,7 @@ namespace App.Controls
 
                 wrapPanel.Children.Clear();
     
+                CheckedIndex = -1;
                 if (!string.IsNullOrEmpty(value))
                 {
                     // Split keeps empty entries, so "a;;b" or a trailing ';' produces buttons with
