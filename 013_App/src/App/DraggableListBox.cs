@@ -148,6 +148,11 @@ namespace App
 		/// </summary>
 		public void SetContextMenu(ContextMenu menu)
 		{
+			if (ItemContainerStyle.IsSealed)
+			{
+				ItemContainerStyle = new Style(typeof(ListBoxItem), ItemContainerStyle);
+			}
+
 			if (menu != null)
 			{
 				ItemContainerStyle.Setters.Add(new Setter(ContextMenuProperty, menu));
@@ -177,7 +182,7 @@ namespace App
 			ListBoxItem item = sender as ListBoxItem;
 			if (item != null)
 			{
-				SelectedItem = item;
+				SelectedItem = ItemContainerGenerator.ItemFromContainer(item);
 				item.IsSelected = true;
 			}
 
