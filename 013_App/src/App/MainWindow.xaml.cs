@@ -179,7 +179,7 @@ internal sealed partial class MainWindow : Window
         // A zero width arrives before layout and would give a negative maximum.
         if (width <= 0) return;
 
-        double maxWidth = (width - this.SplitterColumn.ActualWidth - this.TagsColumn.MinWidth - 20);
+        double maxWidth = Math.Max(0, width - this.SplitterColumn.ActualWidth - this.TagsColumn.MinWidth - 20);
 
         this.JobsColumn.MaxWidth = maxWidth;
         if (this.JobsColumn.ActualWidth > maxWidth)
