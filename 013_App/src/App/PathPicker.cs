@@ -75,6 +75,7 @@ internal sealed class PathPicker : TextBox {
     // listeners do not see the restore as user input.
     this.suppressTextChanged = true;
     this.Text = this.pendingText;
+    this.pendingText = string.Empty;
     this.suppressTextChanged = false;
   }
 
