@@ -123,6 +123,8 @@ internal sealed class RadioButtonGroup : UserControl
                 AddItem(item);
             }
         }
+
+        UpdateSelection(SelectedIndex);
     }
 
     public string GetItemText(int index)
@@ -198,7 +200,10 @@ internal sealed class RadioButtonGroup : UserControl
     {
         if (SelectedIndex > -1)
         {
-            GetRadioButtons()[SelectedIndex].Focus();
+            if (SelectedIndex < GetRadioButtons().Count)
+            {
+                GetRadioButtons()[SelectedIndex].Focus();
+            }
         }
         else
         {
@@ -279,8 +284,8 @@ internal sealed class RadioButtonGroup : UserControl
 
     public void SelectByTag(object tag)
     {
-        // Compares tags by reference, so a boxed value type never matches a separate copy.
-        RadioButton match = GetRadioButtons().SingleOrDefault(button => button.Tag == tag);
+        // Compares tags with object.Equals, so a boxed value type matches a separate copy.
+        RadioButton match = GetRadioButtons().SingleOrDefault(button => object.Equals(button.Tag, tag));
         if (match != null)
         {
             GetRadioButtons().Except(new[] { match }).ToList().ForEach(static button => button.IsChecked = false);
