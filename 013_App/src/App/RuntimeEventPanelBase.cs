@@ -55,6 +55,10 @@ namespace App
                     this.GetProject(),
                     this.GetContextName()
                 );
+                if (issueViewControl == null)
+                {
+                    continue;
+                }
                 { issueViewControl.Margin = new Thickness(5, topMargin, 5, 5); }
                 issueViewControl.AddActionInputRequested(this.IssueControl_ActionInputRequested);
                 issueViewControl.AddModuleSelectRequested(this.IssueControl_ModuleSelectRequested);
