@@ -186,7 +186,15 @@ internal sealed class StringListEditor : System.Windows.Controls.UserControl
         var tb = string.Empty;
         if (GetItemSource() != null)
         {
-            tb = await GetItemSource()();
+            try
+            {
+                tb = await GetItemSource()();
+            }
+            catch
+            {
+                items.CollectionChanged += OnItemsCollectionChanged;
+                throw;
+            }
 
             // An empty or null result from the item source means nothing is added; with no item
             // source an empty row is added directly.
@@ -282,7 +290,16 @@ internal sealed class StringListEditor : System.Windows.Controls.UserControl
 
     public void SetMaxItems(System.Nullable<int> value)
     {
+        var hadMax = maxItems != null;
         maxItems = value;
+        if (!readOnlySet)
+        {
+            if (hadMax && value == null)
+            {
+                addButton.IsEnabled = true;
+            }
+            UpdateAddEnabled();
+        }
     }
 
     public string NewItemText
@@ -418,6 +435,7 @@ internal sealed class StringListEditor : System.Windows.Controls.UserControl
     public async System.Threading.Tasks.Task<string> PasteFromClipboard(Morph.CSContracts.DecimalSeparator separator)
     {
         var sentValueIfSuccess = string.Empty;
+        var busyShown = false;
         if (!ClipboardHasText())
         {
             return sentValueIfSuccess;
@@ -441,8 +459,10 @@ internal sealed class StringListEditor : System.Windows.Controls.UserControl
             {
                 System.Windows.Input.Mouse.OverrideCursor = System.Windows.Input.Cursors.Wait;
                 BusyIndicator.aiq(ResourceText.aqa(1453148759), null, System.Windows.Window.GetWindow(this), 200);
+                busyShown = true;
                 var dataset = await System.Threading.Tasks.Task.Run(() => Morph.FSContracts.Util.Misc.TextToDataset(text, Morph.FSContracts.CharCodeCoverage.all, Morph.FSContracts.Util.CharCodeUtil.StringToCharCode(dsepV), Morph.FSContracts.Util.CharCodeUtil.StringToCharCode(tsepV), null));
                 BusyIndicator.ctb();
+                busyShown = false;
                 // Unless all rows are taken as values, the first row is treated separately, so a
                 // dataset of one row leaves nothing to paste.
                 if (dataset.IsEmpty || dataset.Length == 1 && !sendValueForAllEmpty)
@@ -453,8 +473,8 @@ internal sealed class StringListEditor : System.Windows.Controls.UserControl
                 }
                 var newValues = new System.Collections.Generic.List<string>();
                 // The loop starts at row 1 when the first row is kept aside; with Length 10 and
-                // max 5 it reads rows 1 to 4, giving 4 values.
-                for (int i = sendValueForAllEmpty ? 0 : 1; i <= System.Math.Min(dataset.Length, max) - 1; i++)
+                // max 5 it reads rows 1 to 5, giving 5 values.
+                for (int i = sendValueForAllEmpty ? 0 : 1; i <= System.Math.Min(dataset.Length - 1, max - 1 + (sendValueForAllEmpty ? 0 : 1)); i++)
                 {
                     var cell = dataset.RefCell(0, i);
                     if (!cell.IsEmpty)
@@ -484,9 +504,9 @@ internal sealed class StringListEditor : System.Windows.Controls.UserControl
                     SetItems(sc);
                     UpdateAddEnabled();
                     OnItemsModified(System.EventArgs.Empty);
-                    // This compares the raw row count, including the first row, against the
-                    // maximum.
-                    if (dataset.Length > max)
+                    // This compares the value rows, without a first row kept aside, against the
+                    // maximum, so it is shown only when values were left out.
+                    if (dataset.Length - (sendValueForAllEmpty ? 0 : 1) > max)
                     {
                         MessageDisplay.my(string.Format(ResourceText.aqa(1453148686), max), this);
                     }
@@ -530,7 +550,11 @@ internal sealed class StringListEditor : System.Windows.Controls.UserControl
         }
         catch (System.Exception ex)
         {
-            // The busy indicator is not closed here, only the wait cursor is reset.
+            // The busy indicator is closed if still open, and the wait cursor is reset.
+            if (busyShown)
+            {
+                BusyIndicator.ctb();
+            }
             System.Windows.Input.Mouse.OverrideCursor = null;
             MessageDisplay.mz(ResourceText.aqa(1453150838) + ex.Message, this);
             return string.Empty;
