@@ -265,6 +265,7 @@ namespace App
         public void UncheckAll()
         {
             GetButtons().ForEach(tb => tb.IsChecked = false);
+            this.selectedIndex = -1;
         }
 
         /// <summary>
@@ -608,7 +609,7 @@ namespace App
                 {
                     return;
                 }
-                panel.Children.Clear();
+                ClearItems();
                 if (!string.IsNullOrEmpty(value))
                 {
                     // Every segment becomes a button, including empty ones. For example, "A;;B"
