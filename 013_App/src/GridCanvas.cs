@@ -669,6 +669,9 @@ internal sealed partial class GridCanvas : Canvas, IScrollInfo
                 {
                     GetCellClickAction()(GetSelectedIndex(), cellColumn);
                     // When a cell click action handles the click, the row click action is skipped.
+                    columnAutoFitted = false;
+                    dragStartPoint = null;
+                    base.OnMouseUp(e);
                     return;
                 }
                 GetRowClickAction()?.Invoke(GetSelectedIndex());
