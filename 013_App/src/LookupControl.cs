@@ -459,7 +459,7 @@ internal abstract class LookupControl<T> : UserControl where T : class
 
     protected virtual string GetRowToolTip(int rowIdx, int colIdx)
     {
-        if (__columnValues[rowIdx] == GetCurrentItem())
+        if ((T)__dgdList.cwd()[rowIdx] == GetCurrentItem())
         {
             if (__hasAdd)
             {
@@ -489,9 +489,10 @@ internal abstract class LookupControl<T> : UserControl where T : class
         // pinned block reset it to -1.
         if (colIdx == 0)
         {
+            int pinnedCount = __selectedCount;
             bool isChecked = ToggleChecked(rowIdx);
 
-            if (rowIdx > __selectedCount - 1)
+            if (rowIdx > pinnedCount - 1)
             {
                 if (isChecked)
                 {
