@@ -30,7 +30,7 @@ internal sealed class MissableItemComparer : IEqualityComparer<MissableItem>
             return valueComparer.Equals(x.Value, y.Value);
         }
 
-        return x.Value.Equals(y.Value);
+        return object.Equals(x.Value, y.Value);
     }
 
     /// <summary>
