@@ -63,7 +63,12 @@ namespace Morph.Controls
       set
       {
         _animatedSource = value;
+        StopAnimation();
         Initialize();
+        if (IsVisible)
+        {
+          StartAnimation();
+        }
       }
     }
 
