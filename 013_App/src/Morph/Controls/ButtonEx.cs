@@ -45,6 +45,8 @@ namespace Morph.Controls
         _ptStartMove = null;
         OnBigMouseMove(e);
       }
+
+      base.OnMouseMove(e);
     }
 
     public event MouseEventHandler BigMouseMove;
