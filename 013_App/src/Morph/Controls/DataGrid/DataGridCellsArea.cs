@@ -256,16 +256,22 @@ namespace Morph.Controls.DataGrid
             // redraw because all content is drawn in OnRender.
             this.Loaded += (s1, e1) =>
             {
-                this.ScrollOwner.ScrollChanged += (s2, e2) =>
-                {
-                    this.InvalidateVisual();
-                };
+                this.ScrollOwner.ScrollChanged -= scrollOwner_ScrollChanged;
+                this.ScrollOwner.ScrollChanged += scrollOwner_ScrollChanged;
             };
 
             // The timer fires every 100 ms while a drag hovers near a side edge; each tick scrolls
             // by HorizontalLineScrollAmout pixels in _autoScrollDirection.
             _timerAutoScroll = new DispatcherTimer() { Interval = new TimeSpan(0, 0, 0, 0, 100) };
             _timerAutoScroll.Tick += timerAutoScroll_Tick;
+        }
+
+        /// <summary>
+        /// Redraws the content when the scroll owner scrolls.
+        /// </summary>
+        private void scrollOwner_ScrollChanged(object sender, ScrollChangedEventArgs e)
+        {
+            this.InvalidateVisual();
         }
 
         /// <summary>
@@ -1651,6 +1657,7 @@ namespace Morph.Controls.DataGrid
                     _resizeColumn = -1;
                     _resizeStartX = 0;
                     _resizeSaveWidth = 0;
+                    _clickColumn = -1;
                 }
                 else
                 {
@@ -2278,7 +2285,7 @@ namespace Morph.Controls.DataGrid
 
             // The box hit area is 13 by 13 pixels, 4 pixels from the content left edge, centred in
             // the row.
-            double xBox = 4;
+            double xBox = _rowHeaderWidth + 4;
             double wBox = 13;
             double hBox = wBox;
             double yBox = this.HeaderHeight + (RowHeight * row) + (RowHeight - hBox) / 2;
