@@ -49,7 +49,7 @@ internal class DataGridColumn
 	/// </summary>
 	private int _width = DefaultWidth;
 
-	public int DisplayWidth { get; private set; }
+	public int DisplayWidth { get; private set; } = DefaultWidth;
 
 	public int Width
 	{
