@@ -68,7 +68,7 @@ namespace Morph.Controls.DateTimeControls
 
             set
             {
-                // Maps 0 to 12 AM and 13 to 23 to 1 to 11 PM. For example, 15 becomes 3 PM. Any
+                // Maps 0 to 12 AM, 12 to 12 PM and 13 to 23 to 1 to 11 PM. For example, 15 becomes 3 PM. Any
                 // other value is selected as is with AM.
                 if(_useAmPmDesignator)
                 {
@@ -85,7 +85,7 @@ namespace Morph.Controls.DateTimeControls
                     else
                     {
                         cboHour.SelectedItem = value;
-                        cboAmPm.SelectedIndex = 0;
+                        cboAmPm.SelectedIndex = value == 12 ? 1 : 0;
                     }
                 }
                 else
