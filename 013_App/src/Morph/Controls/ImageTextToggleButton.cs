@@ -33,10 +33,11 @@ namespace Morph.Controls
         private ImageSource _imgsrcUnchecked;
         private ImageSource _imgsrcHovered;
         /// <summary>
-        /// Applied only when a foreground property is set, not on check changes.
+        /// Applied when a foreground property is set and, once set, on check changes; until then the
+        /// text keeps the theme foreground.
         /// </summary>
-        private Brush _foregroundChecked = Brushes.Black;
-        private Brush _foregroundUnchecked = Brushes.Black;
+        private Brush _foregroundChecked;
+        private Brush _foregroundUnchecked;
 
         /// <summary>
         /// Initialises a new instance of the <see cref="ImageTextToggleButton"/> class.
@@ -70,6 +71,10 @@ namespace Morph.Controls
             {
                 _image.Source = _imgsrcChecked;
             }
+            if (_foregroundChecked != null)
+            {
+                _textBlock.Foreground = _foregroundChecked;
+            }
             base.OnChecked(e);
         }
 
@@ -78,6 +83,10 @@ namespace Morph.Controls
             if (_imgsrcUnchecked != null)
             {
                 _image.Source = _imgsrcUnchecked;
+            }
+            if (_foregroundUnchecked != null)
+            {
+                _textBlock.Foreground = _foregroundUnchecked;
             }
             base.OnUnchecked(e);
         }
