@@ -112,14 +112,21 @@ namespace Morph.Controls.ListViewControl
         private void control_Loaded(object sender, RoutedEventArgs e)
         {
             // Any scroll change redraws, because all content is drawn in OnRender.
-            ScrollOwner.ScrollChanged += (s2, e2) =>
-            {
-                Refresh();
-            };
+            ScrollOwner.ScrollChanged -= scrollOwner_ScrollChanged;
+            ScrollOwner.ScrollChanged += scrollOwner_ScrollChanged;
+        }
+
+        private void scrollOwner_ScrollChanged(object sender, ScrollChangedEventArgs e)
+        {
+            Refresh();
         }
 
         private void control_Unloaded(object sender, RoutedEventArgs e)
         {
+            if (ScrollOwner != null)
+            {
+                ScrollOwner.ScrollChanged -= scrollOwner_ScrollChanged;
+            }
             CloseToolTip();
         }
 
@@ -644,13 +651,13 @@ namespace Morph.Controls.ListViewControl
                     }
                     else
                     {
-                        newActiveIndex = 0;
+                        newActiveIndex = Math.Min(0, ItemCount - 1);
                     }
                     e.Handled = true;
                     break;
 
                 case Key.Home:
-                    newActiveIndex = 0;
+                    newActiveIndex = Math.Min(0, ItemCount - 1);
                     e.Handled = true;
                     break;
 
@@ -1183,7 +1190,7 @@ namespace Morph.Controls.ListViewControl
         public void SelectAll()
         {
             SelectedItems.Clear();
-            foreach (object obj in ItemsSource)
+            foreach (object obj in ItemsSource ?? Array.Empty<object>())
             {
                 SelectedItems.Add(obj);
             }
@@ -2077,7 +2084,7 @@ namespace Morph.Controls.ListViewControl
             // The cached row, column and image slot stop the tooltip from closing and reopening on
             // every mouse move within the same cell.
             int row = GetItemIndexByLocation(pt.Y, KeepSelectionWithin);
-            int col = GetColumnIndexByLocation(pt.X);
+            int col = GetColumnIndexByLocation(pt.X + HorizontalOffset);
             int imgIndex = GetImageIndexByLocation(pt.X);
             if (_toolTipRow == row && _toolTipColumn == col && _toolTipImageIndex == imgIndex)
             {
