@@ -101,9 +101,13 @@ namespace Morph.Controls
 
         protected override void OnChecked(RoutedEventArgs e)
         {
-            // A cancelled MenuOpening leaves the button checked with no menu open.
+            // A cancelled MenuOpening leaves no menu open, so the button is unchecked again.
             ShowMenu();
             base.OnChecked(e);
+            if (_menu == null || !_menu.IsOpen)
+            {
+                this.IsChecked = false;
+            }
         }
 
         protected override void OnUnchecked(RoutedEventArgs e)
