@@ -241,8 +241,8 @@ namespace Morph.Controls
 
     protected virtual string GetImageToolTipCallback(int itemIndex, int imageIndex)
     {
-      if (!Items.IsListNullOrEmpty() && NumberUtil.IsBetween(itemIndex, 0, Items.Count - 1) &&
-          Items[itemIndex] == MissingItem && imageIndex == 0)
+      if (!_lvwItems.Items.IsListNullOrEmpty() && NumberUtil.IsBetween(itemIndex, 0, _lvwItems.Items.Count - 1) &&
+          (T)_lvwItems.Items[itemIndex] == MissingItem && imageIndex == 0)
         return Constants.StrMissing;
 
       return string.Empty;
@@ -330,7 +330,8 @@ namespace Morph.Controls
 
       if (selectedItem != null)
       {
-        _lvwItems.ItemsList.Add(selectedItem);
+        if (!_lvwItems.ItemsList.Contains(selectedItem))
+          _lvwItems.ItemsList.Add(selectedItem);
         _lvwItems.SelectedIndex = _lvwItems.Items.IndexOf(selectedItem);
         _lvwItems.SetSelectedItemProperties(_lvwItems.SelectedIndex, false);
       }
@@ -638,10 +639,10 @@ namespace Morph.Controls
       {
         // A negative index clears the selection, which raises SelectionChanged if something was
         // selected.
-        if (value < 0 || !NumberUtil.IsBetween(value, 0, _lvwItems.ItemCount, true))
+        if (value < 0 || !NumberUtil.IsBetween(value, 0, _lvwItems.ItemCount - 1))
           SelectedItem = null;
         else
-          SelectedItem = Items[value];
+          SelectedItem = (T)_lvwItems.Items[value];
       }
     }
 
