@@ -506,7 +506,7 @@ internal partial class NameSelector
 	public Func<object, string?>? ExternalGetItemImageToolTipCallback
 	{
 		get => ctlItems.GetTextSelector();
-		set => ctlItems.SetImageSelector(value);
+		set => ctlItems.SetTextSelector(value);
 	}
 
 	#endregion
@@ -711,7 +711,7 @@ internal partial class NameSelector
 	public Func<string, bool> PastedValueValidationCallback
 	{
 		get => ctlItems.GetItemFilter();
-		set => ctlItems.SetImageSelector(value);
+		set => ctlItems.SetItemFilter(value);
 	}
 
 	public bool IsReadOnly
