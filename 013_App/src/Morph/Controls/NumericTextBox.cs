@@ -98,8 +98,8 @@ namespace Morph.Controls
             else if (e.Key == Key.Space) // Special case: prevent the space (which causes button click)
                 e.Handled = true;
 
-            // Call to base.OnKeyDown(e);
-            base.OnKeyDown(e);
+            // Call to base.OnPreviewKeyDown(e);
+            base.OnPreviewKeyDown(e);
         }
 
         // Called when text is inputted
@@ -110,7 +110,10 @@ namespace Morph.Controls
             // check if maximum length of the value reached (length - 1 cz of '-' or '.'
             if (base.MaxLength > 0 &&
                 base.Text.Length >= base.MaxLength - 1)
+            {
+                e.Handled = true;
                 return;
+            }
 
             // Validate the symbol
             if (!this.ValidateSymbol(e.Text))
@@ -330,7 +333,7 @@ namespace Morph.Controls
             Decimal? value = this.Value;
 
             // Increment it accordingly
-            value = value == null ? this.MinValue + this.Increment : this.MaxValue != null && value + this.Increment > this.MaxValue ? this.MaxValue : value + this.Increment;
+            value = value == null ? (this.MinValue ?? Decimal.Zero) + this.Increment : this.MaxValue != null && value + this.Increment > this.MaxValue ? this.MaxValue : value + this.Increment;
 
             // Check if greater than max length
             if (this.MaxLength > 0 && value.ToString().Length > this.MaxLength)
@@ -542,9 +545,11 @@ namespace Morph.Controls
         private static void OnValueChanged(DependencyObject obj, DependencyPropertyChangedEventArgs args)
         {
             var textBox = ((NumericTextBox)obj);
-            // Writes the value back as invariant text; SetValue skips equal text, which stops the
-            // Text and Value updates from looping.
-            textBox.SetValue(args.NewValue == null ? (decimal?)null : Convert.ToDecimal(args.NewValue, CultureInfo.InvariantCulture));
+            // Writes the value back as invariant text unless the text already parses to it; SetValue
+            // skips equal text, which stops the Text and Value updates from looping.
+            decimal? newValue = args.NewValue == null ? (decimal?)null : Convert.ToDecimal(args.NewValue, CultureInfo.InvariantCulture);
+            if (textBox.GetValue() != newValue)
+                textBox.SetValue(newValue);
         }
 
         public decimal? Value
