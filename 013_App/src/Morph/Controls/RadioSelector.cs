@@ -50,8 +50,8 @@ namespace Morph.Controls
             // changes IsChecked and can fire Checked again.
             if (SelectedIndex == index) return;
 
-            // Assigning SelectedIndex already raises SelectionChanged through
-            // OnSelectedIndexChanged, so a single click can report the change twice.
+            // Assigning SelectedIndex runs SetSelectedIndex through OnSelectedIndexChanged, which
+            // raises nothing because the two are then equal; the change is reported once below.
             SelectedIndex = index;
 
             TextBlock tb = (TextBlock)((RadioButton)sender).Content;
@@ -71,8 +71,8 @@ namespace Morph.Controls
                 if (WpfUtil.IsDesignMode())
                     return;
 
-                // Replacing the options removes the old buttons but keeps SelectedIndex, which may
-                // now point past the new list.
+                // Replacing the options removes the old buttons but keeps SelectedIndex, which is
+                // applied again to the new buttons (none is checked if it is past the new list).
                 _panel.Children.Clear();
 
                 if (!string.IsNullOrEmpty(value))
@@ -80,6 +80,8 @@ namespace Morph.Controls
                     foreach (string text in value.Split(';'))
                         AddRadioButton(text);
                 }
+
+                SetSelectedIndex(SelectedIndex);
             }
         }
 
@@ -101,6 +103,8 @@ namespace Morph.Controls
                     foreach (string text in value)
                         AddRadioButton(text);
                 }
+
+                SetSelectedIndex(SelectedIndex);
             }
         }
 
@@ -179,7 +183,7 @@ namespace Morph.Controls
 
         public void Focus()
         {
-            if (SelectedIndex > -1)
+            if (SelectedIndex > -1 && SelectedIndex < RadioButtons.Count)
             {
                 RadioButtons[SelectedIndex].Focus();
                 return;
@@ -273,7 +277,7 @@ namespace Morph.Controls
                 }
             }
 
-            if (raiseEvent)
+            if (raiseEvent && SelectedIndex != value)
                 OnSelectionChanged(new StringEventArgs(GetOption(value)));
         }
 
