@@ -171,11 +171,11 @@ namespace Morph.Controls
         }
 
         /// <summary>
-        /// Detaches the handlers before removing the buttons. SelectedIndex is not reset, so it may
-        /// still point past the end of the new, empty list.
+        /// Detaches the handlers before removing the buttons. SelectedIndex is reset to -1.
         /// </summary>
         public void Clear()
         {
+            SelectedIndex = -1;
             ToggleButtons.ForEach(btn =>
             {
                 btn.Checked -= toggleButton_Checked;
@@ -188,8 +188,8 @@ namespace Morph.Controls
         public int ButtonCount => _panel.Children.Count;
 
         /// <summary>
-        /// Setting IsChecked to false raises no selection event, so SelectedIndex keeps its old
-        /// value.
+        /// Setting IsChecked to false raises no selection event, so SelectedIndex is reset to -1
+        /// explicitly.
         /// </summary>
         public void UnselectAll()
         {
@@ -197,6 +197,7 @@ namespace Morph.Controls
             {
                 btn.IsChecked = false;
             }); 
+            SelectedIndex = -1;
         }
 
         /// <summary>
@@ -461,8 +462,9 @@ namespace Morph.Controls
                 if (WpfUtil.IsDesignMode())
                     return;
 
-                // Removes the children without detaching handlers and without resetting
+                // Removes the children without detaching handlers, after resetting
                 // SelectedIndex.
+                SelectedIndex = -1;
                 _panel.Children.Clear();
 
                 if (!string.IsNullOrEmpty(value))
