@@ -383,9 +383,10 @@ namespace Morph.Controls
                 // Unpinning removes one row from above, so it moves up. When the click is inside
                 // the pinned block, the row itself leaves or shifts, so the active index is
                 // cleared instead.
+                int filteredPinnedCountBefore = _filteredPinnedCount;
                 bool wasPinned = TogglePin(itemIndex);
 
-                if (itemIndex > _filteredPinnedCount - 1)
+                if (itemIndex > filteredPinnedCountBefore - 1)
                 {
                     if (wasPinned)
                     {
@@ -740,11 +741,10 @@ namespace Morph.Controls
             }
 
             // Index 0 is either "All" or the only value there is, so filtering by category happens
-            // only for a later index. Choosing "N/A" compares against the literal text "N/A", not
-            // against an empty value.
+            // only for a later index. Choosing "N/A" compares against an empty value.
             if (_cboFilter.SelectedIndex > 0)
             {
-                items = _items.Where(obj => GetPropertyValue(obj, FilterPropertyName) == filter).ToList();
+                items = _items.Where(obj => GetPropertyValue(obj, FilterPropertyName) == (filter == "N/A" ? string.Empty : filter)).ToList();
             }
 
             // Search text made up only of whitespace counts as no search.
