@@ -118,8 +118,8 @@ namespace Morph.Errors
         }
 
         // The launcher uses its own project path, while other modes ask the error for the project
-        // it came from.
-        if (!isInProject && _proj != null && Error.Location != null)
+        // it came from, which only its location tells.
+        if (!isInProject && _proj != null && (mode == ErrorControlMode.Launcher || Error.Location != null))
         {
           string projPath = mode == ErrorControlMode.Launcher ? _proj.FilePath : Error.GetProjectPath();
           gridLi.AddGridRow();
