@@ -207,13 +207,16 @@ namespace Morph.Launcher
         private static void domain_UnhandledException(object sender, UnhandledExceptionEventArgs e)
         {
             Exception ex = (Exception)e.ExceptionObject;
-            // The wait cursor is cleared so the error dialog is not covered by a busy cursor.
-            Mouse.OverrideCursor = null;
-            ExceptionDialog.ShowExceptionDialog(ex);
-            IsErrorShutdown = true;
-            // Exit code 1 marks a crash; IsErrorShutdown is set first so shutdown code can tell it
-            // apart.
-            Application.Current.Shutdown(1);
+            Application.Current.Dispatcher.Invoke((Action)(() =>
+            {
+                // The wait cursor is cleared so the error dialog is not covered by a busy cursor.
+                Mouse.OverrideCursor = null;
+                ExceptionDialog.ShowExceptionDialog(ex);
+                IsErrorShutdown = true;
+                // Exit code 1 marks a crash; IsErrorShutdown is set first so shutdown code can tell it
+                // apart.
+                Application.Current.Shutdown(1);
+            }));
         }
 
         private static void application_DispatcherUnhandledException(object sender, DispatcherUnhandledExceptionEventArgs e)
