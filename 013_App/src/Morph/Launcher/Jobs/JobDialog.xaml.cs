@@ -294,6 +294,7 @@ namespace Morph.Launcher.Jobs
 			Job.ResultTableName = ResultTableName;
 			Job.CloseOnSuccess = CloseOnSuccess;
 			Job.PromptParameters = PromptParameters;
+			ctlParameters.JobParameters.CollectionChanged -= jobParameters_CollectionChanged;
 			Job.Parameters = ctlParameters.JobParameters;
 
 			ctlSchedule.Apply();
