@@ -76,7 +76,10 @@ namespace Morph.Launcher.Jobs
         {
             // The name must be stored before LoadValueControl and ShowNote, because both look the
             // parameter up by _jobParameter.Name.
-            _jobParameter.Name = _cboName.SelectedValue;
+            if (_jobParameter != null)
+            {
+                _jobParameter.Name = _cboName.SelectedValue;
+            }
 
             LoadValueControl();
 
@@ -125,6 +128,11 @@ namespace Morph.Launcher.Jobs
                     // not raise a write-back into the job parameter.
                     _ctlValue.ValueChanged += ctlValue_ValueChanged;
 
+                    WpfUtil.AddToGrid(_ctlValue, _grid, 2, 0);
+                }
+                else
+                {
+                    _ctlValue = new TextParameterValueControl {IsEnabled = false, Margin = new Thickness(3, 0, 0, 0)};
                     WpfUtil.AddToGrid(_ctlValue, _grid, 2, 0);
                 }
             }
