@@ -170,7 +170,20 @@ namespace Morph.Launcher.Jobs
         {
             switch (cboSchedule.SelectedIndex)
             {
-                // Only the daily schedule needs checking; every other selection passes.
+                // Only the once and daily schedules need checking; every other selection passes.
+                case OnceScheduleIndex:
+                    // Validate selected date
+                    if (dtbOnce.SelectedDateTime == null)
+                    {
+                        if (beforeMessageCallback != null)
+                        {
+                            beforeMessageCallback();
+                        }
+                        dtbOnce.Focus();
+                        MessageBoxHelper.ErrorMessageBox("Please select a date and time.");
+                        return false;
+                    }
+                    break;
                 case DailyScheduleIndex:
                     // Validate selected days
                     if (CollectionUtil.IsListNullOrEmpty(chkselDays.SelectedIndexes))
