@@ -175,7 +175,7 @@ namespace Morph.Launcher
 				return;
 			// The list keeps its MinWidth plus a 20 px margin. For example, width 800 with a 3 px
 			// splitter and a 200 px list minimum gives a tags maximum of 577.
-			var maxWidth = width - colSplitter.ActualWidth - colList.MinWidth - 20;
+			var maxWidth = Math.Max(0, width - colSplitter.ActualWidth - colList.MinWidth - 20);
 			colTags.MaxWidth = maxWidth;
 			if (colTags.ActualWidth > maxWidth)
 				colTags.Width = new GridLength(maxWidth);
