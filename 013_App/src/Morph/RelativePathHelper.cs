@@ -44,7 +44,7 @@ namespace Morph
         /// </summary>
         public static string? ConvertToRelativePathIfInProjectDirectory(string? fileName, string projectFilePath)
         {
-            if (!string.IsNullOrEmpty(fileName) && !string.IsNullOrEmpty(projectFilePath) && !FileSystemUtil.PathIsUNC(fileName) && !FileSystemUtil.PathIsUNC(projectFilePath) && !fileName.StartsWith("//") && StringUtil.StringStartsWithCaseInsensitive(fileName, Path.GetDirectoryName(projectFilePath)))
+            if (!string.IsNullOrEmpty(fileName) && !string.IsNullOrEmpty(projectFilePath) && !FileSystemUtil.PathIsUNC(fileName) && !FileSystemUtil.PathIsUNC(projectFilePath) && !fileName.StartsWith("//") && IsUnderDirectory(fileName, Path.GetDirectoryName(projectFilePath)))
             {
                 try
                 {
@@ -58,6 +58,16 @@ namespace Morph
             }
             else
                 return fileName;
+        }
+
+        private static bool IsUnderDirectory(string fileName, string? directory)
+        {
+            if (!StringUtil.StringStartsWithCaseInsensitive(fileName, directory))
+                return false;
+            if (string.IsNullOrEmpty(directory) || directory.EndsWith('\\') || directory.EndsWith('/') || fileName.Length == directory.Length)
+                return true;
+            char next = fileName[directory.Length];
+            return next == '\\' || next == '/';
         }
     }
 }
