@@ -40,7 +40,7 @@ internal static class ClipboardHelper {
 		} catch (Exception exc) {
 			ExceptionHandlerCallback?.Invoke(exc, Instance, string.Empty);
 			MessageBoxHelper.ShowInformationMessageBox(
-				string.Format(Localizer.Localize(ES_copyToClipboardError_Format, exc.Message)),
+				string.Format(Localizer.Localize(ES_copyToClipboardError_Format), exc.Message),
 				parentWindow);
 		}
 	}
