@@ -654,7 +654,8 @@ public sealed class FastLineServer : IAsyncDisposable
                 _interceptors, context, progress: null, stopwatch, metadata.ExpectedSize,
                 ct, abortCts.Token, _options.InactivityTimeout).ConfigureAwait(false);
 
-            if (!abortCts.IsCancellationRequested)
+            var aborted = abortCts.IsCancellationRequested;
+            if (!aborted)
             {
                 await FrameWriter.WriteEndFrameAsync(writer, bytesWritten, hash, ct).ConfigureAwait(false);
             }
@@ -670,6 +671,11 @@ public sealed class FastLineServer : IAsyncDisposable
             if (receivedCancel.HasValue)
             {
                 return StreamTransferResult.Cancelled(bytesWritten, stopwatch.Elapsed, receivedCancel.Value.Reason);
+            }
+
+            if (aborted)
+            {
+                return StreamTransferResult.Error(new IOException("Download aborted by client"), bytesWritten, stopwatch.Elapsed);
             }
 
             return StreamTransferResult.Success(bytesWritten, stopwatch.Elapsed, hash, response: null);
