@@ -97,9 +97,12 @@ public class AgentIdInjectionInterceptor : Interceptor
             if (IsAnonymous(methodName) == false)
             {
                 var sessionToken = _sessionTokenProvider();
-                 // The provider is read on each call so the latest token is used; a null result is
-                 // passed through as it is.
-                 headers.Add("x-agent-session", sessionToken !);
+                 // The provider is read on each call so the latest token is used; a null result
+                 // adds no session header.
+                 if (sessionToken != null)
+                 {
+                     headers.Add("x-agent-session", sessionToken);
+                 }
             }
         }
 
