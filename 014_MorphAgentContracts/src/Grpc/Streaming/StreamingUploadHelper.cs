@@ -70,7 +70,20 @@ public static class StreamingUploadHelper
         var callContext = new CallContext(callOptionsContext);
 
         // Invoke the gRPC method. The grpcMethod should be designed to accept an IAsyncEnumerable<TChunk>.
-        return await grpcMethod(chunkStream, callContext).ConfigureAwait(false);
+        try
+        {
+            return await grpcMethod(chunkStream, callContext).ConfigureAwait(false);
+        }
+        catch
+        {
+            // The chunk iterator's finally block never runs if enumeration did not start.
+            if (disposeSource)
+            {
+                sourceStream.Dispose();
+            }
+
+            throw;
+        }
     }
 
     /// <summary>
