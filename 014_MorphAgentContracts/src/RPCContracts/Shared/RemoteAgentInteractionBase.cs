@@ -18,7 +18,7 @@ namespace Morph.AgentContracts.RPCContracts.Shared
 			{
 				// There is only one retry. f runs a second time, so it must tolerate repeating its
 				// remote work, and a second failure is mapped and thrown.
-				if (ex is CommunicationException || ex is TimeoutException) // faulted channel? try again once
+				if ((ex is CommunicationException || ex is TimeoutException) && !(ex is FaultException)) // faulted channel? try again once
 				{
 					try
 					{
