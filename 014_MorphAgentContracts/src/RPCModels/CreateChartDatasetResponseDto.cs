@@ -23,7 +23,20 @@ namespace Morph.AgentContracts.RPCModels
         /// <summary>
         /// Dataset content as a stream rather than a byte array.
         /// </summary>
-        [ProtoMember(5)]
         public System.IO.Stream DatasetStream { get; set; }
+
+        [ProtoMember(5)]
+        private byte[] DatasetBytes
+        {
+            get
+            {
+                if (DatasetStream == null) return null;
+                if (DatasetStream is System.IO.MemoryStream memory) return memory.ToArray();
+                using var copy = new System.IO.MemoryStream();
+                DatasetStream.CopyTo(copy);
+                return copy.ToArray();
+            }
+            set { DatasetStream = value == null ? null : new System.IO.MemoryStream(value); }
+        }
     }
 }
