@@ -31,6 +31,17 @@ public abstract class MorphParameterDto
     /// </summary>
     [ProtoMember(4)] public string StringValue { get; set; } = string.Empty;
 
+    /// <summary>
+    /// protobuf-net runs the deserialization callbacks of the root type only, so a subtype resets
+    /// its values through this hook.
+    /// </summary>
+    [ProtoBeforeDeserialization]
+    private void BeforeDeserialization() => OnBeforeDeserialization();
+
+    protected virtual void OnBeforeDeserialization()
+    {
+    }
+
     [ProtoContract]
     public sealed class FilePath : MorphParameterDto
     {
@@ -52,6 +63,14 @@ public abstract class MorphParameterDto
         /// false.
         /// </summary>
         [ProtoMember(5)] public bool? Value { get; set; } = false;
+
+        /// <summary>
+        /// An absent value stays null on receipt rather than taking the initializer's false.
+        /// </summary>
+        protected override void OnBeforeDeserialization()
+        {
+            Value = null;
+        }
     }
 
     [ProtoContract]
