@@ -286,9 +286,9 @@ internal static class ActionColumnBuilder
         }
         else
         {
-            // With repeatAfter 1 every index is 1, so a constant column is used; the
-            // repetition-count column still gets its own values.
-            if (repeatAfter == 1)
+            // When repeating with repeatAfter 1 every index is 1, so a constant column is used
+            // unless the repetition-count column needs the index column's vocabulary.
+            if (repeat && repeatAfter == 1 && !addRepetitionCount)
             {
                 column = new ConstantColumn(rowCount, Cell.NewNumber(1m));
             }
