@@ -122,8 +122,8 @@ internal static partial class AttachmentFetchFlows
                 string sourceFile = sourceFiles[i];
                 string targetFile = Path.Combine(folder, nameMapper.Invoke(Path.GetFileName(sourceFile)));
                 // Rename mode means an existing file at the target is kept and this copy gets
-                // another name, so targetFile may not be where the copy ends up.
-                FileSystemUtil.ReplaceTargetFileWithTempFile(targetFile, sourceFile, FileExistsOptionWithRename.Rename, cancellationToken);
+                // another name, so the path the copy returns is the one recorded.
+                targetFile = FileSystemUtil.ReplaceTargetFileWithTempFile(targetFile, sourceFile, FileExistsOptionWithRename.Rename, cancellationToken);
                 // The target is recorded only after the copy returns, so a failed copy is never in
                 // the cleanup list and a file that was already in the folder is never deleted.
                 copiedFiles = FSharpList<string>.Cons(targetFile, copiedFiles);
