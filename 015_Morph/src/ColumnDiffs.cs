@@ -83,9 +83,9 @@ internal static partial class ColumnDiffs {
     // The rhsOnly message carries (0, rc1), so in the example above it holds (0, 1).
     global::Microsoft.FSharp.Collections.FSharpList<global::System.Tuple<string, string, decimal, decimal>> msg1 = ColumnDiffs.PrependIfFlagged(name, rc1 > new decimal(0), StringLookup.LookupString(-1667710615), new decimal(0), rc1).Invoke(res);
     
-    // The lhsOnly message is negated into the first slot as (-lc1, 0), so in the example it holds
-    // (-2, 0). It is prepended last and so sits ahead of the rhsOnly message in the list.
-    return ColumnDiffs.PrependIfFlagged(name, lc1 > new decimal(0), StringLookup.LookupString(-1667710304), -lc1, new decimal(0)).Invoke(msg1);
+    // The lhsOnly message carries (lc1, 0) in its first slot, so in the example it holds
+    // (2, 0). It is prepended last and so sits ahead of the rhsOnly message in the list.
+    return ColumnDiffs.PrependIfFlagged(name, lc1 > new decimal(0), StringLookup.LookupString(-1667710304), lc1, new decimal(0)).Invoke(msg1);
   }
   
   /// <summary>
