@@ -213,7 +213,7 @@ AssignOrdinalRanks(ranks, column, rows);return null;
 internal static void AssignDenseRanks(Nullable<int>[] ranks, CompressedColumn column, int[] rows){
 // The rank increases only when the id changes, so it counts the distinct significant values seen
 // so far.
-int rank=0, previousId=0;
+int rank=0, previousId=-1;
 if(rows==null)throw new ArgumentNullException("array");int i=0;
 while(i<rows.Length){
 int row=rows[i];CompressedBitArray vector=column.Vector;
@@ -255,7 +255,7 @@ previousId=id;i=i+1;}
 /// </summary>
 [CompilationArgumentCounts(new int[]{1,1,1})]
 internal static void AssignOrdinalRanks(Nullable<int>[] ranks, CompressedColumn column, int[] rows){
-int nextRank=1, lastRank=0, previousId=0;
+int nextRank=1, lastRank=0, previousId=-1;
 if(rows==null)throw new ArgumentNullException("array");int i=0;while(i<rows.Length){
 int row=rows[i];CompressedBitArray vector=column.Vector;
 ulong position=(ulong)row;
