@@ -523,12 +523,12 @@ internal static partial class EmailAttachmentHelpers
     }
 
     /// <summary>
-    /// When IncludeAll is false, every attachment passes, the reverse of AttachmentFilterAll. The
-    /// two filters are not interchangeable.
+    /// When IncludeAll is true, every attachment passes, the same rule as AttachmentFilterAll. The
+    /// two filters must agree.
     /// </summary>
     public override bool Invoke(Attachment attachment)
     {
-      if (!IncludeAll)
+      if (IncludeAll)
         return true;
       return !ExchangeMessagesFetcher.IsInlineAttachment(attachment)  ;
     }
