@@ -61,10 +61,10 @@ internal static class ExpressionCompiler
                 {
                     // Non-Exception objects thrown by other languages arrive wrapped; unwrapping
                     // gives their own message.
-                    var inner = exc is RuntimeWrappedException wrapped
-                        ? (Exception)wrapped.WrappedException
-                        : exc;
-                    evaluated = new Tuple<Cell, string[]>(Cell.NewError(inner.Message), Array.Empty<string>());
+                    var message = exc is RuntimeWrappedException wrapped
+                        ? Convert.ToString(wrapped.WrappedException)
+                        : exc.Message;
+                    evaluated = new Tuple<Cell, string[]>(Cell.NewError(message), Array.Empty<string>());
                 }
 
                 var cell = evaluated.Item1;
