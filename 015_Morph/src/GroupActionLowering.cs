@@ -131,11 +131,11 @@ internal static class GroupActionLowering
         }
         else //no values are selected, so no need to look up any cells. size equals to rowsCount
         {
-            // With nothing selected and the flag true, no cell can match, so the result is an
-            // empty column of rowsCount cells instead of a copy of the lookup column.
+            // With nothing selected and the flag true, no cell can match, so every cell keeps its
+            // original value and the result is a copy of the lookup column.
             if (groupAllButSelected)
             {
-                fieldsUpdated = GroupActionLowering.CreateColumnResolver(action, addRepl, fieldInvolved, columnName).Invoke(FSContracts.ConstantColumn.createEmpty(rowsCount)).Invoke(arrayOfFields);
+                fieldsUpdated = GroupActionLowering.CreateColumnResolver(action, addRepl, fieldInvolved, columnName).Invoke(new FSContracts.UncompressedColumn(ArrayModule.Parallel.Initialize(rowsCount, FuncConvert.FromFunc<int, FSContracts.Cell>(index => fieldInvolved[index])))).Invoke(arrayOfFields);
             }
             else //every cell gets the group value
             {
