@@ -213,8 +213,8 @@ internal static partial class MailAttachmentWorkflow
     }
 
     /// <summary>
-    /// Predicate for HasAttachmentComputation. With IncludeAll set it matches parts that are not
-    /// attachment-type; otherwise it matches every part.
+    /// Predicate for HasAttachmentComputation. With IncludeAll set it matches every part; otherwise
+    /// it matches parts that are not attachment-type.
     /// </summary>
     [Serializable]
     internal sealed class AttachmentFilter : FSharpFunc<BodyPartBasic, bool>
@@ -230,9 +230,9 @@ internal static partial class MailAttachmentWorkflow
 
         public override bool Invoke(BodyPartBasic part)
         {
-            // Because of this, with IncludeAll false, any message that has at least one summary
+            // Because of this, with IncludeAll set, any message that has at least one summary
             // attachment reports true.
-            return ((IncludeAll) ? !(MailAttachmentWorkflow.IsAttachmentBodyPart(part)) : true);
+            return ((IncludeAll) ? true : !(MailAttachmentWorkflow.IsAttachmentBodyPart(part)));
         }
     }
 
