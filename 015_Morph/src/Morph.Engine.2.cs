@@ -405,7 +405,12 @@ internal static partial class ColumnBuilding {
     /// differs.
     /// </summary>
     internal static bool ProtoColumnSetEquals(ColumnRecord13 v, ColumnRecord13 ad, IEqualityComparer comparer, Unit unitVar) =>
-        LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<ProtoColumn>(comparer, v.sixthCell, ad.sixthCell)
+        LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<ProtoColumn>(comparer, v.firstCell, ad.firstCell)
+        && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<ProtoColumn>(comparer, v.secondCell, ad.secondCell)
+        && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<ProtoColumn>(comparer, v.thirdCell, ad.thirdCell)
+        && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<ProtoColumn>(comparer, v.fourthCell, ad.fourthCell)
+        && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<ProtoColumn>(comparer, v.fifthCell, ad.fifthCell)
+        && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<ProtoColumn>(comparer, v.sixthCell, ad.sixthCell)
         && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<ProtoColumn>(comparer, v.seventhCell, ad.seventhCell)
         && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<ProtoColumn>(comparer, v.eighthCell, ad.eighthCell)
         && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<ProtoColumn>(comparer, v.ninthCell, ad.ninthCell)
