@@ -61,9 +61,9 @@ namespace Morph.Engine
         case SeriesAggregation.NoAggregation:
           return Aggregation.Sum;
         case SeriesAggregation.Sum:
-          return Aggregation.Average;
+          return Aggregation.Sum;
         case SeriesAggregation.Average:
-          return Aggregation.BigInteger;
+          return Aggregation.Average;
         default:
           throw new Exception("Data aggregation type not supported");
       }
