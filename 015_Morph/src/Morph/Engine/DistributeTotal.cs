@@ -729,9 +729,9 @@ namespace Morph.Engine
                     return FSharpResult<IEnumerable<Cell>, DistributeError>.NewError(DistributeError.ZeroTotalWeight);
                 else
                 {
-                    // Select is deferred: each share is computed when the result is enumerated,
-                    // and that enumerates weights a second time after the fold. weights must yield
-                    // the same cells on both passes.
+                    // ToArray computes each share here, inside the try, and that enumerates
+                    // weights a second time after the fold. weights must yield the same cells on
+                    // both passes.
                     var distributed = weights.Select(x =>
                     {
                         // Only number cells get a share; any other cell becomes Cell.Nothing. A
@@ -747,7 +747,7 @@ namespace Morph.Engine
                         }
                         else
                             return Cell.Nothing;
-                    });
+                    }).ToArray();
 
                     return FSharpResult<IEnumerable<Cell>, DistributeError>.NewOk(distributed);
                 }
