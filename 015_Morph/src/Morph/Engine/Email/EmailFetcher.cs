@@ -38,13 +38,21 @@ namespace Morph.Engine.Email
 				ct.ThrowIfCancellationRequested();
 
 				var imapClient = createImapClient(dataConnector, ct);
-				// A null fetchFromFolder means the Inbox.
-				var folder = options.fetchFromFolder == null ?
-					imapClient.Inbox : imapClient.GetFolder(options.fetchFromFolder.Value);
-				// Opening read-only means fetching bodies does not implicitly set the \Seen flag.
-				// Changing flags is left to AfterFetch.
-				folder.Open(M.FolderAccess.ReadOnly);
-				return new EmailFetcher(imapClient, folder);
+				try
+				{
+					// A null fetchFromFolder means the Inbox.
+					var folder = options.fetchFromFolder == null ?
+						imapClient.Inbox : imapClient.GetFolder(options.fetchFromFolder.Value);
+					// Opening read-only means fetching bodies does not implicitly set the \Seen flag.
+					// Changing flags is left to AfterFetch.
+					folder.Open(M.FolderAccess.ReadOnly);
+					return new EmailFetcher(imapClient, folder);
+				}
+				catch
+				{
+					imapClient.Dispose();
+					throw;
+				}
 			}
 
 			/// <summary>
@@ -184,7 +192,7 @@ namespace Morph.Engine.Email
 						}
 					}
 				}
-				catch (Exception) { }
+				catch (Exception) { throw; }
 			}
 
 			/// <summary>
@@ -317,7 +325,7 @@ namespace Morph.Engine.Email
 			var imapClient = new MKI.ImapClient
 			{ SslProtocols = System.Security.Authentication.SslProtocols.Tls11 | System.Security.Authentication.SslProtocols.Tls12
 			, CheckCertificateRevocation = false
-			, Timeout = NetworkUtil.connectionTimeout_s()
+			, Timeout = NetworkUtil.connectionTimeout_s() * 1000
 			, ServerCertificateValidationCallback = NetworkUtil.ServerCertificateValidationCallback };
 			// Only the first configured server is used. Its encryption type is mapped to MailKit's
 			// secure-socket options.
