@@ -345,7 +345,7 @@ namespace Morph.Engine.Email
                         // On the first pass, jump straight to the start of the newest maxCount
                         // items. Example: 20 matches with maxCount 5 gives offset 15.
                         if (first)
-                            view.Offset = initialFoundItems.TotalCount - maxCount;
+                            view.Offset = Math.Max(0, initialFoundItems.TotalCount - maxCount);
 
                         var foundItems = getFoundItems();
 
@@ -464,7 +464,7 @@ namespace Morph.Engine.Email
                             // Item attachments are saved as MIME content under a new GUID name.
                             return deduplicate.Invoke(Guid.NewGuid().ToString() + ".eml");
                         default:
-                            return systemfail<string>("Unexpected type of attachment") + attachment.GetType().FullName;
+                            return systemfail<string>("Unexpected type of attachment" + attachment.GetType().FullName);
                     }
                 };
 
