@@ -67,7 +67,7 @@ namespace Morph.Engine.Email.Exchange
                 this.token.ThrowIfCancellationRequested();
                 var searchText = @"are";
                 var replacementText = @"~";
-                var n = name.Replace(searchText, replacementText);
+                var n = name;
 
                 var searchFilter = new Microsoft.Exchange.WebServices.Data.SearchFilter.IsEqualTo(Microsoft.Exchange.WebServices.Data.FolderSchema.DisplayName, n);
 
