@@ -145,6 +145,8 @@ namespace Morph.Engine.Email.Gmail
             Task IEmailFetcher<GmailMessageIdentity>.
             AfterFetchAsync(GmailMessageIdentity[] summaries, FetchEmailOptions options, CancellationToken token)
             {
+                Task started = Task.CompletedTask;
+
                 // Local function so the branch logic runs inside the Ply machinery, and any
                 // exception it throws surfaces through pending.
                 Ply<Microsoft.FSharp.Core.Unit>
@@ -167,7 +169,7 @@ namespace Morph.Engine.Email.Gmail
                                     marks[i] = driver.MarkMessageAsRead(summaries[i], token);
                                 }
 
-                                Task.WhenAll(marks);
+                                started = Task.WhenAll(marks);
 
                                 return TplPrimitives.zero;
                             }
@@ -184,7 +186,7 @@ namespace Morph.Engine.Email.Gmail
                                     deletes[i] = driver.DeleteMessageAsync(summaries[i], token);
                                 }
 
-                                Task.WhenAll(deletes);
+                                started = Task.WhenAll(deletes);
 
                                 return TplPrimitives.zero;
                             }
@@ -195,12 +197,12 @@ namespace Morph.Engine.Email.Gmail
                 }
 
                 // The Ply work is started here; when it has already finished synchronously, the
-                // shared completed task is returned instead of wrapping the result with AsTask.
+                // task for the started driver calls is returned instead of wrapping the result with AsTask.
                 var pending = TplPrimitives.run(FuncConvert.FromFunc<Microsoft.FSharp.Core.Unit, Ply<Microsoft.FSharp.Core.Unit>>(after_fetch));
 
                 if (pending.IsCompletedSuccessfully)
                 {
-                    return Task.CompletedTask;
+                    return started;
                 }
 
                 return pending.AsTask();
