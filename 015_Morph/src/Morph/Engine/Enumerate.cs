@@ -107,7 +107,7 @@ namespace Morph.Engine
             {
                 col = ConstantColumn.empty;
             }
-            else if (interval == 1)
+            else if (interval == 1 && !addRepetitionCount)
             {
                 col = new ConstantColumn(totalRows, Cell.NewNumber(1m));
             }
