@@ -192,7 +192,7 @@ namespace Morph.Engine
           }
           else
           {
-            return Morph.FSContracts.Cell.NewText(PrintfModule.PrintFormatToStringThen<FSharpFunc<int, FSharpFunc<int, string>>>(new PrintfFormat<FSharpFunc<int, FSharpFunc<int, string>>, Unit, string, string, Tuple<int, int>>("%d-Q%d")).Invoke(date.Year).Invoke(month));
+            return Morph.FSContracts.Cell.NewText(PrintfModule.PrintFormatToStringThen<FSharpFunc<int, FSharpFunc<int, string>>>(new PrintfFormat<FSharpFunc<int, FSharpFunc<int, string>>, Unit, string, string, Tuple<int, int>>("%d-%d")).Invoke(date.Year).Invoke(month));
           }
         }
       }
