@@ -42,6 +42,7 @@ namespace Morph.Engine
                              Field parentKeys, Field labels, FSharpList<Cell> path, Cell child, int index) {
       // Iterates up the ancestor chain instead of recursing, so deep hierarchies do not grow the
       // call stack.
+      var visited = new HashSet<int> { index };
       while (true) {
         token.ThrowIfCancellationRequested();
         // An empty parent key marks a root. The path is then complete, with the topmost ancestor
@@ -59,9 +60,9 @@ namespace Morph.Engine
           return failRow<Cell>(fp.cja(-1604453534), index + 1);
         }
         Cell parent = labels[i];
-        // Seeing a label already on the path means the walk has returned to an earlier node.
+        // Seeing a row already on the path means the walk has returned to an earlier node.
         // Without this check the loop would never end.
-        if (contains(parent, path)) {
+        if (!visited.Add(i)) {
           // ERROR: Cyclic dependency
           switch (action.PathType) {
             case HierarchyPathType.Labeled:
