@@ -27,6 +27,7 @@ namespace Morph.Engine
                 NamePairCollection propColumnPairs = action.MatchingColumns;
                 // Pairs whose Name1 is not among the main columns are dropped.
                 matchColumns = propColumnPairs
+                    .Where(pair => cols2.Any(x => string.Equals(x.Name, pair.Name2)))
                     .Select(pair => cols1.FirstOrDefault(x => string.Equals(x.Name, pair.Name1)))
                     .Where(x => x != null)
                     .ToArray();
@@ -275,6 +276,7 @@ namespace Morph.Engine
                 NamePairCollection propColumnPairs = action.MatchingColumns;
                 // Pairs whose Name2 is not among the lookup columns are dropped.
                 extraConditions = propColumnPairs
+                    .Where(pair => columns1.Any(x => string.Equals(x.Name, pair.Name1)))
                     .Select(pair => columns2.FirstOrDefault(x => string.Equals(x.Name, pair.Name2)))
                     .Where(x => x != null)
                     .ToArray();
