@@ -17,7 +17,8 @@ namespace Morph.Engine
     internal static int PercentOf(int percent, int total)
     {
       return (int)Math.Round(
-        Convert.ToDecimal(total) * Convert.ToDecimal(percent) / 100M);
+        Convert.ToDecimal(total) * Convert.ToDecimal(percent) / 100M,
+        MidpointRounding.AwayFromZero);
     }
 
     /// <summary>
