@@ -623,7 +623,23 @@ namespace Morph.Engine
     /// </summary>
     internal static FSharpSet<string> CollectDependentNames(ParameterDependency p)
     {
-      return SetModule.UnionMany(p.usedIn.Select(p2 => CollectDependentNames(p2))).Add(p.parameter.Name);
+      return CollectDependentNamesInto(p, SetModule.Empty<string>());
+    }
+
+    private static FSharpSet<string> CollectDependentNamesInto(ParameterDependency p, FSharpSet<string> visited)
+    {
+      if (visited.Contains(p.parameter.Name))
+      {
+        return visited;
+      }
+
+      FSharpSet<string> result = visited.Add(p.parameter.Name);
+      foreach (ParameterDependency p2 in p.usedIn)
+      {
+        result = CollectDependentNamesInto(p2, result);
+      }
+
+      return result;
     }
 
     /// <summary>
