@@ -97,12 +97,14 @@ internal static partial class ProjectMetadata
       columns.ActionTypeColumn, columns.ActionColumn, columns.TableColumn, columns.GroupColumn, columns.ModuleColumn });
   }
   /// <summary>
-  /// Comparer-based overload. It compares only the columns from StepColumn through DetailsColumn,
-  /// stopping at the first column that differs.
+  /// Comparer-based overload. It compares ActionColumn, ActionTypeColumn and the columns from
+  /// StepColumn through DetailsColumn, stopping at the first column that differs.
   /// </summary>
   internal static bool ActionMetadataColumnsEqual(ProjectMetadata.ActionMetadataColumns first, ProjectMetadata.ActionMetadataColumns second, IEqualityComparer comparer, Unit unit)
   {
-    return HashCompare.GenericEqualityWithComparerIntrinsic<ProtoColumn>(comparer, first.StepColumn, second.StepColumn)
+    return HashCompare.GenericEqualityWithComparerIntrinsic<ProtoColumn>(comparer, first.ActionColumn, second.ActionColumn)
+      && HashCompare.GenericEqualityWithComparerIntrinsic<ProtoColumn>(comparer, first.ActionTypeColumn, second.ActionTypeColumn)
+      && HashCompare.GenericEqualityWithComparerIntrinsic<ProtoColumn>(comparer, first.StepColumn, second.StepColumn)
       && HashCompare.GenericEqualityWithComparerIntrinsic<ProtoColumn>(comparer, first.EnabledColumn, second.EnabledColumn)
       && HashCompare.GenericEqualityWithComparerIntrinsic<ProtoColumn>(comparer, first.AnnotationColumn, second.AnnotationColumn)
       && HashCompare.GenericEqualityWithComparerIntrinsic<ProtoColumn>(comparer, first.ConnectorColumn, second.ConnectorColumn)
