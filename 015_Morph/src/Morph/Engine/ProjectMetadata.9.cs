@@ -521,7 +521,7 @@ namespace Morph.Engine
                 this.columns.dxe.Add(parameterNames);
                 // A connector error takes precedence over a validation error; the row is marked
                 // Valid only when neither exists.
-                option = OptionModule.OrElse<string>(connectorError, validationError);
+                option = OptionModule.OrElse<string>(validationError, connectorError);
                 if (option == null)
                 {
                     this.columns.dxf.Add("Valid");
