@@ -108,13 +108,16 @@ namespace Morph.Engine.RunSession
         {
             // This checks IsCancellationRequested first, so a second call, or a call after Fail,
             // does not overwrite the state already set.
-            if (!CancelSource.IsCancellationRequested && this.IsRunning)
+            lock (SyncRoot)
             {
-                // State is set, and listeners are notified, before the token is cancelled. Code
-                // reacting to the token therefore already sees Cancelling, not a state left over
-                // from the run.
-                this.State = RunSessionState.Cancelling;
-                CancelSource.Cancel();
+                if (!CancelSource.IsCancellationRequested && this.IsRunning)
+                {
+                    // State is set, and listeners are notified, before the token is cancelled. Code
+                    // reacting to the token therefore already sees Cancelling, not a state left over
+                    // from the run.
+                    this.State = RunSessionState.Cancelling;
+                    CancelSource.Cancel();
+                }
             }
         }
 
@@ -126,12 +129,15 @@ namespace Morph.Engine.RunSession
         {
             // Once the token is cancelled, whether by Cancel or by an earlier Fail, this does
             // nothing. A run that is already cancelling cannot be turned into a forced failure.
-            if (!CancelSource.IsCancellationRequested && this.IsRunning && !this.State.Equals(RunSessionState.ForceFailing))
+            lock (SyncRoot)
             {
-                // ForceFailing is published before cancellation, so the run's steps can tell a
-                // forced failure apart from a user cancel when the token trips.
-                this.State = RunSessionState.ForceFailing;
-                CancelSource.Cancel();
+                if (!CancelSource.IsCancellationRequested && this.IsRunning && !this.State.Equals(RunSessionState.ForceFailing))
+                {
+                    // ForceFailing is published before cancellation, so the run's steps can tell a
+                    // forced failure apart from a user cancel when the token trips.
+                    this.State = RunSessionState.ForceFailing;
+                    CancelSource.Cancel();
+                }
             }
         }
 
