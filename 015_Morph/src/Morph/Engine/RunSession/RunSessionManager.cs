@@ -116,7 +116,7 @@ namespace Morph.Engine.RunSession {
                     // the runtime resets the mode to default; it must be set before Collect to
                     // affect it.
                     GCSettings.LargeObjectHeapCompactionMode = GCLargeObjectHeapCompactionMode.CompactOnce;
-                    global::System.GC.Collect(global::System.GC.MaxGeneration, GCCollectionMode.Forced, false);
+                    global::System.GC.Collect(global::System.GC.MaxGeneration, GCCollectionMode.Forced, true);
                     FSharpOption<IProgress<WarningOccuredEventArgs>> ad = warningProgress;
                     if ((!Operators.op_Equality(ad, null))) {
                         FSharpOption<IProgress<WarningOccuredEventArgs>> @as = ad;
