@@ -48,8 +48,9 @@ namespace Morph.Engine
         [CompilationArgumentCounts(new int[] { 1, 1, 1 })]
         internal static void DenseRank(Nullable<int>[] nums, CompressedColumn column, int[] row)
         {
-            // Both counters start at 0. The first distinct index is ranked 1 after the increment.
-            FSharpRef<int> lastIndex = new FSharpRef<int>(0);
+            // The rank starts at 0 and the previous index at -1, which no row has. The first
+            // distinct index is ranked 1 after the increment.
+            FSharpRef<int> lastIndex = new FSharpRef<int>(-1);
             FSharpRef<int> rankValue = new FSharpRef<int>(0);
             if (row == null)
             {
@@ -101,7 +102,7 @@ namespace Morph.Engine
             // This counter is the 1-based position of the next row, so it starts at 1 rather than
             // 0.
             FSharpRef<int> rankValue = new FSharpRef<int>(1);
-            FSharpRef<int> lastIndex = new FSharpRef<int>(0);
+            FSharpRef<int> lastIndex = new FSharpRef<int>(-1);
             if (row == null)
             {
                 throw new ArgumentNullException(fp.cja(-1604468466));
