@@ -932,12 +932,16 @@ namespace Morph.Engine.Sas
     }
 
     /// <summary>
-    /// Orders pages by case. Only a's case is switched on and b is cast to the same case, so pages
-    /// of different kinds throw on the cast instead of ordering by tag.
+    /// Orders pages by case. Pages of different kinds order by the difference of their tags;
+    /// otherwise a's case is switched on and b is cast to the same case.
     /// </summary>
     internal static int ComparePages(Core.Page a, Core.Page b, Unit c)
     {
       IComparer genericComparer;
+      if (a._tag != b._tag)
+      {
+        return a._tag - b._tag;
+      }
       switch (a.fwz)
       {
         case 0:
@@ -1032,6 +1036,10 @@ namespace Morph.Engine.Sas
     /// </summary>
     internal static int ComparePages(IComparer a, Core.Page b, Core.Page c, Unit d)
     {
+      if (b._tag != c._tag)
+      {
+        return b._tag - c._tag;
+      }
       switch (b.fwz)
       {
         case 0:
@@ -1353,13 +1361,16 @@ namespace Morph.Engine.Sas
     }
 
     /// <summary>
-    /// Orders two cell values. Only the switch on a's case is read, and b is cast to that same
-    /// case, so a and b are expected to hold the same kind of value. Mixing kinds makes the cast
-    /// throw rather than ordering them.
+    /// Orders two cell values. Values of different kinds order by the difference of their tags;
+    /// otherwise the switch on a's case is read, and b is cast to that same case.
     /// </summary>
     internal static int CompareValues(Core.Value a, Core.Value b, Unit c)
     {
       IComparer genericComparer;
+      if (a._tag != b._tag)
+      {
+        return a._tag - b._tag;
+      }
       switch (a.gaq)
       {
         case 0:
