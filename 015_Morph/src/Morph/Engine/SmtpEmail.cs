@@ -26,6 +26,10 @@ namespace Morph.Engine
         internal static void Send(EmailMsg msg, EmailDataConnector data)
         {
             var mailMsg = new MailMessage();
+            var attachment = msg.attachment;
+            SmtpClient client = null;
+            try
+            {
             mailMsg.Subject = msg.subject;
             mailMsg.Body = msg.body;
             mailMsg.IsBodyHtml = msg.isBodyHtml;
@@ -38,14 +42,13 @@ namespace Morph.Engine
             // earlier ones were already added to To.
             mailToAddresses.Iterate(a => mailMsg.To.Add(a));
 
-            var attachment = msg.attachment;
             if (attachment != null)
             {
                 var postedAttachment = attachment.Value;
                 mailMsg.Attachments.Add(new Attachment(postedAttachment.stream, postedAttachment.name));
             }
 
-            var client = new SmtpClient(data.SmtpServerAddress, data.SmtpPort);
+            client = new SmtpClient(data.SmtpServerAddress, data.SmtpPort);
             // SSL and TLS both only turn on EnableSsl; any other unrecognized value throws
             // before sending.
             client.EnableSsl = data.SmtpEncryption == EmailEncryption.None ? false : data.SmtpEncryption == EmailEncryption.SSL || data.SmtpEncryption == EmailEncryption.TLS ? true : Helper.ImpossibleLambdaExFunc<bool>("SmtpEncryption value '" + data.SmtpEncryption + "' not recognized.");
@@ -53,7 +56,8 @@ namespace Morph.Engine
             client.UseDefaultCredentials = false;
             // The login email is used as the user name even when a separate sender address is set.
             client.Credentials = string.IsNullOrWhiteSpace(data.Domain) ? new NetworkCredential(data.LoginEmail, data.Password) : new NetworkCredential(data.LoginEmail, data.Password, data.Domain);
-            try { client.Send(mailMsg); }
+            client.Send(mailMsg);
+            }
             finally
             {
                 // Only the attachment's stream is disposed here, and it is disposed whether or not
@@ -63,7 +67,7 @@ namespace Morph.Engine
                     var postedAttachment = attachment.Value;
                     postedAttachment.stream.Dispose();
                 }
-                client.Dispose();
+                if (client != null) client.Dispose();
             }
         }
     }
