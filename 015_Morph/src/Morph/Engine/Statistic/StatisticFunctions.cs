@@ -187,10 +187,10 @@ namespace Morph.Engine.Statistic
         /// <returns>Value around percentile, possibly interpolated.</returns>
         public static FSharpOption<Cell> percentileExc(decimal percentile, CancellationToken token, List<int> selectionVector, ColumnBase column)
         {
-          // The rank is p*(Count+1)-1. With Count 4 and p=0.5, the rank is 1.5. A rank at or below
-          // zero yields no value.
+          // The rank is p*(Count+1)-1. With Count 4 and p=0.5, the rank is 1.5. A rank below
+          // zero or above Count-1 yields no value.
           var n = percentile * (Convert.ToDecimal(selectionVector.Count) + new decimal(1, 0, 0, false, 0)) - new decimal(1, 0, 0, false, 0);
-          if (n > new decimal(0, 0, 0, false, 0))
+          if (n >= new decimal(0, 0, 0, false, 0) && n <= Convert.ToDecimal(selectionVector.Count) - new decimal(1, 0, 0, false, 0))
             return FSharpOption<Cell>.Some(quickSelect(token, n, selectionVector, column));
 
           // null is the F# representation of None.
