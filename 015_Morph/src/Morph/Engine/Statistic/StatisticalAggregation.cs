@@ -194,7 +194,7 @@ namespace Morph.Engine.Statistic {
       if (constantColumn != null) {
         var number = constantColumn.Constant as Cell.Number;
         if (number != null) {
-          return NumberSelectionVector.NewConstant(number.Item, column.Length);
+          return NumberSelectionVector.NewConstant(number.Item, rows.Length);
         }
         return NumberSelectionVector.Empty;
       }
