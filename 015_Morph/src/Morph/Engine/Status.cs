@@ -46,8 +46,8 @@ namespace Morph.Engine
                     var rowNumberOpt = act.RowNumber.GetIntValue(cx.Model.Parameters, act.FirstInput);
                     if (rowNumberOpt != null) {
                         var rowNumber = rowNumberOpt.Value;
-                        if (rowNumber < 0)
-                            throw new Exception("Row number must be greater or equal to zero.");
+                        if (rowNumber < 1)
+                            throw new Exception("Row number must be greater than zero.");
                         if (rowNumber > foundColumnIndex) {
                             // This F# formatter throws with the formatted message, so the
                             // assignment and break are never reached.
