@@ -178,8 +178,8 @@ namespace Morph.Engine
                 ConstantColumn constant = column as ConstantColumn;
                 if (constant != null) {
                     // A constant column only needs its length stretched to newLen. The field's
-                    // MetaColumn is not carried onto this result.
-                    return new Field(field.Name, new ConstantColumn(newLen, constant.Constant));
+                    // MetaColumn is carried onto this result.
+                    return new Field(field.Name, new ConstantColumn(newLen, constant.Constant), field.MetaColumn);
                 }
                 CompressedColumn compressed = column as CompressedColumn;
                 if (compressed != null) {
