@@ -38,7 +38,11 @@ namespace Morph.Engine
                 return action.FirstInput.Action;
             }
             ActionCollection actions = action.Table.Actions;
-            return actions[actions.IndexOf(action) - 1];
+            int index = actions.IndexOf(action);
+            if (index == 0) {
+                return null;
+            }
+            return actions[index - 1];
         }
         [Serializable]
         internal sealed class InvalidateAction : FSharpFunc<ActionBase, Unit> {
