@@ -47,6 +47,8 @@ internal static class RemoveEmptyRowsActionExecutor
             if (removeTop) rowsSubstitution[first] = -1;
         }
 
+        if (first == rowsCount && removeBottom) for (var rowIdx = 0; rowIdx < rowsCount; rowIdx++) rowsSubstitution[rowIdx] = -1;
+
         int last;
         // Stopping at first keeps a fully empty table from being scanned twice. In that case first
         // equals rowsCount and this loop does not run.
