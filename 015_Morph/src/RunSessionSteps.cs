@@ -15,7 +15,7 @@ internal static partial class RunSessionSteps
             System.Runtime.GCSettings.LargeObjectHeapCompactionMode = System.Runtime.GCLargeObjectHeapCompactionMode.CompactOnce;
             // Forced, non-blocking=false collection of every generation, so the large object heap
             // is compacted now and not left for a later background pass.
-            System.GC.Collect(System.GC.MaxGeneration, System.GCCollectionMode.Forced, false);
+            System.GC.Collect(System.GC.MaxGeneration, System.GCCollectionMode.Forced, true);
             step = Ply.TplPrimitives.zero;
         }
         else
