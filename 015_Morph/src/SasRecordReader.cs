@@ -271,7 +271,7 @@ internal static partial class SasRecordReader
 
   /// <summary>
   /// Turns one row into a lazy sequence of cell values, one per column. Compressed rows are
-  /// expanded first. Raw rows are read straight from the page buffer. Otherwise RowLength bytes
+  /// expanded first. Raw rows take length bytes of the page buffer from offset. Otherwise RowLength bytes
   /// starting at offset are copied out.
   /// </summary>
   internal static IEnumerable<DataValue> ReadEntries(SasFile file, ComparisonHelpers.Index[] columns, Encoding encoding, byte[] page, int offset, int length)
@@ -282,7 +282,7 @@ internal static partial class SasRecordReader
     if (compression is PayloadDescriptor.CompressedPayload)
       row = SasRecordReader.DecompressBlock(page, offset, length, layout, null);
     else if (compression is PayloadDescriptor.RawPayload)
-      row = page;
+      row = SasRecordReader.CopySlice(page, offset, length);
     else
     {
       int last = layout.RowLength + offset - 1;
