@@ -147,7 +147,7 @@ internal static partial class Statistics
         // Uses (n+1)q as a one-based rank, so small quantiles on small sets give no position; zero
         // or less yields None. Example: n=3, q=0.25 gives 0.
         decimal position = quantile * (Convert.ToDecimal(rows.Count) + 1m) - 1m;
-        if (position > 0m)
+        if (position > 0m && position <= Convert.ToDecimal(rows.Count) - 1m)
         {
             return FSharpOption<Cell>.Some(Percentile(token, position, rows, column));
         }
