@@ -29,16 +29,24 @@ public static class ColumnAnalyzer {
       return 0;
     }
     compressed = column as CompressedColumn;
-    // With an exact vocabulary, each matching vocabulary entry is counted once, and the rows are
-    // not read through GetItem at all.
+    // With an exact vocabulary, the predicate runs once per vocabulary entry, and each row is then
+    // counted if its value is one of the matching entries.
     if (compressed != null && compressed.exactVocabulary) {
       Cell[] vocabulary;
+      HashSet<Cell> matches = new HashSet<Cell>();
       count = new FSharpRef<ns_globInt>(0);
       vocabulary = compressed.rl;
       index = 0;
       for (;index < vocabulary.Length; index = index + 1) {
         token.ThrowIfCancellationRequested();
         if (predicate.Invoke(vocabulary[index])) {
+          matches.Add(vocabulary[index]);
+        }
+      }
+      last = column.Length - 1;
+      for (index = 0; index <= last; index = index + 1) {
+        token.ThrowIfCancellationRequested();
+        if (matches.Contains(column.GetItem(index))) {
           count.contents = count.contents + 1;
         }
       }
