@@ -103,10 +103,10 @@ namespace Morph.FSContracts
             // A null target cannot reach here together with a null source, because that pair
             // returned above.
             if (string.IsNullOrEmpty(source))
-                return target.Length;
+                return Math.Min(target == null ? 0 : target.Length, threshold);
 
             if (string.IsNullOrEmpty(target))
-                return source.Length;
+                return Math.Min(source.Length, threshold);
 
             var distanceDifference = Math.Abs(source.Length - target.Length);
 
