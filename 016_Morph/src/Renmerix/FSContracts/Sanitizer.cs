@@ -149,11 +149,12 @@ namespace Renmerix.FSContracts
             // With no match, Match.Empty has only its whole-match group, so Count is 1 and the
             // name is used unchanged as the base. A trailing " (n)" splits the name, for example
             // "Sales (4)" gives base "Sales" and number 4.
-            if (gc.Count == 3)
+            int parsed;
+            if (gc.Count == 3 && int.TryParse(gc[2].Value, out parsed))
             {
-                // int.Parse throws OverflowException when the digits exceed int.MaxValue, for
-                // example "x (99999999999)".
-                item = new Tuple<string, int>(match.Groups[1].Value, int.Parse(gc[2].Value));
+                // Digits that exceed int.MaxValue, for example "x (99999999999)", do not parse,
+                // so the whole name is then used as the base.
+                item = new Tuple<string, int>(match.Groups[1].Value, parsed);
             }
             else
             {
@@ -409,9 +410,10 @@ namespace Renmerix.FSContracts
 
             Tuple<string, int> item;
 
-            if (gc.Count == 3)
+            int parsed;
+            if (gc.Count == 3 && int.TryParse(gc[2].Value, out parsed))
             {
-                item = new Tuple<string, int>(match.Groups[1].Value, int.Parse(gc[2].Value));
+                item = new Tuple<string, int>(match.Groups[1].Value, parsed);
             }
             else
             {
