@@ -263,20 +263,40 @@ public class AgentDispatcherServiceHost : IAgentDispatcherServiceHost
   }
 
   /// <summary>
-  /// Null-conditional calls let Stop run before Start or after a partial Start. If one Close
-  /// throws, the hosts after it are not closed.
+  /// Null checks let Stop run before Start or after a partial Start. A host whose Close throws is
+  /// aborted, and the hosts after it are still closed.
   /// </summary>
   public void Stop()
   {
-    _fetchStreamingHost?.Close();
-    _dataStreamingHost?.Close();
-    _dispatcherWcfHost?.Close();
-    _runSessionsReporingServiceHost?.Close();
-    _agentLogEventReportingWcfHost?.Close();
-    _mutableStateWcfHost?.Close();
-    _sharedMemoryWcfHost?.Close();
-    _catalogServiceWcfHost?.Close();
-    _triggersServiceWcfHost?.Close();
+    CloseHost(_fetchStreamingHost);
+    CloseHost(_dataStreamingHost);
+    CloseHost(_dispatcherWcfHost);
+    CloseHost(_runSessionsReporingServiceHost);
+    CloseHost(_agentLogEventReportingWcfHost);
+    CloseHost(_mutableStateWcfHost);
+    CloseHost(_sharedMemoryWcfHost);
+    CloseHost(_catalogServiceWcfHost);
+    CloseHost(_triggersServiceWcfHost);
+  }
+
+  private static void CloseHost(ServiceHost? host)
+  {
+    if (host == null)
+    {
+      return;
+    }
+    try
+    {
+      host.Close();
+    }
+    catch (CommunicationException)
+    {
+      host.Abort();
+    }
+    catch (TimeoutException)
+    {
+      host.Abort();
+    }
   }
 
   
