@@ -25,6 +25,7 @@ namespace Morph.Server.BusinessLogic.AgentSdk
                 //  можно захватить сразу после завершения работы других
                 if (!mutexShared.WaitOne(5000, false))
                 {
+                    mutexShared.Dispose();
                     throw new TimeoutException("Timeout waiting for exclusive access");
                 }
             }
