@@ -343,7 +343,7 @@ public class AgentCatalogOperationsRpcController(
         // Removal only happens when DeleteNotMatchedFields is set. It takes the existing field
         // names that are not among the requested names (the first element of each tuple) and
         // leaves every other field alone.
-        var propertiesToRemove = deleteNotMatchedFields ? existingMetadata?.Select(f => f.Name).Except(fields.Select(s => s.Item1)).ToList() ?? new List<string>() : new List<string>();
+        var propertiesToRemove = deleteNotMatchedFields ? existingMetadata?.Select(f => f.Name).Except(fields.Select(s => s.Item1), StringComparer.OrdinalIgnoreCase).ToList() ?? new List<string>() : new List<string>();
         foreach (var fieldName in propertiesToRemove) {
             // Names are matched ignoring case, so "Amount" in the request matches a stored
             // "amount".
@@ -417,7 +417,7 @@ public class AgentCatalogOperationsRpcController(
         var fields = request.Fields;
         // An empty field list removes all fields of the item.
         if (fields.Length == 0) {
-            item.Metadata.Clear();
+            item.Metadata?.Clear();
         } else {
             foreach (var field in fields) {
                 // An item with no metadata has nothing to delete, so the loop stops at once and
@@ -610,7 +610,7 @@ public class AgentCatalogOperationsRpcController(
             Loggers.WebConsole.Debug("RenameDirectory - got unexpected null request");
             throw new ArgumentNullException(nameof(request), "Unexpected null request");
         }
-        var getResult = await GetEntityAndSpace(request.SpaceName, request.MaterializedAssetDesignator, CatalogRetrievalOptions.None, true, true, context.CancellationToken);
+        var getResult = await GetEntityAndSpace(request.SpaceName, request.MaterializedAssetDesignator, CatalogRetrievalOptions.None, true, false, context.CancellationToken);
         var (catalogItem, space) = getResult;
         if (catalogItem.Type == CatalogEntityType.Directory) {
             throw new Exception($"Cannot delete directory '{catalogItem.DisplayName}' as item");
@@ -630,7 +630,7 @@ public class AgentCatalogOperationsRpcController(
         }
         // The item to move is found by TargetAssetPath, and the destination by
         // TargetDirectoryPath.
-        var getResult = await GetEntityAndSpace(request.SpaceName, request.TargetAssetPath, CatalogRetrievalOptions.None, true, true, context.CancellationToken);
+        var getResult = await GetEntityAndSpace(request.SpaceName, request.TargetAssetPath, CatalogRetrievalOptions.None, true, false, context.CancellationToken);
         var (catalogItem, space) = getResult;
         if (catalogItem.Type == CatalogEntityType.Directory) {
             throw new Exception($"Cannot move directory '{catalogItem.DisplayName}' as item");
@@ -648,7 +648,7 @@ public class AgentCatalogOperationsRpcController(
             throw new ArgumentNullException(nameof(request), "Unexpected null request");
         }
 
-        var getResult = await GetEntityAndSpace(request.SpaceName, request.MaterializedAssetDesignator, CatalogRetrievalOptions.None, true, true, context.CancellationToken);
+        var getResult = await GetEntityAndSpace(request.SpaceName, request.MaterializedAssetDesignator, CatalogRetrievalOptions.None, true, false, context.CancellationToken);
         var (catalogItem, space) = getResult;
         if (catalogItem.Type == CatalogEntityType.Directory) {
             throw new Exception($"Cannot rename directory '{catalogItem.DisplayName}' as item");
