@@ -258,6 +258,8 @@ public class AgentDispatcherStreamingRpcController
     await container.StreamDataset(gz);
     // Pushes compressed bytes still buffered in gz into mem before mem is copied.
     await gz.FlushAsync();
+    // Writes the final block and trailer into mem; leaveOpen keeps mem usable.
+    await gz.DisposeAsync();
     var bytes = mem.ToArray();
 
     var offset = 0;
