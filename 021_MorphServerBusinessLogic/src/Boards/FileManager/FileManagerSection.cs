@@ -32,9 +32,9 @@ namespace Morph.Server.BusinessLogic.Boards.FileManager {
         /// </summary>
         public bool IsIncomplete {
             get {
-                // Only null FolderPath counts as unset; the empty default does not. A connector is
+                // A null or empty FolderPath (the default) counts as unset. A connector is
                 // required only for a remote source, and whitespace-only names count as missing.
-                return this.FolderPath == null ||
+                return string.IsNullOrEmpty(this.FolderPath) ||
                        (this.Source == FileManagerSectionSource.RemoteLocation && string.IsNullOrWhiteSpace(this.ConnectorName));
             }
         }
