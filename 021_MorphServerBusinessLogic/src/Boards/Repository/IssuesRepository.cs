@@ -405,7 +405,7 @@ namespace Morph.Server.BusinessLogic.Boards.Repository
                 var sql = CreateIssuesSelector($"{IssuesTableAlias}.{IssuesColumnNames.Slug}=@Slug");
                 var result = _database.ExecuteQueryInTransaction(sql, tx,
                     ReadEntities,
-                    CreateParameter(new IssueEntity() { Slug = slug }, IssuesColumnNames.Slug, "@Slug")
+                    CreateParameter(new IssueEntity() { Slug = slug?.ToUpperInvariant() }, IssuesColumnNames.Slug, "@Slug")
                 );
                 return HydrateStateAndType(result.FirstOrDefault(), tx);
             });
@@ -596,7 +596,9 @@ $"FROM {IssueSettingsTableName} {IssueSettingsTableAlias}";
                             new IssueEntity { UpdatedUTC = DateTime.UtcNow }, IssuesColumnNames.UpdatedUTC, "@" + IssuesColumnNames.UpdatedUTC)
                         ),
                         (IssuesColumnNames.Slug, CreateParameter(new IssueEntity() { Slug = requestToRestore.Slug },
-                            IssuesColumnNames.Slug, "@" + IssuesColumnNames.Slug))
+                            IssuesColumnNames.Slug, "@" + IssuesColumnNames.Slug)),
+                        (IssuesColumnNames.ETag, CreateParameter(new IssueEntity() { ETag = Guid.NewGuid().ToString() },
+                            IssuesColumnNames.ETag, "@" + IssuesColumnNames.ETag))
                     };
 
                     if (requestToRestore.TargetBoardId.HasValue)
@@ -617,7 +619,7 @@ $"FROM {IssueSettingsTableName} {IssueSettingsTableAlias}";
                         .Select(s => s.Item1 + "=" + s.Item2.ParameterName));
 
                     result += _database.ExecuteScalarInTransaction<int>(
-                        $"UPDATE {IssuesTableName} SET {updateExpression} WHERE {IssuesColumnNames.Id}=@Id;SELECT changes();",
+                        $"UPDATE {IssuesTableName} SET {updateExpression}, {IssuesColumnNames.LogicalClock}={IssuesColumnNames.LogicalClock}+1 WHERE {IssuesColumnNames.Id}=@Id;SELECT changes();",
                         tx, queryParameters.ToArray());
                 }
                 return result;
@@ -858,7 +860,7 @@ $"FROM {IssueSettingsTableName} {IssueSettingsTableAlias}";
 
         /// <summary>
         /// Archives every issue on the board regardless of current state and clears the state date.
-        /// No changes() is selected, so the returned scalar comes from the UPDATE statement itself.
+        /// The trailing changes() returns the number of archived rows.
         /// </summary>
         public int ArchiveIssuesForBoard(Guid boardId)
         {
@@ -869,7 +871,7 @@ $"FROM {IssueSettingsTableName} {IssueSettingsTableAlias}";
                     SET {IssuesColumnNames.SystemStateName}='{IssueSystemState.ReservedNames.Archived}',
                         {IssuesColumnNames.SystemStateDate}=NULL,
                         {IssuesColumnNames.SystemStatePayload}=@ArchivePayload
-                    WHERE {IssuesColumnNames.BoardId}=@BoardId",
+                    WHERE {IssuesColumnNames.BoardId}=@BoardId; SELECT changes();",
                     tx,
                     CreateParameter(new IssueEntity() { BoardId = boardId }, IssuesColumnNames.BoardId, "@BoardId"),
                     CreateParameter(new IssueEntity() { SystemState = new IssueSystemState.ArchivedState() }, IssuesColumnNames.SystemStatePayload, "@ArchivePayload")
