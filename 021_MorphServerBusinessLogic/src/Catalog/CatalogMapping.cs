@@ -384,6 +384,11 @@ namespace Morph.Server.BusinessLogic.Catalog
             var lastMetadata = item.Metadata?.LastOrDefault();
             var lastCommand = item.Commands?.FirstOrDefault();
 
+            if (item == entity)
+            {
+               isDoneWithCommands = false;
+            }
+
             // A command equal to the first collected one means the metadata join has started
             // repeating the same command rows; from here on commands for this entity are not added
             // again.
