@@ -176,11 +176,16 @@ namespace Morph.Server.BusinessLogic.Catalog
                 var directory = GetDirectory(directoryId, transaction);
                 var parent = GetDirectory(newParentId, transaction);
             
-                // A null parent means the root. Only moving a directory into itself is rejected
-                // here; a move into its own descendant is not checked.
+                // A null parent means the root. Moving a directory into itself or into one of its
+                // own descendants is rejected here.
                 if (directory.Id == parent?.Id)
                 {
                     throw new ConstraintException("Cannot move directory to itself!");
+                }
+
+                if (parent != null && parent.FullPath.StartsWith(directory.FullPath, StringComparison.Ordinal))
+                {
+                    throw new ConstraintException("Cannot move directory into its own subdirectory!");
                 }
                 
                 return SetItemCore(CatalogSetItemOptions.ExistingEntity(
@@ -332,7 +337,7 @@ namespace Morph.Server.BusinessLogic.Catalog
                 
                 // Get returns a fresh instance, so setting the path here does not touch any cached
                 // copy.
-                var modifiedItem = BuildRelationProperties(entity, parentFolder);
+                var modifiedItem = BuildRelationProperties(entity.Clone(), parentFolder);
                 modifiedItem.UpdatedUTC = DateTime.UtcNow;
                 modifiedItem.LastEditedBy = userIdentity;
                 ValidateEntity(modifiedItem, parentFolder);
