@@ -1,4 +1,5 @@
 using System.Data.SQLite;
+using System.Globalization;
 using System.Text;
 using Morph.CSContracts.Util;
 
@@ -124,10 +125,9 @@ namespace Morph.Server.BusinessLogic.Catalog
             foreach(var item in items)
             {
                 var stemmed = Stem(item);
-                // This return, rather than continue, stops processing the rest of the items at the
-                // first token that stems to empty.
+                // Tokens that stem to empty are skipped and the rest of the items are still processed.
                 if (string.IsNullOrEmpty(stemmed))
-                    return;
+                    continue;
 
                 if(tokens.TryGetValue(stemmed, out var currentWeight))
                 {
@@ -360,13 +360,13 @@ namespace Morph.Server.BusinessLogic.Catalog
             if(string.IsNullOrWhiteSpace(searchString) || string.IsNullOrWhiteSpace(value))
                 return null;
 
-            var startIndex = value.IndexOf(searchString, StringComparison.InvariantCultureIgnoreCase);
+            var startIndex = CultureInfo.InvariantCulture.CompareInfo.IndexOf(value, searchString, CompareOptions.IgnoreCase | CompareOptions.IgnoreNonSpace);
             if (startIndex == -1) return null;
 
             var newText = value.SafeSubstring((startIndex - 36), (startIndex + searchString.Length + 36));
             // The index is searched again because the excerpt starts at a different offset than
             // the full value.
-            startIndex = newText.IndexOf(searchString, StringComparison.InvariantCultureIgnoreCase);
+            startIndex = CultureInfo.InvariantCulture.CompareInfo.IndexOf(newText, searchString, CompareOptions.IgnoreCase | CompareOptions.IgnoreNonSpace);
             return new CatalogSearchHit
             {
                 Contents = newText, 
@@ -387,7 +387,7 @@ namespace Morph.Server.BusinessLogic.Catalog
             
             foreach (var (property, metadataFieldName) in extractor(entity))
             {
-                var hit = FromProperty(property, searchLocation,searchString, metadataFieldName);
+                var hit = FromProperty(property, searchLocation, checkForExactMatch ? searchString?.Trim() : searchString, metadataFieldName);
                 if (hit != null)
                 {
                     // For an exact match the whole property must equal the trimmed needle,
