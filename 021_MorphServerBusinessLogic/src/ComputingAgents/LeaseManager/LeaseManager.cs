@@ -78,9 +78,18 @@ public class LeaseManager<T> : ILeaseManager<T>
         }
         else
         {
-            // Refreshing only the timestamp skips the lock, since removal does not happen while
-            // HasShortLeases is set.
-            state.LastShortLeaseTime = _dateTimeProvider.UtcNow;
+            // Refreshed under the lock so a cleanup pass cannot clear the flag between the check
+            // above and this refresh.
+            lock (state.Lock)
+            {
+                if (state.MarkedForRemoval)
+                {
+                    return false;
+                }
+
+                state.HasShortLeases = true;
+                state.LastShortLeaseTime = _dateTimeProvider.UtcNow;
+            }
         }
 
         return true;
