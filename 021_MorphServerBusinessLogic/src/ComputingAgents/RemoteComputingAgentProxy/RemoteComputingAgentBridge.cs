@@ -185,6 +185,19 @@ public class RemoteComputingAgentBridge :
                             proc.StandardInput.WriteLine(_pendingBootstrapOtp);
                             proc.StandardInput.Close();
                         }
+                        catch (Exception)
+                        {
+                            try
+                            {
+                                proc.Kill();
+                            }
+                            catch (Exception)
+                            {
+                                // ignored
+                            }
+                            Cleanup(proc);
+                            throw;
+                        }
                         finally
                         {
                             _pendingBootstrapOtp = null;
