@@ -29,6 +29,15 @@ namespace Morph.Server.BusinessLogic.ComputingAgents.RemoteComputingAgentProxy.S
             return continuation(request, modifiedContext);
         }
 
+        public override TResponse BlockingUnaryCall<TRequest, TResponse>(
+            TRequest request,
+            ClientInterceptorContext<TRequest, TResponse> context,
+            BlockingUnaryCallContinuation<TRequest, TResponse> continuation)
+        {
+            var modifiedContext = AddSessionHeader(context);
+            return continuation(request, modifiedContext);
+        }
+
         public override AsyncClientStreamingCall<TRequest, TResponse> AsyncClientStreamingCall<TRequest, TResponse>(
             ClientInterceptorContext<TRequest, TResponse> context,
             AsyncClientStreamingCallContinuation<TRequest, TResponse> continuation)
