@@ -42,7 +42,15 @@ namespace Morph.Server.BusinessLogic.ComputingAgentsProviders
                 storageMailbox.SetOutputStream(stream);
                 // Save blocks until the consumer disposes its container or the token is cancelled,
                 // so the stream stays open while read.
-                await storageMailbox.WaitConsumption(cancellationToken);
+                try
+                {
+                    await storageMailbox.WaitConsumption(cancellationToken);
+                }
+                catch
+                {
+                    stream.Dispose();
+                    throw;
+                }
             }
 
             // The stream is disposed here even after a consumer used it; the consumer must not
