@@ -117,11 +117,11 @@ namespace Morph.Server.BusinessLogic.ComputingAgentsProviders
                         {
                             try
                             {
-                                // StartNew with an async delegate yields a Task of Task; the outer
-                                // await only waits until the handler's first await, so commands
-                                // after that point may overlap.
+                                // StartNew with an async delegate yields a Task of Task; it is
+                                // unwrapped so the await lasts until the handler completes.
                                 await Task.Factory
                                     .StartNew(HandleProviderQueuedCommand, providerQueuedCommand, CancellationToken.None, TaskCreationOptions.DenyChildAttach, TaskScheduler.Default)
+                                    .Unwrap()
                                     .ConfigureAwait(false);
                             }
                             catch (Exception ex)
@@ -355,13 +355,13 @@ namespace Morph.Server.BusinessLogic.ComputingAgentsProviders
             });
 
             logger.WriteString("call RunSessionManager to run RunSession in Async mode");
-            // The first continuation runs only on success; the second handles a faulted or
+            // The first continuation passes a faulted run on as is; the second handles a faulted or
             // cancelled run or result step; the third fills in a missing final state; the last
             // always cleans up.
             _runSessionManager.RunAsync(runSession).ContinueWith(t =>
             {
-                return _agentRunSessionResultProcessor.RunSessionCompletionContinuationFunction(t.Result, context);
-            },TaskContinuationOptions.OnlyOnRanToCompletion).Unwrap()
+                return _agentRunSessionResultProcessor.RunSessionCompletionContinuationFunction(t.GetAwaiter().GetResult(), context);
+            }).Unwrap()
             .ContinueWith(t =>
             {
                 // Checked before t.IsCanceled so a requested cancel is reported as Canceled, not
