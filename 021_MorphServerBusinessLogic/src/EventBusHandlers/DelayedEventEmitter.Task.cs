@@ -58,11 +58,12 @@ namespace Morph.Server.BusinessLogic.EventBusHandlers
                 }
 
                 var cancellationTokenSource = new CancellationTokenSource();
+                var delayTask = Task.Delay(
+                    delay: delay,
+                    cancellationToken: cancellationTokenSource.Token);
                 this._pendingTasks.TryAdd(userTag, cancellationTokenSource);
 
-                Task.Delay(
-                    delay: delay,
-                    cancellationToken: cancellationTokenSource.Token)
+                delayTask
                     .ContinueWith(t =>
                     {
                         // The continuation runs after completion or cancellation. In both cases it
@@ -99,7 +100,14 @@ namespace Morph.Server.BusinessLogic.EventBusHandlers
                 {
                     // Cancelling leaves the tag in place. It stays pending until the continuation
                     // removes it.
-                    cancellationTokenSource.Cancel();
+                    try
+                    {
+                        cancellationTokenSource.Cancel();
+                    }
+                    catch (ObjectDisposedException)
+                    {
+                        // The continuation already completed and released the tag.
+                    }
                 }
             }
             finally
