@@ -13,6 +13,7 @@ namespace Morph.Server.BusinessLogic.EventBusHandlers
         private HashSet<Type> _expectedTypes;
         
         private bool _isActive = true;
+        private readonly object _sync = new object();
 
         public bool IsActive => _isActive;
 
@@ -32,8 +33,13 @@ namespace Morph.Server.BusinessLogic.EventBusHandlers
 
             bool triggerAfterEvaluation = false;
 
-            lock (_receivedEvents)
+            lock (_sync)
             {
+                if (!_isActive)
+                {
+                    return;
+                }
+
                 // Removing the type means a second event of an already received type, or an
                 // unexpected type, is ignored.
                 if (_expectedTypes.Remove(@event.GetType()))
@@ -42,6 +48,7 @@ namespace Morph.Server.BusinessLogic.EventBusHandlers
                     if (_expectedTypes.Count == 0)
                     {
                         triggerAfterEvaluation = true;
+                        _isActive = false;
                     }
                 }
             }
