@@ -114,11 +114,12 @@ public sealed class SftpServerConfigurationEventHub(
                             || !FSharpOption<string>.get_IsSome(systemConfigurationChangedEvent.New.SpaceFeatures
                                 .SftpServer.RootFolder))))
                     break;
-                // This path assumes the space still exists; unlike the cases above, there is no
-                // IsSome check before reading Value.
+                // As in the cases above, the space may already be gone, so a missing space is
+                // skipped.
                 var configGotSpace = _spacesService.TryGetSpace(systemConfigurationChangedEvent.SpaceName);
-                await _sftpServerServicesOrchestrator.RestartAsync(configGotSpace.Value,
-                    configGotSpace.Value.SpaceFeatures.SftpServer).ConfigureAwait(false);
+                if (FSharpOption<FSLogic.Models.IServerSpace>.get_IsSome(configGotSpace))
+                    await _sftpServerServicesOrchestrator.RestartAsync(configGotSpace.Value,
+                        configGotSpace.Value.SpaceFeatures.SftpServer).ConfigureAwait(false);
                 break;
             case ServerCoreServicesStartedEvent:
                 await _sftpServerServicesOrchestrator.InitAsync(CancellationToken.None).ConfigureAwait(false);
