@@ -119,11 +119,7 @@ namespace Morph.Server.BusinessLogic
             {
                 // create and append such dictionary:
                 dictionary = new ConcurrentDictionary<string, FailedComputation>();
-                _dictionary.AddOrUpdate(
-                        spaceName,
-                        dictionary,
-                        (key, oldValue) => dictionary
-                    );
+                dictionary = _dictionary.GetOrAdd(spaceName, dictionary);
             }
 
             // The key is computed once and used both for replacing a failure and for clearing it.
