@@ -58,9 +58,28 @@ namespace Morph.Server.BusinessLogic.Helper
 
         public async Task<IDisposable> LockAsync(TObject key, CancellationToken cancellationToken = default(CancellationToken))
         {
-            // If cancelled, no Releaser is returned and the count taken in GetOrCreate is never
-            // given back, so the entry for that key stays.
-            await GetOrCreate(key).WaitAsync(cancellationToken).ConfigureAwait(continueOnCapturedContext: false);
+            // If cancelled, no Releaser is returned, so the count taken in GetOrCreate is given
+            // back here without releasing the semaphore.
+            SemaphoreSlim semaphore = GetOrCreate(key);
+            try
+            {
+                await semaphore.WaitAsync(cancellationToken).ConfigureAwait(continueOnCapturedContext: false);
+            }
+            catch
+            {
+                lock (SemaphoreSlims)
+                {
+                    RefCounted<SemaphoreSlim> item = SemaphoreSlims[key];
+                    --item.RefCount;
+                    if (item.RefCount == 0)
+                    {
+                        SemaphoreSlims.Remove(key);
+                    }
+                }
+
+                throw;
+            }
+
             return new Releaser(key);
         }
 
