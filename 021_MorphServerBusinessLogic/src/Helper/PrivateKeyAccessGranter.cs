@@ -46,10 +46,10 @@ public static class PrivateKeyAccessGranter
     private const int FILE_GENERIC_READ = 0x00120089;
 
     /// <summary>
-    /// Combination of GENERIC_READ | FILE_GENERIC_READ, matching what the community
+    /// Combination of GENERIC_READ | FILE_GENERIC_READ | GENERIC_ALL, matching what the community
     /// uses to check Deny entries. Represents read access at any level.
     /// </summary>
-    private const int READ_ACCESS_MASK = GENERIC_READ | FILE_GENERIC_READ; // 0x80000000 | 0x00120089
+    private const int READ_ACCESS_MASK = GENERIC_READ | FILE_GENERIC_READ | 0x10000000; // 0x80000000 | 0x00120089 | GENERIC_ALL
 
     // -------------------------------------------------------------------------
     // CSP constants (legacy CryptoAPI)
