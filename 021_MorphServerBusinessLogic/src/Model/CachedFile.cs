@@ -29,7 +29,7 @@ namespace Morph.Server.BusinessLogic.Model
                 FileExists = true,
                 FileName = fileName,
                 LastWriteTimeUtc = fi.LastWriteTimeUtc,
-                ContentAsText = File.ReadAllText(fileName,Encoding.ASCII)
+                ContentAsText = File.ReadAllText(fileName,Encoding.UTF8)
             };
         }
     }
