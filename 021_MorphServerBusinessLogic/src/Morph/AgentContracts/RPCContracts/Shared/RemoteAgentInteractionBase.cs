@@ -218,7 +218,7 @@ namespace Morph.AgentContracts.RPCContracts.Shared
 					case "DirectoryNotFoundException": return (new System.IO.DirectoryNotFoundException(fileFault.Detail.Message), true);
 					case "FileNotFoundException": return (new System.IO.FileNotFoundException(fileFault.Detail.Message), true);
 					case "UnauthorizedAccessException": return (new System.UnauthorizedAccessException(fileFault.Detail.Message), true );
-					case "IOException": return (new System.UnauthorizedAccessException(fileFault.Detail.Message), true );
+					case "IOException": return (new System.IO.IOException(fileFault.Detail.Message), true );
 					default: return (new System.NotSupportedException($"Worker Fault code '{fileFault.Detail.FileOperationFaultCode}' not supported"), false);
 				}
 			}
