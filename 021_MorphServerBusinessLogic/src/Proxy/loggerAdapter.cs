@@ -63,9 +63,9 @@ namespace Morph.Server.BusinessLogic.Proxy
 
         protected virtual void OnLogged(LogRecord e)
         {
-            // Logged is read twice, so a handler removed between the check and the call can leave
-            // it null.
-            if (Logged != null) Logged(this, e);
+            // Logged is read once, so a handler removed concurrently cannot leave it null at the
+            // call.
+            Logged?.Invoke(this, e);
         }
 
         /// <summary>
