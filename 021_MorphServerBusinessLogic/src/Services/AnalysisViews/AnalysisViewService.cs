@@ -233,9 +233,9 @@ public class AnalysisViewService : IAnalysisViewService
 
 			return await ReadResultDocument(space, provenance.SourceResultId, token);
 		}
-		catch (Exception ex)
+		catch (Exception ex) when (!(ex is OperationCanceledException && token.IsCancellationRequested))
 		{
-			// Any read failure, including cancellation, is logged and turned into a failed read.
+			// Any read failure, other than a cancelled request, is logged and turned into a failed read.
 			Loggers.WebConsole.Warning(ex, "Failed to read the source Analysis View for {Kind} {Id}.", owner.Kind, owner.Id);
 
 			return (false, null);
