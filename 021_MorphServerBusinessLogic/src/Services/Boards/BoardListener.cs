@@ -105,8 +105,12 @@ internal class BoardListener : IBoardListener, IDisposable
         _boardSnapshot = board ?? throw new InvalidOperationException("Board not found during rebuild");
 
         // The old route and monitor are released before new ones are built from the new snapshot.
-        // The key caches are only added to, so entries from the previous layout stay.
+        // The key caches are emptied so entries from the previous layout do not stay.
         _notificationRoute?.Dispose();
+        _sharedMemSectionItemCache.Clear();
+        _sharedMemStateSectionItemCache.Clear();
+        _metricItemsCache.Clear();
+        _stateItemsCache.Clear();
         _notificationRoute = null;
         _fileChangeMonitor?.Dispose();
         _fileChangeMonitor = null;
@@ -469,6 +473,7 @@ internal class BoardListener : IBoardListener, IDisposable
                 case ToNotify.MetricValueUpdated e:
                     {
                         expanded.Add(e);
+                        if (string.IsNullOrEmpty(e.SharedMemoryKey)) break;
                         // A metric reached by catalog id is also reported under the shared-memory
                         // section item bound to the same key, so a board showing that key both
                         // ways refreshes both.

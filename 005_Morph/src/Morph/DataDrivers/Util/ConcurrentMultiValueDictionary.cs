@@ -108,6 +108,8 @@ public class ConcurrentMultiValueDictionary<TKey, TValue>
         return this.dictionary.TryRemove(key, out _);
     }
 
+    public void Clear() => this.dictionary.Clear();
+
     public IEnumerable<TValue> GetValues(TKey key)
     {
         if (key == null)
