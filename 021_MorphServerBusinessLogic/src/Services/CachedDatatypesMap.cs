@@ -33,7 +33,7 @@ namespace Morph.Server.BusinessLogic.Services
                 // lays out config/DataTypesMap.xml), named without the Windows-only relative path.
                 var filename = _systemPathResolver.MapGlobalConfigPath("DataTypesMap.xml");
                 var fileinfo = _fileSystem.FileInfo.FromFileName(filename);
-                _content = fileinfo.Length < 1000000 ? _fileSystem.File.ReadAllBytes(filename) : null;
+                _content = fileinfo.Length < 1000000 ? _fileSystem.File.ReadAllBytes(filename) : new byte[] { };
             }
             catch (Exception ex)
             {
