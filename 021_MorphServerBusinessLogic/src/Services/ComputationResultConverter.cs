@@ -102,10 +102,10 @@ namespace Morph.Server.BusinessLogic.Services
                         exportDatasetDriver.ExportToStream(tempStream, token);
                     break;
                 case OutputFormat.Excel:
-                    ExcelExportDriver.RunQuickExport(_tempFileName, exportFields, CancellationToken.None);
+                    ExcelExportDriver.RunQuickExport(_tempFileName, exportFields, token);
                     break;
                 case OutputFormat.CSV:
-                    DelimitedTextExportDriver.RunQuickExport(_tempFileName, exportFields, CancellationToken.None);
+                    DelimitedTextExportDriver.RunQuickExport(_tempFileName, exportFields, token);
                     break;
                 case OutputFormat.Tableau:
                     //Выводим в Hyper-файл
