@@ -51,9 +51,9 @@ namespace Morph.Server.BusinessLogic.Services.ComputationServices
         {
             var targetEntity = await GetTargetEntityAsync(serverSpace, catalogStartOptions, token);
 
-            if (!CatalogItemHelper.CanBeComputed(targetEntity))
+            if (targetEntity == null || !CatalogItemHelper.CanBeComputed(targetEntity))
             {
-                throw new Exception($"Catalog item '{targetEntity.DisplayName}' cannot be computed");
+                throw new Exception($"Catalog item '{targetEntity?.DisplayName}' cannot be computed");
             }
 
             // An entity without a project file gets no project details here, so it depends on a
