@@ -208,6 +208,7 @@ namespace Morph.Server.BusinessLogic.Services.ComputationServices
                 var repositoryToken = _spaceSharedConnectorsService.GetRepositoryCachingDetails(serverSpace)
                     .Either(
                         r => r, e => throw e);
+                repositoryToken = RepositoryTokenDtoBuilder.WithScope(repositoryToken, CredentialResolutionScope.FromInitiatorContext(initiatorContext));
 
                 var options = new RunSessionOptions(
                     serverSpace.Name,
