@@ -20,7 +20,7 @@ namespace Morph.Server.BusinessLogic.Services.ComputationServices.ResultValidato
             {
                 if (success.payload is ComputationResultSuccessPayload.Scalar scalar)
                 {
-                    if (!System.Uri.TryCreate(scalar.value, UriKind.Absolute, out _))
+                    if (!System.Uri.TryCreate(scalar.value, UriKind.Absolute, out _) || scalar.value.StartsWith("/"))
                         return Task.FromResult(ComputationResult.NewFailure(new[] 
                             { 
                                 new MorphError
