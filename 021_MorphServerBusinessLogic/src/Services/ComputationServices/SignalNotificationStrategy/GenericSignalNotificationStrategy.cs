@@ -57,12 +57,11 @@ namespace Morph.Server.BusinessLogic.Services.ComputationServices.SignalNotifica
         {
             if (computation == null)
                 throw new ArgumentNullException(nameof(computation));
-            // The state passed in is only null-checked. The value sent is read from the
-            // computation itself, so both must agree.
+            // The state passed in is null-checked and sent as given.
             if (computationState == null)
                 throw new ArgumentNullException(nameof(computationState));
 
-            _notificationsService.ComputationStateChanged(computation, computation.ComputationState);
+            _notificationsService.ComputationStateChanged(computation, computationState);
         }
     }
 }
