@@ -51,7 +51,7 @@ public static class RetryHelper
         }
 
         // all attempts failed
-        if (onAllRetriesFailed != null && attempt > maxAttempts)
+        if (onAllRetriesFailed != null && maxAttempts > 0 && attempt > maxAttempts)
         {
             // The final failure is reported only through this callback. The method itself
             // completes normally even when every attempt failed.
