@@ -56,15 +56,14 @@ namespace Morph.Server.BusinessLogic.Services.CustomApiServer
                 .ToArray();
 
             // assign endpoint ID to method/route pair
-            var dict = new Dictionary<ApiEndpointId, string>();
+            var dict = new List<KeyValuePair<ApiEndpointId, string>>();
             foreach (var cm in collsWithMatches)
             {
                 foreach (var model in compiledModels)
                 {
-                    // An endpoint keeps only the last colliding pair it matches, so an endpoint
-                    // sharing two different pairs is grouped under one of them only.
+                    // An endpoint is recorded under every colliding pair it matches.
                     if (model.KnownNormalizedUniqHttpMethodAndRoute.Contains(cm))
-                        dict[model.Configuration.Definition.EndpointId] = cm;
+                        dict.Add(new KeyValuePair<ApiEndpointId, string>(model.Configuration.Definition.EndpointId, cm));
                 }
             }
 
@@ -76,10 +75,9 @@ namespace Morph.Server.BusinessLogic.Services.CustomApiServer
             {
                 foreach (var endpointId in gr)
                 {
-                    if (di.TryGetValue(endpointId, out _))
-                        throw new System.Exception($"Wrong same project grouping, {endpointId} already assigned");
+                    var existing = di.TryGetValue(endpointId, out var prev) ? prev : System.Array.Empty<ApiEndpointId>();
 
-                    di[endpointId] = gr.Where(x => !x.Equals(endpointId)).ToArray();
+                    di[endpointId] = existing.Concat(gr.Where(x => !x.Equals(endpointId))).Distinct().ToArray();
                 }
             }
 
