@@ -39,6 +39,11 @@ namespace Morph.Server.BusinessLogic.Services.CustomApiServer.ApiMiddleware
             return Task.CompletedTask;
         }
 
+        public Task BypassRequestAsync(ApiServerContext apiServerContext, CancellationToken cancellationToken)
+        {
+            return Task.CompletedTask;
+        }
+
         public CustomApiComputationMiddleware(IApiServerRoutedEndpointHandler apiServerRoutedEndpointHandler)
         {
             _apiServerRoutedEndpointHandler = apiServerRoutedEndpointHandler;
