@@ -31,7 +31,7 @@ public class CustomApiMiddlewarePipelineExecutor : ICustomApiMiddlewarePipelineE
         // ambiguous.
         var apiMiddlewaresArray = apiMiddlewares as ICustomApiServerMiddleware[] ?? apiMiddlewares.ToArray();
         //guarantee uniqueness
-        IEnumerable<ICustomApiServerMiddleware> dupes = apiMiddlewaresArray.GroupBy(x => x.Order).Where(g => g.Count() > 1).Select(y => y.Key).ToList();
+        var dupes = apiMiddlewaresArray.GroupBy(x => x.Order).Where(g => g.Count() > 1).Select(y => y.Key).ToList();
         if (dupes.Count() > 0)
         {
             //in the future it might be possible to have randomized middlewares, but right now they need a unique order
