@@ -158,7 +158,7 @@ namespace Morph.Server.BusinessLogic.Services.CustomApiServer
         {
             // Removes every run of characters outside the listed set; a name with none of them
             // left falls back to "api-space".
-            string nameNormalized = Regex.Replace(space.NameNormalized, "[^0-9A-Za-z''-']+", "");
+            string nameNormalized = Regex.Replace(space.NameNormalized, "[^0-9A-Za-z'-]+", "");
             if (string.IsNullOrEmpty(nameNormalized))
             {
                 nameNormalized = "api-space";
