@@ -107,8 +107,15 @@ public class ApiServerModuleRequestMetricsManager : IApiServerModuleRequestMetri
 
     public void Shutdown()
     {
-        // The timer is disposed before the final save so no timer callback can run alongside it.
-        _metricsSaveTimer.Dispose();
+        // The timer is disposed, and any running callback awaited, before the final save so no
+        // timer callback can run alongside it.
+        using (var disposed = new ManualResetEvent(false))
+        {
+            if (_metricsSaveTimer.Dispose(disposed))
+            {
+                disposed.WaitOne();
+            }
+        }
         SaveAll();
     }
 
@@ -132,7 +139,8 @@ public class ApiServerModuleRequestMetricsManager : IApiServerModuleRequestMetri
             _dbContext = dbContext;
             _initiatorContextFactory = initiatorContextFactory;
             _eventBusPipe = eventBusPipe;
-            _metricsLazy = new Lazy<(ApiServerModuleRequestMetrics, ODataModuleRequestMetrics)>(LoadOrCreateMetrics);
+            _metricsLazy = new Lazy<(ApiServerModuleRequestMetrics, ODataModuleRequestMetrics)>(LoadOrCreateMetrics,
+                LazyThreadSafetyMode.PublicationOnly);
         }
 
         public void Save()
