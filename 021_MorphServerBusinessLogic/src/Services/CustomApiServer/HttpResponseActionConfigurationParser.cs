@@ -25,7 +25,8 @@ public static class HttpResponseActionConfigurationParser
             {
                 if (configString.Value is ComputationResultRecordValue.Text configJson)
                 {
-                    config = JsonConvert.DeserializeObject<ApiServerResponseConfig>(configJson.value);
+                    config = JsonConvert.DeserializeObject<ApiServerResponseConfig>(configJson.value)
+                             ?? new ApiServerResponseConfig();
                 }
             }
             catch (Exception e)
@@ -36,7 +37,7 @@ public static class HttpResponseActionConfigurationParser
         }
 
         // This also covers JSON without that field. Note that JSON "null" deserializes to null,
-        // which this line does not handle.
+        // which is replaced with default settings above.
         config.FileDownloadOptions =
             config.FileDownloadOptions ?? new ApiServerResponseConfig.FileDownloadConfiguration();
         return config;
