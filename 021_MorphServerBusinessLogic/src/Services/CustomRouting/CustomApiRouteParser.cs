@@ -278,7 +278,7 @@ public class CustomApiRouteParser : ICustomApiRouteParser
     /// non-grouped URL valid characters
     /// </summary>
     private static Regex _urlValidCharactersRegex =
-        new Regex(@"^[a-zA-Z\-0-9/\._\}\{)]{0,}$", RegexOptions.Singleline |
+        new Regex(@"^[a-zA-Z\-0-9/\._\}\{]{0,}$", RegexOptions.Singleline |
                                             RegexOptions.Compiled);
 
     /// <summary>
