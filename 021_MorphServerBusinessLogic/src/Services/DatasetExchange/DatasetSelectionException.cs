@@ -33,10 +33,10 @@ public sealed class DatasetSelectionException : Exception
                                               not OperationCanceledException
             and not DatasetSelectionException)
         {
-            // The inner message is appended to the client-facing text, so it can carry whatever
-            // the inner exception reports.
+            // The inner exception is kept for diagnostics only; its message is not copied into
+            // the client-facing text.
             throw new DatasetSelectionException(
-                "The selection does not match the dataset: " + exception.Message,
+                "The selection does not match the dataset.",
                 exception);
         }
     }
