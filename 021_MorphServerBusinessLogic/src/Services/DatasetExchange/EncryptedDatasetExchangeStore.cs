@@ -133,6 +133,19 @@ namespace Morph.Server.BusinessLogic.Services.DatasetExchange
                         record.Hmac = authStream.Hash();
                     }
                 }
+                catch
+                {
+                    try
+                    {
+                        File.Delete(record.ContainerFilename);
+                    }
+                    catch (Exception ex)
+                    {
+                        _serverLogger?.LogWarn($"Could not delete dataset exchange container '{record.ContainerFilename}': {ex.Message}");
+                    }
+
+                    throw;
+                }
                 finally
                 {
                     encryptor.Dispose();
