@@ -142,9 +142,10 @@ public class FileManagerServiceFactory : IFileManagerServiceFactory
         // The pool is owned by the session being built. Every failure path below disposes it and
         // rethrows, and on success ownership passes to FileManagerSession.
         var sessionPool = new InMemorySessionPool();
+        FileManagerEngine engine = null;
         try
         {
-            var engine = await CreateEngine(serverSpace, sessionPool, cancellationToken);
+            engine = await CreateEngine(serverSpace, sessionPool, cancellationToken);
             var location = await engine.OpenLocation(dataConnector, cancellationToken);
             var locationWithDataConnector = location as ILocationWithDataConnector;
             if (locationWithDataConnector == null)
@@ -182,6 +183,7 @@ public class FileManagerServiceFactory : IFileManagerServiceFactory
         }
         catch (Exception)
         {
+            (engine as IDisposable)?.Dispose();
             sessionPool.Dispose();
             throw;
         }
@@ -203,9 +205,10 @@ public class FileManagerServiceFactory : IFileManagerServiceFactory
             throw new InvalidOperationException("Public folder is not configured for this space.");
 
         var sessionPool = new InMemorySessionPool();
+        FileManagerEngine engine = null;
         try
         {
-            var engine = await CreateEngine(serverSpace, sessionPool, cancellationToken);
+            engine = await CreateEngine(serverSpace, sessionPool, cancellationToken);
             var location = new PublicFolderLocation(engine, serverSpace, publicFolderPath, _computingAgentResolvingService);
 
             var capabilities = await location.GetCapabilities(cancellationToken);
@@ -214,6 +217,7 @@ public class FileManagerServiceFactory : IFileManagerServiceFactory
         }
         catch (Exception)
         {
+            (engine as IDisposable)?.Dispose();
             sessionPool.Dispose();
             throw;
         }
