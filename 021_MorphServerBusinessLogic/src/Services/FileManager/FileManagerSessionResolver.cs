@@ -101,7 +101,12 @@ public class FileManagerSessionResolver : IFileManagerSessionResolver
         var canReuseSession = CanReuseSession(session, resolveForBrowsing);
         if (canReuseSession)
         {
-            session = _sessionRepository.RegisterNewSession(sessionContext, session);
+            var registeredSession = _sessionRepository.RegisterNewSession(sessionContext, session);
+            if (!ReferenceEquals(registeredSession, session))
+            {
+                session.Dispose();
+                session = registeredSession;
+            }
         }
 
         // Browsing requests and one-off sessions use the default location directly. Any other
