@@ -147,7 +147,7 @@ namespace Morph.Server.BusinessLogic.Services.FileMonitorService
                 this
             );
             _phySubscriptions.TryAdd(phySubscription.PhyId, phySubscription);
-            _phySubscriptionsMaps.TryAdd(phySubscriptionId, phySubscription.PhyId);
+            _phySubscriptionsMaps[phySubscriptionId] = phySubscription.PhyId;
             return phySubscription;
         }
 
