@@ -93,8 +93,8 @@ public class PhyFileChangesSubscription : IDisposable, IAsyncDisposable
     public async Task NotifySubscriptionsAsync()
     {
         // The list is read without the gate, so a subscribe or release during a notification can
-        // change it while the loop runs.
-        foreach (var subscription in _subscriptions)
+        // change it while the loop runs, so the loop walks a copy.
+        foreach (var subscription in _subscriptions.ToArray())
         {
             try
             {
