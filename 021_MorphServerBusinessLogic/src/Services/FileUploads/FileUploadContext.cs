@@ -97,16 +97,19 @@ public class FileUploadContext
     }
 
     /// <summary>
-    /// This sets Status without taking the status lock. A repeat call keeps the first failure
+    /// This sets Status under the status lock. A repeat call keeps the first failure
     /// reason.
     /// </summary>
     public void Fail(string reason)
     {
-        if (Status == FileUploadStatus.Failed)
-            return;
+        lock (_statusLock)
+        {
+            if (Status == FileUploadStatus.Failed)
+                return;
 
-        Status = FileUploadStatus.Failed;
-        FailureReason = reason;
+            Status = FileUploadStatus.Failed;
+            FailureReason = reason;
+        }
     }
 
     public IDisposable CreateExpirationLock(TimeSpan expireExtensionTime)
