@@ -303,7 +303,10 @@ public class FileUploadsService : IFileUploadsService, IDisposable
 			// The container is deleted before the slot entry is removed; if the delete throws, the
 			// entry stays and the call returns false.
 			_fileSystem.File.Delete(file.ContainerFilename);
-			slot.Files.Remove(fileId);
+			lock (slot)
+			{
+				slot.Files.Remove(fileId);
+			}
 			return Task.FromResult(result: true);
 		}
 		catch (Exception ex)
@@ -447,7 +450,13 @@ public class FileUploadsService : IFileUploadsService, IDisposable
 		}
 		foreach (FileUploadSlot slot in upload.Slots.Values)
 		{
-			if (slot.Files.TryGetValue(fileId, out var file))
+			UploadedFile file;
+			bool found;
+			lock (slot)
+			{
+				found = slot.Files.TryGetValue(fileId, out file);
+			}
+			if (found)
 			{
 				return (Slot: slot, File: file);
 			}
@@ -571,7 +580,11 @@ public class FileUploadsService : IFileUploadsService, IDisposable
 		};
 		// Slot rules such as file count, size and extension are checked against the new file
 		// before any bytes are written, so a rejected file creates no container.
-		List<string> source = slot.ValidateAddDryRun(new List<UploadedFile> { uploadedFile });
+		List<string> source;
+		lock (slot)
+		{
+			source = slot.ValidateAddDryRun(new List<UploadedFile> { uploadedFile });
+		}
 		if (source.Any())
 		{
 			throw new InvalidOperationException(string.Join(", ", source));
@@ -589,27 +602,44 @@ public class FileUploadsService : IFileUploadsService, IDisposable
 		uploadedFile.Key = aes.Key;
 		// The expiration lock keeps the cleanup timer from deleting this context while a long copy
 		// is still writing its container file.
-		using (upload.CreateExpirationLock(_uploadExpireTime))
+		try
 		{
-			using ICryptoTransform encryptor = aes.CreateEncryptor(uploadedFile.Key, uploadedFile.IV);
-			using FileStream cipherStream = File.Create(uploadedFile.ContainerFilename);
-			using HashStream hashStream = new HashStream(cipherStream, new HMACSHA256(_authKeyBytes));
-			// leaveOpen keeps hashStream usable after the CryptoStream is disposed; disposing the
-			// CryptoStream writes the final padded block, so the hash must only be read after this
-			// block closes.
-			using (CryptoStream cryptoStream = new CryptoStream(hashStream, encryptor, CryptoStreamMode.Write, leaveOpen: true))
+			using (upload.CreateExpirationLock(_uploadExpireTime))
 			{
-				// The handler's returned byte count replaces the caller's estimate, so a null or
-				// wrong fileSize from the client is corrected once the copy finishes.
-				uploadedFile.EstimatedSize = await pushToStreamHandler(cryptoStream, token);
+				using ICryptoTransform encryptor = aes.CreateEncryptor(uploadedFile.Key, uploadedFile.IV);
+				using FileStream cipherStream = File.Create(uploadedFile.ContainerFilename);
+				using HashStream hashStream = new HashStream(cipherStream, new HMACSHA256(_authKeyBytes));
+				// leaveOpen keeps hashStream usable after the CryptoStream is disposed; disposing the
+				// CryptoStream writes the final padded block, so the hash must only be read after this
+				// block closes.
+				using (CryptoStream cryptoStream = new CryptoStream(hashStream, encryptor, CryptoStreamMode.Write, leaveOpen: true))
+				{
+					// The handler's returned byte count replaces the caller's estimate, so a null or
+					// wrong fileSize from the client is corrected once the copy finishes.
+					uploadedFile.EstimatedSize = await pushToStreamHandler(cryptoStream, token);
+				}
+				// This must come after the CryptoStream is disposed; reading the hash earlier would
+				// miss the last PKCS7 block and the stored HMAC would not match the file.
+				uploadedFile.Hmac = hashStream.Hash();
 			}
-			// This must come after the CryptoStream is disposed; reading the hash earlier would
-			// miss the last PKCS7 block and the stored HMAC would not match the file.
-			uploadedFile.Hmac = hashStream.Hash();
+		}
+		catch
+		{
+			TryDeleteContainer(uploadedFile.ContainerFilename);
+			throw;
 		}
 		// The file is added to the slot only after the container is fully written and signed, so a
 		// failed or cancelled copy never leaves a slot entry pointing at a partial file.
-		slot.Files.Add(uploadedFile.Id, uploadedFile);
+		lock (slot)
+		{
+			List<string> errors = slot.ValidateAddDryRun(new List<UploadedFile> { uploadedFile });
+			if (errors.Any())
+			{
+				TryDeleteContainer(uploadedFile.ContainerFilename);
+				throw new InvalidOperationException(string.Join(", ", errors));
+			}
+			slot.Files.Add(uploadedFile.Id, uploadedFile);
+		}
 		return uploadedFile;
 	}
 
@@ -676,6 +706,18 @@ public class FileUploadsService : IFileUploadsService, IDisposable
 				}
 			}
 			throw;
+		}
+	}
+
+	private void TryDeleteContainer(string containerFilename)
+	{
+		try
+		{
+			_fileSystem.File.Delete(containerFilename);
+		}
+		catch (Exception ex)
+		{
+			_serverLogger.LogWarn("Could not delete container file " + containerFilename + ": " + ex.Message);
 		}
 	}
 
