@@ -44,7 +44,7 @@ public class UploadFlowTask {
             try {
                 await uploadFlowCore(container);
             }
-            catch (System.OperationCanceledException) {
+            catch (System.OperationCanceledException) when (container._cancellationSource.IsCancellationRequested) {
                 // If we have a pending abort reason, throw it as a normal exception
                 if (container._pendingAbortReason != null) {
                     throw new System.Exception(container._pendingAbortReason);
