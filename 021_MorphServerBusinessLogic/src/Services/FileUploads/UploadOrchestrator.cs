@@ -93,7 +93,7 @@ public class UploadOrchestrator
 
     public async Task StartUploadFlow(Computation computation) {
         if (_shutdownToken.IsCancellationRequested) {
-            await ScheduleFailComputation(computation, new Exception("Service is shutting down"));
+            await HandleFailComputation(computation, new Exception("Service is shutting down"));
             return;
         }
 
@@ -280,6 +280,7 @@ public class UploadOrchestrator
 
     public async Task ShutdownAsync(CancellationToken cancellationToken) {
         Loggers.WebConsole.Information("Shutting down UploadOrchestrator");
+        _shutdownToken.Cancel();
 
         try {
             foreach (var task in _uploadTasks.Values) {
@@ -312,9 +313,9 @@ public class UploadOrchestrator
         _pumpTask = Task.Run(async () => {
             var shutdownToken = _shutdownToken.Token;
 
-            while (!shutdownToken.IsCancellationRequested) {
+            while (true) {
                 try {
-                    var request = await _requests.Reader.ReadAsync(shutdownToken);
+                    var request = await _requests.Reader.ReadAsync();
 
                     switch (request) {
                         case OrchestrationRequest.Shutdown _:
