@@ -46,7 +46,7 @@ public abstract class UploadRetrieval : IDisposable
             Upload = upload ?? throw new ArgumentNullException(nameof(upload));
             _hashStream = hashStream ?? throw new ArgumentNullException(nameof(hashStream));
             _owner = owner ?? throw new ArgumentNullException(nameof(owner));
-            _initiatorContext = initiatorContext ??
+            _initiatorContext = InitiatorContext = initiatorContext ??
                                 throw new ArgumentNullException(nameof(initiatorContext));
             _disposableChain = disposableChain ??
                                throw new ArgumentNullException(nameof(disposableChain));
