@@ -191,7 +191,7 @@ public class WebTaskUploadPuller : IWebTaskUploadPuller
                 flowTask.Cancellation);
             
             throw new UploadValidationFailedException(
-                "There is a problem with the file(s) you've uploaded: " + string.Join(", ", validationErrors.Values),
+                "There is a problem with the file(s) you've uploaded: " + string.Join(", ", validationErrors.Values.Where(v => !string.IsNullOrEmpty(v))),
                 validationErrors.Where(kv => !string.IsNullOrEmpty(kv.Value)).Select(kv => new MorphParameterError(
                     kv.Value,
                     new System.Exception(kv.Value),
