@@ -51,7 +51,7 @@ public class WindowsDefenderScanner : IQuarantineFileScanner
             _cachedScannerStatus = new ScannerStatus.Available(defenderPath);
             return _cachedScannerStatus;
         }
-        catch (Exception ex)
+        catch (Exception ex) when (!token.IsCancellationRequested)
         {
             _cachedScannerStatus = new ScannerStatus.Unavailable(ex.Message);
             return _cachedScannerStatus;
@@ -86,10 +86,10 @@ public class WindowsDefenderScanner : IQuarantineFileScanner
         };
         process.Start();
 
-        // Both streams are read to the end before the timeout is armed, so the 5-second limit only
-        // covers the wait after output closes.
-        var output = await process.StandardOutput.ReadToEndAsync();
-        var errorOutput = await process.StandardError.ReadToEndAsync();
+        // Both streams are read concurrently while the timeout runs, so the 5-second limit covers
+        // the whole command.
+        var outputTask = process.StandardOutput.ReadToEndAsync();
+        var errorOutputTask = process.StandardError.ReadToEndAsync();
 
         if (await Task.WhenAny(tcs.Task, Task.Delay(5000, token)) != tcs.Task)
         {
@@ -102,8 +102,12 @@ public class WindowsDefenderScanner : IQuarantineFileScanner
                 Loggers.WebConsole.Warning(ex, "Failed to kill Windows Defender discovery process");
             }
             
+            token.ThrowIfCancellationRequested();
             return (false, "Defender Discovery command timed out");
         }
+
+        var output = await outputTask;
+        var errorOutput = await errorOutputTask;
 
         if (process.ExitCode != 0)
         {
@@ -161,10 +165,10 @@ public class WindowsDefenderScanner : IQuarantineFileScanner
         };
         process.Start();
         
-        var output = await process.StandardOutput.ReadToEndAsync();
+        var outputTask = process.StandardOutput.ReadToEndAsync();
         // Standard error is drained so a full pipe cannot block the process, and its contents are
         // discarded.
-        await process.StandardError.ReadToEndAsync();
+        var errorTask = process.StandardError.ReadToEndAsync();
         
         // A timeout is reported as a threat named "Timeout", so an unfinished scan is treated as
         // unsafe.
@@ -188,6 +192,9 @@ public class WindowsDefenderScanner : IQuarantineFileScanner
             };
         }
         
+        var output = await outputTask;
+        await errorTask;
+        
         // Parse the output to determine if threats were found
         var threatName = string.Empty;
         var threat = false;
@@ -200,12 +207,12 @@ public class WindowsDefenderScanner : IQuarantineFileScanner
             threat = true;
         }
         
-        // Exit code 2 with no named threat is still treated as a threat, whose name becomes
+        // A nonzero exit code with no named threat is still treated as a threat, whose name becomes
         // "Unknown".
-        if (process.ExitCode == 2 && !threat)
+        if (process.ExitCode != 0 && !threat)
         {
             Loggers.WebConsole.Warning(
-                "Windows Defender scan failed for file " + originalFileName + " with exit code 2, this may indicate a threat");
+                "Windows Defender scan failed for file " + originalFileName + " with exit code " + process.ExitCode + ", this may indicate a threat");
 
             threat = true;
         }
@@ -238,9 +245,9 @@ public class WindowsDefenderScanner : IQuarantineFileScanner
             throw new FileNotFoundException("No Windows Defender version directories found");
         }
         
-        // Descending ordinal sort of directory names, so the lexically greatest version directory
+        // Descending sort by the version in the directory name, so the most recent version directory
         // that holds MpCmdRun.exe wins.
-        Array.Sort(versionDirectories);
+        Array.Sort(versionDirectories, CompareVersionDirectories);
         Array.Reverse(versionDirectories);  // Sort to get the most recent version
             
         foreach (var versionDir in versionDirectories)
@@ -255,5 +262,26 @@ public class WindowsDefenderScanner : IQuarantineFileScanner
         }
         
         throw new FileNotFoundException("Windows Defender executable not found");
+    }
+
+    private static int CompareVersionDirectories(string left, string right)
+    {
+        var leftParsed = Version.TryParse(Path.GetFileName(left).Split('-')[0], out var leftVersion);
+        var rightParsed = Version.TryParse(Path.GetFileName(right).Split('-')[0], out var rightVersion);
+
+        if (leftParsed && rightParsed)
+        {
+            var result = leftVersion!.CompareTo(rightVersion);
+            if (result != 0)
+            {
+                return result;
+            }
+        }
+        else if (leftParsed != rightParsed)
+        {
+            return leftParsed ? 1 : -1;
+        }
+
+        return string.CompareOrdinal(left, right);
     }
 }
