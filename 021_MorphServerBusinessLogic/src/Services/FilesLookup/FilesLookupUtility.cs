@@ -42,7 +42,7 @@ public class FilesLookupUtility : IFilesLookupUtility
             
         List<DirectoryFilesList> resultCollection = new List<DirectoryFilesList>();
         var lookupContext = BuildLookupContext(filesLookupRequest, pagingConfiguration);
-        ListFilesRecursively(lookupContext, filesLookupRequest.LookupFolderPath, resultCollection, cancellationToken);
+        ListFilesRecursively(lookupContext, lookupContext.InitialPathWithoutEndingSlash, resultCollection, cancellationToken);
 
         return new FilesLookupResult(resultCollection.ToArray(), lookupContext.HasMoreData());
     }
@@ -192,9 +192,8 @@ public class FilesLookupUtility : IFilesLookupUtility
             // hit.
             while ((termPosition = fileName.IndexOf(lookupTerm, termPosition + 1, StringComparison.InvariantCultureIgnoreCase)) != -1)
             {
-                // The check is "greater than", so a hit starting exactly at the dot is still
-                // accepted.
-                if (termPosition > matchableLength)
+                // A hit starting exactly at the dot is rejected, except an empty term at position 0.
+                if (termPosition >= matchableLength && (lookupTerm.Length > 0 || termPosition > 0))
                     break;
 
                 highlightsList ??= new List<int>();
