@@ -49,6 +49,7 @@ internal static class HierarchyPathBuilder
         Cell value,
         int ix)
     {
+        var visited = new HashSet<int> { ix };
         while (true)
         {
             token.ThrowIfCancellationRequested();
@@ -74,9 +75,9 @@ internal static class HierarchyPathBuilder
 
             // check for loop
             var currentCellValue = indexFld[currentValue];
-            // Seeing a label or key already on the path means the parent links form a cycle; the
-            // walk would otherwise never end.
-            if (ContainsCell(currentCellValue, uppers))
+            // Seeing a row already on the path means the parent links form a cycle; the walk would
+            // otherwise never end.
+            if (!visited.Add(currentValue))
             {
                 switch (action.PathType)
                 {
