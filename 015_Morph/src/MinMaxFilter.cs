@@ -11,13 +11,13 @@ using Morph.DataServices;
 internal static class MinMaxFilter
 {
     /// <summary>
-    /// Uses decimal math so the product cannot lose precision. Math.Round with no mode rounds
-    /// halves to even: 50% of 5 is 2.5 and gives 2, while 50% of 7 is 3.5 and gives 4. Percent is
-    /// 0..100, so the result never exceeds total.
+    /// Uses decimal math so the product cannot lose precision. Halves round away from zero: 50% of
+    /// 1 is 0.5 and gives 1, as the constant-column rule selects its value at 50%, and 50% of 5 is
+    /// 2.5 and gives 3. Percent is 0..100, so the result never exceeds total.
     /// </summary>
     internal static int ApplyPercent(int percent, int total)
     {
-        return (int)Math.Round(Convert.ToDecimal(total) * Convert.ToDecimal(percent) / new decimal(100, 0, 0, false, 0));
+        return (int)Math.Round(Convert.ToDecimal(total) * Convert.ToDecimal(percent) / new decimal(100, 0, 0, false, 0), MidpointRounding.AwayFromZero);
     }
 
     /// <summary>
