@@ -265,10 +265,11 @@ namespace Morph.Engine.Statistic {
       var constant = numbers as NumberSelectionVector.Constant;
       if (constant != null) {
         // For a constant selection the exclusive rank position is percentile * (count + 1) - 1 and
-        // must be above zero, or there is no lower neighbour to interpolate from. With 0.25 and 3
-        // values it is 0.25 * 4 - 1 = 0, which reports the too-small error. With 4 values it is
-        // 0.25, and since every value is equal the constant itself is the answer.
-        if (percentile * (Convert.ToDecimal(constant.item2) + 1M) - 1M > 0M) {
+        // must lie within 0..count-1, as in percentileExc. With 0.25 and 3 values it is
+        // 0.25 * 4 - 1 = 0, the smallest value; with 0.9 and 4 values it is 3.5, which reports the
+        // too-small error. Since every value is equal the constant itself is the answer.
+        var rank = percentile * (Convert.ToDecimal(constant.item2) + 1M) - 1M;
+        if (rank >= 0M && rank <= Convert.ToDecimal(constant.item2) - 1M) {
           return Cell.NewNumber(constant.item1);
         }
         return percentileTooSmall(percentile);
