@@ -70,6 +70,16 @@ public class HierarchyPathTests
     }
 
     [Fact]
+    public void An_ancestor_and_a_descendant_may_share_a_label()
+    {
+        var action = NewAction(T("1", "2", "3"), T(null, "1", "2"), T("Sales", "Europe", "Sales"));
+
+        var result = HierarchyPathBuilder.BuildHierarchyColumn(NewContext(), action);
+
+        Assert.Equal(T("Sales", "Sales" + Sep + "Europe", "Sales" + Sep + "Europe" + Sep + "Sales"), PathColumn(result.Fields));
+    }
+
+    [Fact]
     public void A_parent_cycle_fails_instead_of_looping()
     {
         var action = NewAction(T("1", "2"), T("2", "1"), T("a", "b"));
