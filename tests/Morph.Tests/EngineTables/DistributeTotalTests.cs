@@ -48,6 +48,24 @@ public class DistributeTotalTests : IDisposable
         Assert.Equal(new[] { "Weight,Total", "1,25", "n/a,", "3,75" }, File.ReadAllLines(output));
     }
 
+    [Fact]
+    public async Task A_share_beyond_the_decimal_range_fails_with_the_overflow_error()
+    {
+        var project = new Project();
+        var sales = new Table("Sales");
+        var totals = new Table("Totals");
+        project.StartModule.Groups[0].Tables.Add(sales);
+        project.StartModule.Groups[0].Tables.Add(totals);
+        totals.Actions.Add(Import("totals", "Total\n" + decimal.MaxValue + "\n"));
+        sales.Actions.Add(Import("sales", "Weight\n2\n3\n"));
+        var distribute = new DistributeTotalAction { TotalsColumnName = "Total", WeightsColumnName = "Weight" };
+        sales.Actions.Add(distribute);
+        distribute.SecondTable = totals;
+
+        var failure = Assert.IsType<RunSessionState.Failure>(await RunSavedAsync(project, Path.Combine(_folder, "overflow" + Project.STR_FileExtension)));
+        Assert.Contains("overflow occurred", Assert.Single(failure.Item).Message);
+    }
+
     // The project saved, read back and run as the desktop's headless run runs it (the desktop's free licence).
     internal static async Task<RunSessionState> RunSavedAsync(Project project, string projectFile)
     {
