@@ -48,6 +48,22 @@ public class TransformRunnerTests
         Assert.Equal(new[] { Cell.NewNumber(1m), Cell.NewNumber(0m) }, Cells(result.Fields[2]));
     }
 
+    // Sample variance over a constant column by groups: each group counts its own rows, so a one-row group has too
+    // few values (an error cell) instead of the variance 0 of the whole column's three rows.
+    [Fact]
+    public void Statistical_aggregation_of_a_constant_column_counts_the_rows_of_each_group()
+    {
+        var statistics = new StatisticalAggregationAction { ColumnName = "Amount", Variance = true, SamplingType = StatisticalSamplingType.Sample };
+        statistics.GroupColumns.Add("Shop");
+        var shop = Column("Shop", Cell.NewText("a"), Cell.NewText("a"), Cell.NewText("b"));
+        var amount = new Field("Amount", new ConstantColumn(3, Cell.NewNumber(5m)));
+
+        var result = Dispatch(statistics, Place(statistics, shop, amount));
+
+        Assert.Equal(Cell.NewNumber(0m), result.Fields[1][0]);
+        Assert.True(result.Fields[1][1].IsError);
+    }
+
     // Compare tables: a row per column found in one table only, then per shared column the values each table has and
     // the other not (counts, the first table's negated), the measures of its profile that differ (here the largest
     // number) and the first row where the two differ, with the first table's value on the left.
