@@ -64,6 +64,23 @@ public class TransformRunnerTests
         Assert.True(result.Fields[1][1].IsError);
     }
 
+    // Exclusive percentile (Excel's PERCENTILE.EXC): the rank p * (count + 1) - 1 runs from 0, the smallest value,
+    // to count - 1; 20 percent of four values is rank 0, and 90 percent (rank 3.5) is past the largest.
+    [Fact]
+    public void Exclusive_percentile_takes_ranks_from_the_smallest_to_the_largest_value()
+    {
+        var amount = Column("Amount", Cell.NewNumber(4m), Cell.NewNumber(1m), Cell.NewNumber(3m), Cell.NewNumber(2m));
+        Cell PercentileOf(int threshold)
+        {
+            var statistics = new StatisticalAggregationAction { ColumnName = "Amount", Percentile = true, PercentileThreshold = new TypifiedNumber(threshold), PercentileMode = PercentileMode.Exclusive };
+            var result = Dispatch(statistics, Place(statistics, amount));
+            return result.Fields[result.Fields.Length - 1][0];
+        }
+
+        Assert.Equal(Cell.NewNumber(1m), PercentileOf(20));
+        Assert.True(PercentileOf(90).IsError);
+    }
+
     // Compare tables: a row per column found in one table only, then per shared column the values each table has and
     // the other not (counts, the first table's negated), the measures of its profile that differ (here the largest
     // number) and the first row where the two differ, with the first table's value on the left.
