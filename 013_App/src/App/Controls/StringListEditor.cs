@@ -121,7 +121,16 @@ internal sealed partial class StringListEditor : UserControl
 
     public void SetMaxItems(int? value)
     {
+        var hadMax = _MaxCount != null;
         _MaxCount = value;
+        if (!_requestValidationSet)
+        {
+            if (hadMax && value == null)
+            {
+                _btnAdd.IsEnabled = true;
+            }
+            UpdateDataCollection();
+        }
     }
 
     public string NewItemText
@@ -386,7 +395,15 @@ internal sealed partial class StringListEditor : UserControl
         string value = string.Empty;
         if (GetItemProvider() != null)
         {
-            value = await GetItemProvider()();
+            try
+            {
+                value = await GetItemProvider()();
+            }
+            catch
+            {
+                ((ObservableCollection<string>)_dataList).CollectionChanged += OnItemsSourceCollectionChanged;
+                throw;
+            }
             // A null or empty result from the provider cancels the add. The listener must be
             // re-attached before returning, or later outside changes to the list would no longer
             // refresh the rows.
@@ -521,10 +538,10 @@ internal sealed partial class StringListEditor : UserControl
             }
 
             var values = new List<string>();
-            // This reads column 0 and skips row 0 when it is a header. It stops below the maximum
-            // counted from row 0. Example: 5 rows with a header and maxItems 3 read rows 1 and 2,
-            // giving 2 values. Without a header they read rows 0 to 2.
-            for (var i = hasNoHeader ? 0 : 1; i <= Math.Min(dataset.Length, maxItems) - 1; i++)
+            // This reads column 0 and skips row 0 when it is a header. It takes at most maxItems rows
+            // from the first value row. Example: 5 rows with a header and maxItems 3 read rows 1 to
+            // 3, giving 3 values. Without a header they read rows 0 to 2.
+            for (var i = hasNoHeader ? 0 : 1; i <= Math.Min(dataset.Length - 1, maxItems - 1 + (hasNoHeader ? 0 : 1)); i++)
             {
                 var cell = dataset.RefCell(0, i);
                 // Empty cells become empty strings so every read row keeps its place.
@@ -548,8 +565,9 @@ internal sealed partial class StringListEditor : UserControl
                 UpdateDataCollection();
                 OnListChanged(EventArgs.Empty);
 
-                // The size check uses the row count, so a header row counts toward it.
-                if (dataset.Length > maxItems)
+                // The size check counts the value rows without the header row, so it shows only when
+                // values were left out.
+                if (dataset.Length - (hasNoHeader ? 0 : 1) > maxItems)
                 {
                     MessageDialogs.ShowInformation($"{ResourceStrings.GetString(-1182740044)}{maxItems}{ResourceStrings.GetString(-1182739993)}", this);
                 }
