@@ -367,6 +367,7 @@ namespace App.Controls
             job.ProjectTaskDefinition.ResultTableName = ResultTableName;
             job.CloseOnSuccess = CloseOnSuccess;
             job.PromptParameters = PromptParameters;
+            ParameterGrid.GetItems().CollectionChanged -= ParametersCollectionChanged;
             // Stores the grid's collection itself, so later edits to the grid collection also
             // reach the job.
             job.Parameters = ParameterGrid.GetItems();
