@@ -228,7 +228,7 @@ namespace App.Controls
         {
             if (windowWidth <= 0) return;
 
-            double MaxWidth = windowWidth - SplitterColumn.ActualWidth - ListColumn.MinWidth - 20;
+            double MaxWidth = Math.Max(0, windowWidth - SplitterColumn.ActualWidth - ListColumn.MinWidth - 20);
             TagsColumn.MaxWidth = MaxWidth;
             if (TagsColumn.ActualWidth > MaxWidth)
             {
