@@ -209,9 +209,9 @@ namespace JobViews
 
       // The tags column may grow only until the job list keeps its minimum width. The 20 is extra
       // slack. For example, a 1000 wide window with a 3 splitter and a 200 minimum gives 777.
-      var maxWidth = windowWidth
+      var maxWidth = Math.Max(0, windowWidth
                      - this.splitterColumn.ActualWidth
-                     - this.jobListColumn.MinWidth - 20;
+                     - this.jobListColumn.MinWidth - 20);
 
       this.tagsPanelColumn.MaxWidth = maxWidth;
 
