@@ -85,6 +85,7 @@ namespace App.Controls
                 return;
             this.suppressTextChanged = true;
             this.Text = this.pendingText;
+            this.pendingText = string.Empty;
             this.suppressTextChanged = false;
         }
 
