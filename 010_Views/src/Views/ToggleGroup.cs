@@ -175,6 +175,7 @@ using System.Linq;
                     button.Click -= self.OnButtonClick;
                 }));
                 self.panel.Children.Clear();
+                self.selectedIndex = -1;
             }
             
             public int GetItemCount() {
@@ -185,6 +186,7 @@ using System.Linq;
                 this.GetButtons().ForEach(new System.Action<global::System.Windows.Controls.Primitives.ToggleButton>(button => {
                     button.IsChecked = false;
                 }));
+                this.selectedIndex = -1;
             }
             
             /// <summary>
@@ -440,6 +442,7 @@ using System.Linq;
                         return;
                     }
                     self.panel.Children.Clear();
+                    self.selectedIndex = -1;
                     if (!string.IsNullOrEmpty(value)) {
                         foreach (var item in value.Split(';')) {
                             self.AddButton(item, null, default(double?), default(double?), null);
