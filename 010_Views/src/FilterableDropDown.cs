@@ -495,12 +495,13 @@ internal abstract class FilterableDropDown<T> : UserControl where T : class
 		// Column 0 is the check-image column.
 		if (column == 0)
 		{
+			int intPinnedCount = intVisibleCountSelected;
 			bool blnChecked = ToggleChecked(row);
 
 			// The clicked row is below the pinned block. Checking it inserts a pinned copy above,
 			// so the selection moves down one row to stay on the same item. Unchecking removes a
 			// copy above, so it moves up one.
-			if (row > intVisibleCountSelected - 1)
+			if (row > intPinnedCount - 1)
 			{
 				if (blnChecked)
 				{
