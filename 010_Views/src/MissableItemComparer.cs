@@ -29,7 +29,7 @@ internal sealed class MissableItemComparer : IEqualityComparer<MissableItem>
         {
             return ValueComparer.Equals(x.Value, y.Value);
         }
-        return x.Value.Equals(y.Value);
+        return object.Equals(x.Value, y.Value);
     }
 
     /// <summary>
