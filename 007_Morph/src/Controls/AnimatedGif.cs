@@ -58,9 +58,15 @@ namespace Morph.Controls
             set
             {
                 _animatedSource = value;
-                // Every set rebuilds the decoder and animation; a running animation keeps the old
-                // one until StartAnimation is called again.
+                // Every set rebuilds the decoder and animation; the running animation is stopped
+                // first, so it never indexes the new decoder with the old frame count, and is
+                // started again while the control is visible.
+                StopAnimation();
                 Initialize();
+                if (IsVisible)
+                {
+                    StartAnimation();
+                }
             }
         }
 
