@@ -48,7 +48,6 @@ internal class ButtonEx : Button
     /// <inheritdoc />
     protected override void OnMouseMove(MouseEventArgs e)
     {
-        // The base handler is not called, so Button's own mouse-move handling is skipped.
         if (e.LeftButton == MouseButtonState.Pressed && _ptStartMove != null && ControlsUtil.IsBigMouseMove(_ptStartMove.Value, e.GetPosition(this), BigMouseMoveDelta, BigMouseMoveDelta))
         {
             // The start point is cleared before raising, so one press raises the event at most
@@ -56,6 +55,10 @@ internal class ButtonEx : Button
             _ptStartMove = null;
             OnBigMouseMove(e);
         }
+
+        // The base handler keeps the pressed state in step with the pointer, so a release outside
+        // the button does not click.
+        base.OnMouseMove(e);
     }
 
     /// <summary>
