@@ -1032,6 +1032,9 @@ namespace Morph.Controls.ListViewControl
                         if (imageIndex > -1 && ImageClickCallback != null)
                         {
                             ImageClickCallback(ActiveIndex, imageIndex);
+                            _suppressColumnSorting = false;
+                            _ptStartMove = null;
+                            base.OnMouseUp(e);
                             return;
                         }
                         ItemClickCallback?.Invoke(ActiveIndex);
