@@ -71,9 +71,7 @@ internal sealed class RadioButtonGroup : UserControl
         }
 
         SelectedIndex = index;
-        TextBlock
-            textBlock = (TextBlock)((RadioButton)sender).Content;
-        RaiseSelectionChanged(textBlock.Text);
+        RaiseSelectionChanged(GetButtonText((RadioButton)sender));
     }
 
     public string ItemsText
@@ -101,11 +99,13 @@ internal sealed class RadioButtonGroup : UserControl
 
     public string[] GetItemTexts()
     {
-        return
-            (from radioButton in GetRadioButtons()
-             select radioButton.Content as TextBlock
-                    into textBlock
-             select textBlock.Text).ToArray();
+        return GetRadioButtons().Select(GetButtonText).ToArray();
+    }
+
+    private static string GetButtonText(RadioButton radioButton)
+    {
+        // A TextBlock content gives its Text; any other content gives its string form.
+        return radioButton.Content is TextBlock textBlock ? textBlock.Text : radioButton.Content?.ToString() ?? string.Empty;
     }
 
     public void SetItems(string[] items)
@@ -135,7 +135,7 @@ internal sealed class RadioButtonGroup : UserControl
             return string.Empty;
         }
 
-        return ((TextBlock)GetRadioButtons()[index].Content).Text;
+        return GetButtonText(GetRadioButtons()[index]);
     }
 
     public string GetSelectedText()
