@@ -133,6 +133,8 @@ namespace App.Controls
                     AddItem(item);
                 }
             }
+
+            UpdateSelection(SelectedIndex);
         }
 
         public string GetItemText(int index)
