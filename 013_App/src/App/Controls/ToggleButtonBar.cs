@@ -304,10 +304,9 @@ namespace App.Controls
 
         public void SelectByTag(object tag)
         {
-            // Tags are compared with object ==, which is reference equality, so a separately boxed
-            // equal value will not match. SingleOrDefault throws InvalidOperationException if two
-            // buttons share the same tag object.
-            ToggleButton? toggle = GetItems().SingleOrDefault(x => x.Tag == tag);
+            // Tags are compared with Equals, so a separately boxed equal value matches.
+            // SingleOrDefault throws InvalidOperationException if two buttons share an equal tag.
+            ToggleButton? toggle = GetItems().SingleOrDefault(x => Equals(x.Tag, tag));
             if (toggle != null)
             {
                 // Unchecking does not raise Checked, so no selection event fires here.
