@@ -372,13 +372,13 @@ namespace App
         }
 
         /// <summary>
-        /// Matches tags by reference, and SingleOrDefault throws if two buttons share the tag.
+        /// Matches tags with Equals, and SingleOrDefault throws if two buttons share an equal tag.
         /// Checking the match raises Checked, which goes through ButtonChecked and SelectIndex, so
         /// selectedIndex and SelectionChanged follow. An unknown tag changes nothing.
         /// </summary>
         public void SelectByTag(object tag)
         {
-            ToggleButton selectedButton = this.GetButtons().SingleOrDefault(button => button.Tag == tag);
+            ToggleButton selectedButton = this.GetButtons().SingleOrDefault(button => object.Equals(button.Tag, tag));
             
             if (null != selectedButton)
             {
