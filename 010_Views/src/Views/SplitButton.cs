@@ -74,6 +74,21 @@ namespace Views
                 this.arrowButton.IsChecked = false;
             };
             DependencyPropertyDescriptor.FromProperty(ButtonBase.IsPressedProperty, typeof(ButtonBase)).AddValueChanged(this.arrowButton, this.OnPressedChanged);
+            // The pressed-state handlers are detached while the control is unloaded and attached
+            // again when it is loaded, so the descriptor does not keep the control alive.
+            var pressedDescriptor = DependencyPropertyDescriptor.FromProperty(ButtonBase.IsPressedProperty, typeof(ButtonBase));
+            this.Unloaded += (sender, e) =>
+            {
+                pressedDescriptor.RemoveValueChanged(this.button, this.OnPressedChanged);
+                pressedDescriptor.RemoveValueChanged(this.arrowButton, this.OnPressedChanged);
+            };
+            this.Loaded += (sender, e) =>
+            {
+                pressedDescriptor.RemoveValueChanged(this.button, this.OnPressedChanged);
+                pressedDescriptor.RemoveValueChanged(this.arrowButton, this.OnPressedChanged);
+                pressedDescriptor.AddValueChanged(this.button, this.OnPressedChanged);
+                pressedDescriptor.AddValueChanged(this.arrowButton, this.OnPressedChanged);
+            };
 
             Path arrow = new Path
             {
