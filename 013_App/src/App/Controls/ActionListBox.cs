@@ -152,6 +152,8 @@ internal sealed class ActionListBox : ListBox
     /// </summary>
     public void SetItemContextMenu(ContextMenu? value)
     {
+        if (this.ItemContainerStyle.IsSealed)
+            this.ItemContainerStyle = new Style(typeof(ListBoxItem), this.ItemContainerStyle);
         if (value != null)
             this.ItemContainerStyle.Setters.Add(new Setter(ContextMenuProperty, value));
         else
@@ -175,7 +177,7 @@ internal sealed class ActionListBox : ListBox
         if (SelectionMode != SelectionMode.Single) return;
         if (sender is ListBoxItem item)
         {
-            this.SelectedItem = item;
+            this.SelectedItem = this.ItemContainerGenerator.ItemFromContainer(item);
             item.IsSelected   = true;
         }
 
