@@ -183,6 +183,12 @@ namespace Morph.Controls
         {
             set
             {
+                // Once containers have been generated the style is sealed, so a derived one takes
+                // the new setter.
+                if (ItemContainerStyle.IsSealed)
+                {
+                    ItemContainerStyle = new Style(typeof(ListBoxItem), ItemContainerStyle);
+                }
                 // A null menu is still written as a setter so a menu set earlier is overridden.
                 if (value == null)
                 {
@@ -211,9 +217,9 @@ namespace Morph.Controls
             }
             if (sender is ListBoxItem lbi)
             {
-                // Assigning the container rather than its Content to SelectedItem; the IsSelected
-                // line after it is what selects the row when the container is not itself an item.
-                SelectedItem = lbi;
+                // The data item of the container is assigned to SelectedItem (the container itself
+                // when it is its own item), and the row is marked selected.
+                SelectedItem = ItemContainerGenerator.ItemFromContainer(lbi);
                 lbi.IsSelected = true;
             }
             if (e.LeftButton == MouseButtonState.Pressed)
