@@ -162,7 +162,7 @@ namespace App.Controls
             {
                 throw new SystemFailureException($"Could not convert a text to a {nameof(Enum)} value.");
             }
-            object? enumValue = EnumUtil.GetEnumFromDescription(enumDescription, typeof(T));
+            object? enumValue = LocalizedEnumUtil.GetEnumFromDescription(enumDescription, typeof(T));
             if (enumValue != null)
             {
                 return (T)enumValue;
