@@ -152,7 +152,7 @@ internal sealed class RadioButtonGroup : UserControl
             throw new SystemFailureException(ResourceText.aqa(1453149567));
         }
 
-        object value = EnumUtil.GetEnumFromDescription(text, typeof(T));
+        object value = LocalizedEnumUtil.GetEnumFromDescription(text, typeof(T));
         if (value == null)
         {
             throw new SystemFailureException(ResourceText.aqa(1453149482) + typeof(T).FullName +
