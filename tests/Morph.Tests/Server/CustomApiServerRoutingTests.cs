@@ -145,4 +145,18 @@ public class CustomApiServerRoutingTests
         Assert.Equal("GET, DELETE", refused.response.Headers["Allow"].ToString());
         Assert.Null(handler.Routed);
     }
+
+    // An endpoint that shares the GET of its path with one endpoint and the POST with another conflicts with
+    // both, and each of them with it.
+    [Fact]
+    public async Task An_endpoint_sharing_two_methods_of_its_path_with_two_others_conflicts_with_both()
+    {
+        var module = await Module(("orders", "orders", new[] { "GET", "POST" }), ("list", "orders", new[] { "GET" }), ("add", "orders", new[] { "POST" }));
+        string[] Conflicts(string name) => module.Endpoints.Items.Single(e => e.Definition.EndpointName == name)
+            .CrossLinks.SameURLPathEndpoints.Select(d => d.EndpointName).OrderBy(n => n).ToArray();
+
+        Assert.Equal(new[] { "add", "list" }, Conflicts("orders"));
+        Assert.Equal(new[] { "orders" }, Conflicts("list"));
+        Assert.Equal(new[] { "orders" }, Conflicts("add"));
+    }
 }
