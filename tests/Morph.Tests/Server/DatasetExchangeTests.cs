@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -49,5 +50,24 @@ public class DatasetExchangeTests
         {
             Assert.True(dismissed.IsNotFound);
         }
+    }
+
+    // A put whose writer fails partway (the client's connection drops) throws and leaves no container in the
+    // store's folder.
+    [Fact]
+    public async Task A_put_whose_writer_fails_leaves_no_container_behind()
+    {
+        var store = new WebConsoleDatasetExchangeStore();
+        store.EnsureInitialized();
+        var folder = Path.Combine(Path.GetTempPath(), "DatasetExchange", "wcx");
+        var before = Directory.GetFiles(folder, "*.xdset");
+
+        await Assert.ThrowsAsync<IOException>(() => store.PutStreamAsync(async stream =>
+        {
+            await stream.WriteAsync(new byte[1000]);
+            throw new IOException("The connection was closed.");
+        }, "sales", DatasetExchangeDefaults.TicketTtl, CancellationToken.None));
+
+        Assert.Equal(before, Directory.GetFiles(folder, "*.xdset"));
     }
 }
