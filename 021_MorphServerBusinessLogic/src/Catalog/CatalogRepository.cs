@@ -943,8 +943,9 @@ namespace Morph.Server.BusinessLogic.Catalog
 
         private static bool IsValidUri(string uri)
         {
-            // Null becomes an empty string, so TryCreate fails on it. Only absolute URIs pass.
-            return Uri.TryCreate(uri ?? string.Empty, UriKind.Absolute, out _);
+            // Null becomes an empty string, so TryCreate fails on it. Only absolute URIs pass; a
+            // rooted path such as "/x", which Unix-like hosts read as a file URI, does not.
+            return Uri.TryCreate(uri ?? string.Empty, UriKind.Absolute, out _) && !uri.StartsWith("/");
         }
 
         /// <summary>
