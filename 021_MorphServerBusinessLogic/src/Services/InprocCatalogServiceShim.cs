@@ -377,14 +377,12 @@ namespace Morph.Server.BusinessLogic.Services
             }
             
             List<string> fieldNamesToDelete;
-            // The deletion set uses Except, which compares names with ordinal, case-sensitive
-            // matching. The removal loop that follows matches ignoring case. Example: an existing
-            // "Amount" with a requested "amount" is listed for deletion, the removal finds
-            // "Amount" and drops it, and then the update loop adds "amount" back as a new text
-            // field.
+            // The deletion set matches names ignoring case, as the removal and update loops that
+            // follow do. Example: an existing "Amount" with a requested "amount" is kept and
+            // updated, not deleted and added back as a new text field.
             if (deleteNotMatchedFields)
                 fieldNamesToDelete = (entityFields?.Select(f => f.Name)
-                                      .Except(requestedIsOptionalDataFieldValue.Select(s => s.FieldName)) 
+                                      .Except(requestedIsOptionalDataFieldValue.Select(s => s.FieldName), StringComparer.OrdinalIgnoreCase) 
                                      ?? Enumerable.Empty<string>())
                     .ToList();
             else 
@@ -479,9 +477,9 @@ namespace Morph.Server.BusinessLogic.Services
             if (entity.Type == CatalogEntityType.Directory)
                 throw new Exception($"Cannot update fields for directory '{targetAssetPath}'");
 
-            // Clear assumes metadata was loaded. An item whose Metadata is null makes this throw.
+            // An item with no metadata has nothing to clear and is still saved.
             if (specicFields is null)
-                entity.Metadata.Clear();
+                entity.Metadata?.Clear();
             else
             {
                 foreach (var field in specicFields.Value)
