@@ -1,3 +1,4 @@
+using System.Data;
 using System.IO;
 using Morph.Server.BusinessLogic.Catalog;
 using Morph.Server.BusinessLogic.Services;
@@ -51,4 +52,18 @@ public class CatalogRepositoryTests
         Assert.Equal("Sales 2", catalog.Get(newSales.Id).DisplayName);
         Assert.Equal("Archive\\Sales", catalog.Get(sales.Id).FullPath);
     }
+
+    // A directory moved under one of its own subdirectories would leave the catalog with a parent cycle, cut off from
+    // the root; the move is refused and the tree stays as it was.
+    [Fact]
+    public void A_directory_moved_into_its_own_subdirectory_is_refused()
+    {
+        var (catalog, _, _) = TwoLinks();
+        var reports = catalog.CreateDirectory("Reports", null, "ann");
+        var year = catalog.CreateDirectory("2026", reports.Id, "ann");
+
+        Assert.Throws<ConstraintException>(() => catalog.MoveDirectory(reports.Id, year.Id, "bob", CatalogSetItemOptions.OnCollision.Fail));
+        Assert.Equal("Reports\\2026\\", catalog.Get(year.Id).FullPath);
+    }
+
 }
