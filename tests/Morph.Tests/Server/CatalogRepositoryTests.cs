@@ -66,4 +66,19 @@ public class CatalogRepositoryTests
         Assert.Equal("Reports\\2026\\", catalog.Get(year.Id).FullPath);
     }
 
+    // The search looks names up without their accents, so a search for "cafe" finds the item named "Café".
+    [Fact]
+    public void A_search_without_accents_finds_an_item_named_with_them()
+    {
+        var (catalog, _, _) = TwoLinks();
+        var cafe = catalog.CreateItem(new CatalogEntity
+        {
+            DisplayName = "Café", Type = CatalogEntityType.StaticLink, ResultDetail = new CatalogStaticUriResult { URL = "https://example.org/cafe" },
+        }, null, "ann");
+
+        var (items, _) = catalog.Search(new[] { new CatalogSearchToken { TokenKind = CatalogSearchTokenKind.Freetext, Needle = "cafe" } },
+            CatalogSearchScope.Build(CatalogSearchScope.ScopeId.Everywhere, null), false, 0, 10);
+
+        Assert.Equal(cafe.Id, Assert.Single(items).Entity.Id);
+    }
 }
