@@ -163,7 +163,7 @@ internal sealed class RadioButtonGroup : UserControl
             throw new SystemFailureException("Failed to get selected enum text");
         }
 
-        object selected = EnumUtil.GetEnumFromDescription(selectedText, typeof(T));
+        object selected = LocalizedEnumUtil.GetEnumFromDescription(selectedText, typeof(T));
         return selected == null
                ? throw new SystemFailureException($"Can't get item {typeof(T).FullName} from RadioButtonGroup item text \"{selectedText}\"")
                : (T)selected;
@@ -171,7 +171,7 @@ internal sealed class RadioButtonGroup : UserControl
 
     public void SetSelectedEnum<T>(T value) where T : Enum
     {
-        int index = IndexOfOption(EnumUtil.GetEnumDescription(value));
+        int index = IndexOfOption(LocalizedEnumUtil.GetEnumDescription(value));
         // A description that is not among the options gives -1, which unchecks every button.
         SelectedIndex = index;
     }
@@ -272,9 +272,9 @@ internal sealed class RadioButtonGroup : UserControl
 
     public void SelectByTag(object tag)
     {
-        // Tags are compared by reference, so an equal but distinct boxed value or string does not
-        // match. Two buttons with the same tag make SingleOrDefault throw.
-        RadioButton toSet = GetButtons().SingleOrDefault(b => b.Tag == tag);
+        // Tags are compared with Equals, so an equal but distinct boxed value or string matches.
+        // Two buttons with the same tag make SingleOrDefault throw.
+        RadioButton toSet = GetButtons().SingleOrDefault(b => Equals(b.Tag, tag));
         if (toSet != null)
         {   // Set it first for UI display, will trigger value event too.
             (GetButtons()).Except([toSet]).ToList().ForEach(button => button.IsChecked = false);
