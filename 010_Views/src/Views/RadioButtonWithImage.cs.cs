@@ -29,11 +29,11 @@ namespace Views
 
         private Orientation layoutOrientation;
         /// <summary>
-        /// Both default to black so the Set*Foreground methods have a brush to fall back on before
-        /// any caller sets one.
+        /// Applied by the Set*Foreground methods and, once set, on check changes; until then the
+        /// text keeps the theme foreground.
         /// </summary>
-        private Brush checkedForegroundBrush = Brushes.Black;
-        private Brush uncheckedForegroundBrush = Brushes.Black;
+        private Brush checkedForegroundBrush;
+        private Brush uncheckedForegroundBrush;
 
         public ImageToggleButton2()
         {
@@ -84,6 +84,10 @@ namespace Views
             {
                 this.iconImage.Source = this.checkedImageSource;
             }
+            if (this.checkedForegroundBrush != null)
+            {
+                this.labelTextBlock.Foreground = this.checkedForegroundBrush;
+            }
             base.OnChecked(e);
         }
 
@@ -92,6 +96,10 @@ namespace Views
             if (this.uncheckedImageSource != null)
             {
                 this.iconImage.Source = this.uncheckedImageSource;
+            }
+            if (this.uncheckedForegroundBrush != null)
+            {
+                this.labelTextBlock.Foreground = this.uncheckedForegroundBrush;
             }
             base.OnUnchecked(e);
         }
@@ -313,8 +321,7 @@ namespace Views
         public void SetCheckedForeground(Brush foreground)
         {
             checkedForegroundBrush = foreground;
-            // The foreground is applied now only in the checked state; nothing else in this class
-            // switches it on toggle.
+            // Shown now only in the checked state; OnChecked applies it on later toggles.
             if (IsChecked!.Value && labelTextBlock != null)
             {
                 labelTextBlock.Foreground = this.checkedForegroundBrush;
