@@ -26,8 +26,9 @@ namespace Views
 
         private Orientation orientation;
 
-        private Brush checkedFontColor = Brushes.Black;
-        private Brush unCheckedFontColor = Brushes.Black;
+        // Applied once set, also on check changes; until then the caption keeps the theme colour.
+        private Brush checkedFontColor;
+        private Brush unCheckedFontColor;
 
         public ImageToggleButton()
         {
@@ -78,6 +79,11 @@ namespace Views
                 LabelImage.Source = checkedImage;
             }
 
+            if (checkedFontColor != null)
+            {
+                LabelText.Foreground = checkedFontColor;
+            }
+
             base.OnChecked(e);
         }
 
@@ -86,6 +92,11 @@ namespace Views
             if (unCheckedImage != null)
             {
                 LabelImage.Source = unCheckedImage;
+            }
+
+            if (unCheckedFontColor != null)
+            {
+                LabelText.Foreground = unCheckedFontColor;
             }
 
             base.OnUnchecked(e);
