@@ -158,11 +158,18 @@ namespace Morph.Controls.ListViewControl
         private void control_Loaded(object sender, RoutedEventArgs e)
         {
             // This is here because we only have a ScrollOwner after the control is loaded.
-            ScrollOwner.ScrollChanged += (s2, e2) => Refresh();
+            ScrollOwner.ScrollChanged -= scrollOwner_ScrollChanged;
+            ScrollOwner.ScrollChanged += scrollOwner_ScrollChanged;
+        }
+        //==================================================================================================
+        private void scrollOwner_ScrollChanged(object sender, ScrollChangedEventArgs e)
+        {
+            Refresh();
         }
         //==================================================================================================
         private void control_Unloaded(object sender, RoutedEventArgs e)
         {
+            if (ScrollOwner != null) ScrollOwner.ScrollChanged -= scrollOwner_ScrollChanged;
             CloseToolTip();
         }
         //==================================================================================================
@@ -773,11 +780,11 @@ namespace Morph.Controls.ListViewControl
                     e.Handled = true;
                     break;
                 case Key.PageUp:
-                    index = ActiveIndex - _visibleItemCount >= 0 ? ActiveIndex - _visibleItemCount : 0;
+                    index = ActiveIndex - _visibleItemCount >= 0 ? ActiveIndex - _visibleItemCount : Math.Min(0, ItemCount - 1);
                     e.Handled = true;
                     break;
                 case Key.Home:
-                    index = 0;
+                    index = Math.Min(0, ItemCount - 1);
                     e.Handled = true;
                     break;
                 case Key.End:
@@ -1404,7 +1411,7 @@ namespace Morph.Controls.ListViewControl
         {
             SelectedItems.Clear();
             
-            foreach (var itm in this.ItemsSource)
+            foreach (var itm in this.ItemsSource ?? Array.Empty<object>())
             {
                 SelectedItems.Add(itm);
             }
