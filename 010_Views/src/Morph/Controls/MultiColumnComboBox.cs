@@ -293,10 +293,9 @@ namespace Morph.Controls
 
         protected virtual string GetImageToolTipCallback(int itemIndex, int imageIndex)
         {
-            // The index is checked against Items, not the grid's current source. Once a filter or
-            // sort changes the rows, the index may point at a different item than the one drawn.
-            if (!Items.IsListNullOrEmpty() && NumberUtil.IsBetween(itemIndex, 0, Items.Count - 1, true, true) &&
-                Items[itemIndex] == MissingItem && imageIndex == 0)
+            // The index is a row of the grid's current source, which a filter or sort reorders.
+            if (!_lvwItems.GetItemsSource().IsListNullOrEmpty() && NumberUtil.IsBetween(itemIndex, 0, _lvwItems.GetItemsSource().Count - 1, true, true) &&
+                (T)_lvwItems.GetItemsSource()[itemIndex] == MissingItem && imageIndex == 0)
             {
                 return StrMissing;
             }
@@ -723,14 +722,13 @@ namespace Morph.Controls
             get { return _lvwItems.GetSelectedIndex(); }
             set
             {
-                // The range is checked against the grid's row count, but the item is taken from
-                // Items. While a filter is active these can differ.
+                // The index is a row of the grid's current source, which a filter may narrow.
                 if ((value < 0 || !NumberUtil.IsBetween(value, 0, _lvwItems.GetRowCount() - 1, true, true)))
                 {
                     SelectedItem = null;
                     return;
                 }
-                SelectedItem = Items[value];
+                SelectedItem = (T)_lvwItems.GetItemsSource()[value];
             }
         }
 
