@@ -171,7 +171,7 @@ namespace Morph.Controls
 
             // Space is swallowed so it never enters the text. The arrow keys are handled so the
             // caret does not move.
-            base.OnKeyDown(e);
+            base.OnPreviewKeyDown(e);
         }
 
         protected override void OnMouseWheel(MouseWheelEventArgs e)
@@ -198,10 +198,10 @@ namespace Morph.Controls
         /// <param name="e">Event arguments.</param>
         protected override void OnPreviewTextInput(TextCompositionEventArgs e)
         {
-            // When the text is within one character of MaxLength, this handler returns without
-            // marking the event handled.
+            // When the text is within one character of MaxLength, the new character is dropped.
             if (MaxLength > 0 && Text.Length >= (MaxLength - 1))
             {
+                e.Handled = true;
                 return;
             }
 
@@ -503,11 +503,11 @@ namespace Morph.Controls
             decimal increment = GetIncrement();
             decimal? value = Value;
 
-            // When the field is empty, the first step lands at MinValue plus the step. If MinValue
-            // is null, the lifted addition gives null and the field stays empty.
+            // When the field is empty, the first step lands at MinValue (0 when unset) plus the
+            // step.
             if (value == null)
             {
-                value = MinValue + increment;
+                value = (MinValue ?? decimal.Zero) + increment;
             }
             else
             {
