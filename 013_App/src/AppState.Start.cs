@@ -101,10 +101,13 @@ internal static partial class AppState
 
   private static void OnDomainUnhandledException(object sender, UnhandledExceptionEventArgs e)
   {
-    Mouse.OverrideCursor = null;
-    MessageDialogs.ShowException((Exception)e.ExceptionObject, (Window)null);
-    isErrorShutdown = true;
-    Application.Current.Shutdown(1);
+    Application.Current.Dispatcher.Invoke((Action)(() =>
+    {
+      Mouse.OverrideCursor = null;
+      MessageDialogs.ShowException((Exception)e.ExceptionObject, (Window)null);
+      isErrorShutdown = true;
+      Application.Current.Shutdown(1);
+    }));
   }
 
   private static void OnDispatcherUnhandledException(object sender, DispatcherUnhandledExceptionEventArgs e)
