@@ -243,7 +243,7 @@ namespace Morph.Launcher.Jobs
 
             // Reserve the splitter, the right column's minimum and a 20 px margin. For example,
             // 1000 − 5 − 200 − 20 = 775.
-            double maxWidth = width - colSplitter.ActualWidth - colRight.MinWidth - 20;
+            double maxWidth = Math.Max(0, width - colSplitter.ActualWidth - colRight.MinWidth - 20);
 
             // keep a min width of the right scrollviewer so it's still usable
             colLeft.MaxWidth = maxWidth;
