@@ -196,8 +196,8 @@ namespace Views
         {
             // The side column may grow only until the content column keeps its MinWidth, with 20
             // px spare. Example: window 1000, splitter 5, min 200 gives a side maximum of 775. A
-            // small window can make this negative.
-            double width = e.NewSize.Width - SplitterColumn.ActualWidth - ContentColumn.MinWidth - 20;
+            // small window gives 0, not a negative width.
+            double width = System.Math.Max(0, e.NewSize.Width - SplitterColumn.ActualWidth - ContentColumn.MinWidth - 20);
 
             SideColumn.MaxWidth = width;
             // MaxWidth alone does not shrink a fixed Width already larger than the new limit, so
