@@ -30,10 +30,10 @@ namespace Morph {
 
     public static string ConvertToRelativePathIfInProjectDirectory(string fileName, string projectFilePath) {
       // Empty, UNC or '//' paths, and files outside the project folder, are returned unchanged.
-      // The prefix test is plain text, so C:\proj2\x also passes for C:\proj.
+      // The folder must end at a separator, so C:\proj2\x does not pass for C:\proj.
       if(string.IsNullOrEmpty(fileName) || string.IsNullOrEmpty(projectFilePath) ||
          FileSystemUtil.PathIsUNC(fileName) || FileSystemUtil.PathIsUNC(projectFilePath) ||
-         fileName.StartsWith(@"//") || !StringUtil.StringStartsWithCaseInsensitive(fileName, Path.GetDirectoryName(projectFilePath)))
+         fileName.StartsWith(@"//") || !IsUnderDirectory(fileName, Path.GetDirectoryName(projectFilePath)))
         return fileName;
 
       try {
@@ -44,6 +44,15 @@ namespace Morph {
       }
 
       return fileName;
+    }
+
+    private static bool IsUnderDirectory(string fileName, string directory) {
+      if(!StringUtil.StringStartsWithCaseInsensitive(fileName, directory))
+        return false;
+      if(string.IsNullOrEmpty(directory) || directory.EndsWith('\\') || directory.EndsWith('/') || fileName.Length == directory.Length)
+        return true;
+      char next = fileName[directory.Length];
+      return next == '\\' || next == '/';
     }
   }
 }
