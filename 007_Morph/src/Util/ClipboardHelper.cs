@@ -40,9 +40,7 @@ namespace Morph.Util {
       }
       catch(Exception ex) {
         ExceptionHandlerCallback?.Invoke(ex, "Copy data to Clipboard", string.Empty);
-        // Here ex.Message goes into Localize and not into string.Format, so the {0} placeholder
-        // depends on how Localize handles that argument.
-        MessageBoxHelper.ErrorMessageBox(string.Format(Localizer.Localize("Cannot copy value. An error has occurred:\r\n{0}", ex.Message)), owner);
+        MessageBoxHelper.ErrorMessageBox(string.Format(Localizer.Localize("Cannot copy value. An error has occurred:\r\n{0}"), ex.Message), owner);
       }
     }
   }
