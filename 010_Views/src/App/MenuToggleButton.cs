@@ -66,6 +66,11 @@ namespace App
         {
             this.OpenMenu();
             base.OnChecked(e);
+            // A cancelled MenuOpening leaves no menu open, so the button is unchecked again.
+            if ((this.menu == null) || !this.menu.IsOpen)
+            {
+                this.IsChecked = false;
+            }
         }
 
         protected override void OnUnchecked(RoutedEventArgs e)
@@ -76,7 +81,7 @@ namespace App
 
         /// <summary>
         /// Does nothing if the menu is already open, so it is safe to call again while checked. A
-        /// cancelled MenuOpening leaves the menu closed while IsChecked stays true.
+        /// cancelled MenuOpening leaves the menu closed (OnChecked then unchecks the button).
         /// </summary>
         public void OpenMenu()
         {
