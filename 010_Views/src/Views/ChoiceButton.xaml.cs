@@ -60,6 +60,11 @@ internal sealed partial class ChoiceButton : ToggleButton
     {
         OpenMenu();
         base.OnChecked(e);
+        // A cancelled opening leaves no menu open, so the button is unchecked again.
+        if (cm == null || !cm.IsOpen)
+        {
+            IsChecked = false;
+        }
     }
 
     protected override void OnUnchecked(RoutedEventArgs e)
@@ -72,8 +77,8 @@ internal sealed partial class ChoiceButton : ToggleButton
     {
         if (cm != null && cm.IsOpen == false)
         {
-            // Closing handlers can cancel the opening; the menu then stays closed while the button
-            // still becomes checked.
+            // Closing handlers can cancel the opening; the menu then stays closed (OnChecked then
+            // unchecks the button).
             CancelEventArgs args = new();
             OnClosing(args);
             if (args.Cancel)
