@@ -82,7 +82,7 @@ public class TransformRunnerTests
     }
 
     // Compare tables: a row per column found in one table only, then per shared column the values each table has and
-    // the other not (counts, the first table's negated), the measures of its profile that differ (here the largest
+    // the other not (counts), the measures of its profile that differ (here the largest
     // number) and the first row where the two differ, with the first table's value on the left.
     [Fact]
     public void Compare_tables_lists_the_columns_values_bounds_and_first_row_that_differ()
@@ -97,7 +97,7 @@ public class TransformRunnerTests
         var result = Dispatch(compare, context);
 
         Assert.Equal(new[] { "B", "C", "A", "A", "A", "A" }, Array.ConvertAll(Cells(result.Fields[1]), c => c.ToString()));
-        Assert.Equal(new[] { Cell.Nothing, Cell.Nothing, Cell.NewNumber(0m), Cell.NewNumber(-1m), Cell.NewNumber(3m), Cell.NewNumber(3m) }, Cells(result.Fields[2]));
+        Assert.Equal(new[] { Cell.Nothing, Cell.Nothing, Cell.NewNumber(0m), Cell.NewNumber(1m), Cell.NewNumber(3m), Cell.NewNumber(3m) }, Cells(result.Fields[2]));
         Assert.Equal(new[] { Cell.Nothing, Cell.Nothing, Cell.NewNumber(1m), Cell.NewNumber(0m), Cell.NewNumber(5m), Cell.NewNumber(5m) }, Cells(result.Fields[3]));
         Assert.Equal(Cell.NewText(nameof(ColumnProfile.MaxNumber)), result.Fields[0][4]);
     }
