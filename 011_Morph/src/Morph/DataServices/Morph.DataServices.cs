@@ -100,11 +100,11 @@ namespace Morph.DataServices {
       }
 
       if (string.IsNullOrEmpty(source)) {
-        return target.Length;
+        return System.Math.Min(target == null ? 0 : target.Length, threshold);
       }
 
       if (string.IsNullOrEmpty(target)) {
-        return source.Length;
+        return System.Math.Min(source.Length, threshold);
       }
 
       var lengthDifference = source.Length - target.Length;
