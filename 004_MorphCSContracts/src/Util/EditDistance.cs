@@ -69,9 +69,9 @@ namespace Morph.CSContracts.Util
             if (source == target)
                 return 0;
             if (string.IsNullOrEmpty(source))
-                return target.Length;
+                return System.Math.Min(target == null ? 0 : target.Length, threshold);
             if (string.IsNullOrEmpty(target))
-                return source.Length;
+                return System.Math.Min(source.Length, threshold);
 
             var srcLength = source.Length;
             var tgtLength = target.Length;
