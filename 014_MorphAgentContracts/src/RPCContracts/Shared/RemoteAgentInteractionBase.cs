@@ -77,7 +77,7 @@ namespace Morph.AgentContracts.RPCContracts.Shared
 			}
 			catch (Exception e)
 			{
-				if (e is CommunicationException || e is TimeoutException) // faulted channel? try again once
+				if ((e is CommunicationException || e is TimeoutException) && !(e is FaultException)) // faulted channel? try again once
 				{
 					try
 					{
@@ -100,7 +100,7 @@ namespace Morph.AgentContracts.RPCContracts.Shared
 			}
 			catch (Exception e)
 			{
-				if (e is CommunicationException || e is TimeoutException) // faulted channel? try again once
+				if ((e is CommunicationException || e is TimeoutException) && !(e is FaultException)) // faulted channel? try again once
 				{
 					try
 					{
