@@ -44,6 +44,19 @@ public class EnumerateRunnerTests
         Assert.Equal("K", fields[2].Name);
     }
 
+    // Repeating after every row: each row is 1 and the repetitions count the rows.
+    [Fact]
+    public void Enumerate_rows_repeating_after_one_numbers_each_row_as_its_own_repetition()
+    {
+        var action = new EnumerateRowsAction { Repeat = true, RepeatAfter = new TypifiedNumber(1), AddRepetitionCountColumn = true };
+        action.FirstInput = Input("a", "b", "c");
+
+        var fields = ActionColumnBuilder.BuildRowFields(NewContext(), action);
+
+        Assert.Equal(Numbers(1, 1, 1), Column(fields, 0));
+        Assert.Equal(Numbers(1, 2, 3), Column(fields, 1));
+    }
+
     // Without Repeat the action holds no RepeatAfter (it is neither set nor saved then).
     [Fact]
     public void Enumerate_rows_without_repeat_numbers_every_row()
