@@ -538,6 +538,19 @@ public class TableRunnerTests
         Assert.Equal(new[] { Cell.NewText("A"), Cell.NewText("b"), Cell.NewText("A") }, Column(result.Fields, "Group"));
     }
 
+    // With no value selected no cell matches, so every cell keeps its value.
+    [Fact]
+    public void Group_with_no_selected_value_keeps_the_values_of_the_lookup_column()
+    {
+        var action = WithInput(new GroupAction { LookupColumnName = "Region" });
+        action.AddReplaceColumn.ColumnName = "Group";
+        action.GroupValue.Value = "A";
+
+        var result = GroupActionLowering.ApplyGroupAction(NewContext(), action);
+
+        Assert.Equal(new[] { Cell.NewText("a"), Cell.NewText("b"), Cell.NewText("a") }, Column(result.Fields, "Group"));
+    }
+
     [Fact]
     public void Mass_replace_replaces_the_matching_part_in_the_chosen_column()
     {
