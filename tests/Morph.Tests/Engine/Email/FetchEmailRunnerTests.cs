@@ -115,4 +115,31 @@ public class FetchEmailRunnerTests
         Assert.Equal("Two files attached.", result.Fields[6][0].ToString().TrimEnd());
         Assert.Equal(Cell.NewNumber(Header.Length + Body.Length), result.Fields[7][0]);
     }
+
+    // Saving into one folder beside a file of the same name: the copy is renamed, so a rollback removes the copy and
+    // not the file that was there.
+    [Fact]
+    public void Saving_into_one_folder_beside_a_same_named_file_rolls_back_the_copy_only()
+    {
+        string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+        string download = Path.Combine(folder, "download");
+        Directory.CreateDirectory(download);
+        try
+        {
+            File.WriteAllText(Path.Combine(folder, "a.txt"), "user");
+            string attachment = Path.Combine(download, "a.txt");
+            File.WriteAllText(attachment, "mail");
+
+            var saved = AttachmentFetchFlows.CopyAttachmentsWithRename(folder, new Morph.CSContracts.DataContracts.AttachmentSource("m", download, new[] { attachment }),
+                AttachmentFetchFlows.IdentityNameMapper.Instance, CancellationToken.None);
+            AttachmentFetchFlows.DeleteSavedResults(new[] { saved });
+
+            Assert.Equal(new[] { Path.Combine(folder, "a.txt") }, Directory.GetFiles(folder));
+            Assert.Equal("user", File.ReadAllText(Path.Combine(folder, "a.txt")));
+        }
+        finally
+        {
+            Directory.Delete(folder, true);
+        }
+    }
 }
