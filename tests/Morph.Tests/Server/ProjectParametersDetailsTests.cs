@@ -36,4 +36,18 @@ public class ProjectParametersDetailsTests
             File.Delete(path);
         }
     }
+
+    // A check box sent with no value arrives with none, not with the initializer's false.
+    [Fact]
+    public void A_check_box_sent_with_no_value_arrives_with_none()
+    {
+        var stream = new MemoryStream();
+        ProtoBuf.Serializer.Serialize<MorphParameterDto>(stream, new MorphParameterDto.Checkbox { Name = "Send", Value = null });
+        stream.Position = 0;
+
+        var received = (MorphParameterDto.Checkbox)ProtoBuf.Serializer.Deserialize<MorphParameterDto>(stream);
+
+        Assert.Equal("Send", received.Name);
+        Assert.Null(received.Value);
+    }
 }
