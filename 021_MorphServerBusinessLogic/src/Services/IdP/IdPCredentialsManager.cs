@@ -22,7 +22,7 @@ public class IdPCredentialsManager : IIdPCredentialsManager
 	{
 		_credentialsVault = credentialsVault;
 		_idPProvidersFactory = idPProvidersFactory;
-		_lazyInitialization = new Lazy<bool>(Initialize);
+		_lazyInitialization = new Lazy<bool>(Initialize, System.Threading.LazyThreadSafetyMode.PublicationOnly);
 	}
 
 	public IIdPCredentials[] GetAllCredentials()
