@@ -58,7 +58,7 @@ namespace Morph.Server.BusinessLogic.Services.IdP
         {
             using (var ctx = BuildCurrentPrincipalContext())
             {
-                var user = UserPrincipal.FindByIdentity(ctx, fullyQualifiedName);
+                using var user = UserPrincipal.FindByIdentity(ctx, fullyQualifiedName);
                 if (user != null)
                 {
                     // return user as-is
