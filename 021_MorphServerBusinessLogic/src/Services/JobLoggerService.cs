@@ -35,8 +35,8 @@ namespace Morph.Server.BusinessLogic.Services
                         le.Value.Logged -= act;
                     }
                 }
-                // logActions is not cleared, so old handler entries stay behind and the TryAdd for
-                // a recreated job keeps the stale handler.
+                // Both pools are cleared so a recreated job stores its own handler.
+                logActions.Clear();
                 loggersPool.Clear();
             }
         }
