@@ -82,12 +82,13 @@ namespace Morph.Server.BusinessLogic.Services
                 {
                     var taskLogger = _jobLoggerService.GetTaskLogger(context.Space, job);
                     LogRunState(stopped.State, job, taskLogger);
-                    // Clearing ComputationInfo after logging marks the job as no longer running
-                    // for later starts and status reads.
-                    job.ComputationInfo = null; 
                 }
                 finally
                 {
+                    // Clearing ComputationInfo after logging marks the job as no longer running
+                    // for later starts and status reads.
+                    job.ComputationInfo = null; 
+
                     // Removal happens in finally so the run stops being tracked even when logging
                     // fails; any later events with this tag are then ignored by ReportAsync.
                     _runContextByTag.TryRemove(context.Tag, out var _);
@@ -368,6 +369,11 @@ namespace Morph.Server.BusinessLogic.Services
                                 taskLogger.LogError((error.Location?.Description ?? "[Error location is not set]") + ": " + error.Message + details);
                             }
                         }
+                    }
+                    else
+                    {
+                        _serverLog.Warn($"Can't start task {job.LongID} because it's already running.");
+                        throw new Exception($"Can't start task {job.LongID} because it's already running.");
                     }
                 }
                 finally
