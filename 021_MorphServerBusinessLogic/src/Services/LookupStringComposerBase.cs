@@ -40,6 +40,7 @@ namespace Morph.Server.BusinessLogic.Services
             var result = searchString
                 .Split(new[] { ' ' }, System.StringSplitOptions.RemoveEmptyEntries)
                 .Select(Stem)
+                .Where(t => !string.IsNullOrEmpty(t))
                 .Distinct()
                 .ToArray(); ;
 
