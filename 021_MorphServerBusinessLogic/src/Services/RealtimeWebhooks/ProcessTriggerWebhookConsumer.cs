@@ -165,7 +165,7 @@ public class TriggerWebhookHandler : ICanConsumeAsync<ProcessTriggerWebhookReque
         _eventBusPipe.LogDebug($"No messages to process for webhook {request.WebhookId}, Duration: {duration.TotalMilliseconds}ms");
       }
     }
-    catch (OperationCanceledException ex) when (!cts.IsCancellationRequested)
+    catch (OperationCanceledException ex) when (cts.IsCancellationRequested)
     {
       _eventBusPipe.LogException(ex, $"Failed to process trigger webhook for webhook {request.WebhookId}");
       _eventBusPipe.EnqueueEvent(new GatewayPushTriggerNotificationFailureEvent(
