@@ -30,10 +30,9 @@ public class SearchIssueQuery
     public IReadOnlyList<string> IssueStateIds { get; set; } = Array.Empty<string>();
     public IReadOnlyList<string> AssigneeIds { get; set; } = Array.Empty<string>();
     /// <summary>
-    /// Defaults to Archived alone, so a query that leaves this unset matches no active or snoozed
-    /// issues.
+    /// Defaults to All, so a query that leaves this unset matches issues in every system state.
     /// </summary>
-    public SystemStateFilter SystemState { get; set; } = SystemStateFilter.Archived;
+    public SystemStateFilter SystemState { get; set; } = SystemStateFilter.All;
     public required DateTime? DateUpdatedLocal { get; set; }
     public required OrderByField OrderBy { get; set; }
     public required Tuple<DateTime, DateTime>[]? DueDateRanges { get; set; }
