@@ -41,8 +41,10 @@ namespace Morph.Server.BusinessLogic.Services
                 // read is kept.
                 try
                 {
-                    var domain = Domain.GetComputerDomain();
-                    this.DomainName = domain.Name;
+                    using (var domain = Domain.GetComputerDomain())
+                    {
+                        this.DomainName = domain.Name;
+                    }
                 }
                 catch
                 {
