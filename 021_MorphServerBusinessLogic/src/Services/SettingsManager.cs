@@ -378,7 +378,10 @@ public class SettingsManager : ISettingsManager, IEmailSendingSettingsResolver, 
 
         if (fileSystem.File.Exists(fileName))
         {
-            return ServerSettings.ReadFromXml(XDocument.Load(fileName), systemFolder);
+            using (var stream = fileSystem.File.OpenRead(fileName))
+            {
+                return ServerSettings.ReadFromXml(XDocument.Load(stream), systemFolder);
+            }
         }
 
         throw new Exception($"File {fileName} not found.");
@@ -395,7 +398,10 @@ public class SettingsManager : ISettingsManager, IEmailSendingSettingsResolver, 
         {
             lock (_storeLock)
             {
-                _currentSettings.ToXml().Save(_settingsXmlFilePath);
+                using (var stream = _fileSystem.File.Create(_settingsXmlFilePath))
+                {
+                    _currentSettings.ToXml().Save(stream);
+                }
                 _logger.LogInfo("Server settings updated");
             }
         }
