@@ -301,6 +301,7 @@ namespace Morph.Server.BusinessLogic.Services.SftpServer
         private FSharpResult<FileServer, ExceptionDispatchInfo> StartServer(SftpServerConfiguration configuration, CancellationToken cancellationToken)
         {
             cancellationToken.ThrowIfCancellationRequested();
+            FileServer fileServer = null;
             try
             {
                 var storedKey = _hostKeysStore.FetchStoredKey();
@@ -309,7 +310,7 @@ namespace Morph.Server.BusinessLogic.Services.SftpServer
                     throw new Exception("Generate a host key before starting SFTP Server");
                 }
                 
-                var fileServer = new FileServer();
+                fileServer = new FileServer();
                 ConfigureFileServer(fileServer, configuration, storedKey.ToSshKey(), _eventBusPipe);
 
                 fileServer.Authentication += OnAuthentication;
@@ -322,6 +323,18 @@ namespace Morph.Server.BusinessLogic.Services.SftpServer
             catch (Exception e)
             {
                 var capturedException = ExceptionDispatchInfo.Capture(e);
+                if (fileServer != null)
+                {
+                    fileServer.Authentication -= OnAuthentication;
+                    fileServer.Disconnected -= FileServerOnDisconnected;
+                    try
+                    {
+                        fileServer.Dispose();
+                    }
+                    catch (Exception)
+                    {
+                    }
+                }
                 return FSharpResult<FileServer, ExceptionDispatchInfo>.NewError(capturedException);
             }
         }
@@ -428,11 +441,19 @@ namespace Morph.Server.BusinessLogic.Services.SftpServer
                     throw new SystemFailureException("Unexpected SftpServerService state");
                 }
                 
-                // The flag is set before starting, so a start failure leaves the server enabled
+                // The flag is set right after starting, so a start failure leaves the server enabled
                 // and reported with IsError.
-                _settingsResolver.EnableServer();
-                _fileServerStartResult = StartServer(_settingsResolver.SftpServerConfiguration,
-                    cancellationToken);
+                var startResult = StartServer(settings, cancellationToken);
+                try
+                {
+                    _settingsResolver.EnableServer();
+                }
+                finally
+                {
+                    // Kept even when storing the flag fails, as the flag is set in memory first
+                    // and the started server must stay tracked.
+                    _fileServerStartResult = startResult;
+                }
                 return GetState();
             }
             finally
