@@ -491,9 +491,9 @@ public class SpaceIssuesService : ISpaceIssuesService
 
             // Moving an issue to a different kind of system state, for example from active to
             // archived, needs the permission for that target kind. Keeping the same kind needs
-            // only modify rights. A null target never equals the current state, so it reaches the
-            // check, which rejects anything other than active, archived or snoozed.
-            if (issue.SystemState?.IsSameSystemStateType(updateIssueRequest.SystemState) != true)
+            // only modify rights. A null target keeps the current state and skips the check, which
+            // rejects anything other than active, archived or snoozed.
+            if (updateIssueRequest.SystemState != null && issue.SystemState?.IsSameSystemStateType(updateIssueRequest.SystemState) != true)
             {
                 await EnsureCanChangeSystemState(space, updateIssueRequest.InitiatorContext, updateIssueRequest.SystemState, token);
             }
