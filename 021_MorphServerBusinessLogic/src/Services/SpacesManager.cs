@@ -103,8 +103,8 @@ namespace Morph.Server.BusinessLogic.Services
         public ReadOnlyCollection<IServerSpace> Spaces => _serverSpacesCollection.ToList();
 
         /// <summary>
-        /// Unlike LoadSpacesAsync, this always rebuilds from storage and disposes the current
-        /// collection first.
+        /// Unlike LoadSpacesAsync, this always rebuilds from storage and then disposes the
+        /// previous collection.
         /// </summary>
         public async Task ReloadFromNewLocationAsync(IServerSettings serverSettings)
         {
@@ -113,11 +113,12 @@ namespace Morph.Server.BusinessLogic.Services
             await _lock.WaitAsync().ConfigureAwait(false);
             try
             {
-                // The old collection is disposed before the new build; if construction throws, the
-                // field still refers to the disposed collection.
-                _serverSpacesCollection.Dispose();
+                // The old collection is disposed only after the new build succeeds; if construction
+                // throws, the field still refers to the old, undisposed collection.
                 var construct = await ConstructSpacesCollection(serverSettings).ConfigureAwait(false);
+                var previous = _serverSpacesCollection;
                 _serverSpacesCollection = construct;
+                previous.Dispose();
                 TriggerSpaceAppeared(_serverSpacesCollection.ToList());
                 // The reload event is queued after the per-space appeared events, so listeners see
                 // each space before the reload notice.
