@@ -180,8 +180,8 @@ public abstract class RawSqlBuilder
 
             stringBuilder.Append("(");
             stringBuilder.Append(lookupFieldName);
-            // No space is inserted before LIKE, so lookupFieldName must end with whitespace.
-            stringBuilder.Append("LIKE ");
+            // A space is inserted before LIKE, so lookupFieldName may be a plain column name.
+            stringBuilder.Append(" LIKE ");
             stringBuilder.Append(paramName);
             stringBuilder.Append(" ESCAPE ':' ");
             stringBuilder.Append(")");
