@@ -82,12 +82,29 @@ public class TTLConcurrentDictionary<TKey, TValue> : ITTLConcurrentDictionary<TK
 
     public void Cleanup(DateTime dateTimeUtc)
     {
-        // The expired keys are copied into an array before removal so that the sweep works on a
+        // The expired entries are copied into an array before removal so that the sweep works on a
         // fixed list rather than removing while enumerating the live dictionary.
-        var toCleanup = _items.Where(x => x.Value.IsAbleToCleanup(dateTimeUtc)).Select(x => x.Key).ToArray();
+        var toCleanup = _items.Where(x => x.Value.IsAbleToCleanup(dateTimeUtc)).ToArray();
         for(var i=0; i<toCleanup.Length; ++i)
         {
-            this.CleanItem(toCleanup[i]);
+            this.CleanExpiredItem(toCleanup[i]);
+        }
+    }
+
+    private void CleanExpiredItem(System.Collections.Generic.KeyValuePair<TKey, TTLItem<TValue>> pair)
+    {
+        // The entry is removed only if it is still the one seen as expired, so a concurrent
+        // refresh of the key keeps its new value.
+        if (_items.TryRemove(pair) && _ttlRemovalCleanupAction != null)
+        {
+            try
+            {
+                _ttlRemovalCleanupAction?.Invoke(pair.Key, pair.Value.Elem);
+            }
+            catch (Exception e)
+            {
+                Loggers.WebConsole.Warning(e, "Unhandled error in TTLConcurrentDictionary cleanup action");
+            }
         }
     }
 
