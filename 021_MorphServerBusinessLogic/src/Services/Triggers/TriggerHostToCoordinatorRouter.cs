@@ -225,10 +225,9 @@ public class TriggerHostToCoordinatorRouter : QueuedSingleEventHandlerBase<Event
 
 	/// <summary>
 	/// Runs the action against the space's task-trigger coordinator, then against its file-monitor
-	/// coordinator; a space with neither is silently skipped. Only the first call is wrapped in
-	/// try/catch, so a failure there is logged and the file-monitor call still runs, while an
-	/// exception from the file-monitor call propagates to HandleAsync and ends handling of the
-	/// current event, including any remaining spaces in a loop.
+	/// coordinator; a space with neither is silently skipped. Each call is wrapped in its own
+	/// try/catch, so a failure in one is logged and neither the other call nor any remaining
+	/// spaces in a loop are skipped.
 	/// </summary>
 	private async Task Act(string spaceName, Func<ITriggerCoordinator, Task> funct)
 	{
@@ -247,11 +246,18 @@ public class TriggerHostToCoordinatorRouter : QueuedSingleEventHandlerBase<Event
 			Pipe.LogException(ex, $"Error while routing trigger for space {spaceName}");
 		}
 
-		// filemon coordinator
-		var fmt = this.fileMonitorServiceManager.TryGetTriggerCoordinator(spaceName);
-		if (OptionExt.IsSome(fmt))
+		try
 		{
-			await funct(fmt.Value).ConfigureAwait(false);
+			// filemon coordinator
+			var fmt = this.fileMonitorServiceManager.TryGetTriggerCoordinator(spaceName);
+			if (OptionExt.IsSome(fmt))
+			{
+				await funct(fmt.Value).ConfigureAwait(false);
+			}
+		}
+		catch (Exception ex)
+		{
+			Pipe.LogException(ex, $"Error while routing file monitor trigger for space {spaceName}");
 		}
 	}
 
