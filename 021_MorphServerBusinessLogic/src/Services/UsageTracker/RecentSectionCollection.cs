@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 
 namespace Morph.Server.BusinessLogic.Services.UsageTracker;
 
@@ -21,6 +22,7 @@ public sealed class RecentSectionCollection
     /// </summary>
     public void RemoveSpace(string spaceName)
     {
+        BeginWrite();
         var kept = Array.FindAll(_buf[.._count], item => item.SpaceName != spaceName);
         var newBuf = new RecentSectionItem[Capacity];
         Array.Copy(kept, newBuf, kept.Length);
@@ -32,6 +34,7 @@ public sealed class RecentSectionCollection
     public void RegisterVisit(string spaceName, TrackedFeature feature, DateTime nowUtc)
     {
         if (spaceName == null) throw new ArgumentNullException(nameof(spaceName));
+        BeginWrite();
 
         var incremented = false;
 
@@ -85,7 +88,7 @@ public sealed class RecentSectionCollection
     }
 
     /// <summary>
-    /// Optimistic copy: if the version changed while copying, it retries. On the last retry the
+    /// Optimistic copy: if a write was in progress or the version changed while copying, it retries. On the last retry the
     /// copy is returned even if it may be torn.
     /// </summary>
     public RecentSectionItem[] Snapshot()
@@ -98,8 +101,9 @@ public sealed class RecentSectionCollection
             var n = _count;
             var arr = new RecentSectionItem[n];
             Array.Copy(_buf, arr, n);
+            Interlocked.MemoryBarrier();
             var __check = _version;
-            if (__version == __check || retries == 0)
+            if ((__version == __check && (__version & 1) == 0) || retries == 0)
             {
                 return arr;
             }
@@ -108,4 +112,10 @@ public sealed class RecentSectionCollection
     }
 
     private void BumpVersion() => _version++;
+
+    private void BeginWrite()
+    {
+        _version++;
+        Interlocked.MemoryBarrier();
+    }
 }
