@@ -222,9 +222,9 @@ namespace Morph.Server.BusinessLogic.Services
         public void CloseBySessionTokenHash(string sessionTokenHash, InitiatorContext initiatorContext, UserSessionCloseReason reason)
         {
             // Removal comes before the validity check, so an entry that is already invalid leaves
-            // the dictionary without a close event; a concurrent caller for the same hash fails
-            // TryRemove and does nothing, so a session is closed at most once.
-            if (_sessionsInMemoryRepository.TryRemove(sessionTokenHash, out var session) && session.IsValid)
+            // the dictionary without a close event unless the reason is Expired; a concurrent caller
+            // for the same hash fails TryRemove and does nothing, so a session is closed at most once.
+            if (_sessionsInMemoryRepository.TryRemove(sessionTokenHash, out var session) && (session.IsValid || reason == UserSessionCloseReason.Expired))
             {
                 session.Close();
                 _eventBusPipe.EnqueueEvent(new UserSessionClosedEvent(session, reason, initiatorContext));
