@@ -20,7 +20,7 @@ namespace Morph.Server.Dto.V1.CustomApiServer.Environments
         /// </summary>
         [JsonProperty("usage")]
         [JsonConverter(typeof(StringEnumConverter), true)]
-        public HttpMethodUsageRuleDto UsageRule { get; }
+        public HttpMethodUsageRuleDto UsageRule { get; private set; }
 
         /// <summary>
         /// Creates an instance of the class.
