@@ -11,7 +11,7 @@ namespace Morph.Server.Dto.V1.CustomApiServer.Project
         /// <summary>
         /// Initializes a new instance of the <see cref="FolderCompareItemDto" /> class.
         /// </summary>
-        public FolderCompareItemDto(string relativePath, DifferenceTypeDto differenceType)
+        public FolderCompareItemDto([JsonProperty("path")] string relativePath, [JsonProperty("diff")] DifferenceTypeDto differenceType)
         {
             // Null is rejected, while an empty path is accepted.
             RelativePath = relativePath ?? throw new ArgumentNullException(nameof(relativePath));
