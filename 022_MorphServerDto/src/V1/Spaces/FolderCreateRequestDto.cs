@@ -29,7 +29,7 @@ namespace Morph.Server.Dto.V1.Spaces
             if (!IsValidName(FolderName, out var wrongChars))
             {
                 yield return new ValidationResult($"Folder file name has invalid characters {wrongChars}",
-                new[] { "newName" });
+                new[] { nameof(FolderName) });
             }
         }
     }
