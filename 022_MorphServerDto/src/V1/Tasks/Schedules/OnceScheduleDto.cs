@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Newtonsoft.Json;
 
 namespace Morph.Server.Dto.V1.Tasks.Schedules
@@ -11,7 +12,7 @@ namespace Morph.Server.Dto.V1.Tasks.Schedules
         public OnceScheduleDto(DateTime dateTime)
         {
             // Seconds are dropped; 2024-03-05 14:07:59 becomes "2024-03-05T14:07".
-            Date = dateTime.ToString("yyyy-MM-ddTHH:mm");
+            Date = dateTime.ToString("yyyy-MM-ddTHH:mm", CultureInfo.InvariantCulture);
             ScheduleType = "OnceSchedule";
         }
 
