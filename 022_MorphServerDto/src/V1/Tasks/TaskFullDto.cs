@@ -102,7 +102,7 @@ public class TaskFullDto
     public TaskFullDto()
     {
         Parameters = [];
-        // Starts with one default schedule rather than an empty array.
-        Schedules = [new ScheduleBaseDto()];
+        // Starts with an empty schedule array.
+        Schedules = [];
     }
 }
