@@ -20,8 +20,8 @@ public sealed class DropboxGatewayPushFilterDto : GatewayPushFilterBaseDto, IVal
 
 	public IEnumerable<ValidationResult> Validate(ValidationContext validationContext)
 	{
-		// A checked filter with a null array passes this check; only an empty array fails.
-		if (FileExtensions?.IsChecked == true && FileExtensions?.Value?.Length == 0)
+		// A checked filter with a null or empty array fails this check.
+		if (FileExtensions?.IsChecked == true && (FileExtensions?.Value?.Length ?? 0) == 0)
 		{
 			yield return new ValidationResult("This field is required.", ["FileExtensions.value"]);
 		}
