@@ -27,9 +27,9 @@ public sealed class FileEventsListenerFilterDto : ListenerFilterBaseDto, IValida
         if (FileNameContains?.IsChecked == true && string.IsNullOrEmpty(FileNameContains?.Value))
             yield return new ValidationResult("This field is required.", [nameof(FileNameContains) + ".value"]);
 
-        // A checked extension filter with a null array passes this check; only an empty array
+        // A checked extension filter needs a non-empty array; a null or empty array
         // fails.
-        if (FileExtensions?.IsChecked == true && FileExtensions?.Value?.Length == 0)
+        if (FileExtensions?.IsChecked == true && (FileExtensions?.Value?.Length ?? 0) == 0)
             yield return new ValidationResult("This field is required.", [nameof(FileExtensions) + ".value"]);
 
         if (FileSizeGreaterThanKb?.IsChecked == true && FileSizeGreaterThanKb?.Value is null)
