@@ -17,7 +17,7 @@ public sealed class WebSpaceCreateRequestDto
     [MinLength(1, ErrorMessage = "Slug must be a non-empty string.")]
     [MaxLength(80, ErrorMessage = "Slug length exceeded (more than 80 chars).")]
     [RegularExpression(
-        @"\A[a-zA-Z\d\-]*$",
+        @"\A[a-zA-Z0-9\-]*$",
         ErrorMessage = "Slug can contain letters (a-z, A-Z) and numbers (0-9). Also allowed: hyphen (-)"
     )]
     public string Slug { get; set; } = null!;
