@@ -32,9 +32,9 @@ namespace App.Connectors
                     return false;
                 case ComputationType.ETLTask:
                     return false;
-                // Webhook computations are allowed for any user, with no permission check.
+                // Webhook computations need the permission to see and run tasks.
                 case ComputationType.WebHookTask:
-                    return true;
+                    return permissions.effectivePermissions.Contains(SpaceRolePermission.TasksSeeAndRun);
                 case ComputationType.QueryComputation:
                     // A query is visible only to its initiator, and only while the user can open
                     // and run querybooks.

@@ -21,7 +21,8 @@ namespace Morph.Server.FSLogic.Models
         CatalogItem = Catalog,
         // The names the computation item rules read (App/Connectors/ComputationItemAuthorizer.cs), by what each rule
         // asks: a server task the see-and-run permission, a catalog item run the catalog reading, a project file run (the
-        // engine's ETL) nobody, a web task (of the web hook gateway) anybody, a querybook query the querybooks.
+        // engine's ETL) nobody, a web task (of the web hook gateway) the see-and-run permission too, a querybook query
+        // the querybooks.
         ClrTask = Task,
         MorphTask = Catalog,
         ETLTask = ProjectFile,
