@@ -214,7 +214,7 @@ namespace App.Connectors {
             int num = (@this is Morph.Server.FSLogic.Models.WebTasks.ComposeParametersResult.ProjectError) ? 2 : ((@this is Morph.Server.FSLogic.Models.WebTasks.ComposeParametersResult.ComposedConfiguration) ? 1 : 0);
             int num_1 = (obj is Morph.Server.FSLogic.Models.WebTasks.ComposeParametersResult.ProjectError) ? 2 : ((obj is Morph.Server.FSLogic.Models.WebTasks.ComposeParametersResult.ComposedConfiguration) ? 1 : 0);
             // Only once the case numbers match are the casts of obj below guaranteed to succeed.
-            if (num == num_1)
+            if (obj != null && num == num_1)
             {
                 if (@this is Morph.Server.FSLogic.Models.WebTasks.ComposeParametersResult.ComposedConfiguration)
                 {
