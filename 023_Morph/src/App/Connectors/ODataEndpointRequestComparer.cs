@@ -110,13 +110,18 @@ namespace App.Connectors {
         }
         
         /// <summary>
-        /// Orders update requests by urlPath, dataFilePath, columns, state and versionCondition;
-        /// endpointId and endpointName take no part, so two requests that differ only in those
-        /// compare as 0.
+        /// Orders update requests by endpointId, endpointName, urlPath, dataFilePath, columns, state
+        /// and versionCondition; the first field that differs decides the result.
         /// </summary>
         internal static int CompareUpdateRequests(Morph.Server.FSLogic.Models.CustomApiServer.ServicesModels.UpdateODataEndpointRequest @this, Morph.Server.FSLogic.Models.CustomApiServer.ServicesModels.UpdateODataEndpointRequest obj, Microsoft.FSharp.Core.Unit unitVar) {
             int num;
-            num = System.String.CompareOrdinal(@this.urlPath, obj.urlPath);
+            num = Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic(Microsoft.FSharp.Core.LanguagePrimitives.GenericComparer, @this.endpointId, obj.endpointId);
+            if (num == 0) {
+                num = System.String.CompareOrdinal(@this.endpointName, obj.endpointName);
+            }
+            if (num == 0) {
+                num = System.String.CompareOrdinal(@this.urlPath, obj.urlPath);
+            }
             if (num < 0) {
                 return num;
             }
@@ -163,11 +168,17 @@ namespace App.Connectors {
         }
         
         /// <summary>
-        /// Same field order as CompareUpdateRequests, with the supplied comparer passed to columns,
-        /// state and versionCondition.
+        /// Same field order as CompareUpdateRequests, with the supplied comparer passed to endpointId,
+        /// columns, state and versionCondition.
         /// </summary>
         internal static int CompareUpdateRequestsWithComparer(System.Collections.IComparer comp, Morph.Server.FSLogic.Models.CustomApiServer.ServicesModels.UpdateODataEndpointRequest @this, Morph.Server.FSLogic.Models.CustomApiServer.ServicesModels.UpdateODataEndpointRequest objTemp, Microsoft.FSharp.Core.Unit unitVar) {
-            int num = System.String.CompareOrdinal(@this.urlPath, objTemp.urlPath);
+            int num = Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic(comp, @this.endpointId, objTemp.endpointId);
+            if (num == 0) {
+                num = System.String.CompareOrdinal(@this.endpointName, objTemp.endpointName);
+            }
+            if (num == 0) {
+                num = System.String.CompareOrdinal(@this.urlPath, objTemp.urlPath);
+            }
             if (num < 0) {
                 return num;
             }
@@ -253,15 +264,15 @@ namespace App.Connectors {
                 num_6 = obj.GetHashCode();
             }
             num = num_5 + (num_6 + ((num << 6) + (num >> 2)));
-            // endpointId enters the hash, unlike the ordering, which matches Equals checking
+            // endpointId enters the hash, as in the ordering, which matches Equals checking
             // endpointId.
             num = -1640531527 + (@this.endpointId.GetHashCode(comp) + ((num << 6) + (num >> 2)));
             return num;
         }
         
         /// <summary>
-        /// Two requests are equal only when every field matches; this is stricter than
-        /// CompareUpdateRequests, which ignores endpointId and endpointName.
+        /// Two requests are equal only when every field matches; CompareUpdateRequests also
+        /// takes every field into account.
         /// </summary>
         internal static bool UpdateODataEndpointRequestEquals(Morph.Server.FSLogic.Models.CustomApiServer.ServicesModels.UpdateODataEndpointRequest @this, Morph.Server.FSLogic.Models.CustomApiServer.ServicesModels.UpdateODataEndpointRequest obj, System.Collections.IEqualityComparer comp, Microsoft.FSharp.Core.Unit unitVar) {
             if (obj == null) {
