@@ -443,12 +443,12 @@ namespace App.Connectors {
             return a;
         }
         /// <summary>
-        /// Equality through comp. It never checks gdp, so two records that differ only in gdp still
-        /// compare equal here. The strings use ordinal string.Equals, which treats two nulls as
+        /// Equality through comp. It checks gdp through gdy, so records that differ only in gdp
+        /// compare unequal here. The strings use ordinal string.Equals, which treats two nulls as
         /// equal.
         /// </summary>
         internal static global::System.Boolean EqualRunSessionPayloadsUsing(global::Morph.Server.FSLogic.Models.RunSessionFinishedEventPayloadSection @this, global::Morph.Server.FSLogic.Models.RunSessionFinishedEventPayloadSection obj, global::System.Collections.IEqualityComparer comp, global::Microsoft.FSharp.Core.Unit unitVar) {
-            if (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<global::Microsoft.FSharp.Core.FSharpOption<string>>(comp, @this.gdq, obj.gdq)) {
+            if (string.Equals(@this.gdp, obj.gdp) && global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<global::Microsoft.FSharp.Core.FSharpOption<string>>(comp, @this.gdq, obj.gdq)) {
                 if (string.Equals(@this.gdr, obj.gdr)) {
                     if (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<global::Microsoft.FSharp.Core.FSharpOption<string>>(comp, @this.gds, obj.gds)) {
                         if (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<global::Microsoft.FSharp.Core.FSharpOption<string>>(comp, @this.gdt, obj.gdt)) {
