@@ -155,7 +155,7 @@ public class SpaceOperationAuthorizationTests
     }
 
     // The operations on one task and on the task groups (the sets the tasks controllers ask for) need the task grants
-    // the space shows for them: seeing and running tasks gives the journal, the deletion and the groups list; editing
+    // the space shows for them: seeing and running tasks gives the journal and the groups list, not the deletion; editing
     // tasks without their project path gives changes and the groups management, not a new task nor another project
     // file; editing with the project path gives all; nothing is given while the tasks feature is off.
     [Fact]
@@ -183,7 +183,7 @@ public class SpaceOperationAuthorizationTests
             return allowed.Trim();
         }
 
-        Assert.Equal("journal delete groups", await Allowed(true, SpaceRolePermission.TasksSeeAndRun));
+        Assert.Equal("journal groups", await Allowed(true, SpaceRolePermission.TasksSeeAndRun));
         Assert.Equal("modify manage", await Allowed(true, SpaceRolePermission.TasksEditNotProjectPath));
         Assert.Equal("create journal modify project delete groups manage", await Allowed(true, SpaceRolePermission.TasksSeeAndRun, SpaceRolePermission.TasksEditProjectPath));
         Assert.Equal("", await Allowed(false, SpaceRolePermission.TasksSeeAndRun, SpaceRolePermission.TasksEditProjectPath));

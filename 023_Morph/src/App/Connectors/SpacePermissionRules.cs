@@ -99,7 +99,9 @@ namespace App.Connectors
                 case SpacePermission.TaskExecution:
                     return permissions.effectivePermissions.Contains(SpaceRolePermission.TasksSeeAndRun);
                 case SpacePermission.TaskDeletion:
-                    return permissions.effectivePermissions.Contains(SpaceRolePermission.TasksSeeAndRun);
+                    // Deleting needs the see-and-run grant and either task edit grant.
+                    return permissions.effectivePermissions.Contains(SpaceRolePermission.TasksSeeAndRun)
+                        && (permissions.effectivePermissions.Contains(SpaceRolePermission.TasksEditProjectPath) || permissions.effectivePermissions.Contains(SpaceRolePermission.TasksEditNotProjectPath));
                 case SpacePermission.TaskDocumentation:
                     return permissions.effectivePermissions.Contains(SpaceRolePermission.TasksSeeAndRun);
                 case SpacePermission.TaskChangeProjectFile:
