@@ -130,6 +130,8 @@ public static class ConnectionHelpers
                 // Only a failure inside OpenAsync is reported as a command-execution error;
                 // failures from the token check or CreateConnection fall through to the outer
                 // catch and become "other" errors.
+                connection.Dispose();
+
                 return
                     FSharpResult<DbConnection, JournalDbCommandError>.
                     NewError(
