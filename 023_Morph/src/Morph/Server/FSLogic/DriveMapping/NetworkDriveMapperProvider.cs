@@ -41,14 +41,14 @@ namespace Morph.Server.FSLogic.DriveMapping
             {
                 string user = credentials._user;
                 string password = credentials._password;
-                // The password is appended unquoted, so a password containing spaces is split into
-                // more than one argument by the command.
-                var credentialsFormat = PrintFormatToStringThen<FSharpFunc<string, FSharpFunc<string, string>>>(new PrintfFormat<FSharpFunc<string, FSharpFunc<string, string>>, Unit, string, string, Tuple<string, string>>(@" /user:""%s"" %s"));
+                // The password is quoted as well, so a password containing spaces stays a single
+                // argument to the command.
+                var credentialsFormat = PrintFormatToStringThen<FSharpFunc<string, FSharpFunc<string, string>>>(new PrintfFormat<FSharpFunc<string, FSharpFunc<string, string>>, Unit, string, string, Tuple<string, string>>(@" /user:""%s"" ""%s"""));
                 args.contents = args.contents + FSharpFunc<string, string>.InvokeFast<string>(new UserCredentialsArgsBuilder(credentialsFormat), user, password);
             }
 
             // /y is appended last so that it follows any credentials, e.g. use Z: "\\host\share"
-            // /user:"u" p /y.
+            // /user:"u" "p" /y.
             args.contents = PrintFormatToStringThen<FSharpFunc<string, string>>(new PrintfFormat<FSharpFunc<string, string>, Unit, string, string, string>(@"%s /y")).Invoke(args.contents);
             return TplPrimitives.runAsTask<FSharpResult<Unit, string>>(new MapDriveRunner(cancellationToken, args));
         }
