@@ -65,8 +65,8 @@ namespace Morph.Server.FSLogic.Helpers
       // Output and error lines share one list in the order they arrive, so the two streams are
       // interleaved.
       var outputCache = new LinkedList< String >();
-      void outputHandler( Object _, DataReceivedEventArgs d ) => outputCache.AddLast( d.Data );
-      void errHandler( Object _, DataReceivedEventArgs d ) => outputCache.AddLast( d.Data );
+      void outputHandler( Object _, DataReceivedEventArgs d ) { lock ( outputCache ) outputCache.AddLast( d.Data ); }
+      void errHandler( Object _, DataReceivedEventArgs d ) { lock ( outputCache ) outputCache.AddLast( d.Data ); }
 
       // Cancels before any work is queued. The pool thread checks again in case cancellation comes
       // while the task waits to start.
@@ -94,12 +94,17 @@ namespace Morph.Server.FSLogic.Helpers
                                    // The timeout is cut to whole milliseconds, e.g. 30 s gives
                                    // 30000.
                                    if ( proc.WaitForExit( (Int32)maxExec.TotalMilliseconds ) )
+                                   {
+                                     // Waits for the asynchronous readers to reach the end of
+                                     // both streams.
+                                     proc.WaitForExit();
                                      return new
                                        ProcessExecutionResult( proc.ExitCode
                                                              , outputCache
                                                              , proc.StartTime
                                                              , proc.ExitTime
                                                              );
+                                   }
                                    // Kills the whole process tree, so children started by a script
                                    // stop with it. Its exit code is then whatever the killed
                                    // process reports.
