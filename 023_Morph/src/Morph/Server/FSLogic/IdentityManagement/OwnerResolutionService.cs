@@ -103,7 +103,7 @@ public sealed class OwnerResolutionService(
         }
 
         // Case R
-        if (current.Value is OwnerRef.ServiceUser svc && !svc.Item.Id.Equals(serviceUsers.MorphoCoreService))
+        if (current.Value is OwnerRef.ServiceUser svc && !svc.Item.Id.Equals(serviceUsers.MorphoCoreService) && !svc.Item.Id.Equals(serviceUsers.MorphSystemUser))
         {
             // The directory is queried again here even though the lookup above already returned
             // this user.
