@@ -73,7 +73,7 @@ namespace Morph.Server.FSLogic.Services
             var errorTemplate = $"<tr>" +
                                     $"<td>{{0}}</td>" +
                                     $"<td>{{1}}</td>" +
-                                $"<tr/>";
+                                $"</tr>";
 
             // Both values are encoded so that markup inside error messages or locations shows as
             // text in the email.
