@@ -34,7 +34,7 @@ public class GatewayPushTriggerAuthorizationClient :
             ComparisonHelpers.GatewayPushTriggerWorkflows.PartitionsValidationErrorMapper.Instance;
         
         var sync = self.TranslateApiSyncError2(ex, validationErrorTranslator, null, cancellationToken);
-        return ex;
+        return new Exception(sync.AsMessage(), ex);
     }
 
     /// <inheritdoc />
