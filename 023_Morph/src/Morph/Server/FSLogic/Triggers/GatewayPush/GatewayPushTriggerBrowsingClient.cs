@@ -44,7 +44,7 @@ public class GatewayPushTriggerBrowsingClient : SyncClientBase, IGatewayPushTrig
             ComparisonHelpers.GatewayPushTriggerWorkflows.FoldersValidationErrorMapper.Instance;
         
         var sync = self.TranslateApiSyncError2(ex, validationErrorTranslator, null, cancellationToken);
-        return ex;
+        return new Exception(sync.AsMessage(), ex);
     }
 
     /// <inheritdoc />
