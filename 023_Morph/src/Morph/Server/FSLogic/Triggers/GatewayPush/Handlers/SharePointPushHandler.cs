@@ -73,6 +73,10 @@ namespace Morph.Server.FSLogic.Triggers.GatewayPush.Handlers
         // string back to None.
         var patchDoc = new JsonPatchDocument<SharePointTriggerConfigDto>()
           .Replace(
+            dto => dto.SiteUrl, 
+            Morph.FSContracts.OptionExt.NoneAsEmptyString(triggerData.siteUrl)
+          )
+          .Replace(
             dto => dto.ListId, 
             Morph.FSContracts.OptionExt.NoneAsEmptyString(triggerData.listId)
           )
@@ -92,7 +96,7 @@ namespace Morph.Server.FSLogic.Triggers.GatewayPush.Handlers
             extensions
           )
         ;
-        // The patch holds only replace operations for these five fields; any other field of the
+        // The patch holds only replace operations for these six fields; any other field of the
         // service's DTO is not part of this request.
         return client.Configure(webhookId, patchDoc, ct);
       } else {
