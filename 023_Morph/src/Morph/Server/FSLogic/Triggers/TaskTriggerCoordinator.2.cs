@@ -221,6 +221,9 @@ public sealed partial class TaskTriggerCoordinator : Morph.Server.FSLogic.Interf
       Microsoft.FSharp.Core.LanguagePrimitives.IntrinsicFunctions.FailInit();
     }
     var stateMachine = default(TriggerDataStateMachines.HandleExceptionStateMachine);
+    stateMachine.@this = this;
+    stateMachine.message = message;
+    stateMachine.ex = ex;
     stateMachine.Data.MethodBuilder = AsyncTaskMethodBuilder.Create();
     stateMachine.Data.MethodBuilder.Start(ref stateMachine);
     return stateMachine.Data.MethodBuilder.Task;

@@ -495,15 +495,22 @@ public sealed partial class TaskTriggerCoordinator
       public void SetStateMachine(IAsyncStateMachine stateMachine) => Data.MethodBuilder.SetStateMachine(stateMachine);
     }
 
-    /// <summary>
-    /// HandleException hands this machine neither the coordinator nor the message: it completes at once, and the
-    /// mailbox goes on with its next message.
-    /// </summary>
     internal struct HandleExceptionStateMachine : IAsyncStateMachine
     {
+      public TaskTriggerCoordinator @this;
+      public TaskTriggerCoordinatorMessage message;
+      public Exception ex;
       public TaskMachineData Data;
 
-      public void MoveNext() => Step(ref this, ref Data, () => Task.CompletedTask);
+      public void MoveNext()
+      {
+        var c = @this; var m = message; var e = ex;
+        Step(ref this, ref Data, () =>
+        {
+          c.eventBusPipe.LogException(e, $"The task trigger coordinator of space {c._serverSpace?.Name} failed to handle a {m?.GetType().Name} message.");
+          return Task.CompletedTask;
+        });
+      }
 
       public void SetStateMachine(IAsyncStateMachine stateMachine) => Data.MethodBuilder.SetStateMachine(stateMachine);
     }
