@@ -42,9 +42,9 @@ public static partial class CustomAuthExtensions
                     var isLocalRequest = httpContext.Connection.RemoteIpAddress?.Equals(IPAddress.Loopback) == true ||
                                          httpContext.Connection.RemoteIpAddress?.Equals(IPAddress.IPv6Loopback) == true;
                     // A local admin rescue login skips the NTLM check, so it still works when NTLM
-                    // is disabled. The path is compared exactly, ignoring case, and with no
+                    // is disabled. The path is compared exactly, ignoring case, and with its
                     // leading slash.
-                    if (path.Equals("api/v1/auth/external/windows/admin-rescue-login", StringComparison.OrdinalIgnoreCase) &&
+                    if (path.Equals("/api/v1/auth/external/windows/admin-rescue-login", StringComparison.OrdinalIgnoreCase) &&
                         isLocalRequest)
                     {
                         return Task.CompletedTask;
