@@ -57,9 +57,9 @@ namespace Morph.Server.WebConsole.Authentication
 
                 var isLocalConnection = httpContextAccessor.HttpContext.IsLocal();
 
-                // While remote administrator access is disabled in settings, every administrator
+                // While remote administrator access is disabled in settings, every non-local administrator
                 // password login fails here, before the hash is computed.
-                if (!serverSettings.CurrentSettings.IsAdminRemoteAccessEnabled) 
+                if (!isLocalConnection && !serverSettings.CurrentSettings.IsAdminRemoteAccessEnabled) 
                 {
                     return Task.FromResult<AuthResult>(new AuthResult.Failed("Administrator remote access is forbidden by system settings"));
                 }
