@@ -250,7 +250,8 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1.Admin
 
                     using StringContent content = new(requestDto.BodyContent, Encoding.UTF8, "application/json");
 
-                    // Header authentication goes on the content headers and URL-parameter
+                    // Header authentication goes on the request headers (content header names go on
+                    // the content headers) and URL-parameter
                     // authentication joins the query pairs; an authentication kind not matched
                     // here throws NotSupportedException instead of sending an unauthenticated
                     // request.
@@ -259,7 +260,10 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1.Admin
                         case { IsNone: true }:
                             break;
                         case EndpointAuthentication.ByHeader byHeader:
-                            content.Headers.Add(byHeader.headerName, byHeader.headerValue);
+                            if (!client.DefaultRequestHeaders.TryAddWithoutValidation(byHeader.headerName, byHeader.headerValue))
+                            {
+                                content.Headers.Add(byHeader.headerName, byHeader.headerValue);
+                            }
                             break;
                         case EndpointAuthentication.ByUrlParameter byParameter:
                             parameters.Add(new(byParameter.parameterName, byParameter.parameterValue));
