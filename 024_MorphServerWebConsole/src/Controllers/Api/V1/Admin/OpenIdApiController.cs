@@ -123,12 +123,19 @@ public class OpenIdApiController : BaseIdPApiController
         }
         
         var newCredentials = OpenIdDtoBuilder.ToModel(IdPId.FromString(idp), dto);
-        // Unlike the test action, a refused secret reuse is not reported here; the settings are
-        // saved with whatever TryUseSecretFrom left.
+        // As in the test action, a refused secret reuse stops the update with a malformed-value
+        // error rather than saving without a secret.
         if (newCredentials.ClientSecret == null)
         {
             // PATCH operation did not specify a new secret, so we need to use the current one
-            newCredentials.TryUseSecretFrom(credentialsProvider.Credentials);
+            if (!newCredentials.TryUseSecretFrom(credentialsProvider.Credentials)
+                && !string.IsNullOrEmpty(credentialsProvider.Credentials.ClientSecret))
+            {
+                return ErrorResponseBuilder.MalformedValue(
+                    nameof(newCredentials.ClientSecret),
+                    "The Authority url or Client ID has been changed, but no new secret was provided. Please fill in the secret field."
+                );
+            }
         }
         var initiator = _currentInitiatorContext.InitiatorContext;
         credentialsProvider = (OpenIdIdP)_providersManager.UpdateProvider(initiator, newCredentials);
