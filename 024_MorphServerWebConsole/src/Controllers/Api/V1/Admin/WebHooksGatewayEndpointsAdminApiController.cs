@@ -188,9 +188,10 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1.Admin
                             case EndpointAuthentication none when none.IsNone:
                                 break;
                             case EndpointAuthentication.ByHeader header:
-                                // The header is added to the content headers, so it travels with
-                                // the POST body.
-                                content.Headers.Add(header.headerName, header.headerValue);
+                                // The header is added to the request headers, or to the content
+                                // headers when its name is a content header name.
+                                if (!client.DefaultRequestHeaders.TryAddWithoutValidation(header.headerName, header.headerValue))
+                                    content.Headers.Add(header.headerName, header.headerValue);
                                 break;
                             case EndpointAuthentication.ByUrlParameter uri:
                                 queryParams.Add(new KeyValuePair<string, string>(uri.parameterName, uri.parameterValue));
