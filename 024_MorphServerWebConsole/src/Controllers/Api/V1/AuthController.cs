@@ -171,7 +171,7 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
             {
                 var login = HttpContext.User.Claims
                     .FirstOrDefault(x => x.Type == ClaimTypes.Name)
-                    .Value;
+                    ?.Value;
                 return Ok(login);
             }
 
