@@ -172,9 +172,9 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
                         id = PathUtilityHelper.NormalizePartialPath(id);
 
                         var combinedPath = await computingAgent.FileSystem.PathCombineAsync(apiEnvironmentFolder, id);
-                        var combinedNormalized = await computingAgent.FileSystem.PathGetFullPathAsync(combinedPath);
-                        var rootNormalized =
-                            await computingAgent.FileSystem.PathGetFullPathAsync(apiEnvironmentFolder);
+                        var combinedNormalized = StringUtil.AppendIfNotEndsWith(await computingAgent.FileSystem.PathGetFullPathAsync(combinedPath), Path.DirectorySeparatorChar.ToString());
+                        var rootNormalized = StringUtil.AppendIfNotEndsWith(
+                            await computingAgent.FileSystem.PathGetFullPathAsync(apiEnvironmentFolder), Path.DirectorySeparatorChar.ToString());
                         // Paths that resolve outside the environment root, for example through
                         // "..", fall back to listing the root itself instead of failing. The
                         // prefix test is ordinal and case-sensitive.
@@ -208,9 +208,9 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
 
                         // Any id that does not resolve under the public folder is replaced by null
                         // and passed on to the listing as the directory.
-                        var idNormalized = await computingAgent.FileSystem.PathGetFullPathAsync(id);
-                        var rootNormalized =
-                            await computingAgent.FileSystem.PathGetFullPathAsync(spaceRoot);
+                        var idNormalized = StringUtil.AppendIfNotEndsWith(await computingAgent.FileSystem.PathGetFullPathAsync(id), Path.DirectorySeparatorChar.ToString());
+                        var rootNormalized = StringUtil.AppendIfNotEndsWith(
+                            await computingAgent.FileSystem.PathGetFullPathAsync(spaceRoot), Path.DirectorySeparatorChar.ToString());
                         if (!idNormalized.StartsWith(rootNormalized))
                         {
                             id = null;
@@ -259,9 +259,9 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
                         var computingAgent = computingAgentResolvingService.ResolveAgent(space);
                         var spaceRoot = space.SpaceSettings.PublicFolder;
 
-                        var idNormalized = await computingAgent.FileSystem.PathGetFullPathAsync(id);
-                        var rootNormalized =
-                            await computingAgent.FileSystem.PathGetFullPathAsync(spaceRoot);
+                        var idNormalized = StringUtil.AppendIfNotEndsWith(await computingAgent.FileSystem.PathGetFullPathAsync(id), Path.DirectorySeparatorChar.ToString());
+                        var rootNormalized = StringUtil.AppendIfNotEndsWith(
+                            await computingAgent.FileSystem.PathGetFullPathAsync(spaceRoot), Path.DirectorySeparatorChar.ToString());
                         if (!idNormalized.StartsWith(rootNormalized))
                         {
                             id = null;
@@ -600,7 +600,7 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
                         var computingAgent = computingAgentResolvingService.ResolveDefaultAgent();
                         var locations = await locationsResolvingService.ForComputer().GetComputerActiveLocationsAsync().ConfigureAwait(false);
                         await FillInitialItemsList(
-                            computingAgent.FileSystem,
+                            computingAgentResolvingService.GetInProcAgentFileSystem(),
                             "*.key",
                             selected,
                             response,
