@@ -230,10 +230,25 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
 
                 // Each streamed file overwrites the result, so with several files only the last
                 // upload's outcome is reported.
-                uploadFileResult = await webSpaceSyncClient.UploadLogoAsync(
-                    link.gatewayWebSpaceFqn,
-                    inputStream,
-                    cancellationToken);
+                using (var limitedStream = new System.IO.MemoryStream())
+                {
+                    var buffer = new byte[81920];
+                    int read;
+                    while ((read = await inputStream.ReadAsync(buffer, 0, buffer.Length, cancellationToken)) > 0)
+                    {
+                        limitedStream.Write(buffer, 0, read);
+                        if (limitedStream.Length > 10 * 1000 * 1000)
+                        {
+                            throw new Exception("File too large");
+                        }
+                    }
+
+                    limitedStream.Position = 0;
+                    uploadFileResult = await webSpaceSyncClient.UploadLogoAsync(
+                        link.gatewayWebSpaceFqn,
+                        limitedStream,
+                        cancellationToken);
+                }
             });
 
             // A successful upload must also produce an image; an empty image option is treated as
