@@ -45,8 +45,11 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
         [HttpGet("details/{id}")]
         public async Task<IActionResult> GetFinishedRunDetails([FromRoute(Name = "id")] string idRaw, CancellationToken cancellationToken, [FromServices] ICurrentInitiatorContext currentInitiatorContext)
         {
-            // A non-numeric id makes long.Parse throw instead of producing a 404.
-            var id = long.Parse(idRaw);
+            // A non-numeric id produces a 404.
+            if (!long.TryParse(idRaw, out var id))
+            {
+                return ErrorResponseBuilder.NotFound("Event not found");
+            }
             var record = Microsoft.FSharp.Core.FSharpOption<FSLogic.Models.JournalEventFullRecord>.None;
             var startRequest = DateTime.UtcNow;
 
