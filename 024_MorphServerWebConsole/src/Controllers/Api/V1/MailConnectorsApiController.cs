@@ -110,6 +110,14 @@ public class MailConnectorsApiController : BaseApiController
             return NotFound("Space not found");
         }
 
+        var authorizationResult = await _authorizationService.AuthorizeAsync(_currentInitiatorContext.InitiatorContext,
+            new SpaceResource(space), SpaceSharedConnectorsCrudOperations.ListConnectors);
+        if (!authorizationResult.Succeeded)
+        {
+            return Challenge(_currentInitiatorContext,
+                "Importing a shared connector from this space is forbidden.");
+        }
+
         // Only the not-found outcome is turned into an error here. Every other result falls
         // through, and the settings are updated.
         var moveResult = await _spacelessConnectorManager.ImportConnectorAsync(space, dto.ConnectorId, token);
