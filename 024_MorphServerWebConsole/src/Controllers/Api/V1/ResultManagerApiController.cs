@@ -180,8 +180,8 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
             }
             catch
             {
-                if (await fileSystem.FileExistsAsync(tempPhysicalPath, token))
-                    await fileSystem.FileDeleteAsync(tempPhysicalPath, token);
+                if (await fileSystem.FileExistsAsync(tempPhysicalPath, CancellationToken.None))
+                    await fileSystem.FileDeleteAsync(tempPhysicalPath, CancellationToken.None);
                 throw;
             }
             finally
