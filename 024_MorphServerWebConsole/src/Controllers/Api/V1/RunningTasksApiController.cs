@@ -60,9 +60,12 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
 			{
 				return Challenge(currentContext, "Tasks listing is forbidden.");
 			}
-            // Guid.Parse throws FormatException when the id is not a GUID; this is not turned into
+            // An id that is not a GUID is turned into
             // a not-found response.
-            var taskId = Guid.Parse(id);
+            if (!Guid.TryParse(id, out var taskId))
+            {
+                throw new ApiNotFoundException("Task with id " + id + " not found");
+            }
             ServerJob taskToStart = space.SpaceTasks.GetJobById(taskId)
                 .Match(
                     j => j,
@@ -95,7 +98,10 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
 		public async Task<IActionResult> Post(string id, [FromBody] TaskStartRequestDto request)
         {
 			var space = currentContext.Space;
-			var guid = Guid.Parse(id);
+			if (!Guid.TryParse(id, out var guid))
+			{
+				throw new ApiNotFoundException("Task with id " + id + " not found");
+			}
             var job = space.SpaceTasks.GetJobById(guid).Match(j => j, () => throw new ApiNotFoundException("Task with id " + id + " not found"));
 			var executionResult = await authorizationService.AuthorizeAsync(User, new TaskResource(space, job), TaskOperations.TaskExecutionRequirement);
 			if (!executionResult.Succeeded)
@@ -148,7 +154,10 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
 			{
 				return Challenge(currentContext);
 			}
-			var guid = Guid.Parse(id);
+			if (!Guid.TryParse(id, out var guid))
+			{
+				return NoContent();
+			}
 			var job = space.SpaceTasks.GetJobById(guid);
 
 			if (job.IsSome())
