@@ -141,7 +141,7 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
             }
             catch (Exception ex)
             {
-                return ErrorResponseBuilder.Forbidden(ex.Message);
+                return ErrorResponseBuilder.GeneralError(ex.Message);
             }
         }
     }
