@@ -255,7 +255,7 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1 {
 				}
 				
 				MorphProjectModuleInfoCollection modules = null;
-				if (includeModuleInfo && catalogEntity.HasProjectFile()) {
+				if (includeModuleInfo && catalogEntity != null && catalogEntity.HasProjectFile()) {
 					var computingAgent = computingAgentResolvingService.ResolveAgent(space);
 					modules = await computingAgent.MorphProjectServices.GetModulesAsync(catalogEntity.GetAbsoluteProjectPath(space, filePathMapper));
 					if (useCase == GetEntryUseCase.CatalogCommand) {
