@@ -64,9 +64,9 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
         public async Task<IActionResult> GetIssueListAsync(CancellationToken token, [Required] Guid boardId, [FromQuery(Name = "cursor")] string cursor = null, [FromQuery(Name = "limit")][Range(1, 1000)] int limit = 50, [FromQuery(Name = "includeActive")] bool includeActive = true, [FromQuery(Name = "includeArchived")] bool includeArchived = false, [FromQuery(Name = "includeSnoozed")] bool includeSnoozed = false)
         {
             var space = _currentContext.Space;
-            // Browsing is authorized with the catalog item list operation, while the other read
-            // endpoints use the issue list operation.
-            var userAuthCheckResult = await _authorizationService.AuthorizeAsync(_currentContext.InitiatorContext, new SpaceResource(space), CatalogOperations.CatalogItemsList, CancellationToken.None);
+            // Browsing is authorized with the issue list operation, like the other read
+            // endpoints.
+            var userAuthCheckResult = await _authorizationService.AuthorizeAsync(_currentContext.InitiatorContext, new SpaceResource(space), IssuesOperations.IssuesList, CancellationToken.None);
             if (!userAuthCheckResult.Succeeded)
                 return AuthorizationChallengeResponse(_currentContext, userAuthCheckResult, AuthorizationFailedMessage);
             // A null section id means the board's issues are not filtered by section. The cursor
