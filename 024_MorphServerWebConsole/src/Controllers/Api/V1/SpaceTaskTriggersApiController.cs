@@ -285,6 +285,8 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
       // delete in the same space then cannot change it between the read and the write.
       using (await _tasksLock.LockAsync(space, cancellationToken))
       {
+        job = tasks.GetJobById(taskId)
+          .ValueOrRaiseExceptionAction(() => { throw new ApiNotFoundException($"Task with  id = {taskId} not found"); });
         // The trigger is looked up on the job itself. A trigger id that this task does not own
         // gives 404, not an update of another task's trigger.
         var triggerConfiguration = job.TryGetTrigger(triggerHookId)
@@ -347,6 +349,8 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
 
       using (await _tasksLock.LockAsync(space, cancellationToken))
       {
+        job = tasks.GetJobById(taskId)
+          .ValueOrRaiseExceptionAction(() => { throw new ApiNotFoundException($"Task with  id = {taskId} not found"); });
         // The trigger is removed from the job first. The coordinator is only told and the event
         // only raised when the job really held the trigger.
         var triggerId = CompositeTriggerSourceId.Compose(triggerIdRaw, taskId);
