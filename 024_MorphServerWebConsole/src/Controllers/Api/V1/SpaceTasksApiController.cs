@@ -690,14 +690,20 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
       }
 
 
-      // Validation and authorization run outside the lock. The job object fetched above is the one
-      // mutated here, and the job is read again after UpdateJob so the response and event reflect
-      // what was stored.
+      // Validation and authorization run outside the lock. The job is fetched again inside the
+      // lock before it is mutated, and the job is read again after UpdateJob so the response and
+      // event reflect what was stored.
       using (await this._tasksLock.LockAsync(space, cancellationToken))
       {
         var feature = _spaceTasksService.GetComposedServerTaskFeature(space);
 
         var originalGroups = feature.ServerTasksRepository.SpaceTasks.SpaceTaskGroups;
+
+        job = spaceTasks.GetJobById(guid).Match(j => j,
+                                                () =>
+                                                {
+                                                  throw new ApiNotFoundException($"Task with  id = {guid} not found");
+                                                });
 
         var builder = new TaskDtoBuilder();
         builder.UpdateFromDto(job, request);
