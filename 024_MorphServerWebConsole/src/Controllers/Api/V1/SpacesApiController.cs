@@ -118,9 +118,9 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
                                         dto,
                                         _runAsAccountsManager);
 
-            await _spacesManager.UpdateSpaceAsync(request);
+            var updatedSpace = await _spacesManager.UpdateSpaceAsync(request);
 
-            var saveResponse = SpaceDtoBuilder.BuildDto(currentContext.Space, _handleEncoder, _emailSendingSettingsResolver, _aggregatedSpaceFeatureStateService);
+            var saveResponse = SpaceDtoBuilder.BuildDto(updatedSpace, _handleEncoder, _emailSendingSettingsResolver, _aggregatedSpaceFeatureStateService);
             return Ok(saveResponse);
         }
         
