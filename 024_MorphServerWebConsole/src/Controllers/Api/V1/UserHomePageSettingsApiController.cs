@@ -208,10 +208,9 @@ public class UserHomePageSettingsApiController : BaseApiController
                 string logoBaseDir = pathResolver.MapGlobalConfigPath("branding");
                 Directory.CreateDirectory(logoBaseDir);
 
-                // The old file is removed before the new one is written because the extension can
-                // change (logo.png to logo.jpg), and File.Create alone would leave the old file
-                // behind.
-                DeleteExistingBrandingFile(pathResolver, isLogo);
+                // The new image is written under a temporary name; the old file is removed only
+                // after the whole request has been read, because the extension can change
+                // (logo.png to logo.jpg), and File.Create alone would leave the old file behind.
 
                 // The name comes only from the fixed prefix and the allow-listed extension, never
                 // from the client's file name, so every upload lands directly in the branding
@@ -219,7 +218,7 @@ public class UserHomePageSettingsApiController : BaseApiController
                 storedFileName = (isLogo ? "logo" : "hero") + extension;
                 storedContentType = contentType;
 
-                await using (FileStream fs = System.IO.File.Create(Path.Combine(logoBaseDir, storedFileName)))
+                await using (FileStream fs = System.IO.File.Create(Path.Combine(logoBaseDir, storedFileName + ".upload")))
                 {
                     await inputStream.CopyToAsync(fs, token);
                 }
@@ -234,6 +233,10 @@ public class UserHomePageSettingsApiController : BaseApiController
         {
             return BadRequest("No file was uploaded");
         }
+
+        string brandingDir = pathResolver.MapGlobalConfigPath("branding");
+        DeleteExistingBrandingFile(pathResolver, isLogo);
+        System.IO.File.Move(Path.Combine(brandingDir, storedFileName + ".upload"), Path.Combine(brandingDir, storedFileName), true);
 
         // Settings are updated after the file is on disk, so the stored name never points at a
         // file that was not written.
