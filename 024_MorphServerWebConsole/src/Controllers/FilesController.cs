@@ -198,6 +198,8 @@ namespace Morph.Server.WebConsole.Controllers
             {
                 var retrieval = await fileRetriever.GetServerFile(_currentContext.InitiatorContext, space, model.Path, model.TordaNixCatalogPath, model.TordaNixCatalogItemType, CancellationToken.None);
 
+                Response.RegisterForDispose(retrieval);
+
                 if (retrieval.ContentLength.HasValue)
                 {
                     Response.ContentLength = retrieval.ContentLength.Value;
