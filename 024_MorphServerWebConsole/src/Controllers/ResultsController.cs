@@ -128,13 +128,15 @@ public class ResultsController : WebController
             IResultContainer resultContainer = null;
             // A computation result id takes precedence; the dset file path is used only when no id
             // is given.
-            if (request.ComputationResultId != null)
+            if (!string.IsNullOrWhiteSpace(request.ComputationResultId))
             {
                 resultContainer = await _resultManagerService.GetResult(_currentContext.InitiatorContext, request.ComputationResultId, _currentContext.Space.NameNormalized, token);
                 Response.RegisterForDispose(resultContainer);
             } else if (request.DsetFilePath != null)
             {
                 resultContainer = await (await _serverFileRetrieverService.GetServerFile(_currentContext.InitiatorContext, space, request.DsetFilePath)).ToResultContainer(token);
+                if (resultContainer != null)
+                    Response.RegisterForDispose(resultContainer);
             }
 
             if (resultContainer == null || resultContainer.IsNotFound)
