@@ -33,9 +33,9 @@ public static class DatasetOpsDtoBuilder
   private static DatasetAppendMode FromAppendModeTypeCode(string appendMode)
   {
     DatasetAppendMode result;
-    // Enum.TryParse also accepts numeric strings, so a number such as "1" parses even when it
-    // names no defined mode.
-    if (!Enum.TryParse<DatasetAppendMode>(appendMode, true, out result))
+    // Enum.TryParse also accepts numeric strings, so a number that names no defined mode is
+    // refused here like unknown text.
+    if (!Enum.TryParse<DatasetAppendMode>(appendMode, true, out result) || !Enum.IsDefined(typeof(DatasetAppendMode), result))
     {
       throw new ArgumentException("Unknown append mode: " + appendMode);
     }
