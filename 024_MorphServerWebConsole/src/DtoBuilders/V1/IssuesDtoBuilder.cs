@@ -407,9 +407,9 @@ public static class IssuesDtoBuilder
 			attachment.Path = null;
 
 		// ToPatchableDto fills only UserName. When a patch also sets Id while the old UserName is
-		// still present, Id is dropped, so the name wins; FromDto would otherwise prefer Id.
+		// still present, the old UserName is cleared, so the new Id wins.
 		if (patchDto.Assignee?.Id != null && patchDto.Assignee.UserName != null)
-			patchDto.Assignee.Id = null;
+			patchDto.Assignee.UserName = null;
 
 		return patchDto;
 	}
