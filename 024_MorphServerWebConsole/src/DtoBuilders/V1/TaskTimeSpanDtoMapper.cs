@@ -59,7 +59,7 @@ public static class TaskTimeSpanDtoMapper
         {
             if (dto.Value == null)
             {
-                throw new ArgumentException(nameof(dto), "TaskTimeSpanDto value is null");
+                throw new ArgumentException("TaskTimeSpanDto value is null", nameof(dto));
             }
 
             return dto.Value.Value;
