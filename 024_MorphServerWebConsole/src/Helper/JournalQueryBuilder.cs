@@ -49,7 +49,8 @@ namespace Morph.Server.WebConsole.Helper
 			//Since we use operators "greaterthan" and "less than" operators in select statement to continue paging -
 			//  we need to request the paging_size+1 amount of items - so we could understand if a next page is available or not for
 			//navigation
-			items++;
+			if (items < ushort.MaxValue)
+				items++;
 
 			// A token of zero, whether absent or unparsable, starts from the newest entries with
 			// no continuation bound.
