@@ -6,7 +6,7 @@ using Microsoft.AspNet.SignalR.Hubs;
 namespace Morph.Server.WebConsole.Hubs
 {
     /// <summary>
-    /// SignalR authorization that admits any caller whose principal is a ClaimsPrincipal. The two
+    /// SignalR authorization that admits a caller whose principal is a ClaimsPrincipal and passes the base checks. The two
     /// overrides below only defer to the base class, so all of the decision sits in UserAuthorized.
     /// </summary>
     [AttributeUsage(AttributeTargets.Class, Inherited = false, AllowMultiple = false)]
@@ -34,7 +34,7 @@ namespace Morph.Server.WebConsole.Hubs
 
             var baClaim = user as ClaimsPrincipal;
 
-            if (baClaim != null) return true;
+            if (baClaim != null) return base.UserAuthorized(user);
             return false;
         }
     }
