@@ -764,7 +764,7 @@ namespace Morph.Server.WebConsole.Hubs
 
 		public void WebAutomationEnvironmentChanged(string spaceName)
 		{
-			var inGroup = _webAutomationNotificationsGroupResolver.ResolveForWebExecutionEvents(spaceName);
+			var inGroup = _webAutomationNotificationsGroupResolver.ResolveForCrudEvents(spaceName);
 			var notification = new WebAutomationEnvironmentChangedNotification()
 			{
 				SpaceName = spaceName
