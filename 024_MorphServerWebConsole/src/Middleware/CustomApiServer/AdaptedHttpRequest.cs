@@ -66,7 +66,14 @@ namespace Morph.Server.WebConsole.Middleware.CustomApiServer
         }
         if (!string.IsNullOrEmpty(mediaType))
         { 
-          return System.Text.Encoding.GetEncoding(mediaType);
+          try
+          {
+            return System.Text.Encoding.GetEncoding(mediaType);
+          }
+          catch (ArgumentException)
+          {
+            // unknown charset: fall back to UTF-8 below
+          }
         }
 
         return System.Text.Encoding.UTF8;
