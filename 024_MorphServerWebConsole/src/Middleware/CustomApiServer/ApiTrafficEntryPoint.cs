@@ -74,7 +74,10 @@ namespace Morph.Server.WebConsole.Middleware.CustomApiServer
       catch (Exception ex)
       {
         _eventBusPipe.LogException(ex, "ApiServer TrafficEntryPoint exception");
-        context.Response.StatusCode = 500;
+        if (!context.Response.HasStarted)
+        {
+          context.Response.StatusCode = 500;
+        }
       }
     }
   }
