@@ -24,7 +24,7 @@ public sealed class SignalRCors
 			if (context.Request.Path.StartsWithSegments("/hubs"))
 			{
 				string origin = context.Request.Headers["Origin"];
-				if (!string.IsNullOrEmpty(origin))
+				if (!string.IsNullOrEmpty(origin) && string.Equals(origin, $"{context.Request.Scheme}://{context.Request.Host}", StringComparison.OrdinalIgnoreCase))
 				{
 					context.Response.OnStarting((state) =>
 					{
