@@ -19,7 +19,13 @@ public class RemoveOnDownloadPhysicalFileResult : PhysicalFileResult
 
 	public override async Task ExecuteResultAsync(ActionContext context)
 	{
-		await base.ExecuteResultAsync(context);
-		File.Delete(FileName);
+		try
+		{
+			await base.ExecuteResultAsync(context);
+		}
+		finally
+		{
+			File.Delete(FileName);
+		}
 	}
 }
