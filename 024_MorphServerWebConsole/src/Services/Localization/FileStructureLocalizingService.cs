@@ -90,7 +90,8 @@ public class FileStructureLocalizingService
 
                 if ( handle != null && handle.Result == ResourceHandleResult.Success )
                 {
-                    string strResponse = await ((StreamReader)await handle.GetContentReaderAsync()).ReadToEndAsync();
+                    using var contentReader = (StreamReader)await handle.GetContentReaderAsync();
+                    string strResponse = await contentReader.ReadToEndAsync();
                     // The text is cached before parsing, so a parse failure below still leaves the
                     // holder filled.
                     _jasnsCachedHolder.CachedJsons = strResponse;
@@ -122,9 +123,13 @@ public class FileStructureLocalizingService
                     else
                     {
 
-                        // JSON whose root is not an object makes the cast yield null and
-                        // ToJsonString then throws.
-                        ContentResult cres = constructOkResponse( JsonObject.Parse( _jasnsCachedHolder.CachedJsons ) as JsonObject, "application/json" );
+                        // Any JSON root (object, array or plain value) is returned as parsed.
+                        ContentResult cres = new ContentResult
+                        {
+                            Content = JsonNode.Parse( _jasnsCachedHolder.CachedJsons )?.ToJsonString() ?? "null",
+                            StatusCode = StatusCodes.Status200OK,
+                            ContentType = "application/json"
+                        };
                         return cres;
                     }
 
@@ -176,7 +181,7 @@ public class FileStructureLocalizingService
     /// </summary>
     public void TreeLocaleKeysProcessin(JsonObject currentTreeNode, Action<string,JsonNode> changeNodeContext, string path = "/")
         {
-        foreach (var nodeKeyValue in currentTreeNode)
+        foreach (var nodeKeyValue in currentTreeNode.ToList())
         {
             // No separator is added between levels, and array items reuse their parent's path, so
             // different leaves can share a key.
@@ -212,8 +217,8 @@ public class FileStructureLocalizingService
             string originStr = node.ToString();
             dictLocalized[key] = originStr;
             string locStr = userFilLocProvider.RegisterLocalizedValue( key,  originStr );
-            // ReplaceWith swaps the node in its parent; it runs during the caller's enumeration of
-            // that parent.
+            // ReplaceWith swaps the node in its parent; the caller walks a snapshot of that
+            // parent.
             node.ReplaceWith( locStr );
         }
         else
