@@ -34,7 +34,7 @@ public class RazorTemplateRenderer : IRazorTemplateRender
         var             viewResult    = _razorViewEngine.GetView("~/", razorTemplatePath, false);
         if (viewResult?.View == null)
         {
-            throw new ArgumentNullException("Razor template " + razorTemplatePath + " not found");
+            throw new ArgumentNullException(nameof(razorTemplatePath), "Razor template " + razorTemplatePath + " not found");
         }
 
         var modelStateDictionary = new ModelStateDictionary();
