@@ -139,7 +139,7 @@ namespace Morph.Server.WebConsole.Validators.VLatest
                     if (request.Schedule.Weeks == null || request.Schedule.Weeks.Length == 0)
                         dict["weeks"] = "You should specify at least the one week";
                     else if (request.Schedule.Weeks.Any(x => x < -1 || x > 4 || x == 0))
-                        dict["daysOfMonth"] = "You should specify at least the one week";
+                        dict["weeks"] = "You should specify at least the one week";
                 }
                 else if (request.Schedule.ScheduleBy == "DaysOfMonth")
                 {
