@@ -186,8 +186,8 @@ namespace Morph.Server.WebConsole.Validators.VLatest
                 this.dict["group"] = "Too long";
             }
 
-            // Unlike RetryOnFailure, RunTimeLimit is dereferenced without a null check here.
-            switch (request.RunTimeLimit.LimitType)
+            // Like RetryOnFailure, a missing RunTimeLimit block counts as no limit.
+            switch (request.RunTimeLimit?.LimitType ?? TaskRunTimeLimitTypeDto.NoLimit)
             {
                 case TaskRunTimeLimitTypeDto.NoLimit:
                     break;
