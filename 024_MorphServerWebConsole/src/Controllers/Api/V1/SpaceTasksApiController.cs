@@ -648,9 +648,11 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
     {
       var space = this._currentContext.Space;
 
-      // Parse throws on a non-GUID id because this route, unlike the others, has no :guid
-      // constraint.
-      var guid = System.Guid.Parse(id);
+      // The route has no guid constraint, so a malformed id is answered as a task not found.
+      if (!System.Guid.TryParse(id, out var guid))
+      {
+        throw new ApiNotFoundException($"Task with  id = {id} not found");
+      }
 
       var spaceTasks = _spaceTasksService.GetTaskRepository(space).SpaceTasks;
       var job = spaceTasks.GetJobById(guid).Match(j => j,
