@@ -456,9 +456,11 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
     [HttpPut("{id}")]
     public async Task<IActionResult> Put(string id, [FromBody] TaskUpdateRequestDto request, CancellationToken cancellationToken) {
       var space = _currentContext.Space;
-      // The route has no guid constraint, so a malformed id makes Guid.Parse throw FormatException
-      // instead of returning a 404.
-      var guid = Guid.Parse(id);
+      // The route has no guid constraint, so a malformed id is answered as a task not found.
+      if (!Guid.TryParse(id, out var guid))
+      {
+        throw new ApiNotFoundException($"Task with  id = {id} not found");
+      }
 
       var taskRepo = _spaceTasksService.GetTaskRepository(space);
       var taskCollection = taskRepo.SpaceTasks;
