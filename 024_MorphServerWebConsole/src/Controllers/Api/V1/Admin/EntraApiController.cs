@@ -97,10 +97,13 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1.Admin
             var patchedSettings = EntraDtoBuilder.ToModel(IdPId.FromString(idp), dtoToPatch);
 
             // No new secret in the patch, so the stored one is carried over when the credentials
-            // allow it.
-            if (patchedSettings.ClientSecret == null)
+            // allow it; a refused reuse stops the update, as in the test action.
+            if (patchedSettings.ClientSecret == null &&
+                !patchedSettings.TryUseSecretFrom(provider.Value.Credentials) &&
+                !string.IsNullOrEmpty(provider.Value.Credentials.ClientSecret))
             {
-                patchedSettings.TryUseSecretFrom(provider.Value.Credentials);
+                return ErrorResponseBuilder.MalformedValue(nameof(UpsertEntraSettingsDto.ClientSecret),
+                    "The Tenant or Client ID has been changed, but no new secret was provided. Please fill in the secret field.");
             }
 
             // Returns the updated provider, which is mapped to the response DTO along with its
