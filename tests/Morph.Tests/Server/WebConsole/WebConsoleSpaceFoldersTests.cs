@@ -16,7 +16,7 @@ namespace Morph.Tests.Server.WebConsole;
 
 // The folders of a space's file manager in the started web console: an empty folder is deleted
 // (api/v1/space/{space}/foldersops/delete), an upload into a folder that is not there is answered 404, and the file
-// picker opens a subfolder of the public folder.
+// picker opens a subfolder of the public folder and keeps to it.
 [Collection("Licensing service")]
 public class WebConsoleSpaceFoldersTests
 {
@@ -118,5 +118,29 @@ public class WebConsoleSpaceFoldersTests
         Assert.Contains("\"text\":\"sub\",", tree);
         Assert.True(opened.IsSuccessStatusCode, openedBody);
         Assert.Contains("\"text\":\"sales.csv\"", openedBody);
+    }
+
+    // The file picker's public folder scope opens a subfolder of the public folder, but not a folder beside it whose
+    // name starts with the public folder's name.
+    [Fact]
+    public async Task The_file_picker_keeps_to_the_public_folder()
+    {
+        using var factory = Start();
+        using var client = factory.CreateClient();
+        var token = await WebConsoleSharedConnectorsTests.SignIn(factory.Services, client, SpaceRolePermission.TasksSeeAndRun);
+        await WebConsoleSpaceFilesTests.AgentRunning(factory.Services);
+        var publicFolder = Path.TrimEndingDirectorySeparator(factory.Services.GetRequiredService<ISpacesManager>().GetSpace("Default").SpaceSettings.PublicFolder);
+        Directory.CreateDirectory(Path.Combine(publicFolder, "sub"));
+        File.WriteAllText(Path.Combine(publicFolder, "sub", "sales.csv"), "a\n1\n");
+        Directory.CreateDirectory(publicFolder + "-old");
+        File.WriteAllText(Path.Combine(publicFolder + "-old", "old.csv"), "a\n1\n");
+        async Task<string> Open(string folder) => await (await client.SendAsync(new HttpRequestMessage(HttpMethod.Post, "/api/v1/filepicker/jstreelist")
+        {
+            Headers = { { "Cookie", "X-TordaNix-Auth=" + token } },
+            Content = new FormUrlEncodedContent(new Dictionary<string, string> { ["scope"] = "spacelocation_public_folder", ["spaceid"] = "Default", ["id"] = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(folder)) }),
+        })).Content.ReadAsStringAsync();
+
+        Assert.Contains("\"text\":\"sales.csv\"", await Open(Path.Combine(publicFolder, "sub")));
+        Assert.DoesNotContain("old.csv", await Open(publicFolder + "-old"));
     }
 }
