@@ -90,6 +90,7 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
 			try
 			{
 				var retrieval = await _serverFileRetrieverService.GetServerFile( _currentContext.InitiatorContext, space, path, encodedTackingId, encodedItemType, CancellationToken.None );
+				Response.RegisterForDispose( retrieval );
 				// The length is set only when known; otherwise the response is sent without a
 				// Content-Length.
 				if( retrieval.ContentLength.HasValue )
