@@ -44,6 +44,7 @@ public abstract class FileManagerBaseApiController : FeatureBaseApiController
     {
         var retrieval = await FileManagerService.DownloadFile(
             CurrentContext.InitiatorContext, sessionContext, resolvedParentFolderPath, fileName, cancellationToken);
+        Response.RegisterForDispose(retrieval);
 
         // Setting the length only when known leaves responses of unknown size to be sent without a
         // Content-Length header.
