@@ -67,6 +67,7 @@ public class RemoteFilesController : WebController
         {
             // Run the request
             var fileRetrieval = await _fileManagerService.DownloadFile(_currentContext.InitiatorContext, FileManagerDtoMapper.ToFileManagerSessionContext(space, commonParameters), parentFolderPath, fileName, cancellationToken);
+            Response.RegisterForDispose(fileRetrieval);
 
             // Content length is sent only when the remote side reports it; otherwise the response
             // is streamed without it.
