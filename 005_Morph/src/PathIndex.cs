@@ -22,7 +22,7 @@ internal sealed class PathIndex {
 		// An empty selection would leave nothing to index, so it is rejected up front.
 		if (selectedChildPaths.Count == 0)
 		{
-			throw new ArgumentException(nameof(selectedChildPaths), "Can't be empty");
+			throw new ArgumentException("Can't be empty", nameof(selectedChildPaths));
 		}
 		this.selectedPaths = new HashSet<string>(selectedChildPaths);
 		this.nodes = new Dictionary<string, FileGroup>();
