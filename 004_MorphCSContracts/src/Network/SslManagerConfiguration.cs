@@ -26,7 +26,7 @@ namespace Morph.CSContracts.Network
 
 	    // Whitelist mode without a list throws, but an empty list is accepted.
 	    if (invalidCertificateHandling == InvalidSslCertificateHandling.PermitWhitelisted && certificatesWhilelist == null)
-	      throw new ArgumentException("certificatesWhilelist", "If invalidCertificateHandling is set to whitelisted, the whilelist must be provided.");
+	      throw new ArgumentException("If invalidCertificateHandling is set to whitelisted, the whilelist must be provided.", "certificatesWhilelist");
 
 	    _sslPtotocols = sslProtocols;
 	    _invalidCertificateHandling = invalidCertificateHandling;
