@@ -166,6 +166,19 @@ public class ServerStoresRoundTripTests
     }
 
     [Fact]
+    public void An_issue_patch_that_sets_the_assignee_id_reassigns_the_issue()
+    {
+        // The issues controller's patch starts from the stored issue (its assignee by user name) and applies the request's
+        // JSON patch; a new assignee id in the patch is the one the update takes.
+        var patch = new Microsoft.AspNetCore.JsonPatch.JsonPatchDocument<Morph.Server.Dto.Boards.UpdateIssueRequestDto>().Replace(d => d.Assignee.Id, "u2");
+        var start = new Morph.Server.Dto.Boards.UpdateIssueRequestDto { Assignee = new Morph.Server.Dto.Boards.IssueSetAssigneeDto { UserName = "ann" } };
+
+        var patched = Morph.Server.WebConsole.DtoBuilders.V1.IssuesDtoBuilder.ApplyPatchDoc(start, patch, new Microsoft.AspNetCore.Mvc.ModelBinding.ModelStateDictionary());
+
+        Assert.Equal(("u2", (string?)null), (patched.Assignee.Id, patched.Assignee.UserName));
+    }
+
+    [Fact]
     public void A_catalog_item_in_a_folder_reads_back_as_saved()
     {
         // The space's catalog as the catalog services open it (the step after the licence check): a folder, an item

@@ -88,4 +88,25 @@ public class WebConsoleUserHomeTests
         Assert.Equal(new byte[] { 137, 80, 78, 71 }, await logo.Content.ReadAsByteArrayAsync());
         Assert.Equal(404, (int)(await client.GetAsync("/api/v1/user-home/logo")).StatusCode);
     }
+
+    // A logo upload that fails (a second file in the request) leaves the logo saved before served as it was.
+    [Fact]
+    public async Task A_failed_logo_upload_keeps_the_logo_saved_before()
+    {
+        using var factory = WebConsoleSignInTests.Server();
+        using var client = factory.CreateClient();
+        var passwordHash = WebConsoleSignInTests.CreateUser(factory.Services, "Alice", "s3cret-pw");
+        var nonce = await WebConsoleSignInTests.Nonce(client);
+        var login = await client.PostAsJsonAsync("/Account/Login", new { UserName = "alice", Password = WebConsoleSignInTests.HexSha256(passwordHash + nonce + "s1"), RequestToken = nonce, ClientSeed = "s1", Provider = 1 });
+        client.DefaultRequestHeaders.Add("X-TordaNix-Auth", WebConsoleSignInTests.Field(await WebConsoleSignInTests.Json(login), "Token"));
+        ByteArrayContent Image(string type, params byte[] bytes) => new(bytes) { Headers = { ContentType = new MediaTypeHeaderValue(type) } };
+
+        await client.SendAsync(new HttpRequestMessage(HttpMethod.Post, "/api/v1/admin/user-homepage/logo") { Headers = { { "X-Files-Size", "4" } }, Content = new MultipartFormDataContent { { Image("image/png", 137, 80, 78, 71), "file", "logo.png" } } });
+        var failed = await client.SendAsync(new HttpRequestMessage(HttpMethod.Post, "/api/v1/admin/user-homepage/logo") { Headers = { { "X-Files-Size", "4" } },
+            Content = new MultipartFormDataContent { { Image("image/jpeg", 255, 216, 255, 224), "file", "new.jpg" }, { Image("image/jpeg", 255, 216, 255, 224), "file", "other.jpg" } } });
+        var logo = await client.GetAsync("/api/v1/user-home/logo");
+
+        Assert.NotEqual(200, (int)failed.StatusCode);
+        Assert.Equal(new byte[] { 137, 80, 78, 71 }, await logo.Content.ReadAsByteArrayAsync());
+    }
 }
