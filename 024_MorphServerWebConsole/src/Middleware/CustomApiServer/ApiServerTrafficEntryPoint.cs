@@ -99,10 +99,12 @@ namespace Morph.Server.WebConsole.Middleware.CustomApiServer
             catch (Exception ex)
             {
                 _eventBusPipe.LogException(ex, "ApiServer TrafficEntryPoint exception");
-                // Setting the status after an exception takes effect only if the response has not
-                // started; once headers are sent, the exception is still logged but the code is
-                // lost.
-                context.Response.StatusCode = StatusCodes.Status500InternalServerError;
+                // Once headers are sent the status can no longer be set; the exception is still
+                // logged.
+                if (!context.Response.HasStarted)
+                {
+                    context.Response.StatusCode = StatusCodes.Status500InternalServerError;
+                }
             }
         }
     }
