@@ -36,4 +36,14 @@ public class JournalQueryPagingTests
         Assert.Equal((ulong)bound, paging.ContinuationToken.Value.Item);
         Assert.Equal(direction == NavigationDirectionDto.Backward, paging.ContinuationToken.Value.IsLT);
     }
+
+    // The largest page size (65535, the most a ushort holds) still asks for records, one more being past its range.
+    [Fact]
+    public void A_page_of_the_largest_size_asks_for_records()
+    {
+        var builder = new Builder();
+        builder.WithMaxItems(ushort.MaxValue);
+
+        Assert.Equal(ushort.MaxValue, builder.Paging.ItemsCount);
+    }
 }

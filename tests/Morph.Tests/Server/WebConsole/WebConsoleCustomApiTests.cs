@@ -69,6 +69,17 @@ public class WebConsoleCustomApiTests
         Assert.Equal("caf\u00e9", request.Encoding.GetString(new byte[] { 0x63, 0x61, 0x66, 0xE9 }));
     }
 
+    // A body whose charset the runtime does not know is read as UTF-8, as one that names no charset.
+    [Fact]
+    public void A_request_body_in_an_unknown_charset_is_read_as_utf8()
+    {
+        var headers = new AdaptedHeaderDictionary(new Dictionary<string, StringValues> { ["Content-Type"] = "text/plain; charset=unknown" });
+        var request = new AdaptedHttpRequest(new DefaultHttpContext().Request, IPAddress.Loopback, headers,
+            new AdaptedQueryCollection(new Dictionary<string, StringValues>()), Stream.Null, true);
+
+        Assert.Equal(Encoding.UTF8, request.Encoding);
+    }
+
     // A change of a space's API server environment (api/v1/space/{space}/api-server/environment/settings) names the
     // version it read (If-Match, the ETag the environment was read with): the change is made, and a second change that
     // names the same, now stale, version is refused.

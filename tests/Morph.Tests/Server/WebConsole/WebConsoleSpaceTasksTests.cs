@@ -137,6 +137,24 @@ public class WebConsoleSpaceTasksTests
         Assert.True(404 == (int)gone.StatusCode, await gone.Content.ReadAsStringAsync());
     }
 
+    // A task created with its run time limit given as null is created without a limit.
+    [Fact]
+    public async Task A_task_created_with_a_null_run_time_limit_has_no_limit()
+    {
+        var systemFolder = Directory.CreateTempSubdirectory("morph-server-").FullName;
+        var project = Path.Combine(systemFolder, "nightly" + Morph.CSContracts.Project.STR_FileExtension);
+        new Morph.CSContracts.Project().SaveFile(project);
+        using var factory = Server(systemFolder);
+        using var client = await SignedIn(factory, SpaceRolePermission.TasksSeeAndRun, SpaceRolePermission.TasksEditProjectPath);
+        await TaskFeature(factory.Services);
+
+        var created = await client.PostAsJsonAsync("/api/v1/space/default/tasks", new { projectFile = project, runTimeLimit = (object?)null });
+        var createdBody = await created.Content.ReadAsStringAsync();
+
+        Assert.True(201 == (int)created.StatusCode, createdBody);
+        Assert.Contains("\"runTimeLimit\":{\"limitType\":\"NoLimit\"", createdBody);
+    }
+
     // A failed run of a task as the web console shows it: listed among the space's failed computations until the user
     // dismisses it (api/v1/space/{space}/failed-computations), and its result (the engine's licence refusal) read by the
     // computation's result token until the user acknowledges it (api/v1/space/{space}/workflows-result).
