@@ -90,4 +90,17 @@ public class TriggerControllerErrorTests
         Assert.Null((await controller.GetAll()).Single().Metrics.LastErrorMessage);
         await controller.ShutdownAsync();
     }
+
+    [Fact]
+    public async Task A_message_the_task_trigger_coordinator_fails_to_handle_is_logged_with_its_error()
+    {
+        Exception? logged = null;
+        var pipe = Fake.Of<IEventBusPipe<TaskTriggerCoordinator>>((m, a) => { if (m == "LogException") logged = (Exception)a![0]!; return null; });
+        var coordinator = new TaskTriggerCoordinator(null!, null!, pipe);
+        var failure = new InvalidOperationException("worker gone");
+
+        await coordinator.HandleException(TaskTriggerCoordinatorMessage.NewWorkerFailed(Guid.NewGuid()), failure);
+
+        Assert.Same(failure, logged);
+    }
 }
