@@ -484,7 +484,7 @@ namespace Morph.Server.BusinessLogic.Services
             {
                 foreach (var field in specicFields.Value)
                 {
-                    var entityField = entity.Metadata.FirstOrDefault(f =>
+                    var entityField = entity.Metadata?.FirstOrDefault(f =>
                         string.Equals(f.Name, field, StringComparison.OrdinalIgnoreCase));
                     if (entityField is not null)
                         entity.Metadata.Remove(entityField);
