@@ -131,9 +131,13 @@ namespace Morph.Server.BusinessLogic.Services
         {
             var settingsPath = _fileSystem.Path.Combine(_systemFolderRoot, "config", "settings.xml");
             
-            // XDocument.Load throws if settings.xml is missing, for example when the template was
+            // Reading throws if settings.xml is missing, for example when the template was
             // absent or its copy failed. That exception propagates out of EnsureSystemFolderReady.
-            var settings = ServerSettings.ReadFromXml(System.Xml.Linq.XDocument.Load(settingsPath), _systemFolderRoot);
+            ServerSettings settings;
+            using (var stream = _fileSystem.File.OpenRead(settingsPath))
+            {
+                settings = ServerSettings.ReadFromXml(System.Xml.Linq.XDocument.Load(stream), _systemFolderRoot);
+            }
 
             // Logs always points at the local Logs folder created above, whatever the template
             // set.
@@ -177,7 +181,10 @@ namespace Morph.Server.BusinessLogic.Services
             // Derived fields are recomputed from the changed paths before saving, so the saved XML
             // matches them.
             settings.UpdateCalculableFields();
-            settings.ToXml().Save(settingsPath);
+            using (var stream = _fileSystem.File.Create(settingsPath))
+            {
+                settings.ToXml().Save(stream);
+            }
 
             Loggers.WebConsole.Debug("Adapted settings.xml paths for dev folder");
         }
