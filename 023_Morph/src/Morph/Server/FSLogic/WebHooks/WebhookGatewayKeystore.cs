@@ -55,7 +55,11 @@ using System;
                             string? legacyFilePath = legacyKeyPath[i];
                             try
                             {
-                                var legacyKpDom = XDocument.Load(legacyFilePath);
+                                XDocument legacyKpDom;
+                                using (var stream = fileSystem.File.OpenRead(legacyFilePath))
+                                {
+                                    legacyKpDom = XDocument.Load(stream);
+                                }
                                 // A document without a "KeyPair" root element fails here and is
                                 // logged and skipped, and its file is kept.
                                 var legacyKpObj = WebhookGatewayKeyPair.NewFromXml( legacyKpDom.Element(XName.Get("KeyPair")) );
