@@ -194,6 +194,34 @@ public class UserSignInTests : IDisposable
         return session;
     }
 
+    sealed class Catcher : IEventBusHandler
+    {
+        public Type[] KnownMessageTypes { get; } = { typeof(UserSessionClosedEvent) };
+        public System.Collections.Concurrent.BlockingCollection<EventBase> Received { get; } = new();
+        public void Post(EventBase message) => Received.Add(message);
+    }
+
+    // The collector passes a session that has timed out with the reason Expired: it is closed and its close announced.
+    [Fact]
+    public async Task A_timed_out_session_the_collector_passes_is_closed_and_announced()
+    {
+        CreateUser("Dave", "pw-dave");
+        var live = Session(await SignIn("dave", "pw-dave"));
+        var catcher = new Catcher();
+        var bus = new EventBusService(new IEventBusHandler[] { catcher }, DispatchProxy.Create<IServerLogger, Nothing>(), new EventIdSequenceGenerator());
+        var initiators = new InitiatorContextFactory(new ServiceCollection().BuildServiceProvider(), null, null);
+        var collector = new UserSessionService(new EventBusPipe<UserSessionService>(bus), initiators, null);
+        var expired = new UserPersistableSession(live.Id, live.IssuedOn, DateTime.UtcNow.AddMinutes(-1), TimeSpan.FromHours(1), live.SigninIp,
+            live.SessionTokenHash, live.UserIdentity, live.UserProtoContext, live.Permissions, null, live.SignInScope);
+        collector.RestoreSession(expired);
+
+        collector.CloseBySessionTokenHash(expired.SessionTokenHash, new InitiatorContext(null, null, null, null, null, null, null), UserSessionCloseReason.Expired);
+
+        Assert.Equal(SessionState.Closed, expired.SessionState);
+        Assert.True(catcher.Received.TryTake(out var closed, TimeSpan.FromSeconds(5)));
+        Assert.Same(UserSessionCloseReason.Expired, Assert.IsType<UserSessionClosedEvent>(closed).Reason);
+    }
+
     // Lowering the lock threshold of the internal identity provider caps the wrong password counts of the users it
     // applies to (the settings change event reaching its handler), so the next wrong password locks them.
     [Fact]
