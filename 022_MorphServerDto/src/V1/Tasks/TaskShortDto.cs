@@ -61,11 +61,11 @@ public class TaskShortDto
     public TaskTriggersDto.TriggerBaseDto[]? Triggers { get; set; }
 
     /// <summary>
-    /// Starts with one default schedule, matching TaskFullDto, so the list view never sends null
+    /// Starts with an empty schedule array, matching TaskFullDto, so the list view never sends null
     /// schedules.
     /// </summary>
     public TaskShortDto()
     {
-        Schedules = [new ScheduleBaseDto()];
+        Schedules = [];
     }
 }
