@@ -18,8 +18,8 @@ public sealed class SharePointGatewayPushFilterDto : GatewayPushFilterBaseDto, I
 
     public IEnumerable<ValidationResult> Validate(ValidationContext validationContext)
     {
-        // An extension list that is switched on must not be empty; a null list passes this check.
-        if (FileExtensions?.IsChecked == true && FileExtensions.Value?.Length == 0)
+        // An extension list that is switched on must not be null or empty.
+        if (FileExtensions?.IsChecked == true && (FileExtensions.Value?.Length ?? 0) == 0)
         {
             yield return new ValidationResult("This field is required.", [$"{nameof(FileExtensions)}.value"]);
         }
