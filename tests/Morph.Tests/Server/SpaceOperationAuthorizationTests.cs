@@ -141,6 +141,29 @@ public class SpaceOperationAuthorizationTests
         Assert.False((await Status(Permissions())).Succeeded);
     }
 
+    // A running web task of the space (the computation the computations controller reads or cancels).
+    public class WebTaskComputation : DispatchProxy
+    {
+        protected override object Invoke(MethodInfo targetMethod, object[] args) =>
+            targetMethod.Name == "get_ComputationType" ? ComputationType.WebTask : throw new NotSupportedException(targetMethod.Name);
+    }
+
+    // A web task computation is read by a user who may see and run the tasks of the space, not by one who only
+    // reads its catalog.
+    [Fact]
+    public async Task A_web_task_computation_is_read_by_a_task_runner_only()
+    {
+        static async Task<bool> Read(SpaceRolePermission permission) =>
+            (await new DefaultAuthorizationService(null, new DefaultAuthorizationHandlerContextFactory(),
+                    new IAuthorizationHandler[] { new ComputationItemAuthorizationHandler() }, null)
+                .AuthorizeAsync(new InitiatorContext(null, null, ClientDetails.None(), null, null, Permissions(new SpaceEffectivePermissions("sales", new[] { permission })), null),
+                    new ComputationItemResource(DispatchProxy.Create<IServerSpace, Space>(), DispatchProxy.Create<IComputation, WebTaskComputation>()),
+                    ComputationItemOperations.ComputationItemGetSingle)).Succeeded;
+
+        Assert.True(await Read(SpaceRolePermission.TasksSeeAndRun));
+        Assert.False(await Read(SpaceRolePermission.CatalogReadAssets));
+    }
+
     // A space whose tasks feature is on or off; the task rules read its name and features.
     public class TasksSpace : DispatchProxy
     {
