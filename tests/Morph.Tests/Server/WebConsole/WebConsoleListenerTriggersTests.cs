@@ -153,4 +153,25 @@ public class WebConsoleListenerTriggersTests
         Assert.True(changed.IsSuccessStatusCode, await changed.Content.ReadAsStringAsync());
         Assert.Equal("daily orders", (string)JObject.Parse(await changed.Content.ReadAsStringAsync())["notes"]!);
     }
+
+    // A file trigger whose extension filter is checked with no value is refused, as with an empty list.
+    [Fact]
+    public async Task A_file_trigger_with_a_checked_extension_filter_and_no_value_is_refused()
+    {
+        using var factory = WebConsoleSpaceTasksTests.Server(_systemFolder);
+        using var client = await WebConsoleSpaceTasksTests.SignedIn(factory, SpaceRolePermission.TasksSeeAndRun, SpaceRolePermission.TasksEditNotProjectPath, SpaceRolePermission.TasksEditProjectPath);
+        var tasks = (await WebConsoleSpaceTasksTests.TaskFeature(factory.Services)).ServerTasksRepository.SpaceTasks;
+        var job = tasks.BuildEmptyJob();
+        job.ProjectPath = Path.Combine(_systemFolder, "orders.morph");
+        tasks.AddNewJob(job);
+        var unset = new { value = (int?)null, isChecked = false };
+
+        var created = await client.PostAsJsonAsync($"/api/v1/space/default/tasks/{job.ID}/triggers?triggerType=FileEventsListener", new
+        {
+            @switch = "Enabled", watchFolder = _systemFolder, fileEvent = "FileAppears",
+            filter = new { fileNameContains = new { value = "orders", isChecked = true }, fileExtensions = new { value = (string[]?)null, isChecked = true }, fileSizeGreaterThanKb = unset, fileSizeLessThanKb = unset },
+        });
+
+        Assert.Equal(System.Net.HttpStatusCode.BadRequest, created.StatusCode);
+    }
 }
