@@ -95,16 +95,9 @@ public class TTLConcurrentDictionary<TKey, TValue> : ITTLConcurrentDictionary<TK
     {
         // The entry is removed only if it is still the one seen as expired, so a concurrent
         // refresh of the key keeps its new value.
-        if (_items.TryRemove(pair) && _ttlRemovalCleanupAction != null)
+        if (_items.TryRemove(pair))
         {
-            try
-            {
-                _ttlRemovalCleanupAction?.Invoke(pair.Key, pair.Value.Elem);
-            }
-            catch (Exception e)
-            {
-                Loggers.WebConsole.Warning(e, "Unhandled error in TTLConcurrentDictionary cleanup action");
-            }
+            RunCleanupAction(pair.Key, pair.Value.Elem);
         }
     }
 
@@ -114,17 +107,21 @@ public class TTLConcurrentDictionary<TKey, TValue> : ITTLConcurrentDictionary<TK
         // sweeps at once fires it at most once.
         if (_items.TryRemove(key, out var item))
         {
-            var value = item.Elem;
-            if (_ttlRemovalCleanupAction != null)
+            RunCleanupAction(key, item.Elem);
+        }
+    }
+
+    private void RunCleanupAction(TKey key, TValue value)
+    {
+        if (_ttlRemovalCleanupAction != null)
+        {
+            try
             {
-                try
-                {
-                    _ttlRemovalCleanupAction?.Invoke(key, value);
-                }
-                catch (Exception e)
-                {
-                    Loggers.WebConsole.Warning(e, "Unhandled error in TTLConcurrentDictionary cleanup action");
-                }
+                _ttlRemovalCleanupAction?.Invoke(key, value);
+            }
+            catch (Exception e)
+            {
+                Loggers.WebConsole.Warning(e, "Unhandled error in TTLConcurrentDictionary cleanup action");
             }
         }
     }
