@@ -202,7 +202,7 @@ namespace Morph.CSContracts.DataConnectors
         /// <inheritdoc/>
         public void SaveSessionToken(OAuth2SessionToken token)
         {
-            SaveSessionTokenAsync(token, CancellationToken.None);
+            SaveSessionTokenAsync(token, CancellationToken.None).GetAwaiter().GetResult();
         }
 
         /// <inheritdoc/>
