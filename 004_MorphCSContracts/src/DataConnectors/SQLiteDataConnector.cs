@@ -122,7 +122,7 @@ namespace Morph.CSContracts.DataConnectors
 
         public void Create()
         {
-            CreateDatabaseFile(FileName, true);
+            CreateDatabaseFile(GetFullFileName(FileName), true);
         }
 
         private T createReaderAndExecuteScalar<T>(SQLiteCommand c, Func<SQLiteDataReader, T> processDataReader)
