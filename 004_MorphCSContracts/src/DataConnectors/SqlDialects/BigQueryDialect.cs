@@ -81,12 +81,12 @@ namespace Morph.CSContracts.DataConnectors.SqlDialects
 
         public override string TextLiteral(string text, bool escapeQuotes = true)
         {
-            // Quotes are doubled before backslashes are doubled; the two replacements touch
-            // different characters, so "a'\b" becomes "a''\\b".
+            // Backslashes are doubled before quotes get a backslash prefix, so the added
+            // backslashes are not doubled again; "a'\b" becomes "a\'\\b".
             if (escapeQuotes)
             {
-                text = text.Replace("'", "''");
                 text = text.Replace("\\", "\\\\");
+                text = text.Replace("'", "\\'");
             }
 
             return Util.StringUtil.InQuotes(text);
@@ -94,9 +94,9 @@ namespace Morph.CSContracts.DataConnectors.SqlDialects
 
         public override string EscapeForLike(string text)
         {
-            // Backslash itself is not escaped, so a literal backslash in the text keeps its
-            // meaning in the pattern.
-            return text.Replace("%", "\\%").Replace("_", "\\_");
+            // Backslash itself is escaped first, so a literal backslash in the text matches
+            // itself in the pattern.
+            return text.Replace("\\", "\\\\").Replace("%", "\\%").Replace("_", "\\_");
         }
 
         public override string CastDateTimeWithTruncation(string expression)
