@@ -148,7 +148,7 @@ namespace Morph.CSContracts.DataConnectors.SqlDialects
     /// <returns></returns>
     public override string CastDateTimeWithTruncation(string expression)
     {
-      return "(SELECT TO_CHAR(CAST(" + expression + ")";
+      return "(SELECT TO_CHAR(CAST(" + expression + " AS TIMESTAMP), 'YYYY-MM-DD HH24:MI:SS'))";
     }
 
     public override string CastedNullLiteral(DbColumnType columnType)
@@ -170,12 +170,12 @@ namespace Morph.CSContracts.DataConnectors.SqlDialects
           break;
       }
 
-      return datatypeLiteral != null ? "CAST(NULL AS " + datatypeLiteral : "NULL";
+      return datatypeLiteral != null ? "CAST(NULL AS " + datatypeLiteral + ")" : "NULL";
     }
 
     public override string GenerateNullSafeComparison(string expression1, string expression2)
     {
-      return "DECODE(" + expression1 + "," + expression2 + ")";
+      return "DECODE(" + expression1 + "," + expression2 + ",1,0) = 1";
     }
 
     /// <summary>
@@ -289,7 +289,7 @@ namespace Morph.CSContracts.DataConnectors.SqlDialects
 
         case DbColumnTypeExtended.REAL:
         case DbColumnTypeExtended.DOUBLE_PRECISION:
-          return NumberTypes.Last();     // Canonical
+          return "FLOAT";
 
 
         // charMaxLength must be set for CHAR, VARCHAR and NVARCHAR. If it is null, .Value throws
