@@ -119,7 +119,7 @@ namespace Morph.CSContracts.DataConnectors.SqlDialects
                 case ColumnType.Number:
                     return DataTypeDefinition.Create(this, "DOUBLE");
                 case ColumnType.DateTime:
-                    return DataTypeDefinition.Create(this, "DATE");
+                    return DataTypeDefinition.Create(this, "TIMESTAMP");
                 default: //text and all other
                     // Text defaults to VARGRAPHIC(255), the lower bound of the allowed VARGRAPHIC
                     // length range.
