@@ -169,10 +169,10 @@ namespace Morph.CSContracts.DataConnectors.SqlDialects
 			if (limit != null)
 			{
 				sql += "SELECT * FROM ";
-				// This inner ORDER BY is built from the same columns as the outer ORDER BY, but
-				// sorted descending. It is passed into GetSelectColumns so the select list can use
+				// This inner ORDER BY is built from the same columns as the outer ORDER BY, in the
+				// same order. It is passed into GetSelectColumns so the select list can use
 				// it.
-				var innerOrderByClause = " ORDER BY " + GetOrderByColumns(model) + " DESC";
+				var innerOrderByClause = " ORDER BY " + GetOrderByColumns(model);
 				sql += GetSelectColumns(model, innerOrderByClause);
 			}
 			else
