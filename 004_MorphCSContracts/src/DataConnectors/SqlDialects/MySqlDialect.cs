@@ -158,8 +158,8 @@ namespace Morph.CSContracts.DataConnectors.SqlDialects
                 case ColumnType.NUMBER:
                     return DataTypeDefinition.Create(this, "INTEGER");
                 case ColumnType.DATETIME:
-                    // Datetime columns default to DATE, which holds no time part.
-                    return DataTypeDefinition.Create(this, "DATE");
+                    // Datetime columns default to DATETIME, which keeps the time part.
+                    return DataTypeDefinition.Create(this, "DATETIME");
                 default: // TEXT
                     // Text defaults to TEXT with length 255.
                     return DataTypeDefinition.CreateWithIntParameter(this, "TEXT", 255);
@@ -218,8 +218,8 @@ namespace Morph.CSContracts.DataConnectors.SqlDialects
                 case DbColumnTypeExtended.REAL:
                     return "REAL";
                 case DbColumnTypeExtended.DOUBLE_PRECISION:
-                    // DOUBLE_PRECISION maps to FLOAT here, not DOUBLE.
-                    return "FLOAT";
+                    // DOUBLE_PRECISION maps to DOUBLE, not the single precision FLOAT.
+                    return "DOUBLE";
                 case DbColumnTypeExtended.CHAR:
                     return $"CHAR({charMaxLength.Value})";
                 case DbColumnTypeExtended.VARCHAR:
