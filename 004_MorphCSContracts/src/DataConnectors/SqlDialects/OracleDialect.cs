@@ -163,15 +163,15 @@ INSERT ALL
             var sb = new StringBuilder();
             foreach (var comment in comments)
             {
-                sb.Append($"COMMENT ON COLUMN ");
-                sb.Append(WrapColumnName(table, comment.Key));
+                sb.Append($"EXECUTE IMMEDIATE 'COMMENT ON COLUMN ");
+                sb.Append(WrapColumnName(table, comment.Key).Replace("'", "''"));
                 sb.Append($" IS ");
-                // The quoted literal is quoted again, so quotes in the comment end up four-fold
-                // and the outer quotes become doubled.
+                // The quoted literal is quoted again because it sits inside the EXECUTE IMMEDIATE
+                // string, so quotes in the comment end up four-fold and the outer quotes doubled.
                 sb.Append(TextLiteral(comment.Value).Replace("'", "''"));
-                sb.AppendLine($";");
+                sb.AppendLine($"';");
             }
-            // Each COMMENT ON statement ends with a semicolon, so the batch is wrapped in
+            // Each COMMENT ON statement runs through EXECUTE IMMEDIATE, so the batch is wrapped in
             // BEGIN/END to run as one unit.
             WrapMultipleSqlStatementsIfRequired(sb);
             return sb.ToString();
