@@ -72,8 +72,8 @@ namespace Morph.CSContracts.DataConnectors.SqlDialects
 
         public override string CastDateTimeWithTruncation(string expression)
         {
-            // Truncation casts to TIMESTAMP, which keeps the time part.
-            return $"CAST({expression} AS TIMESTAMP)";
+            // Truncation drops the fractional seconds and keeps the time of day.
+            return $"DATE_TRUNC('second', {expression})";
         }
 
         protected override string _GenerateSql(SqlQueryModel model, ParameterCollection parameters, bool insertParameters)
