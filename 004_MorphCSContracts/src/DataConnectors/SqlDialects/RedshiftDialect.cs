@@ -137,8 +137,8 @@ namespace Morph.CSContracts.DataConnectors.SqlDialects
         public override string EscapeForLike(string text)
         {
             // The backslash is doubled first so the backslashes added for % are not escaped again.
-            // For example, "5%\a" becomes "5\%\\a". The underscore is left as it is.
-            return text.Replace("\\", "\\\\").Replace("%", "\\%");
+            // For example, "5%\a" becomes "5\%\\a". The underscore is escaped the same way as %.
+            return text.Replace("\\", "\\\\").Replace("%", "\\%").Replace("_", "\\_");
         }
 
         public override void ValidateQuotedIdentifier(string identifier)
