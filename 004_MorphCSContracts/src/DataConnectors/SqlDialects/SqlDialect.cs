@@ -203,10 +203,10 @@ namespace Morph.CSContracts.DataConnectors.SqlDialects
         /// <returns></returns>
         public override string CastDateTimeWithRounding(string expression)
         {
-            // Subtracting 0.5 before the cast moves the value back half a day, so the cast to DATE
-            // lands on the nearest whole day. For example, day 10 at 18:00 becomes day 10 at 06:00
-            // and casts to day 10. This relies on datetime arithmetic treating 1 as one day.
-            return "CAST(" + expression + " - 0.5 AS DATE)";
+            // Adding 0.5 before the cast moves the value forward half a day, so the cast to DATE
+            // lands on the nearest whole day. For example, day 10 at 18:00 becomes day 11 at 06:00
+            // and casts to day 11. This relies on datetime arithmetic treating 1 as one day.
+            return "CAST(" + expression + " + 0.5 AS DATE)";
         }
 
         /// <summary>
@@ -336,7 +336,7 @@ namespace Morph.CSContracts.DataConnectors.SqlDialects
                 DataType.CreateWithFractionalSeconds("time", 7, 7),
                 new DataType("money"),
                 DataType.CreateWithFractionalSeconds("smalldatetime", 7, 7),
-                DataType.CreateWithLength("nchar", 1, 8000),
+                DataType.CreateWithLength("nchar", 1, 4000),
                 DataType.CreateWithLength("nvarchar", 1, 4000),
                 DataType.CreateWithLengthAndFlag("varchar", "MAX", "format:MAX", 1, 8000),
                 DataType.CreateWithLengthAndFlag("nvarchar", "MAX", "format:MAX", 1, 4000),
