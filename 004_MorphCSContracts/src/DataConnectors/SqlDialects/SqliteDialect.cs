@@ -118,7 +118,7 @@ namespace Morph.CSContracts.DataConnectors.SqlDialects
             // The first 10 characters, which hold the date part, are cast together with the rest
             // of the value. COALESCE returns the original expression when the cast yields NULL, so
             // values that cannot be cast are passed through unchanged rather than lost.
-            return "COALESCE(CAST(SUBSTR(" + expression + ",0,11)+SUBSTR('0000-01-01',length(SUBSTR(" + expression + ",0,11))) || SUBSTR(" + expression + ",11) as datetime)," + expression + ")";
+            return "COALESCE(CAST(SUBSTR(" + expression + ",0,11) || SUBSTR('0000-01-01',length(SUBSTR(" + expression + ",0,11))) || SUBSTR(" + expression + ",11) as datetime)," + expression + ")";
         }
 
         public override string CastDateTimeWithRounding(string expression)
@@ -165,17 +165,17 @@ namespace Morph.CSContracts.DataConnectors.SqlDialects
                 return DbColumnType.Number;
             }
 
-            if (NumberTypes.Contains(typeName))
+            if (NumberTypes.Contains(typeName.ToLowerInvariant()))
             {
                 return DbColumnType.Number;
             }
 
-            if (TextTypes.Contains(typeName))
+            if (TextTypes.Contains(typeName.ToLowerInvariant()))
             {
                 return DbColumnType.Text;
             }
 
-            if (BoolTypes.Contains(typeName))
+            if (BoolTypes.Contains(typeName.ToLowerInvariant()))
             {
                 return DbColumnType.Boolean;
             }
@@ -186,12 +186,12 @@ namespace Morph.CSContracts.DataConnectors.SqlDialects
                 return DbColumnType.Boolean;
             }
 
-            if (DateTypes.Contains(typeName))
+            if (DateTypes.Contains(typeName.ToLowerInvariant()))
             {
                 return DbColumnType.Date;
             }
 
-            if (TimestampTypes.Contains(typeName))
+            if (TimestampTypes.Contains(typeName.ToLowerInvariant()))
             {
                 return DbColumnType.DateTime;
             }
