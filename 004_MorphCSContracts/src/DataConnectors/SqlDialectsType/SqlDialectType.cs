@@ -227,11 +227,12 @@ namespace Morph.CSContracts.DataConnectors.SqlDialectsType
                 { "TeradataOdbcDriver", "TeradataSqlDialect" },
                 { "TeradataOdbcDriver(x64)", "TeradataSqlDialect" },
             };
-            // Exactly one key must be a prefix of the driver name. Zero or several matches give
-            // null, even when all of them name the same dialect.
+            // Every key that is a prefix of the driver name must name the same dialect. Zero
+            // matches, or matches naming different dialects, give null.
             var matches = knownDriverNamePrefixes
                 .Where(kvp => { return odbc.DriverName.StartsWith(kvp.Key); })
-                .Select(kvp => kvp.Value);
+                .Select(kvp => kvp.Value)
+                .Distinct();
 
             if (matches.Count() != 1)
             {
@@ -271,7 +272,7 @@ namespace Morph.CSContracts.DataConnectors.SqlDialectsType
             // Keys are unique, so at most one entry can be equal; no match gives null and lets the
             // caller try the driver name.
             var match = knownDllFileNames
-                .Where(kvp => odbc.DllFileName.Equals(kvp.Key));
+                .Where(kvp => odbc.DllFileName.Equals(kvp.Key, StringComparison.OrdinalIgnoreCase));
 
             if (match.Count() != 1)
             {
