@@ -30,6 +30,6 @@ public class DbColumnComparer : IEqualityComparer<DbColumn>
 
     public int GetHashCode(DbColumn obj)
     {
-        return obj.GetHashCode();
+        return obj.Name?.GetHashCode() ?? 0;
     }
 }
