@@ -30,6 +30,6 @@ public class DbTableComparer : IEqualityComparer<DbTable>
 
     public int GetHashCode(DbTable obj)
     {
-        return obj.GetHashCode();
+        return System.HashCode.Combine(obj.Name, obj.Schema);
     }
 }
