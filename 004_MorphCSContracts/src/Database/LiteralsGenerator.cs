@@ -180,6 +180,8 @@ namespace Morph.CSContracts.Database
             {
                 return "NULL";
             }
+            if (mode == Mode.Loose && (columnType == DbColumnType.Number || columnType == DbColumnType.Boolean) && !IsCellCompatible(cell, columnType))
+                return dialect.TextLiteral(value, true);
             return StringToLiteral(dialect, value, columnType, true);
         }
 
