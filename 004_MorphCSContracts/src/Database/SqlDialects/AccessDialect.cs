@@ -41,7 +41,7 @@ namespace Morph.CSContracts.Database.SqlDialects
         {
             // The separators are quoted so they are emitted literally instead of being replaced by
             // the culture's date and time separators. The output is always 19 characters long.
-            get { return "yyyy'-'MM'-'dd'T'HH':'mm':'ss"; }
+            get { return "yyyy'-'MM'-'dd' 'HH':'mm':'ss"; }
         }
         public override bool IsNullAllowedInMatching
         {
@@ -182,7 +182,7 @@ namespace Morph.CSContracts.Database.SqlDialects
             };
             model.SelectItems.AddRange(columns.Select(c => new SqlSelectItem(c)));
             var modelWrapper = new SqlQueryModelWrapper(model);
-            return "CREATE VIEW " + view.FullName + " AS " + GenerateSql(modelWrapper, false);
+            return "CREATE VIEW " + WrapDbTableName(view) + " AS " + GenerateSql(modelWrapper, false);
         }
         public override string GenerateDropViewCommand(DbTable view)
         {
@@ -253,7 +253,7 @@ namespace Morph.CSContracts.Database.SqlDialects
                     if (datetimePrecision.HasValue) throw new Exception("Datetime precision must be null for MS Access database.");
                     return "DATETIME";
                 case DbColumnTypeExtended.BOOLEAN: return "YESNO";
-                case DbColumnTypeExtended.GUID: return "CHAR(16)";
+                case DbColumnTypeExtended.GUID: return "CHAR(36)";
                 default:
                     throw new NotImplementedException("Unknown datatype " + columnType.ToString());
             }
