@@ -101,7 +101,7 @@ namespace Morph.CSContracts.Database.SqlDialects
 
         public override void ValidateQuotedIdentifier(string identifier)
         {
-            StdValidators.ValidateQuoted(identifier, "quoted identifier", true, false, false, null, ("[", "]"));
+            StdValidators.ValidateQuoted(identifier, "quoted identifier", true, false, false, null, ("`", "`"));
         }
 
         public override DataTypeDefinition GetTableColumnDefaultType(ColumnType columnType)
