@@ -251,18 +251,18 @@ namespace Morph.CSContracts.Database.SqlDialects
             }
             else
             {
-                return result + " == " + Traverse(conditionEquals.Value, string.Empty, string.Empty, escapeForLike: false);
+                return result + " = " + Traverse(conditionEquals.Value, string.Empty, string.Empty, escapeForLike: false);
             }
         }
         
         private string Traverse(ConditionTrue conditionTrue)
         {
-            return Traverse(conditionTrue, false) + " == " + Dialect.TrueLiteral;
+            return Traverse(conditionTrue, false) + " = " + Dialect.TrueLiteral;
         }
         
         private string Traverse(ConditionFalse conditionFalse)
         {
-            return Traverse(conditionFalse, false) + " == " + Dialect.FalseLiteral;
+            return Traverse(conditionFalse, false) + " = " + Dialect.FalseLiteral;
         }
 
         private string Traverse(ConditionNull conditionNull)
@@ -340,9 +340,10 @@ namespace Morph.CSContracts.Database.SqlDialects
 
         private string Traverse(ConditionIn conditionIn)
         {
-            // Values are supplied only for Manual or Parameter lists when parameters are inserted.
-            // Every other case starts from an empty list.
-            IEnumerable<Cell> list = (conditionIn.ListType == ConditionListType.Manual || conditionIn.ListType == ConditionListType.Parameter) && IsInsertParameters
+            // The condition's own values (List or Manual) are always supplied, and a Parameter
+            // list's values when parameters are inserted. A Parameter list left as a placeholder
+            // starts from an empty list.
+            IEnumerable<Cell> list = conditionIn.ListType != ConditionListType.Parameter || IsInsertParameters
                 ? (IEnumerable<Cell>)conditionIn.ManualOrEvaluatedList
                 : new Cell.Text[0];
 
@@ -358,9 +359,9 @@ namespace Morph.CSContracts.Database.SqlDialects
             }
 
             LiteralsGenerator.Mode listLiteralsMode;
-            if (conditionIn.ListType == ConditionListType.Manual || conditionIn.ListType == ConditionListType.Parameter)
+            if (conditionIn.ListType == ConditionListType.Manual)
             {
-                // Manual and Parameter lists accept dates given as text.
+                // Manual lists accept dates given as text.
                 listLiteralsMode = LiteralsGenerator.Mode.AllowTextDates;
             }
             else if (conditionIn.ListType == ConditionListType.Parameter)
@@ -375,7 +376,7 @@ namespace Morph.CSContracts.Database.SqlDialects
             // Nothing cells cannot appear inside IN, so they become a separate IS NULL test.
             // Example: values 1, Nothing, 3 give (col IN (1, 3) OR col IS NULL).
             bool hasNullValues = list.Any(c => c.IsNothing);
-            IEnumerable<string> literals = list.Where(c => !c.IsNothing).Select(c => LiteralsGenerator.CellToLiteralValue(Dialect, c, conditionIn.ValueDataType, listLiteralsMode));
+            IEnumerable<string> literals = list.Where(c => !c.IsNothing).Select(c => LiteralsGenerator.CellToLiteral(Dialect, c, conditionIn.ValueDataType, listLiteralsMode));
             string inCondition = null, isNullCondition = null;
             if (literals.Any())
             {
