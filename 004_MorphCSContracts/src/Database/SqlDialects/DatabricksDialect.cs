@@ -83,6 +83,7 @@ namespace Morph.CSContracts.Database.SqlDialects
             // becomes it\'s.
             if (escapeQuotes)
             {
+                text = text.Replace(@"\", @"\\");
                 text = text.Replace("\"", @"\""");
                 text = text.Replace("\'", @"\'");
             }
@@ -133,11 +134,11 @@ namespace Morph.CSContracts.Database.SqlDialects
 
         public override string GenerateAddCommentToColumnCommand(DbTable table, string columnName, string comment)
         {
-            var sb = new StringBuilder(@"EXEC sp_addextendedproperty ");
+            var sb = new StringBuilder(@"ALTER TABLE ");
             sb.Append(WrapDbTableName(table));
-            sb.Append(@", ");
+            sb.Append(@" ALTER COLUMN ");
             sb.Append(WrapName(columnName));
-            sb.Append(@", ");
+            sb.Append(@" COMMENT ");
             sb.Append(TextLiteral(comment));
             return sb.ToString();
         }
