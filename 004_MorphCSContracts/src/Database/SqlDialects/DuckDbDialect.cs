@@ -39,9 +39,9 @@ namespace Morph.CSContracts.Database.SqlDialects
 
             UuidTypes = new HashSet<string> { "UUID" };
 
-            // Varchar is absent here although it is listed in _GetDataTypes, so it is not
-            // classified as text through this set.
-            TextTypes = new HashSet<string> { "Text", "Bpchar" };
+            // Varchar, as listed in _GetDataTypes, is classified as text through this set. The
+            // set ignores case, as the type names arrive upper-cased (VARCHAR).
+            TextTypes = new HashSet<string>(StringComparer.OrdinalIgnoreCase) { "Text", "Varchar", "Bpchar" };
 
             // An empty set means no schema is excluded as a system schema.
             SystemSchemas = new HashSet<string>();
@@ -87,7 +87,7 @@ namespace Morph.CSContracts.Database.SqlDialects
             => WrapNameWith(name, true, "\"", null);
 
         public override string CastDateTimeWithTruncation(string expression)
-            => "TRY_CAST(" + expression + ")";
+            => "TRY_CAST(" + expression + " AS Timestamp)";
 
         #endregion
 
