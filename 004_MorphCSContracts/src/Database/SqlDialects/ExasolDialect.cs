@@ -120,7 +120,7 @@ namespace Morph.CSContracts.Database.SqlDialects
 
             if (canonizedColumnType.StartsWith("TIME"))
             {
-                return DbColumnType.Number;
+                return DbColumnType.DateTime;
             }
 
             return base._GetColumnTypeInternal(canonizedColumnType, columnSize);
@@ -195,7 +195,7 @@ namespace Morph.CSContracts.Database.SqlDialects
                 case DbColumnTypeExtended.VARCHAR: return "VARCHAR(" + charMaxLength.Value.ToString() + ")";
                 // NVARCHAR has no separate form here and becomes VARCHAR of the same length.
                 case DbColumnTypeExtended.NVARCHAR: return "VARCHAR(" + charMaxLength.Value.ToString() + ")";
-                case DbColumnTypeExtended.NTEXT: return "BIGINT";
+                case DbColumnTypeExtended.NTEXT: return "VARCHAR(2000000)";
                 case DbColumnTypeExtended.DATE: return "DATE";
                 case DbColumnTypeExtended.DATETIME:
                     // Any requested precision is rejected, zero included, rather than dropped
