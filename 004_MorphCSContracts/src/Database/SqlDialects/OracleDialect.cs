@@ -73,8 +73,8 @@ namespace Morph.CSContracts.Database.SqlDialects
 
         public override string CastDateTimeWithTruncation(string expression)
         {
-            // unlike other RDBMSes, there is CAST(.. AS DATE) in Oracle => instead, use TO_DATE.
-            return $"TO_DATE({expression},'MM/DD/YYYY')"; // see https://docs.oracle.com/cd/B28359_01/server.111/b28286/functions143.htm#i79233 for details
+            // CAST(.. AS DATE) in Oracle keeps the time to the second and drops only the fractions of a second.
+            return $"CAST({expression} AS DATE)";
         }
 
         /// <summary>
