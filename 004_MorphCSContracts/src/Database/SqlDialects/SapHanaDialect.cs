@@ -39,7 +39,7 @@ namespace Morph.CSContracts.Database.SqlDialects
         "shorttext",
         "varchar",
         "NVARCHAR",
-        "alhpanum",
+        "alphanum",
         "clob",
         "ntext",
         "blob",
