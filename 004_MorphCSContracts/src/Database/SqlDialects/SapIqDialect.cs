@@ -103,7 +103,9 @@ public class SapIqDialect : SqlDialectBase
 
 	public override string EscapeForLike(string text)
 	{
-		return base.EscapeForLike(text).Replace("[", "[[]").Replace("]", "]]]");
+		// The base already encloses [ and % in brackets, e.g. a[b becomes a[[]b; a ] outside a
+		// bracket set matches itself. A second pass would rewrite the brackets the base added.
+		return base.EscapeForLike(text);
 	}
 
 	public override string DateLiteral(string date)
