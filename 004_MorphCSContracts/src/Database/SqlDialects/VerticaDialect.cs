@@ -79,14 +79,14 @@ namespace Morph.CSContracts.Database.SqlDialects
 
         public override string CastDateTimeWithTruncation(string expression)
         {
-            return $"TIMESTAMP_TRUNC({expression})";
+            return $"TIMESTAMP_TRUNC({expression}, 'SS')";
         }
 
         public override string GenerateNullSafeComparison(string expression1, string expression2) 
         {
-            // IFNULL maps NULL to an empty string before the null-safe <=> compare, so NULL on one
-            // side and '' on the other compare as equal.
-            return $"IFNULL({expression1}, '') <=> IFNULL({expression2}, '')";
+            // The null-safe <=> compare treats two NULLs as equal and a NULL against any value as
+            // unequal.
+            return $"{expression1} <=> {expression2}";
         }
 
         protected override string _GenerateSql(SqlQueryModelWrapper modelWrapper, bool insertParameters)
@@ -116,8 +116,8 @@ namespace Morph.CSContracts.Database.SqlDialects
         {
             string nullLiteralType = null;
 
-            // Mapped types yield only a cast suffix, e.g. Date gives "::DATE" and Number gives
-            // "::INTEGER". Text and other unmapped types give the plain literal NULL.
+            // Mapped types yield a cast NULL, e.g. Date gives "NULL::DATE" and Number gives
+            // "NULL::INTEGER". Text and other unmapped types give the plain literal NULL.
             switch (ct)
             {
                 case DbColumnType.Number:
@@ -137,7 +137,7 @@ namespace Morph.CSContracts.Database.SqlDialects
                     break;
             }
 
-            return nullLiteralType != null ? "::" + nullLiteralType : "NULL";
+            return nullLiteralType != null ? "NULL::" + nullLiteralType : "NULL";
         }
         protected override string _GenerateInsertCommand(string tableName, string columnsList, string[] rows)
         {
