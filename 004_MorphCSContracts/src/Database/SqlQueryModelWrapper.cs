@@ -111,7 +111,7 @@ namespace Morph.CSContracts.Database
             var rowsLimitValue = Model.Rows.GetIntValue(this.Parameters, this.MetaDataset);
 
             // Zero means no limit: Rows resolving to 0 gives null, while 25 gives "25".
-            if (rowsLimitValue.HasValue && rowsLimitValue.Value == 0) {
+            if (!rowsLimitValue.HasValue || rowsLimitValue.Value == 0) {
                 return null;
             }
 
