@@ -45,6 +45,7 @@ namespace Morph.CSContracts.Database
                 } while (!isAcquired && sw.Elapsed < timeout);
 
                 if (!isAcquired) {
+                    _mutex.Dispose();
                     throw new TimeoutException($"Failed to acquire exclusive access.");
                 }
             } catch (AbandonedMutexException) {
@@ -92,6 +93,7 @@ namespace Morph.CSContracts.Database
             // The flag is cleared before release, so a second Dispose does nothing.
             isAcquired = false;
             _mutex.ReleaseMutex();
+            _mutex.Dispose();
         }
     }
 }
