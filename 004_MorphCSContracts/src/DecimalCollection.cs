@@ -63,7 +63,7 @@ namespace Morph.CSContracts
 
             // Only direct child elements named value are read; other children are ignored.
             foreach (var e in data.Elements("value")) {
-                Add(System.Convert.ToDecimal(e.Value));
+                Add(System.Convert.ToDecimal(e.Value, System.Globalization.CultureInfo.InvariantCulture));
             }
 
 
