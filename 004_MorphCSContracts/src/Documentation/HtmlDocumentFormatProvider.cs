@@ -50,7 +50,7 @@ public class HtmlDocumentFormatProvider : IDocumentFormatProvider
         foreach (var m in doc.MetaTags)
             AddToHtmlDocument(doco, head, m);
 
-        var css = doco.CreateElement(@"css");
+        var css = doco.CreateElement(@"style");
         // The resource name must match the embedded resource path in this assembly.
         css.TextContent = ReflectionUtil.GetEmbeddedResourceString(System.Reflection.Assembly.GetExecutingAssembly(),
             @"Morph.CSContracts.Documentation.HtmlTemplate.ContractDocTemplate.css");
