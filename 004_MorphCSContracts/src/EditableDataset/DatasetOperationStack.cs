@@ -20,8 +20,8 @@ public class DatasetOperationStack
     public int RedoCount => this.redoStack.Count;
     public bool CanUndo => this.undoStack.Count > 0;
     public bool CanRedo => this.redoStack.Count > 0;
-    public bool CanRedoSynchronouslyFast => undoStack.Count > 0 ? undoStack.Peek().IsFastOperation : false;
-    public bool CanUndoSynchronouslyFast => redoStack.Count > 0 ? redoStack.Peek().IsFastOperation : false;
+    public bool CanRedoSynchronouslyFast => redoStack.Count > 0 ? redoStack.Peek().IsFastOperation : false;
+    public bool CanUndoSynchronouslyFast => undoStack.Count > 0 ? undoStack.Peek().IsFastOperation : false;
 
     public void Clear()
     {
