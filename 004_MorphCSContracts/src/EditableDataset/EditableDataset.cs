@@ -62,9 +62,10 @@ public class EditableDataset : IEditableDataset
 
     public Task<bool> Redo(CancellationToken token)
     {
-        // A fast transaction runs on the caller's thread and does not take the pending flag.
+        // A fast transaction runs on the caller's thread and holds the pending flag while it runs.
         if (undoDock.CanRedoSynchronouslyFast)
         {
+            using var wi = new WithLock(this);
             return Task.FromResult(undoDock.Redo(editableDset));
         }
         else
@@ -101,8 +102,9 @@ public class EditableDataset : IEditableDataset
 
     public Task<bool> Undo(CancellationToken token)
     {
-        if (undoDock.CanRedoSynchronouslyFast)
+        if (undoDock.CanUndoSynchronouslyFast)
         {
+            using var wi = new WithLock(this);
             return Task.FromResult(undoDock.Undo(editableDset));
         }
         else
