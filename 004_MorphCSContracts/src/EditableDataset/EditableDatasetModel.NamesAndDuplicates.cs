@@ -77,15 +77,17 @@ namespace Morph.CSContracts.EditableDataset
             }
 
             /// <summary>
-            /// Names whose base is not already tracked are ignored.
+            /// Names whose base is not already tracked start a new tracking entry for that base.
             /// </summary>
             public void AddNameIndexAsUsed(string columnName)
             {
                 (string baseName, int index) = FindBaseNameAndIndex(columnName);
-                if (trackingData.TryGetValue(baseName, out var tracking))
+                if (!trackingData.TryGetValue(baseName, out var tracking))
                 {
-                    tracking.UsedIndices.Add(index);
+                    tracking = new NameTracking(baseName, false);
+                    trackingData.Add(baseName, tracking);
                 }
+                tracking.UsedIndices.Add(index);
             }
 
             public void RemoveFromUsedNamesList(string name)
