@@ -353,7 +353,10 @@ namespace Morph.CSContracts.EditableDataset
 
             for (int i = 0; i < newColumnsLenIncrement; i++)
             {
-                newColumnsData[i] = toColumnData(UniqueListOfNames[i], args.Columns[i].Item2);
+                var columnCells = args.Columns[i].Item2;
+                if (Width == 0)
+                    columnCells = columnCells.Concat(Enumerable.Repeat(Cell.Nothing, rowsCount - columnCells.Length)).ToArray();
+                newColumnsData[i] = toColumnData(UniqueListOfNames[i], columnCells);
             }
 
             insertCellsIntoColumn(newColumnsData, insertI);
@@ -900,12 +903,12 @@ namespace Morph.CSContracts.EditableDataset
         }
         
         /// <summary>
-        /// The cells y must not be longer than Length, or CopyTo throws. Callers extend the rows
+        /// The column is sized to the larger of Length and the length of y. Callers extend the rows
         /// first, and any shortfall is padded with Cell.Nothing.
         /// </summary>
         ColumnData toColumnData(string x, Cell[] y)
         {
-            var newRowCellsLen = Length;
+            var newRowCellsLen = Math.Max(Length, y.Length);
             var cells = new Cell[newRowCellsLen];
             var list = cells.AsSpan();
             var yy = y.AsSpan();
