@@ -88,7 +88,7 @@ namespace Morph.CSContracts.Encryption.Migrations
                                 cmd.Parameters.Add (new System.Data.SQLite.SQLiteParameter ("@stampVersion", Morph.CSContracts.Util.ContractsUtil.GetProjectVersion()));
                                 cmd.Parameters.Add (new System.Data.SQLite.SQLiteParameter ("@stampUser",    System.Environment.UserName));
                                 cmd.Parameters.Add (new System.Data.SQLite.SQLiteParameter ("@lastUpdate",   canonicalV2Utc));
-                                if (System.Convert.ToInt32 (cmd.ExecuteScalar()) < 1)
+                                if (cmd.ExecuteNonQuery() < 1)
                                     throw new Exception ("Repository migration v1 -> v2 could not stamp data connector '" + p.id + "'.");
                             }
                         }
@@ -267,10 +267,14 @@ namespace Morph.CSContracts.Encryption.Migrations
                 cx.Open();
 
                 // The ALTER runs outside the transaction, so it is not undone by the rollback
-                // below. A second run on the same file fails here, because the column already
+                // below. A second run on the same file skips it, because the column already
                 // exists.
-                using (var ddl = new System.Data.SQLite.SQLiteCommand (@"ALTER TABLE `_DataConnectors` ADD COLUMN `CUX` TEXT NOT NULL DEFAULT ''", cx)) {
-                    ddl.ExecuteNonQuery();
+                using (var chk = new System.Data.SQLite.SQLiteCommand (@"SELECT COUNT(*) FROM pragma_table_info('_DataConnectors') WHERE name = 'CUX'", cx)) {
+                    if (System.Convert.ToInt32 (chk.ExecuteScalar()) == 0) {
+                        using (var ddl = new System.Data.SQLite.SQLiteCommand (@"ALTER TABLE `_DataConnectors` ADD COLUMN `CUX` TEXT NOT NULL DEFAULT ''", cx)) {
+                            ddl.ExecuteNonQuery();
+                        }
+                    }
                 }
 
                 using (var tx = cx.BeginTransaction (System.Data.IsolationLevel.Serializable)) {
@@ -302,9 +306,9 @@ namespace Morph.CSContracts.Encryption.Migrations
                                 while (rdr.Read()) {
                                     var id    = rdr["ID"]  as string
                                                 ?? throw new Exception ("Found a data connector with no ID in repository v4 -> v5 migration.");
-                                    // This throws if CUX is not a GUID string, which aborts and
+                                    // This throws if ID is not a GUID string, which aborts and
                                     // rolls back the migration.
-                                    var idGuid = System.Guid.Parse ((string) rdr["CUX"]);
+                                    var idGuid = System.Guid.Parse (id);
 
                                     var cypherText = rdr["NAME"] as string;
                                     if (cypherText is null)
@@ -344,7 +348,7 @@ namespace Morph.CSContracts.Encryption.Migrations
                                 cmd.Parameters.Add (new System.Data.SQLite.SQLiteParameter ("@cux",             cipher));
                                 cmd.Parameters.Add (new System.Data.SQLite.SQLiteParameter ("@stampVersion",    Morph.CSContracts.Util.ContractsUtil.GetProjectVersion()));
                                 cmd.Parameters.Add (new System.Data.SQLite.SQLiteParameter ("@lastUpdate",      now.Item1));
-                                if (System.Convert.ToInt32 (cmd.ExecuteScalar()) < 1)
+                                if (cmd.ExecuteNonQuery() < 1)
                                     throw new Exception ("Repository v4 -> v5 migration could not rewrite data connector '" + ci.id + "'.");
                             }
                         }
