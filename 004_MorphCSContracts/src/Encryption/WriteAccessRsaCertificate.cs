@@ -67,9 +67,9 @@ public class WriteAccessRsaCertificate
 
     public bool VerifyData(byte[] data, byte[] signature)
     {
-        // Verification needs only the public parameters, so the private blob serves when no public
-        // blob is set.
-        byte[]? blob = PublicKey ?? PrivateKey;
+        // Verification needs only the public parameters, so the private blob serves when no usable
+        // public blob is set.
+        byte[]? blob = PublicKey?.Length > 0 ? PublicKey : PrivateKey;
 
         if (blob == null)
         {
@@ -97,7 +97,7 @@ public class WriteAccessRsaCertificate
 
         // Reached when no usable public blob is set. The public half is derived from the private
         // blob instead.
-        byte[]? keyBlob = PublicKey ?? PrivateKey;
+        byte[]? keyBlob = PrivateKey;
 
         if (keyBlob == null)
         {
