@@ -194,7 +194,7 @@ namespace Morph.CSContracts.Entities
         {
             // Categories are not copied here; the clone keeps the single default category from the
             // constructor, and the source table stays shared rather than copied.
-            return new Chart()
+            Chart clone = new Chart()
             {   SourceTable = this.SourceTable,
                 SourceTableName = this.SourceTableName,
 
@@ -204,8 +204,12 @@ namespace Morph.CSContracts.Entities
                 YAxisIncludes0 = this.YAxisIncludes0,
                 AutoScroll = this.AutoScroll,
                 MinPointDistance = this.MinPointDistance,
-                Transformation = this.Transformation.Clone() as ChartTransformation,
             };
+
+            clone.Transformations.Remove(clone.Transformation);
+            clone.Transformation = this.Transformation.Clone() as ChartTransformation;
+            clone.Transformations.Add(clone.Transformation);
+            return clone;
         }
 
         #endregion  //  clone methods
