@@ -185,7 +185,7 @@ namespace Morph.CSContracts.Entities.Transformations
 						else
 						{
 							criteriaName += ContractsUtil.CellValue(this.Values.First()) + TR.DoublePoint;
-							if (this.Values.Count == 2)
+							if (this.Values.Count >= 2)
 								criteriaName += TR.CleanUpAnd + ContractsUtil.CellValue(this.Values.ElementAt(1)) + TR.DoublePoint;
 							if (this.Values.Count > 2)
 								criteriaName += TR.CleanUpAnd + (this.Values.Count - 2).ToString() + TR.CleanUpOtherParticularValues;
