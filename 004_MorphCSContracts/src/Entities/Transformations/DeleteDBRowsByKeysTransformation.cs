@@ -141,7 +141,7 @@ namespace Morph.CSContracts.Entities.Transformations
 		public override void ReadOverride(XElement data)
 		{
 			// DataConnector
-			this.DataConnectorName = XmlUtil.GetXAttributeValue(data, SN.DataConnectorName);
+			this.DataConnectorName = XmlUtil.GetXAttributeValue(data, SN.DataConnectorName, true);
 			this.IsDataConnectorShared = XmlUtil.GetXAttributeBoolValue(data, SN.IsDataConnectorShared);
 
 			this.TableName.Read(data.Element(SN.TableName));
