@@ -98,10 +98,10 @@ namespace Morph.CSContracts.Entities.Transformations {
 
         public override void GenerateDocumentation(Step step) {
             step.Description.AddText("Export into table ");
-            step.Description.AddFileName(DataConnectorName);
-            if (IsDataConnectorShared) step.Description.AddText(" shared data connector");
-            step.Description.AddText(" in database ");
             step.Description.AddTableName(TableName.Value, true);
+            step.Description.AddText(" in the database defined by ");
+            step.Description.AddText(Util.InDoubleQuotes(DataConnectorName));
+            if (IsDataConnectorShared) step.Description.AddText(" shared data connector");
             step.Description.AddText(" with batch size " + BatchSize + ".");
         }
 
