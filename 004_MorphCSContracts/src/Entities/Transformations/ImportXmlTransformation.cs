@@ -194,7 +194,7 @@ namespace Morph.CSContracts.Entities.Transformations
     {
       step.Description.AddText(string.Format(
         Resources.ImportData,
-        LoadAllColumns ? Resources.LoadColumnsAll : ColumnNames.QuantityString(Resources.Column) + Resources.From));
+        (LoadAllColumns ? Resources.LoadColumnsAll : ColumnNames.QuantityString(Resources.Column)) + Resources.From));
       step.Description.AddFileName(FileName.ToString(false));
       var text = Resources.XmlPath;
       text += Resources.EqualsSign + Util.InDoubleQuotes(Path);
