@@ -286,7 +286,7 @@ namespace Morph.CSContracts.Entities.Transformations
 			paragraph.AddText(" from column " );
 			paragraph.AddColumnName(LookupColumnName);
 			paragraph.AddText(" of table ");
-			paragraph.AddTableName(LookupTable.Name);		
+			paragraph.AddTableName(LookupTableName);		
 			var sb = MatchMode == MatchMode.Fuzzy ? "<span color=\"Red\">Warning:</span> Fuzzy matching is experimental and may be buggy.&#xA;" : "";
 			// Same ordinal rule: these three strings must follow the NoMatchOption member order.
 			sb += Util.Choose(
