@@ -162,10 +162,9 @@ namespace Morph.CSContracts.Entities.Transformations
                             if (Rules.Count > 2)
                             {
                                 description += Captions.CommaSpace + (Rules.Count - 2);
-                                // This holds only when there are no constant rules. In the branch
-                                // with two or more constants it is always false, so "others" is
-                                // always appended.
-                                if (nonSetColRules == (Rules.Count - setColRules.Count))
+                                // This holds only when all remaining rules are expressions.
+                                // Otherwise "others" is appended.
+                                if (nonSetColRules == (Rules.Count - 2))
                                 {
                                     description += Captions.SpecifiedByExpressions;
                                 }
