@@ -85,9 +85,9 @@ namespace Morph.CSContracts.Entities.Transformations
 
         public override void ReadOverride(XElement data)
         {
-            // The connection name is read without the optional flag used by the other steps'
+            // The connection name is read with the optional flag used by the other steps'
             // string attributes.
-            DataConnectorName = XmlUtil.GetXAttributeValue(data, "DataConnectorName", false);
+            DataConnectorName = XmlUtil.GetXAttributeValue(data, "DataConnectorName", true);
             IsDataConnectorShared = XmlUtil.GetXAttributeBoolValue(data, "IsDataConnectorShared", false);
             TableName.Read(data.Element("TableName"));
             MatchingColumns.Read(data.Element("MatchingColumns"));
