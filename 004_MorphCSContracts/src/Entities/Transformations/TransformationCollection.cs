@@ -68,12 +68,17 @@ namespace Morph.CSContracts.Entities.Transformations
 
         protected override void RemoveItem(int index)
         {
-            // Only a middle removal relinks its neighbours; after removing the first step, the new
-            // first step keeps its stale input.
-            if (index > 0 && index < this.Count - 1)
+            // Any removal with a following step relinks it; after removing the first step, the new
+            // first step takes over the removed step's input.
+            if (index < this.Count - 1)
             {
-                TransformationBase transform = this[index - 1];
-                this[index + 1].FirstInput = transform.FirstOutput;
+                if (index > 0)
+                {
+                    TransformationBase transform = this[index - 1];
+                    this[index + 1].FirstInput = transform.FirstOutput;
+                }
+                else
+                    this[index + 1].FirstInput = this[index].FirstInput;
             }
 
             base.RemoveItem(index);
