@@ -62,7 +62,7 @@ namespace Morph.CSContracts.Entities.Transformations
                 // While properties are invalid no description is built, so callers must allow for
                 // a null result.
                 if (!ArePropertiesValid) return null;
-                return Properties.Resources.Checkpoint + Delay.ToQuantityString(Properties.Resources.Second);
+                return Properties.Resources.Wait + Delay.ToQuantityString(Properties.Resources.Second);
             }
         }
 
