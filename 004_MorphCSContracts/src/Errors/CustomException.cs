@@ -19,6 +19,6 @@ internal sealed class CustomException : Error
         // ReSharper disable once PossibleNullReferenceException
         get => string.IsNullOrEmpty(CustomMessage)
             ? "Exception. No details"
-            : "Exception. " + CustomMessage.LowercaseFirst() + "Please check your environment, try again and if needed report issue";
+            : "Exception. " + CustomMessage.LowercaseFirst().TrimEnd().TrimEnd('.') + ". Please check your environment, try again and if needed report issue";
     }
 }
