@@ -75,6 +75,7 @@ namespace Morph.CSContracts.Facets
 
 	        var bfc = new BasicFacetCore(bf, cache);
 	        _facet = bfc; //always replace, so that Selection, etc. are properly initialized, and invalid is false
+	        _syncMode = _facet.FullVocabulary.Length <= /*>ign*/300_000/*lan<*/;
 	        if(state == null) return; //in this case the facetview contains no selection, yet, so we're done
 
 	        var bfss = state as BasicFilterSavedState;
