@@ -698,12 +698,11 @@ namespace Morph.CSContracts.Facets
                 return Task.FromResult(new ResetWithDatasetResult(OriginalDataset, false));
             }
 
-            CreateNewSourcesTree(true);
-
             // The shared empty dataset is detected by reference and reset on the caller thread
             // without taking the busy flag.
             if (object.ReferenceEquals(ds, nullDataset))
             {
+                CreateNewSourcesTree(true);
                 FacetSetData(ds);
                 UpdateViewFacets(new UpdateRequest.ResetRequest { Delegates = delegates });
                 return Task.FromResult(new ResetWithDatasetResult(ds, true));
@@ -711,6 +710,8 @@ namespace Morph.CSContracts.Facets
 
             //the lock is released by the background reset
             SyncAndLock(true);
+
+            CreateNewSourcesTree(true);
 
             // A new reset waits for the previous reset and the last count update. An
             // AggregateException from either is swallowed, so a cancelled earlier run does not
@@ -861,7 +862,8 @@ namespace Morph.CSContracts.Facets
 
             public void Dispose()
             {
-                owner.SyncAndUnlock();
+                if (IsAccessible())
+                    owner.SyncAndUnlock();
             }
         }
 
@@ -974,10 +976,10 @@ namespace Morph.CSContracts.Facets
             public Task Sort(FSharpOption<Morph.DataServices.DatasetSortInfo> sort, CancellationToken a)
             {
                 if (OptionExt.IsNone(sort))
-                    return owner.SortDatasetByField(0, SortOrderWithNone.None, default);
+                    return owner.SortDatasetByField(0, SortOrderWithNone.None, a);
 
                 var realSort = sort.Value;
-                return owner.SortDatasetByField(realSort.FieldIndex, realSort.SortOrder.IsAsc ? SortOrderWithNone.Ascending : SortOrderWithNone.Descending, default);
+                return owner.SortDatasetByField(realSort.FieldIndex, realSort.SortOrder.IsAsc ? SortOrderWithNone.Ascending : SortOrderWithNone.Descending, a);
             }
 
             /// <summary>
