@@ -100,7 +100,7 @@ public class FacetCollectionState
 		// serialize.
 		if (isHeavy)
 		{
-			return mSavedFacetStates.AsParallel().Select(item => item.Save(withData)).ToArray();
+			return mSavedFacetStates.AsParallel().AsOrdered().Select(item => item.Save(withData)).ToArray();
 		}
 		return mSavedFacetStates.Select(item => item.Save(withData)).ToArray();
 	}
