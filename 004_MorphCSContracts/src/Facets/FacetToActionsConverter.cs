@@ -74,7 +74,7 @@ namespace Morph.CSContracts.Facets
             {
                 var col = ReferencedColumn;
                 List<string> outConditions = new();
-                if (_includeNaNs) outConditions.Add(string.Format(dw.alr(14939858) + col + dw.alr(14939812)));
+                if (_includeNaNs) outConditions.Add(dw.alr(14939858) + col + dw.alr(14939812));
                 // This check runs before any region is turned into a condition, so an unsorted
                 // list throws instead of producing a partial filter.
                 if (!TestStability(_sortedRegions)) throw new ArgumentOutOfRangeException(nameof(_sortedRegions), "Non-stable region order");
@@ -343,10 +343,11 @@ namespace Morph.CSContracts.Facets
                 if (Options.Booleans) Add(dw.alr(14939287));
                 if (Options.Errors) Add(dw.alr(14939374));
 
-                // A text mode of None adds nothing here even when Text is set.
+                // A text mode of None keeps all text when Text is set, as the by-type filter does.
                 if (Options.Text)
                     switch (Options.TextMode)
                     {
+                        case ProfilerFacetOptions.TextCategory.None:
                         case ProfilerFacetOptions.TextCategory.All:
                             Add(dw.alr(14939331));
                             break;
@@ -360,9 +361,11 @@ namespace Morph.CSContracts.Facets
                             break;
                     }
 
+                // A numbers mode of None keeps all numbers when Numbers is set, as the by-type filter does.
                 if (Options.Numbers)
                     switch (Options.NumbersMode)
                     {
+                        case ProfilerFacetOptions.NumberCategory.None:
                         case ProfilerFacetOptions.NumberCategory.All:
                             Add(dw.alr(14939513));
                             break;
