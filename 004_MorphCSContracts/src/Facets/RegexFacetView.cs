@@ -79,7 +79,8 @@ namespace Morph.CSContracts.Facets
                 _setPatternCts = _owner.ComposeLinkedToken(outerToken);
                 // State is switched to Updating before the background work starts.
                 internalSwapState(FacetStatus.Updating);
-                return Task.Run(() => setPatternSt(_setPatternCts.Token));
+                var token = _setPatternCts.Token;
+                return Task.Run(() => setPatternSt(token));
             }
         }
 
