@@ -96,8 +96,9 @@ public class TimePeriodsFacetView : VocabularyFacetView
       _updateCts?.Cancel();
       _updateCts?.Dispose();
       _updateCts = _owner!.GetListSortOrSearchCancellationTokenSource(outerToken);
+      var updateToken = _updateCts.Token;
 
-      return Task.Run(() => action(_updateCts.Token));
+      return Task.Run(() => action(updateToken));
     }
   }
 
@@ -138,6 +139,7 @@ public class TimePeriodsFacetView : VocabularyFacetView
     {
       // With no saved state, the mode the view had before is kept.
       _facet = new TimePeriodsFacet(field, lastMode);
+      _syncMode = _facet.FacetSupportedEvaluator.FullVocabulary.Length <= 50000;
     }
     else
     {
