@@ -144,7 +144,7 @@ public abstract class VocabularyFacetView : ListBasedFacetView
       var oldPresentationUpdateTask = _presentationUpdateTask;
       _presentationUpdateTask = Task.Run(() => 
       {
-        { oldPresentationUpdateTask?.Wait(); oldPresentationUpdateTask = null; }
+        { try { oldPresentationUpdateTask?.Wait(); } catch (AggregateException) { } oldPresentationUpdateTask = null; }
         action(tempToken);
       });
       return _presentationUpdateTask;
