@@ -25,4 +25,11 @@ public class FileCollection : Collection<File>
     this[index].ParentFolder = null;
     base.RemoveItem(index);
   }
+
+  protected override void SetItem(int index, File item)
+  {
+    this[index].ParentFolder = null;
+    item.ParentFolder = ParentFolder;
+    base.SetItem(index, item);
+  }
 }
