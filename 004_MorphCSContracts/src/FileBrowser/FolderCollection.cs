@@ -25,4 +25,11 @@ public class FolderCollection : Collection<Folder>
     this[index].ParentFolder = null;
     base.RemoveItem(index);
   }
+
+  protected override void SetItem(int index, Folder item)
+  {
+    this[index].ParentFolder = null;
+    item.ParentFolder = ParentFolder;
+    base.SetItem(index, item);
+  }
 }
