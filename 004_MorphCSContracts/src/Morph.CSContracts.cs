@@ -83,7 +83,7 @@ namespace Morph.CSContracts
                 if (Type == TypifiedTextNumberDateType.Date)
                 {
                     Value = value != null
-                        ? value.Value.ToString(dw.alr(14789776))
+                        ? value.Value.ToString(dw.alr(14789776), CultureInfo.InvariantCulture)
                         : string.Empty;
                 }
             }
