@@ -475,6 +475,7 @@ namespace Morph.CSContracts.MutableStates
         private static readonly ConcurrentDictionary<Type, string> _typeIdFromType;
         private static readonly ConcurrentDictionary<string, Func<MutableState>> _factoryFunctionFromTypeId;
         private static readonly ConcurrentBag<string> _validationErrors;
+        private static readonly object _registrationLock = new object();
 
         #endregion
         #region construction
@@ -538,8 +539,6 @@ namespace Morph.CSContracts.MutableStates
                 return null;
             }
 
-            _typeIdFromType.AddOrUpdate(type, attr.StateTypeId, (_, _1) => attr.StateTypeId);
-
             var constructor = type.GetConstructor(Type.EmptyTypes);
             if (constructor is null)
             {
@@ -577,6 +576,8 @@ namespace Morph.CSContracts.MutableStates
                 return null;
             }
 
+            _typeIdFromType.AddOrUpdate(type, attr.StateTypeId, (_, _1) => attr.StateTypeId);
+
             return attr.StateTypeId;
         }
         #endregion
@@ -606,7 +607,15 @@ namespace Morph.CSContracts.MutableStates
                 return stateTypeId;
             }
 
-            return TryRegisterStateType(type, collectErrors: false);
+            lock (_registrationLock)
+            {
+                if (_typeIdFromType.TryGetValue(type, out stateTypeId))
+                {
+                    return stateTypeId;
+                }
+
+                return TryRegisterStateType(type, collectErrors: false);
+            }
         }
 
         /// <summary>
