@@ -238,7 +238,7 @@ namespace Morph.CSContracts.MutableStates
 
             var states = await this.storageProvider.GetStates<SharedMemoryState>(
                 MutableStateCompositeKey.GlobalMemoryTag,
-                keys,
+                keys.Where(x => !string.IsNullOrEmpty(x) && this.ValidateKeys(x, true)).ToArray(),
                 failIfKeyIsMissing: false,
                 token);
 
