@@ -18,6 +18,7 @@ namespace Morph.CSContracts.Network
     public class SslCertificatesWhitelist
     {
         private readonly Dictionary<string, HashSet<string>> _whitelist;
+        private readonly Dictionary<string, HashSet<string>> _canonizedWhitelist;
 
         /// <summary>
         /// Creates a <see cref="SslCertificatesWhitelist"/> from an enumeration of whitelisted pairs, where each pair maps a
@@ -26,9 +27,11 @@ namespace Morph.CSContracts.Network
         /// <param name="whitelist">The whitelisted pairs.</param>
         public SslCertificatesWhitelist(IEnumerable<(string Host, string FingerprintSha256)> whitelist)
         {
-            // Hosts and fingerprints are stored exactly as given. Entries must already be in the
-            // form IsWhitelisted compares against.
-            this._whitelist = SslCertificatesWhitelist.BuildDictionary(whitelist);
+            // The pairs are kept as given for Entries, and a canonized copy, in the same form
+            // IsWhitelisted compares against, serves the lookup.
+            var pairs = whitelist.ToList();
+            this._whitelist = SslCertificatesWhitelist.BuildDictionary(pairs);
+            this._canonizedWhitelist = SslCertificatesWhitelist.BuildDictionary(pairs.Select(t => (SslCertificatesWhitelist.CanonizeHost(t.Host), SslCertificatesWhitelist.CanonizeFingerprint(t.FingerprintSha256))));
         }
 
         /// <summary>
@@ -66,9 +69,9 @@ namespace Morph.CSContracts.Network
             StringUtil.EnsureNonEmptyStringArgument(host, nameof(host));
             StringUtil.EnsureNonEmptyStringArgument(certificateFingerprint, nameof(certificateFingerprint));
 
-            // The fingerprint must match a stored key exactly and case-sensitively.
+            // The fingerprint is canonized before matching a stored key.
             // CanonizeFingerprint gives one consistent form for both storing and querying.
-            if (!this._whitelist.TryGetValue(certificateFingerprint, out var whitelistedHosts))
+            if (!this._canonizedWhitelist.TryGetValue(SslCertificatesWhitelist.CanonizeFingerprint(certificateFingerprint), out var whitelistedHosts))
             {
                 return false;
             }
@@ -80,15 +83,15 @@ namespace Morph.CSContracts.Network
                 return true;
             }
 
-            // Only the queried host is canonized; for example, " Db01 " becomes "db01". Stored
-            // hosts match only if they are already trimmed and lowercase.
+            // The queried host is canonized like the stored hosts; for example, " Db01 " becomes
+            // "db01".
             var canonizedHost = SslCertificatesWhitelist.CanonizeHost(host);
             return whitelistedHosts.Contains(canonizedHost);
         }
 
         private static string CanonizeHost(string host)
         {
-            return host
+            return host?
                 .Trim()
                 .ToLowerInvariant();
         }
