@@ -165,6 +165,8 @@ namespace Morph.CSContracts.OAuth2
       configuration.ClientSecret = this.ClientSecret;
       configuration.DontUsePkce = this.DontUsePkce;
       configuration.OAuth2FlowType = this.OAuth2FlowType;
+      configuration.OAuth2ResponseType = this.OAuth2ResponseType;
+      configuration.OAuth2ResponseMode = this.OAuth2ResponseMode;
       configuration.Scopes = this.Scopes.Clone();
       configuration.Parameters = this.Parameters.Clone();
       return configuration;
