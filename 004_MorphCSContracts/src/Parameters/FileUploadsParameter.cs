@@ -211,7 +211,7 @@ namespace Morph.CSContracts.Parameters
 
             MinFileCount = XmlUtil.GetXAttributeIntValue(data, "MinFileCount", 0);
             MaxFileCount = XmlUtil.GetXAttributeIntValue(data, "MaxFileCount", 10);
-            MaxFileSizeKB = XmlUtil.GetXAttributeIntValue(data, "MaxFileSizeKB", 100);
+            MaxFileSizeKB = XmlUtil.GetXAttributeIntValue(data, "MaxFileSizeKB", 1000);
             // Without the attribute, the restriction is on exactly when extensions are listed.
             RestrictFileTypes = XmlUtil.GetXAttributeBoolValue(data, "RestrictFileTypes", AllowedExtensions.Length > 0);
             Separator = new(TextSeparatorType.Pipe);
