@@ -98,7 +98,7 @@ namespace Morph.CSContracts.Parameters {
                 if (Values.GetItemByStringValue(t.Item) != null) {
                     Value = t.Item;
                 } else throw new Exception(ErrorText(value.Content));
-            }
+            } else if (TreatmentNumericValuesAlwaysAsText) throw new Exception(ErrorText(value.Content));
             if (!TreatmentNumericValuesAlwaysAsText) {
                 ParameterValueListItem? found = Values.GetItemByCellValue(value);
                 if (found != null) Value = found.Value;
