@@ -16,7 +16,7 @@ namespace Morph.CSContracts.Parameters {
             return FSharpResult<Cell, Error>.NewOk(Cell.NewText(Value));
         }
         public override string Description => "The Folder Path parameter contains the full path of a folder. The path references this folder regardless of its possible relocations.";
-        public override string NewParameterName => "The Folder Path parameter contains the full path of a folder. The path references this folder regardless of its possible relocations.";
+        public override string NewParameterName => "Folder path";
         /// <summary>
         /// There are no fields beyond the base ones, so the base clone is a complete copy.
         /// </summary>
