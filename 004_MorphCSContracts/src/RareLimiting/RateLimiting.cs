@@ -313,6 +313,7 @@ public sealed class RPSCompletedLimitStrategy : IRateLimitStrategy
     public async Task<IDisposable> Handle(CancellationToken cancellationToken)
     {
         await _globalSemaphore.WaitAsync(cancellationToken); // waits until one of callsCount slots is free
+        bool taken = false;
         try
         {
             int itemsInRGBF;
@@ -322,6 +323,7 @@ public sealed class RPSCompletedLimitStrategy : IRateLimitStrategy
             try
             {
                 itemsInRGBF = Interlocked.Decrement(ref _available);
+                taken = true;
                 now = DateTime.UtcNow;
                 // itemsInRGBF is the number of slots still free after this call, so this takes the
                 // oldest of the last itemsInRGBF + 1 completion times. The global semaphore keeps
@@ -348,10 +350,12 @@ public sealed class RPSCompletedLimitStrategy : IRateLimitStrategy
         }
         catch
         {
-            // Any failure after a slot is taken, including cancellation of the delay, is
-            // swallowed. The caller still gets a handle and must dispose it to give the slot back.
-            IDisposable ret = new ActionOnDispose(FSharpOption<Action>.Some(ReleaseSlot));
-            return ret;
+            // Any failure, including cancellation of a wait or of the delay, gives the slot back
+            // without recording a completed call, and is passed on to the caller.
+            if (taken)
+                Interlocked.Increment(ref _available);
+            _globalSemaphore.Release();
+            throw;
         }
     }
 
