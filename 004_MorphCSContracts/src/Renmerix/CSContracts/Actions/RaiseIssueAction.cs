@@ -70,8 +70,8 @@ public class RaiseIssueAction : ActionBase {
 		IssueState.ValidateProperties(res, "The 'Issue State' property", Module.Parameters, FirstInput);
 		Assignee?.ValidateProperties(res, "The 'Assignee' property", Module.Parameters, FirstInput);
 		Subject.ValidateProperties(res, "The 'Subject' property", true, Module.Parameters, FirstInput);
-		// The due date is only checked when UseDueDate is set and DueDate holds no value.
-		if(UseDueDate && !DueDate.HasValue)
+		// The due date is only checked when UseDueDate is set.
+		if(UseDueDate)
 			DueDate.ValidateProperties(res, "The 'Due date' property", true, Module.Parameters, FirstInput);
 		Attachments.ValidateProperties(res, Module.Parameters, FirstInput);
 		// IdempotencyKey is validated, collected, read and saved only under UseIdempotencyKey.
