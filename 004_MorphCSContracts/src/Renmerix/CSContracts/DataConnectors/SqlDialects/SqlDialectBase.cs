@@ -322,8 +322,8 @@ namespace Renmerix.CSContracts.DataConnectors.SqlDialects
 				{
 						// Example with a backslash as the escape symbol: 50%_off becomes
 						// 50\%\_off. The LIKE expression must declare the same escape character,
-						// and an escape symbol already in the text is left as it is.
-						return text.Replace("%", LikeEscapeSymbol + "%").Replace("_", LikeEscapeSymbol + "_");
+						// and an escape symbol already in the text is doubled first.
+						return string.IsNullOrEmpty(LikeEscapeSymbol) ? text : text.Replace(LikeEscapeSymbol, LikeEscapeSymbol + LikeEscapeSymbol).Replace("%", LikeEscapeSymbol + "%").Replace("_", LikeEscapeSymbol + "_");
 				}
 
 				/// <summary>
@@ -613,7 +613,7 @@ namespace Renmerix.CSContracts.DataConnectors.SqlDialects
 										// DateTime columns use the seconds format, e.g. 2015-12-31
 										// 13:45:00.
 										string format = (columnType == DbColumnType.Date ? this.DateLiteralFormat : this.DateTimeLiteralFromat);
-										return parameter.EvaluatedDateValue.ToString(format);
+										return parameter.EvaluatedDateValue.ToString(format, System.Globalization.CultureInfo.InvariantCulture);
 								}
 								else
 								{
@@ -1454,11 +1454,14 @@ namespace Renmerix.CSContracts.DataConnectors.SqlDialects
 				/// </summary>	
 				public string GenerateUpdateCommand(DbTable targetTable, (string name, DbColumnType type, Cell value)[] valuesToMatch, (string name, DbColumnType type, Cell value)[] valuesToUpdate)
 				{
-						// Only the match list is checked here. An empty valuesToUpdate leaves "SET
-						// WHERE" in the output.
+						// Both lists must be non-empty, as in the sibling overloads.
 						if (valuesToMatch.Length == 0)
 						{
 								throw new ArgumentException("SqlDialect.GenerateUpdateCommand: at least 1 column to match and 1 column to update are required.", "valuesToMatch");
+						}
+						if (valuesToUpdate.Length == 0)
+						{
+								throw new ArgumentException("SqlDialect.GenerateUpdateCommand: at least 1 column to match and 1 column to update are required.", "valuesToUpdate");
 						}
 						StringBuilder result = new StringBuilder("UPDATE ");
 						result.Append(WrapDbTableName(targetTable));
