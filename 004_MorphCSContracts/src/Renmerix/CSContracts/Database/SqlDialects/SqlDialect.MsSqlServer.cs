@@ -88,11 +88,11 @@ public class SqlDialect : SqlDialectBase, IInsertIfAbsentFromJsonDialect
             sb.Append("]'");
         }
 
-        sb.Append(") WHERE NOT EXISTS (SELECT 1 FROM ");
+        sb.Append(") AS src WHERE NOT EXISTS (SELECT 1 FROM ");
         sb.Append(tableName);
-        sb.Append(" WHERE ");
+        sb.Append(" AS tgt WHERE tgt.");
         sb.Append(keyColumn);
-        sb.Append(" = ");
+        sb.Append(" = src.");
         sb.Append(keyColumn);
         sb.Append(')');
 
@@ -228,9 +228,9 @@ public class SqlDialect : SqlDialectBase, IInsertIfAbsentFromJsonDialect
         sql.Append(columnsList);
         sql.Append(") WHERE NOT EXISTS (SELECT 1 FROM ");
         sql.Append(tableName);
-        sql.Append(" WHERE ");
+        sql.Append(" AS tgt WHERE tgt.");
         sql.Append(keyColumn);
-        sql.Append(" = ");
+        sql.Append(" = temp_vals.");
         sql.Append(keyColumn);
         sql.Append(')');
         return sql.ToString();
@@ -377,7 +377,7 @@ public class SqlDialect : SqlDialectBase, IInsertIfAbsentFromJsonDialect
             new("smalldatetime"),
             new("date"),
             new("time"),
-            DataType.CreateWithFractionalSeconds("datetime", 7, 7),
+            new("datetime"),
             DataType.CreateWithFractionalSeconds("datetime2", 7, 7),
             new("datetimeoffset"),
             DataType.CreateWithFractionalSeconds("timestamp", 7, 7),
