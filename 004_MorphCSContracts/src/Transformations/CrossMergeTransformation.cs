@@ -167,9 +167,9 @@ namespace Morph.CSContracts.Transformations
 			step.Description.AddText("Join table ");
 			step.Description.AddTableName(SecondTableName);
 			step.Description.AddText(" to the current one.");
-			// This tests the list, not MergeAllColumns, so a stale list left while merging all
-			// columns is still documented as the joined columns.
-			if (Columns.Any())
+			// The list is documented only in selective mode, so a stale list left while merging all
+			// columns is not documented as the joined columns.
+			if (!MergeAllColumns && Columns.Any())
 			{
 				step.AddParagraph("The following columns will be joined:");
 				step.Items.Add(new List(ListType.Unordered, Columns));
