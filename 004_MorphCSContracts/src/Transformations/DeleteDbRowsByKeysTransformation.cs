@@ -91,7 +91,7 @@ namespace Morph.CSContracts.Transformations
 					// straight to the key columns.
 					if (DeleteNotMatching)
 						mode += "no such row exists in the current table by using ";
-					mode += "key columns: ";
+					mode += "key columns: " + string.Join(", ", MatchingColumns.Select(x => x.Name1.InDoubleQuotes() + " = " + x.Name2.InDoubleQuotes()));
 					return mode;
 				}
 				else
