@@ -237,13 +237,14 @@ namespace Morph.CSContracts.Transformations
 		public override XElement Save(string name)
 		{
 			XElement res = base.Save(name);
-			// Without a resolved source table neither the name nor IsConditional is written, so a
-			// reload reads them as empty and false.
+			// Without a resolved source table the stored name is written instead.
 			if (SourceTable != null)
 			{
 				res.Add(new XAttribute("SourceTableName", SourceTable.Name));
-				res.Add(new XAttribute("IsConditional", IsConditional));
 			}
+			else
+				res.Add(new XAttribute("SourceTableName", SourceTableName ?? string.Empty));
+			res.Add(new XAttribute("IsConditional", IsConditional));
 			if (IsConditional)
 			{
 				res.Add(new XAttribute("ConditionalMode", ConditionalMode));
