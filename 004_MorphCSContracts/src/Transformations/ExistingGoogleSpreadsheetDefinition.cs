@@ -41,6 +41,7 @@ namespace Morph.CSContracts.Transformations
         /// <param name="names">List of names to add parameters to.</param>
         public void CollectParameterNames(System.Collections.Generic.List<string> names)
         {
+            FilePath.CollectParameterNames(names);
             if(SheetMode == ExportGoogleSheetsSheetMode.CreateNew)
             {
                 NewSheetDefinition.CollectParameterNames(names);
