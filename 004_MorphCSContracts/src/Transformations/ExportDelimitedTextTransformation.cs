@@ -313,9 +313,8 @@ namespace Morph.CSContracts.Transformations
 
             if (Encoding.CanWriteBom && DontWriteBom)
             {
-                // When this clause is added, the final full stop below follows the one already in
-                // it, giving two.
-                text += ", without including the BOM.";
+                // When this clause is added, the final full stop below closes the sentence after it.
+                text += ", without including the BOM";
             }
 
             text += ".";
