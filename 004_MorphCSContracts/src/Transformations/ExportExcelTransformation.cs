@@ -296,15 +296,15 @@ namespace Morph.CSContracts.Transformations
         /// <returns>Null if the name is valid.</returns>
         public static string ValidateRangeName(string name)
         {
-            // The character class includes letters, digits, underscores, quotes, dots and a
-            // literal '|', so for example "My.Range_1" passes and "My Range" fails on the space.
-            if (!Regex.IsMatch(name, "^[\\w|_\\d\\'\\\"\\.]+$"))
+            // The character class includes letters, digits, underscores and dots, so for
+            // example "My.Range_1" passes and "My Range" fails on the space.
+            if (!Regex.IsMatch(name, "^[\\w\\.]+$"))
             {
                 return "Range name may only contain letters, numbers, underscores and dots.";
             }
 
-            // Names that pass the character check can still start with a digit or a quote, so
-            // "1abc" and "'abc" are rejected here.
+            // Names that pass the character check can still start with a digit, so "1abc" is
+            // rejected here.
             if (Regex.IsMatch(name, "^\\d") || Regex.IsMatch(name, "^'") || Regex.IsMatch(name, "^\""))
             {
                 return "Range name must not start with digits or quotes.";
@@ -329,13 +329,14 @@ namespace Morph.CSContracts.Transformations
                 '?',
                 '*',
                 '[',
-                ']'
+                ']',
+                ':'
             };
-            // Only the six listed characters are rejected; name length and empty names are not
+            // Only the seven listed characters are rejected; name length and empty names are not
             // checked here.
             if (name.IndexOfAny(invalidCharacters) != -1)
             {
-                return "Worksheet name may not contain any of the following characters: " + "  \\  /  ?  *  [  ]";
+                return "Worksheet name may not contain any of the following characters: " + "  \\  /  ?  *  [  ]  :";
             }
 
             return null;
