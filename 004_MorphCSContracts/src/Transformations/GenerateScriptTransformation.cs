@@ -116,10 +116,10 @@ namespace Morph.CSContracts.Transformations
     public override void GenerateDocumentation(Step step, Appendices appendices)
     {
       var desc = "Export table data as "
-        + EnumUtil.GetEnumDescription(ScriptType) + ".";
+        + EnumUtil.GetEnumDescription(ScriptType);
       // The dialect is mentioned only for SQL output.
       if (ScriptType == ScriptType.Sql)
-        desc += " Use " + SqlDialectType.FullName + " format.";
+        desc += ". Use " + SqlDialectType.FullName + " format";
       desc += ".";
       step.Description.AddText(desc);
     }
