@@ -73,7 +73,7 @@ namespace Morph.CSContracts.Transformations
             case HaltMode.HaltIfTableIsNotEmpty:
               desc += " if table is not empty"; break;
             case HaltMode.HaltOnCondition:
-              desc += Condition;  break;
+              desc += " if " + Condition;  break;
           }
           return desc;
         }
