@@ -325,7 +325,7 @@ namespace Morph.CSContracts.Transformations
                     }
                     else if (this.Mode == ImportSharePointListMode.SelectedView)
                     {
-                        viewSpec = this.ViewTitle.ToString(string.Empty) + " of";
+                        viewSpec = this.ViewTitle.ToString(string.Empty);
                     }
                     else if (this.Mode == ImportSharePointListMode.SelectedColumns)
                     {
@@ -453,7 +453,7 @@ namespace Morph.CSContracts.Transformations
             }
             else if (this.Mode == ImportSharePointListMode.SelectedView)
             {
-                viewSpec = this.ViewTitle.ToString(string.Empty) + " of";
+                viewSpec = this.ViewTitle.ToString(string.Empty);
             }
             else if (this.Mode == ImportSharePointListMode.SelectedColumns)
             {
