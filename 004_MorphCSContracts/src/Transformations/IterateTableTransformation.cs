@@ -240,9 +240,9 @@ namespace Morph.CSContracts.Transformations {
 			step.Description.AddText(t);
 			step.Description.AddFileName(ProjectFileName.ToString(false));
 			step.Description.AddText(Resources.Labels.PassesIterationParameters);
-			// This reads the table reference directly, not the stored name, so a step with no
-			// other table set fails here.
-			step.Description.AddTableName(this.OtherTable.Name, true);
+			// This reads the other table's name, falling back to the stored name when no table
+			// reference is set.
+			step.Description.AddTableName(this.OtherTableName, true);
 			step.Description.AddText(Resources.Labels.AsPartOfIterationParameters);
 			Documentation.Table pTable = new Documentation.Table(2);
 			pTable.AddRow(Resources.Labels.ParametersOfProject + ProjectFileName.ToString(true), Resources.Labels.Value);
