@@ -202,7 +202,7 @@ namespace Morph.CSContracts.Transformations
             p.AddColumnName(LookupColumnName);
             p.AddText(" matches column's value. ");
             if (CreateNewColumn) { p.AddText("Create new column "); p.AddColumnName(ReturnColumnName); }
-            else { p.AddText("Replace values in column "); p.AddColumnName(ReturnColumnName); }
+            else { p.AddText("Replace values in column "); p.AddColumnName(ColumnName); }
             p.AddText(" with data from the first matching row. ");
             // Any option other than KeepOriginal and MakeEmpty is documented as using the default
             // value.
