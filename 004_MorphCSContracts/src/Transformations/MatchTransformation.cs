@@ -119,7 +119,7 @@ namespace Morph.CSContracts.Transformations
 
         protected override void ValidatePropertiesOverride(Project proj, ErrorCollection res)
         {
-            ValidationUtil.ValidateRequiredStringProperty(res, ColumnName, "TargetColumn");
+            ValidationUtil.ValidateRequiredStringProperty(res, ColumnName, "ColumnName");
             ValidationUtil.ValidateRequiredStringProperty(res, LookupColumnName, "LookupColumnName");
             // The default value needs to be valid only when it will be used.
             if (NoMatchOption == NoMatchOption.UseDefault) DefaultValue.ValidateProperties(res, "DefaultValue", true);
@@ -141,8 +141,8 @@ namespace Morph.CSContracts.Transformations
             {
                 string simpleSpoken = MatchMode == MatchMode.Fuzzy  ? "Check fuzzy match" : "Check match";
                 if (!ArePropertiesValid) return null;
-                // No separator is added between the phrase and the column name.
-                return simpleSpoken + ContractsUtil.ColumnName(ColumnName) + " with " + ContractsUtil.ColumnName(LookupColumnName) + " in " + ContractsUtil.TableName(LookupTableName);
+                // A space separates the phrase and the column name.
+                return simpleSpoken + " " + ContractsUtil.ColumnName(ColumnName) + " with " + ContractsUtil.ColumnName(LookupColumnName) + " in " + ContractsUtil.TableName(LookupTableName);
             }
         }
 
