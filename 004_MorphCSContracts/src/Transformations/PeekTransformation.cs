@@ -216,9 +216,9 @@ namespace Morph.CSContracts.Transformations
             // saved in that case.
             if (!UseLastRow)
             {
-                // The 0 passed here is a lower bound on the row number; parameter-based values are
+                // The 1 passed here is a lower bound on the row number; parameter-based values are
                 // accepted as well.
-                RowNumber.ValidateProperties(res, "Row number", true, proj.Parameters, 0, null, false);
+                RowNumber.ValidateProperties(res, "Row number", true, proj.Parameters, 1, null, false);
             }
         }
 
