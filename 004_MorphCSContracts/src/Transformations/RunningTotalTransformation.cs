@@ -171,9 +171,9 @@ namespace Morph.CSContracts.Transformations
             description.AddColumnName(NewColumnName);
             description.AddText(" with " + GetModeStr() + " for column ");
             description.AddColumnName(TargetColumnName);
-            // The text says "by group" when ResetInsideGroups is on and "using group" when it is
+            // The text says "by group" when ResetInsideGroups is on and adds nothing when it is
             // off.
-            description.AddText(" " + (ResetInsideGroups ? "by group" : "using group"));
+            description.AddText(ResetInsideGroups ? " by group" : string.Empty);
             if (Mode.IsOneOf(RunningTotalMode.Rank, RunningTotalMode.RankDescending))
             {
                 step.AddParagraph("Rank type is '" + EnumUtil.GetEnumDescription(RankingType) + ".");
