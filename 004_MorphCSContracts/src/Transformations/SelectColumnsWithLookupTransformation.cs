@@ -137,9 +137,8 @@ namespace Morph.CSContracts.Transformations
             par.AddText("Select columns which names match a value in column ");
             par.AddColumnName(LookupColumnName);
             par.AddText(" in ");
-            // Uses LookupTable directly, so it needs an attached table rather than just a stored
-            // name.
-            par.AddTableName(LookupTable.Name, true);
+            // Uses LookupTableName, so a stored name is used when no table is attached.
+            par.AddTableName(LookupTableName, true);
             par.AddText(".");
             if (IgnoreCase)
                 par.AddText(" (ignoring case)");
