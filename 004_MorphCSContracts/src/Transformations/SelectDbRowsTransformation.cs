@@ -86,9 +86,9 @@ namespace Morph.CSContracts.Transformations
 
 		public override void CollectColumnNames()
 		{
-			// Only Name2 of each pair is reported as a column name; the documentation table heads
+			// Only Name1 of each pair is reported as a column name; the documentation table heads
 			// Name1 as the local column and Name2 as the database column.
-			CollectColumnNames(MatchingColumns.Select(nm => nm.Name2));
+			CollectColumnNames(MatchingColumns.Select(nm => nm.Name1));
 		}
 
 		public override void ReadOverride(XElement data)
