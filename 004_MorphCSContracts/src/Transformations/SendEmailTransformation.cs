@@ -221,7 +221,7 @@ namespace Morph.CSContracts.Transformations
 			if (!string.IsNullOrEmpty(Bcc.Value))
 			{
 				if (Bcc.Type == TypifiedTextType.Text)
-					step.Description.AddText(Bcc.Value + ".");
+					step.Description.AddText(" Blind copy (Bcc): " + Bcc.Value + ".");
 				else
 					step.Description.AddText(". Blind copy (Bcc) addresses in the parameter "
 						+ ContractsUtil.ParameterName(Bcc.Value)+".");
