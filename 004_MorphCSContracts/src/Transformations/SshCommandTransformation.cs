@@ -169,7 +169,7 @@ namespace Morph.CSContracts.Transformations
 
                 if (CaptureOutput)
                 {
-                    extraText += "capture command output in a row";
+                    extraText += (HaltIfExitCodeIsNotZero ? "" : " ") + "capture command output in a row";
                 }
 
                 extraText += ".";
