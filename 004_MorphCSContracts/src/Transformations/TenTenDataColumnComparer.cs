@@ -24,8 +24,10 @@ namespace Morph.CSContracts.Transformations
         /// <returns>True if equal.</returns>
         public bool Equals(TenTenDataColumn x, TenTenDataColumn y)
         {
-            // Two nulls compare unequal here, and a null Format on x would throw.
-            return x != null && y != null && x.Name == y.Name && x.Type == y.Type && x.Format.Equals(y.Format);
+            // Two nulls compare equal here, and null formats are compared without throwing;
+            // formats are compared by value.
+            if (ReferenceEquals(x, y)) return true;
+            return x != null && y != null && x.Name == y.Name && x.Type == y.Type && (x.Format == null ? y.Format == null : x.Format.Equals(y.Format));
         }
 
         /// <summary>
