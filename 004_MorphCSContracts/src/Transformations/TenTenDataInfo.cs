@@ -29,7 +29,7 @@ namespace Morph.CSContracts.Transformations
                     new TenTenDataFormatInfo(TenTenDataFormatInfo.CategoryNumber, FormatNumber3, SampleNumber3, DisplayNumber3),
 
                     // Date
-                    new TenTenDataFormatInfo(TenTenDataFormatInfo.CategoryDate, FormatDate1, SampleDate, DiskFilePath),
+                    new TenTenDataFormatInfo(TenTenDataFormatInfo.CategoryDate, FormatDate1, SampleDate, DisplayDate1),
                     new TenTenDataFormatInfo(TenTenDataFormatInfo.CategoryDate, FormatDate2, SampleDate, DisplayDate2),
                     new TenTenDataFormatInfo(TenTenDataFormatInfo.CategoryDate, FormatDate3, SampleDate, DisplayDate3),
 
