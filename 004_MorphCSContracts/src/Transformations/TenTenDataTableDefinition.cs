@@ -83,7 +83,8 @@ namespace Morph.CSContracts.Transformations
             TablePath.ValidateProperties(res, "TableName", true, parameters);
             // The path is checked after parameters are substituted, so a parameterised path is
             // validated by its resolved value.
-            ValidationUtil.ValidateTenTenDataTablePath(this.TablePath.GetTextValue(parameters));
+            var pathError = ValidationUtil.ValidateTenTenDataTablePath(this.TablePath.GetTextValue(parameters));
+            if (pathError != null) res.Add(pathError);
             // An empty column collection is an error: the table needs at least one column
             // definition.
             if (!Columns.Any()) res.Add("No columns are defined. A 10-10 data table must contain at least one column definition.");
