@@ -200,9 +200,10 @@ namespace Morph.CSContracts.Transformations
         public override void GenerateDocumentation(Step step, Appendices appendices)
         {
             step.Description.AddText(
-                "Change " + Values.Count.QuantityString(@"specified value") + " of the 'column' column using the following rules: ",
+                "Change " + Values.Count.QuantityString(@"specified value") + " of the ",
                 null);
             step.Description.AddColumnName(this.ColumnName);
+            step.Description.AddText(" column using the following rules: ", null);
             // Any option other than Fail is described as keeping the original value.
             step.Description.AddText(@" When the column does not match any of the supplied values do the following: " +
                 (this.MissingValueOption == ReplaceMissingValueOption.Fail ? @"Fail the step." : @"Continue with unchanged value.") + @" ", null);
