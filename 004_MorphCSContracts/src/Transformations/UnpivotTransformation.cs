@@ -89,11 +89,11 @@ namespace Morph.CSContracts.Transformations
             {
                 if (ArePropertiesValid)
                 {
-                    var res = "Keep all columns, except ";
+                    var res = "Keep all columns";
                     // Only the count of excluded columns is given here, not their names.
                     if (this.ExceptColumnNames.Any())
                     {
-                        res += "the selected ones, count: " + this.ExceptColumnNames.Count.ToString();
+                        res += ", except the selected ones, count: " + this.ExceptColumnNames.Count.ToString();
                     }
                     // With no labels or data name set, this gives "... a new column called name.
                     // All values will be stored in a column called value", both wrapped by
