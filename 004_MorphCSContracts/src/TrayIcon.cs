@@ -117,6 +117,7 @@ namespace Morph.CSContracts
             // after disposal.
             this.ni.Visible = false;
             this.ni.Dispose();
+            this.cm.Dispose();
         }
     }
 }
