@@ -91,7 +91,7 @@ namespace Morph.CSContracts
 				if (Type == TypifiedDateType.Date)
 				{
 					Value = value.HasValue
-					        	? value.Value.ToString(DateFormat)
+					        	? value.Value.ToString(DateFormat, CultureInfo.InvariantCulture)
 					        	: String.Empty;
 				} //if
 			}
