@@ -137,7 +137,10 @@ namespace Morph.CSContracts
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            unchecked
+            {
+                return ((Value ?? string.Empty).GetHashCode() * 397) ^ Type.GetHashCode();
+            }
         }
 
         public bool HasValue => !string.IsNullOrEmpty(Value);
