@@ -167,7 +167,7 @@ namespace Morph.CSContracts
                     decimal truncated = Math.Truncate(item);
                     // The range check comes before the cast so a huge cell is reported instead of
                     // overflowing the conversion.
-                    if (truncated > int.MaxValue)
+                    if (truncated > int.MaxValue || truncated < int.MinValue)
                     {
                         throw new Exception(AuxContractsLib.Column + ": " + Value + " " + AuxContractsLib.IsTooLargeForWholeNumberText);
                     }
@@ -479,7 +479,7 @@ namespace Morph.CSContracts
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return ((Value?.GetHashCode() ?? 0) * 397) ^ Type.GetHashCode();
         }
         #endregion
 
