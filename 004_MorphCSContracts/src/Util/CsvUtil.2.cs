@@ -146,7 +146,7 @@ namespace Morph.CSContracts.Util
                 }
             }
             // Flushes a final cell when input ends without a line end.
-            if (builder.Length != 0)
+            if (builder.Length != 0 || (state == CsvParseState.StartOfCell && cells.Any()))
             {
                 cells.Add(builder.ToString());
                 builder.Clear();
