@@ -122,7 +122,7 @@ namespace Morph.CSContracts.Util
 			}
 
 			// Input with no final line break still keeps its last unquoted field.
-			if(value.Length != 0)
+			if(value.Length != 0 || (state == State.ExpectBeginField && fields.Count > 0))
 			{
 				fields.Add(value.ToString());
 				value.Clear();
