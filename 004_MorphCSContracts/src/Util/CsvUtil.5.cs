@@ -133,7 +133,7 @@ namespace Morph.CSContracts.Util
             }
             // Text after the last line break still forms a final record when the input ends
             // without one.
-            if (builder.Length != 0)
+            if ((builder.Length != 0) || ((aState == ParserState.LineStart) && parts.Any<string>()))
             {
                 parts.Add(builder.ToString());
                 builder.Clear();
