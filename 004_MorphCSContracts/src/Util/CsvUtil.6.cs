@@ -110,7 +110,7 @@ namespace Morph.CSContracts.Util
             }
             // Handles a last line with no trailing line break. An unterminated quoted field is
             // still emitted with its content so far.
-            if (curField.Length != 0)
+            if (curField.Length != 0 || (state == ParserState.Start && fields.Any()))
             {
                 fields.Add(curField.ToString());
                 curField.Clear();
