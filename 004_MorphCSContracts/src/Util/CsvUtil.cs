@@ -169,7 +169,7 @@ public partial class CsvUtil
 
         // A last value with no line break after it is still added; an unclosed quoted value is
         // kept with whatever it held at the end of the stream.
-        if (buffer.Length != 0)
+        if (buffer.Length != 0 || (state == BeforeValue && row.Any()))
         {
             row.Add(buffer.ToString());
             buffer.Clear();
