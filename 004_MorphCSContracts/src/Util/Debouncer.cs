@@ -48,6 +48,8 @@ public class Debouncer : IDisposable
     // Separate CTS for the ConstantRate and TrailingEdge waits, plus one passed to the executed delegates
     private CancellationTokenSource constantRateCts;
     private CancellationTokenSource trailingEdgeCts;
+    // Guards reads, cancellation and replacement of trailingEdgeCts
+    private readonly object trailingEdgeLock = new object();
     /// <summary>
     /// This token is passed to every executed delegate, and both CancelAsync and Dispose cancel it.
     /// </summary>
@@ -278,15 +280,19 @@ public class Debouncer : IDisposable
     private async Task DebounceTrailingEdgeAsync(Func<CancellationToken, Task> asyncAction, int delayMilliseconds)
     {
         // Replace the trailing edge cancellation token to cancel any previous pending wait
-        var oldCts = trailingEdgeCts;
-        // Each call cancels the previous wait before it installs its own source, and this is what
-        // restarts the quiet period. The cancelled wait ends in the TaskCanceledException handler.
-        oldCts.Cancel();
-        trailingEdgeCts = new CancellationTokenSource();
-        var waitToken = trailingEdgeCts.Token;
-        // The old source is disposed only after the new token has been captured, so this call
-        // never waits on a disposed source.
-        oldCts.Dispose();
+        CancellationToken waitToken;
+        lock (trailingEdgeLock)
+        {
+            var oldCts = trailingEdgeCts;
+            // Each call cancels the previous wait before it installs its own source, and this is what
+            // restarts the quiet period. The cancelled wait ends in the TaskCanceledException handler.
+            oldCts.Cancel();
+            trailingEdgeCts = new CancellationTokenSource();
+            waitToken = trailingEdgeCts.Token;
+            // The old source is disposed only after the new token has been captured, so this call
+            // never waits on a disposed source.
+            oldCts.Dispose();
+        }
 
         try
         {
@@ -328,13 +334,12 @@ public class Debouncer : IDisposable
 
         // Capture the old tokens and cancel them
         oldConstantRateCts = constantRateCts;
-        oldTrailingEdgeCts = trailingEdgeCts;
         oldPendingCts = pendingCts;
 
         // All three are cancelled before the replacement so that pending waits and running
         // delegates see cancellation on the tokens they already hold.
         oldConstantRateCts.Cancel();
-        oldTrailingEdgeCts.Cancel();
+        lock (trailingEdgeLock) trailingEdgeCts.Cancel();
         oldPendingCts.Cancel();
 
         // Give any in-flight async continuations a chance to observe the cancellation (single quick yield)
@@ -352,7 +357,12 @@ public class Debouncer : IDisposable
             // Any field read that takes place after this point gets the new sources. Because of
             // that, the flags are reset under the same gate hold.
             constantRateCts = newConstantRateCts;
-            trailingEdgeCts = newTrailingEdgeCts;
+            lock (trailingEdgeLock)
+            {
+                oldTrailingEdgeCts = trailingEdgeCts;
+                oldTrailingEdgeCts.Cancel();
+                trailingEdgeCts = newTrailingEdgeCts;
+            }
             pendingCts = newPendingCts;
 
             // Reset internal schedule state so subsequent Debounce calls begin with a fresh delay window.
