@@ -26,8 +26,11 @@ public class DiagnosticsHelper {
     /// default label.
     /// </summary>
     [System.Runtime.Versioning.SupportedOSPlatform("windows")]
-    private static ManagementObject GetMgmtObject(string aQuery) =>
-        new ManagementObjectSearcher(aQuery).Get().Cast<ManagementObject>().First();
+    private static ManagementObject GetMgmtObject(string aQuery) {
+        using var Searcher = new ManagementObjectSearcher(aQuery);
+        using var Results = Searcher.Get();
+        return Results.Cast<ManagementObject>().First();
+    }
 
     public static string GetOperatingSystem() {
         if (!OperatingSystem.IsWindows())
@@ -55,7 +58,7 @@ public class DiagnosticsHelper {
 
         try {
             using var Handle = GetMgmtObject("SELECT TotalVisibleMemorySize FROM Win32_OperatingSystem");
-            return "Mem: " + ContractsUtil.FormatSizeInBytes(Convert.ToInt64(Handle["TotalVisibleMemorySize"]));
+            return "Mem: " + ContractsUtil.FormatSizeInBytes(Convert.ToInt64(Handle["TotalVisibleMemorySize"]) * 1024);
         } catch (Exception) {
             return "Mem: unknown";
         }
