@@ -24,10 +24,12 @@ public class EventLatch<TArg> {
         // Cancelling the previous source drops its pending delay, which is what collapses the
         // burst.
         m_DebounceTimer.Cancel();
+        m_DebounceTimer.Dispose();
         m_DebounceTimer = new CancellationTokenSource();
         // Either the caller's token or a later Raise cancels the delay, the lock wait and the
         // action.
-        var LinkedToken = CancellationTokenSource.CreateLinkedTokenSource(token, m_DebounceTimer.Token).Token;
+        var LinkedSource = CancellationTokenSource.CreateLinkedTokenSource(token, m_DebounceTimer.Token);
+        var LinkedToken = LinkedSource.Token;
         var Debounce = Task.Delay(m_DebounceTime, LinkedToken);
         // Runs on the caller's synchronization context, so Raise needs one to be current; the lock
         // keeps runs from overlapping.
@@ -41,7 +43,8 @@ public class EventLatch<TArg> {
             } finally {
                 m_Lock.Release();
             }
-        }, LinkedToken, TaskContinuationOptions.None, TaskScheduler.FromCurrentSynchronizationContext());
+        }, LinkedToken, TaskContinuationOptions.None, TaskScheduler.FromCurrentSynchronizationContext())
+            .Unwrap().ContinueWith(_ => LinkedSource.Dispose(), TaskScheduler.Default);
     }
 }
 
