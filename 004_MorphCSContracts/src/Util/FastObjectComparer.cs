@@ -56,7 +56,9 @@ public class FastObjectComparer : IComparer {
         if (!string.IsNullOrEmpty(m_FallbackPropertyName) && m_FallbackPropertyName != m_PropertyName) {
             var Arg1 = m_Getter.Get(obj1!, m_FallbackPropertyName) as IComparable;
             var Arg2 = m_Getter.Get(obj2!, m_FallbackPropertyName) as IComparable;
-            var Result = Arg1!.CompareTo(Arg2);
+            if (Arg1 is null)
+                return Arg2 is null ? 0 : (m_IsDescending ? 1 : -1);
+            var Result = Arg1.CompareTo(Arg2);
             if (m_IsDescending)
                 Result *= -1;
             return Result;
