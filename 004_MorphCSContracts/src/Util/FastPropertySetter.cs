@@ -33,12 +33,14 @@ public class FastPropertySetter {
 
         var Parm = Method.GetParameters()[0].ParameterType;
         ILGen.Emit(OpCodes.Ldarg_0);
+        if (Method.DeclaringType.IsValueType)
+            ILGen.Emit(OpCodes.Unbox, Method.DeclaringType);
         ILGen.Emit(OpCodes.Ldarg_1);
         // A value-type argument is unboxed to the exact parameter type, so a boxed value of
         // another type fails with InvalidCastException.
         if (Parm.IsValueType)
             ILGen.Emit(OpCodes.Unbox_Any, Parm);
-        ILGen.EmitCall(OpCodes.Callvirt, Method, null);
+        ILGen.EmitCall(Method.DeclaringType.IsValueType ? OpCodes.Call : OpCodes.Callvirt, Method, null);
         ILGen.Emit(OpCodes.Ret);
         return (Del)DynMethod.CreateDelegate(typeof(Del))!;
     }
