@@ -37,7 +37,7 @@ public class GenericRetryHelper : GenericRetryHelper.IRetryHelperBuilder, Generi
         // The pause in milliseconds is minimumTime plus a value in [0, variance). For example, 500
         // and 200 give 500 to 699 ms. A negative variance makes Random.Next throw when the first
         // retry pauses.
-        retryIntervalSelector = (_) => TimeSpan.FromMilliseconds(minimumTime + CommonRandomGenerator.Next(0, variance));
+        retryIntervalSelector = (_) => { lock (CommonRandomGenerator) { return TimeSpan.FromMilliseconds(minimumTime + CommonRandomGenerator.Next(0, variance)); } };
         return this;
     }
 
