@@ -216,11 +216,15 @@ public static partial class HelperUtil
         {
             return false;
         }
+        catch(ArgumentException)
+        {
+            return false;
+        }
     }
 
     public static bool IsAmPmTimeDesignatorInUse()
     {
-        return DateTimeFormatInfo.CurrentInfo.ShortTimePattern.EndsWith("tt");
+        return DateTimeFormatInfo.CurrentInfo.ShortTimePattern.Contains("tt");
     }
 
     /// <summary>
