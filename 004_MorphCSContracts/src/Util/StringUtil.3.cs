@@ -51,7 +51,7 @@ namespace Morph.CSContracts.Util
 			foreach (var s in items)
 			{
 				string s2;
-				if (!caseSensitive)
+				if (caseSensitive)
 				{
 					s2 = s;
 				}
