@@ -63,6 +63,15 @@ namespace Morph.CSContracts.Util
             }
 
             bag.Add(d);
+
+            // A Dispose that ran during the Add may have drained the bag already.
+            if (Interlocked.CompareExchange(ref disposed, 1, 1) != 0)
+            {
+                while (bag.TryTake(out var item))
+                {
+                    item.Dispose();
+                }
+            }
         }
 
         public void Dispose()
