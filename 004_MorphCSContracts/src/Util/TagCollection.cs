@@ -11,11 +11,11 @@ public class TagCollection
 {
     private readonly ConcurrentDictionary<string, object> _tagDictionary = new ConcurrentDictionary<string, object>();
     /// <summary>
-    /// Gets the key for a tag using the class name and optional name
+    /// Gets the key for a tag using the full class name and optional name
     /// </summary>
     public static string GetTagKey<TTag>(string optionalName)
     {
-        return typeof(TTag).Name + "_" + (optionalName ?? string.Empty);
+        return typeof(TTag).FullName + "_" + (optionalName ?? string.Empty);
     }
     /// <summary>
     /// Gets the value of a tagged class stored in this field
