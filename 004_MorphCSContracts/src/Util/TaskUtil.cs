@@ -235,7 +235,7 @@ public static class TaskUtil
 
         // The linked source lets the timeout path cancel the worker without cancelling the
         // caller's token. The caller's cancellation still flows to the worker through the link.
-        var workerCancellation = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
+        using var workerCancellation = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
         var workerTask = workerTaskFactory(workerCancellation.Token);
         var delayTask = Task.Delay(millisecondsTimeout, cancellationToken);
 
@@ -256,6 +256,9 @@ public static class TaskUtil
         // worker is cancelled so that caller cancellation is never reported as a timeout.
         if (cancellationToken.IsCancellationRequested)
         {
+            // The link to the caller's token may not have fired yet, and the linked source is
+            // disposed on return, which would drop the link; so the worker is cancelled here.
+            workerCancellation.Cancel();
             if (waitForTaskCancellation)
             {
                 // The linked worker token is already cancelled through the caller's token. If the
