@@ -28,7 +28,7 @@ public struct TimedRetryArgs
     /// <summary>
     /// The result is truncated: a 1 s timeout with a 300 ms interval gives 3.
     /// </summary>
-    public int MaxRetries { get { return (int)(Timeout.Ticks / (double)Interval.Ticks); } }
+    public int MaxRetries { get { return Interval.Ticks == 0 ? 0 : (int)(Timeout.Ticks / (double)Interval.Ticks); } }
     public readonly TimeSpan Timeout { get { return m_timeout; } }
     public readonly TimeSpan Interval { get { return m_interval; } }
 }
