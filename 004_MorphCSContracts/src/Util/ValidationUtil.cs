@@ -196,7 +196,7 @@ public static partial class ValidationUtil
         var duplicates = StringUtil.GetDuplicateStrings(names, ignoreCase);
         if (duplicates.Any())
         {
-            var error = String.Format("{0} cannot include identical names: {1} '{0}' duplicated: {2}.",
+            var error = String.Format("{0} cannot include identical names: name{1} duplicated: {2}.",
                                       namesDescription,
                                       duplicates.Count == 1 ? "" : "s",
                                       StringUtil.FormatStrings(duplicates, ", "));
