@@ -7,20 +7,22 @@ namespace Morph.CSContracts.Util
     {
         public static Color ShowColorDialog(Color color, ref int[] customColors)
         {
-            var dialog = new ColorDialog();
-            dialog.Color = System.Drawing.Color.FromArgb(color.A, color.R, color.G, color.B);
-            dialog.AnyColor = true;
-            dialog.FullOpen = true;
-            // Passing the caller's array seeds the dialog with previously saved custom colours.
-            dialog.CustomColors = customColors;
-            var result = dialog.ShowDialog();
-            if (result == System.Windows.Forms.DialogResult.OK)
+            using (var dialog = new ColorDialog())
             {
-                // The caller's colours are replaced only on OK; a cancel keeps them unchanged.
-                customColors = dialog.CustomColors;
-                return Color.FromArgb(dialog.Color.A, dialog.Color.R, dialog.Color.G, dialog.Color.B);
+                dialog.Color = System.Drawing.Color.FromArgb(color.A, color.R, color.G, color.B);
+                dialog.AnyColor = true;
+                dialog.FullOpen = true;
+                // Passing the caller's array seeds the dialog with previously saved custom colours.
+                dialog.CustomColors = customColors;
+                var result = dialog.ShowDialog();
+                if (result == System.Windows.Forms.DialogResult.OK)
+                {
+                    // The caller's colours are replaced only on OK; a cancel keeps them unchanged.
+                    customColors = dialog.CustomColors;
+                    return Color.FromArgb(dialog.Color.A, dialog.Color.R, dialog.Color.G, dialog.Color.B);
+                }
+                return color;
             }
-            return color;
         }
 
         /// <summary>
