@@ -159,10 +159,10 @@ namespace Morph.CSContracts
 					{
 						isCyclical = MorphUtil.IsTableCyclicallyDependent(trans.Table, trans.SecondInput.Table);
 					}
-					// The error is recorded only when the helper's result is false;
+					// The error is recorded only when the helper's result is true;
 					// ArePropertiesValid is also cleared so the transformation itself carries the
 					// failure.
-					if (!isCyclical)
+					if (isCyclical)
 					{
 						trans.ArePropertiesValid = false;
 						res.AddError(new CyclicalDependencyError(trans.DisplayNameAndLocation));
