@@ -1,6 +1,7 @@
 namespace Morph.CSContracts
 {
 	using System;
+	using System.Globalization;
 	using System.Linq;
 	using System.Xml;
 	using System.Xml.Linq;
@@ -244,9 +245,9 @@ namespace Morph.CSContracts
 			{
 				return defaultValue;
 			}
-			// The decimal separator follows the current culture, so "1.5" may fail or read
-			// differently under another culture.
-			return Convert.ToDouble(el.Attribute(attributeName).Value);
+			// The value is read with the invariant culture, so "." is always the decimal
+			// separator.
+			return Convert.ToDouble(el.Attribute(attributeName).Value, CultureInfo.InvariantCulture);
 		}
 
 		/// <summary>
