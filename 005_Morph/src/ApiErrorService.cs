@@ -54,9 +54,17 @@ internal sealed class ApiErrorService : IntegratorErrorService
 
         string message = null;
 
-        // A body that is not JSON makes DeserializeObject throw; JSON that is not a token yields
-        // null here.
-        var apiResponse = JsonConvert.DeserializeObject(await httpResponse.Content.ReadAsStringAsync()) as JToken;
+        // A body that is not JSON leaves apiResponse null; JSON that is not a token yields
+        // null here too.
+        JToken apiResponse = null;
+        try
+        {
+            apiResponse = JsonConvert.DeserializeObject(await httpResponse.Content.ReadAsStringAsync()) as JToken;
+        }
+        catch (JsonException)
+        {
+            apiResponse = null;
+        }
 
         if (apiResponse != null)
         {
