@@ -29,9 +29,16 @@ internal sealed class ApiExceptionFactory : IntegratorErrorService
         else
         {
             string message = response.ReasonPhrase;
-            // A body that is not JSON makes this throw; a JSON value that is not a token leaves
-            // jToken null and keeps the reason phrase.
-            Newtonsoft.Json.Linq.JToken jToken = Newtonsoft.Json.JsonConvert.DeserializeObject(await response.Content.ReadAsStringAsync()) as Newtonsoft.Json.Linq.JToken;
+            // A body that is not JSON, or a JSON value that is not a token, leaves jToken null and
+            // keeps the reason phrase.
+            Newtonsoft.Json.Linq.JToken jToken = null;
+            try
+            {
+                jToken = Newtonsoft.Json.JsonConvert.DeserializeObject(await response.Content.ReadAsStringAsync()) as Newtonsoft.Json.Linq.JToken;
+            }
+            catch (Newtonsoft.Json.JsonException)
+            {
+            }
             if (jToken != null)
             {
                 string text = jToken.SelectToken(StringResolver.Lookup(-1523344858))?.ToString();
