@@ -86,7 +86,7 @@ internal sealed class CellRange2 : IRange
             return this.GetEnd().end - this.GetStart().end + 1;
         }
 
-        if (this.GetEnd().HasStart() || this.GetStart().HasStart())
+        if (this.GetEnd().HasEnd() || this.GetStart().HasEnd())
         {
             return 1;
         }
