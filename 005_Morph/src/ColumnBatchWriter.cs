@@ -45,9 +45,9 @@ internal sealed class ColumnBatchWriter<T> : ParquetColumnWriterBase
         Cell[] cells = ArrayPool<Cell>.Shared.Rent(count);
         try
         {
-            for (int i = this.columnIndex; i < count; i++)
+            for (int i = 0; i < count; i++)
             {
-                cells[i] = this.column.GetItem(i);
+                cells[i] = this.column.GetItem(this.columnIndex + i);
             }
 
             Span<T> batch = values.AsSpan(0, count);
