@@ -160,8 +160,9 @@ internal static class ColumnValidator2
 				if (cell.IsNumber)
 					numericValue = ((Cell.Number)cell).Item;
 
-				// IsWholeNumber returns true if the decimal does not have a fractional component
-				if (numericValue is null || !NumberUtil.IsWholeNumber(numericValue.Value))
+				// A Number column may hold fractions (the dialects read DOUBLE, FLOAT and DECIMAL
+				// columns as Number too), so only a value that is not a number is refused here.
+				if (numericValue is null)
 				{
 					messageIfInvalid = $"The value must be an INTEGER or DOUBLE for column type {columnType}, you can bypass this error by using an element with AllowNumericMismatch=True set";
 					return false;
