@@ -143,9 +143,12 @@ internal static partial class ColumnValueAdapters
     {
         for (var i = 0; i < span.Length; ++i)
         {
-            // Converting NaN or infinity, or a value outside the decimal range, to decimal throws
-            // OverflowException and stops the copy.
-            column.Add((decimal)span[i]);
+            // NaN or infinity, or a value outside the decimal range, cannot be converted to decimal
+            // and is stored as an error in its cell, so the rest of the column still loads.
+            if (Math.Abs(span[i]) < (float)decimal.MaxValue)
+                column.Add((decimal)span[i]);
+            else
+                column.AddError("can't convert to decimal");
         }
     }
 
@@ -158,7 +161,10 @@ internal static partial class ColumnValueAdapters
     {
         for (var i = 0; i < span.Length; ++i)
         {
-            column.Add((decimal)span[i]);
+            if (Math.Abs(span[i]) < (double)decimal.MaxValue)
+                column.Add((decimal)span[i]);
+            else
+                column.AddError("can't convert to decimal");
         }
     }
 
