@@ -40,12 +40,13 @@ internal sealed class ColumnValueWriter<T> {
 
     private object JoinValues(IEnumerable values, ColumnBinding<T> binding) {
         // Null results are dropped before joining, so [1, null, 3] gives "1, 3". With nothing
-        // left, Aggregate has no seed and throws InvalidOperationException.
+        // left, an empty string is written.
         return values
             .OfType<object>()
             .Select(v => ReadProperty(v, binding))
             .Where(v => v != null)
             .Select(v => v?.ToString())
+            .DefaultIfEmpty(string.Empty)
             .Aggregate((left, right) => left + ", " + right);
     }
 
