@@ -40,6 +40,8 @@ internal sealed class CompoundFileReader : IDisposable
         {
             throw new OpenFileException(exc);
         }
+        try
+        {
         DataReader = new BinaryReader(DataStream);
         SetHeader(LoadHeader(DataReader));
         int sectorShift = GetHeader().GetSecondWidth();
@@ -63,6 +65,15 @@ internal sealed class CompoundFileReader : IDisposable
         // The signature is checked only after the sector size check above, so a non-compound file
         // may fail with either message.
         LoadExcel();
+        }
+        catch
+        {
+            DataReader?.Dispose();
+            DataStream.Dispose();
+            memoryStream?.Dispose();
+            dataStream?.Dispose();
+            throw;
+        }
     }
 
     public BinaryRecord GetHeader()
