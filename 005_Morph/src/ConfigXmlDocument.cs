@@ -106,8 +106,8 @@ internal sealed class ConfigXmlDocument
     /// </summary>
     public int GetMaxId()
     {
-        // Throws when there are no entries, so AddEntry needs at least one existing entry.
-        return functionsTree.Elements(ns + "functions_node").Max(FunctionNode => ReadIdAttribute(FunctionNode));
+        // Returns 0 when there are no entries, so the first added entry gets id 1.
+        return functionsTree.Elements(ns + "functions_node").Max(FunctionNode => (int?)ReadIdAttribute(FunctionNode)) ?? 0;
     }
 
     public XElement FindEntry(string id)
