@@ -23,6 +23,9 @@ internal sealed class ConnectionStatusMonitor
     /// <summary>Latest state reported.</summary>
     private Morph.DataDrivers.Computations.ComputationMonitor.MonitorState lastState;
 
+    /// <summary>Guards reads and writes of <see cref="lastState"/>.</summary>
+    private readonly object stateLock = new object();
+
     /// <summary>State of the underlying SignalR connection.</summary>
     private System.Nullable<Microsoft.AspNetCore.SignalR.Client.HubConnectionState> hubState;
 
@@ -82,11 +85,17 @@ internal sealed class ConnectionStatusMonitor
 
     private void NotifyIfChanged()
     {
-        // The state is computed twice and lastState is not locked, so concurrent callers may both
-        // call onChange or miss a step.
-        if (lastState != GetMonitorState())
+        // The state is computed once and compared with lastState under a lock, so each change is
+        // reported by one caller only.
+        bool changed;
+        lock (stateLock)
         {
-            lastState = GetMonitorState();
+            Morph.DataDrivers.Computations.ComputationMonitor.MonitorState state = GetMonitorState();
+            changed = lastState != state;
+            lastState = state;
+        }
+        if (changed)
+        {
             onChange();
         }
     }
