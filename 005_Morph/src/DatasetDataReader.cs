@@ -72,7 +72,12 @@ return rows.MoveNext();
 
 public override IEnumerator GetEnumerator()
 {
-return rows;
+return EnumerateRecords();
+}
+
+private IEnumerator EnumerateRecords()
+{
+while(Read())yield return this;
 }
 
 public override int GetOrdinal(string name)
