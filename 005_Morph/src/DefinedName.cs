@@ -74,7 +74,7 @@ internal sealed class DefinedName : BiffRecord
             }
             else
             {
-                SetText(Encoding.UTF8.GetString(binaryReader.ReadBytes(GetCharCount())));
+                SetText(Encoding.GetEncoding(28591).GetString(binaryReader.ReadBytes(GetCharCount())));
             }
 
             // The formula bytes follow the name text right away; with length 0 Extra stays null.
