@@ -114,7 +114,7 @@ internal static class EndpointDtoMapper
         }
         return new RunSessionInputDataRecord(
             y.Key,
-            y.Items?.Select(ToRunSessionInputValueItem).ToArray() ?? Array.Empty<RunSessionInputValueItem>());   
+            y.Items?.Where(z => z != null).Select(ToRunSessionInputValueItem).ToArray() ?? Array.Empty<RunSessionInputValueItem>());   
     }
 
     static RunSessionInputValueItem ToRunSessionInputValueItem(RunSessionInputValueItemDto y)
