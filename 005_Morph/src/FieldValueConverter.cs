@@ -72,11 +72,11 @@ internal static class FieldValueConverter
     {
         var jToken = GetValue(item, originalKey);
 
-        // The original-case key is tried first; the lower-cased key is only a second try when the
-        // two differ in more than case.
+        // The original-case key is tried first; the lower-cased key is a second try whenever the
+        // two spellings differ.
         if (jToken == null || jToken.Type == JTokenType.Null)
         {
-            if (!string.Equals(originalKey, key, StringComparison.OrdinalIgnoreCase))
+            if (!string.Equals(originalKey, key, StringComparison.Ordinal))
             {
                 jToken = GetValue(item, key);
             }
@@ -698,7 +698,7 @@ internal static class FieldValueConverter
             return input;
         }
 
-        return Regex.Replace(WebUtility.HtmlDecode(input), StringResolver.Lookup(-1523454985), string.Empty).Trim();
+        return WebUtility.HtmlDecode(Regex.Replace(input, StringResolver.Lookup(-1523454985), string.Empty)).Trim();
     }
 
     private static bool isNumericFieldType(string fieldType)
