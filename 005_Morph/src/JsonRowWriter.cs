@@ -204,7 +204,7 @@ internal sealed class JsonRowWriter : JsonTextWriter
 
         // Unless suppressed, a single row is written as a bare object and several rows as an
         // array, so consumers see different shapes for one row and for many.
-        bool shouldWriteSquareBrackets = suppressJsonWrapper || (rowIndices != null ? rowIndices.Length > 1 : buffer[0].Length > 1);
+        bool shouldWriteSquareBrackets = suppressJsonWrapper || (rowIndices != null ? rowIndices.Length != 1 : buffer[0].Length > 1);
 
         if (shouldWriteSquareBrackets)
         {
