@@ -23,14 +23,14 @@ internal static class LabelExtractor
 
         foreach (var error in candidates)
         {
-            if (error?["message"] is not JObject embedded) continue;
+            if ((error as JObject)?["message"] is not JObject embedded) continue;
             var message = (string)embedded["value"];
             if (!string.IsNullOrWhiteSpace(message)) return message;
         }
 
         foreach (var candidate in candidates)
         {
-            var message = candidate?["message"];
+            var message = (candidate as JObject)?["message"];
             if (message?.Type != JTokenType.String) continue;
             var text = (string)message;
             if (!string.IsNullOrWhiteSpace(text)) return text;
@@ -57,7 +57,7 @@ internal static class LabelExtractor
             // above skips.
             var root = parsed as JObject;
             var error = root?["error"] ?? root?["Error"];
-            var text = error?["message"] is JValue value ? (string)value : null;
+            var text = (error as JObject)?["message"] is JValue value ? (string)value : null;
             if (!string.IsNullOrWhiteSpace(text)) return text;
         }
         catch (JsonException)
