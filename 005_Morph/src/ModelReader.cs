@@ -18,10 +18,9 @@ internal static class ModelReader {
         cancellation.ThrowIfCancellationRequested();
 
         XDocument document = store.LoadPrimaryDocument();
-        // The namespace set is chosen from the root's default namespace, not from its element
-        // namespace.
+        // The namespace set is chosen from the root's element namespace.
         return new ColumnCatalog(
-            NamespaceSelector.ForNamespace(document.Root.GetDefaultNamespace().NamespaceName),
+            NamespaceSelector.ForNamespace(document.Root.Name.NamespaceName),
             ReadSheets(document, cancellation),
             ReadRelations(store, cancellation),
             ReadDefinedNames(document, cancellation));
