@@ -316,7 +316,7 @@ namespace Morph.DataDrivers.Airtable
             // every raw field is in the map. Schema slots whose field was not returned hold null
             // and stay in the output. With schema fields A, B, C and raw fields B and X, the slots
             // are {0:null, 1:B, 2:null}, X fills slot 0, and the result is X, B, null.
-            while (temp.Count < rawFields.Length)
+            while (temp.Values.Count(v => v != null) < rawFields.Length)
             {
                 // Fields are matched by name only, so two raw fields with the same name are both
                 // counted as placed after the first one is. The count can then stay below
