@@ -39,8 +39,8 @@ namespace Morph.DataDrivers.AmazonServices
             if (string.IsNullOrWhiteSpace(bucketName))
                 return null;
 
-            // The bucket name becomes the whole host, escaped so it cannot add a path or query.
-            var url = new Uri("https://" + Uri.EscapeDataString(bucketName));
+            // The bucket name becomes the path on the storage service endpoint, escaped so it cannot add a path or query.
+            var url = new Uri("https://s3.amazonaws.com/" + Uri.EscapeDataString(bucketName));
             using var req = new HttpRequestMessage(HttpMethod.Head, url);
             // Only headers are needed, so the body of a HEAD reply is never awaited.
             using var resp = await Client.SendAsync(req, HttpCompletionOption.ResponseHeadersRead, cancellationToken);
