@@ -272,9 +272,9 @@ namespace Morph.DataDrivers.AzureBlobStorage
                         else
                             throw new InvalidOperationException("The provided SAS URL permissions are not sufficient to perform file operations. Please generate a SAS token with at least the 'read, write, delete, or list' permissions to restrict access to operations you intend to perform. Specifically, for file operations like reading, writing, deleting, or listing files, the SAS token must include the relevant permissions.");
                     }
-                    catch (RequestFailedException ex) when (ex.Status == 404 || ex.Status == 412 || ex.Status == 409)
+                    catch (RequestFailedException ex) when ((ex.Status == 404 && ex.ErrorCode != BlobErrorCode.ContainerNotFound.ToString()) || ex.Status == 412 || ex.Status == 409)
                     {
-                        // Resource not found or precondition failed; these are acceptable for a basic check.
+                        // Blob not found or precondition failed; these are acceptable for a basic check.
                         // Since we're testing connectivity, these specific errors can be considered as part of successful validation.
                     }
                     // Other failures, such as 401, network errors or a malformed SAS, propagate
@@ -316,6 +316,7 @@ namespace Morph.DataDrivers.AzureBlobStorage
             // cannot. Other scopes use the path as given.
             var blobPath = blobContainerClientResolver.Scope == SasScope.Blob ? CoerceBlobPathToScope(remoteSourceFile) : remoteSourceFile;
             var response = await blobContainerClientResolver.GetBlobClient(containerName, blobPath).DownloadAsync(cancellationToken);
+            using var downloadInfo = response.Value;
             // Copies through a 64 KiB buffer. The destination stream is left open and its position
             // is not reset.
             await response.Value.Content.CopyToAsync(destinationStream, bufferSize: 0x10000, cancellationToken);
