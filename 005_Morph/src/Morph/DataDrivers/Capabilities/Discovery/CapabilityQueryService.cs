@@ -187,15 +187,12 @@ namespace Morph.DataDrivers.Capabilities.Discovery
 
         public IEnumerable<KnownSystem> GetSystemsByAction(Type actionType)
         {
-            // The cached systems already include connector-derived ones, so adding the connectors'
-            // systems again only matters when the action has no cache entry.
+            // The cached systems already include connector-derived ones after In/NotIn resolution,
+            // so only the cached systems are returned.
             var caps1 = actionSystemCache.Value.TryGetValue(actionType, out var caps)
                 ? caps : Enumerable.Empty<KnownSystem>();
-            
-            var outputs = GetConnectorsByAction(actionType)
-                .SelectMany(GetSystemsByConnector).Distinct();
 
-            return caps1.Concat(outputs).Distinct();
+            return caps1.Distinct();
         }
 
         /// <summary>
@@ -655,13 +652,10 @@ namespace Morph.DataDrivers.Capabilities.Discovery
                     case SystemAttributeMode.In:
                     case SystemAttributeMode.AllDB:
                     case SystemAttributeMode.AllEmail:
+                    case SystemAttributeMode.NotInAll:
                         inList.Add(attr);
                         break;
                     case SystemAttributeMode.NotIn:
-                    // NotInAll is routed to the exclusion list, so the NotInAll branch in the
-                    // inclusion switch is never reached. The exclusion loop then throws for
-                    // NotInAll.
-                    case SystemAttributeMode.NotInAll:
                         exList.Add(attr);
                         break;
                     default:
@@ -783,7 +777,7 @@ namespace Morph.DataDrivers.Capabilities.Discovery
                         sb.AppendLine(" |  |  |  | ");
                         if (i == 0)
                         {
-                            sb.AppendLine("|  |  | Systems (" + action.Connectors.Count.ToString() + " | | ");
+                            sb.AppendLine("|  |  | Systems (" + action.Systems.Count.ToString() + ") | | ");
                             if (action.Systems.Any())
                             {
                                 foreach (var sys in action.Systems)
