@@ -80,9 +80,11 @@ public partial class CatalogDriver : ICatalogServiceShim {
                 throw new ArgumentOutOfRangeException(nameof(designator));
         }
 
-        // A failed call and a successful call that returns no item are treated alike, so an API
-        // error (including a network failure) is reported as "not found" or null rather than
-        // surfaced with its own message.
+        // A failed call other than not-found is surfaced with its own API message; a not-found
+        // error and a successful call that returns no item are treated alike, as "not found" or null.
+        if (catalogItem.IsError && !(catalogItem.ErrorValue is MorphApiNotFoundException)) {
+            throw new Exception($"API Error: {catalogItem.ErrorValue?.Message}");
+        }
         if (catalogItem.IsError || catalogItem.ResultValue == null) {
             if (throwIfMissing) {
                 throw new Exception($"No catalog item ({designator}) found on Morph Server.");
