@@ -146,7 +146,7 @@ namespace Morph.DataDrivers.Catalog
                     if (outputCatalogItem.Result is ComputedFileResult)
                     {
                         // Perform 'fresh' computation:
-                        var computation = await RunComputationAsync(connection, connection.SpaceName, parameters, outputCatalogItem,
+                        var computation = await RunComputationAsync(connection, ResolveSpaceName(connection, space), parameters, outputCatalogItem,
                             FSharpOption<Dataset>.None, reportProgress, context.cancel);
                         // The download uses the item returned by the fresh computation, not the
                         // stored catalog item, so the content matches this run's parameters.
