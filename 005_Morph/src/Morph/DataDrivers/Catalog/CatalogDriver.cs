@@ -174,9 +174,9 @@ namespace Morph.DataDrivers.Catalog
 
             //the below we know to be a type of cell so we send as our own type
             if (cell is Cell.Text) { return ((Cell.Text)cell).Item; }
-            // Number.ToString() follows the current culture, so the same value can be written
-            // differently on machines with different settings. For example, 1.5 may become "1,5".
-            if (cell is Cell.Number) { return ((Cell.Number)cell).Item.ToString(); }
+            // Numbers are written with the invariant culture, so the same value is written the
+            // same way on every machine. For example, 1.5 becomes "1.5".
+            if (cell is Cell.Number) { return ((Cell.Number)cell).Item.ToString(System.Globalization.CultureInfo.InvariantCulture); }
             // Booleans become "True" or "False", following .NET formatting.
             if (cell is Cell.Boolean) { return ((Cell.Boolean)cell).Item.ToString(); }
 
