@@ -140,7 +140,7 @@ namespace Morph.CSContracts.DataConnectors
 
         public void SaveSessionToken(OAuth2SessionToken token)
         {
-            SaveSessionTokenAsync(token, CancellationToken.None);
+            SaveSessionTokenAsync(token, CancellationToken.None).GetAwaiter().GetResult();
         }
 
         public Task SaveSessionTokenAsync(OAuth2SessionToken token, CancellationToken cancellationToken)
