@@ -160,9 +160,8 @@ public class JiraDataConnector : DataConnectorBase, IOAuth2DataConnector
 
     public void SaveSessionToken(OAuth2SessionToken token)
     {
-        // The returned task is not awaited. OAuth2Session is still assigned before this method
-        // returns.
-        SaveSessionTokenAsync(token, default);
+        // Waits for the save, so a failed save reaches the caller.
+        SaveSessionTokenAsync(token, default).GetAwaiter().GetResult();
     }
 
     public Task SaveSessionTokenAsync(OAuth2SessionToken token, CancellationToken cancellationToken)
