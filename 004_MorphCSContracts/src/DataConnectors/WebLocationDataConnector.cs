@@ -671,10 +671,8 @@ namespace Morph.CSContracts.DataConnectors
 
         public void SaveSessionToken(OAuth2SessionToken sessionToken)
         {
-            // The returned task is discarded, so the caller does not wait for the save, and any
-            // exception from it is not observed here. OAuth2Session is still replaced before this
-            // returns, because SaveSessionTokenAsync assigns it before starting the save.
-            _ = SaveSessionTokenAsync(sessionToken, CancellationToken.None);
+            // Waits for the save, so a failed save reaches the caller.
+            SaveSessionTokenAsync(sessionToken, CancellationToken.None).GetAwaiter().GetResult();
         }
 
         public Task SaveSessionTokenAsync(OAuth2SessionToken sessionToken, CancellationToken token)
