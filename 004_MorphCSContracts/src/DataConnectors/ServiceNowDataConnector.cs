@@ -250,9 +250,8 @@ namespace Morph.CSContracts.DataConnectors
 		/// <param name="token">The OAuth2 session token to save.</param>
 		public void SaveSessionToken(OAuth2SessionToken token)
 		{
-			// The save task is discarded, so this returns before the save finishes and any failure
-			// in it is not seen by the caller.
-			_ = SaveSessionTokenAsync(token, CancellationToken.None);
+			// Waits for the save, so a failed save reaches the caller.
+			SaveSessionTokenAsync(token, CancellationToken.None).GetAwaiter().GetResult();
 		}
 
 		/// <summary>
