@@ -1144,6 +1144,9 @@ public abstract partial class SqlDialectBase : ISqlDialect {
         if (valuesToMatch.Length == 0) {
             throw new ArgumentException("No keys provided", nameof(valuesToMatch));
         }
+        if (valuesToUpdate.Length == 0) {
+            throw new ArgumentException("No columns provided", nameof(valuesToUpdate));
+        }
         var sb = new System.Text.StringBuilder("UPDATE ");
         sb.Append(WrapDbTableName(targetTable));
         sb.Append(" SET ");
