@@ -1,0 +1,29 @@
+using Morph.CSContracts;
+using Morph.CSContracts.Conditions;
+using Morph.CSContracts.Database;
+using Morph.CSContracts.Database.SqlDialects;
+using Morph.CSContracts.Queries;
+using Morph.FSContracts;
+using Xunit;
+
+namespace Morph.Tests.CSContracts;
+
+// The SQL a dialect writes for a query-builder model, as the database import sends it.
+public class QueryBuilderSqlTests
+{
+    [Fact]
+    public void An_equals_condition_compares_with_the_single_equals_sign_of_SQL()
+    {
+        // The reader sets the flag once it knows the columns' types.
+        var model = new SqlQueryModel { AreColumnAndExpressionTypesValid = true };
+        model.TableName = new TypifiedText("people");
+        model.SelectItems.Add(new SqlSelectItem("name"));
+        model.WhereConditionTree = ConditionTree.CreateWithSingleCondition(ConditionColumn.CreateModel("id", DbColumnType.Number, false),
+            new ConditionEquals { Value = new ConditionValue("2", ConditionValueType.Value, ConditionValueDataType.Number) });
+
+        string sql = new PostgreSqlDialect().GenerateSql(new SqlQueryModelWrapper(model), true);
+
+        Assert.EndsWith("WHERE \"id\" = 2", sql.Trim());
+    }
+
+}
