@@ -26,4 +26,18 @@ public class QueryBuilderSqlTests
         Assert.EndsWith("WHERE \"id\" = 2", sql.Trim());
     }
 
+    // Without inserted parameters (the SQL the query builder shows, a view's definition) a typed list still holds its values.
+    [Fact]
+    public void An_in_condition_on_typed_values_keeps_them_when_parameters_are_not_inserted()
+    {
+        var model = new SqlQueryModel { AreColumnAndExpressionTypesValid = true };
+        model.TableName = new TypifiedText("people");
+        model.SelectItems.Add(new SqlSelectItem("name"));
+        model.WhereConditionTree = ConditionTree.CreateWithSingleCondition(ConditionColumn.CreateModel("id", DbColumnType.Number, false),
+            new ConditionIn { ListType = ConditionListType.Manual, Values = new CellSet(new[] { Cell.NewNumber(2m) }), ValueDataType = ConditionValueDataType.Number });
+
+        string sql = new PostgreSqlDialect().GenerateSql(new SqlQueryModelWrapper(model), false);
+
+        Assert.EndsWith("WHERE \"id\" IN (2)", sql.Trim());
+    }
 }
