@@ -119,6 +119,23 @@ public class DatabaseImportRunnerTests : System.IDisposable
     }
 
     [Fact]
+    public void A_builder_query_with_an_in_condition_on_values_picked_from_the_list_keeps_the_rows_of_those_values()
+    {
+        var model = new SqlQueryModel();
+        model.TableName = new TypifiedText("people");
+        model.SelectItems.Add(new SqlSelectItem("id"));
+        model.WhereConditionTree = ConditionTree.CreateWithSingleCondition(ConditionColumn.CreateModel("name", DbColumnType.Text, false),
+            new ConditionIn { ListType = ConditionListType.List, Values = new CellSet(new[] { Cell.NewText("Bob") }), ValueDataType = ConditionValueDataType.Text });
+        var action = new ImportSqlAction(new Query(model));
+
+        var result = ImportDb.Run(Place(action), action);
+
+        var dataset = new Dataset(result.Fields);
+        Assert.Equal(1, dataset.Length);
+        Assert.Equal(Cell.NewNumber(2m), dataset.RefCell(0, 0));
+    }
+
+    [Fact]
     public void A_builder_query_summing_a_column_gives_the_sum()
     {
         var model = new SqlQueryModel();
