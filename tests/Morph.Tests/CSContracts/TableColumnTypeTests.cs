@@ -37,6 +37,12 @@ public class TableColumnTypeTests
     }
 
     [Fact]
+    public void A_varchar_column_read_back_from_DuckDB_is_text()
+    {
+        Assert.Equal(DbColumnType.Text, new DuckDbDialect().GetColumnType("VARCHAR"));
+    }
+
+    [Fact]
     public void Advanced_column_definitions_saved_and_read_back_give_the_table_their_types()
     {
         var dialect = new MySqlDialect();
