@@ -4,17 +4,18 @@ using System.Collections.Generic;
 namespace Morph.CSContracts.Actions
 {
     /// <summary>
-    /// Value equality on name, type and format; a null on either side is never equal, not even two
-    /// nulls.
+    /// Value equality on name, type and format; two nulls are equal, a null and a column are not,
+    /// and a null format is compared without throwing.
     /// </summary>
     public class TenTenDataColumnComparer : IEqualityComparer<TenTenDataColumn>
     {
         public bool Equals(TenTenDataColumn x, TenTenDataColumn y)
         {
+            if (ReferenceEquals(x, y)) return true;
             return (x != null) && (y != null)
                 && (x.Name == y.Name)
                 && (x.Type == y.Type)
-                && (x.Format.Equals(y.Format));
+                && (x.Format == null ? y.Format == null : x.Format.Equals(y.Format));
         }
 
         /// <summary>
