@@ -101,7 +101,7 @@ public class PeekAction : ActionBase {
         // then.
         if (!UseLastRow) {
             RowNumber.ValidateProperties(res, nameof(AM.UI.PropertyName_RowNumberOrName), true,
-                                         Module.Parameters, FirstInput, 0, null, false,
+                                         Module.Parameters, FirstInput, 1, null, false,
                                          nameof(AM.UI.PropertyName_RowNumber), null, null);
         }
     }
