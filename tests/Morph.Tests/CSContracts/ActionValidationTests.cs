@@ -248,6 +248,21 @@ public class ActionValidationTests
         Assert.Null(action.ValidateProperties());
     }
 
+    // Peek takes row numbers from 1 (the engine stops on row 0 with "Invalid row number"), so row 0 is reported
+    // before the run.
+    [Fact]
+    public void A_peek_at_row_zero_is_reported_invalid()
+    {
+        var action = Place(new PeekAction { ColumnName2 = "Label", RowNumber = new TypifiedNumber(0) });
+        var other = new Table("Other");
+        action.Module.Groups[0].Tables.Add(other);
+        action.Table2 = other;
+
+        var error = Assert.Single(action.ValidateProperties().Value);
+
+        Assert.IsType<InvalidPropertyValueError>(error);
+    }
+
     // A 10-10 data export to a table path with an empty name in it is reported before the run, in the words the export
     // driver stops the run with (TenTenDataExportDriver.ValidateTablePath).
     [Fact]
