@@ -124,10 +124,10 @@ namespace Morph.CSContracts.Entities.Transformations
 			if (IsSecondInputCalculated)
 				ValidationUtil.ValidateColumnExistence(res, Table2.Output.Dataset, ColumnName2, Table2.Name);
 
-			// RowNumber is validated only when used, against project parameters with 0 as the
-			// extra bound argument passed in.
+			// RowNumber is validated only when used, against project parameters with 1 as the
+			// lower bound, since rows are numbered from 1.
 			if (!UseLastRow)
-				RowNumber.ValidateProperties(res, "row number", true, proj.Parameters, 0);
+				RowNumber.ValidateProperties(res, "row number", true, proj.Parameters, 1);
 		}
 
 		public override String Description
