@@ -196,8 +196,8 @@ namespace Morph.CSContracts.Transformations
             p.AddText("Search for a value matching column ");
             p.AddColumnName(ColumnName);
             p.AddText(" in rows of table ");
-            // Assumes the lookup table is attached when documentation is generated.
-            p.AddTableName(LookupTable.Name);
+            // Uses LookupTableName, so a stored name is used when no table is attached.
+            p.AddTableName(LookupTableName);
             p.AddText(", searching for all rows where its column ");
             p.AddColumnName(LookupColumnName);
             p.AddText(" matches column's value. ");
