@@ -197,7 +197,7 @@ namespace Morph.CSContracts.Transformations
             p.AddText(" from column ");
             p.AddColumnName(LookupColumnName);
             p.AddText(" in ");
-            p.AddTableName(LookupTable.Name);
+            p.AddTableName(LookupTableName);
             string q = this.MatchMode == MatchMode.Fuzzy ? " If a value is found (for a given fuzzy match threshold), mark it as " : " If a match is found, mark it as ";
             // Chosen by the NoMatchOption integer value; the order must match KeepOriginal,
             // MakeEmpty, then UseDefault as in the enum.
