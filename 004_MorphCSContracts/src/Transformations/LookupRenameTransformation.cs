@@ -141,8 +141,8 @@ namespace Morph.CSContracts.Transformations
         {
             Paragraph p = step.Description;
             p.AddText("Lookup old column names from table ");
-            // Assumes the lookup table is attached when documentation is generated.
-            p.AddTableName(LookupTable.Name);
+            // Uses LookupTableName, so a stored name is used when no table is attached.
+            p.AddTableName(LookupTableName);
             p.AddText(" and rename columns ");
             p.AddColumnName(OldColumnName);
             p.AddText(" to ");
