@@ -239,8 +239,8 @@ namespace Morph.CSContracts.Entities.Transformations
             description.AddText(r.ia(-1102642764));
             description.AddColumnName(ColumnName);
             description.AddText(r.ia(-1102642801));
-            // Needs a resolved LookupTable; with none this dereferences null.
-            description.AddTableName(LookupTable.Name, true);
+            // Uses LookupTableName, so a stored name is used when no table is resolved.
+            description.AddTableName(LookupTableName, true);
             description.AddText(r.ia(-1102642713));
             description.AddColumnName(LookupColumnName);
             description.AddText(r.ia(-1102589474));
