@@ -174,8 +174,8 @@ namespace Morph.CSContracts.Entities.Transformations
         {
             var description = step.Description;
             description.AddText(r.ia(-1102642369));
-            // Needs a resolved LookupTable; with none this dereferences null.
-            description.AddTableName(LookupTable.Name, true);
+            // Uses LookupTableName, so a stored name is used when no table is resolved.
+            description.AddTableName(LookupTableName, true);
             description.AddText(r.ia(-1102642351));
             description.AddColumnName(OldColumnName);
             description.AddText(r.ia(-1102643060));
