@@ -252,7 +252,7 @@ namespace Morph.CSContracts.Entities.Transformations
             else
             {
                 description.AddText(r.ia(-1102642732));
-                description.AddColumnName(ReturnColumnName);
+                description.AddColumnName(ColumnName);
             }
             description.AddText(r.ia(-1102642899));
             // Any option besides KeepOriginal and MakeEmpty is treated as UseDefault and prints
