@@ -70,10 +70,8 @@ namespace Morph.CSContracts.Entities.Transformations {
         public override XElement Save(string name) {
             var el = base.Save(name);
 
-            // The attribute is written only when a table is linked, so an unlinked step saves no
-            // source table name.
-            if (SourceTable != null)
-                el.Add(new XAttribute(Constants.SourceTable, SourceTable.Name));
+            // Without a linked table the stored name is written instead.
+            el.Add(new XAttribute(Constants.SourceTable, SourceTable != null ? SourceTable.Name : SourceTableName ?? string.Empty));
 
             return el;
         }
