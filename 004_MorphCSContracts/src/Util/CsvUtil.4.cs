@@ -139,8 +139,8 @@ namespace Morph.CSContracts.Util
 
             }
             // Flushes the last cell and row when input ends without a line break; a trailing empty
-            // unquoted cell after a final delimiter is not added.
-            if (sb.Length > 0)
+            // cell after a final delimiter is added, as it is before a line break.
+            if (sb.Length > 0 || (state == State.CellStart && row.Any()))
             {
                 row.Add(sb.ToString());
                 sb.Clear();
