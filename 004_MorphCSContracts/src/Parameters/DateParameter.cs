@@ -70,7 +70,7 @@ namespace Morph.CSContracts.Parameters
             if (value is Cell.Number numberResult && ContractsUtil.IsOADate(numberResult.Item))
             {
                 var date = DateTime.FromOADate((double)numberResult.Item);
-                Value = date.ToString(DateFormat);
+                Value = date.ToString(DateFormat, CultureInfo.InvariantCulture);
                 return;
             }
 
@@ -164,7 +164,7 @@ namespace Morph.CSContracts.Parameters
         public static string FormatDateValue(DateTime? value)
         {
             // Inverse of GetDateValue for date-only values; null becomes an empty string.
-            return !value.HasValue ? string.Empty : value.Value.ToString(DateFormat);
+            return !value.HasValue ? string.Empty : value.Value.ToString(DateFormat, CultureInfo.InvariantCulture);
         }
     }
 }
