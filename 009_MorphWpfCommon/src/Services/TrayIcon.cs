@@ -88,6 +88,7 @@ namespace Morph.Wpf.Common.Services
             // mouse passes over it.
             mTrayIcon.Visible = false;
             mTrayIcon.Dispose();
+            mMenu.Dispose();
         }
 
         private ToolStripMenuItem? FindMenuItem(ToolStripItemCollection lst, string text)
