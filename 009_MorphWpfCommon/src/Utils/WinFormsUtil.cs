@@ -11,7 +11,7 @@ namespace Morph.Wpf.Common.Utils
         /// </summary>
         public static System.Windows.Media.Color ShowColorDialog(System.Windows.Media.Color color, ref int[] customColors)
         {
-            ColorDialog colorDialog = new ColorDialog
+            using ColorDialog colorDialog = new ColorDialog
             {
                 Color = Color.FromArgb(color.A, color.R, color.G, color.B),
                 AnyColor = true,
