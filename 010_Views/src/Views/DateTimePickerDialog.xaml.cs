@@ -187,9 +187,9 @@ namespace Views
 
 		private bool IsTwelveHourClock()
 		{
-			// A short time pattern ending in the AM/PM designator "tt" is taken to mean a 12-hour
-			// clock.
-			return DateTimeFormatInfo.CurrentInfo.ShortTimePattern.EndsWith("tt");
+			// A short time pattern holding the AM/PM designator "tt" (before or after the hour) is
+			// taken to mean a 12-hour clock.
+			return DateTimeFormatInfo.CurrentInfo.ShortTimePattern.Contains("tt");
 		}
 
 		public static bool PickDateTime(ref DateTime? value, Window owner)
