@@ -38,9 +38,16 @@ namespace Morph.DataDrivers.Dropbox
 			if (response.Content != null)
 			{
 
-				// Non-JSON bodies make the deserializer throw, so that exception escapes instead
-				// of an ApiException.
-				var deserializedObject = Newtonsoft.Json.JsonConvert.DeserializeObject(await response.Content.ReadAsStringAsync());
+				// A body that is not JSON leaves deserializedObject null, so the status-code message
+				// below applies.
+				object deserializedObject = null;
+				try
+				{
+					deserializedObject = Newtonsoft.Json.JsonConvert.DeserializeObject(await response.Content.ReadAsStringAsync());
+				}
+				catch (Newtonsoft.Json.JsonException)
+				{
+				}
 				if (deserializedObject is Newtonsoft.Json.Linq.JToken json)
 				{
 					var extracted = json.SelectToken("error.tag")?.ToString();
