@@ -28,9 +28,17 @@ public class GoogleSharedErrorService : IntegratorErrorService
 		string message = response.ReasonPhrase;
 		if (response.Content != null)
 		{
-			// A body that deserializes to null or a non-token value skips extraction, leaving the
-			// reason phrase.
-			if (JsonConvert.DeserializeObject(await response.Content.ReadAsStringAsync()) is JToken jToken)
+			// A body that is not JSON, or that deserializes to null or a non-token value, skips
+			// extraction, leaving the reason phrase.
+			object responseObject = null;
+			try
+			{
+				responseObject = JsonConvert.DeserializeObject(await response.Content.ReadAsStringAsync());
+			}
+			catch (JsonException)
+			{
+			}
+			if (responseObject is JToken jToken)
 			{
 				// Only the first entry of error.errors is used; a missing path yields null rather
 				// than throwing.
