@@ -31,7 +31,14 @@ public class JiraErrorService : IntegratorErrorService
         string error = null;
         if (response.Content != null)
         {
-            var json = JsonConvert.DeserializeObject(await response.Content.ReadAsStringAsync()) as JToken;
+            JToken json = null;
+            try
+            {
+                json = JsonConvert.DeserializeObject(await response.Content.ReadAsStringAsync()) as JToken;
+            }
+            catch (JsonException)
+            {
+            }
             if (json != null)
             {
                 // The "slug" member wins; "code" is read only when the slug is missing or empty.
