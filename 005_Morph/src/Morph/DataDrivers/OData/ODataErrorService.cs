@@ -49,7 +49,14 @@ namespace Morph.DataDrivers.OData
                 var content = await response.Content.ReadAsStringAsync();
 
                 // Parsing JSON and trying to fish out something that looks relevant
-                var contentObject = JsonConvert.DeserializeObject(content) as JToken;
+                JToken contentObject = null;
+                try
+                {
+                    contentObject = JsonConvert.DeserializeObject(content) as JToken;
+                }
+                catch (JsonException)
+                {
+                }
                 if (contentObject != null)
                 {
                     var code = ExtractErrorCode(contentObject);
