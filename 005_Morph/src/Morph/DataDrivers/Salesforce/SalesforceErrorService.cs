@@ -81,9 +81,16 @@ namespace Morph.DataDrivers.Salesforce
 
       if (response.Content != null)
       {
-        // A body that is not JSON throws from the deserializer; a JSON scalar yields null after
-        // the cast and falls through to the status-code lookup.
-        var jsonErrorData = JsonConvert.DeserializeObject(await response.Content.ReadAsStringAsync()) as JToken;
+        // A body that is not JSON, or a JSON scalar, yields null and falls through to the
+        // status-code lookup.
+        JToken jsonErrorData = null;
+        try
+        {
+          jsonErrorData = JsonConvert.DeserializeObject(await response.Content.ReadAsStringAsync()) as JToken;
+        }
+        catch (JsonException)
+        {
+        }
 
         if (jsonErrorData != null)
         {
