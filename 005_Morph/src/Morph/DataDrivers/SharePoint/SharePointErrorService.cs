@@ -43,7 +43,14 @@ namespace Morph.DataDrivers.SharePoint
             string? message = null;
             if (response.Content is not null)
             {
-                var body = JsonConvert.DeserializeObject(await response.Content.ReadAsStringAsync()) as JToken;
+                JToken? body = null;
+                try
+                {
+                    body = JsonConvert.DeserializeObject(await response.Content.ReadAsStringAsync()) as JToken;
+                }
+                catch (JsonException)
+                {
+                }
                 if(body is not null)
                 {
                     var key = LabelExtractor.ExtractLabelFromToken(body);
