@@ -34,7 +34,15 @@ namespace Morph.DataDrivers.SlackBot
             string errorCode = null;
             if (response.Content != null)
             {
-                if (JsonConvert.DeserializeObject(await response.Content.ReadAsStringAsync()) is JToken responseJToken)
+                object responseObject = null;
+                try
+                {
+                    responseObject = JsonConvert.DeserializeObject(await response.Content.ReadAsStringAsync());
+                }
+                catch (JsonException)
+                {
+                }
+                if (responseObject is JToken responseJToken)
                 {
                     errorCode = responseJToken.SelectToken(responseText == "OK" ? "error" : "foo")?.ToString();
                     if (!string.IsNullOrWhiteSpace(errorCode))
