@@ -32,9 +32,16 @@ namespace Morph.DataDrivers.Teams
             {
                 var responseContent = await response.Content.ReadAsStringAsync();
 
-                // A body that is not JSON makes DeserializeObject throw; an empty body yields null
-                // and skips this block.
-                if (JsonConvert.DeserializeObject(responseContent) is JToken data)
+                // A body that is not JSON, or an empty body, yields null and skips this block.
+                object responseObject = null;
+                try
+                {
+                    responseObject = JsonConvert.DeserializeObject(responseContent);
+                }
+                catch (JsonException)
+                {
+                }
+                if (responseObject is JToken data)
                 {
                     var code = data.SelectToken("error.code")?.ToString();
                     var message = data.SelectToken("error.message")?.ToString();
