@@ -228,13 +228,13 @@ namespace Morph.CSContracts.Actions
                     {
                         str2 = this.RemoveSelectedParticularValues ? dw.alr(14770844) : dw.alr(14770827);
                         // An empty value list gets its own text. One or two values are shown in
-                        // full; with more, the first value is followed by a count.
+                        // full; with more, the first two values are followed by a count of the rest.
                         if (this.Values.Count == 0)
                             str2 = str2 + dw.alr(14770922);
                         else
                         {
                             str2 = str2 + ContractsUtil.CellValue(this.Values.First()) + dw.alr(14774246);
-                            if (this.Values.Count == 2)
+                            if (this.Values.Count >= 2)
                                 str2 = str2 + dw.alr(14770937) + ContractsUtil.CellValue(this.Values.ElementAt(1)) + dw.alr(14774246);
                             if (this.Values.Count > 2)
                                 str2 = str2 + dw.alr(14770937) + (this.Values.Count - 2).ToString() + dw.alr(14770884);
