@@ -64,7 +64,7 @@ namespace Morph.CSContracts.Entities.Transformations {
         }
 
         public override void ReadOverride(XElement data) {
-            DataConnectorName = XmlUtil.GetXAttributeValue(data, Constants.DataConnector, false);
+            DataConnectorName = XmlUtil.GetXAttributeValue(data, Constants.DataConnector, true);
             IsDataConnectorShared = XmlUtil.GetXAttributeBoolValue(data, Constants.IsDataConnectorShared, false);
             TableName.Read(data.Element(Constants.Table));
             // A missing attribute keeps the current value, 100 for a new instance. Any other size
