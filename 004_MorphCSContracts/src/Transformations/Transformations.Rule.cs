@@ -309,9 +309,9 @@ namespace Morph.CSContracts.Transformations
                             if (Rules.Count > 2)
                             {
                                 d += " and " + (Rules.Count - 2);
-                                // This difference always equals exprRulesCount, so the first
-                                // branch is always taken.
-                                if (exprRulesCount == Rules.Count - constRules.Count)
+                                // This holds only when no rule is computed; otherwise the
+                                // computed ones are mentioned.
+                                if (exprRulesCount == 0)
                                 {
                                     d += " more.";
                                 }
