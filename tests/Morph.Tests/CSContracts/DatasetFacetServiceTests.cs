@@ -63,6 +63,19 @@ public class DatasetFacetServiceTests
     }
 
     [Fact]
+    public void A_profiler_filter_of_text_without_a_text_kind_beside_negative_numbers_becomes_the_step_of_all_text_and_negative_numbers()
+    {
+        string Condition(ProfilerFacetOptions.TextCategory textMode) =>
+            ((Morph.CSContracts.Actions.ExpressionFilterAction)Assert.Single(new FacetToActionsConverter.Profiler("Sales", new ProfilerFacetOptions
+            {
+                Text = true, TextMode = textMode,
+                Numbers = true, NumbersMode = ProfilerFacetOptions.NumberCategory.Negative,
+            }).ToActions())).Condition;
+
+        Assert.Equal(Condition(ProfilerFacetOptions.TextCategory.All), Condition(ProfilerFacetOptions.TextCategory.None));
+    }
+
+    [Fact]
     public async Task A_thresholds_zone_keeps_the_values_between_its_thresholds_with_the_lower_one_included()
     {
         var dataset = new Dataset(new[] { Field("Sales", Cell.NewNumber(-1), Cell.NewNumber(0), Cell.NewNumber(5), Cell.NewNumber(10), Cell.NewText("n/a")) });
