@@ -32,11 +32,12 @@ public class InsertColumnsWithCellsTransaction : IReversableDatasetTransaction
     public void Undo(EditableDatasetModel editableDset)
     {
         this._canUndo = false;
-        // The inserted columns come out first, then any rows the insert appended at the end.
-        editableDset.RemoveColumns(new RemoveColumnsArgs { Position = this._args.Position, Count = this._args.Count });
+        // Any rows the insert appended at the end come out first, while the inserted columns still
+        // give the table its length, then the inserted columns.
         if (this._widthBeforeOperation > 0)
         {
             editableDset.RemoveRows(new RemoveRowsArgs { Position = editableDset.Length - this._widthBeforeOperation, Count = this._widthBeforeOperation });
         }
+        editableDset.RemoveColumns(new RemoveColumnsArgs { Position = this._args.Position, Count = this._args.Count });
     }
 }
