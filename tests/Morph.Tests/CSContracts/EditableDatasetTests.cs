@@ -31,4 +31,19 @@ public class EditableDatasetTests
         Assert.Equal(Cell.NewText("Lima"), dataset.GetCell(0, 2));
         Assert.Equal(new[] { Cell.NewNumber(1), Cell.Nothing, Cell.Nothing }, new[] { dataset.GetCell(1, 0), dataset.GetCell(1, 1), dataset.GetCell(1, 2) });
     }
+
+    [Fact]
+    public async Task Undoing_columns_pasted_into_a_dataset_without_columns_leaves_it_empty()
+    {
+        var dataset = new EditableDataset(System.Array.Empty<Field>());
+        await dataset.InsertColumnsWithCells(new InsertColumnsWithCellsArgs
+        {
+            Position = 0,
+            Columns = new[] { ("City", new[] { Cell.NewText("Oslo"), Cell.NewText("Rome") }) },
+        }, CancellationToken.None);
+
+        Assert.True(await dataset.Undo(CancellationToken.None));
+
+        Assert.Equal((0, 0, 0, 1), (dataset.Width, dataset.Length, dataset.UndoCount, dataset.RedoCount));
+    }
 }
