@@ -72,6 +72,19 @@ public class DocumentationTests : IDisposable
         Assert.DoesNotContain("error-lines", html);
     }
 
+    [Fact]
+    public void The_project_document_carries_its_stylesheet_in_a_style_element()
+    {
+        var (proj, module, table) = ProjectWithTable(new SandboxAction());
+        proj.FilePath = Path.Combine(folder, "Sales.morph");
+
+        string html = File.ReadAllText(DocumentGenerator.GenerateHtml(proj, new DataConnectorCollection(proj), RunSequence(module, table)));
+
+        int style = html.IndexOf("<style>");
+        Assert.InRange(style, 0, html.IndexOf("</head>"));
+        Assert.DoesNotContain("<css>", html);
+    }
+
     // The project's own data connectors are documented in a section of their own (DataConnectorCollection.
     // GenerateDocumentation), each by its name, whether an action uses it or not.
     [Fact]
