@@ -128,13 +128,14 @@ namespace Morph.CSContracts.Database.SqlDialects
             // https://docs.oracle.com/middleware/11119/wcs/develop/jpa005.htm#INGPU51202 - START WITH BEGIN..END; otherwise SQLDeveloper does not run it, hibernate neither
             StringBuilder sb = new StringBuilder();
 
-            // One COMMENT ON COLUMN statement per dictionary entry, in enumeration order. All of
+            // One COMMENT ON COLUMN statement per dictionary entry, in enumeration order, run through
+            // EXECUTE IMMEDIATE since a PL/SQL block takes no bare DDL. All of
             // them are wrapped in a single block afterwards.
             foreach (var kvp in comments)
             {
-                sb.Append("COMMENT ON COLUMN ")
-                    .Append(WrapColumnName(table, kvp.Key))
-                    .Append(" IS '")
+                sb.Append("EXECUTE IMMEDIATE 'COMMENT ON COLUMN ")
+                    .Append(WrapColumnName(table, kvp.Key).Replace("'", "''"))
+                    .Append(" IS ")
                     .Append(TextLiteral(kvp.Value, true).Replace("'", "''")) // literal gets quote wrapped, and we also need to double commas (single quotes in Oracle do not have to be doubled)
                     .AppendLine("';");
             }
