@@ -117,6 +117,27 @@ public class DatabaseExportRunnerTests : IDisposable
     }
 
     [Fact]
+    public void A_select_by_keys_on_a_real_column_reads_the_row_of_a_key_with_a_fraction()
+    {
+        var action = new SelectDbRowsAction
+        {
+            TableName = new TypifiedText("prices", TypifiedTextType.Text),
+            MatchingColumns = new MatchingColumnCollection(new[] { new NamePair("amount", "amount") }),
+            DbColumnNames = new StringCollection { "amount", "name" },
+        };
+        var context = Place(action, "create table prices (amount real, name text); insert into prices values (1.5, 'Ann'), (2, 'Bob')");
+        action.FirstInput = new ActionMetaDataset(null) { Dataset = new Dataset(new[]
+        {
+            new Field("amount", Compression.compressCells(CancellationToken.None, new[] { Cell.NewNumber(1.5m) })),
+        }) };
+
+        var dataset = new Dataset(DispatchedRunnerTests.Dispatch(action, context).Fields);
+
+        Assert.Equal(1, dataset.Length);
+        Assert.Equal("Ann", dataset.RefCell(1, 0).ToString());
+    }
+
+    [Fact]
     public void A_custom_sql_command_run_through_the_dispatch_runs_its_statement_with_the_parameter_inserted()
     {
         var action = new SqlCommandAction { CommandType = SqlCommandType.Custom };
