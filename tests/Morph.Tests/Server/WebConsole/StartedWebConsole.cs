@@ -15,7 +15,7 @@ public class StartedWebConsole : WebApplicationFactory<Morph.Server.WebConsole.P
     {
         var host = base.CreateHost(builder);
         var status = host.Services.GetRequiredService<IGlobalServerStatusService>();
-        for (var i = 0; i < 100 && !status.IsReady(); i++)
+        for (var i = 0; i < 600 && !status.IsReady(); i++)
         {
             Thread.Sleep(100);
         }

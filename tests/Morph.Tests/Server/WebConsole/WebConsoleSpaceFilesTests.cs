@@ -50,7 +50,7 @@ public class WebConsoleSpaceFilesTests
     internal static async Task AgentRunning(IServiceProvider services)
     {
         var accounts = services.GetRequiredService<IRunAsAccountsManager>();
-        for (var i = 0; i < 100 && (accounts.GetAll().Count == 0 || accounts.GetDefaultAgent().Status is not AgentStatus.Running); i++)
+        for (var i = 0; i < 600 && (accounts.GetAll().Count == 0 || accounts.GetDefaultAgent().Status is not AgentStatus.Running); i++)
             await Task.Delay(100);
     }
 
