@@ -202,18 +202,23 @@ public abstract class AzureAuthenticator<TClientApp> : IAzureAuthenticator, IDis
     public async Task RevokeTokenAsync()
     {
         var app = ClientApplication.Value;
+        await LockSemaphore.WaitAsync().ConfigureAwait(false);
         try
         {
             var accounts = await app.GetAccountsAsync();
             var account = accounts.FirstOrDefault();
             // Removing the account raises an MSAL cache change, and AfterAccessNotification then
-            // saves the updated cache through the broker. This call does not take the semaphore.
+            // saves the updated cache through the broker. This call holds the semaphore throughout.
             await app.RemoveAsync(account);
             Loggers.MutableState.Verbose("Account sign out requested and processed.");
         }
         catch (MsalException ex)
         {
             throw new Exception("Cannot sign out properly." + Environment.NewLine + ex);
+        }
+        finally
+        {
+            LockSemaphore.Release();
         }
     }
 
