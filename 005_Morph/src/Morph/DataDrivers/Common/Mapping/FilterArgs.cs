@@ -36,7 +36,7 @@ namespace Morph.DataDrivers.Integrators
 
         public void SetFilteringProperty<TProp>(TProp value)
         {
-            this.filteringProperties[typeof(TProp)] = value;
+            this.filteringProperties[Nullable.GetUnderlyingType(typeof(TProp)) ?? typeof(TProp)] = value;
         }
 
         /// <summary>
