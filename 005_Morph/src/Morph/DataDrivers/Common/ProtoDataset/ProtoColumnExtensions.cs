@@ -158,8 +158,8 @@ public static class ProtoColumnExtensions
                 case ushort n6: protoColumn.Add(Convert.ToInt64(n6)); break;
                 case uint n7: protoColumn.Add(Convert.ToInt64(n7)); break;
                 // Convert.ToInt64 throws OverflowException for ulong values above long.MaxValue,
-                // so such values do not reach the column.
-                case ulong n8: protoColumn.Add(Convert.ToInt64(n8)); break;
+                // so such values are added as decimal instead.
+                case ulong n8: if (n8 <= long.MaxValue) protoColumn.Add(Convert.ToInt64(n8)); else protoColumn.Add(Convert.ToDecimal(n8)); break;
                 case System.DateOnly d: AddDateOnly(protoColumn, d); break;
                 case System.DateTime dt: AddDateTime(protoColumn, dt); break;
                 case System.DateTimeOffset dto: AddDateTimeOffset(protoColumn, dto, dateTimeOffsetConversionMode); break;
