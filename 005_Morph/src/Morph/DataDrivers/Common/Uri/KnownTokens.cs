@@ -22,7 +22,7 @@ namespace Morph.DataDrivers.Common.Uri
         /// </summary>
         public const string Start = "$START$"; /*start index of the tabale(sheet), for airtable & app-sheets*/
         /*sheets needs to know how many rows it has at a time, this limit keyword replaces end index*/
-        public const string Limit = "SLIMIT$";
+        public const string Limit = "$LIMIT$";
         public const string CustomEndpoint = "$ENDPOINT$"; /*for any endpoint, evergy api needs a endpoint (along with the base url)*/
         public const string Fields = "$FIELDS$";
     }
