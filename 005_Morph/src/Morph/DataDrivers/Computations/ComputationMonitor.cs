@@ -509,7 +509,13 @@ public partial class ComputationMonitor : INotifyPropertyChanged, IDisposable, I
 		if (reconnectAttempts > 4) {
 			reconnectRequested = false;
 			statusMonitor.AddError(StringResolver.Lookup(-1523327675));
-			await StopHubConnectionIfNeededAsync();
+			await syncLock.WaitAsync(token);
+			try {
+				if (reconnectAttempts > 4)
+					await StopHubConnectionIfNeededAsync();
+			} finally {
+				syncLock.Release();
+			}
 			return;
 		}
 
