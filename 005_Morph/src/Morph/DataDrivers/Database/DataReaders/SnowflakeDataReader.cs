@@ -22,9 +22,9 @@ namespace Morph.DataDrivers.Database.DataReaders
 
 		protected override List<DbTable> _GetTablesAndViews(SchemasFilter schemasFilter, CancellationToken token)
 		{
-			// TABLE_CATALOG is aliased as TABLE_NAME, and ordinals 0 and 1 pick name and schema
+			// TABLE_NAME comes first, and ordinals 0 and 1 pick name and schema
 			// out of that shape.
-			return SchemaQueries.GetAllowedTables(this, schemasFilter, "select TABLE_CATALOG as TABLE_NAME, TABLE_SCHEMA as TABLE_SCHEMA, COMMENT as TABLE_COMMENT from INFORMATION_SCHEMA.TABLES", 0, 1, token);
+			return SchemaQueries.GetAllowedTables(this, schemasFilter, "select TABLE_NAME as TABLE_NAME, TABLE_SCHEMA as TABLE_SCHEMA, COMMENT as TABLE_COMMENT from INFORMATION_SCHEMA.TABLES", 0, 1, token);
 		}
 
 		protected override List<string> _GetSchemasFromSystemTable(CancellationToken token)
