@@ -160,7 +160,7 @@ namespace Morph.DataDrivers.Database
             }
             catch (Exception ex)
             {
-                throw new Exception("Error uploading data to temp table: " + ex.Message);
+                throw new Exception("Error uploading data to temp table: " + ex.Message, ex);
             }
             cancellationToken.ThrowIfCancellationRequested();
 
