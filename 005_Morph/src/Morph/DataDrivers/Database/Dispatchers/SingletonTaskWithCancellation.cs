@@ -43,13 +43,14 @@ namespace Morph.DataDrivers.Database.Dispatchers
 			// disposes the previous run's source, so the older awaiter ends cancelled instead of
 			// racing the new one.
 			Cancel(cancelDepending);
+			CancellationTokenSource? ownCts = null;
 
 			try
 			{
 				// The field is reassigned to this run's source; a later call or Cancel may dispose
 				// and null it while this run still awaits, and the using block then disposes it
 				// again.
-				using (_Cts = new CancellationTokenSource())
+				using (_Cts = ownCts = new CancellationTokenSource())
 				{
 					var cancellationToken = _Cts.Token;
 
@@ -65,9 +66,10 @@ namespace Morph.DataDrivers.Database.Dispatchers
 			}
 			finally
 			{
-				// This clears the field even when a newer run has already stored its own source,
-				// so IsTaskInProgress can report false while that newer run is still going.
-				_Cts = null;
+				// The field is cleared only while it still holds this run's source, so a newer
+				// run's source stays in place.
+				if (_Cts == ownCts)
+					_Cts = null;
 			}
 		}
 
