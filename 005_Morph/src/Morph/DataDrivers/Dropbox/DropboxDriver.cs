@@ -122,17 +122,16 @@ namespace Morph.DataDrivers.Dropbox
         /// <returns>An array of DropBoxItems which matches the given path.</returns>
         public async Task<DropboxItem[]> Explore(string relativeItemPath, CancellationToken token, bool listRecursively = false)
         {
-            // The cancellation token passed in is not forwarded here; CancellationToken.None is
-            // used instead.
+            // The cancellation token passed in is forwarded to the paged listing.
             var list = await this.integratorExecutor
                             .GetTokensAsync(
                                         QueryArgs.RawQuery(relativeItemPath),
                                         new RequestBodyFactory(HttpMethod.Post, ctx => ReqBodyGen(ctx, listRecursively)),
                                         FilterArgs.None,
-                                         CancellationToken.None);
+                                         token);
             // Each page holds its items under "entries", so the pages are flattened into a single
             // array in the order they were received.
-            return list.SelectMany(node => node.SelectTokens("entries")).ToArray()
+            return list.SelectMany(node => node.SelectTokens("entries[*]")).ToArray()
                 .Select(node => node.ToObject<DropboxItem>())
                 .ToArray();
         }
