@@ -74,9 +74,10 @@ namespace Morph.DataDrivers.Excel.Command
 		{
 			var includeHidden = true;
 			// Only the legacy .xls extension goes through COM automation; every other extension is
-			// read by the driver. The comparison is case-sensitive, so ".XLS" takes the driver
+			// read by the driver. The comparison ignores case, so ".XLS" also takes the COM
 			// path.
-			if (Path.GetExtension(_fileName) == Constants.XLS_FILE_EXTENSION_DOT)
+			if (string.Equals(Path.GetExtension(_fileName), Constants.XLS_FILE_EXTENSION_DOT,
+				StringComparison.OrdinalIgnoreCase))
 			{
 				return Helpers.GetWorkbookEntriesFromCom(_fileName, _mode, false, includeHidden,
 					cancellationToken);
