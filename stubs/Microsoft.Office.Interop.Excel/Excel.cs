@@ -31,6 +31,7 @@ namespace Microsoft.Office.Interop.Excel
         void Quit();
         void CalculateFull();
         void CalculateFullRebuild();
+        void CalculateUntilAsyncQueriesDone();
         object Run(object Macro, object Arg1, object Arg2, object Arg3, object Arg4, object Arg5, object Arg6, object Arg7, object Arg8,
             object Arg9, object Arg10, object Arg11, object Arg12, object Arg13, object Arg14, object Arg15, object Arg16, object Arg17,
             object Arg18, object Arg19, object Arg20, object Arg21, object Arg22, object Arg23, object Arg24, object Arg25, object Arg26,

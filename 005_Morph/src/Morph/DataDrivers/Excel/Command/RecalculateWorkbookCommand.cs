@@ -48,6 +48,7 @@ namespace Morph.DataDrivers.Excel.Command
 		void ActionCore(Excel.Application app, Excel.Workbook xWorkbook, Excel.Sheets sheets)
 		{
 			xWorkbook.RefreshAll();
+			app.CalculateUntilAsyncQueriesDone();
 			// The rebuild variant also rebuilds the dependency tree; it is slower but covers stale
 			// dependencies.
 			if (_rebuildingAllRelationships)
