@@ -66,7 +66,7 @@ namespace Morph.DataDrivers.Excel.Command
 								{
 									successfullySelectedWorksheets.Add(((dynamic)worksheet).Name);
 								}
-								else
+								else if (successfullySelectedWorksheets.Count > 0 || i < sheets.Count)
 								{
 									((dynamic)worksheet).Visible = 0;
 								}
@@ -79,7 +79,7 @@ namespace Morph.DataDrivers.Excel.Command
 							// Missing names are found by count: with selected {A,B,C} and only A
 							// and B present, C is reported as not found. Duplicate selected names
 							// could upset this count.
-							if (successfullySelectedWorksheets.Count < _options.SelectedSheets.Count)
+							if (successfullySelectedWorksheets.Count == 0 || successfullySelectedWorksheets.Count < _options.SelectedSheets.Count)
 							{
 								throw new Exception(MessagesUtil.ItemNames(_options.SelectedSheets
 									.Except(successfullySelectedWorksheets)
