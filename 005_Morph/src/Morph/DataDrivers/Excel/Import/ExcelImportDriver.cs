@@ -201,9 +201,8 @@ namespace Morph.DataDrivers.Excel.Import
                     var names = GetWorksheetNames(t);
                     var count = names.Count;
                     // Positions are 1-based. For example, with 3 sheets, position 4 fails here and
-                    // position 1 maps to names[0]. A position of 0 or below passes this check and
-                    // then fails on the index below.
-                    var filteredPositions = WorksheetPositions.Where(pos => pos > count);
+                    // position 1 maps to names[0]. A position of 0 or below fails here too.
+                    var filteredPositions = WorksheetPositions.Where(pos => pos > count || pos < 1);
                     if (filteredPositions.Any())
                     {
                         throw new Exception($"Worksheet {filteredPositions.First()} not found in the file");
