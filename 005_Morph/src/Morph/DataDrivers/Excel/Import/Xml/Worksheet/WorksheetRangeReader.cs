@@ -180,7 +180,8 @@ public partial class WorksheetRangeReader
             writer.QueueEmptyRows(missingRows);
           lastRow = rowNumber;
           // Steps past the row start element so that ReadRowCells begins on its first child.
-          reader.Read();
+          if (!reader.IsEmptyElement)
+            reader.Read();
           ReadRowCells(writer, columnMapping, rowNumber);
           writer.QueueRowEnd();
           cancellationToken.ThrowIfCancellationRequested();
@@ -188,7 +189,7 @@ public partial class WorksheetRangeReader
       }
     }
     // ReSharper restore PossibleUnintendedReferenceComparison
-    trailingRows = endRow - lastRow;
+    trailingRows = endRow - Math.Max(startRow - 1, lastRow);
     if (trailingRows > 0)
       writer.QueueEmptyRows(trailingRows);
   }
@@ -251,11 +252,11 @@ public partial class WorksheetRangeReader
           string content = null;
           string text = null;
           reader.Read();
-          // Only direct children of the cell at depth 4 are read as values; deeper nodes, such as
-          // the runs inside an inline string, are passed over here.
+          // Direct children of the cell at depth 4, and the text of an inline string at depth 5,
+          // are read as values; deeper nodes, such as the text inside runs, are passed over here.
           while (reader.Depth > 3)
           {
-            if (reader.Depth != 4 || reader.NodeType != XmlNodeType.Element)
+            if ((reader.Depth != 4 && reader.Depth != 5) || reader.NodeType != XmlNodeType.Element)
             {
               if (reader.Read())
                 continue;
@@ -265,7 +266,7 @@ public partial class WorksheetRangeReader
             if ((object)localName == (object)valueTag)
               content = reader.ReadElementContentAsString();
             else if ((object)localName == (object)textTag)
-              text = global::XmlTextReader.ReadElementText(reader);
+              text = reader.ReadElementContentAsString();
             else if (!reader.Read())
               break;
           }
@@ -508,10 +509,18 @@ public partial class WorksheetRangeReader
 
     public void Dispose()
     {
-      if (task == null)
-        return;
-      abandoned = true;
-      task = null;
+      if (task != null)
+      {
+        abandoned = true;
+        try
+        {
+          task.Wait();
+        }
+        catch (AggregateException)
+        {
+        }
+        task = null;
+      }
       signal?.Dispose();
       signal = null;
     }
