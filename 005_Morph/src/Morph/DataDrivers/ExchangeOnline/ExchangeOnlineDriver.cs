@@ -128,7 +128,7 @@ namespace Morph.DataDrivers.ExchangeOnline
             if (filter != null && filter.GetMaxCount().HasValue) {
                 foreach (var item in token.SelectTokens(Keys.ValueItems)) {
                     var message = item.ToObject<ExchangeOnlineMessage>();
-                    if (message != null && MatchesListFilters(message, filter.GetSubjectFilter(), filter.GetSenderFilter())) {
+                    if (message != null && MatchesListFilters(message, filter.GetSenderFilter(), filter.GetSubjectFilter())) {
                         filter.SetMatchCount(filter.GetMatchCount() + 1);
                     }
                 }
@@ -256,10 +256,10 @@ namespace Morph.DataDrivers.ExchangeOnline
         public async Task<ExchangeOnlineMessage> GetMessageAsync(string messageId, CancellationToken token) {
             EnsureMailFetchingPermissions();
             StringUtil.EnsureNonEmptyStringArgument(messageId, nameof(messageId));
-            // The id used for the request is converted for EWS output, while the cache lookup uses
-            // the id exactly as the caller passed it.
-            var cachedId = SanitiseGraphIdForOutput(messageId);
-            var cache = GetCachedMessageRequestArgs(messageId);
+            // The id used for the request and the cache lookup is restored from the form the
+            // caller passed it in.
+            var cachedId = RestoreGraphIdFromInput(messageId);
+            var cache = GetCachedMessageRequestArgs(cachedId);
             return await GetCachedMessageAsync(cachedId, messageId, cache, token);
         }
 
@@ -558,8 +558,8 @@ namespace Morph.DataDrivers.ExchangeOnline
         public async Task<ExchangeOnlineAttachment[]> ListAttachmentsAsync(string messageId, CancellationToken token) {
             EnsureMailFetchingPermissions();
             StringUtil.EnsureNonEmptyStringArgument(messageId, nameof(messageId));
-            var cachedId = SanitiseGraphIdForOutput(messageId);
-            var cache = GetCachedMessageRequestArgs(messageId);
+            var cachedId = RestoreGraphIdFromInput(messageId);
+            var cache = GetCachedMessageRequestArgs(cachedId);
             return await TryResolveAttachments(cachedId, cache, token);
         }
 
