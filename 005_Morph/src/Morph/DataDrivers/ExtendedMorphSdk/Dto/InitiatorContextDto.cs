@@ -4,6 +4,7 @@ namespace Morph.DataDrivers.ExtendedMorphSdk.Dto {
 	/// Caller context sent as a header. Its short wire names ("it", "ist", "idt") must match what
 	/// the server reads.
 	/// </summary>
+	[DataContract]
 	public sealed class InitiatorContextDto {
 		public InitiatorContextDto() {
 		}
