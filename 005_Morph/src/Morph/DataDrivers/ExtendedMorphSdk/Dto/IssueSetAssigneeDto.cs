@@ -3,6 +3,7 @@ namespace Morph.DataDrivers.ExtendedMorphSdk.Dto {
 	/// <summary>
 	/// Same wire shape as IssueAssigneeDto, used when setting an assignee.
 	/// </summary>
+	[DataContract]
 	public class IssueSetAssigneeDto {
 		public IssueSetAssigneeDto() {
 		}
