@@ -83,10 +83,12 @@ public abstract class FileTransferServiceBasedAdapter : FileManagerAdapter
 				FileTaskChoice.Abort
 			}).WithPredefinedResolution(onDownloadedFileExists);
 			// Skip moves on to the next file. Abort ends the whole batch without an exception, so
-			// files already downloaded stay in place. Any other resolution falls through to the
-			// next check.
+			// files already downloaded stay in place. Fail throws. Any other resolution falls
+			// through to the next check.
 			switch (await CheckForConflictsInteractive(IsLocalFileMissingAsync, conflict))
 			{
+			case FileTaskConflictResolution.Fail:
+				throw new IOException(GetDownloadedFileExistsMessage(remoteFileName));
 			case FileTaskConflictResolution.Skip:
 				continue;
 			case FileTaskConflictResolution.Abort:
