@@ -21,6 +21,7 @@ namespace Morph.DataDrivers.FileManager.Adapters;
 public partial class LocalFileAdapter : FileManagerAdapter
 {
     private readonly LocalFileSystemLocation _localFileSystemLocation;
+    private bool _copyFolderAborted;
 
     public LocalFileAdapter(FileTask initiator, LocalFileSystemLocation location) : base(initiator, location)
     {
@@ -244,6 +245,7 @@ public partial class LocalFileAdapter : FileManagerAdapter
 
         NotifyCopyFolderProgress(folderName);
 
+        _copyFolderAborted = false;
         CopyFolderLocal(new DirectoryInfo(sourceFolderPath), new DirectoryInfo(destinationFolderPath), collisionOption);
 
         return Task.CompletedTask;
@@ -279,6 +281,7 @@ public partial class LocalFileAdapter : FileManagerAdapter
                 case FileTaskConflictResolution.Skip:
                     continue;
                 case FileTaskConflictResolution.Abort:
+                    _copyFolderAborted = true;
                     return;
             }
             
@@ -290,6 +293,10 @@ public partial class LocalFileAdapter : FileManagerAdapter
         {
             var subdirectoryTargetPath = Path.Combine(destination.FullName, subdirectory.Name);
             CopyFolderLocal(subdirectory, new DirectoryInfo(subdirectoryTargetPath), predefinedCollisionResolution);
+            if (_copyFolderAborted)
+            {
+                return;
+            }
         }
     }
 
