@@ -21,6 +21,8 @@ public class FileTaskChoiceManager
 	/// </summary>
 	private bool? _hasPendingChoices;
 
+	private readonly object _pendingChoicesLock = new object();
+
 	public FileTaskChoiceManager(FileTask fileTask)
 	{
 		_fileTask = fileTask;
@@ -110,7 +112,8 @@ public class FileTaskChoiceManager
 		finally
 		{
 			// This runs even when creation throws, so listeners see the current state.
-			OnHasPendingChoicesChanged(HasPendingChoices);
+			lock (_pendingChoicesLock)
+				OnHasPendingChoicesChanged(HasPendingChoices);
 		}
 	}
 
@@ -119,17 +122,21 @@ public class FileTaskChoiceManager
 		if (watcher is null)
 			throw new ArgumentNullException(nameof(watcher));
 		_choiceWatchers.TryRemove(watcher, out _);
-		OnHasPendingChoicesChanged(HasPendingChoices);
+		lock (_pendingChoicesLock)
+			OnHasPendingChoicesChanged(HasPendingChoices);
 	}
 
 	public event Action<bool> HasPendingChoicesChanged;
 
 	protected virtual void OnHasPendingChoicesChanged(bool hasPendingChoices)
 	{
-		// Notifies only on a real change. The check and the update are not atomic.
-		if (hasPendingChoices == _hasPendingChoices)
-			return;
-		HasPendingChoicesChanged?.Invoke(hasPendingChoices);
-		_hasPendingChoices = hasPendingChoices;
+		// Notifies only on a real change. The check and the update are done under one lock.
+		lock (_pendingChoicesLock)
+		{
+			if (hasPendingChoices == _hasPendingChoices)
+				return;
+			HasPendingChoicesChanged?.Invoke(hasPendingChoices);
+			_hasPendingChoices = hasPendingChoices;
+		}
 	}
 }
