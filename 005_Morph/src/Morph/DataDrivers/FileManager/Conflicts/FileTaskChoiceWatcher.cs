@@ -15,15 +15,15 @@ public class FileTaskChoiceWatcher : IDisposable
 	private readonly FileTaskChoiceManager _choiceSource;
 	private readonly FileTaskConflict _conflict;
 	private readonly TaskCompletionSource<FileTaskChoice> _tcs;
+	private readonly CancellationTokenRegistration _registration;
 
 	public FileTaskChoiceWatcher(FileTaskChoiceManager choiceSource, FileTaskConflict conflict, CancellationToken cancellationToken)
 	{
 		_choiceSource = choiceSource;
 		_conflict = conflict;
 		_tcs = new TaskCompletionSource<FileTaskChoice>();
-		// The registration is never disposed, so it stays attached to the token after this watcher
-		// has finished.
-		cancellationToken.Register(() => _tcs.TrySetCanceled());
+		// The registration is disposed with this watcher, so it does not stay attached to the token.
+		_registration = cancellationToken.Register(() => _tcs.TrySetCanceled());
 	}
 
 	public IEnumerable<FileTaskChoice> Choices
@@ -47,6 +47,7 @@ public class FileTaskChoiceWatcher : IDisposable
 	public void Dispose()
 	{
 		_choiceSource.ReleaseChoiceWatcher(this);
+		_registration.Dispose();
 		// Only the first Try call takes effect, so disposing after a result has been set leaves
 		// that result in place.
 		_tcs.TrySetCanceled();
