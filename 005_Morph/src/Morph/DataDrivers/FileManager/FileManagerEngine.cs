@@ -209,7 +209,7 @@ namespace Morph.DataDrivers.FileManager
 				{
 					// This compares connector names exactly, including case. GetConnectorByName
 					// ignores case when it resolves a name.
-					if (locationWithConnector.ConnectorName != connectorOrNull.Name)
+					if (locationWithConnector.ConnectorName != connectorOrNull?.Name)
 					{
 						continue;
 					}
@@ -316,13 +316,13 @@ namespace Morph.DataDrivers.FileManager
 			// Null or empty names never match a connector.
 			if (String.IsNullOrEmpty(safeConnectorName))
 			{
-				return null;
+				return Task.FromResult<DataConnectorBase>(null);
 			}
 
 			var connectors = this.connectorProvider();
 			if (connectors == null)
 			{
-				return null;
+				return Task.FromResult<DataConnectorBase>(null);
 			}
 			// The first connector whose name matches, ignoring case, is returned, or null if none
 			// does.
