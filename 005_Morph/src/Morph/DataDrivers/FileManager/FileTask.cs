@@ -146,9 +146,10 @@ public class FileTask : INotifyPropertyChanged, IHasFileTaskStatus
 	public FileTask(FileTaskKind fileTaskKind, CancellationToken cancellationToken)
 	{
 		this.fileTaskKind = fileTaskKind;
-		// The linked source lets the task be cancelled on its own through Dismiss without
-		// cancelling the caller's token, while the caller's token still cancels the task.
-		cancellation = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
+		// The separate source lets the task be cancelled on its own through Dismiss without
+		// cancelling the caller's token, while a registration on the caller's token still cancels the task.
+		cancellation = new CancellationTokenSource();
+		callerRegistration = cancellationToken.Register(() => cancellation.Cancel());
 		choiceManager = new FileTaskChoiceManager(this);
 		// State and StatusMessage are computed from the pending-choice flag, so both must be
 		// re-announced whenever that flag changes or bindings would go stale.
@@ -174,6 +175,7 @@ public class FileTask : INotifyPropertyChanged, IHasFileTaskStatus
 		// completion source is always completed.
 		task.ContinueWith(t =>
 		{
+			callerRegistration.Dispose();
 			Error = t.Exception;
 			if (t.IsFaulted)
 			{
@@ -385,6 +387,7 @@ public class FileTask : INotifyPropertyChanged, IHasFileTaskStatus
 	Exception error;
 	readonly FileTaskKind fileTaskKind;
 	readonly CancellationTokenSource cancellation;
+	readonly CancellationTokenRegistration callerRegistration;
 	string statusMessage;
 	long? bytesTransferred;
 	string[] fileNames;
