@@ -243,8 +243,8 @@ public class FileTaskBuilder : IFileTaskBuilder
 			BuildStartContext(FileTaskKind.DownloadFolder), token);
 
 	/// <summary>
-	/// Every context shares the same tagBuilders dictionary, so tag builders added later also reach
+	/// Every context gets its own copy of the tagBuilders dictionary, so tag builders added later do not reach
 	/// contexts built earlier; throwOnErrors is copied at build time.
 	/// </summary>
-	FileTaskStartContext BuildStartContext(FileTaskKind kind) => new(tagBuilders, kind) { ThrowOnErrors = throwOnErrors };
+	FileTaskStartContext BuildStartContext(FileTaskKind kind) => new(new Dictionary<string, Func<FileTask, object>>(tagBuilders), kind) { ThrowOnErrors = throwOnErrors };
 }
