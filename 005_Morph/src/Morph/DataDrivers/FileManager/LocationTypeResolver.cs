@@ -54,11 +54,12 @@ namespace Morph.DataDrivers.FileManager
             // Exact connector types are set first; subclasses in the contracts assembly then
             // inherit the kind of their base.
             mappingTypeToLocationType = [];
+            var exactConnectorTypes = locationTypes.Select(a => a.Item2).ToHashSet();
             foreach (var locationType in locationTypes)
             {
                 mappingTypeToLocationType[locationType.Item2] = locationType.Item1;
                 foreach (var matchingConnectorType in connectorsCoveredByFileManager
-                    .Where(a => a != locationType.Item2 && locationType.Item2.IsAssignableFrom(a))
+                    .Where(a => a != locationType.Item2 && !exactConnectorTypes.Contains(a) && locationType.Item2.IsAssignableFrom(a))
                     .ToList())
                 {
                     // A subclass reached from two bases keeps its first kind if both agree and
