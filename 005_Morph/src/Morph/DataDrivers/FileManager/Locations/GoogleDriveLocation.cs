@@ -113,6 +113,7 @@ namespace Morph.DataDrivers.FileManager.Locations
             }
             catch (Exception)
             {
+                throw;
             }
             return;
         }
