@@ -128,8 +128,8 @@ namespace Morph.DataDrivers.FileManager.Locations
                     return;
                 path = newPath;
                 OnPropertyChanged(nameof(Path));
-                // DisplayName is raised here and again below by default, so listeners may get it
-                // twice.
+                // DisplayPath is raised here by default, and DisplayName is raised
+                // below.
                 OnDisplayPathChanged();
                 OnPropertyChanged(nameof(DisplayName));
             }
@@ -137,7 +137,7 @@ namespace Morph.DataDrivers.FileManager.Locations
         
         protected virtual void OnDisplayPathChanged()
         {
-            OnPropertyChanged(nameof(DisplayName));
+            OnPropertyChanged(nameof(DisplayPath));
         }
 
         public LocationState State
