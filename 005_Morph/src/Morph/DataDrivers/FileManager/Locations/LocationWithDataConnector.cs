@@ -220,9 +220,9 @@ namespace Morph.DataDrivers.FileManager.Locations
 		public override ILocation Clone()
 		{
 			var result = base.Clone();
-			// UseConnector throws ArgumentNullException, so cloning a location whose connector has
-			// not yet been cached throws rather than producing a copy without one.
-			if (result is LocationWithDataConnector<TConnector> locationWithConnector)
+			// UseConnector throws ArgumentNullException, so it is called only when a connector has
+			// been cached; otherwise the copy is produced without one.
+			if (CachedConnector != null && result is LocationWithDataConnector<TConnector> locationWithConnector)
 				locationWithConnector.UseConnector(CachedConnector);
 			return result;
 		}
