@@ -98,7 +98,7 @@ namespace Morph.DataDrivers.FileManager.Locations {
 			var serverLink = serverLinkProvider();
 			// Only a valid snapshot is compared; a location with no recorded origin accepts
 			// whatever link is current.
-			if (originalSettings!=null && originalSettings.IsValid() && !originalSettings.MatchesServerLink(serverLink)) {
+			if (originalSettings!=null && originalSettings.IsValid() && (serverLink is null || !originalSettings.MatchesServerLink(serverLink))) {
 				AssumeDisconnected($"Disconnected from {originalSettings.Host}:{originalSettings.Port}/{originalSettings.SpaceName}");
 			}
 			if (serverLink is null) {
