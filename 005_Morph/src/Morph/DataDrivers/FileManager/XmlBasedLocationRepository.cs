@@ -85,8 +85,8 @@ public class XmlBasedLocationRepository : LocationRepository
     private Task EnsureDirectoryExists(string filePath, CancellationToken token)
     {
         var directory = Path.GetDirectoryName(filePath);
-        // Null for a root path or a bare file name with no directory.
-        if (directory == null)
+        // Null for a root path, empty for a bare file name with no directory.
+        if (string.IsNullOrEmpty(directory))
             return Task.CompletedTask;
         if (!Directory.Exists(directory))
             Directory.CreateDirectory(directory);
