@@ -216,10 +216,9 @@ namespace Morph.DataDrivers.FileSplitter
 				var rows2ReadFast = 200000; // This much rows we can return for processing in one step.
 				for (i = 2; i <= numberOfChunks; i++)
 				{
-					// Quoting is always honoured here (false is passed), regardless of
-					// IgnoreQuoting used in the first pass. The same line could then split
-					// differently than it did in the first pass.
-					parser = DelimitedLinesParser.ParseFile(SourceFile, Encoding, TextSeparator, false, CancellationToken);
+					// Quoting is handled with the same IgnoreQuoting setting as in the first pass,
+					// so each line splits the same way it did in the first pass.
+					parser = DelimitedLinesParser.ParseFile(SourceFile, Encoding, TextSeparator, IgnoreQuoting, CancellationToken);
 					try
 					{
 						// Skips the preamble and the header line, which the first pass already
