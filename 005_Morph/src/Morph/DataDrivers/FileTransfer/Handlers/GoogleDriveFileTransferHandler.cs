@@ -320,8 +320,13 @@ public sealed class GoogleDriveFileTransferHandler : FileTransferHandlerBase,
 		var sourceResult = await googleDrive
 			.FindUniqueFileAsync(filePath, false, cancellationToken).ConfigureAwait(false);
 		var source = sourceResult?.Item2;
+		if (source == null)
+			throw new ServerFileNotFoundException(filePath, $"No file '{filePath}' was found.");
 		var destinationDir = await googleDrive
 			.FindUniqueFolderAsync(destinationFolderPath, true, cancellationToken).ConfigureAwait(false);
+		if (destinationDir == null)
+			throw new ServerFolderNotFoundException(destinationFolderPath,
+				$"Folder '{destinationFolderPath}' not found.");
 		await GoogleDriveUtil.CopyFileAsync(driveService, source, destinationDir, cancellationToken)
 			.ConfigureAwait(false);
 	}
