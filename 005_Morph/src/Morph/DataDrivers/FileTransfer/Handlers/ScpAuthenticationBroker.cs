@@ -19,7 +19,15 @@ public static class ScpAuthenticationBroker
 		var connectionInfo = SshConnectionBuilder.Build(sshDataConnector);
 		var sftpClient = new ScpClient(connectionInfo.Connection);
 		// Connects before wrapping so a failed or cancelled connect never yields a session.
-		await sftpClient.ConnectAsync(cancellationToken);
+		try
+		{
+			await sftpClient.ConnectAsync(cancellationToken);
+		}
+		catch
+		{
+			sftpClient.Dispose();
+			throw;
+		}
 		var session = new ScpFileTransferSession(sftpClient, connectionInfo);
 
 		return session;
