@@ -22,7 +22,15 @@ public static class SftpAuthentificationBroker
 		// Each file operation waits at most 30 seconds, so a stalled server fails the call instead
 		// of hanging it.
 		sftpClient.OperationTimeout = TimeSpan.FromSeconds(30);
-		await sftpClient.ConnectAsync(cancellationToken);
+		try
+		{
+			await sftpClient.ConnectAsync(cancellationToken);
+		}
+		catch
+		{
+			sftpClient.Dispose();
+			throw;
+		}
         var session = new SftpFileTransferSession(sftpClient, connectionInfo);
 
         return session;
