@@ -374,9 +374,10 @@ public class SftpFileTransferHandler(SshDataConnector sshDataConnector, IFileSes
         cancellationToken.ThrowIfCancellationRequested();
         try
         {
-            // Exists returns false for a missing path instead of throwing, and it is also true
-            // when the path is a file.
-            return Task.FromResult(GetSession(handlerContext).Exists(remoteFolderPath));
+            // Exists returns false for a missing path instead of throwing; it is also true for a
+            // file, so the attributes are checked to tell a folder from a file.
+            var client = GetSession(handlerContext);
+            return Task.FromResult(client.Exists(remoteFolderPath) && client.GetAttributes(remoteFolderPath).IsDirectory);
         }
         catch (OperationCanceledException)
         {
