@@ -236,9 +236,9 @@ public abstract partial class FileTransferClient : IDisposable
         FileTransferSession session = await _handler.GetOrOpenSession(commandContext, cancellationToken);
         var context = new FileTransferHandlerContext(session, commandContext);
         
-        // The browseEntityTypes argument is not forwarded; this call always lists files only,
-        // whatever the caller passes.
-        ListCloudFilesResult listCloudFilesResult = await ListEntitiesCoreAsync(context, BrowseEntityTypes.Files, remoteFolderPath, cancellationToken, deeply);
+        // The browseEntityTypes argument is forwarded, so the caller chooses which entity types
+        // are listed.
+        ListCloudFilesResult listCloudFilesResult = await ListEntitiesCoreAsync(context, browseEntityTypes, remoteFolderPath, cancellationToken, deeply);
         return listCloudFilesResult;
     }
 
