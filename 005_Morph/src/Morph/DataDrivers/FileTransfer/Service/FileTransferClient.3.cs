@@ -162,7 +162,7 @@ namespace Morph.DataDrivers.FileTransfer.Service
             var ctx = new FileTransferHandlerContext(handler, context);
             // The copy lands in a folder named after the source's last segment, e.g. "/a/reports"
             // into "/b" gives "/b/reports".
-            var remoteFolder = NixBasedPathUtil.Combine(toFolder, NixBasedPathUtil.GetFileNameWithoutExtension(fromFolder));
+            var remoteFolder = NixBasedPathUtil.Combine(toFolder, NixBasedPathUtil.GetFolderName(fromFolder));
             // The source is checked before the destination so a missing source is reported even
             // when the destination conflicts.
             if (await FolderExistsAsync(context, fromFolder, cancellationToken) == false)
