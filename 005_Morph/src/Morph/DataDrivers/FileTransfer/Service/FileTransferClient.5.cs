@@ -152,6 +152,8 @@ public abstract partial class FileTransferClient : IDisposable
     if (String.IsNullOrWhiteSpace(destinationFolderPath))
       throw new ArgumentException("destinationFolderPath cannot be empty.", nameof(destinationFolderPath));
 
+    if (!Directory.Exists(sourceFolderPath))
+      throw new DirectoryNotFoundException($"Local source folder {sourceFolderPath} doesn't exist");
     FileSystemUtil.CheckFolder(sourceFolderPath, true);
     //remote files separators have to be aligned.
     destinationFolderPath = _handler.PrepareRemoteFolderPath(destinationFolderPath);
