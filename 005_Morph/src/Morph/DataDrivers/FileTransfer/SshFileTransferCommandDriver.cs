@@ -161,7 +161,7 @@ namespace Morph.DataDrivers.FileTransfer
         /// <summary>
         /// Delete file on SFTP server  
         /// </summary>
-        public Task<string[]> DeleteFileAsync(FileTransferCommandSftpDeleteFile command, Project project,
+        public async Task<string[]> DeleteFileAsync(FileTransferCommandSftpDeleteFile command, Project project,
             CancellationToken cancellationToken)
         {
             if (command == null) throw new ArgumentNullException(nameof(command));
@@ -170,7 +170,7 @@ namespace Morph.DataDrivers.FileTransfer
             var remoteFilePath = command.RemoteFilePath.GetTextValue(command.Action.Module.Parameters, command.Action.FirstInput);
             // The remote path may name several files. The client returns an array of strings, and
             // the command's FileNotFoundOption is passed through to decide the not-found case.
-            return client.DeleteManyFilesAsync(FileTransferCommandContextBase.DefaultContext, remoteFilePath, 
+            return await client.DeleteManyFilesAsync(FileTransferCommandContextBase.DefaultContext, remoteFilePath, 
                 command.FileNotFoundOption, cancellationToken);
         }
 
@@ -223,7 +223,7 @@ namespace Morph.DataDrivers.FileTransfer
         /// <summary>
         /// Delete folder on SFTP server
         /// </summary>
-        public Task DeleteFolderAsync(FileTransferCommandSftpDeleteFolder command, 
+        public async Task DeleteFolderAsync(FileTransferCommandSftpDeleteFolder command, 
             Project project,
             CancellationToken cancellationToken)
         {
@@ -233,7 +233,7 @@ namespace Morph.DataDrivers.FileTransfer
             var remoteFolderPath = command.RemoteFolderPath.GetTextValue(command.Action.Module.Parameters, command.Action.FirstInput);
             // The command's FolderNotExistsOption is passed with the path and decides what happens
             // when the folder is missing.
-            return client.DeleteFolderAsync(FileTransferCommandContextBase.DefaultContext, remoteFolderPath,
+            await client.DeleteFolderAsync(FileTransferCommandContextBase.DefaultContext, remoteFolderPath,
                 command.FolderNotExistsOption, cancellationToken);
         }
 
