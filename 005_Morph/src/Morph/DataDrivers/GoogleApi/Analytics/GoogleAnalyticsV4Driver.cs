@@ -184,7 +184,7 @@ namespace Morph.DataDrivers.GoogleApi.Analytics
             // match those created when the record was set up.
             string[] names = StringUtil.RenameDuplicateStrings(headerItems.Select(h => h.GetName()), false).ToArray();
 
-            string[] values = token.SelectTokens("$.dimensionValues[*]")
+            string[] values = token.SelectTokens(dimension ? "$.dimensionValues[*]" : "$.metricValues[*]")
                 .Values<string>("value")
                 .ToArray();
 
@@ -374,8 +374,8 @@ namespace Morph.DataDrivers.GoogleApi.Analytics
             var args = new QueryArgs
             {
                 [QueryArg.Id] = id,
-                [QueryArg.StartDate] = startDate.ToString("yyyy-MM-dd"),
-                [QueryArg.EndDate] = endDate.ToString("yyyy-MM-dd"),
+                [QueryArg.StartDate] = startDate.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture),
+                [QueryArg.EndDate] = endDate.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture),
                 [QueryArg.Metrics] = string.Join(",", metrics.Where(x => !string.IsNullOrWhiteSpace(x))),
             };
 
