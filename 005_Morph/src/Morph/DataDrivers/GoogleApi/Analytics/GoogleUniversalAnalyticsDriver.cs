@@ -109,7 +109,7 @@ public class GoogleUniversalAnalyticsDriver : GoogleAnalyticsDriverBase
     {
         // Column names come from the response metadata's columnHeaders. Without metadata, no
         // columns are added.
-        string[]? names = scope.GetMetadata()?.SelectTokens("..columnHeaders[*].name")?.Select((JToken a) => a.Value<string>("name")!).ToArray();
+        string[]? names = scope.GetMetadata()?.SelectTokens("..columnHeaders[*].name")?.Select((JToken a) => ((string?)a)!).ToArray();
         if (names == null)
         {
             return;
@@ -124,7 +124,7 @@ public class GoogleUniversalAnalyticsDriver : GoogleAnalyticsDriverBase
 
     private Task ReadValue(ColumnScope scope, JsonMappingBuilder.MappingRule rule, JToken token)
     {
-        string[]? names = scope.GetMetadata()?.SelectTokens("..columnHeaders[*].name")?.Select((JToken a) => a.Value<string>("name")!).ToArray();
+        string[]? names = scope.GetMetadata()?.SelectTokens("..columnHeaders[*].name")?.Select((JToken a) => ((string?)a)!).ToArray();
         if (names == null)
         {
             return Task.CompletedTask;
@@ -160,8 +160,8 @@ public class GoogleUniversalAnalyticsDriver : GoogleAnalyticsDriverBase
         {
             try
             {
-                int[] array3 = (from part in match.Groups[1].Value.Split(',')
-                    select part.Trim()).Select((string part) => int.Parse(part, CultureInfo.InvariantCulture))
+                int[] array3 = Enumerable.Range(1, 6).Where((int i) => match.Groups[i].Success)
+                    .Select((int i) => int.Parse(match.Groups[i].Value, CultureInfo.InvariantCulture))
                     .ToArray();
                 // Missing trailing parts are padded with zeros so that six values are always
                 // available for the DateTime constructor.
@@ -170,7 +170,7 @@ public class GoogleUniversalAnalyticsDriver : GoogleAnalyticsDriverBase
                     array3 = array3.Concat(Enumerable.Repeat(0, 6 - array3.Length)).ToArray();
                 }
 
-                protoColumn.AddDateTime(new DateTime(array3[0], array3[1] + 1, array3[2],
+                protoColumn.AddDateTime(new DateTime(array3[0], array3[1], array3[2],
                     array3[3], array3[4], array3[5], DateTimeKind.Utc));
             }
             catch (Exception ex)
@@ -280,7 +280,6 @@ public class GoogleUniversalAnalyticsDriver : GoogleAnalyticsDriverBase
         if (a.QueryArgs.Contains(Morph.DataDrivers.Common.Uri.QueryArg.Next))
         {
             StringBuilder nextBuilder = new StringBuilder(a.QueryArgs[Morph.DataDrivers.Common.Uri.QueryArg.Next]);
-            QueryArgs.BuildQueryString(nextBuilder, ("start-index", "1"));
             return nextBuilder.ToString();
         }
         string text = a.QueryArgs.GetRequired(Morph.DataDrivers.Common.Uri.QueryArg.Id, null);
@@ -291,9 +290,9 @@ public class GoogleUniversalAnalyticsDriver : GoogleAnalyticsDriverBase
             text = "ga:" + text;
         }
         StringBuilder stringBuilder = new StringBuilder("https://www.googleapis.com/analytics/v3/data/ga");
-        QueryArgs.BuildQueryString(stringBuilder, ("ids", text), ("start-date", a.QueryArgs.GetRequired(Morph.DataDrivers.Common.Uri.QueryArg.StartDate, null)), ("end-date", a.QueryArgs.GetRequired(Morph.DataDrivers.Common.Uri.QueryArg.EndDate, null)), ("metrics", a.QueryArgs.GetRequired(Morph.DataDrivers.Common.Uri.QueryArg.Metrics, null)), ("dimensions", a.QueryArgs.GetRequired(Morph.DataDrivers.Common.Uri.QueryArg.Dimensions, null)), ("start-index", "1"));
-        // Sort, filter and segment are appended only when they are present in QueryArgs.
-        a.QueryArgs.AppendParameterValuesToQuery(stringBuilder, (Morph.DataDrivers.Common.Uri.QueryArg.Sort, "sort"), (Morph.DataDrivers.Common.Uri.QueryArg.Filter, "filters"), (Morph.DataDrivers.Common.Uri.QueryArg.Segment, "filters"));
+        QueryArgs.BuildQueryString(stringBuilder, ("ids", text), ("start-date", a.QueryArgs.GetRequired(Morph.DataDrivers.Common.Uri.QueryArg.StartDate, null)), ("end-date", a.QueryArgs.GetRequired(Morph.DataDrivers.Common.Uri.QueryArg.EndDate, null)), ("metrics", a.QueryArgs.GetRequired(Morph.DataDrivers.Common.Uri.QueryArg.Metrics, null)), ("start-index", "1"));
+        // Dimensions, sort, filter and segment are appended only when they are present in QueryArgs.
+        a.QueryArgs.AppendParameterValuesToQuery(stringBuilder, (Morph.DataDrivers.Common.Uri.QueryArg.Dimensions, "dimensions"), (Morph.DataDrivers.Common.Uri.QueryArg.Sort, "sort"), (Morph.DataDrivers.Common.Uri.QueryArg.Filter, "filters"), (Morph.DataDrivers.Common.Uri.QueryArg.Segment, "segment"));
         return stringBuilder.ToString();
     }
 
