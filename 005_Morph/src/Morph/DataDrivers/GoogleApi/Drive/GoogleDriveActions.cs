@@ -50,6 +50,8 @@ namespace Morph.DataDrivers.GoogleApi.Drive {
     ) {
       UserCredential userCredential = await connector.ResolveCredentialsAsync(cancellationToken);
       DriveService service = GoogleDriveUtil.CreateDriveService(userCredential);
+      // Failing creation disposes the service that was made above, since no instance will own it.
+      try {
       // The shared drive choice is turned into a root folder id once; every path is resolved from
       // it.
       string driveRootFolderId = await GoogleDriveUtil.ResolveDriveIdAsync(
@@ -58,9 +60,6 @@ namespace Morph.DataDrivers.GoogleApi.Drive {
         sharedDriveName,
         cancellationToken
 			);
-      // From here on, failing creation disposes the service that was made above, since no instance
-      // will own it.
-      try {
 				return await CreateAsync(service, driveRootFolderId, cancellationToken);
       } catch (Exception) {
         service.Dispose();
@@ -176,11 +175,12 @@ namespace Morph.DataDrivers.GoogleApi.Drive {
       // Credentials are resolved on each call; this method does not reuse an existing instance's
       // service.
       UserCredential userCredential = await connector.ResolveCredentialsAsync(cancellationToken);
-      DriveService service = GoogleDriveUtil.CreateDriveService(userCredential);
+      using (DriveService service = GoogleDriveUtil.CreateDriveService(userCredential)) {
       IList<Google.Apis.Drive.v3.Data.Drive> drives = await GoogleDriveUtil.GetDrivesListAsync(service, cancellationToken);
 			// Only drive names are returned, in the order the drive list gives them. Two drives
 			// with the same name appear twice.
 			return drives.Select(x => x.Name).ToArray();
+      }
 		}
 
 		/// <summary>
