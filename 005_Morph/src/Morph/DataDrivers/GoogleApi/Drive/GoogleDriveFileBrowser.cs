@@ -130,10 +130,16 @@ namespace Morph.DataDrivers.GoogleApi.Drive {
             if (sharedDriveName is null)
                 sharedDriveName = connector.DefaultPartition;
 
-            var sharedDrive =
-                sharedDriveName != string.Empty
-                    ? await GoogleDriveUtil.GetDriveByName(driveService, sharedDriveName, token)
-                    : null;
+            Google.Apis.Drive.v3.Data.Drive sharedDrive;
+            try {
+                sharedDrive =
+                    sharedDriveName != string.Empty
+                        ? await GoogleDriveUtil.GetDriveByName(driveService, sharedDriveName, token)
+                        : null;
+            } catch {
+                driveService.Dispose();
+                throw;
+            }
 
             return new GoogleDriveFileBrowser(driveService, sharedDrive, allowFiles, allowShortcuts, allowedMimeTypes);
         }
