@@ -197,7 +197,7 @@ namespace Morph.DataDrivers.GoogleApi.Drive
                 return null;
 
             // When several parents match, only the parents of items that were actually found are
-            // counted. The result is ambiguous only if more than one of them remains. With no
+            // counted. The result is ambiguous unless exactly one of them remains. With no
             // found item at all, there is nothing to narrow by, so it throws.
             if (filesMatchedParentFolderPath.Length > 1)
             {
@@ -209,7 +209,7 @@ namespace Morph.DataDrivers.GoogleApi.Drive
                         .Distinct(GoogleDriveFileEqualitryComparer.Default)
                         .ToArray();
 
-                    if (folders.Length > 1)
+                    if (folders.Length != 1)
                         throw new AmbiguousParentFolder(Path);
 
                     // This is reached only when IsFolderOrFileExists holds, so each found item
@@ -504,10 +504,10 @@ namespace Morph.DataDrivers.GoogleApi.Drive
             if (!files.Any(a => a.MimeType == mimeType))
                 return null;
 
-            if (files.Count() > 1)
+            if (files.Count(a => a.MimeType == mimeType) > 1)
                 throw new AmbiguousFile(Path, mimeType);
 
-            return files.First();
+            return files.First(a => a.MimeType == mimeType);
         }
 
         /// <summary>
