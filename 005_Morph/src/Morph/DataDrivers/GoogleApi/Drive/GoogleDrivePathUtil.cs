@@ -25,7 +25,7 @@ namespace Morph.DataDrivers.GoogleApi.Drive
                 return fileName;
             }
 
-            return serverFolder + @"/" + fileName;
+            return serverFolder.TrimEnd('/') + @"/" + fileName.TrimStart('/');
         }
 
         /// <summary>
