@@ -113,13 +113,20 @@ namespace Morph.DataDrivers.GoogleApi.Sheets {
             connector.EnsureFullAccess();
             Google.Apis.Auth.OAuth2.UserCredential credential = await connector.ResolveCredentialsAsync(cancellationToken);
             Google.Apis.Drive.v3.DriveService driveService = GoogleDriveUtil.CreateDriveService(credential);
-            // The resolved value is used as the app name passed to the Drive operations.
-            string googleAppName = await GoogleDriveUtil.ResolveDriveIdAsync(driveService, connector, cancellationToken);
+            SheetsWriter? restApi = null;
+            try {
+                // The resolved value is used as the app name passed to the Drive operations.
+                string googleAppName = await GoogleDriveUtil.ResolveDriveIdAsync(driveService, connector, cancellationToken);
 
-            GoogleDrivePathResolver pathResolver = await GoogleDrivePathResolver.Create(driveService, googleAppName, cancellationToken);
+                GoogleDrivePathResolver pathResolver = await GoogleDrivePathResolver.Create(driveService, googleAppName, cancellationToken);
 
-            SheetsWriter restApi = new SheetsWriter(credential, connector.SheetsThrottle.Value, true);
-            return new GoogleSheetsExportDriver(driveService, pathResolver, restApi, googleAppName, dataset, batchSize, cancellationToken);
+                restApi = new SheetsWriter(credential, connector.SheetsThrottle.Value, true);
+                return new GoogleSheetsExportDriver(driveService, pathResolver, restApi, googleAppName, dataset, batchSize, cancellationToken);
+            } catch {
+                restApi?.Dispose();
+                driveService.Dispose();
+                throw;
+            }
         }
 
         /// <summary>
