@@ -146,8 +146,16 @@ namespace Morph.DataDrivers.GoogleApi.Sheets
             var throttle = connector.SheetsThrottle!;
             var credential = await connector.ResolveCredentialsAsync(token);
             var service = new SheetsWriter(credential, throttle.Value, true);
-            var spreadsheet = await service.GetSpreadsheetAsync(fileIdAndMimeType.fileId, false, token);
-            return new GoogleSheetsImportDriver(service, spreadsheet, worksheetName, options);
+            try
+            {
+                var spreadsheet = await service.GetSpreadsheetAsync(fileIdAndMimeType.fileId, false, token);
+                return new GoogleSheetsImportDriver(service, spreadsheet, worksheetName, options);
+            }
+            catch
+            {
+                service.Dispose();
+                throw;
+            }
         }
 
         public static async Task<GoogleSheetsImportDriver> CreateWithFileId(UserCredential credential,
@@ -165,8 +173,16 @@ namespace Morph.DataDrivers.GoogleApi.Sheets
             if (throttle == null)
                 throw new ArgumentNullException(nameof(throttle));
             var service = new SheetsWriter(credential, throttle, true);
-            var spreadsheet = await service.GetSpreadsheetAsync(file.Id, false, token);
-            return new GoogleSheetsImportDriver(service, spreadsheet, worksheetName, options);
+            try
+            {
+                var spreadsheet = await service.GetSpreadsheetAsync(file.Id, false, token);
+                return new GoogleSheetsImportDriver(service, spreadsheet, worksheetName, options);
+            }
+            catch
+            {
+                service.Dispose();
+                throw;
+            }
         }
 
         public List<string> GetWorksheetAndRangeNames()
