@@ -86,8 +86,8 @@ namespace Morph.DataDrivers.Hibc
             var containsEmptyValue = false;
 
             // Bits per index = floor(log2(n-1))+1. For example, n=5 gives 3 bits and n=4 gives 2
-            // bits. n=1 gives log2(0) = -infinity, and the cast to int is unspecified.
-            var numberOfBits = (int)Math.Floor((Math.Log(numberOfUniqueCellValues - 1, 2)) + 1);
+            // bits. n=1 uses 0 bits, since every index is then 0 and no bytes are read.
+            var numberOfBits = numberOfUniqueCellValues == 1 ? 0 : (int)Math.Floor((Math.Log(numberOfUniqueCellValues - 1, 2)) + 1);
             ulong mask = (1UL << numberOfBits) - 1;
             ulong bitsBuffer = 0;
             var readCount = 0;
