@@ -213,7 +213,7 @@ namespace Morph.DataDrivers.Integrators
                     {
                         // A multi-valued arg yields one pair per value under the same name, e.g.
                         // name=x&name=y.
-                        queryParams.AddRange(value.Select(a => new KeyValuePair<string, string>(parameter.parameterName, a)));
+                        queryParams.AddRange(value.Where(a => a != null).Select(a => new KeyValuePair<string, string>(parameter.parameterName, a)));
                     }
                 }
             }
