@@ -63,7 +63,8 @@ namespace Morph.DataDrivers.Jira
                                                 });
                                             return $"{SiteUrl_()}{EndpointApi()}/{query}";
                                         })
-                                        .WithPaging(HasMore, SetCursor);
+                                        .WithPaging(HasMore, (a, item) => a.QueryArgs[QueryArg.Next] =
+                                            (item.Value<int>("startAt") + item.Value<int>("maxResults")).ToString());
             projectFields_ = FieldReader.Create(listProject_)
                                         .WithColumns(ProjectsRoot(), columns => columns
                                             .AddColumn(StringResolver.Lookup(-1523344586), StringResolver.Lookup(-1523380230))
