@@ -87,10 +87,10 @@ public sealed class MicrosoftDataverseDriver : IDisposable
                 return;
             }
 
-            // A token with children is flattened, each child object going into columns prefixed
-            // with the property name. The property's own name is then flagged.
+            // A non-object token with children is flattened, each child object going into columns
+            // prefixed with the property name. The property's own name is then flagged.
             var children = node.SelectTokens(@"*").ToArray();
-            if (ArrayHelpers.HasItems(children))
+            if (node is not JObject && ArrayHelpers.HasItems(children))
             {
                 foreach (var child in children.OfType<JObject>())
                 {
@@ -234,12 +234,12 @@ public sealed class MicrosoftDataverseDriver : IDisposable
             var attrs = importMicrosoftDataverseAction.AttributeCollections;
             if (!attrs.IsListNullOrEmpty())
             {
-                treeParams.Add((parameter: @"$filter", predicate: AttributeCollectionsToString(attrs)));
+                treeParams.Add((parameter: @"$filter", predicate: string.Join(@" or ", attrs.Select(x => @"LogicalName eq '" + EscapeLiteral(x) + @"'"))));
             }
         }
         QueryArgs.BuildQueryString(url, treeParams.ToArray());
 
-        var response = await _queryExecutor.GetTokensAsync(QueryArgs.RawQuery(url.ToString()), RequestBodyFactory.Get, FilterArgs.None, CancellationToken.None);
+        var response = await _queryExecutor.GetTokensAsync(QueryArgs.RawQuery(url.ToString()), RequestBodyFactory.Get, FilterArgs.None, token);
         var attributes = response.SelectMany(x => x.SelectTokens(@"value[*]"));
 
         // Metadata is keyed by logical name so that filter types and column notes can be looked
@@ -269,11 +269,11 @@ public sealed class MicrosoftDataverseDriver : IDisposable
                     type = DataverseTypeMapper.ToODataType(column.DataType!, column.ImportDataType!);
                 }
 
-                // Every part ends with " and ", so the finished predicate carries a trailing " and
-                // ".
-                filters += $"{filter.GetQueryPart(importMicrosoftDataverseAction.Action, type, true)} and ";
+                // Each part begins with its own link ("and" or "or"; none for the first filter), so
+                // the parts are joined by a space alone.
+                filters += $"{filter.GetQueryPart(importMicrosoftDataverseAction.Action, type, true)} ";
             }
-            attributesFilter.Add((parameter: @"$filter", predicate: filters));
+            attributesFilter.Add((parameter: @"$filter", predicate: filters.Trim()));
         }
 
         if (importMicrosoftDataverseAction.ImportSelectedColumns)
@@ -331,16 +331,6 @@ public sealed class MicrosoftDataverseDriver : IDisposable
         return entitySetName!;
     }
 
-
-    private static string AttributeCollectionsToString(StringCollection input)
-    {
-        if (input is null || input.Count == 0)
-            return string.Empty;
-
-        // Produces a comma-separated list of quoted, escaped literals, so [a, b'c] becomes
-        // 'a','b''c'. Null or empty input gives an empty string.
-        return string.Join(@",", input.Select(x => @"'" + EscapeLiteral(x) + @"'"));
-    }
 
     public async Task<Field[]> ImportEntityAttributes(ImportMicrosoftDataverseCommandEntityAttributes importMicrosoftDataverseAction, CancellationToken token)
     {
