@@ -26,7 +26,15 @@ public class MicrosoftDataverseErrorService : Integrators.IntegratorErrorService
 		string? errorMessage = null;
 		if (response.Content != null)
 		{
-			var content = JsonConvert.DeserializeObject(await response.Content.ReadAsStringAsync()) as JToken;
+			JToken? content = null;
+			try
+			{
+				content = JsonConvert.DeserializeObject(await response.Content.ReadAsStringAsync()) as JToken;
+			}
+			catch (JsonException)
+			{
+				// A body that is not JSON leaves the status-code message to stand.
+			}
 			if (content != null)
 			{
 				var errorType = content.SelectToken("error.code")?.ToString();
