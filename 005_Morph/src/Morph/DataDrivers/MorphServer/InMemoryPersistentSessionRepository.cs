@@ -8,8 +8,8 @@ using Morph.Server.Sdk.Model;
 namespace Morph.DataDrivers.MorphServer;
 
 /// <summary>
-/// Holds a single session in memory whatever the server, so the server identifier is ignored on
-/// every call.
+/// Holds a single session in memory whatever the server; the server identifier is only remembered
+/// so that PersistTo can pass it on.
 /// </summary>
 public class InMemoryPersistentSessionRepository : IPersistentSessionRepository {
 
@@ -23,6 +23,7 @@ public class InMemoryPersistentSessionRepository : IPersistentSessionRepository 
 		// Null is rejected, so a null stored here can only come from DeletePersistedSession or
 		// from nothing having been stored yet.
 		_session = session ?? throw new ArgumentNullException(nameof(session));
+		_serverIdentifier = serverIdentifier;
 		return Task.CompletedTask;
 	}
 
@@ -52,9 +53,10 @@ public class InMemoryPersistentSessionRepository : IPersistentSessionRepository 
 			return;
 		}
 
-		// The session is passed with ServerIdentifier.None and the returned task is not awaited.
-		// CredVaultSessionRepository returns at once on None, so copying into it stores nothing.
-		repository.PersistSessionAsync(_session, ServerIdentifier.None, CancellationToken.None);
+		// The session is passed with the identifier it was stored under, and the call waits for completion.
+		var session = _session;
+		var serverIdentifier = _serverIdentifier;
+		Task.Run(() => repository.PersistSessionAsync(session, serverIdentifier, CancellationToken.None)).GetAwaiter().GetResult();
 	}
 
 	#endregion // Public Methods
@@ -62,5 +64,6 @@ public class InMemoryPersistentSessionRepository : IPersistentSessionRepository 
 	#region Private Members
 
 	private ApiSession _session;
+	private ServerIdentifier _serverIdentifier;
 	#endregion // Private Members 
 }
