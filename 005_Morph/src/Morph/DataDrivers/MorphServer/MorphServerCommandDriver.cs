@@ -139,6 +139,7 @@ namespace Morph.DataDrivers.MorphServer
             string newName = command.NewName.GetTextValue(command.Action.Module.Parameters, command.Action.FirstInput);
             string toPath = Path.Combine(directoryPath, newName);
             string replacedFilePath = string.Empty;
+            bool renamed = false;
 
             // Both names are checked here so that neither the rename nor the target path is ever
             // built from a blank name. If fromPath ends in a separator, its file name is empty and
@@ -181,7 +182,7 @@ namespace Morph.DataDrivers.MorphServer
                                         // timestamp and a GUID, for example
                                         // "report.csv_20240101120000_<32 hex digits>", so it
                                         // cannot clash with another file in the folder. The
-                                        // finally block deletes it.
+                                        // finally block deletes it once the rename is done.
                                         string replacedFileName = $"{newName}_{DateTime.Now:yyyyMMddHHmmss}_{Guid.NewGuid():N}";
                                         await connection.ApiClient.SpaceRenameFileAsync(connection.ApiSession, connection.SpaceName, directoryPath, newName, replacedFileName, cancellationToken);
                                         replacedFilePath = Path.Combine(directoryPath, replacedFileName);
@@ -197,6 +198,7 @@ namespace Morph.DataDrivers.MorphServer
                     // target has already been moved aside under a unique name by this point, so
                     // this rename has a free name to use.
                     await connection.ApiClient.SpaceRenameFileAsync(connection.ApiSession, connection.SpaceName, directoryPath, fileName, newName, cancellationToken);
+                    renamed = true;
                 }
                 catch (MorphApiNotFoundException)
                 {
@@ -207,12 +209,18 @@ namespace Morph.DataDrivers.MorphServer
             }
             finally
             {
-                // replacedFilePath is set only after the old target has been renamed aside. The
-                // delete therefore runs only in the WithOverwrite case, and it runs even when a
-                // later step throws.
+                // replacedFilePath is set only after the old target has been renamed aside. It is
+                // deleted only once the source rename has succeeded; otherwise it gets its name back.
                 if (!string.IsNullOrWhiteSpace(replacedFilePath))
                 {
-                    await connection.ApiClient.SpaceDeleteFileAsync(connection.ApiSession, connection.SpaceName, replacedFilePath, cancellationToken);
+                    if (renamed)
+                    {
+                        await connection.ApiClient.SpaceDeleteFileAsync(connection.ApiSession, connection.SpaceName, replacedFilePath, cancellationToken);
+                    }
+                    else
+                    {
+                        await connection.ApiClient.SpaceRenameFileAsync(connection.ApiSession, connection.SpaceName, directoryPath, Path.GetFileName(replacedFilePath), newName, CancellationToken.None);
+                    }
                 }
             }
         }
@@ -377,7 +385,7 @@ namespace Morph.DataDrivers.MorphServer
             
             IServerConnection connection = await serverConnectionProvider.GetOrOpenConnectionAsync(ConnectorConnectionSpec.From(connector), cancellationToken);
             // Results are fetched in pages of 1000 starting at offset. The offset moves forward by
-            // the number of files in the first returned folder group. For example, pages of 1000
+            // the number of files in all returned folder groups. For example, pages of 1000
             // and 1000 files followed by one of 350 give offsets 0, 1000 and 2000.
             do
             {
@@ -400,11 +408,10 @@ namespace Morph.DataDrivers.MorphServer
                 };
                 info = await connection.ApiClient.SpaceFilesQuickSearchAsync(connection.ApiSession, connection.SpaceName, request, cancellationToken, offset, 1000);
 
-                // Values can be empty on the last page, so the first group is read only when at
-                // least one exists.
+                // Values can be empty on the last page; the offset then stays as it is.
                 if(info.Values.Length != 0)
                 {
-                    offset = offset + info.Values[0].Files.Length;
+                    offset = offset + info.Values.Sum(v => v.Files.Length);
                 }
 
                 if (info is null) { throw new Exception("Shared connector did not return the requested folder."); }
