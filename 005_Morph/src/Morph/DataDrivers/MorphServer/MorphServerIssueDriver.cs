@@ -218,12 +218,20 @@ namespace Morph.DataDrivers.MorphServer
                 }
             }
             // Each board's Id is fetched again by code, and only active issues are counted (active
-            // true, archived false, snoozed false). Results here are used without checking
-            // IsError.
+            // true, archived false, snoozed false). An error result from either request fails the
+            // listing.
             foreach (var a in boards)
             {
                 var board = await connection.ApiClient.BoardsGetItem(connection.ApiSession, connection.SpaceName, a.BoardCode, cancellationToken);
+                if (board.IsError)
+                {
+                    throw new Exception($"Failed to get board info: {board.ErrorValue}");
+                }
                 var issues = await connection.ApiClient.ListAllIssues(connection.ApiSession, connection.SpaceName, board.ResultValue.Id, true, false, false, cancellationToken);
+                if (issues.IsError)
+                {
+                    throw new Exception("Failed to get issues: " + issues.ErrorValue.Message);
+                }
                 a.ActiveIssuesCount = issues.ResultValue.Count;
             }
             return RetrievalResult.NewDataset(new MorphServerDatasetMapper<BoardListItem>
