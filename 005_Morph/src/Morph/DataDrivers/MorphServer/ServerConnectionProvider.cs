@@ -165,11 +165,21 @@ namespace Morph.DataDrivers.MorphServer
                 connection = await FindPooledConnection(spaceIdentifier, authOverride, token);
                 if (connection != null)
                 {
+                    apiClient.Dispose();
                     return WrapPerSpaceConnectionIfNecessary(connection, spaceIdentifier);
                 }
                 
                 // No connection found at all. Create a new one and add it to the pool
-                var newConnection = await OpenNewConnection(apiClient, spaceIdentifier, authOverride, token);
+                ServerConnection newConnection;
+                try
+                {
+                    newConnection = await OpenNewConnection(apiClient, spaceIdentifier, authOverride, token);
+                }
+                catch
+                {
+                    apiClient.Dispose();
+                    throw;
+                }
                 var pooledConnection = await AddConnectionToPool(spaceIdentifier, newConnection, authOverride, token);
                 return WrapPerSpaceConnectionIfNecessary(pooledConnection, spaceIdentifier);
             }
@@ -448,8 +458,8 @@ namespace Morph.DataDrivers.MorphServer
                     Loggers.Network.Debug("Session {Session} is invalid for {Space}. Opening a new session", session, spaceIdentifier);
                     try
                     {
-                        // If re-authentication fails, the code continues with the old, invalid
-                        // session rather than throwing.
+                        // If re-authentication fails, the error is logged and thrown, so no
+                        // connection is built on the old, invalid session.
                         session = await _authenticator.OpenSession(apiClient, spaceIdentifier.GetServerIdentity(), token);
                         isNewSession = true;
                         Loggers.Network.Debug("Opened new session {Session} for {Space}", session, spaceIdentifier);
@@ -457,6 +467,8 @@ namespace Morph.DataDrivers.MorphServer
                     catch (Exception ex)
                     {
                         Loggers.Network.Warning(ex, "Could not open a new session instead of {Session} for {Space}", session, spaceIdentifier);
+                        apiClient.Dispose();
+                        throw;
                     }
                 }
 
