@@ -60,6 +60,7 @@ namespace Morph.DataDrivers.MorphServer
             // both open a session for the same key.
             await _semaphore.WaitAsync(token);
 
+            ExtendedMorphServerApiClient apiClient = null;
             try
             {
                 // Disposal of retired clients happens only here, so a client is never disposed
@@ -72,7 +73,7 @@ namespace Morph.DataDrivers.MorphServer
                     ServerCertificateCustomValidationCallback = SslManager.CreateCertificateValidationCallbackForSdk(connector.AllowedIncorrectCertificateFingerprint)
                 };
 
-                var apiClient = new ExtendedMorphServerApiClient(clientConfiguration);
+                apiClient = new ExtendedMorphServerApiClient(clientConfiguration);
 
                 await WaitUntilReady(apiClient, token);
 
@@ -81,6 +82,7 @@ namespace Morph.DataDrivers.MorphServer
                 session = await GetExistingSessionAsync(connector, token);
                 if (session is not null)
                 {
+                    apiClient.Dispose();
                     return session;
                 }
 
@@ -104,6 +106,7 @@ namespace Morph.DataDrivers.MorphServer
             }
             catch (Exception e)
             {
+                apiClient?.Dispose();
                 Loggers.Network.Error(e, "Could not get or open a session for {ServerEndpoint} and space {Space}.", connector.ServerUrl, connector.Space);
                 throw;
             }
