@@ -202,7 +202,15 @@ namespace Morph.DataDrivers.OAuth2
             };
 
             // Start listening for incoming requests
-            httpListener.Start();
+            try
+            {
+                httpListener.Start();
+            }
+            catch
+            {
+                httpListener.Close();
+                throw;
+            }
             return httpListener;
         }
 
