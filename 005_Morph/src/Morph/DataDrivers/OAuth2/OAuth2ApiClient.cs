@@ -88,20 +88,7 @@ public class OAuth2ApiClient : BaseJsonApiClient
         HttpContent formContent = requestDto != null ? new FormUrlEncodedContent(requestDto.ToDictionary()) : null;
         var unauthorizedResult = await base.SendAsyncApiResult<TResult, HttpContent>(httpMethod, url, formContent, cancellationToken, null, dictionary);
 
-        if (unauthorizedResult.HttpStatusCode == HttpStatusCode.Unauthorized)
-        {
-            // Only a 401 that offers the Basic scheme in WWW-Authenticate yields null; callers
-            // must handle a null result, while any other 401 is returned as is.
-            bool flag = unauthorizedResult.HttpResponseHeaders?.Value.WwwAuthenticate?.Any((AuthenticationHeaderValue v) => string.Equals(v.Scheme, "Basic", StringComparison.OrdinalIgnoreCase)) ?? false;
-
-            if (!flag)
-            {
-                return unauthorizedResult;
-            }
-
-            return null;
-        }
-
+        // A 401 is returned as is, whether or not it offers the Basic scheme in WWW-Authenticate.
         return unauthorizedResult;
     }
 
