@@ -108,6 +108,7 @@ namespace Morph.DataDrivers.OAuth2
                 // The listener uses the port and path of the configured redirect URL, so a
                 // redirect to any other path or port is not received.
                 case RedirectTo.Url redirectUrl:
+                    _localServerCodeReceiver?.Dispose();
                     _localServerCodeReceiver = new LocalServerCodeReceiver();
                     // The callback captures authorizeState, so the response is checked against the
                     // state created by this same call.
@@ -138,9 +139,10 @@ namespace Morph.DataDrivers.OAuth2
                             }
                             catch (Exception ex)
                             {
-                                // Failures of the listener are only logged and raise no event. The
-                                // session is still returned to the caller.
+                                // Failures of the listener are logged and raised through the error
+                                // event. The session is still returned to the caller.
                                 Loggers.Connectors.Error(ex, OAuth2ErrorMessages.FailedToAuthenticate);
+                                invokeEventOAuth2ErrorOccured(false, ex);
                             }
                         }, _cancellationToken)
                         .ConfigureAwait(false);
