@@ -248,7 +248,7 @@ namespace Morph.DataDrivers.Parquet
 			}
 
             // 4. Produce the typed columns
-            var fields = protocols.AsParallel()
+            var fields = protocols.AsParallel().AsOrdered()
                 .Select(col => col.ToField()).ToArray();
 
             // 6. Produce the resulted Morph-NET Dataset
