@@ -69,7 +69,7 @@ namespace Morph.DataDrivers.PowerBi
             // reaches MSAL.
             if (msalDataBlob == null)
             {
-                throw new Exception("MSAL authentication blob is empty.");
+                throw new MsalUiRequiredException(MsalError.NoTokensFoundError, "MSAL authentication blob is empty.");
             }
             var app = publicClientApplication;
             await semaphoreSlim.WaitAsync(cancellationToken);
