@@ -91,9 +91,9 @@ namespace Morph.DataDrivers.PowerBi.Client
         {
             if (string.IsNullOrEmpty(datasetKey)) throw new ArgumentException(Resources.Common_ArgumentNull, nameof(datasetKey));
 
-            // The dataset key goes into the path exactly as given, without escaping.
-            var requestUri = OptionExt.Match(workSpaceId, workSpaceGuid => $"{workSpaceGuid.ToString(Constants.ServiceFormatting)}/datasets/{datasetKey}",
-                () => $"datasets/{datasetKey}");
+            // The dataset key is percent-escaped so it stays one path segment.
+            var requestUri = OptionExt.Match(workSpaceId, workSpaceGuid => $"{workSpaceGuid.ToString(Constants.ServiceFormatting)}/datasets/{Uri.EscapeDataString(datasetKey)}",
+                () => $"datasets/{Uri.EscapeDataString(datasetKey)}");
 
             return await SendAsyncApiResult<string, object>(HttpMethod.Delete, requestUri, null, cancellationToken);
         }
