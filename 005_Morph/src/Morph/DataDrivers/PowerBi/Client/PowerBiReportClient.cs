@@ -240,7 +240,7 @@ public sealed class PowerBiReportClient(HttpClient httpClient, PowerBiBaseClient
         filter = filter.Trim();
         const string envelopePrefix = "pbi://";
         if (filter.StartsWith(envelopePrefix, StringComparison.OrdinalIgnoreCase))
-            filter = filter[8..];
+            filter = filter[envelopePrefix.Length..];
         return Uri.UnescapeDataString(filter);
     }
 
@@ -298,6 +298,6 @@ public sealed class PowerBiReportClient(HttpClient httpClient, PowerBiBaseClient
                 : dateTime.ToString(DateTimeWithMillisecondsFormat, System.Globalization.CultureInfo.InvariantCulture);
             return "datetime" + StringUtil.InQuotes(formatted);
         }
-        return StringUtil.InQuotes(value);
+        return BuildTextFilterValue(value);
     }
 }
