@@ -65,7 +65,7 @@ namespace Morph.DataDrivers.PowerBi
 			{
 				if (ContractsUtil.IsDateColumnFormat(this.field.MetaColumn.Format) && ContractsUtil.IsOADate(number.Item))
 				{
-					strs = string.Concat(DateTime.FromOADate((double)number.Item).ToShortDateString(), "'");
+					strs = string.Concat("a date '", DateTime.FromOADate((double)number.Item).ToShortDateString(), "'");
 				}
 				else
 				{
