@@ -44,11 +44,11 @@ namespace Morph.DataDrivers.PowerBi
 		const long ImportPageSize = 100000L;
 
 		/// <summary>
-		/// Optional brackets around a word; used by Replace to strip brackets from query result
-		/// column names.
+		/// Optional table prefix and brackets around a column name; used by Replace to strip them
+		/// from query result column names.
 		/// </summary>
 		static readonly Regex ColumnNameRegex =
-				new Regex(@"(\[|\])?(?<GoodName>\w+)?(\]$)?", RegexOptions.Compiled);
+				new Regex(@"^[^\[]*\[(?<GoodName>.*)\]$", RegexOptions.Compiled);
 
 		/// <summary>
 		/// Limits the number of rows to be inserted in one HTTP request.
@@ -125,9 +125,9 @@ namespace Morph.DataDrivers.PowerBi
 				{
 					foreach (var prop in row.Children<JProperty>())
 					{
-						// Keeps only the first capture group, removing brackets and the table
+						// Keeps only the GoodName group, removing brackets and the table
 						// prefix from names like Table[Column].
-						var propName = ColumnNameRegex.Replace(prop.Name, "$1"); // remove "[", "]" and table name from column name
+						var propName = ColumnNameRegex.Replace(prop.Name, "${GoodName}"); // remove "[", "]" and table name from column name
 						var val = prop.Value;
 						try
 						{
@@ -488,7 +488,7 @@ namespace Morph.DataDrivers.PowerBi
 					var powerBiGeneralException = ex as PowerBiGeneralException;
 					// The error code is added to the message only when it is present and not
 					// already in the message text.
-					if (powerBiGeneralException.Message.Contains(powerBiGeneralException.ErrorCode) || string.IsNullOrEmpty(powerBiGeneralException.ErrorCode))
+					if (string.IsNullOrEmpty(powerBiGeneralException.ErrorCode) || powerBiGeneralException.Message.Contains(powerBiGeneralException.ErrorCode))
 					{
 						throw new PowerBiException(
 						"Server returned error during export table. Please see inner exception for details.", powerBiGeneralException);
