@@ -7,7 +7,7 @@ namespace Morph.DataDrivers.PowerBi
 	using System;
 
 	/// <summary>
-	/// Accepts empty cells and whole numbers that lie strictly inside the long range.
+	/// Accepts empty cells and whole numbers that lie inside the long range.
 	/// </summary>
 	public sealed class Int64ColumnValidator : ColumnValidator
 	{
@@ -30,20 +30,20 @@ namespace Morph.DataDrivers.PowerBi
 				return base.Fail(string.Concat("It's an Integer Number (Int64), but the ", this.WriteFoundMistake(cell, null), " ", this.SuggestTryToConvert(base.PowerBiColumnType)));
 			}
 			decimal item = (cell as Cell.Number).Item;
-			// The bounds are exclusive, so exactly long.MinValue and long.MaxValue are rejected as
+			// The bounds are inclusive, so exactly long.MinValue and long.MaxValue are accepted as
 			// well.
-			if (item <= Int64ColumnValidator.minValue || item >= Int64ColumnValidator.maxValue)
+			if (item < Int64ColumnValidator.minValue || item > Int64ColumnValidator.maxValue)
 			{
 				return base.Fail(string.Concat("It's an Integer Number (Int64), but the ", this.WriteFoundMistake(cell, "is beyond the range that can be represented. Int64 allows values between -9,223,372,036,854,775,808 to 9,223,372,036,854,775,807"), " ", this.SuggestTryToConvert(base.PowerBiColumnType)));
 			}
-			// Mask 0xFF0000 takes the decimal's scale byte; a nonzero scale fails even for a whole
-			// value such as 5.0 (scale 1).
-			if ((decimal.GetBits(item)[3] & 16711680) != 0)
+			// A value that differs from its truncation has a fractional part; a whole value such as
+			// 5.0 (scale 1) passes.
+			if (decimal.Truncate(item) != item)
 			{
 				string strs = this.WriteFoundMistake(cell, "has a decimal part and cannot be represented as integer");
 				return base.Fail(string.Concat("It's an Integer Number (Int64), but the ", strs, " ", this.SuggestTryToConvert(base.PowerBiColumnType), "."));
 			}
-			// A cell that reaches here has scale 0, so this result decides acceptance without
+			// A cell that reaches here holds a whole value, so this result decides acceptance without
 			// throwing.
 			return NumberUtil.IsWholeNumber(item);
 		}
