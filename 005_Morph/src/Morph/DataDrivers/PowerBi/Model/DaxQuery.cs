@@ -14,12 +14,12 @@ namespace Morph.DataDrivers.PowerBi.Model
 		}
 
 		/// <summary>
-		/// Only doubles backslashes, and null becomes an empty string; quotes in names are left
+		/// Only doubles apostrophes, and null becomes an empty string; backslashes in names are left
 		/// unchanged.
 		/// </summary>
 		private string Escape(string a)
 		{
-			return a?.Replace("\\", "\\\\") ?? string.Empty;
+			return a?.Replace("'", "''") ?? string.Empty;
 		}
 
 		public class Custom : DaxQuery
