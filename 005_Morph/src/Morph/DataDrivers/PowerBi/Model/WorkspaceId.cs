@@ -38,8 +38,8 @@ namespace Morph.DataDrivers.PowerBi.Model
             }
             else
             {
-                // The NamedWorkspace constructor throws ArgumentException when the name is null or
-                // empty.
+                // The NamedWorkspace constructor throws ArgumentException when the name is null,
+                // empty or whitespace.
                 return new NamedWorkspace(workspaceName);
             }
         }
@@ -88,9 +88,9 @@ namespace Morph.DataDrivers.PowerBi.Model
             /// </summary>
             public NamedWorkspace(string name)
             {
-                // Only null and empty names are rejected here, and this check runs before the
-                // trailing whitespace is trimmed.
-                if (string.IsNullOrEmpty(name))
+                // Null, empty and whitespace-only names are rejected here, before the trailing
+                // whitespace is trimmed.
+                if (string.IsNullOrWhiteSpace(name))
                 {
                     throw new ArgumentException(
                         StringResolver.Lookup(-1523475868),
