@@ -144,8 +144,8 @@ namespace Morph.DataDrivers.PowerBi
 					// branch.
 					if (filters.Any()) throw new Exception("TordaNix filters are not yet supported for RDL reports.");
 				} else if (reportResult.ReportType == ReportType.PowerBIReport) {
-					// This helper is not disposed here, unlike the using blocks elsewhere.
-					var uiHelper = new PowerBiUIHelper(PowerBiDataConnector);
+					// This helper is disposed at the end of this block, like the using blocks elsewhere.
+					using var uiHelper = new PowerBiUIHelper(PowerBiDataConnector);
 					var semanticModelDescriptor = await uiHelper.GetSemanticModelDescriptorForReportAsync(workspaceId, reportName, cancellationToken);
 					// Filters are turned into a query string using the report's semantic model, so
 					// column references can be resolved.
