@@ -27,6 +27,11 @@ namespace Morph.DataDrivers.PowerBi
 		private static TimeSpan Timeout = TimeSpan.FromMinutes( 5 );
 
 		/// <summary>
+		/// The maximum time the current export call will wait for its export to finish.
+		/// </summary>
+		private static readonly AsyncLocal<TimeSpan?> ExportTimeout = new AsyncLocal<TimeSpan?>();
+
+		/// <summary>
 		/// Sleeping for a short period of time, so we don't stress the Power BI service with requests.
 		/// </summary>
 		private static readonly TimeSpan Sleep = TimeSpan.FromSeconds( 2 );
@@ -238,9 +243,9 @@ namespace Morph.DataDrivers.PowerBi
 			this.EnsureScope( PowerBiDriverOperationScopes.ReadOperations );
 			this.EnsureScope( PowerBiDriverOperationScopes.DataExports );
 			// The polling limit comes from the request in minutes. For example, 10 gives 600
-			// seconds. The field is static, so the value set here is the one the polling loop
-			// reads.
-			PowerBiCommandDriver.Timeout = TimeSpan.FromMinutes( request.ExportTimeout );
+			// seconds. The value is held per call, so the polling loop of this export reads the
+			// value set here.
+			PowerBiCommandDriver.ExportTimeout.Value = TimeSpan.FromMinutes( request.ExportTimeout );
 
 			// Prepare inputs.
 			string reportName = PowerBiHelper.PrepareReportName( request.ReportName );
@@ -377,7 +382,7 @@ namespace Morph.DataDrivers.PowerBi
 				// The deadline is checked only after the status, so a job that finishes on the
 				// last poll still succeeds. The real wait can pass the limit by one sleep plus one
 				// request. With 5 minutes and 2-second sleeps that is roughly 150 polls.
-				if ( DateTimeOffset.UtcNow - started > PowerBiCommandDriver.Timeout )
+				if ( DateTimeOffset.UtcNow - started > ( PowerBiCommandDriver.ExportTimeout.Value ?? PowerBiCommandDriver.Timeout ) )
 				{
 					throw new PowerBiException( "Power BI export job did not finish within the allotted time.", null );
 				}
