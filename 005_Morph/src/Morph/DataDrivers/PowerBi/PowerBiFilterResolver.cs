@@ -44,7 +44,7 @@ public static class PowerBiFilterResolver
             return null;
         }
 
-        var qualifiedName = XmlConvert.EncodeName(tableName) + "[" + XmlConvert.EncodeName(columnName);
+        var qualifiedName = XmlConvert.EncodeName(tableName) + "[" + XmlConvert.EncodeName(columnName) + "]";
 
         var values = ResolveValues(filter.Value?.GetTextValue(parameters, firstInput)?.Trim(), filter.MultipleValues, filter.Separator);
 
