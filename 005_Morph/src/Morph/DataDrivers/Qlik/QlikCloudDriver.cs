@@ -280,7 +280,11 @@ namespace Morph.DataDrivers.Qlik
 
         private async Task<IList<QlikFileDescriptor>> ListFiles(QlikDataConnectionDescriptor ds, string appId, CancellationToken token)
         {
-            var dataFilesRequest = _dataProviderFactory.For<QlikFileDescriptor>($"data-files");
+            var filters = new List<string>();
+            if (ds != null) filters.Add("connectionId=" + Uri.EscapeDataString(ds.Id));
+            if (!string.IsNullOrWhiteSpace(appId)) filters.Add("appId=" + Uri.EscapeDataString(appId));
+            var endpoint = filters.Count > 0 ? "data-files?" + string.Join("&", filters) : "data-files";
+            var dataFilesRequest = _dataProviderFactory.For<QlikFileDescriptor>(endpoint);
             return (await dataFilesRequest.ExecuteGet(_requestService, token)).ToList();
         }
 
