@@ -76,6 +76,7 @@ namespace Morph.DataDrivers.Qlik.RestApi
             cancellationToken.ThrowIfCancellationRequested();
 
             var serverUri = senseOptions.ServerEndpoint;
+            var hubUri = new Uri(serverUri.AbsoluteUri.TrimEnd('/') + "/hub");
             // The client owns and disposes the handler chain; the cookie container outlives it
             // because the session keeps a reference.
             using (var httpClient = new HttpClient(new RetryHandler(handler, senseOptions.RetriesCount), true))
@@ -95,7 +96,7 @@ namespace Morph.DataDrivers.Qlik.RestApi
                 }
 
                 // Check if authentication is required
-                using (var response = await httpClient.GetAsync("/hub", cancellationToken))
+                using (var response = await httpClient.GetAsync(hubUri, cancellationToken))
                 {
                     // With default Windows credentials the handler negotiates on its own, so only
                     // explicit credentials get the extra steps below.
@@ -121,7 +122,7 @@ namespace Morph.DataDrivers.Qlik.RestApi
                             }
                             
                             // Retry the request with credentials now in cache
-                            using (await httpClient.GetAsync("/hub", cancellationToken))
+                            using (await httpClient.GetAsync(hubUri, cancellationToken))
                             {
                                 // Request completed with credentials
                             }
