@@ -52,7 +52,7 @@ public class QvdFieldMetadata
     {
         // Dictionary bytes plus the packed row bits, in whole bytes by integer division; a length
         // of 1000 with a width of 12 over 100 rows gives 1000 + 1200/8 = 1150.
-        get { return length + bitWidth * noOfRecords / 8; }
+        get { return length + (long)bitWidth * noOfRecords / 8; }
     }
 
     private NumberFormat numberFormat;
