@@ -23,12 +23,12 @@ namespace Morph.DataDrivers.RepositoryProviders.Conversion
 		/// <returns></returns>
 		public override XElement Convert(XElement root)
 		{
-			if (root.Name == "ServerParameters")
+			foreach (var element in root.DescendantsAndSelf("ServerParameters"))
 			{
-				var isConnectionAttr = root.Attribute("isConnection");
+				var isConnectionAttr = element.Attribute("isConnection");
 				if (isConnectionAttr != null)
 				{
-					root.Add(new XAttribute("IsConnection", isConnectionAttr.Value));
+					element.Add(new XAttribute("IsConnection", isConnectionAttr.Value));
 					isConnectionAttr.Remove();
 				}
 			}
