@@ -191,8 +191,16 @@ namespace Morph.DataDrivers.RepositoryProviders
             {
                 var result = await client.SharedConnectorsGetListV6Async(session, endpoint, cancellationToken);
 
-                FSharpResult<int, Exception> activationIfSucceeded(SharedConnectorsGetListV6Response response)
+                async Task<FSharpResult<int, Exception>> activationIfSucceeded(SharedConnectorsGetListV6Response response)
                 {
+                    var initializedItems = new List<DataConnectorBase>();
+                    foreach (var sharedConnector in response.Items)
+                    {
+                        var initializedItem = RepositoryProviderHelper.ToDataConnector(sharedConnector.SharedConnector, _serializer);
+                        await initializedItem.InitializeMutableStateAsync(_mutableStateProvider.Value, CancellationToken.None);
+                        initializedItems.Add(initializedItem);
+                    }
+                    var itemIndex = 0;
                     // The write lock is held across the whole rebuild, so readers see either the
                     // previous list and policies or the new ones. They never see a half-filled
                     // mix. The new collections are built locally and swapped in only at the end.
@@ -206,10 +214,8 @@ namespace Morph.DataDrivers.RepositoryProviders
                         foreach (var sharedConnector in response.Items)
                         {
                             var connector = sharedConnector.SharedConnector;
-                            var item = RepositoryProviderHelper.ToDataConnector(connector, _serializer);
-                            // The returned task is not awaited, so mutable state may still be
-                            // initializing when the connector is published to readers.
-                            item.InitializeMutableStateAsync(_mutableStateProvider.Value, CancellationToken.None);
+                            // Mutable state was initialized before the lock was taken.
+                            var item = initializedItems[itemIndex++];
                             dataConnectors.Add(item);
                             if (sharedConnector.EditorPolicy != null)
                             {
@@ -230,7 +236,7 @@ namespace Morph.DataDrivers.RepositoryProviders
                     return FSharpResult<int, Exception>.NewOk(0);
                 }
 
-                return result.Either(
+                return await result.Either(
                     activationIfSucceeded,
                     ex =>
                     {
@@ -244,7 +250,7 @@ namespace Morph.DataDrivers.RepositoryProviders
                             ActivateAllDataConnectors();
                         }
 
-                        return FSharpResult<int, Exception>.NewError(ex);
+                        return Task.FromResult(FSharpResult<int, Exception>.NewError(ex));
                     });
             }, cancellationToken);
         }
