@@ -1,3 +1,4 @@
+using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Net;
@@ -24,9 +25,9 @@ namespace Morph.DataDrivers.RestApi
             var table = (Hashtable)container.GetType().GetField("m_domainTable", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(container);
             foreach (DictionaryEntry pair in table)
             {
-                // Each domain entry holds a non-public "Value" field with a SortedList whose
+                // Each domain entry holds a non-public SortedList field whose
                 // values are CookieCollections.
-                var domain = (SortedList)pair.Value.GetType().GetField("Value", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(pair.Value);
+                var domain = (SortedList)Array.Find(pair.Value.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic), f => f.FieldType == typeof(SortedList)).GetValue(pair.Value);
                 foreach (var cookies in domain.Values)
                 {
                     foreach (Cookie cookie in (CookieCollection)cookies)
