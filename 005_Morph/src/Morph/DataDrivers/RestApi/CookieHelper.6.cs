@@ -27,7 +27,7 @@ namespace Morph.DataDrivers.RestApi
 			{
 				// Each domain entry holds a sorted list keyed by path, whose values are cookie
 				// collections.
-				var sortedList = (SortedList)item.Value.GetType().GetField("Value",
+				var sortedList = (SortedList)item.Value.GetType().GetField("m_list",
 					BindingFlags.Instance | BindingFlags.NonPublic).GetValue(item.Value);
 				foreach (DictionaryEntry dictionaryEntry in sortedList)
 				{
