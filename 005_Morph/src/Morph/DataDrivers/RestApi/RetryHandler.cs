@@ -48,6 +48,7 @@ namespace Morph.DataDrivers.RestApi
 					}
 
 					retryStatusCode = result.StatusCode;
+					result.Dispose();
 				}
 				catch (Exception ex)
 				{
