@@ -114,6 +114,7 @@ public class SalesforceCacheService {
             }
             cachedDescriptor.ChildRelationships.Add(new CachedRelationDescriptor() {
                 RelationshipName = childRelation.RelationshipName,
+                FieldName = childRelation.FieldName,
                 Timestamp = DateTime.UtcNow,
                 RelatedObjects = related.ToArray(),
             });
