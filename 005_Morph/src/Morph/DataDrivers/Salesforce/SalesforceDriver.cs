@@ -151,10 +151,10 @@ namespace Morph.DataDrivers.Salesforce
                     await AddChildRecord(proto, $"{columnName}.{p.Name}", pObj);
                 else
                 {
-                    // A property that is neither an object nor a value, such as an array, stops
-                    // processing of the remaining properties of this object.
+                    // A property that is neither an object nor a value, such as an array, is
+                    // skipped, and the remaining properties of this object are still processed.
                     if (!(p.Value is JValue val))
-                        return;
+                        continue;
 
                     string columnName2 = $"{columnName}.{p.Name}";
                     var proto2 = proto.GetOrAddColumn(columnName2, false);
@@ -481,11 +481,11 @@ namespace Morph.DataDrivers.Salesforce
             CancellationToken token)
         {
             var getHeaders = new List<Tuple<string, IEnumerable<string>>>();
-            // The R format already ends in "GMT". The " UTC" suffix is added after it as is.
+            // The R format already ends in "GMT", so no suffix is added.
             if (notBefore is DateTime dt)
                 getHeaders.Add(Tuple.Create<string, IEnumerable<string>>("If-Modified-Since", new string[1]
                 {
-                    dt.ToUniversalTime().ToString("R", CultureInfo.InvariantCulture) + " UTC"
+                    dt.ToUniversalTime().ToString("R", CultureInfo.InvariantCulture)
                 }));
             return await httpIntegrator.GetRequest(ServiceUri + "sobjects/" + salesforceObjectName + "/describe")
                 .WithRequestHeaders(getHeaders).ExecuteGetJToken(token);
