@@ -144,7 +144,7 @@ namespace Morph.DataDrivers.Salesforce
     {
       var befechitaryRow = new SalesforceObjectDescriptor(qualifiedApiName);
 
-      foreach (var fieldToken in descriptionToken.SelectTokens("$.fields"))
+      foreach (var fieldToken in descriptionToken.SelectTokens("$.fields[*]"))
       {
         var fieldName = fieldToken.SelectToken("$.name")?.ToString();
         var fieldType = fieldToken.SelectToken("$.type")?.ToString();
@@ -172,7 +172,7 @@ namespace Morph.DataDrivers.Salesforce
 
         if (!string.IsNullOrWhiteSpace(referenceName))
         {
-          var referenceFields = refToken.SelectToken("$.. contents.nameFields") as JArray;
+          var referenceFields = refToken.SelectToken("$..contents.nameFields") as JArray;
 
           befechitaryRow.ParentRelationships.Add(new SoqlRelationship(this, referenceName, relationshipName, referenceFields?.Children().Select(by => by.ToString()).ToArray()));
         }
