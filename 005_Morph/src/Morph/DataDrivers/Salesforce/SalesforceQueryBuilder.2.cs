@@ -24,7 +24,9 @@ namespace Morph.DataDrivers.Salesforce
             /// <summary>
             /// The name of the parent record to query from. By default it's the same as the object name.
             /// </summary>
-            public string Name { get; set; }
+            public string Name { get => _name ?? ParentObjectName; set => _name = value; }
+
+            private string _name;
 
             /// <summary>
             /// The list of field names to query for.
