@@ -61,11 +61,12 @@ public class ServiceNowErrorService : IntegratorErrorService
     /// </summary>
     private static string ExtractMessage(JToken content)
     {
-        if (content is null)
+        if (content is not JObject)
             return null;
 
-        var primaryMessage = CleanMessage(content["error"]?["message"]?.ToString());
-        var detail = CleanMessage(content["error"]?["detail"]?.ToString());
+        var error = content["error"] as JObject;
+        var primaryMessage = CleanMessage(error?["message"]?.ToString());
+        var detail = CleanMessage(error?["detail"]?.ToString());
         if (!string.IsNullOrWhiteSpace(detail))
         {
             // A generic "Unknown error occurred" adds nothing, so the detail alone is returned.
