@@ -23,7 +23,7 @@ namespace Morph.DataDrivers.SharePoint.ClientContextHelpers
 			clientc.ExecuteQuery();
 
 			// Create a sub folder if it doesn't exist [recursively]
-			EnsureFolder(clientc.Web.RootFolder, folderUrl.Replace(clientc.Web.ServerRelativeUrl, string.Empty));
+			EnsureFolder(clientc.Web.RootFolder, clientc.Web.ServerRelativeUrl == "/" ? folderUrl : folderUrl.Replace(clientc.Web.ServerRelativeUrl, string.Empty));
 
 			foreach (var file in folder.Files)
 			{
