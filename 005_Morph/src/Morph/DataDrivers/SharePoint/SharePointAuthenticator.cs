@@ -29,8 +29,9 @@ namespace Morph.DataDrivers.SharePoint
             // scopes really requested.
             var scopesToUse = ResolveScopes(request.Scopes, defaultScopes);
             var tenantToUse = ResolveTenant(request.Tenant);
-            // azureInteractiveAuthFeature is declared nullable but is dereferenced here without a
-            // check.
+            // azureInteractiveAuthFeature is declared nullable, so it is checked before use.
+            if (azureInteractiveAuthFeature is null)
+                throw new ArgumentNullException(nameof(azureInteractiveAuthFeature));
             var result = await azureInteractiveAuthFeature.AuthenticateInteractiveAsync(
                 request.ClientId,
                 tenantToUse,
