@@ -109,7 +109,7 @@ public partial class SharePointCommandDriver : IDisposable
 
         // The path is placed inside single quotes in the URL, so a path that contains a quote
         // changes the request.
-        var url = $"_api/web/GetFileByServerRelativeUrl('{NormalizeSeparators(fileUrl)}')";
+        var url = $"_api/web/GetFileByServerRelativeUrl('{NormalizeSeparators(fileUrl)}')/CheckOut()";
 
         // A relative URL resolves against _sharePointUrl according to URI rules: without a
         // trailing slash, the last segment of the base is replaced.
