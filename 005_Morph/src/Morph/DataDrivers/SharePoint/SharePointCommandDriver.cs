@@ -51,11 +51,11 @@ public partial class SharePointCommandDriver : IDisposable
         foreach (var localFile in localFiles)
         {
             cancellationToken.ThrowIfCancellationRequested();
-            // A new, empty stream is created for each file and disposed at the end of each
+            // A stream over each local file is opened and disposed at the end of each
             // iteration.
-            await using var memoryStream = new MemoryStream();
+            await using var fileStream = File.OpenRead(Path.Combine(localFolderPath, localFile.FileName));
 
-            await fileTransferClient.UploadCloudFileAsync(command.RemoteFolderPath.Id, localFile.FileName, memoryStream, project, dataset, cancellationToken);
+            await fileTransferClient.UploadCloudFileAsync(command.RemoteFolderPath.Id, localFile.FileName, fileStream, project, dataset, cancellationToken);
         }
     }
 
@@ -199,9 +199,9 @@ public partial class SharePointCommandDriver : IDisposable
 
     private async Task<string> ReadSiteUrlAsync(CancellationToken cancellationToken)
     {
-        // The relative path starts with a slash, so it replaces any path in siteUrl; for example a
-        // site URL with a /sites/team path resolves to the host root plus /_api/contextinfo.
-        var url = new Uri(new Uri(siteUrl), "/_api/contextinfo").ToString();
+        // The API path is appended to siteUrl, so any path in siteUrl is kept; for example a
+        // site URL with a /sites/team path resolves to /sites/team/_api/contextinfo.
+        var url = new Uri(siteUrl.TrimEnd('/') + "/_api/contextinfo").ToString();
         var result = await integratorService.PostRequest(url).NoBody().ExecuteGetJToken(cancellationToken);
 
         // SelectToken returns null when the key is absent, which the empty check below turns into
@@ -236,8 +236,8 @@ public partial class SharePointCommandDriver : IDisposable
         var fileName = relativeFilePath.Split('/').LastOrDefault(part => !string.IsNullOrWhiteSpace(part));
 
         // Separators are normalized before the path is embedded in the quoted URL argument.
-        var path = "/_api/web/GetFolderByServerRelativeUrl('" + NormalizeSeparators(relativeFilePath) + "')";
-        var url = new Uri(new Uri(siteUrl), path).ToString();
+        var path = "/_api/web/GetFileByServerRelativeUrl('" + NormalizeSeparators(relativeFilePath) + "')/$value";
+        var url = new Uri(siteUrl.TrimEnd('/') + path).ToString();
 
         long? length = null;
         await using (var source = await integratorService.GetRequest(url).ExecuteGetStream(cancellationToken))
@@ -260,8 +260,8 @@ public partial class SharePointCommandDriver : IDisposable
 
         // The target name is built from the discriminant and the declared total size, so each
         // upload gets its own name; overwrite=true replaces any earlier file with that name.
-        string url = $"/_api/web/GetFolderByServerRelativeUrl('{NormalizeSeparators(relativeFilePath)}')/Files/add(url='----{fileDiscriminant}-{fileSizeInBytes}',overwrite=true)?$expand=ListItemAllFields";
-        url = new Uri(new Uri(siteUrl), url).ToString();
+        string url = $"/_api/web/GetFolderByServerRelativeUrl('{NormalizeSeparators(relativeFilePath).Replace("'", "''")}')/Files/add(url='----{fileDiscriminant}-{fileSizeInBytes}',overwrite=true)?$expand=ListItemAllFields";
+        url = new Uri(siteUrl.TrimEnd('/') + url).ToString();
 
         // Only the first fileActualSize bytes of the buffer are sent, so a reused buffer whose
         // last piece is shorter sends no stale tail bytes; for example a 10 MB buffer holding 3 MB
