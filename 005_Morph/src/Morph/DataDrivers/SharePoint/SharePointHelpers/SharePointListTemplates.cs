@@ -10,7 +10,7 @@ namespace Morph.DataDrivers.SharePoint.SharePointHelpers
     public static class SharePointListTemplates
     {
         /// <summary>
-        /// Template ids with no entry, such as 111 or 112, fall through to the generic text below.
+        /// Template ids with no entry, such as 112, fall through to the generic text below.
         /// </summary>
         private static readonly IReadOnlyDictionary<int, string> ListBaseTemplateMap = new Dictionary<int, string>
         {
@@ -25,13 +25,13 @@ namespace Morph.DataDrivers.SharePoint.SharePointHelpers
             [108] = "discussionBoard",
             [109] = "pictureLibrary",
             [110] = "dataSources",
-            [113] = "webPageLibrary",
-            [114] = "customGrid",
-            [115] = "dataConnectionLibrary",
-            [116] = "workflowProcess",
-            [117] = "webTemplateCatalog",
-            [119] = "webPartCatalog",
-            [130] = "xmlForm",
+            [111] = "webTemplateCatalog",
+            [113] = "webPartCatalog",
+            [115] = "xmlForm",
+            [118] = "workflowProcess",
+            [119] = "webPageLibrary",
+            [120] = "customGrid",
+            [130] = "dataConnectionLibrary",
             [850] = "projectTasks",
             [851] = "issueTracking"
         };
