@@ -211,7 +211,7 @@ namespace Morph.DataDrivers.SharePoint
                     ListItemCollectionPosition nextPage = null;
                     do
                     {
-                        itemsPerPage = getItemsPerPageCount(modeOptions.getLimitToLoad(), modeOptions.getLoadWithLimit(), itemsProccessed);
+                        itemsPerPage = getItemsPerPageCount(modeOptions.getLimitToLoad(), !modeOptions.getLoadWithLimit(), itemsProccessed);
                         // Zero means the load limit has been reached, so the loop stops before
                         // sending a request with a zero row limit.
                         if (itemsPerPage == 0)
@@ -290,7 +290,7 @@ namespace Morph.DataDrivers.SharePoint
                             // https://docs.microsoft.com/en-us/dotnet/api/microsoft.sharepoint.client.fieldurlvalue
                             if (!string.IsNullOrEmpty(urlValue.Url) && !string.IsNullOrEmpty(urlValue.Description) && urlValue.Description != urlValue.Url)
                             {
-                                rowValues[j] = urlValue.Url + " (" + urlValue.Description;
+                                rowValues[j] = urlValue.Url + " (" + urlValue.Description + ")";
                             }
                             else if (string.IsNullOrEmpty(urlValue.Url) && !string.IsNullOrEmpty(urlValue.Description))
                             {
