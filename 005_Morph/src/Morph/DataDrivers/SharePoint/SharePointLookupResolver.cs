@@ -223,12 +223,13 @@ public class SharePointResolverListBinding
                 .Select(field => field.InternalName).ToArray();
             
             _listName = sharePointList?.Title;
-        }
-        finally
-        {
-            // Marked as loaded even when loading throws, so a failed load is not retried, and
-            // ExecuteRequestedFields then runs with whatever state was set.
             _loaded = true;
+        }
+        catch
+        {
+            // Left unloaded when loading throws, so the next lookup retries the load.
+            _loaded = false;
+            throw;
         }
     }
 }
