@@ -46,9 +46,10 @@ namespace Morph.DataDrivers.Ssh
             }
             else
             {
-                // Flushing returns the held-back tail together with the new data and does not
-                // clear the buffer, so a read after a flush would return the same tail again.
+                // Flushing returns the held-back tail together with the new data and clears
+                // the buffer.
                 result = readBuffer + result;
+                readBuffer = String.Empty;
             }
             
             return result;
