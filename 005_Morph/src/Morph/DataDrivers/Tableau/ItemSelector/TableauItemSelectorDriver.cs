@@ -317,7 +317,7 @@ namespace Morph.DataDrivers.Tableau.ItemSelector {
 			/// <summary>
 			/// Returns a path of projects from the specified project up to the root of the project hierarchy.
 			/// The first item in the list is the specified project. The last one is the top-level project.
-			/// <para>Contract: the specified project must exist.</para>
+			/// <para>A project on the way that is not in the index makes the path empty: the tree can't reach it.</para>
 			/// </summary>
 			public List<ITreeItem> GetProjectPath(string id) {
 				if (id == null) {
@@ -325,10 +325,12 @@ namespace Morph.DataDrivers.Tableau.ItemSelector {
 				}
 				var result = new List<ITreeItem>();
 				// Walks parent links until a project has no parent. If an id on the way is not in
-				// the index, FindProject returns null and the next line throws, which is why the
-				// caller must pass an existing project.
+				// the index, FindProject returns null and the path is empty.
 				while (true) {
 					var project = this.FindProject(id);
+					if (project == null) {
+						return new List<ITreeItem>();
+					}
 					result.Add(project);
 					id = project.ParentProjectId;
 					if (id == null) {
@@ -461,9 +463,14 @@ namespace Morph.DataDrivers.Tableau.ItemSelector {
 					resultList.Add(new WorkbookItem(assetState));
 				}
 				var projectGraph = await this.GetAllProjectsAsync(cancellationToken);
-				// GetProjectPath requires the project to exist in the index. A project created
-				// after the index was downloaded is not in it.
-				resultList.AddRange(projectGraph.GetProjectPath(assetState.Project.Id)); // reverse order
+				// GetProjectPath is empty when a project on the way is missing from the index (a
+				// project created after the index was downloaded is not in it); the tree can't reach
+				// the workbook and view then either, so the whole path is empty.
+				var projectPath = projectGraph.GetProjectPath(assetState.Project.Id);
+				if (projectPath.Count == 0) {
+					resultList.Clear();
+				}
+				resultList.AddRange(projectPath); // reverse order
 			}
 			resultList.Reverse(); // root first
 			return resultList;
