@@ -134,7 +134,10 @@ namespace Morph.DataDrivers.Tableau
                             // token.
                             if (token.IsCancellationRequested)
                             {
-                                await this.Client.StopTaskAsync(session, triggerContext.Task.Id, new CancellationTokenSource(TimeSpan.FromSeconds(5)).Token);
+                                using (var stopCts = new CancellationTokenSource(TimeSpan.FromSeconds(5)))
+                                {
+                                    await this.Client.StopTaskAsync(session, triggerContext.Task.Id, stopCts.Token);
+                                }
                             }
                         }
                     }
