@@ -92,8 +92,8 @@ namespace Morph.DataDrivers.Tableau.RestApi
                 .Element(Settings.XNameSpace + "tsResponse")
                 .Element(Settings.XNameSpace + "serverInfo");
 
-            string productVersion = serverInfo.GetValue(Settings.XNameSpace + "productVersion", defaultValue: "0");
-            string restApiVersion = serverInfo.GetValue(Settings.XNameSpace + "restApiVersion", defaultValue: "0");
+            string productVersion = serverInfo.GetValue(Settings.XNameSpace + "productVersion", defaultValue: "0.0");
+            string restApiVersion = serverInfo.GetValue(Settings.XNameSpace + "restApiVersion", defaultValue: "0.0");
             // The build number is an attribute of productVersion. If it is missing or unparseable,
             // it falls back to 0.0.0 instead of throwing.
             string productVersionBuild = serverInfo.GetValue(Settings.XNameSpace + "productVersion", "build");
