@@ -248,10 +248,10 @@ namespace Morph.DataDrivers.Tableau.RestApi
         {
             // Plain sign-in always uses API version 2.0, so it works against servers that lack
             // newer versions.
-            var response = await SignInAsync(new Version(2, 0), username, password, siteName, signInMethod, token);
-            return response.IsSuccessStatusCode
-                ? await ParseSignInResponseAsync(response)
-                : throw await GetHttpResponseExceptionAsync(response);
+            using (var response = await SignInAsync(new Version(2, 0), username, password, siteName, signInMethod, token))
+                return response.IsSuccessStatusCode
+                    ? await ParseSignInResponseAsync(response)
+                    : throw await GetHttpResponseExceptionAsync(response);
         }
 
         /// <summary>
@@ -294,7 +294,7 @@ namespace Morph.DataDrivers.Tableau.RestApi
 
         public async Task<Version> ResolveApiVersionAsync(CancellationToken token)
         {
-            var response = await InvokeAsync("serverinfo", HttpMethod.Get, null, null, null, token);
+            using var response = await InvokeAsync("serverinfo", HttpMethod.Get, null, null, null, token);
             if (response.IsSuccessStatusCode)
             {
                 var doc = await GetResponseContentAsXmlAsync(response);
@@ -317,14 +317,15 @@ namespace Morph.DataDrivers.Tableau.RestApi
                 {
                     var currentVersion = apiVersions[i];
                     var compatHeader = currentVersion.ToString() + NetworkUtil.Postfix.CompatVersion;
-                    // The probe responses are never disposed or read; only their status codes are
+                    // The probe responses are never read; only their status codes are
                     // checked.
-                    var versionResponse = await InvokeAsync(compatHeader, HttpMethod.Post, null, null, null, token);
-
-                    // Any status other than 404, including errors, counts as the version existing;
-                    // only a missing endpoint ends the probe.
-                    if (versionResponse.StatusCode == System.Net.HttpStatusCode.NotFound)
-                        break;
+                    using (var versionResponse = await InvokeAsync(compatHeader, HttpMethod.Post, null, null, null, token))
+                    {
+                        // Any status other than 404, including errors, counts as the version existing;
+                        // only a missing endpoint ends the probe.
+                        if (versionResponse.StatusCode == System.Net.HttpStatusCode.NotFound)
+                            break;
+                    }
 
                     apiVersion = currentVersion;
                 }
@@ -574,7 +575,7 @@ namespace Morph.DataDrivers.Tableau.RestApi
 
             //API User Reference:
             //https://help.tableau.com/current/api/rest_api/en-us/REST/rest_api_refresh_ref.htm
-            var url = string.Format("api/3.0/sites/{0}/tasks/extractRefreshes/", siteId);
+            var url = string.Format("3.0/sites/{0}/tasks/extractRefreshes/", siteId);
 
             var doc = await InvokeAndParseAsync(HttpMethod.Get, url, authToken, token);
             var tasks = ExtractRefreshTask.ParseExtractRefreshTasks(doc);
@@ -682,7 +683,7 @@ namespace Morph.DataDrivers.Tableau.RestApi
             if (currentApiVersion < new Version(2, 6))
                 throw new MethodNotSupportedException("@{res:MethodNotSupportedArg}", new Version(2, 6));
 
-            var url = "api/3.0/sites/" + authData.SiteId + "/tasks/extractRefreshes/" + taskId + "/runNow";
+            var url = "3.0/sites/" + authData.SiteId + "/tasks/extractRefreshes/" + taskId + "/runNow";
 
             // Empty content, otherwise yield error "405 Method Not Allowed".
             var xml = new XDocument(new XElement(NetworkUtil.Xml.Tsr));
