@@ -135,7 +135,7 @@ public static class TableauDataExtractWriter
         // column, are skipped and stay unset in the row.
         for (int r = 0; r < dataset.Length; r++)
         {
-            Row row = new Row(tableDef);
+            using Row row = new Row(tableDef);
             for (int c = 0; c < dataset.Width; c++)
             {
                 cancellationToken.ThrowIfCancellationRequested();
