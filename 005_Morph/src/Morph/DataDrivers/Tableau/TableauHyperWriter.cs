@@ -59,6 +59,7 @@ namespace Morph.DataDrivers.Tableau
                 { "default_database_version", "2" }
               });
 
+            var fileExistedBefore = File.Exists(hyperFilePath);
             try
             {
                 // CreateMode.Create makes a new file; the catch below deletes whatever this call
@@ -79,7 +80,7 @@ namespace Morph.DataDrivers.Tableau
             }
             catch (Exception)
             {
-                if (File.Exists(hyperFilePath))
+                if (!fileExistedBefore && File.Exists(hyperFilePath))
                     File.Delete(hyperFilePath);
                 // Rethrow keeps the original stack after cleanup.
                 throw;
