@@ -89,7 +89,7 @@ namespace Morph.DataDrivers.Tableau
             StringUtil.EnsureNonEmptyStringArgument(projectName, nameof(projectName));
             // The project name is escaped before it goes into the filter expression, so separator
             // characters in a name cannot split the filter.
-            return TaskUtil.AddCancellationAndRun(async () => (await RestApiClient.QueryAllWorkbooksForSiteAsync("filter=" + RestApiHelpers.EscapeFilterValue(projectName, null), token)), token);    
+            return TaskUtil.AddCancellationAndRun(async () => (await RestApiClient.QueryAllWorkbooksForSiteAsync("projectName:eq:" + RestApiHelpers.EscapeFilterValue(projectName, null), token)), token);    
         }
 
         public Task<string> GetWorkbookWebUrlAsync(string workbookId, CancellationToken token)
