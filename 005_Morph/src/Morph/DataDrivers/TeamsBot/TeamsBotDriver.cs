@@ -169,7 +169,7 @@ namespace Morph.DataDrivers.TeamsBot
             var teamsTask = await this._graphApiIrs.GetRequest("https://graph.microsoft.com/v1.0/me/joinedTeams").ExecuteGetJToken(cancellationToken);
             // Each team object is read from the "value" token; the display name is used later as a
             // prefix for channel labels.
-            var teams = teamsTask.SelectTokens("value").Select(a => a.ToObject<TeamsBotTeam>()).ToList();
+            var teams = teamsTask.SelectTokens("value[*]").Select(a => a.ToObject<TeamsBotTeam>()).ToList();
             var output = new List<Tuple<string, string>>();
 
             foreach (var team in teams)
