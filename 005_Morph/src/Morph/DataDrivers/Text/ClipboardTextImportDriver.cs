@@ -82,6 +82,8 @@ public static class ClipboardTextImportDriver
 			// pasted line is not lost.
 			if (!noColumnHeaders && linesCount == 1)
 			{
+				bfr?.Dispose();
+				bfr = null;
 				bfr = new ProtoDatasetBuffer(headers.Count, cultureInfo, decimalSeparatorCh);
 				bfr.AddRowWithFlag(headers, true);
 			}
