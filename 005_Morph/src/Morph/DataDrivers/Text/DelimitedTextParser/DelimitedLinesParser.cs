@@ -29,7 +29,16 @@ public class DelimitedLinesParser : DelimitedTextParserBase, IDisposable
 
 	public static DelimitedLinesParser ParseFile(string fileName, Encoding encoding, char[] separator, bool ignoreQuoting, CancellationToken token)
 	{
-		return new DelimitedLinesParser(LineReader.OpenFile(fileName, encoding, token), separator, ignoreQuoting, token);
+		LineReader lineReader = LineReader.OpenFile(fileName, encoding, token);
+		try
+		{
+			return new DelimitedLinesParser(lineReader, separator, ignoreQuoting, token);
+		}
+		catch
+		{
+			lineReader.Dispose();
+			throw;
+		}
 	}
 
 	public static DelimitedLinesParser ParseText(string text, char[] separator, bool ignoreQuoting, CancellationToken token)
@@ -124,7 +133,7 @@ public class DelimitedLinesParser : DelimitedTextParserBase, IDisposable
 		}
 		// Appending a null line break adds nothing, so the last line comes back without a trailing
 		// break.
-		return text + currentLineBreak;
+		return text == null ? null : text + currentLineBreak;
 	}
 
 	/// <summary>
