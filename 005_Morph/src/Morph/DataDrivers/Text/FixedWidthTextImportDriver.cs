@@ -160,10 +160,19 @@ namespace Morph.DataDrivers.Text
         public ImportResult LoadDataset(int rowsAlreadyImported)
         {
             // The limit is lowered by rows already imported, for example MaxLines 500 after 300
-            // rows gives 200. If the result is negative, the private overload throws; zero means
-            // no limit.
+            // rows gives 200. If the result is negative, the private overload throws; a MaxLines
+            // of zero means no limit, and a used-up limit gives an empty result.
             int maxLines = (Options.MaxLines > 0 ?
                 Options.MaxLines - rowsAlreadyImported : 0);
+            if (Options.MaxLines > 0 && maxLines == 0)
+            {
+                List<string> columnNames = Options.FirstLineContainsHeaders ? GetColumnNamesFromFirstLine() : GetColumnNamesFromSchema();
+                using (var protoColumnsFactory = Common.ProtoDataset.BufferedProtoColumnsFactory.CreateWithDefaultProcessor())
+                {
+                    var protoColumns = protoColumnsFactory.CreateProtoColumns(columnNames);
+                    return new ImportResult(protoColumnsFactory.ToDataset(protoColumns, CancellationToken), true);
+                }
+            }
 
             return LoadDataset(0, maxLines, false);
         }
