@@ -115,6 +115,10 @@ public abstract class NewDelimitedTextImportDriverBase
 		// Continues an import in parts: with MaxLines 1000 and 400 rows already imported, 600
 		// remain. 0 means no row limit.
 		int maxLinesCount = ((Options.MaxLines > 0) ? (Options.MaxLines - rowsAlreadyImported) : 0);
+		if (Options.MaxLines > 0 && maxLinesCount == 0)
+		{
+			return ImportResult.Empty;
+		}
 		return LoadDatasetInternal(0, maxLinesCount);
 	}
 
