@@ -80,7 +80,7 @@ public class PlainTextExportDriver
 			// A bare '\n' is written whatever line-ending convention the file already uses.
 			streamWriter.Write('\n');
 		}
-		writeToFile(streamWriter, options.WriteColumnHeader, t);
+		writeToFile(streamWriter, options.WriteColumnHeader && flag, t);
 	}
 
 	private void writeToFile(StreamWriter output, bool writeHeader, CancellationToken t)
