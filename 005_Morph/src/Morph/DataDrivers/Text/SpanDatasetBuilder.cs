@@ -259,11 +259,12 @@ public class SpanDatasetBuilder :
             }
 
             if (err is not null)
+            {
                 errorsColumn.AddError(err);
+                ErrorCounter.Increment(ProcessedLinesCount);
+            }
             else
                 errorsColumn.AddNothing();
-
-            ErrorCounter.Increment(ProcessedLinesCount);
         }
         else
         {
