@@ -217,10 +217,8 @@ public class TextAnalyser
             else
             {
                 samples.Add(line);
-                // Shrinking the limit as samples grow makes the loop stop near half the requested
-                // count, for example 50 of 100. The blank-line limits below use the shrunken
-                // value.
-                toSample--;
+                // The limit stays fixed, so the loop reads up to the requested count and the
+                // blank-line limits above use the same value.
             }
         }
         
@@ -247,8 +245,8 @@ public class TextAnalyser
 
         if (dominantWhitespaceBreak.Any() || marginalWhitespaceBreak.Any()) 
         {
-            // On a tie the 90% band wins, and its smallest run counts as the number of lines to
-            // skip.
+            // On a tie the 90% band wins, and the lines before its smallest run count as the
+            // number of lines to skip.
             if (dominantWhitespaceBreak.Count() > marginalWhitespaceBreak.Count()) 
             {
                 columnBreaks = dominantWhitespaceBreak.Select(s => s.Key).ToArray();
@@ -257,14 +255,14 @@ public class TextAnalyser
             else 
             {
                 columnBreaks = marginalWhitespaceBreak.Select(s => s.Key).ToArray();
-                // The smallest trailing run is used here as the number of header lines to skip.
-                skipLinesFixed = marginalWhitespaceBreak.Min(s => s.Value[1]);
+                // The lines before the smallest trailing run are used here as the header lines to skip.
+                skipLinesFixed = linesSample.Length - marginalWhitespaceBreak.Min(s => s.Value[1]);
             }
         }
         else if (minorWhitespaceBreak.Any()) 
         {
             columnBreaks = minorWhitespaceBreak.Select(s => s.Key).ToArray();
-            skipLinesFixed = minorWhitespaceBreak.Min(s => s.Value[1]);
+            skipLinesFixed = linesSample.Length - minorWhitespaceBreak.Min(s => s.Value[1]);
         }
         
         if (columnBreaks != null) 
