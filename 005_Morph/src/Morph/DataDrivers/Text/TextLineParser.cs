@@ -285,7 +285,7 @@ namespace Morph.DataDrivers.Text
                                 spaceCounter = 0;
                             }
 
-                            this.sb.Append(currentChar);
+                            this.sb.Append(this.Separator);
                             isFirstCharOutside = false;                           
                         }
 
