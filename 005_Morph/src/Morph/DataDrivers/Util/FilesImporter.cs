@@ -75,7 +75,12 @@ namespace Morph.DataDrivers.Util
             // files.
             IEnumerable<(Field[][] dataset, bool maxLinesReached)> importResult = inputFiles
                 .TakeWhile(_ => !maxLinesReachedInFile)
-                .Select(file => Import(file, importFunc, ref totalRowsImported));
+                .Select(file =>
+                {
+                    var result = Import(file, importFunc, ref totalRowsImported);
+                    if (result.maxLinesReached) maxLinesReachedInFile = true;
+                    return result;
+                });
 
             return DatasetModule.appendMany(cancellationToken, importResult.SelectMany(t => t.dataset));
         }
