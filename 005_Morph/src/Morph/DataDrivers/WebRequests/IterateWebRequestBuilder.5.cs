@@ -39,7 +39,7 @@ namespace Morph.DataDrivers.WebRequests
 
             // The length of Properties.Item1 sets how many requests are produced, one per row.
             var actionProperties = action.Properties.Item1;
-            var parameters = action.Module.Parameters;
+            var parameters = parameterValues;
 
             var rawPath = action.Path.ToRawCachedProperty(parameters, actionProperties, true, true);
 
