@@ -1,5 +1,6 @@
 #nullable disable
 using System;
+using System.Collections.Generic;
 
 namespace Morph.DataDrivers.WebRequests
 {
@@ -15,9 +16,9 @@ namespace Morph.DataDrivers.WebRequests
         {
             foreach (var item in urlParameters.Items)
             {
-                // Replaces whole keys present in the source, keeps keys only here, and shares the
-                // source's lists rather than copying them.
-                this.Set(item.Key, item.Value);
+                // Replaces whole keys present in the source, keeps keys only here, and copies the
+                // source's lists rather than sharing them.
+                this.Set(item.Key, new List<string>(item.Value));
             }
         }
     }
