@@ -114,7 +114,7 @@ namespace Morph.DataDrivers.WebRequests
                                 // The extended filename* value is preferred over the plain
                                 // filename.
                                 fileName = httpResponseMessage.Content.Headers.ContentDisposition?.FileNameStar
-                                           ?? httpResponseMessage.Content.Headers.ContentDisposition?.FileName;
+                                           ?? httpResponseMessage.Content.Headers.ContentDisposition?.FileName?.Trim('"');
 
                                 if (fileName == null)
                                 {
