@@ -85,8 +85,7 @@ public class WebRequestInternalBuilder
             }
 
             var headerName = pair.Key.Trim();
-            // The lookup uses the trimmed name, but the header is added under the untrimmed
-            // pair.Key.
+            // The lookup and the add both use the trimmed name.
             if (_knownHeadersActions.TryGetValue(headerName, out var action))
             {
                 switch (action)
@@ -94,11 +93,9 @@ public class WebRequestInternalBuilder
                     case HeaderAction.Skip:
                         continue;
                     case HeaderAction.Warning:
-                        var warningDescription =
-                            $"Header '{headerName}' is set or overridden inside a node. This action is deprecated and could lead to unpredictable results. Use the '{headerName}' node instead.";
-                        // Content-Type set among the headers makes this method throw. It is read
+                        // Content-Type set among the headers is skipped here. It is read
                         // instead by NewInternalWebRequest, which uses it to type the body.
-                        throw new Exception(warningDescription);
+                        continue;
                     case HeaderAction.Error:
                         throw new Exception("Header '" + headerName + "' could not be set or overridden.");
                     case HeaderAction.ExtendedProperty:
@@ -107,7 +104,7 @@ public class WebRequestInternalBuilder
                         // and throws on a malformed value.
                         if (webLocation.AllowNonStandardAuthorizationHeader)
                         {
-                            if (!message.Headers.TryAddWithoutValidation(pair.Key, pair.Value))
+                            if (!message.Headers.TryAddWithoutValidation(headerName, pair.Value))
                             {
                                 throw new Exception($"Header '{headerName}' could not be added: invalid encoding or other issues");
                             }
@@ -115,14 +112,14 @@ public class WebRequestInternalBuilder
                             continue;
                         }
 
-                        message.Headers.Add(pair.Key, pair.Value);
+                        message.Headers.Add(headerName, pair.Value);
                         continue;
                     default:
                         throw new NotImplementedException("Action with header not implemented");
                 }
             }
 
-            message.Headers.Add(pair.Key, pair.Value);
+            message.Headers.Add(headerName, pair.Value);
         }
 
         return message;
@@ -210,7 +207,7 @@ public class WebRequestInternalBuilder
                     var warning =
                         $"Body content type for '{webRequest.HttpMethod.ToString().ToUpperInvariant()}' requests will be ignored. Use field 'Body' to set Content-Type and Content-Encoding.";
                     // With no body, a Content-Type header only raises a warning. The header stays
-                    // in the merged set, and NewHttpRequestMessage will later throw on it.
+                    // in the merged set, and NewHttpRequestMessage skips it.
                     validationContext.AddSingleWarning("Content-Type set but has no effect", warning);
                 }
 
