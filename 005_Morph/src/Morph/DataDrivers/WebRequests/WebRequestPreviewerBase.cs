@@ -337,8 +337,8 @@ namespace Morph.DataDrivers.WebRequests
                 if (bytes.Length > 0)
                 {
                     var encoding = Encoding.UTF8;
-                    // Falls back to UTF-8 when there is no Content-Type or no charset. GetEncoding
-                    // throws for a charset name it does not know.
+                    // Falls back to UTF-8 when there is no Content-Type or no charset. A charset
+                    // name that GetEncoding does not know also leaves UTF-8.
                     if (httpResponse.Content.Headers.TryGetValues("Content-Type", out var contentTypes))
                     {
                         var contentType = contentTypes.FirstOrDefault();
@@ -346,7 +346,14 @@ namespace Morph.DataDrivers.WebRequests
                             MediaTypeHeaderValue.TryParse(contentType, out var contentTypeValue) &&
                             !string.IsNullOrEmpty(contentTypeValue.CharSet))
                         {
-                            encoding = Encoding.GetEncoding(contentTypeValue.CharSet);
+                            try
+                            {
+                                encoding = Encoding.GetEncoding(contentTypeValue.CharSet.Trim('"'));
+                            }
+                            catch (ArgumentException)
+                            {
+                                encoding = Encoding.UTF8;
+                            }
                         }
                     }
 
