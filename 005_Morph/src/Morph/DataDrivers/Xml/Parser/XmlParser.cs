@@ -133,9 +133,9 @@ namespace Morph.DataDrivers.Xml.Parser
                 value = String.Join(String.Empty, nodes.Select(e => e.ToString()).Where(a => !String.IsNullOrWhiteSpace(a)));
             if (!_parserOptions.ParseAllAsText)
                 value = value.Trim();
-            // This final Trim runs even when ParseAllAsText is set, so mixed-content values are
-            // always trimmed. The conditional Trim above therefore has no added effect.
-            return value.Trim();
+            // Mixed-content values are trimmed only when values are parsed rather than kept as
+            // text, as with leaf elements and attributes.
+            return value;
         }
 
         private bool ParseElementContent(Dictionary<string, string> values, XElement element, SchemaNode elementTreeNode)
