@@ -97,7 +97,7 @@ namespace Morph.DataDrivers.Xml
             if (groups.Contains(XmlTreeRegistry.PathHelper.GetAttributePathToken()))
             {
                 // Attribute entries are keyed by the last path segment, the attribute name.
-                currentNode.Attributes = groups[XmlTreeRegistry.PathHelper.GetAttributePathToken()].ToDictionary(p => p.Key.Split('/').Last(), a => MakeTreeAttributeNode(a.Key, myChildPath));
+                currentNode.Attributes = groups[XmlTreeRegistry.PathHelper.GetAttributePathToken()].ToDictionary(p => p.Key.Split('/').Last(), a => MakeTreeAttributeNode(a.Key.Split('/').Last(), myChildPath));
             }
 			
             // Text entries are skipped here and get no child node.
