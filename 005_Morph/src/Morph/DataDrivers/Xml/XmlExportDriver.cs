@@ -243,8 +243,12 @@ namespace Morph.DataDrivers.Xml
 			var sb = new StringBuilder();
 			for (var i = 0; i < text.Length; i++) {
 				var ch = text[i];
-				// Each UTF-16 unit is tested alone, so both halves of a surrogate pair are
-				// dropped.
+				// A valid surrogate pair is kept whole; other UTF-16 units are tested alone.
+				if (char.IsHighSurrogate(ch) && i + 1 < text.Length && XmlConvert.IsXmlSurrogatePair(text[i + 1], ch)) {
+					sb.Append(ch).Append(text[i + 1]);
+					i++;
+					continue;
+				}
 				if (!XmlConvert.IsXmlChar(ch))
 					continue;
 				sb.Append(ch);
