@@ -96,8 +96,8 @@ internal sealed class Quadruple<T0, T1, T2, T3>
     [DebuggerHidden]
     public override string ToString()
     {
-        // The format has three placeholders, so the fourth component never shows in the text.
-        string format = "({0},\n{1},\n{2})";
+        // The format has four placeholders, one for each component.
+        string format = "({0},\n{1},\n{2},\n{3})";
         object[] objArray = new object[4];
         objArray[0] = this.m_Item1?.ToString();
         objArray[1] = this.m_Item2?.ToString();
