@@ -54,7 +54,7 @@ internal sealed partial class NamedDatasetDefinition
     }
     public static NamedDatasetDefinition CreateFromDataset(string sourceTableName, string tableName, Dataset dt)
     {
-        return new NamedDatasetDefinition(sourceTableName, tableName, CellRange.FromDataset(dt));
+        return new NamedDatasetDefinition(ParseQualifiedName(sourceTableName), tableName, CellRange.FromDataset(dt));
     }
     /// <summary>
     /// Returns the unquoted part before the first dot; a name without a dot throws.
