@@ -180,6 +180,8 @@ internal sealed class OAuth2AuthStrategy : AuthStrategy, IOAuthConfigBuilder
                     return retriedResponse;
                 }
 
+                retriedResponse.Dispose();
+
                 // A second 401 gets a short random pause, then a session read with false, and that
                 // last response is returned whatever its status.
                 await Task.Delay(rng.Next(100, 500), ct);
