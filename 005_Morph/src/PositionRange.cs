@@ -169,8 +169,8 @@ internal sealed partial class PositionRange: IRange {
 			if (GetStartOffset() <= GetEndOffset()) {
 				end = System.Convert.ToUInt32(GetStartOffset());
 			} else {
-				// ToUInt16 throws OverflowException when start minus 1 exceeds ushort.MaxValue.
-				end = System.Convert.ToUInt16(GetStartOffset() - 1ul);
+				// Start is at most uint.MaxValue here, so start minus 1 always fits in a uint.
+				end = System.Convert.ToUInt32(GetStartOffset() - 1ul);
 			}
 		}
 		return new PositionRange(
