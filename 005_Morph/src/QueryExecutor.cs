@@ -200,8 +200,7 @@ internal sealed partial class QueryExecutor : IRequestBuilder, IRequestConfigura
             if (!attribute.ApplyToMembers)
                 throw new Exception($"{StringResolver.Lookup(-1523444565)}{type}{StringResolver.Lookup(-1523444675)}");
 
-            var properties = type.GetProperties(BindingFlags.Instance | BindingFlags.Public)
-                .Where(property => assemblyNames.Contains(property.PropertyType.Assembly.GetName().ToString()));
+            var properties = type.GetProperties(BindingFlags.Instance | BindingFlags.Public);
 
             foreach (PropertyInfo property in properties)
             {
@@ -228,6 +227,9 @@ internal sealed partial class QueryExecutor : IRequestBuilder, IRequestConfigura
                     if (elementType != null)
                         propertyType = elementType;
                 }
+
+                if (!assemblyNames.Contains(propertyType.Assembly.GetName().ToString()))
+                    continue;
 
                 ScanType(propertyType, depth + 1);
             }
