@@ -139,8 +139,8 @@ internal sealed partial class QvdColumnVocabulary
     __SetFormat(visitor.dualState.GetHighlightedFormat());
   }
   /// <summary>
-  /// Stream variant for vocabularies too large for one buffer; any failure inside the reader is
-  /// reported as a symbol count error.
+  /// Stream variant for vocabularies too large for one buffer; any failure inside the reader other
+  /// than cancellation is reported as a symbol count error.
   /// </summary>
   public void ReadVocabFromStream(FileStream fs, CancellationToken ct)
   {
@@ -157,9 +157,13 @@ internal sealed partial class QvdColumnVocabulary
     {
      QvdLowLevelHelper.ReadLargeVocabFromStream(ref visitor, fs, this.GetLength(), GetNoOfSymbols(), ct);
     }
-    catch (Exception)
+    catch (OperationCanceledException)
     {
-     throw new Exception(Localization.Localizer.Localize(("Invalid number of symbols found in vocabulary")));
+     throw;
+    }
+    catch (Exception ex)
+    {
+     throw new Exception(Localization.Localizer.Localize(("Invalid number of symbols found in vocabulary")), ex);
     }
      if (visitor.cellIndex != noOfSymbols)
     {
