@@ -164,7 +164,7 @@ internal sealed class RedBlackTree<TKey> : SearchTree<TKey, RedBlackNode<TKey>> 
         RedBlackNode<TKey> result = base.DeleteNode(node);
         // Only a black detached node can reduce black height; the fixup starts at the child that
         // took its place, which may be Nil with its Parent pointing there.
-        RedBlackNode<TKey> fixupNode = GetSentinel();
+        RedBlackNode<TKey> fixupNode = Root;
         RedBlackNode<TKey> parent = result.Parent;
         if ((object)parent != (object)GetSentinel())
         {
