@@ -156,7 +156,7 @@ internal sealed class RelationshipXmlFile {
 
 	public string AddRelation(string tableId, CancellationToken cancellationToken) {
 		if (tableId == null) {
-			throw new ArgumentNullException(tableId);
+			throw new ArgumentNullException(nameof(tableId));
 		}
 		
 		string id;
