@@ -37,7 +37,7 @@ internal static class RestApiHelpers
             throw new ArgumentNullException(nameof(webSessionAddress));
         // A null sign-in method setting passes through to the overload, which treats any value
         // other than UserName as token sign-in.
-        return CreateSignInRequest(new Version(2, 0), webSessionAddress.Account, webSessionAddress.Password, webSessionAddress.SiteID, webSessionAddress.SignInMethod);
+        return CreateSignInRequest(sdkApiVersion, webSessionAddress.Account, webSessionAddress.Password, webSessionAddress.SiteID, webSessionAddress.SignInMethod);
     }
 
     /// <summary>
@@ -366,7 +366,7 @@ internal static class RestApiHelpers
     public static Version? MapToRestApiVersion(Version storedTableauVersion)
     {
         if (storedTableauVersion < new Version(2, 1))
-            return new Version("8.3");
+            return null;
         // The dictionary is rebuilt on every call. Keys must be unique, or Add throws
         // ArgumentException when the map is initialised.
         var match = new Dictionary<string, string>()
