@@ -20,7 +20,8 @@ internal sealed class SafeIsoDateTimeConverter : IsoDateTimeConverter
     {
         // Values starting with the minimum date 0001-01-01 read as null, so the target must accept
         // null.
-        if (reader.Value?.ToString()?.StartsWith("0001-01-01") == true)
+        if (reader.Value?.ToString()?.StartsWith("0001-01-01") == true
+            || (reader.Value is DateTime date && date.Date == DateTime.MinValue.Date))
             return null;
 
         return base.ReadJson(reader, objectType, existingValue, serializer);
