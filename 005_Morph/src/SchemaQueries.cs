@@ -31,10 +31,9 @@ internal static partial class SchemaQueries
 		// kept; an empty result gives an empty list, not null.
 		reader.ExecuteReader(sql, cancellationToken, r =>
 		{
-			// The filter is checked against the object name alone, not against the schema column
-			// read from schemaOrdinal.
+			// The filter is checked against the schema column read from schemaOrdinal.
 			string name = r.GetString(nameOrdinal);
-			if (schemasFilter.IsAllowed(name))
+			if (schemasFilter.IsAllowed(r.GetString(schemaOrdinal)))
 				tables.Add(new DbTable(name, r.GetString(schemaOrdinal)));
 		});
 		return tables;
@@ -180,7 +179,7 @@ internal static partial class SchemaQueries
 		// Single quotes in the name and schema are doubled before being placed inside the quoted
 		// literals; for example O'Brien becomes O''Brien. A null name or schema formats as an
 		// empty literal. Distinct removes duplicate name and comment pairs produced by the join.
-		string sql = string.Format("select distinct col.column_name as NAME, col_comments.comments as COMMENT from sys.all_tab_cols col left join sys.all_col_comments col_comments on col.table_name = col_comments.table_name and col.column_name = col_comments.column_name where col.table_name = '{0}' and col.owner='{1}' order by col.column_name",
+		string sql = string.Format("select distinct col.column_name as NAME, col_comments.comments as COMMENT from sys.all_tab_cols col left join sys.all_col_comments col_comments on col.owner = col_comments.owner and col.table_name = col_comments.table_name and col.column_name = col_comments.column_name where col.table_name = '{0}' and col.owner='{1}' order by col.column_name",
 			table.Name?.Replace("'", "''"), table.Schema?.Replace("'", "''"));		
 		
 		// Ordinals 0 and 1 match the NAME and COMMENT columns in the select list above; changing
