@@ -67,11 +67,11 @@ internal sealed partial class ServiceNowTableService {
 		string queryValue = NormalizeQueryValue(searchName);
 		// The server query is only a prefilter. The case-insensitive comparison on the returned
 		// rows decides what counts as a match.
-		ServiceNowTableDefinition match = (await LoadDistinctTablesAsync("/sys_db_object?sysparm_query=name=" + queryValue, cancellationToken).ConfigureAwait(continueOnCapturedContext: false)).FirstOrDefault((ServiceNowTableDefinition definition) => string.Equals(definition.Name, searchName, StringComparison.OrdinalIgnoreCase));
+		ServiceNowTableDefinition match = (await LoadDistinctTablesAsync("name=" + queryValue, cancellationToken).ConfigureAwait(continueOnCapturedContext: false)).FirstOrDefault((ServiceNowTableDefinition definition) => string.Equals(definition.Name, searchName, StringComparison.OrdinalIgnoreCase));
 		if (match != null) {
 			return match;
 		}
-		ServiceNowTableDefinition[] labelMatches = (await LoadDistinctTablesAsync("/sys_db_object?sysparm_query=label=" + queryValue, cancellationToken).ConfigureAwait(continueOnCapturedContext: false)).Where((ServiceNowTableDefinition definition) => string.Equals(definition.Label, searchName, StringComparison.OrdinalIgnoreCase)).ToArray();
+		ServiceNowTableDefinition[] labelMatches = (await LoadDistinctTablesAsync("label=" + queryValue, cancellationToken).ConfigureAwait(continueOnCapturedContext: false)).Where((ServiceNowTableDefinition definition) => string.Equals(definition.Label, searchName, StringComparison.OrdinalIgnoreCase)).ToArray();
 		if (labelMatches.Length == 1) {
 			return labelMatches[0];
 		}
@@ -127,18 +127,19 @@ internal sealed partial class ServiceNowTableService {
 				break;
 			}
 			string superClass = NormalizeQueryValue(current.SuperClassSysId);
-			List<ServiceNowTableDefinition> parents = await LoadDistinctTablesAsync("/sys_db_object?sysparm_query=sys_id=" + superClass, cancellationToken).ConfigureAwait(continueOnCapturedContext: false);
-			if (parents.Count == 0) {
+			List<ServiceNowTableDefinition> parents = await LoadDistinctTablesAsync("sys_id=" + superClass, cancellationToken).ConfigureAwait(continueOnCapturedContext: false);
+			ServiceNowTableDefinition parent = parents.FirstOrDefault((ServiceNowTableDefinition definition) => string.Equals(definition.SysId, current.SuperClassSysId, StringComparison.OrdinalIgnoreCase));
+			if (parent == null) {
 				throw new InvalidOperationException("ServiceNow parent table '" + current.SuperClassSysId + "' for '" + current.Name + "' was not found.");
 			}
-			// Only the first parent row is used. LoadDistinctTablesAsync has already dropped rows
-			// without a name and rows whose name repeats.
-			current = parents[0];
+			// Only the row whose sys_id matches the parent reference is used. LoadDistinctTablesAsync
+			// has already dropped rows without a name and rows whose name repeats.
+			current = parent;
 		}
 		return hierarchy;
 	}
 	private async Task<List<ServiceNowTableDefinition>> LoadDistinctTablesAsync(string query, CancellationToken cancellationToken) {
-		List<JToken> rows = await LoadPagedRecordsAsync("/sys_db_object", "name,label,sys_id", query, cancellationToken, 100).ConfigureAwait(continueOnCapturedContext: false);
+		List<JToken> rows = await LoadPagedRecordsAsync("/sys_db_object", "name,label,sys_id,super_class", query, cancellationToken, 100).ConfigureAwait(continueOnCapturedContext: false);
 		return rows.Select(ToTableDefinition)
 			.Where((ServiceNowTableDefinition definition) => !string.IsNullOrWhiteSpace(definition.Name))
 			.GroupBy((ServiceNowTableDefinition definition) => definition.Name, StringComparer.OrdinalIgnoreCase)
@@ -253,12 +254,12 @@ internal sealed partial class ServiceNowTableService {
 		string label = row.Value<string>("label");
 		return new Pair<string, ServiceNowTableDescriptor.FieldDescriptor>(row.Value<string>("name"), new ServiceNowTableDescriptor.FieldDescriptor(fieldType, hasMaxLength, mandatory, label) {
 			Name = element,
-			Label = element,
+			Label = string.IsNullOrWhiteSpace(label) ? element : label,
 			TypeName = typeName
 		});
 	}
 	private async Task<List<ColumnRecord>> LoadColumnRecordsAsync(IReadOnlyCollection<string> tableNames, IReadOnlyCollection<string> names, CancellationToken cancellationToken) {
-		return (await LoadPagedRecordsAsync("/sys_relationship", "id,name,related_table,related_field", "related_table.IN" + string.Join(",", tableNames) + "^ORrelated_table.IN" + string.Join(",", names), cancellationToken, 1000)).Select((JToken row) => new ColumnRecord(row.Value<string>("name"), row.Value<string>("element"), row.Value<string>("value"), row.Value<string>("label"))).Where((ColumnRecord record) => !string.IsNullOrWhiteSpace(record.TableName) && !string.IsNullOrWhiteSpace(record.ColumnLabel)).ToList();
+		return (await LoadPagedRecordsAsync("/sys_relationship", "id,name,related_table,related_field,element,value,label", "related_table.IN" + string.Join(",", tableNames) + "^ORrelated_table.IN" + string.Join(",", names), cancellationToken, 1000)).Select((JToken row) => new ColumnRecord(row.Value<string>("name"), row.Value<string>("element"), row.Value<string>("value"), row.Value<string>("label"))).Where((ColumnRecord record) => !string.IsNullOrWhiteSpace(record.TableName) && !string.IsNullOrWhiteSpace(record.ColumnLabel)).ToList();
 	}
 	/// <summary>
 	/// Reads every page of a table API query into one list. The query always gets "^ORDERBYsys_id"
