@@ -263,6 +263,11 @@ internal sealed class SharedStringTable
     // This is the depth of si. The loop ends only at the si end tag at this depth, so nested end
     // tags cannot stop it early.
     int depth = xml.Depth;
+    if (xml.IsEmptyElement)
+    {
+      xml.Read();
+      return new SharedStringItem(string.Empty, isRawXml: false);
+    }
     xml.Read(); // go to first child
     while (!(
       xml.Depth == depth && xml.NodeType == XmlNodeType.EndElement && ReferenceEquals(xml.LocalName, this.uniqueNodeName)))
@@ -283,7 +288,7 @@ internal sealed class SharedStringTable
           if (xml.HasAttributes)
           {
             while (xml.MoveToNextAttribute())
-              sb.Append(' ').Append(xml.Name).Append("=\"").Append(xml.Value).Append('"');
+              sb.Append(' ').Append(xml.Name).Append("=\"").Append(System.Security.SecurityElement.Escape(xml.Value)).Append('"');
             xml.MoveToElement();
           }
           if (xml.IsEmptyElement)
@@ -311,8 +316,8 @@ internal sealed class SharedStringTable
           {
             textContent = xml.Value;
           }
-          // Reverse escaping or XML writer will escape already escaped values                      
-          string val = xml.Value.Replace("&lt;", "<").Replace("&gt;", ">").Replace("&amp;", "&");
+          // The reader has decoded the value, so it is escaped again for the raw markup
+          string val = System.Security.SecurityElement.Escape(xml.Value);
           sb.Append(val);
           break;
       }
