@@ -564,10 +564,11 @@ internal sealed class SheetXmlExporter
 			{
 				int depth = reader.Depth;
 				int tablePartCount = 0;
+				bool isEmpty = reader.IsEmptyElement;
 				reader.Read();
 				// The loop walks until the matching end tag at the same depth, counting the table
 				// part entries along the way.
-				while (reader.NodeType != XmlNodeType.EndElement || reader.Depth != depth || reader.LocalName != StringResolver.Lookup(-1523370585))
+				while (!isEmpty && (reader.NodeType != XmlNodeType.EndElement || reader.Depth != depth || reader.LocalName != StringResolver.Lookup(-1523370585)))
 				{
 					if (XmlStreamExtensions.IsElement(reader, StringResolver.Lookup(-1523371091)))
 					{
@@ -581,7 +582,10 @@ internal sealed class SheetXmlExporter
 					reader.Read();
 				}
 				// Moves past the end tag so the main loop continues with the next sibling.
-				reader.Read();
+				if (!isEmpty)
+				{
+					reader.Read();
+				}
 			}
 
 			writer.WriteStartElement(StringResolver.Lookup(-1523370585), _ns);
