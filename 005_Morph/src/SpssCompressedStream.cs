@@ -27,7 +27,7 @@ internal sealed class SpssCompressedStream : Stream
         _scale = scale;
         _dualReader = new DualBinaryReader(stream, System.Text.Encoding.ASCII);
         _dualReader.IsLittleEndian = isLittleEndian;
-        _eof = System.Text.Encoding.ASCII.GetBytes("\x0A\x09\x11\x07");
+        _eof = System.Text.Encoding.ASCII.GetBytes("        ");
         // The missing-value pattern is the scale value in native byte order.
         _eight0x0 = BitConverter.GetBytes(GetScale());
     }
