@@ -121,7 +121,7 @@ namespace SpssLib.FileParser
                         // and is completed by the next chunk.
                         bufferLength += decoder.GetChars(bytes, 0, bytes.Length, decoderBuffer, bufferLength, false);
 
-                        while (wholeBuffer < totalLength && dataVariableRecords[dataPosition].Type == -1 && dataPosition < dataNPositions)
+                        while (wholeBuffer < totalLength && dataPosition < dataNPositions && dataVariableRecords[dataPosition].Type == -1)
                         {
                             bytes = ReadNextValueBytes(record, dataVariableRecords, out vr, ref dataPosition);
                             int dataLengthCorrection = bytes.Length;
