@@ -121,9 +121,9 @@ internal sealed partial class TableManager
 	public int RemoveRows(string name, CancellationToken ct)
 	{
 		RelationshipXmlFile relations = OpenRelations(name);
-		IEnumerable<NonEmptyPair> items = relations.GetRelations();
+		IEnumerable<NonEmptyPair> items = relations.GetRelations().ToList();
 
-		// items is enumerated again by Count, so it is counted after the removals.
+		// items is taken as a list before the removals, so Count returns the number removed.
 		if (items.Any())
 		{
 			foreach (NonEmptyPair item in items)
