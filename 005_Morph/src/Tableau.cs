@@ -6,11 +6,17 @@ using System;
 internal sealed class ExtractHandle : System.IDisposable
 {
     /// <summary>
-    /// A failing native close throws here too, even on the finalizer thread.
+    /// A failing native close is ignored here, since nothing can handle it on the finalizer thread.
     /// </summary>
     ~ExtractHandle()
     {
-        Close();
+        try
+        {
+            Close();
+        }
+        catch (Morph.DataDrivers.Tableau.ExtractApi.TableauException)
+        {
+        }
     }
     public ExtractHandle()
     {
