@@ -99,7 +99,7 @@ internal sealed class WorkbookModel
         // fzg and fzh are an inclusive index range into the sheet list; a reversed pair is
         // rejected.
         if ((int)entry.fzg > (int)entry.fzh)
-            throw new Exception(string.Format("Попытка получить доступ к срезу массиву пуста ('{0}' больше, чем '{1}').", (object)index, (object)index));
+            throw new Exception(string.Format("Попытка получить доступ к срезу массиву пуста ('{0}' больше, чем '{1}').", (object)entry.fzg, (object)entry.fzh));
         // Example: fzg 2, fzh 4 gives 3 entries.
         RecordHeader[] cells = new RecordHeader[(int)entry.fzh - (int)entry.fzg + 1];
         for (ushort cellIndex = entry.fzg; (int)cellIndex <= (int)entry.fzh; ++cellIndex)
