@@ -192,8 +192,8 @@ namespace Morph.DataDrivers.Database.Dispatchers {
                 } catch {
                 }
                 // Nulling the field drops this dispatcher's link to the cancelled call, so a later
-                // request starts with a fresh source and the call's own finally block only repeats
-                // the null.
+                // request starts with a fresh source and the call's own finally block leaves the
+                // field alone.
                 getTablesCancellation = null;
 
             }
