@@ -99,7 +99,7 @@ namespace Morph.DataDrivers.OData
                 return null;
             }
 
-            var code = jToken["message"]?["value"]?.ToString();
+            var code = ((jToken["message"] as JObject)?["value"] as JValue)?.ToString();
             if (!string.IsNullOrEmpty(code))
             {
                 return code;
@@ -111,7 +111,7 @@ namespace Morph.DataDrivers.OData
                 return code;
             }
 
-            code = jToken["message"]?["value"]?["message"]?.ToString();
+            code = ((jToken["message"] as JObject)?["value"] as JObject)?["message"]?.ToString();
             if (!string.IsNullOrEmpty(code))
             {
                 return code;
