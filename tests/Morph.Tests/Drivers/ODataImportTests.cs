@@ -125,4 +125,27 @@ public class ODataImportTests
         await served;
         Assert.Contains("'Orders' is not valid", error.Message);
     }
+    /// <summary>
+    /// An error reply whose "message" is a plain string is turned into an ApiException with the reply's status; the
+    /// error handler does not throw on it.
+    /// </summary>
+    [Fact]
+    public async Task Error_reply_with_a_plain_message_becomes_an_api_exception()
+    {
+        var (listener, baseUrl) = Listen();
+        using var _ = listener;
+        var served = Task.Run(async () =>
+        {
+            await Reply(await listener.GetContextAsync(), "application/xml", Metadata);
+            var query = await listener.GetContextAsync();
+            query.Response.StatusCode = 400;
+            await Reply(query, "application/json", "{\"message\":\"Bad filter\"}");
+        });
+        using var driver = new ODataDriver(new WebLocationDataConnector { BaseUrl = baseUrl });
+
+        var error = await Record.ExceptionAsync(() => driver.ImportEntity(PeopleCommand(), CancellationToken.None));
+
+        await served;
+        Assert.Equal(400, Assert.IsType<Morph.DataDrivers.Integrators.ApiException>(error).Code);
+    }
 }
