@@ -162,6 +162,7 @@ namespace Morph.DataDrivers.Common.Azure
 
         public async Task RevokeTokenAsync()
         {
+            await semaphore.WaitAsync().ConfigureAwait(false);
             try
             {
                 var accounts = await application.GetAccountsAsync();
@@ -172,6 +173,10 @@ namespace Morph.DataDrivers.Common.Azure
             catch (MsalException ex)
             {
                 throw new Exception($"Failed to logout.{Environment.NewLine}{ex}");
+            }
+            finally
+            {
+                semaphore.Release();
             }
         }
 
