@@ -34,9 +34,9 @@ public static partial class Helpers
         var showHiddenEntries = false;
         // WriteRawData commands and .xls files go through Excel automation, which only runs on
         // Windows. Every other command and extension uses the native import driver. The extension
-        // check is case-sensitive, so ".XLS" takes the native path.
+        // check ignores case, so ".XLS" also takes the automation path.
         return (
-            !useCOM && Path.GetExtension(fileName) != ".xls"
+            !useCOM && !string.Equals(Path.GetExtension(fileName), ".xls", StringComparison.OrdinalIgnoreCase)
                 ? GetWorkbookEntriesFromDriver(fileName, ExcelCommandListSheetsRangesMode.SheetsOnly, showHiddenEntries, cancellationToken)
                 : !OperatingSystem.IsWindows()
                     ? throw new PlatformNotSupportedException("Legacy XLS files are supported on the Windows OS only.")
