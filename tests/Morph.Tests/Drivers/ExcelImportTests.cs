@@ -4,10 +4,14 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading;
+using System.Xml;
 using Morph.CSContracts;
+using Morph.CSContracts.Util;
 using Morph.CSContracts.Actions;
 using Morph.CSContracts.Parameters;
 using Morph.DataDrivers.Excel.Import;
+using Morph.DataDrivers.Excel.Import.Model;
+using Morph.DataDrivers.Excel.Import.Xml.Worksheet;
 using Morph.CSContracts.DataConnectors;
 using Morph.Engine;
 using Morph.FSContracts;
@@ -153,6 +157,36 @@ public sealed class ExcelImportTests : IDisposable
 
         Assert.Equal(names, string.Join(",", fields.Select(f => f.Name)));
         Assert.Equal(new object[] { "Data" }, Values(fields[0]));
+    }
+
+    // Rows 1..3 of column A of an .xlsx sheet's XML as the range reader reads them (the driver can't open an .xlsx
+    // here: see ExcelExportDriverTests).
+    private static object[] ColumnA(string rows)
+    {
+        string xml = "<worksheet xmlns=\"http://schemas.openxmlformats.org/spreadsheetml/2006/main\"><sheetData>" + rows + "</sheetData></worksheet>";
+        using var stream = new PrefetchProxyStream(new MemoryStream(Encoding.UTF8.GetBytes(xml)));
+        using var reader = XmlReader.Create(stream);
+        reader.ReadToFollowing("sheetData", "http://schemas.openxmlformats.org/spreadsheetml/2006/main");
+        var column = new ProtoColumn("A");
+        new WorksheetRangeReader(reader, stream, SharedStringsTable.CreateEmpty(), new IProtoColumn[] { column }, false)
+            .ReadRange(new[] { -1, 0 }, 1, 3, CancellationToken.None);
+        return Values(column.ToField());
+    }
+
+    [Fact]
+    public void An_inline_string_cell_of_an_xlsx_sheet_keeps_its_text()
+    {
+        object[] values = ColumnA("<row r=\"1\"><c r=\"A1\" t=\"inlineStr\"><is><t>apple</t></is></c></row><row r=\"2\"><c r=\"A2\"><v>3</v></c></row>");
+
+        Assert.Equal(new object[] { "apple", 3m, Cell.Nothing.ToString() }, values);
+    }
+
+    [Fact]
+    public void A_row_after_an_empty_row_element_of_an_xlsx_sheet_is_read()
+    {
+        object[] values = ColumnA("<row r=\"1\"><c r=\"A1\"><v>3</v></c></row><row r=\"2\"/><row r=\"3\"><c r=\"A3\"><v>5.5</v></c></row>");
+
+        Assert.Equal(new object[] { 3m, Cell.Nothing.ToString(), 5.5m }, values);
     }
 
     [Fact]
