@@ -45,6 +45,10 @@ public partial class ServerLinkAdapter : FileManagerAdapter
             // The check passes when the local file is absent; only an existing file raises the
             // conflict, which onDownloadedFileExists may resolve without asking.
             FileTaskConflictResolution resolution = await CheckForConflictsInteractive((CancellationToken _) => Task.FromResult(!File.Exists(filePath)), tuple);
+            if (resolution == FileTaskConflictResolution.Fail)
+            {
+                throw new IOException(GetDownloadedFileExistsMessage(remoteFilename));
+            }
             if (resolution == FileTaskConflictResolution.Skip)
             {
                 continue;
