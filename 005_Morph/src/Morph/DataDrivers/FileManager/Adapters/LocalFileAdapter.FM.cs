@@ -50,6 +50,8 @@ public partial class LocalFileAdapter : FileManagerAdapter
                     continue;
                 case FileTaskConflictResolution.Abort:
                     return;
+                case FileTaskConflictResolution.Fail:
+                    throw new IOException(GetDownloadedFileExistsMessage(sourceFile));
             }
             
             //source existence check
