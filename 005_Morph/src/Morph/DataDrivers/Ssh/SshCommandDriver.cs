@@ -56,7 +56,15 @@ namespace Morph.DataDrivers.Ssh
             cancellationToken.ThrowIfCancellationRequested();
 
             SshClient client = new SshClient(connectionInfo);
-            client.Connect();
+            try
+            {
+                client.Connect();
+            }
+            catch
+            {
+                client.Dispose();
+                throw;
+            }
 
             return client;
         }
