@@ -34,6 +34,8 @@ namespace Morph.DataDrivers.FileTransfer.Service
             // An empty or blank remote path falls back to the configured upload root alias.
             if (string.IsNullOrWhiteSpace(remoteFolderPath))
                 remoteFolderPath = LocalizeString.Param("UploadRootAlias");
+            if (!Directory.Exists(localFolderPath))
+                throw new DirectoryNotFoundException($"Local source folder {localFolderPath} doesn't exist");
             FileSystemUtil.CheckFolder(localFolderPath, true);
             remoteFolderPath = PrepareRemoteFolderPath(remoteFolderPath);
             // The uploaded folder keeps its local name inside the target, e.g. local "C:/data/in"
