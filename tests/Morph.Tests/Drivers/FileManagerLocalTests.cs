@@ -80,6 +80,38 @@ public sealed class FileManagerLocalTests : IDisposable
         Assert.Equal("hello", File.ReadAllText(Path.Combine(folder, "out", "b.txt")));
     }
     [Fact]
+    public async Task Abort_on_a_copied_file_conflict_in_a_subfolder_stops_the_whole_folder_copy()
+    {
+        foreach (var sub in new[] { "d1", "d2" })
+        {
+            Directory.CreateDirectory(Path.Combine(folder, "in", "data", sub));
+            Directory.CreateDirectory(Path.Combine(folder, "out", "data", sub));
+            File.WriteAllText(Path.Combine(folder, "in", "data", sub, "a.txt"), "new");
+            File.WriteAllText(Path.Combine(folder, "out", "data", sub, "a.txt"), "old");
+        }
+        var engine = new FileManagerEngine(() => new DataConnectorCollection(), NoLocationRepository.Instance, () => null,
+            DispatchProxy.Create<IServerConnectionProvider, NoServer>(), null, null, new NoOpLicenseFilter());
+        var prompts = 0;
+        // Each conflict asks the user; the answer is Abort every time.
+        engine.TaskUpdated += (task, property) =>
+        {
+            if (property == nameof(FileTask.State) && task.State == FileTaskState.UserActionRequired)
+            {
+                prompts++;
+                task.Choose(FileTaskChoice.Abort, false, CancellationToken.None);
+            }
+        };
+
+        var source = await OpenLocal(engine, "in");
+        var target = await OpenLocal(engine, "out");
+        var result = await engine.CopyFolder(source, target, "data", OnCopiedFileExists.Ask);
+
+        Assert.Equal(FileTaskState.Completed, result.State);
+        Assert.Equal(1, prompts);
+        Assert.Equal("old", File.ReadAllText(Path.Combine(folder, "out", "data", "d1", "a.txt")));
+        Assert.Equal("old", File.ReadAllText(Path.Combine(folder, "out", "data", "d2", "a.txt")));
+    }
+    [Fact]
     public async Task Factory_built_engine_restores_a_saved_local_location_and_lists_it()
     {
         File.WriteAllText(Path.Combine(folder, "in", "a.csv"), "x");
