@@ -87,8 +87,7 @@ namespace Morph.DataDrivers.WebRequests
             {
                 if (!string.IsNullOrEmpty(keyValue.Key))
                 {
-                    // The lookup uses the trimmed name, but the header is added under the
-                    // untrimmed key.
+                    // The lookup and the add both use the trimmed name.
                     var key = keyValue.Key.Trim();
 
                     if (headerResolution.TryGetValue(key, out var resolution))
@@ -111,18 +110,18 @@ namespace Morph.DataDrivers.WebRequests
                                 // value and throws on a malformed one.
                                 if (webLocationDataConnector.AllowNonStandardAuthorizationHeader)
                                 {
-                                    if (!httpRequestMessage.Headers.TryAddWithoutValidation(keyValue.Key, keyValue.Value))
+                                    if (!httpRequestMessage.Headers.TryAddWithoutValidation(key, keyValue.Value))
                                         throw new Exception($"Http header '{key}' does not support non-standard formats");
                                 }
                                 else
                                 {
-                                    httpRequestMessage.Headers.Add(keyValue.Key, keyValue.Value);
+                                    httpRequestMessage.Headers.Add(key, keyValue.Value);
                                 }
                                 break;
                             case HttpHeaderResolution.CanAdd:
                                 // Added without validation so that User-Agent strings the typed
                                 // parser rejects, including the empty default, still go through.
-                                if (!httpRequestMessage.Headers.TryAddWithoutValidation(keyValue.Key, keyValue.Value))
+                                if (!httpRequestMessage.Headers.TryAddWithoutValidation(key, keyValue.Value))
                                     throw new Exception($"Http header '{key}' does not support non-standard formats");
                                 break;
                             default:
@@ -131,7 +130,7 @@ namespace Morph.DataDrivers.WebRequests
                     }
                     else
                     {
-                        httpRequestMessage.Headers.Add(keyValue.Key, keyValue.Value);
+                        httpRequestMessage.Headers.Add(key, keyValue.Value);
                     }
                 }
             }
