@@ -70,7 +70,7 @@ namespace SpssLib.FileParser
                         decoderCharPosition += decoder.GetChars(rawRecordBytes, 0, rawRecordBytes.Length, utf8CharBuffer, decoderCharPosition);
                         // Appends continuation records until the declared byte length is covered.
                         while (bytesReadSoFar < segmentLength // bytes read within var < var size
-                            && (varRecords[valueIndex].Type == -1 && valueIndex < varRecordsCount)) // ...and bytes available
+                            && (valueIndex < varRecordsCount && varRecords[valueIndex].Type == -1)) // ...and bytes available
                         {
                             rawRecordBytes = ReadRecordRawBytes(currentBlock, varRecords, out varRecord, ref valueIndex);
 
