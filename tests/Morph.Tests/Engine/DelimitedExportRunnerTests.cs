@@ -160,4 +160,28 @@ public class DelimitedExportRunnerTests : IDisposable
         Assert.Equal(new[] { "t:North f:17.5", "m: l:True" },
             rows.Select(r => string.Join(" ", r.Elements("c").Select(c => c.Attribute("t").Value + ":" + c.Value))));
     }
+
+    // With "Remove the character" the characters XML does not allow are dropped, but a character outside the basic
+    // plane (a surrogate pair) is valid XML and stays in the text.
+    [Fact]
+    public void ExportXml_removing_prohibited_characters_keeps_characters_outside_the_basic_plane()
+    {
+        var project = new Project();
+        var table = new Table("Notes");
+        project.StartModule.Groups[0].Tables.Add(table);
+        string output = Path.Combine(_folder, "notes");
+        var export = new ExportXmlAction { FileName = new TypifiedPath(output, TypifiedPathType.Path),
+            ProhibitedCharacterOption = ExportXmlProhibitedCharacterOption.Remove };
+        table.Actions.Add(export);
+        export.FirstInput = new ActionMetaDataset(null) { Dataset = new Dataset(new[]
+        {
+            new Field("Note", new UncompressedColumn(new[] { Cell.NewText("Sunny \U0001F600") })),
+        }) };
+        var context = new EvaluationContext(new Model(project.StartModule), null, CancellationToken.None, null, "test");
+
+        DispatchedRunnerTests.Dispatch(export, context);
+
+        var cell = System.Xml.Linq.XDocument.Load(output + ".xml").Root.Element("body").Element("r").Element("c");
+        Assert.Equal("Sunny \U0001F600", cell.Value);
+    }
 }
