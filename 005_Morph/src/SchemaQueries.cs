@@ -34,7 +34,7 @@ internal static partial class SchemaQueries
 			// The filter is checked against the schema column read from schemaOrdinal.
 			string name = r.GetString(nameOrdinal);
 			if (schemasFilter.IsAllowed(r.GetString(schemaOrdinal)))
-				tables.Add(new DbTable(name, r.GetString(schemaOrdinal)));
+				tables.Add(new DbTable(r.GetString(schemaOrdinal), name));
 		});
 		return tables;
 	}
