@@ -176,9 +176,9 @@ internal sealed class ServiceNowExportClient(
 				var bodyText = System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(encodedBody));
 				if (!string.IsNullOrWhiteSpace(bodyText))
 				{
-					var body = JToken.Parse(bodyText);
-					var message = body["error"]?["message"]?.ToString();
-					var detail = body["error"]?["detail"]?.ToString();
+					var error = (JToken.Parse(bodyText) as JObject)?["error"] as JObject;
+					var message = error?["message"]?.ToString();
+					var detail = error?["detail"]?.ToString();
 					detail = Flatten(detail);
 					message = Flatten(message);
 					if (!string.IsNullOrWhiteSpace(detail))
