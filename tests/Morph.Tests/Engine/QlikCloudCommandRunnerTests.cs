@@ -135,4 +135,34 @@ public class QlikCloudCommandRunnerTests
         Assert.IsType<InvalidCastException>(error);
         Assert.Equal(("POST", "/api/v1/reloads"), Assert.Single(seen.Select(r => (r.Method, r.Url))));
     }
+
+    // Delete file in a space, bound to no app: the files are listed in that space's data connection only (as the
+    // tenant answers: no appId lists the files of no app), so a file of the same name in another space stays.
+    [Fact]
+    public async Task Delete_file_in_a_space_deletes_the_file_of_that_space()
+    {
+        var (listener, baseUrl) = ConnectorRunnerTests.Listen();
+        using var server = listener;
+        var seen = new ConcurrentQueue<(string Method, string Url, string Auth, string Body)>();
+        var files = new[] { ("f-0", "dc-0", "sales.csv"), ("f-1", "dc-1", "sales.csv") };
+        using var stop = Serve(listener, seen, (method, url) =>
+            url == "/api/v1/spaces" ? (200, "{\"data\":[{\"id\":\"sp-1\",\"name\":\"Finance\"}]}")
+            : url == "/api/v1/data-connections?ownerId=sp-1" ? (200, "{\"data\":[{\"id\":\"dc-1\",\"name\":\"DataFiles\",\"spaceId\":\"sp-1\"}]}")
+            : method == "GET" && url.StartsWith("/api/v1/data-files") ? (200, "{\"data\":["
+                + string.Join(",", files.Where(f => !url.Contains("connectionId=") || url.Contains("connectionId=" + f.Item2))
+                    .Select(f => $"{{\"id\":\"{f.Item1}\",\"name\":\"{f.Item3}\"}}")) + "]}")
+            : method == "DELETE" && url.StartsWith("/api/v1/data-files/") ? (204, "")
+            : (404, "{\"errors\":[{\"message\":\"not found\"}]}"));
+        var (action, context) = Place(baseUrl);
+        action.CommandType = QlikCloudCommandType.DeleteFile;
+        action.CommandDeleteFile.InSpace = true;
+        action.CommandDeleteFile.SpaceName = new TypifiedText(TypifiedTextType.Text) { Value = "Finance" };
+        action.CommandDeleteFile.BoundToApp = false;
+        action.CommandDeleteFile.RemoteFilePath = new TypifiedText(TypifiedTextType.Text) { Value = "sales.csv" };
+
+        await Task.Run(() => DispatchedRunnerTests.Dispatch(action, context));
+        stop.Cancel();
+
+        Assert.Equal("/api/v1/data-files/f-1", Assert.Single(seen, r => r.Method == "DELETE").Url);
+    }
 }
