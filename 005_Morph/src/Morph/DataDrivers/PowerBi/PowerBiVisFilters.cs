@@ -121,7 +121,7 @@ public static class PowerBiVisFilters
             return "datetime" + StringUtil.InQuotes(query);
         }
         // pass the value through if it isn't a date, so the error is clearly visible
-        return StringUtil.InQuotes(value);
+        return ToUrlValueStringish(value);
     }
 
     /// <summary>
