@@ -235,8 +235,9 @@ public partial class SharePointCommandDriver : IDisposable
         // example "a/b/c.txt/" gives "c.txt".
         var fileName = relativeFilePath.Split('/').LastOrDefault(part => !string.IsNullOrWhiteSpace(part));
 
-        // Separators are normalized before the path is embedded in the quoted URL argument.
-        var path = "/_api/web/GetFileByServerRelativeUrl('" + NormalizeSeparators(relativeFilePath) + "')/$value";
+        // Separators are normalized and quotes doubled before the path is embedded in the quoted
+        // URL argument.
+        var path = "/_api/web/GetFileByServerRelativeUrl('" + NormalizeSeparators(relativeFilePath).Replace("'", "''") + "')/$value";
         var url = new Uri(siteUrl.TrimEnd('/') + path).ToString();
 
         long? length = null;
