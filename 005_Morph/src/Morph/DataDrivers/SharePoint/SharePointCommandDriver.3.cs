@@ -107,9 +107,8 @@ public partial class SharePointCommandDriver : IDisposable
         // complete header value.
         var accessToken = await ReadSiteUrlAsync(cancellationToken);
 
-        // The path is placed inside single quotes in the URL, so a path that contains a quote
-        // changes the request.
-        var url = $"_api/web/GetFileByServerRelativeUrl('{NormalizeSeparators(fileUrl)}')/CheckOut()";
+        // The path is placed inside single quotes in the URL, so its quotes are doubled.
+        var url = $"_api/web/GetFileByServerRelativeUrl('{NormalizeSeparators(fileUrl).Replace("'", "''")}')/CheckOut()";
 
         // A relative URL resolves against _sharePointUrl according to URI rules: without a
         // trailing slash, the last segment of the base is replaced.
@@ -166,7 +165,7 @@ public partial class SharePointCommandDriver : IDisposable
         // must reuse this same id for every later chunk of the session.
         var uploadId = Guid.NewGuid();
 
-        var startUploadUrl = $"_api/web/GetFileByServerRelativeUrl('{NormalizeSeparators(targetPath)}')"
+        var startUploadUrl = $"_api/web/GetFileByServerRelativeUrl('{NormalizeSeparators(targetPath).Replace("'", "''")}')"
             + $"{StringResolver.Lookup(-1523450710)}{uploadId}')";
 
         var startUploadTarget = new Uri(new Uri(_sharePointUrl), startUploadUrl).ToString();
