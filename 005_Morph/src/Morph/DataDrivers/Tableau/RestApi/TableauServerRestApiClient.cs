@@ -260,7 +260,7 @@ namespace Morph.DataDrivers.Tableau.RestApi
         /// </summary>
         public async Task<AuthData?> SignInWithApiVersionCheckAsync(Version currentApiVersion, string username, string password, string siteName, TableauSignInMethod signInMethod, CancellationToken token)
         {
-            var response = await SignInAsync(currentApiVersion, username, password, siteName, signInMethod, token);
+            using var response = await SignInAsync(currentApiVersion, username, password, siteName, signInMethod, token);
             if (response.IsSuccessStatusCode)
                 return await ParseSignInResponseAsync(response);
 
