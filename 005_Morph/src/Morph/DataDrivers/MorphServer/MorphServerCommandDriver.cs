@@ -833,7 +833,10 @@ namespace Morph.DataDrivers.MorphServer
                 // request at once.
                 if (awaitCompletion && computation != null && cancellationToken.IsCancellationRequested)
                 {
-                    await connection.ApiClient.CancelComputationAsync(connection.ApiSession, connection.SpaceName, computation.ComputationId, new CancellationTokenSource(TimeSpan.FromSeconds(5)).Token);
+                    using (var cancelCts = new CancellationTokenSource(TimeSpan.FromSeconds(5)))
+                    {
+                        await connection.ApiClient.CancelComputationAsync(connection.ApiSession, connection.SpaceName, computation.ComputationId, cancelCts.Token);
+                    }
                 }
             }
         }
