@@ -146,9 +146,8 @@ namespace Morph.DataDrivers.Text
 				_ParseLine(ref line0, ref currentLine, maxLineLength, 0, out remainingStringStart);
 			}
 
-			// Concatenation treats a null line or break as empty, so at end of stream this returns
-			// an empty string, not null.
-			return line0 + currentLine;
+			// At end of stream the line is null and null is returned, so ReadLines stops there.
+			return line0 == null ? null : line0 + currentLine;
 		}
 
 		/// <summary>
