@@ -30,7 +30,16 @@ namespace Morph.DataDrivers.Text
 
 		public static DelimitedTextParser ParseFile(string fileName, Encoding encoding, char[] separator, bool ignoreQuoting, CancellationToken token)
 		{
-			return new DelimitedTextParser(FileStreamLike.Create(fileName, encoding, token), separator, ignoreQuoting, token);
+			FileStreamLike streamLike = FileStreamLike.Create(fileName, encoding, token);
+			try
+			{
+				return new DelimitedTextParser(streamLike, separator, ignoreQuoting, token);
+			}
+			catch
+			{
+				streamLike.Dispose();
+				throw;
+			}
 		}
 
 		public static DelimitedTextParser ParseText(string text, char[] separator, bool ignoreQuoting, CancellationToken token)
