@@ -137,6 +137,29 @@ public class DelimitedExportRunnerTests : IDisposable
         Assert.Equal(new[] { "Amount", "17,50", "5,00" }, File.ReadAllLines(output + ".txt"));
     }
 
+    // Appended to a file that already holds lines, the column header is not written again in the middle of the data.
+    [Fact]
+    public void ExportPlainText_appended_to_a_file_with_lines_writes_no_second_header()
+    {
+        var project = new Project();
+        var table = new Table("Sales");
+        project.StartModule.Groups[0].Tables.Add(table);
+        string output = Path.Combine(_folder, "amounts");
+        File.WriteAllLines(output + ".txt", new[] { "Amount", "3" });
+        var export = new ExportPlainTextAction { FileName = new TypifiedPath(output, TypifiedPathType.Path), ColumnName = "Amount",
+            WriteColumnHeader = true, ExportMode = ExportPlainTextMode.Append };
+        table.Actions.Add(export);
+        export.FirstInput = new ActionMetaDataset(null) { Dataset = new Dataset(new[]
+        {
+            new Field("Amount", new UncompressedColumn(new[] { Cell.NewNumber(17m), Cell.NewNumber(5m) })),
+        }) };
+        var context = new EvaluationContext(new Model(project.StartModule), null, CancellationToken.None, null, "test");
+
+        ExportActions.ExportPlainText(context, export);
+
+        Assert.Equal(new[] { "Amount", "3", "17", "5" }, File.ReadAllLines(output + ".txt"));
+    }
+
     // The XML export as the dispatch runs it: each cell is written with its kind (f number, l boolean, t text, m missing).
     [Fact]
     public void ExportXml_through_the_dispatch_writes_each_cell_with_its_kind()
