@@ -67,4 +67,25 @@ public class TableauItemSelectorDriverTests
         Assert.IsType<TableauItemSelectorDriver.WorkbookItem>(sales[1]);
         Assert.Equal(new[] { "/api/3.19/sites/site-9/projects", "/api/3.19/sites/site-9/projects?pageNumber=2", "/api/3.19/sites/site-9/workbooks" }, log.Skip(2));
     }
+
+    /// <summary>
+    /// A saved view whose project is not among the site's projects (made after they were listed) has no path
+    /// in the tree: the path is empty rather than a failure.
+    /// </summary>
+    [Fact]
+    public async Task Path_to_a_view_whose_project_is_not_listed_is_empty()
+    {
+        var (listener, baseUrl) = Morph.Tests.Engine.ConnectorRunnerTests.Listen();
+        using var server = listener;
+        var (host, _, served) = Serve(listener, baseUrl, 4);
+        var connector = new TableauDataConnector { Host = host, Account = "ann", Password = "pw", SiteID = "sales" };
+        var saved = new Morph.CSContracts.Catalog.Results.TableauAssetResult
+            { ProjectId = "p9", ProjectName = "New", WorkbookId = "w9", WorkbookName = "Q3", ViewId = "v9", ViewName = "Totals" };
+
+        var driver = await TableauItemSelectorDriver.CreateAsync(connector, CancellationToken.None);
+        var path = await driver.GetPathToViewAsync(new TableauViewSelectorCurrentState(saved), CancellationToken.None);
+
+        await served;
+        Assert.Empty(path);
+    }
 }
