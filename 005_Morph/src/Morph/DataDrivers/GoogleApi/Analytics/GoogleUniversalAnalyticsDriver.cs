@@ -243,8 +243,8 @@ public class GoogleUniversalAnalyticsDriver : GoogleAnalyticsDriverBase
         QueryArgs queryArgs = new()
         {
             [Morph.DataDrivers.Common.Uri.QueryArg.Id] = id,
-            [Morph.DataDrivers.Common.Uri.QueryArg.StartDate] = startDate.ToString("yyyy-MM-dd"),
-            [Morph.DataDrivers.Common.Uri.QueryArg.EndDate] = endDate.ToString("yyyy-MM-dd"),
+            [Morph.DataDrivers.Common.Uri.QueryArg.StartDate] = startDate.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture),
+            [Morph.DataDrivers.Common.Uri.QueryArg.EndDate] = endDate.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture),
             [Morph.DataDrivers.Common.Uri.QueryArg.Metrics] = string.Join(",", metrics.Where((string a) => !string.IsNullOrWhiteSpace(a)))
         };
         if (dimensions.Any())
