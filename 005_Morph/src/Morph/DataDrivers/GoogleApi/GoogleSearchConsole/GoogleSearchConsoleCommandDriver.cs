@@ -6,6 +6,7 @@ using Morph.FSContracts;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Net.Http;
 using System.Threading;
@@ -80,8 +81,8 @@ namespace Morph.DataDrivers.GoogleApi.GoogleSearchConsole
             var queryArgs = new QueryArgs
             {
                 [QueryArg.Id] = Uri.EscapeDataString(siteUrl),
-                [QueryArg.StartDate] = startDate.ToString("yyyy-MM-dd"),
-                [QueryArg.EndDate] = endDate.ToString("yyyy-MM-dd"),
+                [QueryArg.StartDate] = startDate.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture),
+                [QueryArg.EndDate] = endDate.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture),
             };
 
             // Blank dimension names are dropped so they take no schema column and are not sent in
