@@ -90,7 +90,7 @@ namespace Morph.DataDrivers.Common.Mapping
                         out var items)
                     && !items.IsNullOrEmpty())
                 {
-                    queryParameters.AddRange(items.Select(x => new KeyValuePair<string, string>(queryName, x)));
+                    queryParameters.AddRange(items.Where(x => x != null).Select(x => new KeyValuePair<string, string>(queryName, x)));
                 }
             }
 
