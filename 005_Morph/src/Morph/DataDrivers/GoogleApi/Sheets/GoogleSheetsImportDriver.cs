@@ -162,8 +162,9 @@ namespace Morph.DataDrivers.GoogleApi.Sheets
             IThrottle throttle, string fileId, string worksheetName,
             GoogleSheetsImportDriverOptions options, CancellationToken token)
         {
-            var file = await GoogleDriveUtil.GetFileByIdAsync(
-                GoogleDriveUtil.CreateDriveService(credential), fileId, token);
+            File file;
+            using (var driveService = GoogleDriveUtil.CreateDriveService(credential))
+                file = await GoogleDriveUtil.GetFileByIdAsync(driveService, fileId, token);
             if (file == null)
                 throw new Exception("Google Drive file " + fileId + " does not exist");
             if (file.MimeType != GoogleApiUtil.rsa)
