@@ -203,9 +203,7 @@ public sealed class MicrosoftDataverseDriver : IDisposable
 
     public async Task<List<string>> ImportEntities(CancellationToken token)
     {
-        // This call passes CancellationToken.None, so the token given to the method does not
-        // cancel the request.
-        var jTokens = await _queryExecutor.GetTokensAsync(QueryArgs.RawQuery(@"EntityDefinitions"), RequestBodyFactory.Get, FilterArgs.None, CancellationToken.None);
+        var jTokens = await _queryExecutor.GetTokensAsync(QueryArgs.RawQuery(@"EntityDefinitions"), RequestBodyFactory.Get, FilterArgs.None, token);
         return jTokens
                 .SelectMany(x => x.SelectTokens(@"value[*].LogicalName"))
                 .ToArray()
@@ -340,7 +338,7 @@ public sealed class MicrosoftDataverseDriver : IDisposable
     public async Task<List<string>> ImportEntityAttributes(string entityName, CancellationToken token)
     {
         var jTokens = await _queryExecutor
-            .GetTokensAsync(QueryArgs.RawQuery(@"EntityDefinitions(LogicalName='" + EscapeLiteral(entityName) + @"')/Attributes"), RequestBodyFactory.Get, FilterArgs.None, CancellationToken.None);
+            .GetTokensAsync(QueryArgs.RawQuery(@"EntityDefinitions(LogicalName='" + EscapeLiteral(entityName) + @"')/Attributes"), RequestBodyFactory.Get, FilterArgs.None, token);
         return jTokens
                 .SelectMany(x => x.SelectTokens(@"value[*]")
                     .Where(a => a.SelectToken(@"AttributeTypeName.Value")?.ToString() != @"VirtualType")
