@@ -522,12 +522,12 @@ public sealed class ODataDriver : IDisposable
                     columnType = GetODataColumnType(metadataXml, url, filter.SelectedField);
                 }
 
-                // Each filter part is followed by "&", so the joined value ends with a trailing
-                // "&".
-                whereSql += $"{filter.GetQueryPart(command.Action, columnType, isV4)}&";
+                // Each part begins with its own link ("and" or "or"; none for the first filter), so
+                // the parts are joined by a space alone.
+                whereSql += $"{filter.GetQueryPart(command.Action, columnType, isV4)} ";
             }
 
-            args.Add(new ("$filter", whereSql));
+            args.Add(new ("$filter", whereSql.Trim()));
         }
 
         if (command.ImportSelectedColumns is true) {
