@@ -109,6 +109,45 @@ public class ODataImportTests
         Assert.Contains("Id gt 2L", await served);
     }
 
+    /// <summary>
+    /// Two filters as the filter editor keeps them (the first without a link, the next linked by "and"): each part
+    /// carries its own link, so the $filter reads as one predicate with no separator left over.
+    /// </summary>
+    [Fact]
+    public async Task Two_filters_make_one_predicate_linked_by_the_second_filters_operator()
+    {
+        var (listener, baseUrl) = Listen();
+        using var _ = listener;
+        var served = Task.Run(async () =>
+        {
+            await Reply(await listener.GetContextAsync(), "application/xml", Metadata);
+            var query = await listener.GetContextAsync();
+            var filter = query.Request.QueryString["$filter"];
+            await Reply(query, "application/json", "{\"value\":[]}");
+            return filter;
+        });
+        var command = PeopleCommand();
+        command.ODataFilters.Add(new ODataFilter
+        {
+            SelectedField = "Id",
+            Condition = ODataFilterComparisonOperator.GreaterThan,
+            ComparisonValue = new TypifiedTextDate("2", TypifiedTextDateType.Text),
+            FilterOperator = ODataFilterOperator.None,
+        });
+        command.ODataFilters.Add(new ODataFilter
+        {
+            SelectedField = "Name",
+            Condition = ODataFilterComparisonOperator.Equals,
+            ComparisonValue = new TypifiedTextDate("Bob", TypifiedTextDateType.Text),
+            FilterOperator = ODataFilterOperator.And,
+        });
+        using var driver = new ODataDriver(new WebLocationDataConnector { BaseUrl = baseUrl });
+
+        await driver.ImportEntity(command, CancellationToken.None);
+
+        Assert.Equal("Id gt 2L and Name eq 'Bob'", await served);
+    }
+
     /// <summary>An entity set that $metadata does not name is refused before it is asked for.</summary>
     [Fact]
     public async Task Entity_missing_from_the_metadata_is_refused()
