@@ -87,6 +87,33 @@ public class MorphServerCommandRunnerTests
         Assert.Equal(new[] { Morph.FSContracts.Cell.NewText("/sales.csv"), Morph.FSContracts.Cell.NewNumber(8m) }, result.Fields.Select(f => f[0]));
     }
 
+    // Rename file onto a name the folder holds, with overwrite, of a file that is not there (missing files let pass):
+    // the file at the new name is moved aside for the rename and gets its name back when there is nothing to rename.
+    [Fact]
+    public async Task Rename_of_a_missing_file_onto_an_existing_one_keeps_the_existing_file()
+    {
+        using var factory = new StartedWebConsole().WithWebHostBuilder(host => host
+            .UseSetting("sysfolder", Directory.CreateTempSubdirectory("morph-srvcmd-").FullName).UseSetting("port", "0"));
+        factory.UseKestrel();
+        factory.StartServer();
+        await WebConsoleSpaceFilesTests.AllowAnonymousFiles(factory.Services);
+        await WebConsoleSpaceFilesTests.AgentRunning(factory.Services);
+        var address = factory.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>()!.Addresses.First(a => a.StartsWith("http"));
+        var publicFolder = factory.Services.GetRequiredService<ISpacesManager>().GetDefaultSpace().SpaceSettings.PublicFolder;
+        File.WriteAllText(Path.Combine(publicFolder, "sales.csv"), "a,b\n1,2\n");
+        var action = new MorphServerCommandAction { CommandType = MorphServerCommandType.RenameFile };
+        action.CommandRenameFile.OldFilePath = new TypifiedText(TypifiedTextType.Text) { Value = "/sales-old.csv" };
+        action.CommandRenameFile.NewName = new TypifiedText(TypifiedTextType.Text) { Value = "sales.csv" };
+        action.CommandRenameFile.FileExistsOption = FileExistsOption.Overwrite;
+        action.CommandRenameFile.FileNotFoundOption = FileNotFoundOption.None;
+        var context = Place(action, address);
+
+        await Task.Run(() => DispatchedRunnerTests.Dispatch(action, context));
+
+        Assert.Equal(new[] { "sales.csv" }, Directory.GetFiles(publicFolder).Select(Path.GetFileName));
+        Assert.Equal("a,b\n1,2\n", File.ReadAllText(Path.Combine(publicFolder, "sales.csv")));
+    }
+
     // The step placed as ConnectorRunnerTests.Place places it, run as morph-cmd runs a project (a client that is no
     // server: the driver gets no server execution context).
     private static EvaluationContext Place(MorphServerCommandAction action, string address)
