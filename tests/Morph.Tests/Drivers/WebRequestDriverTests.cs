@@ -199,6 +199,46 @@ public class WebRequestDriverTests
         Assert.Equal("t-1", connector.OAuth2Session.AccessToken);
     }
     /// <summary>
+    /// The client-credentials flow with a client secret the token URL does not take: the token URL answers 401 with
+    /// a Basic challenge and the OAuth error; the driver gets no token and the request fails as unauthorized, without
+    /// being sent to the API.
+    /// </summary>
+    [Fact]
+    public async Task Refused_client_credentials_fail_the_request_as_unauthorized()
+    {
+        var (listener, baseUrl) = Listen();
+        using var _ = listener;
+        var served = Task.Run(async () =>
+        {
+            var token = await listener.GetContextAsync();
+            token.Response.StatusCode = 401;
+            token.Response.Headers.Add("WWW-Authenticate", "Basic realm=\"token\"");
+            token.Response.ContentType = "application/json";
+            token.Response.OutputStream.Write(Encoding.UTF8.GetBytes(
+                "{\"error\":\"invalid_client\",\"error_description\":\"Client authentication failed\"}"));
+            token.Response.Close();
+        });
+        var connector = new WebLocationDataConnector
+        {
+            BaseUrl = baseUrl,
+            AuthenticationType = WebLocationAuthenticationType.OAuth2,
+            OAuth2Configuration = new OAuth2Configuration
+            {
+                OAuth2FlowType = OAuth2FlowType.ClientCredentials,
+                TokenUrl = "http://" + baseUrl.Replace("/api", "/token"),
+                ClientId = "id",
+                ClientSecret = "wrong",
+            },
+        };
+        using var driver = WebRequestDriverBuilder.Build(connector, new WebRequestValidationContext());
+
+        var error = await Assert.ThrowsAsync<Exception>(() => driver.Execute(
+            new DriverWebRequest { HttpMethod = WebRequestMethod.Get, Path = "items" }, new WebRequestValidationContext(), CancellationToken.None));
+
+        await served;
+        Assert.Equal("Web request failed with Error 401: Unauthorized", error.Message);
+    }
+    /// <summary>
     /// A web location that handles HTTP 429: a reply of 429 with Retry-After is waited out and the request sent again,
     /// and the step gets the second reply.
     /// </summary>
