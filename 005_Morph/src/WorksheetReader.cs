@@ -252,7 +252,7 @@ internal sealed class WorksheetReader : WorksheetReaderBase, IDisposable
             }
 
             bool isFirstRow = rowChanged && currentRow < (int)range.GetStartOffset();
-            if ((rowChanged && !isFirstRow) | finished)
+            if ((rowChanged && !isFirstRow) | (finished && currentRow >= (int)range.GetStartOffset()))
             {
                 for (int i = 0; i < columns.Length; i++)
                 {
