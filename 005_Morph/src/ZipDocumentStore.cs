@@ -157,10 +157,10 @@ internal sealed class ZipDocumentStore {
         }
         
         /// <summary>
-        /// Seeking is refused even when the inner stream could seek.
+        /// Seeking is passed to the inner stream, which refuses it when it cannot seek.
         /// </summary>
         public override long Seek( long offset, SeekOrigin origin) {
-            throw new NotSupportedException();
+            return stream.Seek(offset, origin);
         }
         public override void SetLength( long value) {
             throw new NotSupportedException();
