@@ -85,9 +85,14 @@ namespace Morph.Controls
             {
                 _showBorder = value;
                 // ApplyTemplate only rebuilds when no template has been applied yet; after that
-                // this does not re-run OnApplyTemplate, so a later change may not reach the
-                // toggle.
+                // this does not re-run OnApplyTemplate, so the thickness is also set directly on
+                // the toggle.
                 ApplyTemplate();
+
+                if (_tgl != null)
+                {
+                    _tgl.BorderThickness = new Thickness(_showBorder ? 1 : 0);
+                }
             }
         }
 
@@ -114,6 +119,13 @@ namespace Morph.Controls
             set { 
                 _contentMargin = value;
                 ApplyTemplate();
+
+                ContentPresenter cp = GetTemplateChild("PART_ContentSite") as ContentPresenter;
+
+                if (cp != null && _contentMargin != null)
+                {
+                    cp.Margin = _contentMargin.Value;
+                }
             }
         }
 
