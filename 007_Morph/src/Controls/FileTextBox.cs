@@ -61,6 +61,7 @@ namespace Morph.Controls
                 _suppressTextChanged = true;
                 Text = _text;
                 _suppressTextChanged = false;
+                _text = string.Empty;
             }
         }
 
@@ -92,7 +93,7 @@ namespace Morph.Controls
         protected override void OnKeyDown(KeyEventArgs e)
         {
             // F4
-            if (e.Key == Key.F4)
+            if (e.Key == Key.F4 && !IsReadOnly)
             {
                 ShowFileDialog();
             }
