@@ -162,6 +162,7 @@ internal class ImageTextButton : ButtonEx
         _grid.ColumnDefinitions.Clear();
         _grid.RowDefinitions.Clear();
         _grid.Children.Clear();
+        _overlay = null;
 
         if (_orientation == Orientation.Horizontal)
         {
