@@ -26,7 +26,10 @@ namespace Morph.Controls
 			var isDesignMode = WpfUtil.IsDesignMode();
 
 			if (isDesignMode)
+			{
+				base.OnInitialized(e);
 				return;
+			}
 
 			// The template is applied here so the named parts can be looked up right away; in
 			// design mode none of this runs and the scroll-bar change properties would fail on
@@ -113,6 +116,15 @@ namespace Morph.Controls
 				FinishPan();
 
 			base.OnMouseLeftButtonUp(e);
+		}
+
+		protected override void OnLostMouseCapture(
+			MouseEventArgs e)
+		{
+			if (IsPanning && e.OriginalSource == ContentElement)
+				FinishPan();
+
+			base.OnLostMouseCapture(e);
 		}
 
 		#endregion Protected Methods
