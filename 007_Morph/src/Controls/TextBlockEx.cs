@@ -25,6 +25,8 @@ namespace Morph.Controls
 
 		private DependencyPropertyDescriptor _textChanged;
 
+		private object _autoToolTip;
+
 		public bool IsAutoToolTipEnabled { get; set; } = true;
 
 		private void control_Loaded(
@@ -72,17 +74,19 @@ namespace Morph.Controls
 		private static void ComputeAutoToolTip(
 			TextBlockEx textBlock)
 		{
-			// Wrapped text, empty text and a control not yet laid out are skipped, leaving any
-			// earlier tooltip as it is.
+			// Wrapped text, empty text and a control not yet laid out are skipped, clearing any
+			// earlier tooltip that was set here.
 			if (string.IsNullOrEmpty(textBlock.Text)
 				|| textBlock.ActualWidth == 0
 				|| textBlock.TextWrapping != TextWrapping.NoWrap)
 			{
+				ClearAutoToolTip(textBlock);
 				return;
 			}
 
 			if (!textBlock.IsAutoToolTipEnabled)
 			{
+				ClearAutoToolTip(textBlock);
 				return;
 			}
 
@@ -94,13 +98,25 @@ namespace Morph.Controls
 
 			if (textBlock.ActualWidth < width)
 			{
-				ToolTipService.SetToolTip(textBlock,
-					StringUtil.AbbreviateWithEllipsis(textBlock.Text, 150));
+				textBlock._autoToolTip = StringUtil.AbbreviateWithEllipsis(textBlock.Text, 150);
+				ToolTipService.SetToolTip(textBlock, textBlock._autoToolTip);
 			}
 			else
 			{
 				ToolTipService.SetToolTip(textBlock, null);
 			}
+		}
+
+		private static void ClearAutoToolTip(
+			TextBlockEx textBlock)
+		{
+			if (textBlock._autoToolTip != null
+				&& ReferenceEquals(ToolTipService.GetToolTip(textBlock), textBlock._autoToolTip))
+			{
+				ToolTipService.SetToolTip(textBlock, null);
+			}
+
+			textBlock._autoToolTip = null;
 		}
 
 		public static Brush TextBrush { get; }
