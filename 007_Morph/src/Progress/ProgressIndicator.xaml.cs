@@ -105,15 +105,16 @@ internal partial class ProgressIndicator
                 Text = text;
             }
 
-            _ctsProgress = new CancellationTokenSource();
+            var cts = new CancellationTokenSource();
+            _ctsProgress = cts;
 
             // A Cancel during the delay throws OperationCanceledException, which is swallowed
             // below, so a quick Hide means the control never appears.
-            await Task.Delay(delay, _ctsProgress.Token);
+            await Task.Delay(delay, cts.Token);
 
             // The token is checked again because Cancel may have been called after the delay
             // completed but before this continuation ran.
-            if (!_ctsProgress.Token.IsCancellationRequested)
+            if (!cts.Token.IsCancellationRequested)
             {
                 WpfUtil.SetVisibility(true, this);
 
