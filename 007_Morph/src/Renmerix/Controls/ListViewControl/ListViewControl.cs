@@ -558,8 +558,8 @@ namespace Morph.Controls.ListViewControl
         //------------------------------------------------------------------------------------------
         public Func<int, ImageSource[]> GetOverlayImageCallback
         {
-            get => _workArea.GetImageCallback;
-            set => _workArea.GetImageCallback = value;
+            get => _workArea.GetOverlayImageCallback;
+            set => _workArea.GetOverlayImageCallback = value;
         }
 
         /// <summary>
