@@ -89,6 +89,8 @@ namespace Morph.Server.Monitor.Controls
                     return;
 
                 var password = PasswordInputDialog.AskForPassword(Localize("Enter password for the key"));
+                if (password == null)
+                    return;
                 _vaultService.ImportKey(password, dialog.FileName);
                 MessageBoxUtil.InformationMessageBox(Localize("Master key imported successfully."), owner: Window.GetWindow(this));
             }
