@@ -108,6 +108,10 @@ namespace Morph.Server.Monitor.Controls
 
             try
             {
+                // The flag is cleared before the read, so a write during the read is shown on the
+                // next tick. A failed read, for example a locked file, sets it again to be retried.
+                _isLogChanged = false;
+
                 // FileShare.ReadWrite lets the log be read while the server still holds it open
                 // for writing.
                 using (FileStream fs = File.Open(_logFilePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
@@ -118,12 +122,10 @@ namespace Morph.Server.Monitor.Controls
                 }
 
                 ScrollToEnd();
-                // The flag is cleared only after a successful read, so a failed read, for example
-                // a locked file, is retried on the next tick.
-                _isLogChanged = false;
             }
             catch (Exception)
             {
+                _isLogChanged = true;
             }
         }
     }
