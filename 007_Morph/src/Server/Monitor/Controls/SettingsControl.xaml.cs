@@ -4,6 +4,7 @@ using Morph.Wpf.Common;
 using Morph.Wpf.Common.Utils;
 using System;
 using System.Net;
+using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Security.AccessControl;
 using System.Security.Principal;
@@ -82,18 +83,24 @@ namespace Morph.Server.Monitor.Controls
 		}
 
 		/// <summary>
-		/// Probes by briefly binding a listener on the first address resolved for localhost. Only a
-		/// SocketException counts as in use; other exceptions propagate.
+		/// Checks the active TCP listeners, then probes by briefly binding a listener on each address
+		/// resolved for localhost. Only a SocketException counts as in use; other exceptions propagate.
 		/// </summary>
 		private static bool IsPortAvailable(int port)
 		{
 			try
 			{
-				var ip = Dns.GetHostEntry("localhost").AddressList[0];
-  
-				var tcpListener = new TcpListener(ip, port);
-				tcpListener.Start();
-				tcpListener.Stop();
+				foreach (var endPoint in IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpListeners())
+				{
+					if (endPoint.Port == port) return false;
+				}
+
+				foreach (var ip in Dns.GetHostEntry("localhost").AddressList)
+				{
+					var tcpListener = new TcpListener(ip, port);
+					tcpListener.Start();
+					tcpListener.Stop();
+				}
 				return true;
 			}
 			catch (SocketException)
