@@ -333,7 +333,7 @@ namespace Morph.Server.Monitor.Controls
             // "DOMAIN\Group" becomes "Group"; names without a backslash are kept whole.
             static string ShortName(IdentityReference id)
             {
-                var full = ((NTAccount)id).Value ?? string.Empty;
+                var full = id.Value ?? string.Empty;
                 var i = full.IndexOf('\\');
                 return i >= 0 ? full[(i + 1)..] : full;
             }
@@ -370,7 +370,7 @@ namespace Morph.Server.Monitor.Controls
             {
                 Morph.CSContracts.Logging.Loggers.App.Error(ex, "Failed to check folder access rights for {Folder}", folder);
 
-                return true;
+                return false;
             }
         }
 
