@@ -150,6 +150,9 @@ namespace Morph.Server.Monitor
 			catch (OperationCanceledException) { }
 			catch (Exception ex)
 			{
+				WpfUtil.EnableControls(true, cboPeriod, cboFilter, btnFind);
+				_ctsProgress?.Cancel();
+				HideProgressIndicator();
 				MessageBoxHelper.ErrorMessageBox(ex.Message, this);
 			}
 		}
