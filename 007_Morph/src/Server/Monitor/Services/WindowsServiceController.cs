@@ -132,8 +132,9 @@ namespace Morph.Server.Monitor.Services
                             return;
 
                         sc.Start();
-                        // No timeout here, so this waits until the service reaches Running.
-                        sc.WaitForStatus(System.ServiceProcess.ServiceControllerStatus.Running);
+                        // Throws a timeout exception if the service has not reached Running within
+                        // 20 seconds; the flag is still cleared below.
+                        sc.WaitForStatus(System.ServiceProcess.ServiceControllerStatus.Running, TimeSpan.FromSeconds(20));
                     }
                 });
                 return false;
