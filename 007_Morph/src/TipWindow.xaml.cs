@@ -55,9 +55,9 @@ namespace Morph {
         Close();
         e.Handled = true;
       }
-      // The tip closes on Enter and the key is marked handled, but the base OnKeyDown is still
+      // The tip closes on Enter and the key is marked handled, but the base OnPreviewKeyDown is still
       // called.
-      base.OnKeyDown(e);
+      base.OnPreviewKeyDown(e);
     }
 
     private void window_Loaded(object sender, RoutedEventArgs e) {
