@@ -24,6 +24,10 @@ namespace Morph.Agent.Services
                     await agentRunSessionStateReporingService.Report(@event);
                     break;
                 }
+                catch (ObjectDisposedException)
+                {
+                    throw;
+                }
                 catch (Exception)
                 {
                     await Task.Delay(100);
