@@ -57,6 +57,9 @@ internal sealed class ActionCatalogControl : UserControl {
         }
 
         int index = string.IsNullOrEmpty(this.selectedGroup) ? -1 : items.IndexOf(this.selectedGroup);
+        if (index < 0) {
+            this.selectedGroup = items[0];
+        }
         // A remembered group that is empty or no longer present falls back to the first entry.
         this.groupSelector.SelectedIndex = index >= 0 ? index : 0;
         this.groupSelector.SelectionChanged += this.OnGroupSelectionChanged;
