@@ -158,8 +158,8 @@ internal sealed class ActionDetailsView : TooltipPopup
     DockPanel.SetDock(_footerStopwatch, Dock.Right);
   }
 
-  private static readonly Brush _highlightBrush;
-  private static readonly Brush _mutedBrush;
+  private static readonly Brush _highlightBrush = SystemColors.HighlightBrush;
+  private static readonly Brush _mutedBrush = SystemColors.GrayTextBrush;
 
   private readonly TextBlock _actionIndex;
   private readonly NoteLinkView _actionNote;
