@@ -208,12 +208,12 @@ internal sealed class ActionDragDropHandler {
             int draggedActionIndex = draggedAction.Table.Actions.IndexOf(draggedAction);
 
             // Disallow if it's dragged off to itself
-            if (isCopyOperation == false && lastIndex == draggedActionIndex + 1 && insertAfterAction) {
+            if (isCopyOperation == false && intitialIndex == draggedActionIndex + 1 && insertAfterAction) {
                 return false;
             }
 
             // Disallow if it's dragged close to itself
-            if (isCopyOperation == false && intitialIndex == draggedActionIndex - 1 && insertAfterAction == false) {
+            if (isCopyOperation == false && lastIndex == draggedActionIndex - 1 && insertAfterAction == false) {
                 return false;
             }
         }
