@@ -26,7 +26,7 @@ internal sealed partial class ConditionListDialog : DialogBase
     private Func<Task<Dataset>> _getQueryDataAsync;
     /// <summary>
     /// Called when the dialog closes, and when switching to the query list while the editor is
-    /// idle.
+    /// loading.
     /// </summary>
     private Action _cancelGetQueryDataDelegate;
 
@@ -218,7 +218,7 @@ internal sealed partial class ConditionListDialog : DialogBase
         }
         else
         {
-            if (!cellSetEditor.IsDataTaskInProgress() && !cellSetEditor.DidDataLoadError())
+            if (cellSetEditor.IsDataTaskInProgress())
             {
                 GetOnClose()?.Invoke();
             }
@@ -327,10 +327,7 @@ internal sealed partial class ConditionListDialog : DialogBase
 
     private void CommitCondition()
     {
-        // Update the list type.
-        GetCondition().ListType = SelectedListType;
-        // ListType is written before the query items are validated and stays written if validation
-        // fails.
+        // ListType is written only after the query items pass validation.
         if (SelectedListType == ConditionListType.ConstantListSpecified)
         {
             GetCondition().Values = cellSetEditor.GetCurrentCellSet();
@@ -346,6 +343,9 @@ internal sealed partial class ConditionListDialog : DialogBase
             // The flag is true only for Int columns.
             GetCondition().Values = stringListEditor.GetItems().ToCellSet(GetColumnType() == DbColumnType.Int);
         }
+
+        // Update the list type.
+        GetCondition().ListType = SelectedListType;
 
         // Setting DialogResult closes the modal dialog and makes ShowDialog return true.
         DialogResult = true;
