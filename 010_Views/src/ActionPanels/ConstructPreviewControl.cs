@@ -45,6 +45,8 @@ namespace ActionPanels
             // Cancels any preview still running and any pending busy-indicator delay before a new
             // run starts.
             CancelPreviewTasks();
+            var cancellation = new CancellationTokenSource();
+            this.previewCancellation = cancellation;
             this.SourcePanel.skq(e);
             this.SourcePanel.sju();
             if (e == null)
@@ -57,7 +59,6 @@ namespace ActionPanels
             try
             {
                 this.DataGrid.ska((string)ResourceStrings.bes);
-                this.previewCancellation = new CancellationTokenSource();
                 // The busy indicator appears only after a 50 ms delay, so a preview that finishes
                 // sooner never shows it.
                 this.ShowBusyIndicatorDelayed();
@@ -89,7 +90,9 @@ namespace ActionPanels
             catch (Exception ex)
             {
                 // A cancelled preview also lands here, and its exception message is appended to
-                // the shown text.
+                // the shown text. A run replaced by a newer preview leaves the display alone.
+                if (cancellation != this.previewCancellation)
+                    return;
                 this.HideBusyIndicator();
                 this.DataGrid.ska((string)ResourceStrings.bev + ex.Message);
                 this.DataGrid.skq(null);
