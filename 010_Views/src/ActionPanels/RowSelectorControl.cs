@@ -100,7 +100,7 @@ namespace ActionPanels
 		{
 			if (e.Key == System.Windows.Input.Key.Return)
 			{
-				this.GoToRow();
+				if (this.GoButton.IsEnabled) { this.GoToRow(); }
 				// Marked handled so Return is not processed further once the jump has been made.
 				e.Handled = true;
 			}
@@ -120,7 +120,7 @@ namespace ActionPanels
 			{
 				this.RangeError.dje_zFGHFE84L_ejd = alk(-1450370006);
 			}
-			else if (this.RowNumberInput.Value.Value - decimal.One > this.GetDataGrid().vve() - 1)
+			else if (this.workspaceTable != null && this.RowNumberInput.Value.Value - decimal.One > this.GetDataGrid().vve() - 1)
 			{
 				this.RangeError.dje_zFGHFE84L_ejd = alk(-1450370032) +
 					ContractsUtil.QuantityString(this.GetDataGrid().vve(),alk(-1450369996)) + alk(-1450327426);
