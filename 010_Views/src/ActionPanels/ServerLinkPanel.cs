@@ -126,6 +126,8 @@ internal sealed partial class ServerLinkPanel : UserControl
             return;
         }
 
+        bool isFallbackStarted = false;
+
         try
         {
             // Hide/show necessary controls.
@@ -147,6 +149,7 @@ internal sealed partial class ServerLinkPanel : UserControl
         catch (MorphApiForbiddenException)
         {
             // A forbidden listing falls back to authorizing the spaces already on the link.
+            isFallbackStarted = true;
             SelectAllSpaces();
         }
         catch (Exception ex)
@@ -158,8 +161,11 @@ internal sealed partial class ServerLinkPanel : UserControl
         }
         finally
         {
-            // Undoes ShowProgress on success, on error and on the forbidden fallback alike.
-            OnValidationCompletion();
+            // Undoes ShowProgress on success and on error; the forbidden fallback undoes it when it finishes.
+            if (!isFallbackStarted)
+            {
+                OnValidationCompletion();
+            }
         }
     }
 
@@ -186,6 +192,10 @@ internal sealed partial class ServerLinkPanel : UserControl
 
             WpfUtil.SetVisibility(false, spaceList, spaceSelector);
             WpfUtil.SetVisibility(true, errorPanel);
+        }
+        finally
+        {
+            OnValidationCompletion();
         }
     }
 
