@@ -20,8 +20,8 @@ internal sealed partial class ActionSearchCoordinator
     private Dictionary<string, ActionInfo>? helpLogByTag;
     private SearchWindow? actionSearchWindow;
     /// <summary>
-    /// Completed only when the action index is fully built; stays pending forever if preload fails,
-    /// so DebounceAsync then waits until its token is cancelled.
+    /// Completed when the action index is fully built; faulted if preload fails, so DebounceAsync
+    /// then throws instead of waiting.
     /// </summary>
     private readonly TaskCompletionSource<bool> helpLogIndexReady = new();
     private static readonly ActionSearchCoordinator instance = new();
@@ -55,8 +55,8 @@ internal sealed partial class ActionSearchCoordinator
     {
         try
         {
-            // Set before initialization, so SearchAsync accepts calls even if initialization later
-            // throws; those calls then wait on helpLogIndexReady.
+            // Set before initialization, so SearchAsync accepts calls while initialization runs;
+            // those calls then wait on helpLogIndexReady, and the flag is cleared if it throws.
             this.proprietaryIndexAvailable = true;
             this.actionSearchService = new ActionSearchService();
             await this.actionSearchService.Initialize(Morph.Licensing.LicenseManager.GetSignature(), cancellationToken);
@@ -80,6 +80,8 @@ internal sealed partial class ActionSearchCoordinator
         catch (Exception ex)
         {
             Loggers.App.Error(ex, ResourceStrings.ResolveString(548425191));
+            this.proprietaryIndexAvailable = false;
+            helpLogIndexReady.TrySetException(ex);
         }
     }
 
@@ -271,7 +273,7 @@ internal sealed partial class ActionSearchCoordinator
 
     /// <summary>
     /// Returns before the stages finish; callers await each channel in turn. Throws only if preload
-    /// never started.
+    /// never started or failed.
     /// </summary>
     public async Task<SearchResultChannels> SearchAsync(string text, CancellationToken cancellationToken)
     {
@@ -362,6 +364,11 @@ internal sealed partial class ActionSearchCoordinator
         if (completed == cancellationWait.Task)
         {
             throw new OperationCanceledException(cancellationToken);
+        }
+
+        if (completed.IsFaulted)
+        {
+            throw new InvalidOperationException(ResourceStrings.ResolveString(548425324));
         }
     }
 }
