@@ -40,16 +40,18 @@ namespace ActionViews
         //-----------------------------------------------------------
         private void OnAddControlLoaded(object sender, RoutedEventArgs e)
         {
-            // Pending entries are not cleared after replay, so every later Loaded event applies
+            // Pending entries are cleared after replay, so a later Loaded event does not apply
             // them again.
             foreach (var pair in _actionsForAddControlConnectorLater)
             {
                 UpdateActionResult(pair.Key, pair.Value);
             }
+            _actionsForAddControlConnectorLater.Clear();
             foreach (var actionBase in _actionsForAddControlActionStripLater)
             {
                 QueueActionRefresh(actionBase);
             }
+            _actionsForAddControlActionStripLater.Clear();
         }
 
         //-----------------------------------------------------------
