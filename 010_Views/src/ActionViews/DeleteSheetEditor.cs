@@ -44,8 +44,9 @@ namespace ActionViews
         {
           this.GetSheetName().Value
         });
-      // When no loader is available the awaited value is null and the list is set to null.
-      List<string> names = await this.mka()?.Invoke();
+      // When no loader is available nothing is awaited and the list is set to null.
+      var namesTask = this.mka()?.Invoke();
+      List<string> names = namesTask != null ? await namesTask : null;
       this.NameEditor.vnm(names);
     }
 
