@@ -1145,7 +1145,7 @@ namespace ActionViews
         /// <returns>True if it can be performed; otherwise, false.</returns>
         public Boolean CanInsertColumnBefore()
         {
-            return GetDataset() != null && GetGrid().abij() == true && GetCurrentColumn() > 0;
+            return GetDataset() != null && GetGrid().abij() == true && GetCurrentColumn() >= 0;
         }
 
         /// <summary>
