@@ -60,11 +60,6 @@ namespace ActionViews
         private bool _sortByName;
 
         /// <summary>
-        /// The names passed to the last load.
-        /// </summary>
-        private IEnumerable<string> _loadedNames;
-
-        /// <summary>
         /// The title of the separator dialog when pasting.
         /// </summary>
         private string _separatorTitle = string.Empty;
@@ -247,8 +242,6 @@ namespace ActionViews
             ClearItems();
 
             _sortByName = sortByName;
-            // The names are kept so that a paste can reload the same names with a new selection.
-            _loadedNames = names;
 
             // A set makes the selected check a hash lookup per loaded name instead of a scan of
             // all selected names.
@@ -296,10 +289,6 @@ namespace ActionViews
             ClearItems();
 
             _sortByName = sortByName;
-            // This is a deferred query over the given sequence, so it is enumerated again when a
-            // paste reloads the items.
-            _loadedNames = (from olderSlopeWisdom in valueNamesAndSupplementalInfo
-                            select olderSlopeWisdom.Item1);
 
             var stackStackContainer = new HashSet<string>();
             foreach (var item in selectedNames)
@@ -342,8 +331,6 @@ namespace ActionViews
             ClearItems();
 
             _sortByName = sortByName;
-            _loadedNames = (from olderSlopeWisdom in valueNamesAndSupplementalInfo
-                            select olderSlopeWisdom.Item1);
 
             // Selection is matched on the whole tuple, so a loaded item counts as selected only if
             // both its name and its tag equal those of a selected entry.
@@ -830,9 +817,12 @@ namespace ActionViews
 
                     // Reloading rebuilds every item, so any pasted name that is not among the
                     // loaded names appears as missing.
-                    LoadItems(_loadedNames,                // The names of the last load.
+                    LoadItems((from loadedItem in _allOddMeasuresOrInScopeMeasures
+                               where !loadedItem.IsMissing
+                               select new Tuple<string, object>(loadedItem.Name, loadedItem.Tag)).ToList(), // The names and tags of the last load.
                               onionNotFound,               // Newly selected names.
-                              _sortByName);
+                              _sortByName,
+                              false);
 
                     // Listeners get the full selection after pasting, not only the pasted names.
                     OnItemsPasted(onionNotFound);
