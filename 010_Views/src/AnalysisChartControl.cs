@@ -182,6 +182,7 @@ internal sealed class AnalysisChartControl : AnalysisObjectControlBase
         {
             this.GetModel().Initialize(this.GetAnalysisChart().Core, this.GetAnalysisChart());
             this.cancellationTokenSource = new CancellationTokenSource();
+            CancellationToken token = this.cancellationTokenSource.Token;
             this.ShowProgressIndicator();
             ErrorCollection errors = new ErrorCollection();
             this.GetChartCore().ValidateProperties(errors);
@@ -196,8 +197,9 @@ internal sealed class AnalysisChartControl : AnalysisObjectControlBase
             // The column name mappings must be built before Execute reads the chart configuration
             // on the worker thread.
             this.GetChartCore().BuildColumnNameMappings();
-            var task = Task.Run(this.Execute, this.cancellationTokenSource.Token);
+            var task = Task.Run(() => this.Execute(token), token);
             Field[] fields = await task;
+            token.ThrowIfCancellationRequested();
             Dataset resultDataset = new Dataset(fields);
             this.GetModel().RefreshWithDatasets(this.Dataset, resultDataset, null, true);
             this.IsUpdated = true;
@@ -281,14 +283,14 @@ internal sealed class AnalysisChartControl : AnalysisObjectControlBase
     }
 
     /// <summary>
-    /// Runs on a thread-pool thread and reads the token source field at call time, so a newer
-    /// Update may already have replaced it.
+    /// Runs on a thread-pool thread with the token of the Update that started it, so a newer
+    /// Update's token source does not reach it.
     /// </summary>
-    private Field[] Execute()
+    private Field[] Execute(CancellationToken token)
     {
         return Charting.Execute(
             this.Dataset,
             this.GetChartCore().ToChartConfig(),
-            this.cancellationTokenSource.Token);
+            token);
     }
 }
