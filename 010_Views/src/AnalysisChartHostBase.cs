@@ -107,8 +107,8 @@ internal abstract class AnalysisChartHostBase : UserControl
   {
     // Caps the right column so the left column keeps its minimum and the splitter stays on screen.
     // For example, 1000 wide with a 200 minimum and a 5 splitter gives a cap of 795. The value
-    // goes negative if the control is narrower than those two together.
-    _columnRight.MaxWidth = this.ActualWidth - _columnLeftFixed.MinWidth - _columnSplitter.ActualWidth;
+    // is held at zero if the control is narrower than those two together.
+    _columnRight.MaxWidth = Math.Max(0, this.ActualWidth - _columnLeftFixed.MinWidth - _columnSplitter.ActualWidth);
   }
 
   private void _splitter_DragCompleted(object sender, System.Windows.Controls.Primitives.DragCompletedEventArgs e)
