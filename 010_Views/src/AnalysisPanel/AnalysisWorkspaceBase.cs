@@ -255,11 +255,13 @@ internal abstract partial class AnalysisWorkspaceBase : UserControl
 
 	/// <summary>
 	/// Marks the panel busy for the whole pass so add, remove and paste stay disabled while objects
-	/// recalculate; busy is cleared only when every item has been awaited.
+	/// recalculate; busy is cleared when the pass ends, also when an update fails.
 	/// </summary>
 	public async Task UpdateAllObjectsAsync()
 	{
 		SetBusy(true);
+		try
+		{
 		// Snapshot of the tab items, so both passes walk the same set even if the tab collection
 		// changes during an await.
 		List<ObjectControlItem> items = new List<ObjectControlItem>(analysisTabs.mio().Cast<ObjectControlItem>());
@@ -290,7 +292,11 @@ internal abstract partial class AnalysisWorkspaceBase : UserControl
 				RefreshControlStates();
 			}
 		}
-		SetBusy(false);
+		}
+		finally
+		{
+			SetBusy(false);
+		}
 	}
 
 	/// <summary>
