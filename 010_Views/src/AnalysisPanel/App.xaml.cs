@@ -41,9 +41,9 @@ namespace AnalysisPanel
             }
             else
             {
-                // Despite the flag's name, the stored error is shown and logged only when
-                // IsParseError is false; the window still starts either way.
-                if (Global.CommandLine.IsParseError == false)
+                // The stored error is shown and logged only when
+                // IsParseError is true; the window still starts either way.
+                if (Global.CommandLine.IsParseError == true)
                 {
                     ErrorReporter.ShowAndLogError(Global.CommandLine.Error);
                     Loggers.App.Error(Global.CommandLine.Error);
