@@ -120,13 +120,18 @@ namespace AnalysisPanel
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            // The upload starts as soon as the window loads, without waiting for the primary
-            // button.
-            this.DoUploadFile();
+            // Loading only refreshes the controls; the upload waits for the primary button.
+            this.UpdateVisibility();
         }
 
         private void PrimaryButton_Click(object sender, RoutedEventArgs e)
         {
+            if (!this.FileOpReqsStatus() && !this.HasError())
+            {
+                this.DoUploadFile();
+                return;
+            }
+
             this.ExecutePrimaryAction();
         }
 
