@@ -50,10 +50,12 @@ namespace AnalysisPanel
             {
                 UpdateActionState(pair.Key, pair.Value);
             }
+            m_ActionStates.Clear();
             foreach (ActionBase action in m_ActionsToSetAsRunning)
             {
                 RefreshAction(action);
             }
+            m_ActionsToSetAsRunning.Clear();
         }
         public void SetModule(Module mod)
         {
