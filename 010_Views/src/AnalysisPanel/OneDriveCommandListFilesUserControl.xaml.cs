@@ -67,6 +67,8 @@ namespace AnalysisPanel
 
         public override void RefreshFromCommand()
         {
+            this.SetRemoteFolder(this.GetCommand().RemoteFolderPath.Clone());
+
             // Rebuilds the browse content from the current columns, using the next workspace item
             // ID.
             this.RemoteFolderBox.SetBrowseContentInTypifiedTextBasedOnColumns(this.DetermineNextWorkspaceItemID());
