@@ -416,7 +416,7 @@ namespace AnalysisPanel
             selectedBackground = (Brush)FindResource("ServerIndicatorColorBrush");
             normalBackground = (Brush)FindResource("TabBackgroundBrush");
             highlightedBackground = (Brush)FindResource("TabLockedBackgroundBrush");
-            normalForeground = (Brush)FindResource("TabMouseHoverBackgroundBrush");
+            normalForeground = (Brush)FindResource("TabForegroundBrush");
             highlightedForeground = (Brush)FindResource("TabForegroundBrush");
         }
 
