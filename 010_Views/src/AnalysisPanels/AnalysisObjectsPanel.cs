@@ -225,6 +225,7 @@ namespace AnalysisPanels
             // This subscription to the process-wide ClipboardMonitor keeps the paste button in
             // step with the clipboard. CloseTabs must remove it, or the singleton keeps this panel
             // reachable and keeps calling it after it is closed.
+            ClipboardMonitor.Instance.ClipboardChanged -= this.OnClipboardChanged;
             ClipboardMonitor.Instance.ClipboardChanged += this.OnClipboardChanged;
         }
 
@@ -646,45 +647,49 @@ namespace AnalysisPanels
             // properties and edit only for an updated selection.
             this.SetBusy(true);
 
-            // Takes a snapshot of the tabs before the awaits below. Tabs added or removed while an
-            // update is in flight then do not change the list being iterated, so the loop never
-            // throws for a modified collection.
-            var tabItems = new List<AnalysisTabItem>(this.analysisTabControl.owd().Cast<AnalysisTabItem>());
-
-            foreach (var tabItem in tabItems)
+            try
             {
-                // Every tab is cancelled, cleared and marked not updated before any recalculation
-                // starts. That way results from an earlier pass never stay on screen for the new
-                // filtered data, and the IsUpdated checks below see a uniform starting state.
-                tabItem.nrc().Cancel();
-                tabItem.nrc().Clear();
-                tabItem.nrc().IsUpdated = false;
-                tabItem.nrc().ShowUncalculatedIndicator();
-            }
+                // Takes a snapshot of the tabs before the awaits below. Tabs added or removed while an
+                // update is in flight then do not change the list being iterated, so the loop never
+                // throws for a modified collection.
+                var tabItems = new List<AnalysisTabItem>(this.analysisTabControl.owd().Cast<AnalysisTabItem>());
 
-            // Update selected object first
-            if (this.analysisTabControl.SelectedItem is AnalysisTabItem selectedTabItem && !selectedTabItem.nrc().IsUpdated)
-            {
-                await selectedTabItem.nrc().Update(this.MetaDataset, this.FilteredDataset);
-                // Runs after each awaited update so the properties and edit buttons turn on for a
-                // tab as soon as that tab is updated, even while the panel is still busy.
-                this.UpdateControlStates();
-            }
-
-            // Tabs run one after another, each awaited in turn, never in parallel. With three tabs
-            // where the second is selected, the order is 2, 1, 3.
-            foreach (var tabItem in tabItems)
-            {
-                if (!tabItem.nrc().IsUpdated)
+                foreach (var tabItem in tabItems)
                 {
-                    await tabItem.nrc().Update(this.MetaDataset, this.FilteredDataset);
+                    // Every tab is cancelled, cleared and marked not updated before any recalculation
+                    // starts. That way results from an earlier pass never stay on screen for the new
+                    // filtered data, and the IsUpdated checks below see a uniform starting state.
+                    tabItem.nrc().Cancel();
+                    tabItem.nrc().Clear();
+                    tabItem.nrc().IsUpdated = false;
+                    tabItem.nrc().ShowUncalculatedIndicator();
+                }
+
+                // Update selected object first
+                if (this.analysisTabControl.SelectedItem is AnalysisTabItem selectedTabItem && !selectedTabItem.nrc().IsUpdated)
+                {
+                    await selectedTabItem.nrc().Update(this.MetaDataset, this.FilteredDataset);
+                    // Runs after each awaited update so the properties and edit buttons turn on for a
+                    // tab as soon as that tab is updated, even while the panel is still busy.
                     this.UpdateControlStates();
                 }
-            }
 
-            // If any Update throws, this line is never reached and the panel stays busy, with add,
-            // remove and paste disabled.
-            this.SetBusy(false);
+                // Tabs run one after another, each awaited in turn, never in parallel. With three tabs
+                // where the second is selected, the order is 2, 1, 3.
+                foreach (var tabItem in tabItems)
+                {
+                    if (!tabItem.nrc().IsUpdated)
+                    {
+                        await tabItem.nrc().Update(this.MetaDataset, this.FilteredDataset);
+                        this.UpdateControlStates();
+                    }
+                }
+            }
+            finally
+            {
+                // The busy state is cleared even if an Update throws or is cancelled.
+                this.SetBusy(false);
+            }
         }
 
         /// <summary>
