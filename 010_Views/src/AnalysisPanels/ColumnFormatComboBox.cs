@@ -29,6 +29,17 @@ namespace AnalysisPanels
             AddColumnsChangedHandler(
                 HandleColumnFormatViewSelectionChanged);
 
+            // Re-register on load so a dropdown loaded again receives changes; removing first keeps
+            // exactly one registration.
+            Loaded += (sender, e) =>
+            {
+                RemoveColumnsChangedHandler(
+                    HandleColumnFormatViewSelectionChanged);
+                AddColumnsChangedHandler(
+                    HandleColumnFormatViewSelectionChanged);
+                ValidateColumns();
+            };
+
             // The static event holds a reference to this control; removing the handler on unload
             // keeps unloaded dropdowns from being kept alive and updated.
             Unloaded += (sender, e) =>
