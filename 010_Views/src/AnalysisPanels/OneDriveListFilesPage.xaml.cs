@@ -68,6 +68,7 @@ namespace AnalysisPanels
         public override void ScopedColumnNamesNowAvailable()
         {
             RemoteFolderTextPicker.SetColumnNameList(GetScopedColumnNamesWithTable());
+            SetRemoteFilePath(GetCommand().RemoteFolderPath.Clone());
         }
         private string ColumnNamePicker(string tableName)
         {
