@@ -95,7 +95,7 @@ namespace AnalysisPanels
             btnLookup = new ImageButton()
             {
                 Image = IconLoader.Load(ResourceStrings.GetString(931001148)),
-                ToolTip = Localizer.Localize("Search"),
+                ToolTip = Localizer.Localize("Clear"),
                 Width = 24,
                 Height = 24
             };
@@ -353,7 +353,7 @@ namespace AnalysisPanels
 
             if (searchResults.IsError)
             {
-                Loggers.App.Error("Failed:  Search Users:  {Message}", searchResults.ErrorValue.Message);
+                Loggers.App.Error("Failed:  Search Users:  {Message}", searchResults.ErrorValue?.Message);
                 // A missing session is treated as anonymous, which picks the anonymous message for
                 // a forbidden error.
                 var isAnonymous = connection.ApiSession?.IsAnonymous ?? true;
