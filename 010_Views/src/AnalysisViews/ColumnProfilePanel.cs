@@ -178,7 +178,7 @@ namespace AnalysisViews
                 }
                 else if (setToken == Lng.ElemStrMinStrLen)
                 {
-                    inFrag = $"Str.Length([{colName}]) >= {colProfile.MinTextLength}";
+                    inFrag = $"Str.Length([{colName}]) <= {colProfile.MinTextLength}";
                 }
                 else if (setToken == Lng.ElemStrMaxStrLen)
                 {
@@ -219,12 +219,13 @@ namespace AnalysisViews
                         Mouse.OverrideCursor = Cursors.Wait;
                         var col = colRes.Value;
                         this.profileCalcCancelSource = new CancellationTokenSource();
-                        // The lambda reads profileCalcCancelSource when it runs, not when it is
-                        // created. If another load has already replaced the field by then, this
-                        // task uses the newer token. The same token is passed to Task.Run, so a
+                        // The token is taken from this load's source before the task starts, so a
+                        // later load replacing the field does not change it. The same token is
+                        // passed to Task.Run, so a
                         // cancel before the task starts ends the await with
                         // OperationCanceledException.
-                        var cpTask = Task.Run(() => col.GetProfile(profileCalcCancelSource.Token), profileCalcCancelSource.Token);
+                        var calcToken = profileCalcCancelSource.Token;
+                        var cpTask = Task.Run(() => col.GetProfile(calcToken), calcToken);
                         var profile = await cpTask;
                         // btnClickFunc reads the min, max and text-length values from this field.
                         // Filter buttons exist only after it is set.
@@ -326,7 +327,7 @@ namespace AnalysisViews
 
                 // The token is checked again so that a cancel arriving just as the delay completes
                 // does not show the message.
-                if (!tok.IsCancellationRequested) { this.Content = this.msgTextBlock; }
+                if (!tok.IsCancellationRequested) { WpfUtil.SetVisibility(true, msgTextBlock); this.Content = this.msgTextBlock; }
             }
             catch (OperationCanceledException) { }
         }
