@@ -154,7 +154,7 @@ namespace AnalysisViews
                     }
                     else if (oldDialectName != newDialectName)
                     {
-                        ErrorText.Text = "⚠ Selected SQL Dialect has changed from '" + newDialectName + "' to '" + oldDialectName + "'.\r\nThe new dialect will be used when creating the table. Column mappings might be inappropriate.\r\n(Click here to remove all column mappings.)";
+                        ErrorText.Text = "⚠ Selected SQL Dialect has changed from '" + oldDialectName + "' to '" + newDialectName + "'.\r\nThe new dialect will be used when creating the table. Column mappings might be inappropriate.\r\n(Click here to remove all column mappings.)";
                     }
                     else
                     {
