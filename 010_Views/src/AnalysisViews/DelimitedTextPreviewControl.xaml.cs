@@ -56,7 +56,7 @@ namespace AnalysisViews
 
                 if (ContractsUtil.AreDecimalAndThousandSeparatorsEqual(decimalSeparator, thousandSeparator))
                 {
-                    ShowMessage(string.Format("Decimal Separator and Thousand Separator are both set to '%1' in Text Foundation Options", EnumUtil.GetEnumDescription(decimalSeparator)));
+                    ShowMessage(string.Format("Decimal Separator and Thousand Separator are both set to '{0}' in Text Foundation Options", EnumUtil.GetEnumDescription(decimalSeparator)));
                     return;
                 }
 
@@ -105,7 +105,7 @@ namespace AnalysisViews
             }
             catch (Exception Ex)
             {
-                ShowMessage(string.Format(Localize("An error has occurred: %1"), Ex.Message));
+                ShowMessage(Localize("An error has occurred: %1").Replace("%1", Ex.Message));
             }
         }
 
