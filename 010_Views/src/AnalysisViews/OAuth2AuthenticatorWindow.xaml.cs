@@ -107,6 +107,11 @@ namespace AnalysisViews
             {
                 // async void: an exception not caught here would escape to the dispatcher, so
                 // failures are shown against this window instead.
+                // Once the window has closed and cancelled the session, there is nothing to report.
+                if (_tokenSource?.IsCancellationRequested == true)
+                {
+                    return;
+                }
                 Dialogs.ShowErrorMessage(HelperUtil.FlattenException(exc, null).Message, this);
             }
         }
