@@ -62,7 +62,7 @@ namespace AnalysisViews
             // The left pane may grow only until the detail pane keeps 350 pixels. For example, a
             // 1000-pixel-wide control with a 5-pixel splitter gives a left pane of at most 1000 -
             // 5 - 350 = 645.
-            var splitterMaxWidth = e.NewSize.Width - this.SplitterColumn.ActualWidth - 350;
+            var splitterMaxWidth = Math.Max(0, e.NewSize.Width - this.SplitterColumn.ActualWidth - 350);
             this.LeftColumn.MaxWidth = splitterMaxWidth;
 
             // MaxWidth alone does not shrink a pane that is already wider, so the stored Width is
@@ -437,7 +437,8 @@ namespace AnalysisViews
 
         private string GetParameterListItemText(int index, int subIndex)
         {
-            return GetParameterListItemText(this.parameters[index]);
+            ParameterBase pb = this.parameters[index];
+            return subIndex == 0 ? pb.Name : subIndex == 1 ? pb.Value : GetParameterListItemText(pb);
         }
 
         private string GetParameterListItemText(ParameterBase pb)
