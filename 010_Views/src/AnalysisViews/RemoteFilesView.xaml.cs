@@ -268,7 +268,7 @@ namespace AnalysisViews
                 else if (!ValidationUtil.IsValidParameterName(parameter.Name))
                 {
                     ItemSelector.ScrollIntoView(this.ParameterList, parameter, "parameterNameTextBox");
-                    Dialogs.Warning("AlertInvalidParameterName", this);
+                    Dialogs.Warning(this.Localize("AlertInvalidParameterName"), this);
                     return false;
                 }
 
