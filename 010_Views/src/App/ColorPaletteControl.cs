@@ -120,7 +120,7 @@ namespace App {
         private void OnCustomColorClick(object d, RoutedEventArgs e)
         {
             // The dialog also hands back the user's custom colors, overwriting the stored list.
-            SetSelectedColor(WinFormsUtil.ShowColorDialog(GetSelectedColor(), out customColors));
+            SetSelectedColor(WinFormsUtil.ShowColorDialog(GetSelectedColor(), ref customColors));
             RaiseSelectionChanged(EventArgs.Empty);
         }
 
