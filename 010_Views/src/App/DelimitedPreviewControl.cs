@@ -43,6 +43,7 @@ namespace App
             this.CancelPreview();
             // Flushes layout before the checks and the wait cursor take over the UI thread.
             this.UpdateLayout();
+            CancellationTokenSource source = null;
             try
             {
                 try
@@ -85,13 +86,13 @@ namespace App
                         return;
                     }
 
-                    // Set only after all checks pass. The outer finally always resets it,
-                    // including on early return or cancellation.
+                    // Set only after all checks pass. The outer finally resets it, including on
+                    // early return or cancellation, unless a newer load has taken over.
                     Mouse.OverrideCursor = Cursors.Wait;
                     // May be null, which is passed on unchanged to the options.
                     int? columnNamesRow = toSetColumnNamesFromRow.GetIntValue(parameters);
                     DelimitedTextImportDriverOptions options = new DelimitedTextImportDriverOptions(columnSeparator, decimalSeparator, encoding, rowsToSkip.Value, columnNamesRow, doTrim, doSkipEmptyLines, NumericValuesTreatmentOption.PreserveType, doConvertValues, doAddNullAborts, newlinesInLiterals, nullsSpecification);
-                    this.cancellationSource = new CancellationTokenSource();
+                    this.cancellationSource = source = new CancellationTokenSource();
                     DelimitedTextImportDriver importDriver = new DelimitedTextImportDriver(firstFile, options, this.cancellationSource.Token);
                     string previewContent = string.Empty;
                     Dataset previewDataset = null;
@@ -103,6 +104,7 @@ namespace App
                         previewContent = importDriver.LoadPreview();
                         previewDataset = importDriver.LoadPreviewDataset();
                     }, this.cancellationSource.Token, TaskCreationOptions.None, 0);
+                    source.Token.ThrowIfCancellationRequested();
                     this.previewText.Text = previewContent;
                     this.datasetPreview.SetDataset(previewDataset);
                     this.datasetPreview.RefreshView();
@@ -117,7 +119,10 @@ namespace App
             }
             finally
             {
-                Mouse.OverrideCursor = null;
+                if (source == null || source == this.cancellationSource)
+                {
+                    Mouse.OverrideCursor = null;
+                }
             }
         }
 
