@@ -266,7 +266,7 @@ namespace App.Dialogs
             WpfUtil.SetVisibility(_iModel.Type == SlackBotChannelSelectionType.Direct, new UIElement[] { _ccChannel, _btnChannels });
             WpfUtil.SetVisibility(_iModel.Type == SlackBotChannelSelectionType.FromParameter, new UIElement[] { _cbFromParam });
             WpfUtil.SetVisibility(_iModel.Type == SlackBotChannelSelectionType.FromColumn, new UIElement[] { _cbFromColumn });
-            _tbLabel.Text = "SlackBotPostChannelSelectionType";
+            _tbLabel.Text = Localizer.Localize("SlackBotPostChannelSelectionType");
             // Only the list for the visible mode is reloaded.
             if (_iModel.Type == SlackBotChannelSelectionType.FromParameter)
             {
@@ -434,7 +434,7 @@ namespace App.Dialogs
                 _ccChannel.Text = string.Empty;
                 _cbFromParam.Clear(false);
                 _cbFromColumn.Clear();
-                WpfUtil.SetVisibility(false, new UIElement[] { _cbFromParam, _cbFromColumn, _ccChannel });
+                WpfUtil.SetVisibility(false, new UIElement[] { _cbFromParam, _cbFromColumn, _ccChannel, _btnChannels });
             }
         }
 
