@@ -51,7 +51,7 @@ internal sealed partial class ExtractDialog : BaseWindow
     protected override void UpdateVisibility()
     {
         WpfUtil.SetVisibility(!this.HasError(), this.HeaderPanel);
-        WpfUtil.SetVisibility(!this.IsRunning() && !this.HasError(), this.ExtractButton, this.PathLabel, this.PathBox, this.CollisionLabel);
+        WpfUtil.SetVisibility(!this.IsRunning() && !this.HasError(), this.ExtractButton, this.PathLabel, this.PathBox, this.CollisionLabel, this.CollisionBox);
         WpfUtil.SetVisibility(this.IsRunning() && !this.HasError(), this.ResultGrid);
         WpfUtil.SetVisibility(this.HasError(), this.ErrorPanel, this.SecondaryButton);
         this.UpdatePrimaryButton(this.PrimaryButton);
