@@ -232,10 +232,9 @@ namespace App.Dialogs
             this._grid.ColumnDefinitions.Clear();
             this._grid.RowDefinitions.Clear();
             this._grid.Children.Clear();
+            this._acceleratorImage = null;
             if (this.ContentOrientation == Orientation.Horizontal)
             {
-                // Column definitions.
-                WpfUtil.AddGridColumns(this._grid, GridLength.Auto, new GridLength(1, GridUnitType.Star));
                 // Alignments.
                 this._image.HorizontalAlignment = HorizontalAlignment.Left;
                 this._image.VerticalAlignment = VerticalAlignment.Center;
@@ -303,7 +302,7 @@ namespace App.Dialogs
                 {
                     this._acceleratorImage = ControlFactory.NewImage(accelerator, 16, 16, margin, HorizontalAlignment.Left, VerticalAlignment.Center, null);
                     // Placed in cell 0,0 over the image in the default horizontal layout. It is
-                    // lost when InitGrid clears the grid, while the field still points at it.
+                    // lost when InitGrid clears the grid, which also resets the field.
                     WpfUtil.AddToGrid(this._acceleratorImage, this._grid, 0, 0, 1, 1);
                 }
                 else
