@@ -211,7 +211,7 @@ namespace App.Dialogs
 		/// </summary>
 		public void CollectPropertyChanges(PropertyChangeList changeTracker)
 		{
-			if (!ComparisonField.Equals(AbstractActionParameter.SelectedField))
+			if (!ComparisonField.Equals(AbstractActionParameter.SelectedField ?? string.Empty))
 			{
 				changeTracker.TrackAdd(AbstractActionParameter, nameof(AbstractActionParameter.SelectedField),
 										AbstractActionParameter.SelectedField, ComparisonField);
