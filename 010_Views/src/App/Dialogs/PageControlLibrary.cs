@@ -438,10 +438,11 @@ namespace App.Dialogs
 
         public static void Show(ILocation location, List<string> files, Window owner)
         {
-            // Location is set in the initializer, before SetFiles. OnLocationChanged reads the
+            // Location is set after SetFiles. OnLocationChanged reads the
             // file list, so that setter must run with files present.
-            var window = new DownloadFilesWindow { Location = location };
+            var window = new DownloadFilesWindow();
             window.SetFiles(files);
+            window.Location = location;
             window.Owner = owner;
             window.Show();
         }
