@@ -108,6 +108,11 @@ namespace App.Dialogs
         }
       }
 
+      if (reportDocument.PageCount == 0)
+      {
+        throw new InvalidOperationException("The report has no pages to export.");
+      }
+
       // A locked target file is retried up to 10 times, 250 ms apart; the last IOException is
       // rethrown.
       const int maxAttempts = 10;
