@@ -86,6 +86,9 @@ namespace App.Dialogs
             chartViewEditor.SetReportObjectUserControl( this );
             chartViewEditor.View = _reportTable.ChartView;
 
+            crossTableViewEditor.SetReportObjectUserControl( this );
+            crossTableViewEditor.View = _reportTable.CrossTableView;
+
             // Runs last because the view kind decides which editor is shown, and the editors above
             // must already hold their views.
             SetChartViewSettingsVisibility();
