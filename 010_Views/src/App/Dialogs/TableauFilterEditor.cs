@@ -120,6 +120,10 @@ namespace App.Dialogs
 		void UpdateVisibilityControls()
 		{
 			WpfUtil.SetVisibility( GetMultipleValues(), separatorLabel, SeparatorComboBox );
+			if( _tAssetFilter == null )
+			{
+				return;
+			}
 			WpfUtil.SetVisibility( _tAssetFilter.TypeHint == TableauFilterTypeHint.FilterByExpression, ColumnFilterComboBox );
 			WpfUtil.SetVisibility( _tAssetFilter.TypeHint != TableauFilterTypeHint.FilterByExpression, valueGrid, ParameterTextBox );
 		}
