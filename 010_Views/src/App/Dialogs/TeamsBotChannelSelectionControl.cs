@@ -77,7 +77,16 @@ namespace App.Dialogs
 
             // The provider is awaited on the UI thread; an empty or null list ends the click
             // without opening the picker.
-            List<Tuple<string, string>> options = await _browseChannelsAsync();
+            List<Tuple<string, string>> options;
+            try
+            {
+                options = await _browseChannelsAsync();
+            }
+            catch (Exception ex)
+            {
+                Morph.Global.HandleException(ex);
+                return;
+            }
             if (CollectionUtil.IsListNullOrEmpty(options))
             {
                 return;
@@ -348,11 +357,11 @@ namespace App.Dialogs
             // one.
             if (_channelSelection.Type == TeamsBotChannelSelectionType.FileParameter)
             {
-                _typeTextBlock.Text = "TeamsBotChannelSelectionParameter";
+                _typeTextBlock.Text = Localizer.Localize("TeamsBotChannelSelectionParameter");
             }
             else
             {
-                _typeTextBlock.Text = "ChannelUrl";
+                _typeTextBlock.Text = Localizer.Localize("ChannelUrl");
             }
 
             // Dropdowns are refilled whenever their mode becomes visible, so they reflect the
