@@ -27,9 +27,12 @@ namespace App.Dialogs
       set
       {
         this.toolTipContent = value;
-        // Reapplying the template triggers OnApplyTemplate, which copies the new content to the
-        // overflow button.
-        this.ApplyTemplate();
+        // Applying the template if needed, then copying the new content to the overflow button.
+        System.Windows.Controls.Primitives.ToggleButton overflowButton = this.GetOverflowButton();
+        if (overflowButton != null)
+        {
+          overflowButton.ToolTip = value;
+        }
       }
     }
 
