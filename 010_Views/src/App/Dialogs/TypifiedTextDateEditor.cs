@@ -77,17 +77,7 @@ namespace App.Dialogs
                 NewParameterType = typeof(DateParameter)
             };
 
-            parameterComboBox.SelectionChanged += (sender, e) =>
-                {
-                    // Selections made while another kind is active are ignored, so a hidden combo
-                    // cannot overwrite the value.
-                    if (typifiedTextDate.Type == TypifiedTextDateType.Parameter)
-                    {
-                        parameterValue = parameterComboBox.SelectedValue;
-                        UpdateValue();
-                        RaiseValueChanged(e);
-                    }
-                };
+            parameterComboBox.SelectionChanged += OnParameterSelectionChanged;
             WpfUtil.AddToGrid(parameterComboBox, grid, 0, 0);
 
             columnComboBox = new ColumnComboBox()
@@ -226,12 +216,24 @@ namespace App.Dialogs
         /// </summary>
         private void CommitLiteral()
         {
-            // Compares with typifiedTextDate.Value whatever the current kind is, so
-            // typifiedTextDate must not be null when text events arrive.
-            if (literalValue != typifiedTextDate.Value)
+            // Compares with typifiedTextDate.Value whatever the current kind is; nothing is
+            // committed while no value is bound.
+            if (typifiedTextDate != null && literalValue != typifiedTextDate.Value)
             {
                 UpdateValue();
                 RaiseValueChanged(EventArgs.Empty);
+            }
+        }
+
+        private void OnParameterSelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            // Selections made while another kind is active are ignored, so a hidden combo
+            // cannot overwrite the value.
+            if (typifiedTextDate.Type == TypifiedTextDateType.Parameter)
+            {
+                parameterValue = parameterComboBox.SelectedValue;
+                UpdateValue();
+                RaiseValueChanged(e);
             }
         }
 
@@ -289,9 +291,9 @@ namespace App.Dialogs
                 WpfUtil.SetVisibility(false, textBox, datePicker, columnComboBox);
                 // Swap the handler out while Initialize runs so that loading the stored parameter
                 // does not raise a selection change that looks like a user edit.
-                parameterComboBox.SelectionChanged -= OnColumnSelectionChanged;
+                parameterComboBox.SelectionChanged -= OnParameterSelectionChanged;
                 parameterComboBox.Initialize(parameterValue);
-                parameterComboBox.SelectionChanged += OnColumnSelectionChanged;
+                parameterComboBox.SelectionChanged += OnParameterSelectionChanged;
             }
             else if (typifiedTextDate.Type == TypifiedTextDateType.Column)
             {
@@ -338,7 +340,7 @@ namespace App.Dialogs
                 if (string.IsNullOrEmpty(name))
                     name = StringTable.GetString(1113229911); //i18n
 
-                return parameterComboBox.ValidateRequired(StringTable.GetString(1113229911), onInvalid); //i18n
+                return parameterComboBox.ValidateRequired(name, onInvalid);
             }
             else
             {
