@@ -247,7 +247,10 @@ namespace App
                 showBorder = value;
                 // The value is only read in OnApplyTemplate, so it takes effect when that method
                 // runs.
-                ApplyTemplate();
+                if (!ApplyTemplate())
+                {
+                    OnApplyTemplate();
+                }
             }
         }
 
@@ -258,7 +261,10 @@ namespace App
             {
                 contentMargin = value;
                 // As with ShowBorder, the margin is applied only when OnApplyTemplate runs.
-                ApplyTemplate();
+                if (!ApplyTemplate())
+                {
+                    OnApplyTemplate();
+                }
             }
         }
 
