@@ -59,6 +59,7 @@ namespace App
                 _image.Source = _checkedImageSource;
             }
 
+            _textBlock.Foreground = _checkedTextBrush;
             base.OnChecked(e);
         }
 
@@ -69,6 +70,7 @@ namespace App
                 _image.Source = _uncheckedImageSource;
             }
 
+            _textBlock.Foreground = _uncheckedTextBrush;
             base.OnUnchecked(e);
         }
 
@@ -142,6 +144,7 @@ namespace App
                 {
                     _image.HorizontalAlignment = System.Windows.HorizontalAlignment.Left;
                     _image.VerticalAlignment = VerticalAlignment.Center;
+                    _image.Margin = new Thickness(0.0);
                     _textBlock.TextAlignment = TextAlignment.Left;
                 }
                 else
