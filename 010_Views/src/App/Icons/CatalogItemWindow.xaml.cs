@@ -433,6 +433,10 @@ namespace App.Icons
 
             OnCatalogItemCreated(this, m_catalogItem);
           }
+          else
+          {
+            throw result.ErrorValue;
+          }
         }
         else if (result.IsError)
         {
