@@ -454,10 +454,11 @@ namespace App.Icons
             if (WorkArea.ActiveAction is IActionWithDataConnector)
             {
                 // For actions with a data connector, the panel is emptied at once and the action
-                // dialog is built later through DispatchHelper. ActiveAction is read again when
-                // that deferred call runs, not at this point.
+                // dialog is built later through DispatchHelper. The deferred call builds it only
+                // if the same action is still active when it runs.
                 ShowDialog(null);
-                DispatchHelper.UpdateUI(() => ShowSelectedAction_(actionDialogType), false);
+                var action = WorkArea.ActiveAction;
+                DispatchHelper.UpdateUI(() => { if (WorkArea.ActiveAction == action) ShowSelectedAction_(actionDialogType); }, false);
             }
             else
                 ShowSelectedAction_(actionDialogType);
