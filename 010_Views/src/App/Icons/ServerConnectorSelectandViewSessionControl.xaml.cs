@@ -160,6 +160,7 @@ namespace App.Icons
             await CancelUpdateMorphServerDataConnectorAsync();
 
             SetMorphServerDataConnector(ResolveDataConnector());
+            _currentSession = null;
 
             RefreshUserControlControl();
             OnConnectionChanged(EventArgs.Empty);
@@ -234,6 +235,7 @@ namespace App.Icons
                     // a cancellation.
                     Mouse.OverrideCursor = null;
                     _sessionOpenLock.Release();
+                    RefreshUserControlControl();
                 }
             }
         }
