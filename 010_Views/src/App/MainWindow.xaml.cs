@@ -822,7 +822,9 @@ namespace App
 				ErrorLogger.fcj(ex, null);
 				ModuleContext.eki().avb(filePath);
 				Dialogs.fpl(ComponentUris.anh(-495967272) + ex.Message, this);
-				this.SetCurrentProject(new Project());
+				Project emptyProject = new Project();
+				emptyProject.DataTypesMap = ModuleContext.enh();
+				this.SetCurrentProject(emptyProject);
 				this.OnProjectLoaded(false);
 				return false;
 			}
@@ -1580,7 +1582,10 @@ namespace App
 			// With input locked, keys are marked handled so they do not reach the focused element.
 			// Mouse input is blocked by IsHitTestVisible in LockInput.
 			if (this.inputLocked)
+			{
 				e.Handled = true;
+				return;
+			}
 			bool control = (Keyboard.Modifiers & ModifierKeys.Control) == ModifierKeys.Control;
 			bool shift = (Keyboard.Modifiers & ModifierKeys.Shift) == ModifierKeys.Shift;
 			if (e.Key == Key.Tab)
