@@ -56,7 +56,8 @@ namespace App
         /// </summary>
         private void OnMenuClosed(object sender, EventArgs e)
         {
-            if (this != Mouse.DirectlyOver)
+            Visual over = Mouse.DirectlyOver as Visual;
+            if ((this != Mouse.DirectlyOver) && ((over == null) || !this.IsAncestorOf(over)))
             {
                 this.IsChecked = false;
             }
