@@ -182,8 +182,11 @@ namespace App
         {
             if ((this.parameterEditor.DstParam == null) || this.parameterEditor.EssentialsPropertiesAreValid())
             {
-                // The return value of ApplyParameters is not checked here.
-                this.SaveParameterCollection();
+                // If ApplyParameters fails, it has already reported the error and the dialog stays open.
+                if (!ApplyParameters(ModuleContext.GetLoadedModule(), this.parameters))
+                {
+                    return;
+                }
                 // Cleared before DialogResult is set, because setting DialogResult closes the
                 // window and runs OnClosing.
                 this.PerformSaveParametersWorkOnClosing = false;
