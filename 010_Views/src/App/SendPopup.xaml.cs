@@ -54,6 +54,7 @@ namespace App
 			if (isReportModelObject)
 			{
 				ReportModelObject rmo = (ReportModelObject)GetReportModel().GetModelArtifact();
+				OpenLink.Inlines.Clear();
 				OpenLink.Inlines.Add(rmo.DisplayName);
 				OpenLink.Tag = rmo;
 			}
