@@ -332,6 +332,22 @@ namespace App
             try
             {
                 Mouse.OverrideCursor = Cursors.Wait;
+
+                if (_morphApiClient != null && _morphApiSession != null)
+                {
+                    ApiSession oldSession = _morphApiSession;
+                    _morphApiSession = null;
+
+                    try
+                    {
+                        await _morphApiClient.CloseSessionAsync(oldSession, CancellationToken.None);
+                    }
+                    catch (Exception closeEx)
+                    {
+                        Logger.Error(closeEx, string.Format(LocalizedStrings.CannotCloseMorphServerSesson, _morphServerDataConnector.ServerUrl, _morphServerDataConnector.Space));
+                    }
+                }
+
                 _morphApiClient = new MorphServerApiClient(_morphServerDataConnector.ServerUrl);
                 ServerStatus serverStatus = await _morphApiClient.GetServerStatusAsync(CancellationToken.None);
 
@@ -517,6 +533,7 @@ namespace App
             }
 
             string publishingMessage = string.Format(LocalizedStrings.PublishingMessage, Navigator.GetCurrentProject().FilePath, _morphServerDataConnector.ServerUrl);
+            string copyToDirectoryPath = null;
 
             try
             {
@@ -565,7 +582,7 @@ namespace App
                 _fileUploadCancellationTokenSource = new CancellationTokenSource();
 
                 string filePath = Navigator.GetCurrentProject().FilePath;
-                string copyToDirectoryPath = Path.Combine(Navigator.GetTempDirectory(), Guid.NewGuid().ToString());
+                copyToDirectoryPath = Path.Combine(Navigator.GetTempDirectory(), Guid.NewGuid().ToString());
                 // The project is copied to a new file in the temp directory, named by a fresh
                 // GUID, and the upload reads that copy rather than the project file the
                 // application has open.
@@ -655,6 +672,12 @@ namespace App
                 // nothing.
                 _morphApiClient.FileProgress -= OnFileUploading;
                 _fileUploadCancellationTokenSource = null;
+                Mouse.OverrideCursor = null;
+
+                if (copyToDirectoryPath != null && File.Exists(copyToDirectoryPath))
+                {
+                    File.Delete(copyToDirectoryPath);
+                }
                 UpdateUi();
                 UploadProgress.Value = 0;
             }
