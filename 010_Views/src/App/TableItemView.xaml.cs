@@ -322,19 +322,19 @@ namespace App
         if (this.GetState() == ViewState.TracedProcessed)
         {
           this.Background = this.traceProcessedBrush;
-          this.Foreground = this.skippedTextBrush;
+          this.Foreground = this.bodyTextBrush;
         }
         else if (this.GetState() == ViewState.Traced)
         {
           this.Background = this.traceBrush;
-          this.Foreground = this.skippedTextBrush;
+          this.Foreground = this.bodyTextBrush;
         }
         else
         {
           if (this.ModelObject is Morph.CSContracts.Table modelObject && modelObject.IsSkipped)
           {
             this.Background = this.skippedBrush;
-            this.Foreground = this.bodyTextBrush;
+            this.Foreground = this.skippedTextBrush;
           }
           else
           {
