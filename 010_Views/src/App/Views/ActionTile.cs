@@ -190,7 +190,7 @@ namespace App.Views {
                 // clicked.
                 GetSharedPopup().Hide();
             }
-            base.OnPreviewMouseLeftButtonDown(e);
+            base.OnPreviewMouseDown(e);
         }
         /// <summary>
         /// イベント
