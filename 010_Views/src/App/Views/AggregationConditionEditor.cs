@@ -135,9 +135,15 @@ namespace App.Views
 				// Switch to Visual only for generation so the generator builds HAVING from the
 				// tree set below, then restore the caller's condition type.
 				gbo().HavingConditionType = QueryConditionType.Visual;
-				gbo().HavingConditionTree = rwz();
-				e = gbu().GenerateHaving(gbo(), gbq().Parameters, rwl(), includeNewLines: false);
-				gbo().HavingConditionType = havingConditionType;
+				try
+				{
+					gbo().HavingConditionTree = rwz();
+					e = gbu().GenerateHaving(gbo(), gbq().Parameters, rwl(), includeNewLines: false);
+				}
+				finally
+				{
+					gbo().HavingConditionType = havingConditionType;
+				}
 				return true;
 			}
 			catch (Exception)
