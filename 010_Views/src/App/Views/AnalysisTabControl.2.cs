@@ -61,10 +61,12 @@ namespace App.Views
                 {
                     return;
                 }
-                // If the active panel refuses to commit its pending edit, the handler returns
-                // without cancelling, so the selection change goes ahead.
+                // If the active panel refuses to commit its pending edit, the selection change is
+                // cancelled and the tab strip stays on the current item.
                 if (!this.GetDocument().GetActivePanel().CommitEdit())
                 {
+                    e.Cancel = true;
+                    this.SelectedItem = ((ICollectionView)sender).CurrentItem;
                     return;
                 }
                 bool? scrollTo = SelectionHelper.ConfirmLeave((ProjectPanelBase)this.GetDocument().GetActivePanel(), true);
