@@ -104,7 +104,7 @@ namespace App.Views
 			// The left column may take whatever width is left after the splitter and the right
 			// column's minimum. For example, a new width of 800 with a 2-pixel splitter and a
 			// right minimum of 200 caps the left column at 598.
-			double availableWidth = e.NewSize.Width - this.splitterColumn.ActualWidth - this.rightColumn.MinWidth;
+			double availableWidth = Math.Max(0, e.NewSize.Width - this.splitterColumn.ActualWidth - this.rightColumn.MinWidth);
 			this.leftColumn.MaxWidth = availableWidth;
 
 			// The left column is narrowed only when the three columns no longer fit. Otherwise it
@@ -853,6 +853,12 @@ namespace App.Views
 					this.finishedText.ToolTip = null;
 					WpfUtil.SetVisibility(false, this.finishedStatusItem, this.finishedSeparator);
 				}
+			}
+			else
+			{
+				this.finishedText.Text = String.Empty;
+				this.finishedText.ToolTip = null;
+				WpfUtil.SetVisibility(false, this.finishedStatusItem, this.finishedSeparator);
 			}
 
 			//Set output counts
