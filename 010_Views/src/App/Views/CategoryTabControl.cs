@@ -50,6 +50,8 @@ namespace App.Views
         #region Private Methods
         private void OnLoaded(object sender, RoutedEventArgs e)
         {
+            Loaded -= OnLoaded;
+
             foreach(var cat in ActionCategoryProvider.ActionCategories)
             {
                 AddSingleCategory(cat);
