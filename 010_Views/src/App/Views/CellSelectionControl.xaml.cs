@@ -353,15 +353,16 @@ namespace App.Views
             foreach (Cell cell in cellListBox.SelectedItems)
                 _SelectedItems.Remove(cell);
 
-            // The caret stays at the old index, clamped to the last item when the list got
-            // shorter.
-            cellListBox.SelectedIndex = index <= cellListBox.Items.Count - 1 ? index : cellListBox.Items.Count - 1;
             _SelectionChanged = true;
             OnSelectionChanged(EventArgs.Empty);
 
             // ItemsSource is the filtered list, not _SelectedItems, so a refresh is needed for the
             // removed values to leave the list.
             await RefreshItemsAsync();
+
+            // The caret stays at the old index, clamped to the last item when the list got
+            // shorter.
+            cellListBox.SelectedIndex = index <= cellListBox.Items.Count - 1 ? index : cellListBox.Items.Count - 1;
         }
 
         private async void LoadDataset(CellSet preselectedElements, Func<Task<Dataset>> clientForLaterLoad)
@@ -458,7 +459,10 @@ namespace App.Views
             // IsLoadCompleted is true here only after a failed later load, so a failure does not
             // raise LoadCompleted a second time.
             if (!IsLoadCompleted())
+            {
+                SetLoadCompleted(true);
                 OnLoadCompleted(EventArgs.Empty);
+            }
         }
 
         private async Task RefreshItemsAsync()
@@ -472,10 +476,11 @@ namespace App.Views
             ShowBusyIndicatorDelayed(_LoadingIndicatorCts.Token, false);
 
             IEnumerable<Cell> items = null;
+            var token = _VisibleItemsComputationCts.Token;
 
             try
             {
-                items = await Task.Factory.StartNew(() => FilterItems(selectedOnly, search, _VisibleItemsComputationCts.Token), _VisibleItemsComputationCts.Token);
+                items = await Task.Factory.StartNew(() => FilterItems(selectedOnly, search, token), token);
             }
             catch (AggregateException)
             {
@@ -485,6 +490,9 @@ namespace App.Views
             {
                 return;
             }
+
+            if (token.IsCancellationRequested)
+                return;
 
             ApplyItems(items);
             HideBusyIndicator();
