@@ -54,6 +54,7 @@ namespace App.Views
     protected override void OnClosed(System.EventArgs e)
     {
       AppShell.Shell.ClipboardChanged -= ShellClipboardChanged;
+      m_closed = true;
       base.OnClosed(e);
     }
 
@@ -78,7 +79,7 @@ namespace App.Views
       // shows instead.
       var valid = AppShell.ClipboardWatcher.VerifyClipboard();
       WpfUtil.SetVisibility(!valid, EmptyNotice);
-      WpfUtil.EnableControls(valid, ImportTrigger, HeaderCheckBox, SeparatorTypeBox, DecimalSeparatorBox);
+      WpfUtil.EnableControls(valid, ImportTrigger, HeaderCheckBox, SeparatorTypeBox, DecimalSeparatorBox, ThousandSeparatorBox);
     }
 
     private async void OnOk(object sender, RoutedEventArgs e)
@@ -107,7 +108,10 @@ namespace App.Views
           BusyIndicator.ClearVisualStatus();
           SetDataset(dataset);
           // Setting DialogResult closes the dialog and makes ShowDialog return true.
-          DialogResult = true;
+          if (!m_closed)
+          {
+            DialogResult = true;
+          }
         }
         Mouse.OverrideCursor = null;
       }
@@ -147,6 +151,7 @@ namespace App.Views
     #region Private member data
 
     private Dataset m_dataset;
+    private bool m_closed;
 
     #endregion
 
