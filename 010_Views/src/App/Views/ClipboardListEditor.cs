@@ -56,7 +56,7 @@ namespace App.Views
                                                         VerticalAlignment.Center,
                                                         null,
                                                         OnDialogAdd);
-            WpfUtil.AddToGrid(mButtonAdd, mGrid, row: 0, column: 2);
+            WpfUtil.AddToGrid(mButtonAdd, mGrid, row: 1, column: 2);
 
             // Builds rows from the starting empty collection. This leaves the panel empty and
             // applies the MaxCount rule to the add button.
@@ -617,7 +617,7 @@ namespace App.Views
                             if (i != rawValues.Count)
                             {
                                 string notAllString = i == 1 ? "Added the first one only" : "Stopped adding more.";
-                                Dialogs.Inform(string.Format("A maximum of {0} value {1} allowed. {2}", ContractsUtil.QuantityString(i, "value"), notAllString, maxLines), this);
+                                Dialogs.Inform(string.Format("A maximum of {0} allowed. {1}", ContractsUtil.QuantityString(maxLines, "value"), notAllString), this);
                             }
                         }
                     }
@@ -630,6 +630,7 @@ namespace App.Views
                 // Resets the wait cursor, because an exception can skip the resets in the normal
                 // path.
                 Mouse.OverrideCursor = null;
+                BusyIndicator.Hide();
 
                 Dialogs.Warn("An error occurred while pasting from clipboard:\n" + ex.Message, this);
 
