@@ -498,6 +498,8 @@ namespace App.Views
 
         private async void PasteFromClipboardAsync()
         {
+            var busyShown = false;
+
             try
             {
                 var firstRowIsData = true;
@@ -521,12 +523,14 @@ namespace App.Views
                 // return, the normal path and the catch block.
                 Mouse.OverrideCursor = Cursors.Wait;
                 BusyIndicator.djn (Translate (StringLookup.beh (-1811251603)), null, null, 500);
+                busyShown = true;
 
                 // Parsing runs on the thread pool, and the continuation comes back on the UI
                 // thread, so the controls below can be touched after the await.
                 var dataset = await Task.Run (() => ClipboardTextImportDriver.ParseDataset (clipboardText, true, new TextSeparator (TextSeparatorType.Tab), decimalSeparator, thousandSeparator));
 
                 BusyIndicator.djo();
+                busyShown = false;
 
                 // When the first row is a header, a one-row dataset has no data and is treated as
                 // empty.
@@ -611,6 +615,9 @@ namespace App.Views
             }
             catch (Exception ex)
             {
+                if (busyShown)
+                    BusyIndicator.djo();
+
                 Mouse.OverrideCursor = null;
                 ErrorLogger.kex (ex, Translate (StringLookup.beh (-1811236014)));
                 ErrorReporter.jqt (string.Format (Translate (StringLookup.beh (-1811214997)), ex.Message), this);
