@@ -200,7 +200,7 @@ namespace App.Views
         {
           clip = $"!IsBool([{_FieldName}]) && !IsError([{_FieldName}]) && !IsNull([{_FieldName}])";
         }
-        else if (tag == "DateTime")
+        else if (tag == "Date")
         {
           clip = $"!IsDate([{_FieldName}]) && !IsError([{_FieldName}]) && !IsNull([{_FieldName}])";
         }
@@ -255,7 +255,7 @@ namespace App.Views
             AddProgressRow("Text", _Profile.TextCount, column.Length, 5, TextBrush, "Null");
             AddProgressRow("Num", _Profile.NumCount, column.Length, 5, NumberBrush, "Null");
             AddProgressRow("Integer", _Profile.IntegerCount, column.Length, 15, NumberBrush, "Null");
-            AddProgressRow("DateTime", _Profile.DateCount, column.Length, 30, DateBrush, "Null");
+            AddProgressRow("Date", _Profile.DateCount, column.Length, 30, DateBrush, "Null");
             AddProgressRow("Non-Integer", _Profile.NonIntegerCount, column.Length, 15, NumberBrush, "Null");
             AddProgressRow("DateTime", _Profile.DateTimeCount, column.Length, 30, DateBrush, "Null");
             AddProgressRow("Boolean", _Profile.BoolCount, column.Length, 5, BoolBrush, "Null");
