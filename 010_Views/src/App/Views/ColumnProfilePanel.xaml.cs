@@ -157,12 +157,18 @@ namespace App.Views
             {
                 // Each load gets its own token source, which the next call cancels.
                 _tokenSource = new CancellationTokenSource();
+                var token = _tokenSource.Token;
+                var dataset = _getCurrentDataset();
+                var fieldName = _lastContain.GetFieldName();
 
                 // The lookup runs off the UI thread; the await resumes on the dispatcher, so the
                 // panels below are updated on the UI thread.
                 FSharpOption<ColumnProfile> oCP = await Task.Run(
-                    () => _getCurrentDataset().GetProfile(_lastContain.GetFieldName(), _tokenSource.Token),
-                    _tokenSource.Token);
+                    () => dataset.GetProfile(fieldName, token),
+                    token);
+
+                if (token.IsCancellationRequested)
+                    return;
 
                 // A None result clears the panels by passing a null profile.
                 _profile = oCP.IsSome() ? oCP.Value : null;
