@@ -243,8 +243,10 @@ namespace App.Views
         /// <param name="s">Event data.</param>
         private void OnProfileCalculated(object e, Morph.FSContracts.Profiling.Domain.ProfileCalculatedEventArgs s)
         {
-            // The metadata items are written here, on the raising thread. Only the control updates
-            // below go through the dispatcher.
+            // The metadata items are written on the dispatcher thread, so the grid never draws or
+            // reads a row while it is being written.
+            this.Dispatcher.Invoke(() =>
+            {
             foreach (Morph.FSContracts.Field field in s.CalculatedFields)
             {
                 // Fields without a grid row, or without a profile yet, are skipped and their rows
@@ -302,6 +304,7 @@ namespace App.Views
                     }
                 }
             }
+            });
 
             // WPF controls may only be touched on their dispatcher thread. Invoke also blocks the
             // raising thread until the update is done.
