@@ -139,6 +139,7 @@ namespace App.Views {
                 return ;
             }
             ColumnItem info = ((ColumnItem)(((System.Windows.Controls.CheckBox)(sender)).Tag));
+            info.IsSelected = (((System.Windows.Controls.CheckBox)(sender)).IsChecked == true);
             EnsureColumnType(info);
             OnChanged(System.EventArgs.Empty);
         }
@@ -267,6 +268,7 @@ namespace App.Views {
                     col.IsSelected = false;
                 }
             }
+            RefreshRowStates();
             OnChanged(System.EventArgs.Empty);
         }
 
