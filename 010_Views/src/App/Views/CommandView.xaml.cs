@@ -52,7 +52,7 @@ namespace App.Views
 			if (!_readOnly)
 			{
 				WpfUtil.EnableControls(CanAddItems(), AddItemMenuItem, AddGroupMenuItem);
-				WpfUtil.EnableControls(CanAddItems(), EditItemMenuItem, EditGroupMenuItem);
+				WpfUtil.EnableControls(CanEditItems(), EditItemMenuItem, EditGroupMenuItem);
 			}
 			//toolbar
 			FilterToggle.IsEnabled = Controller.vgw();
