@@ -58,11 +58,11 @@ namespace App.Views
 
             if (!this.RefreshCapable)
             {
-                // Both pairs are gated by CanEditGroups, so the add and remove items follow the
-                // same rule as undo and redo.
+                // The add and undo items are gated by CanEditGroups, and the remove and redo items
+                // by CanEditItems.
                 WpfUtil.EnableControls(this.CanEditGroups(),
                     this.addMenuItem, this.undoMenuItem);
-                WpfUtil.EnableControls(this.CanEditGroups(),
+                WpfUtil.EnableControls(this.CanEditItems(),
                     this.removeMenuItem, this.redoMenuItem);
             }
 
@@ -390,12 +390,12 @@ namespace App.Views
         }
 
         /// <summary>
-        /// Unlike MoveItemDown, this does not refresh control states afterwards; the enabled state
-        /// then changes only when the controller raises SelectionChanged.
+        /// Like MoveItemDown, this refreshes control states afterwards.
         /// </summary>
         public void MoveItemUp()
         {
             this.controller.MoveUp();
+            this.UpdateControlStates();
         }
 
         public void MoveItemDown()
