@@ -340,6 +340,10 @@ namespace App.Views
         {
             // Each branch below sets both Values and ParameterName, so the condition only keeps
             // data for the list type that was chosen.
+            // If the commit is refused, this returns before DialogResult is set, so the
+            // dialog stays open. ListType is assigned only after the commit succeeds.
+            if (ListControlType == ConditionListType.NotInList && !cellSetListBox.CommitChanges(StringLookup.Get(-1811171179), StringLookup.Get(-1811195604), null))
+                return;
             this.GetConditionIn().ListType = ListControlType;
 
             //Also get the changes from the list control
@@ -350,10 +354,7 @@ namespace App.Views
             }
             else if (ListControlType == ConditionListType.NotInList)
             {
-                    // If the commit is refused, this returns before DialogResult is set, so the
-                    // dialog stays open. ListType has already been assigned above.
-                    if (!cellSetListBox.CommitChanges(StringLookup.Get(-1811171179), StringLookup.Get(-1811195604), null))
-                        return;
+                    // The commit was already checked above, before ListType was assigned.
                     // The flag passed to ToCellSet is true only for string columns.
                     GetConditionIn().Values = cellSetListBox.GetItems().ToCellSet(GetConditionToken().Column.Type == DbColumnType.StringType);
                     GetConditionIn().ParameterName = String.Empty;
