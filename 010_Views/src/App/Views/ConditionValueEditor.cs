@@ -203,22 +203,25 @@ namespace App.Views
                 return false;
             }
 
+            var oldConditionType = this.SqlWhereCommand.WhereConditionType;
             try
             {
                 // The where command is switched to tree mode only for this generation; the old
-                // type is put back on success so the caller's mode stays as it was.
-                var oldConditionType = this.SqlWhereCommand.WhereConditionType;
+                // type is always put back so the caller's mode stays as it was.
                 this.SqlWhereCommand.WhereConditionType = QueryConditionType.ByTree;
                 this.SqlWhereCommand.WhereConditionTree = this.TreeConditionColumns;
                 // Any exception from generation is turned into a false result; the out value then
                 // stays the empty string.
                 condition = this.Command.GenerateWhere(this.SqlWhereCommand, this.DataSource.Parameters, this.GetAccessToken(), false);
-                this.SqlWhereCommand.WhereConditionType = oldConditionType;
                 return true;
             }
             catch (Exception)
             {
                 return false;
+            }
+            finally
+            {
+                this.SqlWhereCommand.WhereConditionType = oldConditionType;
             }
         }
 
