@@ -186,12 +186,14 @@ namespace App.Views
 
                 this.CaptionRun.Text = country.Caption;
                 this.StateBox.SetStates(country.States);
+                this.StateBox.IsEnabled = true;
             }
             else
             {
                 // Clearing the caption keeps an earlier country's label out of the saved
                 // StateCaption.
                 this.CaptionRun.Text = string.Empty;
+                this.CountryState = null;
                 this.StateBox.IsEnabled = false;
             }
         }
