@@ -453,6 +453,11 @@ namespace App.Views
         {
             try
             {
+                if (e.LeftButton != MouseButtonState.Pressed)
+                {
+                    return;
+                }
+
                 var control = (ColumnItemControl)sender;
                 var item = (QueryBuilderItem)control.Tag;
                 // With a dialect set, the name is wrapped by that dialect's quoting rules;
