@@ -43,9 +43,9 @@ namespace App.Views
                     this.LeftColumn.Width = new GridLength(maxColumnOneWidth);
                 }
 
-                // The 15 units reserve space below the panes. The result can be negative in a very
-                // small window, which MaxHeight and GridLength reject with an exception.
-                var maxRowOneHeight = e.NewSize.Height - this.MiddleRow.ActualHeight - this.BottomRow.MinHeight - 15;
+                // The 15 units reserve space below the panes. The result is kept at zero or more in a
+                // very small window, since MaxHeight and GridLength reject negative values.
+                var maxRowOneHeight = Math.Max(0, e.NewSize.Height - this.MiddleRow.ActualHeight - this.BottomRow.MinHeight - 15);
                 this.TopRow.MaxHeight = maxRowOneHeight;
                 if (e.NewSize.Height < this.TopRow.ActualHeight + this.MiddleRow.ActualHeight + this.BottomRow.MinHeight)
                 {
@@ -286,6 +286,7 @@ namespace App.Views
         private async void ShowTextPreview(TypifiedText previewedResultsTypifiedText)
         {
             this.DatasetPreviewView.DisplayDataset(null);
+            var token = CancellationToken.None;
             try
             {
                 // Cancels the query still running from an earlier call so its late result does not
@@ -295,16 +296,20 @@ namespace App.Views
                 var previewedResultsText = previewedResultsTypifiedText.GetTextValue(AppServices.GetCurrentModule().Parameters, null);
 
                 this.cancellationTokenSource = new CancellationTokenSource();
+                token = this.cancellationTokenSource.Token;
                 var session = new ConnectorSession();
                 await session.ConnectAsync(ConnectorHostProvider.GetCurrent().CreateConnector());
 
                 var connection = new MorphServerConnection(session.GetApiClient(), session.GetApiSession());
 
-                // Uses the new token; a cancelled earlier call ends in the catch block and shows
-                // its cancellation message, which the newer call then overwrites.
-                var queriedDataset = await DatasetImportDriver.RunQuickImportFromServerAsync(connection, previewedResultsText, this.cancellationTokenSource.Token);
+                // Uses this call's own token; a cancelled earlier call ends in the cancellation
+                // catch block and leaves the pane to the newer call.
+                var queriedDataset = await DatasetImportDriver.RunQuickImportFromServerAsync(connection, previewedResultsText, token);
 
                 this.DatasetPreviewView.DisplayDataset(queriedDataset);
+            }
+            catch (OperationCanceledException) when (token.IsCancellationRequested)
+            {
             }
             catch (Exception ex)
             {
