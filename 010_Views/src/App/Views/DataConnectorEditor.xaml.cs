@@ -184,8 +184,9 @@ namespace App.Views
             else
             {
                 // Cleared first so that a failed or null lookup does not leave the previous
-                // connector's note in place.
+                // connector's note or documentation link in place.
                 dataConnectotInfoControl.Note = string.Empty;
+                dataConnectotInfoControl.SetDocumentationLink(null);
                 // Lookup failures are swallowed, and the panel shows whatever note and link
                 // remain.
                 try
