@@ -244,8 +244,16 @@ namespace App.Views
 			}
 			else
 			{
-				string lowerValue = FormatFilterValue(this.histogram.GetLowerValueFilter());
-				string upperValue = FormatFilterValue(this.histogram.GetUpperValueFilter());
+				decimal lowerBound = this.histogram.GetLowerValueFilter();
+				decimal upperBound = this.histogram.GetUpperValueFilter();
+
+				if (lowerBound > upperBound)
+				{
+					HelperUtil.Swap(ref lowerBound, ref upperBound);
+				}
+
+				string lowerValue = FormatFilterValue(lowerBound);
+				string upperValue = FormatFilterValue(upperBound);
 
 				if (this.IsKeepSelected())
 				{
