@@ -454,9 +454,15 @@ namespace App.Views
 					Mouse.OverrideCursor = Cursors.Wait;
 					BusyIndicator.jnc(ResourceStrings.bcp(1620422886), null, null, 500);
 
-					Dataset dataset = await Task.Run(() => ClipboardTextImportDriver.ParseDataset(textToParse, true, new TextSeparator(TextSeparatorType.StringTab), argDecimal, thousandSeparator));
-
-					BusyIndicator.jnd();
+					Dataset dataset;
+					try
+					{
+						dataset = await Task.Run(() => ClipboardTextImportDriver.ParseDataset(textToParse, true, new TextSeparator(TextSeparatorType.StringTab), argDecimal, thousandSeparator));
+					}
+					finally
+					{
+						BusyIndicator.jnd();
+					}
 
 					// With the flag false, a single row is only the name row, so there is nothing
 					// to import.
@@ -468,11 +474,11 @@ namespace App.Views
 					else
 					{
 						List<string> listText = new List<string>();
-						// Rows run up to min(Length, max) - 1, reading column 0. When
+						// Rows run until Length or until max values are read, reading column 0. When
 						// firstRowContainsColumnNames is false, index 0 is skipped and used below
 						// as the column name. Example: Length 4, flag false, max 10 gives c =
 						// 1..3, so three values.
-						for (int c = firstRowContainsColumnNames ? 0 : 1; c <= Math.Min(dataset.Length, max) - 1; c++)
+						for (int c = firstRowContainsColumnNames ? 0 : 1; c < dataset.Length && listText.Count < max; c++)
 						{
 							Cell cell = dataset.RefCell(0, c);
 							if (!cell.IsEmpty)
