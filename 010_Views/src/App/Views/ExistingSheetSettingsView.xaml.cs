@@ -235,6 +235,7 @@ namespace App.Views
             }
             GetExportAction().ClearError();
             UpdateVisibility();
+            CancellationTokenSource source = null;
 
             try
             {
@@ -249,8 +250,9 @@ namespace App.Views
                     progressIndicator.SetBusy();
                     // A fresh token source for each load lets CancelLoading stop only the load
                     // that is currently running.
-                    googleWorksheetNameSource = new CancellationTokenSource();
-                    using (GoogleSheetsImportDriver googleDriver = await GoogleSheetsImportDriver.CreateWithFilename(googleDataConnector, spreadsheetName, googleWorksheetNameSource.Token))
+                    source = new CancellationTokenSource();
+                    googleWorksheetNameSource = source;
+                    using (GoogleSheetsImportDriver googleDriver = await GoogleSheetsImportDriver.CreateWithFilename(googleDataConnector, spreadsheetName, source.Token))
                     {
                         List<string> names = googleDriver.GetWorksheetAndRangeNames();
                         // An empty or null result keeps the current value as the only option
@@ -276,9 +278,14 @@ namespace App.Views
             finally
             {
                 // This runs on success, cancel and error, so the refresh button never stays busy;
-                // clearing the source afterwards makes a later CancelLoading a no-op.
-                progressIndicator.SetUnbusy();
-                googleWorksheetNameSource = null;
+                // clearing the source afterwards makes a later CancelLoading a no-op. Only the load
+                // that owns the current source resets it, so a newer load stays cancellable.
+                if (googleWorksheetNameSource == source)
+                {
+                    progressIndicator.SetUnbusy();
+                    googleWorksheetNameSource = null;
+                }
+                source?.Dispose();
             }
         }
 
