@@ -205,6 +205,7 @@ namespace App.Views
             }
 
             ColumnRow field = (ColumnRow)((CheckBox)sender).Tag;
+            field.IsSelected = ((CheckBox)sender).IsChecked == true;
             // Detects a type before syncing, so a newly checked row has a value when
             // SyncRowControls reads it with Value.
             this.UpdateFieldType(field);
