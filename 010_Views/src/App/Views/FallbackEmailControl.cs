@@ -166,12 +166,16 @@ namespace App.Views
                     break;
                 case 2:
                     recipientTextBox = (EmailInputBox)target;
+                    recipientTextBox.TextChanged += new System.Windows.Controls.TextChangedEventHandler(
+                        dje_zPSZARRD4STDJMSQ_ejd);
                     break;
                 case 3:
                     recipientButton = (ImageButton)target;
                     break;
                 case 4:
                     subjectTextBox = (EmailInputBox)target;
+                    subjectTextBox.TextChanged += new System.Windows.Controls.TextChangedEventHandler(
+                        dje_zPSZARRD4STDJMSQ_ejd);
                     break;
                 case 5:
                     subjectButton = (ImageButton)target;
