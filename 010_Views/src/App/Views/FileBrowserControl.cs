@@ -64,7 +64,7 @@ namespace App.Views
                 // are loaded once before it is selected.
                 root.IsExpanded = true;
                 await ExpandItemAsync(root);
-                root.Expanded -= OnItemExpanded;
+                root.Expanded += OnItemExpanded;
 
                 root.IsSelected = true;
                 Mouse.OverrideCursor = null;
