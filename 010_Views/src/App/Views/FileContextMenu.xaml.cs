@@ -55,9 +55,9 @@ namespace App.Views
         return;
       }
 
-      // The list is loaded only when a selection exists; otherwise it waits for a workspace or
-      // favorites change.
-      if (this.HasActiveSelection())
+      // The list is loaded only when no selection exists; otherwise the current list is kept until a
+      // workspace or favorites change.
+      if (!this.HasActiveSelection())
       {
         this.RefreshFileList();
       }
