@@ -30,6 +30,7 @@ namespace App.Views {
                 base(cmd) {
             InitializeComponent();
             notFoundCombo.LoadEnumItems<FileNotFoundOption>();
+            existsCombo.LoadEnumItems<FileExistsOptionWithRename>();
         }
         
         public Morph.CSContracts.Commands.FileCommandCopyMoveFile GetCommand() {
