@@ -324,7 +324,7 @@ namespace App.Views
         {
             try
             {
-                if (args.LeftButton == MouseButtonState.Pressed)
+                if (args.ChangedButton == MouseButton.Left)
                 {
                     this.scroll.StopScrolling();
                 }
