@@ -58,15 +58,16 @@ namespace App.Views
                 this.PreviewGrid.Refresh();
                 return;
             }
+            CancellationTokenSource cancellation = new CancellationTokenSource();
             try
             {
-                this.PreviewGrid.SetMessage("#wait_building_json");
-                this.previewCancellation = new CancellationTokenSource();
+                this.PreviewGrid.SetMessage(this.LocalizeText("#wait_building_json"));
+                this.previewCancellation = cancellation;
                 this.ShowLoadingAfterDelay();
                 ValueTuple<Dataset, Dataset> preview = new ValueTuple<Dataset, Dataset>(null, null);
                 await Task.Factory.StartNew(() =>
                 {
-                    JsonConstructDriver driver = new JsonConstructDriver(dataset, this.previewCancellation.Token)
+                    JsonConstructDriver driver = new JsonConstructDriver(dataset, cancellation.Token)
                     {
                         Mode = constructJsonMode,
                         ColumnName = columnName,
@@ -76,7 +77,7 @@ namespace App.Views
                         GroupColumns = groupColumns
                     };
                     preview = driver.Preview();
-                }, this.previewCancellation.Token);
+                }, cancellation.Token);
                 this.HideLoading();
                 if (preview.Item1 == null || preview.Item2 == null)
                 {
@@ -94,6 +95,10 @@ namespace App.Views
             }
             catch (Exception ex)
             {
+                if (cancellation != this.previewCancellation)
+                {
+                    return;
+                }
                 this.HideLoading();
                 this.PreviewGrid.SetMessage(string.Format(this.LocalizeText("#cs016"), ex.Message));
                 this.PreviewGrid.SetDataset(null);
