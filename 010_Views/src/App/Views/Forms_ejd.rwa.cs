@@ -43,12 +43,14 @@ namespace App.Views
             {
                 return null;
             }
+            CancellationTokenSource requestCancellation = null;
             try
             {
                 // Any earlier load still running is cancelled before its token source is replaced,
                 // so only the newest request keeps its token live.
                 this.CancelLoading();
                 this.loadingCancellation = new CancellationTokenSource();
+                requestCancellation = this.loadingCancellation;
                 Mouse.OverrideCursor = Cursors.Wait;
                 // The busy indicator shares this token source, so cancelling from it ends the
                 // await below with OperationCanceledException.
@@ -71,9 +73,12 @@ namespace App.Views
             catch (OperationCanceledException)
             {
                 // A cancelled load shows no message and returns null. Cursor and indicator are
-                // restored on every exit path.
-                BusyIndicator.Hide();
-                Mouse.OverrideCursor = null;
+                // restored unless a newer load has taken them over.
+                if (this.loadingCancellation == requestCancellation)
+                {
+                    BusyIndicator.Hide();
+                    Mouse.OverrideCursor = null;
+                }
             }
             catch (Exception ex)
             {
