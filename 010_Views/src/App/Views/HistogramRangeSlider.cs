@@ -341,7 +341,7 @@ namespace App.Views
 
 		protected override void OnMouseDown(MouseButtonEventArgs e)
 		{
-			if (IsSingleValue())
+			if (IsSingleValue() || CollectionUtil.IsListNullOrEmpty(bins))
 			{
 				return;
 			}
@@ -390,7 +390,7 @@ namespace App.Views
 			Point position = e.GetPosition(this);
 			if (!draggingLower && !draggingUpper)
 			{
-				if (!IsSingleValue())
+				if (!IsSingleValue() && !CollectionUtil.IsListNullOrEmpty(bins))
 				{
 					decimal num = XToValue(position.X, plotArea.Left, histogramWidth, minValue, maxValue);
 					decimal num2 = ValuePerPixel(minValue, maxValue, histogramWidth) * 5m;
@@ -413,11 +413,11 @@ namespace App.Views
 				}
 				if (draggingLower)
 				{
-					lowerSelection = XToValue(position.X, plotArea.Left, plotArea.Width, minValue, maxValue);
+					lowerSelection = XToValue(position.X, plotArea.Left, histogramWidth, minValue, maxValue);
 				}
 				else if (draggingUpper)
 				{
-					upperSelection = XToValue(position.X, plotArea.Left, plotArea.Width, minValue, maxValue);
+					upperSelection = XToValue(position.X, plotArea.Left, histogramWidth, minValue, maxValue);
 				}
 				// The pointer can go past the plot edges, so the value is clamped. Lower and upper
 				// may still cross here.
@@ -533,7 +533,7 @@ namespace App.Views
 					list.Add(new Tuple<string, string>(StringLookup.beh(-1811186311), bins[0].Count.ToString(StringLookup.beh(-1811261753))));
 				}
 			}
-			else
+			else if (!CollectionUtil.IsListNullOrEmpty(bins))
 			{
 				int num = Icons.jhp(point.X, 0, plotArea.Left, binWidth, bins.Length);
 				if (NumberUtil.IsBetween(num, 0, bins.Length - 1, true, true))
