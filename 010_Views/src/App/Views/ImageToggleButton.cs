@@ -274,7 +274,6 @@ namespace App.Views {
             this.grid.RowDefinitions.Clear();
             this.grid.Children.Clear();
             if ((this.orientation == System.Windows.Controls.Orientation.Horizontal)) {
-                WpfUtil.AddGridColumns(this.grid, System.Windows.GridLength.Auto, new System.Windows.GridLength(1, System.Windows.GridUnitType.Star));
                 this.image.HorizontalAlignment = System.Windows.HorizontalAlignment.Left;
                 this.image.VerticalAlignment = System.Windows.VerticalAlignment.Center;
                 this.label.TextAlignment = System.Windows.TextAlignment.Left;
