@@ -99,12 +99,13 @@ namespace App.Views
         /// </summary>
         private void FillListBox()
         {
+            string selected = (ItemList.SelectedItem as string) ?? GetSelectedValue();
             ItemList.ItemsSource = FilterItems(GetItems(), FilterBox.Text);
                 
-            if (GetSelectedValue() != null)
+            if (selected != null)
             {
                 // If the filter hides the stored value, the list is left with no selection.
-                ItemList.SelectedItem = GetSelectedValue();
+                ItemList.SelectedItem = selected;
             }
             
             CustomInput.Text = GetCustomText();
