@@ -72,6 +72,7 @@ internal sealed partial class ItemSelectionDialog : DialogWindowBase
     private void ShowItems() 
     {
         this.ItemList.ItemsText = this.GetItemsText();
+        this.ItemList.SelectedIndex = this.GetSelectedIndex();
     }
 
     private void OnOkClick(object sender, System.Windows.RoutedEventArgs e) 
