@@ -1036,7 +1036,9 @@ namespace App.Views
         ErrorLogger.LogException(ex, null);
         AppShell.GetRecentFiles().Remove(e);
         ErrorReporter.ShowError(string.Format(this.Localize(StringLookup.Get(-1811340403)), ex.Message), this);
-        this.SetProject(new Project());
+        Project blank = new Project();
+        blank.DataTypesMap = AppShell.GetDataTypesMap();
+        this.SetProject(blank);
         this.InitializeProject(false);
         result = false;
       }
