@@ -241,11 +241,12 @@ namespace App.Views
         /// </summary>
         protected override void OnPreviewKeyDown(KeyEventArgs e)
         {
-            // This marks the key handled but does not return, so the shortcut branches below are
-            // still evaluated while keyboard interaction is disabled.
+            // This marks the key handled and returns, so the shortcut branches below are not
+            // evaluated while keyboard interaction is disabled.
             if (isKeyboardInteractionDisabled)
             {
                 e.Handled = true;
+                return;
             }
 
             bool isControl = (Keyboard.Modifiers & ModifierKeys.Control) == ModifierKeys.Control;
@@ -1351,6 +1352,11 @@ namespace App.Views
                 if (!string.IsNullOrEmpty(inputState.ModuleName))
                 {
                     module = ((XmlPersistableKeyedCollection<string, Module>)GetProject().Modules).FindByKey(inputState.ModuleName);
+                    if (module == null)
+                    {
+                        Dialogs.ShowError(string.Format(LocalizeExtension.Localize(this, StringLookup.GetString(1634094076)), StringUtil.InDoubleQuotes(inputState.ModuleName)), this);
+                        return;
+                    }
                     GetNavigator().SelectModule(module);
 
                     if (!string.IsNullOrEmpty(inputState.ModelObjectName))
@@ -2127,7 +2133,7 @@ namespace App.Views
         {
             // A null answer from ConfirmLeave allows the switch; only false stops it.
             bool? canLeave = GetSession().ConfirmLeave(true);
-            if (canLeave != false)
+            if (canLeave != false && ConfirmSaveChanges())
             {
                 GetSession().ResetSelection(null);
 
@@ -2138,7 +2144,7 @@ namespace App.Views
                     AutoRunner.Stop();
                 }
 
-                LoadProject(e.Object.Item2, true);
+                LoadProject(e.Object.Item2, false);
             }
         }
 
