@@ -45,12 +45,12 @@ namespace App.Views
                 return new System.Windows.Size(0D, 0D);
             }
             // A child's extent is its desired size plus its offset; Right and Bottom are not
-            // considered. Example: width 50 at Left 20 gives 70. Max skips NaN offsets unless
-            // every child has one unset.
-            var maxX = enumerable.Max(me => me.DesiredSize.Width + GetLeft(me));
-            var maxY = enumerable.Max(me => me.DesiredSize.Height + GetTop(me));
+            // considered. Example: width 50 at Left 20 gives 70. An unset (NaN) offset counts
+            // as 0, as Canvas places such a child at 0.
+            var maxX = enumerable.Max(me => me.DesiredSize.Width + (double.IsNaN(GetLeft(me)) ? 0.0 : GetLeft(me)));
+            var maxY = enumerable.Max(me => me.DesiredSize.Height + (double.IsNaN(GetTop(me)) ? 0.0 : GetTop(me)));
 
-            // NaN here means no child had Left set, so the extent falls back to 0.
+            // A NaN extent falls back to 0.
             if (double.IsNaN(maxX))
             {
                 maxX = 0.0;
