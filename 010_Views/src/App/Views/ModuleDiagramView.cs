@@ -131,17 +131,18 @@ namespace App.Views
                 }
                 // Writes the flowed position into the group, so it has a location on the next
                 // refresh and is placed with the located groups.
-                ga.Left = left;
-                ga.Top = top;
+                ga.Left = zSnapper.ihx(left);
+                ga.Top = zSnapper.ihx(top);
                 DiagramCanvas.Children.Add(lge);
-                lge.Left = (double)ga.Left; lge.Top = (double)ga.Top;
+                lge.Left = left; lge.Top = top;
                 lge.odo(OnGroupMouseCaptureStart);
                 lge.odq(OnGroupMouseMove);
                 lge.ods(OnGroupMouseCaptureEnd);
                 left += (double)ga.Width + 20;
             }
 
-            if (mob != null)
+            zGroupViewSelected = null;
+            if (mob != null && FindItemForModelObject(mob) != null)
                 SelectModelObject(mob);
             else if (sg != null)
                 SelectGroup(sg);
@@ -899,6 +900,7 @@ namespace App.Views
         {
             if (MessageDialogs.fab() || FileDialogs.fww() || GetEditor().ackw())
             {
+                HideDropPreview();
                 s.Effects = DragDropEffects.None;
                 s.Handled = true;
                 return;
