@@ -306,19 +306,19 @@ namespace App.Views
       {
         case ParameterDisplayMode.All:
           // The localized format string takes the module type name as its first argument.
-          this.SummaryText.Text = string.Format(this.Localize("tableParameters"), this.module.TypeName);
+          this.SummaryText.Text = string.Format(this.Localize("tableParameters"), this.module?.TypeName);
           WpfUtil.SetVisibility(hasParameters, this.ParametersScroller, this.FooterPanel);
           WpfUtil.SetVisibility(!hasParameters, this.SummaryText);
           break;
 
         case ParameterDisplayMode.Constant:
-          this.SummaryText.Text = string.Format(this.Localize("tableExternalParameters"), this.module.TypeName);
+          this.SummaryText.Text = string.Format(this.Localize("tableExternalParameters"), this.module?.TypeName);
           WpfUtil.SetVisibility(hasExternalParameters, this.ParametersScroller, this.FooterPanel);
           WpfUtil.SetVisibility(!hasExternalParameters, this.SummaryText);
           break;
 
         case ParameterDisplayMode.Calculated:
-          this.SummaryText.Text = string.Format(this.Localize("tableCalculatedParameters"), this.module.TypeName);
+          this.SummaryText.Text = string.Format(this.Localize("tableCalculatedParameters"), this.module?.TypeName);
           WpfUtil.SetVisibility(hasCalculatedParameters, this.ParametersScroller, this.FooterPanel);
           WpfUtil.SetVisibility(!hasCalculatedParameters, this.SummaryText);
           break;
