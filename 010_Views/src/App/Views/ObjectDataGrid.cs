@@ -464,7 +464,7 @@ namespace App.Views
             {
                 // The set is rebuilt from the list, so items no longer in the list drop out.
                 GetSelectedItems().Clear();
-                foreach (var obj in GetItems())
+                foreach (var obj in GetItems() ?? new object[0])
                 {
                     GetSelectedItems().Add(obj);
                 }
