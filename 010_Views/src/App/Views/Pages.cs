@@ -54,8 +54,17 @@ namespace App.Views {
 
 		public void SetSelection(ProjectModel model)
 		{
+			if (selection != null)
+			{
+				selection.dje_z39PNT3LF_ejd -= OnSelectionModelChanged;
+			}
 			selection = model;
-			selection.dje_z39PNT3LF_ejd += (sender, args) => RefreshPanel();
+			selection.dje_z39PNT3LF_ejd += OnSelectionModelChanged;
+		}
+
+		private void OnSelectionModelChanged(object sender, EventArgs args)
+		{
+			RefreshPanel();
 		}
 
 		public void RefreshPanel()
@@ -253,6 +262,10 @@ namespace App.Views {
 					tablePanel.abrd();
 				}
 				SetCurrentPanel(tablePanel);
+			}
+			else if (forEdit)
+			{
+				GetTablePanel().abrd();
 			}
 		}
 
@@ -620,6 +633,10 @@ namespace App.Views {
 
 		public void Dispose()
 		{
+			if (selection != null)
+			{
+				selection.dje_z39PNT3LF_ejd -= OnSelectionModelChanged;
+			}
 			GetCurrentPanel()?.Dispose();
 		}
 
