@@ -171,7 +171,7 @@ namespace App.Views
             {
                 TitleText.Text = string.Format(Morph.CSContracts.Localization.Localizer.Localize(StringLookup.Get(-1811197944)), GetProject().FileName);
             }
-            Parameters = GetProject().StartModule.Parameters;
+            Parameters = GetProject()?.StartModule.Parameters;
             Morph.CSContracts.Util.WpfUtil.RefreshItemsControl((System.Windows.Controls.ItemsControl)ParameterList);
             UpdateButtons();
         }
@@ -183,7 +183,7 @@ namespace App.Views
             {
                 TitleText.Text = string.Format(Morph.CSContracts.Localization.Localizer.Localize(StringLookup.Get(-1811197944)), GetModule().Name);
             }
-            Parameters = GetModule().Parameters;
+            Parameters = GetModule()?.Parameters;
             Morph.CSContracts.Util.WpfUtil.RefreshItemsControl((System.Windows.Controls.ItemsControl)ParameterList);
             UpdateButtons();
         }
