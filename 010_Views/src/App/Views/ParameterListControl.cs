@@ -35,6 +35,7 @@ namespace App.Views {
         public void SetParameters(ParameterCollection Source) {
             try {
 		        this._Source = Source;
+                AddMenu.Menu.Items.Clear();
                 this.PopulateCustomAdd(AddMenu.Menu.Items);
                 this.RefreshItems();
             }
