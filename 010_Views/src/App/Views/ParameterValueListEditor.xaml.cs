@@ -572,6 +572,7 @@ namespace App.Views
             }
             catch (Exception exception)
             {
+                BusyIndicator.Hide();
                 Mouse.OverrideCursor = null;
                 ErrorLogger.LogError(exception, Localize(StringResources.Get(1620406775)));
                 MessageDialogs.ShowError(string.Format(Localize(StringResources.Get(1620365021)), exception.Message), this);
