@@ -211,15 +211,21 @@ namespace App.Views
 					: string.Format(Localize("{0} parameters selected. Delete selected parameters?"), parameters.Count), Window.GetWindow(this)))
 				{
 					// CanDelete is detached during the batch so each DeleteItem skips the commit
-					// check per row. It is attached again only when the whole sequence succeeds.
+					// check per row. It is attached again once the sequence ends.
 					ParameterList.CanDelete = null;
 
-					foreach (ParameterBase par in parameters)
-						ParameterList.DeleteItem(par, false);
+					try
+					{
+						foreach (ParameterBase par in parameters)
+							ParameterList.DeleteItem(par, false);
 
-					UpdateParameters();
-					OnParameterGridActiveItemChanged();
-					ParameterList.CanDelete = OnParameterGridCanDelete;
+						UpdateParameters();
+						OnParameterGridActiveItemChanged();
+					}
+					finally
+					{
+						ParameterList.CanDelete = OnParameterGridCanDelete;
+					}
 				}
 			}
 			catch (Exception exc)
@@ -482,6 +488,7 @@ namespace App.Views
 				ParameterList.ActivateAndShowScrolling = false;
 
 				XDocument document = XDocument.Parse(Clipboard.GetData("MorphParameters").ToString());
+				ParameterList.SelectedItems.Clear();
 
 				foreach (var e in document.Root.Elements())
 				{
