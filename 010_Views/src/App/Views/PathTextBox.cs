@@ -124,6 +124,7 @@ namespace App.Views
                 suppressTextChanged = true;
                 Text = pendingPath;
                 suppressTextChanged = false;
+                pendingPath = null;
             }
         }
 
