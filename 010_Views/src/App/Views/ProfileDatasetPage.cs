@@ -552,7 +552,10 @@ namespace App.Views {
                 // The current height is saved before collapsing so a later mode can restore it.
                 // MinHeight is zeroed because a row's MinHeight would otherwise keep it from
                 // reaching 0.
-                this.savedProfileRowHeight = this.ProfileRow.Height;
+                if ((this.ProfileRow.Height.IsAbsolute && (this.ProfileRow.Height.Value == 0)) == false)
+                {
+                    this.savedProfileRowHeight = this.ProfileRow.Height;
+                }
                 this.ProfileRow.Height = new global::System.Windows.GridLength(0);
                 this.ProfileRow.MinHeight = 0;
                 this.SplitterRow.Height = new global::System.Windows.GridLength(0);
@@ -757,12 +760,12 @@ namespace App.Views {
                         double maxHeight = global::System.Math.Max(0d, this.RootBorder.ActualHeight - this.SplitterRow.ActualHeight - this.AnalysisRow.MinHeight);
                             this.ProfileRow.MaxHeight = maxHeight;
                             // When the new height cannot hold the profile row, the splitter and
-                            // the analysis minimum (e.g. 400 < 300 + 5 + 200), the analysis row is
+                            // the analysis minimum (e.g. 400 < 300 + 5 + 200), the profile row is
                             // set to the computed cap.
                             if ((e.NewSize.Height < ((this.ProfileRow.ActualHeight + this.SplitterRow.ActualHeight) 
                                         + this.AnalysisRow.MinHeight)))
                             {
-                                this.AnalysisRow.Height = new global::System.Windows.GridLength(maxHeight);
+                                this.ProfileRow.Height = new global::System.Windows.GridLength(maxHeight);
                             }
                     });
             return;
