@@ -330,14 +330,21 @@ namespace App.Views
                 string projectPath = this.GetProject().FilePath;
                 // A GUID name gives each upload its own copy. File.Copy throws if the project file
                 // is missing, and the outer catch reports it.
+                if (!string.IsNullOrEmpty(this.tempPath))
+                {
+                    FileSystemUtil.DeleteTempFileWithSeveralAttempts(this.tempPath, CancellationToken.None);
+                }
                 this.tempPath = Path.Combine(AppContext.TempFolder(), Guid.NewGuid().ToString());
                 File.Copy(projectPath, this.tempPath);
+                string remoteFolder = GetTargetFolder();
+                string remoteFileName = GetRemoteFileName();
+                string remoteFullPath = GetRemoteFullPath();
                 DataTransferUtility dataTransferSvc = new DataTransferUtility(this.GetApiClient(), this.GetSession());
                 try
                 {
                     // Cancellation through CleanUp ends the upload silently with false. The
                     // finally block still resets the state.
-                    await dataTransferSvc.SpaceUploadFileAsync(this.tempPath, GetTargetFolder(), GetRemoteFileName(), downloadTaskCTS.Token, true);
+                    await dataTransferSvc.SpaceUploadFileAsync(this.tempPath, remoteFolder, remoteFileName, downloadTaskCTS.Token, true);
                 }
                 catch (OperationCanceledException)
                 {
@@ -353,21 +360,19 @@ namespace App.Views
                 if (this.browser.SelectedServerFolder() != null && !overwritesSelectedFile)
                 {
                     await this.browser.RefreshAsync();
-                    this.browser.FileBrowserRaiseFileSelected(GetRemoteFullPath());
+                    this.browser.FileBrowserRaiseFileSelected(remoteFullPath);
                 }
 
                 // Check that the tasks of the uploaded project are authorized
                 ValidateTasksResult authorizedScriptTasks = null;
                 try
                 {
-                    authorizedScriptTasks = await GetApiClient().ValidateTasksAsync(GetSession(), GetRemoteFullPath(), downloadTaskCTS.Token);
+                    authorizedScriptTasks = await GetApiClient().ValidateTasksAsync(GetSession(), remoteFullPath, downloadTaskCTS.Token);
                 }
                 catch (OperationCanceledException)
                 {
                     return false;
                 }
-                GetApiClient().OnDataDownloadProgress -= new EventHandler<FileTransferProgressEventArgs>(apiClient_OnFileTransferProgress);
-                GetApiClient().OnDataUploadProgress -= new EventHandler<FileTransferProgressEventArgs>(apiClient_OnFileTransferProgress);
                 Mouse.OverrideCursor = null;
 
                 // A null or empty FailedTasks list counts as success. Unauthorized tasks still
@@ -393,6 +398,8 @@ namespace App.Views
             {
                 // This runs on every return after the try begins, including the early confirmation
                 // returns, so the busy flag, cursor and bar are always restored.
+                GetApiClient().OnDataDownloadProgress -= new EventHandler<FileTransferProgressEventArgs>(apiClient_OnFileTransferProgress);
+                GetApiClient().OnDataUploadProgress -= new EventHandler<FileTransferProgressEventArgs>(apiClient_OnFileTransferProgress);
                 this.morphServerBrowserIsBusy = false;
                 downloadTaskCTS = null;
                 this.updateStatus();// Show/hide
