@@ -113,7 +113,7 @@ namespace App.Views
       // Path is a project file, so its folder's name gives the base name of the file that is
       // launched.
       string folder = Path.GetDirectoryName(path);
-      string name = Path.GetFileNameWithoutExtension(folder);
+      string name = Path.GetFileName(folder);
       return Path.Combine(folder, name + StringResources.Get(1620489980));
     }
 
