@@ -78,7 +78,10 @@ namespace App.Views
 					}
 				}
 			}
-			SetEditor(actionPlugIn);
+			if (actionPlugIn != null)
+			{
+				SetEditor(actionPlugIn);
+			}
 		}
 
 		public ChartEditor GetEditor()
