@@ -270,8 +270,7 @@ namespace App.Views
                 catch (OperationCanceledException)
                 {
                     // Cancellation returns silently with no error dialog; the finally block still
-                    // resets state, but the progress handlers attached above stay subscribed on
-                    // this path.
+                    // resets state and detaches the progress handlers attached above.
                     Mouse.OverrideCursor = null;
                     return;
                 }
@@ -304,6 +303,8 @@ namespace App.Views
             {
                 // Runs on success, cancellation and failure alike, so the controls are unlocked
                 // and the progress bar reset to zero in every case.
+                this.Session.GetApiClient().OnDataDownloadProgress -= this.OnTransferProgress;
+                this.Session.GetApiClient().OnDataUploadProgress -= this.OnTransferProgress;
                 this.isPublishing = false;
                 this.cancellationSource = null;
                 this.UpdateControls();
