@@ -302,6 +302,12 @@ namespace App.Views
 
 					var filePath2 = GetProject().FilePath;
 
+					// удаляем временный файл предыдущей попытки
+					if (!String.IsNullOrEmpty(this.filePathTemp))
+					{
+						FileSystemUtil.DeleteTempFileWithSeveralAttempts(this.filePathTemp, CancellationToken.None);
+					}
+
 					// создаем временный файл
 					filePathTemp = Path.Combine(AppServices.GetTempDirectory(), Guid.NewGuid().ToString());
 
@@ -385,6 +391,8 @@ namespace App.Views
 				{
 					// This block also runs on the early returns after cancellation, so the working
 					// flag, the token source, the progress bar and the cursor are always reset.
+					viewModel.GetApiClient().OnDataDownloadProgress -= OnDataTransferFileTransferCompleted;
+					viewModel.GetApiClient().OnDataUploadProgress -= OnDataTransferFileTransferCompleted;
 					_isWorking = false;
 					_cts = null;
 					UpdateControlsStates();
