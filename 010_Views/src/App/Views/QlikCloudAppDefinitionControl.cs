@@ -139,6 +139,7 @@ namespace App.Views
             else
                 _cboApp.SetItemSource(new List<QlikCloudApp> { GetAppDefinition().App }, GetAppDefinition().App);
 
+            _pendingRefreshes++;
             if (GetDataConnector() != null)
             {
                 try
@@ -147,9 +148,12 @@ namespace App.Views
                     _progressBar.Loading();
                     // Each refresh gets a new source. Dispose cancels the latest one, which stops
                     // a load when the control unloads.
-                    _cts = new CancellationTokenSource();
+                    var cts = new CancellationTokenSource();
+                    _cts?.Cancel();
+                    _cts = cts;
 
-                    var appDescriptors = await new QlikCloudDriver(GetDataConnector()).ListAppsEx(_cts.Token);
+                    var appDescriptors = await new QlikCloudDriver(GetDataConnector()).ListAppsEx(cts.Token);
+                    cts.Token.ThrowIfCancellationRequested();
                     // Apps outside a space get an empty space name.
                     var apps = from e in appDescriptors select new QlikCloudApp(e.App.Id, e.App.Name, e.Space == null ? string.Empty : e.Space.Name);
 
@@ -164,7 +168,7 @@ namespace App.Views
                 }
                 catch (Exception ex)
                 {
-                    RaiseErrorOccurred(new Exception(string.Format(Localize("Qlik Engine connect error: {0}"), ex.Message), ex.InnerException));
+                    RaiseErrorOccurred(new Exception(string.Format(Localize("Qlik Engine connect error: {0}"), ex.Message), ex));
                 }
                 finally
                 {
@@ -173,8 +177,11 @@ namespace App.Views
                 }
             }
 
-            _cboApp.ApplySelectedItem += CboAppOnSelectionChanged;
+            if (--_pendingRefreshes == 0)
+                _cboApp.ApplySelectedItem += CboAppOnSelectionChanged;
         }
+
+        private int _pendingRefreshes;
 
 		#region event and delegates
 
