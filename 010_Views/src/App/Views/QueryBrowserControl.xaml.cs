@@ -429,7 +429,7 @@ namespace App.Views
           this.resultGrid.BeginColumnSizing();
           for (int i = 0; i < fieldIndices_formatingHandlers.Count; i++)
           {
-            this.resultGrid.FitColumn(i, 300);
+            this.resultGrid.FitColumn(fieldIndices_formatingHandlers[i], 300);
           }
 
           // The elapsed time also includes the grid and column setup. For example, 1534 ms is
@@ -537,6 +537,7 @@ namespace App.Views
     {
       this.ClearSqlEditor();
       this.resultGrid.Clear();
+      this.logItems.Clear();
       this.logGrid.ClearRows(false, true);
     }
 
