@@ -118,6 +118,7 @@ namespace App.Views
       connector = dataConnector;
       if (dispatcher != null && dispatcher.IsAsyncOperationInProgress())
         dispatcher.CancelAll();
+      dispatcher?.Dispose();
       PreviewGrid.vuf();
       if (connector == null)
       {
