@@ -67,12 +67,12 @@ namespace App.Views
 
             if (value != null)
             {
-                // Values with milliseconds use the short date plus the long time pattern with the
-                // seconds token stripped by the regex; values without them use the default
-                // ToString form.
+                // Values with milliseconds use the short date plus the long time pattern with
+                // fractional seconds appended to the seconds token by the regex; values without
+                // them use the default ToString form.
                 if (((DateTime)value).Millisecond > 0)
                 {
-                    var format = Regex.Replace(DateTimeFormatInfo.CurrentInfo.LongTimePattern, @"(\w)s\b", "$1");
+                    var format = Regex.Replace(DateTimeFormatInfo.CurrentInfo.LongTimePattern, @"(\w)s\b", "$1s.fff");
                     this.Text = ((DateTime)value).ToString(DateTimeFormatInfo.CurrentInfo.ShortDatePattern + " " + format);
                 }
                 else
@@ -107,7 +107,7 @@ namespace App.Views
                 MessageDialogs.Error(lifetime_name + ": Dates must have a specific hour, minute, second and/or millisecond");
                 return false;
             }
-            if (GetDateValue() == null)
+            if (!onlyIfNotParseable && GetDateValue() == null)
             {
                 Focus();
                 MessageDialogs.Error(lifetime_name + ": Dates can not be empty", this);
@@ -359,8 +359,12 @@ namespace App.Views
                     // handed to the task and cancelling cts reaches only the task started here.
                     cts = new CancellationTokenSource();
 
+                    var token = cts.Token;
+                    var columnName = wtcs[0].Name;
+
                     FSharpOption<ColumnProfile> result
-                        = await Task.Run(() => dataset.GetProfile(wtcs[0].Name, cts.Token), cts.Token);
+                        = await Task.Run(() => dataset.GetProfile(columnName, token), token);
+                    token.ThrowIfCancellationRequested();
                     // A None result is turned into null, and the editors below treat null the same
                     // as having no profile.
                     profile = OptionExt.IsSome(result) ? result.Value : null;
@@ -376,7 +380,8 @@ namespace App.Views
                     {
                         // The suggestion count below is read only after this await, so it reflects
                         // the analysis run for this field.
-                        await Task.Run(() => SuggestionManager.Analyze(x, cts.Token, null));
+                        await Task.Run(() => SuggestionManager.Analyze(x, token, null));
+                        token.ThrowIfCancellationRequested();
 
                         // Suggestions is an option, so it is checked for null before its length is
                         // read; an empty array hides the box just as a missing one does.
