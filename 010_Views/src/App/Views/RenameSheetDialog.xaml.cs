@@ -97,10 +97,15 @@ namespace App.Views
 				this.CurrentNameEditor.SetPrimaryOptions(new List<string> { this.GetCurrentName().Value });
 			}
 
-			// The awaited list replaces the early option. If there is no fill-in function,
-			// awaiting the null task throws; because this method is async void, that exception is
-			// not returned to the caller.
-			List<string> availableWorksheetNames = await this.GetFillInValuesFunction()?.Invoke();
+			// The awaited list replaces the early option. If there is no fill-in function, the
+			// early option is kept as it is.
+			var fillInValuesTask = this.GetFillInValuesFunction()?.Invoke();
+			if (fillInValuesTask == null)
+			{
+				return;
+			}
+
+			List<string> availableWorksheetNames = await fillInValuesTask;
 			this.CurrentNameEditor.SetPrimaryOptions(availableWorksheetNames);
 		}
 
