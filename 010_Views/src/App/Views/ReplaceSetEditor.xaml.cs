@@ -330,9 +330,9 @@ namespace App.Views
         /// </summary>
         public void CommitChanges()
         {
-            // The working copy is replaced by the snapshot taken at load time, and the grid is
+            // The snapshot is replaced by a copy of the working copy, and the grid is
             // rebound to read from it.
-            this.replaceSet = this.replaceSetBeforeClosing;
+            this.replaceSetBeforeClosing = new ReplaceSet(this.replaceSet);
             this.missingValues = new ReplaceSet();
             this.CellView.SetDataBindings();
             this.isModified = false;
@@ -537,11 +537,12 @@ namespace App.Views
 
             this.CreateAndExchangeCancellationTokenSources();
             this.ShowProgressAfterDelay(this.ctsAction.Token, false);
+            var token = this.cts.Token;
 
             IEnumerable<Cell> results = null;
             try
             {
-                results = await Task.Factory.StartNew(() => this.FilterRowsTask(isColumnB, searchText, this.cts.Token));
+                results = await Task.Factory.StartNew(() => this.FilterRowsTask(isColumnB, searchText, token));
             }
             catch (AggregateException)
             {
