@@ -287,8 +287,7 @@ namespace App.Views
                 FileListAction fileListAction = selectedAction as FileListAction;
                 if (fileListAction != null)
                 {
-                    // FileListAction and FolderListAction both use the same file dialog and store
-                    // the result in FolderPath.
+                    // FileListAction uses the file dialog and stores the result in FolderPath.
                     String filePath = FileDialogs.GetFilePath("All files|*.*", true, String.Empty);
                     if (String.IsNullOrEmpty(filePath))
                     {
@@ -304,7 +303,7 @@ namespace App.Views
                     FolderListAction fileListAction2 = selectedAction as FolderListAction;
                     if (fileListAction2 != null)
                     {
-                        String folderPath = FileDialogs.GetFilePath("All files|*.*", true, String.Empty);
+                        String folderPath = PathTextBox.BrowseForPath(createNotChoose: false, isForFileNotFolder: false, lastFoldersOrFilesPath: AppContext2.GetProjectSettings().FilePath, defaultExt: String.Empty, filter: String.Empty, message: String.Empty, displayReadOnly: false, fileNameDefault: String.Empty, owner: (Window)AppContext2.GetMainWindow());
                         if (String.IsNullOrEmpty(folderPath))
                         {
                             return;
