@@ -184,7 +184,7 @@ namespace App.Views
                     Mouse.OverrideCursor = null;
                     return buckets.Select((e) => e.BucketName).ToList();
                 }
-                catch (OperationCanceledException) { }
+                catch (OperationCanceledException) { Mouse.OverrideCursor = null; }
                 catch (Exception x)
                 {
                     Mouse.OverrideCursor = null;
