@@ -111,9 +111,9 @@ namespace App.Views
 		{
 			p_dataConnector.FilterSchemas = IsFilterEnabled();
 			p_dataConnector.FilterSchemasMode = GetFilterMode();
-			// Hands over the collection the list is bound to, not a copy, so later edits in the
-			// panel also change the connector's list.
-			p_dataConnector.Schemas = GetSchemas2();
+			// Hands over a copy of the collection the list is bound to, so later edits in the
+			// panel do not change the connector's list.
+			p_dataConnector.Schemas = GetSchemas2().Clone();
 		}
 
 		#endregion
