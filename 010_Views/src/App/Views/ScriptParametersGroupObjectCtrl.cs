@@ -179,7 +179,7 @@ namespace App.Views {
             if (!CollectionUtil.IsListNullOrEmpty( propGrid.GetColumnHeaders() )) {
                 // A scroll bar takes width only when there are more rows than fit; for example, 30
                 // rows with 20 visible subtracts its width.
-                double scrollBarWidth = propGrid.GetObjectArray().Count > propGrid.GetVisibleRowCount() ? propGrid.GetScrollBarWidth() : 0;
+                double scrollBarWidth = propGrid.GetObjectArray() != null && propGrid.GetObjectArray().Count > propGrid.GetVisibleRowCount() ? propGrid.GetScrollBarWidth() : 0;
                 headerLeft.Width = expanded ? propGrid.ConsistencyWidth( 0, 200 ) : 0;
                 // The right header takes the rest of the grid width after the scroll bar and the
                 // left header, less one pixel.
@@ -236,9 +236,10 @@ namespace App.Views {
             // Filter valid items
             List<ModelObject> valid = valuesArray;
             // Index 0 is "All" or the only entry, so it applies no group filter; any higher index
-            // keeps only objects whose GroupName equals the selected text.
+            // keeps only objects whose GroupName equals the selected text ('None' keeps those
+            // without a group).
             if (groupsComboBox.SelectedIndex > 0) {
-                valid = valuesArray.Where( e => e.GroupName == group ).ToList();
+                valid = valuesArray.Where( e => e.GroupName == group || (group == "None" && String.IsNullOrEmpty( e.GroupName )) ).ToList();
             }
 
             // Whitespace-only search text is treated as no filter; otherwise names are matched
