@@ -288,6 +288,7 @@ namespace App.Views
 
 			searchCts = new CancellationTokenSource();
 			cancelMsCts = new CancellationTokenSource();
+			var ownSearchCts = searchCts;
 
 			bool? found = false;
 
@@ -308,7 +309,7 @@ namespace App.Views
 							var text = TextSearchText;
 							var textSearchMode = TextSearchMode;
 
-							found = await Task.Run(() => SearchForText(text, textSearchMode, ds, ref col, ref row, searchCts.Token));
+							found = await Task.Run(() => SearchForText(text, textSearchMode, ds, ref col, ref row, ownSearchCts.Token));
 						}
 						break;
 
@@ -317,18 +318,19 @@ namespace App.Views
 						var num = NumberSearchNumber.Value;
 						var numberSearchMode = NumberSearchMode;
 
-						found = await Task.Run(() => SearchForNumber(num, numberSearchMode, ds, ref col, ref row, searchCts.Token));
+						found = await Task.Run(() => SearchForNumber(num, numberSearchMode, ds, ref col, ref row, ownSearchCts.Token));
 						break;
 
 					case SearchMode.Empty:
 
 						var searchEmptyMode = EmptySearchMode;
 
-						found = await Task.Run(() => SearchForEmptyValue(searchEmptyMode, ds, ref col, ref row, searchCts.Token));
+						found = await Task.Run(() => SearchForEmptyValue(searchEmptyMode, ds, ref col, ref row, ownSearchCts.Token));
 						break;
 				}
 
-				CancelMessage();
+				if (ReferenceEquals(ownSearchCts, searchCts))
+					CancelMessage();
 
 				// A null result means the search was cancelled, so no selection is made and no
 				// message is shown.
@@ -394,6 +396,8 @@ namespace App.Views
 				firstCol = 0;
 				++firstRow;
 			}
+			else
+				++firstRow;
 		}
 
 		/// <summary>
@@ -401,9 +405,8 @@ namespace App.Views
 		/// </summary>
 		bool? SearchForText(string text, TextSearchMode searchMode, Dataset ds, ref int firstCol, ref int firstRow, CancellationToken cancelToken)
 		{
-			// null is returned if the loop never reaches a cell. It is also returned when
-			// cancellation is seen.
-			bool? found = null;
+			// null is returned only when cancellation is seen.
+			bool? found = false;
 
 			// Only the first row starts at firstCol. After each row the column is reset to 0, so
 			// later rows are scanned from their first column.
@@ -498,7 +501,7 @@ namespace App.Views
 		/// </summary>
 		bool? SearchForEmptyValue(EmptySearchMode searchMode, Dataset ds, ref int firstCol, ref int firstRow, CancellationToken cancelToken)
 		{
-			bool? found = null;
+			bool? found = false;
 
 			for (; firstRow <= ds.Length - 1; ++firstRow)
 			{
