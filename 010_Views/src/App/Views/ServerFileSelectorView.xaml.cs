@@ -183,8 +183,7 @@ namespace App.Views
 
             try
             {
-                // The wait cursor is cleared only in the catch block; on success it stays as set
-                // unless the browser resets it.
+                // The wait cursor is cleared once the modal browse finishes or fails.
                 Mouse.OverrideCursor = Cursors.Wait;
                 // The extensions from SetSelectedPaths filter the listing; the true flag is passed
                 // on every call.
@@ -195,6 +194,7 @@ namespace App.Views
                             true,
                             this.acceptableFileExtensions);
                 await this.Browser.ShowDialogAsync(dlg);
+                Mouse.OverrideCursor = null;
                 this.InitializeControlState();
             }
             catch (Exception ex)
