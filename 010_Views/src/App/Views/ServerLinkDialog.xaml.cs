@@ -130,7 +130,7 @@ namespace App.Views
                     }
                     else
                     {
-                        sl.SelectedSpaceName = sl.Spaces[0].Name;
+                        sl.SelectedSpaceName = sl.Spaces.FirstOrDefault()?.Name;
                     }
                 }
             }
