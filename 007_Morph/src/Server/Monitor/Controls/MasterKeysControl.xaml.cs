@@ -54,9 +54,10 @@ namespace Morph.Server.Monitor.Controls
                 if (!dialog.ShowDialog().GetValueOrDefault())
                     return;
 
-                // AskForPassword returns null on cancel; the null is passed on to the vault
-                // service unchanged.
+                // AskForPassword returns null on cancel, which cancels the export.
                 var password = PasswordInputDialog.AskForPassword(Localize("Enter password for the key"));
+                if (password == null)
+                    return;
                 string hash = _vaultService.ExportActiveKey(password, dialog.FileName);
                 // The registry is optional; when it is not set, the export still succeeds without
                 // recording the hash.
