@@ -59,9 +59,8 @@ namespace Editors {
                 decrement();
             }
 
-            // This calls the bubbling OnKeyDown rather than base.OnPreviewKeyDown, and e.Handled
-            // is never set.
-            base.OnKeyDown(e);
+            // e.Handled is never set.
+            base.OnPreviewKeyDown(e);
         }
 
         protected override void OnPreviewTextInput(TextCompositionEventArgs e) {

@@ -112,9 +112,7 @@ if (e.Key == Key.Enter && IsInputEnabled()) {
     OpenExpressionDialog();
     e.Handled = true;
 }
-// This forwards to base.OnKeyDown rather than base.OnPreviewKeyDown, so the OnKeyDown override
-// below also runs during the preview pass.
-base.OnKeyDown(e);
+base.OnPreviewKeyDown(e);
 }
 
 protected override void OnKeyDown(KeyEventArgs e) {

@@ -211,9 +211,7 @@ namespace Views
                 this.DecrementValue();
             }
 
-            // This forwards to OnKeyDown rather than the preview base, so arrow keys step the
-            // value and then reach normal key handling.
-            base.OnKeyDown(e);
+            base.OnPreviewKeyDown(e);
         }
 
         //<summary>

@@ -169,9 +169,8 @@ namespace Views
             {
                 decrease();
             }
-            // Calls base.OnKeyDown rather than base.OnPreviewKeyDown, and Up/Down are not marked
-            // handled.
-            base.OnKeyDown(e);
+            // Up/Down are not marked handled.
+            base.OnPreviewKeyDown(e);
         }
 
         protected override void OnPreviewTextInput(TextCompositionEventArgs e)

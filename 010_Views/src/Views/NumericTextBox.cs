@@ -156,9 +156,8 @@ namespace Views
         e.Handled = true;
       }
 
-      // The base OnKeyDown is called here, not base.OnPreviewKeyDown. Space is swallowed so that
-      // it can never be inserted.
-      base.OnKeyDown(e);
+      // Space is swallowed so that it can never be inserted.
+      base.OnPreviewKeyDown(e);
     }
 
     protected override void OnMouseWheel(MouseWheelEventArgs e)

@@ -147,9 +147,7 @@ namespace Views
                 e.Handled = true;
             }
 
-            // Calls OnKeyDown rather than OnPreviewKeyDown, so the base preview handling is
-            // skipped.
-            base.OnKeyDown(e);
+            base.OnPreviewKeyDown(e);
         }
 
         public static void ShowPopup(

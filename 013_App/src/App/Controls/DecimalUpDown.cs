@@ -196,8 +196,7 @@ namespace App.Controls
                 e.Handled = true;
             }
 
-            // The base key-down handler is called here, not the base preview handler.
-            base.OnKeyDown(e);
+            base.OnPreviewKeyDown(e);
         }
 
         /// <summary>
