@@ -72,7 +72,7 @@ namespace Views
         /// </summary>
         protected override void OnKeyDown(KeyEventArgs e)
         {
-            if (e.Key == Key.F4)
+            if (e.Key == Key.F4 && !IsReadOnly)
                 BrowseForFile();
             else if (e.Key == Key.Return)
                 OnPathChanged(EventArgs.Empty);

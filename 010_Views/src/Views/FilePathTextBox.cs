@@ -138,7 +138,7 @@ internal sealed class FilePathTextBox:TextBox
 	protected override void OnKeyDown(KeyEventArgs e)
 	{switch(e.Key)
 	{case Key.F4:
-	ChoosePath();break;case Key.Return:
+	if(!IsReadOnly)ChoosePath();break;case Key.Return:
 	RaisePathChanged(EventArgs.Empty);break;}
 
 	base.OnKeyDown(e);}

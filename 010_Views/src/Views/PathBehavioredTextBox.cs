@@ -129,7 +129,7 @@ namespace Views
     // Apply custom logic before calling the base event handler for "key down".
     protected override void OnKeyDown(KeyEventArgs e)
     {
-      if (e.Key == Key.F4)
+      if (e.Key == Key.F4 && !IsReadOnly)
       {
         BrowseForPath();
       }

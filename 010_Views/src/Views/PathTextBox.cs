@@ -71,7 +71,7 @@ internal sealed class PathTextBox : TextBox
 
     protected override void OnKeyDown(KeyEventArgs e)
     {
-        if (e.Key == Key.F4)
+        if (e.Key == Key.F4 && !IsReadOnly)
         {
             Browse();
         }

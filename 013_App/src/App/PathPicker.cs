@@ -97,7 +97,7 @@ internal sealed class PathPicker : TextBox {
   protected override void OnKeyDown(KeyEventArgs e) {
     // F4 opens the browse dialog and Enter raises Submitted. The base handler still runs in both
     // cases.
-    if (e.Key == Key.F4)
+    if (e.Key == Key.F4 && !IsReadOnly)
       this.Browse();
     else if (e.Key == Key.Return)
       this.OnSubmitted(EventArgs.Empty);

@@ -111,7 +111,7 @@ namespace App.Controls
         {
             // F4 opens the browser and Enter publishes the current text as a path change. Base
             // handling runs afterward for both keys.
-            if (e.Key == Key.F4)
+            if (e.Key == Key.F4 && !IsReadOnly)
                 this.BrowseForPath();
             else if (e.Key == Key.Enter)
                 this.OnPathChanged(EventArgs.Empty);
