@@ -136,12 +136,12 @@ namespace ActionPanels
         {
             try
             {
-                busyDelayCancellation = new CancellationTokenSource();
+                var cts = busyDelayCancellation = new CancellationTokenSource();
                 // A cancelled delay throws OperationCanceledException, which is swallowed below.
-                await Task.Delay(50, busyDelayCancellation.Token);
+                await Task.Delay(50, cts.Token);
                 // Covers a cancel that comes after the delay has ended but before this
                 // continuation runs.
-                if (!busyDelayCancellation.Token.IsCancellationRequested)
+                if (!cts.Token.IsCancellationRequested)
                 {
                     WpfUtil.SetVisibility(true, new UIElement[] { this.BusyIndicator });
                     WpfUtil.SetVisibility(false, new UIElement[] { this.ResultPanel });

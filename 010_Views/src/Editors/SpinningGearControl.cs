@@ -46,13 +46,13 @@ namespace Editors
 				Text = text;
 			}
 
-			_cancelSource = new System.Threading.CancellationTokenSource();
+			var cts = _cancelSource = new System.Threading.CancellationTokenSource();
 			try
 			{
-				await Task.Delay(debounceMs, _cancelSource.Token);
+				await Task.Delay(debounceMs, cts.Token);
 				// Visibility changes only if the delay ran out without SetBusy or CancelPending
 				// cancelling it.
-				if (!_cancelSource.Token.IsCancellationRequested)
+				if (!cts.Token.IsCancellationRequested)
 				{
 					WpfUtil.SetVisibility(true, this);
 					if (!CollectionUtil.IsListNullOrEmpty(_controlsToHide))

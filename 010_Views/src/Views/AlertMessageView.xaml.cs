@@ -68,13 +68,13 @@ namespace Views
 					Text = text;
 				}
 
-				_cancellation = new CancellationTokenSource();
+				var cts = _cancellation = new CancellationTokenSource();
 				// An awaited delay that is cancelled throws OperationCanceledException, caught
 				// below, so nothing is shown.
-				await Task.Delay(delayMilliseconds, _cancellation.Token);
+				await Task.Delay(delayMilliseconds, cts.Token);
 
 				// The token is checked again in case cancellation came after the delay ended.
-				if (!_cancellation.Token.IsCancellationRequested)
+				if (!cts.Token.IsCancellationRequested)
 				{
 					WpfUtil.SetVisibility(true, this);
 

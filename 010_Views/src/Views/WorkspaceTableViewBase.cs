@@ -219,11 +219,11 @@ namespace Views
             {
                 if (base.Content != placeholder)
                 {
-                    placeholderCancellation = new CancellationTokenSource();
-                    await Task.Delay(50, placeholderCancellation.Token);
+                    var cts = placeholderCancellation = new CancellationTokenSource();
+                    await Task.Delay(50, cts.Token);
                     // ShowContent may cancel during the delay; this check keeps the placeholder
                     // from covering content already shown.
-                    if (!placeholderCancellation.Token.IsCancellationRequested)
+                    if (!cts.Token.IsCancellationRequested)
                         base.Content = placeholder;
                 }
             }

@@ -150,18 +150,18 @@ namespace Morph.Analysis
                     return;
                 }
 
-                _ctsProgress = new CancellationTokenSource();
+                var cts = _ctsProgress = new CancellationTokenSource();
 
                 // When the "uncalculated" message is showing there is no result to keep visible,
                 // so progress replaces it immediately without the delay.
                 if (Content != _tbUncalculated)
                 {
-                    await Task.Delay(ProgressIndicatorDelay, _ctsProgress.Token);
+                    await Task.Delay(ProgressIndicatorDelay, cts.Token);
                 }
 
                 // HideProgressIndicator may have run during the delay. In that case the content it
                 // restored must not be overwritten.
-                if (!_ctsProgress.Token.IsCancellationRequested)
+                if (!cts.Token.IsCancellationRequested)
                 {
                     Content = _ctlProgress;
                 }

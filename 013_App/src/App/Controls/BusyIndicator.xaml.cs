@@ -69,16 +69,16 @@ internal partial class BusyIndicator : UserControl
 
         // A fresh source per call; CancelPending before the delay ends prevents the overlay from
         // appearing and skips finalOperation.
-        cancellationTokenSource = new CancellationTokenSource();
+        var cts = cancellationTokenSource = new CancellationTokenSource();
 
         try
         {
             var TASK_DELAY = 
-                    Task.Delay(milliSecLatency, cancellationTokenSource.Token);
+                    Task.Delay(milliSecLatency, cts.Token);
 
             await TASK_DELAY;
 
-            if (!cancellationTokenSource.Token.IsCancellationRequested)
+            if (!cts.Token.IsCancellationRequested)
             {
                 WpfUtil.SetVisibility(true, this);
 
