@@ -45,13 +45,12 @@ namespace Morph.Controls
                                                                                               new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, OnValueChanged));
 
         /// <summary>
-        /// Convert.ToDecimal turns a null NewValue into 0, so this handler never passes null to
-        /// SetValue.
+        /// A null NewValue is passed on to SetValue as null, which leaves the text empty.
         /// </summary>
         private static void OnValueChanged(DependencyObject obj, DependencyPropertyChangedEventArgs args)
         {
             // Value has already been updated, use the new value with options to the control
-            ((NumericTextBox)obj).SetValue(Convert.ToDecimal(args.NewValue, CultureInfo.InvariantCulture));
+            ((NumericTextBox)obj).SetValue((decimal?)args.NewValue);
 
         }
 
@@ -198,10 +197,10 @@ namespace Morph.Controls
         /// <param name="e">Event arguments.</param>
         protected override void OnPreviewTextInput(TextCompositionEventArgs e)
         {
-            // When the text is within one character of MaxLength, the new character is dropped.
-            if (MaxLength > 0 && Text.Length >= (MaxLength - 1))
+            // When the text is within one character of MaxLength, this handler returns for a valid
+            // symbol without marking the event handled.
+            if (MaxLength > 0 && Text.Length >= (MaxLength - 1) && ValidateSymbol(e.Text))
             {
-                e.Handled = true;
                 return;
             }
 
@@ -296,10 +295,11 @@ namespace Morph.Controls
                 {
                     // Any text that fails to parse, such as a lone "-" or "0.", falls to the catch
                     // below and the whole field becomes "0". A value outside the limits is
-                    // replaced by the nearest limit, so typing past MaxValue snaps to MaxValue.
+                    // replaced by the nearest limit when that limit is closer to zero, so typing
+                    // past MaxValue snaps to MaxValue.
                     decimal value = Convert.ToDecimal(text, CultureInfo.InvariantCulture);
                     decimal validatedValue = ValidateLimits(value);
-                    if (value != validatedValue)
+                    if (Math.Abs(validatedValue) < Math.Abs(value))
                     {
                         text = validatedValue.ToString(CultureInfo.InvariantCulture);
                     }
