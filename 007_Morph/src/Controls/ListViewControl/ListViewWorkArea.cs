@@ -1125,11 +1125,11 @@ namespace Morph.Controls.ListViewControl
                         //for an even vis items, 14, will also produce 7 as the midpoint, i.e. +7
                         dgaltaViaCenter = _visibleItemCount / 2;
 
-                        // The same limit at the bottom: the delta never points past the last item,
-                        // so the target row ends up as low as the content allows.
-                        if (index + dgaltaViaCenter > ItemCount - 1)
+                        // The same limit at the bottom: the delta never points more than one row
+                        // past the last item, so the target row ends up as low as the content allows.
+                        if (index + dgaltaViaCenter > ItemCount)
                         {
-                            dgaltaViaCenter = ItemCount - index - 1;
+                            dgaltaViaCenter = ItemCount - index;
                         }
                     }
 
@@ -1544,7 +1544,8 @@ namespace Morph.Controls.ListViewControl
         //==================================================================================================
         private void FitColumn(int col)
         {
-            _columns[col].Width = GetColumnFitWidth(col);
+            double fitWidth = GetColumnFitWidth(col);
+            if (fitWidth > 0) _columns[col].Width = fitWidth;
             Refresh();
         }
         //==================================================================================================
