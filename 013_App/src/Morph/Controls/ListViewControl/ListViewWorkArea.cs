@@ -1331,7 +1331,8 @@ namespace Morph.Controls.ListViewControl
 
         private void FitColumn(int col)
         {
-            _columns[col].Width = GetColumnFitWidth(col);
+            double fitWidth = GetColumnFitWidth(col);
+            if (fitWidth > 0) _columns[col].Width = fitWidth;
             Refresh();
         }
 
