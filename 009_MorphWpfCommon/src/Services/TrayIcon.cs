@@ -72,14 +72,20 @@ namespace Morph.Wpf.Common.Services
             if (mTrayIcon.BalloonTipText == text && mTrayIcon.BalloonTipIcon == ToolTipIcon.Warning) return;
 
             // The timeout value is passed as given; the shell may ignore it.
-            mTrayIcon.ShowBalloonTip(100, title, text, ToolTipIcon.Warning);
+            mTrayIcon.BalloonTipTitle = title;
+            mTrayIcon.BalloonTipText = text;
+            mTrayIcon.BalloonTipIcon = ToolTipIcon.Warning;
+            mTrayIcon.ShowBalloonTip(100);
         }
 
         public void ShowInformation(string text, string title)
         {
             if (String.IsNullOrEmpty(text)) return;
             if (mTrayIcon.BalloonTipText == text && mTrayIcon.BalloonTipIcon == ToolTipIcon.Info) return;
-            mTrayIcon.ShowBalloonTip(100, title, text, ToolTipIcon.Info);
+            mTrayIcon.BalloonTipTitle = title;
+            mTrayIcon.BalloonTipText = text;
+            mTrayIcon.BalloonTipIcon = ToolTipIcon.Info;
+            mTrayIcon.ShowBalloonTip(100);
         }
 
         public void Dispose()
