@@ -94,7 +94,10 @@ namespace Morph.CSContracts
             if (this.ni.BalloonTipText == text && this.ni.BalloonTipIcon == ToolTipIcon.Warning)
                 return;
 
-            this.ni.ShowBalloonTip(100, title, text, ToolTipIcon.Warning);
+            this.ni.BalloonTipTitle = title;
+            this.ni.BalloonTipText = text;
+            this.ni.BalloonTipIcon = ToolTipIcon.Warning;
+            this.ni.ShowBalloonTip(100);
         }
 
         public void ShowInformation(string text, string title)
@@ -107,7 +110,10 @@ namespace Morph.CSContracts
             if (this.ni.BalloonTipText == text && this.ni.BalloonTipIcon == ToolTipIcon.Info)
                 return;
 
-            this.ni.ShowBalloonTip(100, title, text, ToolTipIcon.Info);
+            this.ni.BalloonTipTitle = title;
+            this.ni.BalloonTipText = text;
+            this.ni.BalloonTipIcon = ToolTipIcon.Info;
+            this.ni.ShowBalloonTip(100);
         }
 
         public void Dispose()
