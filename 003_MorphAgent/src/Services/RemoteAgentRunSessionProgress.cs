@@ -21,13 +21,18 @@ internal class RemoteAgentRunSessionProgress : RunSessionProgressBase
     protected override async Task ProcessHandler(RunSessionEvent @event)
     {
         // Retries with no limit and no cancellation, so an event is never dropped, but a service
-        // that keeps failing blocks this handler forever.
+        // that keeps failing blocks this handler forever; a disposed client pool
+        // (ObjectDisposedException) ends it.
         while (true)
         {
             try
             {
                 await agentRunSessionStateReporingService.Report(@event);
                 break;
+            }
+            catch (ObjectDisposedException)
+            {
+                throw;
             }
             catch(Exception)
             {

@@ -21,14 +21,18 @@ internal class RemoteAgentRunSessionProviderProgress : RunSessionProviderProgres
 
     protected override async Task ProcessHandler(RunSessionProviderEvent @event)
     {
-        // Retries with no limit and no cancellation; every exception is swallowed, so a report
-        // failure never reaches the caller.
+        // Retries with no limit and no cancellation; every exception but ObjectDisposedException
+        // (the client pool is disposed) is swallowed and retried.
         while (true)
         {
             try
             {
                 await agentRunSessionStateReporingService.Report(@event);
                 break;
+            }
+            catch (ObjectDisposedException)
+            {
+                throw;
             }
             catch (Exception)
             {
