@@ -43,7 +43,7 @@ public sealed class ExcelImportTests : IDisposable
 
     // BIFF8 workbook stream: globals (BOF, BOUNDSHEET "Data", SST, EOF), then the sheet (BOF, DIMENSIONS
     // A1:B3, LABELSST and NUMBER cells, EOF); padded to 4096 bytes so it lies in regular sectors.
-    private static byte[] WorkbookStream()
+    private static byte[] WorkbookStream(bool headerOnly = false)
     {
         string[] sst = { "name", "qty", "apple", "pear" };
         byte[] Sheet(int offset) => Record(0x0085, w => { w.Write(offset); w.Write((byte)0); w.Write((byte)0); w.Write((byte)4); Compressed(w, "Data"); });
@@ -57,8 +57,11 @@ public sealed class ExcelImportTests : IDisposable
         stream.AddRange(Bof(0x10));
         stream.AddRange(Record(0x0200, w => { w.Write(0); w.Write(3); w.Write((short)0); w.Write((short)2); w.Write((short)0); }));
         stream.AddRange(LabelSst(0, 0, 0)); stream.AddRange(LabelSst(0, 1, 1));
-        stream.AddRange(LabelSst(1, 0, 2)); stream.AddRange(Number(1, 1, 3));
-        stream.AddRange(LabelSst(2, 0, 3)); stream.AddRange(Number(2, 1, 5.5));
+        if (!headerOnly)
+        {
+            stream.AddRange(LabelSst(1, 0, 2)); stream.AddRange(Number(1, 1, 3));
+            stream.AddRange(LabelSst(2, 0, 3)); stream.AddRange(Number(2, 1, 5.5));
+        }
         stream.AddRange(Eof());
         stream.AddRange(new byte[4096 - stream.Count]);
         return stream.ToArray();
@@ -75,9 +78,9 @@ public sealed class ExcelImportTests : IDisposable
 
     // Compound file, version 3: header, sector 0 the FAT, sector 1 the directory (root entry and the
     // "Workbook" stream), sectors 2..9 the workbook stream.
-    internal string WriteXls()
+    internal string WriteXls(bool headerOnly = false)
     {
-        byte[] workbook = WorkbookStream();
+        byte[] workbook = WorkbookStream(headerOnly);
         string path = Path.Combine(folder, "book.xls");
         using var w = new BinaryWriter(File.Create(path), Encoding.Unicode);
         w.Write(new byte[] { 0xD0, 0xCF, 0x11, 0xE0, 0xA1, 0xB1, 0x1A, 0xE1 }); w.Write(new byte[16]);
@@ -116,6 +119,19 @@ public sealed class ExcelImportTests : IDisposable
         Assert.Equal(new[] { "name", "qty" }, fields.Select(f => f.Name).ToArray());
         Assert.Equal(new object[] { "apple", "pear" }, Values(fields[0]));
         Assert.Equal(new object[] { 3m, 5.5m }, Values(fields[1]));
+    }
+
+    // DIMENSIONS still spans rows 1..3, but no cell lies below the header row: two empty rows, not three.
+    [Fact]
+    public void A_sheet_with_no_cell_below_its_header_gets_as_many_rows_as_it_spans()
+    {
+        string path = WriteXls(headerOnly: true);
+        var action = new ImportExcelAction(path) { WorksheetNames = new StringCollection { "Data" } };
+
+        using var driver = ExcelImportDriverFactory.OpenFile(path, action, new ParameterCollection(), CancellationToken.None);
+        Field[] fields = driver.LoadDatasets(CancellationToken.None).Single();
+
+        Assert.Equal(new[] { 2, 2 }, fields.Select(f => f.Length).ToArray());
     }
 
     // The sheet comes from a parameter that the run assigns (ParameterCollection as the engine evaluated it: the
