@@ -143,6 +143,7 @@ namespace App.Views
                 return;
             }
 
+            bool isRefreshStarted = false;
             try
             {
                 try
@@ -162,8 +163,9 @@ namespace App.Views
                 catch (MorphApiForbiddenException)
                 {
                     // A forbidden query switches to signing in to the link's stored spaces.
-                    // RefreshSpaces is async void, so it runs on its own and the outer finally may
-                    // end the query state before it completes.
+                    // RefreshSpaces is async void, so it runs on its own and ends the query state
+                    // itself when it completes.
+                    isRefreshStarted = true;
                     RefreshSpaces();
                 }
                 catch (Exception exc)
@@ -176,8 +178,9 @@ namespace App.Views
             finally
             {
                 // Runs on success and on every handled error so the controls, cursor and button
-                // never stay locked in the busy state.
-                EndQuery();
+                // never stay locked in the busy state; a started RefreshSpaces ends it instead.
+                if (!isRefreshStarted)
+                    EndQuery();
             }
         }
 
@@ -201,6 +204,10 @@ namespace App.Views
                 ErrorView.SetExceptionAndShowAsMessage(exc, null);
                 WpfUtil.SetVisibility(false, SpaceList, SpaceSelector);
                 WpfUtil.SetVisibility(true, ErrorView);
+            }
+            finally
+            {
+                EndQuery();
             }
         }
 
