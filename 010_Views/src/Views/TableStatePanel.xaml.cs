@@ -33,8 +33,8 @@ namespace Views
         #region Event Handlers
 
         /// <summary>
-        /// Replays buffered outcomes first, then highlights; the buffers are not cleared
-        /// afterwards.
+        /// Replays buffered outcomes first, then highlights; the buffers are cleared afterwards, so a
+        /// later load does not replay them over newer state.
         /// </summary>
         private void OnLoaded(object sender, RoutedEventArgs e)
         {
@@ -43,11 +43,13 @@ namespace Views
             {
                 UpdateActionOutcome(kvp.Key, kvp.Value);
             }
+            _pendingOutcomes.Clear();
 
             foreach (var action in _pendingActions)
             {
                 QueueAction(action);
             }
+            _pendingActions.Clear();
         }
 
 
