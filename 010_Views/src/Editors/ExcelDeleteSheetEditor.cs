@@ -61,8 +61,9 @@ namespace Editors
                 sheetNameBox.SetPossibleValues(new List<string> { GetSheetName().Value });
             }
 
-            // If the callback getter returns null, awaiting the null task throws.
-            List<string> sheetNames = await GetOutputSheetNamesCallback()?.Invoke();
+            // If the callback getter returns null, nothing is awaited and the list is set to null.
+            var sheetNamesTask = GetOutputSheetNamesCallback()?.Invoke();
+            List<string> sheetNames = sheetNamesTask != null ? await sheetNamesTask : null;
 
             // Replaces the interim single-name list with the names returned by the callback.
             sheetNameBox.SetPossibleValues(sheetNames);
