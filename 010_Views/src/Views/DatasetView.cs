@@ -824,7 +824,7 @@ internal sealed class DatasetView : global::System.Windows.Controls.UserControl
 
 	public bool CanInsertColumnLeft()
 	{
-		return GetDataset() != null && GetGridView().IsBusy() && GetSelectedColumn() > 0;
+		return GetDataset() != null && GetGridView().IsBusy() && GetSelectedColumn() >= 0;
 	}
 
 	public bool CanInsertColumnRight()
