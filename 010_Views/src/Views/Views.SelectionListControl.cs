@@ -90,14 +90,13 @@ namespace Views
         }
 
         /// <summary>
-        /// Every load starts from an empty list. The sort flag and source are kept so that a paste
-        /// can rebuild the list the same way.
+        /// Every load starts from an empty list. The sort flag is kept so that a paste can rebuild
+        /// the list the same way.
         /// </summary>
         public void LoadItems(IEnumerable<string> names, IEnumerable<string> selectedNames, bool sort)
         {
             ResetItems();
             sortItems = sort;
-            sourceNames = names;
 
             // The set is only used for lookups. The loop below walks selectedNames itself, in its
             // original order.
@@ -128,9 +127,6 @@ namespace Views
         {
             ResetItems();
             sortItems = sort;
-            // This is a deferred query over items, not a snapshot. A later paste re-enumerates it,
-            // so it reflects the sequence's contents at that time.
-            sourceNames = from item in items select item.Item1;
 
             var selectedSet = selectedNames.ToHashSet();
             var itemList = items.ToList();
@@ -157,7 +153,6 @@ namespace Views
         {
             ResetItems();
             sortItems = sort;
-            sourceNames = from item in items select item.Item1;
 
             var selectedSet = selectedItems.ToHashSet();
             var itemList = items.ToList();
@@ -347,8 +342,6 @@ namespace Views
 
         private bool sortItems;
 
-        private IEnumerable<string> sourceNames;
-
         public void SelectItem(int index)
         {
             if (allItems == null) return;
@@ -536,10 +529,10 @@ namespace Views
                         }
                     }
 
-                    // This rebuilds every item from sourceNames through the name-only overload.
-                    // Pasted names that are not in sourceNames come back as missing rows at the
+                    // This rebuilds every item from the names and tags of the loaded items.
+                    // Pasted names that are not among them come back as missing rows at the
                     // end of the list.
-                    LoadItems(sourceNames, selectedNames, sortItems);
+                    LoadItems((from item in allItems where !item.IsMissing select new Tuple<string, object>(item.Name, item.Tag)).ToList(), selectedNames, sortItems, false);
                     OnItemsPasted(selectedNames);
                 }
             }
