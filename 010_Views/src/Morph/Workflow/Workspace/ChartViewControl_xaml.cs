@@ -593,6 +593,7 @@ namespace Morph.Workflow.Workspace
         try
         {
           _cts = new CancellationTokenSource();
+          CancellationToken token = _cts.Token;
           ShowPlaceholderDelayed();
 
           var errors = new ErrorCollection();
@@ -610,8 +611,9 @@ namespace Morph.Workflow.Workspace
             // The lambda, including ResolveDataset and ToChartConfig, runs on a thread-pool thread
             // rather than the UI thread. Passing the token to Task.Run also cancels a run that has
             // not started yet.
-            Field[] fields = await Task.Run(() => Morph.DataServices.Charting.Execute(ResolveDataset(), ChartCore.ToChartConfig(), _cts.Token),
-                                            _cts.Token);
+            Field[] fields = await Task.Run(() => Morph.DataServices.Charting.Execute(ResolveDataset(), ChartCore.ToChartConfig(), token),
+                                            token);
+            token.ThrowIfCancellationRequested();
 
             ChartCoreControl.RefreshWithDatasets(ResolveDataset(), new Dataset(fields), null, true);
           }
