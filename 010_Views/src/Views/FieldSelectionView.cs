@@ -93,7 +93,7 @@ namespace Views
             // Room left for the list column once the splitter and the detail column's minimum are
             // taken; for example a 700 wide view with a 5 wide splitter and a 250 minimum leaves
             // 445.
-            double oldMaxWidth = e.NewSize.Width - this.gutterColumn.ActualWidth - this.detailColumn.MinWidth;
+            double oldMaxWidth = Math.Max(0, e.NewSize.Width - this.gutterColumn.ActualWidth - this.detailColumn.MinWidth);
             // If the list is being resized because the containing window was resized, we must first set the MaxWidth:
             this.listColumn.MaxWidth = oldMaxWidth;
             // If the new widths of the containing window's contents are so large they won't fit, resize the Grid column:

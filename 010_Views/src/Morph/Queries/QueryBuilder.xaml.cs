@@ -98,7 +98,7 @@ namespace Morph.Queries
         // Caps the left column so the splitter and the right column's minimum width always fit. If
         // the window shrinks below that, the left column is shrunk immediately instead of waiting
         // for a drag.
-        var objectsAreaMaxWidth = e.NewSize.Width - colSplitter.ActualWidth - colRight.MinWidth;
+        var objectsAreaMaxWidth = Math.Max(0, e.NewSize.Width - colSplitter.ActualWidth - colRight.MinWidth);
 
         colObjects.MaxWidth = objectsAreaMaxWidth;
         if (e.NewSize.Width < colObjects.ActualWidth + colSplitter.ActualWidth + colRight.MinWidth)
@@ -106,7 +106,7 @@ namespace Morph.Queries
 
         // Same rule vertically: the filter row may never squeeze the results row below its minimum
         // height.
-        var conditionAreaMaxHeight = e.NewSize.Height - rowSplitterRight.ActualHeight - rowResults.MinHeight;
+        var conditionAreaMaxHeight = Math.Max(0, e.NewSize.Height - rowSplitterRight.ActualHeight - rowResults.MinHeight);
 
         rowFilters.MaxHeight = conditionAreaMaxHeight;
         if (e.NewSize.Height < rowFilters.ActualHeight + rowSplitterRight.ActualHeight + rowResults.MinHeight)
