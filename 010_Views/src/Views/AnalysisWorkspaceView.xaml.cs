@@ -659,41 +659,45 @@ namespace Views
     public async Task UpdateControlsAsync()
     {
       SetIsBusy(true);
-
-      // The tab list is copied before any await so both passes walk the same snapshot even if tabs
-      // are added or removed while an update is running.
-      List<AnalysisObjectTab> tabs = analysisTabControl.GetTabItems().Cast<AnalysisObjectTab>().ToList();
-      foreach (var analysisChart in tabs)
+      try
       {
-        analysisChart.GetAnalysisControl().Cancel();
-        analysisChart.GetAnalysisControl().Clear();
-        analysisChart.GetAnalysisControl().IsUpdated = false;
-        analysisChart.GetAnalysisControl().ShowUncalculatedIndicator();
-      }
-
-      // The selected tab is recalculated first so the user sees the visible result as early as
-      // possible; the second pass skips it because its IsUpdated flag is then already set.
-      if (analysisTabControl.SelectedItem is AnalysisObjectTab selectedItem && !selectedItem.GetAnalysisControl().IsUpdated)
-      {
-        await selectedItem.GetAnalysisControl().Update(MetaDataset, FilteredDataset);
-        RefreshCommands();
-      }
-      // Controls are updated one at a time and in tab order; each await finishes before the next
-      // control starts.
-      foreach (var analysisChart in tabs)
-      {
-        if (!analysisChart.GetAnalysisControl().IsUpdated)
+        // The tab list is copied before any await so both passes walk the same snapshot even if tabs
+        // are added or removed while an update is running.
+        List<AnalysisObjectTab> tabs = analysisTabControl.GetTabItems().Cast<AnalysisObjectTab>().ToList();
+        foreach (var analysisChart in tabs)
         {
-          await analysisChart.GetAnalysisControl().Update(MetaDataset, FilteredDataset);
-          // Commands are refreshed after each control so copy data and copy image follow the state
-          // of the selected control as soon as it has been recalculated.
+          analysisChart.GetAnalysisControl().Cancel();
+          analysisChart.GetAnalysisControl().Clear();
+          analysisChart.GetAnalysisControl().IsUpdated = false;
+          analysisChart.GetAnalysisControl().ShowUncalculatedIndicator();
+        }
+
+        // The selected tab is recalculated first so the user sees the visible result as early as
+        // possible; the second pass skips it because its IsUpdated flag is then already set.
+        if (analysisTabControl.SelectedItem is AnalysisObjectTab selectedItem && !selectedItem.GetAnalysisControl().IsUpdated)
+        {
+          await selectedItem.GetAnalysisControl().Update(MetaDataset, FilteredDataset);
           RefreshCommands();
         }
+        // Controls are updated one at a time and in tab order; each await finishes before the next
+        // control starts.
+        foreach (var analysisChart in tabs)
+        {
+          if (!analysisChart.GetAnalysisControl().IsUpdated)
+          {
+            await analysisChart.GetAnalysisControl().Update(MetaDataset, FilteredDataset);
+            // Commands are refreshed after each control so copy data and copy image follow the state
+            // of the selected control as soon as it has been recalculated.
+            RefreshCommands();
+          }
+        }
       }
-      // Busy is cleared only after the last control is updated, so add, edit, remove, copy and
-      // paste stay disabled for the whole run. If an update throws, this line is not reached and
-      // the view stays busy.
-      SetIsBusy(false);
+      finally
+      {
+        // Busy is cleared only after the last control is updated, so add, edit, remove, copy and
+        // paste stay disabled for the whole run; it is cleared also when an update throws.
+        SetIsBusy(false);
+      }
     }
 
     /// <summary>
