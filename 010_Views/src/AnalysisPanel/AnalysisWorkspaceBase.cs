@@ -80,6 +80,7 @@ internal abstract partial class AnalysisWorkspaceBase : UserControl
 		RefreshControlStates();
 		// Paired with the unsubscribe in CloseAnalysisTabs; without that call the clipboard
 		// monitor keeps a reference to this panel.
+		ClipboardMonitor.Instance.ClipboardChanged -= OnClipboardChanged;
 		ClipboardMonitor.Instance.ClipboardChanged += OnClipboardChanged;
 	}
 

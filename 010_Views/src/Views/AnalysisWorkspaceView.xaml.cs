@@ -150,6 +150,7 @@ namespace Views
       RefreshCommands();
       // This subscribes to a shared singleton, which keeps this view alive until Shutdown removes
       // the handler.
+      ClipboardMonitor.Instance.ClipboardChanged -= ClipboardOnClipboardChanged;
       ClipboardMonitor.Instance.ClipboardChanged += ClipboardOnClipboardChanged;
     }
 

@@ -67,6 +67,7 @@ namespace a
             AnalysisTabs.SetAnalysisView(AnalysisView);
             AnalysisTabs.SelectionChanged += AnalysisTabs_SelectionChanged;
             UpdateControls();
+            ClipboardMonitor.Instance.ClipboardChanged -= ClipboardMonitor_ClipboardChanged;
             ClipboardMonitor.Instance.ClipboardChanged += ClipboardMonitor_ClipboardChanged;
         }
 
