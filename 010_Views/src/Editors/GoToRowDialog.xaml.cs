@@ -27,8 +27,8 @@ namespace Editors {
     internal sealed partial class GoToRowDialog : System.Windows.Controls.UserControl, IDialogContent {
         
         /// <summary>
-        /// Null until SetWorkspaceTable runs; UpdateMessages and UpdateControls test it before
-        /// touching the grid, the text-change handler does not.
+        /// Null until SetWorkspaceTable runs; UpdateMessages, UpdateControls and the text-change
+        /// handler test it before touching the grid.
         /// </summary>
         private Morph.Controls.Workspace.WorkspaceTableControl tableControl;
         
@@ -84,7 +84,7 @@ namespace Editors {
         /// </summary>
         private void OnRowNumberKeyDown(object sender, System.Windows.Input.KeyEventArgs e) {
             if ((e.Key == System.Windows.Input.Key.Return)) {
-                this.GoToRow();
+                if (this.GoButton.IsEnabled) { this.GoToRow(); }
                 e.Handled = true;
             }
         }
@@ -105,7 +105,7 @@ namespace Editors {
             else {
                 // Same 1-based bound as in UpdateMessages; a grid with zero rows makes any value
                 // at or above 1 out of range and gets its own message.
-                if (((this.RowNumberBox.Value.Value - new decimal(1)) 
+                if (this.tableControl != null && ((this.RowNumberBox.Value.Value - new decimal(1)) 
                             > ((decimal)(this.GetGrid().GetRowCount() - 1)))) {
                     string warning;
                     if ((this.GetGrid().GetRowCount() == 0)) {
@@ -136,7 +136,7 @@ namespace Editors {
         }
         
         /// <summary>
-        /// Enter reaches here even while Go is disabled, so only a missing integer stops it; row 1
+        /// Enter reaches here only while Go is enabled; a missing integer still stops it; row 1
         /// selects index 0 in column 0.
         /// </summary>
         private void GoToRow() {

@@ -98,7 +98,7 @@ namespace Views
         {
             if (e.Key == Key.Return)
             {
-                Commit();
+                if (GoButton.IsEnabled) { Commit(); }
                 e.Handled = true;
             }
         }
@@ -125,9 +125,8 @@ namespace Views
             }
             else
             {
-                // This uses _tableControl without a null check, so text must only change after
-                // SetTable has supplied a table.
-                if (RowInput.Value.Value - 1 > _tableControl.RowCount - 1)
+                // Without a table there is no range to check.
+                if (_tableControl != null && RowInput.Value.Value - 1 > _tableControl.RowCount - 1)
                 {
                     RangeMessage.Text = "1 - " + Morph.CSContracts.Util.ContractsUtil.QuantityString(_tableControl.RowCount, "row");
                 }
@@ -157,8 +156,7 @@ namespace Views
 
         private void Commit()
         {
-            // Commit can also be reached with Return while Go is disabled, so it repeats the parse
-            // check here. An out-of-range value is still passed on.
+            // Return reaches Commit only while Go is enabled; the parse check is repeated here.
             if (!RowInput.ToNullableInt().HasValue)
             {
                 return;
