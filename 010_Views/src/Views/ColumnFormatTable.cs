@@ -40,6 +40,7 @@ namespace Views
         {
             ItemsSource = ColumnFormatComboBox.FormatNames;
             AddFormatChangedListener(ColumnFormatComboBox_ColumnStateChanged);
+            Loaded += ColumnFormatComboBox_Loaded;
             Unloaded += ColumnFormatComboBox_Unloaded;
         }
         #endregion
@@ -85,6 +86,17 @@ namespace Views
             // Cascade the changes to any relevant DropDown instances
             if (!m_isBinding) OnColumnFormatComboBoxSelectionChanged();
             base.OnSelectionChanged(e);
+        }
+
+        /// <summary>
+        /// Called when this <see cref="ColumnFormatTable"/> is loaded, also after an unload; re-subscribes it (removing first keeps
+        /// a single subscription) and rebinds, so changes made while it was unloaded show.
+        /// </summary>
+        private void ColumnFormatComboBox_Loaded(object sender, RoutedEventArgs e)
+        {
+            RemoveFormatChangedListener(ColumnFormatComboBox_ColumnStateChanged);
+            AddFormatChangedListener(ColumnFormatComboBox_ColumnStateChanged);
+            BindValues();
         }
 
         /// <summary>
