@@ -98,6 +98,11 @@ namespace Editors
             }
             catch (Exception ex)
             {
+                // Once the window has closed and cancelled the session, there is nothing to report.
+                if (cancellationSource?.IsCancellationRequested == true)
+                {
+                    return;
+                }
                 MessageDialogs.ShowError(HelperUtil.FlattenException(ex).Message, this);
             }
         }

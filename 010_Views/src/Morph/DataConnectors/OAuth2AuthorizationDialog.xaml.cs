@@ -66,6 +66,11 @@ internal partial class OAuth2AuthorizationDialog
         }
         catch (Exception ex)
         {
+            // Once the window has closed and cancelled the session, there is nothing to report.
+            if (_cts?.IsCancellationRequested == true)
+            {
+                return;
+            }
             ExceptionDialog.ShowException(ex, this);
         }
     }
