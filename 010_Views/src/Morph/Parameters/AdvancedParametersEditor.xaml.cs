@@ -162,7 +162,7 @@ namespace Morph.Parameters
             // Keep at least 350 pixels for the editor column beside the splitter. For example, a
             // 1000-wide control with a 5-wide splitter caps the list at 645. The list is shrunk
             // only when it is already wider than that cap.
-            double containerWidth = e.NewSize.Width - colSplitter.ActualWidth - 350;
+            double containerWidth = Math.Max(0, e.NewSize.Width - colSplitter.ActualWidth - 350);
             colList.MaxWidth = containerWidth;
             if (colList.ActualWidth > containerWidth)
                 colList.Width = new GridLength(containerWidth);
