@@ -197,12 +197,10 @@ internal sealed class IconTextControl : DragButton
         lGrid.ColumnDefinitions.Clear();
         lGrid.RowDefinitions.Clear();
         lGrid.Children.Clear();
+        aGlassImg = null;
 
-        // Horizontal adds an initial Auto/Star column pair and then a second pair, so the grid
-        // ends up with four columns; only the first two hold content.
         if (Orientation == Orientation.Horizontal)
         {
-            WpfUtil.AddGridColumns(lGrid, new []{GridLength.Auto, new GridLength(1, GridUnitType.Star)});
             aImg.HorizontalAlignment = HorizontalAlignment.Left;
             aImg.VerticalAlignment = VerticalAlignment.Center;
             lTextBlock.TextAlignment = TextAlignment.Left;
