@@ -96,6 +96,11 @@ namespace Views
                 }
             }
 
+            if (document.PageCount == 0)
+            {
+                throw new InvalidOperationException("The report has no pages to export.");
+            }
+
             // Windows can have issues keeping the file open for a few millis after CLOSE. Give it a few goes
             // rather than blocking the thread for a long time
             for (var i = 1; i <= 10; i++)
