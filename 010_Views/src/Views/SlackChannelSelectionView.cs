@@ -338,9 +338,9 @@ namespace Views
                 constantTextBox.Text = string.Empty;
                 parameterComboBox.Clear(false);
                 columnComboBox.Clear();
-                // Hide the 3 elements used to display the value
+                // Hide the 3 elements used to display the value, and the pick button
                 WpfUtil.SetVisibility(false,
-                    parameterComboBox, columnComboBox, constantTextBox);
+                    parameterComboBox, columnComboBox, constantTextBox, pickButton);
             }
         }
 
