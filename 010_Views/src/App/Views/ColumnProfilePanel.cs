@@ -250,7 +250,8 @@ namespace App.Views
             var column = foundCol.Value;
             _ProfileSource = new CancellationTokenSource();
             // Here we are offloading the profile to exit this thread so the UI can load the message we setup abov
-            _Profile = await Task.Run(() => column.GetProfile(_ProfileSource.Token), _ProfileSource.Token);
+            var token = _ProfileSource.Token;
+            _Profile = await Task.Run(() => column.GetProfile(token), token);
             var numFmt = column.MetaColumn.Format;
             AddProgressRow("Text", _Profile.TextCount, column.Length, 5, TextBrush, "Null");
             AddProgressRow("Num", _Profile.NumCount, column.Length, 5, NumberBrush, "Null");
@@ -318,7 +319,10 @@ namespace App.Views
         // The token is checked again after the delay, because cancellation can arrive just as it
         // completes.
         if (!cancelToken.IsCancellationRequested)
+        {
+          WpfUtil.SetVisibility(true, _MessageView);
           this.Content = _MessageView;
+        }
       }
       catch (OperationCanceledException)
       {
