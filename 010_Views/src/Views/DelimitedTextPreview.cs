@@ -46,6 +46,7 @@ namespace Views {
             // Runs after the previous load was cancelled and before validation, so the control is
             // laid out before a new message or preview lands in it.
             UpdateLayout();
+            System.Threading.CancellationTokenSource source = null;
             try {
                 //2a. Input argument validation:
                 var resolvedFilePath = fileDefinition.GetFirstFile(project, parameterValues, sessionData);
@@ -85,8 +86,8 @@ namespace Views {
                     return;
                 }
 
-                // Set only after all validation passes; the finally block always clears it again,
-                // including after an early return.
+                // Set only after all validation passes; the finally block clears it again, including
+                // after an early return, unless a newer load has taken over.
                 Mouse.OverrideCursor = Cursors.Wait;
 
                 var maximumColumns = maxColumnsParameter.GetIntValue(parameterValues, sessionData);
@@ -95,7 +96,7 @@ namespace Views {
                     , isUntidyHeader, hasTooManyColumns, hasHeader, allfields);
 
                 // 2b. Async loading:
-                loadCancellation = new System.Threading.CancellationTokenSource();
+                loadCancellation = source = new System.Threading.CancellationTokenSource();
                 // The feature flag picks the parser, and both drivers get the same options and the
                 // token of this load.
                 Morph.DataDrivers.Text.IDelimitedTextImportDriver importDriver = null;
@@ -114,6 +115,7 @@ namespace Views {
                     textPreview = importDriver.LoadPreview();
                     tabularPreviewDataset = importDriver.LoadPreviewDataset();
                 }, loadCancellation.Token);
+                source.Token.ThrowIfCancellationRequested();
 
                 // Update UI controls
                 statusText.Text = textPreview;
@@ -129,7 +131,9 @@ namespace Views {
                 ShowMessage(string.Format(Localizer.Localize("Cannot load file content preview. {0}"), ex.Message));
             }
             finally {
-                Mouse.OverrideCursor = null;
+                if (source == null || source == loadCancellation) {
+                    Mouse.OverrideCursor = null;
+                }
             }
         }
 
