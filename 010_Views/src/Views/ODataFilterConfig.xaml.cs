@@ -112,7 +112,7 @@ namespace Views {
         /// for undo; the filter itself is not changed here. _odataFilter must already be set.
         /// </summary>
         public void RecordChanges(NamedItemCollection changeNotifier) {
-            if (!SelectedField.Equals(_odataFilter.SelectedField)) {
+            if (!SelectedField.Equals(_odataFilter.SelectedField ?? string.Empty)) {
                 changeNotifier.AddItem(_odataFilter, "SelectedField", _odataFilter.SelectedField, SelectedField);
             }
 

@@ -209,7 +209,7 @@ namespace Views
         /// </summary>
         public void RecordChanges(ActivityLogEntry changes) 
         {
-            if (!SelectedField.Equals(filter.SelectedField))
+            if (!SelectedField.Equals(filter.SelectedField ?? string.Empty))
             {
                 changes.AddChange(filter, GetString(-1197651524), filter.SelectedField, SelectedField);
             }

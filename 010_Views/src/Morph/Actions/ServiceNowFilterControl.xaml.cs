@@ -83,7 +83,7 @@ internal partial class ServiceNowFilterControl : UserControl, System.ComponentMo
     /// <param name="propertyChanges">Container for aggregating changes.</param>
     public void GetPropertyChanges(NamedItemCollection propertyChanges)
     {
-        if (!SelectedField.Equals(_filter.SelectedField))
+        if (!SelectedField.Equals(_filter.SelectedField ?? string.Empty))
         {
             propertyChanges.AddItem(_filter, nameof(_filter.SelectedField), _filter.SelectedField, SelectedField);
         }
