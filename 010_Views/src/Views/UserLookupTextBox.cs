@@ -131,7 +131,7 @@ namespace Views
                 Microsoft.FSharp.Core.FSharpResult<DiscoveredServerUser[], System.Exception> fSharpResult = await serverConnection.ApiClient.SearchUsers(serverConnection.ApiSession, string.Empty, this.lookupCancellation.Token);
                 if (fSharpResult.IsError)
                 {
-                    Morph.CSContracts.Logging.Loggers.App.Error("Error while looking up user(s)", fSharpResult.ErrorValue.Message);
+                    Morph.CSContracts.Logging.Loggers.App.Error("Error while looking up user(s)", fSharpResult.ErrorValue?.Message);
                     // A missing session is treated as anonymous, which gives the log-in hint for a
                     // forbidden result.
                     bool isAnonymous = serverConnection.ApiSession?.IsAnonymous ?? true;
