@@ -42,9 +42,12 @@ namespace Views
             set
             { 
                 this.toolTipContent = value;
-                // ApplyTemplate does nothing once a template is applied, so a later value reaches
-                // the button only on the next OnApplyTemplate.
-                this.ApplyTemplate();                
+                // Applying the template if needed, then copying the new content to the button.
+                ToggleButton toggle = this.GetToggleButton();
+                if (toggle != null)
+                {
+                    toggle.ToolTip = value;
+                }
             }
             get
             {

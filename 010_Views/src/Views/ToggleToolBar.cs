@@ -38,9 +38,10 @@ namespace Views
             get => _tooltip;
             set
             {
-                // ApplyTemplate does nothing once a template is applied, so a later change may not
-                // reach the button.
-                _tooltip = value; ApplyTemplate();
+                // Applying the template if needed, then copying the new content to the button.
+                _tooltip = value;
+                var rightPanelButton = GetToggleButton();
+                if (rightPanelButton != null) rightPanelButton.ToolTip = value;
             }
 
         }
