@@ -154,9 +154,9 @@ namespace Views
         private void CommitTextValue()
         {
             // Comparing with the stored value stops repeated commits (Enter followed by focus
-            // loss, for example) from raising ValueChanged twice. This dereferences
-            // typifiedTextDate with no null check.
-            if (textValue != typifiedTextDate.Value)
+            // loss, for example) from raising ValueChanged twice. Nothing is committed while no
+            // value is bound.
+            if (typifiedTextDate != null && textValue != typifiedTextDate.Value)
             {
                 Typified_Text_Value_Changed();
                 OnValueChanged(EventArgs.Empty);
