@@ -722,8 +722,8 @@ internal static class CatalogOperations
                                                                   CancellationToken.None);
                 }
 
-                // If the move fails, its error is not thrown and the method still returns true.
-                // The Id has already been updated.
+                // If the move fails, its error is thrown like any other; the Id has already been
+                // updated.
                 if (result.IsOk)
                 {
                     // Non-short-circuit OR. Both operands are plain bools, so this acts the same
@@ -734,6 +734,10 @@ internal static class CatalogOperations
                     }
 
                     Mouse.OverrideCursor = null;
+                }
+                else
+                {
+                    throw result.ErrorValue;
                 }
             }
             else if (result.IsError)

@@ -303,11 +303,13 @@ namespace Views
 
                         global::System.Windows.Input.Mouse.OverrideCursor = null;
                     }
+                    else
+                    {
+                        throw result.ErrorValue;
+                    }
                 }
                 else if (result.IsError)
                 {
-                    // An error from the move is not thrown. That path still reaches the success
-                    // message below.
                     throw result.ErrorValue;
                 }
 
