@@ -329,7 +329,8 @@ namespace AnalysisPanel
 			if (GetWorkArea().ActiveAction is IActionWithDataConnector)
 			{
 				SetContentControl(null);
-				BackgroundDispatcher.Run(() => ShowActionControl(type), false, null);
+				var action = GetWorkArea().ActiveAction;
+				BackgroundDispatcher.Run(() => { if (GetWorkArea().ActiveAction == action) ShowActionControl(type); }, false, null);
 			}
 			else
 				ShowActionControl(type);

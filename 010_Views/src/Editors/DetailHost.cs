@@ -423,7 +423,8 @@ namespace Editors
                     // The content is cleared first so the previous editor is not left showing
                     // while the data-connector editor is prepared through BackgroundRunner.
                     SetVisiblePanel(null);
-                    BackgroundRunner.Run(() => ShowActionEditor(editorType), false, null);
+                    var action = GetState().GetActiveAction();
+                    BackgroundRunner.Run(() => { if (GetState().GetActiveAction() == action) ShowActionEditor(editorType); }, false, null);
                     return;
                 }
 

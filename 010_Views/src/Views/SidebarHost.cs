@@ -291,7 +291,8 @@ namespace Views
         if (this.workArea.ActiveAction is IActionWithDataConnector)
         {
           this.SetCurrentPanel((WorkAreaPanelBase) null);
-          RepositoryProgressController.LoadRepository((Action) (() => this.ShowActionContainer(type)), false, null);
+          ActionBase action = this.workArea.ActiveAction;
+          RepositoryProgressController.LoadRepository((Action) (() => { if (this.workArea.ActiveAction == action) this.ShowActionContainer(type); }), false, null);
         }
         else
           this.ShowActionContainer(type);

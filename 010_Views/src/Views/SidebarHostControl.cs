@@ -341,9 +341,11 @@ internal sealed class SidebarHostControl : UserControl, IDisposable
 				// For actions with a data connector the sidebar is cleared first, and the
 				// container is then built through JobRunner.
 				SetPanel(null);
+				var action = GetWorkArea().ActiveAction;
 				JobRunner.Run(delegate
 				{
-					ShowActionContainer(contentType);
+					if (GetWorkArea().ActiveAction == action)
+						ShowActionContainer(contentType);
 				}, false, null);
 			}
 			else
