@@ -1247,7 +1247,7 @@ namespace AnalysisViews
 
                 Dialogs.hpn(string.Format(LocalizeExtension.Localize(this, Resources.ayv(-1667673305)), ex.Message), this);
 
-                this.SetCurrentProject(new Project());
+                this.SetCurrentProject(new Project { DataTypesMap = AppHost.hni() });
                 this.OnProjectLoaded(false);
 
                 return false;

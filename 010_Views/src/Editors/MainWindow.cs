@@ -1279,7 +1279,7 @@ namespace Editors
                 HistoryRecorder.LogError(ex, null);
                 CommandContext.GetRecentFiles().Remove(path);
                 MessageService.ShowError(ResourceLookup.Get(167768870) + ex.Message, this);
-                SetCurrentProject(new Morph.CSContracts.Project());
+                SetCurrentProject(new Morph.CSContracts.Project { DataTypesMap = CommandContext.GetDataTypesMap() });
                 ResetAfterProjectLoad(false);
                 return false;
             }

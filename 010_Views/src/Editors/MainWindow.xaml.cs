@@ -1208,7 +1208,7 @@ namespace Editors
                 MessageBoxUtil.ErrorMessageBox(ResourceStrings.Get(-272382259) + ExceptionForNaming.Message, null);
                 // After a failed load the workspace holds an empty project, never the half-read
                 // one.
-                Workspace.SetProject(new Morph.CSContracts.Project());
+                Workspace.SetProject(new Morph.CSContracts.Project { DataTypesMap = AppActions.GetDataTypesMap() });
                 UpdateWindowTitle();
                 UpdateToolbarState();
                 return false;

@@ -1157,7 +1157,7 @@ namespace Views
                 // replaces whatever was loaded.
                 this.recentFilesMenu.Remove(path);
                 DialogService.ShowMessage("Failed to open file: " + ex.Message, this);
-                this.Workspace.LoadProject(new Project());
+                this.Workspace.LoadProject(new Project { DataTypesMap = AppContext.GetDataTypesMap() });
                 this.UpdateTitle();
                 this.UpdateModeButtons();
                 return false;

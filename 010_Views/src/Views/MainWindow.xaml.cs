@@ -1623,7 +1623,7 @@ namespace Views
                 MessageService.ShowError("Issue with opening this project file:" + ex.Message, this);
                 // After a failure the workspace always holds an empty project, never a half-read
                 // one.
-                Workspace.LoadProject(new Morph.CSContracts.Project());
+                Workspace.LoadProject(new Morph.CSContracts.Project { DataTypesMap = AppServices.GetDataTypesMap() });
                 UpdateWindowTitle();
                 updateToolbarState();
                 return false;

@@ -1159,7 +1159,7 @@ namespace Workbench
 				AccessGuard.axv(Strings.apm(155861528) + ex.Message, this);
 				// This runs after the error message has been shown, because the message is modal
 				// and refers to the failed path.
-				SetProject(new Morph.CSContracts.Project());
+				SetProject(new Morph.CSContracts.Project { DataTypesMap = AppContext.hgo() });
 				InitializeProjectView(false);
 				return false;
 			}

@@ -1039,7 +1039,7 @@ namespace Morph.Workflow
     Global.RecentProjectsManager.Remove(filePath); // Remove it in case it's not valid anymore
     MessageDialogs.ShowError(string.Format(Localize("Could not load the project: {0}"), ex.Message), this);
 
-    Project = new Project();
+    Project = new Project() { DataTypesMap = Global.DataTypesMap };
     DoAfterLoadProjectActions(false);
 
     return false;
@@ -1668,7 +1668,7 @@ namespace Morph.Workflow
 
     Loggers.App.Error(ex, "Failed to create new project from unsaved copy");
     MessageDialogs.ShowError(string.Format(Localize("Could not load the project: {0}"), ex.Message), this);
-    Project = new Project();
+    Project = new Project() { DataTypesMap = Global.DataTypesMap };
     DoAfterLoadProjectActions(false);
     return false;
    }
