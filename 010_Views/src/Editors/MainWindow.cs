@@ -167,13 +167,14 @@ namespace Editors
 
         /// <summary>
         /// Input lock marks every key as handled, so routed handlers that skip handled events
-        /// ignore it. The checks below still run.
+        /// ignore it, and returns before the checks below.
         /// </summary>
         protected override void OnPreviewKeyDown(System.Windows.Input.KeyEventArgs e)
         {
             if (this.inputLocked)
             {
                 e.Handled = true;
+                return;
             }
             bool isControlDown = (System.Windows.Input.Keyboard.Modifiers & System.Windows.Input.ModifierKeys.Control) == System.Windows.Input.ModifierKeys.Control;
             bool isShiftDown = (System.Windows.Input.Keyboard.Modifiers & System.Windows.Input.ModifierKeys.Shift) == System.Windows.Input.ModifierKeys.Shift;

@@ -1752,6 +1752,7 @@ namespace Editors
                 // While input is locked, every key is marked handled in this preview pass, so
                 // handlers further along the route ignore it.
                 e.Handled = true;
+                return;
             }
             // Ctrl+Tab goes back and Ctrl+Shift+Tab goes forward through the workspace tabs. Plain
             // Tab is left to normal focus movement.
