@@ -230,6 +230,7 @@ namespace Editors
             }
 
             string description = "Publishing " + AppActions.GetCurrentProject().FilePath + " to Morph Server " + _ds.ServerUrl;
+            string tempPath = null;
             // Every early return below still runs the finally block, which unsubscribes
             // FileProgress, clears the cancellation source and resets the cursor and progress bar,
             // even when the upload never started.
@@ -281,9 +282,9 @@ namespace Editors
 
                 // Copy the file to a temporary location before it's uploaded
                 var localPath = AppActions.GetCurrentProject().FilePath;
-                // A GUID file name avoids clashes with earlier uploads left in the engine temp
-                // directory. The temporary copy is not deleted afterwards.
-                var tempPath = Path.Combine(AppActions.GetEngineTempDirectoryPath(), Guid.NewGuid().ToString());
+                // A GUID file name avoids clashes with earlier uploads in the engine temp
+                // directory. The finally block deletes the temporary copy.
+                tempPath = Path.Combine(AppActions.GetEngineTempDirectoryPath(), Guid.NewGuid().ToString());
                 // Uploading a copy means the upload reads a snapshot of the project file rather
                 // than the file the designer may write to during the upload.
                 File.Copy(localPath, tempPath);
@@ -369,6 +370,8 @@ namespace Editors
                 this.UpdateControls();
                 this.UploadProgress.Value = 0;
                 Mouse.OverrideCursor = null;
+                if (tempPath != null && File.Exists(tempPath))
+                    File.Delete(tempPath);
             }
         }
 
@@ -385,6 +388,19 @@ namespace Editors
             try
             {
                 Mouse.OverrideCursor = Cursors.Wait;
+                if (_client != null && _session != null)
+                {
+                    var oldSession = _session;
+                    _session = null;
+                    try
+                    {
+                        await _client.CloseSessionAsync(oldSession).ConfigureAwait(true);
+                    }
+                    catch (Exception closeEx)
+                    {
+                        ErrorLogger.LogError(closeEx, $"Error closing session: {_ds.ServerUrl}, {_ds.Space}.");
+                    }
+                }
                 _client = new MorphServerApiClient(_ds.ServerUrl);
                 var status = await _client.GetServerStatusAsync().ConfigureAwait(true);
                 // Any status other than Online aborts before a session is opened. Clearing _client
