@@ -175,7 +175,7 @@ internal sealed class SelectableImageTile : DragInitiatingButton
 	}
 
 	/// <summary>
-	/// Overrides the general mouse-down but forwards to the left-button base handler.
+	/// Hides the shared popup on any press, then runs the base mouse-down handling.
 	/// </summary>
 	protected override void OnPreviewMouseDown(MouseButtonEventArgs e)
 	{
@@ -183,7 +183,7 @@ internal sealed class SelectableImageTile : DragInitiatingButton
 		{
 			GetSharedPopup()?.Hide();
 		}
-		base.OnPreviewMouseLeftButtonDown(e);
+		base.OnPreviewMouseDown(e);
 	}
 
 	protected override void OnMouseEnter(MouseEventArgs e)

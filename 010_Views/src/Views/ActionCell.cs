@@ -140,9 +140,7 @@ namespace Views {
 			// Closing the shared tooltip on press keeps it from covering the tile while it is
 			// clicked or dragged.
 			GetSharedTooltip()?.kcu();
-			// A preview mouse-down override hands off to the left-button preview handler of the
-			// base class.
-			base.OnPreviewMouseLeftButtonDown(e);
+			base.OnPreviewMouseDown(e);
 		}
 
 		protected override void OnMouseEnter(MouseEventArgs e) {

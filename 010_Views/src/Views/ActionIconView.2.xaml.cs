@@ -238,7 +238,7 @@ namespace Views
             // Any mouse press dismisses the hover popup before the click is handled.
             GetSharedPopup()?.RemoveNotification();
 
-            base.OnPreviewMouseLeftButtonDown(e);
+            base.OnPreviewMouseDown(e);
         }
 
         /// <summary>

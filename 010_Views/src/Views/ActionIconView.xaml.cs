@@ -133,13 +133,12 @@ internal sealed partial class ActionIconView : UserControl
     }
 
     /// <summary>
-    /// Any press hides the shared popup so it does not cover what was clicked. The base call used
-    /// here is the left-button handler.
+    /// Any press hides the shared popup so it does not cover what was clicked.
     /// </summary>
     protected override void OnPreviewMouseDown(MouseButtonEventArgs e)
     {
         GetPopup()?.Hide();
-        base.OnPreviewMouseLeftButtonDown(e);
+        base.OnPreviewMouseDown(e);
     }
 
     protected override void OnMouseEnter(MouseEventArgs e)
