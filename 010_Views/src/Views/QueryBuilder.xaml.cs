@@ -152,26 +152,27 @@ namespace Views
                 return false; // valid state for not-yet-fully-initialized UI forms
             }
 
+            // The condition type is switched to the condition builder only for generation, then restored in
+            // finally, even when generation throws, so the query's stored type stays the same.
+            QueryConditionType oldConditionType = this.GetQueryModel().WhereConditionType;
             try
             {
-                // The condition type is switched to the condition builder only for generation, then restored so
-                // the query's stored type stays the same.
-                QueryConditionType oldConditionType = this.GetQueryModel().WhereConditionType;
                 this.GetQueryModel().WhereConditionType = Morph.CSContracts.QueryConditionType.ConditionBuilder;
                 this.GetQueryModel().WhereConditionTree = this.ConditionTree;
-                // If generation throws, the restore below is skipped and the query keeps the condition builder type
-                // together with this tree.
                 clauseForAnalysis = this.GetDataReaderDispatcher().GenerateWhere(
                                          this.GetQueryModel(),
                                          this.ParametersProvider.GetParameters(),
                                          this.MetaDataset,
                                          false);
-                this.GetQueryModel().WhereConditionType = oldConditionType;
                 return true;
             }
             catch (Exception)
             {
                 // bad structure, or, valid empty structure
+            }
+            finally
+            {
+                this.GetQueryModel().WhereConditionType = oldConditionType;
             }
 
             return false;
