@@ -96,7 +96,7 @@ namespace Views
             // The 635 reserves room for the right-hand column so the left list cannot squeeze it
             // out; e.g. a 1000-wide window with a 5-wide splitter caps the left column at 360. A
             // window narrower than 640 makes this negative.
-            var maxWidth = e.NewSize.Width - MiddleColumn.ActualWidth - 635d;
+            var maxWidth = Math.Max(0, e.NewSize.Width - MiddleColumn.ActualWidth - 635d);
             LeftColumn.MaxWidth = maxWidth;
             // Setting MaxWidth alone does not shrink a column already wider than it, so the width
             // is clamped here as well.

@@ -22,7 +22,7 @@ internal sealed partial class FieldDetailsPanel : UserControl
 		// The left column may grow only until the splitter and the right column's minimum width
 		// still fit. Example: a 600 wide panel with a 5 wide splitter and a right minimum of 150
 		// caps the left column at 445.
-		double maxWidth = e.NewSize.Width - SplitColumn.ActualWidth - RightColumn.MinWidth;
+		double maxWidth = Math.Max(0, e.NewSize.Width - SplitColumn.ActualWidth - RightColumn.MinWidth);
 		LeftColumn.MaxWidth = maxWidth;
 		// MaxWidth alone does not shrink a column that is already wider, so when the panel gets
 		// narrower than the current layout the width is set down to the cap as well.

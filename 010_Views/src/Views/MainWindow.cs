@@ -177,7 +177,7 @@ namespace Views
         /// </summary>
         private void OnWindowSizeChanged(object sender, SizeChangedEventArgs e)
         {
-            var maxGoodWidth = e.NewSize.Width - this.SplitterColumn.ActualWidth - this.ContentColumn.MinWidth;
+            var maxGoodWidth = Math.Max(0, e.NewSize.Width - this.SplitterColumn.ActualWidth - this.ContentColumn.MinWidth);
             this.SidebarColumn.MaxWidth = maxGoodWidth;
             if (e.NewSize.Width < this.SidebarColumn.ActualWidth + this.SplitterColumn.ActualWidth + this.ContentColumn.MinWidth)
             {

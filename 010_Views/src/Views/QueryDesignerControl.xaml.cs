@@ -1588,7 +1588,7 @@ namespace Views
                 // delta is the widest the left column can be while the right column keeps its
                 // MinWidth. For example, a width of 800 with a 5 splitter and a 250 minimum gives
                 // 545.
-                double delta = e.NewSize.Width - this.middleColumn.ActualWidth - this.rightColumn.MinWidth;
+                double delta = Math.Max(0, e.NewSize.Width - this.middleColumn.ActualWidth - this.rightColumn.MinWidth);
 
                 this.leftColumn.MaxWidth = delta;
 

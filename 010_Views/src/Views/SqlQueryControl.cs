@@ -1102,14 +1102,14 @@ namespace Views {
                 // Keeps the right column at its minimum width. The left column shrinks when the
                 // window narrows. For example, width 800, splitter 5 and right minimum 300 cap the
                 // left column at 495.
-                double maxWidth = e.NewSize.Width - this.SplitterColumn.ActualWidth - this.RightColumn.MinWidth;
+                double maxWidth = System.Math.Max(0, e.NewSize.Width - this.SplitterColumn.ActualWidth - this.RightColumn.MinWidth);
                 this.LeftColumn.MaxWidth = maxWidth;
                 if ((e.NewSize.Width < this.LeftColumn.ActualWidth + this.SplitterColumn.ActualWidth + this.RightColumn.MinWidth)) {
                     this.LeftColumn.Width = new System.Windows.GridLength(maxWidth);
                 }
                 // Same rule vertically: the bottom row gives way so the footer keeps its minimum
                 // height.
-                double maxHeight = e.NewSize.Height - this.MiddleRow.ActualHeight - this.FooterRow.MinHeight;
+                double maxHeight = System.Math.Max(0, e.NewSize.Height - this.MiddleRow.ActualHeight - this.FooterRow.MinHeight);
                 this.BottomRow.MaxHeight = maxHeight;
                 if ((e.NewSize.Height < this.BottomRow.ActualHeight + this.MiddleRow.ActualHeight + this.FooterRow.MinHeight)) {
                     this.BottomRow.Height = new System.Windows.GridLength(maxHeight);
