@@ -37,6 +37,8 @@ namespace Editors
 
         private void OnLoaded(object _, RoutedEventArgs __)
         {
+            Loaded -= OnLoaded;
+
             foreach (var category in ActionCategoryProvider.ActionCategories)
             {
                 BuildActionCategory(category);

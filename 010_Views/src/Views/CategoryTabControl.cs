@@ -31,6 +31,7 @@ namespace Views
         /// </summary>
         private void OnLoaded(object sender, RoutedEventArgs args)
         {
+            this.Loaded -= new RoutedEventHandler(this.OnLoaded);
             foreach (ActionCategory current in ActionCategoryProvider.ActionCategories)
             {
                 this.AddCategoryTab(current);
