@@ -375,14 +375,18 @@ namespace Editors {
             ShowLoadingDelayed(loadingCancelSource.Token, false);
 
             IEnumerable<Cell> vals = null;
+            var token = queryCancelSource.Token;
             try {
                 vals = await Task.Factory
-                    .StartNew(() => Filter(showLeftover, query, queryCancelSource.Token));
+                    .StartNew(() => Filter(showLeftover, query, token));
             } catch (AggregateException) {
                 return;
             } catch (OperationCanceledException) {
                 return;
             }
+
+            if (token.IsCancellationRequested)
+                return;
 
             ShowValues(vals);
             loadingCancelSource.Cancel();
