@@ -18,6 +18,7 @@ namespace App
 		/// result is true.
 		/// </summary>
 		private Dataset mDataset;
+		private bool mClosed;
 
 		public ClipboardImportDialog()
 		{
@@ -55,6 +56,7 @@ namespace App
 			// Unsubscribes the handler added on load so the clipboard monitor no longer keeps this
 			// closed window alive.
 			AppServices.ClipboardMonitor().ClipboardChanged -= ClipboardChanged;
+			mClosed = true;
 			base.OnClosed(e);
 		}
 
@@ -104,7 +106,8 @@ namespace App
 					BusyIndicator.Hide();
 
 					SetDataset(result);
-					DialogResult = true;
+					if (!mClosed)
+						DialogResult = true;
 				}
 
 				// The wait cursor must be reset on every path, including when nothing was parsed.

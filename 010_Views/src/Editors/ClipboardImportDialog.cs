@@ -13,6 +13,7 @@ namespace Editors
 	internal partial class ClipboardImportDialog : DialogWindowBase
 	{
 		private Dataset _result;
+		private bool _closed;
 
 		public ClipboardImportDialog()
 		{
@@ -49,6 +50,7 @@ namespace Editors
 			// Unhooks the handler added in OnLoaded so the long-lived watcher no longer refers to
 			// this closed dialog.
 			AppIcons.GetClipboardWatcher().ClipboardChanged -= new EventHandler(this.OnClipboardChanged);
+			this._closed = true;
 			base.OnClosed(e);
 		}
 		private void OnLoaded(object sender, RoutedEventArgs e)
@@ -73,7 +75,8 @@ namespace Editors
 				this.pasteGroup,
 				this.headerToggle,
 				this.textSeparatorBox,
-				this.decimalSeparatorBox
+				this.decimalSeparatorBox,
+				this.thousandSeparatorBox
 			);
 		}
 
@@ -103,7 +106,8 @@ namespace Editors
 
 						BusyIndicator.Hide();
 						this.SetDataset(dataset);
-						this.DialogResult = true;
+						if (!this._closed)
+							this.DialogResult = true;
 					}
 				}
 				// Cursor is reset on every path that does not throw, including the no-text and
