@@ -309,7 +309,7 @@ internal abstract class ColumnFilterToggleButton : ToggleButton
         bypassContextClosed = true;
         // If the pointer is on the button the click that closed the menu will toggle it itself, so
         // it is not unchecked twice.
-        if (this != Mouse.DirectlyOver)
+        if (this != Mouse.DirectlyOver && !(Mouse.DirectlyOver is System.Windows.Media.Visual over && this.IsAncestorOf(over)))
         {
             IsChecked = false;
         }

@@ -81,7 +81,7 @@ internal abstract class PopupToggleButton :
 		isHandlingClose = true;
 		// When the mouse is over the button, the click that closed the popup also toggles the
 		// button, so unchecking here would reopen it on that click.
-		if (this != Mouse.DirectlyOver)
+		if (this != Mouse.DirectlyOver && !(Mouse.DirectlyOver is System.Windows.Media.Visual over && this.IsAncestorOf(over)))
 		{
 			IsChecked = false;
 		}

@@ -95,7 +95,7 @@ namespace Views
         {
             _ignoreChange = true;
             
-            if (this != Mouse.DirectlyOver)
+            if (this != Mouse.DirectlyOver && !(Mouse.DirectlyOver is System.Windows.Media.Visual over && this.IsAncestorOf(over)))
                 IsChecked = false;
 
             _ignoreChange = false;

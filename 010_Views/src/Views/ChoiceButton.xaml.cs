@@ -47,7 +47,7 @@ internal sealed partial class ChoiceButton : ToggleButton
     {
         // Leaves the button checked when the menu closes because of a click on the button itself,
         // so that click toggles it off instead of reopening the menu.
-        if (this != Mouse.DirectlyOver)
+        if (this != Mouse.DirectlyOver && !(Mouse.DirectlyOver is System.Windows.Media.Visual over && this.IsAncestorOf(over)))
         {
             IsChecked = false;
         }

@@ -96,7 +96,7 @@ namespace Views
 		private void OnPopupClosed(object sender, EventArgs e)
 		{
 			suppressToggle = true;
-			if (this != Mouse.DirectlyOver)
+			if (this != Mouse.DirectlyOver && !(Mouse.DirectlyOver is System.Windows.Media.Visual over && this.IsAncestorOf(over)))
 			{
 				base.IsChecked = false;
 			}

@@ -47,7 +47,7 @@ internal sealed class ColumnSummaryButton: ToggleButton
             // Clicking the button closes the popup (StaysOpen is false) before the click toggles
             // it; leaving IsChecked alone while the mouse is over the button keeps that click from
             // reopening it.
-            if (this != Mouse.DirectlyOver)
+            if (this != Mouse.DirectlyOver && !(Mouse.DirectlyOver is System.Windows.Media.Visual over && this.IsAncestorOf(over)))
                 IsChecked = false;
             suppressToggle = false;
         };

@@ -101,7 +101,7 @@ namespace Views
         /// </summary>
         private void CheckedComboBoxItem_ContextMenuClosing(object sender, RoutedEventArgs e)
         {
-            if (this != Mouse.DirectlyOver)
+            if (this != Mouse.DirectlyOver && !(Mouse.DirectlyOver is System.Windows.Media.Visual over && this.IsAncestorOf(over)))
                 IsChecked = false;
         }
 

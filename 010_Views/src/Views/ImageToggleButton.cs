@@ -92,12 +92,12 @@ namespace Views
 
 
         /// <summary>
-        /// Unchecks unless the pointer is directly over this button, so a press that ends elsewhere
+        /// Unchecks unless the pointer is over this button or its content, so a press that ends elsewhere
         /// does not stay open.
         /// </summary>
         protected void ResetCheckedIfNotHovered()
         {
-            if (this != System.Windows.Input.Mouse.DirectlyOver)
+            if (this != System.Windows.Input.Mouse.DirectlyOver && !(System.Windows.Input.Mouse.DirectlyOver is System.Windows.Media.Visual over && this.IsAncestorOf(over)))
             {
                 this.IsChecked = false;
             }

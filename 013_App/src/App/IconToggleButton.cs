@@ -85,9 +85,9 @@ namespace App
 
         protected void UncheckIfNotMouseOver()
         {
-            // Only the control itself counts: if the pointer is over a child such as the caption
-            // or glyph, Mouse.DirectlyOver is that child, so the button is still unchecked.
-            if ((object)this != Mouse.DirectlyOver)
+            // The pointer over the control or a child such as the caption or glyph counts as over
+            // the button, so the click's own toggle unchecks it.
+            if ((object)this != Mouse.DirectlyOver && !(Mouse.DirectlyOver is System.Windows.Media.Visual over && this.IsAncestorOf(over)))
             {
                 this.IsChecked = new bool?(false);
             }

@@ -86,12 +86,12 @@ namespace App.Controls
         public abstract void OnUncheckedHook();
 
         /// <summary>
-        /// Unchecks the button unless the mouse is directly over this element. When the pointer is
-        /// over a child, such as the icon or the label, the button still counts as not hovered.
+        /// Unchecks the button unless the mouse is over this element or a child of it, such as the
+        /// icon or the label.
         /// </summary>
         protected void ClearCheckedIfNotHovered()
         {
-            if (this != Mouse.DirectlyOver)
+            if (this != Mouse.DirectlyOver && !(Mouse.DirectlyOver is System.Windows.Media.Visual over && this.IsAncestorOf(over)))
             {
                 IsChecked = false;
             }

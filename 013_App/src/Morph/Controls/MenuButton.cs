@@ -93,7 +93,7 @@ namespace Morph.Controls
             // If the menu closed because the button itself was clicked, the toggle click will
             // uncheck it; unchecking here too would let that click check it again and reopen the
             // menu.
-            if (this != Mouse.DirectlyOver)
+            if (this != Mouse.DirectlyOver && !(Mouse.DirectlyOver is System.Windows.Media.Visual over && this.IsAncestorOf(over)))
             {
                 this.IsChecked = false;
             }
