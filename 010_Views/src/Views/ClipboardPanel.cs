@@ -247,6 +247,7 @@ namespace Views
 			catch (Exception ex)
 			{
 				Mouse.OverrideCursor = null;
+				BusyIndicator.Hide();
 				ActionLogger.LogExceptionAsError(ex, StringTable.GetString(-891091695));
 				DialogService.ErrorBox(string.Format(StringTable.GetString(-891062790), ex.Message), null);
 			}

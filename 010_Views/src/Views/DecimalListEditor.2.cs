@@ -555,6 +555,7 @@ namespace Views
             catch (Exception exception)
             {
                 Mouse.OverrideCursor = null;
+                BusyIndicator.coq();
                 MessageDisplay.jdc(ResourceStrings.hzz(-1197616721) + exception.Message, this);
             }
         }

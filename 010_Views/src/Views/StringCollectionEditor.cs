@@ -457,6 +457,7 @@ namespace Views
                 // Resetting the cursor here covers failures that happen after the wait cursor was
                 // set.
                 System.Windows.Input.Mouse.OverrideCursor = null;
+                BusyIndicator.Hide();
                 ErrorReporter.Report(e
                     , ResourceStrings.Lookup(1419652223));
                 global::MessageService.ShowError(ResourceStrings.Lookup(1419669236) + e.Message, null);
