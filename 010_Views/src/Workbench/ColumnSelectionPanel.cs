@@ -197,6 +197,7 @@ namespace Workbench {
                 return;
             }
             ColumnItem item = (ColumnItem) ((CheckBox) sender).Tag;
+            item.IsSelected = ((CheckBox) sender).IsChecked == true;
             this.EnsureColumnType(item);
             this.OnSelectionChanged(System.EventArgs.Empty);
         }
@@ -328,8 +329,8 @@ namespace Workbench {
         }
 
         public void SetSelectedColumnNames(HashSet<string> names) {
-            // Selection is set only on the items and the checkboxes are not refreshed here. Names
-            // not in the set are unselected, and names with no column are ignored.
+            // Names not in the set are unselected, and names with no column are ignored. The
+            // checkboxes are refreshed afterwards.
             foreach (ColumnItem item in this.columns) {
                 if (names.Contains(item.ColumnName)) {
                     item.IsSelected = true;
@@ -338,6 +339,7 @@ namespace Workbench {
                     item.IsSelected = false;
                 }
             }
+            this.RefreshCheckBoxes();
             this.OnSelectionChanged(System.EventArgs.Empty);
         }
 
