@@ -33,8 +33,8 @@ namespace App.Views
             // 585.
             this.SizeChanged += (sender, e) =>
             {
-                var maxColumnOneWidth = e.NewSize.Width - this.MiddleColumn.ActualWidth -
-                                        this.RightColumn.MinWidth - this.CatalogManager.Margin.Right;
+                var maxColumnOneWidth = Math.Max(0, e.NewSize.Width - this.MiddleColumn.ActualWidth -
+                                        this.RightColumn.MinWidth - this.CatalogManager.Margin.Right);
                 this.LeftColumn.MaxWidth = maxColumnOneWidth;
                 // Shrinks the left column only when the window is now too narrow for it; otherwise
                 // the user's splitter position stays.
