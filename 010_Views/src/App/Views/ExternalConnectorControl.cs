@@ -112,6 +112,7 @@ namespace App.Views {
             }
             else {
                 notePanel.Note = string.Empty;
+                notePanel.SetDocumentationLink(null);
                 try {
                     Morph.CSContracts.DataConnectors.DataConnectorCollection globalDataConnectors = ConnectorRegistry.GetGlobalConnectors();
                     Morph.CSContracts.DataConnectors.DataConnectorBase connector = definition.GetDataConnector(globalDataConnectors, project.DataConnectors, project.SelectedModule.Parameters);
