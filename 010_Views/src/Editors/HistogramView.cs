@@ -96,8 +96,14 @@ namespace Editors
 			}
 			else
 			{
-				string low = FormatBound(Chart.ttq());
-				string high = FormatBound(Chart.ttr());
+				decimal lowBound = Chart.ttq();
+				decimal highBound = Chart.ttr();
+				if (lowBound > highBound)
+				{
+					HelperUtil.Swap<decimal>(ref lowBound, ref highBound);
+				}
+				string low = FormatBound(lowBound);
+				string high = FormatBound(highBound);
 				if (IsKeepMode())
 				{
 					expression = string.Format(StringTable.bgw(1647197013), fieldName, low, high);

@@ -135,12 +135,15 @@ namespace Views {
             }
             else
             {
-                string startStr = rangeSlider.GetSelectedMin() >= decimal.Zero ?
-                    rangeSlider.GetSelectedMin().ToString(CultureInfo.InvariantCulture) :
-                    "(" + rangeSlider.GetSelectedMin().ToString(CultureInfo.InvariantCulture) + ")";
-                string endStr = rangeSlider.GetSelectedMax() >= decimal.Zero ?
-                    rangeSlider.GetSelectedMax().ToString(CultureInfo.InvariantCulture) :
-                    "(" + rangeSlider.GetSelectedMax().ToString(CultureInfo.InvariantCulture) + ")";
+                var start = rangeSlider.GetSelectedMin();
+                var end = rangeSlider.GetSelectedMax();
+                if (start > end) HelperUtil.Swap(ref start, ref end);
+                string startStr = start >= decimal.Zero ?
+                    start.ToString(CultureInfo.InvariantCulture) :
+                    "(" + start.ToString(CultureInfo.InvariantCulture) + ")";
+                string endStr = end >= decimal.Zero ?
+                    end.ToString(CultureInfo.InvariantCulture) :
+                    "(" + end.ToString(CultureInfo.InvariantCulture) + ")";
                 if (cl_IsInclude())
                 {
                     filter = string.Format(Resource.FilterIncludeIntervalToInterval, clColumnName, startStr, endStr);
