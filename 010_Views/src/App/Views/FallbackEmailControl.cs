@@ -171,6 +171,7 @@ namespace App.Views
                     break;
                 case 3:
                     recipientButton = (ImageButton)target;
+                    recipientButton.Click += dje_zVNSN48F3Q43ME8MFPP2E3_ejd;
                     break;
                 case 4:
                     subjectTextBox = (EmailInputBox)target;
@@ -179,6 +180,7 @@ namespace App.Views
                     break;
                 case 5:
                     subjectButton = (ImageButton)target;
+                    subjectButton.Click += dje_z58N7HF95GTFPAHNU7YVVZ_ejd;
                     break;
                 case 6:
                     messageTextBox = (System.Windows.Controls.TextBox)target;
@@ -190,6 +192,7 @@ namespace App.Views
                     break;
                 case 7:
                     messageButton = (ImageButton)target;
+                    messageButton.Click += dje_zY28UHWN6B9UR7EQ7XDW5Q_ejd;
                     break;
                 default:
                     contentLoaded = true;
