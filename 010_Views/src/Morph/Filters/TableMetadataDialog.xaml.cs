@@ -154,7 +154,9 @@ namespace Morph.Filters {
             TableMetadataItem item;
             ColumnProfile cProfile;
             // Fields whose name is not in the dictionary, or that have no profile yet, are skipped
-            // and keep their previous values.
+            // and keep their previous values. The items are written on the dispatcher thread, so
+            // the grid never draws or reads a row while it is being written.
+            Dispatcher.Invoke(() => {
             foreach (Field f in e.CalculatedFields) {
                 if (_dict.ContainsKey(f.Name)) {
                     item = _dict[f.Name];
@@ -201,9 +203,9 @@ namespace Morph.Filters {
                     }
                 }
             }
+            });
 
-            // Items were updated on whatever thread raised the event. All control access is queued
-            // to the dispatcher so it runs on the UI thread.
+            // All control access is queued to the dispatcher so it runs on the UI thread.
             Dispatcher.BeginInvoke(() => {
                 int total = _ds.Fields.Length;
                 // While fields remain, progress shows and search plus sorting stay off. Once every
