@@ -386,7 +386,6 @@ namespace App.Views {
         }
         
         private void ApplyChanges() {
-            this.GetCondition().ListType = this.GetListType();
             if ((this.GetListType() == ConditionListType.Values)) {
                 this.GetCondition().Values = this.datasetPanel.GetSelectedCells();
                 this.GetCondition().ParameterName = string.Empty;
@@ -405,6 +404,7 @@ namespace App.Views {
                     this.GetCondition().ParameterWithNoValuesOption = this.GetNoValuesOption();
                 }
             }
+            this.GetCondition().ListType = this.GetListType();
             this.DialogResult = true;
         }
         

@@ -325,9 +325,8 @@ namespace Morph.Conditions
 
         private void Accept()
         {
-            // The list type is written before manual validation, so if that validation fails, the
-            // condition keeps the new type but its old values.
-            Condition.ListType = ListType;
+            // The list type is written only after manual validation, so if that validation fails,
+            // the condition keeps its old type and values.
             if (ListType == ConditionListType.List)
             {
                 Condition.Values = ctlValues.Values;
@@ -352,6 +351,7 @@ namespace Morph.Conditions
                 Condition.ParameterName = ParameterName;
                 Condition.ParameterWithNoValuesOption = ParameterWithNoValuesOption;
             }
+            Condition.ListType = ListType;
             DialogResult = true;
         }
 
