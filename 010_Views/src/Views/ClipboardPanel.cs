@@ -190,9 +190,9 @@ namespace Views
 					return;
 				}
 				var items = new List<string>();
-				// Skips row 0 when it is a header and reads at most MaxItems rows from the first
-				// column; with a header the result holds at most MaxItems - 1 items.
-				for (int i = hasUnspecifiedAutoColumnHeaders ? 0 : 1; i <= Math.Min(dataset.Length, MaxItems) - 1; i++)
+				// Skips row 0 when it is a header and reads at most MaxItems values from the first
+				// column; the header does not count against MaxItems.
+				for (int i = hasUnspecifiedAutoColumnHeaders ? 0 : 1; i <= Math.Min(dataset.Length - 1, MaxItems - (hasUnspecifiedAutoColumnHeaders ? 1 : 0)); i++)
 				{
 					Cell cell = dataset.RefCell(0, i);
 					string loc = cell.ToString();

@@ -629,11 +629,11 @@ namespace Views
                 else
                 {
                     var pastedItems = new List<string>();
-                    // The first row is skipped when it is a header. The upper bound also counts
-                    // that row. Example: 5 rows, limit 3, header row: indexes 1 and 2 are read,
-                    // giving 2 items.
+                    // The first row is skipped when it is a header; it does not count against the
+                    // limit. Example: 5 rows, limit 3, header row: indexes 1 to 3 are read, giving
+                    // 3 items.
                     for (var rowIndex = !firstRowIsData ? 1 : 0;
-                           rowIndex <= Math.Min(dataset.Length, limit) - 1;
+                           rowIndex <= Math.Min(dataset.Length - 1, limit - (firstRowIsData ? 1 : 0));
                            rowIndex++)
                     {
                         var cell = dataset.RefCell(0, rowIndex);

@@ -546,10 +546,10 @@ namespace App.Views
                 else
                 {
                     var rawValues = new List<string>();
-                    // Reads column 0 and skips row 0 when it holds a header. The row count is
-                    // capped at maxLines before the header is skipped. Example: 5 rows with a
-                    // header and maxLines 3 reads rows 1 and 2, which gives 2 values.
-                    for (int item = (firstRowIsData ? 0 : 1); item <= Math.Min(ds.Length, maxLines) - 1; item++)
+                    // Reads column 0 and skips row 0 when it holds a header. The header does not
+                    // count against maxLines. Example: 5 rows with a header and maxLines 3 reads
+                    // rows 1 to 3, which gives 3 values.
+                    for (int item = (firstRowIsData ? 0 : 1); item <= Math.Min(ds.Length - 1, maxLines - (firstRowIsData ? 1 : 0)); item++)
                     {
                         var cell = ds.RefCell(0, item);
                         // Empty cells are kept as empty strings, so row positions are not shifted.

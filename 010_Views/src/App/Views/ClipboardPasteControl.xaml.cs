@@ -543,9 +543,9 @@ namespace App.Views
 
                 var pastedItems = new List<ParameterValueListItem>();
 
-                // The header row counts against MaxItems because the bound is on dataset rows, not
-                // items: with 250 rows, a header and MaxItems 200, rows 1..199 give 199 items.
-                for (int row = firstRowIsData ? 0 : 1; row < Math.Min (dataset.Length, MaxItems); row++)
+                // The header row does not count against MaxItems: with 250 rows, a header and
+                // MaxItems 200, rows 1..200 give 200 items.
+                for (int row = firstRowIsData ? 0 : 1; row <= Math.Min (dataset.Length - 1, MaxItems - (firstRowIsData ? 1 : 0)); row++)
                 {
                     var value = string.Empty;
                     // The first RefCell argument is the column: column 0 holds the value and

@@ -574,10 +574,10 @@ namespace Morph.Parameters
                         {
                             var listValues = new List<ParameterValueListItem>();
                             // Row 0 is skipped when the first row is not kept as a value (show1
-                            // false), and at most MaxValues rows are read. For example, with 250
-                            // rows and MaxValues 200, rows 0 to 199 are read, or rows 1 to 199
+                            // false), and at most MaxValues values are read. For example, with 250
+                            // rows and MaxValues 200, rows 0 to 199 are read, or rows 1 to 200
                             // when the first row is skipped.
-                            for (int i = (!show1) ? 1 : 0; i <= Math.Min(dataset.Length, MaxValues) - 1; i++)
+                            for (int i = (!show1) ? 1 : 0; i <= Math.Min(dataset.Length - 1, MaxValues - (show1 ? 1 : 0)); i++)
                             {
                                 var value = string.Empty;
                                 var valueAsCell = dataset.RefCell(0, i);
