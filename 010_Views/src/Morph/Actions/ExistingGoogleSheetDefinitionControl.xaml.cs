@@ -114,6 +114,7 @@ namespace Morph.Actions
 
             this.ActionControl.ClearError();
             SetAvailabilityOfControls();
+            CancellationTokenSource? cts = null;
             try
             {
                 // The file path may depend on parameters and the first input, so it is resolved on
@@ -124,9 +125,10 @@ namespace Morph.Actions
                     this.btnRefreshSheets.ActivateIcon();
                     // Created only after the path check; CancelAsync does nothing while _cts is
                     // null.
-                    _cts = new CancellationTokenSource();
+                    cts = new CancellationTokenSource();
+                    _cts = cts;
 
-                    using (GoogleSheetsImportDriver driver = await GoogleSheetsImportDriver.CreateWithFilename(this._dataConnector, fileName, _cts.Token))
+                    using (GoogleSheetsImportDriver driver = await GoogleSheetsImportDriver.CreateWithFilename(this._dataConnector, fileName, cts.Token))
                     {
                         List<string> names = driver.GetWorksheetAndRangeNames();
                         // An empty result keeps the existing list instead of clearing it.
@@ -150,9 +152,14 @@ namespace Morph.Actions
             }
             finally
             {
-                this.btnRefreshSheets.DeactivateIcon();
-                // Cleared after every outcome, so a later Cancel never reaches a finished load.
-                _cts = null;
+                // Cleared after every outcome, so a later Cancel never reaches a finished load. Only
+                // the load that owns the current source resets it, so a newer load stays cancellable.
+                if (_cts == cts)
+                {
+                    this.btnRefreshSheets.DeactivateIcon();
+                    _cts = null;
+                }
+                cts?.Dispose();
             }
         }
 
