@@ -66,9 +66,8 @@ namespace Views
                 rootItem.Expanded -= OnItemExpanded;
                 rootItem.IsExpanded = true;
                 await ExpandItemAsync(rootItem);
-                // After this the root has no Expanded handler, so collapsing and reopening it only
-                // swaps the icon and does not reload its children.
-                rootItem.Expanded -= OnItemExpanded;
+                // The handler is added back, so collapsing and reopening the root reloads it.
+                rootItem.Expanded += OnItemExpanded;
                 rootItem.IsSelected = true;
                 Mouse.OverrideCursor = null;
             }
