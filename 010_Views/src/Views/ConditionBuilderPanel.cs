@@ -176,10 +176,9 @@ namespace Views
 			{
 				try
 				{
-					// Inside a mouse-up handler this checks whether the left button is still
-					// pressed, so only such ups end the scrolling that panel_PreviewMouseDown
+					// Releasing the left button ends the scrolling that panel_PreviewMouseDown
 					// started.
-					if( e.LeftButton == MouseButtonState.Pressed )
+					if( e.ChangedButton == MouseButton.Left )
 					{
 						_outerScrollviewer.StopScrolling();
 					}

@@ -313,7 +313,7 @@ namespace Views {
 		{
 			try
 			{
-				if (args.LeftButton == MouseButtonState.Pressed)
+				if (args.ChangedButton == MouseButton.Left)
 				{
 					scrollContainer.kvq();
 				}

@@ -94,7 +94,7 @@ namespace Views
             {
                 try
                 {
-                    if (args.LeftButton == MouseButtonState.Pressed)
+                    if (args.ChangedButton == MouseButton.Left)
                     {
                         scrollHost.EndAutoScroll();
                     }

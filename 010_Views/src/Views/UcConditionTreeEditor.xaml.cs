@@ -78,7 +78,7 @@ namespace Views
                 try
                 {
                     // Auto-scrolling stops when a mouse press ends.
-                    if (v.LeftButton == MouseButtonState.Pressed)
+                    if (v.ChangedButton == MouseButton.Left)
                     {
                         _canvasUC.StopScrolling();
                     }
