@@ -64,9 +64,9 @@ namespace ActionPanels
                 this.ShowBusyIndicatorDelayed();
                 var res = await Task.Factory.StartNew(delegate
                 {
-                    var driver = new JsonConstructDriver(e, this.previewCancellation.Token) { Mode = s, ColumnName = v, MakeArrayForSingleObject = @as, ExcludeNullsFromArrays = by, GroupByColumns = @do, GroupColumns = ds};
+                    var driver = new JsonConstructDriver(e, cancellation.Token) { Mode = s, ColumnName = v, MakeArrayForSingleObject = @as, ExcludeNullsFromArrays = by, GroupByColumns = @do, GroupColumns = ds};
                     return driver.Preview();
-                }, this.previewCancellation.Token);
+                }, cancellation.Token);
                 // Cancels the pending delay as well, so a fast result is never covered by a late
                 // indicator.
                 this.HideBusyIndicator();

@@ -70,11 +70,12 @@ internal partial class ConstructJsonPreviewControl : UserControl, IActionEditor
             return;
         }
 
+        var cts = new CancellationTokenSource();
         try
         {
             // Replaces any "No data defined." or error message left from a previous call.
             dataGridPreview.SetSearchText(GridHostControl.CallToActionText);
-            _cts = new CancellationTokenSource();
+            _cts = cts;
 
             ctlProgress.ShowAfterDelay(string.Empty, 50, [gridPreview], null);
 
@@ -86,7 +87,7 @@ internal partial class ConstructJsonPreviewControl : UserControl, IActionEditor
             // catch block shows the message in the preview grid.
             await Task.Factory.StartNew(() =>
             {
-                var driver = new JsonConstructDriver(dataset, _cts.Token)
+                var driver = new JsonConstructDriver(dataset, cts.Token)
                 {
                     Mode = mode,
                     ColumnName = columnName,
@@ -96,7 +97,7 @@ internal partial class ConstructJsonPreviewControl : UserControl, IActionEditor
                     GroupColumns = groupColumns
                 };
                 result = driver.Preview();
-            }, _cts.Token);
+            }, cts.Token);
 
             // Hides the overlay before either outcome, so it never stays over the grid.
             ctlProgress.Hide(true);
@@ -123,6 +124,11 @@ internal partial class ConstructJsonPreviewControl : UserControl, IActionEditor
         }
         catch (Exception ex)
         {
+            // A run replaced by a newer preview leaves the display alone.
+            if (cts != _cts)
+            {
+                return;
+            }
             ctlProgress.Hide(true);
             dataGridPreview.SetSearchText(string.Format(Localizer.Localize(Constants.PreviewErrorText), ex.Message));
 
