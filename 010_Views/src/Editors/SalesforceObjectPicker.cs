@@ -43,6 +43,7 @@ namespace Editors
                 return null;
             }
 
+            CancellationTokenSource requestCts = null;
             try
             {
                 // If the user clicks the button again after clicking it once then cancel the original button click task.
@@ -50,6 +51,7 @@ namespace Editors
                 // A fresh source per click, because a cancelled source cannot be reused;
                 // CancelLoad above has already cancelled the previous one.
                 _cts = new CancellationTokenSource();
+                requestCts = _cts;
 
                 Mouse.OverrideCursor = Cursors.Wait;
                 // The busy indicator shares this source, so cancelling from it ends the same
@@ -79,8 +81,12 @@ namespace Editors
             }
             catch (OperationCanceledException) //Task was cancelled.
             {
-                BusyIndicator.Hide();
-                Mouse.OverrideCursor = null;
+                // A newer load keeps the cursor and indicator it has taken over.
+                if (_cts == requestCts)
+                {
+                    BusyIndicator.Hide();
+                    Mouse.OverrideCursor = null;
+                }
                 return null;
             }
             catch (Exception exception)
