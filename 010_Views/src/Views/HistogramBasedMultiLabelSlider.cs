@@ -477,13 +477,12 @@ namespace Views
 
                 if ( this.isDraggingStart )
                 {
-                    // The drag maps the position using the full histogramRect width, while
-                    // hit-testing uses histogramWidth, so the two mappings differ slightly.
-                    this.selectionMin = CalculateValue( pt.X, this.histogramRect.Left, this.histogramRect.Width, this.min, this.max );
+                    // The drag maps the position with histogramWidth, as drawing and hit-testing do.
+                    this.selectionMin = CalculateValue( pt.X, this.histogramRect.Left, this.histogramWidth, this.min, this.max );
                 }
                 else if ( this.isDraggingEnd )
                 {
-                    this.selectionMax = CalculateValue( pt.X, this.histogramRect.Left, this.histogramRect.Width, this.min, this.max );
+                    this.selectionMax = CalculateValue( pt.X, this.histogramRect.Left, this.histogramWidth, this.min, this.max );
                 }
 
                 // Each handle is clamped to the data range but not to the other handle, so handles
