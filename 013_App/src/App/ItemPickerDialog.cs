@@ -52,11 +52,12 @@ internal sealed partial class ItemPickerDialog : DialogWindow {
   }
 
   private void RefreshItems() {
+    object selected = this.itemList.SelectedItem ?? this.GetSelectedItem();
     this.itemList.ItemsSource = this.FilterItems(this.GetItems(), this.searchBox.Text);
-    // The item takes priority over the index. The index is used only when no item is set, and -1
-    // means leave the list unselected.
-    if (this.GetSelectedItem() != null)
-      this.itemList.SelectedItem = this.GetSelectedItem();
+    // The user's pick, else the given item, takes priority over the index. The index is used only
+    // when no item is set, and -1 means leave the list unselected.
+    if (selected != null)
+      this.itemList.SelectedItem = selected;
     else if (this.GetSelectedIndex() != -1)
       this.itemList.SelectedIndex = this.GetSelectedIndex();
     this.UpdateOkButton();

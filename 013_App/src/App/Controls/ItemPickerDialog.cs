@@ -164,12 +164,13 @@ namespace App.Controls
         /// </summary>
         private void Filter()
         {
-            // Runs on every keystroke, so the preselection is applied again to each new filtered
-            // list; a preselected item that the filter removes ends up not selected.
+            // Runs on every keystroke, so the user's pick, else the preselection, is applied again
+            // to each new filtered list; an item that the filter removes ends up not selected.
+            object selected = ItemList.SelectedItem ?? GetPreselectedItem();
             ItemList.ItemsSource = Filter(GetItemsSource(), SearchBox.Text);
-            if (GetPreselectedItem() != null)
+            if (selected != null)
             {
-                ItemList.SelectedItem = GetPreselectedItem();
+                ItemList.SelectedItem = selected;
             }
             else if (GetPreselectedIndex() != -1)
             {
