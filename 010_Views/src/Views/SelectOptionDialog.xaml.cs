@@ -62,6 +62,7 @@ namespace Views
     private void LoadOptions()
     {
       optionBox.ItemsText = GetInputValue();
+      optionBox.SelectedIndex = GetResultIndex();
     }
 
     private void OpenButton_Click(object pSender, RoutedEventArgs pE)
