@@ -1233,7 +1233,7 @@ namespace App.Views
                 DialogService2.LogException(exception, null);
                 AppServices.GetRecentFiles().Remove(filePath);
                 Dialogs.ShowError(string.Format(LocalizeExtension.Localize(this, StringLookup.GetString(1634094001)), exception.Message), this);
-                SetProject(new Project());
+                SetProject(new Project() { DataTypesMap = AppServices.GetDataTypesMap() });
                 OnProjectLoaded(false);
                 return false;
             }
