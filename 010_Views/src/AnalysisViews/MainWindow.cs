@@ -1350,6 +1350,11 @@ namespace AnalysisViews
                 if (!string.IsNullOrEmpty(state.ModuleName))
                 {
                     module = ((XmlPersistableKeyedCollection<string, Module>)this.GetCurrentProject().Modules).FindByKey(state.ModuleName);
+                    if (module == null)
+                    {
+                        Dialogs.hpn(string.Format(LocalizeExtension.Localize(this, Resources.ayv(-1667673238)), StringUtil.InDoubleQuotes(state.ModuleName)), this);
+                        return;
+                    }
                     this.GetCanvasController().vuf(module);
 
                     if (!string.IsNullOrEmpty(state.ModelObjectName))

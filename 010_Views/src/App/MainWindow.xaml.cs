@@ -917,6 +917,11 @@ namespace App
 				if (!string.IsNullOrEmpty(state.ModuleName))
 				{
 					module = this.CurrentProject().Modules.FindByKey(state.ModuleName);
+					if (module == null)
+					{
+						Dialogs.fpl(ComponentUris.anh(-495877619) + state.ModuleName, this);
+						return;
+					}
 					this.GetNavigator().xqh(module);
 					if (!string.IsNullOrEmpty(state.ModelObjectName))
 					{

@@ -1250,9 +1250,14 @@ namespace Workbench
 					Morph.CSContracts.Module module = GetProject().DefaultModule;
 					if (false == string.IsNullOrEmpty(state.ModuleName))
 					{
-						// FindByKey may return null for an unknown module. The catch block below
-						// then reports the failure.
+						// FindByKey may return null for an unknown module, which is reported as
+						// in OpenModuleInput.
 						module = GetProject().Modules.FindByKey(state.ModuleName);
+						if (module == null)
+						{
+							AccessGuard.axv(Strings.apm(155969599) + state.ModuleName, this);
+							return;
+						}
 						GetNavigator().kqh(module);
 						if (false == string.IsNullOrEmpty(state.ModelObjectName))
 						{

@@ -1145,6 +1145,11 @@ namespace App.Views
           if (!string.IsNullOrEmpty(inputState.ModuleName))
           {
             module = this.GetProject().Modules.FindByKey(inputState.ModuleName);
+            if (module == null)
+            {
+              ErrorReporter.ShowError(string.Format(this.Localize(StringLookup.Get(-1811340336)), StringUtil.InDoubleQuotes(inputState.ModuleName)), this);
+              return;
+            }
             this.GetProjectService().SelectModule(module);
             if (!string.IsNullOrEmpty(inputState.ModelObjectName))
             {

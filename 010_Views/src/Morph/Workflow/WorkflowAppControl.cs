@@ -1186,6 +1186,11 @@ namespace Morph.Workflow
      if (!string.IsNullOrEmpty(inputState.ModuleName))
      {
       module = Project.Modules.FindByKey(inputState.ModuleName);
+      if (module == null)
+      {
+       MessageDialogs.ShowError(string.Format(Localize("Could not find or load the specified module {0}"), StringUtil.InDoubleQuotes(inputState.ModuleName)), this);
+       return;
+      }
       ModuleBar.SelectModule(module);
 
       if (!string.IsNullOrEmpty(inputState.TableName))
