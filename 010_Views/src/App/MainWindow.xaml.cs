@@ -1521,15 +1521,15 @@ namespace App
 			ModuleContext.eki().avi(this.RecentMenuHost.lpo().Items);
 			ModuleContext.eki().avk(new ObjectEventHandler<Tuple<MenuItem, string>>((sender, args) =>
 			{
-				// A false result cancels. Otherwise obk(null) runs, and pp.hce() runs for an
-				// AutoRun module, before loading; the save prompt is left to LoadProjectFile.
+				// A false result or a cancelled save prompt cancels. Otherwise obk(null) runs, and
+				// pp.hce() runs for an AutoRun module, before loading.
 				bool? result = this.GetCommands().obx(true);
-				if (result != false)
+				if (result != false && this.ConfirmSaveChanges())
 				{
 					this.GetCommands().obk(null);
 					if (this.workspaceController.kqm().AutoRun)
 						pp.hce();
-					this.LoadProjectFile(args.Object.Item2, true);
+					this.LoadProjectFile(args.Object.Item2, false);
 				}
 			}));
 		}

@@ -2052,7 +2052,7 @@ namespace Editors
         private void OnRecentFileSelected(object sender, ObjectEventArgs<System.Tuple<MenuItem, string>> e)
         {
             var saveIsCancelled = this.GetDetailHost().ApplyContentState(true);
-            if (!(!saveIsCancelled.GetValueOrDefault() && saveIsCancelled.HasValue))
+            if (!(!saveIsCancelled.GetValueOrDefault() && saveIsCancelled.HasValue) && this.ConfirmSaveChanges())
             {
                 this.GetDetailHost().SetPanel(null);
 
@@ -2061,7 +2061,7 @@ namespace Editors
                     AutoRunner.Stop();
                 }
 
-                this.OpenProjectFile(e.Object.Item2, true);
+                this.OpenProjectFile(e.Object.Item2, false);
             }
         }
 

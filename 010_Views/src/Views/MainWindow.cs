@@ -1506,14 +1506,14 @@ namespace Views
                 // The project is opened unless finishing the current edit explicitly fails; a null
                 // result also proceeds.
                 var operationCancelled = this.EditorPanel.TryFinishEditing(true);
-                if (operationCancelled != false)
+                if (operationCancelled != false && this.ConfirmSaveChanges())
                 {
                     this.EditorPanel.SetContext(null);
                     if (AppContext.GetCurrentProject().AutoRun)
                     {
                         ModelRunner.StopAutoRun();
                     }
-                    this.LoadProject(args.GetItem().Item2, true);
+                    this.LoadProject(args.GetItem().Item2, false);
                 }
             }));
             AppContext.GetRecentQueries().AttachTo(this.DesignButtonHost.GetMenu().Items);

@@ -1882,19 +1882,19 @@ namespace Workbench
 
 		/// <summary>
 		/// A null answer from wxq counts the same as true here, unlike the strict == false checks
-		/// elsewhere. Loading then goes through LoadProjectFile, which asks to save changes.
+		/// elsewhere. Saving changes is asked before the selection is reset and auto-run stopped.
 		/// </summary>
 		private void OnRecentFileClicked(object sender, Morph.CSContracts.ObjectEventArgs<System.Tuple<MenuItem, string>> e)
 		{
 			System.Nullable<bool> ans = GetProjectController().wxq(true);
-			if (false == ans.HasValue || ans == true)
+			if ((false == ans.HasValue || ans == true) && ConfirmSaveChanges())
 			{
 				GetProjectController().wxd(null);
 				if (Workspace.GetModule().AutoRun)
 				{
 					AutoRunService.fcu();
 				}
-				LoadProjectFile(e.Object.Item2, true);
+				LoadProjectFile(e.Object.Item2, false);
 			}
 		}
 

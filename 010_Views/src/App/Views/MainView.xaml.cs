@@ -1974,14 +1974,14 @@ namespace App.Views
       AppShell.GetRecentFiles().SubscribeSelected(delegate(object e, ObjectEventArgs<Tuple<MenuItem, string>> s)
       {
         bool? v = this.GetWorkspaceService().ConfirmLeave(true);
-        if (v != false)
+        if (v != false && this.ConfirmSaveChanges())
         {
           this.GetWorkspaceService().SetSelection(null);
           if (this.Workspace.GetModule().AutoRun)
           {
             AutoRunService.Stop();
           }
-          this.LoadProjectFile(s.Object.Item2, true);
+          this.LoadProjectFile(s.Object.Item2, false);
         }
       });
     }

@@ -2069,7 +2069,8 @@ namespace Morph.Workflow
 
   void recentProjectsManager_MenuClick(object? sender, ObjectEventArgs<Tuple<MenuItem, string>>? e)
   {
-   if (SideBar.CanChangeSelection(true) == false)
+   // Unsaved changes are offered for saving before the side bar and runs are touched.
+   if (SideBar.CanChangeSelection(true) == false || !PromptSaveProject())
    {
     return;
    }
@@ -2079,9 +2080,7 @@ namespace Morph.Workflow
    {
     RunController.CancelRuns();
    }
-   // Load with promptSave true, so unsaved changes are offered for saving before the recent
-   // project replaces them.
-   LoadProject(e!.Object!.Item2, true);
+   LoadProject(e!.Object!.Item2, false);
   }
 
   #endregion
