@@ -26,11 +26,11 @@ namespace Editors
             var gcs = this.InternalChildren.OfType<GroupControl>();
             if (gcs.Any())
             {
-                var w = gcs.Max(x => x.FullExtentWidth + Canvas.GetLeft(x));
-                var h = gcs.Max(x => x.FullExtentHeight + Canvas.GetTop(x));
+                // A group with no Left or Top set counts as at 0, where Canvas places it.
+                var w = gcs.Max(x => x.FullExtentWidth + (double.IsNaN(Canvas.GetLeft(x)) ? 0.0 : Canvas.GetLeft(x)));
+                var h = gcs.Max(x => x.FullExtentHeight + (double.IsNaN(Canvas.GetTop(x)) ? 0.0 : Canvas.GetTop(x)));
 
-                // A group with no Left or Top set has NaN for that position, which makes the sum
-                // NaN. That case is reported as zero.
+                // A NaN size is reported as zero.
                 if (double.IsNaN(w))
                 {
                     w = 0;

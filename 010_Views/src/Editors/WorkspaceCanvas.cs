@@ -38,10 +38,9 @@ namespace Editors
 
             foreach (var child in children)
             {
-                // An unset Left or Top gives NaN. NaN never compares greater, so that child does
-                // not raise the maximum.
-                var width = child.DesiredSize.Width + Canvas.GetLeft(child);
-                double height = child.DesiredSize.Height + Canvas.GetTop(child);
+                // An unset (NaN) Left or Top counts as 0, as Canvas places such a child at 0.
+                var width = child.DesiredSize.Width + (double.IsNaN(Canvas.GetLeft(child)) ? 0.0 : Canvas.GetLeft(child));
+                double height = child.DesiredSize.Height + (double.IsNaN(Canvas.GetTop(child)) ? 0.0 : Canvas.GetTop(child));
 
                 var workspaceTableControl = child as WorkspaceTableControl;
                 if (workspaceTableControl != null && workspaceTableControl.IsSelected)

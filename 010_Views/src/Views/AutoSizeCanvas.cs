@@ -45,11 +45,10 @@ namespace Views
                 return new Size(0d, 0d);
             }
 
-            // An unset Left or Top is NaN, which makes that sum NaN; Max can then give NaN, which
-            // is reset to zero below. For example, children at Left 10 width 50 and Left 40 width
-            // 30 give width 70.
-            var width = visibleChildren.Max(child => child.DesiredSize.Width + GetLeft(child));
-            var height = visibleChildren.Max(child => child.DesiredSize.Height + GetTop(child));
+            // An unset (NaN) Left or Top counts as 0, as Canvas places such a child at 0. For
+            // example, children at Left 10 width 50 and Left 40 width 30 give width 70.
+            var width = visibleChildren.Max(child => child.DesiredSize.Width + (double.IsNaN(GetLeft(child)) ? 0.0 : GetLeft(child)));
+            var height = visibleChildren.Max(child => child.DesiredSize.Height + (double.IsNaN(GetTop(child)) ? 0.0 : GetTop(child)));
             if (double.IsNaN(width))
             {
                 width = 0d;

@@ -24,10 +24,10 @@ namespace Views
             {
                 // The extent is the furthest right and bottom edge of any group, so a group at
                 // left 100 with width 50 gives a width of 150.
-                var x = children.Max(t => t.FullExtentWidth + Canvas.GetLeft(t));
-                var y = children.Max(t => t.FullExtentHeight + Canvas.GetTop(t));
-                // An unset Canvas.Left or Top is NaN and makes the maximum NaN, so the size falls
-                // back to zero.
+                // An unset (NaN) Canvas.Left or Top counts as 0, as Canvas places such a group at 0.
+                var x = children.Max(t => t.FullExtentWidth + (double.IsNaN(Canvas.GetLeft(t)) ? 0.0 : Canvas.GetLeft(t)));
+                var y = children.Max(t => t.FullExtentHeight + (double.IsNaN(Canvas.GetTop(t)) ? 0.0 : Canvas.GetTop(t)));
+                // A NaN size falls back to zero.
                 if (double.IsNaN(x))
                     x = 0;
                 if (double.IsNaN(y))
