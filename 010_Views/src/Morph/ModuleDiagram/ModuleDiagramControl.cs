@@ -160,14 +160,14 @@ namespace Morph.ModuleDiagram
 
                     // Writing Left/Top here gives the group a location, so the next Refresh places
                     // it through the located-groups path instead of the grid.
-                    group.Left = x;
-                    group.Top = maxBottom; 
+                    // The model takes them unscaled, as the located groups are read.
+                    group.Left = _zoomPreset.Unscale(x);
+                    group.Top = _zoomPreset.Unscale(maxBottom);
 
                     canvas.Children.Add(groupControl);
-                    // Unlike located groups, these positions are used unscaled for the control as
-                    // well as stored in the model. The grid is computed in screen pixels.
-                    groupControl.Left = group.Left.Value;
-                    groupControl.Top = group.Top.Value;
+                    // The grid is computed in screen pixels, which the control takes as they are.
+                    groupControl.Left = x;
+                    groupControl.Top = maxBottom;
 
                     groupControl.WorkspaceMouseDown += groupControl_WorkspaceMouseDown;
                     groupControl.WorkspaceMouseMove += groupControl_WorkspaceMouseMove;
@@ -179,7 +179,8 @@ namespace Morph.ModuleDiagram
                 /////////////////////////////////////////////////////////////////////////
                 // Restore selection, we need to work from the innermost to the outermost elements
                 /////////////////////////////////////////////////////////////////////////
-                if(selectedObject != null)
+                _selectedGroupControl = null;
+                if(selectedObject != null && FindObjectControl(selectedObject) != null)
                 {
                     // The object is restored before the group, because selecting an object also
                     // selects its group control. The model selection in WorkArea is only a
@@ -946,10 +947,10 @@ namespace Morph.ModuleDiagram
 
         private void canvas_Drop(object sender, DragEventArgs e)
         {
-            // Drops are also refused in analysis mode. In that case the adorner stays until
-            // DragLeave.
+            // Drops are also refused in analysis mode.
             if (MessageDisplay.IsMessageBoxOpen || DialogService.IsModalDialogOpen || WorkArea.AnalysisMode)
             {
+                RemoveDragDropAdorner();
                 e.Effects = DragDropEffects.None;
                 e.Handled = true;
                 return;

@@ -149,13 +149,13 @@ namespace Morph.Workflow.ModuleDiagram
 					maxHght = group.Height!.Value;
 
 				// The computed position is written back to the group itself, not only to its
-				// control.
-				group.Left = x;
-				group.Top = y;
+				// control, at normal scale as the placed groups are read.
+				group.Left = this._zoomPreset.ScaleToNormal(x);
+				group.Top = this._zoomPreset.ScaleToNormal(y);
 
                 this.canvas.Children.Add(groupCtl);
-				groupCtl.Left = group.Left!.Value;
-				groupCtl.Top = group.Top!.Value;
+				groupCtl.Left = x;
+				groupCtl.Top = y;
 
 				groupCtl.WorkspaceMouseDown += new MouseButtonEventHandler(groupControl_WorkspaceMouseDown);
 				groupCtl.WorkspaceMouseMove += new MouseEventHandler(groupControl_WorkspaceMouseMove);
@@ -167,8 +167,10 @@ namespace Morph.Workflow.ModuleDiagram
 			}
 
 			// Restore order: the table selected before the refresh, then the group selected before
-			// it, then the work area's table, then the work area's group.
-			if (selectedTable != null)
+			// it, then the work area's table, then the work area's group. The old control is gone
+			// with the clear, and a table no longer on the canvas is skipped.
+			this._selectedGroupControl = null;
+			if (selectedTable != null && this.FindTableControl(selectedTable) != null)
 				this.SelectedTable = selectedTable;
 			else if (selectedGroup != null)
 				this.SelectedGroup = selectedGroup;
@@ -874,6 +876,7 @@ namespace Morph.Workflow.ModuleDiagram
 			// Drops are also refused in analysis mode.
 			if (MessageDialogs.GetDialogOpen() || FileDialogService.GetIsBusy() || this.WorkArea.AnalysisMode == true)
 			{
+				this.RemoveDragDropAdorner();
 				e.Effects = DragDropEffects.None;
 				e.Handled = true;
 				return;
