@@ -601,7 +601,7 @@ internal class SortableObjectGrid : GridHostControl
         if (IsMulti())
         {
             SelectedEntities.Clear();
-            foreach (var o in GetItems())
+            foreach (var o in GetItems() ?? new object[0])
             {
                 SelectedEntities.Add(o);
             }
