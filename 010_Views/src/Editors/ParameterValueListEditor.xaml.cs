@@ -709,6 +709,7 @@ namespace Editors
       {
         // The wait cursor is reset here because the exception may have been raised before the
         // normal reset.
+        BusyIndicator.ClearBusyCount();
         Mouse.OverrideCursor = null;
         ErrorLogger.LogError(ex, Loc("Paste clipboard values"));
         MessageDialog.ShowWarning(string.Format(Loc("Unable to paste from the clipboard. {0}"), ex.Message), this);
