@@ -88,7 +88,7 @@ partial class ExamplesControl : UserControl
     private string GetInstructionsPath(string fileName)
     {
         var folder = Path.GetDirectoryName(fileName);
-        var folderName = Path.GetFileNameWithoutExtension(folder);
+        var folderName = Path.GetFileName(folder);
         return Path.Combine(folder, folderName + Properties.Resources.HtmFileExt);
     }
 

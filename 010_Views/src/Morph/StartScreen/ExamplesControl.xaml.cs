@@ -87,7 +87,7 @@ namespace Morph.StartScreen
         private string GetInstructionsPath(string fileName)
         {
             string folderPath = Path.GetDirectoryName(fileName);
-            string projName = Path.GetFileNameWithoutExtension(folderPath);
+            string projName = Path.GetFileName(folderPath);
             return Path.Combine(folderPath, projName + ".html");
         }
         #endregion
