@@ -95,7 +95,10 @@ namespace Editors
                     }
                 }
             }
-            this.ShowEditor(editor);
+            if (editor != null)
+            {
+                this.ShowEditor(editor);
+            }
         }
 
         /// <summary>

@@ -62,7 +62,7 @@ namespace App.Views
         {
             AnalysisEditor newChartControl = null;
             // A null selection means the chart itself. Any other selection must be a Category or a
-            // Series, otherwise SetContent receives null and fails on it.
+            // Series, otherwise the shown editor stays.
             if (GetViewModel().analysisNavigator().SelectedItem() == null) 
             {
                 // This chart is selected in a treeview
@@ -86,7 +86,10 @@ namespace App.Views
                     }
                 }
             }
-            SetContent(newChartControl);
+            if (newChartControl != null)
+            {
+                SetContent(newChartControl);
+            }
         }
 
         /// <summary>

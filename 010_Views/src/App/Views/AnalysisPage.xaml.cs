@@ -41,7 +41,7 @@ namespace App.Views
 
     /// <summary>
     /// With no selected action object the whole table is edited; a selection that is neither a
-    /// Category nor a Series leaves the editor null, which ShowContent does not accept.
+    /// Category nor a Series leaves the editor null, and the shown editor stays.
     /// </summary>
     public void RefreshContent()
     {
@@ -68,7 +68,10 @@ namespace App.Views
         }
       }
 
-      ShowContent(categoryOrSeries);
+      if (categoryOrSeries != null)
+      {
+        ShowContent(categoryOrSeries);
+      }
     }
 
     public ChartEditor GetCurrentContent()
