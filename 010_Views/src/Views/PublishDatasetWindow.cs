@@ -230,8 +230,13 @@ namespace Views
         cancellation = new CancellationTokenSource();
         isPublishing = true;
         UpdateControls();
-        // A fresh GUID name keeps each export apart from other temporary files; OnClosing deletes
-        // the last one when the dialog closes.
+        // A fresh GUID name keeps each export apart from other temporary files; the previous one is
+        // deleted here, and OnClosing deletes the last one when the dialog closes.
+        if (!String.IsNullOrEmpty(tempFilePath))
+        {
+          FileSystemUtil.DeleteTempFileWithSeveralAttempts(
+            tempFilePath, CancellationToken.None);
+        }
         tempFilePath = Path.Combine(AppServices.GetTempFolder(), Guid.NewGuid().ToString());
         try
         {

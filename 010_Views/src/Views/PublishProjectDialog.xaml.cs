@@ -246,8 +246,12 @@ namespace Views
 				string sourceFile = GetProject().FilePath;
 
 				// The upload reads a copy under a fresh GUID name, so the project file itself is
-				// not held open while streaming. The path is kept in a field so OnClosing can
-				// delete it.
+				// not held open while streaming. The path is kept in a field so OnClosing or the
+				// next publish can delete it.
+				if (!string.IsNullOrEmpty(_tempFilePathForError))
+				{
+					FileSystemUtil.DeleteTempFileWithSeveralAttempts(_tempFilePathForError, CancellationToken.None);
+				}
 				_tempFilePathForError = Path.Combine(AppServices.GetUserTempFolder(), Guid.NewGuid().ToString());
 
 				File.Copy(sourceFile, _tempFilePathForError);

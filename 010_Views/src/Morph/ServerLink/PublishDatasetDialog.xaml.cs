@@ -195,7 +195,7 @@ namespace Morph.ServerLink
                 Loggers.Ui.Debug(logMsg);
 
                 // These handlers are attached for the duration of the export. They are detached
-                // only on the success path below; the cancel and error paths leave them attached.
+                // in the finally block, on the success, cancel and error paths alike.
                 ctlFileSelector.ApiClient.OnDataDownloadProgress += apiClient_FileProgress;
                 ctlFileSelector.ApiClient.OnDataUploadProgress += apiClient_FileProgress;
 
@@ -252,6 +252,8 @@ namespace Morph.ServerLink
             }
             finally
             {
+                ctlFileSelector.ApiClient.OnDataDownloadProgress -= apiClient_FileProgress;
+                ctlFileSelector.ApiClient.OnDataUploadProgress -= apiClient_FileProgress;
                 _isInProgress = false;
                 _cts = null;
                 SetAvailabilityOfControls();
