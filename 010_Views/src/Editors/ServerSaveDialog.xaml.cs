@@ -307,8 +307,7 @@ namespace Editors
                     Mouse.OverrideCursor = Cursors.Wait;
                     Loggers.Ui.Debug(logMessage);
                     // The progress handler is attached before the upload starts so the bar follows
-                    // the transfer. It is detached only on the successful validation path further
-                    // down.
+                    // the transfer. It is detached in the finally block.
                     this.FileSelector.ApiClient.OnDataDownloadProgress += this.SaveProjectProgressHandler;
                     this.FileSelector.ApiClient.OnDataUploadProgress += this.SaveProjectProgressHandler;
                     this._currentTaskCancellationTokenSource = new CancellationTokenSource();
@@ -454,6 +453,8 @@ namespace Editors
             }
             finally
             {
+                this.FileSelector.ApiClient.OnDataDownloadProgress -= this.SaveProjectProgressHandler;
+                this.FileSelector.ApiClient.OnDataUploadProgress -= this.SaveProjectProgressHandler;
                 this._projectSaveInProgress = false;
                 this._currentTaskCancellationTokenSource = null;
                 this.UpdateControls();

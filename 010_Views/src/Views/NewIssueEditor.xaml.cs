@@ -566,6 +566,11 @@ namespace Views
                 // was answered earlier in the run. Because it sits inside the try that follows
                 // SetIsBusy, every SubmitStarted is matched by exactly one SubmitCompleted.
                 UploadProgress.Value = 0;
+                if (hasAttachment)
+                {
+                    serverConnection!.ApiClient.OnDataDownloadProgress -= doReportProgress;
+                    serverConnection!.ApiClient.OnDataUploadProgress -= doReportProgress;
+                }
 
                 SetIsBusy(false);
                 doUpdateOpenStates();
