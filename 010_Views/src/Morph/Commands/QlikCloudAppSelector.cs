@@ -300,6 +300,7 @@ namespace Morph.Commands
             else
                 _cboValue.InsertSorted(new List<QlikCloudApp>() { AppDefinition.App }, AppDefinition.App);
 
+            _pendingLoads++;
             if (DataConnector != null)
             {
                 try
@@ -307,14 +308,17 @@ namespace Morph.Commands
                     Mouse.OverrideCursor = Cursors.Wait;
                     _btnRefresh.ActivateIcon();
 
-                    // Only the latest source is kept, so Dispose cancels just the most recent
-                    // load.
-                    _cts = new CancellationTokenSource();
+                    // Only the latest source is kept; a new load cancels the previous one, and
+                    // Dispose cancels the most recent load.
+                    var cts = new CancellationTokenSource();
+                    _cts?.Cancel();
+                    _cts = cts;
                     var driver = new QlikCloudDriver(DataConnector);
 
                     // A cancelled load is swallowed: no success or error event is raised, and the
                     // selection shown before the load remains.
-                    var apps = await driver.ListAppsEx(_cts.Token);
+                    var apps = await driver.ListAppsEx(cts.Token);
+                    cts.Token.ThrowIfCancellationRequested();
                     var appsNames = apps.Select(x => new QlikCloudApp(x.App.Id, x.App.Name, x.Space == null ? string.Empty : x.Space.Name));
 
                     _cboValue.InsertSorted(
@@ -328,9 +332,9 @@ namespace Morph.Commands
                 }
                 catch (Exception ex)
                 {
-                    // Only the message is carried into the localized text; the inner exception
-                    // passed on is ex.InnerException, not ex itself.
-                    OnShowAppsError(new Exception(string.Format(Localize("The following error occurred while trying to retrieve apps: {0}"), ex.Message), ex.InnerException));
+                    // The message is carried into the localized text, and ex itself is passed on
+                    // as the inner exception.
+                    OnShowAppsError(new Exception(string.Format(Localize("The following error occurred while trying to retrieve apps: {0}"), ex.Message), ex));
                 }
                 finally
                 {
@@ -341,8 +345,11 @@ namespace Morph.Commands
                 }
             }
 
-            _cboValue.SelectedItemChanged += cboValue_SelectionChanged;
+            if (--_pendingLoads == 0)
+                _cboValue.SelectedItemChanged += cboValue_SelectionChanged;
         }
+
+        private int _pendingLoads;
 
         #endregion
 
