@@ -472,6 +472,7 @@ namespace Views
         {
             ResetEditor();
             resultGrid.Reset(true, true);
+            outputLog.Clear();
             logGrid.Reset(false, true);
         }
 
