@@ -251,15 +251,15 @@ namespace Views
 
             if (newDateTime.HasValue)
             {
-                // A plain ToString() would drop the milliseconds. Here the short date pattern,
-                // ".fff", and the long time pattern with its 'm' and 's' characters removed are
-                // combined so the fractional part survives the round trip through ParseDate.
+                // A plain ToString() would drop the milliseconds. Here the short date pattern and
+                // the long time pattern with ".fff" appended to its seconds token are combined so
+                // the fractional part survives the round trip through ParseDate.
                 if (newDateTime.Value.Millisecond > 0)
                 {
                     var fractionalSecondsFormat = System.Text.RegularExpressions.Regex.Replace(
-                        System.Globalization.DateTimeFormatInfo.CurrentInfo.LongTimePattern, "[ms]", "");
+                        System.Globalization.DateTimeFormatInfo.CurrentInfo.LongTimePattern, @"(\w)s\b", "$1s.fff");
                     Text = newDateTime.Value.ToString(System.Globalization.DateTimeFormatInfo.CurrentInfo
-                        .ShortDatePattern + ".fff" + fractionalSecondsFormat);
+                        .ShortDatePattern + " " + fractionalSecondsFormat);
                 }
                 else
                 {
