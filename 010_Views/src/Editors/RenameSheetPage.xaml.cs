@@ -80,7 +80,12 @@ namespace Editors
 			{
 				currentNameEditor.SetItems(new List<string> { GetCurrentName().Value });
 			}
-			List<string> sheetNames = await (GetSheetNamesLoader()?.Invoke());
+			var sheetNamesTask = GetSheetNamesLoader()?.Invoke();
+			if (sheetNamesTask == null)
+			{
+				return;
+			}
+			List<string> sheetNames = await sheetNamesTask;
 			currentNameEditor.SetItems(sheetNames);
 		}
 

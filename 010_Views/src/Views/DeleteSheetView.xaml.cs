@@ -52,7 +52,12 @@ namespace Views
             }
 
             // The loaded names replace the interim list that holds the current name.
-            var names = await GetWorksheetNamesLoader()?.Invoke()!;
+            var namesTask = GetWorksheetNamesLoader()?.Invoke();
+            if (namesTask == null)
+            {
+                return;
+            }
+            var names = await namesTask;
             SheetNameBox.SetListValues(names);
         }
 

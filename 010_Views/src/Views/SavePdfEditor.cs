@@ -208,7 +208,8 @@ namespace Views
 				worksheetSelector.ShowProgressIndicator(ResourceStrings.ResolveString(548561170));
 
 				// Get all worksheet names
-				var worksheetNames = await GetWorksheetNamesLoader()?.Invoke();
+				var worksheetNamesTask = GetWorksheetNamesLoader()?.Invoke();
+				var worksheetNames = worksheetNamesTask == null ? null : await worksheetNamesTask;
 
 				// Reset the list if we have something
 				if (!CollectionUtil.IsListNullOrEmpty(worksheetNames))

@@ -76,7 +76,12 @@ namespace Morph.Commands
             {
                 ctlCurrentName.SetListValues(new List<string> { CurrentName.Value });
             }
-            List<string> worksheetNames = await GetWorksheetNamesLoader()?.Invoke();
+            var worksheetNamesTask = GetWorksheetNamesLoader()?.Invoke();
+            if (worksheetNamesTask == null)
+            {
+                return;
+            }
+            List<string> worksheetNames = await worksheetNamesTask;
             // The loaded names replace the single seeded entry.
             ctlCurrentName.SetListValues(worksheetNames);
         }
