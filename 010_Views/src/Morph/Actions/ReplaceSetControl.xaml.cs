@@ -505,10 +505,11 @@ internal partial class ReplaceSetControl : UserControl
         ShowProgressIndicator(_ctsProgress.Token, false);
         bool missingOnly = chkMissing.IsChecked.Value;
         string filter = ctlFilter.Text;
+        var token = _cts.Token;
         IEnumerable<Cell> filteredValues = null;
         try
         {
-            filteredValues = await Task.Factory.StartNew(() => GetValues(missingOnly, filter, _cts.Token));
+            filteredValues = await Task.Factory.StartNew(() => GetValues(missingOnly, filter, token));
         }
         catch (AggregateException)
         {
