@@ -89,13 +89,12 @@ namespace Editors {
         }
 
         /// <summary>
-        /// Writes the bound list instance itself, not a copy, so later edits in the panel reach the
-        /// target too.
+        /// Writes a copy of the bound list, so later edits in the panel do not reach the target.
         /// </summary>
         public void SaveToConnector(DbDataConnectorBase target) {
             target.FilterSchemas = IsFilterEnabled();
             target.FilterSchemasMode = GetFilterMode();
-            target.Schemas = GetSchemas2();
+            target.Schemas = GetSchemas2().Clone();
         }
 
         private void FilterCheckBox_CheckedChanged(object sender, System.Windows.RoutedEventArgs e) {

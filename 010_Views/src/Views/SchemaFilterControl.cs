@@ -91,9 +91,9 @@ namespace Views
     {
       connector.FilterSchemas = IsFilterEnabled();
       connector.FilterSchemasMode = GetFilterMode();
-      // Hands over the bound collection itself, so later edits in the list also reach this
+      // Hands over a copy of the bound collection, so later edits in the list do not reach this
       // connector.
-      connector.Schemas = GetSchemas2();
+      connector.Schemas = GetSchemas2().Clone();
     }
 
     #endregion

@@ -130,7 +130,7 @@ internal sealed partial class SchemaFilterControl : UserControl
     {
         dbDataConnector.FilterSchemas = this.IsFilterEnabled();
         dbDataConnector.FilterSchemasMode = this.GetFilterMode();
-        dbDataConnector.Schemas = this.GetSchemaList();
+        dbDataConnector.Schemas = this.GetSchemaList().Clone();
     }
 
     public Morph.CSContracts.DataConnectors.DbDataConnectorBase GetDataConnector() 

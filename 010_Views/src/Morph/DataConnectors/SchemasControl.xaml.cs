@@ -289,7 +289,7 @@ internal partial class SchemasControl
     {
         dataConnector.FilterSchemas = FilterSchemas;
         dataConnector.FilterSchemasMode = FilterSchemasMode;
-        dataConnector.Schemas = Schemas;
+        dataConnector.Schemas = Schemas.Clone();
     }
 
     #endregion Public methods
