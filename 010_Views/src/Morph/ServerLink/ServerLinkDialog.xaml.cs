@@ -122,7 +122,7 @@ namespace Morph.ServerLink
         _serverLinks.SelectedServerLink = serverLink;
 
         // Falls back when the chosen space is missing or no longer listed: Root if present,
-        // otherwise the first space. This assumes Spaces is not empty whenever the host is set.
+        // otherwise the first space, or none when Spaces is empty.
         if (string.IsNullOrEmpty(serverLink.SelectedSpaceName) || !serverLink.Spaces.ContainsName(serverLink.SelectedSpaceName))
         {
           if (serverLink.Spaces.ContainsName(CSContracts.ServerLink.ServerSpace.Root))
@@ -131,7 +131,7 @@ namespace Morph.ServerLink
           }
           else
           {
-            serverLink.SelectedSpaceName = serverLink.Spaces[0].Name;
+            serverLink.SelectedSpaceName = serverLink.Spaces.FirstOrDefault()?.Name;
           }
         }
       }
