@@ -536,6 +536,7 @@ namespace Views
     private async Task<bool> UploadAsync()
     {
       bool result;
+      IServerConnection serverConnection = null;
       try
       {
         this.CancelPendingWork();
@@ -546,7 +547,7 @@ namespace Views
         this.cancellationSource = new CancellationTokenSource();
         Field[] fields = this.DatasetGrid.GetDataset().ToFields(this.cancellationSource.Token);
         this.SetDataset(new Morph.FSContracts.Dataset((IEnumerable<Field>) fields));
-        IServerConnection serverConnection = await ServerConnections.GetConnectionAsync(this.cancellationSource.Token);
+        serverConnection = await ServerConnections.GetConnectionAsync(this.cancellationSource.Token);
         // The handler forwards upload percentages to the progress bar while the export runs.
         serverConnection.ApiClient.OnDataUploadProgress += new System.EventHandler<FileTransferProgressEventArgs>(this.OnTransferProgress);
         (string, string) tuple = NixBasedPathUtil.SplitPath(this.GetFilePath());
@@ -554,7 +555,6 @@ namespace Views
         string fileName = tuple.Item2;
         await DatasetExportDriver.RunQuickExportToServerAsync(fields, AnalysisView.IsNullOrEmpty(this.GetAnalysisView()) ? new AnalysisView() : this.GetAnalysisView(), serverConnection, directory, fileName, true, this.cancellationSource.Token);
         Mouse.OverrideCursor = (System.Windows.Input.Cursor) null;
-        serverConnection.ApiClient.OnDataUploadProgress -= new System.EventHandler<FileTransferProgressEventArgs>(this.OnTransferProgress);
         result = true;
       }
       catch (OperationCanceledException)
@@ -570,6 +570,8 @@ namespace Views
       finally
       {
         // The busy panel is hidden on success, cancellation and error alike.
+        if (serverConnection != null)
+          serverConnection.ApiClient.OnDataUploadProgress -= new System.EventHandler<FileTransferProgressEventArgs>(this.OnTransferProgress);
         this.HideBusy();
       }
       return result;
@@ -638,6 +640,7 @@ namespace Views
     /// </summary>
     private async Task<bool> ImportAsync()
     {
+      IServerConnection serverConnection = null;
       try
       {
         this.CancelPendingWork();
@@ -656,12 +659,11 @@ namespace Views
         else if (!this.IsNewDataset())
         {
           this.ShowBusy(ResourceStrings.ResolveString(548474440));
-          IServerConnection serverConnection = await ServerConnections.GetConnectionAsync(this.cancellationSource.Token);
+          serverConnection = await ServerConnections.GetConnectionAsync(this.cancellationSource.Token);
           serverConnection.ApiClient.OnDataDownloadProgress += new System.EventHandler<FileTransferProgressEventArgs>(this.OnTransferProgress);
           DatasetImportResult result = await DatasetImportDriver.RunQuickImportFromServerAsync(serverConnection, this.GetFilePath(), true, this.cancellationSource.Token);
           this.SetDataset(result.GetDataset());
           this.SetAnalysisView(result.AnalysisView);
-          serverConnection.ApiClient.OnDataDownloadProgress -= new System.EventHandler<FileTransferProgressEventArgs>(this.OnTransferProgress);
           this.HideBusy();
         }
         return true;
@@ -677,6 +679,11 @@ namespace Views
         MessageDialogs.ShowError(ResourceStrings.ResolveString(548633366) + ex.Message, (Window) this);
         this.HideBusy();
         return false;
+      }
+      finally
+      {
+        if (serverConnection != null)
+          serverConnection.ApiClient.OnDataDownloadProgress -= new System.EventHandler<FileTransferProgressEventArgs>(this.OnTransferProgress);
       }
     }
 
