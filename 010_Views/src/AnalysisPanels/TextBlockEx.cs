@@ -15,6 +15,7 @@ namespace AnalysisPanels
     internal class TextBlockEx : TextBlock
     {
         private DependencyPropertyDescriptor _textDescriptor;
+        private object _autoToolTip;
 
         public TextBlockEx()
         {
@@ -58,21 +59,32 @@ namespace AnalysisPanels
             Foreground = IsEnabled ? GetEnabledBrush() : GetDisabledBrush();
         }
 
-        private static void EvaluateAndSetOrRemoveTooltipIfTextWrapsTo2Lines(TextBlock textBlock)
+        private static void EvaluateAndSetOrRemoveTooltipIfTextWrapsTo2Lines(TextBlockEx textBlock)
         {
             if (string.IsNullOrEmpty(textBlock.Text) || textBlock.ActualWidth == 0 || textBlock.TextWrapping != TextWrapping.NoWrap)
+            {
+                ClearAutoToolTip(textBlock);
                 return;
+            }
             
             textBlock.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
             var desiredWidth = textBlock.DesiredSize.Width;
             if (textBlock.ActualWidth < desiredWidth)
             {
-                ToolTipService.SetToolTip(textBlock, StringUtil.AbbreviateWithEllipsis(textBlock.Text, 150));
+                textBlock._autoToolTip = StringUtil.AbbreviateWithEllipsis(textBlock.Text, 150);
+                ToolTipService.SetToolTip(textBlock, textBlock._autoToolTip);
             }
             else
             {
                 ToolTipService.SetToolTip(textBlock, null);
             }
+        }
+
+        private static void ClearAutoToolTip(TextBlockEx textBlock)
+        {
+            if (textBlock._autoToolTip != null && ReferenceEquals(ToolTipService.GetToolTip(textBlock), textBlock._autoToolTip))
+                ToolTipService.SetToolTip(textBlock, null);
+            textBlock._autoToolTip = null;
         }
 
         public static Brush GetEnabledBrush()

@@ -11,6 +11,7 @@ namespace Editors {
 	/// </summary>
 	internal class EllipsisTextBlock : TextBlock {
 		private DependencyPropertyDescriptor _textPropertyListener;
+		private object _autoToolTip;
 
 		public EllipsisTextBlock() {
 			SizeChanged += TextBlockToolTipControl_SizeChanged;
@@ -37,18 +38,27 @@ namespace Editors {
 		}
 
 		private void _upateToolTip(TextBlock textBlock) {
-			// Nothing is changed when there is no text, before layout (width 0), or when the text
-			// wraps.
-			if (String.IsNullOrEmpty(textBlock.Text) || textBlock.ActualWidth == 0 || textBlock.TextWrapping != TextWrapping.NoWrap)
+			// With no text, before layout (width 0), or when the text wraps, only a tooltip set here
+			// earlier is cleared.
+			if (String.IsNullOrEmpty(textBlock.Text) || textBlock.ActualWidth == 0 || textBlock.TextWrapping != TextWrapping.NoWrap) {
+				_clearAutoToolTip(textBlock);
 				return;
+			}
 			// Measuring with infinite space gives the unclipped width; for example, ActualWidth
 			// 120 against a desired 180 means clipped, so the tooltip is set.
 			textBlock.Measure(new Size(Double.PositiveInfinity, Double.PositiveInfinity));
 			var desired = textBlock.DesiredSize.Width;
-			if (textBlock.ActualWidth < desired)
-				ToolTipService.SetToolTip(textBlock, StringUtil.AbbreviateWithEllipsis(textBlock.Text, 150));
-			else
+			if (textBlock.ActualWidth < desired) {
+				_autoToolTip = StringUtil.AbbreviateWithEllipsis(textBlock.Text, 150);
+				ToolTipService.SetToolTip(textBlock, _autoToolTip);
+			} else
 				ToolTipService.SetToolTip(textBlock, null);
+		}
+
+		private void _clearAutoToolTip(TextBlock textBlock) {
+			if (_autoToolTip != null && ReferenceEquals(ToolTipService.GetToolTip(textBlock), _autoToolTip))
+				ToolTipService.SetToolTip(textBlock, null);
+			_autoToolTip = null;
 		}
 
 		void TextBlockToolTipControl_SizeChanged(object sender, SizeChangedEventArgs e) {

@@ -24,6 +24,7 @@ namespace Views
         }
 
         private DependencyPropertyDescriptor? _descriptor;
+        private object? _autoToolTip;
 
         /// <summary>
         /// Text changes are watched only while the control is loaded. Removing the handler on
@@ -59,12 +60,13 @@ namespace Views
 
         /// <summary>
         /// Skips empty text, unmeasured (zero-width) layouts, wrapping text and controls with
-        /// tooltips turned off.
+        /// tooltips turned off, clearing a tooltip set here earlier.
         /// </summary>
         private static void AddTooltipIfTextIsTruncated(EllipsisTextBlock textBlock)
         {
             if (string.IsNullOrEmpty(textBlock.Text) || textBlock.ActualWidth == 0 || textBlock.TextWrapping != TextWrapping.NoWrap || !textBlock.IsTooltipEnabled())
             {
+                ClearAutoToolTip(textBlock);
                 return;
             }
 
@@ -76,7 +78,8 @@ namespace Views
             {
                 // The tooltip text is shortened to 150 characters so very long values still give a
                 // usable tooltip.
-                ToolTipService.SetToolTip(textBlock, StringUtil.AbbreviateWithEllipsis(textBlock.Text, 150));
+                textBlock._autoToolTip = StringUtil.AbbreviateWithEllipsis(textBlock.Text, 150);
+                ToolTipService.SetToolTip(textBlock, textBlock._autoToolTip);
             }
             else
             {
@@ -84,6 +87,16 @@ namespace Views
                 // resize.
                 ToolTipService.SetToolTip(textBlock, null);
             }
+        }
+
+        private static void ClearAutoToolTip(EllipsisTextBlock textBlock)
+        {
+            if (textBlock._autoToolTip != null && ReferenceEquals(ToolTipService.GetToolTip(textBlock), textBlock._autoToolTip))
+            {
+                ToolTipService.SetToolTip(textBlock, null);
+            }
+
+            textBlock._autoToolTip = null;
         }
 
         #region user settings

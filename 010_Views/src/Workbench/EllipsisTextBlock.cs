@@ -24,24 +24,38 @@ namespace Workbench {
             DependencyPropertyDescriptor.FromProperty(TextBlock.TextProperty, typeof(TextBlock)).AddValueChanged(this, new EventHandler(this.OnTextChanged));
         }
 
+        private object autoToolTip;
+
         private void UpdateToolTip(TextBlock textBlock) {
-            // Before layout, ActualWidth is zero, so there is nothing to compare yet. Empty text
-            // leaves any earlier tooltip as it is.
+            // Before layout, ActualWidth is zero, so there is nothing to compare yet. Then and with
+            // empty text, any earlier tooltip that was set here is cleared.
             if (!string.IsNullOrEmpty(textBlock.Text) && (textBlock.ActualWidth != 0.0)) {
                 double desiredWidth;
-                // Only NoWrap is measured; with wrapping on, the tooltip is left unchanged.
+                // Only NoWrap is measured; with wrapping on, a tooltip set here earlier is cleared.
                 if (textBlock.TextWrapping == TextWrapping.NoWrap) {
                     // Measuring against infinite space gives the width of the whole unclipped
                     // text.
                     textBlock.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
                     desiredWidth = textBlock.DesiredSize.Width;
                     if (textBlock.ActualWidth < desiredWidth) {
-                        ToolTipService.SetToolTip(textBlock, StringUtil.AbbreviateWithEllipsis(textBlock.Text, 150));
+                        this.autoToolTip = StringUtil.AbbreviateWithEllipsis(textBlock.Text, 150);
+                        ToolTipService.SetToolTip(textBlock, this.autoToolTip);
                     } else {
                         ToolTipService.SetToolTip(textBlock, null);
                     }
+                } else {
+                    this.ClearAutoToolTip(textBlock);
                 }
+            } else {
+                this.ClearAutoToolTip(textBlock);
             }
+        }
+
+        private void ClearAutoToolTip(TextBlock textBlock) {
+            if ((this.autoToolTip != null) && ReferenceEquals(ToolTipService.GetToolTip(textBlock), this.autoToolTip)) {
+                ToolTipService.SetToolTip(textBlock, null);
+            }
+            this.autoToolTip = null;
         }
 
         private void OnSizeChanged(object sender, SizeChangedEventArgs args) {

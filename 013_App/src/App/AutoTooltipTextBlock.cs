@@ -21,6 +21,7 @@ namespace App
         private static readonly Brush _NormalText = Application.Current.TryFindResource(ResourceKeysTheme.ControlDefaultForegroundKey) as Brush;
         private DependencyPropertyDescriptor _TextChangedWatcher;
         private bool _UseAutomaticToolTips = true;
+        private object _AutoToolTip;
 
         /// <summary>
         ///     create the text block
@@ -86,17 +87,29 @@ namespace App
         /// </summary>
         private static void SetOrRemoveToolTipAndColor(AutoTooltipTextBlock item)
         {
-            // Empty text, zero width before layout, or wrapped text never get a tool tip; an
-            // existing tool tip is left as it is.
+            // Empty text, zero width before layout, or wrapped text never get a tool tip; a
+            // tool tip set here earlier is cleared.
             if (string.IsNullOrEmpty(item.Text))
+            {
+                ClearAutoToolTip(item);
                 return;
+            }
             if (item.ActualWidth == 0)
+            {
+                ClearAutoToolTip(item);
                 return;
+            }
             if (item.TextWrapping != TextWrapping.NoWrap)
+            {
+                ClearAutoToolTip(item);
                 return;
+            }
 
             if (!item.GetAutoTooltipEnabled())
+            {
+                ClearAutoToolTip(item);
                 return;
+            }
 
             // Measuring with unbounded space gives the full one-line width of the text, to compare
             // with the width it actually got.
@@ -106,10 +119,21 @@ namespace App
             {
                 // Tool tip text is shortened to 150 characters so very long text does not produce
                 // a huge popup.
-                ToolTipService.SetToolTip(item, StringUtil.AbbreviateWithEllipsis(item.Text, 150));
+                item._AutoToolTip = StringUtil.AbbreviateWithEllipsis(item.Text, 150);
+                ToolTipService.SetToolTip(item, item._AutoToolTip);
             }
             else
                 ToolTipService.SetToolTip(item, null);
+        }
+
+        /// <summary>
+        ///     remove the tool tip, if it is still the one the automatic tool tip set.
+        /// </summary>
+        private static void ClearAutoToolTip(AutoTooltipTextBlock item)
+        {
+            if (item._AutoToolTip != null && ReferenceEquals(ToolTipService.GetToolTip(item), item._AutoToolTip))
+                ToolTipService.SetToolTip(item, null);
+            item._AutoToolTip = null;
         }
 
         /// <summary>

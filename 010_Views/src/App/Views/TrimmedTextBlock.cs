@@ -24,20 +24,35 @@ namespace App.Views
       DependencyPropertyDescriptor.FromProperty(TextBlock.TextProperty, typeof (TextBlock)).AddValueChanged((object) this, new EventHandler(this.OnTextChanged));
     }
 
+    private object autoToolTip;
+
     private void UpdateToolTip(TextBlock e)
     {
       // Skips empty text, unlaid-out blocks (width 0) and wrapping text, which never gets cut
-      // horizontally.
+      // horizontally, clearing a tooltip set here earlier.
       if (string.IsNullOrEmpty(e.Text) || e.ActualWidth == 0.0 || e.TextWrapping != TextWrapping.NoWrap)
+      {
+        this.ClearAutoToolTip(e);
         return;
+      }
       // Measuring with infinite space gives the full unclipped text width to compare with the
       // actual width.
       e.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
       double width = e.DesiredSize.Width;
       if (e.ActualWidth < width)
-        ToolTipService.SetToolTip((DependencyObject) e, (object) StringUtil.AbbreviateWithEllipsis(e.Text, 150));
+      {
+        this.autoToolTip = StringUtil.AbbreviateWithEllipsis(e.Text, 150);
+        ToolTipService.SetToolTip((DependencyObject) e, this.autoToolTip);
+      }
       else
         ToolTipService.SetToolTip((DependencyObject) e, (object) null);
+    }
+
+    private void ClearAutoToolTip(TextBlock e)
+    {
+      if (this.autoToolTip != null && ReferenceEquals(ToolTipService.GetToolTip((DependencyObject) e), this.autoToolTip))
+        ToolTipService.SetToolTip((DependencyObject) e, (object) null);
+      this.autoToolTip = null;
     }
 
     private void OnSizeChanged(object e, SizeChangedEventArgs s)

@@ -25,6 +25,7 @@ internal class EllipsisTextBlock : TextBlock
     }
 
     private bool        enableTooltipOnTruncatedText;
+    private object? autoToolTip;
     private static readonly Brush foreGroundEnable ;
     private static readonly Brush foreGroundDisable;
 
@@ -63,10 +64,11 @@ internal class EllipsisTextBlock : TextBlock
     private static void SetTextWithTooltip(EllipsisTextBlock textBlock)
     {
         // Skips blocks with no text, no layout width yet, wrapping turned on, or tooltips switched
-        // off; an existing tooltip is left as it is in these cases.
+        // off; a tooltip set here earlier is cleared in these cases.
         if (string.IsNullOrEmpty(textBlock.Text) || textBlock.ActualWidth == 0 ||
             textBlock.TextWrapping != TextWrapping.NoWrap || !textBlock.IsTruncationEnabled())
         {
+            ClearAutoToolTip(textBlock);
             return;
         }
 
@@ -77,12 +79,23 @@ internal class EllipsisTextBlock : TextBlock
         if (textBlock.ActualWidth < textBlockWidth)
         {
             // The tooltip text is itself shortened to 150 characters.
-            ToolTipService.SetToolTip(textBlock, StringUtil.AbbreviateWithEllipsis(textBlock.Text, 150));
+            textBlock.autoToolTip = StringUtil.AbbreviateWithEllipsis(textBlock.Text, 150);
+            ToolTipService.SetToolTip(textBlock, textBlock.autoToolTip);
         }
         else
         {
             ToolTipService.SetToolTip(textBlock, null);
         }
+    }
+
+    private static void ClearAutoToolTip(EllipsisTextBlock textBlock)
+    {
+        if (textBlock.autoToolTip != null && ReferenceEquals(ToolTipService.GetToolTip(textBlock), textBlock.autoToolTip))
+        {
+            ToolTipService.SetToolTip(textBlock, null);
+        }
+
+        textBlock.autoToolTip = null;
     }
 
     public bool IsTruncationEnabled()
