@@ -90,6 +90,7 @@ namespace App.Views
             ConnectorHostProvider.RemoveSessionChangedHandler(new EventHandler(this.OnSessionChanged));
             this.ServerPanel.Reset();
             await this.AuthenticateFromStoredCredentialsAsync();
+            ConnectorHostProvider.AddSessionChangedHandler(new EventHandler(this.OnSessionChanged));
         }
 
         /// <summary>
