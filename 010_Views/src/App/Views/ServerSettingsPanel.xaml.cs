@@ -179,6 +179,8 @@ namespace App.Views {
         return true;
       }
       catch (System.OperationCanceledException) {
+        EndBusy();
+
         return false;
       }
       catch (System.Exception ex) {
