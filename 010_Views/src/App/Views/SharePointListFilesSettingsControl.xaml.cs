@@ -107,9 +107,9 @@ namespace App.Views
             // Only changed properties are recorded, so an unchanged editor adds no undo entries.
             if (this.GetRemoteFolderPath().Equals(this.GetCommand().RemoteFolderPath) == false)
             {
-                // The recorded property name is "GetRemoteFolderPath", while ApplyChanges sets
-                // RemoteFolderPath.
-                aop.UpdateProps(this.GetCommand(), "GetRemoteFolderPath", this.GetCommand().RemoteFolderPath, this.GetRemoteFolderPath());
+                // The recorded property name is "RemoteFolderPath", the same property ApplyChanges
+                // sets.
+                aop.UpdateProps(this.GetCommand(), "RemoteFolderPath", this.GetCommand().RemoteFolderPath, this.GetRemoteFolderPath());
             }
 
             // Columns are compared element by element and in order, so reordering alone counts as
