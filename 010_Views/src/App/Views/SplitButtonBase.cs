@@ -76,6 +76,8 @@ namespace App.Views
             dropdownToggle.Checked += OnDropdownToggleChecked;
             DependencyPropertyDescriptor.FromProperty(ButtonBase.IsPressedProperty, typeof(ButtonBase))
                 .AddValueChanged(dropdownToggle, OnButtonIsPressedChanged);
+            Loaded += (sender, args) => SetPressedTracking(true);
+            Unloaded += (sender, args) => SetPressedTracking(false);
 
             var arrow = new Path
             {
@@ -131,6 +133,17 @@ namespace App.Views
                 return;
             }
             SetHoverStyle(border);
+        }
+
+        private void SetPressedTracking(bool enabled)
+        {
+            var descriptor = DependencyPropertyDescriptor.FromProperty(ButtonBase.IsPressedProperty, typeof(ButtonBase));
+            descriptor.RemoveValueChanged(mainButton, OnButtonIsPressedChanged);
+            descriptor.RemoveValueChanged(dropdownToggle, OnButtonIsPressedChanged);
+            if (!enabled)
+                return;
+            descriptor.AddValueChanged(mainButton, OnButtonIsPressedChanged);
+            descriptor.AddValueChanged(dropdownToggle, OnButtonIsPressedChanged);
         }
 
         private void OnDropdownToggleChecked(object sender, RoutedEventArgs e)
