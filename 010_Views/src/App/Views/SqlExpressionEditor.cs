@@ -313,6 +313,8 @@ namespace App.Views
                         GetDialect()
                     );
                     if (SqlExpressionAdded.IsNotNull()) {
+                        _queryBuilderModel.RemoveExpression(originalName);
+                        _queryBuilderModel.AddExpression(SqlExpressionAdded.Name, SqlExpressionAdded.Expression);
                         RaiseExpressionEdited(SqlExpressionAdded, originalName);
                     };
                 }
