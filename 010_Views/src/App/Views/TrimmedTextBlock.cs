@@ -20,8 +20,15 @@ namespace App.Views
       // Switches the foreground brush between two resources as the enabled state changes.
       this.IsEnabledChanged += (DependencyPropertyChangedEventHandler) ((e, s) => this.Foreground = this.IsEnabled ? (System.Windows.Media.Brush) this.FindResource((object) StringResources.Get(1620345299)) : (System.Windows.Media.Brush) this.FindResource((object) StringResources.Get(1620344875)));
       // Text has no change event on TextBlock, so the dependency-property descriptor is used to
-      // hear Text changes.
-      DependencyPropertyDescriptor.FromProperty(TextBlock.TextProperty, typeof (TextBlock)).AddValueChanged((object) this, new EventHandler(this.OnTextChanged));
+      // hear Text changes while the block is loaded.
+      this.Loaded += (RoutedEventHandler) ((e, s) =>
+      {
+        DependencyPropertyDescriptor descriptor = DependencyPropertyDescriptor.FromProperty(TextBlock.TextProperty, typeof (TextBlock));
+        descriptor.RemoveValueChanged((object) this, new EventHandler(this.OnTextChanged));
+        descriptor.AddValueChanged((object) this, new EventHandler(this.OnTextChanged));
+        this.UpdateToolTip((TextBlock) this);
+      });
+      this.Unloaded += (RoutedEventHandler) ((e, s) => DependencyPropertyDescriptor.FromProperty(TextBlock.TextProperty, typeof (TextBlock)).RemoveValueChanged((object) this, new EventHandler(this.OnTextChanged)));
     }
 
     private object autoToolTip;
