@@ -273,7 +273,7 @@ namespace App.Views
     {
       // An empty message is replaced by a default for each type; any type other than Number or
       // Parameter is validated by the list selector.
-      if (typifiedNumber.Type == TypifiedNumberType.Number)
+      if (typifiedNumber == null || typifiedNumber.Type == TypifiedNumberType.Number)
       {
         if (String.IsNullOrEmpty(message))
         {
@@ -487,7 +487,7 @@ namespace App.Views
       object sender,
       EventArgs e)
     {
-      numberTypeSelector.SetSelectedType(typifiedNumber.Type);
+      numberTypeSelector.SetSelectedType(typifiedNumber != null ? typifiedNumber.Type : TypifiedNumberType.Number);
     }
 
     private void NumberTextBoxTextChanged(
