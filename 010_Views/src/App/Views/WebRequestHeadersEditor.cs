@@ -80,11 +80,11 @@ namespace App.Views
         }
 
         /// <summary>
-        /// Only add and remove change the item count, so only they refresh the button state.
+        /// Add, remove and reset change the item count, so they refresh the button state.
         /// </summary>
         private void OnItemsCollectionChanged(object e, NotifyCollectionChangedEventArgs s)
         {
-            if (s.Action == NotifyCollectionChangedAction.Add || s.Action == NotifyCollectionChangedAction.Remove)
+            if (s.Action == NotifyCollectionChangedAction.Add || s.Action == NotifyCollectionChangedAction.Remove || s.Action == NotifyCollectionChangedAction.Reset)
             {
                 UpdateButtonState();
             }
@@ -169,9 +169,8 @@ namespace App.Views
             // back to its row's name box for highlighting.
             if (!TextBoxBehaviors.grj(GetHeaders().HeadersInLowerCase, delegate(string s)
             {
-                // Matches on the exact name, so a name reported in lowercase may find no row when
-                // the header was typed in other casing.
-                WebRequestHeader a = GetHeaders().FirstOrDefault((WebRequestHeader x) => x.Header == s);
+                // Matches the name ignoring case, so a name reported in lowercase finds its row.
+                WebRequestHeader a = GetHeaders().FirstOrDefault((WebRequestHeader x) => String.Equals(x.Header, s, StringComparison.OrdinalIgnoreCase));
                 return WpfUtil.FindItemControl<ColumnNameTextBox>(headersList, a, StringLookup.ehv(1634143190), false);
             }, Localize(StringLookup.ehv(1634142334)), StringLookup.ehv(1634142317), null))
             {
@@ -182,8 +181,8 @@ namespace App.Views
 
         private void UpdateButtonState()
         {
-            // Add is enabled only when the list holds more than one item.
-            addButton.IsEnabled = headersList.Items.Count > 1;
+            // Add is enabled whatever the number of items in the list.
+            addButton.IsEnabled = true;
         }
 
         public WebRequestHeaderCollection GetHeaders()
