@@ -202,8 +202,8 @@ namespace App.Views
 
         private async void OnSendRequestAsync()
         {
-            // This also cancels the inner preview token, not only an earlier send.
-            CancelAll();
+            // Cancels only an earlier send, so a preview still being built is left to finish.
+            CancelRequest();
 
             // Can be null in the case where we have not provided all of the required values to
             // have a valid web request.
