@@ -37,9 +37,14 @@ namespace App.Views
             this.IsVisibleChanged += new global::System.Windows.DependencyPropertyChangedEventHandler(this.OnIsVisibleChanged);
             // When the application loses focus, the drag state is reset. This way a mouse-up that
             // arrives after focus moved elsewhere cannot leave a move or resize running.
-            global::System.Windows.Application.Current.Deactivated += delegate(object sender, global::System.EventArgs args)
+            this.Loaded += delegate(object sender, global::System.Windows.RoutedEventArgs args)
             {
-                this.ResetDragState();
+                global::System.Windows.Application.Current.Deactivated -= new global::System.EventHandler(this.OnApplicationDeactivated);
+                global::System.Windows.Application.Current.Deactivated += new global::System.EventHandler(this.OnApplicationDeactivated);
+            };
+            this.Unloaded += delegate(object sender, global::System.Windows.RoutedEventArgs args)
+            {
+                global::System.Windows.Application.Current.Deactivated -= new global::System.EventHandler(this.OnApplicationDeactivated);
             };
             this.dropRectangle = new global::System.Windows.Shapes.Rectangle();
             // The dashed outline is created once and reused for every drop highlight. It is added
@@ -784,6 +789,10 @@ namespace App.Views
             this.resizeHandle = global::ResizeHandle.None;
             this.dragStartPoint = default(global::System.Nullable<global::System.Windows.Point>);
             this.dragStartPosition = default(global::System.Nullable<global::System.Windows.Point>);
+        }
+        private void OnApplicationDeactivated(object sender, global::System.EventArgs args)
+        {
+            this.ResetDragState();
         }
         /// <summary>
         /// The point is in surface coordinates. A hit on any nested element maps to the object
