@@ -39,6 +39,7 @@ namespace App.Views
         private Path dropdownArrow;
         private TextBlock placeholderText;
         private WorkspaceTableControl workspaceTable;
+        private Window hostWindow;
         /// <summary>
         /// Raised while text is set from code, so OnTextChanged does not refilter and reopen the
         /// popup.
@@ -80,6 +81,7 @@ namespace App.Views
             popup.Closed += OnPopupClosed;
 
             Loaded += OnLoaded;
+            Unloaded += OnUnloaded;
         }
 
         private void OnLoaded(object sender, RoutedEventArgs e)
@@ -88,7 +90,20 @@ namespace App.Views
             Window window = Window.GetWindow(this);
             // With no window yet, a window move will not close the popup.
             if (window != null)
+            {
+                window.LocationChanged -= OnWindowLocationChanged;
                 window.LocationChanged += OnWindowLocationChanged;
+                hostWindow = window;
+            }
+        }
+
+        private void OnUnloaded(object sender, RoutedEventArgs e)
+        {
+            if (hostWindow != null)
+            {
+                hostWindow.LocationChanged -= OnWindowLocationChanged;
+                hostWindow = null;
+            }
         }
 
         public override void OnApplyTemplate()
