@@ -65,7 +65,7 @@ namespace App.Views
             // Example: width 1000, splitter 2, minimum column 200 and a side column of 40 give
             // 1000 - 2 - 200 - 40 - 20 = 738 as the side bar's maximum width. If the window gets
             // narrow enough, this value can fall below the column's MinWidth of 360.
-            double maxSideBarWidth = width - this.splitterColumn.ActualWidth - this.minimumColumn.MinWidth - this.sideColumn.ActualWidth - 20;
+            double maxSideBarWidth = Math.Max(0, width - this.splitterColumn.ActualWidth - this.minimumColumn.MinWidth - this.sideColumn.ActualWidth - 20);
             this.sideBarColumn.MaxWidth = maxSideBarWidth;
             if (this.sideBarColumn.ActualWidth > maxSideBarWidth)
             {
@@ -77,7 +77,7 @@ namespace App.Views
                 {
                     // Example: a height of 800 with a 30-pixel column bar gives 800 - 30 - 150 =
                     // 620. This keeps 150 pixels below the table row.
-                    double maxTableHeight = height - this.columnBar.ActualHeight - 150;
+                    double maxTableHeight = Math.Max(0, height - this.columnBar.ActualHeight - 150);
                     this.tableRow.MaxHeight = maxTableHeight;
                     if (this.tableRow.ActualHeight > maxTableHeight)
                     {
@@ -612,7 +612,7 @@ namespace App.Views
                         {
                             this.SetEditingPage(false);
                         }
-                        else if (this.GetSelectedModelObject() != action.Table)
+                        else if (editedChartAction == null && editedCrossTableAction == null && this.GetSelectedModelObject() != action.Table)
                         {
                             this.SetEditingPage(false);
                         }
@@ -3290,9 +3290,9 @@ namespace App.Views
                 // The root element's name selects the type, matching the type name that
                 // CopySelectedObjectToClipboard writes.
                 ModelObject modelObject = ModelObject.Create(document.Root.Name.LocalName);
-                modelObject.Read(document.Root);
                 if (modelObject != null)
                 {
+                    modelObject.Read(document.Root);
                     // The name is made unique within the module, and the object is placed at the
                     // paste point in the active page's group.
                     modelObject.Name = ModelOperations.lfp(modelObject.Name, this.GetModule().ModelObjects.Names, false);
