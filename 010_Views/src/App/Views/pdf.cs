@@ -283,6 +283,7 @@ namespace App.Views
             }
             catch (System.OperationCanceledException)
             {
+                System.Windows.Input.Mouse.OverrideCursor = null;
             }
             catch (Morph.Server.Sdk.Exceptions.MorphApiNotFoundException)
             {
