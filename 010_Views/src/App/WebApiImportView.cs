@@ -87,6 +87,7 @@ internal sealed class WebApiImportView : UserControl, System.Windows.Markup.ICom
     public void Reset ()
     {
         CancelPending();
+        previewer = null;
         action = null;
         MessageBox.Clear();
         DatasetGrid.ClearDataset();
