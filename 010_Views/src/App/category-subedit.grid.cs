@@ -103,11 +103,12 @@ namespace App
             {
                 e.SetValue("Sort Type", category.SortType, GetSortType());
             }
-            // A cleared series selection is never recorded here, although ApplyChanges still sets
-            // SortSeries to null for Default or Column sorting.
-            if (GetSortSeries() != null && !GetSortSeries().Equals(category.SortSeries))
+            // The series is recorded as ApplyChanges will set it, so Default or Column sorting
+            // records SortSeries becoming null.
+            Morph.CSContracts.Charting.Series sortSeries = GetSortType() == Morph.CSContracts.CategorySortType.Series ? GetSortSeries() : null;
+            if (!object.Equals(sortSeries, category.SortSeries))
             {
-                e.SetValue("Sort Series", category.SortSeries, GetSortSeries());
+                e.SetValue("Sort Series", category.SortSeries, sortSeries);
             }
             if (GetSortColumnName() != category.SortColumnName)
             {
