@@ -33,6 +33,7 @@ internal abstract class AutoCompleteTextBox : TextBox
     /// </summary>
     private bool       _updatingSelectedItem;
     private bool       _columnDoesntExist;
+    private Window     _parentWindow;
 
     protected abstract GridHostControl GetColumnSource ();
     protected abstract string          GetDefaultText ();
@@ -82,10 +83,12 @@ internal abstract class AutoCompleteTextBox : TextBox
         }
 
         parentWindow.LocationChanged += OnParentWindowLocationChanged;
+        _parentWindow = parentWindow;
     }
 
     private void AutoCompleteTextBoxOnUnloaded (object sender, RoutedEventArgs e) {
-        var parentWindow = Window.GetWindow(this);
+        var parentWindow = _parentWindow;
+        _parentWindow = null;
         if (parentWindow is null) {
             return;
         }
