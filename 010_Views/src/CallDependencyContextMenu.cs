@@ -51,9 +51,9 @@ internal sealed class CallDependencyContextMenu : DependencyConnectorBase
         {
             var module = this.GetProject().Modules.FindByKey(this.CallDependency!.FullName);
 
-            // The returned note comes from the module found by the dependency's full name, but
-            // this check tests GetModule() instead.
-            if (this.GetModule() != null)
+            // The returned note comes from the module found by the dependency's full name, and
+            // this check tests that same module.
+            if (module != null)
             {
                 return module.Note;
             }
