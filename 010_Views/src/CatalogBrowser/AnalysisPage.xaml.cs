@@ -96,6 +96,11 @@ namespace CatalogBrowser
         private void RefreshUIState()
         {
 
+            if (AnalysisModel == null)
+            {
+                return;
+            }
+
             // While loading, running or saving, every editing control is disabled regardless of
             // the model's Can* flags.
             if (AnalysisModel.IsLoading || AnalysisModel.IsRunning || AnalysisModel.IsSaving)
