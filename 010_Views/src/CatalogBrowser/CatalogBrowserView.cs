@@ -58,20 +58,20 @@ namespace CatalogBrowser
 
     /// <summary>
     /// Backspace goes up a level only when the catalog view model reports it can (tke). The handler
-    /// is async void, so Handled is set after the await and preview routing may already have moved
-    /// on by then.
+    /// is async void, so Handled is set before the await, while preview routing is still in
+    /// progress.
     /// </summary>
     protected override async void OnPreviewKeyDown(KeyEventArgs keyArgs)
     {
       if (keyArgs.Key == Key.Back && catalogViewModel.tke())
       {
-        await catalogViewModel.tkf();
         keyArgs.Handled = true;
+        await catalogViewModel.tkf();
       }
 
-      // Runs after the optional Backspace handling, so the key still reaches the normal key-down
-      // path even when it was marked handled.
-      base.OnKeyDown(keyArgs);
+      // Runs after the optional Backspace handling, so the base preview handling still sees the
+      // key.
+      base.OnPreviewKeyDown(keyArgs);
     }
 
     private void CommandCanExecute(object sender, CanExecuteRoutedEventArgs e)
