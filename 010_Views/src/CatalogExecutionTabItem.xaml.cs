@@ -537,26 +537,32 @@ internal sealed class AnalysisTab : TabItemEx
         this.SetIsLoading(true);
         this.RaiseStatusChanged();
 
-        // This import is not given loadCancellation, so CancelLoad only resets the flag and hides
-        // the panel; the transfer itself keeps going.
-        var output = await CatalogOperations.ImportItemDatasetAsync(
-            this.GetCatalogItem(),
-            Window.GetWindow(this),
-            this.PostWaiting,
-            this.ClearWaiting,
-            this.ClearWaiting,
-            this.PostProgress);
-
-        if (output != null)
+        try
         {
-            await this.LoadDatasetAsync(output.Item1);
-            this.SetAnalysisView(this.GetCatalogItem().AnalysisView ?? output.Item2);
-            this.SetLastRefreshed(output.Item3);
-        }
+            // This import is not given loadCancellation, so CancelLoad only resets the flag and hides
+            // the panel; the transfer itself keeps going.
+            var output = await CatalogOperations.ImportItemDatasetAsync(
+                this.GetCatalogItem(),
+                Window.GetWindow(this),
+                this.PostWaiting,
+                this.ClearWaiting,
+                this.ClearWaiting,
+                this.PostProgress);
 
-        this.SetIsLoading(false);
-        this.RaiseStatusChanged();
-        return output;
+            if (output != null)
+            {
+                await this.LoadDatasetAsync(output.Item1);
+                this.SetAnalysisView(this.GetCatalogItem().AnalysisView ?? output.Item2);
+                this.SetLastRefreshed(output.Item3);
+            }
+
+            return output;
+        }
+        finally
+        {
+            this.SetIsLoading(false);
+            this.RaiseStatusChanged();
+        }
     }
 
     public async Task<Tuple<Dataset, AnalysisView, DateTime?>> LoadResultWithDateAsync()
