@@ -140,11 +140,13 @@ internal sealed class CatalogItemDialog : ComputationDialog
 			ParameterBase[] parameters = Array.Empty<ParameterBase>();
 			if (GetCommand().Target.TargetType == CatalogItemCommandTargetType.Module)
 			{
-				// Safe to dereference here only because reaching this point with a Module target
-				// means the module lookup above succeeded; with an empty Parameters list flag
-				// stays false unless AcceptsInputDataset, in which case catalogItemModuleInfo is
-				// still null.
-				parameters = catalogItemModuleInfo.Parameters.ToArray();
+				// With an empty Parameters list flag stays false unless AcceptsInputDataset, in
+				// which case the module lookup was skipped and catalogItemModuleInfo is null, so
+				// no module parameters are used.
+				if (catalogItemModuleInfo != null)
+				{
+					parameters = catalogItemModuleInfo.Parameters.ToArray();
+				}
 			}
 			else if (GetCatalogItem().HasParameters)
 			{
