@@ -75,8 +75,8 @@ internal sealed class CatalogItemViewModel2
     public CatalogResultType GetResultType()
     {
         // Unknown items are checked first because they have no CatalogItem to read a result type
-        // from; any other item without one would fail here.
-        return IsUnknown() ? CatalogResultType.Unknown : GetCatalogItem().ResultType;
+        // from; any other item without one also gets Unknown.
+        return IsUnknown() ? CatalogResultType.Unknown : GetCatalogItem()?.ResultType ?? CatalogResultType.Unknown;
     }
     public bool IsUnknown()
     {
