@@ -191,9 +191,12 @@ namespace CharInput
 
 			// The selection handler is detached while items are replaced so that filling the list
 			// does not run SaveFrom and overwrite the stored task; it is attached again at the end
-			// on every path that gets past the type check.
+			// by the most recent load only.
 			morphServerTaskSelectorCancelableComboSelectorControl.SelectionChanged -=
 				MorphServerTaskRadioButton_Checked;
+			spaceTasksListRefreshCancellationTokenSource?.Cancel();
+			var loadTokenSource = new CancellationTokenSource();
+			spaceTasksListRefreshCancellationTokenSource = loadTokenSource;
 
 			var disconnected = pooledSession != null && !pooledSession.IsConnected;
 			if (MorphServerTask.IsNullOrEmpty(serverTask))
@@ -225,10 +228,9 @@ namespace CharInput
 					spinnerControl.Spin();
 					// Each refresh creates a new token source, and SetSession and CancelLoading
 					// cancel only the most recent one.
-					spaceTasksListRefreshCancellationTokenSource = new CancellationTokenSource();
 					var result = await ((MorphServerApiClient) pooledSession
 							.ApiClient).GetTasksListAsync(pooledSession.Session,
-							spaceTasksListRefreshCancellationTokenSource.Token)
+							loadTokenSource.Token)
 						.ConfigureAwait(true);
 					List<MorphServerTask> morphServerTasks = new List<MorphServerTask>();
 					SpaceTasksListItem spaceTasksListItem;
@@ -265,8 +267,11 @@ namespace CharInput
 				}
 			}
 
-			morphServerTaskSelectorCancelableComboSelectorControl.SelectionChanged +=
-				MorphServerTaskRadioButton_Checked;
+			if (loadTokenSource == spaceTasksListRefreshCancellationTokenSource)
+			{
+				morphServerTaskSelectorCancelableComboSelectorControl.SelectionChanged +=
+					MorphServerTaskRadioButton_Checked;
+			}
 		}
 
 		/// <summary>
