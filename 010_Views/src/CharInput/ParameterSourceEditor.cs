@@ -238,6 +238,7 @@ namespace CharInput
                 {
                     mItem.ItemId = item.Id;
                     mItem.Path = item.FullPath;
+                    mItem.IsRootDirectory = false;
                 }
                 else
                 {
@@ -272,7 +273,10 @@ namespace CharInput
             try
             {
                 mCancellationTokenSource = new System.Threading.CancellationTokenSource();
+                var boundItem = mItem;
                 var item = await CatalogService.GetCatalogItemAsync(mItem.ItemId.Value, null, null, null, mCancellationTokenSource);
+                if (!ReferenceEquals(boundItem, mItem))
+                    return;
                 if (item != null)
                 {
                     mItem.Path = item.FullPath;
@@ -325,6 +329,7 @@ namespace CharInput
 
         public void SetItem(CatalogCommandItemDefinition pItem)
         {
+            CancelLoad();
             mItem = pItem;
             if (mItem != null)
             {
