@@ -33,7 +33,7 @@ internal sealed class ChartPropertiesDialog : DialogBase
     //Return a log item to record changes made.
     private NamedItemCollection NewLogItem()
     {
-        // The log stays empty when nothing changed, but it is still pushed onto the undo stack.
+        // The log stays empty when nothing changed, and is then not pushed onto the undo stack.
         var log = new NamedItemCollection(GetChart());
         if (ChartPropertiesControl.HasPropertyChanges(_chartCore))
         {
@@ -65,7 +65,10 @@ internal sealed class ChartPropertiesDialog : DialogBase
         base.ApplyOverride();
 
         var log = NewLogItem();
-        UndoRedoManager.Push2(new NavigationCommand(log, GetChart()));
+        if (log.Any())
+        {
+            UndoRedoManager.Push2(new NavigationCommand(log, GetChart()));
+        }
         var message = $"{ResourceStrings.GetString(548422971)}{GetChart().Name}{ResourceStrings.GetString(548645499)}{GetTableControl().Table.Name}{ResourceStrings.GetString(548609287)}";
         // Appends one entry per logged change, made of the target type name and its property name.
         message += StringUtil.JoinStringList(log.Select(item => item.GetTarget().GetType().Name + ResourceStrings.GetString(548617795) + item.GetPropertyName()),
