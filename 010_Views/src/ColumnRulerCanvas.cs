@@ -963,7 +963,7 @@ internal sealed class ColumnRulerCanvas : Canvas, IScrollInfo {
 	public int HitTestColumn(double x, double y, int margin) {
 		int val = -1;
 
-		if ((x < 0) || (y < 0)) {
+		if ((x < 0) || (y < 0) || (Columns == null)) {
 			return val;
 		}
 
