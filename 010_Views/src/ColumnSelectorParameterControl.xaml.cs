@@ -94,9 +94,9 @@ internal sealed class ColumnSelectorEditor : ParameterEditorBase2
                 this.Initialize(parameter);
             }
             base.Parameter = value;
-            // A null parameter reaches the Value setter as null, and in multi mode that setter
-            // calls Split on it.
-            this.Value = value?.Value;
+            // A null parameter reaches the Value setter only when no metadata dataset was given.
+            if (parameter != null || !IsInitialized())
+                this.Value = value?.Value;
         }
     }
 
@@ -159,21 +159,21 @@ internal sealed class ColumnSelectorEditor : ParameterEditorBase2
     public void SetMetaDataset(MetaDataset value) => this._prevMetaDataset = value;
 
     /// <summary>
-    /// Only the text box is backed, so this and OnBrushChanged need the no-metadata mode.
+    /// Only the text box is backed, so this and OnBrushChanged have no effect with a metadata dataset.
     /// </summary>
     public override bool IsReadOnly
     {
         get 
         { 
-            return this._textbox.IsReadOnly; 
+            return this._textbox?.IsReadOnly ?? false; 
         }
         set 
         { 
-            this._textbox.IsReadOnly = value; 
+            if (this._textbox != null) this._textbox.IsReadOnly = value; 
         }
     }
 
-    public override void OnBrushChanged(Brush brush) => this._textbox.SetBackground(brush);
+    public override void OnBrushChanged(Brush brush) => this._textbox?.SetBackground(brush);
 
     #endregion
 }
