@@ -35,12 +35,16 @@ internal sealed class ServerTaskService
         // server call, so the cursor is always restored.
         using (BusyCursorScope.Begin())
         {
-            startCancellation = new CancellationTokenSource();
+            CancellationTokenSource cancellation = startCancellation = new CancellationTokenSource();
             // A cancelled earlier call surfaces as an exception from its own await, not from this
-            // one, because each call reads the token from the field it set itself.
-            IServerConnection connection = await ServerConnections.GetConnectionAsync(startCancellation.Token);
+            // one, because each call reads the token from the source it made itself.
+            IServerConnection connection = await ServerConnections.GetConnectionAsync(cancellation.Token);
+            if (connection == null)
+            {
+                return;
+            }
             StartTaskRequest request = new StartTaskRequest(taskId) { TaskParameters = taskParameters };
-            await ((IMorphServerApiClient)connection.ApiClient).StartTaskAsync(connection.ApiSession, connection.SpaceName, request, startCancellation.Token);
+            await ((IMorphServerApiClient)connection.ApiClient).StartTaskAsync(connection.ApiSession, connection.SpaceName, request, cancellation.Token);
         }
     }
 
@@ -60,15 +64,15 @@ internal sealed class ServerTaskService
         CancelGet();
         using (BusyCursorScope.Begin())
         {
-            getCancellation = new CancellationTokenSource();
-            IServerConnection connection = await ServerConnections.GetConnectionAsync(getCancellation.Token);
+            CancellationTokenSource cancellation = getCancellation = new CancellationTokenSource();
+            IServerConnection connection = await ServerConnections.GetConnectionAsync(cancellation.Token);
             // A null connection ends the lookup quietly with a null result instead of an
             // exception, so callers must check for null.
             if (connection == null)
             {
                 return null;
             }
-            SpaceTask task = await ((IMorphServerApiClient)connection.ApiClient).GetTaskAsync(connection.ApiSession, connection.SpaceName, taskId, getCancellation.Token);
+            SpaceTask task = await ((IMorphServerApiClient)connection.ApiClient).GetTaskAsync(connection.ApiSession, connection.SpaceName, taskId, cancellation.Token);
             return new Tuple<string, List<ParameterBase>>(task.TaskName, task.TaskParameters);
         }
     }
