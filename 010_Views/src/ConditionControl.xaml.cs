@@ -217,14 +217,14 @@ internal sealed class ConditionItemControl : UserControl
 
             if (!CollectionUtil.IsListNullOrEmpty(valueArray))
             {
-                // The cache keeps the longest value set seen so far. A shorter set replaces only
-                // the first slot. For example, a cache of three values followed by an editor
+                // The cache keeps the longest value set seen so far. A set no longer than the
+                // cache replaces only its own slots. For example, a cache of three values followed by an editor
                 // returning one value keeps values 2 and 3 and overwrites value 1. Switching back
                 // to a multi-value type can then restore them.
                 if (_cachedValues == null || _cachedValues.Length < valueArray.Length)
                     _cachedValues = valueArray;
                 else
-                    _cachedValues[0] = valueArray[0];
+                    Array.Copy(valueArray, _cachedValues, valueArray.Length);
             }
 
             // The old editor is detached from the grid and from every event before it is dropped.
