@@ -258,13 +258,17 @@ internal sealed class ConditionGroupView: UserControl
     {
         base.OnMouseDown(e);
 
+        Rectangle overlayElement = (Rectangle)sender;
+
         if (!IsSelected)
         {
+            int side = overlayElement == _side1 ? 1 : overlayElement == _side2 ? 2 : overlayElement == _side3 ? 3 : 4;
             IsSelected = true;
+            overlayElement = side == 1 ? _side1 : side == 2 ? _side2 : side == 3 ? _side3 : _side4;
+            UpdateLayout();
             OnSelectionChanged(EventArgs.Empty);
         }            
 
-        Rectangle overlayElement = (Rectangle)sender;
         overlayElement.CaptureMouse();
 
         if (e.LeftButton == MouseButtonState.Pressed)
