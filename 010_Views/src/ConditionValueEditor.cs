@@ -211,17 +211,18 @@ internal sealed class ConditionValueEditor : UserControl
                     return label + ResourceStrings.ResolveString(548578325);
                 }
             }
-            else if (mConditionValue.DataType == ConditionValueDataType.DateTime && IsRequired())
+            else if (mConditionValue.DataType == ConditionValueDataType.DateTime)
             {
                 if (mValueDateTimePicker.HasInvalidText())
                 {
                     return label + ResourceStrings.ResolveString(548584402);
                 }
-                if (!mValueDateTimePicker.ParsedValue().HasValue)
+                if (IsRequired() && !mValueDateTimePicker.ParsedValue().HasValue)
                 {
                     return label + ResourceStrings.ResolveString(548578393);
                 }
-                if (!ContractsUtil.IsDateTimeOADate(mValueDateTimePicker.ParsedValue().Value))
+                if (mValueDateTimePicker.ParsedValue().HasValue &&
+                    !ContractsUtil.IsDateTimeOADate(mValueDateTimePicker.ParsedValue().Value))
                 {
                     return label + ResourceStrings.ResolveString(548578325);
                 }
@@ -271,7 +272,12 @@ internal sealed class ConditionValueEditor : UserControl
                 mValueTextBox.Focus();
                 return;
             }
-            // Date and DateTime both send focus to the date picker.
+            // DateTime sends focus to the date-time picker, and Date to the date picker.
+            if (mConditionValue.DataType == ConditionValueDataType.DateTime)
+            {
+                mValueDateTimePicker.Focus();
+                return;
+            }
             mValueDatePicker.Focus();
             return;
         }
@@ -627,6 +633,7 @@ internal sealed class ConditionValueEditor : UserControl
             mTypeSelector.SetIsEnabled(false);
             return;
         }
+        mValueTextBox.IsReadOnly = false;
         if (mConditionValue.Type == ConditionValueType.Value)
         {
             // Boolean and Any values are also edited as plain text.
@@ -765,6 +772,8 @@ internal sealed class ConditionValueEditor : UserControl
         mTypeSelector.SelectedOptionIndex = 0;
         WpfUtil.SetVisibility(false,
             mValueTextBox,
+            mValueDatePicker,
+            mValueDateTimePicker,
             mParameterComboBox,
             mListComboBox,
             mNowTextBlock);
