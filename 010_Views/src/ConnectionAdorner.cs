@@ -133,6 +133,7 @@ internal sealed class ConnectionAdorner : ArrowShapeBase
 			// the stroke begins at the circle edge.
 			linePoint = new Point(point1.X + GetMetrics().GetRows(), point1.Y);
 			Action = null;
+			GetPaths()[0].StrokeDashArray = null;
 		}
 		else
 		{
@@ -145,8 +146,7 @@ internal sealed class ConnectionAdorner : ArrowShapeBase
 			point2 = new Point(targetLeft - 0.5, maximumTop);
 			linePoint = new Point(point1.X, point1.Y + GetMetrics().GetRows());
 			Action = action;
-			// The dash array is set only here and never cleared, so a connector that later falls
-			// back to the side branch keeps drawing dashed.
+			// The dash array is set only here; the side branch clears it so that line draws solid.
 			GetPaths()[0].StrokeDashArray = [2, 2];
 		}
 		var pathFigure = new PathFigure { StartPoint = linePoint };
