@@ -85,8 +85,8 @@ internal static class ConnectorSelection
 			if (!string.IsNullOrEmpty(GetLastConnectorName()))
 			{
 				lastConnectorExists = IsShared()
-					? sharedConnectors.KeyExists(GetLastConnectorName())
-					: Morph.Global.Project.DataConnectors.KeyExists(GetLastConnectorName());
+					? sharedConnectors.KeyExists(GetLastConnectorName()) && sharedConnectors.OfType<T>().Any(c => c.Name == GetLastConnectorName())
+					: Morph.Global.Project.DataConnectors.KeyExists(GetLastConnectorName()) && Morph.Global.Project.DataConnectors.OfType<T>().Any(c => c.Name == GetLastConnectorName());
 			}
 
 			if (lastConnectorExists)
