@@ -99,7 +99,7 @@ internal static partial class ControlFactory
             VerticalAlignment = verticalAlignment,
 
             IconWidth = imgSize,
-            IconHeight = txtSize,
+            IconHeight = imgSize,
             Orientation = orientation,
 
             Tag = tag
