@@ -213,8 +213,8 @@ internal sealed class CrossTableGrid : ReportElement
 				decimal value = ((Cell.Number)cell).Item;
 				decimal? offset = value - gradientMin;
 				decimal? range = gradientMax - gradientMin;
-				// If max equals min this divides by zero and throws DivideByZeroException.
-				decimal? ratio = offset / range;
+				// If max equals min the range is zero, so the first colour is used.
+				decimal? ratio = range == 0 ? 0m : offset / range;
 				decimal? position = ratio * (decimal)gradientColors.Count;
 				int index = (int)position.Value;
 				// Values outside the bounds give indexes out of range, so the index is clamped to
