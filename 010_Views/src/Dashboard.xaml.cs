@@ -29,7 +29,7 @@ internal sealed class ImageCarousel : UserControl
  readonly IconLabel m_btnBack;
  readonly IconLabel m_btnForward;
  /// <summary>The current items index.</summary>
- int m_index = 1;
+ int m_index = 0;
  readonly Image m_imMain;
  readonly LinkTextBlock m_tlMain;
  #endregion Private Fields
@@ -194,21 +194,21 @@ internal sealed class ImageCarousel : UserControl
  /// <param name="song2">Link for the image</param>
  public void AddImage(ImageSource source, string song, string song2)
  {
-  // A null source is not stored, but the count check still runs below.
+  // A null source is not stored and is not shown.
   if(source != null)
   {
    images.Add(new Tuple<ImageSource, string, string>(source, song, song2));
   }
 
   // Only the first image added is shown right away; later images wait for navigation.
-  if(images.Count == 1)
+  if(source != null && images.Count == 1)
   {
    m_imMain.Source = source;
    SetTextLink(song, song2);
+   m_index = 0;
   }
 
-  // Every add resets to the first image's index, even if another image is on screen.
-  m_index = 0;
+  // The index is set to the first image only when that image is shown.
   SetState();
  }
 
