@@ -101,8 +101,8 @@ internal abstract class DataConnectorEditor2<TEditor> : DataConnectorEditor wher
         {
             _additionalAdvancedControl.Margin = new Thickness(0, 0, 0, 5);
             WpfUtil.AddGridRow(_advancedGrid, GridLength.Auto, null);
-            // The extra control is placed at column 1 of row 0, next to the standard advanced
-            // control; the second row added above stays empty.
+            // The extra control is placed in the second row added above, below the standard
+            // advanced control.
             WpfUtil.AddToGrid(_additionalAdvancedControl, _advancedGrid, 0, 1, 1, 1);
         }
         Content = _tabControl;
