@@ -18,9 +18,9 @@ internal sealed class DatasetCellReader
         mColumnIndex = mDataset.FieldNames.ToList().IndexOf(mColumn);
         SetRowCount(mDataset.Length);
 
-        // The column index is compared against the row count, not the field count, so the format
-        // is read only when the index is also below Length.
-        if (NumberUtil.IsBetween(mColumnIndex, 0, mDataset.Length - 1, true, true))
+        // The column index is compared against the field count, so the format
+        // is read only for a known column.
+        if (NumberUtil.IsBetween(mColumnIndex, 0, mDataset.FieldNames.Count() - 1, true, true))
         {
             mFormat = mDataset.Fields[mColumnIndex].MetaColumn.Format;
         }
