@@ -475,7 +475,7 @@ namespace Editors
 
         private void ScrollBarPreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
-            this.RaiseDragStart(e);
+            this.RaiseScrollBarPressed(e);
         }
     }
 }
