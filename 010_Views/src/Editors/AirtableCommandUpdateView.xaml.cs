@@ -211,6 +211,7 @@ namespace Editors
             else
             {
                 this.MappingPanel.DisposeAndCreate();
+                this.Switch = false;
             }
         }
 
