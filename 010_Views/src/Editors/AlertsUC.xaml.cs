@@ -197,8 +197,8 @@ namespace Editors
                     getDetailsTuple.Item1.Sections.Any(s => s is IssuesSection))
                 {
                     if (!ConfirmDialog.Show(
-                            Localizer.Localize("Cannot Rename"),
-                            Localizer.Localize("This alert board is in use by Fulcrum Mobile and cannot be renamed."),
+                            Localizer.Localize("Remove Alert Board"),
+                            Localizer.Localize("This alert board is in use by Fulcrum Mobile. Are you sure you want to remove it?"),
                             Window.GetWindow(this)))
                     {
                         return;
