@@ -192,9 +192,8 @@ namespace Editors
 
         private void OnEditorChanged(object sender, Morph.CSContracts.ObjectEventArgs<ButtonState> e)
         {
-            // Refresh goes through UpdateEditor, which builds and shows a new editor for the
-            // current selection, then reloads the note.
-            this.Refresh();
+            // The shown editor keeps its pending edit; only the buttons follow its state.
+            this.UpdateButtons();
             this.ResizeEditor();
             // Both the context and the page info are flagged, so the work area sees unsaved edits.
             this.GetContext().MarkChanged();
@@ -285,7 +284,7 @@ namespace Editors
         /// </summary>
         public override bool Apply()
         {
-            if (!this.GetEditorView().HasErrors()) { return false; }
+            if (this.GetEditorView().HasErrors()) { return false; }
 
             // Having no changes still counts as success, so OK closes the editor without applying
             // anything.
