@@ -104,9 +104,12 @@ namespace Editors
             }
             set {
                 this.fileName = value;
-                // Every assignment decodes the file again and rebuilds the animation; a running
-                // animation keeps its old object until StartAnimation is called again.
+                // Every assignment decodes the file again and rebuilds the animation; a visible
+                // control starts the new animation at once.
                 this.LoadImage();
+                if (this.IsVisible) {
+                    this.StartAnimation();
+                }
             }
         }
 
@@ -123,7 +126,9 @@ namespace Editors
                 this.framesPerSecond = value;
                 // The animation is rebuilt so its duration matches the new rate; a value of 0
                 // throws a divide-by-zero error inside LoadImage.
-                this.LoadImage();
+                if (this.fileName != null) {
+                    this.LoadImage();
+                }
             }
         }
 
