@@ -65,7 +65,9 @@ namespace Editors {
             get { return framesPerSecond; }
             set {
                 framesPerSecond = value;
-                CreateAnimation();
+                if (!string.IsNullOrEmpty(imagePath)) {
+                    CreateAnimation();
+                }
             }
         }
 
