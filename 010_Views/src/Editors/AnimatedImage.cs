@@ -25,8 +25,8 @@ namespace Editors
         /// </summary>
         public AnimatedImage()
         {
-            // The interval is read once here (100 ms by default); the FrameInterval setter only
-            // stores the field.
+            // The interval is first read here (100 ms by default); the FrameInterval setter also
+            // updates the timer.
             this.timer = ControlFactory.CreateTimer(FrameInterval, false, new EventHandler(this.OnTimerTick));
         }
         public List<System.Windows.Media.ImageSource> GetFrames()
@@ -37,6 +37,8 @@ namespace Editors
         public void SetFrames(List<System.Windows.Media.ImageSource> frames)
         {
             this.frames = frames;
+            if (frames == null || this.frameIndex >= frames.Count)
+                this.frameIndex = 0;
         }
 
         /// <summary>
@@ -45,7 +47,11 @@ namespace Editors
         public int FrameInterval
         {
             get { return this.frameInterval; }
-            set { this.frameInterval = value; }
+            set
+            {
+                this.frameInterval = value;
+                this.timer.Interval = TimeSpan.FromMilliseconds(value);
+            }
         }
         private void OnTimerTick(object sender, EventArgs e)
         {
