@@ -132,7 +132,8 @@ namespace Editors
         {
             if (this.ServerTaskInput.GetTask() != null)
             {
-                this.ServerTaskReference.Id = this.ServerTaskInput.GetTask().Id;
+                this.ServerTask = this.ServerTaskInput.GetTask();
+                this.ServerTaskReference.Id = this.ServerTask.Id;
             }
         }
 
@@ -295,7 +296,7 @@ namespace Editors
         {
             if (this.CurrentAttachment is IssueAttachment.ServerTaskReference serverTask)
             {
-                // ServerTask is set only by ApplyAttachment for a server task reference.
+                // ServerTask is set by ApplyAttachment for a server task reference and by a task change in the editor.
                 if (this.ServerTask == null)
                     return;
 
