@@ -389,7 +389,11 @@ namespace Editors
             GetCurrentBoard().Sections.Insert(index + 1, view.GetSection());
             
             if (!await RefreshSectionsAsync())
+            {
+                GetCurrentBoard().Sections.RemoveAt(index + 1);
+                GetCurrentBoard().Sections.Insert(index, view.GetSection());
                 return;
+            }
 
             // Child views line up with board sections by index, so the same RemoveAt/Insert pair
             // keeps both lists in step.
@@ -431,7 +435,10 @@ namespace Editors
             GetCurrentBoard().Sections.RemoveAt(index);
             
             if (!await RefreshSectionsAsync())
+            {
+                GetCurrentBoard().Sections.Insert(index, view.GetSection());
                 return;
+            }
 
             // Removing the child at the section's former index keeps the panel aligned with the
             // saved section list.
@@ -506,10 +513,8 @@ namespace Editors
 
             RebuildSections();
 
-            // Unloading, with a null board, leaves the edit mode as it is; only a real load sets
-            // the requested mode.
-            if (board != null)
-                SetExpanded(expanded);
+            // Both loading and unloading set the requested mode, which also updates the controls.
+            SetExpanded(expanded);
         }
 
         protected void RaiseBoardChanged(Board board)
