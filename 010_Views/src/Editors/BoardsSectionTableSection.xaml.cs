@@ -230,6 +230,7 @@ namespace Editors {
             return;
             case 5:
             this.pathBox = ((NameTextBox)(e));
+            this.pathBox.TextChanged += new System.Windows.Controls.TextChangedEventHandler(this.OnPathTextChanged);
             return;
             case 6:
             
