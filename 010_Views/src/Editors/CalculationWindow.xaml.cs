@@ -707,7 +707,7 @@ namespace Editors
           {
             SetEditMode(false);
           }
-          else if (GetActiveModelObject() != action.Table)
+          else if ((chartAction == null) && (GetActiveModelObject() != action.Table))
           {
             SetEditMode(false);
           }
@@ -2975,8 +2975,11 @@ namespace Editors
       {
         table = hasEnabled ? actionsToEnable[0].Table : null;
       }
-      table.Module.CallersRequireRecalculation = true;
-      ModuleBar.SelectModule(table.Module);
+      if (table != null)
+      {
+        table.Module.CallersRequireRecalculation = true;
+        ModuleBar.SelectModule(table.Module);
+      }
 
       // Edit mode survives only when every toggled action is in one table and that table is
       // maximized.
@@ -3967,6 +3970,7 @@ namespace Editors
       metadataPanel_.SetTableControl(GetEditingObject() as WorkspaceTableControl);
       // A new delegate is used each time. Removal works by delegate equality, so ClosePanel can
       // detach it.
+      metadataPanel_.RemoveDatasetChanged(new ObjectEventHandler<IDataset>(OnMetadataDatasetChanged));
       metadataPanel_.AddDatasetChanged(new ObjectEventHandler<IDataset>(OnMetadataDatasetChanged));
       ShowPanel(metadataPanel_);
     }
