@@ -73,7 +73,7 @@ namespace Editors
                 ParameterList.ItemsSource = callError.OverridenParameters;
 
                 // Get name of data server action
-                if (callError.IsInProject(s))
+                if (callError.CalledLocation.IsInProject(s))
                 {
                     TitleText.Text = string.Format(TitleText.Text, callError.CalledLocation.ModuleName);
                 }
