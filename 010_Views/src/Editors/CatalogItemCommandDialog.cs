@@ -527,6 +527,8 @@ namespace Editors
 
                 errorFooter.ShowError(null);
 
+                CancellationTokenSource tokenSource = null;
+
                 try
                 {
                     ShowLoadingOverlay();
@@ -535,13 +537,13 @@ namespace Editors
 
                     // A new token source is made for each call. CancelParameterLoading cancels
                     // only the most recent load.
-                    cancellationTokenSource = new CancellationTokenSource();
+                    tokenSource = cancellationTokenSource = new CancellationTokenSource();
 
-                    var pooledSession = await ServerSessionHub.GetSessionPool().GetOrOpenSessionAsync(ServerLinkManager.GetActiveConnection(), cancellationTokenSource.Token);
+                    var pooledSession = await ServerSessionHub.GetSessionPool().GetOrOpenSessionAsync(ServerLinkManager.GetActiveConnection(), tokenSource.Token);
                     // The entity is read first to find out whether it is a tableau asset result.
                     // Its parameters then come from the filters and not from the entity parameter
                     // call.
-                    var morphItem = await pooledSession.ApiClient.CatalogGetEntity(pooledSession.Session, itemId, true, false, false, false, cancellationTokenSource.Token);
+                    var morphItem = await pooledSession.ApiClient.CatalogGetEntity(pooledSession.Session, itemId, true, false, false, false, tokenSource.Token);
 
                     if (morphItem.IsOk)
                     {
@@ -566,7 +568,7 @@ namespace Editors
                         throw morphItem.ErrorValue;
                     }
 
-                    var result = await pooledSession.ApiClient.CatalogGetEntityParametersAsync(pooledSession.Session, itemId, cancellationTokenSource.Token);
+                    var result = await pooledSession.ApiClient.CatalogGetEntityParametersAsync(pooledSession.Session, itemId, tokenSource.Token);
 
                     if (result.IsOk)
                     {
@@ -597,8 +599,15 @@ namespace Editors
                 finally
                 {
                     Mouse.OverrideCursor = null;
-                    ShowBusyIndicator();
+                    HideBusyIndicator();
                     SetControls();
+
+                    if (cancellationTokenSource == tokenSource)
+                    {
+                        cancellationTokenSource = null;
+                    }
+
+                    tokenSource?.Dispose();
                 }
             }
         }
