@@ -150,8 +150,8 @@ namespace Editors
             try
             {
                 // Browsing stays disabled while the server session is opened so a second click
-                // cannot start another open. On a failure before it is re-enabled, it stays
-                // disabled.
+                // cannot start another open. On a failure before it is re-enabled, the catch
+                // blocks re-enable it.
                 this.ProjectPathBox.SetBrowseEnabled(false);
                 IPooledSession session = await ServerSessionHub.GetSessionPool().GetOrOpenSessionAsync(ServerLinkManager.GetCurrentServer(), CancellationToken.None);
                 BrowseContext context = new BrowseContext(session.Connector, session.ApiClient, session.Session, true, null);
@@ -168,10 +168,12 @@ namespace Editors
             }
             catch (OperationCanceledException)
             {
+                this.ProjectPathBox.SetBrowseEnabled(true);
                 return string.Empty;
             }
             catch (Exception ex)
             {
+                this.ProjectPathBox.SetBrowseEnabled(true);
                 DialogHelper.ShowError(ex.Message, (DependencyObject)this);
                 return string.Empty;
             }
