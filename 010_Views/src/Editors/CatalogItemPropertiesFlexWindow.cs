@@ -127,7 +127,7 @@ namespace Editors
 			// edits intact, so the user can retry.
 			if (await UpdateCatalogItem())
 			{
-				Close();
+				DialogResult = true;
 			}
 		}
 
