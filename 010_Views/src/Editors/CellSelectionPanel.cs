@@ -75,7 +75,7 @@ namespace Editors {
         /// The loaded baseline becomes the current set again and pending removals are dropped.
         /// </summary>
         public void Commit() {
-            additionDict = originalDict;
+            additionDict = new ReplaceSet(originalDict);
             removedValuesDict = new ReplaceSet();
 
             cellListView.abge();
