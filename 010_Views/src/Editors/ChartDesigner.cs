@@ -126,8 +126,11 @@ namespace Editors
 		
 		private void OnEditCategoryClicked (object sender, RoutedEventArgs v)
 		{
-			// Only the first category is edited, so this throws if the chart has no categories.
-			bmf ().drs (new CategoryEditor (GetChart ().Categories[0]));
+			// Only the first category is edited; nothing happens if the chart has no categories.
+			var categories = GetChart ().Categories;
+			if (categories.Count == 0)
+				return;
+			bmf ().drs (new CategoryEditor (categories[0]));
 		}
 		
 		private void OnSeriesChanged (object sender, EventArgs v)
