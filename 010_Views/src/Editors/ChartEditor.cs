@@ -33,10 +33,10 @@ namespace Editors {
         
         public void ShowAction(CategoryEditorBase e) {
             // Detaches the change handler from the outgoing page so its later edits stop
-            // recalculating the workflow through this panel. The state handler added below is
-            // never detached.
+            // recalculating the workflow through this panel. The state handler is detached as well.
             if ((null != this.GetCurrentAction())) {
                 this.GetCurrentAction().RemoveChangedHandler(new System.EventHandler(this.OnContentChanged));
+                this.GetCurrentAction().RemoveStateChangedHandler(new System.EventHandler(this.OnStateChanged));
             }
             // The page gets its editor before it is placed in the slot and refreshed, since it may
             // call back into this panel.
