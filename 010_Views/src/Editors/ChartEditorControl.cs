@@ -150,8 +150,8 @@ namespace Editors
             binder = new ChartDataBinder(GetController(), chartCore);
             
             legend.BindModel(this);
-            // The toggle handlers are attached here, so each call to Bind adds another pair and
-            // Expanded/Collapsed would then fire once per Bind.
+            // The toggle handlers are attached here; any pair from an earlier Bind is detached
+            // first, so Expanded/Collapsed fire once per toggle.
             InitializeLegendToggle();
             GetController().SetSelectedItem(null);
         }
@@ -570,6 +570,8 @@ namespace Editors
             // event.
             WpfUtil.SetVisibility(GetChart().IsLegendExpanded, legend);
             legendToggle.SetExpanded(GetChart().IsLegendExpanded);
+            legendToggle.Expanded -= new EventHandler(LegendToggle_Expanded);
+            legendToggle.Collapsed -= new EventHandler(LegendToggle_Collapsed);
             legendToggle.Expanded += new EventHandler(LegendToggle_Expanded);
             legendToggle.Collapsed += new EventHandler(LegendToggle_Collapsed);
         }
