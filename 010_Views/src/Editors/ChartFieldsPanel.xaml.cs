@@ -193,9 +193,8 @@ namespace Editors
 
 		private void menuItemSeriesHide_Click(object sender, RoutedEventArgs e)
 		{
-			// Removes the controller's current object, not the series panel's selection, and casts
-			// it to Series.
-			GetModel().RemoveSeries((Series)GetController().ezq());
+			// Removes the series selected in the series panel.
+			GetModel().RemoveSeries((Series)SeriesPanel.ejk());
 		}
 		/// <summary>
 		/// Wired to the category menu's Opened event: the Color item shows only when the model has
