@@ -364,7 +364,7 @@ namespace Editors
 
         public void RefreshContent()
         {
-            this.contentControl.ToggleLegend(false);
+            this.Refresh();
         }
 
         public override Morph.CSContracts.Actions.ActionBase Action
