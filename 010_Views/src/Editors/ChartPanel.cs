@@ -61,6 +61,7 @@ namespace Editors {
                         .AddTextChangedHandler(LabelTextChanged);
                 }
             }
+            categoryList.EndUpdate();
             seriesList.BeginUpdate();
             foreach (Series series in GetChart().Series) {
                 ((ItemPanelBase)seriesList).AddItem(
@@ -73,6 +74,7 @@ namespace Editors {
                     null,
                     null);
             }
+            seriesList.EndUpdate();
         }
 
         /// <summary>
