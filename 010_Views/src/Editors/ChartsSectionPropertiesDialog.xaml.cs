@@ -93,7 +93,9 @@ namespace Editors
 
                 // With no catalog item this passes null, which leaves the path box showing no
                 // path.
-                this.SetDatasetSourcePath(this.catalogItem?.FullPath);
+                this.SetDatasetSourcePath(this.GetDatasetSource() == ChartsSectionSource.FromCatalog
+                    ? this.catalogItem?.FullPath
+                    : _dsetPath);
             }
             else
             {
