@@ -126,11 +126,11 @@ namespace Editors
 
                 case 2:
                     closeButton = (Button) s;
+                    closeButton.Click += new RoutedEventHandler(AcceptButton_Click);
                     break;
 
                 case 3:
                     cancelButton = (Button) s;
-                    cancelButton.Click += new RoutedEventHandler(AcceptButton_Click);
                     break;
 
                 default:
