@@ -127,6 +127,7 @@ namespace Editors
             string columnName = this.ColumnName;
             bool useValues = this.UseValues;
             CancellationToken changeFieldTaskCancelToken = this._changeFieldTask.Token;
+            Field valueField = null;
 
             try
             {
@@ -137,7 +138,7 @@ namespace Editors
                     // First throws if no field has that name; the catch blocks below turn the
                     // exception into a message.
                     Field sourceField = this._metaDataset.Dataset.Fields.First(fieldFinder);
-                    this._valueField = sourceField.Filter(filterText, useValues, changeFieldTaskCancelToken);
+                    valueField = sourceField.Filter(filterText, useValues, changeFieldTaskCancelToken);
                 }, changeFieldTaskCancelToken);
             }
             catch (OperationCanceledException)
@@ -167,6 +168,13 @@ namespace Editors
                 this.ShowMessage(e1.Message);
                 return;
             }
+
+            if (changeFieldTaskCancelToken.IsCancellationRequested)
+            {
+                return;
+            }
+
+            this._valueField = valueField;
 
             if (this._valueField != null)
             {
