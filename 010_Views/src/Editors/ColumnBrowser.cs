@@ -301,6 +301,11 @@ namespace Editors
 		{
 			try
 			{
+				if (e.LeftButton != MouseButtonState.Pressed)
+				{
+					return;
+				}
+
 				// The sender must be a QueryItemView whose Tag is a QueryBuilderItem, as the item
 				// template binds it. Any other sender throws and is reported through ErrorRaised.
 				QueryItemView item = (QueryItemView)sender;
