@@ -32,6 +32,9 @@ namespace Editors
             {
                 if(item.gib() == AxisKind.Row)
                 {
+                    if(insertAfter) index++;
+                    // ChangeIndex removes the row first, so a row moved down lands one place higher.
+                    if(bic().Rows.Names.ToList().IndexOf(item.ColumnName) < index) index--;
                     bic().Rows.ChangeIndex(item.ColumnName, index);
                     bid();
                 }
