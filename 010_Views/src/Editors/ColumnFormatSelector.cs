@@ -33,6 +33,8 @@ namespace Editors
             AddFormatChanged(new EventHandler(OnAnyFormatChanged));
 
             Unloaded += OnUnloaded;
+
+            Loaded += OnLoaded;
         }
 
         static ColumnFormatSelector()
@@ -160,9 +162,16 @@ namespace Editors
             {
                 isBordered_ = value;
 
-                // Re-applies the template so that the caption button's border picks up the new
+                // Applies the template if needed, then sets the caption button's border to the new
                 // value.
                 ApplyTemplate();
+
+                ToggleButton columnCaptionButton = (ToggleButton)GetTemplateChild(Res.WorkspaceTableControlColumnCaptionButtoName);
+
+                if (columnCaptionButton != null)
+                {
+                    columnCaptionButton.BorderThickness = new Thickness(isBordered_ ? 1 : 0);
+                }
             }
         }
 
@@ -226,6 +235,16 @@ namespace Editors
         protected static void RaiseFormatChanged(object sender, EventArgs e)
         {
             formatChanged_?.Invoke(sender, e);
+        }
+
+        void OnLoaded(object sender, RoutedEventArgs e)
+        {
+            // Removing first keeps a single subscription when the constructor already added it.
+            RemoveFormatChanged(new EventHandler(OnAnyFormatChanged));
+
+            AddFormatChanged(new EventHandler(OnAnyFormatChanged));
+
+            UpdateSelection();
         }
 
         void OnUnloaded(object sender, RoutedEventArgs e)
