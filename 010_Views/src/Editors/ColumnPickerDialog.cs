@@ -137,6 +137,7 @@ namespace Editors
             listRadio.Content = string.Format(listRadio.Content.ToString(), GetObjectNoun().ToLower());
             newValueRadio.Content = string.Format(newValueRadio.Content.ToString(), GetObjectNoun().ToLower());
 
+            newValueBox.Text = GetInitialNewValue();
             RefreshList();
         }
 
@@ -145,14 +146,14 @@ namespace Editors
         /// </summary>
         private void RefreshList()
         {
+            string selected = choiceList.SelectedItem as string ?? GetResultValue();
             choiceList.ItemsSource = FilterChoices(GetChoices(), filterBox.Text);
             // ShowPicker may pass a null selected value. If the value is filtered out of the list,
             // nothing ends up selected.
-            if (GetResultValue() != null)
+            if (selected != null)
             {
-                choiceList.SelectedItem = GetResultValue();
+                choiceList.SelectedItem = selected;
             }
-            newValueBox.Text = GetInitialNewValue();
             UpdateControls();
         }
 
