@@ -213,7 +213,7 @@ namespace Editors
                 }
                 else if (command == "MisMatchCountTag")
                 {
-                    extraText = string.Format("Match Count of '{0}'", this.TextColumnName, this.ColumnProfile.MaxTextLength);
+                    extraText = string.Format("Mismatch Count of '{0}'", this.TextColumnName, this.ColumnProfile.MaxTextLength);
                 }
 
                 // Copy extra text to clipboard
@@ -232,6 +232,7 @@ namespace Editors
             this.TextColumnName = textColumnName;
             this.CancelLoading();
             this.ClearRows();
+            this.Content = ScrollView;
 
             var firstOutputMetaDataset = action.FirstOutput;
 
@@ -255,11 +256,14 @@ namespace Editors
                         // is cancelled.
                         Mouse.OverrideCursor = Cursors.Wait;
                         var field = textColumn.Value;
-                        this.LoadCancellationTokenSource = new CancellationTokenSource();
+                        var loadCancellationTokenSource = new CancellationTokenSource();
+                        this.LoadCancellationTokenSource = loadCancellationTokenSource;
                         // The token is passed both to GetProfile and to Task.Run, so cancellation
                         // works before the task starts and while it runs; either way it lands in
                         // the empty catch below.
-                        this.ColumnProfile = await Task.Run(() => field.GetProfile(this.LoadCancellationTokenSource.Token), this.LoadCancellationTokenSource.Token);
+                        var profile = await Task.Run(() => field.GetProfile(loadCancellationTokenSource.Token), loadCancellationTokenSource.Token);
+                        loadCancellationTokenSource.Token.ThrowIfCancellationRequested();
+                        this.ColumnProfile = profile;
 
                         ColumnFormat format = field.MetaColumn.Format;
                         var toolTip = StringTable.Get(1647282417);
@@ -332,6 +336,7 @@ namespace Editors
                 // Show the pending message while the profile is still being computed
                 if (!cancellationToken.IsCancellationRequested)
                 {
+                    WpfUtil.SetVisibility(true, new UIElement[] { TitleTextBlock });
                     this.Content = TitleTextBlock;
                 }
             }
