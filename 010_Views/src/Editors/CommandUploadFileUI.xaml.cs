@@ -36,7 +36,7 @@ namespace Editors {
                 changes.Change(this.GetCommand(), "LocalFilePath", this.GetCommand().LocalFilePath, this.GetLocalFilePath());
 
             if (!this.GetRemoteFolderPath().Equals(this.GetCommand().RemoteFolderPath))
-                changes.Change(this.GetCommand(), "RemoteFilePath", this.GetCommand().RemoteFolderPath, this.GetRemoteFolderPath());
+                changes.Change(this.GetCommand(), "RemoteFolderPath", this.GetCommand().RemoteFolderPath, this.GetRemoteFolderPath());
 
             if (this.GetFileExistsOption() != this.GetCommand().FileExistsOption)
                 changes.Change(this.GetCommand(), "FileExistsOption", this.GetCommand().FileExistsOption, this.GetFileExistsOption());
