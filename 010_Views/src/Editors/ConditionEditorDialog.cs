@@ -129,7 +129,8 @@ namespace Editors
 		private void d_NewColumnOptionsControl ()
 		{
 			// With a null or empty Columns list the filter never runs, so d_allowedColumns stays
-			// null until a search runs.
+			// empty until a search runs.
+			d_allowedColumns = new List<ConditionColumn> ();
 			if (!CollectionUtil.IsListNullOrEmpty (this.Columns))
 			{
 				this.FilterColumns (String.Empty);
