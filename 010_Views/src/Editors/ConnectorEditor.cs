@@ -72,14 +72,11 @@ namespace Editors
       {
          try
          {
-            // The whole panel is disabled while the test runs. TestConnection is async void and
-            // returns at its first await, so the panel is enabled again right away and its later
-            // exceptions never reach this catch.
+            // The whole panel is disabled while the test runs. TestConnection is async void, so it
+            // enables the panel again when it finishes and reports its own exceptions.
             IsEnabled = false;
 
             TestConnection();
-
-            IsEnabled = true;
          }
          catch (Exception ex)
          {
@@ -149,28 +146,44 @@ namespace Editors
 
       private async void TestConnection()
       {
-         // Passing true skips the name check, so a connection can be tested before it is named.
-         if (!ExtraPropertiesAreSaved(true))
-            return;
+         try
+         {
+            // Passing true skips the name check, so a connection can be tested before it is named.
+            if (!ExtraPropertiesAreSaved(true))
+               return;
 
-         BusyIndicator.act("Testing connection, this may take a while...", 500);
+            BusyIndicator.act("Testing connection, this may take a while...", 500);
 
-         string errorMessage = string.Empty;
+            string errorMessage = string.Empty;
 
-         // Tests against a fresh connector filled from the editor, leaving the edited connector
-         // untouched.
-         DbDataConnectorBase dataConnector = DbDataConnectorBase.Create(SelectedDataConnectorType.Name);
-         dataConnector.Repository = AppActions.iim();
-         _dataConnectorUserControl.ApplyTo(dataConnector);
-         errorMessage = await Task.Run(() => dataConnector.TestConnection());
+            try
+            {
+               // Tests against a fresh connector filled from the editor, leaving the edited connector
+               // untouched.
+               DbDataConnectorBase dataConnector = DbDataConnectorBase.Create(SelectedDataConnectorType.Name);
+               dataConnector.Repository = AppActions.iim();
+               _dataConnectorUserControl.ApplyTo(dataConnector);
+               errorMessage = await Task.Run(() => dataConnector.TestConnection());
+            }
+            finally
+            {
+               // The finally block ends the busy indicator even when the test throws.
+               BusyIndicator.act();
+            }
 
-         // There is no finally here, so if the test throws, this line is never reached.
-         BusyIndicator.act();
-
-         if (string.IsNullOrEmpty(errorMessage))
-            MessageBoxUtil.InformationMessageBox("Connection without errors.");
-         else
-            MessageBoxUtil.ErrorMessageBox("Connection faced the following problems:\r\n" + errorMessage);
+            if (string.IsNullOrEmpty(errorMessage))
+               MessageBoxUtil.InformationMessageBox("Connection without errors.");
+            else
+               MessageBoxUtil.ErrorMessageBox("Connection faced the following problems:\r\n" + errorMessage);
+         }
+         catch (Exception ex)
+         {
+            RaiseError(ex);
+         }
+         finally
+         {
+            IsEnabled = true;
+         }
       }
 
       /// <summary>
