@@ -152,6 +152,7 @@ namespace Editors
                     this.dbPropertiesControl.SetDatabaseNamesLoader(new System.Func<System.Threading.Tasks.Task<System.Collections.Generic.List<string>>>(this.LoadDatabaseNamesAsync));
                     this.dbPropertiesControl.SetConnector((Morph.CSContracts.DataConnectors.DbDataConnectorBase)this.connector);
                     this.dbPropertiesControl.ShowProperties();
+                    this.UpdateTestVisibility();
                 }
             }
             else {
@@ -191,9 +192,10 @@ namespace Editors
             }
         }
         /// <summary>
-        /// async void: errors after the first await do not reach OnTestClick's catch.
+        /// async void: errors do not reach OnTestClick's catch, so they are handled here.
         /// </summary>
         private async void TestConnection() {
+            try {
             // The name check is skipped, so a connection can be tested before it has a name.
             if (this.ValidateInput(true) == false) {
                 return;
@@ -215,6 +217,11 @@ namespace Editors
             }
             else if (this.propertiesControl != null) {
                 await this.propertiesControl.Test();
+            }
+            }
+            catch (System.Exception error) {
+                BusyIndicator.Hide();
+                this.ShowException(error);
             }
         }
         private bool Save() {
@@ -279,9 +286,13 @@ namespace Editors
         }
         private void UpdateTestVisibility() {
             // Only the general properties control decides whether Test is visible, using its
-            // CanTest; for database types the button stays visible.
+            // CanTest; for database types the button is shown again.
             if (this.propertiesControl != null) {
                 Morph.CSContracts.Util.WpfUtil.SetVisibility(this.propertiesControl.CanTest,
+                    this.testButtonPanel);
+            }
+            else {
+                Morph.CSContracts.Util.WpfUtil.SetVisibility(true,
                     this.testButtonPanel);
             }
         }
