@@ -172,10 +172,11 @@ namespace Editors
 						this.dispatcher = null;
 					}
 				}
-				catch (Exception)
+				catch (Exception ex)
 				{
 					this.reader = null;
 					this.dispatcher = null;
+					this.ReportException(ex);
 				}
 				this.resultGrid.gud(true, true);
 				this.resultGrid.gue("Load a table or a view");
