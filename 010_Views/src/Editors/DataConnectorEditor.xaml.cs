@@ -146,6 +146,12 @@ namespace Editors
 
 		void BaseDialogWindowLoad ( object sender , RoutedEventArgs e )
 		{
+			if ( !GetConnector().IsEditable )
+			{
+				DialogResult = false;
+				return;
+			}
+
 			if ( !this.ApplyChanges() )
 			{
 				return;
