@@ -592,11 +592,12 @@ namespace Editors
                 foreach (var item in doc.Root.Elements())
                 {
                     var created = DataConnectorBase.Create(item.Name.ToString(), System.Guid.Empty);
-                    created.Read(item);
                     if (created is null)
                     {
                         continue;
                     }
+
+                    created.Read(item);
 
                     created.Name = NameUniquifier.MakeUnique(created.Name, localNames, false);
                     // Runs before the import callback, so the host is always shown a detached
