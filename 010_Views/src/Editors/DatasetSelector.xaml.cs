@@ -173,8 +173,8 @@ namespace Editors
                     ? new WorkspaceId.NamedWorkspace(selectedWorkspace)
                     : WorkspaceId.My;
 
-                // The wait cursor is cleared after the await and in the general error handler, but
-                // not when the query is cancelled.
+                // The wait cursor is cleared after the await, in the general error handler and
+                // when the query is cancelled.
                 Mouse.OverrideCursor = Cursors.Wait;
 
                 var result = await pbuih.GetDatasetsListAsync(workspaceId, cts?.Token ?? CancellationToken.None);
@@ -196,6 +196,7 @@ namespace Editors
             catch (OperationCanceledException)
             {
                 // Cancelling does not end as an error.
+                Mouse.OverrideCursor = null;
             }
             catch (Exception exc)
             {
