@@ -78,9 +78,13 @@ namespace Editors
 
 		public void SetSelection(WorkspaceView2 value)
 		{
+			if (_selection != null)
+			{
+				_selection.ContentChanged -= new EventHandler(this.SelectionContentChangedHandler);
+			}
 			_selection = value;
-			// The handler is added every time this is called and is never removed, so setting the
-			// same view twice refreshes the editor twice per change.
+			// The handler is removed from the previous view before it is added here, so each
+			// change refreshes the editor once.
 			_selection.ContentChanged += new EventHandler(this.SelectionContentChangedHandler);
 		}
 
