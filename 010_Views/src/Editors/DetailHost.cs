@@ -108,12 +108,18 @@ namespace Editors
         /// <param name="value">The workspace we're showing.</param>
         public void SetState(WorkspaceView value)
         {
+            if (workspaceView != null)
+            {
+                workspaceView.ModelChanged -= OnWorkspaceModelChanged;
+            }
             workspaceView = value;
             // Each model change triggers Refresh, which respects the suppression flag.
-            workspaceView.ModelChanged += (s, e) =>
-            {
-                Refresh();
-            };
+            workspaceView.ModelChanged += OnWorkspaceModelChanged;
+        }
+
+        private void OnWorkspaceModelChanged(object sender, EventArgs e)
+        {
+            Refresh();
         }
 
         /// <summary>
@@ -839,6 +845,10 @@ namespace Editors
         /// </summary>
         public void Dispose()
         {
+            if (workspaceView != null)
+            {
+                workspaceView.ModelChanged -= OnWorkspaceModelChanged;
+            }
             GetContent()?.Dispose();
         }
 
