@@ -65,8 +65,9 @@ namespace Editors
             if (CodePageCombo.SelectedIndex == 0)
                 return null;
 
-            // Throws if index 1 is chosen but no row is selected.
-            return ((System.Text.EncodingInfo)EncodingList.GetSelectedItem()).CodePage;
+            // If index 1 is chosen but no row is selected, the code page that was set is returned.
+            var selectedItem = EncodingList.GetSelectedItem() as System.Text.EncodingInfo;
+            return selectedItem != null ? selectedItem.CodePage : this.preselectedCodePage;
         }
 
         public void SetSelectedCodePage(int? codePage)
@@ -75,18 +76,18 @@ namespace Editors
 
             if (this.preselectedCodePage.HasValue)
             {
-                CodePageCombo.SelectedIndex = 1;
                 // A code page with no match in GetEncodings selects null, and more than one match
                 // makes SingleOrDefault throw.
                 EncodingList.SetSelectedItem(EncodingList.GetItems().Cast<System.Text.EncodingInfo>().SingleOrDefault(m => m.CodePage == preselectedCodePage));
                 EncodingList.ShowItem(EncodingList.GetSelectedItem(), false);
+                CodePageCombo.SelectedIndex = 1;
             }
             else
             {
-                CodePageCombo.SelectedIndex = 0;
                 // Selects the first row so that switching the combo to index 1 later still has an
                 // encoding behind it.
                 EncodingList.SetSelectedItem(EncodingList.GetItems()[0]);
+                CodePageCombo.SelectedIndex = 0;
             }
         }
 
