@@ -93,10 +93,10 @@ namespace Editors
                 return null;
             }
 
-            // Throws if no list item is selected while option 1 is chosen, since the cast result
-            // is read without a null check.
-            var selectedItem = (EncodingInfo)this.encodingList.ofy();
-            return selectedItem.CodePage;
+            // If no list item is selected while option 1 is chosen, the code page that was set
+            // is returned.
+            var selectedItem = this.encodingList.ofy() as EncodingInfo;
+            return selectedItem != null ? selectedItem.CodePage : this.selectedCodePage;
         }
 
         /// <summary>
