@@ -2,6 +2,8 @@ using System.Windows.Data;
 using Morph.CSContracts.Util;
 using System;
 using System.Globalization;
+using System.ComponentModel;
+using System.Reflection;
 
 namespace Editors
 {
@@ -17,11 +19,21 @@ namespace Editors
       }
 
       /// <summary>
-      /// Convert calls ToString on the value, so it gives the enum name, not its description, and a
-      /// null value throws.
+      /// Convert gives the enum description when the member has one, otherwise ToString on the value;
+      /// a null value throws.
       /// </summary>
       public object ToDisplayText(object aValue)
       {
+         if (aValue is Enum)
+         {
+            FieldInfo field = aValue.GetType().GetField(aValue.ToString());
+            if (field != null)
+            {
+               DescriptionAttribute attr = (DescriptionAttribute)Attribute.GetCustomAttribute(field, typeof(DescriptionAttribute));
+               if (attr != null)
+                  return attr.Description;
+            }
+         }
          return aValue.ToString();
       }
 
