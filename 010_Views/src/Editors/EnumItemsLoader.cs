@@ -30,11 +30,12 @@ namespace Editors
 
         public TCollection CreateEnumCollection<T, TCollection>() where TCollection : EnumCollection<T>, new()
         {
-            // Casting an index to T matches only when the enum values run 0, 1, 2 in declaration
-            // order. TCollection needs a constructor that takes an IEnumerable of T.
+            // Checked indexes are mapped through Enum.GetValues order, matching LoadEnumItems.
+            // TCollection needs a constructor that takes an IEnumerable of T.
+            T[] values = (T[])Enum.GetValues(typeof(T));
             return (TCollection)Activator.CreateInstance(
                 typeof(TCollection),
-                new object[] { this.GetCheckedIndexes().Cast<T>() });
+                new object[] { this.GetCheckedIndexes().Cast<int>().Select(i => values[i]) });
         }
     }
 }
