@@ -187,6 +187,7 @@ namespace Editors
                 case ParquetExportType.UInt32: unsigned = true; return ApacheParquetColumnType.Integer;
                 case ParquetExportType.Int32: return ApacheParquetColumnType.Integer;
                 case ParquetExportType.UInt64: unsigned = true; return ApacheParquetColumnType.Integer;
+                case ParquetExportType.Int64: return ApacheParquetColumnType.Integer;
                 case ParquetExportType.Float: return ApacheParquetColumnType.Float;
                 case ParquetExportType.Double: return ApacheParquetColumnType.Double;
                 case ParquetExportType.String: return ApacheParquetColumnType.String;
