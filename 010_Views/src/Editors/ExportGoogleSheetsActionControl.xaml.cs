@@ -79,7 +79,7 @@ namespace Editors
             // The option is an enum, so it is compared with != rather than Equals.
             if (this.WhatIfSheetWithThisName() != this.GetDefinition().SpreadsheetExistsOption)
             {
-                diff.AddUiItemDiff("If the selected file and sheet exists", this.GetDefinition().SpreadsheetExistsOption, this.WhatIfSheetWithThisName());
+                diff.AddUiItemDiff(this.GetDefinition(), "If the selected file and sheet exists", this.GetDefinition().SpreadsheetExistsOption, this.WhatIfSheetWithThisName());
             }
 
             if (!this.TheSheetName().Equals(this.GetDefinition().SheetName))
