@@ -115,8 +115,10 @@ namespace Editors {
         /// </summary>
         public void RebuildRows() {
             panelFields.Children.Clear();
-            foreach (string fieldName in fields) {
-                AddFieldControl(fieldName);
+            if (fields != null) {
+                foreach (string fieldName in fields) {
+                    AddFieldControl(fieldName);
+                }
             }
             RefreshAddRemoveButtomStatus();
         }
@@ -145,15 +147,16 @@ namespace Editors {
         private void RefreshAddRemoveButtomStatus() {
             // Adding is allowed only for a calculated dataset and while there are fewer entries
             // than dataset fields, for example 3 entries of 3 fields disables it.
-            addFieldButton.IsEnabled = Morph.CSContracts.MetaDataset.IsCalculated(GetMetaDataset()) && GetValues().Count < GetMetaDataset().Dataset.Fields.Count();
-            editListButton.IsEnabled = GetValues().Count > 1;
+            int count = GetValues() != null ? GetValues().Count : 0;
+            addFieldButton.IsEnabled = Morph.CSContracts.MetaDataset.IsCalculated(GetMetaDataset()) && count < GetMetaDataset().Dataset.Fields.Count();
+            editListButton.IsEnabled = count > 1;
             // Only the first row's remove button is toggled, so the first entry cannot be removed
             // while it is the only one; other rows keep their buttons enabled.
             System.Windows.Controls.DockPanel dockpanelField = panelFields.Children.OfType<System.Windows.Controls.DockPanel>().FirstOrDefault();
             if (IsEditable && dockpanelField != null) {
                 Morph.Controls.ImageButton btnRemove = dockpanelField.Children.OfType<Morph.Controls.ImageButton>().FirstOrDefault();
                 if (btnRemove != null) {
-                    Morph.CSContracts.Util.WpfUtil.EnableControls(GetValues().Count > 1, new System.Windows.UIElement[] { btnRemove });
+                    Morph.CSContracts.Util.WpfUtil.EnableControls(count > 1, new System.Windows.UIElement[] { btnRemove });
                 }
             }
         }
