@@ -79,6 +79,7 @@ namespace Editors
         void SetupDataGrid()
         {
             valueGrid.ApplyDisplayFlags(true, true);
+            valueGrid.GetColumns().Clear();
             valueGrid.GetColumns().Add(new DataGridColumn(FieldName)); // add the FieldName column explicitly always
 
             ColumnFormat = ContractsUtil.GetColumnFormat(Action.FirstOutput, FieldName);
@@ -137,6 +138,9 @@ namespace Editors
             var fieldName = FieldName;
             var searchValues = nameBox.Text;
             var token = cts.Token;
+            var indicatorCts = cts2;
+            var result = disableFilterQuery ? null : Result;
+            IList<Cell> values = null;
 
             // Recorded so that an ExpressionChanged event carrying unchanged text does not start a
             // new evaluation.
@@ -150,12 +154,12 @@ namespace Editors
                     {
                         var model = new Model(Action.Module);
                         var fieldsResult = ExpressionFilter.RunWith(FSharpOption<ActionBase>.None, expression, model, Action.FirstOutput.Dataset, token).Fields;
-                        Result = fieldsResult.SingleOrDefault(f => f.Name == fieldName);
+                        result = fieldsResult.SingleOrDefault(f => f.Name == fieldName);
                     }
 
-                    if (Result != null)
+                    if (result != null)
                     {
-                        var Results = new Projection<Cell>(Result.GetUniqueValues(token));
+                        var Results = new Projection<Cell>(result.GetUniqueValues(token));
 
                         if (!string.IsNullOrEmpty(searchValues))
                         {
@@ -167,7 +171,7 @@ namespace Editors
                         {
                             Results.ClearFilter();
                         }
-                        Values = Results;
+                        values = Results;
                     }
                 }, token);
             }
@@ -197,9 +201,21 @@ namespace Editors
                 DisplayError(ex.Message);  // display exception
                 return;
             }
+            finally
+            {
+                indicatorCts.Cancel();
+            }
 
-            // Values keeps its last assignment when Result is null, so the previous row count can
-            // remain.
+            if (token.IsCancellationRequested)
+            {
+                return;
+            }
+
+            Result = result;
+            Values = values;
+
+            // Values is null when Result is null, so the grid keeps the zero row count set
+            // above.
             if (Values != null)
             {
                 valueGrid.SetRowCount(Values.Count);
@@ -210,7 +226,7 @@ namespace Editors
             ShowResults();
             // Cancelling here stops the pending delay from showing the indicator after the results
             // are already visible.
-            cts2.Cancel();
+            indicatorCts.Cancel();
         }
 
         /// <summary>
