@@ -42,7 +42,7 @@ namespace Editors
             // change.
             if (!Enumerable.SequenceEqual<FileColumn>(GetListCommand().Columns, GetColumns()))
             {
-                changes.RecordChange(GetListCommand(), "Column", GetListCommand().Columns, GetColumns());
+                changes.RecordChange(GetListCommand(), "Columns", GetListCommand().Columns, GetColumns());
             }
         }
 
