@@ -125,6 +125,7 @@ namespace Editors
                 this.suppressTextChanged = true;
                 this.Text = this.pendingText;
                 this.suppressTextChanged = false;
+                this.pendingText = string.Empty;
             }
         }
         /// <summary>
