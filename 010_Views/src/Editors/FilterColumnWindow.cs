@@ -116,6 +116,7 @@ internal sealed partial class FilterColumnWindow : System.Windows.Window {
     public void LoadAction(Morph.CSContracts.Actions.ActionBase e, string s) {
       Action = e;
       ColumnName = s;
+      boundPanels.Clear();
       MessageBox.Text = string.Empty;
       if (string.IsNullOrEmpty(ColumnName)) {
         MessageBox.Text = StringTable.Get(1647196655);
