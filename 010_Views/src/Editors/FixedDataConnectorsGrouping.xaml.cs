@@ -68,6 +68,7 @@ namespace Editors
             classFilterBox.SelectedIndex = 0;
 
             Loaded += OnLoaded;
+            Unloaded += OnUnloaded;
         }
 
         /// <summary>
@@ -81,7 +82,7 @@ namespace Editors
         }
 
         /// <summary>
-        /// The clipboard subscription is made on Loaded, and there is no matching unsubscribe. If
+        /// The clipboard subscription is made on Loaded and removed on Unloaded. If
         /// the control is loaded again, it subscribes again.
         /// </summary>
         private void OnLoaded(object sender, RoutedEventArgs e)
@@ -89,6 +90,11 @@ namespace Editors
             RefreshConnectors();
             UpdateControls();
             AppActions.iif().fjr().ClipboardChanged += new EventHandler(OnClipboardChanged);
+        }
+
+        private void OnUnloaded(object sender, RoutedEventArgs e)
+        {
+            AppActions.iif().fjr().ClipboardChanged -= new EventHandler(OnClipboardChanged);
         }
 
         /// <summary>
@@ -127,13 +133,16 @@ namespace Editors
             }
 
             // For ungrouped connectors, all entries with a null DisplayType fall into a single
-            // group. Only the first of them gets a menu item.
+            // group. Each of them gets a menu item.
             foreach (IGrouping<string, ConnectorInfo> group in connectorGroups.Where(g => g.Key == null).OrderBy(g => g.Key))
             {
-                MenuItem connectorMenuItem = new MenuItem{Header = Morph.CSContracts.Util.WpfUtil.RemoveMnemonic(group.First().DisplayName), Tag = group.First()};
-                connectorMenuItem.Click += new RoutedEventHandler(OnAddMenuItemClick);
+                foreach (ConnectorInfo connectorInfo in group)
+                {
+                    MenuItem connectorMenuItem = new MenuItem{Header = Morph.CSContracts.Util.WpfUtil.RemoveMnemonic(connectorInfo.DisplayName), Tag = connectorInfo};
+                    connectorMenuItem.Click += new RoutedEventHandler(OnAddMenuItemClick);
 
-                menuItems.Add(connectorMenuItem);
+                    menuItems.Add(connectorMenuItem);
+                }
             }
         }
 
