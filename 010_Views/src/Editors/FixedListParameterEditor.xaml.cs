@@ -31,8 +31,8 @@ namespace Editors
         {
             // Numeric detection is on only when the owner is a NumericValuesTreatmentEditor set to
             // IntelligentlyDetect; with any other owner, numericValuesTreatmentEditor is null and
-            // this line throws.
-            return this.ViewModel.Validate(e, false, null, this.numericValuesTreatmentEditor.GetSelectedOption() == NumericValuesTreatmentOption.IntelligentlyDetect);
+            // detection is off.
+            return this.ViewModel.Validate(e, false, null, this.numericValuesTreatmentEditor?.GetSelectedOption() == NumericValuesTreatmentOption.IntelligentlyDetect);
         }
 
         public override void SaveValue()
