@@ -56,13 +56,18 @@ namespace Editors
 
         private void dje_zNW8XMNTH3DW5843LPR94F_ejd(object e, System.Windows.RoutedEventArgs s) => OnSubmitRequested(EventArgs.Empty);
 
-        private void dje_zNCCBHGLLFJKWGZA_ejd(object e, System.Windows.RoutedEventArgs s) => GetColumns().Add(new FixedWidthColumn());
+        private void dje_zNCCBHGLLFJKWGZA_ejd(object e, System.Windows.RoutedEventArgs s)
+        {
+            GetColumns().Add(new FixedWidthColumn());
+            UpdateEmptyState();
+        }
 
         private void dje_zVWKHZP9D93VFL9A_ejd(object e, System.Windows.RoutedEventArgs s)
         {
             var d = (FixedWidthColumn)((Morph.Controls.ImageButton)e).Tag;
             OnColumnChanged(d);
             GetColumns().Remove(d);
+            UpdateEmptyState();
         }
 
         public void FillRowTexts(List<string> e, bool s)
