@@ -152,6 +152,11 @@ namespace Editors
         {
             // The selected row is the tuple built in FillGrid; Item5 is the transformation itself.
             var tuple = (Tuple<ImageSource, string, string, string, TransformationBase>)this.TransformationGrid.SelectedItem;
+            if (tuple == null)
+            {
+                return;
+            }
+
             AppActions.GetTransformationDetailsWindow().Update(tuple.Item5);
         }
 
