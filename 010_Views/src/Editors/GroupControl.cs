@@ -289,7 +289,7 @@ namespace Editors
 			double left = this.GetXOffset() - 0.5;
 			double top = this.GetYOffset() - 0.5;
 			double right = this.objectCanvas.ActualWidth - this.GetXOffset() - 0.5;
-			double bottom = this.objectCanvas.ActualHeight;
+			double bottom = this.objectCanvas.ActualHeight - 0.5;
 			drawingContext.DrawLine( pen, new Point( left, top ), new Point( left, bottom ) );
 			drawingContext.DrawLine( pen, new Point( left, top ), new Point( right, top ) );
 			drawingContext.DrawLine( pen, new Point( right, top ), new Point( right, bottom ) );
