@@ -103,7 +103,7 @@ namespace Editors
         {
             ContentGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
 
-            ImageButton button = ControlFactory.CreateImageButton(image, toolTip, 24, 24, 16, 16, new Thickness(5), padding, HorizontalAlignment.Right, VerticalAlignment.Center, null, click);
+            ImageButton button = ControlFactory.CreateImageButton(image, toolTip, width, height, 16, 16, new Thickness(5), padding, HorizontalAlignment.Right, VerticalAlignment.Center, null, click);
             WpfUtil.AddToGrid(button, ContentGrid, 2, 0, 1, 1);
 
             return button;
