@@ -189,9 +189,8 @@ namespace Editors
             set
             {
                 iconOffset = value;
-                // The margin is worked out from the orientation at the moment of setting; changing
-                // LabelOrientation afterwards does not recompute it, and vertical layout
-                // overwrites it with a uniform margin of 2.
+                // The margin is worked out from the orientation at the moment of setting; horizontal
+                // layout recomputes it, and vertical layout overwrites it with a uniform margin of 2.
                 iconImage.Margin = LabelOrientation == Orientation.Horizontal
                                  ? new Thickness(iconOffset, 0, 0, 0)
                                  : new Thickness(0, iconOffset, 0, 0);
@@ -294,18 +293,17 @@ namespace Editors
         private void ArrangeContent()
         {
             // Everything is cleared first so that repeated calls do not pile up definitions or
-            // children; a badge that is showing gets removed too, while badgeImage still points to
-            // it.
+            // children; a badge that is showing gets removed too, and badgeImage is reset so that
+            // ShowBadge can add it again.
             layoutGrid.ColumnDefinitions.Clear();
             layoutGrid.RowDefinitions.Clear();
             layoutGrid.Children.Clear();
+            badgeImage = null;
 
             if (LabelOrientation == Orientation.Horizontal)
             {
-                // This pair of columns is added before the branch below adds another pair, so
-                // horizontal layout ends with four columns and only the first two hold content.
-                layoutGrid.AddGridColumns(GridLength.Auto, new GridLength(1, GridUnitType.Star));
                 iconImage.HorizontalAlignment = HorizontalAlignment.Left;
+                iconImage.Margin = new Thickness(iconOffset, 0, 0, 0);
                 iconImage.VerticalAlignment = VerticalAlignment.Center;
                 labelText.TextAlignment = TextAlignment.Left;
 
