@@ -24,9 +24,9 @@ namespace Editors
         private Image image;
 
         /// <summary>
-        /// AddImage sets this to 0, so its starting value is replaced as soon as an image is added.
+        /// AddImage sets this to 0 when the first image is added.
         /// </summary>
-        private int currentIndex = 1;
+        private int currentIndex = 0;
 
         private List<ImageSource> imagesList = new List<ImageSource>();
 
@@ -170,7 +170,7 @@ namespace Editors
 
         public void AddImage(ImageSource image)
         {
-            // A null image is not added, but the index reset and button refresh below still run.
+            // A null image is not added, but the button refresh below still runs.
             if (image != null)
             {
                 this.imagesList.Add(image);
@@ -181,10 +181,9 @@ namespace Editors
             if (this.imagesList.Count == 1)
             {
                 this.image.Source = this.imagesList[0];
+                // The position is set only with the first image, so later additions keep it.
+                this.currentIndex = 0;
             }
-            // This runs on every add, so the position returns to the first entry even if the user
-            // had moved on.
-            this.currentIndex = 0;
 
             this.DisplayButtons();
         }
