@@ -37,6 +37,7 @@ namespace Editors
             Project previewerSource,
             ImportWebApiAction action)
         {
+            var requestSource = new CancellationTokenSource();
             try
             {
                 // Cancels any earlier request first so a slower, older response cannot overwrite
@@ -47,7 +48,7 @@ namespace Editors
                 // preview finds no previewer and just resets the grid.
                 this.Previewer = null;
                 this.ActionInProgress = action;
-                this.CancellationTokenRequestRawUrlResult = new CancellationTokenSource();
+                this.CancellationTokenRequestRawUrlResult = requestSource;
 
                 var err = new ErrorCollection();
                 // The result is ignored; failures are collected in err and checked below.
@@ -80,7 +81,10 @@ namespace Editors
             catch (OperationCanceledException)
             {
                 // A cancelled request leaves the text empty rather than showing an error.
-                this.PreviewText.Clear();
+                if (this.CancellationTokenRequestRawUrlResult == requestSource)
+                {
+                    this.PreviewText.Clear();
+                }
             }
             catch (Exception ex)
             {
