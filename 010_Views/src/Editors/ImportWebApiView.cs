@@ -55,7 +55,7 @@ internal sealed class ImportWebApiView : global::System.Windows.Controls.UserCon
         previewer = null;
         action = importAction;
         var errors = new global::Morph.CSContracts.Errors.ErrorCollection();
-        previewCancellation = new global::System.Threading.CancellationTokenSource();
+        var cancellation = previewCancellation = new global::System.Threading.CancellationTokenSource();
         try
         {
             action.ValidateProperties(errors);
@@ -83,7 +83,10 @@ internal sealed class ImportWebApiView : global::System.Windows.Controls.UserCon
         }
         catch (global::System.OperationCanceledException)
         {
-            StatusTextBox.Text = string.Empty;
+            if (cancellation == previewCancellation)
+            {
+                StatusTextBox.Text = string.Empty;
+            }
         }
         catch (global::System.Exception ex)
         {
