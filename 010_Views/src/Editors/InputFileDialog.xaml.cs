@@ -1,6 +1,7 @@
 using Morph.CSContracts;
 using Morph.CSContracts.Util;
 using System;
+using System.Collections.Generic;
 using System.Windows;
 
 namespace Editors
@@ -24,6 +25,10 @@ namespace Editors
         }
 
         private string _defaultFilter = string.Empty;
+
+        // The stored file names as they were before a path change cleared them, so that Cancel
+        // can put them back.
+        private List<string> _fileNamesBeforePathChange;
 
         public string GetFilePattern()
         {
@@ -174,7 +179,11 @@ namespace Editors
         private void OnPathChanged(object sender, EventArgs e)
         {
             // File names chosen under the old folder no longer apply, so they are cleared from the
-            // definition itself, not only from the preview.
+            // definition itself, not only from the preview; Cancel restores them.
+            if (_fileNamesBeforePathChange == null)
+            {
+                _fileNamesBeforePathChange = new List<string>(GetInputFileDefinition().FileNames);
+            }
             GetInputFileDefinition().FileNames.Clear();
             UpdatePreview();
         }
@@ -295,8 +304,18 @@ namespace Editors
             }
 
             // The result is true only when OK passed ApplySettings. Cancel or closing the window
-            // gives false.
-            return activityInputFileSettingsControl.ShowDialog().Value;
+            // gives false, and puts back the file names that a path change cleared.
+            bool accepted = activityInputFileSettingsControl.ShowDialog().Value;
+            if (!accepted && activityInputFileSettingsControl._fileNamesBeforePathChange != null)
+            {
+                var fileNames = activityInputFileSettingsControl.GetInputFileDefinition().FileNames;
+                fileNames.Clear();
+                foreach (string fileName in activityInputFileSettingsControl._fileNamesBeforePathChange)
+                {
+                    fileNames.Add(fileName);
+                }
+            }
+            return accepted;
         }
     }
 }
