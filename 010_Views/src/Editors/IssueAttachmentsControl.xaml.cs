@@ -109,12 +109,11 @@ namespace Editors
       // are never validated in that pass.
       foreach (IssueAttachmentDefinition attachmentDefinition in GetAttachments())
       {
-        // This assumes a generated control exists for every definition; an item without a
-        // container gives null here.
+        // A definition without a generated container gives null here and is skipped.
         var attachmentControl = AttachmentList.FindItemControl<AttachmentItemControl>(attachmentDefinition);
 
         // if invalid, return without any futher checks 
-        if (!attachmentControl.Validate(afterValidationOperation))
+        if (attachmentControl != null && !attachmentControl.Validate(afterValidationOperation))
           return false;
       }
 
