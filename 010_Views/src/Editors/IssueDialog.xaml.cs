@@ -335,6 +335,7 @@ namespace Editors
     {
       // This client is kept in a field so CloseClient can release it when the dialog closes. The
       // create and update calls use their own short-lived clients.
+      this.CloseClient();
       this.m_morphClient = new IssueServiceClient();
       // Item2 carries any failure, and Item1 is used only when Item2 is null.
       Tuple<IEnumerable, Exception> issueTypes = await this.m_morphClient.kuv(null);
@@ -517,7 +518,9 @@ namespace Editors
         issueToSend.DueDateLocal = this.GetIssueDueDatesDatePicker().Value;
       }
 
-      var result = await new IssueServiceClient().kup(issueToSend);
+      var updateClient = new IssueServiceClient();
+      var result = await updateClient.kup(issueToSend);
+      updateClient.kuw();
       if (result.Item2 != null)
       {
         var actualException = HelperUtil.FlattenException(result.Item2, null);
@@ -544,7 +547,9 @@ namespace Editors
         State = new IssueState { Id = LocalizedStrings.mal(977393356) },
         Attachments = this.GetIssueAttachments()
       };
-      var result = await new IssueServiceClient().kun(issueToSend);
+      var createClient = new IssueServiceClient();
+      var result = await createClient.kun(issueToSend);
+      createClient.kuw();
       if (result.Item2 != null)
       {
         var actualException = HelperUtil.FlattenException(result.Item2, null);
