@@ -172,7 +172,8 @@ namespace Editors
 
         private Control FindKeyControl(string key)
         {
-            return WpfUtil.FindItemControl<TextBox>(EntryList, key, StringTable.bgw(1647216873), false);
+            KeyValuePair entry = GetEntries().FirstOrDefault(r => r.Key == key);
+            return WpfUtil.FindItemControl<TextBox>(EntryList, entry, StringTable.bgw(1647216873), false);
         }
 
         #region Mapped Functions
