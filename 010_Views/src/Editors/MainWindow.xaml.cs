@@ -1638,6 +1638,10 @@ namespace Editors
             Nullable<bool> committed = ExplorerPanel.CommitEditing(true);
             if (committed != false)
             {
+                if (!AskUserToSaveProject())
+                {
+                    return;
+                }
                 // The panel's current control is cleared before loading, so no editor stays tied
                 // to the old project.
                 ExplorerPanel.SetCurrentControl((Control)null);
@@ -1645,9 +1649,9 @@ namespace Editors
                 {
                     AutoRunService.Stop();
                 }
-                // LoadProjectFile is asked to show the save prompt itself, because this path has
-                // not asked yet.
-                LoadProjectFile(e.GetValue().Item2, true);
+                // LoadProjectFile does not show the save prompt, because this path has already
+                // asked.
+                LoadProjectFile(e.GetValue().Item2, false);
             }
         }
 
