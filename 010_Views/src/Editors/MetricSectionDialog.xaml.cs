@@ -121,9 +121,9 @@ namespace Editors
                 }
             }
 
-            // An empty list or a cancelled pick returns an empty string, and the browse handler
-            // writes that into the key box, clearing what was typed.
-            return string.Empty;
+            // An empty list or a cancelled pick returns the key passed in, so the browse handler
+            // keeps what was typed.
+            return key;
         }
 
         private void OnSourceKindChanged(object sender, StringEventArgs e)
