@@ -81,6 +81,7 @@ namespace Editors
         private void OnEditListClick(object sender, RoutedEventArgs e)
         {
             ListEditor<MetricThresholdDefinition>.Edit(_metricThresholdList, LocalizedStrings.Get(977531253), null, LocalizedStrings.Get(977471469), null, null, null);
+            RaiseChanged(EventArgs.Empty);
         }
 
         private void OnAddNewClick(object sender, RoutedEventArgs e)
@@ -88,6 +89,7 @@ namespace Editors
             // New rows start as Fixed with value 0, so adding one after an existing positive Fixed
             // value fails ordering until it is edited.
             _metricThresholdList.Add(MetricThresholdDefinition.NewFixed(0));
+            RaiseChanged(EventArgs.Empty);
         }
 
         private void OnRemoveMetricThreshold(object sender, RoutedEventArgs e)
