@@ -237,6 +237,8 @@ namespace Editors
         private void RefreshHelpPanel()
         {
             var hasParameters = !CollectionUtil.IsListNullOrEmpty(parameters);
+            if (module == null)
+                return;
             switch (GetCurrentParameterOverviewMode())
             {
                 // For an unknown mode, neither the message nor the visibility is changed.
