@@ -132,9 +132,9 @@ namespace Editors {
         }
         
         private void StyleSelector_SelectionChanged(object sender, System.EventArgs e) {
-            // Hint and size picker are hidden only for the Point style, the one style where marker
-            // size is not offered.
-            Morph.CSContracts.Util.WpfUtil.SetVisibility((this.GetStyle() != Morph.CSContracts.SeriesStyle.Point), this.HintText, this.SizeSelector);
+            // Hint and size picker are hidden only for the Line style, which draws no markers; the
+            // Point style and the others use marker size.
+            Morph.CSContracts.Util.WpfUtil.SetVisibility((this.GetStyle() != Morph.CSContracts.SeriesStyle.Line), this.HintText, this.SizeSelector);
             // A style change can alter both the value and whether the panel counts as valid, so
             // both are raised.
             this.OnValueChanged(System.EventArgs.Empty);
