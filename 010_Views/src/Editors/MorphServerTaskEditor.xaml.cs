@@ -32,6 +32,8 @@ namespace Editors
 
 		private MorphServerTask task;
 
+		private bool isLoadingFromTask;
+
 		public MorphServerTaskEditor()
 		{
 			InitializeComponent();
@@ -108,6 +110,10 @@ namespace Editors
 		/// </summary>
 		private void OnTypeSelectionChanged(object sender, EventArgs e)
 		{
+			if (isLoadingFromTask)
+			{
+				return;
+			}
 			UpdateTaskFromInputs();
 			LoadOptions();
 			RaiseContentChanged();
@@ -119,7 +125,9 @@ namespace Editors
 			{
 				return;
 			}
+			isLoadingFromTask = true;
 			Type = task.Type;
+			isLoadingFromTask = false;
 			// Columns and parameter are filled before LoadOptions, since LoadOptions may raise
 			// Loaded or an error that listeners react to.
 			LoadColumnNames();
@@ -178,8 +186,13 @@ namespace Editors
 				return;
 			}
 			// Detached while items are replaced so filling the list does not write back into the
-			// task or raise ContentChanged; reattached at the end on every path.
+			// task or raise ContentChanged; reattached at the end by the latest load only.
 			taskList.SelectionChanged -= OnTaskSelectionChanged;
+			// A new source per load; a new load cancels the previous one, and SetSession and
+			// CancelLoading cancel only the latest one.
+			cancellationTokenSource?.Cancel();
+			CancellationTokenSource cts = new CancellationTokenSource();
+			cancellationTokenSource = cts;
 			bool flag = session != null && !session.IsConnected;
 			if (MorphServerTask.IsNullOrEmpty(task))
 			{
@@ -201,11 +214,9 @@ namespace Editors
 				{
 					Mouse.OverrideCursor = Cursors.Wait;
 					busyIndicator.vup();
-					// A new source per load; SetSession and CancelLoading cancel only the latest
-					// one.
-					cancellationTokenSource = new CancellationTokenSource();
 					List<MorphServerTask> list = new List<MorphServerTask>();
-					SpaceTasksList spaceTasksList = await session.ApiClient.GetTasksListAsync(session.Session, cancellationTokenSource.Token);
+					SpaceTasksList spaceTasksList = await session.ApiClient.GetTasksListAsync(session.Session, cts.Token);
+					cts.Token.ThrowIfCancellationRequested();
 					foreach (SpaceTasksListItem item in spaceTasksList.Items)
 					{
 						MorphServerTask item2 = new MorphServerTask(item.Id, item.TaskName, item.Note);
@@ -230,7 +241,10 @@ namespace Editors
 					Mouse.OverrideCursor = null;
 				}
 			}
-			taskList.SelectionChanged += OnTaskSelectionChanged;
+			if (cancellationTokenSource == cts)
+			{
+				taskList.SelectionChanged += OnTaskSelectionChanged;
+			}
 		}
 
 		public bool ValidateInput(string message, Action onInvalid)
@@ -279,16 +293,17 @@ namespace Editors
 						}
 					}
 				}
-				catch (Exception)
+				catch (Exception ex)
 				{
 					SetSession(null);
+					RaiseError(ex.Message);
 				}
 			}
 			finally
 			{
-				// Recorded even on failure, so a later call with the same connector does not
-				// reload.
-				currentConnector = connector;
+				// Recorded only when a session was obtained, so a later call with the same
+				// connector reloads after a failure.
+				currentConnector = session != null ? connector : null;
 			}
 		}
 
