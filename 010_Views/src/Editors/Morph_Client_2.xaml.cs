@@ -143,10 +143,13 @@ namespace Editors
 
                     // A new source is made for each load. Dispose and SetSession cancel only the
                     // one stored here.
+                    this.cancellation?.Cancel();
                     this.cancellation = new CancellationTokenSource();
+                    CancellationToken token = this.cancellation.Token;
                     // The response items are copied into MorphServerTask objects, keeping only id,
                     // name and note.
-                    var response = await ((MorphServerApiClient)this.session.GetApiClient()).GetTasksListAsync(this.session.GetApiSession(), this.cancellation.Token);
+                    var response = await ((MorphServerApiClient)this.session.GetApiClient()).GetTasksListAsync(this.session.GetApiSession(), token);
+                    token.ThrowIfCancellationRequested();
                     List<MorphServerTask> items = new List<MorphServerTask>();
                     foreach (var item in response.Items)
                     {
@@ -178,6 +181,7 @@ namespace Editors
             }
             // This runs only after the awaited load finishes, fails or is cancelled, so user picks
             // made while loading are not reported.
+            this.taskComboBox.SelectionChanged -= this.OnComboSelectionChanged;
             this.taskComboBox.SelectionChanged += this.OnComboSelectionChanged;
         }
 
