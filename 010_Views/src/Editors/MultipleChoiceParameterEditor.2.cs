@@ -10,7 +10,7 @@ using Morph.CSContracts.Util;
 
 namespace Editors
 {
-	internal sealed class MultipleChoiceParameterEditor : ParameterEditorBase, System.Windows.Markup.IComponentConnector
+	internal sealed partial class MultipleChoiceParameterEditor : ParameterEditorBase, System.Windows.Markup.IComponentConnector
 	{
 		private ChoiceSettings settings;
 
