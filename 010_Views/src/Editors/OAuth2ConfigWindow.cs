@@ -168,6 +168,11 @@ namespace Editors
         /// </summary>
         private void DefaultsButton_Click(object sender, RoutedEventArgs e)
         {
+            if (GetIsNew())
+            {
+                return;
+            }
+
             if (MessageService.gvt(ResourceLookup.aus(167654205), this))
             {
                 SetConfiguration(new OAuth2Configuration());
