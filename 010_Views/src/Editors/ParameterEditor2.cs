@@ -16,6 +16,7 @@ namespace Editors
         private NumericBox TextBoxNumbers;
         private DateSelector TextBoxDates;
         private Morph.CSContracts.Parameters.IParameter Param;
+        private bool Loading;
 
         public ParameterEditor2()
         {
@@ -71,24 +72,28 @@ namespace Editors
 
         private void OnTextChanged(Object sender, EventArgs e)
         {
+            if (Loading) return;
             StoreValue();
             RaiseValueChanged(e);
         }
 
         private void OnPathChanged(Object sender, EventArgs e)
         {
+            if (Loading) return;
             StoreValue();
             RaiseValueChanged(e);
         }
 
         private void OnNumberChanged(Object sender, EventArgs e)
         {
+            if (Loading) return;
             StoreValue();
             RaiseValueChanged(e);
         }
 
         private void OnDateChanged(Object sender, SelectionChangedEventArgs e)
         {
+            if (Loading) return;
             StoreValue();
             RaiseValueChanged(e);
         }
@@ -128,9 +133,8 @@ namespace Editors
             if (Param.Type == Morph.CSContracts.Parameters.ParameterType.DATA_STRING)
             {
                 Content = TextBox;
-                // Setting Text raises TextChanged, which runs StoreValue and ValueChanged, so
-                // loading a parameter writes its value straight back and notifies listeners as if
-                // edited.
+                // Setting Text raises TextChanged; the handlers skip it while Loading is set, so
+                // loading a parameter neither writes its value back nor notifies listeners.
                 TextBox.Text = Param.Value;
             }
             else if (Param.Type == Morph.CSContracts.Parameters.ParameterType.DATA_FILEPATH)
@@ -194,7 +198,15 @@ namespace Editors
             Param = p;
             if (Param != null)
             {
-                RefreshParamState();
+                Loading = true;
+                try
+                {
+                    RefreshParamState();
+                }
+                finally
+                {
+                    Loading = false;
+                }
             }
             else
             {
