@@ -79,7 +79,7 @@ namespace Editors
     /// </summary>
     protected override void OnSelectionChanged( SelectionChangedEventArgs e )
     {
-      if ( this.SelectedIndex == this.Items.Count - 1 )
+      if ( this.SelectedIndex >= 0 && this.SelectedIndex == this.Items.Count - 1 )
       {
         // Restoring the index raises this method again; the flag keeps that nested call from
         // passing the event on to the base class.
