@@ -106,7 +106,7 @@ namespace Editors
                     }
                 }
             }
-            else if (string.IsNullOrEmpty(CommandContext.dvz().FilePath))
+            else if (string.IsNullOrEmpty(CommandContext.dvz()?.FilePath))
             {
                 MessageService.gvs(ResourceLookup.aus(167697125), this);
                 return false;
