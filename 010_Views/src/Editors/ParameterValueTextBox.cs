@@ -73,18 +73,24 @@ namespace Editors
 
 
     /// <summary>
-    /// Uses the bound Parameter property, which is null until something is bound; SetParameter
-    /// stores a separate field.
+    /// Uses the Parameter stored by SetParameter, which the bound Parameter property also updates;
+    /// nothing happens while no Parameter is set.
     /// </summary>
     private void ShowPickListAndProcesSelectedParameter(  )
     {
-      string selectedParameterName = ExpressionEditorDialog.ShowDialogForUpdatingSingleParameter( this.Parameter.Value, null, this.GetParameterCollection(), ParameterEditMode.EditParameters );
+      Parameter parameter = this.GetParameter();
+      if ( parameter == null )
+      {
+        return;
+      }
+
+      string selectedParameterName = ExpressionEditorDialog.ShowDialogForUpdatingSingleParameter( parameter.Value, null, this.GetParameterCollection(), ParameterEditMode.EditParameters );
 
       // A null result or the same name counts as no change, so nothing is re-evaluated and no
       // event is raised.
-      if ( selectedParameterName != null && selectedParameterName != this.Parameter.Value )
+      if ( selectedParameterName != null && selectedParameterName != parameter.Value )
       {
-        this.Parameter.Value = selectedParameterName;
+        parameter.Value = selectedParameterName;
 
         // All parameters are re-evaluated in the project's global context before ValueChanged
         // fires, so listeners see up-to-date values.
