@@ -101,9 +101,9 @@ namespace Editors
             {
                 if( GetSelectedFileSpecs() == null )
                 {
-                    // A null selection means every source item starts checked. The cast needs the
-                    // caller to pass a StringCollection as the source items, or it throws.
-                    SetSelectedFileSpecs( ( StringCollection )GetSourceItems() );
+                    // A null selection means every source item starts checked. A new collection is
+                    // built from the source items, whatever sequence type the caller passed.
+                    SetSelectedFileSpecs( new StringCollection( GetSourceItems() ) );
                 }
 
                 EntryList.SetValues( GetSourceItems(), GetSelectedFileSpecs(), false );
