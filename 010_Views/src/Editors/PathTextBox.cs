@@ -340,8 +340,8 @@ namespace Editors
                                       : new Uri(GetProjectPath());
                         var relativeUri = dir.MakeRelativeUri(absolutePath);
                         // MakeRelativeUri escapes characters such as spaces as %20 and uses '/',
-                        // so the result is URL-decoded and then switched back to backslashes.
-                        SetText(System.Web.HttpUtility.UrlDecode(relativeUri.ToString()));
+                        // so the result is unescaped and then switched back to backslashes.
+                        SetText(Uri.UnescapeDataString(relativeUri.ToString()));
                         SetText(GetTrimmedText().Replace('/', '\\'));
                     }
                     else
