@@ -96,6 +96,13 @@ namespace Editors
                 this.ExportPanel.RenderGrid(page, false);
             }
 
+            if (outputDocument.PageCount == 0)
+            {
+                PdfPage emptyPage = outputDocument.AddPage();
+                emptyPage.Size = ImageLookup.GetPdfPageSize(project.PageSetup);
+                emptyPage.Orientation = ImageLookup.GetPdfOrientation(project.PageSetup);
+            }
+
             // save file
             const int MaxAttempts = 10;
             // Saving is tried up to 10 times, 250 ms apart, which allows about 2.25 s for a lock
