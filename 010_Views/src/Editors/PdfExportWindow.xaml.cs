@@ -66,7 +66,7 @@ namespace Editors {
             // Create the PDF
             PdfDocument pdfDoc = new PdfDocument();
             // Pages follow the order of module.Groups, and a group whose preview has no elements
-            // adds no page, so the PDF can end up with no pages.
+            // adds no page, so the PDF can end up with no pages; then no file is written.
             foreach (Group group in module.Groups) {
                 if (includedGroups.Contains(group.Name)) {
                     // Show the Page from groupNumber
@@ -92,6 +92,10 @@ namespace Editors {
                         Preview.RenderToPdf(page, false);
                     }
                 }
+            }
+
+            if (pdfDoc.PageCount == 0) {
+                return;
             }
 
             // retry in 250 ms intervals. will try to save PDF every 250ms for 2.5 seconds.
