@@ -70,8 +70,8 @@ namespace Editors
         }
 
         /// <summary>
-        /// The timer ticks once per second. It is a local variable and is never stopped here, so it
-        /// keeps ticking while the window exists.
+        /// The timer ticks once per second. It is a local variable and is stopped when the window
+        /// closes.
         /// </summary>
         private void StartTimer()
         {
@@ -80,6 +80,7 @@ namespace Editors
             timer.Tick += new EventHandler(OnTimerTick);
             timer.Interval = new TimeSpan(0, 0, 1);
             timer.Start();
+            Closed += (s, e) => timer.Stop();
         }
 
         private void OnTimerTick(object o, EventArgs eventArgs)
