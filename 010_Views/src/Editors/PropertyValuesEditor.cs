@@ -42,6 +42,11 @@ namespace Editors
                 {
                     editor = new IntegerEditor();
                 }
+                // Properties without a matching editor type are not displayed.
+                if (editor == null)
+                {
+                    continue;
+                }
                 // Create a new property value presenter and set the properties.
                 this.editorsPanel.Children.Add(editor);
                 editor.SetProperty(property);
