@@ -110,6 +110,7 @@ namespace Editors {
             if (dispatcher != null && dispatcher.IsAsyncOperationInProgress()) {
                 dispatcher.CancelAll();
             }
+            dispatcher?.Dispose();
             resultsView.aaqa();
             if (dataConnector == null) {
                 dispatcher = null;
