@@ -237,7 +237,10 @@ namespace Editors
 
         private void SetKeyboardShortcuts()
         {
-            QueryEditorWindow.TogglePreviewCommand.InputGestures.Add(new KeyGesture(Key.F5));
+            if (QueryEditorWindow.TogglePreviewCommand.InputGestures.Count == 0)
+            {
+                QueryEditorWindow.TogglePreviewCommand.InputGestures.Add(new KeyGesture(Key.F5));
+            }
         }
 
         private void NewQuery()
@@ -264,6 +267,7 @@ namespace Editors
             // This snapshot is the baseline for IsModified. It is taken after the default
             // connector is applied, so a fresh query is not reported as changed.
             this.savedQuery = this.GetQuery().Clone();
+            this.isDirty = false;
 
             this.RefreshView();
             this.UpdateTitle();
@@ -309,6 +313,7 @@ namespace Editors
             if (fileName != null && this.OpenFile(fileName, false))
             {
                 this.RefreshView();
+                return true;
             }
 
             return false;
@@ -357,6 +362,7 @@ namespace Editors
 
                 // The snapshot is re-taken after a successful write so IsModified reports clean.
                 this.savedQuery = this.GetQuery().Clone();
+                this.isDirty = false;
 
                 Mouse.OverrideCursor = null;
 
@@ -396,6 +402,7 @@ namespace Editors
                 // The snapshot is taken right after reading, so a freshly opened file starts
                 // unmodified even if ReadFile reported warnings.
                 this.savedQuery = this.GetQuery().Clone();
+                this.isDirty = false;
 
                 // Restore window settings.
                 WindowPlacement.Restore(this, this.GetQuery().WindowWidth, this.GetQuery().WindowHeight);
@@ -433,6 +440,7 @@ namespace Editors
                 // snapshot, so it never holds a partly read query.
                 this.SetQuery(new Query());
                 this.savedQuery = this.GetQuery().Clone();
+                this.isDirty = false;
                 return false;
             }
             finally
@@ -957,7 +965,6 @@ namespace Editors
             try
             {
                 this.ImportQuery();
-                Close();
             }
             catch (Exception ex)
             {
@@ -1025,6 +1032,7 @@ namespace Editors
             }
 
             AppActions.GetWorkspace().ImportQuery(this.GetQuery(), name, preview);
+            Close();
         }
 
         private void CopyBuilderSqlToEditor()
@@ -1159,9 +1167,9 @@ namespace Editors
             if (query != null)
             {
                 editor.SetQuery(query);
-                // LoadQueryObject sets the query again, then takes the snapshot and restores
+                // LoadQueryObject sets a copy of the query, then takes the snapshot and restores
                 // sizes.
-                editor.LoadQueryObject(query);
+                editor.LoadQueryObject(query.Clone());
             }
             else
             {
