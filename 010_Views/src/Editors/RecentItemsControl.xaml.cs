@@ -120,7 +120,7 @@ namespace Editors
         private string AddExtensionPdf(string fileName)
         {
             var directory = Path.GetDirectoryName(fileName);
-            var name = Path.GetFileNameWithoutExtension(directory);
+            var name = Path.GetFileName(directory);
             return Path.Combine(
                 directory,
                 name + StringTable.FileExtensionPdf
