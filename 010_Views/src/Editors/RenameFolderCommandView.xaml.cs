@@ -78,11 +78,12 @@ namespace Editors
         }
 
         /// <summary>
-        /// Only the folder box gets the current parameters; the new-name box is not updated here.
+        /// Both the folder box and the new-name box get the current parameters.
         /// </summary>
         public override void RefreshView()
         {
             FolderPathBox.UpdateParameters(GetParameters());
+            NewNameBox.UpdateParameters(GetParameters());
         }
 
         string GetFolderName(string folder)
