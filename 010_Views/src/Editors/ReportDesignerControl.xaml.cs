@@ -35,7 +35,8 @@ namespace Editors
 		public ReportDesignerControl()
 		{
 			InitializeComponent();
-			Application.Current.Deactivated += Application_Deactivated;
+			Loaded += (s, e) => Application.Current.Deactivated += Application_Deactivated;
+			Unloaded += (s, e) => Application.Current.Deactivated -= Application_Deactivated;
 		}
 
 		public Group GetGroup()
@@ -199,6 +200,10 @@ namespace Editors
 			}
 			// Only table and chart model objects, text, title and image get an element. Any other
 			// ReportObject type leaves objectWrapper null here.
+			if (objectWrapper == null)
+			{
+				return null;
+			}
 			objectWrapper.SetReportObject(reportObject);
 			objectWrapper.MouseDown += wrapper_MouseDown;
 			objectWrapper.AddDragStart(ObjectWrapper_DragStart);
@@ -685,9 +690,13 @@ namespace Editors
 			}
 			else
 			{
-				// With page borders off, the margin offset is removed but the size limits set in
-				// the other branch stay in place.
+				// With page borders off, the margin offset and the size limits set in the other
+				// branch are removed.
 				pageGrid.ColumnDefinitions[0].Width = new GridLength(0);
+				pageGrid.ColumnDefinitions[1].ClearValue(ColumnDefinition.WidthProperty);
+				pageGrid.ColumnDefinitions[1].ClearValue(ColumnDefinition.MaxWidthProperty);
+				pageGrid.RowDefinitions[1].ClearValue(RowDefinition.HeightProperty);
+				pageGrid.RowDefinitions[1].ClearValue(RowDefinition.MaxHeightProperty);
 				pageGrid.RowDefinitions[0].Height = new GridLength(0);
 				pageGrid.Margin = new Thickness(0);
 				leftColumn.Width = new GridLength(3);
