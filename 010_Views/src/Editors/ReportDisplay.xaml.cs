@@ -35,7 +35,8 @@ namespace Editors
         {
             InitializeComponent();
 
-            System.Windows.Application.Current.Deactivated += Current_Deactivated;
+            Loaded += (s, e) => System.Windows.Application.Current.Deactivated += Current_Deactivated;
+            Unloaded += (s, e) => System.Windows.Application.Current.Deactivated -= Current_Deactivated;
         }
 
         #region public props/methods
@@ -336,7 +337,7 @@ namespace Editors
 
         void cmiMaximize_Click(object sender, RoutedEventArgs e)
         {
-            GetParentHost().SetMaximized(false);
+            GetParentHost().SetMaximized(true);
         }
 
         void cmiRestore_Click(object sender, RoutedEventArgs e)
