@@ -213,6 +213,7 @@ namespace Editors
                break;
             case 3:
                this.clearButton = (ImageButton)target;
+               this.clearButton.Click += new RoutedEventHandler( this.ClearColumnIndicatorClick );
                break;
             case 4:
                this.noImageText = (TextBlock)target;
