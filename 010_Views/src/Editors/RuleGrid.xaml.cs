@@ -128,7 +128,10 @@ namespace Editors
 				bool isFirst = rule == this.RuleList.Items[0];
 				bool isLast = rule == this.RuleList.Items[this.RuleList.Items.Count - 1];
 				bool isOnly = this.RuleList.Items.Count == 1;
-				rule_row.RecalcStackButtons(isFirst, isLast, isOnly);
+				if (rule_row != null)
+				{
+					rule_row.RecalcStackButtons(isFirst, isLast, isOnly);
+				}
 			}
 		}
 
