@@ -124,6 +124,7 @@ namespace Editors
             if (GetConnection() != null)
             {
                 IEnumerable<string> itemsSource;
+                CancellationTokenSource loadTokenSource = null;
                 string selectedName = GetSelectedFlowName();
                 if (string.IsNullOrEmpty(selectedName)) 
                     selectedName = GetCommand().FlowName;
@@ -136,8 +137,11 @@ namespace Editors
                     try
                     {
                         BeginLoading();
-                        TableauServerMetadataDriver driver = await TableauServerMetadataDriver.ResolveVersionAndCreateAsync(GetConnection(), this.cancellationTokenSource.Token);
-                        this.flows = await driver.GetFlowsAsync(this.cancellationTokenSource.Token);
+                        loadTokenSource = this.cancellationTokenSource;
+                        TableauServerMetadataDriver driver = await TableauServerMetadataDriver.ResolveVersionAndCreateAsync(GetConnection(), loadTokenSource.Token);
+                        List<Flow> loadedFlows = await driver.GetFlowsAsync(loadTokenSource.Token);
+                        loadTokenSource.Token.ThrowIfCancellationRequested();
+                        this.flows = loadedFlows;
                         itemsSource = this.flows.Select(e => e.Name);
                         flowSelector.SetItems(itemsSource, selectedName, false);
                     }
@@ -151,7 +155,8 @@ namespace Editors
                 }
                 finally
                 {
-                    EndLoading();
+                    if (loadTokenSource == null || loadTokenSource == this.cancellationTokenSource)
+                        EndLoading();
                 }
             }
         }
