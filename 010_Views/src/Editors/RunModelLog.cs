@@ -27,7 +27,7 @@ namespace Editors
         public RunModel RunModelState { get; private set; }
 
         /// <summary>
-        /// Replays queued updates once the item containers exist. The queues are not cleared
+        /// Replays queued updates once the item containers exist. The state queue is cleared
         /// afterwards.
         /// </summary>
         private void
@@ -35,6 +35,7 @@ namespace Editors
         {
             foreach (KeyValuePair<ActionBase, OperationState> keyValuePair in this.pendingStates)
                 this.UpdateActionState(keyValuePair.Key, keyValuePair.Value);
+            this.pendingStates.Clear();
             foreach (ActionBase action in this.pendingViews)
                 this.UpdateActionView(action);
         }
