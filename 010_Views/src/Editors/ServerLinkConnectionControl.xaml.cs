@@ -176,7 +176,14 @@ namespace Editors
                 {
                     Global.Configuration.ServerConnectorName = DataConnector.Name;
                 }
-                await this._semaphoreSlim.WaitAsync(this._initializeAbortSource.Token);
+                try
+                {
+                    await this._semaphoreSlim.WaitAsync(this._initializeAbortSource.Token);
+                }
+                catch (OperationCanceledException)
+                {
+                    return;
+                }
                 try
                 {
                     Mouse.OverrideCursor = Cursors.Wait;
