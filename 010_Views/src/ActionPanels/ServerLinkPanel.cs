@@ -336,8 +336,13 @@ internal sealed partial class ServerLinkPanel : UserControl
             return false;
         }
 
-        // The list's changes count only while the connection settings match the link and listing
-        // succeeded; otherwise the selector decides.
+        // Edited connection settings always count as changes.
+        if ((GetHost() != _serverLink.Host) || (GetPort() != _serverLink.Port) || (GetUseHttps() != _serverLink.UseHttps))
+        {
+            return true;
+        }
+
+        // The list's changes count only while listing succeeded; otherwise the selector decides.
         if ((GetHost() == _serverLink.Host) && (GetPort() == _serverLink.Port) && (GetUseHttps() == _serverLink.UseHttps) && !_isAddServerMode)
         {
             return spaceList.HasModifiedSpaces();

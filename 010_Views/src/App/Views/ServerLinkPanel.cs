@@ -344,9 +344,16 @@ namespace App.Views
         {
             if (serverLink == null) return false;
 
+            // Edited connection details always count as changes.
+            if (GetHost() != serverLink.Host
+                || GetPort() != serverLink.Port
+                || GetUseHttps() != serverLink.UseHttps)
+            {
+                return true;
+            }
+
             // When the connection details are unchanged and the space list is in use, only the
-            // list's own edits count. Otherwise the selector decides, even when the host or port
-            // itself was edited.
+            // list's own edits count. Otherwise the selector decides.
             if (GetHost() == serverLink.Host
                 && GetPort() == serverLink.Port
                 && GetUseHttps() == serverLink.UseHttps

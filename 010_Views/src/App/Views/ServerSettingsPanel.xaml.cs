@@ -285,8 +285,13 @@ namespace App.Views {
         return false;
       }
 
-      // When any connection field differs from the link, or spaces are being edited by hand, the
-      // answer comes from the space editor; otherwise it comes from the loaded list.
+      // Edited connection fields always count as changes.
+      if (GetHost() != _serverLink.Host || GetPort() != _serverLink.Port || GetUseHttps() != _serverLink.UseHttps) {
+        return true;
+      }
+
+      // When spaces are being edited by hand, the answer comes from the space editor; otherwise
+      // it comes from the loaded list.
       if (GetHost() != _serverLink.Host || GetPort() != _serverLink.Port || GetUseHttps() != _serverLink.UseHttps || _useSpaceEditor) {
         return SpaceSelector.HasChanges();
       }
