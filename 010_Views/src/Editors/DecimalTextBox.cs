@@ -123,9 +123,9 @@ namespace Editors {
             }
 
             if (!needsReplacement) {
-                // The tail test uses the old Text length, while the text being edited may already
-                // be shorter after a selection was removed.
-                newString = newString.Substring(0, caretIndex) + e.Text + (caretIndex < Text.Length ? newString.Substring(caretIndex) : String.Empty);
+                // The tail test uses the length of the text being edited, which may differ from Text
+                // after a selection was removed or a leading zero was added.
+                newString = newString.Substring(0, caretIndex) + e.Text + (caretIndex < newString.Length ? newString.Substring(caretIndex) : String.Empty);
                 caretIndex++;
             }
 

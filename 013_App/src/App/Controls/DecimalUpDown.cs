@@ -335,7 +335,7 @@ namespace App.Controls
                 if (!negativeResolved)
                 {
                     // Append the text at the index
-                    calcText = calcText[..caretIndex] + e.Text + (caretIndex < Text.Length ? calcText[caretIndex..] : string.Empty);
+                    calcText = calcText[..caretIndex] + e.Text + (caretIndex < calcText.Length ? calcText[caretIndex..] : string.Empty);
                     caretIndex++;
                 }
 
