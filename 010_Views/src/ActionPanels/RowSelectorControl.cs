@@ -146,6 +146,7 @@ namespace ActionPanels
 		private void GoToRow()
 		{
 			if (!this.RowNumberInput.wxi().HasValue) { return; }
+			if (this.RowNumberInput.wxi().Value < 1) { return; }
 
 			this.RangeError.dje_zFGHFE84L_ejd = string.Empty;
 			// Converts the one-based row to a zero-based index, so row 1 becomes index 0.

@@ -136,11 +136,14 @@ namespace Editors {
         }
         
         /// <summary>
-        /// Enter reaches here only while Go is enabled; a missing integer still stops it; row 1
-        /// selects index 0 in column 0.
+        /// Enter reaches here only while Go is enabled; a missing integer or a row below 1 still
+        /// stops it; row 1 selects index 0 in column 0.
         /// </summary>
         private void GoToRow() {
             if ((this.RowNumberBox.GetIntValue().HasValue == false)) {
+                return;
+            }
+            if ((this.RowNumberBox.GetIntValue().Value < 1)) {
                 return;
             }
             WarningText.Text = string.Empty;

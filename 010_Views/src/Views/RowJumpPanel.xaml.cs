@@ -156,8 +156,13 @@ namespace Views
 
         private void Commit()
         {
-            // Return reaches Commit only while Go is enabled; the parse check is repeated here.
+            // Return reaches Commit only while Go is enabled; the parse check is repeated here,
+            // and a row below 1 stops it.
             if (!RowInput.ToNullableInt().HasValue)
+            {
+                return;
+            }
+            if (RowInput.ToNullableInt().Value < 1)
             {
                 return;
             }
