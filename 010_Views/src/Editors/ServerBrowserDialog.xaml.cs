@@ -236,6 +236,8 @@ namespace Editors
             // even when the upload never started.
             try
             {
+                _operationIsExecuting = true;
+                this.UpdateControls();
                 var parentTvi = SpaceTree.SelectedItem as TreeViewItem;
                 if (parentTvi == null)
                 {
@@ -388,6 +390,8 @@ namespace Editors
             try
             {
                 Mouse.OverrideCursor = Cursors.Wait;
+                _operationIsExecuting = true;
+                this.UpdateControls();
                 if (_client != null && _session != null)
                 {
                     var oldSession = _session;
@@ -401,6 +405,7 @@ namespace Editors
                         ErrorLogger.LogError(closeEx, $"Error closing session: {_ds.ServerUrl}, {_ds.Space}.");
                     }
                 }
+                _client?.Dispose();
                 _client = new MorphServerApiClient(_ds.ServerUrl);
                 var status = await _client.GetServerStatusAsync().ConfigureAwait(true);
                 // Any status other than Online aborts before a session is opened. Clearing _client
@@ -449,6 +454,7 @@ namespace Editors
             }
             finally
             {
+                _operationIsExecuting = false;
                 this.UpdateControls();
             }
         }
@@ -591,7 +597,7 @@ namespace Editors
             }
             catch (Exception ex)
             {
-                ErrorLogger.LogError(ex, $"Error closing session: {_ds.ServerUrl}, {_ds.Space}.");
+                ErrorLogger.LogError(ex, $"Error closing session: {_ds?.ServerUrl}, {_ds?.Space}.");
             }
         }
 
