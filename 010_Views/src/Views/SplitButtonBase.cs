@@ -88,6 +88,8 @@ abstract class SplitButtonBase : UserControl
             dropDownButton.IsChecked = false;
         };
         DependencyPropertyDescriptor.FromProperty(ButtonBase.IsPressedProperty, typeof(ButtonBase)).AddValueChanged(dropDownButton, OnIsPressedChanged);
+        Loaded += (sender, e) => SetPressedTracking(true);
+        Unloaded += (sender, e) => SetPressedTracking(false);
 
         Path path = new Path
         {
@@ -138,6 +140,17 @@ abstract class SplitButtonBase : UserControl
         }
 
         base.OnKeyDown(e);
+    }
+
+    private void SetPressedTracking(bool enabled)
+    {
+        DependencyPropertyDescriptor descriptor = DependencyPropertyDescriptor.FromProperty(ButtonBase.IsPressedProperty, typeof(ButtonBase));
+        descriptor.RemoveValueChanged(iconLabel, OnIsPressedChanged);
+        descriptor.RemoveValueChanged(dropDownButton, OnIsPressedChanged);
+        if (!enabled)
+            return;
+        descriptor.AddValueChanged(iconLabel, OnIsPressedChanged);
+        descriptor.AddValueChanged(dropDownButton, OnIsPressedChanged);
     }
 
     private void OnIsPressedChanged(object sender, EventArgs e)

@@ -85,6 +85,8 @@ namespace Views
 
             DependencyPropertyDescriptor.FromProperty(
               ButtonBase.IsPressedProperty, typeof(ButtonBase)).AddValueChanged(downArrowButton, ButtonBackgroundChanged);
+            Loaded += (sender, e) => SetPressedTracking(true);
+            Unloaded += (sender, e) => SetPressedTracking(false);
 
             var downArrowShape = new Path
             {
@@ -131,6 +133,17 @@ namespace Views
                 ShowDropdownFor(mainButton);
 
             base.OnKeyDown(e);
+        }
+
+        private void SetPressedTracking(bool enabled)
+        {
+            var descriptor = DependencyPropertyDescriptor.FromProperty(ButtonBase.IsPressedProperty, typeof(ButtonBase));
+            descriptor.RemoveValueChanged(mainButton, ButtonBackgroundChanged);
+            descriptor.RemoveValueChanged(downArrowButton, ButtonBackgroundChanged);
+            if (!enabled)
+                return;
+            descriptor.AddValueChanged(mainButton, ButtonBackgroundChanged);
+            descriptor.AddValueChanged(downArrowButton, ButtonBackgroundChanged);
         }
 
         private void ButtonBackgroundChanged(object sender, EventArgs e)
