@@ -16,10 +16,18 @@ namespace Views
         {
             this.SizeChanged += TruncatingTextBlock_SizeChanged;
             this.IsEnabledChanged += TruncatingTextBlock_IsEnabledChanged;
-            // TextBlock has no text-changed event, so a property descriptor watches TextProperty;
-            // the handler keeps the control referenced for its lifetime.
-            DependencyPropertyDescriptor.FromProperty(TextBlock.TextProperty, typeof(TextBlock))
-                .AddValueChanged(this, TruncatingTextBlock_TextChanged);
+            // TextBlock has no text-changed event, so a property descriptor watches TextProperty
+            // while the block is loaded; the handler is removed on unload so it does not keep the
+            // control referenced.
+            Loaded += (sender, e) =>
+            {
+                var descriptor = DependencyPropertyDescriptor.FromProperty(TextBlock.TextProperty, typeof(TextBlock));
+                descriptor.RemoveValueChanged(this, TruncatingTextBlock_TextChanged);
+                descriptor.AddValueChanged(this, TruncatingTextBlock_TextChanged);
+                UpdateToolTip(this);
+            };
+            Unloaded += (sender, e) => DependencyPropertyDescriptor.FromProperty(TextBlock.TextProperty, typeof(TextBlock))
+                .RemoveValueChanged(this, TruncatingTextBlock_TextChanged);
         }
 
         private void UpdateToolTip(TextBlock textBlock)

@@ -20,8 +20,14 @@ namespace Workbench {
             this.SizeChanged += new SizeChangedEventHandler(this.OnSizeChanged);
             this.IsEnabledChanged += new DependencyPropertyChangedEventHandler(this.OnIsEnabledChanged);
             // TextBlock has no TextChanged event, so the Text property is watched through its
-            // descriptor.
-            DependencyPropertyDescriptor.FromProperty(TextBlock.TextProperty, typeof(TextBlock)).AddValueChanged(this, new EventHandler(this.OnTextChanged));
+            // descriptor while the block is loaded.
+            this.Loaded += (sender, args) => {
+                DependencyPropertyDescriptor descriptor = DependencyPropertyDescriptor.FromProperty(TextBlock.TextProperty, typeof(TextBlock));
+                descriptor.RemoveValueChanged(this, new EventHandler(this.OnTextChanged));
+                descriptor.AddValueChanged(this, new EventHandler(this.OnTextChanged));
+                this.UpdateToolTip(this);
+            };
+            this.Unloaded += (sender, args) => DependencyPropertyDescriptor.FromProperty(TextBlock.TextProperty, typeof(TextBlock)).RemoveValueChanged(this, new EventHandler(this.OnTextChanged));
         }
 
         private object autoToolTip;
