@@ -212,12 +212,11 @@ namespace Views
 
         /// <summary>
         /// Validates whichever editor matches the current type, falling back to a default message
-        /// when none is given. Throws if no number has been set, since currentNumber is used
-        /// without a null check.
+        /// when none is given. With no number set, the number editor is validated.
         /// </summary>
         public bool BindAction(string message, Action action)
         {
-            if (currentNumber.Type == TypifiedNumberType.NUMBER)
+            if (currentNumber == null || currentNumber.Type == TypifiedNumberType.NUMBER)
             {
                 if (string.IsNullOrEmpty(message))
                 {

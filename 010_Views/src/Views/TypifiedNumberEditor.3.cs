@@ -180,7 +180,7 @@ namespace Views
         /// used both to test and to select the item.
         /// </summary>
         public bool ValidateInput(string value) {
-            if (typifiedNumber.Type == TypifiedNumberType.Value) {
+            if (typifiedNumber == null || typifiedNumber.Type == TypifiedNumberType.Value) {
                 if (string.IsNullOrEmpty(value))
                     value = "0";
                 return tbx_Value.Validate(value, null);

@@ -116,8 +116,8 @@ namespace Views
         private void OnTypeSelectorOpening(object sender, EventArgs e)
         {
             // The selector is set to the model's current type each time it opens, so it never
-            // shows a stale choice. This assumes a TypifiedNumber has already been loaded.
-            this.typeSelector.SetSelectedType(this.typifiedNumber.Type);
+            // shows a stale choice; with no TypifiedNumber loaded it shows Number.
+            this.typeSelector.SetSelectedType(this.typifiedNumber != null ? this.typifiedNumber.Type : TypifiedNumberType.Number);
         }
 
         private void OnNumberTextChanged(object sender, TextChangedEventArgs e)
@@ -289,7 +289,7 @@ namespace Views
         /// </summary>
         public bool Validate(string message, Action action)
         {
-            if (this.typifiedNumber.Type == TypifiedNumberType.Number)
+            if (this.typifiedNumber == null || this.typifiedNumber.Type == TypifiedNumberType.Number)
             {
                 if (string.IsNullOrEmpty(message))
                 {
