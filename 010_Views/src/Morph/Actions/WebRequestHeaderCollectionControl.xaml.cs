@@ -158,7 +158,7 @@ namespace Morph.Actions
 
 		private Control GetFirstHeaderNameControl(string header)
 		{
-			var item = Items.FirstOrDefault(d => d.Header == header);
+			var item = Items.FirstOrDefault(d => string.Equals(d.Header, header, StringComparison.OrdinalIgnoreCase));
 			return WpfUtil.FindItemControl<HeaderTextBox>(ctlItems, item, "txtHeader");
 		}
 
