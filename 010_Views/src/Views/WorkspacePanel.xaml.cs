@@ -50,7 +50,12 @@ namespace Views
             // If the application loses focus in the middle of a drag, the mouse-up may never
             // arrive here. The drag state is reset so the next move does not continue a stale
             // drag.
-            Application.Current.Deactivated += (sender, args) => this.ResetDragState();
+            this.Loaded += (sender, args) =>
+            {
+                Application.Current.Deactivated -= this.OnApplicationDeactivated;
+                Application.Current.Deactivated += this.OnApplicationDeactivated;
+            };
+            this.Unloaded += (sender, args) => Application.Current.Deactivated -= this.OnApplicationDeactivated;
             this.dropFrame = new Rectangle();
             this.dropFrame.Stroke = (Brush)this.FindResource(ResourceStrings.fsk(-891078830));
             this.dropFrame.StrokeThickness = 1;
@@ -780,6 +785,11 @@ namespace Views
             this.resizeHandle = ResizeHandle.None;
             this.dragStartMouse = null;
             this.dragStartPosition = null;
+        }
+
+        private void OnApplicationDeactivated(object sender, EventArgs args)
+        {
+            this.ResetDragState();
         }
 
         /// <summary>

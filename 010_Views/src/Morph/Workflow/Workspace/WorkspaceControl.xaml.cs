@@ -88,7 +88,12 @@ namespace Morph.Workflow.Workspace
             InitializeComponent();
             IsVisibleChanged += control_IsVisibleChanged;
             // Leaving the application cancels a pending mouse operation.
-            Application.Current.Deactivated += app_Deactivated;
+            Loaded += (sender, e) =>
+            {
+                Application.Current.Deactivated -= app_Deactivated;
+                Application.Current.Deactivated += app_Deactivated;
+            };
+            Unloaded += (sender, e) => Application.Current.Deactivated -= app_Deactivated;
             // Created last: it takes this control, which is set up by then.
             DerivePinManager = new WorkspaceMenuController(this);
         }
