@@ -2293,9 +2293,9 @@ namespace Views
         XDocument document = XDocument.Parse(Clipboard.GetData(StringTable.Lookup(1419686658)).ToString());
         // Create is chosen by the root element's name, which CopyObject set to the type name.
         ModelObject modelObject = ModelObject.Create(document.Root.Name.LocalName);
-        modelObject.Read(document.Root);
         if (modelObject != null)
         {
+          modelObject.Read(document.Root);
           modelObject.Name = UniqueNameGenerator.UniqueName(modelObject.Name, GetProject().ModelObjects.Select(item => item.Name));
           modelObject.Left = position.X;
           modelObject.Top = position.Y;

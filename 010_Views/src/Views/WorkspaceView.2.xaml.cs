@@ -2009,9 +2009,9 @@ namespace Views
             {
                 XDocument document = XDocument.Parse(Clipboard.GetData(ResourceStrings.GetString(-891055938)).ToString());
                 ModelObject modelObject = ModelObject.Create(document.Root.Name.LocalName);
-                modelObject.Read(document.Root);
                 if (modelObject != null)
                 {
+                    modelObject.Read(document.Root);
                     // A pasted object gets a name unique within the project. Its references are
                     // then looked up by the names stored in the XML.
                     modelObject.Name = NameGenerator.GetUniqueName(modelObject.Name, GetProject().ModelObjects.Select(item => item.Name));

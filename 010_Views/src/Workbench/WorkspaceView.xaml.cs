@@ -3558,13 +3558,13 @@ namespace Workbench
                 XDocument chartXML = XDocument.Parse(Clipboard.GetData("QMChart").ToString());
 
                 ModelObject mo;
-                // The root element name chooses the model type. An unknown name throws and is
-                // reported below.
+                // The root element name chooses the model type. An unknown name gives no object,
+                // and the paste is skipped.
                 mo = ModelObject.Create(chartXML.Root.Name.LocalName);
-                mo.Read(chartXML.Root);
 
                 if (mo != null)
                 {
+                    mo.Read(chartXML.Root);
                     // The pasted object gets a name unique among the module's objects.
                     mo.Name = kd.ext(mo.Name,
                         GetModule().ModelObjects.Select(m => m.Name), false);

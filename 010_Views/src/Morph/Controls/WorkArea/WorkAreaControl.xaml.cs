@@ -3387,10 +3387,10 @@ namespace Morph.Controls.WorkArea
                 var doc = XDocument.Parse(Clipboard.GetData(MainMenu.CopyPasteObjectFormat).ToString());
 
                 var obj = ModelObject.Create(doc.Root.Name.LocalName);
-                obj.Read(doc.Root);
 
                 if (obj != null)
                 {
+                    obj.Read(doc.Root);
                     // Update properties
                     obj.Name = ContractsUtil.GetUniqueName(obj.Name, Module.ModelObjects.Names, false);
                     obj.Left = pt.X;

@@ -106,7 +106,7 @@ namespace Morph.Workflow.WorkArea
       // The side bar may take whatever width the other columns leave, minus a 20-pixel margin.
       // Example: width 1200, splitter 2, tab column MinWidth 0 and module bar 60 give a maximum of
       // 1118.
-      var maxSideBarWidth = width - colSplitter.ActualWidth - colTabControl.MinWidth - colModuleBar.ActualWidth - 20;
+      var maxSideBarWidth = Math.Max(0, width - colSplitter.ActualWidth - colTabControl.MinWidth - colModuleBar.ActualWidth - 20);
       colSideBar.MaxWidth = maxSideBarWidth;
       // The stored Width is clamped as well as MaxWidth, so that CollapseSideBar and SaveSettings
       // record a width that fits.
@@ -117,7 +117,7 @@ namespace Morph.Workflow.WorkArea
       // selection bar 40 and workspace minimum 150 give a maximum of 610.
       if (AnalysisMode && AnalysisViewLayoutMode != AnalysisViewLayoutMode.LayoutNone)
       {
-        var maxAnalysisHeight = height - SelectionBar.ActualHeight - rowWorkspace.MinHeight;
+        var maxAnalysisHeight = Math.Max(0, height - SelectionBar.ActualHeight - rowWorkspace.MinHeight);
         rowAnalysis.MaxHeight = maxAnalysisHeight;
         if (rowAnalysis.ActualHeight > maxAnalysisHeight)
           rowAnalysis.Height = new GridLength(maxAnalysisHeight);
