@@ -293,7 +293,7 @@ namespace Editors
                 }
                 catch (OperationCanceledException)
                 {
-                    // pass
+                    Mouse.OverrideCursor = null;
                 }
                 catch (MorphApiNotFoundException)
                 {

@@ -328,6 +328,7 @@ namespace Views
                 }
                 catch (OperationCanceledException)
                 {
+                    Mouse.OverrideCursor = null;
                 }
                 catch (MorphApiNotFoundException)
                 {

@@ -189,6 +189,7 @@ internal partial class MorphServerTaskParametersControl : UserControl, IDisposab
     catch (OperationCanceledException)
     {
       // Connection cancelled it.
+      Mouse.OverrideCursor = null;
     }
     catch (MorphApiNotFoundException)
     {

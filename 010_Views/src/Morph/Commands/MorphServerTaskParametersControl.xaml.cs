@@ -135,7 +135,7 @@ namespace Morph.Commands
         {
             _session = session;
             // Cancelling makes a pending GetServerApiTask end through OperationCanceledException,
-            // which leaves _task and the wait cursor as they were.
+            // which leaves _task as it was and resets the wait cursor.
             _cts?.Cancel();
         }
 
@@ -159,7 +159,10 @@ namespace Morph.Commands
 
                     OnShowParametersSuccess(EventArgs.Empty);
                 }
-                catch (OperationCanceledException) { }
+                catch (OperationCanceledException)
+                {
+                    Mouse.OverrideCursor = null;
+                }
                 catch (MorphApiNotFoundException)
                 {
                     _task = null;
