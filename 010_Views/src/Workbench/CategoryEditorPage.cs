@@ -95,11 +95,11 @@ namespace Workbench {
             if ((this.GetSortType() != this.category.SortType)) {
                 e.AddChange(Strings.Get(155904330), this.category.SortType, this.GetSortType());
             }
-            // When no series is selected, nothing is recorded. Clearing the series alone never
-            // counts as a change.
-            if (((this.GetSortSeries() != null) 
-                        && !this.GetSortSeries().Equals(this.category.SortSeries))) {
-                e.AddChange(Strings.Get(155904379), this.category.SortSeries, this.GetSortSeries());
+            // The series is recorded as Apply will set it, so any sorting other than Series
+            // records SortSeries becoming null.
+            Morph.CSContracts.Charting.Series sortSeries = (this.GetSortType() == Morph.CSContracts.CategorySortType.Series) ? this.GetSortSeries() : null;
+            if (!object.Equals(sortSeries, this.category.SortSeries)) {
+                e.AddChange(Strings.Get(155904379), this.category.SortSeries, sortSeries);
             }
             if ((this.GetSortColumnName() != this.category.SortColumnName)) {
                 e.AddChange(Strings.Get(155904362), this.category.SortColumnName, this.GetSortColumnName());
