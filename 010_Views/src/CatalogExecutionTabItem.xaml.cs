@@ -571,24 +571,30 @@ internal sealed class AnalysisTab : TabItemEx
         this.SetIsLoading(true);
         this.RaiseStatusChanged();
 
-        var result = await CatalogOperations.ImportItemDatasetAsync(
-            this.GetCatalogItem(),
-            Window.GetWindow(this),
-            this.PostWaiting,
-            this.ClearWaiting,
-            this.ClearWaiting,
-            this.PostProgress);
-
-        if (result != null)
+        try
         {
-            await this.LoadDatasetAsync(result.Item1);
-            this.SetAnalysisView(this.GetCatalogItem().AnalysisView ?? result.Item2);
-            this.SetLastRefreshed(result.Item3);
-        }
+            var result = await CatalogOperations.ImportItemDatasetAsync(
+                this.GetCatalogItem(),
+                Window.GetWindow(this),
+                this.PostWaiting,
+                this.ClearWaiting,
+                this.ClearWaiting,
+                this.PostProgress);
 
-        this.SetIsLoading(false);
-        this.RaiseStatusChanged();
-        return result;
+            if (result != null)
+            {
+                await this.LoadDatasetAsync(result.Item1);
+                this.SetAnalysisView(this.GetCatalogItem().AnalysisView ?? result.Item2);
+                this.SetLastRefreshed(result.Item3);
+            }
+
+            return result;
+        }
+        finally
+        {
+            this.SetIsLoading(false);
+            this.RaiseStatusChanged();
+        }
     }
 
     /// <summary>
