@@ -216,8 +216,11 @@ namespace Views
 
             // The task box handler is detached while items are reloaded so that filling the list
             // does not fire OnTaskSelectionChanged and overwrite the task with a transient
-            // selection; it is reattached only at the end, after the finally block.
+            // selection; it is reattached only at the end, after the finally block, by the most
+            // recent load only.
             this.taskBox.SelectionChanged -= new System.Windows.Controls.SelectionChangedEventHandler(this.OnTaskSelectionChanged);
+            this.cancellation?.Cancel();
+            CancellationTokenSource loadCancellation = this.cancellation = new CancellationTokenSource();
             // Captured before the await so the placeholder list reflects the connection state at
             // entry; a dead connection shows the stored task as a missing item rather than as a
             // live entry.
@@ -244,22 +247,20 @@ namespace Views
             {
                 System.Windows.Input.Mouse.OverrideCursor = System.Windows.Input.Cursors.Wait;
                 this.refreshButton.ActivateIcon();
-                // A new source is created on every load, and SetConnection and CancelLoading
-                // cancel only the most recent one; an earlier load that is still awaiting keeps
-                // its own token.
-                this.cancellation = new CancellationTokenSource();
+                // A new source is created on every load, which cancels the earlier one, and
+                // SetConnection and CancelLoading cancel only the most recent one.
 
                 if (this.connection == null)
                 {
                     // The connection is fetched only when none is set; a connection that exists
                     // but is not alive is reused as is, and nothing is loaded from it.
-                    IServerConnection newConnection = await ServerConnector.GetConnectionAsync(this.cancellation.Token);
+                    IServerConnection newConnection = await ServerConnector.GetConnectionAsync(loadCancellation.Token);
                     this.connection = newConnection;
                 }
 
                 if (this.connection?.IsAlive == true)
                 {
-                    Morph.Server.Sdk.Model.SpaceTasksList tasksList = await ((IMorphServerApiClient)this.connection.ApiClient).GetTasksListAsync(this.connection.ApiSession, this.connection.SpaceName, cancellationToken: this.cancellation.Token);
+                    Morph.Server.Sdk.Model.SpaceTasksList tasksList = await ((IMorphServerApiClient)this.connection.ApiClient).GetTasksListAsync(this.connection.ApiSession, this.connection.SpaceName, cancellationToken: loadCancellation.Token);
                     System.Collections.Generic.List<Morph.CSContracts.Actions.MorphServerTask> tasks = new System.Collections.Generic.List<Morph.CSContracts.Actions.MorphServerTask>();
                     foreach (Morph.Server.Sdk.Model.SpaceTasksListItem item in tasksList.Items)
                     {
@@ -284,7 +285,10 @@ namespace Views
                 System.Windows.Input.Mouse.OverrideCursor = (System.Windows.Input.Cursor)null;
             }
 
-            this.taskBox.SelectionChanged += new System.Windows.Controls.SelectionChangedEventHandler(this.OnTaskSelectionChanged);
+            if (loadCancellation == this.cancellation)
+            {
+                this.taskBox.SelectionChanged += new System.Windows.Controls.SelectionChangedEventHandler(this.OnTaskSelectionChanged);
+            }
         }
 
         /// <summary>

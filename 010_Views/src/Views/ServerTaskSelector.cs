@@ -45,8 +45,11 @@ namespace Views
 		public async void RefreshTasks(bool emptyWhenOffline)
 		{
 			// Detached while the list is rebuilt so that Clear and Initialize do not overwrite
-			// selectedTask or notify listeners; it is reattached at the end on every path.
+			// selectedTask or notify listeners; it is reattached at the end by the most recent
+			// refresh only.
 			taskBox.SelectionChanged -= OnTaskBoxSelectionChanged;
+			cancellation?.Cancel();
+			CancellationTokenSource refreshCancellation = cancellation = new CancellationTokenSource();
 			if (MorphServerTask.IsNullOrEmpty(GetSelectedTask()))
 			{
 				taskBox.Clear();
@@ -71,8 +74,7 @@ namespace Views
 					refreshButton.ShowBusy();
 					// Dispose and SetConnection cancel only the source created by the most recent
 					// refresh.
-					cancellation = new CancellationTokenSource();
-					SpaceTasksList tasksList = await apiClient.GetTasksListAsync(apiSession, cancellation.Token);
+					SpaceTasksList tasksList = await apiClient.GetTasksListAsync(apiSession, refreshCancellation.Token);
 					List<MorphServerTask> tasks = new List<MorphServerTask>();
 					foreach (SpaceTasksListItem item in tasksList.Items)
 					{
@@ -101,7 +103,10 @@ namespace Views
 					Mouse.OverrideCursor = null;
 				}
 			}
-			taskBox.SelectionChanged += OnTaskBoxSelectionChanged;
+			if (refreshCancellation == cancellation)
+			{
+				taskBox.SelectionChanged += OnTaskBoxSelectionChanged;
+			}
 		}
 
 		public ServerTaskSelector()

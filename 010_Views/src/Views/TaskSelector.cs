@@ -121,11 +121,14 @@ namespace Views
 		/// <summary>
 		/// Fetches the task list from the server and rebuilds the combo box. The selection handler
 		/// is detached for the whole rebuild, so filling the box doesn't report a user selection,
-		/// and it is reattached on every path, including offline, cancelled and failed loads.
+		/// and the most recent load reattaches it on every path, including offline, cancelled and
+		/// failed loads.
 		/// </summary>
 		public async void LoadTasksAsync(bool forceReload)
 		{
 			this.taskComboBox.SelectionChanged -= this.TaskComboBox_SelectionChanged;
+			this.cancellationTokenSource?.Cancel();
+			CancellationTokenSource loadTokenSource = this.cancellationTokenSource = new CancellationTokenSource();
 			bool flag = this.connection != null && this.connection.IsOffline();
 			// Before fetching, the box shows at most the current task. With no task it is cleared;
 			// on a forced online reload it starts empty but keeps the task as its selection;
@@ -152,11 +155,9 @@ namespace Views
 					{
 						Mouse.OverrideCursor = Cursors.Wait;
 						this.btnRefreshTaskList.BeginRefresh();
-						// A new source is made for each load, and Dispose or SetSource cancels
-						// whichever one is current. Only the latest load can be cancelled this
-						// way.
-						this.cancellationTokenSource = new CancellationTokenSource();
-						SpaceTasksList spaceTasksList = await this.connection.GetApiClient().GetTasksListAsync(this.connection.GetSpaceName(), this.cancellationTokenSource.Token);
+						// A new source is made for each load, which cancels the earlier one, and
+						// Dispose or SetSource cancels whichever one is current.
+						SpaceTasksList spaceTasksList = await this.connection.GetApiClient().GetTasksListAsync(this.connection.GetSpaceName(), loadTokenSource.Token);
 						List<MorphServerTask> list = new List<MorphServerTask>();
 						foreach (SpaceTasksListItem spaceTasksListItem in spaceTasksList.Items)
 						{
@@ -184,7 +185,10 @@ namespace Views
 					Mouse.OverrideCursor = null;
 				}
 			}
-			this.taskComboBox.SelectionChanged += this.TaskComboBox_SelectionChanged;
+			if (loadTokenSource == this.cancellationTokenSource)
+			{
+				this.taskComboBox.SelectionChanged += this.TaskComboBox_SelectionChanged;
+			}
 		}
 
 		/// <summary>
