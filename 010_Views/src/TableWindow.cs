@@ -52,11 +52,14 @@ internal sealed class TableWindow : TableWindowBase
 
     protected override void ApplyOverride()
     {
-        // The base apply runs before the change set is built. The undo command is pushed even when
-        // the list is empty.
+        // The base apply runs before the change set is built. The undo command is pushed only when
+        // the list is not empty.
         base.ApplyOverride();
         var l = this.BuildPropertyChanges();
-        UndoRedoManager.Push2(new NavigationCommand(l, this.GetCrossTable()));
+        if (l.Any())
+        {
+            UndoRedoManager.Push2(new NavigationCommand(l, this.GetCrossTable()));
+        }
         // For example: "CrossTable:A->Table:B: T(CrossTableCore)", where T is the target's type
         // name.
         var st = $"CrossTable:{this.GetCrossTable().Name}->Table:{this.GetWorkspaceTable().Table!.Name}: ";
