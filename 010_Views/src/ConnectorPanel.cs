@@ -75,6 +75,10 @@ internal sealed class ConnectorPanel : ConnectorSelectorBase
         {
             GetPaths()[0].StrokeDashArray = new DoubleCollection { 2.0, 2.0 };
         }
+        else
+        {
+            GetPaths()[0].StrokeDashArray = null;
+        }
 
         var pathGeometry2 = new PathGeometry();
         pathGeometry2.Figures.Add(ConnectorSelectorBase.CreateRightArrowFigure(point2));
