@@ -267,7 +267,7 @@ namespace Views
             // ratio 0.25 and index 250.
             decimal? offset = value - this.gradientMin;
             var range = this.gradientMax - this.gradientMin;
-            decimal? ratio = offset / range;
+            decimal? ratio = range == 0 ? 0m : offset / range;
             decimal? scaled = ratio * this.gradientColors.Count;
             // A value equal to the maximum yields an index equal to Count, and values outside
             // min..max yield negative or too-large indexes, so the index is clamped to the valid
