@@ -101,7 +101,7 @@ namespace Views
     /// <summary>
     /// Currently active image index
     /// </summary>
-    private int imageIndex = 1;
+    private int imageIndex = 0;
 
     /// <summary>
     /// Updates the buttons allowing images to be moved forwards and backwards, depending on their state
@@ -190,8 +190,7 @@ namespace Views
     /// <param name="image">Image source object containing the image data</param>
     public void AddImage(ImageSource image)
     {
-      // A null image is not stored, but the index is still reset to 0 and the buttons are still
-      // refreshed.
+      // A null image is not stored, but the buttons are still refreshed.
       if (image != null)
       {
         imageSources.Add(image);
@@ -201,10 +200,9 @@ namespace Views
       if (imageSources.Count == 1)
       {
         viewerControl.Source = imageSources[0];
+        // The position is set only with the first image, so later additions keep it.
+        imageIndex = 0;
       }
-      // Every call returns the position to the first image. This replaces the field's starting
-      // value of 1 before any navigation can use it.
-      imageIndex = 0;
       UpdateImageNavigationButtons();
     }
 

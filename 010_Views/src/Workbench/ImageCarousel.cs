@@ -21,10 +21,10 @@ namespace Workbench
         private Image img;
         private EventHandler ev;
         /// <summary>
-        /// Starts at 1 but every AddPage call resets it to 0, so the first page added is the one
-        /// shown and the buttons reflect position 0.
+        /// Starts at 0, and the first page added is the one shown, so the buttons reflect
+        /// position 0.
         /// </summary>
-        private int index = 1;
+        private int index = 0;
 
         /// <summary>
         /// Item1 is the image, Item2 the link text, Item3 the link target; pages with a null image
@@ -164,8 +164,7 @@ namespace Workbench
         }
 
         /// <summary>
-        /// A null image adds no page, yet index still resets to 0 and, if exactly one page exists,
-        /// the display is overwritten with the null image and its link.
+        /// A null image adds no page and is not shown.
         /// </summary>
         public void AddPage(ImageSource image, string linkText, string linkUrl)
         {
@@ -175,15 +174,14 @@ namespace Workbench
             }
             
             // set display for first item added
-            if (pages.Count == 1)
+            if (image != null && pages.Count == 1)
             {
                 img.Source = image;
                 SetLink(linkText, linkUrl);
+                index = 0;
             }
             
-            // Adding any page jumps back to the first one; for example after three adds with index
-            // at 2, the next add shows page 0 again in the buttons.
-            index = 0;
+            // The index is set to the first page only when that page is shown.
             SetImageButtonStates();
         }
 
