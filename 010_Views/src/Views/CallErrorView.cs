@@ -77,7 +77,7 @@ namespace Views
 			if (callError.HasParameters)
 			{
 				parameterList.ItemsSource = callError.OverriddenParameters;
-				if (callError.IsInProject(project))
+				if (callError.CalledLocation.IsInProject(project))
 				{
 					// The message text is used as a format string: a call inside this project
 					// names the module, one into another project names that project's file.

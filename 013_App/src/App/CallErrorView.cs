@@ -43,7 +43,7 @@ internal sealed partial class CallErrorView : UserControl {
             ParameterList.ItemsSource = callError.OverriddenParameters;
             // Outside the project the module name alone is ambiguous, so the message names the
             // called project file instead.
-            if (!callError.IsInProject(project))                {                
+            if (!callError.CalledLocation.IsInProject(project))                {                
                 var fname = Path.GetFileName(callError.CalledLocation.ProjectPath);
                 MessageText.Text = string.Format(MessageText.Text, fname);
             } else {

@@ -50,7 +50,7 @@ namespace App.Controls
       if (mError.HasParameters)
       {
         parameterList.ItemsSource = mError.OverriddenParameters;
-        if (mError.IsInProject(project))
+        if (mError.CalledLocation.IsInProject(project))
         {
           // The message text in the markup is a "{0}" template that gets filled only once, here.
           // Errors inside the project show the module name, and the others show the project file

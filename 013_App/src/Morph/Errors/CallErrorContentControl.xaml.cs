@@ -46,7 +46,7 @@ namespace Morph.Errors
 
                 // The header is formatted once, replacing {0} with the module name inside this
                 // project or the file name of the other project.
-                if (_error.IsInProject(proj))
+                if (_error.CalledLocation.IsInProject(proj))
                 {
                     tbParameters.Text = string.Format(tbParameters.Text, _error.CalledLocation.ModuleName);
                 }
