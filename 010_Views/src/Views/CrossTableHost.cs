@@ -346,6 +346,8 @@ namespace Views
         {
             WpfUtil.SetVisibility(this.CrossTable().IsLegendExpanded, this.legendControl);
             this.legendToggle.uji(this.CrossTable().IsLegendExpanded);
+            this.legendToggle.dje_z559TVWHR_ejd -= this.OnLegendToggleExpanded;
+            this.legendToggle.dje_zAHFTSKN3_ejd -= this.OnLegendToggleCollapsed;
             this.legendToggle.dje_z559TVWHR_ejd += this.OnLegendToggleExpanded;
             this.legendToggle.dje_zAHFTSKN3_ejd += this.OnLegendToggleCollapsed;
         }

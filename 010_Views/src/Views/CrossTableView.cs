@@ -515,8 +515,10 @@ internal sealed class CrossTableView : UserControl
         // attached only afterwards, so setting the initial state raises no events.
         WpfUtil.SetVisibility(GetCrossTable().IsLegendExpanded, legend);
         legendToggle.SetExpanded(GetCrossTable().IsLegendExpanded);
-        // Each call to Initialize attaches these handlers again, so calling it twice would raise
-        // Expanded and Collapsed twice.
+        // Any pair from an earlier Initialize is detached first, so Expanded and Collapsed are
+        // raised once per toggle.
+        legendToggle.Expanded -= OnLegendToggleExpanded;
+        legendToggle.Collapsed -= OnLegendToggleCollapsed;
         legendToggle.Expanded += OnLegendToggleExpanded;
         legendToggle.Collapsed += OnLegendToggleCollapsed;
     }

@@ -430,6 +430,8 @@ namespace ChartEditor.Views {
             // expanded flag, so they agree before the handlers are attached.
             WpfUtil.SetVisibility(this.GetChart().IsLegendExpanded, new UIElement[] { this.Legend });
             this.LegendToggle.SetExpanded(this.GetChart().IsLegendExpanded);
+            this.LegendToggle.Expanded -= LegendToggle_Expanded;
+            this.LegendToggle.Collapsed -= LegendToggle_Collapsed;
             this.LegendToggle.Expanded += LegendToggle_Expanded;
             this.LegendToggle.Collapsed += LegendToggle_Collapsed;
         }
