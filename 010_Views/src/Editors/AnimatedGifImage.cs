@@ -54,10 +54,13 @@ namespace Editors {
 
         public string ImagePath {
             get { return imagePath; }
-            // Each setter reloads the decoder and rebuilds the animation; an animation that is
-            // already running keeps the old one until it is restarted.
+            // Each setter reloads the decoder and rebuilds the animation; a visible control
+            // starts the new animation at once.
             set { imagePath = value;
                 CreateAnimation();
+                if (IsVisible) {
+                    StartAnimation();
+                }
             }
         }
 

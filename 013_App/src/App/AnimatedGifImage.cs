@@ -57,6 +57,10 @@ namespace App
                 this.sourcePath = value;
                 // Each setter reloads, so setting both properties decodes the file twice.
                 this.LoadImage();
+                if (this.IsVisible)
+                {
+                    this.StartAnimation();
+                }
             }
         }
 

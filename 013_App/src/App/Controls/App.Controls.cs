@@ -77,6 +77,10 @@ internal sealed class AnimatedGifImage : Image
 		{
 			_gifPath = value;
 			LoadGif();
+			if (base.IsVisible)
+			{
+				StartAnimation();
+			}
 		}
 	}
 
