@@ -52,6 +52,10 @@ namespace Views
          // Keeps the caller's list instead of copying it, so later changes to that list show up in
          // the animation.
          mAnimationSources = allSources;
+         if (allSources == null || mCurrentImagePosition >= allSources.Count)
+         {
+            mCurrentImagePosition = 0;
+         }
       }
 
       #endregion
@@ -83,8 +87,7 @@ namespace Views
          // With no frames a tick does nothing, so the current image stays.
          if (!CollectionUtil.IsListNullOrEmpty(GetFrames()))
          {
-            // If the frame list gets shorter while running, this index can fall outside it before
-            // the wrap check resets it.
+            // SetFrames resets the index when a shorter list would leave it outside.
             Source = GetFrames()[mCurrentImagePosition];
             // Advances after showing the frame and wraps to 0, so with 3 frames the order is 0, 1,
             // 2, 0.

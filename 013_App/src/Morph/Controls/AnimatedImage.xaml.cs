@@ -30,6 +30,12 @@ namespace Morph.Controls
     {
       if (!CollectionUtil.IsListNullOrEmpty(Images))
       {
+        // Images may have been replaced by a shorter list while running.
+        if (_imageIndex >= Images.Count)
+        {
+          _imageIndex = 0;
+        }
+
         Source = Images[_imageIndex++];
 
         if (_imageIndex >= Images.Count)
