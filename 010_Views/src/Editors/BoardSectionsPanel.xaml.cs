@@ -287,12 +287,15 @@ namespace Editors
 
         async Task AddSectionToBoard(BoardSection section)
         {
-            // The section is added to the board before the save; on failure it stays in the
-            // in-memory list but gets no view.
+            // The section is added to the board before the save; on failure it is taken out
+            // again and gets no view.
             GetCurrentBoard().Sections.Add(section);
 
             if (!await RefreshSectionsAsync())
+            {
+                GetCurrentBoard().Sections.Remove(section);
                 return;
+            }
 
             // The saved copy of the new section is found by Id, because the save replaced the
             // board's section instances.
@@ -412,10 +415,14 @@ namespace Editors
             GetCurrentBoard().Sections.Insert(index - 1, view.GetSection());
 
             if (!await RefreshSectionsAsync())
+            {
+                GetCurrentBoard().Sections.RemoveAt(index - 1);
+                GetCurrentBoard().Sections.Insert(index, view.GetSection());
                 return;
+            }
 
             // The panel's children mirror Sections one to one, so the view at the same index moves
-            // only after the save succeeds; a failed save leaves the panel in its old order.
+            // only after the save succeeds; a failed save puts the section back in its old place.
             SectionsPanel.Children.RemoveAt(index);
             SectionsPanel.Children.Insert(index - 1, view);
             view.BringIntoView();
