@@ -117,10 +117,10 @@ namespace Editors
             }
             else
             {
-                this.encodingChoice.SelectedIndex = 0;
                 // With Default chosen the first list item is still selected, so switching to
                 // option 1 later has a value to read.
                 this.encodingList.ofz(this.encodingList.ofj()[0]);
+                this.encodingChoice.SelectedIndex = 0;
             }
         }
 

@@ -13,8 +13,8 @@ namespace Morph {
 	/// </summary>
 	partial class CodePageDialog : DialogWindowBase {
 		/// <summary>
-		/// Stored by the setter but never read; the getter derives its result from the controls
-		/// instead.
+		/// Stored by the setter; the getter falls back to it when the explicit option is chosen
+		/// but no grid row holds that code page.
 		/// </summary>
 		private int? _selectedItem;
 
@@ -70,7 +70,7 @@ namespace Morph {
 			get {
 				return (this.rsCodePage.SelectedIndex == 0 ?
 												null :
-												(int?)((EncodingInfo)this.lvwCodePage.GetSelectedItem()).CodePage
+												((this.lvwCodePage.GetSelectedItem() as EncodingInfo)?.CodePage ?? this._selectedItem)
 											);
 			}
 			set {
@@ -82,9 +82,10 @@ namespace Morph {
 					this.lvwCodePage.SetSelectedItem(this.lvwCodePage.GetItemsSource().Cast<EncodingInfo>().SingleOrDefault(x => x.CodePage == value));
 					this.lvwCodePage.SetItemSelected(this.lvwCodePage.GetSelectedItem(), false);
 				} else {
-					this.rsCodePage.SelectedIndex = 0;
-					// With no code page, the grid still gets its first row as current item.
+					// With no code page, the grid still gets its first row as current item; the
+					// radio group is set after it, since selecting a row switches it to index 1.
 					this.lvwCodePage.SetSelectedItem(this.lvwCodePage.GetItemsSource()[0]);
+					this.rsCodePage.SelectedIndex = 0;
 				}				
 			}
 		}
