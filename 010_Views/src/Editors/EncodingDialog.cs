@@ -54,7 +54,8 @@ namespace Editors
             {
                 return null;
             }
-            return ((EncodingInfo)this.EncodingList.SelectedItem).CodePage;
+            EncodingInfo selectedItem = this.EncodingList.SelectedItem as EncodingInfo;
+            return selectedItem != null ? selectedItem.CodePage : this.selectedCodePage;
         }
 
         public void SetSelectedCodePage(int? codePage)
