@@ -9,6 +9,15 @@ namespace Views
   {
     public object ConvertToString(object value)
     {
+      if (value is Enum)
+      {
+        System.Reflection.FieldInfo field = value.GetType().GetField(value.ToString());
+        System.ComponentModel.DescriptionAttribute attr = field == null ? null : (System.ComponentModel.DescriptionAttribute)Attribute.GetCustomAttribute(field, typeof(System.ComponentModel.DescriptionAttribute));
+        if (attr != null)
+        {
+          return attr.Description;
+        }
+      }
       return value == null ? null : value.ToString();
     }
 

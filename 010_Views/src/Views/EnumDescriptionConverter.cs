@@ -16,6 +16,15 @@ namespace Views
 		}
 		public object FormatValue(object value)
 		{
+			if (value is Enum)
+			{
+				System.Reflection.FieldInfo field = value.GetType().GetField(value.ToString());
+				System.ComponentModel.DescriptionAttribute attr = field == null ? null : (System.ComponentModel.DescriptionAttribute)Attribute.GetCustomAttribute(field, typeof(System.ComponentModel.DescriptionAttribute));
+				if (attr != null)
+				{
+					return attr.Description;
+				}
+			}
 			return value.ToString();
 		}
 		public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
