@@ -148,7 +148,6 @@ namespace Views {
             }
 
             _ColumnNames = value;
-            // A null collection is not guarded here; RebuildRows enumerates it and would throw.
             RebuildRows();
 
             if (_ColumnNames != null) {
@@ -161,8 +160,10 @@ namespace Views {
         public void RebuildRows() {
             UiStackPanel.Children.Clear();
 
-            foreach (string modelName in _ColumnNames) {
-                AddViewModelToUi(modelName);
+            if (_ColumnNames != null) {
+                foreach (string modelName in _ColumnNames) {
+                    AddViewModelToUi(modelName);
+                }
             }
 
             UpdateAddTriggerButtonEnabled();
@@ -196,8 +197,9 @@ namespace Views {
         private void UpdateAddTriggerButtonEnabled() {
             // Adding is allowed only for a calculated dataset and only while there are fewer
             // entries than dataset fields. GetDataset() must not be null here.
-            UiButtonAddModel.IsEnabled = MetaDataset.IsCalculated(GetDataset()) && _ColumnNames.Count < GetDataset().Dataset.Fields.Count();
-            UiButtonEditList.IsEnabled = _ColumnNames.Count > 1;
+            int count = _ColumnNames != null ? _ColumnNames.Count : 0;
+            UiButtonAddModel.IsEnabled = MetaDataset.IsCalculated(GetDataset()) && count < GetDataset().Dataset.Fields.Count();
+            UiButtonEditList.IsEnabled = count > 1;
 
             DockPanel dp = UiStackPanel.Children.OfType<DockPanel>().FirstOrDefault();
             // When the list is required, the first row's remove button is disabled while it is the
@@ -205,7 +207,7 @@ namespace Views {
             if (IsRequired && dp != null) {
                 ImageButton button = dp.Children.OfType<ImageButton>().FirstOrDefault();
                 if (button != null) {
-                    WpfUtil.EnableControls(_ColumnNames.Count > 1, button);
+                    WpfUtil.EnableControls(count > 1, button);
                 }
             }
         }

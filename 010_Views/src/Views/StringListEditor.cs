@@ -170,7 +170,7 @@ namespace Views {
         public void SetValues(Morph.CSContracts.StringCollection value) {
             // The old list's handler is removed before the list is replaced, so that later edits
             // to a list the caller still holds do not rebuild this editor. A null value skips
-            // attaching a handler, but RebuildRows enumerates values and needs it to be non-null.
+            // attaching a handler and leaves no rows.
             if ((this.values != null)) {
                 this.values.CollectionChanged -= new System.Collections.Specialized.NotifyCollectionChangedEventHandler(this.OnValuesCollectionChanged);
             }
@@ -191,8 +191,10 @@ namespace Views {
             // Every row is rebuilt from values, so any per-row state such as focus is lost.
             // Because AddRow focuses each new selector, the last row ends up with focus.
             this.rowsPanel.Children.Clear();
-            foreach (string value in this.values) {
-                this.AddRow(value);
+            if (this.values != null) {
+                foreach (string value in this.values) {
+                    this.AddRow(value);
+                }
             }
             this.UpdateButtons();
         }
@@ -233,9 +235,10 @@ namespace Views {
             // Adding is allowed only when the dataset is calculated and there are fewer values
             // than fields. For example, with 3 fields and 3 values the button is disabled, because
             // no column is left to pick.
-            this.addButton.IsEnabled = ((Morph.CSContracts.MetaDataset.IsCalculated(this.GetDataset())) && ((this.values.Count < System.Linq.Enumerable.Count(this.GetDataset().Dataset.Fields))));
+            int count = this.values != null ? this.values.Count : 0;
+            this.addButton.IsEnabled = ((Morph.CSContracts.MetaDataset.IsCalculated(this.GetDataset())) && ((count < System.Linq.Enumerable.Count(this.GetDataset().Dataset.Fields))));
             // The list editor is enabled only when there are two or more values.
-            this.editListButton.IsEnabled = (this.values.Count > 1);
+            this.editListButton.IsEnabled = (count > 1);
             System.Windows.Controls.DockPanel firstRow = System.Linq.Enumerable.FirstOrDefault(System.Linq.Enumerable.OfType<System.Windows.Controls.DockPanel>(this.rowsPanel.Children));
             // When a value is required, the first row's remove button is disabled while it is the
             // only row, so the list cannot be emptied with the buttons. Other rows are never
@@ -243,7 +246,7 @@ namespace Views {
             if ((this.IsValueRequired && (firstRow != null))) {
                 Morph.Controls.ImageButton firstRemoveButton = System.Linq.Enumerable.FirstOrDefault(System.Linq.Enumerable.OfType<Morph.Controls.ImageButton>(firstRow.Children));
                 if ((firstRemoveButton != null)) {
-                    Morph.Wpf.Common.Utils.WpfUtil.EnableControls((this.values.Count > 1), firstRemoveButton);
+                    Morph.Wpf.Common.Utils.WpfUtil.EnableControls((count > 1), firstRemoveButton);
                 }
             }
         }
