@@ -73,6 +73,7 @@ namespace Views
         private void SetupColumns()
         {
             this.resultGrid.Initialize(true, true);
+            this.resultGrid.GetColumns().Clear();
             this.resultGrid.GetColumns().Add(new global::Morph.Controls.DataGrid.DataGridColumn
             {
                 Name = StringTable.Lookup(1419665414)
@@ -122,6 +123,9 @@ namespace Views
             global::System.String column = this.columnName;
             global::System.String filterText = this.filterTextBox.Text;
             global::System.Threading.CancellationToken token = this.workCancellation.Token;
+            global::System.Threading.CancellationTokenSource loadingCancellation = this.loadingCancellation;
+            global::Morph.FSContracts.Field field = reevaluate ? null : this.field;
+            global::System.Collections.Generic.IList<global::Morph.FSContracts.Cell> uniqueValues = null;
             // Recorded before the run so the lost-focus handler can skip re-evaluating an
             // unchanged expression.
             this.lastExpression = expression;
@@ -139,13 +143,13 @@ namespace Views
                         // SingleOrDefault leaves field null when no result field has the column's
                         // name, and throws when two share it; the throw lands in the generic catch
                         // and shows as an error.
-                        this.field = global::System.Linq.Enumerable.SingleOrDefault(fields, (global::Morph.FSContracts.Field candidate) => candidate.Name == column);
+                        field = global::System.Linq.Enumerable.SingleOrDefault(fields, (global::Morph.FSContracts.Field candidate) => candidate.Name == column);
                     }
-                    // A null field skips the projection, so uniqueValues keeps whatever list the
-                    // previous run produced.
-                    if (this.field != null)
+                    // A null field skips the projection, so uniqueValues stays null and the grid
+                    // shows no rows.
+                    if (field != null)
                     {
-                        global::Morph.FSContracts.Projection<global::Morph.FSContracts.Cell> projection = new global::Morph.FSContracts.Projection<global::Morph.FSContracts.Cell>(this.field.GetUniqueValues(token));
+                        global::Morph.FSContracts.Projection<global::Morph.FSContracts.Cell> projection = new global::Morph.FSContracts.Projection<global::Morph.FSContracts.Cell>(field.GetUniqueValues(token));
                         if (!global::System.String.IsNullOrEmpty(filterText))
                         {
                             // Case-insensitive substring match on the cell's text: filter "ab"
@@ -156,7 +160,7 @@ namespace Views
                         {
                             projection.ClearFilter();
                         }
-                        this.uniqueValues = projection;
+                        uniqueValues = projection;
                     }
                 }
                 , token);
@@ -188,6 +192,16 @@ namespace Views
                 this.ShowError(exception.Message);
                 return ;
             }
+            finally
+            {
+                loadingCancellation.Cancel();
+            }
+            if (token.IsCancellationRequested)
+            {
+                return ;
+            }
+            this.field = field;
+            this.uniqueValues = uniqueValues;
             // Grid rows are sized from uniqueValues; GetCellContent indexes it by row, so the
             // count passed here must match that list.
             if (this.uniqueValues != null)
@@ -199,7 +213,7 @@ namespace Views
             this.ShowResult();
             // Cancels the delayed loading indicator so a run finishing within the 50 ms window
             // never flashes it.
-            this.loadingCancellation.Cancel();
+            loadingCancellation.Cancel();
         }
         /// <summary>
         /// The loading panel only appears if work takes longer than 50 ms; cancellation in that

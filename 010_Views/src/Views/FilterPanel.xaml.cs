@@ -85,12 +85,13 @@ namespace Views
 		}
 
 		/// <summary>
-		/// Columns are added each time this runs. A date column gets 110 + 100 width and other
+		/// Columns are rebuilt each time this runs. A date column gets 110 + 100 width and other
 		/// columns get one column of 220.
 		/// </summary>
 		private void ShowData()
 		{
 			resultGrid.ApplyOptions(true, true);
+			resultGrid.Columns.Clear();
 			resultGrid.Columns.Add(new DataGridColumn(_columnName));
 
 			_columnFormat = _currentAction!.FirstOutput.GetColumnFormat(_columnName);
@@ -136,6 +137,9 @@ namespace Views
 			var columnName = _columnName;
 			var quickFilterText = searchBox.Text;
 			var isUpdatingCancelToken = _updateDataCancelAction.Token;
+			var optionalCancelTokenSource = _optionalCancelTokenSource;
+			var fieldToFilterOn = initField ? null : _fieldToFilterOn;
+			IList<Cell>? uniqueCellValues = null;
 
 			// Recorded before the work starts, so an expression-changed event carrying the same
 			// text does not start a second run.
@@ -143,9 +147,9 @@ namespace Views
 
 			try
 			{ 
-				// The body runs on a pool thread and writes _fieldToFilterOn and
-				// _uniqueCellValues; only the code after the await, back on the UI thread, touches
-				// the grid.
+				// The body runs on a pool thread and writes only locals; the code after the await,
+				// back on the UI thread, stores them and touches the grid unless a newer run
+				// superseded this one.
 				await Task.Factory.StartNew(() =>
 				{
 					// Only an expression change, a column change, Refresh or ShowData resolves the
@@ -157,12 +161,12 @@ namespace Views
 							_currentAction!.FirstOutput!.Dataset, isUpdatingCancelToken)!.Fields;
 						// SingleOrDefault leaves the field null when no output field has the
 						// column's name.
-						_fieldToFilterOn = fields.SingleOrDefault(f => f.Name == columnName);
+						fieldToFilterOn = fields.SingleOrDefault(f => f.Name == columnName);
 					}
 
-					if (_fieldToFilterOn is not null)
+					if (fieldToFilterOn is not null)
 					{
-						var projectionFilter = new Projection<Cell>(_fieldToFilterOn!.GetUniqueValues(isUpdatingCancelToken));
+						var projectionFilter = new Projection<Cell>(fieldToFilterOn!.GetUniqueValues(isUpdatingCancelToken));
 						if (!string.IsNullOrEmpty(quickFilterText))
 						{
 							// The search matches anywhere in the value's text and ignores case, so
@@ -175,12 +179,20 @@ namespace Views
 						}
 
 						// this is the filtered result
-						_uniqueCellValues = projectionFilter;
+						uniqueCellValues = projectionFilter;
 					}
 
 				}, isUpdatingCancelToken);
 
-				// Null until a field has been resolved; the grid then keeps the zero row count set
+				if (isUpdatingCancelToken.IsCancellationRequested)
+				{
+					return;
+				}
+
+				_fieldToFilterOn = fieldToFilterOn;
+				_uniqueCellValues = uniqueCellValues;
+
+				// Null when no field was resolved; the grid then keeps the zero row count set
 				// above.
 				if (_uniqueCellValues != null) 
 				{
@@ -193,7 +205,7 @@ namespace Views
 				ShowResultArea();
 				// Cancelling here stops the delayed busy indicator from appearing after the result
 				// is already shown.
-				_optionalCancelTokenSource.Cancel();
+				optionalCancelTokenSource.Cancel();
 			}
 			catch (OperationCanceledException)
 			{
@@ -220,7 +232,11 @@ namespace Views
 			catch (Exception e)
 			{
 				ShowErrorMessage(e.Message);
-			}			
+			}
+			finally
+			{
+				optionalCancelTokenSource.Cancel();
+			}
 		}
 
 		/// <summary>
