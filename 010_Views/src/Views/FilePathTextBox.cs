@@ -109,7 +109,7 @@ internal sealed class FilePathTextBox:TextBox
 	/// </summary>
 	private void OnLoaded(object sender,RoutedEventArgs e)
 	{if(!string.IsNullOrEmpty(pendingText))
-	{suppressTextChanged=true;base.Text=pendingText;suppressTextChanged=false;}
+	{suppressTextChanged=true;base.Text=pendingText;suppressTextChanged=false;pendingText=string.Empty;}
 	}
 
 	public override void OnApplyTemplate()
