@@ -320,7 +320,7 @@ namespace App.Views
             var left = HeaderLeft() - 0.5;
             var top = HeaderTop() - 0.5;
             var right = GroupCanvas.ActualWidth - HeaderLeft() - 0.5;
-            var bottom = GroupCanvas.ActualHeight;
+            var bottom = GroupCanvas.ActualHeight - 0.5;
             drawingContext.DrawLine(pen, new Point(left, top), new Point(left, bottom));
             drawingContext.DrawLine(pen, new Point(left, top), new Point(right, top));
             drawingContext.DrawLine(pen, new Point(right, top), new Point(right, bottom));

@@ -292,8 +292,9 @@ namespace Morph.ModuleDiagram
             var x1 = HorizontalConnectorMargin - 0.5;
             var y1 = VerticalConnectorMargin - 0.5;
             var x2 = canvas.ActualWidth - HorizontalConnectorMargin - 0.5;
-            // The bottom edge uses the full canvas height, without a margin inset.
-            var y2 = canvas.ActualHeight;
+            // The bottom edge uses the full canvas height, without a margin inset, shifted up by
+            // the same half unit.
+            var y2 = canvas.ActualHeight - 0.5;
 
             // Left margin
             dc.DrawLine(pen, new Point(x1, y1), new Point(x1, y2));

@@ -287,7 +287,7 @@ namespace Morph.Workflow.ModuleDiagram
             double x1 = HorizontalConnectorMargin - offset;
             double x2 = canvas.ActualWidth - HorizontalConnectorMargin - offset;
             double y1 = VerticalConnectorMargin - offset;
-            double y2 = canvas.ActualHeight;
+            double y2 = canvas.ActualHeight - offset;
             dc.DrawLine(pen, new Point(x1, y1), new Point(x1, y2));
             dc.DrawLine(pen, new Point(x1, y1), new Point(x2, y1));
             dc.DrawLine(pen, new Point(x2, y1), new Point(x2, y2));
