@@ -197,19 +197,21 @@ internal class IconLabel : DragInitiatingButton
     }
 
     /// <summary>
-    /// Rebuilds the grid from scratch, which also removes any badge from the grid while _badge
-    /// still holds it; ShowBadge then only updates that detached image.
+    /// Rebuilds the grid from scratch, which also removes any badge from the grid; _badge is
+    /// reset so that ShowBadge can add it again.
     /// </summary>
     private void ArrangeParts()
     {
         _grid.ColumnDefinitions.Clear();
         _grid.RowDefinitions.Clear();
         _grid.Children.Clear();
+        _badge = null;
 
         if (Orientation == Orientation.Horizontal)
         {
             _icon.HorizontalAlignment = HorizontalAlignment.Left;
             _icon.VerticalAlignment = VerticalAlignment.Center;
+            _icon.Margin = IconAfterText ? new Thickness(0, 0, _iconSpacing, 0) : new Thickness(_iconSpacing, 0, _iconSpacing, 0);
             _text.TextAlignment = TextAlignment.Left;
 
             if (IconAfterText)

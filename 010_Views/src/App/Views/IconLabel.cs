@@ -108,8 +108,8 @@ namespace App.Views
             {
                 this.iconMargin = value;
 
-                // The icon margin goes on the left when horizontal and on top when vertical; it is
-                // applied only when set, so changing orientation later does not move it.
+                // The icon margin goes on the left when horizontal and on top when vertical;
+                // horizontal layout applies it again, vertical layout replaces it with 2.
                 if (this.ImageTextOrientation == Orientation.Horizontal)
                 {
                     this.iconImage.Margin = new Thickness(this.iconMargin, 0, 0, 0);
@@ -190,6 +190,7 @@ namespace App.Views
             if (this.ImageTextOrientation == Orientation.Horizontal)
             {
                 this.iconImage.HorizontalAlignment = HorizontalAlignment.Left;
+                this.iconImage.Margin = new Thickness(this.iconMargin, 0, 0, 0);
                 this.iconImage.VerticalAlignment = VerticalAlignment.Center;
                 this.labelText.TextAlignment = TextAlignment.Left;
 
