@@ -354,7 +354,7 @@ namespace Editors
                     var absoluteUri = new Uri(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(GetProjectPath()), GetTrimmedText()));
                     // AbsolutePath is escaped, so it is decoded before GetFullPath normalizes
                     // segments such as "..".
-                    SetText(System.IO.Path.GetFullPath(System.Web.HttpUtility.UrlDecode(absoluteUri.AbsolutePath)));
+                    SetText(System.IO.Path.GetFullPath(Uri.UnescapeDataString(absoluteUri.AbsolutePath)));
                 }
             }
             catch (System.UriFormatException)
