@@ -87,6 +87,10 @@ namespace Editors
                     }
                 }
             }
+            if (ReportDocument.PageCount == 0)
+            {
+                return;
+            }
             {
                 // Saving is tried up to 10 times, 250 ms apart, so a file briefly held open by
                 // another process can still be replaced. That allows about 2.25 s of waiting in

@@ -89,6 +89,11 @@ namespace Views
 				}
 			}
 
+			if (document.PageCount == 0)
+			{
+				return;
+			}
+
 			// A locked output file is retried up to 10 times, 250 ms apart, about 2.25 s in all.
 			// Only the last IOException is rethrown, and other exceptions are not retried.
 			int maxAttempts = 10;
