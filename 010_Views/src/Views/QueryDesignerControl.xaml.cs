@@ -377,6 +377,7 @@ namespace Views
             {
                 this.connection.CancelAll();
             }
+            this.connection?.Dispose();
 
             this.previewResultPanel.Clear();
 

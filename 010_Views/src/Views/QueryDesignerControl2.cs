@@ -169,6 +169,7 @@ namespace Views
             if (dataReader != null && dataReader.Connector.AreConnectionSettingsEqual(databaseConnector)) { return; }
             // Pending work on the old dispatcher is cancelled before the dispatcher is replaced.
             if (dispatcher != null && dispatcher.IsAsyncOperationInProgress()) { dispatcher.CancelAll(); }
+            dispatcher?.Dispose();
             try
             {
                 if (databaseConnector != null)
