@@ -125,9 +125,9 @@ namespace Views
         private string GetCompanionFilePath(string path)
         {
             string directory = Path.GetDirectoryName(path);
-            // The item folder's own name is taken as the base name; its extension, if any, is
-            // dropped before the companion suffix is added.
-            string name = Path.GetFileNameWithoutExtension(directory);
+            // The item folder's whole name is taken as the base name, dots included, before the
+            // companion suffix is added.
+            string name = Path.GetFileName(directory);
             return Path.Combine(directory, name + ResourceStrings.Lookup(1419710530));
         }
 
