@@ -38,7 +38,9 @@ namespace Views
 
             // When the application loses focus, any drag is ended so no move or resize remains
             // active without mouse-up events.
-            Application.Current.Deactivated += ( sender, e ) => this.StopMove();
+            EventHandler onDeactivated = ( sender, e ) => this.StopMove();
+            Loaded += ( sender, e ) => Application.Current.Deactivated += onDeactivated;
+            Unloaded += ( sender, e ) => Application.Current.Deactivated -= onDeactivated;
         }
 
         public Tab GetTab() {

@@ -85,8 +85,10 @@ namespace Morph.PdfReporting
             this.InitializeContextMenu();
             // A drag that is still running when the app loses focus would never get its mouse-up.
             // This resets the state so a stale Move or Resize cannot go on. The handler is
-            // attached to the application and is never removed.
-            System.Windows.Application.Current.Deactivated += delegate { this.CancelMouseOperation(); };
+            // attached to the application while the control is loaded.
+            EventHandler onDeactivated = delegate { this.CancelMouseOperation(); };
+            this.Loaded += (s, e) => System.Windows.Application.Current.Deactivated += onDeactivated;
+            this.Unloaded += (s, e) => System.Windows.Application.Current.Deactivated -= onDeactivated;
         } 
 
         #endregion
