@@ -67,7 +67,8 @@ namespace Views
 		public ReportPageEditor()
 		{
 			InitializeComponent();
-			Application.Current.Deactivated += OnApplicationDeactivated;
+			Loaded += (s, e) => Application.Current.Deactivated += OnApplicationDeactivated;
+			Unloaded += (s, e) => Application.Current.Deactivated -= OnApplicationDeactivated;
 		}
 
 		public Tab GetReport()

@@ -56,10 +56,12 @@ namespace App.Views {
         [System.Diagnostics.CodeAnalysis.SuppressMessage("Microsoft.Usage", "CA2214:DoNotCallOverridableMethodsInConstructors")]
         public ReportPageView() {
             this.InitializeComponent();
-            System.Windows.Application.Current.Deactivated += delegate (object e, EventArgs s)
+            EventHandler onDeactivated = delegate (object e, EventArgs s)
             {
                 this.ResetDragState();
             };
+            this.Loaded += (e, s) => System.Windows.Application.Current.Deactivated += onDeactivated;
+            this.Unloaded += (e, s) => System.Windows.Application.Current.Deactivated -= onDeactivated;
         }
 
         public DesignerContext GetDesignerContext() {
