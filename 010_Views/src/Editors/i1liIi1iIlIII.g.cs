@@ -99,10 +99,13 @@ namespace Editors {
             if ((this.uw() == null)) {
                 return;
             }
+            System.Threading.CancellationTokenSource loadTokenSource = null;
             try {
                 this.OnBeforeLoad();
-                Morph.DataDrivers.Tableau.TableauServerMetadataDriver driver = await Morph.DataDrivers.Tableau.TableauServerMetadataDriver.ResolveVersionAndCreateAsync(this.uw(), this.cancellationTokenSource.Token);
-                System.Collections.Generic.List<Morph.CSContracts.Commands.TableauTask> tasks = await driver.GetExtractRefreshTasksAsync(this.cancellationTokenSource.Token);
+                loadTokenSource = this.cancellationTokenSource;
+                Morph.DataDrivers.Tableau.TableauServerMetadataDriver driver = await Morph.DataDrivers.Tableau.TableauServerMetadataDriver.ResolveVersionAndCreateAsync(this.uw(), loadTokenSource.Token);
+                System.Collections.Generic.List<Morph.CSContracts.Commands.TableauTask> tasks = await driver.GetExtractRefreshTasksAsync(loadTokenSource.Token);
+                loadTokenSource.Token.ThrowIfCancellationRequested();
                 Morph.CSContracts.Commands.TableauTask selectedTask = null;
                 Morph.CSContracts.Commands.TableauTask currentTask = this.GetRefreshCommand().Task;
                 if (((currentTask != null) 
@@ -117,7 +120,10 @@ namespace Editors {
                 this.StatusLabel.Text = ex.Message;
             }
             finally {
-                this.OnAfterLoad();
+                if (((loadTokenSource == null) 
+                            || (loadTokenSource == this.cancellationTokenSource))) {
+                    this.OnAfterLoad();
+                }
             }
         }
         

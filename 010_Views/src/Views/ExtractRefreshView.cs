@@ -126,11 +126,14 @@ namespace Views
             if (Connection() == null)
                 return;
 
+            CancellationTokenSource source = null;
             try
             {
                 Start();
-                TableauServerMetadataDriver driver = await TableauServerMetadataDriver.ResolveVersionAndCreateAsync(Connection(), _source.Token);
-                List<TableauTask> result = await driver.GetExtractRefreshTasksAsync(_source.Token);
+                source = _source;
+                TableauServerMetadataDriver driver = await TableauServerMetadataDriver.ResolveVersionAndCreateAsync(Connection(), source.Token);
+                List<TableauTask> result = await driver.GetExtractRefreshTasksAsync(source.Token);
+                source.Token.ThrowIfCancellationRequested();
                 TableauTask selectedTask = null;
                 TableauTask commandTask = GetCommand().Task;
                 // Without a named saved task nothing is preselected, even if the list has entries.
@@ -152,7 +155,8 @@ namespace Views
             }
             finally
             {
-                End();
+                if (source == null || source == _source)
+                    End();
             }
         }
 

@@ -184,12 +184,15 @@ namespace Views
             {
                 return;
             }
+            CancellationTokenSource cancellationSource = null;
             try
             {
                 OpenPleaseWaitPane();
+                cancellationSource = _cancellationSource;
                 var driver = await TableauServerMetadataDriver.ResolveVersionAndCreateAsync(
-                    GetConnection(), _cancellationSource.Token);
-                var refreshTasks = await driver.GetExtractRefreshTasksAsync(_cancellationSource.Token);
+                    GetConnection(), cancellationSource.Token);
+                var refreshTasks = await driver.GetExtractRefreshTasksAsync(cancellationSource.Token);
+                cancellationSource.Token.ThrowIfCancellationRequested();
                 // The command's saved task is passed as the one to select, so after the load the
                 // selection goes back to the saved task rather than an unsaved pick.
                 this.cb_tablRefreshTask.InsertSorted(
@@ -206,8 +209,9 @@ namespace Views
             finally
             {
                 // Runs on success, failure and cancellation alike, so the wait pane never stays
-                // open.
-                ClosePleaseWaitPane();
+                // open, unless a newer load has started and still needs it.
+                if (cancellationSource == null || cancellationSource == _cancellationSource)
+                    ClosePleaseWaitPane();
             }
         }
     }
