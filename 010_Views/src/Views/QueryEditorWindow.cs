@@ -289,7 +289,10 @@ namespace Views
     
     private void ImportCommands()
     {
-      QueryEditorWindow.RefreshCommand.InputGestures.Add(new KeyGesture(Key.F5));
+      if (QueryEditorWindow.RefreshCommand.InputGestures.Count == 0)
+      {
+        QueryEditorWindow.RefreshCommand.InputGestures.Add(new KeyGesture(Key.F5));
+      }
     }
 
     #endregion
@@ -371,6 +374,7 @@ namespace Views
       if (fileName != null && LoadFromFile(fileName, false))
       {
         InitializeObjectsFromQuery();
+        return true;
       }
             
       return false;

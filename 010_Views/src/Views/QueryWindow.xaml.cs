@@ -290,8 +290,11 @@ namespace Views
 
         private void RegisterGestures()
         {
-            // F5 is added to the static command's shared gesture list on every construction.
-            RefreshCommand.InputGestures.Add(new KeyGesture(Key.F5));
+            // F5 is added to the static command's shared gesture list once, by the first window.
+            if (RefreshCommand.InputGestures.Count == 0)
+            {
+                RefreshCommand.InputGestures.Add(new KeyGesture(Key.F5));
+            }
         }
 
         #endregion
@@ -320,6 +323,7 @@ namespace Views
             // currentQuery takes a fresh clone at once so that a new or loaded query does not
             // start out dirty.
             savedQuery = GetCurrentQuery().Clone();
+            isModified = false;
 
             UpdateView();
 
@@ -373,10 +377,10 @@ namespace Views
                 if (LoadQueryFromFile(filePath, false))
                 {
                     UpdateView();
+                    return true;
                 }
             }
 
-            // This always returns false, even after a successful load.
             return false;
         }
 
@@ -426,6 +430,7 @@ namespace Views
                 // The baseline is taken after saving, so the query counts as unmodified from the
                 // saved state on.
                 savedQuery = GetCurrentQuery().Clone();
+                isModified = false;
 
                 System.Windows.Input.Mouse.OverrideCursor = null;
 
@@ -466,6 +471,7 @@ namespace Views
                 List<string> columns = GetCurrentQuery().ReadFile(filePath);
 
                 savedQuery = GetCurrentQuery().Clone();
+                isModified = false;
 
                 ConnectorBindingHelper.ApplyWindowSize(this, GetCurrentQuery().WindowWidth, GetCurrentQuery().WindowHeight);
 
@@ -504,6 +510,7 @@ namespace Views
                 // Set the query default, because we had to clear it
                 SetCurrentQuery(new Query());
                 savedQuery = GetCurrentQuery().Clone();
+                isModified = false;
 
                 return false;
             }
@@ -1061,7 +1068,6 @@ namespace Views
                 // Close is skipped if the import throws. The error handler reports the error and
                 // closes the window instead.
                 ImportQuery();
-                Close();
             }
             catch (Exception ex)
             {
@@ -1136,6 +1142,7 @@ namespace Views
             }
 
             AppContext.GetImporter().ImportQuery(GetCurrentQuery(), tableName, dataset);
+            Close();
         }
 
         private void CopyBuilderSqlToEditor()
@@ -1285,7 +1292,7 @@ namespace Views
             if (query != null)
             {
                 dialog.SetCurrentQuery(query);
-                dialog.LoadQuery(query);
+                dialog.LoadQuery(query.Clone());
             }
             else
             {

@@ -255,7 +255,7 @@ namespace App.Views
 
 		private void RegisterInputGestures()
 		{
-			ToggleExpandCommand.InputGestures.Add(new KeyGesture(Key.F5));
+			if (ToggleExpandCommand.InputGestures.Count == 0) ToggleExpandCommand.InputGestures.Add(new KeyGesture(Key.F5));
 		}
 
 		// New
@@ -296,7 +296,11 @@ namespace App.Views
 			var filePath = FileDialogService.ejg(StringLookup.beh(-1811320849), StringLookup.beh(-1811321064), StringLookup.beh(-1811321075), null, true, this);
 			// LoadQuery is told not to ask again, because ConfirmSaveChanges has already run
 			// above.
-			if (filePath != null && LoadQuery(filePath, false)) RefreshQueryUi();
+			if (filePath != null && LoadQuery(filePath, false))
+			{
+				RefreshQueryUi();
+				return true;
+			}
 
 			return false;
 		}
