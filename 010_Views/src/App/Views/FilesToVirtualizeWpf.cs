@@ -335,6 +335,7 @@ namespace App.Views
             this.ItemsSource = FormatNames;
             AddFormatChanged(new EventHandler(this.OnFormatChanged));
             this.Unloaded += new System.Windows.RoutedEventHandler(this.OnUnloaded);
+            this.Loaded += new System.Windows.RoutedEventHandler(this.OnLoaded);
         }
         
         public static string[] FormatNames = new string[]
@@ -472,6 +473,14 @@ namespace App.Views
         public static void RaiseFormatChanged(object sender, EventArgs e)
         {
             ColumnFormatComboBox.formatChanged?.Invoke(sender, e);
+        }
+        
+        private void OnLoaded(object sender, System.Windows.RoutedEventArgs e)
+        {
+            // Removing first keeps a single subscription when the constructor already added it.
+            ColumnFormatComboBox.RemoveFormatChanged(new EventHandler(this.OnFormatChanged));
+            ColumnFormatComboBox.AddFormatChanged(new EventHandler(this.OnFormatChanged));
+            this.UpdateSelection();
         }
         
         private void OnUnloaded(object sender, System.Windows.RoutedEventArgs e)
