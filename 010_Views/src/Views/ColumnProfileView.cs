@@ -218,6 +218,7 @@ namespace Views
             _column = column;
             CancelPending();
             ClearRows();
+            Content = _mainScroll;
             if (!MetaDataset.IsCalculated(set) || IsNullOrEmpty(column))
             {
                 return;
@@ -240,9 +241,10 @@ namespace Views
                 // prevents a queued task from starting and can also stop the computation itself.
                 // Either way the await throws OperationCanceledException, which is swallowed
                 // below.
-                _source = new CancellationTokenSource();
+                var source = _source = new CancellationTokenSource();
 
-                var profile = await Task.Run(() => field.Value.GetProfile(_source.Token), _source.Token);
+                var profile = await Task.Run(() => field.Value.GetProfile(source.Token), source.Token);
+                source.Token.ThrowIfCancellationRequested();
                 _profile = profile;
 
                 // If the column is absent from the table, the CSV default format is used for the
@@ -310,7 +312,11 @@ namespace Views
             try
             {
                 await System.Threading.Tasks.Task.Delay(delay, token);
-                if(!token.IsCancellationRequested)Content = _mainLayout;
+                if(!token.IsCancellationRequested)
+                {
+                    WpfUtil.SetVisibility(true, new UIElement[] { _mainLayout });
+                    Content = _mainLayout;
+                }
             }
             catch (OperationCanceledException)
             {
