@@ -114,7 +114,8 @@ namespace Views
     private void PopulateControls()
     {
       // A null or empty column list leaves the list unfilled, so _conditionColumnsFiltered stays
-      // null and OK would then fail.
+      // empty and OK shows the select-a-column message.
+      _conditionColumnsFiltered = new List<ConditionColumn>();
       if (!CollectionUtil.IsListNullOrEmpty(GetAllColumns()))
       {
         FilterColumns(string.Empty);
