@@ -57,10 +57,9 @@ namespace Views {
         private void OnTestClick(object sender, RoutedEventArgs e) {
             try {
                 // The whole panel is disabled so that no further input arrives while the test
-                // starts.
+                // runs; TestConnection enables it again when it finishes.
                 IsEnabled = false;
                 TestConnection();
-                IsEnabled = true;
             }
             catch (Exception exception) {
                 IsEnabled = true;
@@ -144,6 +143,7 @@ namespace Views {
         }
 
         private async void TestConnection() {
+            try {
             // Passing true skips the name check, since a connection can be tested before the
             // connector has a name.
             if (!ValidateInput(true)) return;
@@ -168,6 +168,15 @@ namespace Views {
             }
             else if (connectorEditor != null) {
                 await connectorEditor.Test();
+            }
+            }
+            catch (Exception exception) {
+                // async void: errors do not reach OnTestClick's catch, so they are reported here.
+                StatusIndicator.Hide();
+                RaiseError(exception, null);
+            }
+            finally {
+                IsEnabled = true;
             }
         }
 
