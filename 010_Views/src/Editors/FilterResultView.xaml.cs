@@ -129,6 +129,7 @@ namespace Editors
             var columnName = ColumnName;
             var progressText = ValueBox.Text;
             var cancelToken = _refreshTokenSource.Token;
+            IList<Cell> cells = null;
             // This is recorded before the read starts, so OnExpressionChanged can skip a refresh
             // for an expression that is already loading or loaded.
             _latestExpression = expression;
@@ -140,7 +141,7 @@ namespace Editors
                 // but expected to finish then exception is handled:
                 await Task.Factory.StartNew(() =>
                 {
-                    _cells = _currentMetaDataset.Dataset.GetCells(expression, columnName, progressText, cancelToken, null);
+                    cells = _currentMetaDataset.Dataset.GetCells(expression, columnName, progressText, cancelToken, null);
                 }, cancelToken);
             }
             catch (OperationCanceledException)
@@ -170,6 +171,13 @@ namespace Editors
                 ShowFilePreviewResult(ex.Message);
                 return;
             }
+
+            if (cancelToken.IsCancellationRequested)
+            {
+                return;
+            }
+
+            _cells = cells;
 
             // If GetCells returns null, the count stays at the zero set before the read.
             if (_cells != null)
