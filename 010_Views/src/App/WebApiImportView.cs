@@ -46,6 +46,7 @@ internal sealed class WebApiImportView : UserControl, System.Windows.Markup.ICom
     /// </summary>
     public async void StartImport (WebLocationDataConnector e, Morph.CSContracts.Project s, ImportWebApiAction v)
     {
+        CancellationTokenSource request = new CancellationTokenSource();
         try
         {
             CancelPending();
@@ -54,7 +55,7 @@ internal sealed class WebApiImportView : UserControl, System.Windows.Markup.ICom
             previewer = null;
             action = v;
             ErrorCollection w = new ErrorCollection();
-            requestCancellation = new CancellationTokenSource();
+            requestCancellation = request;
             action.ValidateProperties(w);
             // A connector definition that is set but came with no connector counts as an error. An
             // empty definition with no connector passes.
@@ -77,7 +78,8 @@ internal sealed class WebApiImportView : UserControl, System.Windows.Markup.ICom
         }
         catch (OperationCanceledException)
         {
-            MessageBox.Text = String.Empty;
+            if (requestCancellation == request)
+                MessageBox.Text = String.Empty;
         }
         catch (Exception ex)
         {

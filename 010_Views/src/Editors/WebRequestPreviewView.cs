@@ -98,6 +98,7 @@ namespace Editors
         /// <param name="previewAction">Action to be inspected.</param>
         public async void RunPreview(WebLocationDataConnector connector, Project project, ActionBase previewAction)
         {
+            var tokenSource = new CancellationTokenSource();
             try
             {
                 this.CancelPending();
@@ -106,7 +107,7 @@ namespace Editors
 
                 string preview = string.Empty;
                 var errors = new ErrorCollection();
-                this.previewTokenSource = new CancellationTokenSource();
+                this.previewTokenSource = tokenSource;
 
                 if (this.action is WebRequestAction)
                 {
@@ -167,7 +168,10 @@ namespace Editors
             }
             catch (OperationCanceledException)
             {
-                this.MessageTextBox.Text = string.Empty;
+                if (this.previewTokenSource == tokenSource)
+                {
+                    this.MessageTextBox.Text = string.Empty;
+                }
             }
             catch (Exception ex)
             {

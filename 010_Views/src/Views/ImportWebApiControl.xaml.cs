@@ -33,6 +33,7 @@ internal sealed partial class ImportWebApiPreviewPage: UserControl, IActionEdito
    /// response text instead of showing an error.
    /// </summary>
    public async void StartPreview(WebLocationDataConnector dataConnector, Project project, ImportWebApiAction action) {
+      var requestSource = new CancellationTokenSource();
       try {
          // Cancels both the preview and any dataset request still running from a previous action
          // before the fields are replaced.
@@ -42,7 +43,7 @@ internal sealed partial class ImportWebApiPreviewPage: UserControl, IActionEdito
          webApiAction = action;
          ErrorCollection errors = new ErrorCollection();
 
-         previewRequestAsyncCancellationTokenSource = new CancellationTokenSource();
+         previewRequestAsyncCancellationTokenSource = requestSource;
          webApiAction.ValidateProperties(errors);
          // A connector web location with no connector supplied cannot render data, so a configured
          // connector definition is reported as a validation error.
@@ -65,7 +66,9 @@ internal sealed partial class ImportWebApiPreviewPage: UserControl, IActionEdito
          WpfUtil.EnableControls(errors.IsSuccess, MainPanel);
       }
       catch (OperationCanceledException) {
-         ResponseTextBox.Text = String.Empty;
+         if (previewRequestAsyncCancellationTokenSource == requestSource) {
+            ResponseTextBox.Text = String.Empty;
+         }
       }
       catch (Exception ex) {
          ResponseTextBox.Text = ex.Message;

@@ -44,6 +44,7 @@ namespace App.Views
         /// </summary>
         public async void StartPreview(WebLocationDataConnector connector, Project project, ActionBase action)
         {
+            var innerCancellation = new CancellationTokenSource();
             try
             {
                 CancelAll();
@@ -55,7 +56,7 @@ namespace App.Views
 
                 var requestSent = string.Empty;
                 var errors = new ErrorCollection();
-                _innerCancellation = new CancellationTokenSource();
+                _innerCancellation = innerCancellation;
 
                 // Create the web request from the values.
                 if (_currentAction is WebRequestAction webRequest)
@@ -81,7 +82,7 @@ namespace App.Views
 
                         // Awaited with the inner token, so a later StartPreview, ClearPreview or
                         // CancelAll ends this build with OperationCanceledException, which clears
-                        // the preview text.
+                        // the preview text unless a later StartPreview has already replaced it.
                         requestSent = await _webPreviewer.PreviewRequestAsync(_innerCancellation.Token);
                     }
                 }
@@ -129,7 +130,7 @@ namespace App.Views
                     this.responseTextBox.Text = string.Empty;
                 }
             }
-            catch (OperationCanceledException) { this.previewTextBox.Text = string.Empty; }
+            catch (OperationCanceledException) { if (_innerCancellation == innerCancellation) this.previewTextBox.Text = string.Empty; }
             catch (Exception exc) { this.previewTextBox.Text = exc.Message; }
         }
 
