@@ -2,6 +2,7 @@ using Morph.CSContracts;
 using Morph.CSContracts.Transformations;
 using Morph.CSContracts.Util;
 using System;
+using System.Collections.Generic;
 using System.Windows;
 
 namespace Editors
@@ -11,6 +12,7 @@ namespace Editors
     {
         private InputFileDefinition definition;
         private string initialPath;
+        private List<string> fileNamesBeforeFolderChange;
 
         // Konstruktor
         public InputFileDialog()
@@ -142,7 +144,9 @@ namespace Editors
         // Pfad geändert, gewählte Dateien verwerfen
         private void OnFolderChanged(object sender, EventArgs e)
         {
-            // Chosen file names belong to the old folder, so they are discarded before reloading.
+            // Chosen file names belong to the old folder, so they are discarded before reloading;
+            // Cancel puts them back.
+            fileNamesBeforeFolderChange ??= new List<string>(GetDefinition().FileNames);
             GetDefinition().FileNames.Clear();
             RefreshFiles();
         }
@@ -233,8 +237,14 @@ namespace Editors
                 // error instead of filling the view.
                 dlg.SetDefinition(fdef);
             }
-            // Cancel and closing yield false.
-            return dlg.ShowDialog().Value;
+            // Cancel and closing yield false, and restore the file names a folder change cleared.
+            bool accepted = dlg.ShowDialog().Value;
+            if (!accepted && dlg.fileNamesBeforeFolderChange != null)
+            {
+                fdef.FileNames.Clear();
+                dlg.fileNamesBeforeFolderChange.ForEach(fdef.FileNames.Add);
+            }
+            return accepted;
         }
     }
 }

@@ -24,6 +24,7 @@ namespace Editors {
         
         private bool contentLoaded;
         private string fileNameFilter = string.Empty;
+        private System.Collections.Generic.List<string> fileNamesBeforeFolderChange;
         
         public InputFileDialog() {
             this.InitializeComponent();
@@ -112,6 +113,7 @@ namespace Editors {
             this.RefreshFileList();
         }
         private void OnFolderChanged(object sender, System.EventArgs args) {
+            this.fileNamesBeforeFolderChange ??= new System.Collections.Generic.List<string>(this.GetInputDefinition().FileNames);
             this.GetInputDefinition().FileNames.Clear();
             this.RefreshFileList();
         }
@@ -159,7 +161,12 @@ namespace Editors {
             dialog.SetMetaDataset(dataset);
             dialog.SetFileNameFilter(filter);
             dialog.Owner = owner;
-            return dialog.ShowDialog().Value;
+            bool accepted = dialog.ShowDialog().Value;
+            if ((accepted == false) && (dialog.fileNamesBeforeFolderChange != null)) {
+                definition.FileNames.Clear();
+                dialog.fileNamesBeforeFolderChange.ForEach(definition.FileNames.Add);
+            }
+            return accepted;
         }
         
         /// <summary>

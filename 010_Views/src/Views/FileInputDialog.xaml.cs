@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Windows;
 using Morph.CSContracts;
 using Morph.CSContracts.Transformations;
@@ -13,6 +14,7 @@ namespace Views
     {
         private InputFileDefinition inputFileDefinition;
         private string helpText;
+        private List<string> fileNamesBeforePathChange;
 
         public FileInputDialog()
         {
@@ -127,7 +129,8 @@ namespace Views
         private void OnPathChanged(object sender, EventArgs e)
         {
             // A new folder makes the picked file names invalid, so they are dropped before the
-            // list reloads.
+            // list reloads; Cancel puts them back.
+            fileNamesBeforePathChange ??= new List<string>(GetDefinition().FileNames);
             GetDefinition().FileNames.Clear();
             PreviewDirectory();
         }
@@ -210,8 +213,14 @@ namespace Views
             }
 
             // Cancel or closing the window gives false. The definition object the caller passed in
-            // is edited in place.
-            return fileTypes.ShowDialog().Value;
+            // is edited in place; file names cleared by a path change are put back on cancel.
+            bool accepted = fileTypes.ShowDialog().Value;
+            if (!accepted && fileTypes.fileNamesBeforePathChange != null)
+            {
+                inputFileDefinition.FileNames.Clear();
+                fileTypes.fileNamesBeforePathChange.ForEach(inputFileDefinition.FileNames.Add);
+            }
+            return accepted;
         }
     }
 }
