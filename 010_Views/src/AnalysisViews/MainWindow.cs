@@ -2050,7 +2050,7 @@ namespace AnalysisViews
         private void OnRecentFileClick(object sender, ObjectEventArgs<Tuple<MenuItem, string>> e)
         {
             bool? closed = this.GetProjectSession().mno(true);
-            if (closed == false)
+            if (closed == false || !this.ConfirmSaveChanges())
             {
                 return;
             }
@@ -2061,7 +2061,7 @@ namespace AnalysisViews
                 AutoRunService.gqu();
             }
 
-            this.LoadProject(e.Object.Item2, true);
+            this.LoadProject(e.Object.Item2, false);
         }
 
         public void UndoAction()

@@ -2038,7 +2038,7 @@ namespace Views
                 // Only an explicit refusal stops the recent-file open.
                 bool? isOk = DocumentPane.ConfirmCurrentView(true);
 
-                if (!(isOk == false))
+                if (!(isOk == false) && promptSaveChanges())
                 {
                     // The side panel is cleared before the load so it does not show data from the
                     // old project.
@@ -2047,8 +2047,8 @@ namespace Views
                     {
                         AutoRunController.Stop();
                     }
-                    // Passing true makes LoadProjectFile ask to save unsaved changes itself.
-                    LoadProjectFile(args.Object.Item2, true);
+                    // Unsaved changes were already confirmed above, before auto-run was stopped.
+                    LoadProjectFile(args.Object.Item2, false);
                 }
             }
             ));
