@@ -96,7 +96,8 @@ namespace Views
 
         void SortButton_Click(object b, RoutedEventArgs d)
         {
-            ListReorderDialog<MetricThresholdDefinition>.Reorder(thresholds, "Nothing", null, "MetricThresholdSortGridColumn", null, null, Window.GetWindow(this));
+            if (ListReorderDialog<MetricThresholdDefinition>.Reorder(thresholds, "Nothing", null, "MetricThresholdSortGridColumn", null, null, Window.GetWindow(this)))
+                RaiseChanged(EventArgs.Empty);
         }
 
         void AddButton_Click(object b, RoutedEventArgs d)
@@ -104,6 +105,7 @@ namespace Views
             // A new threshold starts as fixed 0, so it fails the ascending check if any earlier
             // fixed value is 0 or more.
             thresholds.Add(MetricThresholdDefinition.NewFixed(0));
+            RaiseChanged(EventArgs.Empty);
         }
 
         void RemoveButton_Click(object b, RoutedEventArgs d)
