@@ -251,6 +251,8 @@ namespace Morph.Parameters
             var hasParameters = !CollectionUtil.IsListNullOrEmpty(_parameters);
             var hasConstant = hasParameters && _parameters.HasConstant();
             var hasCalculated = hasParameters && _parameters.HasCalculated();
+            if (_module == null)
+                return;
 
             switch (Mode)
             {
