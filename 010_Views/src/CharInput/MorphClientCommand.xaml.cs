@@ -20,6 +20,8 @@ namespace CharInput
 		private CancellationTokenSource spaceTasksListRefreshCancellationTokenSource;
 		private MetaDataset dataset;
 		private MorphServerTask serverTask;
+
+		private bool isLoadingFromTask;
 		private EventHandler changed;
 
 		public TaskEditor()
@@ -111,6 +113,10 @@ namespace CharInput
 		/// </summary>
 		private void TaskTypeSelector_OnSelectionChanged(object sender, EventArgs e)
 		{
+			if (isLoadingFromTask)
+			{
+				return;
+			}
 			SaveFrom();
 			RefreshControls();
 			RaiseChanged();
@@ -127,7 +133,9 @@ namespace CharInput
 				return;
 			}
 
+			isLoadingFromTask = true;
 			SetTaskType(serverTask.Type);
+			isLoadingFromTask = false;
 			recalculatedColumnComboSelectorControl.SetItems(
 				MetaDataset.GetKnownColumnNames(GetDataset(), serverTask.ColumnName), serverTask.ColumnName, false);
 			SetParameterName(serverTask.ParameterName);

@@ -28,6 +28,8 @@ namespace Views
 
         private MorphServerTask task;
 
+        private bool isLoadingFromTask;
+
         public ServerTaskEditor()
         {
             this.InitializeComponent();
@@ -124,6 +126,10 @@ namespace Views
 
         private void OnTaskTypeChanged(object sender, System.EventArgs e)
         {
+            if (this.isLoadingFromTask)
+            {
+                return;
+            }
             // Order matters: the task must carry the new type before LoadForTaskType, because
             // LoadTasksAsync checks task.Type rather than the selector.
             this.UpdateTaskFromControls();
@@ -140,7 +146,9 @@ namespace Views
 
             // The type is set before loading columns and the parameter, so LoadForTaskType and
             // UpdateVisibility below see the task's own type.
+            this.isLoadingFromTask = true;
             this.SetTaskType(this.task.Type);
+            this.isLoadingFromTask = false;
             this.LoadColumnNames();
             this.SetParameterName(this.task.ParameterName);
             this.LoadForTaskType();
