@@ -42,7 +42,7 @@ namespace Views
 
 		protected override void OnSelectionChanged(Cont.SelectionChangedEventArgs e)
 		{
-			if (this.SelectedIndex == this.Items.Count - 1) // New... item is always last
+			if (this.SelectedIndex >= 0 && this.SelectedIndex == this.Items.Count - 1) // New... item is always last
 			{
 				// Restores the previous selection so the create item never stays selected; the
 				// flag stops that reselection from being passed on.
