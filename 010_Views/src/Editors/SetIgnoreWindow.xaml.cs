@@ -175,7 +175,7 @@ namespace Editors
                 }
             } else
             {
-                if (String.IsNullOrEmpty(AppIcons.GetProject().FilePath))
+                if (String.IsNullOrEmpty(AppIcons.GetProject()?.FilePath))
                 {
                     MessageBoxService.ShowError(StringTable.Get(1647171283), this);
                     return false;
