@@ -323,6 +323,7 @@ namespace Views
 
       // Baseline for unsaved-change detection, so a fresh query counts as unedited.
       initialQuery = GetQuery().Clone();
+      forceModified = false;
 
       InitializeObjectsFromQuery();
       UpdateTitle();
@@ -423,6 +424,7 @@ namespace Views
 
         //Store the saved query to detect changes the next time on save or closing
         initialQuery = GetQuery().Clone();
+        forceModified = false;
 
         Mouse.OverrideCursor = null;
 
@@ -461,6 +463,7 @@ namespace Views
         // Cloned right after reading, so the file content is the baseline for unsaved-change
         // checks.
         initialQuery = GetQuery().Clone();
+        forceModified = false;
 
         // The window and pane sizes stored in the file are restored. Only the pane settings of the
         // stored query type are applied.
@@ -495,6 +498,7 @@ namespace Views
 
         SetQuery(new Query());
         initialQuery = GetQuery().Clone();
+        forceModified = false;
 
         return false;
       }
@@ -517,6 +521,7 @@ namespace Views
       {
         SetQuery(query);
         initialQuery = GetQuery().Clone();
+        forceModified = false;
 
         WindowPlacement.Apply(this, GetQuery().WindowWidth, GetQuery().WindowHeight);
         if (GetQuery().QueryType == SqlQueryType.QueryBuilderMode)
@@ -538,6 +543,7 @@ namespace Views
 
         SetQuery(new Query());
         initialQuery = GetQuery().Clone();
+        forceModified = false;
 
         return false;
       }
@@ -615,9 +621,8 @@ namespace Views
     /// </returns>
     private bool QueryIsEdited()
     {
-      // forceModified is only ever set to true (by the builder's Modified event) and nothing here
-      // resets it. After any builder edit the query counts as edited, even after saving. Without
-      // it, edits are detected by comparing against the state at open or last save.
+      // forceModified is set by the builder's Modified event and cleared with the baseline at
+      // new, open and save. Without it, edits are detected by comparing against that baseline.
       return forceModified ||
              this.initialQuery != null &&
              GetQuery() != null &&
@@ -1081,10 +1086,9 @@ namespace Views
     {
       try
       {
-        // The preview is handed to the main view before the window closes. If the query can't be
-        // read, the window still closes.
+        // RefreshPreview hands the preview to the main view and then closes the window. If the
+        // query can't be read, the window stays open.
         RefreshPreview();
-        this.Close();
       }
       catch (Exception ex)
       {
@@ -1151,6 +1155,7 @@ namespace Views
         }
       }
       AppServices.GetMainView().ShowQueryResult(GetQuery(), dataConnectorName, previewdataset);
+      this.Close();
     }
 
     private void CopyGeneratedSql()
@@ -1356,7 +1361,7 @@ namespace Views
         // LoadQuery also applies the stored window and pane sizes and sets the baseline for change
         // detection.
         window.SetQuery(query);
-        window.LoadQuery(query);
+        window.LoadQuery(query.Clone());
       }
       else
       {

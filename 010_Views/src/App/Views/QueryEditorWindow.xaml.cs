@@ -1182,7 +1182,7 @@ namespace App.Views
 			window.SetStandalone(true);
 
 			// Displays a query window
-			window.LoadQuery(query);
+			window.LoadQuery(query?.Clone());
 			// This is subscribed before ShowDialog, so errors raised while the dialog loads also
 			// close it. ShowDialog then returns false and the caller's query is left unchanged.
 			window.AddClosed((sender, e) => CloseWithError((QueryEditorWindow)sender, e.GetException(), e.GetMessage()));
