@@ -23,8 +23,6 @@ namespace Morph.CSContracts.Transformations
         /// Returns a hash code for column.
         /// </summary>
         /// <param name="obj">A column.</param>
-        public int GetHashCode(ExportColumn obj) => unchecked((Hash(obj.Name) * 397) ^ Hash(obj.Type));
-
-        private static int Hash<T>(T value) => EqualityComparer<T>.Default.GetHashCode(value);
+        public int GetHashCode(ExportColumn obj) => System.HashCode.Combine(obj.Name, obj.Type);
     }
 }
