@@ -38,8 +38,8 @@ internal static partial class ColumnValueAdapters
     public static void AddNullableUInts(ReadOnlySpan<uint?> span, ProtoColumn column) => AddNullables(span, column, v => Cell.NewNumber(v));
     public static void AddNullableLongs(ReadOnlySpan<long?> span, ProtoColumn column) => AddNullables(span, column, v => Cell.NewNumber(v));
     public static void AddNullableULongs(ReadOnlySpan<ulong?> span, ProtoColumn column) => AddNullables(span, column, v => Cell.NewNumber(v));
-    public static void AddNullableFloats(ReadOnlySpan<float?> span, ProtoColumn column) => AddNullables(span, column, v => Math.Abs(v) < (float)decimal.MaxValue ? Cell.NewNumber((decimal)v) : Cell.NewError("can't convert to decimal"));
-    public static void AddNullableDoubles(ReadOnlySpan<double?> span, ProtoColumn column) => AddNullables(span, column, v => Math.Abs(v) < (double)decimal.MaxValue ? Cell.NewNumber((decimal)v) : Cell.NewError("can't convert to decimal"));
+    public static void AddNullableFloats(ReadOnlySpan<float?> span, ProtoColumn column) => AddNullables(span, column, v => ConverterHelper.floatCanBeConvertedToDecimal(v) ? Cell.NewNumber((decimal)v) : Cell.NewError("can't convert to decimal"));
+    public static void AddNullableDoubles(ReadOnlySpan<double?> span, ProtoColumn column) => AddNullables(span, column, v => ConverterHelper.doubleCanBeConvertedToDecimal(v) ? Cell.NewNumber((decimal)v) : Cell.NewError("can't convert to decimal"));
     public static void AddNullableDecimals(ReadOnlySpan<decimal?> span, ProtoColumn column) => AddNullables(span, column, Cell.NewNumber);
     public static void AddDates(ReadOnlySpan<Date> span, ProtoColumn column) => AddValues(span, column, v => DateCell(v.DateTime));
     public static void AddNullableDates(ReadOnlySpan<Date?> span, ProtoColumn column) => AddNullables(span, column, v => DateCell(v.DateTime));

@@ -145,7 +145,7 @@ internal static partial class ColumnValueAdapters
         {
             // NaN or infinity, or a value outside the decimal range, cannot be converted to decimal
             // and is stored as an error in its cell, so the rest of the column still loads.
-            if (Math.Abs(span[i]) < (float)decimal.MaxValue)
+            if (ConverterHelper.floatCanBeConvertedToDecimal(span[i]))
                 column.Add((decimal)span[i]);
             else
                 column.AddError("can't convert to decimal");
@@ -161,7 +161,7 @@ internal static partial class ColumnValueAdapters
     {
         for (var i = 0; i < span.Length; ++i)
         {
-            if (Math.Abs(span[i]) < (double)decimal.MaxValue)
+            if (ConverterHelper.doubleCanBeConvertedToDecimal(span[i]))
                 column.Add((decimal)span[i]);
             else
                 column.AddError("can't convert to decimal");
