@@ -12,6 +12,7 @@ using Morph.DataDrivers.FileTransfer.Service;
 using Morph.DataDrivers.Integrators;
 using Morph.DataDrivers.RestApi.Model;
 using Morph.DataDrivers.SharePoint.Dto;
+using Morph.DataDrivers.SharePoint.SharePointHelpers;
 using Morph.DataDrivers.Util;
 using Newtonsoft.Json.Linq;
 
@@ -108,7 +109,7 @@ public partial class SharePointCommandDriver : IDisposable
         var accessToken = await ReadSiteUrlAsync(cancellationToken);
 
         // The path is placed inside single quotes in the URL, so its quotes are doubled.
-        var url = $"_api/web/GetFileByServerRelativeUrl('{NormalizeSeparators(fileUrl).Replace("'", "''")}')/CheckOut()";
+        var url = $"_api/web/GetFileByServerRelativeUrl('{SharePointUriHelper.EscapeODataStringLiteral(NormalizeSeparators(fileUrl))}')/CheckOut()";
 
         // A relative URL resolves against _sharePointUrl according to URI rules: without a
         // trailing slash, the last segment of the base is replaced.
@@ -165,7 +166,7 @@ public partial class SharePointCommandDriver : IDisposable
         // must reuse this same id for every later chunk of the session.
         var uploadId = Guid.NewGuid();
 
-        var startUploadUrl = $"_api/web/GetFileByServerRelativeUrl('{NormalizeSeparators(targetPath).Replace("'", "''")}')"
+        var startUploadUrl = $"_api/web/GetFileByServerRelativeUrl('{SharePointUriHelper.EscapeODataStringLiteral(NormalizeSeparators(targetPath))}')"
             + $"{StringResolver.Lookup(-1523450710)}{uploadId}')";
 
         var startUploadTarget = new Uri(new Uri(_sharePointUrl), startUploadUrl).ToString();

@@ -8,6 +8,7 @@ using Morph.DataDrivers.FileTransfer.Models;
 using Morph.DataDrivers.FileTransfer.Service;
 using Morph.DataDrivers.Integrators;
 using Morph.DataDrivers.RestApi;
+using Morph.DataDrivers.SharePoint.SharePointHelpers;
 using Morph.FSContracts;
 using Newtonsoft.Json.Linq;
 
@@ -201,7 +202,7 @@ public partial class SharePointCommandDriver : IDisposable
     {
         // The API path is appended to siteUrl, so any path in siteUrl is kept; for example a
         // site URL with a /sites/team path resolves to /sites/team/_api/contextinfo.
-        var url = new Uri(siteUrl.TrimEnd('/') + "/_api/contextinfo").ToString();
+        var url = new Uri(SharePointUriHelper.NormalizeUrl(siteUrl, "/_api/contextinfo")).ToString();
         var result = await integratorService.PostRequest(url).NoBody().ExecuteGetJToken(cancellationToken);
 
         // SelectToken returns null when the key is absent, which the empty check below turns into
@@ -237,8 +238,8 @@ public partial class SharePointCommandDriver : IDisposable
 
         // Separators are normalized and quotes doubled before the path is embedded in the quoted
         // URL argument.
-        var path = "/_api/web/GetFileByServerRelativeUrl('" + NormalizeSeparators(relativeFilePath).Replace("'", "''") + "')/$value";
-        var url = new Uri(siteUrl.TrimEnd('/') + path).ToString();
+        var path = "/_api/web/GetFileByServerRelativeUrl('" + SharePointUriHelper.EscapeODataStringLiteral(NormalizeSeparators(relativeFilePath)) + "')/$value";
+        var url = new Uri(SharePointUriHelper.NormalizeUrl(siteUrl, path)).ToString();
 
         long? length = null;
         await using (var source = await integratorService.GetRequest(url).ExecuteGetStream(cancellationToken))
@@ -261,8 +262,8 @@ public partial class SharePointCommandDriver : IDisposable
 
         // The target name is built from the discriminant and the declared total size, so each
         // upload gets its own name; overwrite=true replaces any earlier file with that name.
-        string url = $"/_api/web/GetFolderByServerRelativeUrl('{NormalizeSeparators(relativeFilePath).Replace("'", "''")}')/Files/add(url='----{fileDiscriminant}-{fileSizeInBytes}',overwrite=true)?$expand=ListItemAllFields";
-        url = new Uri(siteUrl.TrimEnd('/') + url).ToString();
+        string url = $"/_api/web/GetFolderByServerRelativeUrl('{SharePointUriHelper.EscapeODataStringLiteral(NormalizeSeparators(relativeFilePath))}')/Files/add(url='----{fileDiscriminant}-{fileSizeInBytes}',overwrite=true)?$expand=ListItemAllFields";
+        url = new Uri(SharePointUriHelper.NormalizeUrl(siteUrl, url)).ToString();
 
         // Only the first fileActualSize bytes of the buffer are sent, so a reused buffer whose
         // last piece is shorter sends no stale tail bytes; for example a 10 MB buffer holding 3 MB
