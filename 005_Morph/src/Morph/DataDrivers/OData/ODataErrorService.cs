@@ -105,7 +105,7 @@ namespace Morph.DataDrivers.OData
                 return code;
             }
 
-            code = jToken["error"]?["value"]?["message"]?.ToString();
+            code = ((jToken["error"] as JObject)?["value"] as JObject)?["message"]?.ToString();
             if (!string.IsNullOrEmpty(code))
             {
                 return code;
