@@ -674,9 +674,9 @@ namespace App
                 _fileUploadCancellationTokenSource = null;
                 Mouse.OverrideCursor = null;
 
-                if (copyToDirectoryPath != null && File.Exists(copyToDirectoryPath))
+                if (copyToDirectoryPath != null)
                 {
-                    File.Delete(copyToDirectoryPath);
+                    FileSystemUtil.DeleteTempFileWithSeveralAttempts(copyToDirectoryPath, CancellationToken.None);
                 }
                 UpdateUi();
                 UploadProgress.Value = 0;
