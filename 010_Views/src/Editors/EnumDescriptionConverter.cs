@@ -2,8 +2,6 @@ using System.Windows.Data;
 using Morph.CSContracts.Util;
 using System;
 using System.Globalization;
-using System.ComponentModel;
-using System.Reflection;
 
 namespace Editors
 {
@@ -25,15 +23,7 @@ namespace Editors
       public object ToDisplayText(object aValue)
       {
          if (aValue is Enum)
-         {
-            FieldInfo field = aValue.GetType().GetField(aValue.ToString());
-            if (field != null)
-            {
-               DescriptionAttribute attr = (DescriptionAttribute)Attribute.GetCustomAttribute(field, typeof(DescriptionAttribute));
-               if (attr != null)
-                  return attr.Description;
-            }
-         }
+            return EnumUtil.GetEnumDescription((Enum)aValue);
          return aValue.ToString();
       }
 
