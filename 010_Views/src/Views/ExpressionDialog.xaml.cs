@@ -95,7 +95,7 @@ namespace Views
         private void ExpressionDialog_SizeChanged(object sender, SizeChangedEventArgs e) {
             // The 635 reserves room for the right-hand column so the left list cannot squeeze it
             // out; e.g. a 1000-wide window with a 5-wide splitter caps the left column at 360. A
-            // window narrower than 640 makes this negative.
+            // window narrower than 640 gives 0, not a negative width.
             var maxWidth = Math.Max(0, e.NewSize.Width - MiddleColumn.ActualWidth - 635d);
             LeftColumn.MaxWidth = maxWidth;
             // Setting MaxWidth alone does not shrink a column already wider than it, so the width
