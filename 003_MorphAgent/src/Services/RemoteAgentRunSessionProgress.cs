@@ -7,7 +7,8 @@ using System.Threading.Tasks;
 namespace Morph.Agent.Services;
 
 /// <summary>
-/// Sends run-session events to the reporting service, retrying until each one is delivered.
+/// Sends run-session events to the reporting service, retrying until each one is delivered or
+/// the client pool is disposed.
 /// </summary>
 internal class RemoteAgentRunSessionProgress : RunSessionProgressBase
 {

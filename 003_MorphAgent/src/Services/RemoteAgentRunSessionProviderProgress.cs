@@ -8,7 +8,7 @@ namespace Morph.Agent.Services;
 
 /// <summary>
 /// Sends provider-level run-session events to the reporting service, retrying until each one is
-/// delivered.
+/// delivered or the client pool is disposed.
 /// </summary>
 internal class RemoteAgentRunSessionProviderProgress : RunSessionProviderProgressBase
 {
