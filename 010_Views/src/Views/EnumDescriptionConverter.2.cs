@@ -11,12 +11,7 @@ namespace Views
     {
       if (value is Enum)
       {
-        System.Reflection.FieldInfo field = value.GetType().GetField(value.ToString());
-        System.ComponentModel.DescriptionAttribute attr = field == null ? null : (System.ComponentModel.DescriptionAttribute)Attribute.GetCustomAttribute(field, typeof(System.ComponentModel.DescriptionAttribute));
-        if (attr != null)
-        {
-          return attr.Description;
-        }
+        return EnumUtil.GetEnumDescription((Enum)value);
       }
       return value == null ? null : value.ToString();
     }
