@@ -45,7 +45,7 @@ namespace Editors
 
             if (ComputationMonitorHost.GetMonitor().State == ComputationMonitor.MonitorState.Failed)
             {
-                statusText = statusText + ": " + StringUtil.AppendIfNotEndsWith(ComputationMonitorHost.GetMonitor().ErrorStateDetail, ".", false);
+                statusText += StringUtil.AppendIfNotEndsWith(ComputationMonitorHost.GetMonitor().ErrorStateDetail, ".", false);
             }
             else if (ServerLinkManager.Status == ConnectionState.NotConfigured)
             {
