@@ -73,6 +73,8 @@ namespace Editors
 			DependencyPropertyDescriptor
 				.FromProperty (ButtonBase.IsPressedProperty, typeof (ButtonBase))
 				.AddValueChanged (m_togglerButton, new EventHandler (OnButtonIsPressedChanged));
+			this.Loaded += new RoutedEventHandler (OnLoaded);
+			this.Unloaded += new RoutedEventHandler (OnUnloaded);
 			
 			var arrow = new Path
 			{
@@ -155,6 +157,27 @@ namespace Editors
 			ResetButtons();
 			OpenContextMenu();
 			m_togglerButton.IsChecked = false;
+		}
+		
+		private void OnLoaded (object sender, RoutedEventArgs v)
+		{
+			WatchIsPressed (false);
+			WatchIsPressed (true);
+		}
+		
+		private void OnUnloaded (object sender, RoutedEventArgs v)
+		{
+			WatchIsPressed (false);
+		}
+		
+		private void WatchIsPressed (bool watch)
+		{
+			var descriptor = DependencyPropertyDescriptor.FromProperty (ButtonBase.IsPressedProperty, typeof (ButtonBase));
+			foreach (ButtonBase button in new ButtonBase[] { m_mainButton, m_togglerButton })
+			{
+				if (watch) { descriptor.AddValueChanged (button, new EventHandler (OnButtonIsPressedChanged)); }
+				else { descriptor.RemoveValueChanged (button, new EventHandler (OnButtonIsPressedChanged)); }
+			}
 		}
 		
 		private void OnContextMenuClosed (object sender, RoutedEventArgs v)
