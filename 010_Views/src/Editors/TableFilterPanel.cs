@@ -198,9 +198,10 @@ namespace Editors
             // filters by the exact group name.
             if (this.groupComboBox.SelectedIndex > 0)
             {
-                // "Ungrouped Tables" is matched literally against GroupName, so tables with an
-                // empty group never pass this filter.
-                list = this.tables.Where(table => table.GroupName == text2).ToList();
+                // "Ungrouped Tables" matches tables whose GroupName is null or empty.
+                list = text2 == "Ungrouped Tables"
+                    ? this.tables.Where(table => string.IsNullOrEmpty(table.GroupName)).ToList()
+                    : this.tables.Where(table => table.GroupName == text2).ToList();
             }
 
             if (string.IsNullOrWhiteSpace(text) == false)
