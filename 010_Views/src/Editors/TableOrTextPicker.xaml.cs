@@ -111,6 +111,7 @@ namespace Editors
             WpfUtil.AddToGrid(this.modeSelector, grid0, 2, 0, 1, 1);
 
             this.Content = grid0;
+            this.UpdateVisibility();
             // Unloaded also fires when the control is only removed from the visual tree, and an
             // owned dispatcher is disposed then.
             this.Unloaded += this.OnSwapHandler;
@@ -305,19 +306,23 @@ namespace Editors
                 // the DbDataConnectorBase. Two, no dispatcher was passed in and we must
                 // create a DataReaderDispatcher object.
 
+                this.Dispose();
+
                 if (readerDispatcher == null)
                 {
                     try
                     {
-                        // If creation fails, the message goes out through ValueChanged, and
-                        // dispatcher and ownsDispatcher keep their previous values. The table
-                        // refresh below still runs.
+                        // If creation fails, the message goes out through ValueChanged, no
+                        // dispatcher is kept and the table refresh below is skipped.
                         this.dispatcher = DataAccessorsFactory.CreateReaderDispatcher(this.connector);
                         this.ownsDispatcher = true;
                     }
                     catch (Exception ee)
                     {
+                        this.dispatcher = null;
+                        this.ownsDispatcher = false;
                         this.ReportError(ee.Message);
+                        return;
                     }
                 }
                 else
