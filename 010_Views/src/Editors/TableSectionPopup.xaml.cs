@@ -155,8 +155,8 @@ namespace Editors
 
         private void IncompleteBorderMouseDown(object sender, MouseButtonEventArgs e)
         {
-            // Edit requests are raised only when IsReadOnly() returns true.
-            if (IsReadOnly())
+            // Edit requests are raised only when IsReadOnly() returns false.
+            if (!IsReadOnly())
             {
                 OnEditRequested(EventArgs.Empty);
             }
@@ -295,12 +295,13 @@ namespace Editors
                         _analysisView = pair.Item2;
                     }
 
-                    // Reached only on success. An error goes through the catch, and a cancellation
-                    // leaves the flag unchanged.
+                    // Reached only on success. An error or a cancellation goes through its catch,
+                    // which clears the flag there.
                     SetBoardLoaded();
                 }
                 catch (OperationCanceledException)
                 {
+                    SetBoardLoaded();
                 }
                 catch (Exception ex)
                 {
