@@ -21,7 +21,7 @@ namespace Editors {
             // Entry 0 is the Auto choice, so the list index, not the shown text, sets the decimals
             // count (see GetDecimals).
             decimalsCombo.ItemsSource = new[]
-            { String.Empty, "0", "3", "5", "16", "64", "128", "256", "512", "1024", "9192" };
+            { String.Empty, "0", "1", "2", "3", "4", "5", "6", "7", "8", "9" };
             // Loading waits for Loaded because SetFormat is normally called after the constructor,
             // before the window is shown.
             Loaded += window_Loaded;
