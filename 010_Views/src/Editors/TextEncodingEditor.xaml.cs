@@ -20,7 +20,7 @@ namespace Editors
         void UpdateView()
         {
             // With no encoding set, the view keeps its current state.
-            if (textEncoding == null) return;
+            if (textEncoding == null) { EncodingCombo.SelectionChanged -= EncodingCombo_SelectionChanged; return; }
 
             // Detach the handler so any selection change raised while loading the combo is not
             // taken as a user edit, which would write back to the encoding and raise
