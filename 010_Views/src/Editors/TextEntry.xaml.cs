@@ -127,17 +127,17 @@ namespace Editors
         }
 
         /// <summary>
-        /// This returns IsRequired, so the "allow empty" name maps directly to the input's required
-        /// flag with no inversion.
+        /// This returns the inverse of IsRequired, since allowing an empty value means the input
+        /// is not required.
         /// </summary>
         public bool GetAllowEmpty()
         {
-            return ValueInput.IsRequired;
+            return !ValueInput.IsRequired;
         }
 
         public void SetAllowEmpty(bool value)
         {
-            ValueInput.IsRequired = value;
+            ValueInput.IsRequired = !value;
         }
 
         /// <summary>
