@@ -189,6 +189,7 @@ namespace Editors
             return;
             case 2:
             this.ApplyButton = ((Morph.Controls.ImageButton)(target));
+            this.ApplyButton.Click += new System.Windows.RoutedEventHandler(this.ApplyButton_Click);
             return;
             case 3:
             this.AlignmentSelector = ((ActionChooser)(target));
