@@ -89,9 +89,15 @@ namespace Editors
         {
             thumbnailView.SetSelectedItem(null);
             thumbnailView.SetColorTag(this.GetColorTagColor());
-            // Custom colours are appended on every colour change, so repeated changes add the same
-            // colours more than once.
-            AppIcons.GetWorkingSettings().CustomColors.AddRange(colorPicker.GetCustomColors());
+            // Custom colours are added on every colour change, but only those not already saved.
+            var customColors = AppIcons.GetWorkingSettings().CustomColors;
+            foreach (var customColor in colorPicker.GetCustomColors())
+            {
+                if (!customColors.Contains(customColor))
+                {
+                    customColors.Add(customColor);
+                }
+            }
         }
 
         private void PreviewPanel_Checked(object sender, System.Windows.RoutedEventArgs e)
