@@ -57,8 +57,8 @@ namespace Editors
 		/// </summary>
 		public void StartCloseTimer(int delay)
 		{
-			// The interval is always 1000 ms; the delay parameter is not used.
-			_timer = new DispatcherTimer { Interval = new TimeSpan(0, 0, 0, 0, 1000) };
+			// The interval is the given delay in milliseconds.
+			_timer = new DispatcherTimer { Interval = new TimeSpan(0, 0, 0, 0, delay) };
 			_timer.Tick += new EventHandler(this.TimerTickHandler);
 			_timer.Start();
 		}
