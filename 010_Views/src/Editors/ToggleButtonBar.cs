@@ -118,6 +118,7 @@ namespace Editors
             // this bar.
             GetButtons().ForEach(DetachToggleHandlers);
             _wrapPanel.Children.Clear();
+            _checkedIndex = -1;
         }
 
         public int GetButtonCount()
