@@ -65,8 +65,10 @@ namespace Editors
         /// <param name="sender">The source of the event.</param>
         /// <param name="e">The event data.</param>
         private void HandleLoaded(Object sender, RoutedEventArgs e) {
-            // These handlers are added on every Loaded event and never removed, so loading the
-            // dialog again attaches them a second time.
+            // The handlers are removed before being added, so loading the dialog again does not
+            // attach them a second time.
+            this.igy().ii1i1i1IIlll -= this.HandleExtenderShown;
+            this.igy().I1iIil1Il1II -= this.HandleExtenderHidden;
             this.igy().ii1i1i1IIlll += this.HandleExtenderShown;
             this.igy().I1iIil1Il1II += this.HandleExtenderHidden;
         }
@@ -348,6 +350,8 @@ namespace Editors
         /// Cleanup the underlying panel.
         /// </summary>
         public override void Dispose() {
+            this.igy().ii1i1i1IIlll -= this.HandleExtenderShown;
+            this.igy().I1iIil1Il1II -= this.HandleExtenderHidden;
             // This call assumes an editor was set; Dispose on a dialog without an editor throws.
             this.editor.Dispose();
         }
