@@ -46,6 +46,7 @@ namespace Editors
             {
                 this.ApplyValue(kvp.Key,kvp.Value);
             }
+            pendingRestrictions.Clear();
         }
 
         /// <summary>
@@ -54,11 +55,15 @@ namespace Editors
         public void SetProject(Project project)
         {
             this.Context = new ViewContext(project);
+            this.DataContext = null;
+            this.DataContext = this;
         }
 
         public void SetTransformation(TransformationBase transform)
         {
             this.Context = new ViewContext(transform);
+            this.DataContext = null;
+            this.DataContext = this;
         }
 
         /// <summary>
