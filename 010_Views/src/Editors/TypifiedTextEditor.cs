@@ -153,6 +153,11 @@ namespace Editors
         {
             // The type is cast from the drop-down's index, so the item order must match the
             // TypifiedTextType values, as the array in syncTypeButton assumes.
+            if (this.theTypifiedText == null)
+            {
+                return null;
+            }
+
             this.theTypifiedText.Type = (TypifiedTextType)this.typeButton.SelectedIndex;
             this.setTheString();
 
