@@ -174,6 +174,7 @@ namespace Editors
                     addColumnWithRowTotals: GetCrossTable().AddColumnWithRowTotals
                 );
 
+                cancellationTokenSource?.Dispose();
                 cancellationTokenSource = new CancellationTokenSource();
 
                 // Execute runs on the calling thread, so the UI is blocked until it returns or the
@@ -314,7 +315,7 @@ namespace Editors
         {
             // A click opens the settings form for this cross table only when the form is not
             // already open, so a click never replaces a form that is showing.
-            if (!CommandContext.GetInstance().CrossTableForm.IsFormVisible())
+            if (GetCrossTable() != null && tableControl.ActiveAction != null && !CommandContext.GetInstance().CrossTableForm.IsFormVisible())
             {
                 CommandContext.GetInstance().CrossTableForm.ShowForm(tableControl.Table.CrossTable, tableControl.ActiveAction.FirstOutput);
             }
