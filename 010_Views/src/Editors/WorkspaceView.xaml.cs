@@ -45,7 +45,17 @@ namespace Editors
       //这个是当workspace控件隐藏显示时候
       IsVisibleChanged += (sender, e) => this.WaittingOnInvokeForBundingBox();
       //注册应用程序失去焦点时候的事件
-      Application.Current.Deactivated += (sender, e) => this.ReleaseObjectResources();
+      Loaded += (sender, e) =>
+      {
+        Application.Current.Deactivated -= this.Application_Deactivated;
+        Application.Current.Deactivated += this.Application_Deactivated;
+      };
+      Unloaded += (sender, e) => Application.Current.Deactivated -= this.Application_Deactivated;
+    }
+
+    private void Application_Deactivated(object sender, EventArgs e)
+    {
+      this.ReleaseObjectResources();
     }
 
     public WorkspaceView(WorkspaceView2 c, Tab v) 
@@ -1190,8 +1200,8 @@ namespace Editors
     private WorkspaceObjectControl GetWorkspaceObjectAtPoint(Point p)
     {
       // The hit test runs over the canvas and stops at the first visible hit, which is the topmost
-      // element under the point; hitVisual is not reset first, so a miss leaves the visual from an
-      // earlier hit in place.
+      // element under the point; hitVisual is reset first, so a miss leaves it null.
+      this.hitVisual = null;
       VisualTreeHelper.HitTest(this.WorkspaceCanvas, HitTestFilters.HitTestFilterVisibleOnly, this.HitTestCallback, new PointHitTestParameters(p));
       if (this.hitVisual != null)
       {
