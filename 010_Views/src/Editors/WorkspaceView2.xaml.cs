@@ -817,6 +817,7 @@ namespace Editors
             List<TransformationBase> removed = RemoveTransformationsFrom(GetActiveTable(), index, false);
             ErrorLogger.LogUpdate(GetActiveTable());
             PushAction(new ClearPreviousStepsCommand(this, GetActiveTable(), removed, index));
+            MarkChanged();
             if (GetProject().AutoRun)
             {
                 AutoRunService.RunAll();
@@ -2103,7 +2104,7 @@ namespace Editors
             {
                 foreach (string l1 in list)
                 {
-                    l.Add(string.Format(GetConditionFormat(s), l1));
+                    l.Add(string.Format(GetConditionFormat(s), StringUtil.InBrackets(l1)));
                 }
 
                 transform = new ExpressionFilterTransformation(string.Join(" OR ", l));
@@ -3209,7 +3210,7 @@ namespace Editors
                 }
                 // The tab is inserted at the position of the given tab, so the pasted copy goes
                 // before it.
-                InsertTab(tab, tabStrip.Items.IndexOf(position));
+                InsertTab(tab, tabStrip.Items.IndexOf(FindTabItem(position)));
                 PushAction(new PasteTabCommand(this, tab));
                 SelectTab(tab);
                 ErrorLogger.LogMoveLeft(tab);
