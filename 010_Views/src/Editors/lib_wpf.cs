@@ -46,6 +46,11 @@ namespace Editors
             }
             set
             {
+                if (this.viewModel.Columns != null)
+                {
+                    ((ObservableCollection<FixedWidthColumn>) this.viewModel.Columns).CollectionChanged -= new NotifyCollectionChangedEventHandler(this.OnColumnsChanged);
+                    this.viewModel.Columns.PropertyChanged -= new PropertyChangedEventHandler(this.OnColumnPropertyChanged);
+                }
                 this.viewModel.Columns = value;
                 ((ObservableCollection<FixedWidthColumn>) this.viewModel.Columns).CollectionChanged += new NotifyCollectionChangedEventHandler(this.OnColumnsChanged);
                 this.viewModel.Columns.PropertyChanged += new PropertyChangedEventHandler(this.OnColumnPropertyChanged);
@@ -275,6 +280,10 @@ namespace Editors
 
         private void OnTypeSelectorClosed(object sender, EventArgs args)
         {
+            if (this.parameter == null)
+            {
+                return;
+            }
             this.parameter.Type = (ParameterType) this.typeSelector.SelectedIndex;
             this.ShowEditorForType();
             this.OnTypeChanged(EventArgs.Empty);
