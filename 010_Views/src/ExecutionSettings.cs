@@ -41,7 +41,7 @@ internal sealed class ExecutionSettings {
   }
 
   /// <summary>
-  /// A missing section leaves the defaults; a missing or unreadable level attribute falls back to
+  /// A missing section leaves the defaults; a missing or unreadable level element falls back to
   /// Sandbox.
   /// </summary>
   public void Load(System.Xml.Linq.XElement parent) {
@@ -50,14 +50,13 @@ internal sealed class ExecutionSettings {
       return;
     }
     Location().Read(xElement);
-    SetExecutionLevel(Morph.CSContracts.Util.XmlUtil.GetXAttributeEnumValue(xElement, ResourceStrings.ResolveString(548572084), global::ExecutionLevel.Sandbox));
+    SetExecutionLevel(Morph.CSContracts.Util.XmlUtil.GetXElementEnumValue(xElement, ResourceStrings.ResolveString(548572084), global::ExecutionLevel.Sandbox));
   }
   public void Save11(System.Xml.Linq.XElement parent) {
     System.Xml.Linq.XElement xElement = new System.Xml.Linq.XElement(SectionName());
     parent.Add(xElement);
     Location().Save(xElement);
-    // The level is written as a child element while Load reads it as an attribute, so saved values
-    // are not read back.
+    // The level is written as a child element, matching how Load reads it.
     xElement.Add(new System.Xml.Linq.XElement(ResourceStrings.ResolveString(548572084), ExecutionLevel()));
   }
 }
