@@ -89,11 +89,13 @@ internal static class ExpandSideBarFlyout {
 			}
 			anchor = target;
 			anchorButton = button;
-			// Each call replaces the source without cancelling the previous one. An earlier
-			// pending wait can still finish and show the flyout with its own arguments.
+			// Each call cancels the previous source and replaces it, so only the latest
+			// pending wait can show the flyout.
+			showCancellation?.Cancel();
 			showCancellation = new global::System.Threading.CancellationTokenSource();
-			await global::System.Threading.Tasks.Task.Delay(500, showCancellation.Token);
-			if (!showCancellation.Token.IsCancellationRequested) {
+			global::System.Threading.CancellationToken token = showCancellation.Token;
+			await global::System.Threading.Tasks.Task.Delay(500, token);
+			if (!token.IsCancellationRequested) {
 				if (IsMouseOverFlyout()) {
 					Show2(action, anchor, anchorButton, placement);
 				}
