@@ -103,7 +103,8 @@ internal sealed class FileBrowser2 : FileBrowserBase
             entityTypesToRetrieve |= BrowseEntityTypes.Files;
         }
         var path = BrowseFolder.FullPath;
-        var result = await this.fileTransferBrowserClient.BrowseFilesAsync(this.browserSession, entityTypesToRetrieve, this.dataConnectionName, path, CancellationToken.None);
+        var result = await this.fileTransferBrowserClient.BrowseFilesAsync(this.browserSession, entityTypesToRetrieve, this.dataConnectionName, path, browseToken);
+        browseToken.ThrowIfCancellationRequested();
 
         foreach (var item in result.Folders)
         {
