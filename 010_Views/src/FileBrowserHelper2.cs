@@ -21,12 +21,11 @@ internal static class FileBrowserHelper2
         ServerFileBrowser browser = null;
         try
         {
-            // The action button is disabled while connecting. It is turned back on only after
-            // success, so after a cancel or an error it stays disabled.
+            // The action button is disabled while connecting. It is turned back on once the
+            // attempt ends, whether it succeeded, was cancelled or failed.
             owner.SetActionEnabled(false);
             IServerConnection connection = await ServerConnections.GetConnectionAsync(CancellationToken.None);
             browser = new ServerFileBrowser(connection, true, null);
-            owner.SetActionEnabled(true);
         }
         catch (OperationCanceledException)
         {
@@ -34,6 +33,10 @@ internal static class FileBrowserHelper2
         catch (Exception ex)
         {
             MessageDialogs.ShowError(ex.Message, Window.GetWindow(owner));
+        }
+        finally
+        {
+            owner.SetActionEnabled(true);
         }
         return browser;
     }
@@ -103,7 +106,7 @@ internal static class FileBrowserHelper2
 
     /// <summary>
     /// Same flow as the ActionTextBox overload, but it toggles date input mode instead of the
-    /// action button. Date input stays off after a cancel or a failure.
+    /// action button. Date input is turned back on after a cancel or a failure too.
     /// </summary>
     private static async Task<ServerFileBrowser> ConnectAsync(
       Views.ParameterEditor2 owner)
@@ -114,7 +117,6 @@ internal static class FileBrowserHelper2
             owner.SetInputDateMode(false);
             IServerConnection connection = await ServerConnections.GetConnectionAsync(CancellationToken.None);
             browser = new ServerFileBrowser(connection, true, null);
-            owner.SetInputDateMode(true);
         }
         catch (OperationCanceledException)
         {
@@ -122,6 +124,10 @@ internal static class FileBrowserHelper2
         catch (Exception ex)
         {
             MessageDialogs.ShowError(ex.Message, Window.GetWindow(owner));
+        }
+        finally
+        {
+            owner.SetInputDateMode(true);
         }
         return browser;
     }
