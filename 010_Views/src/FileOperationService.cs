@@ -216,7 +216,8 @@ internal static class FileOperationService
 	}
 
 	/// <summary>
-	/// Returns null without starting a task when the dialog's file name yields no file name part.
+	/// Returns null without starting a task when the dialog's file name yields no file name part or
+	/// no location type is set.
 	/// </summary>
 	public static async Task<FileTask?> DownloadFilesAsync(Views.LocationWindow arg)
 	{
@@ -247,9 +248,13 @@ internal static class FileOperationService
 			return null;
 		}
 		OpenLocationOptions openLocationOptions = OpenLocationOptions.ForPath(text).WithPartition(dlg.GetSelectedPartition()).AddTag<string>(ResourceStrings.ResolveString(548516699), ResourceStrings.ResolveString(548516686));
+		// Without a location type there is nothing to download from, so no task is created.
+		if (!dlg.GetLocationType().HasValue)
+		{
+			return null;
+		}
 		// Server locations are opened without a data connector, every other type with the dialog's
-		// connector. GetLocationType().Value throws if no type is set, since this method does not
-		// check HasValue first.
+		// connector.
 		ILocation location = dlg.GetLocationType().GetValueOrDefault() == LocationType.ServerLink ? await FileManagerEngineProvider.GetEngine().GetOrOpenLocation(dlg.GetLocationType().Value, openLocationOptions, cts.Token) : await FileManagerEngineProvider.GetEngine().GetOrOpenLocation(dlg.GetLocationType().Value, dlg.DataConnector, openLocationOptions, cts.Token);
 		string targetNixPath = ActionIcons.GetLocationPath(dlg.Location);
 		return FileManagerEngineProvider.GetEngine().UseTagBuilder(delegate(FileTask fileTask)

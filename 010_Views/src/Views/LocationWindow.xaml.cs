@@ -197,6 +197,11 @@ namespace Views
             // The task is created only after validation passes. Its tag is expected to carry the
             // FileTransferJob whose target location is shown in the progress view.
             FileTask fileTask = await FileOperationService.DownloadFilesAsync(this);
+            if (fileTask == null)
+            {
+                return;
+            }
+
             SetFileTask(fileTask);
             SecondaryPathDisplay.ShowLocation(GetFileTask().GetTag<FileTransferJob>(null).GetTargetLocation());
             OnStarted();
