@@ -752,8 +752,8 @@ internal sealed class GraphCanvasRenderer
             Rect bounds = GetPlotArea().GetBounds();
             // This mirrors the vertical case with the axes swapped: values come from X, and the
             // sample index comes from Y.
-            decimal from = ChartHelpers.ReverseInterpolateFromStart(posX + 3, bounds.Left, bounds.Width, GetZoomController().GetMinValue(), GetZoomController().GetMaxValue());
-            decimal to = ChartHelpers.ReverseInterpolateFromStart(posX - 3, bounds.Left, bounds.Width, GetZoomController().GetMinValue(), GetZoomController().GetMaxValue());
+            decimal from = ChartHelpers.ReverseInterpolateFromStart(posX - 3, bounds.Left, bounds.Width, GetZoomController().GetMinValue(), GetZoomController().GetMaxValue());
+            decimal to = ChartHelpers.ReverseInterpolateFromStart(posX + 3, bounds.Left, bounds.Width, GetZoomController().GetMinValue(), GetZoomController().GetMaxValue());
 
             decimal mouseValue = ChartHelpers.ReverseInterpolateFromStart(posX, bounds.Left, bounds.Width, GetZoomController().GetMinValue(), GetZoomController().GetMaxValue());
 
