@@ -163,7 +163,7 @@ internal static class GridExporter
                 int colIdx = columnIndexes[n];
                 string value = GetCellText(matrix, colIdx, row);
                 // Line breaks inside a cell become spaces so each grid row stays one line of text.
-                value = value.Replace(Environment.NewLine, " ");
+                value = (value ?? string.Empty).Replace(Environment.NewLine, " ");
                 sb.Append(value);
 
                 if (n < columnIndexes.Count - 1)
@@ -194,9 +194,9 @@ internal static class GridExporter
             {
 
                 string value = GetCellText(matrix, colIdx, rowIdx);
-                // This calls Replace on the result of GetCellText, so a cell that gives null
-                // throws here.
-                value = value.Replace(Environment.NewLine, " ");
+                // This calls Replace on the result of GetCellText; a cell that gives null is
+                // written as empty text.
+                value = (value ?? string.Empty).Replace(Environment.NewLine, " ");
                 sb.Append(value);
 
                 if (colIdx < matrix.Columns.Count - 1)
