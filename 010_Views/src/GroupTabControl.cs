@@ -234,12 +234,10 @@ internal sealed class GroupTabControl : ReorderableTabControl
 	/// </summary>
 	protected override void OnSelectionChanged(SelectionChangedEventArgs e)
 	{
-		// If no group or module is present, the base handler is skipped and SelectionChanged is
-		// not raised.
-		if (GetSelectedGroup() is null || GetModule() is null)
-			return;
+		// The module's selected group is updated only when a group and module are present.
+		if (GetSelectedGroup() is not null && GetModule() is not null)
+			GetModule().SelectedGroup = GetSelectedGroup();
 
-		GetModule().SelectedGroup = GetSelectedGroup();
 		base.OnSelectionChanged(e);
 	} // method
 
@@ -302,7 +300,10 @@ internal sealed class GroupTabControl : ReorderableTabControl
 			GroupTabItem tabItem = new GroupTabItem(_WorkAreaControl, group, _HeaderContextMenu);
 
 			// The group enters the module before its tab, matching the order the tab strip shows.
-			GetModule().Groups.Add(group);
+			if (index == -1 || index > GetModule().Groups.Count - 1)
+				GetModule().Groups.Add(group);
+			else
+				GetModule().Groups.Insert(index, group);
 
 			// add tabitem at the requested position
 			AddTab(tabItem, index, false);
@@ -312,7 +313,7 @@ internal sealed class GroupTabControl : ReorderableTabControl
 			Loggers.Ui.Debug("Insert group " + group.Name + " into module " + group.Module.Name);
 
 			// add to undo stack
-			UndoRedoManager.Push2(new GroupCommand(group, -1));
+			UndoRedoManager.Push2(new GroupCommand(group, index));
 
 			// select tab
 			SelectedItem = tabItem;
