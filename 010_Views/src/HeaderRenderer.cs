@@ -276,8 +276,8 @@ internal sealed class HeaderRenderer
             GetBounds().Width - 3d - 4d, lineHeight + 4d, true);
         formatted.SetFontWeight(background == null ? FontWeights.Thin : FontWeights.Normal);
 
-        // x is fixed at 4 from the control's origin rather than from the band's Left.
-        dc.DrawText(formatted, new Point(4d, y));
+        // x sits 4 in from the band's Left.
+        dc.DrawText(formatted, new Point(GetBounds().Left + 4d, y));
     }
 
     private void DrawTicks(DrawingContext dc, int first, int last)
