@@ -202,6 +202,10 @@ internal sealed class IconTextTile : Grid
                         TextTrimming = TextTrimming.CharacterEllipsis
                     };
                     UpdateTextLayout();
+                    if (!IsEnabled)
+                    {
+                        textBlock.Foreground = (Brush)FindResource(ResourceStrings.ResolveString(548637001));
+                    }
                     WpfUtil.AddToGrid(textBlock, this, 1, 0, 1, 1);
                 }
 
