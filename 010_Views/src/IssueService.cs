@@ -119,7 +119,9 @@ internal sealed class IssueService
                                                             includeResolved,
                                                             this.cancellation3.Token);
                 
-                // The list result is returned without an IsOk check.
+                // A list error is thrown, caught below and returned as the result's error.
+                if (hIssues.IsError)
+                    throw new Exception($"{hIssues.ErrorValue}");
                 return new Tuple<List<Issue>, Exception>(hIssues.ResultValue, null);
             }
         }
