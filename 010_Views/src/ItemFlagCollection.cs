@@ -129,7 +129,7 @@ internal sealed class ItemFlagCollection : KeyedCollection<string, NamedStyle>
 
         foreach (var s in b)
         {
-            this.Add(new NamedStyle(s.GetTypeName(), CategoryInfo.Favorite));
+            this.SetFavorite(s.GetTypeName());
         }
     }
 
