@@ -148,7 +148,7 @@ public sealed class LocalComputationService : ILocalComputationShim
             }
             // This update fires once for every outcome, after the final state has been assigned.
             this._updatedHandler?.Invoke(computation.GetItem(), options.CausalityId);
-        }, cancellationToken);
+        });
         // The item is returned at once in its Starting state. Callers see later progress only
         // through the handlers or by reading the same item again.
         return Task.FromResult<ComputationItem>(computation.GetItem());
@@ -257,6 +257,7 @@ public sealed class LocalComputationService : ILocalComputationShim
             // computation.
             if (this._monitoredComputations.TryRemove(id, out _))
             {
+                computation.GetCancellationSource().Dispose();
                 this._finishedHandler?.Invoke(computation.GetItem(), computation.GetStartOptions()?.CausalityId);
             }
         }
