@@ -268,7 +268,7 @@ static class LogHelpers
         {
             Loggers.Ui.Debug(
                 "Source Actions {0} created on table '{1}' on Module '{2}'",
-                newActions.Count, newActions[0].Table.Name, newActions[0].DisplayName, newActions[0].Module.DisplayName);
+                newActions.Count, newActions[0].Table.Name, newActions[0].Module.DisplayName, newActions[0].DisplayName);
         }
     }
 
