@@ -149,17 +149,24 @@ internal static class RunController
         try
         {
             // The action-only run never sets the running flag, the cursor or the progress window.
-            // It blocks the UI thread on Wait, so progress callbacks posted to this thread are
-            // only handled after the run.
+            // It awaits the run, so progress callbacks posted to this thread are handled while it
+            // runs.
             Morph.CSContracts.Parameters.ParameterCollection cln_parameters = r_work_area.Module.Parameters.Clone();
+
+            DataConnectorCollection data_connectors = GetDefaultDataConnectors();
+            if (data_connectors == null)
+                return;
+            MutableStateProviderBase state_provider = GetMutableStateProvider();
+            if (state_provider == null)
+                return;
 
             // execute module in shared scope
             var result = await RunSessionFactory
                 .create(
                     CreateOnlyActionRunSessionCommand(
                         new Model(r_work_area.Module, cln_parameters),
-                        GetDefaultDataConnectors(),
-                        GetMutableStateProvider(), arg));
+                        data_connectors,
+                        state_provider, arg));
 
             // destructure tuple result
             (FSharpResult<RunSession, Error[]> v, Warning[] w) = result;
@@ -169,7 +176,7 @@ internal static class RunController
 
             // run session only if ok
             if (v.IsOk)
-                run_session_manager.RunAsync(v.ResultValue).Wait();
+                await run_session_manager.RunAsync(v.ResultValue);
         }
         catch (OperationCanceledException)
         {
@@ -226,6 +233,21 @@ internal static class RunController
             r_work_area.SideBar.OpenActionPanel();
         r_work_area.AppControl.ToolWindowManager.RefreshToolWindows();
         r_work_area.AppControl.UpdateCommands();
+    }
+    /// <summary>
+    /// restore the idle state after a run that was cancelled or failed
+    /// </summary>
+    private static void ResetAfterAbortedRun()
+    {
+        if (progress_window is not null && progress_window.IsVisible)
+            progress_window.Close();
+        progress_window = null;
+        cts?.Cancel(false);
+        System.Windows.Input.Mouse.OverrideCursor = null;
+        r_app_control.Cursor = null;
+        r_app_control.MainWindow.UnblockInput();
+        SetRunning(false);
+        OnStateChanged();
     }
     /// <summary>
     /// count warnings and notify about them
@@ -490,8 +512,8 @@ internal static class RunController
                 // in any of the success scenarios we have a trace log file to display
                 if (Morph.Global.Configuration.Preferences.WriteInfoLogEntries())
                 {
-                    // An empty path leaves r_logger as it was, so a logger disposed in an earlier
-                    // run may still be the one referenced.
+                    // An empty path leaves r_logger unset, since the logger of an earlier run is
+                    // cleared when that run ends.
                     var trace_log_path = r_work_area.Project.GetTraceLogFilePath();
                     if (!string.IsNullOrEmpty(trace_log_path))
                         r_logger = new Morph.Server.FSLogic.Services.DiagnosticLogger(DiagnosticLog.NewFlushInfoFileInReplaceMode(trace_log_path));
@@ -500,10 +522,17 @@ internal static class RunController
                 // The engine callbacks and the delayed progress window both fire while this await
                 // is pending, so progress_window, run_session and current_status must already be
                 // set here.
-                RunSessionState state = await run_session_manager.RunAsync(run_session);
-
-                // dispose diagnostic logger (stops file writer thread and flushes)
-                r_logger?.Dispose();
+                RunSessionState state;
+                try
+                {
+                    state = await run_session_manager.RunAsync(run_session);
+                }
+                finally
+                {
+                    // dispose diagnostic logger (stops file writer thread and flushes)
+                    r_logger?.Dispose();
+                    r_logger = null;
+                }
 
                 // Session failures are only logged after the UI is restored. The errors dialog
                 // that follows relies on ErrorCount, which the action-failed handler raises.
@@ -517,8 +546,8 @@ internal static class RunController
                     unhandled_exceptions = v.ErrorValue;
             }
 
-            // The UI is restored only on the normal path. An exception other than cancellation
-            // resets the cursors but leaves input blocked and the running flag set.
+            // The UI is restored here on the normal path; the catch blocks restore it when the
+            // run is cancelled or fails.
             RefreshAfterRun();
 
             // The window may still be null if the delay has not elapsed. Closing it here ends the
@@ -560,6 +589,7 @@ internal static class RunController
         catch (OperationCanceledException)
         {
             // this is fine
+            ResetAfterAbortedRun();
         }
         catch (Exception ex)
         {
@@ -568,6 +598,7 @@ internal static class RunController
             Loggers.App.Error(ex, ResourceStrings.ResolveString(548419018));
             System.Windows.Input.Mouse.OverrideCursor = null;
             r_app_control.Cursor = null;
+            ResetAfterAbortedRun();
             MessageDialogs.ShowError(ResourceStrings.ResolveString(548419065) + ex.Message, r_app_control.MainWindow);
         }
         finally
@@ -584,9 +615,7 @@ internal static class RunController
     {
         try
         {
-            // Unlike RunModuleAsync, there is no check for tables here, and an
-            // OperationCanceledException from this path is caught by the general handler and shown
-            // to the user as an error.
+            // Unlike RunModuleAsync, there is no check for tables here.
             CancelRuns();
 
             // not at the same time...
@@ -705,11 +734,16 @@ internal static class RunController
             if (r_work_area.Project.ErrorCount > 0 | has_warnings)
                 ErrorsDialog.ShowErrorsDialog(Morph.Engine.ModelServices.CollectErrors(model1), session_warnings, false, true, r_work_area.Project, Morph.Global.TempPath, null, r_app_control.MainWindow);
         }
+        catch (OperationCanceledException)
+        {
+            ResetAfterAbortedRun();
+        }
         catch (Exception ex)
         {
             Loggers.App.Error(ex, ResourceStrings.ResolveString(548419018));
             System.Windows.Input.Mouse.OverrideCursor = null;
             r_app_control.Cursor = null;
+            ResetAfterAbortedRun();
             MessageDialogs.ShowError(ResourceStrings.ResolveString(548419065) + ex.Message, r_app_control.MainWindow);
         }
         finally
@@ -782,9 +816,6 @@ internal static class RunController
                 // Failure states are ignored here; errors reach the user only through the
                 // action-failed handler's counters.
                 await run_session_manager.RunAsync(run_session);
-                // This disposes whatever logger the last module run left behind, because auto-run
-                // never creates its own logger.
-                r_logger?.Dispose();
             }
 
             RefreshAfterRun();
@@ -812,8 +843,7 @@ internal static class RunController
     /// </summary>
     public static bool HasActiveSessions()
     {
-        // The count includes sessions started by every run path here, including action-only runs
-        // that block on Wait.
+        // The count includes sessions started by every run path here, including action-only runs.
         return run_session_manager.ActiveSessionsCount > 0;
     }
     private static CreateRunSessionCommand CreateDefaultCommand(Model model, DataConnectorCollection data_connectors, MutableStateProviderBase state_provider)
