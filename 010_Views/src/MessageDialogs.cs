@@ -51,7 +51,7 @@ internal static class MessageDialogs
     /// <param name="message">The message string to be displayed.</param>
     public static void ShowInformation(string message)
     {
-        MessageBoxUtil.InformationMessageBox(message, null, null);
+        ShowInformation(message, window: null);
         return;
     }
 
@@ -62,14 +62,14 @@ internal static class MessageDialogs
     /// <param name="dependObject">The object that owns the message box.</param>
     public static void ShowInformation(string message, DependencyObject dependObject)
     {
-        // When there is no owner object the window stays null; this overload raises no open or
-        // close events and leaves the flag unchanged.
+        // When there is no owner object the window stays null; the Window overload raises the open
+        // and close events and sets the flag.
         Window window = null;
         if (dependObject != null)
         {
             window = Window.GetWindow(dependObject);
         }
-        MessageBoxUtil.InformationMessageBox(message, null, window);
+        ShowInformation(message, window);
         return;
     }
 
@@ -193,11 +193,8 @@ internal static class MessageDialogs
         {
             window = Window.GetWindow(dependObject);
         }
-        // The called overload has already cleared the flag and raised the close event, so they
-        // happen a second time here.
+        // The called overload clears the flag and raises the close event.
         bool? result = ConfirmYesNoCancel(message, window);
-        SetDialogOpen(false);
-        RaiseMessageBoxClose();
         return result;
     }
 
@@ -245,8 +242,7 @@ internal static class MessageDialogs
     /// <param name="window">The object that owns the message box.</param>
     public static void ShowException(Exception exception, string errorMessage, Window? window)
     {
-        // ShowError raises its own open and close events inside this method, so listeners receive
-        // two open events and two close events for a single dialog.
+        // The open and close events are raised once around the error box shown below.
         RaiseMessageBoxActivate();
         SetDialogOpen(true);
 
@@ -260,7 +256,7 @@ internal static class MessageDialogs
             // supplies any spacing it needs.
             message = errorMessage + message;
         }
-        MessageDialogs.ShowError(message, window);
+        MessageBoxUtil.ErrorMessageBox(message, null, window);
 
         SetDialogOpen(false);
         RaiseMessageBoxClose();
