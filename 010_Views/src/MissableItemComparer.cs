@@ -33,11 +33,19 @@ internal sealed class MissableItemComparer : IEqualityComparer<MissableItem>
     }
 
     /// <summary>
-    /// The hash comes from the item rather than its value, so items with equal values may hash
-    /// differently.
+    /// The hash comes from the item's value, using the value comparer when given, so items with
+    /// equal values hash alike; a null value hashes to 0.
     /// </summary>
     public int GetHashCode(MissableItem obj)
     {
-        return obj.GetHashCode();
+        if (obj.Value == null)
+        {
+            return 0;
+        }
+        if (ValueComparer != null)
+        {
+            return ValueComparer.GetHashCode(obj.Value);
+        }
+        return obj.Value.GetHashCode();
     }
 }
