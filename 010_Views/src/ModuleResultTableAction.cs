@@ -59,14 +59,14 @@ internal sealed class ModuleResultTableAction : WorkAreaAction
             {
                 // The module name is only added when the project has more than one module.
                 if (module.Project.Modules.Count != 1)
-                    return "Report on module result '" + module.DisplayName;
+                    return "Report on module result '" + module.DisplayName + "'.";
                 return "Report on module result.";
             }
             else
             {
                 if (module.Project.Modules.Count != 1)
-                    return "Report on module result '" + module.DisplayName + "' of table '" + ContractsUtil.TableName(selectedTable.Name);
-                return "Report on the result of the module for table '" + ContractsUtil.TableName(selectedTable.Name);
+                    return "Report on module result '" + module.DisplayName + "' of table '" + ContractsUtil.TableName(selectedTable.Name) + "'.";
+                return "Report on the result of the module for table '" + ContractsUtil.TableName(selectedTable.Name) + "'.";
             }
         }
     }
