@@ -44,9 +44,18 @@ internal sealed class UpdateChecker2
 	{
 		if (RunController.IsRunning())
 		{
-			// The handler is never removed here, so the response is processed again on every later
-			// state change.
-			RunController.AddStateChangedHandler((sender, e) => base.ProcessVersionResponse(response));
+			// The handler stays registered, so a flag keeps the response from being processed more
+			// than once.
+			bool handled = false;
+			RunController.AddStateChangedHandler((sender, e) =>
+			{
+				if (handled)
+				{
+					return;
+				}
+				handled = true;
+				base.ProcessVersionResponse(response);
+			});
 			return;
 		}
 		base.ProcessVersionResponse(response);
