@@ -22,6 +22,7 @@ internal class ExceptionDialog : LocalizableWindow, global::System.Windows.Marku
     try
     {
       this.InitializeComponent();
+      this.Loaded += this.window_Loaded;
       this.imgIcon.Source =(ImageSource)Imaging.CreateBitmapSourceFromHIcon(System.Drawing.SystemIcons.Error.Handle, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
     }
     catch (InvalidOperationException)
