@@ -160,14 +160,13 @@ namespace Morph
                     action.Columns.Add(new NameExpressionPair(sanitizedColumnName));
             }
 
-            // The insert anchor is the last selected column. When that is also the last column of
-            // the current output, the new columns go to the front; otherwise they go right after
-            // it.
+            // The insert anchor is the last selected column. The new columns go right after it,
+            // also when it is the last column of the current output.
             var afterColumn = columnNames[columnNames.Count - 1];
             // The length check keeps the last-field lookup from indexing an empty field array.
             if (ActiveAction.IsOutputValid && ActiveAction.FirstOutput.Dataset.Fields.Length > 0 &&
                 ActiveAction.FirstOutput.Dataset.Fields[ActiveAction.FirstOutput.Dataset.Fields.Length - 1].Name == afterColumn) // if afterColumn is the last column in the dataset
-                action.InsertPosition = new ColumnPositionRule(false) { Position = ColumnPosition.AtFront }; // add new columns at the first position
+                action.InsertPosition = new ColumnPositionRule(false) { Position = ColumnPosition.After, AfterColumnName = afterColumn }; // add new columns after the last column
             else
                 action.InsertPosition = new ColumnPositionRule(false) { Position = ColumnPosition.After, AfterColumnName = afterColumn }; // add new columns after the specified column
 
@@ -464,7 +463,7 @@ namespace Morph
 
                 // Keep requires every column's condition to hold. Remove wraps the same
                 // conjunction in not (...), so it drops rows where all of them hold.
-                if (keep) action = new ExpressionFilterAction(string.Join("" + Environment.NewLine + "and", expressionParts));
+                if (keep) action = new ExpressionFilterAction(string.Join("" + Environment.NewLine + "and ", expressionParts));
                 else action = new ExpressionFilterAction(@"not (" + string.Join("" + Environment.NewLine + "and ", expressionParts) + @")");
             }
 
