@@ -640,8 +640,10 @@ namespace Morph.ActionCatalog
 			if (index == -1 || newIndex > buttons.Count - 1)
 				return false;
 
-			_nonExtendedActionsPanel.Children.RemoveAt(index);
-			_nonExtendedActionsPanel.Children.Insert(newIndex, btn);
+			int panelIndex = _nonExtendedActionsPanel.Children.IndexOf(btn);
+			int targetPanelIndex = _nonExtendedActionsPanel.Children.IndexOf(buttons[newIndex]);
+			_nonExtendedActionsPanel.Children.RemoveAt(panelIndex);
+			_nonExtendedActionsPanel.Children.Insert(targetPanelIndex, btn);
 
 			// Derived classes are told only after the panel has been reordered.
 			HandleItemMoved((ActionMapping)btn.Tag, newIndex);
