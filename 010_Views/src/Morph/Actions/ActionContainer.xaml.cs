@@ -785,8 +785,9 @@ namespace Morph.Actions
 
         /// <summary>
         /// Applies pending edits automatically before the selection moves away, so leaving a step
-        /// never discards changes. Always returns null, meaning the caller is neither allowed nor
-        /// refused explicitly; with no editor it returns null at once.
+        /// never discards changes. Returns false when applying fails, so the selection stays;
+        /// otherwise returns null, meaning the caller is neither allowed nor refused explicitly;
+        /// with no editor it returns null at once.
         /// </summary>
         public override bool? AllowSelectionChange(bool showProperties)
         {
@@ -803,7 +804,10 @@ namespace Morph.Actions
             {
                 // BeforeApply is called here only; the Apply command path does not call it.
                 _contentControl.BeforeApply();
-                Apply();
+                if (!Apply())
+                {
+                    return false;
+                }
                 if (showProperties)
                 {
                     _contentControl.RefreshProperties();
