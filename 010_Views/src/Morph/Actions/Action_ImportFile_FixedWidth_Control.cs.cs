@@ -109,6 +109,8 @@ namespace Morph.Actions
         private void btnAdd_Click(object sender, RoutedEventArgs e)
         {
             Columns.Add(new FixedWidthColumn());
+
+            SetVisibilityOfControls();
         }
 
         /// <summary>
@@ -123,6 +125,8 @@ namespace Morph.Actions
             OnColumnRemoving(col);
 
             Columns.Remove(col);
+
+            SetVisibilityOfControls();
         }
 
         public void ShowCalculatedColumnNames(List<String> columns, Boolean putRemainingSymbolsIntoColumn)
