@@ -227,6 +227,9 @@ namespace Morph.Actions.AdvancedDataTypes
         {
             foreach (var n in _items)
             {
+                // The limited list has no dataset fields to suggest from, so its saved types stay.
+                if (_limitedMode) break;
+
                 // Clearing the type and the unknown flag lets SetDefaultDataType suggest a fresh
                 // type; custom items keep IsCustom and are not re-suggested.
                 n.DataTypeName = string.Empty;
