@@ -97,6 +97,7 @@ namespace Morph.Actions
 			CastedAction.AssetName = AssetName;
 			CastedAction.AssetIconName = AssetIconName;
 			CastedAction.AssetDescription = AssetDescription;
+			CastedAction.AssetResultType = AssetResultType;
 			CastedAction.AssetParameters = ctlAssetParameters.GetParameters();
 		}
 
