@@ -326,6 +326,8 @@ namespace Morph.Actions
 				this.ctlParameters.InitializeCallParameters();
 				CallActionControl.InitializeResultTableComboBox(this.cboResultTable, this.ctlCallableUnitDefinition, this.CastedAction.UseDefaultResultTable, this.CastedAction.ResultTableName);
 			}
+
+			this.PreValidate();
 		}
 		#endregion
 		#endregion
