@@ -80,6 +80,7 @@ namespace Morph.Actions
             }
             else if (_callableUnitDefinition.Type == CallableUnitType.Module)
             {
+                Project = null;
                 FindModule(this.ModuleName);
             }
 
