@@ -197,8 +197,14 @@ namespace Morph.Actions
                     return false;
                 }
 
-                _fileBrowser = await DropboxFileBrowser.CreateForDropboxActions(
-                    _dataConnector, Global.FileSessionPool, CancellationToken.None);
+                var dataConnector = _dataConnector;
+                var fileBrowser = await DropboxFileBrowser.CreateForDropboxActions(
+                    dataConnector, Global.FileSessionPool, CancellationToken.None);
+                if (!ReferenceEquals(dataConnector, _dataConnector))
+                {
+                    return false;
+                }
+                _fileBrowser = fileBrowser;
 
                 return true;
             }
@@ -214,9 +220,9 @@ namespace Morph.Actions
             finally
             {
                 // Runs on every path, success, no connector or exception, so the command control
-                // always matches the current connection state. It dereferences _commandControl
-                // without a null check.
-                _commandControl.SetFileBrowser(_fileBrowser);
+                // always matches the current connection state. There may be no command control
+                // when the command type has no editor.
+                _commandControl?.SetFileBrowser(_fileBrowser);
                 SetAvailabilityOfControls();
             }
 
@@ -266,6 +272,7 @@ namespace Morph.Actions
                 // Stops the old control raising property changes after it has left the grid.
                 _commandControl.StopWatching();
                 grid.Children.Remove(_commandControl);
+                _commandControl = null;
             }
 
             // Instantiate the control
@@ -340,8 +347,7 @@ namespace Morph.Actions
                     this.CastedAction.CommandDeleteFolder);
             }
 
-            // An unmatched command type leaves _commandControl pointing at the control just
-            // removed from the grid, so this check only catches the first load.
+            // An unmatched command type leaves _commandControl null, so no control is added.
             if (_commandControl == null)
             {
                 return;
