@@ -69,9 +69,8 @@ namespace Morph.Actions
         private ExportApacheParquetColumnsMode ColumnsMode
         {
             get => (ExportApacheParquetColumnsMode)rsColumnsMode.SelectedIndex;
-            // The getter casts SelectedIndex straight to the enum, but this setter only ever
-            // selects index 0 or 1. Any mode other than OnlySpecified selects the first option.
-            set => rsColumnsMode.SelectedIndex = value == ExportApacheParquetColumnsMode.OnlySpecified ? 1 : 0;
+            // The getter and setter both cast directly between SelectedIndex and the enum.
+            set => rsColumnsMode.SelectedIndex = (int)value;
         }
 
 
