@@ -71,7 +71,7 @@ partial class HttpHeaderDialog
     {
         if (!txtHeader.ValidateInput(LocalizeText("HTTP request header:"), false, null, false))
             return false;
-        if (!ctlValue.ValidateValue(LocalizeText("HTTP request header:"), null))
+        if (!ctlValue.ValidateValue(LocalizeText("Value:"), null))
             return false;
         return true;
     }
