@@ -205,7 +205,8 @@ namespace Morph.Actions
 
       WpfUtil.SetVisibility( false, lblNoColumns, ctlColumns);
       Container.Resize();
-      _ctsColumns = new CancellationTokenSource();
+      var cts = new CancellationTokenSource();
+      _ctsColumns = cts;
       ctlColumns.ShowProgressIndicator(Localize("Loading columns..."));
       try
       {
@@ -214,7 +215,7 @@ namespace Morph.Actions
         var importDriver =
           new ParquetImportDriver(ctlInputFile.GetFirstFile2(),
                                ParquetImportOptions.Default);
-        List<ParquetColumnInfo> columns = await importDriver.GetColumnInfoAsync(_ctsColumns.Token);
+        List<ParquetColumnInfo> columns = await importDriver.GetColumnInfoAsync(cts.Token);
         if (CollectionUtil.IsListNullOrEmpty(columns))
         {
           lblNoColumns.Text = Localize("No columns could be found in file");
@@ -235,6 +236,11 @@ namespace Morph.Actions
           ctlColumns.InitializeWithTagsAndStrings(namesAndTags, CastedAction.ColumnNames, false, true);
         }
       }
+      catch (OperationCanceledException) when (cts.IsCancellationRequested)
+      {
+        // A newer load or the panel's disposal owns the controls now.
+        return;
+      }
       catch (Exception ex)
       {
         // On failure the stored names are kept in limited mode, so the user can still work with
@@ -253,8 +259,11 @@ namespace Morph.Actions
       finally
       {
         // Runs on success, on an empty result and on an exception, so the progress indicator never
-        // stays up.
-        ctlColumns.HideProgressIndicator();
+        // stays up. A cancelled load leaves it to the newer load or to disposal.
+        if (!cts.IsCancellationRequested)
+        {
+          ctlColumns.HideProgressIndicator();
+        }
       }
 
       Container.Resize();
