@@ -96,6 +96,7 @@ namespace Morph.Actions
                 // changes into this panel.
                 _commandControl.UnbindContentEvents();
                 grid.Children.Remove(_commandControl);
+                _commandControl.Dispose();
             }
             if (CommandType == CSContracts.ImportServiceNowCommandType.Table)
                 _commandControl = new ServiceNowTablesEditor(CastedAction.ImportTables);
