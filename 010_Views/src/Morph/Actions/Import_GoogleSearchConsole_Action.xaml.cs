@@ -88,8 +88,7 @@ internal partial class ImportGoogleSearchConsoleActionControl : ActionEditorBase
             propertyChanges.AddItem(ConstantActionPropertyNames.SiteUrl, CastedAction.SiteUrl, SiteUrl);
         }
 
-        if (!_checkBoxes.Where(pair => pair.Key.IsChecked.GetValueOrDefault()).Select(pair => pair.Value)
-            .SequenceEqual(CastedAction.Dimensions))
+        if (!Dimensions.SequenceEqual(CastedAction.Dimensions))
         {
             propertyChanges.AddItem(ConstantActionPropertyNames.Dimensions, CastedAction.Dimensions, Dimensions);
         }
