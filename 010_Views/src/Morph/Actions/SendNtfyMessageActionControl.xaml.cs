@@ -112,9 +112,9 @@ namespace Morph.Actions
             // switching back brings it back.
             if (ContentType == NtfyMessageContentType.ParameterizedText)
                 CastedAction.ParameterizedText = ParameterizedText;
-            // Assigns the editor's collection itself, so later edits in this panel go straight to
-            // the action's buttons until properties are shown again.
-            CastedAction.NtfyButtons = NtfyButtons;
+            // Assigns a copy of the editor's collection, so later edits in this panel stay apart
+            // from the action's buttons until the next Apply.
+            CastedAction.NtfyButtons = NtfyButtons.Clone();
         }
 
         #endregion
@@ -233,10 +233,11 @@ namespace Morph.Actions
             NtfyButton button = editedButton == null ? null : editedButton.Clone();
             if (NtfyAddEditButtonDialog.ShowDialog(ref button, Window.GetWindow(this)))
             {
-                // The edited button is removed and its replacement appended, so an edited button
-                // moves to the end of the list.
+                // The edited button is removed and its replacement inserted at the same position,
+                // so the order of the buttons is kept.
+                int index = NtfyButtons.IndexOf(editedButton);
                 NtfyButtons.Remove(editedButton);
-                NtfyButtons.Add(button);
+                NtfyButtons.Insert(index < 0 ? NtfyButtons.Count : index, button);
             }
             SetAvailabilityOfControls();
         }
