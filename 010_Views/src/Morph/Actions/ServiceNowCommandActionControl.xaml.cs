@@ -111,6 +111,7 @@ internal partial class ServiceNowCommandActionControl : ActionEditorBase
         // Stops any pending table load before the driver it may use is disposed.
         ctlTable.CancelLoad();
         _commandControl?.OnInitialized();
+        _commandControl?.UnbindEvents();
 
         _driver?.Dispose();
         base.Dispose();
@@ -130,6 +131,7 @@ internal partial class ServiceNowCommandActionControl : ActionEditorBase
         {
             ctlTable.SetServiceNowDriver(null);
             _commandControl?.OnDriverChanged(null);
+            _driver?.Dispose();
             _driver = null;
             var cfg = ctlDataConnector.GetDataConnector() as ServiceNowDataConnector;
             if (cfg != null)
