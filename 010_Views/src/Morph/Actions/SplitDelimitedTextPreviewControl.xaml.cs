@@ -93,7 +93,7 @@ namespace Morph.Actions
                 // preview is attempted; the message names the shared separator.
                 if (ContractsUtil.AreDecimalAndThousandSeparatorsEqual(decimalSeparator, thousandSeparator))
                 {
-                    ClearPreview(string.Format(LocalizationConstants.SeparatorsAreTheSameMessageTemplate,
+                    ClearPreview(string.Format(Localizer.Localize(LocalizationConstants.SeparatorsAreTheSameMessageTemplate),
                         EnumUtil.GetEnumDescription(decimalSeparator)));
 
                     return;
