@@ -185,6 +185,7 @@ namespace Morph.Actions
                     // exception's assembly is needed here.
                     if (!isReAuthenticated && ex.GetType().Name == "MsalUiRequiredException")
                     {
+                        DialogLauncher.OnDialogClosed();
                         isReAuthenticated = true;
                     }
                     else
