@@ -60,7 +60,15 @@ namespace Morph.AdvancedDataTypes
 			tbColumnName.Text = Column.ColumnName;
 			IsCustom = Column.IsCustom;
 			if (Column.IsCustom)
+			{
 				Definition = Column.Definition;
+				_originalPropertyValues = null;
+				_propertyValues = null;
+				IsNotNull = false;
+				IsUnique = false;
+				DataTypeName = null;
+				ShowDataTypeProperties();
+			}
 			else
 			{
 				// A clone is kept so the user can switch to another type and back and still see
@@ -137,7 +145,7 @@ namespace Morph.AdvancedDataTypes
 		{
 			// Returning to the column's saved type restores its original values; any other type
 			// starts from that type's defaults.
-			if (Column.DataTypeName == DataTypeName)
+			if (Column.DataTypeName == DataTypeName && _originalPropertyValues != null)
 				_propertyValues = _originalPropertyValues;
 			else
 			{
