@@ -192,7 +192,7 @@ namespace Morph.Analysis.Controls
             // The analysis row may grow only as far as leaves the splitter and the table's minimum
             // height visible. For example, a height of 800 with a 5 high splitter and a table
             // minimum of 100 gives an analysis maximum of 695.
-            double maxAllowedHeight = e.NewSize.Height - SplitterRow.ActualHeight - TableRow.MinHeight;
+            double maxAllowedHeight = Math.Max(0, e.NewSize.Height - SplitterRow.ActualHeight - TableRow.MinHeight);
             AnalysisRow.MaxHeight = maxAllowedHeight;
             // Lowering MaxHeight alone does not shrink a row whose explicit Height is already
             // larger, so the height is clamped here as well.
