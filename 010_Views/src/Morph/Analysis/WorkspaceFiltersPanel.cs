@@ -294,13 +294,13 @@ internal class WorkspaceFiltersPanel
       }
       if (FilterAdditionDialog.ShowFiltersEditor(columnNames, out var filterInfos, out var newFilterType, Window.GetWindow(this)))
       {
-        // Adding filters needs the filter area visible, so chart-only layouts switch to their
+        // Adding filters needs the filter area visible, so layouts without it switch to their
         // counterpart that includes it.
         if (WorkArea.AnalysisViewLayoutMode == CSContracts.AnalysisViewLayoutMode.Chart)
         {
-          WorkArea.AnalysisViewLayoutMode = CSContracts.AnalysisViewLayoutMode.Table;
+          WorkArea.AnalysisViewLayoutMode = CSContracts.AnalysisViewLayoutMode.FilterAndChart;
         }
-        else if (WorkArea.AnalysisViewLayoutMode == CSContracts.AnalysisViewLayoutMode.FilterAndChart)
+        else if (WorkArea.AnalysisViewLayoutMode == CSContracts.AnalysisViewLayoutMode.Table)
         {
           WorkArea.AnalysisViewLayoutMode = CSContracts.AnalysisViewLayoutMode.Filter;
         }
