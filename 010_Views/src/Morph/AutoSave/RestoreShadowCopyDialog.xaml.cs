@@ -59,9 +59,9 @@ internal partial class RestoreShadowCopyDialog
   private bool SaveShadowCopy()
   {
     var    fileName      = ProjectFile.Name;
-    // Example: a copy written at 14:05 on 3 March 2024 gives "3-Mar-2024 14:05", which ends up in
+    // Example: a copy written at 14:05 on 3 March 2024 gives "3-Mar-2024 14.05", which ends up in
     // the suggested file name.
-    var    shadCopyLastModified = ShadowCopyFile.LastWriteTime.ToString("d-MMM-yyyy HH:mm");
+    var    shadCopyLastModified = ShadowCopyFile.LastWriteTime.ToString("d-MMM-yyyy HH'.'mm");
     var    initialFileName      = fileName + " (Autosaved version last modified on " + shadCopyLastModified + ")";
     string fileToSave;
     fileToSave = FileDialogService.ShowSaveFile(Properties.Resources.SSAVE_FILE, Properties.Resources.CFG_ProjectFileExtension,
