@@ -80,7 +80,9 @@ internal partial class UnsavedCopiesControl
       if (AutoSaveManager.TryDeleteCopy(item, Window.GetWindow(this)))
       {
         Items.Remove(item);
-        // The selection is not cleared here, so SelectedItem can still refer to the removed entry.
+        // The selection is cleared when it referred to the removed entry.
+        if (item == SelectedItem)
+          SelectedItem = null;
         OnSelectionChanged(EventArgs.Empty);
       }
     }
