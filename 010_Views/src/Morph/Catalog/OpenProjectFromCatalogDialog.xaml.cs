@@ -232,7 +232,7 @@ namespace Morph.Catalog
             // This source is replaced for the download steps. OnClosing cancels whatever source
             // this field holds, so closing the window stops the fetch, the stream read and the
             // replace.
-            this._ctsFileBrowser = new CancellationTokenSource();
+            this._ctsDownload = new CancellationTokenSource();
             this._isInProgress = true;
             // Each attempt writes to a new GUID-named file under the temp folder, so two attempts
             // never share a temp file. The finally block and OnClosing both delete it through
@@ -244,12 +244,12 @@ namespace Morph.Catalog
                                                                                    itemConnection.ApiSession,
                                                                                    FileOriginService.ServerContext.FromServerLink(ServerLinkManager.GetSelectedServerLink()),
                                                                                    serverProjectFilePath,
-                                                                                   this._ctsFileBrowser.Token);
+                                                                                   this._ctsDownload.Token);
             XDocument doc;
             using (ServerStreamingData data = await itemConnection.ApiClient.SpaceOpenStreamingDataAsync(itemConnection.ApiSession,
                                                                                                         itemConnection.SpaceName,
                                                                                                         serverProjectFilePath,
-                                                                                                        this._ctsFileBrowser.Token))
+                                                                                                        this._ctsDownload.Token))
             {
                // The whole project is read into memory as XML. PreserveWhitespace keeps the server
                // file's formatting in the saved copy.
@@ -270,14 +270,14 @@ namespace Morph.Catalog
             FileSystemUtil.ReplaceTargetFileWithTempFile(localFilePath,
                                                          this._tempFilePath,
                                                          FileExistsOptionWithRename.Overwrite,
-                                                         this._ctsFileBrowser.Token);
+                                                         this._ctsDownload.Token);
 
             ServerFilePath = serverProjectFilePath;
             this.pbProgress.Value = 100;
             WpfUtil.Refresh(this.pbProgress);
             ProjectFilePath = localFilePath;
 
-            this._ctsFileBrowser = null;
+            this._ctsDownload = null;
             itemConnection.ApiClient.OnDataDownloadProgress -= this.apiClient_FileProgress;
 
             // The working directory is stored only after a successful open, not when the user
@@ -295,7 +295,7 @@ namespace Morph.Catalog
          }
          catch (Exception exc)
          {
-            this._ctsFileBrowser = null;
+            this._ctsDownload = null;
             this._isInProgress = false;
             this.SetAvailabilityOfControls();
 
@@ -310,7 +310,7 @@ namespace Morph.Catalog
          {
             Mouse.OverrideCursor = null;
             this._isInProgress = false;
-            this._ctsFileBrowser = null;
+            this._ctsDownload = null;
             if (itemConnection is not null)
             {
                itemConnection.ApiClient.OnDataDownloadProgress -= this.apiClient_FileProgress;
