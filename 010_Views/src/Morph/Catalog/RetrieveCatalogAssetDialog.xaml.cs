@@ -113,6 +113,12 @@ namespace Morph.Catalog
 
         private void ctlFileBrowser_ItemDoubleClick(object sender, CSContracts.ObjectEventArgs e)
         {
+            if (Asset != null && Asset.IsWorkflowResult)
+            {
+                MessageDialogs.ShowError("Workflows cannot be retrieved and have no parameters", this);
+                return;
+            }
+
             ShowParameters();
         }
 
