@@ -89,6 +89,12 @@ namespace Morph.Catalog
 
         private void ctlFileBrowser_ItemDoubleClick(object sender, ObjectEventArgs e)
         {
+            if (Item is {IsWorkflowResult: true})
+            {
+                ErrorDisplay.ShowError("Workflow result cannot be retrieved from Catalog.", this);
+                return;
+            }
+
             ShowParameters();
         }
 
@@ -114,7 +120,10 @@ namespace Morph.Catalog
                 if (Item.HasParameters)
                     ShowParameters();
                 else
+                {
+                    this.ctlParameters.LoadQuery(new ParameterBase[0], null);
                     Retrieve();
+                }
             }
         }
 
