@@ -48,7 +48,7 @@ namespace Morph.Catalog
                 e.Handled = true;
             }
             // call the base class's method so that the key press event that we're dealing with is handled properly
-            base.OnKeyDown(e);
+            base.OnPreviewKeyDown(e);
         }
 
         /// <summary>
