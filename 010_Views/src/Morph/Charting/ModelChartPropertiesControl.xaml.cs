@@ -60,7 +60,7 @@ namespace Morph.Charting
 
         public void UpdateTitle()
         {
-            tbTitle.Text = "Properties of chart \"" + ModelChart.Name;
+            tbTitle.Text = "Properties of chart \"" + ModelChart.Name + "\"";
         }
 
         #endregion
