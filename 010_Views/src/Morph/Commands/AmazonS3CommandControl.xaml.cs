@@ -133,7 +133,7 @@ internal partial class AmazonS3CommandControl : UserControl, IDisposable
     /// </summary>
     public void Apply()
     {
-        this.Command.DataConnectorDefinition = this.DataConnectorDefinition;
+        this.Command.DataConnectorDefinition = this.DataConnectorDefinition.Clone();
 
         this.Command.UseDefaultBucket = this.ctlPartitionPicker.UseDefaultPartition;
         this.Command.Bucket = this.ctlPartitionPicker.CustomPartitionName.Clone();
@@ -222,7 +222,7 @@ internal partial class AmazonS3CommandControl : UserControl, IDisposable
     /// </summary>
     private async Task<List<string>> GetBuckets(CancellationToken token)
     {
-        var dataConnector = this.ctlDataConnector.GetDataConnector<AmazonS3CompatibleDataConnector>();
+        var dataConnector = this.ctlDataConnector.GetDataConnectorOrNull<AmazonS3CompatibleDataConnector>();
         if (dataConnector is null) return new();
         var driver = new AmazonCommandDriver(dataConnector, Global.FileSessionPool);
 
