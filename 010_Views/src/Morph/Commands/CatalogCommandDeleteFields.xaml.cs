@@ -110,6 +110,8 @@ partial class CatalogCommandDeleteFieldsControl
     public override void Dispose()
     {
         this.ctlItem.CancelPendingLoad();
+        this._fetchFieldNamesCts.Cancel();
+        this._fetchFieldNamesCts.Dispose();
     }
 
     private CatalogAssetDefinition ItemPath
@@ -210,7 +212,7 @@ partial class CatalogCommandDeleteFieldsControl
                     var catalogItem = result.ResultValue as CatalogItem;
                     // A result that is not a CatalogItem gives an empty list.
                     var fieldNames = catalogItem?.Fields.FieldNames.ToArray() ?? [];
-                    this.ctlFieldNames.Initialize(fieldNames, Array.Empty<string>(), true);
+                    this.ctlFieldNames.Initialize(fieldNames, this.CastedCommand.FieldNames.ToArray(), true);
                 }
 
                 this._lastFetchedItem = itemName;
