@@ -22,10 +22,10 @@ namespace Morph.Commands
             ctlDatasetName.SetCanSelect(() => ctlWorkspaceDefinition.IsValid());
             ctlDatasetName.SetLabelProvider(() => ctlWorkspaceDefinition.GetWorkspaceName());
             ctlTableName.SetIsAuthorized(() => ctlWorkspaceDefinition.IsValid());
-            ctlTableName.SetDatasetName(() => ctlWorkspaceDefinition.GetWorkspaceName());
+            ctlTableName.SetDatasetName(() => ctlDatasetName.GetSelectedText());
             // No dataset value yet counts as having no dataset.
             ctlTableName.SetHasDataset(() => DatasetName?.HasValue ?? false);
-            ctlTableName.SetWorkspaceId(() => ctlDatasetName.GetSelectedText());
+            ctlTableName.SetWorkspaceId(() => ctlWorkspaceDefinition.GetWorkspaceName());
 
             rsDatasetNotFoundOption.SetEnumOptionsExcept<PowerBiDatasetNotFoundOption>(null);
             rsTableNotFoundOption.SetEnumOptionsExcept<PowerBiTableNotFoundOption>(null);
