@@ -301,8 +301,7 @@ namespace Morph.Commands
             var visible = Report is not null && !txtReport.IsMissing;
             WpfUtil.SetVisibility(visible, ctlFileName, tbFileName);
 
-            txtReport.SetActionEnabled(IsDataConnectorValid);
-            txtReport.SetActionEnabled(ctlWorkspaceDefinition.IsValid());
+            txtReport.SetActionEnabled(IsDataConnectorValid && ctlWorkspaceDefinition.IsValid());
 
             var reportType = Report?.PowerBiReportType ?? CastedCommand.ReportType;
             WpfUtil.SetVisibility(visible, tbFileType);
