@@ -31,8 +31,8 @@ internal partial class SharedMemoryCommandRecallListControl
     public override void GetPropertyChanges(NamedItemCollection propertyChanges)
     {
         // ColumnName is the picker's selection and may be null when nothing is selected, so Equals
-        // is called on the stored name instead.
-        if (!ColumnName.Equals(CastedCommand.ColumnName))
+        // is called through the static string.Equals instead.
+        if (!string.Equals(ColumnName, CastedCommand.ColumnName))
         {
             propertyChanges.AddItem(CastedCommand, nameof(SharedMemoryCommandRecallList.ColumnName),
                 CastedCommand.ColumnName, ColumnName);
