@@ -72,6 +72,7 @@ namespace Morph.Commands
             // This must be set before CheckNeedsResetAdvancedDataTypes. That way the dialect saved
             // with the command is compared with the current connector's dialect.
             _prevSqlDialectName = CastedCommand.SqlDialectName;
+            lblResetAdvanced.Text = string.Empty;
             CheckNeedsResetAdvancedDataTypes();
         }
 
@@ -190,10 +191,10 @@ namespace Morph.Commands
                     }
                     else
                     {
-                        lblResetAdvanced.Text = string.Empty;
+                        // A pending warning stays until the user resets the advanced columns.
                     }
                     // The current name is stored so that a later call with the same connector
-                    // clears the warning instead of repeating it.
+                    // does not build the warning again.
                     _prevSqlDialectName = dialectName;
                 }
             }
@@ -269,7 +270,7 @@ namespace Morph.Commands
             }
             if (TableExistsAction == SqlCreateTableExistsAction.KeepExistingDataDeleteOldData)
             {
-                if (dialect.IsTruncateSupported)
+                if (!dialect.IsTruncateSupported)
                 {
                     return MorphResx.SqlCreateMessages.WARNING_DBSYSTEM_NO_TRUNCATE;
                 }
