@@ -139,11 +139,12 @@ namespace Morph.Commands
                         // Retrieving the data
                         var tasks = await serverDriver.GetExtractRefreshTasksAsync(_cts.Token);
 
-                        // The list is rebuilt from the server result; an empty stored task means
-                        // no preselection, so the stored task is only passed when it holds a
-                        // value.
-                        ctlTask.SortTasks(tasks, CastedCommand.Task.IsEmpty
-                            ? null : CastedCommand.Task);
+                        // The list is rebuilt from the server result; an empty task means
+                        // no preselection, so the current selection, or else the stored task,
+                        // is only passed when it holds a value.
+                        TableauTask selected = Task ?? CastedCommand.Task;
+                        ctlTask.SortTasks(tasks, ((selected == null) || selected.IsEmpty)
+                            ? null : selected);
                     }
                 }
                 catch (OperationCanceledException)
