@@ -193,6 +193,7 @@ internal partial class TableauCommandRunFlowControl
             finally
             {
                 StopAsyncOperation();
+                cboFlow.SelectionChanged -= cboFlow_SelectionChanged;
                 cboFlow.SelectionChanged += cboFlow_SelectionChanged;
             }
         }
