@@ -145,7 +145,7 @@ namespace Morph.Conditions
           {
             // Columns is null when the overload without columns is used; the column list is then
             // hidden and no column is required.
-            if (Columns != null)
+            if (Columns != null && !Columns.IsListNullOrEmpty())
               {
                 // Only columns matching the current filter text are searched, so a column checked
                 // before the filter hid it is not returned and the user is asked to select again.
