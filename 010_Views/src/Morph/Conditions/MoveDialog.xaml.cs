@@ -96,7 +96,7 @@ namespace Morph.Conditions
                     // If there are some possible groups to select - build the options
                     // string array to use for the radio buttons, and set up the label above
                     // the buttons, accordingly.
-                    this.rsLocation.ItemsText = OptionGroup;
+                    this.rsLocation.SetOptions(new[] { OptionAnd, OptionOr, OptionGroup });
                     // The radio buttons follow the order of _groups, so a selected index maps
                     // straight back to a group in Accept.
                     this.rsGroups.SetOptions(_groups.Select(b => b.DisplayName)
@@ -107,7 +107,7 @@ namespace Morph.Conditions
                     // ...otherwise, collapse the section for the option, and adjust
                     // the label above the remaining options accordingly.
                     this.rowGroups.Height = new GridLength(0);
-                    this.rsLocation.ItemsText = OptionAnd;
+                    this.rsLocation.SetOptions(new[] { OptionAnd, OptionOr });
                     WpfUtil.SetVisibility(false, bdrGroups);
                     }
                 }
