@@ -31,7 +31,7 @@ namespace Morph.Connectors
     }
 
     /// <summary>
-    /// Rebuilds every connector for this workspace from scratch; any exception is swallowed, so a
+    /// Rebuilds every connector for this workspace from scratch; any exception is reported, and a
     /// failure leaves whatever connectors were added before it.
     /// </summary>
     public void CreateConnectors()
@@ -59,11 +59,13 @@ namespace Morph.Connectors
               {
                 // Find the source workspace
                 var srcWorkspace = this._workArea.FindWorkspaceByObject(obj.ModelObject.SourceAction.FirstInput.Table);
-                // No null check on the workspace found here; a table on no workspace throws and
-                // ends the rebuild.
-                srcTableCtl = srcWorkspace.FindTableControlByTable(obj.ModelObject.SourceAction.FirstInput.Table);
+                // A table on no workspace gets no connector.
+                if (srcWorkspace != null)
+                {
+                  srcTableCtl = srcWorkspace.FindTableControlByTable(obj.ModelObject.SourceAction.FirstInput.Table);
 
-                this.AddConnector(new CrossWorkspaceConnector(srcTableCtl, obj, srcWorkspace));
+                  this.AddConnector(new CrossWorkspaceConnector(srcTableCtl, obj, srcWorkspace));
+                }
               }
             }
           }
@@ -106,8 +108,9 @@ namespace Morph.Connectors
         // Pushes all connector paths beneath the workspace controls on the canvas.
         this.ZOrderConnectors();
       }
-      catch (Exception)
+      catch (Exception ex)
       {
+        Global.HandleException(ex, Localizer.Localize("Creating connectors"));
       }
     }
 
@@ -225,10 +228,18 @@ namespace Morph.Connectors
             {
               // Find the source workspace
               var srcWorkspace = this._workArea.FindWorkspaceByObject(action.SecondInput.Table);
+              if (srcWorkspace == null)
+              {
+                continue;
+              }
               srcTableCtl = srcWorkspace.FindTableControlByTable(action.SecondInput.Table);
 
               // Find the action button
               var actionButton = tblCtl1.FindActionButton(action);
+              if (actionButton == null)
+              {
+                continue;
+              }
               // Overflow buttons are not visible on the toolbar, so their inputs are merged into
               // one connector.
               if (ToolBar.GetIsOverflowItem(actionButton))
