@@ -624,6 +624,7 @@ namespace Morph.Controls.CellSelectors
             }
 
             lstValues.SelectedIndex = index <= lstValues.Items.Count - 1 ? index : lstValues.Items.Count - 1;
+            ShowCount();
 
             _valuesChanged = true;
             OnSelectionChanged(EventArgs.Empty);
@@ -745,10 +746,12 @@ namespace Morph.Controls.CellSelectors
                 {
                     OnProcessingStarted(EventArgs.Empty);
                     var msg = await PrepareValuesInternal(values, _cts.Token);
-                    // On a data error the method returns early, so the progress indicator and the
-                    // wait cursor set above are not reset here.
+                    // On a data error the progress indicator and the wait cursor set above are
+                    // reset before the method returns early.
                     if(!string.IsNullOrEmpty(msg))
                     {
+                        HideProgressIndicator();
+                        Mouse.OverrideCursor = null;
                         Dispatcher.Invoke(() =>
                         {
                             OnGetDataError(msg);
@@ -813,7 +816,7 @@ namespace Morph.Controls.CellSelectors
 
                 if (IsCalculated)
                 {
-                    grdValues.SetItems(_displayItems);
+                    grdValues.SetItems(new List<CellsSelectorItem>(_displayItems));
                 }
                 else
                 {
@@ -838,8 +841,8 @@ namespace Morph.Controls.CellSelectors
         /// </summary>
         public void FilterAndSortValues(string filter, CancellationToken token)
         {
-            // _displayItems is reused rather than replaced, so any view still bound to it sees it
-            // emptied and refilled; a cancelled pass returns before sorting.
+            // _displayItems is reused rather than replaced; the grid holds its own copy, so it
+            // does not see it emptied and refilled; a cancelled pass returns before sorting.
             _displayItems.Clear();
 
             // first filter by view mode
@@ -1288,8 +1291,8 @@ namespace Morph.Controls.CellSelectors
                         }
 
                         // Replace builds a new set from the distinct pasted cells; otherwise they
-                        // are added to the current set, so the baseline saved by
-                        // PrepareValuesInternal is taken again from the merged set.
+                        // are added to the current set; the baseline saved before the paste is
+                        // kept after re-preparing.
                         if (replaceValues)
                         {
                             var tmp = new CellSet();
@@ -1306,7 +1309,10 @@ namespace Morph.Controls.CellSelectors
                         Mouse.OverrideCursor = null;
                         // Re-preparing rebuilds all items from the dataset so the pasted cells
                         // show as selected, or as missing if the column lacks them.
+                        var savedValues = _savedValues;
                         await PrepareAndShowValues(_values);
+                        _savedValues = savedValues;
+                        _valuesChanged = true;
                         OnSelectionChanged(EventArgs.Empty);
                     }                    
                 }
