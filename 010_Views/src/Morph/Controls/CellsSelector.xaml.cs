@@ -398,11 +398,11 @@ namespace Morph.Controls
 				Cell cellValue = (Cell)item;
 				_values.Remove(cellValue);
 			}
-			//hightlight the next item, wherever it is after refreshing, and show the filtered values
-			lstValues.SelectedIndex = (index <= lstValues.Items.Count - 1) ? index : lstValues.Items.Count - 1;
 			_valuesChanged = true;
 			OnSelectionChanged(EventArgs.Empty);
+			//hightlight the next item, wherever it is after refreshing, and show the filtered values
 			await ShowValues();
+			lstValues.SelectedIndex = (index <= lstValues.Items.Count - 1) ? index : lstValues.Items.Count - 1;
 		}
 		#endregion
 
@@ -511,14 +511,17 @@ namespace Morph.Controls
 			string filter = ctlFilter.Text;
 
 			IEnumerable<Cell>? items = null;
+			CancellationToken token = _cts!.Token;
 			try
 			{
 				items = await Task.Factory.StartNew(() =>
-					GetValues(showMissing, filter, _cts.Token),
-					_cts.Token);
+					GetValues(showMissing, filter, token),
+					token);
 			}
 			catch (AggregateException) { return; }
 			catch (OperationCanceledException) { return; }
+
+			if (token.IsCancellationRequested) return;
 
 			SetCheckItemsSource(items!);
 
