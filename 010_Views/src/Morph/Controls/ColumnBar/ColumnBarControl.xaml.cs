@@ -250,10 +250,13 @@ namespace Morph.Controls.ColumnBar
                 _cts = new CancellationTokenSource();
                 try
                 {
-                    _cts = new CancellationTokenSource();
+                    var cts = _cts;
+                    var columnName = _columns[0].Name;
                     // Do the autoprofile asynchronously
                     var profileOption = await Task.Run(
-                        () => data.GetProfile(_columns[0].Name, _cts.Token), _cts.Token);
+                        () => data.GetProfile(columnName, cts.Token), cts.Token);
+                    if (cts.IsCancellationRequested)
+                        return;
                     // Get the data
                     _profile = OptionExt.IsSome(profileOption) ? profileOption.Value : null;
                     // A missing profile (None) is passed on as null.
@@ -269,7 +272,9 @@ namespace Morph.Controls.ColumnBar
                     if (suggestionsColumn != null)
                     {
                         await Task.Run(() => SuggestionManager.Analyze(
-                            suggestionsColumn, _cts.Token, null));
+                            suggestionsColumn, cts.Token, null));
+                        if (cts.IsCancellationRequested)
+                            return;
                         // Show suggestions completely asynchronously and after the fact
                         if (suggestionsColumn.Column.Suggestions != FSharpOption<SuggestionBase[]>.None &&
                             suggestionsColumn.Column.Suggestions.Value.Length > 0)
