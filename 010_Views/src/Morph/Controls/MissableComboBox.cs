@@ -43,7 +43,7 @@ namespace Morph.Controls
 
         /// <summary>
         /// Reference-type overload. Without a comparer, matching falls back to default equality
-        /// when building the list and to reference equality when selecting.
+        /// both when building the list and when selecting.
         /// </summary>
         public void Initialize<T>(IEnumerable<T> values, T selectedValue = null, IEqualityComparer<T> comparer = null) 
             where T : class
@@ -161,9 +161,8 @@ namespace Morph.Controls
             }
             else
             {
-                // With no comparer this is reference equality, since T is only known to be a
-                // class.
-                SelectedItem = Items.OfType<MissableListItem<T>>().SingleOrDefault(e => e.Value == value);
+                // With no comparer this is default equality, matching how the list was built.
+                SelectedItem = Items.OfType<MissableListItem<T>>().SingleOrDefault(e => EqualityComparer<T>.Default.Equals(e.Value, value));
             }
         }
 
