@@ -218,9 +218,10 @@ namespace Morph.Controls
       // is filtered there.
       if (_cboFilter.SelectedIndex > 0)
       {
-        // Objects without a group have a null or empty GroupName, so they do not equal the
-        // no-group entry name.
-        items = _items.Where(item => item.GroupName == groupName).ToList();
+        // Objects without a group have a null or empty GroupName, so the no-group entry matches
+        // them instead of its name.
+        bool noGroupSelected = groupName == ResourceStrings.Get(-472180157);
+        items = _items.Where(item => noGroupSelected ? string.IsNullOrEmpty(item.GroupName) : item.GroupName == groupName).ToList();
       }
 
       if (!string.IsNullOrWhiteSpace(searchText))
