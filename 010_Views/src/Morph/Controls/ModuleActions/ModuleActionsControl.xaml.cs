@@ -64,6 +64,7 @@ namespace Morph.Controls.ModuleActions
 
                 if (control.Key == tsCategories.SelectedIndex)
                 {
+                    WpfUtil.SetVisibility(CollectionChecks.HasItems(actions) && control.Key != CategoryImport, gridHeader);
                     ShowNoActionsMessage(actions);
                 }
             }
