@@ -174,6 +174,7 @@ namespace Morph.Controls.ModuleBar
 
             if (_tabControls.ContainsKey(module))
             {
+                _tabControls[module].Dispose();
                 _tabControls.Remove(module);
             }
             SetAvailabilityOfControls();
@@ -728,10 +729,6 @@ namespace Morph.Controls.ModuleBar
                 UndoService.Push(new PasteModuleUndo(newModule, index));
 
                 SelectModule(newModule);
-                if (newModule.AutoRun)
-                {
-                    AutoRunService.RunSelectedModule();
-                }
             }
             catch (Exception ex)
             {
@@ -760,10 +757,6 @@ namespace Morph.Controls.ModuleBar
                 UndoService.Push(new CloneModuleUndo(newModule, index));
 
                 SelectModule(newModule);
-                if (newModule.AutoRun)
-                {
-                    AutoRunService.RunSelectedModule();
-                }
             }
             catch (Exception ex)
             {
