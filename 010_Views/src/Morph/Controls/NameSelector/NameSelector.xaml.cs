@@ -130,7 +130,7 @@ namespace Morph.Controls.NameSelector
                 case CopySelectedCommandName:
                     e.SetIsHandled(_limitedMode ?
                       ctlLimited.HasSelectedItems() :
-                      ctlItems.HasMissingItems());
+                      ctlItems.HasSelectedVisible());
                     break;
 
                 case ShowAllCommandName:
