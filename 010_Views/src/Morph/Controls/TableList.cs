@@ -313,11 +313,13 @@ internal class TableList : System.Windows.Controls.UserControl
 		string groupName = _cboFilter.SelectedItem != null ? _cboFilter.SelectedItem.ToString() : string.Empty;
 		var items = _items;
 		// Index 0 is either "all" or the only entry, so it is never filtered. When the "no group"
-		// entry is chosen, its key text is compared with GroupName. Without this check an
-		// ungrouped table would never match.
+		// entry is chosen, tables with a null or empty GroupName are kept, because its key text
+		// would never match an ungrouped table.
 		if (_cboFilter.SelectedIndex > 0)
 			{
-			items = _items.Where(f => f.GroupName == groupName).ToList();
+			items = groupName == "TableList.FilterItemNoGroup"
+				? _items.Where(f => string.IsNullOrEmpty(f.GroupName)).ToList()
+				: _items.Where(f => f.GroupName == groupName).ToList();
 			}
 
 		if (!string.IsNullOrWhiteSpace(searchText))
