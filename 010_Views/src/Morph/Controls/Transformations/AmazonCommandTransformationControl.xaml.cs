@@ -104,6 +104,7 @@ namespace Morph.Controls.Transformations
             {
                 _commandControl.StopWatching();
                 grid.Children.Remove(_commandControl);
+                _commandControl.Dispose();
                 _commandControl = null;
             }
 
