@@ -111,6 +111,8 @@ namespace Morph.Controls.Transformations
       {
         WpfUtil.SetVisibility(true, (UIElement) this.rsMergeAllColumns);
         WpfUtil.SetVisibility(!this.MergeAllColumns, (UIElement) this.ctlColumns);
+        if (this.MergeAllColumns)
+          WpfUtil.SetVisibility(false, (UIElement) this.lblPrevalidation2);
         if (!this.MergeAllColumns)
         {
           string str;
