@@ -114,10 +114,13 @@ namespace Morph.Controls.Transformations
         public override void Apply()
         {
             // The action's table takes a cloned copy of the source columns, so later edits to
-            // either column set do not affect the other; this assumes Validate has ensured a
-            // source table is selected.
+            // either column set do not affect the other; the columns are copied only when a
+            // source table is resolved.
             CastedTransformation.SourceTable = SourceTable;
-            ((ActionBase)CastedTransformation).Table.Columns = SourceTable.Columns.Clone();
+            if (!(SourceTable is null))
+            {
+                ((ActionBase)CastedTransformation).Table.Columns = SourceTable.Columns.Clone();
+            }
             CastedTransformation.IsConditional = IsConditional;
             // Mode, condition and the empty-table choice are written only when they are in effect,
             // so stored values for hidden settings are kept unchanged.
