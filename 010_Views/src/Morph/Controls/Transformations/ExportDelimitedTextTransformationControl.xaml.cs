@@ -53,9 +53,9 @@ namespace Morph.Controls.Transformations
             // compare against the stored values.
             FileName = CastedTransformation.FileName.Clone();
             Encoding = CastedTransformation.Encoding.Clone();
-            // The BOM flag is only loaded when the encoding can write one. Otherwise the check box
-            // keeps whatever state it had before.
-            if (Encoding.CanWriteBom) DontWriteBom = CastedTransformation.DontWriteBom;
+            // The BOM flag is always loaded, so the check box shows the stored value even when the
+            // encoding cannot write a BOM.
+            DontWriteBom = CastedTransformation.DontWriteBom;
             // The allowed separator types must be set before the separator value is assigned.
             ctlSeparator.SetSeparatorTypes(TextSeparatorType.Field);
             Separator = CastedTransformation.Separator.Clone();
