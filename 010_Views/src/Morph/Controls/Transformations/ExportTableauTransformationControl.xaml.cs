@@ -383,7 +383,7 @@ namespace Morph.Controls.Transformations
         private async void ctlDataSource_TypeChanged(object sender, System.EventArgs e)
         {
             this.SetAvailabilityOfRefreshButtons();
-            if (this.ProjectName.Type == TypifiedTextType.Constant)
+            if (this.DataSource.Type == TypifiedTextType.Constant)
             {
                 await ShowDataSources();
             }
