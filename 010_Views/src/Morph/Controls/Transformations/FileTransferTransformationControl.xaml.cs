@@ -38,6 +38,10 @@ namespace Morph.Controls.Transformations
                 CastedTransformation.DataConnectorDefinition.Clone());
             ctlDataConnector.SelectionChanged += ctlDataConnector_SelectionChanged;
 
+            bool editorMatchesStored = _commandControl != null &&
+                Protocol == CastedTransformation.Protocol &&
+                Direction == CastedTransformation.Direction;
+
             cboProtocol.SelectionChanged -= cboProtocol_SelectionChanged;
             Protocol = CastedTransformation.Protocol;
             cboProtocol.SelectionChanged += cboProtocol_SelectionChanged;
@@ -46,12 +50,10 @@ namespace Morph.Controls.Transformations
             Direction = CastedTransformation.Direction;
             rsDirection.SelectionChanged += rsDirection_SelectionChanged;
 
-            // Protocol and Direction now read back from the controls; if either differs from the
-            // stored value, the current editor belongs to another protocol or direction and has to
-            // be replaced.
-            if (_commandControl == null ||
-                Protocol != CastedTransformation.Protocol ||
-                Direction != CastedTransformation.Direction)
+            // Protocol and Direction were read from the controls before the reset; if either
+            // differed from the stored value, the current editor belongs to another protocol or
+            // direction and has to be replaced.
+            if (!editorMatchesStored)
             {
                 LoadCommandControl();
             }
