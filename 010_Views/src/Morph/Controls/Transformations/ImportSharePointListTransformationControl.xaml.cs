@@ -319,7 +319,7 @@ namespace Morph.Controls.Transformations
                     _driver.ListTitle = listTitle;
                     _ctsViews = new CancellationTokenSource();
                     viewTitles = await TaskUtil.AddCancellationAndRun(() =>
-                        _driver.GetViewTitlesAsync(_ctsViews.Token), _ctsLists.Token);
+                        _driver.GetViewTitlesAsync(_ctsViews.Token), _ctsViews.Token);
                 }
 
                 ctlViewTitle.SetChoices(viewTitles);
