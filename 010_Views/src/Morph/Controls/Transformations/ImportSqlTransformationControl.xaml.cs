@@ -97,8 +97,8 @@ namespace Morph.Controls.Transformations
         }
 
         /// <summary>
-        /// Apply assigns the panel's own objects, including the edited _query, so this panel and
-        /// the transformation share them after the call.
+        /// Apply assigns the panel's own file settings, so this panel and the transformation share
+        /// them after the call; the edited _query is assigned as a copy.
         /// </summary>
         public override void Apply()
         {
@@ -106,7 +106,7 @@ namespace Morph.Controls.Transformations
 
             if (QueryLocationType == QueryLocationType.VisualEditor)
             {
-                CastedTransformation.Query = _query;
+                CastedTransformation.Query = _query.Clone();
             }
 
             else
