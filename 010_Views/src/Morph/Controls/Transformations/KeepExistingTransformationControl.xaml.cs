@@ -122,9 +122,11 @@ namespace Morph.Controls.Transformations
 
         private void ShowTable2Columns()
         {
-            // The column pickers appear once a table is selected or a stored table name exists.
+            // The input column picker is always shown; the second column picker appears once a
+            // table is selected or a stored table name exists.
+            WpfUtil.SetVisibility(true, tbColumnName1, cboColumnName1);
             WpfUtil.SetVisibility(Table2 != null || !string.IsNullOrEmpty(CastedTransformation.TableName2),
-                                                                tbColumnName1, cboColumnName1, tbColumnName2, cboColumnName2);
+                                                                tbColumnName2, cboColumnName2);
 
             lblPrevalidation2.Text = null;
             // This message applies when the stored name resolves to nothing and the selector
