@@ -53,8 +53,8 @@ namespace Morph.Controls.Transformations
             this.ShowLookupColumns();
 
             // Mode and option are set after ShowLookupColumns. The ctlDefaultValue assignment
-            // below may raise ValueOrTypeChanged, which can override the option just loaded from
-            // the transformation.
+            // below may raise ValueOrTypeChanged, which is ignored while loading so that the
+            // option just loaded from the transformation is kept.
             this.CreateNewColumn = this.CastedTransformation.CreateNewColumn;
             this.ValueNotFoundOption = this.CastedTransformation.ValueNotFoundOption;
 
@@ -66,7 +66,15 @@ namespace Morph.Controls.Transformations
             // A clone is shown so that edits in the editor do not reach the stored transformation
             // before Apply. It also lets GetPropertyChangesOverride compare the edited value
             // against the unchanged original.
-            this.DefaultValue = this.CastedTransformation.DefaultValue.Clone();
+            this.isLoadingDefaultValue = true;
+            try
+            {
+                this.DefaultValue = this.CastedTransformation.DefaultValue.Clone();
+            }
+            finally
+            {
+                this.isLoadingDefaultValue = false;
+            }
         }
 
         public override void SetInitialFocus()
@@ -259,10 +267,12 @@ namespace Morph.Controls.Transformations
             }
         }
 
+        private bool isLoadingDefaultValue;
+
         private void ctlDefaultValue_ValueOrTypeChanged(object sender, System.EventArgs e)
         {
             // Behave as if the user selected "Use default value."
-            if (!string.IsNullOrEmpty(this.ctlDefaultValue.Value))
+            if (!this.isLoadingDefaultValue && !string.IsNullOrEmpty(this.ctlDefaultValue.Value))
             {
                 this.ValueNotFoundOption = Morph.CSContracts.NoMatchOption.UseDefault;
             }
