@@ -66,6 +66,14 @@ namespace Morph.Controls.Transformations
             // choose which controls to show.
             ReplaceInAllColumns = CastedTransformation.ReplaceInAllColumns;
 
+            if (ReplaceInAllColumns)
+            {
+                // The picker still holds the stored column names so they are kept on apply.
+                bool isCalculated = Action.IsFirstInputCalculated;
+                ctlColumns.LimitedMode = !isCalculated;
+                ctlColumns.Initialize(isCalculated ? Action.FirstInput.Dataset.FieldNames : null, CastedTransformation.ColumnNames, true);
+            }
+
             ShowColumns();
         }
 
