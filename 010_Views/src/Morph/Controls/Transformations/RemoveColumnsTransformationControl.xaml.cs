@@ -25,7 +25,7 @@ namespace Morph.Controls.Transformations
         {
             // Without a calculated first input there is no field list. The picker then works in
             // local mode on the stored names only, with the prevalidation header shown. Otherwise
-            // it lists the dataset's field names and the title switches to columns to retain.
+            // it lists the dataset's field names and the title stays on columns to remove.
             if (!CastedTransformation.IsFirstInputCalculated)
             {
                 WpfUtil.SetVisibility(true, lblPrevalidation);
@@ -38,7 +38,7 @@ namespace Morph.Controls.Transformations
                 WpfUtil.SetVisibility(false, lblPrevalidation);
                 ctlColumns.LimitedMode = false;
                 ctlColumns.Initialize(CastedTransformation.FirstInput.Dataset.FieldNames, CastedTransformation.ColumnNames, true);
-                tbTitle.Text = Strings.ColumnsToRetain;
+                tbTitle.Text = Strings.ColumnsToRemove;
             }
         }
 
