@@ -128,7 +128,7 @@ namespace Morph.Controls.Transformations
     private Control GetFirstColumnNameComboBox(string columnName)
     {
       var firstItemWithThisColumnName = this.Columns.First(e => e.Name.Trim() == columnName);
-      return WpfUtil.FindItemControl<MissableComboBox>(this.ctlItems, firstItemWithThisColumnName, "ColumnName", false);
+      return WpfUtil.FindItemControl<MissableComboBox>(this.ctlItems, firstItemWithThisColumnName, "Name", false);
     }
 
     #endregion
