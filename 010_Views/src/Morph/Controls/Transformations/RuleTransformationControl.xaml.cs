@@ -133,7 +133,7 @@ namespace Morph.Controls.Transformations
          // Keeping the original value only makes sense for an existing column; when a new column
          // is selected and that option was chosen, it falls back to making the value empty.
          rbNoMatchKeepOriginal.IsEnabled = !ctlAddReplaceColumn.IsNewColumnSelected();
-         if (rbNoMatchKeepOriginal.IsChecked.Value)
+         if (!rbNoMatchKeepOriginal.IsEnabled && rbNoMatchKeepOriginal.IsChecked.Value)
          {
             rbNoMatchMakeEmpty.IsChecked = true;
          }
