@@ -148,6 +148,8 @@ namespace Morph.Controls.Transformations
                 if (_dataReaderDispatcher != null)
                 {
                     _dataReaderDispatcher.CancelAll();
+                    _dataReaderDispatcher.Dispose();
+                    _dataReaderDispatcher = null;
                 }
 
                 if (connection == null)
