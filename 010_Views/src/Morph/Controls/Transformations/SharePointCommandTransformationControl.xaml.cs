@@ -89,6 +89,10 @@ namespace Morph.Controls.Transformations
             Connect();
             GetContext().OnLayoutChanged();
             await ShowLibraries();
+            if (_cts != null && _cts.IsCancellationRequested)
+            {
+                return;
+            }
             // The file browser is created only after the libraries are listed, and it reads the
             // library value current at that point.
             SetFileBrowser();
@@ -204,6 +208,7 @@ namespace Morph.Controls.Transformations
             {
                 _fileBrowser?.Dispose();
                 _fileBrowser = null;
+                _commandControl?.SetFileBrowser(null);
                 SetAvailabilityOfControls();
             }
         }
@@ -314,6 +319,10 @@ namespace Morph.Controls.Transformations
         {
             Connect();
             await ShowLibraries();
+            if (_cts != null && _cts.IsCancellationRequested)
+            {
+                return;
+            }
             SetFileBrowser();
             OnChildChanged(EventArgs.Empty);
         }
