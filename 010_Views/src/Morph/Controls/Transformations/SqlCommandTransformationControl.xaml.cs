@@ -148,8 +148,8 @@ namespace Morph.Controls.Transformations
 
         private void SetAvailabilityOfControls()
         {
-            WpfUtil.SetVisibility(!string.IsNullOrEmpty(lblMessage.Content), lblMessage);
-            WpfUtil.SetVisibility(!string.IsNullOrEmpty(lblMessage2.Content), lblMessage2);
+            WpfUtil.SetVisibility(!string.IsNullOrEmpty(lblMessage.Content as string), lblMessage);
+            WpfUtil.SetVisibility(!string.IsNullOrEmpty(lblMessage2.Content as string), lblMessage2);
             GetContext().InvokeAvailabilityCheck();
         }
 
