@@ -651,7 +651,7 @@ namespace Morph.Controls.WorkArea
                         AnalysisMode = false;
                     else if (crossTableAction != null && !ReferenceEquals(SelectedObject, crossTableAction.CrossTable))
                         AnalysisMode = false;
-                    else if (!ReferenceEquals(SelectedObject, action.Table))
+                    else if (chartAction == null && crossTableAction == null && !ReferenceEquals(SelectedObject, action.Table))
                         AnalysisMode = false;
                 }
 
@@ -2100,13 +2100,13 @@ namespace Morph.Controls.WorkArea
                 {
                     Loggers.Ui.Debug("Disabling '{0}' on '{1}' in module '{2}'", ActiveAction.DisplayName, ActiveAction.Table.Name, ActiveAction.Module.DisplayName);
                     UndoStack.AddEvent(new DisableEnableActionEvent(new List<ActionBase> { ActiveAction }, null));
-                    DisableEnableActions(new List<ActionBase> { ActiveAction }, null, false);
+                    DisableEnableActions(new List<ActionBase> { ActiveAction }, null, true);
                 }
                 else
                 {
                     Loggers.Ui.Debug("Enabling '{0}' on '{1}' in module '{2}'", ActiveAction.DisplayName, ActiveAction.Table.Name, ActiveAction.Module.DisplayName);
                     UndoStack.AddEvent(new DisableEnableActionEvent(null, new List<ActionBase> { ActiveAction }));
-                    DisableEnableActions(null, new List<ActionBase> { ActiveAction }, false);
+                    DisableEnableActions(null, new List<ActionBase> { ActiveAction }, true);
                 }
 
                 // Enabling or disabling counts as an edit of an action that was not yet modified.
