@@ -94,7 +94,12 @@ namespace Morph.Controls.Workspace
             IsVisibleChanged += (sender, e) => CreateConnectorsOnShow();
 
             // If we switch to another application, cancel any pending mouse operations.
-            Application.Current.Deactivated += (sender, e) => CancelMouseOperation();
+            Loaded += (sender, e) =>
+            {
+                Application.Current.Deactivated -= Application_Deactivated;
+                Application.Current.Deactivated += Application_Deactivated;
+            };
+            Unloaded += (sender, e) => Application.Current.Deactivated -= Application_Deactivated;
 
             _rectDrop = new Rectangle
             {
@@ -764,6 +769,11 @@ namespace Morph.Controls.Workspace
         /// Called when the application loses focus. It clears the state without releasing mouse
         /// capture.
         /// </summary>
+        private void Application_Deactivated(object sender, EventArgs e)
+        {
+            CancelMouseOperation();
+        }
+
         private void CancelMouseOperation()
         {
             MouseOperation = MouseOperation.None;
