@@ -133,7 +133,8 @@ internal partial class AmazonS3CompatibleDataConnectorControl
 
 		dataConnector.UseProxy = UseProxy;
 		dataConnector.ProxyHost = ProxyHost;
-		dataConnector.ProxyPort = ProxyPort;
+		if (numProxyPort.GetValueAsInt() is int proxyPort)
+			dataConnector.ProxyPort = proxyPort;
 		dataConnector.ProxyLogin = ProxyLogin;
 		dataConnector.ProxyPassword = ProxyPassword;
 	}
@@ -333,8 +334,7 @@ internal partial class AmazonS3CompatibleDataConnectorControl
 	private int ProxyPort
 	{
 		// Throws when the box holds no number. With the proxy on, Validate checks the port first.
-		// Apply and ShowProperties still read it when the proxy is off, so an empty box would
-		// throw there.
+		// ApplyTo reads the box directly and skips the port when the box is empty.
 		get => numProxyPort.GetValueAsInt()!.Value;
 		set => numProxyPort.Value = value;
 	}
