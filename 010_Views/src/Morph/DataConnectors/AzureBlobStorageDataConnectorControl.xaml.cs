@@ -108,7 +108,7 @@ internal partial class AzureBlobStorageDataConnectorControl
 			// is ignored when parsing.
 			if (!IsHttpUrl(pwdSasUrl.Password))
 			{
-				MessageDialogs.ShowError("invalid_http_url", this);
+				MessageDialogs.ShowError(Localize("invalid_http_url"), this);
 				return false;
 			}
 		}
