@@ -275,11 +275,9 @@ internal abstract partial class DataConnectorDialogBase : DialogWindowBase
 
     private void btnDocumentation_Click(object sender, RoutedEventArgs e)
     {
-        if (_link == null) return;
-
         // The link is edited on a copy so cancelling the link dialog leaves the stored link
         // unchanged.
-        var link = _link.Clone();
+        var link = _link?.Clone() ?? new Link();
         if (LinkDialog.ShowDialog(link, this))
         {
             _link = link;
