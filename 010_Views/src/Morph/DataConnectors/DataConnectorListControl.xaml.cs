@@ -652,10 +652,11 @@ namespace Morph.DataConnectors
 					// Create rebuilds the same type; Guid.Empty is passed because the pasted
 					// connector gets no identity from the clipboard.
 					var connector = DataConnectorBase.Create(xelConnector.Name.ToString(), Guid.Empty);
-					connector.Read(xelConnector);
 
 					if (connector != null)
 					{
+						connector.Read(xelConnector);
+
 						// ensure the name of the connector is unique
 						connector.Name = ContractsUtil.GetUniqueName(connector.Name, connectorNames, false);
 
