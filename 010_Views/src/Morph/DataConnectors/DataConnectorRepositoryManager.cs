@@ -208,8 +208,8 @@ internal static class DataConnectorRepositoryManager
         string writePassword,
         out string repositoryFullPath)
     {
-        // The new file provider replaces _provider directly, without Disconnect, so the old
-        // provider is neither unhooked nor disposed and the new one has no StateChanged handler.
+        // The new file provider replaces _provider after Disconnect unhooks and disposes the old
+        // provider; the new one has no StateChanged handler.
         var provider = RepositoryProviderFactory.BuildNewFileRepositoryProvider();
 
         provider.CreateRepository(folderPath, repositoryName,
@@ -219,6 +219,7 @@ internal static class DataConnectorRepositoryManager
         Global.CredentialVault.SaveUserPassword(provider.Identity, readPassword);
 
         // swap in the new provider
+        Disconnect();
         _provider = provider;
 
         // Read from the provider after CreateRepository, which decides the final path.
@@ -246,8 +247,7 @@ internal static class DataConnectorRepositoryManager
         else
         {
             // Loading or faulted yields a descriptive exception; in any other state
-            // GetRepositoryStateException returns null, and throw null raises
-            // NullReferenceException.
+            // GetRepositoryStateException returns a generic not-loaded exception.
             throw GetRepositoryStateException();
         }
     }
@@ -405,10 +405,10 @@ internal static class DataConnectorRepositoryManager
         }
 
         // Reached for Error and any other non-success state; outside Error, Exception is null and
-        // .Message throws.
+        // the message detail is left empty.
         return new FaultedDataConnectorCollection(
             string.Format(Localize("The repository is faulted.\r{0}"), 
-                Exception.Message));
+                Exception?.Message));
     }
 
     /// <summary>
@@ -590,7 +590,7 @@ internal static class DataConnectorRepositoryManager
     /// <summary>
     /// Creates and returns an exception describing the state of the repository.
     /// </summary>
-    /// <returns>An <see cref="Exception"/> if the repository is loading or faulted. Null otherwise.</returns>
+    /// <returns>An <see cref="Exception"/> if the repository is loading or faulted. A generic not-loaded exception otherwise.</returns>
     private static Exception GetRepositoryStateException()
     {
         if (_provider.State is RepositoryProviderState.RetrievingData)
@@ -604,7 +604,7 @@ internal static class DataConnectorRepositoryManager
                 Exception.Message));
         }
 
-        return null;
+        return new Exception(Localize("The repository has not been loaded."));
     }
 
     /// <summary>
