@@ -131,7 +131,7 @@ namespace Morph.DataConnectors
             {
                 // Cancels any authorization still in progress before a new one starts.
                 _cts?.Cancel();
-                ctlOAuthStatus.IsEnabled = true;
+                ctlOAuthStatus.IsEnabled = false;
                 // Authorizes against a temporary connector, so the edited one changes only when
                 // the Authenticated event arrives.
                 var dataConnector = new DropboxDataConnector { Project = DataConnector!.Project };
@@ -184,9 +184,6 @@ namespace Morph.DataConnectors
 
         private void authenticator_OAuth2ErrorOccured(object? sender, OAuth2ErrorEventArgs e)
         {
-            CastedDataConnector!.WasAuthorized = false;
-            CastedDataConnector.AccessDate = null;
-            CastedDataConnector.OAuth2Session = null;
             // Authenticator events can arrive off the UI thread, so UI work is marshalled through
             // the dispatcher.
             Dispatcher.Invoke(() =>
@@ -197,6 +194,9 @@ namespace Morph.DataConnectors
                 {
                     return;
                 }
+                CastedDataConnector!.WasAuthorized = false;
+                CastedDataConnector.AccessDate = null;
+                CastedDataConnector.OAuth2Session = null;
                 ExceptionDialog.ShowException(e.Error, Window.GetWindow(this));
                 OnChanged(EventArgs.Empty);
                 UpdateOAuthStatus();
