@@ -72,19 +72,21 @@ namespace Morph.DataConnectors
     {
       Cancel();
 
+      var cts = new System.Threading.CancellationTokenSource();
+
       try
       {
         Mouse.OverrideCursor = Cursors.Wait;
         _accounts = null;
-        _cts = new System.Threading.CancellationTokenSource();
+        _cts = cts;
 
         var driver = new GoogleUniversalAnalyticsDriver(DataConnector);
-        var accounts = await driver.GetAllAccounts(_cts.Token);
+        var accounts = await driver.GetAllAccounts(cts.Token);
         _accounts = accounts;
 
         Mouse.OverrideCursor = null;
       }
-      catch (OperationCanceledException)
+      catch (OperationCanceledException) when (cts.IsCancellationRequested)
       {
         // opreation cancelled - don't do anything
       }
