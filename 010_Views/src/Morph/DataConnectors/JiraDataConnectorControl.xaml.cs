@@ -269,7 +269,7 @@ namespace Morph.DataConnectors
              // Cancelling the previous token stops any earlier sign-in or site lookup before a new
              // authenticator replaces it.
              _cts?.Cancel();
-             ctlOAuthStatus.IsEnabled = true;
+             ctlOAuthStatus.IsEnabled = false;
              
              // A scratch connector holds the OAuth client settings. It copies only the project
              // from the edited connector, so the stored session is left alone until sign-in
