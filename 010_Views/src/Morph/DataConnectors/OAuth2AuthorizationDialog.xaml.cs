@@ -84,16 +84,15 @@ internal partial class OAuth2AuthorizationDialog
         // only through the dispatcher.
         Dispatcher.Invoke(delegate
         {
+            // The exception is shown before Close, so the window is still open to own it.
+            ExceptionDialog.ShowException(e.Error, this);
+
             // A non-retryable error closes the dialog with no result; a retryable one leaves it
             // open for another code.
             if (!e.CanRetry)
             {
                 Close();
             }
-
-            // The exception is shown after Close, so with a non-retryable error the window is
-            // already closing.
-            ExceptionDialog.ShowException(e.Error, this);
         });
     }
 
