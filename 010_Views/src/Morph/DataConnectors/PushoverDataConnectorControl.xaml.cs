@@ -92,6 +92,7 @@ namespace Morph.DataConnectors
             // reports it through the password box.
             if (!this.Validate()) return;
 
+            CancellationTokenSource cts = null;
             try
             {
                 // The field is passed by ref so the last recipient key is prefilled on the next
@@ -107,7 +108,7 @@ namespace Morph.DataConnectors
                 PushoverDataConnector dataConnector = new PushoverDataConnector();
                 this.ApplyTo(dataConnector);
 
-                CancellationTokenSource cts = new CancellationTokenSource();
+                cts = new CancellationTokenSource();
                 // The blocking dialog gets the token source so the user can cancel; cancellation
                 // surfaces as OperationCanceledException, which is swallowed below without any
                 // notice.
@@ -117,7 +118,7 @@ namespace Morph.DataConnectors
                 DialogLauncher.OnDialogClosed();
                 MessageDialogs.ShowInformation(this.Localize("Test Message Sent"), this);
             }
-            catch (OperationCanceledException) { }
+            catch (OperationCanceledException) when (cts != null && cts.IsCancellationRequested) { }
             catch (Exception exc)
             {
                 Loggers.Connectors.Error(exc, "Could not test Pushover connector");
