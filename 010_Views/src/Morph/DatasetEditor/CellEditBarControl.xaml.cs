@@ -105,9 +105,20 @@ internal partial class CellEditBarControl : UserControl
 
         var value = (_cell as Cell.Number)!.Item;
 
-        ctlDate.SelectedDate = ContractsUtil.IsDateColumnFormat(_metaColumn.Format)
-                               ? DateTime.FromOADate(Convert.ToDouble(value))
-                               : null;
+        try
+        {
+            ctlDate.SelectedDate = ContractsUtil.IsDateColumnFormat(_metaColumn.Format)
+                                   ? DateTime.FromOADate(Convert.ToDouble(value))
+                                   : null;
+        }
+        catch (ArgumentException)
+        {
+            // A number with no matching date clears the picker without reporting an edit.
+            var wasShowingProperties = _isShowingProperties;
+            _isShowingProperties = true;
+            ctlDate.SelectedDate = null;
+            _isShowingProperties = wasShowingProperties;
+        }
     }
 
     /// <summary>
