@@ -82,10 +82,12 @@ namespace Morph.Explorer.DatasetViewer
                 {
                     // Use asynchronous task to compute the profile because it can take quite long.
                     _cts = new CancellationTokenSource();
+                    var token = _cts.Token;
                     // The token is passed both to GetProfile and to Task.Run, so a run cancelled
                     // before it starts never calls GetProfile.
                     var profileTask = Task.Run(() => Dataset!.GetProfile(_datasetGrid!.GetCurrentCellText(), _cts!.Token), _cts.Token);
                     var profileOpt = await profileTask;
+                    token.ThrowIfCancellationRequested();
                     // A None profile becomes null, and the indicators receive null.
                     _profile = (profileOpt.IsSome() ? profileOpt.Value : null);
 
