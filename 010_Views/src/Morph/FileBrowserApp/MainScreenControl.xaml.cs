@@ -255,8 +255,15 @@ namespace Morph.FileBrowserApp
             }
 
             // The cast with "as" gives null when nothing or a non-FileListItem is selected, and
-            // reading Name then throws.
-            var newName = (_activeItem.ListView.SelectedItem as FileListItem).Name;
+            // then there is nothing to rename.
+            var selectedItem = _activeItem.ListView.SelectedItem as FileListItem;
+
+            if (selectedItem == null)
+            {
+                return;
+            }
+
+            var newName = selectedItem.Name;
 
             // The dialog edits newName in place through ref; the argument 1000 is passed as given.
             if (InputDialog.ShowDialog(ref newName, "Rename", 1000, true, false, null, null, 
