@@ -223,7 +223,8 @@ namespace Morph.FileManager
 
         public async Task Refresh()
         {
-            await _activeItem?.CheckSelectionAsync();
+            if (_activeItem != null)
+                await _activeItem.CheckSelectionAsync();
         }
 
         #endregion ====================================================================================================
