@@ -418,8 +418,7 @@ namespace Morph
                 return false;
             }
 
-            // This list has to match the extensions recognised by the drag-and-drop hints, yet
-            // ".ssv" is absent here.
+            // This list has to match the extensions recognised by the drag-and-drop hints.
             return
                 Path.GetExtension(fileName).ToLower().IsOneOf(
                     ".morph",
@@ -427,6 +426,7 @@ namespace Morph
                     ".csv",
                     ".tsv",
                     ".txt",
+                    ".ssv",
                     ".qvx",
                     ".xls",
                     ".xlsx",
@@ -488,7 +488,6 @@ namespace Morph
 
             return
                 Path.GetExtension(fileName).ToLower().IsOneOf(
-                    ".txt",
                     ".jpg",
                     ".jpeg",
                     ".png",
