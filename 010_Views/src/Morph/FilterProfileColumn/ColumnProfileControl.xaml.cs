@@ -276,6 +276,7 @@ namespace Morph.FilterProfileColumn
             // fill rows into the grid after it has been emptied for this column.
             CancelAsync();
             Clear();
+            Content = _scrollViewer;
 
             var dataset = action.FirstOutput;
 
@@ -297,6 +298,7 @@ namespace Morph.FilterProfileColumn
             // appears.
             _ctsProgress = new CancellationTokenSource();
             ShowProgressIndicator(_ctsProgress.Token);
+            var cts = new CancellationTokenSource();
 
             try
             {
@@ -304,11 +306,12 @@ namespace Morph.FilterProfileColumn
 
                 var field = fsField.Value;
 
-                _cts = new CancellationTokenSource();
+                _cts = cts;
 
                 // The profile is computed off the UI thread. Cancelling _cts through CancelAsync
                 // ends up in the catch below and adds no rows.
-                var profile = await Task.Run(() => field.GetProfile(_cts.Token), _cts.Token);
+                var profile = await Task.Run(() => field.GetProfile(cts.Token), cts.Token);
+                cts.Token.ThrowIfCancellationRequested();
 
                 // Store the profile before creating any filter buttons, because btnFilter_Click
                 // reads the min and max values from it.
@@ -370,8 +373,11 @@ namespace Morph.FilterProfileColumn
             }
             finally
             {
-                // Always restore the cursor, including after cancellation or an exception.
-                Mouse.OverrideCursor = null;
+                // Restore the cursor unless a newer run has taken over, including after cancellation or an exception.
+                if (_cts == cts)
+                {
+                    Mouse.OverrideCursor = null;
+                }
             }
         }
 
@@ -387,6 +393,7 @@ namespace Morph.FilterProfileColumn
 
                 if (!token.IsCancellationRequested)
                 {
+                    WpfUtil.SetVisibility(true, new UIElement[] { _ctlProgress });
                     Content = _ctlProgress;
                 }
             }
