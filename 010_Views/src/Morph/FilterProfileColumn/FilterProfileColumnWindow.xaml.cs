@@ -106,6 +106,7 @@ namespace Morph.FilterProfileColumn {
             this.Action = action;
             this.ColumnName = columnName;
             this.lblMessage.Text = string.Empty;
+            _isDataShown.Clear();
 
             if (string.IsNullOrEmpty(this.ColumnName)) {
                 this.lblMessage.Text = Localizer.Localize("Specify column name to filter or profile.");
