@@ -171,7 +171,10 @@ namespace Morph.FilterProfileColumn {
                 // default settings.
                 WpfUtil.EnableControls(!this.ctlHistogram.UseDefaultSettings, this.txtMin, this.txtMax);
             } catch (OperationCanceledException) {
-                // swallow the exception
+                // swallow the exception; the indicator is hidden unless a newer request is loading
+                if (_ctsProgress.IsCancellationRequested) {
+                    WpfUtil.SetVisibility(false, this.ctlProgress);
+                }
             } finally {
                 // The cursor is restored in finally, so a cancelled request or an error cannot
                 // leave the wait cursor showing.
