@@ -93,17 +93,20 @@ namespace Morph.FilterProfileColumn
             string searchString = SearchString;
             string columnName = _columnName;
             bool removeMatching = RemoveMatching;
+            CancellationToken token = _cts.Token;
+            FSContracts.Field field = null;
+            FSContracts.Cell[] uniqueValues = null;
 
             try
             {
                 await Task.Factory.StartNew(() =>
                 {
-                    FSContracts.Field[] fields = SearchFilter.RunWith(columnName, searchString, false, CSContracts.SearchType.String, removeMatching, _cts.Token, _mds.Dataset);
+                    FSContracts.Field[] fields = SearchFilter.RunWith(columnName, searchString, false, CSContracts.SearchType.String, removeMatching, token, _mds.Dataset);
                     // The field is null when no returned field matches the column; the next line
                     // then throws and the error message is shown.
-                    _field = fields.SingleOrDefault(f => f.Name == columnName);
-                    _uniqueValues = _field.GetUniqueValues(_cts.Token);
-                }, _cts.Token);
+                    field = fields.SingleOrDefault(f => f.Name == columnName);
+                    uniqueValues = field.GetUniqueValues(token);
+                }, token);
             }
             catch (OperationCanceledException) // normal cancellation (new search)
             {
@@ -128,6 +131,10 @@ namespace Morph.FilterProfileColumn
                 ShowErrorMessage(ex.Message);
                 return;
             }
+
+            if (token.IsCancellationRequested) return;
+            _field = field;
+            _uniqueValues = uniqueValues;
 
             // A null field leaves the grid empty rather than showing values from the previous
             // search.
@@ -177,6 +184,7 @@ namespace Morph.FilterProfileColumn
 
         private void ShowErrorMessage(string text)
         {
+            _ctsProgress?.Cancel();
             lblMessage.Text = text;
             WpfUtil.SetVisibility(false, ctlProgress, bdrValues, tbCount);
             WpfUtil.SetVisibility(true, lblMessage);
