@@ -50,6 +50,7 @@ namespace Morph.FilterProfileColumn
             _columnName = columnName;
             
             _field = null;
+            _worker = null;
 
             if (MetaDataset.IsCalculated(_mds) &&
                 !string.IsNullOrEmpty(_columnName))
@@ -140,27 +141,26 @@ namespace Morph.FilterProfileColumn
             _worker.DoWork += worker_DoWork;
             _worker.RunWorkerCompleted += worker_RunWorkerCompleted;
 
-            _worker.RunWorkerAsync();
+            _worker.RunWorkerAsync(Tuple.Create(_field!, _cts!));
         }
 
         /// <summary>
-        /// Runs on a thread-pool thread, so it touches no UI element. The fields it sets are read
+        /// Runs on a thread-pool thread, so it touches no UI element. The result it sets is read
         /// on the UI thread when the run completes.
         /// </summary>
         private void worker_DoWork(object? sender, DoWorkEventArgs e)
         {
-            SuggestionManager.Analyze(_field!, _cts!.Token, UpdateProgress);
+            var args = (Tuple<Field, CancellationTokenSource>)e.Argument!;
+            var field = args.Item1;
+            SuggestionManager.Analyze(field, args.Item2.Token, UpdateProgress);
 
-            if (_field!.Column.Suggestions != FSharpOption<SuggestionBase[]>.None)
+            SuggestionBase[]? suggestions = null;
+            if (field.Column.Suggestions != FSharpOption<SuggestionBase[]>.None)
             {
-                _suggestions = _field.Column.Suggestions.Value;
-                if (!CollectionUtil.IsListNullOrEmpty(_suggestions))
-                {
-                    _hasSuggestions = true;
-                }
+                suggestions = field.Column.Suggestions.Value;
             }
             
-            _analysisState = AnalysisState.Complete;
+            e.Result = suggestions;
         }
 
         /// <summary>
@@ -169,6 +169,16 @@ namespace Morph.FilterProfileColumn
         /// </summary>
         private void worker_RunWorkerCompleted(object? sender, RunWorkerCompletedEventArgs e)
         {
+            if (!ReferenceEquals(sender, _worker))
+                return;
+
+            if (e.Error == null)
+            {
+                _suggestions = e.Result as SuggestionBase[];
+                _hasSuggestions = !CollectionUtil.IsListNullOrEmpty(_suggestions);
+                _analysisState = AnalysisState.Complete;
+            }
+
             WpfUtil.Refresh(ctlProgress);
             if (_hasSuggestions)
             {
