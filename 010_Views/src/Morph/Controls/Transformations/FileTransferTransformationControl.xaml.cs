@@ -121,7 +121,7 @@ namespace Morph.Controls.Transformations
 
         private void SetVisibilityOfControls()
         {
-            WpfUtil.SetVisibility(!string.IsNullOrEmpty(lblConnectorMessage.Content),
+            WpfUtil.SetVisibility(!string.IsNullOrEmpty(lblConnectorMessage.Content as string),
                 lblConnectorMessage);
 
             GetContext().OnLayoutChanged();
