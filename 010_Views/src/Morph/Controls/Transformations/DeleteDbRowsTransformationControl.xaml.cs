@@ -55,7 +55,7 @@ namespace Morph.Controls.Transformations
         /// </summary>
         public override void Apply()
         {
-            this.CastedTransformation.Query = this._query;
+            this.CastedTransformation.Query = this._query.Clone();
         }
 
         /// <summary>
