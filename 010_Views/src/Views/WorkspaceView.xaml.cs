@@ -49,7 +49,11 @@ namespace Views {
         public WorkspaceView() {
             InitializeComponent();
             this.IsVisibleChanged += new DependencyPropertyChangedEventHandler(OnIsVisibleChanged);
-            Application.Current.Deactivated += (sender, e) => ResetDrag();
+            this.Loaded += (sender, e) => {
+                Application.Current.Deactivated -= OnApplicationDeactivated;
+                Application.Current.Deactivated += OnApplicationDeactivated;
+            };
+            this.Unloaded += (sender, e) => Application.Current.Deactivated -= OnApplicationDeactivated;
             dropRectangle = new Rectangle {
                 Stroke = (Brush)this.FindResource(ResourceStrings.Lookup(1419671610)),
                 StrokeThickness = 1d,
@@ -486,6 +490,10 @@ namespace Views {
                 return Cursors.SizeNS;
             }
             return Cursors.Arrow;
+        }
+
+        private void OnApplicationDeactivated(object sender, EventArgs e) {
+            ResetDrag();
         }
 
         private void ResetDrag() {

@@ -49,7 +49,12 @@ namespace Workbench
 			IsVisibleChanged += (e, s) => ApplyPendingRefresh();
 			// If the application loses focus mid-drag, the mouse-up may never arrive. Resetting
 			// here keeps the drag mode from staying stuck.
-			Application.Current.Deactivated += HandleApplicationDeactivated;
+			Loaded += (e, s) =>
+				{
+				Application.Current.Deactivated -= HandleApplicationDeactivated;
+				Application.Current.Deactivated += HandleApplicationDeactivated;
+				};
+			Unloaded += (e, s) => Application.Current.Deactivated -= HandleApplicationDeactivated;
 			dotteddrect = new Rectangle
 						  {
 							  Stroke          = (Brush)this.FindResource("selectedActionNameForegroundColor"),
