@@ -145,6 +145,7 @@ namespace Morph.Controls.Transformations
                 // Outstanding reads on the old connection are cancelled before the dispatcher is
                 // replaced, so late results cannot reach the new table editor.
                 if (this._dataReaderDispatcher != null) this._dataReaderDispatcher.CancelAll();
+                this._dataReaderDispatcher?.Dispose();
                 // A null connector means GetDataConnector failed and has already shown its message
                 // in lblMessage2; clearing the dispatcher also makes ShowColumns do nothing.
                 if (dataConnector == null)
@@ -154,8 +155,6 @@ namespace Morph.Controls.Transformations
                 else
                 {
                     this.lblMessage.Text = string.Empty;
-                    // The earlier dispatcher is cancelled but not disposed here; disposal happens
-                    // only in control_Unloaded.
                     _dataReaderDispatcher = new DataReaderDispatcher(dataConnector);
                     _ = this.ctlTableName.InitializeAsync(dataConnector, _dataReaderDispatcher);
                 }
