@@ -12,9 +12,8 @@ namespace Morph {
   static class MessageBoxHelper {
 
     /// <summary>
-    /// This flag is true only inside the Window overloads; the string-only and DependencyObject
-    /// InformationMessageBox overloads go straight to MessageBoxUtil and never set it or raise the
-    /// events.
+    /// This flag is true only inside the Window overloads, which the string-only and
+    /// DependencyObject overloads call.
     /// </summary>
     public static bool IsMessageBoxShown { get; set; } = false;
 
@@ -34,7 +33,7 @@ namespace Morph {
     }
 
     public static void InformationMessageBox(string message) {
-      MessageBoxUtil.InformationMessageBox(message, null, null);
+      InformationMessageBox(message, (Window)null);
     }
 
     /// <summary>
@@ -44,7 +43,7 @@ namespace Morph {
       Window owner = null;
       if(ownerObject != null)
         owner = Window.GetWindow(ownerObject);
-      MessageBoxUtil.InformationMessageBox(message, null, owner);
+      InformationMessageBox(message, owner);
     }
 
     public static void InformationMessageBox(string message, Window owner = null) {
@@ -125,8 +124,7 @@ namespace Morph {
     }
 
     /// <summary>
-    /// The error box it calls raises MessageBoxShown and MessageBoxClosed again, so listeners see
-    /// two nested pairs; the flag goes false when the inner box closes.
+    /// MessageBoxShown and MessageBoxClosed are raised once around the error box shown here.
     /// </summary>
     public static void ExceptionMessageBox(Exception ex, string prepend, Window owner = null) {
       OnMessageBoxShown();
@@ -139,7 +137,7 @@ namespace Morph {
       // failed: ".
       if(!string.IsNullOrWhiteSpace(prepend))
         msg = prepend + msg;
-      ErrorMessageBox(msg, owner);
+      MessageBoxUtil.ErrorMessageBox(msg, null, owner);
       IsMessageBoxShown = false;
       OnMessageBoxClosed();
     }
