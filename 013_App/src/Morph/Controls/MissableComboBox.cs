@@ -193,12 +193,14 @@ namespace Morph.Controls
         }
 
         /// <summary>
-        /// Hashes the item itself, not its value, so equal values may hash apart; hash-based
-        /// lookups with this comparer rely on that hash agreeing.
+        /// Hashes the item's value, through the value comparer when given, so equal values hash
+        /// alike; a null value hashes to 0.
         /// </summary>
         public int GetHashCode(MissableItem obj)
         {
-            return obj.GetHashCode();
+            if (obj.Value == null)
+                return 0;
+            return _valueComparer == null ? obj.Value.GetHashCode() : _valueComparer.GetHashCode(obj.Value);
         }
     }
 }
