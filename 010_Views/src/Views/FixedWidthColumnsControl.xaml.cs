@@ -161,13 +161,17 @@ namespace Views
 
         private void OnColumnLostFocus( object sender, RoutedEventArgs e ) => OnColumnEdited( EventArgs.Empty );
 
-        private void OnAddColumnClick( object sender, RoutedEventArgs e ) => GetColumns().Add( new FixedWidthColumn() );
+        private void OnAddColumnClick( object sender, RoutedEventArgs e ) {
+            GetColumns().Add( new FixedWidthColumn() );
+            UpdateVisibility();
+        }
 
         private void OnRemoveColumnClick( object sender, RoutedEventArgs e ) {
             var column = ( FixedWidthColumn ) ( ( ImageButton ) sender ).Tag;
             // Listeners are notified before removal, while the column is still in the collection.
             OnColumnRemoved( column );
             GetColumns().Remove( column );
+            UpdateVisibility();
         }
     }
 }
