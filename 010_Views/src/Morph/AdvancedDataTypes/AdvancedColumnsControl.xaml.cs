@@ -227,6 +227,9 @@ namespace Morph.AdvancedDataTypes
 		{
 			foreach (var item in _items)
 			{
+				// The limited list has no dataset fields to suggest from, so its saved types stay.
+				if (_limitedMode) break;
+
 				item.DataTypeName = string.Empty;
 				item.IsUnknown = false;
 				SetDefaultDataType(item);
