@@ -161,7 +161,13 @@ namespace Morph.Controls.Transformations
             try
             {
                 // No drive name: the browser opens the connector's default partition.
-                _fileBrowser = await GoogleDriveFileBrowser.CreateForGoogleDriveActions(_dataConnector, null, true, CancellationToken.None);
+                var dataConnector = _dataConnector;
+                var fileBrowser = await GoogleDriveFileBrowser.CreateForGoogleDriveActions(dataConnector, null, true, CancellationToken.None);
+                if (!ReferenceEquals(dataConnector, _dataConnector))
+                {
+                    return false;
+                }
+                _fileBrowser = fileBrowser;
                 return true;
             }
             catch(Exception exc)
