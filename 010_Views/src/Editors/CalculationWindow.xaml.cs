@@ -89,7 +89,7 @@ namespace Editors
       {
         // Keeps at least 150 px for the data surface above the panel. For example, a height of 800
         // with a 40 px column bar caps the panel row at 610.
-        double maxDataSurfaceHeight = height - ColumnBar.ActualHeight - 150;
+        double maxDataSurfaceHeight = Math.Max(0, height - ColumnBar.ActualHeight - 150);
         PanelRow.MaxHeight = maxDataSurfaceHeight;
         if (PanelRow.ActualHeight > maxDataSurfaceHeight)
         {

@@ -119,7 +119,7 @@ namespace Editors
 				}
 				// The same rule applies vertically: the top row leaves room for the splitter and
 				// the bottom row's minimum height.
-				num = v.NewSize.Height - this.splitterRow.ActualHeight - this.bottomRow.MinHeight;
+				num = Math.Max(0, v.NewSize.Height - this.splitterRow.ActualHeight - this.bottomRow.MinHeight);
 				this.topRow.MaxHeight = num;
 				bool flag2 = v.NewSize.Height < this.topRow.ActualHeight + this.splitterRow.ActualHeight + this.bottomRow.MinHeight;
 				if (flag2)

@@ -73,7 +73,7 @@ namespace Editors {
                 }
                 // The same rule applies vertically: the preview row keeps its minimum height and
                 // the conditions area gets the rest.
-                double num2 = e.NewSize.Height - toolbarRow.ActualHeight - previewRow.MinHeight;
+                double num2 = System.Math.Max(0, e.NewSize.Height - toolbarRow.ActualHeight - previewRow.MinHeight);
                 resultsRow.MaxHeight = num2;
                 if (e.NewSize.Height < resultsRow.ActualHeight + toolbarRow.ActualHeight + previewRow.MinHeight) {
                     resultsRow.Height = new System.Windows.GridLength(num2);

@@ -1602,7 +1602,7 @@ namespace Views
 
                 // The same cap applies vertically: the preview row leaves room for the splitter
                 // row and the bottom row's 100 minimum.
-                delta = e.NewSize.Height - this.middleRow.ActualHeight - this.bottomRow.MinHeight;
+                delta = Math.Max(0, e.NewSize.Height - this.middleRow.ActualHeight - this.bottomRow.MinHeight);
 
                 this.previewRow.MaxHeight = delta;
 

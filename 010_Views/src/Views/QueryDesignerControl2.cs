@@ -770,7 +770,7 @@ namespace Views
                 }
                 // The same rule applies to rows. For example, height 600, splitter 5 and bottom
                 // minimum 100 cap the editor row at 495.
-                double maxHeight = e.NewSize.Height - middleRow.ActualHeight - bottomRow.MinHeight;
+                double maxHeight = Math.Max(0, e.NewSize.Height - middleRow.ActualHeight - bottomRow.MinHeight);
                 topRow.MaxHeight = maxHeight;
                 if (e.NewSize.Height < topRow.ActualHeight + middleRow.ActualHeight + bottomRow.MinHeight)
                 {

@@ -132,7 +132,7 @@ namespace Views
 
         // Same rule for rows: the editor row is capped so the results row keeps its 100 px minimum
         // below the 5 px splitter.
-        var topMaxHeight = (e.NewSize.Height - this.middleRow.ActualHeight) - this.bottomRow.MinHeight;
+        var topMaxHeight = Math.Max(0, (e.NewSize.Height - this.middleRow.ActualHeight) - this.bottomRow.MinHeight);
         this.topRow.MaxHeight = topMaxHeight;
 
         if (e.NewSize.Height < (this.topRow.ActualHeight + this.middleRow.ActualHeight + this.bottomRow.MinHeight))

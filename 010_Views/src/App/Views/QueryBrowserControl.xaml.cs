@@ -988,7 +988,7 @@ namespace App.Views
 
         // The same rule applies vertically. For example, a height of 400, a 5 px splitter and a
         // MinHeight of 100 cap the editor row at 295.
-        double maxHeight = e.NewSize.Height - this.splitterRow.ActualHeight - this.bottomRow.MinHeight;
+        double maxHeight = Math.Max(0, e.NewSize.Height - this.splitterRow.ActualHeight - this.bottomRow.MinHeight);
         this.topRow.MaxHeight = maxHeight;
         if (e.NewSize.Height < this.topRow.ActualHeight + this.splitterRow.ActualHeight + this.bottomRow.MinHeight)
         {

@@ -1534,7 +1534,7 @@ namespace App.Views
         LeftColumn.MaxWidth = maxWidth;
         if (e.NewSize.Width < LeftColumn.ActualWidth + SplitterColumn.ActualWidth + RightColumn.MinWidth)
           LeftColumn.Width = new GridLength(maxWidth);
-        double maxHeight = e.NewSize.Height - SplitterRow.ActualHeight - HavingRow.MinHeight;
+        double maxHeight = Math.Max(0, e.NewSize.Height - SplitterRow.ActualHeight - HavingRow.MinHeight);
         WhereRow.MaxHeight = maxHeight;
         if (e.NewSize.Height >= WhereRow.ActualHeight + SplitterRow.ActualHeight + HavingRow.MinHeight)
           return;

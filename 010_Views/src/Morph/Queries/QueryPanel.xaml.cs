@@ -103,7 +103,7 @@ namespace Morph.Queries
                 }
                 // This is the same rule applied vertically, so the results row keeps its MinHeight
                 // of 100 below the query editor.
-                double queryresult_dimension = e.NewSize.Height - rowSplitterRight.ActualHeight - rowResults.MinHeight;
+                double queryresult_dimension = Math.Max(0, e.NewSize.Height - rowSplitterRight.ActualHeight - rowResults.MinHeight);
                 rowQuery.MaxHeight = queryresult_dimension;
                 // Shrink the query row only when the current heights no longer fit. Otherwise the
                 // user's splitter position is kept.

@@ -91,7 +91,7 @@ namespace Morph.Controls.WorkArea
             {
                 // Example: height 800, selection bar 30, workspace MinHeight 150 gives a max
                 // analysis height of 620.
-                var maxAnalysisHeight = height - SelectionBar.ActualHeight - rowWorkspace.MinHeight;
+                var maxAnalysisHeight = Math.Max(0, height - SelectionBar.ActualHeight - rowWorkspace.MinHeight);
                 rowAnalysis.MaxHeight = maxAnalysisHeight;
 
                 if (rowAnalysis.ActualHeight > maxAnalysisHeight)
