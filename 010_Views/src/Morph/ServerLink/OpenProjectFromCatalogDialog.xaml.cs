@@ -30,6 +30,7 @@ internal partial class OpenProjectFromCatalogDialog
   #region Fields
 
   private CancellationTokenSource? _cts;
+  private CancellationTokenSource? _ctsFileBrowser;
   private bool _isInProgress;
   private string _tempFilePath = string.Empty;
 
@@ -101,6 +102,7 @@ internal partial class OpenProjectFromCatalogDialog
   {
     // Cancels a download still in progress. When idle, _cts is null and nothing happens.
     _cts?.Cancel();
+    _ctsFileBrowser?.Cancel();
     SaveSettings();
     DeleteTempFile();
     base.OnClosing(e);
@@ -122,13 +124,13 @@ internal partial class OpenProjectFromCatalogDialog
 
   private async void StartBrowsing()
   {
-    _cts = new CancellationTokenSource();
+    _ctsFileBrowser = new CancellationTokenSource();
 
     FileBrowser = new FileBrowserOptions(true, this);                             // serverMode
     FileBrowser.ShowFiles(true);
 
     ctlFileBrowser.Focus();
-    ctlFileBrowser.StartBrowsing(_cts.Token);
+    ctlFileBrowser.StartBrowsing(_ctsFileBrowser.Token);
     await ctlFileBrowser.DisplayContentsOf(FileBrowser);
   }
 
