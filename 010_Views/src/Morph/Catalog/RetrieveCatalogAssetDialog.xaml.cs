@@ -148,9 +148,10 @@ namespace Morph.Catalog
                 }
                 else
                 {
-                    // Assets without parameters skip the parameters step; the panel was never
-                    // loaded, so validation and the value list run against whatever it already
-                    // holds.
+                    // Assets without parameters skip the parameters step; the panel is emptied
+                    // first, so no parameters left from an asset shown earlier are validated or
+                    // retrieved.
+                    ctlParameters.Load(Array.Empty<ParameterBase>(), null, true);
                     Retrieve();
                 }
             }
