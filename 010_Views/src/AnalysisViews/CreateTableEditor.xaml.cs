@@ -49,6 +49,7 @@ namespace AnalysisViews
             // dialect saved in the command with the connector's current one and can show the
             // change warning as soon as the page opens.
             oldDialectName = GetCommand().SqlDialectName;
+            ErrorText.Text = string.Empty;
 
             OnSqlDialectChanged();
         }
@@ -158,7 +159,7 @@ namespace AnalysisViews
                     }
                     else
                     {
-                        ErrorText.Text = string.Empty;
+                        // A pending warning stays until the user removes the column mappings.
                     }
 
                     // Remembering the latest name means the next connector change is compared with

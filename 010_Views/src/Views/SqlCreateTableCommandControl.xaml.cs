@@ -53,6 +53,7 @@ namespace Views
             // Seeded from the saved command before SqlDialectSetUiState, so reopening with the
             // same dialect clears the banner rather than resetting advanced types.
             mPreviousSqlDialectName = GetCommand().SqlDialectName;
+            StatusBanner.Text = string.Empty;
 
             SqlDialectSetUiState();
 		}
@@ -168,7 +169,7 @@ namespace Views
 				}
 				else
 				{
-					StatusBanner.Text = string.Empty;
+					// A pending banner stays until the user resets the data types.
 				}
 				// Recorded only when both connector and dialect exist, so a missing connector
 				// leaves the old name in place and a later reconnect is still compared against it.

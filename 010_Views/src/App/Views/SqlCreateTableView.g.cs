@@ -68,6 +68,7 @@ namespace App.Views {
             this.AdvancedColumnsList.rlm(this.GetCommand().AdvancedColumns, this.GetCommand().Action.FirstInput);
             this.UpdateVisibility();
             this.lastDialectName = this.GetCommand().SqlDialectName;
+            this.ValidationText.Text = string.Empty;
             this.CheckSqlDialect();
         }
         
@@ -151,7 +152,7 @@ namespace App.Views {
                             this.ValidationText.Text = ("SqlDialect " + (dialectName + (" changed from " + (this.lastDialectName + (". Do you use a different Driver?" + "<LineBreak/>You should pay extra attention on AdvancedDataTypes!")))));
                         }
                         else {
-                            this.ValidationText.Text = string.Empty;
+                            // A pending warning stays until the user resets the advanced columns.
                         }
                     }
                     this.lastDialectName = dialectName;
