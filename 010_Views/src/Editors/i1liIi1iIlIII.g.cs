@@ -107,7 +107,7 @@ namespace Editors {
                 System.Collections.Generic.List<Morph.CSContracts.Commands.TableauTask> tasks = await driver.GetExtractRefreshTasksAsync(loadTokenSource.Token);
                 loadTokenSource.Token.ThrowIfCancellationRequested();
                 Morph.CSContracts.Commands.TableauTask selectedTask = null;
-                Morph.CSContracts.Commands.TableauTask currentTask = this.GetRefreshCommand().Task;
+                Morph.CSContracts.Commands.TableauTask currentTask = this.GetSelectedTask() ?? this.GetRefreshCommand().Task;
                 if (((currentTask != null) 
                             && (false == string.IsNullOrEmpty(currentTask.Name)))) {
                     selectedTask = System.Linq.Enumerable.SingleOrDefault(tasks, new System.Func<Morph.CSContracts.Commands.TableauTask, bool>(this.IsCurrentTask));
@@ -164,7 +164,7 @@ namespace Editors {
         }
         
         private bool IsCurrentTask(Morph.CSContracts.Commands.TableauTask q) {
-            return q.Equals(this.GetRefreshCommand().Task);
+            return q.Equals(this.GetSelectedTask() ?? this.GetRefreshCommand().Task);
         }
     }
 }

@@ -135,11 +135,12 @@ namespace Views
                 List<TableauTask> result = await driver.GetExtractRefreshTasksAsync(source.Token);
                 source.Token.ThrowIfCancellationRequested();
                 TableauTask selectedTask = null;
-                TableauTask commandTask = GetCommand().Task;
-                // Without a named saved task nothing is preselected, even if the list has entries.
+                // As in updateTasksComboBox, the user's current pick wins over the saved task.
+                TableauTask commandTask = GetSelectedTask() ?? GetCommand().Task;
+                // Without a named task nothing is preselected, even if the list has entries.
                 if (commandTask != null && !String.IsNullOrEmpty(commandTask.Name))
                 {
-                    // SingleOrDefault throws if more than one loaded task equals the saved one;
+                    // SingleOrDefault throws if more than one loaded task equals that task;
                     // the general catch below turns that into the status message.
                     selectedTask = result.SingleOrDefault(IsCommandTask);
                 }
@@ -162,7 +163,7 @@ namespace Views
 
         private bool IsCommandTask(TableauTask task)
         {
-            return task.Equals(GetCommand().Task);
+            return task.Equals(GetSelectedTask() ?? GetCommand().Task);
         }
     }
 }

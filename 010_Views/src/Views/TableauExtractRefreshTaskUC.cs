@@ -193,11 +193,11 @@ namespace Views
                     GetConnection(), cancellationSource.Token);
                 var refreshTasks = await driver.GetExtractRefreshTasksAsync(cancellationSource.Token);
                 cancellationSource.Token.ThrowIfCancellationRequested();
-                // The command's saved task is passed as the one to select, so after the load the
-                // selection goes back to the saved task rather than an unsaved pick.
+                // The current selection, or else the command's saved task, is passed as the one
+                // to select, so after the load an unsaved pick stays selected.
                 this.cb_tablRefreshTask.InsertSorted(
                     refreshTasks,
-                    GetTableauCommandRefresh().Task);
+                    GetRefreshTask() ?? GetTableauCommandRefresh().Task);
             }
             catch (OperationCanceledException)
             {
