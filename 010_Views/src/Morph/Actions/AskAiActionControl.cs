@@ -113,7 +113,7 @@ namespace Morph.Actions
         /// </summary>
         public override void Apply()
         {
-            CastedAction.DataConnectorDefinition = DataConnectorDefinition;
+            CastedAction.DataConnectorDefinition = DataConnectorDefinition.Clone();
             CastedAction.SystemPromptText = SystemPrompt;
             CastedAction.UserPromptText = UserPrompt;
             CastedAction.MaximumLengthTokens = MaxTokens;

@@ -148,7 +148,7 @@ namespace Morph.Actions
         /// </summary>
         public override void Apply()
         {
-            CastedAction.DataConnectorDefinition = this.DataConnectorDefinition;
+            CastedAction.DataConnectorDefinition = this.DataConnectorDefinition.Clone();
             CastedAction.CommandType = this.CommandType;
             // Unlike GetPropertyChangesOverride, this assumes a command control exists; with an
             // unmatched command type this line throws.

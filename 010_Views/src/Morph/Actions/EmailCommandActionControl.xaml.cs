@@ -135,7 +135,7 @@ namespace Morph.Actions
         /// </summary>
         public override void Apply()
         {
-            CastedAction.DataConnectorDefinition = this.DataConnectorDefinition;
+            CastedAction.DataConnectorDefinition = this.DataConnectorDefinition.Clone();
             CastedAction.CommandType = this.CommandType;
             // A None command type leaves no command control, so only the connector and command
             // type are saved.

@@ -104,7 +104,7 @@ namespace Morph.Actions {
             }
         }
         public override void Apply() {
-            CastedAction.DataConnectorDefinition = this.DataConnectorDefinition;
+            CastedAction.DataConnectorDefinition = this.DataConnectorDefinition.Clone();
             CastedAction.TableName = this.TableName;
             CastedAction.ExportMode = this.ExportMode;
             CastedAction.ResultHandlingOption = this.ResultHandlingOption;

@@ -142,7 +142,7 @@ namespace Morph.Actions
         /// </summary>
         public override void Apply()
         {
-            CastedAction.DataConnectorDefinition = this.DataConnectorDefinition;
+            CastedAction.DataConnectorDefinition = this.DataConnectorDefinition.Clone();
             CastedAction.Protocol = this.Protocol;
             CastedAction.CommandType = this.CommandType;
             // A pair without a command control keeps the command the pair selects.

@@ -71,7 +71,7 @@ internal partial class ImportMicrosoftDataverseActionControl : ActionEditorBase
 
    public override void Apply()
    {
-      this.CastedAction.DataConnectorDefinition = this.DataConnectorDefinition;
+      this.CastedAction.DataConnectorDefinition = this.DataConnectorDefinition.Clone();
       this.CastedAction.CommandType = this.CommandType;
       if (_commandControl != null)
       {

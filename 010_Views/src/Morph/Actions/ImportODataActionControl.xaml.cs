@@ -81,7 +81,7 @@ internal partial class ImportODataActionControl : ActionEditorBase
 
    public override void Apply()
    {
-      this.CastedAction.DataConnectorDefinition = this.DataConnectorDefinition;
+      this.CastedAction.DataConnectorDefinition = this.DataConnectorDefinition.Clone();
       this.CastedAction.CommandType = this.CommandType;
       if (_commandControl != null)
       {

@@ -62,7 +62,7 @@ namespace Morph.Actions
         {
             // Connector and type are written before the sub-editor applies, and the import command
             // is read only after its Apply has run.
-            CastedAction.DataConnectorDefinition = DataConnectorDefinition;
+            CastedAction.DataConnectorDefinition = DataConnectorDefinition.Clone();
             CastedAction.CommandType = CommandType;
             _commandControl.Apply();
             CastedAction.Command = _commandControl.GetImportCommand();

@@ -83,7 +83,7 @@ internal partial class ImportZendeskActionControl: ActionEditorBase
 
     public override void Apply()
     {
-        CastedAction.DataConnectorDefinition = DataConnectorDefinition;
+        CastedAction.DataConnectorDefinition = DataConnectorDefinition.Clone();
 
         CastedAction.ImportMode = ImportMode;
 

@@ -97,7 +97,7 @@ internal partial class ImportGoogleSearchConsoleActionControl : ActionEditorBase
     public override void Apply()
     {
         ctlDateRange.Apply();
-        CastedAction.DataConnectorDefinition = DataConnectorDefinition;
+        CastedAction.DataConnectorDefinition = DataConnectorDefinition.Clone();
         CastedAction.SiteUrl = SiteUrl;
         CastedAction.Dimensions = Dimensions;
     }

@@ -132,7 +132,7 @@ namespace Morph.Actions
         /// </summary>
         public override void Apply()
         {
-            CastedAction.DataConnectorDefinition = this.DataConnectorDefinition;
+            CastedAction.DataConnectorDefinition = this.DataConnectorDefinition.Clone();
             CastedAction.CommandType = this.CommandType;
             // A command type without a command control keeps the command the type selects.
             if (_commandControl != null)

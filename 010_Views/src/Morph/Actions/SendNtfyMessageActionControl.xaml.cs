@@ -100,7 +100,7 @@ namespace Morph.Actions
             // The connector definition is only written back when the connector is in use;
             // otherwise the action keeps its earlier definition.
             if (UseConnector)
-                CastedAction.DataConnectorDefinition = DataConnectorDefinition;
+                CastedAction.DataConnectorDefinition = DataConnectorDefinition.Clone();
 
             CastedAction.Topic = Topic;
             CastedAction.Priority = Priority;

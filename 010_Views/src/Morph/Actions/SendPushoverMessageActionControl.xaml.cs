@@ -82,7 +82,7 @@ namespace Morph.Actions
         {
             // Unlike the recipient and title, the connector is always written back because this
             // panel offers no switch for it.
-            CastedAction.DataConnectorDefinition = DataConnectorDefinition;
+            CastedAction.DataConnectorDefinition = DataConnectorDefinition.Clone();
 
             CastedAction.Recipient = Recipient;
             CastedAction.Priority = Priority;

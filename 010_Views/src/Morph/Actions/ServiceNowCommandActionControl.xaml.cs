@@ -94,7 +94,7 @@ internal partial class ServiceNowCommandActionControl : ActionEditorBase
 
     public override void Apply()
     {
-        CastedAction.DataConnectorDefinition = DataConnectorDefinition;
+        CastedAction.DataConnectorDefinition = DataConnectorDefinition.Clone();
         CastedAction.TableName = TableName;
         CastedAction.CommandType = CommandType;
 

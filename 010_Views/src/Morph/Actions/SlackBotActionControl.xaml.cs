@@ -78,7 +78,7 @@ internal partial class SlackBotActionControl
 
     public override void Apply()
     {
-        CastedAction.DataConnectorDefinition = DataConnectorDefinition;
+        CastedAction.DataConnectorDefinition = DataConnectorDefinition.Clone();
         CastedAction.Channel = Channel;
         CastedAction.ContentType = ContentType;
         CastedAction.ParameterizedText = ParameterizedText;

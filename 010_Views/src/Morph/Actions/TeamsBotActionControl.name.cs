@@ -76,7 +76,7 @@ namespace Morph.Actions
 
         public override void Apply()
         {
-            CastedAction.DataConnectorDefinition = DataConnectorDefinition;
+            CastedAction.DataConnectorDefinition = DataConnectorDefinition.Clone();
             CastedAction.Channel = Channel;
             CastedAction.ContentType = ContentType;
             CastedAction.ParameterizedText = ParameterizedText;

@@ -71,7 +71,7 @@ namespace Morph.Actions
 
         public override void Apply()
         {
-            CastedAction.DataConnectorDefinition = DataConnectorDefinition;
+            CastedAction.DataConnectorDefinition = DataConnectorDefinition.Clone();
             CastedAction.CommandType = CommandType;
             if (_commandControl != null)
             {

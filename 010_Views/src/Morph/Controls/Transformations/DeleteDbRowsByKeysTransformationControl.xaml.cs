@@ -106,7 +106,7 @@ namespace Morph.Controls.Transformations
         /// </summary>
         public override void Apply()
         {
-            this.CastedTransformation.DataConnectorDefinition = this.DataConnectorDefinition;
+            this.CastedTransformation.DataConnectorDefinition = this.DataConnectorDefinition.Clone();
             this.CastedTransformation.TableName = this.TableName;
             this.CastedTransformation.DeleteNotMatching = this.DeleteNotMatching;
             this.CastedTransformation.DisableWhenNothingMatched = this.DisableWhenNothingMatched;

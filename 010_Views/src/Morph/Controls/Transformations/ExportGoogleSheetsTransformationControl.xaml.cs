@@ -89,7 +89,7 @@ namespace Morph.Actions
 		public override void Apply()
 		{
 			// Data connector definition
-			CastedTransformation.DataConnectorDefinition = DataConnectorDefinition;
+			CastedTransformation.DataConnectorDefinition = DataConnectorDefinition.Clone();
 
 			// Batch
 			CastedTransformation.BatchSize = BatchSize;

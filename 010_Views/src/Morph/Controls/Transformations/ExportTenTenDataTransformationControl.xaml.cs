@@ -67,7 +67,7 @@ namespace Morph.Controls.Transformations
 
 		private void Apply(ExportTenTenDataTransformation transformation)
 		{
-			transformation.DataConnectorDefinition = DataConnectorDefinition;
+			transformation.DataConnectorDefinition = DataConnectorDefinition.Clone();
 			transformation.Mode = Mode;
 			transformation.TableDefinition = _tableDefinition;
 		}

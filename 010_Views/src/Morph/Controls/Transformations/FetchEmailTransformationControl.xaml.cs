@@ -176,7 +176,7 @@ namespace Morph.Controls.Transformations
         /// </summary>
         public override void Apply()
         {
-            CastedTransformation.DataConnectorDefinition = DataConnectorDefinition;
+            CastedTransformation.DataConnectorDefinition = DataConnectorDefinition.Clone();
             CastedTransformation.FetchFromInbox = FetchFromInbox;
             // Values for inactive options are not written, so switching an option back later
             // restores what was saved before.

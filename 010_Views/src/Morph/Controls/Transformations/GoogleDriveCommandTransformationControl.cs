@@ -123,7 +123,7 @@ namespace Morph.Controls.Transformations
 
         public override void Apply()
         {
-            CastedAction.DataConnectorDefinition = DataConnectorDefinition;
+            CastedAction.DataConnectorDefinition = DataConnectorDefinition.Clone();
             CastedAction.CommandType = CommandType;
             // The editor writes its fields into the command before the full command is read back;
             // a command type without an editor keeps the command the type selects.

@@ -120,7 +120,7 @@ namespace Morph.Controls.Transformations
                     this.CastedTransformation.InputFileDefinition = this.InputFileDefinition;
                     break;
                 default:
-                    this.CastedTransformation.DataConnectorDefinition = this.DataConnectorDefinition;
+                    this.CastedTransformation.DataConnectorDefinition = this.DataConnectorDefinition.Clone();
                     this.CastedTransformation.ServerFilePath = this.ServerFilePath;
                     break;
             }

@@ -211,7 +211,7 @@ namespace Morph.Controls.Transformations {
         /// Set properties.
         /// </summary>
         public override void Apply() {
-            CastedTransformation.DataConnectorDefinition = DataConnectorDefinition;
+            CastedTransformation.DataConnectorDefinition = DataConnectorDefinition.Clone();
             CastedTransformation.SpreadsheetName = SpreadsheetName;
             CastedTransformation.SheetName = SheetName;
             CastedTransformation.SkipLines = SkipLines;

@@ -136,7 +136,7 @@ namespace Morph.Controls.Transformations
         /// </summary>
         public override void Apply()
         {
-            CastedTransformation.DataConnectorDefinition = DataConnectorDefinition;
+            CastedTransformation.DataConnectorDefinition = DataConnectorDefinition.Clone();
             CastedTransformation.ListTitle = ListTitle;
             CastedTransformation.Mode = Mode;
 

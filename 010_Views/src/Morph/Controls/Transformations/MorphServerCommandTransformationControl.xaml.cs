@@ -98,7 +98,7 @@ namespace Morph.Controls.Transformations
         /// </summary>
         public override void Apply()
         {
-            this.CastedTransformation.DataConnectorDefinition = this.DataConnectorDefinition;
+            this.CastedTransformation.DataConnectorDefinition = this.DataConnectorDefinition.Clone();
             this.CastedTransformation.CommandType = this.CommandType;
             // A command type without an editor keeps the command the type selects.
             if (this._commandControl != null)

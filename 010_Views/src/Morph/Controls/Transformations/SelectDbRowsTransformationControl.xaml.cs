@@ -99,7 +99,7 @@ namespace Morph.Controls.Transformations
 
         public override void Apply()
         {
-            CastedTransformation.DataConnectorDefinition = DataConnectorDefinition;
+            CastedTransformation.DataConnectorDefinition = DataConnectorDefinition.Clone();
             CastedTransformation.TableName = TableName;
             CastedTransformation.MatchingColumns = MatchingColumns;
             CastedTransformation.DbColumnNames = new StringCollection(ctlColumns.SelectedItems);

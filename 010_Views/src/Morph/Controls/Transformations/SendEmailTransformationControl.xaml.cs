@@ -92,7 +92,7 @@ namespace Morph.Controls.Transformations
 
         public override void Apply()
         {
-            CastedTransformation.DataConnectorDefinition = DataConnectorDefinition;
+            CastedTransformation.DataConnectorDefinition = DataConnectorDefinition.Clone();
             CastedTransformation.Recipients = Recipients;
             CastedTransformation.Bcc = Bcc;
             CastedTransformation.Subject = Subject;

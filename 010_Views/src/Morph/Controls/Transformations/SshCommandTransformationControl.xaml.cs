@@ -67,7 +67,7 @@ namespace Morph.Controls.Transformations
 
         public override void Apply()
         {
-            CastedTransformation.DataConnectorDefinition = DataConnectorDefinition;
+            CastedTransformation.DataConnectorDefinition = DataConnectorDefinition.Clone();
             CastedTransformation.UseCalculatedCommands = UseCalculatedCommands;
             CastedTransformation.Commands = Commands;
             CastedTransformation.HaltIfExitCodeIsNotZero = HaltIfExitCodeIsNotZero;
