@@ -89,7 +89,7 @@ namespace Morph.Conditions
 
             if (!_groups.IsListNullOrEmpty())
               {
-                rsGroupType.ItemsText = "Add the new condition";
+                rsGroupType.SetOptions(new[] { OptionTopLevelAnd, OptionTopLevelOr, OptionExistingGroup });
                 rsGroups.SetOptions(_groups.Select(g => g.DisplayName).ToArray());
 
                 if (SelectedGroup != null)
@@ -114,7 +114,7 @@ namespace Morph.Conditions
                                                  bdrGroups);
 
                 if (ConditionTree.Root != null)
-                  rsGroupType.ItemsText = "Add the new condition at the top-level using:";
+                  rsGroupType.SetOptions(new[] { OptionTopLevelAnd, OptionTopLevelOr });
               }
           }
 
