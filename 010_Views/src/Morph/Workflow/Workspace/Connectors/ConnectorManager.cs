@@ -232,6 +232,10 @@ internal class ConnectorManager
                             // we have found a workspace that contains the second input for this table control's action
                             lnkdWsTableCtl = lnkdWorkspace.FindTableControlByTable(action.SecondInput.Table);
                             var tblActionButton = tblCtl.FindActionButton(action);
+                            if (tblActionButton == null)
+                            {
+                                continue;
+                            }
                             // An action button moved into the toolbar overflow has no on-screen
                             // spot to anchor a line, so such inputs are gathered on the single
                             // overflow adorner instead of getting one adorner each.
