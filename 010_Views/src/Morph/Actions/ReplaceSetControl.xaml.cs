@@ -519,6 +519,10 @@ internal partial class ReplaceSetControl : UserControl
         {
             return;
         }
+        if (token.IsCancellationRequested)
+        {
+            return;
+        }
         SetCheckItemsSource(filteredValues);
         _ctsProgress.Cancel();
         HideProgressIndicator();
