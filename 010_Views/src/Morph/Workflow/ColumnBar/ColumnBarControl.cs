@@ -346,12 +346,18 @@ namespace Morph.Workflow.ColumnBar
                     try
                     {
                         _ctsProfile = new CancellationTokenSource();
+                        var ctsProfile = _ctsProfile;
+                        var columnName = _columns[0].Name;
                         // The token goes to Task.Run as well, so a cancel before the task starts
                         // skips the work entirely.
-                        var t = Task.Run(() => dataset.GetProfile(_columns[0].Name, _ctsProfile.Token), _ctsProfile.Token);
+                        var t = Task.Run(() => dataset.GetProfile(columnName, ctsProfile.Token), ctsProfile.Token);
                         // The await resumes on the WPF dispatcher, so the indicators below are
                         // updated on the UI thread.
                         var pOpt = await t;
+                        if (ctsProfile.IsCancellationRequested)
+                        {
+                            return;
+                        }
                         // A None profile becomes null, which the indicators treat as having no
                         // data.
                         _profile = pOpt.IsSome() ? pOpt.Value : null;
@@ -365,7 +371,9 @@ namespace Morph.Workflow.ColumnBar
                     }
                     catch (OperationCanceledException)
                     {
-                        // Just pass, continue to suggestions
+                        // A newer selection has taken over and shows its own profile and
+                        // suggestions.
+                        return;
                     }
                 }
                 else
@@ -386,10 +394,15 @@ namespace Morph.Workflow.ColumnBar
                     try
                     {
                         _ctsSuggestions = new CancellationTokenSource();
-                        var t = Task.Run(() => SuggestionRunner.GetSuggestions(sField, _ctsSuggestions.Token, null));
+                        var ctsSuggestions = _ctsSuggestions;
+                        var t = Task.Run(() => SuggestionRunner.GetSuggestions(sField, ctsSuggestions.Token, null));
                         // The returned value is not used. The indicator reads the suggestions
                         // stored on the column.
                         var tOpt = await t;
+                        if (ctsSuggestions.IsCancellationRequested)
+                        {
+                            return;
+                        }
 
                         // Some with an empty array counts the same as None: no suggestions.
                         if (OptionExt.IsSome(sField.Column.Suggestions) && sField.Column.Suggestions.Value.Length > 0)
