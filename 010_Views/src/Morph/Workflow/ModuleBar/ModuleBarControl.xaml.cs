@@ -875,11 +875,6 @@ namespace Morph.Workflow.ModuleBar
         UndoRedoManager.Push2(new ModuleDescriptionItem(module, index));
 
         SelectModule(module);
-
-        if (module.AutoRun)
-        {
-          RunController.RunOnMainWindowThread();
-        }
       }
       catch (Exception ex)
       {
@@ -909,11 +904,6 @@ namespace Morph.Workflow.ModuleBar
         UndoRedoManager.Push2(new ModuleItem(module, index));
 
         SelectModule(module);
-
-        if (module.AutoRun)
-        {
-          RunController.RunOnMainWindowThread();
-        }
       }
       catch (Exception ex)
       {
