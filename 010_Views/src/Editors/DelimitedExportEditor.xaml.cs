@@ -38,11 +38,10 @@ namespace Editors {
             wrapModeComboBox.SelectionChanged -= new System.Windows.Controls.SelectionChangedEventHandler(this.OnWrapModeChanged);
             // Clone keeps picker edits off the action's own encoding object until SaveToAction.
             this.SetEncoding(this.GetExportAction().Encoding.Clone());
-            // The BOM option is read and written only for encodings that can carry one; otherwise
-            // the action's stored value is left as it was.
-            if (this.GetEncoding().CanWriteBom) {
-                this.SetDontWriteBom(this.GetExportAction().DontWriteBom);
-            }
+            // The BOM option is always read, so the check box shows the stored value; it is
+            // written only for encodings that can carry one, otherwise the action's stored value
+            // is left as it was.
+            this.SetDontWriteBom(this.GetExportAction().DontWriteBom);
             this.SetWrapMode(this.GetExportAction().WrapTextMode);
             this.SetDontWriteColumnHeaders(this.GetExportAction().DontWriteColumnHeaders);
             this.SetPreserveFormatting(this.GetExportAction().PreserveFormatting);

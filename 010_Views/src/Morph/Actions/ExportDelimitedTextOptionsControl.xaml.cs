@@ -25,10 +25,9 @@ namespace Morph.Actions
             // A clone is edited so that changes in the encoding control do not touch the action
             // until Apply, and so GetPropertyChanges can compare old and new.
             Encoding = CastedAction.Encoding.Clone();
-            // BOM flag is loaded only when the encoding can carry a BOM; otherwise the checkbox
-            // keeps whatever state it had and is hidden by SetAvailabilityOfControls.
-            if (Encoding.CanWriteBom)
-                DontWriteBom = CastedAction.DontWriteBom;
+            // BOM flag is always loaded, so the checkbox shows the stored value even when the
+            // encoding cannot carry a BOM; SetAvailabilityOfControls then hides it.
+            DontWriteBom = CastedAction.DontWriteBom;
             WrapTextMode = CastedAction.WrapTextMode;
             DontWriteColumnHeaders = CastedAction.DontWriteColumnHeaders;
             PreserveFormatting = CastedAction.PreserveFormatting;

@@ -15,12 +15,9 @@ namespace Morph.Actions
             // Clone so edits in the encoding control stay off the action until Apply; Apply then
             // stores this copy on the action.
             this.Encoding = this.CastedAction.Encoding.Clone();
-            // The BOM flag is loaded and saved only when the encoding can write a BOM; otherwise
-            // the action keeps its stored value and the toggle keeps whatever it held.
-            if (this.Encoding.CanWriteBom)
-            {
-                this.DontWriteBom = this.CastedAction.DontWriteBom;
-            }
+            // The BOM flag is always loaded, so the toggle shows the stored value; it is saved
+            // only when the encoding can write a BOM, otherwise the action keeps its stored value.
+            this.DontWriteBom = this.CastedAction.DontWriteBom;
             this.WriteColumnHeader = this.CastedAction.WriteColumnHeader;
             this.PreserveFormatting = this.CastedAction.PreserveFormatting;
             this.SetAvailabilityOfControls();
