@@ -102,6 +102,8 @@ namespace Editors
             // Cancelation
             CancelInProgressTask();
 
+            var tokenSource = new CancellationTokenSource();
+
             // The wait cursor is reset on success and on failure, but not on cancellation; whoever
             // cancels owns resetting it.
             try
@@ -113,7 +115,7 @@ namespace Editors
 
                 // A cancelled CancellationTokenSource cannot be reset, so each load gets a new
                 // one; the previous one is only cancelled here, not disposed.
-                taskTokenSource = new CancellationTokenSource(); // It needs to be recreated every time since it cannot be reused after cancelation
+                taskTokenSource = tokenSource; // It needs to be recreated every time since it cannot be reused after cancelation
 
                 // Get the GA accounts
                 var gaDriver = new GoogleUniversalAnalyticsDriver(GetDataConnector());
@@ -121,7 +123,7 @@ namespace Editors
 
                 Mouse.OverrideCursor = null;
             }
-            catch (OperationCanceledException) { }
+            catch (OperationCanceledException) when (tokenSource.IsCancellationRequested) { }
             catch (Exception ex)
             {
                 Mouse.OverrideCursor = null;

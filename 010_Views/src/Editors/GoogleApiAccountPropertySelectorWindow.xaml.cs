@@ -87,6 +87,8 @@ namespace Editors
             // request's results.
             CancelGetAccounts();
 
+            var tokenSource = new CancellationTokenSource();
+
             try
             {
                 Mouse.OverrideCursor = Cursors.Wait;
@@ -95,7 +97,7 @@ namespace Editors
                 // DisplayAccounts then shows an empty list.
                 gaAccounts = null;
 
-                this.cancellationTokenSource = new CancellationTokenSource();
+                this.cancellationTokenSource = tokenSource;
                 
                 // Only a cancellation skips the cursor reset, and the next fetch that takes over
                 // resets it when it completes.
@@ -103,7 +105,7 @@ namespace Editors
 
                 Mouse.OverrideCursor = null;
             }
-            catch (OperationCanceledException)
+            catch (OperationCanceledException) when (tokenSource.IsCancellationRequested)
             {
 
             }
