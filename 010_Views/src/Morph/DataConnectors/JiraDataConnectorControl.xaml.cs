@@ -330,14 +330,14 @@ namespace Morph.DataConnectors
           // The authenticator can raise this from a non-UI thread, so the connector and the status
           // control are only changed through the dispatcher.
           Dispatcher.Invoke(() => {
+             // For a retryable error the session is kept and no dialog is shown, so the flow can
+             // try again.
+             if (e.CanRetry) return;
+
              CastedDataConnector.WasAuthorized = false;
              CastedDataConnector.AccessDate    = null;
              CastedDataConnector.OAuth2Session = null;
              CastedDataConnector.SiteId        = null;
-
-             // For a retryable error the session is still cleared, but no dialog is shown and the
-             // status is not refreshed, so the flow can try again.
-             if (e.CanRetry) return;
 
              ExceptionDialog.ShowException(e.Error,
                                            Window.GetWindow(this));
