@@ -169,7 +169,7 @@ internal partial class AmazonS3CompatibleDataConnectorControl
 			DialogLauncher.OnDialogClosed();
 			MessageDialogs.ShowInformation(Localize("Common_ConnectionTest.Success"), this);
 		}
-		catch (OperationCanceledException)
+		catch (OperationCanceledException) when (_cts.IsCancellationRequested)
 		{
 		}
 		catch (Exception ex)

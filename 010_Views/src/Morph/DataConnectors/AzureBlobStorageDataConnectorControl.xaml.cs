@@ -207,7 +207,7 @@ internal partial class AzureBlobStorageDataConnectorControl
 			DialogLauncher.OnDialogClosed();
 			MessageDialogs.ShowInformation(Localize("test_blob_storage_connection_success"), this);
 		}
-		catch (OperationCanceledException)
+		catch (OperationCanceledException) when (_cts.IsCancellationRequested)
 		{
 			// ignore
 		}

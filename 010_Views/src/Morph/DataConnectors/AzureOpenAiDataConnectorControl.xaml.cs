@@ -111,6 +111,7 @@ namespace Morph.DataConnectors
             {
                 return;
             }
+            CancellationTokenSource cts = new CancellationTokenSource();
             try
             {
                 // The test runs against a throwaway connector built from the current field values,
@@ -118,7 +119,6 @@ namespace Morph.DataConnectors
                 AzureOpenAiDataConnector config = new AzureOpenAiDataConnector();
                 this.ApplyTo(config);
 
-                CancellationTokenSource cts = new CancellationTokenSource();
                 // The token source is handed to the blocking dialog, which lets the user cancel
                 // the check; cancellation then surfaces as OperationCanceledException below.
                 DialogLauncher.ShowBlockingDialog(this.Localize(ResourceStrings.ResolveString(548601556)), cts, this.GetOwnerWindow(), 200);
@@ -134,7 +134,7 @@ namespace Morph.DataConnectors
                 DialogLauncher.OnDialogClosed();
                 MessageDialogs.ShowInformation(this.Localize(Message.DataConnector_TestConfigurationSucceeded), this);
             }
-            catch (OperationCanceledException) { DialogLauncher.OnDialogClosed(); }
+            catch (OperationCanceledException) when (cts.IsCancellationRequested) { DialogLauncher.OnDialogClosed(); }
             catch (Exception ex) { Loggers.Ui.Error(ex, ResourceStrings.ResolveString(548601498)); DialogLauncher.OnDialogClosed(); ExceptionDialog.ShowException(ex, Message.DataConnector_TestConfigurationFailed, Window.GetWindow(this)); }
         }
 

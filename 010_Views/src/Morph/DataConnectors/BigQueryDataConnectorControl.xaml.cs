@@ -169,7 +169,7 @@ namespace Morph.DataConnectors
                     DialogLauncher.OnDialogClosed();
                     MessageDialogs.ShowInformation(this.Localize(Message.DataConnector_TestConfigurationSucceeded), this);
                 }
-                catch (OperationCanceledException) { DialogLauncher.OnDialogClosed(); }
+                catch (OperationCanceledException) when (this._ctsTest.IsCancellationRequested) { DialogLauncher.OnDialogClosed(); }
                 catch (Exception ex) { Loggers.Connectors.Error(ex, ResourceStrings.ResolveString(548601498)); DialogLauncher.OnDialogClosed(); ExceptionDialog.ShowException(ex, Message.DataConnector_TestConfigurationFailed, Window.GetWindow(this)); }
             }
         }

@@ -87,19 +87,19 @@ namespace Morph.DataConnectors
 		public override async Task Test()
 		{
 			if (!Validate()) return;
+			CancellationTokenSource cts = new CancellationTokenSource();
 			try {
 				// Tests a scratch copy of the form values, so the edited connector keeps its
 				// stored key and model until Apply.
 				ChatGptDataConnector dataConnector = new ChatGptDataConnector();
 				ApplyTo(dataConnector);
-				CancellationTokenSource cts = new CancellationTokenSource();
 				DialogLauncher.ShowBlockingDialog(Localize("Testing connection.."), cts, GetOwnerWindow(), 200);
 				using (OpenAiLlmDriver driver = new OpenAiLlmDriver(dataConnector)) {
 					await driver.CheckConnection(cts.Token);
 				}
 				DialogLauncher.OnDialogClosed();
 				MessageDialogs.ShowInformation(Localize("Cool"), (System.Windows.DependencyObject)this);
-			} catch (OperationCanceledException) {
+			} catch (OperationCanceledException) when (cts.IsCancellationRequested) {
 				DialogLauncher.OnDialogClosed();
 			} catch (Exception ex) {
 				Loggers.Ui.Error(ex, "OpenAI: Error validating connection");

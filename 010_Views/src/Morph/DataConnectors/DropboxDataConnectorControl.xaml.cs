@@ -224,13 +224,13 @@ namespace Morph.DataConnectors
                 return;
             }
 
+            var indicatorCts = new CancellationTokenSource();
             try
             {
                 // Tests against a copy that includes the session, so unapplied edits are exercised
                 // without touching the connector.
                 var dataConnector = new DropboxDataConnector();
                 ApplyTo(dataConnector, true);
-                var indicatorCts = new CancellationTokenSource();
                 // Cancelling the blocking dialog cancels indicatorCts, which ends in the silent
                 // OperationCanceledException branch.
                 DialogLauncher.ShowBlockingDialog(Strings.Testing, indicatorCts, GetOwnerWindow(), 200);
@@ -241,7 +241,7 @@ namespace Morph.DataConnectors
                 DialogLauncher.OnDialogClosed();
                 MessageDialogs.ShowInformation(Strings.ConnectionSuccessfullyTested, this);
             }
-            catch (OperationCanceledException)
+            catch (OperationCanceledException) when (indicatorCts.IsCancellationRequested)
             {
             }
             catch (Exception ex)

@@ -200,7 +200,7 @@ namespace Morph.DataConnectors
                 DialogLauncher.OnDialogClosed();
                 MessageDialogs.ShowInformation(Localize("Testing the authentication finished successfully."), this);
             }
-            catch (OperationCanceledException)
+            catch (OperationCanceledException) when (_cts.IsCancellationRequested)
             {
                 // operation cancelled
             }

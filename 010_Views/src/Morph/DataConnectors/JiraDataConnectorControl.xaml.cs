@@ -390,6 +390,7 @@ namespace Morph.DataConnectors
        {
           if (!Validate()) return;
 
+          var cts = new CancellationTokenSource();
           try
           {
              var jiraDataConnector = new JiraDataConnector();
@@ -397,7 +398,6 @@ namespace Morph.DataConnectors
              // edited connector. The session is included so that OAuth can be tested.
              ApplyTo(jiraDataConnector, includeSession: true);
 
-             var cts = new CancellationTokenSource();
              // The blocking dialog shares this token source with the driver call, so closing the
              // dialog cancels the test.
              DialogLauncher.ShowBlockingDialog(Localize(ResourceStrings.ResolveString(548601556)), cts, GetOwnerWindow(), 200);
@@ -412,7 +412,7 @@ namespace Morph.DataConnectors
              DialogLauncher.OnDialogClosed();
              MessageDialogs.ShowInformation(Localize("JIRA API call successful!"), (DependencyObject)this);
           }
-          catch (OperationCanceledException)
+          catch (OperationCanceledException) when (cts.IsCancellationRequested)
           {
              /* user cancelled */
           }

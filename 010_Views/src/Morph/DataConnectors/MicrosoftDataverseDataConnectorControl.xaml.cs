@@ -145,7 +145,7 @@ namespace Morph.DataConnectors
                 DialogLauncher.OnDialogClosed();
                 MessageDialogs.ShowInformation(Localize(nameof(Properties.Resources.testing_the_connection_succeeded)), this);
             }
-            catch (OperationCanceledException)
+            catch (OperationCanceledException) when (_cts.IsCancellationRequested)
             {
             }
             catch (Exception e)

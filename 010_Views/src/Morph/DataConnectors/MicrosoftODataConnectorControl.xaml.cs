@@ -130,7 +130,7 @@ namespace Morph.DataConnectors
         DialogLauncher.OnDialogClosed();
         MessageDialogs.ShowInformation(Localize(Labels.MicrosoftODataConnectorShouldWork_0057), this);
       }
-      catch (OperationCanceledException) {}
+      catch (OperationCanceledException) when (_cts.IsCancellationRequested) {}
       catch (Exception exc)
       {
         Loggers.Connectors.Error(exc, "Testing OData connection.");

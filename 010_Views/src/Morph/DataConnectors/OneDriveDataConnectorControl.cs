@@ -27,7 +27,7 @@ internal static class OneDriveDataConnectorControl
             DialogLauncher.OnDialogClosed();
             MessageDialogs.ShowInformation(Strings.ConnectionSuccessfullyTested, editor);
         }
-        catch (OperationCanceledException)
+        catch (OperationCanceledException) when (cts.IsCancellationRequested)
         {
         }
         catch (Exception ex)

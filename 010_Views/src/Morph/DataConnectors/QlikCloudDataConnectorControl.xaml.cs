@@ -247,7 +247,7 @@ namespace Morph.DataConnectors
                 MessageDialogs.ShowInformation(Localize("Qlik Cloud Odata feed is (seemingly) OK and valid."), this);
 
             }
-            catch (OperationCanceledException) { }
+            catch (OperationCanceledException) when (_cts.IsCancellationRequested) { }
             catch (Exception ex)
             {
                 Loggers.Connectors.Error(ex, "QlikCloudDataConnectorControl: Failed Qlik Cloud Odata feed connection testing");

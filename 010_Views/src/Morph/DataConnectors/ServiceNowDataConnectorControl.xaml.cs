@@ -273,12 +273,12 @@ internal partial class ServiceNowDataConnectorControl
             return;
         }
 
+        using var cts = new CancellationTokenSource();
         try
         {
             var dataConnector = new ServiceNowDataConnector();
             ApplyTo(dataConnector, true);
 
-            using var cts = new CancellationTokenSource();
             // The dialog receives the same source passed to the driver, so the dialog can cancel
             // the test. That cancel lands in the OperationCanceledException handler.
             DialogLauncher.ShowBlockingDialog(Localize("Testing connection..."), cts, GetOwnerWindow(), 200);
@@ -291,7 +291,7 @@ internal partial class ServiceNowDataConnectorControl
             DialogLauncher.OnDialogClosed();
             MessageDialogs.ShowInformation(Localize(ConnectorsRes.loc_ConnectionTest_Success), this);
         }
-        catch (OperationCanceledException)
+        catch (OperationCanceledException) when (cts.IsCancellationRequested)
         {
                 // Ignore this exception
         }

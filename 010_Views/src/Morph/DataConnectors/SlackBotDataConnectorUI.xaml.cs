@@ -193,7 +193,7 @@ namespace Morph.DataConnectors
 							DialogLauncher.OnDialogClosed();
 							MessageDialogs.ShowInformation(base.Localize(ResourceStrings.ResolveString(548601595)), this);
 						}
-						catch (OperationCanceledException)
+						catch (OperationCanceledException) when (this._cts.IsCancellationRequested)
 						{
 						}
 						catch (Exception ex)

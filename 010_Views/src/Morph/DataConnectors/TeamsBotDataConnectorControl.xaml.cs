@@ -101,7 +101,7 @@ namespace Morph.DataConnectors
                     DialogLauncher.OnDialogClosed();
                     MessageDialogs.ShowInformation(Localize("The connection is OK."), this);
                 }
-                catch (OperationCanceledException)
+                catch (OperationCanceledException) when (_cts.IsCancellationRequested)
                 {
                     // Do nothing
                 }
