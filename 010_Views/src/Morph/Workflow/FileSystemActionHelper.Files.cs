@@ -35,7 +35,7 @@ internal static partial class FileSystemActionHelper
         // Checked by extension only; the file is not opened.
         bool ret = ext.IsOneOf(new object[]
         {
-            ProjectFileExtension, ModuleFileExtension, ".csv", ".tsv", ".txt", ".qvd", ".xls", ".xlsx", ".xlsm", ".sas7bdat",
+            ProjectFileExtension, ModuleFileExtension, ".csv", ".tsv", ".txt", ".ssv", ".qvd", ".xls", ".xlsx", ".xlsm", ".sas7bdat",
             ".xml", ".json", ".sav", DatasetFileExtension, ".parquet", ".py", ".zip"
         });
 
