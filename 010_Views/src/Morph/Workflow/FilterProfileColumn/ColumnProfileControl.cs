@@ -277,6 +277,7 @@ namespace Morph.Workflow.FilterProfileColumn
 			_columnName = columnName;
             Cancel();
             this.Clear();
+            this.Content = _scrollViewer;
 
             var firstOutput = action.FirstOutput;
 
@@ -297,6 +298,7 @@ namespace Morph.Workflow.FilterProfileColumn
             // this token when the results arrive stops it from replacing the results.
             _ctsProgress = new CancellationTokenSource();
 			ShowProgressIndicator(_ctsProgress.Token);
+			var cts = new CancellationTokenSource();
 
             try
             {
@@ -306,8 +308,10 @@ namespace Morph.Workflow.FilterProfileColumn
 				// If a newer ShowData call cancels this token, the await throws
 				// OperationCanceledException. That is caught below, so a stale profile never adds
 				// rows.
-				_cts = new CancellationTokenSource();
-                _profile = await Task.Run(() => column.GetProfile(_cts.Token), _cts.Token);
+				_cts = cts;
+                var profile = await Task.Run(() => column.GetProfile(cts.Token), cts.Token);
+                cts.Token.ThrowIfCancellationRequested();
+                _profile = profile;
                 var format = column.MetaColumn.Format;
 
                 // Rows are added in this order, and each one takes the grid's last row index, so
@@ -363,8 +367,12 @@ namespace Morph.Workflow.FilterProfileColumn
             }
             finally
             {
-                // The wait cursor is reset on every path, including cancellation.
-                Mouse.OverrideCursor = null;
+                // The wait cursor is reset on every path, including cancellation, unless a newer
+                // run has taken over.
+                if (_cts == cts)
+                {
+                    Mouse.OverrideCursor = null;
+                }
             }
 		}
 
@@ -380,6 +388,7 @@ namespace Morph.Workflow.FilterProfileColumn
 
                 if (!token.IsCancellationRequested)
                 {
+                    WpfUtil.SetVisibility(true, _ctlProgress);
                     this.Content = _ctlProgress;
                 }
             }
