@@ -122,6 +122,7 @@ namespace Morph.Workflow.FilterProfileColumn
 
             // Handle messages
             lblMessage.Text = string.Empty;
+            _isDataShown.Clear();
             // Checks run in order and only the first failing one is shown. Any message hides the
             // column picker and the tabs.
             if (string.IsNullOrEmpty(ColumnName))
