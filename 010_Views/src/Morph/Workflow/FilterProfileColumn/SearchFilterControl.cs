@@ -102,19 +102,23 @@ internal partial class SearchFilterControl : UserControl, IFilterHost
     string searchString = SearchString;
     string columnName = _columnName;
     bool removeMatching = RemoveMatching;
+    CancellationToken token = _cts.Token;
+    Field field = null;
+    Cell[] uniqueValues = null;
 
-    // Writes _field and _uniqueValues, which the cell provider reads to fill the grid.
+    // Writes field and uniqueValues, which become _field and _uniqueValues (read by the cell
+    // provider to fill the grid) only if this search is still current.
     void work()
     {
-      Field[] result = SearchFilter.RunWith(columnName, searchString, false, SearchType.Contains, removeMatching, _cts.Token, _mds.Dataset);
-      _field = result.SingleOrDefault(b => b.Name == columnName);
-      _uniqueValues = _field.GetUniqueValues(_cts.Token);
+      Field[] result = SearchFilter.RunWith(columnName, searchString, false, SearchType.Contains, removeMatching, token, _mds.Dataset);
+      field = result.SingleOrDefault(b => b.Name == columnName);
+      uniqueValues = field.GetUniqueValues(token);
     };
 
     try
     {
       // The await resumes on the UI thread, so the grid and labels can be updated after it.
-      await Task.Factory.StartNew(work, _cts.Token);
+      await Task.Factory.StartNew(work, token);
     }
     catch (OperationCanceledException) { return; }
     catch (AggregateException ex)
@@ -138,6 +142,9 @@ internal partial class SearchFilterControl : UserControl, IFilterHost
       return;
     }
 
+    if (token.IsCancellationRequested) return;
+    _field = field;
+    _uniqueValues = uniqueValues;
 
     // An empty grid is shown when the search returns no field for the column.
     if (_field != null)
@@ -182,6 +189,7 @@ internal partial class SearchFilterControl : UserControl, IFilterHost
 
   private void ShowErrorMessage(string text)
   {
+    _ctsProgress?.Cancel();
     lblMessage.Text = text;
     WpfUtil.SetVisibility(false, ctlProgress, bdrValues, tbCount);
     WpfUtil.SetVisibility(true, lblMessage);
