@@ -52,6 +52,7 @@ namespace Morph.Workflow.Suggestions
       _mds = action.FirstOutput;
       _columnName = columnName;
       _field = null;
+      _worker = null;
 
       // A field is looked up only for a calculated dataset and a non-empty column name; otherwise
       // _field stays null and Start shows no running analysis.
@@ -157,7 +158,7 @@ namespace Morph.Workflow.Suggestions
       _worker = new BackgroundWorker();
       _worker.DoWork += new DoWorkEventHandler(worker_DoWork);
       _worker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(worker_RunWorkerCompleted);
-      _worker.RunWorkerAsync();
+      _worker.RunWorkerAsync(Tuple.Create(_field!, _cts!));
     }
 
     /// <summary>
@@ -167,22 +168,20 @@ namespace Morph.Workflow.Suggestions
     /// <param name="e">The <see cref="DoWorkEventArgs"/> instance containing the event data.</param>
     private void worker_DoWork(object? sender, DoWorkEventArgs e)
     {
+      var args = (Tuple<Field, CancellationTokenSource>)e.Argument!;
+      var field = args.Item1;
       // Runs on a worker thread; results come back through the column, not a return value.
-      SuggestionRunner.GetSuggestions(_field!, _cts!.Token, UpdateProgress);
+      SuggestionRunner.GetSuggestions(field, args.Item2.Token, UpdateProgress);
 
-      if (_field!.Column.Suggestions != FSharpOption<SuggestionBase[]>.None)
+      SuggestionBase[]? suggestions = null;
+      if (field.Column.Suggestions != FSharpOption<SuggestionBase[]>.None)
       {
-        _suggestions = _field.Column.Suggestions.Value!;
-
-        if (!CollectionUtil.IsListNullOrEmpty(_suggestions))
-        {
-          _hasSuggestions = true;
-        }
+        suggestions = field.Column.Suggestions.Value!;
       }
 
-      // Marked complete even if cancelled mid-run; the flag set here is read once the worker
-      // reports completion.
-      _analysisState = AnalysisState.Complete;
+      // The result is read once the worker reports completion, which marks the run complete even
+      // if it was cancelled mid-run.
+      e.Result = suggestions;
     }
 
     /// <summary>
@@ -190,6 +189,16 @@ namespace Morph.Workflow.Suggestions
     /// </summary>
     private void worker_RunWorkerCompleted(object? sender, RunWorkerCompletedEventArgs e)
     {
+      if (!ReferenceEquals(sender, _worker))
+        return;
+
+      if (e.Error == null)
+      {
+        _suggestions = e.Result as SuggestionBase[];
+        _hasSuggestions = !CollectionUtil.IsListNullOrEmpty(_suggestions);
+        _analysisState = AnalysisState.Complete;
+      }
+
       WpfUtil.Refresh(ctlProgress);
 
       // The list is populated on the UI thread here, since DoWork must not touch controls.
