@@ -201,6 +201,7 @@ namespace AnalysisViews
             // uncalculated output or an unknown column.
             CancelPending();
             ClearRows();
+            this.Content = this.scrollViewer;
 
             var firstOut = context.FirstOutput;
             // The profile is computed only for a calculated output and a non-empty column name.
@@ -213,12 +214,13 @@ namespace AnalysisViews
                     // The wait message appears only if the profile takes longer than 50 ms. Quick
                     // profiles never swap the content, which avoids flicker.
                     msgToggleCheck(msgToggleCancelSource.Token);
+                    var calcSource = new CancellationTokenSource();
 
                     try
                     {
                         Mouse.OverrideCursor = Cursors.Wait;
                         var col = colRes.Value;
-                        this.profileCalcCancelSource = new CancellationTokenSource();
+                        this.profileCalcCancelSource = calcSource;
                         // The token is taken from this load's source before the task starts, so a
                         // later load replacing the field does not change it. The same token is
                         // passed to Task.Run, so a
@@ -227,6 +229,7 @@ namespace AnalysisViews
                         var calcToken = profileCalcCancelSource.Token;
                         var cpTask = Task.Run(() => col.GetProfile(calcToken), calcToken);
                         var profile = await cpTask;
+                        calcToken.ThrowIfCancellationRequested();
                         // btnClickFunc reads the min, max and text-length values from this field.
                         // Filter buttons exist only after it is set.
                         this.colProfile = profile;
@@ -297,7 +300,7 @@ namespace AnalysisViews
                         this.Content = this.scrollViewer;
                     }
                     catch (OperationCanceledException) { }
-                    finally { Mouse.OverrideCursor = null; }
+                    finally { if (profileCalcCancelSource == calcSource) { Mouse.OverrideCursor = null; } }
                 }
             }
         }

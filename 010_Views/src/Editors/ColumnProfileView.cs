@@ -249,14 +249,14 @@ namespace Editors
                     // Not awaited; it runs alongside the profile computation and is cancelled once
                     // the rows are built.
                     DisplayPendingMessageAndStartCancellationTimer(this.PendingMessageCancellationTokenSource.Token);
+                    var loadCancellationTokenSource = new CancellationTokenSource();
 
                     try
                     {
                         // The wait cursor is reset in finally, so it is cleared even when the load
-                        // is cancelled.
+                        // is cancelled, unless a newer load has taken over.
                         Mouse.OverrideCursor = Cursors.Wait;
                         var field = textColumn.Value;
-                        var loadCancellationTokenSource = new CancellationTokenSource();
                         this.LoadCancellationTokenSource = loadCancellationTokenSource;
                         // The token is passed both to GetProfile and to Task.Run, so cancellation
                         // works before the task starts and while it runs; either way it lands in
@@ -318,7 +318,10 @@ namespace Editors
                     catch (OperationCanceledException) {}
                     finally
                     {
-                        Mouse.OverrideCursor = null;
+                        if (this.LoadCancellationTokenSource == loadCancellationTokenSource)
+                        {
+                            Mouse.OverrideCursor = null;
+                        }
                     }
                 }
             }

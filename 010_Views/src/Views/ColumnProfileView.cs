@@ -234,6 +234,7 @@ namespace Views
             // The busy layout appears only if the profile takes longer than 50 ms, so fast loads
             // do not flicker.
             CancelIfVisible(50, _loadSource.Token);
+            var source = new CancellationTokenSource();
             try
             {
                 Mouse.OverrideCursor = Cursors.Wait;
@@ -241,7 +242,7 @@ namespace Views
                 // prevents a queued task from starting and can also stop the computation itself.
                 // Either way the await throws OperationCanceledException, which is swallowed
                 // below.
-                var source = _source = new CancellationTokenSource();
+                _source = source;
 
                 var profile = await Task.Run(() => field.Value.GetProfile(source.Token), source.Token);
                 source.Token.ThrowIfCancellationRequested();
@@ -298,8 +299,12 @@ namespace Views
             }
             finally
             {
-                // The wait cursor is reset on success, on cancellation and on any other exception.
-                Mouse.OverrideCursor = null;
+                // The wait cursor is reset on success, on cancellation and on any other exception,
+                // unless a newer load has taken over.
+                if (_source == source)
+                {
+                    Mouse.OverrideCursor = null;
+                }
             }
         }
 

@@ -277,6 +277,7 @@ namespace Views
 
             this.CancelWork();
             this.ClearMainGrid();
+            this.Content = this._mainScrollViewer;
 
             if (!MetaDataset.IsCalculated(shadow) || String.IsNullOrEmpty(this._colName))
             {
@@ -294,20 +295,20 @@ namespace Views
             // Shows the no-values label only if computing takes longer than 50 ms, so fast
             // profiles do not flicker.
             this.DelayWork(this._fakeTimeoutToken.Token);
+            var cts = new CancellationTokenSource();
 
             try
             {
                 Mouse.OverrideCursor = Cursors.Wait;
                 Field field = f.Value;
-                this._profileComputeCancelToken = new CancellationTokenSource();
+                this._profileComputeCancelToken = cts;
                 // The profile is computed off the UI thread. Code after the await runs back on the
                 // UI context, which is where the grid is changed.
                 ColumnProfile prof = await System.Threading.Tasks.Task.Run<ColumnProfile>(() =>
                 {
-                    // This reads the token field at run time, so a newer call that swaps the
-                    // source passes its own token to the computation.
-                    return field.GetProfile(this._profileComputeCancelToken.Token);
-                }, this._profileComputeCancelToken.Token);
+                    return field.GetProfile(cts.Token);
+                }, cts.Token);
+                cts.Token.ThrowIfCancellationRequested();
 
                 this._colProfile = prof;
 
@@ -361,7 +362,10 @@ namespace Views
             catch (OperationCanceledException) { }
             finally
             {
-                Mouse.OverrideCursor = null;
+                if (this._profileComputeCancelToken == cts)
+                {
+                    Mouse.OverrideCursor = null;
+                }
             }
         }
 
@@ -374,6 +378,7 @@ namespace Views
                 // arrive just as the delay finishes.
                 if (!c.IsCancellationRequested)
                 {
+                    WpfUtil.SetVisibility(true, new UIElement[] { this._novaluesLabel });
                     this.Content = this._novaluesLabel;
                 }
             }
