@@ -176,6 +176,11 @@ namespace Editors
 			}
 			catch (OperationCanceledException)
 			{
+				// The loading panel is hidden unless a newer load is running.
+				if (loadingCancellation.IsCancellationRequested)
+				{
+					WpfUtil.SetVisibility(false, new UIElement[] { LoadingPanel });
+				}
 			}
 			finally
 			{

@@ -223,7 +223,9 @@ namespace Views {
                 }
                 catch (OperationCanceledException)
                 {
-                    // task was cancelled. do nothing.
+                    // task was cancelled; the overlay is hidden unless a newer request is loading
+                    if (clCancelLoadingTokenSource.IsCancellationRequested)
+                        WpfUtil.SetVisibility(false, loadingOverlay);
                 }
             }
             finally
