@@ -100,6 +100,9 @@ namespace Views
                 
                 WpfUtil.SetVisibility(false, messagePanel);
                 WaitLoadingContent(_loadingCancelSource.Token);
+                var token = _cancelSource.Token;
+                Field newField = null;
+                Cell[] newCells = null;
                 try
                 {
                     // Text, column and mode are captured on the UI thread before the task starts,
@@ -113,10 +116,10 @@ namespace Views
                         {
                             // Runs on a pool thread, so it reads only the copies taken above plus
                             // ds; searchBox and modeSwitch must not be touched here.
-                            var fields = SearchFilter.RunWith(fieldName, searchText, false, SearchType.SearchValue, exactMatch, _cancelSource.Token, ds.Dataset);
-                            field = fields.SingleOrDefault(fld => fld.Name == fieldName); 
-                            cells = field.GetUniqueValues(_cancelSource.Token);
-                        }, _cancelSource.Token);                    
+                            var fields = SearchFilter.RunWith(fieldName, searchText, false, SearchType.SearchValue, exactMatch, token, ds.Dataset);
+                            newField = fields.SingleOrDefault(fld => fld.Name == fieldName); 
+                            newCells = newField.GetUniqueValues(token);
+                        }, token);                    
                 }
                 catch (OperationCanceledException)
                 {
@@ -139,6 +142,9 @@ namespace Views
                     ShowError(ex.Message);
                     return;
                 }
+                if (token.IsCancellationRequested) return;
+                field = newField;
+                cells = newCells;
                 // field is null when no returned field has the requested name; the grid is then
                 // shown empty rather than bound to cells from an earlier search.
                 if (field != null)
@@ -291,6 +297,7 @@ namespace Views
         }
         private void ShowError(string message)
         {
+            _loadingCancelSource?.Cancel();
             messagePanel.Text = message;
             WpfUtil.SetVisibility(false, loadingPanel, resultsBorder, statusText);
             WpfUtil.SetVisibility(true, messagePanel);
