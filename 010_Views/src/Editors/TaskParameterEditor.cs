@@ -285,6 +285,7 @@ namespace Editors
 
                     // A fresh token source is created for each load; SetServerContext and Dispose
                     // cancel only the latest one.
+                    this.cancellation?.Cancel();
                     this.cancellation = new CancellationTokenSource();
                     this.spaceTask = await ((MorphServerApiClient)session.GetApiClient()).GetTaskAsync(session.GetApiSession(), task.Id, this.cancellation.Token);
 

@@ -314,11 +314,11 @@ namespace Views
             {
                 try
                 {
-                    // The wait cursor is reset on every path except cancellation, where the
-                    // override is left as set.
+                    // The wait cursor is reset on every path, cancellation included.
                     Mouse.OverrideCursor = Cursors.Wait;
                     // A new source is created for each load; only the latest one is reachable from
                     // SetServer and Dispose.
+                    this._mCancellationTokenSource?.Cancel();
                     this._mCancellationTokenSource = new CancellationTokenSource();
                     SpaceTask spaceTask = await this._mServer.GetApiClient().GetTaskAsync(
                         this._mServer.GetSpace(), e.Id, this._mCancellationTokenSource.Token);

@@ -276,6 +276,7 @@ namespace App.Views
             try
             {
                 System.Windows.Input.Mouse.OverrideCursor = System.Windows.Input.Cursors.Wait;
+                cancellationTokenSource?.Cancel();
                 cancellationTokenSource = new CancellationTokenSource();
                 loadedTask = await ((Morph.Server.Sdk.Client.MorphServerApiClient)serverSession.dxc()).GetTaskAsync(serverSession.dxe(), commandTask.Id, cancellationTokenSource.Token);
                 System.Windows.Input.Mouse.OverrideCursor = null;

@@ -177,6 +177,7 @@ internal partial class MorphServerTaskParametersControl : UserControl, IDisposab
 
       // Each fetch gets a new token source, so a later SetServerSession or Dispose cancels only
       // the latest request.
+      _cts?.Cancel();
       _cts = new CancellationTokenSource();
 
       // _task is replaced only when the request completes. A cancelled request leaves the earlier

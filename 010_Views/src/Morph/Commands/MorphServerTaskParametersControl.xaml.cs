@@ -153,6 +153,7 @@ namespace Morph.Commands
                     var taskId = task.GetTaskId(Global.Module.Parameters, MetaDataset);
                     // The source is kept in _cts so SetServerSession and Dispose can cancel this
                     // fetch.
+                    _cts?.Cancel();
                     _cts = new CancellationTokenSource();
                     _task = await ((MorphServerApiClient)_session.ApiClient).GetTaskAsync(_session.Session, taskId, _cts.Token);
                     Mouse.OverrideCursor = null;
