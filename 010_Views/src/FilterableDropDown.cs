@@ -300,7 +300,7 @@ internal abstract class FilterableDropDown<T> : UserControl where T : class
 
 		if (btn is not null)
 		{
-			WpfUtil.SetVisibility(!visible, btn);
+			WpfUtil.SetVisibility(visible, btn);
 		}
 	}
 
@@ -623,7 +623,8 @@ internal abstract class FilterableDropDown<T> : UserControl where T : class
 
 		if (!string.IsNullOrWhiteSpace(strSearchText))
 		{
-			lstFiltered = lstFiltered.Where((c) => { return StringUtil.StringContainsCaseInsensitive(GetMemberText(c, GetItemProperty()), strSearchText); }).ToList();
+			string strFilterProperty = string.IsNullOrEmpty(GetSearchProperty()) ? GetItemProperty() : GetSearchProperty();
+			lstFiltered = lstFiltered.Where((c) => { return StringUtil.StringContainsCaseInsensitive(GetMemberText(c, strFilterProperty), strSearchText); }).ToList();
 		}
 
 		SetGridItems(lstFiltered);

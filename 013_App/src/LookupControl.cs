@@ -632,7 +632,8 @@ internal abstract class LookupControl<T> : UserControl where T : class
 
         if (!string.IsNullOrWhiteSpace(searchText))
         {
-            items = items.Where(n => StringUtil.StringContainsCaseInsensitive(GetString(n, GetFallbackValuePath()), searchText)).ToList();
+            string searchPath = string.IsNullOrEmpty(GetPrimaryValuePath()) ? GetFallbackValuePath() : GetPrimaryValuePath();
+            items = items.Where(n => StringUtil.StringContainsCaseInsensitive(GetString(n, searchPath), searchText)).ToList();
         }
 
         SetGridItems(items);
