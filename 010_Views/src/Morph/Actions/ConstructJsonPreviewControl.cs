@@ -84,7 +84,7 @@ internal partial class ConstructJsonPreviewControl : UserControl, IActionEditor
             var result = (dataset: (Dataset?)null, dsIndented: (Dataset?)null);
 
             // If the token is already cancelled before the task starts, the await throws and the
-            // catch block shows the message in the preview grid.
+            // cancellation catch block leaves the preview grid untouched.
             await Task.Factory.StartNew(() =>
             {
                 var driver = new JsonConstructDriver(dataset, cts.Token)
@@ -122,6 +122,14 @@ internal partial class ConstructJsonPreviewControl : UserControl, IActionEditor
                 dataGridPreview.SelectCell(groupColumns.Count, 0);
             }
         }
+        catch (OperationCanceledException) when (cts.IsCancellationRequested)
+        {
+            // A newer preview owns the grid and overlay; after a plain reset the overlay is hidden.
+            if (_cts == cts)
+            {
+                ctlProgress.Hide(true);
+            }
+        }
         catch (Exception ex)
         {
             // A run replaced by a newer preview leaves the display alone.
@@ -145,6 +153,9 @@ internal partial class ConstructJsonPreviewControl : UserControl, IActionEditor
         Cancel();
 
         dataGridDataset.ClearGrid();
+        _dsIndented = null;
+        dataGridPreview.ClearGrid();
+        txtPreview.Text = string.Empty;
     }
 
     /// <summary>
@@ -161,7 +172,7 @@ internal partial class ConstructJsonPreviewControl : UserControl, IActionEditor
         // The wait cursor covers the indenting work; setting it back to null restores the normal
         // cursor.
         Mouse.OverrideCursor = Cursors.Wait;
-        txtPreview.Text = GetIndentedCellText(dataGridPreview.GetCurrentRow(), dataGridPreview.GetCurrentColumn());
+        txtPreview.Text = GetIndentedCellText(dataGridPreview.GetCurrentColumn(), dataGridPreview.GetCurrentRow());
         Mouse.OverrideCursor = null;
     }
 
