@@ -201,8 +201,8 @@ namespace App.Views
                 // Check mark checking a row moves it to the replaceSet
                 if (isChecked)
                 {
-                    // Re-ticking replaces any earlier text with an empty string.
-                    this.replaceSet.Add(key, string.Empty);
+                    // Re-ticking takes back the earlier text kept in missingValues, if any.
+                    this.replaceSet.Add(key, this.missingValues.ContainsKey(key) ? this.missingValues[key] : string.Empty);
 
                     // Remove from the missingValues list if it's there
                     if (this.missingValues.ContainsKey(key))
@@ -549,6 +549,11 @@ namespace App.Views
                 return;
             }
             catch (OperationCanceledException)
+            {
+                return;
+            }
+
+            if (token.IsCancellationRequested)
             {
                 return;
             }

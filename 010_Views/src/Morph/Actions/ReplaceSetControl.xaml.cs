@@ -153,6 +153,10 @@ internal partial class ReplaceSetControl : UserControl
     {
         _valuesChanged = false;
         _removedValues = new ReplaceSet();
+        if (_values != null)
+        {
+            _savedValues = new ReplaceSet(_values);
+        }
     }
 
     /// <summary>
@@ -300,9 +304,10 @@ internal partial class ReplaceSetControl : UserControl
         Cell key = _checkItemsSource[index];
         if (isChecked)
         {
-            // The replacement starts empty on a new tick; text kept in _removedValues is only
-            // shown, not copied back.
-            _values.Add(key, string.Empty);
+            // Text kept in _removedValues is copied back on a new tick; otherwise the replacement
+            // starts empty.
+            string str = _removedValues.ContainsKey(key) ? _removedValues[key] : string.Empty;
+            _values.Add(key, str);
             if (_removedValues.ContainsKey(key))
             {
                 _removedValues.Remove(key);
