@@ -259,6 +259,7 @@ namespace Views
       this.connector = connector;
       if (this.connector != null)
       {
+        this.Dispose();
         if (reader == null)
         {
           // If the reader cannot be created the error is reported and tablesReader stays unset, so
@@ -270,6 +271,8 @@ namespace Views
           }
           catch (Exception ex)
           {
+            this.tablesReader = null;
+            this.ownsTablesReader = false;
             this.OnErrorOccurred(ex);
           }
         }

@@ -87,6 +87,7 @@ namespace Views
             WpfUtil.AddToGrid(_ParameterButtonSwitchType, grid, 2, 0);
 
             this.Content = grid;
+            this.Init();
 
             // Subscribe to the fields unloaded event
             this.Unloaded += OnUnloaded;
@@ -294,6 +295,7 @@ namespace Views
             _DataField_DataSource = dataSource;
             if (_DataField_DataSource != null)
             {
+                this.Dispose();
                 if (aliveDataReaderDispatcher == null)
                 {
                     try
@@ -304,6 +306,8 @@ namespace Views
                     catch (Exception ex)
                     {
                         // Creation failure is reported through Error rather than thrown.
+                        _DataReaderDispatcher = null;
+                        _LocalDataReaderDispatcher = false;
                         this.ReportException(ex);
                     }
                 }

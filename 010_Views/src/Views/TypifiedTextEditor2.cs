@@ -79,6 +79,7 @@ namespace Views
             WpfUtil.AddToGrid(this.innerSelector, grid, 2, 0, 1, 1);
 
             this.Content = grid;
+            this.UpdateEditor();
             // Unloading disposes the owned dispatcher, so a control that is unloaded and loaded
             // again has no working dispatcher left.
             this.Unloaded += (e, v) => this.Dispose();
@@ -276,14 +277,15 @@ namespace Views
 
         /// <summary>
         /// A null dispatcher makes this control create and own one; a failure is reported through
-        /// ErrorRaised and leaves the earlier dispatcher in place. Tables load now only in String
-        /// mode, otherwise later.
+        /// ErrorRaised and leaves no dispatcher. Tables load now only in String mode, otherwise
+        /// later.
         /// </summary>
         public void SetConnector(DbDataConnectorBase connector, DataReaderDispatcher dispatcher)
         {
             this.connector = connector;
             if (this.connector != null)
             {
+                this.Dispose();
                 if (dispatcher == null)
                 {
                     try
@@ -293,6 +295,8 @@ namespace Views
                     }
                     catch (Exception e)
                     {
+                        this.readerDispatcher = null;
+                        this.isReaderDispatcherOwned = false;
                         this.ReportError(e.Message);
                     }
                 }
