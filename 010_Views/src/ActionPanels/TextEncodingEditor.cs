@@ -29,7 +29,7 @@ namespace ActionPanels
 
         private void LoadEncoding()
         {
-            if (this.textEncoding == null) { return; }
+            if (this.textEncoding == null) { this.EncodingComboBox.SelectionChanged -= this.OnEncodingSelectionChanged; return; }
 
             // The handler is detached while the combo box is initialised, so any selection change
             // made by Initialize neither writes back into textEncoding nor raises

@@ -33,6 +33,7 @@ namespace Views {
             // With no encoding set there is nothing to show; the selector and code page button
             // keep their previous state.
             if(this.encoding == null) {
+                this.encodingSelector.SelectionChanged -= this.EncodingSelector_SelectionChanged;
                 return;
             }
             // Detach the handler while the selector is reloaded, so loading an existing encoding

@@ -50,6 +50,7 @@ internal partial class TextEncodingControl : System.Windows.Controls.UserControl
 
 		if (_textEncoding is null)
 			{
+			this.cboEncodingType.SelectionChanged -= cboEncodingType_SelectionChanged;
 			return;
 			}
 
