@@ -98,15 +98,14 @@ internal sealed partial class TimedMessageWindow : Window {
         /// <summary>
         ///     Configures the timer and starts it
         /// </summary>
-        /// <param name="milliseconds">requested delay in milliseconds; the timer always uses one second</param>
+        /// <param name="milliseconds">requested delay in milliseconds</param>
         public void StartCloseTimer(int milliseconds) {
-            // The interval is fixed at 1000 milliseconds; the milliseconds argument has no effect.
             this.timer = new DispatcherTimer { Interval = new TimeSpan(
                                               0,
                                               0,
                                               0,
                                               0,
-                                              1000) };
+                                              milliseconds) };
             this.timer.Tick += this.Timer_Tick;
             this.timer.Start();
         }
