@@ -81,9 +81,9 @@ namespace Views
 
         /// <summary>
         /// Handlers are detached before removal so dropped buttons stay unreferenced by this
-        /// control. _checkedIndex is not reset here.
+        /// control. _checkedIndex is reset to -1.
         /// </summary>
-        public void ClearItems() { GetToggleButtons().ForEach(e => { e.Checked -= ItemChecked; e.Click -= button_Click; }); panel1.Children.Clear(); }
+        public void ClearItems() { GetToggleButtons().ForEach(e => { e.Checked -= ItemChecked; e.Click -= button_Click; }); panel1.Children.Clear(); _checkedIndex = -1; }
 
         public int GetItemCount() { return panel1.Children.Count; }
 
