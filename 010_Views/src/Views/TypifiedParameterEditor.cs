@@ -423,6 +423,7 @@ public TypifiedText CaptureTypifiedText()
 {
 // The picker index is cast straight to the enum, so the picker items must stay in the enum's
 // order.
+if (typifiedText == null) return null;
 typifiedText.Type = (TypifiedTextType)typePicker.SelectedIndex;
 SyncValue(); return typifiedText;
 }

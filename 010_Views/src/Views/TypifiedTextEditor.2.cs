@@ -382,8 +382,9 @@ namespace Views
         public TypifiedText BuildTypifiedText()
         {
             // This reads the type straight from the selector's numeric index, so the option order
-            // must match the TypifiedTextType numbering. It assumes a text was applied; with no
-            // text applied, editedText is null here.
+            // must match the TypifiedTextType numbering. With no text applied it returns null.
+            if (editedText == null)
+                return null;
             editedText.Type = (TypifiedTextType) typeSelector.dje_qFJ7GCTLVNGM6AVM6TVSLTWR8U3_ejd;
             UpdateValue();
             return editedText;
