@@ -1570,6 +1570,7 @@ namespace Views
         /// </summary>
         private WorkspaceObjectControl HitTestObject(Point point)
         {
+            this.lastHit = null;
             VisualTreeHelper.HitTest(
                 this.canvas, HitTestFilters.HitTestFilterVisibleOnly, this.OnHitTestResult, new PointHitTestParameters(point));
             if (this.lastHit != null)
@@ -1582,6 +1583,7 @@ namespace Views
 
         private DependencyObject HitTest(Point point)
         {
+            this.lastHit = null;
             VisualTreeHelper.HitTest(
                 this.canvas, HitTestFilters.HitTestFilterVisibleOnly, this.OnHitTestResult, new PointHitTestParameters(point));
             return this.lastHit;

@@ -1049,6 +1049,7 @@ namespace Views {
         }
 
         private WorkspaceObjectControl FindObjectAt(Point point) {
+            lastHit = null;
             VisualTreeHelper.HitTest(surface, new HitTestFilterCallback(HitTestFilters.HitTestFilterVisibleOnly), new HitTestResultCallback(OnHitTestResult), new PointHitTestParameters(point));
             if (lastHit != null) {
                 return WpfUtil.FindParentByType<WorkspaceObjectControl>(lastHit);
@@ -1057,6 +1058,7 @@ namespace Views {
         }
 
         private DependencyObject HitTestAt(Point point) {
+            lastHit = null;
             VisualTreeHelper.HitTest(surface, new HitTestFilterCallback(HitTestFilters.HitTestFilterVisibleOnly), new HitTestResultCallback(OnHitTestResult), new PointHitTestParameters(point));
             return lastHit;
         }
