@@ -2126,7 +2126,7 @@ namespace Editors
             {
                 foreach (string l1 in list)
                 {
-                    l.Add(string.Format(GetConditionFormat(s), l1));
+                    l.Add(string.Format(GetConditionFormat(s), StringUtil.InBrackets(l1)));
                 }
 
                 // Same conditions as FilterDuplicates, but negated as a whole, so rows matching

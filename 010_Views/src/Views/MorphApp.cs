@@ -2625,7 +2625,7 @@ namespace Views
             image.Image = WpfUtil.ByteArrayToBitmap(Convert.FromBase64String(image.SerializedImage));
         }
         // IndexOf is -1 when the given tab is not in the list, which appends the new tab.
-        InsertTab(tab, tabListBox.Items.IndexOf(insertBefore));
+        InsertTab(tab, tabListBox.Items.IndexOf(FindTabItem(insertBefore)));
         // Validation runs only after the tab is inserted, so steps can see the tables of the new
         // tab.
         foreach (ModelObject modelObject in tab.ModelObjects)
