@@ -86,6 +86,10 @@ namespace Views
         {
             // The cast ties the picker index to the enum order; an out-of-range index gives a
             // ParameterType value that no branch handles.
+            if (this._Parameter == null)
+            {
+                return;
+            }
             this._Parameter.Type = (ParameterType)this.parameterType.SelectedIndex;  // Updates type
             switchTypeEditor();  // Switches UI
             this.OnTypeChanged(EventArgs.Empty);  // Notifies change

@@ -34,8 +34,13 @@ namespace Morph.Actions
             }
             set
             {
-                // The handlers are attached to the collection just assigned. Each assignment
-                // subscribes again, and nothing here detaches a previous collection.
+                // The handlers are detached from the previous collection and attached to the
+                // collection just assigned.
+                if (ctlColumns.Columns != null)
+                {
+                    ctlColumns.Columns.CollectionChanged -= columns_CollectionChanged;
+                    ctlColumns.Columns.PropertyChanged -= columns_PropertyChanged;
+                }
                 ctlColumns.Columns = value;
 
                 ctlColumns.Columns.CollectionChanged += columns_CollectionChanged;
