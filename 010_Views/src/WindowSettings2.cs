@@ -69,7 +69,7 @@ internal sealed class WindowSettings2
       // current startup mode stay as they are.
       GetLocation().Read(configXml);
       // A missing or unreadable startup mode falls back to ImportFile.
-      SetStartupMode(XmlUtil.GetXAttributeEnumValue(configXml, ResourceStrings.ResolveString(548611425), DataSourceKind.ImportFile));
+      SetStartupMode(XmlUtil.GetXElementEnumValue(configXml, ResourceStrings.ResolveString(548611425), DataSourceKind.ImportFile));
     }
   }
 
@@ -82,8 +82,7 @@ internal sealed class WindowSettings2
     xml.Add(configXml);
     GetLocation().Save(configXml);
 
-    // The startup mode is written as a child element, while Load reads it with an attribute
-    // helper.
+    // The startup mode is written as a child element, matching how Load reads it.
     configXml.Add(new XElement(ResourceStrings.ResolveString(548611425), GetStartupMode()));
   }
 }
