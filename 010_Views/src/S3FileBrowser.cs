@@ -69,9 +69,7 @@ internal sealed class S3FileBrowser : FileBrowserBase
         var entityTypes = AllowFiles
             ? BrowseEntityTypes.Files | BrowseEntityTypes.Folders
             : BrowseEntityTypes.Folders;
-        // The listing uses CancellationToken.None, so cancelling a browse does not interrupt a
-        // request already sent.
-        var result = await browserClient.BrowseFilesAsync(session, entityTypes, commandContext, folder.FullPath, CancellationToken.None);
+        var result = await browserClient.BrowseFilesAsync(session, entityTypes, commandContext, folder.FullPath, cancellationToken);
 
         foreach (var folderInfo in result.Folders)
         {

@@ -39,8 +39,7 @@ internal sealed class SftpFileBrowser : FileBrowserBase
     public override async Task BrowseOverride(Folder folder, CancellationToken cancellationToken)
     {
         string path = folder.FullPath;
-        // The passed token is not forwarded, so cancelling does not stop the remote listing.
-        FilesBrowsingResult result = await _client.BrowseFilesAsync(_session, new BrowseSftpFilesContext(path), CancellationToken.None);
+        FilesBrowsingResult result = await _client.BrowseFilesAsync(_session, new BrowseSftpFilesContext(path), cancellationToken);
         foreach (CloudFolderInfo cloudFolder in result.Folders)
         {
             var subFolder = new Folder(this)
