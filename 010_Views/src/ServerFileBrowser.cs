@@ -27,8 +27,7 @@ internal sealed class ServerFileBrowser: FileBrowserBase
 
     /// <summary>
     /// Lists one folder level: subfolders are always added, files only when files are allowed and
-    /// their extension passes the filter. The given cancellation token is not passed to the server
-    /// call.
+    /// their extension passes the filter.
     /// </summary>
     public override async Task BrowseOverride(Folder folder, CancellationToken cancellationToken)
     {
@@ -38,7 +37,7 @@ internal sealed class ServerFileBrowser: FileBrowserBase
            _connection.ApiSession,
            _connection.SpaceName,
            folderPath,
-           CancellationToken.None);
+           cancellationToken);
 
         foreach (var subFolder in info.Folders)
         {

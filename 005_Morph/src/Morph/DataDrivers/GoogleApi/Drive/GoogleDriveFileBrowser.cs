@@ -174,11 +174,9 @@ namespace Morph.DataDrivers.GoogleApi.Drive {
                 ? allowedMimeTypes.Append("application/vnd.google-apps.shortcut").ToArray()
                 : allowedMimeTypes;
             if (allowedMimeTypes != null) {
-                // The listing calls use CancellationToken.None, so the passed token does not stop
-                // them.
-                files = await GoogleDriveUtil.GetFilesListByMimeTypesAsync(driveService, parentFolder.Tag as string, mimeTypes, autoListedMimeTypes, CancellationToken.None);
+                files = await GoogleDriveUtil.GetFilesListByMimeTypesAsync(driveService, parentFolder.Tag as string, mimeTypes, autoListedMimeTypes, cancellationToken);
             } else
-                files = await GoogleDriveUtil.GetFilesListAsync(driveService, parentFolder.Tag as string, autoListedMimeTypes, CancellationToken.None);
+                files = await GoogleDriveUtil.GetFilesListAsync(driveService, parentFolder.Tag as string, autoListedMimeTypes, cancellationToken);
 
             for (int n = 0; n < files.Count; n++) {
                 var file = files[n];
