@@ -1,4 +1,5 @@
 using System;
+using Morph.CSContracts.Util;
 namespace Morph.DataDrivers.GoogleApi.Drive
 {
     public static class GoogleDrivePathUtil
@@ -25,7 +26,7 @@ namespace Morph.DataDrivers.GoogleApi.Drive
                 return fileName;
             }
 
-            return serverFolder.TrimEnd('/') + @"/" + fileName.TrimStart('/');
+            return NixBasedPathUtil.Combine(serverFolder, fileName);
         }
 
         /// <summary>
