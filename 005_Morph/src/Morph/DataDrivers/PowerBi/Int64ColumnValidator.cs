@@ -38,7 +38,7 @@ namespace Morph.DataDrivers.PowerBi
 			}
 			// A value that differs from its truncation has a fractional part; a whole value such as
 			// 5.0 (scale 1) passes.
-			if (decimal.Truncate(item) != item)
+			if (!NumberUtil.IsWholeNumber(item))
 			{
 				string strs = this.WriteFoundMistake(cell, "has a decimal part and cannot be represented as integer");
 				return base.Fail(string.Concat("It's an Integer Number (Int64), but the ", strs, " ", this.SuggestTryToConvert(base.PowerBiColumnType), "."));
