@@ -280,11 +280,12 @@ namespace Morph.DataDrivers.Qlik
 
         private async Task<IList<QlikFileDescriptor>> ListFiles(QlikDataConnectionDescriptor ds, string appId, CancellationToken token)
         {
-            var filters = new List<string>();
-            if (ds != null) filters.Add("connectionId=" + Uri.EscapeDataString(ds.Id));
-            if (!string.IsNullOrWhiteSpace(appId)) filters.Add("appId=" + Uri.EscapeDataString(appId));
-            var endpoint = filters.Count > 0 ? "data-files?" + string.Join("&", filters) : "data-files";
-            var dataFilesRequest = _dataProviderFactory.For<QlikFileDescriptor>(endpoint);
+            var filters = new List<(string, string)>();
+            if (ds != null) filters.Add(("connectionId", ds.Id));
+            if (!string.IsNullOrWhiteSpace(appId)) filters.Add(("appId", appId));
+            var endpoint = new System.Text.StringBuilder("data-files");
+            QueryArgs.BuildQueryString(endpoint, filters.ToArray());
+            var dataFilesRequest = _dataProviderFactory.For<QlikFileDescriptor>(endpoint.ToString());
             return (await dataFilesRequest.ExecuteGet(_requestService, token)).ToList();
         }
 
