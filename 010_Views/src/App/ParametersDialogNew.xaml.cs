@@ -183,7 +183,7 @@ namespace App
             if ((this.parameterEditor.DstParam == null) || this.parameterEditor.EssentialsPropertiesAreValid())
             {
                 // If ApplyParameters fails, it has already reported the error and the dialog stays open.
-                if (!ApplyParameters(ModuleContext.GetLoadedModule(), this.parameters))
+                if (!this.SaveParameterCollection())
                 {
                     return;
                 }
@@ -279,10 +279,9 @@ namespace App
             return;
         }
 
-        private void SaveParameterCollection()
+        private bool SaveParameterCollection()
         {
-            ApplyParameters(ModuleContext.GetLoadedModule(), this.parameters);
-            return;
+            return ApplyParameters(ModuleContext.GetLoadedModule(), this.parameters);
         }
 
         public ParameterBase GetSelectedParameter()
