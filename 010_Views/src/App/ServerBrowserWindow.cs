@@ -333,20 +333,7 @@ namespace App
             {
                 Mouse.OverrideCursor = Cursors.Wait;
 
-                if (_morphApiClient != null && _morphApiSession != null)
-                {
-                    ApiSession oldSession = _morphApiSession;
-                    _morphApiSession = null;
-
-                    try
-                    {
-                        await _morphApiClient.CloseSessionAsync(oldSession, CancellationToken.None);
-                    }
-                    catch (Exception closeEx)
-                    {
-                        Logger.Error(closeEx, string.Format(LocalizedStrings.CannotCloseMorphServerSesson, _morphServerDataConnector.ServerUrl, _morphServerDataConnector.Space));
-                    }
-                }
+                await EndMorphServerSesson();
 
                 _morphApiClient = new MorphServerApiClient(_morphServerDataConnector.ServerUrl);
                 ServerStatus serverStatus = await _morphApiClient.GetServerStatusAsync(CancellationToken.None);
@@ -406,7 +393,7 @@ namespace App
         /// <summary>
         /// Closes the Morph Server API session if one exists.
         /// </summary>
-        private async void EndMorphServerSesson()
+        private async Task EndMorphServerSesson()
         {
             if (_morphServerDataConnector == null || _morphApiClient == null || _morphApiSession == null)
             {
