@@ -71,14 +71,19 @@ namespace Editors
 
         public override void OnApplyTemplate()
         {
+            ApplyCaptionBorder();
+
+            base.OnApplyTemplate();
+        }
+
+        void ApplyCaptionBorder()
+        {
             ToggleButton columnCaptionButton = (ToggleButton)GetTemplateChild(Res.WorkspaceTableControlColumnCaptionButtoName);
 
             if (columnCaptionButton != null)
             {                
                 columnCaptionButton.BorderThickness = new Thickness(isBordered_ ? 1 : 0);
             }
-
-            base.OnApplyTemplate();
         }
 
         protected override void OnSelectionChanged(SelectionChangedEventArgs e)
@@ -166,12 +171,7 @@ namespace Editors
                 // value.
                 ApplyTemplate();
 
-                ToggleButton columnCaptionButton = (ToggleButton)GetTemplateChild(Res.WorkspaceTableControlColumnCaptionButtoName);
-
-                if (columnCaptionButton != null)
-                {
-                    columnCaptionButton.BorderThickness = new Thickness(isBordered_ ? 1 : 0);
-                }
+                ApplyCaptionBorder();
             }
         }
 
