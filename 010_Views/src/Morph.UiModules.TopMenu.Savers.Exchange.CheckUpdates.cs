@@ -44,18 +44,14 @@ internal sealed class UpdateChecker2
 	{
 		if (RunController.IsRunning())
 		{
-			// The handler stays registered, so a flag keeps the response from being processed more
-			// than once.
-			bool handled = false;
-			RunController.AddStateChangedHandler((sender, e) =>
+			// The handler removes itself, so the response is processed only once.
+			EventHandler handler = null;
+			handler = (sender, e) =>
 			{
-				if (handled)
-				{
-					return;
-				}
-				handled = true;
+				RunController.RemoveStateChangedHandler(handler);
 				base.ProcessVersionResponse(response);
-			});
+			};
+			RunController.AddStateChangedHandler(handler);
 			return;
 		}
 		base.ProcessVersionResponse(response);
