@@ -28,9 +28,9 @@ namespace Morph.Controls.Transformations
 
         #region Private methods
 
-        private void ShowColumns()
+        private void ShowColumns(bool loadPicker = false)
         {
-            if (!ReplaceInAllColumns)
+            if (loadPicker || !ReplaceInAllColumns)
             {
                 // Without a calculated first input there are no field names to offer, so the
                 // picker switches to local mode and shows only the stored column names.
@@ -66,15 +66,9 @@ namespace Morph.Controls.Transformations
             // choose which controls to show.
             ReplaceInAllColumns = CastedTransformation.ReplaceInAllColumns;
 
-            if (ReplaceInAllColumns)
-            {
-                // The picker still holds the stored column names so they are kept on apply.
-                bool isCalculated = Action.IsFirstInputCalculated;
-                ctlColumns.LimitedMode = !isCalculated;
-                ctlColumns.Initialize(isCalculated ? Action.FirstInput.Dataset.FieldNames : null, CastedTransformation.ColumnNames, true);
-            }
-
-            ShowColumns();
+            // The picker is loaded in all-columns mode too, so the stored column names are kept on
+            // apply.
+            ShowColumns(true);
         }
 
         public override void SetInitialFocus()
