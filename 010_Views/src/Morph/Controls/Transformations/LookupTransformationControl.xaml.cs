@@ -66,15 +66,7 @@ namespace Morph.Controls.Transformations
             // A clone is shown so that edits in the editor do not reach the stored transformation
             // before Apply. It also lets GetPropertyChangesOverride compare the edited value
             // against the unchanged original.
-            this.isLoadingDefaultValue = true;
-            try
-            {
-                this.DefaultValue = this.CastedTransformation.DefaultValue.Clone();
-            }
-            finally
-            {
-                this.isLoadingDefaultValue = false;
-            }
+            this.DefaultValue = this.CastedTransformation.DefaultValue.Clone();
         }
 
         public override void SetInitialFocus()
@@ -267,12 +259,10 @@ namespace Morph.Controls.Transformations
             }
         }
 
-        private bool isLoadingDefaultValue;
-
         private void ctlDefaultValue_ValueOrTypeChanged(object sender, System.EventArgs e)
         {
             // Behave as if the user selected "Use default value."
-            if (!this.isLoadingDefaultValue && !string.IsNullOrEmpty(this.ctlDefaultValue.Value))
+            if (!this.isRefreshing && !string.IsNullOrEmpty(this.ctlDefaultValue.Value))
             {
                 this.ValueNotFoundOption = Morph.CSContracts.NoMatchOption.UseDefault;
             }

@@ -49,9 +49,7 @@ namespace Morph.Controls.Transformations {
             // Cloned so that edits in the editor don't change the transformation's own expression
             // before Apply. Without the copy, the Equals check in GetPropertyChangesOverride would
             // never see a difference.
-            isLoadingDefaultValue = true;
             DefaultValue = CastedTransformation.DefaultValue.Clone();
-            isLoadingDefaultValue = false;
         }
 
         public override void SetInitialFocus() {
@@ -211,10 +209,8 @@ namespace Morph.Controls.Transformations {
             }
         }
 
-        private bool isLoadingDefaultValue;
-
         private void ctlDefaultValue_ValueOrTypeChanged(object sender, EventArgs e) {
-            if (!isLoadingDefaultValue && !string.IsNullOrEmpty(ctlDefaultValue.Value)) {      // Explicit value, e.g. user changed type back from enum value and value is not null
+            if (!isRefreshing && !string.IsNullOrEmpty(ctlDefaultValue.Value)) {      // Explicit value, e.g. user changed type back from enum value and value is not null
                 // Checking UseDefault raises the Checked handler, but that handler clears the
                 // value only for the other two buttons, so this does not loop or erase the value.
                 NoMatchOption = NoMatchOption.UseDefault;                 // This is no-match option that user is configuring, so it must be "use default"

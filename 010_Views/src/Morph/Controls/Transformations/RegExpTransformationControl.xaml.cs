@@ -49,9 +49,7 @@ namespace Morph.Controls.Transformations
 			if (this.Action.IsFirstInputCalculated) this.ctlDefaultValue.ColumnNames = this.Action.FirstInput.Dataset.FieldNames;
 			// Copied for the same reason as RegExp, because its Equals comparison only detects
 			// edits if the two objects are separate.
-			this.isLoadingDefaultValue = true;
 			this.DefaultValue = this.CastedTransformation.DefaultValue.Clone();
-			this.isLoadingDefaultValue = false;
 
 			this.SetVisibilityOfControls();
 		}
@@ -192,8 +190,6 @@ namespace Morph.Controls.Transformations
 				this.ctlDefaultValue.Value = string.Empty;
 		}
 
-		private bool isLoadingDefaultValue;
-
 		/// <summary>
 		/// Typing a default value selects UseDefault. Clearing the value from the checked
 		/// handler leaves it empty, so the two handlers do not re-trigger each other.
@@ -201,7 +197,7 @@ namespace Morph.Controls.Transformations
 		private void ctlDefaultValue_ValueOrTypeChanged(object sender, EventArgs e)
 		{
 			// Select UseDefault if there is a default value
-			if (!this.isLoadingDefaultValue && !string.IsNullOrEmpty(this.ctlDefaultValue.Value)) this.ValueNotFoundOption = NoMatchOption.UseDefault;
+			if (!this.isRefreshing && !string.IsNullOrEmpty(this.ctlDefaultValue.Value)) this.ValueNotFoundOption = NoMatchOption.UseDefault;
 		}
 
 		private void rsMode_SelectionChanged(object sender, ConnectorErrorEventArgs e)
