@@ -173,7 +173,7 @@ namespace Morph.FilterProfileColumn {
             } catch (OperationCanceledException) {
                 // swallow the exception; the indicator is hidden unless a newer request is loading
                 if (_ctsProgress.IsCancellationRequested) {
-                    WpfUtil.SetVisibility(false, this.ctlProgress);
+                    this.HideProgressIndicator();
                 }
             } finally {
                 // The cursor is restored in finally, so a cancelled request or an error cannot
