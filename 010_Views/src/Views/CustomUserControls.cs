@@ -78,8 +78,8 @@ internal class IconLabel : DragInitiatingButton
     }
 
     /// <summary>
-    /// The margin is applied only at set time; changing Orientation or IconAfterText afterwards
-    /// does not reapply it, and the vertical layout overwrites it with a uniform 2.
+    /// The margin is applied at set time and again by each horizontal layout; the vertical layout
+    /// overwrites it with a uniform 2.
     /// </summary>
     public int IconSpacing
     {
