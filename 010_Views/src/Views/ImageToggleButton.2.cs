@@ -96,8 +96,8 @@ namespace Views
 
         /// <summary>
         /// When the menu closes, the button is unchecked unless the pointer is over the button
-        /// itself. If it is, the click that follows toggles the button off, so it is not unchecked
-        /// twice.
+        /// or its content. If it is, the click that follows toggles the button off, so it is not
+        /// unchecked twice.
         /// </summary>
         private void CheckedComboBoxItem_ContextMenuClosing(object sender, RoutedEventArgs e)
         {
