@@ -834,9 +834,8 @@ internal partial class FiltersPanel : UserControl
             // The flag is read before disposal, for the same reason as in RemoveFilter.
             bool affectsFilteredDataset = e.Object.AffectsFilteredDataset;
             FacetService.RemoveAndDisposeOfView(e.Object);
-            // ApplyOne is called with the view that was just removed and disposed, relying on the
-            // service to recalculate the remaining facets from it.
-            IDataset ds = FacetService.ApplyOne(e.Object, _applyDelegates);
+            // All remaining facets are recalculated after the view has been removed and disposed.
+            IDataset ds = FacetService.ApplyAll(_applyDelegates);
 
             if (affectsFilteredDataset)
             {
@@ -868,9 +867,6 @@ internal partial class FiltersPanel : UserControl
     private void ctlFilter_SelectRequest(object? sender, EventArgs e)
     {
         SelectFilterControl((FilterControl)sender!);
-        // This raises SelectedFilterChanged a second time when the selection changed, and once
-        // even when the same filter was clicked again.
-        OnSelectedFilterChanged(EventArgs.Empty);
     }
 
     /// <summary>
@@ -1074,7 +1070,7 @@ internal partial class FiltersPanel : UserControl
     /// <summary>
     /// Gets whether there are at least 2 filters with values currently applied.
     /// </summary>
-    public bool HasMultipleFilters => HasFiltersApplied && FilterControls.Count() > 1;
+    public bool HasMultipleFilters => FilterControls.Count(b => b.HasSelection) > 1;
 
     /// <summary>
     /// Retrieves all filter information items from the filter controls in the panel.
@@ -1755,10 +1751,10 @@ internal partial class FiltersPanel : UserControl
     {
         // ScrollViewer handles enabling/disabling of scrolling from within item EventHandler for PreviewDragOver
 
-        if (!e.Data.GetDataPresent(typeof(Filter)))
+        if (!e.Data.GetDataPresent(typeof(FilterColumn)))
         {
-            // Only drags that carry a Filter are accepted here; anything else shows no drop
-            // effect.
+            // Only drags that carry filter information are accepted here; anything else shows no
+            // drop effect.
             e.Effects = DragDropEffects.None;
         }
         else
