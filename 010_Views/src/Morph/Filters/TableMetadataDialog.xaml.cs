@@ -325,7 +325,7 @@ namespace Morph.Filters {
 
         private void HandleItemSelectedUnselected(object item) {
             TableMetadataItem tmItem = item as TableMetadataItem;
-            if (tmItem != null) {
+            if (tmItem != null && SelectedItems != null) {
                 // Activating a row toggles its column name in the list: it is added when absent
                 // and removed when present.
                 if (!SelectedItems.Contains(tmItem.ColumnName)) {
