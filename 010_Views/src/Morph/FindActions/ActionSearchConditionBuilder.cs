@@ -181,7 +181,7 @@ namespace Morph.FindActions
             // A click on an editor reaches here first. This updates the selected condition without
             // recursing.
             if (SelectedCondition != ctl.Condition)
-                SelectedCondition = ctl.Condition;
+                _selectedCondition = ctl.Condition;
 
             foreach (var other in _controls.Values.Except(new[] { ctl }))
             {
