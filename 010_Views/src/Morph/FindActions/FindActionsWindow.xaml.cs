@@ -170,6 +170,12 @@ namespace Morph.FindActions
       {
         conditionBuilder.Clear();
         conditionBuilder.AddCondition(new ActionSearchConditionCreatesUsesColumn(columnName));
+        if (!AdvancedMode)
+        {
+          AdvancedMode = true;
+          SetAvailabilityOfControls();
+          SetLayout();
+        }
         Find();
       }
     }
@@ -709,9 +715,9 @@ namespace Morph.FindActions
 
       ConfigurationUtil.SaveWindowLocationAndSize(this, s.WindowLocationAndSize);
       ListViewLayoutStore.SaveColumnsSetting(lvwItems, s.ListColumns);
-      // In quick mode this saves Auto, since rowConditions holds Auto while quick mode is active.
-      s.ConditionsAreaHeight = ConditionsAreaHeight;
-      s.ModulesAreaWidth = ModulesAreaWidth;
+      // In quick mode this saves the remembered height, since rowConditions holds Auto while quick mode is active.
+      s.ConditionsAreaHeight = AdvancedMode ? ConditionsAreaHeight : _savedConditionsAreaHeight;
+      s.ModulesAreaWidth = InAllModules ? ModulesAreaWidth : _savedModulesAreaWidth;
       s.AdvancedMode = AdvancedMode;
       s.InAllModules = InAllModules;
     }
