@@ -446,14 +446,14 @@ namespace Morph.HomeScreen
 
         protected override void OnDragOver(DragEventArgs e)
         {
-            // The default is no drop. Move is offered only when the helper confirms that the
+            // The default is no drop. Copy is offered only when the helper confirms that the
             // dropped paths can be opened.
             e.Effects = DragDropEffects.None;
 
             if (e.Data.GetDataPresent(DataFormats.FileDrop) &&
                 FileSystemActionHelper.CanFolderOrFilesBeOpened((string[]) e.Data.GetData(DataFormats.FileDrop)))
             {
-                e.Effects = DragDropEffects.Move;
+                e.Effects = DragDropEffects.Copy;
             }
 
             e.Handled = true;
