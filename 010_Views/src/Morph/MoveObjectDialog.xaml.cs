@@ -63,7 +63,7 @@ namespace Morph
         {
             // Checks the box text rather than the filter argument; an empty filter returns the
             // original sequence, which may be null.
-            if (string.IsNullOrEmpty(ctlFilter.Text))
+            if (names == null || string.IsNullOrEmpty(ctlFilter.Text))
             {
                 return names;
             }
