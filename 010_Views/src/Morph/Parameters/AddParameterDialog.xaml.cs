@@ -105,16 +105,22 @@ namespace Morph.Parameters
                 // set in Apply.
                 _parameters.Add(Parameter);
 
-                return Apply();
+                if (!Apply())
+                {
+                    _parameters.Remove(Parameter);
+
+                    return false;
+                }
+
+                return true;
             }
             catch (Exception ex)
             {
                 ReportError(ex, null);
             }
 
-            // After an exception is reported, true is still returned, so the dialog closes with
-            // DialogResult true.
-            return true;
+            // After an exception is reported, false is returned, so the dialog stays open.
+            return false;
         }
 
         protected virtual bool Apply()
