@@ -141,6 +141,6 @@ internal partial class CalculatedParameterControl
         // Measure with unbounded space so the grid's size reflects the error row's new visibility
         // before Height is copied.
         grid.Measure(new System.Windows.Size(double.PositiveInfinity, double.PositiveInfinity));
-        Height = grid.Height;
+        Height = grid.DesiredSize.Height;
     }
 }
