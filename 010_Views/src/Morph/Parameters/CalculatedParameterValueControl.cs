@@ -44,6 +44,7 @@ class CalculatedParameterValueControl : ParameterEditorBase2
         if (!string.IsNullOrEmpty(_text))
         {
             Value = _text;
+            _text = null;
         }
     }
 
