@@ -531,6 +531,7 @@ namespace Morph.Parameters
         /// </summary>
         private async void PasteValues()
         {
+            var blockingDialogOpen = false;
             try
             {
                 var decimalSeparator = Global.Configuration.Preferences.GetDecimalSeparator();
@@ -546,6 +547,7 @@ namespace Morph.Parameters
                     {
                         Mouse.OverrideCursor = Cursors.Wait;                        
                         DialogLauncher.ShowBlockingDialog(Localizer.Localize("Import text from clipboard..."), null, null, 200);
+                        blockingDialogOpen = true;
 
                         // Parsing runs off the UI thread so the blocking dialog stays responsive.
                         // Only the parse runs there; the code after the await resumes on the
@@ -559,9 +561,10 @@ namespace Morph.Parameters
                             return NewClipboardTextImportDriver.ParseDataset(clipboardText, noColumnHeaders: true, textSeparator: new TextSeparator(TextSeparatorType.Tab), decimalSeparator: decimalSeparator, thousandSeparator: thousandSeparator);
                         });
 
-                        // The blocking dialog is closed here only on the success path. If parsing
-                        // throws, the catch resets the cursor but does not call OnDialogClosed.
+                        // The blocking dialog is closed here on the success path. If parsing
+                        // throws, the catch resets the cursor and closes the dialog.
                         DialogLauncher.OnDialogClosed();
+                        blockingDialogOpen = false;
 
                         // A dataset whose only row is the skipped first row gives no values, so it
                         // is reported the same way as an empty clipboard.
@@ -660,6 +663,10 @@ namespace Morph.Parameters
             catch (Exception ex)
             {
                 Mouse.OverrideCursor = null;
+                if (blockingDialogOpen)
+                {
+                    DialogLauncher.OnDialogClosed();
+                }
                 Loggers.Ui.Error(ex, Localizer.Localize("An error occurred while parsing the values in the clipboard."));
                 MessageDialogs.ShowError(string.Format(Localizer.Localize("An error occurred while parsing the values in the clipboard, the values can therefore not be used as values.\n\nThis is the technical error message:'%ERROR%'"), ex.Message), this);
             }
