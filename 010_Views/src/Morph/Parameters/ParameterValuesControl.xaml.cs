@@ -207,16 +207,16 @@ namespace Morph.Parameters
           switch (Mode)
           {
              case ParameterDisplayMode.All:
-                tbNoParameters.Text = string.Format(Localizer.Localize("ModuleTypeHasNoParameters"), _module.TypeName);
+                tbNoParameters.Text = string.Format(Localizer.Localize("ModuleTypeHasNoParameters"), _module?.TypeName);
                 WpfUtil.SetVisibility(hasParameters, scrollViewer, gridCommands);
                 WpfUtil.SetVisibility(!hasParameters, tbNoParameters);
                 break;
              case ParameterDisplayMode.Constant:
-                tbNoParameters.Text = string.Format(Localizer.Localize("ModuleTypeHasNoConstantParameters"), _module.TypeName);
+                tbNoParameters.Text = string.Format(Localizer.Localize("ModuleTypeHasNoConstantParameters"), _module?.TypeName);
                 WpfUtil.SetVisibility(hasConstant, scrollViewer, gridCommands); WpfUtil.SetVisibility(!hasConstant, tbNoParameters);
                 break;
              case ParameterDisplayMode.Calculated:
-                tbNoParameters.Text = string.Format(Localizer.Localize("ModuleTypeHasNoCalculatedParameters"), _module.TypeName);
+                tbNoParameters.Text = string.Format(Localizer.Localize("ModuleTypeHasNoCalculatedParameters"), _module?.TypeName);
                 WpfUtil.SetVisibility(hasCalculated, scrollViewer, gridCommands);
                 WpfUtil.SetVisibility(!hasCalculated, tbNoParameters);
                 break;
