@@ -127,7 +127,10 @@ namespace Morph.Parameters
         private void ctlParameters_SelectionChanged (object sender, CSContracts.ObjectEventArgs e)
         {
             // The selected parameter name is inserted as a placeholder in curly braces.
-            Insert(StringUtil.InCurlyBraces(e.Object.ToString()));
+            if (!IsPreviewMode)
+            {
+                Insert(StringUtil.InCurlyBraces(e.Object.ToString()));
+            }
         }
 
         #endregion Parameters
