@@ -146,11 +146,10 @@ namespace Morph.Parameters
 
 		private void btnOk_Click (object sender, RoutedEventArgs e)
         {
-			if (AdvancedMode ? ctlAdvanced.Apply() : ctlSimple.Apply())
+			if ((AdvancedMode ? ctlAdvanced.Apply() : ctlSimple.Apply()) && Accept())
 			{
-				// The result of Accept is ignored here; the dialog closes with true once the
-				// editor has applied.
-				Accept();
+				// The dialog closes with true once the editor has applied and the parameters
+				// validate.
 				_shouldCheckChangesOnClosing = false;
 				DialogResult = true;
 			}
