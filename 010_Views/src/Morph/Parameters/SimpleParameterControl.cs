@@ -72,9 +72,8 @@ namespace Morph.Parameters
                 _txtAdvanced = ControlFactory.CreateTextBox(null, null, 24, null,
                     HorizontalAlignment.Stretch, VerticalAlignment.Center, null, false);
                 _txtAdvanced.IsReadOnly = true;
-                // This assumes _parameter is set; a null parameter reaches this branch and
-                // dereferences it.
-                _txtAdvanced.Text = _parameter.DisplayValue;
+                // A null parameter also reaches this branch and then shows an empty text.
+                _txtAdvanced.Text = _parameter?.DisplayValue;
                 _txtAdvanced.AddToGrid(_grid, 0, 0, 1, 1);
                 _tbAdvanced = ControlFactory.CreateTextLabel(Localizer.Localize("TxtAdvancedMode"),
                     new Thickness(0, 5, 0, 0),
