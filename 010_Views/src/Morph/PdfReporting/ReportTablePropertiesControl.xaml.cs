@@ -189,12 +189,13 @@ namespace Morph.PdfReporting {
             // Unhooked so clearing every column does not fire a separate change per column; the
             // single call below records one combined change.
             ctlTotals.DataChanged -= ctlTotals_DataChanged;
-            ctlTotals.TurnOffTotalsForAll();
-            HandleColumnTotalsChange();
-
-            // Rehooked after the change is recorded; if an exception escapes above, the handler
-            // stays unhooked.
-            ctlTotals.DataChanged += ctlTotals_DataChanged;
+            try {
+                ctlTotals.TurnOffTotalsForAll();
+                HandleColumnTotalsChange();
+            } finally {
+                // Rehooked after the change is recorded, even if an exception escapes above.
+                ctlTotals.DataChanged += ctlTotals_DataChanged;
+            }
         }
 
         void ctlTotals_DataChanged(object sender, System.EventArgs e) {
