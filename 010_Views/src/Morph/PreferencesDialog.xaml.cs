@@ -199,9 +199,10 @@ internal partial class PreferencesDialog : DialogWindowBase
         }
         catch (Exception ex)
         {
-            // A failure here leaves the remaining controls at their defaults. The dialog still
-            // opens, and pressing OK would save those defaults.
+            // A failure here leaves the remaining controls at their defaults, so the dialog is
+            // closed to keep those defaults from being saved.
             Global.HandleException(ex, LocalizeText("Could not load your preferences. This might be caused by a corrupt configuration file."));
+            Close();
         }
     }
 
