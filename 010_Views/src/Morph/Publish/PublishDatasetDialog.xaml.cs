@@ -214,6 +214,9 @@ namespace Morph.Publish
                     var outFilePath = FileBrowserItem.CombinePath(folderPath, outFileName,
                        ctlFileSelector.PathSeparator, false);
 
+                    _isInProgress = true;
+                    SetAvailabilityOfControls();
+
                     cnn = await ctlFileSelector.ctlConnection.CreateConnection();
 
                     // Determine if a file with the desired name already exists
@@ -246,8 +249,6 @@ namespace Morph.Publish
                     cnn.ApiClient.OnDataUploadProgress += apiClient_FileProgress;
 
                     _cts = new CancellationTokenSource();
-                    _isInProgress = true;
-                    SetAvailabilityOfControls();
 
                     try
                     {
@@ -306,6 +307,7 @@ namespace Morph.Publish
 
                     // Also runs after the early returns when the user declines to replace a file.
                     _isInProgress = false;
+                    _cts?.Dispose();
                     _cts = null;
                     SetAvailabilityOfControls();
                     pbProgress.Value = 0;
