@@ -62,7 +62,7 @@ namespace Morph.Publish
             // The dialog closes only when the upload reports success. On failure it stays open for
             // another try.
             if (await this.ctlPublish.UploadAsync())
-                this.Close();
+                this.DialogResult = true;
         }
 
         private void ctlPublish_CanPublishChanged(object sender, EventArgs e)
