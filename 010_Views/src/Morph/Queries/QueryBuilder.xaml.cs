@@ -154,6 +154,8 @@ namespace Morph.Queries
         _model.SelectItems.Clear();
         if (!GetSessionItems())
           InitializeAndSetQueryBuilderItems();
+        else
+          UpdateModel(_model, false);
       }
       SetAvailabilityOfControls();
 
@@ -376,6 +378,8 @@ namespace Morph.Queries
           _model.SelectItems.Clear();
           if (!GetSessionItems())
             InitializeAndSetQueryBuilderItems();
+          else
+            UpdateModel(_model, false);
         }
         SetAvailabilityOfControls();
 
