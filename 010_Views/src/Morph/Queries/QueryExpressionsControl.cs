@@ -407,7 +407,7 @@ namespace Morph.Queries
             // CanAggregate(type) reads only this cache, so the aggregation entries reflect the
             // item last right-clicked. UpdateCommands runs afterwards so the menu states are
             // recomputed for the new item.
-            _aggregationTypes = SqlDialect.GetSupportedAggregations(_contextQueryBuilderItem.ColumnType);
+            _aggregationTypes = SqlDialect?.GetSupportedAggregations(_contextQueryBuilderItem.ColumnType);
             UpdateCommands();
         }
 
