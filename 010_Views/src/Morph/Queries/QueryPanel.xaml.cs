@@ -153,10 +153,11 @@ namespace Morph.Queries
                     _dataReaderDispatcher = null;
                 }
             }
-            catch
+            catch (Exception ex)
             {
                 _dataReader = null;
                 _dataReaderDispatcher = null;
+                OnErrorOccurred(ex.Message);
             }
 
             // Results and search text belong to the previous connection, so they are cleared
