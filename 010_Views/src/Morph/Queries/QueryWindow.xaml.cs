@@ -233,6 +233,11 @@ namespace Morph.Queries
         public virtual void UpdateCommands()
         {
             this.CommandManager.RequestAll();
+            // The title's unsaved-changes marker follows the same flag as Save.
+            if (this.Query != null)
+            {
+                this.UpdateTitle();
+            }
         }
 
         /// <summary>
@@ -1005,12 +1010,12 @@ namespace Morph.Queries
         }
 
         /// <summary>
-        /// The asterisk is always appended, whether or not there are unsaved changes. DLGUI315 is
+        /// The asterisk is appended only when there are unsaved changes. DLGUI315 is
         /// used when the query has no file name.
         /// </summary>
         private void UpdateTitle()
         {
-            var name = (string.IsNullOrEmpty(this.Query.FileName) ? "DLGUI315" : this.Query.FileName) + "*";
+            var name = (string.IsNullOrEmpty(this.Query.FileName) ? "DLGUI315" : this.Query.FileName) + (this._isQueryChanged ? "*" : string.Empty);
             this.Title = string.Format(Localizer.Localize("DLGUI309"), name);
         }
 
