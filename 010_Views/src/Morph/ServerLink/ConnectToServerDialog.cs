@@ -158,7 +158,7 @@ internal partial class ConnectToServerDialog : DialogWindowBase, INotifyProperty
                 .ToArray();
 
 
-            OnPropertyChanged(nameof(HasExternalProviders));
+            OnPropertyChanged(nameof(IsExternalAllowed));
         }
         catch (OperationCanceledException)
         {
@@ -318,6 +318,10 @@ internal partial class ConnectToServerDialog : DialogWindowBase, INotifyProperty
 
             Loggers.Network.Information($"Connected to {_serverId}.", _serverId, Session.GetType().Name);
             return true;
+        }
+        catch (OperationCanceledException)
+        {
+            return false;
         }
         catch (Exception ex)
         {
