@@ -130,7 +130,7 @@ internal partial class ConnectToServerExternalAccountDialog : DialogWindowBase
             case "ad":
                 displayText = provider.IdPId == "ADSeamless"
                 ? provider.DisplayName
-                : "\n(Connect using " + userName + ")";
+                : provider.DisplayName + "\n(Connect using " + userName + ")";
                 ; break;
 
             case "wh":
