@@ -206,6 +206,7 @@ namespace Morph.ServerLink
                 }
                 catch (OperationCanceledException)
                 {
+                    ctlFileSelector.ApiClient.OnDataDownloadProgress -= apiClient_FileProgress;
                     Mouse.OverrideCursor = null;
 
                     return;
@@ -222,6 +223,11 @@ namespace Morph.ServerLink
                 Mouse.OverrideCursor = null;
                 // Setting DialogResult closes the dialog, and OnClosing then runs its cleanup.
                 DialogResult = true;
+            }
+            catch (OperationCanceledException)
+            {
+                ctlFileSelector.ApiClient.OnDataDownloadProgress -= apiClient_FileProgress;
+                Mouse.OverrideCursor = null;
             }
             catch (Exception ex)
             {
