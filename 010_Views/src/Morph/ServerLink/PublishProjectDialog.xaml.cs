@@ -57,7 +57,7 @@ namespace Morph.ServerLink
         private async void btnPublish_Click(Object sender, RoutedEventArgs e)
         {
             if (await ctlPublish.SaveAsync())
-                this.Close();
+                this.DialogResult = true;
         }
 
         /// <summary>
