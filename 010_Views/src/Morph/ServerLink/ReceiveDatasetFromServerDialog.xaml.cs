@@ -362,7 +362,7 @@ namespace Morph.ServerLink
                 }
                 btnReceive.IsEnabled = canReceive;
 
-                WpfUtil.EnableControls(true, ctlFileSelector, rbSandbox, rbLocalFile, cboSandbox, txtFileName);
+                WpfUtil.EnableControls(true, ctlFileSelector, rbSandbox, rbLocalFile, rbServerFile, cboSandbox, txtFileName);
             }
             else
             {
