@@ -390,8 +390,10 @@ namespace Morph.ServerLink {
     }
 
     private void CancelSearch() {
-      // Null until the first search; cancelling a finished search has no effect.
+      // Null until the first search and after each cancel; cancelling a finished search has no effect.
       _ctsFind?.Cancel();
+      _ctsFind?.Dispose();
+      _ctsFind = null;
       ctlSearchResults.EndSearchIfSearching();
     }
 
