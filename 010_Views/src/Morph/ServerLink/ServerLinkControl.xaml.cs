@@ -275,7 +275,8 @@ internal partial class ServerLinkControl
         _serverLink != null &&
         (Host != _serverLink.Host ||
          Port != _serverLink.Port ||
-         UseHttps != _serverLink.UseHttps
+         UseHttps != _serverLink.UseHttps ||
+         Label != _serverLink.Label
          || (_forbiddenMode
          ? ctlSpacesForbidden.HasChanges
          : ctlSpaces.HasChanges));
