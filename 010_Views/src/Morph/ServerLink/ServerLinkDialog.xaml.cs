@@ -149,10 +149,11 @@ namespace Morph.ServerLink
 
     void ctlServerLink_LoadSpacesCompleted(object sender, EventArgs e)
     {
-      // Everything disabled at load start is enabled again, including btnOpen even when the list
-      // is empty.
+      // Everything disabled at load start is enabled again; btnOpen only when the list is not
+      // empty.
       WpfUtil.EnableControls(true, btnOK);
-      WpfUtil.EnableControls(true, btnOpen, btnNew, btnDelete);
+      WpfUtil.EnableControls(true, btnNew, btnDelete);
+      SetAvailabilityOfControls();
     }
 
     #endregion
@@ -171,7 +172,7 @@ namespace Morph.ServerLink
       if (!ctlServerLink.HasChanges) return true;
 
       // true = save, false = discard and reset the control's fields; null (cancel) falls through
-      // and still returns true.
+      // and returns false.
       switch (MessageDialogs.ConfirmYesNoCancel(TextIds.ServerLinkHasChanged, this))
       {
         case true:
@@ -181,7 +182,7 @@ namespace Morph.ServerLink
           return true;
       }
 
-      return true;
+      return false;
     }
 
     /// <summary>
