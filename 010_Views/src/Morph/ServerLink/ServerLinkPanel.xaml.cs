@@ -231,6 +231,7 @@ namespace Morph.ServerLink
                     }
                     // Reattached on every path through this case, including the empty-list one, so
                     // user picks are handled again once the combo is filled.
+                    cboSpace.SelectionChanged -= cboSpace_SelectionChanged;
                     cboSpace.SelectionChanged += cboSpace_SelectionChanged;
 
                     break;
