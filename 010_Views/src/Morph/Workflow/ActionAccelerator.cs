@@ -528,7 +528,8 @@ static class ActionAccelerator
 
 		// The expression also requires the column to be non-empty, so empty cells are removed as
 		// well as the values on the compared side.
-		AddExpressionFilterAction($"{columnName} != Nothing && {columnName} {increment} {value}");
+		string bracketedColumnName = StringUtil.InBrackets(columnName);
+		AddExpressionFilterAction($"{bracketedColumnName} != Nothing && {bracketedColumnName} {increment} {value}");
 	}
 
 	/// <summary>
