@@ -772,8 +772,9 @@ namespace Morph.Workflow.ActionCatalog
       var borders = ActionButtons;
       var oldIndex = borders.IndexOf(btn);
       if (oldIndex == -1 || newIndex > (borders.Count - 1)) return false;
-      _nonExtendedActionsPanel.Children.RemoveAt(oldIndex);
-      _nonExtendedActionsPanel.Children.Insert(newIndex, btn);
+      var targetIndex = _nonExtendedActionsPanel.Children.IndexOf(borders[newIndex]);
+      _nonExtendedActionsPanel.Children.Remove(btn);
+      _nonExtendedActionsPanel.Children.Insert(targetIndex, btn);
       HandleItemMoved((ActionInfo)btn.Tag, newIndex);
       return true;
     }
