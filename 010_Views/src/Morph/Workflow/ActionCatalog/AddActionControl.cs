@@ -72,12 +72,12 @@ internal partial class AddActionControl
     {
         ShowDescriptions = Global.Configuration.ActionCatalog.AreDescriptionsVisible;
         ctlAddStandardAction.SetSecondaryPanelEnabled(Global.Configuration.ActionCatalog.IsHelpMeChooseVisible);
-        SetInitialFocus();
         // initialize global commands
         InitializeCommands();
         // server link status and configuration changed handler
         SetAvailabilityOfControls();
         SetAddActionMode();
+        SetInitialFocus();
         // Subscribed on load and removed on unload, so each load attaches the handlers once.
         ServerLinkManager.AddConnectionStateChanged(serverLinkManager_StatusChanged);
         ServerLinkManager.AddServerLinksChanged(serverLinkManager_ConfigurationChanged);
@@ -193,6 +193,8 @@ internal partial class AddActionControl
     /// </summary>
     private void serverLinkManager_StatusChanged(object sender, EventArgs e)
     {
+        if (ServerLinkManager.GetConnectionState() == ConnectionState.NotConfigured && AddActionMode != AddActionMode.ActionCatalog)
+            SetAddActionMode();
         SetAvailabilityOfControls();
     }
     /// <summary>
@@ -200,6 +202,8 @@ internal partial class AddActionControl
     /// </summary>
     private void serverLinkManager_ConfigurationChanged(object sender, EventArgs e)
     {
+        if (ServerLinkManager.GetConnectionState() == ConnectionState.NotConfigured && AddActionMode != AddActionMode.ActionCatalog)
+            SetAddActionMode();
         SetAvailabilityOfControls();
     }
 
