@@ -268,12 +268,13 @@ namespace Morph.Workflow.ActionCatalog
             try
             {
                 _pendingSearch.Cancel();
+                var previous = _pendingSearch;
+                var cts = new System.Threading.CancellationTokenSource();
+                _pendingSearch = cts;
                 await _debounceSemaphore.WaitAsync();
                 try
                 {
-                    _pendingSearch.Dispose();
-                    var cts = new System.Threading.CancellationTokenSource();
-                    _pendingSearch = cts;
+                    previous.Dispose();
 
                     await System.Threading.Tasks.Task.Delay(DebounceDelayMs, cts.Token);
                     await RefreshCore(filter, cts.Token);
