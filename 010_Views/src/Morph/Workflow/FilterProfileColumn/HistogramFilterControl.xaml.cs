@@ -80,8 +80,12 @@ namespace Morph.Workflow.FilterProfileColumn
             }
             else
             {
-                var priceMin = ctlHistogram.GetLowerSelected() >= 0 ? ctlHistogram.GetLowerSelected().ToString(g::CultureInfo.InvariantCulture) : $"({ctlHistogram.GetLowerSelected().ToString(g::CultureInfo.InvariantCulture)})";
-                var priceMax = ctlHistogram.GetUpperSelected() >= 0 ? ctlHistogram.GetUpperSelected().ToString(g::CultureInfo.InvariantCulture) : $"({ctlHistogram.GetUpperSelected().ToString(g::CultureInfo.InvariantCulture)})";
+                var lower = ctlHistogram.GetLowerSelected();
+                var upper = ctlHistogram.GetUpperSelected();
+                if (lower > upper)
+                    HelperUtil.Swap(ref lower, ref upper);
+                var priceMin = lower >= 0 ? lower.ToString(g::CultureInfo.InvariantCulture) : $"({lower.ToString(g::CultureInfo.InvariantCulture)})";
+                var priceMax = upper >= 0 ? upper.ToString(g::CultureInfo.InvariantCulture) : $"({upper.ToString(g::CultureInfo.InvariantCulture)})";
                 filter = IsFilterWithinRange
                     ? $"'{_columnName}' BETWEEN {priceMin} AND {priceMax}"
                     : $"'{_columnName}' NOT BETWEEN {priceMin} AND {priceMax}";
@@ -110,7 +114,8 @@ namespace Morph.Workflow.FilterProfileColumn
                 var field = _mds.Dataset.FindField(_columnName);
                 if (field != FSharpOption<Field>.None)
                 {
-                    _cts = new CancellationTokenSource();
+                    var cts = new CancellationTokenSource();
+                    _cts = cts;
                     ctlProgress.ShowAfterDelay(string.Empty, 50, new UIElement[] { lblMessage, rsFilter, tbMin, txtMin, tbMax, txtMax, btnFilter, ctlHistogram }, null);
                     try
                     {
@@ -137,12 +142,14 @@ namespace Morph.Workflow.FilterProfileColumn
                     }
                     catch (OperationCanceledException)
                     {
-                        ctlProgress.Hide(true);
+                        if (_cts == cts)
+                            ctlProgress.Hide(true);
                     }
                     finally
                     {
-                        // Restores the cursor on success, cancellation and error alike.
-                        SetParentWindowCursor(Cursors.Arrow);
+                        // Restores the cursor on success, cancellation and error alike, unless a newer request has taken over.
+                        if (_cts == cts)
+                            SetParentWindowCursor(Cursors.Arrow);
                     }
                 }
             }
