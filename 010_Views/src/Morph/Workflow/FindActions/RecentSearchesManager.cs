@@ -52,9 +52,9 @@ internal class RecentSearchesManager
 
     private void ReadItems()
     {
-        // Replaces the initializer's empty collection with the stored list, so Items can be null
-        // here.
-        Items = Global.Configuration.RecentActionSearches;
+        // Replaces the initializer's empty collection with the stored list, or a new empty one
+        // when none is stored.
+        Items = Global.Configuration.RecentActionSearches ?? new ActionSearchCollection();
     }
 
     private void SaveItems()
