@@ -630,7 +630,10 @@ namespace Morph.Workflow.ModuleDiagram
 
                 // At most one table is marked selected. Setting null clears them all.
                 foreach (var tc in TableControls)
+                {
                     tc.IsSelected = tc == _selectedTableControl;
+                    Panel.SetZIndex(tc, int.MaxValue - 10);
+                }
 
                 if (_selectedTableControl != null)
                 {
