@@ -48,7 +48,7 @@ namespace Morph.Workflow.ModuleDiagram
             if (table != null)
             {
                 ShowResultTableFlag = ModelObject.Module.IsResultTable(table);
-                HasAnalysisView = AnalysisView.IsNullOrEmpty(table.AnalysisView);
+                HasAnalysisView = !AnalysisView.IsNullOrEmpty(table.AnalysisView);
             }
             else
             {
