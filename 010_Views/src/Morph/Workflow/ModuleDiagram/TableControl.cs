@@ -225,7 +225,7 @@ namespace Morph.Workflow.ModuleDiagram
 
             // The header is picked from the table's current result flag each time commands are
             // updated.
-            mnuResult.Header = ModuleDiagram.Module.IsResultTable(Table) ? Properties.Resources.FlagResultTableCommand : Properties.Resources.UnflagResultTableCommand;
+            mnuResult.Header = ModuleDiagram.Module.IsResultTable(Table) ? Properties.Resources.UnflagResultTableCommand : Properties.Resources.FlagResultTableCommand;
         }
 
         /// <summary>
