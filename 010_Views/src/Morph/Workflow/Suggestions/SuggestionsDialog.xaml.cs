@@ -94,8 +94,8 @@ namespace Morph.Workflow.Suggestions {
         private void window_SizeChanged(object sender, SizeChangedEventArgs e) {
             // Keep the columns pane narrow enough that the splitter and the suggestions pane at
             // its MinWidth still fit, with 10 spare for the grid margin. E.g. width 700, splitter
-            // 5, MinWidth 200 gives MaxWidth 485. On a very narrow window this can go negative.
-            double maxWidth = e.NewSize.Width - this.colSplitter.ActualWidth - this.colInsights.MinWidth - 10;
+            // 5, MinWidth 200 gives MaxWidth 485. On a very narrow window this stays at 0.
+            double maxWidth = System.Math.Max(0, e.NewSize.Width - this.colSplitter.ActualWidth - this.colInsights.MinWidth - 10);
             this.colColumns.MaxWidth = maxWidth;
 
             // The MaxWidth above does not shrink a column that is already wider, so the width is
