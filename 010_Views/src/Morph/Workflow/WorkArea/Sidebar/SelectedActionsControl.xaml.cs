@@ -25,7 +25,7 @@ namespace Morph.Workflow.WorkArea.Sidebar
         {
             this.TableControl = tableControl;
             // Argument 0 is the number of selected actions and argument 1 is the table name. The
-            // title is set only here, not in Refresh.
+            // title is set here and again in Refresh.
             this.tbTitle.Text = string.Format(Localizer.Localize("nÂ° selected actions in table '{1}'"), this.TableControl.SelectedActions.Count, tableControl.Table.Name);
         }
 
@@ -91,6 +91,7 @@ namespace Morph.Workflow.WorkArea.Sidebar
             // Rows and children are both cleared so the grid is rebuilt from the current
             // selection. Each action takes one row, plus one more if it has a note: three actions,
             // one with a note, give four rows.
+            this.tbTitle.Text = string.Format(Localizer.Localize("nÂ° selected actions in table '{1}'"), this.TableControl.SelectedActions.Count, this.TableControl.Table.Name);
             this.grdActions.RowDefinitions.Clear();
             this.grdActions.Children.Clear();
             foreach (ActionBase action in this.TableControl.SelectedActions)
