@@ -227,6 +227,16 @@ namespace Morph.Workflow
    ServerLinkManager.RemoveConnectionStateChanged(new EventHandler(serverLinkManager_StatusChanged));
    ServerLinkManager.RemoveSelectedSpaceChanged(serverLinkManager_SelectedSpaceNameChanged);
    ServerLinkManager.RemoveServerLinksChanged(serverLinkManager_ConfigurationChanged);
+   Loaded -= control_Reloaded;
+   Loaded += control_Reloaded;
+  }
+
+  private void control_Reloaded(object sender, RoutedEventArgs e)
+  {
+   Loaded -= control_Reloaded;
+   ServerLinkManager.AddConnectionStateChanged(new EventHandler(serverLinkManager_StatusChanged));
+   ServerLinkManager.AddSelectedSpaceChanged(serverLinkManager_SelectedSpaceNameChanged);
+   ServerLinkManager.AddServerLinksChanged(serverLinkManager_ConfigurationChanged);
   }
 
   private void serverLinkManager_StatusChanged(object? sender, EventArgs e)
@@ -1227,7 +1237,7 @@ namespace Morph.Workflow
   /// <summary>
   /// Applies parameter values from an input state to a module. The values are written to a clone of
   /// the module's parameters. The module receives the clone only through ApplyParametersToModule,
-  /// after the overridden-parameters dialog is confirmed. An empty input collection does nothing,
+  /// after the overridden-parameters dialog is confirmed or the errors are shown. An empty input collection does nothing,
   /// not even a sidebar refresh.
   /// </summary>
   private void OverrideParameters(Module module, Morph.CSContracts.InputState.InputParameterCollection inputParameters)
@@ -1283,11 +1293,12 @@ namespace Morph.Workflow
     }
 
     string errors = errorBuilder.ToString();
-    // Any error text takes the error branch, so the confirmation dialog and
-    // ApplyParametersToModule run only when every input parameter was accepted.
+    // Any error text takes the error branch, which applies the accepted values without the
+    // confirmation dialog. The dialog runs only when every input parameter was accepted.
     if (!string.IsNullOrEmpty(errors))
     {
      MessageDialogs.ShowError(string.Format(Localize("The following parameters could not be overriden:\r\n\r\n{0}\r\nBut the rest were applied."), errors), this);
+     ModelParameterUpdater.GetInstance().ApplyParametersToModule(module, parametersClone);
     }
     else if (OverriddenParametersDialog.ShowOverriddenParametersDialog(parametersDisplay, module, Window.GetWindow(this)))
     {
