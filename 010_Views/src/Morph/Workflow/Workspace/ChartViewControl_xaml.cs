@@ -588,11 +588,12 @@ namespace Morph.Workflow.Workspace
         return;
       }
 
+      CancellationTokenSource cts = null;
       try
       {
         try
         {
-          _cts = new CancellationTokenSource();
+          _cts = cts = new CancellationTokenSource();
           CancellationToken token = _cts.Token;
           ShowPlaceholderDelayed();
 
@@ -632,8 +633,11 @@ namespace Morph.Workflow.Workspace
       }
       finally
       {
-        // Always undoes ShowPlaceholderDelayed, even after an error or a cancellation.
-        ShowContent();
+        // Undoes ShowPlaceholderDelayed, even after an error or a cancellation, unless a newer run owns it.
+        if (_cts == cts)
+        {
+          ShowContent();
+        }
       }
     }
 
