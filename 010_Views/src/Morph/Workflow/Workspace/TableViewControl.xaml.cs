@@ -2542,7 +2542,7 @@ namespace Morph.Workflow.Workspace
                 }
 
                 // Only numeric cells put their value into the greater-than and less-than headers.
-                if (this.GetOutputOrOverrideDataset().GetCell(this.DataGrid.GetFooterRowCount(), this.DataGrid.GetHeaderRowCount()).IsNumber)
+                if (this.GetOutputOrOverrideDataset().GetCell(this.DataGrid.GetFooterRowCount(), this.DataGrid.GetHeaderRowCount())?.IsNumber == true)
                 {
                     ControlFactory.SetMenuItemHeader(this.mnuCellFilterGreater, Localizer.Localize("GreaterThan"), cellText.Item1, string.Empty, false);
                     ControlFactory.SetMenuItemHeader(this.mnuCellFilterLess, Localizer.Localize("LessThan"), cellText.Item1, string.Empty, false);
