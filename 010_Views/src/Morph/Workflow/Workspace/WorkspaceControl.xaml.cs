@@ -1244,9 +1244,9 @@ namespace Morph.Workflow.Workspace
 
                     MaximizedTableControl.State = _wasTableControlMinimizedBeforeAnalysisMode ? TableState.Minimized : TableState.Normal;
                     // Size and position come back from the Table, which moves and resizes keep
-                    // current.
+                    // current; a minimized table takes MinHeight instead of the stored height.
                     MaximizedTableControl.Width = MaximizedTableControl.Table.Width;
-                    MaximizedTableControl.Height = MaximizedTableControl.Table.Height;
+                    MaximizedTableControl.Height = _wasTableControlMinimizedBeforeAnalysisMode ? MaximizedTableControl.MinHeight : MaximizedTableControl.Table.Height;
 
                     Canvas.SetLeft(MaximizedTableControl, MaximizedTableControl.Table.Left);
                     Canvas.SetTop(MaximizedTableControl, MaximizedTableControl.Table.Top);
