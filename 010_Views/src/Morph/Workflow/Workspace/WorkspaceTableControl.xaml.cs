@@ -399,7 +399,7 @@ internal partial class WorkspaceTableControl : UserControl {
       // The loop stops after writing the line at index 10 when more entries follow, and adds one
       // summary line that totals the hint counts of the remaining entries instead of listing them.
       if (i == 10 && i < suggestions.Count-1) {
-        int rankRemain = suggestions.Count - 10;
+        int rankRemain = suggestions.Count - 11;
         int hiddenRankSuggestions = suggestions.TakeLast(rankRemain).Sum(b => b.Item2);
         sb.AppendLine($" plus {hiddenRankSuggestions} more suggestions across {ContractsUtil.QuantityString(rankRemain, ResourceStrings.ResolveString(548569909))}");
         break;
@@ -600,7 +600,7 @@ internal partial class WorkspaceTableControl : UserControl {
         ViewControl = TableView;
         WpfUtil.SetVisibility(true, [TableView]);
         WpfUtil.SetVisibility(false, [ChartView, CrossTableView]);
-        ShowSuggestions();
+        if (Global.Configuration.Preferences.ShowSuggestions) ShowSuggestions(); else titleBar.HideWarning();
         break;
       case TableViewMode.Chart:
         ViewControl = ChartView;
