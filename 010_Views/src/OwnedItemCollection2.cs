@@ -34,4 +34,20 @@ internal sealed class OwnedItemCollection2 : Collection<TextBuffer>
         this[index].SetOwner(null);
         base.RemoveItem(index);
     }
+
+    protected override void SetItem(int index, TextBuffer item)
+    {
+        this[index].SetOwner(null);
+        item.SetOwner(GetOwner());
+        base.SetItem(index, item);
+    }
+
+    protected override void ClearItems()
+    {
+        foreach (TextBuffer item in this)
+        {
+            item.SetOwner(null);
+        }
+        base.ClearItems();
+    }
 }
