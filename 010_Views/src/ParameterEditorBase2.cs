@@ -74,12 +74,13 @@ abstract class ParameterEditorBase2 : UserControl
 	}
 
 	/// <summary>
-	/// Each call appends a row, while ClearError removes only the last error label and last row.
+	/// Each call replaces any error shown before, so only one error row is present at a time.
 	/// </summary>
 	public void ShowError(string errorText)
 	{
 		if (String.IsNullOrEmpty(errorText) == false)
 		{
+			ClearError();
 			WpfUtil.AddGridRow(_Grid, null, null);
 			_AdditionalData = ControlFactory.CreateTextLabel(errorText, new Thickness(0, 5, 0, 0),
 				HorizontalAlignment.Stretch, VerticalAlignment.Center, true, false, false, null);
@@ -97,10 +98,11 @@ abstract class ParameterEditorBase2 : UserControl
 	/// </summary>
 	public void ClearError()
 	{
-		// The label reference is not reset, so a second call removes another row.
+		// The label reference is reset, so a second call removes nothing.
 		if (_AdditionalData != null)
 		{
 			_Grid.Children.Remove(_AdditionalData);
+			_AdditionalData = null;
 			_Grid.RowDefinitions.RemoveAt(_Grid.RowDefinitions.Count - 1);
 			m_MainBorder.Background = (Brush)base.FindResource("TextBoxReadOnlyBackgroundTransparentSolidColor");
 			m_MainBorder.BorderBrush = null;
