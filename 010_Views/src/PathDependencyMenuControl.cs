@@ -30,6 +30,11 @@ internal sealed class PathDependencyMenuControl : DependencyConnectorBase
 		return GetDependency() as PathDependency;
 	}
 
+	private string GetLocationPath(string path)
+	{
+		return GetPathDependency().PathInfo.IsFolder ? path : System.IO.Path.GetDirectoryName(path);
+	}
+
 
 	/// <summary>
 	/// An absolute path wins; otherwise a relative configured path is resolved against the project
@@ -39,7 +44,7 @@ internal sealed class PathDependencyMenuControl : DependencyConnectorBase
 	{
 		if (!string.IsNullOrEmpty(GetPathDependency().PathInfo.AbsolutePath))
 		{
-			OpenPath(GetPathDependency().PathInfo.AbsolutePath);
+			OpenPath(GetLocationPath(GetPathDependency().PathInfo.AbsolutePath));
 			return;
 		}
 
@@ -51,7 +56,7 @@ internal sealed class PathDependencyMenuControl : DependencyConnectorBase
 				var newPath = ContractsUtil.GetFullPath(
 					GetPathDependency().PathInfo.FirstPartDefinition.ConfigPath, GetProject().FilePath);
 
-				OpenPath(newPath);
+				OpenPath(GetLocationPath(newPath));
 			}
 			catch (Exception e)
 			{
