@@ -39,9 +39,8 @@ internal class PersistedStringSet {
     }
 
     public void RemoveItem(string item) {
-        // Removal from the list needs the exact spelling, but the lowercase set is cleared for any
-        // casing.
-        GetItems().Remove(item);
+        // Removal from the list and the lowercase set both ignore the casing of the given item.
+        GetItems().RemoveAll(existing => existing.ToLower() == item.ToLower());
         LowerCaseItems.Remove(item.ToLower());
         Save();
         OnChanged(EventArgs.Empty);
