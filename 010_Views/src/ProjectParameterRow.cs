@@ -189,7 +189,7 @@ internal sealed class ProjectParameterRow : CatalogItemViewBase
 				// The message gets the terminator only once; for example a message already ending
 				// with it is not given a second one.
 				string terminator = ResourceStrings.ResolveString(548617795);
-				MessageDialogs.ShowError(ResourceStrings.ResolveString(548551650) + Morph.CSContracts.Util.StringUtil.AppendIfNotEndsWith(ex.Message, terminator, false) + terminator, this);
+				MessageDialogs.ShowError(ResourceStrings.ResolveString(548551650) + Morph.CSContracts.Util.StringUtil.AppendIfNotEndsWith(ex.Message, terminator, false), this);
 			}
 		}
 		finally
