@@ -70,7 +70,7 @@ public sealed class PropertyBinding
   /// <summary>
   /// Tables are shown by name; any other value is shown through ToString.
   /// </summary>
-  private string GetValueText(object? value) => value is Table t ? t.Name : value!.ToString()!;
+  private string GetValueText(object? value) => value is Table t ? t.Name : value?.ToString() ?? string.Empty;
 
   public override string ToString() => $"{GetPropertyName()}: {GetOriginalValueText()} -> {GetUpdatedValueText()}";
 }
