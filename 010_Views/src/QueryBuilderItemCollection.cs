@@ -172,10 +172,14 @@ internal sealed class QueryBuilderItemCollection :
         var item = FindExpression(name);
         // The index is captured before the rename because the item's key changes with its name.
         var ndx = IndexOf(item!);
+        if (name != newName)
+        {
+            ChangeItemKey(item!, new Tuple<string, SqlSelectItemType>(newName!, SqlSelectItemType.Expression));
+        }
         item!.Name = newName;
         item.Expression = expression;
-        // Removing and reinserting at the same index refreshes the stored key for the new name
-        // while keeping the position. Both steps also renumber the model ordinals.
+        // The stored key is moved to the new name before the rename. Removing and reinserting at
+        // the same index keeps the position. Both steps also renumber the model ordinals.
         if (name != newName)
         {
             RemoveAt(ndx);
@@ -215,9 +219,13 @@ internal sealed class QueryBuilderItemCollection :
         }
         var values = IncludedItems;
         var ndx = values.IndexOf(item!);
+        if (ndx < 0)
+        {
+            return;
+        }
         _ = values.Remove(item!);
-        // After the removal the item goes back one slot earlier; CanMoveUp guarantees the index is
-        // at least 1.
+        // After the removal the item goes back one slot earlier; the check above and CanMoveUp
+        // guarantee the index is at least 1.
         values.Insert(ndx - 1, item!);
         // Every move ends by renumbering, so the included items' model ordinals stay 0 to N-1 in
         // list order.
