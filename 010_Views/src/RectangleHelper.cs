@@ -42,12 +42,12 @@ internal static class RectangleHelper {
 
 	/// <summary>
 	/// Copies the pixels into a WPF bitmap while the bits are locked. The data is always labelled
-	/// Pbgra32, so the source must already be 32 bits per pixel in that layout, or Create misreads
-	/// the buffer.
+	/// Pbgra32, so the bits are locked as premultiplied 32-bit ARGB, which has that layout, and
+	/// GDI+ converts other sources.
 	/// </summary>
 	public static global::System.Windows.Media.Imaging.BitmapSource ToBitmapSource(global::System.Drawing.Bitmap bitmap) {
 		global::System.Drawing.Rectangle rect = new global::System.Drawing.Rectangle(0, 0, bitmap.Width, bitmap.Height);
-		global::System.Drawing.Imaging.BitmapData bitmapData = bitmap.LockBits(rect, global::System.Drawing.Imaging.ImageLockMode.ReadOnly, bitmap.PixelFormat);
+		global::System.Drawing.Imaging.BitmapData bitmapData = bitmap.LockBits(rect, global::System.Drawing.Imaging.ImageLockMode.ReadOnly, global::System.Drawing.Imaging.PixelFormat.Format32bppPArgb);
 		global::System.Windows.Media.Imaging.BitmapSource result = global::System.Windows.Media.Imaging.BitmapSource.Create(bitmap.Width, bitmap.Height, bitmap.HorizontalResolution, bitmap.VerticalResolution, global::System.Windows.Media.PixelFormats.Pbgra32, null, bitmapData.Scan0, bitmapData.Stride * bitmap.Height, bitmapData.Stride);
 		// Create copies the buffer, so unlocking right after is allowed.
 		bitmap.UnlockBits(bitmapData);
