@@ -196,6 +196,7 @@ internal abstract class ReorderableTabControl : TabControl
         foreach (TabItemEx tabItem in GetTabItems())
         {
             tabItem.Renaming -= OnTabItemTitleChanging;
+            tabItem.HeaderMouseDown -= OnTabItemMouseDown;
             tabItem.Renamed -= OnTabItemTitleChanged;
             tabItem.HeaderMouseLeftButtonDown -= OnTabItemDragMouseDown;
             tabItem.HeaderMouseMove -= OnTabItemDragMouseMove;
@@ -296,9 +297,9 @@ internal abstract class ReorderableTabControl : TabControl
         int ind = Items.IndexOf(tabItem);
 
         Items.Remove(tabItem);
-        // These unsubscriptions match the ones in AddTab except HeaderMouseDown, which stays
-        // attached.
+        // These unsubscriptions match the ones in AddTab.
         tabItem.Renaming -= OnTabItemTitleChanging;
+        tabItem.HeaderMouseDown -= OnTabItemMouseDown;
         tabItem.Renamed -= OnTabItemTitleChanged;
         tabItem.HeaderMouseLeftButtonDown -= OnTabItemDragMouseDown;
         tabItem.HeaderMouseMove -= OnTabItemDragMouseMove;
@@ -859,7 +860,15 @@ internal abstract class ReorderableTabControl : TabControl
     private void OnViewerDragOver(object sender, DragEventArgs e)
     {
         // Dragging over empty strip space previews a drop after the last real tab.
-        HandleItemDragReorder(GetTabItems().Last(), e, true);
+        TabItemEx last = GetTabItems().LastOrDefault();
+        if (last == null)
+        {
+            e.Effects = DragDropEffects.None;
+            e.Handled = true;
+            return;
+        }
+
+        HandleItemDragReorder(last, e, true);
     }
 
     private void OnViewerDragLeave(object sender, DragEventArgs e)
@@ -869,7 +878,15 @@ internal abstract class ReorderableTabControl : TabControl
 
     private void OnViewerDrop(object sender, DragEventArgs e)
     {
-        HandleDrop(GetTabItems().Last(), e, true);
+        TabItemEx last = GetTabItems().LastOrDefault();
+        if (last == null)
+        {
+            HideDropIndicator();
+            e.Handled = true;
+            return;
+        }
+
+        HandleDrop(last, e, true);
     }
 
     private void OnCmdLeftDragOver(object sender, DragEventArgs e)
