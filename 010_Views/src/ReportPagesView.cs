@@ -148,7 +148,7 @@ internal sealed class ReportPagesView : ReorderableTabControl
 
     private void Designer_ObjectLocationSizeChanged(object sender, ObjectEventArgs e)
     {
-        OnObjectLocationSizeChanged(e);
+        _objectLocationSizeChanged?.Invoke(this, e);
     }
 
     /// <summary>
@@ -912,7 +912,17 @@ internal sealed class ReportPagesView : ReorderableTabControl
             // A pasted copy of an existing page is given a unique name, so there is never a key
             // clash.
             page.Name = ContractsUtil.GetUniqueName(page.Name, GetReport().Pages.Names, false);
-            GetReport().Pages.Add(page);
+            // The page and its tab are placed right after afterPage. If afterPage is not found,
+            // IndexOf returns -1, which gives index 0.
+            int index = GetReportPages().IndexOf(afterPage) + 1;
+            if (index > GetReportPages().Count - 1)
+            {
+                GetReportPages().Add(page);
+            }
+            else
+            {
+                GetReportPages().Insert(index, page);
+            }
             foreach (ReportTable table in page.ReportTables)
             {
                 // Table references are re-resolved after the page has joined the report, since
@@ -926,10 +936,6 @@ internal sealed class ReportPagesView : ReorderableTabControl
                     image.ImageData = Convert.FromBase64String(image.SerializedImage);
                 }
             }
-            // The tab is placed right after afterPage. If afterPage is not found, IndexOf returns
-            // -1, which gives index 0. The model page, however, is always appended, so tab order
-            // and page order can differ until the next reorder.
-            int index = GetReportPages().IndexOf(afterPage) + 1;
             ReportTab tab = AddPageTab(page, index);
             SelectedItem = tab;
             UndoRedoManager.Push2(new PastePageAction(page, index));
