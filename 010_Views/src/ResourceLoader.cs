@@ -33,7 +33,10 @@ internal static class ResourceLoader
                      $"{ResourceStrings.ResolveString(548612952)}{name}{ResourceStrings.ResolveString(548424565)}";
         // Application.GetResourceStream returns null when nothing matches, so a missing icon fails
         // here.
-        return new System.Drawing.Icon(Application.GetResourceStream(new Uri(uri)).Stream);
+        using (Stream stream = Application.GetResourceStream(new Uri(uri)).Stream)
+        {
+            return new System.Drawing.Icon(stream);
+        }
     }
 
     public static ResourceDictionary LoadResourceDictionary(String name, String folder)
