@@ -262,6 +262,19 @@ internal sealed class ScrollingCanvas : Canvas, IScrollInfo
     }
 
     /// <summary>
+    /// Stops drag scrolling when the mouse capture is lost.
+    /// </summary>
+    /// <param name="e">The <see cref="T:System.Windows.Input.MouseEventArgs"/> that contains the event data.</param>
+    protected override void OnLostMouseCapture(MouseEventArgs e)
+    {
+        _scrollTimer.Stop();
+        _scrollMode = 0;
+        InvalidateVisual();
+
+        base.OnLostMouseCapture(e);
+    }
+
+    /// <summary>
     /// When implemented in a derived class, measures the size in layout required for child elements and determines a size for the <see cref="T:System.Windows.FrameworkElement"/>-derived class.
     /// </summary>
     /// <param name="constraint">The available size that parent elements can give to the child elements.</param>
@@ -420,11 +433,20 @@ internal sealed class ScrollingCanvas : Canvas, IScrollInfo
         get { return _scroller; }
         set
         {
+            if (_scroller != null)
+            {
+                _scroller.ScrollChanged -= Scroller_ScrollChanged;
+            }
             _scroller = value;
-            // The handler is attached each time the owner is set and is never removed, so setting
-            // the same viewer again adds another redraw per scroll.
-            _scroller.ScrollChanged += delegate { RenderToBitmap(); };
+            // The handler is removed from the previous owner before it is attached to the new one,
+            // so each scroll causes a single redraw.
+            _scroller.ScrollChanged += Scroller_ScrollChanged;
         }
+    }
+
+    private void Scroller_ScrollChanged(object sender, ScrollChangedEventArgs e)
+    {
+        RenderToBitmap();
     }
 
     /// <summary>
