@@ -74,6 +74,7 @@ internal sealed class ModuleItem : ModuleToggleAction
 internal sealed class TextParameterEditor : ParameterEditorBase2
 {
   private readonly FilePathTextBox sTextBox;
+  private bool _isBinding;
 
   public TextParameterEditor()
   {
@@ -97,6 +98,11 @@ internal sealed class TextParameterEditor : ParameterEditorBase2
   /// </summary>
   private void sFilterValueTextBox_TextChanged(object sender, System.EventArgs e)
   {
+    if (_isBinding)
+    {
+      return;
+    }
+
     if (Parameter != null)
     {
       Parameter.Value = Value;
@@ -110,12 +116,20 @@ internal sealed class TextParameterEditor : ParameterEditorBase2
     get => base.Parameter;
     set
     {
-      // Assigning Value updates the text box. This raises TextChanged and writes the same value
-      // straight back to the parameter.
+      // Assigning Value updates the text box. The resulting TextChanged is ignored while binding,
+      // so the parameter is not written back or marked as changed.
       base.Parameter = value;
       if (base.Parameter != null)
       {
-        Value = base.Parameter.Value;
+        _isBinding = true;
+        try
+        {
+          Value = base.Parameter.Value;
+        }
+        finally
+        {
+          _isBinding = false;
+        }
       }
     }
   }
