@@ -64,8 +64,7 @@ internal sealed class SeriesLegendItem : DragInitiatingButton
 			m_SelectionRectangle.Fill = new SolidColorBrush(WpfColorMapper.ToWindowsColor(m_Series.Color));
 			m_ImageType.Source = ChartHelpers.GetStyleIcon(m_Series.Style);
 			m_TextBlock.Text = m_Series.ToString();
-			// Visibility of the marker is left unchanged when the series is cleared, so an earlier
-			// marker can stay shown.
+			// Visibility of the marker follows the series and is hidden when the series is cleared.
 			WpfUtil.SetVisibility(m_Series.IsMissing, m_ImageMissing);
 		}
 		else
@@ -73,6 +72,7 @@ internal sealed class SeriesLegendItem : DragInitiatingButton
 			m_SelectionRectangle.Fill = null;
 			m_ImageType.Source = null;
 			m_TextBlock.Text = string.Empty;
+			WpfUtil.SetVisibility(false, m_ImageMissing);
 		}
 	}
 
