@@ -409,7 +409,7 @@ internal sealed class SeriesRenderer
             var left = x - GetChart().GetScaleFactor() / 2;
             var right = x + GetChart().GetScaleFactor() / 2;
             if (left == right)
-                dc.DrawRectangle(brush, null, ChartHelpers.NormalizeRect(x, y, 1, 1));
+                dc.DrawRectangle(brush, null, ChartHelpers.NormalizeRect(x, y, x + 1, y + 1));
             else
                 dc.DrawLine(pen, new System.Windows.Point(left, y), new System.Windows.Point(right, y));
         }
@@ -437,7 +437,7 @@ internal sealed class SeriesRenderer
             var top = y - GetChart().GetScaleFactor() / 2;
             var bottom = y + GetChart().GetScaleFactor() / 2;
             if (top == bottom)
-                dc.DrawRectangle(brush, null, ChartHelpers.NormalizeRect(x, y, 1, 1));
+                dc.DrawRectangle(brush, null, ChartHelpers.NormalizeRect(x, y, x + 1, y + 1));
             else
                 dc.DrawLine(pen, new System.Windows.Point(x, top), new System.Windows.Point(x, bottom));
         }
