@@ -147,18 +147,17 @@ internal static class ServerLinkManager
         var generation = Interlocked.Increment(ref _healthCheckGeneration);
         Loggers.App.Debug("Health check started with generation {Generation}", generation);
 
+        // Linked to the caller's token so that either the caller or the next ReconnectAsync can
+        // cancel the running connectivity check.
+        var combinedCts = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
         // Cancel previous health check
-        var previousCts = _healthCheckCts;
+        var previousCts = Interlocked.Exchange(ref _healthCheckCts, combinedCts);
         if (previousCts is not null)
         {
             Loggers.App.Debug("Health check cancelling previous health check");
             await previousCts.CancelAsync();
             previousCts.Dispose();
         }
-        // Linked to the caller's token so that either the caller or the next ReconnectAsync can
-        // cancel the running connectivity check.
-        var combinedCts = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
-        _healthCheckCts = combinedCts;
 
         try
         {
