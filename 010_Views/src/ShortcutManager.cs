@@ -73,10 +73,11 @@ public sealed class ShortcutManager
     }
 
     public void Register(ControlGroup group) {
-        group.AddChangedHandler(new ObjectEventHandler(ControlGroup_ChangedEventHandler));
-        // TryAdd keeps the first group under a name; a later duplicate is ignored, yet its changed
-        // handler stays attached.
-        GetShortcuts().TryAdd(group.Name, group);
+        // TryAdd keeps the first group under a name; a later duplicate is ignored and gets no
+        // changed handler.
+        if (GetShortcuts().TryAdd(group.Name, group)) {
+            group.AddChangedHandler(new ObjectEventHandler(ControlGroup_ChangedEventHandler));
+        }
     }
 
     public void RequestAll() {
