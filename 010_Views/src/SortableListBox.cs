@@ -161,6 +161,7 @@ internal sealed partial class SortableListBox<T> : ScrollHost
     void UpdatePositionNotation()
     {
         myPIUlist.Clear();
+        myPiuIndex.Clear();
         LabeledCountItem piu;
         int ordinal = 0;
         foreach (var t in GetItems())
