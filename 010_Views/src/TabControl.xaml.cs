@@ -106,12 +106,12 @@ internal sealed class ActionStateChange : WorkAreaAction
         get
         {
             var result = string.Empty;
-            // The single-action text has no closing quote after the table name.
+            // The single-action text quotes both the action name and the table name.
             if (_actions.Count == 1)
-                result = $"{_enabledState.GetEnumDescription()} Action '{_actions[0].DisplayName}' in Table '{_actions[0].Table.Name}";
+                result = $"{_enabledState.GetEnumDescription()} Action '{_actions[0].DisplayName}' in Table '{_actions[0].Table.Name}'";
             else
                 result += _enabledState.GetEnumDescription() + " Actions in " +
-                          ContractsUtil.QuantityString(_actions.Count, "Table") + " total.";
+                          ContractsUtil.QuantityString(_actions.Select(a => a.Table).Distinct().Count(), "Table") + " total.";
 
             return result;
         }
