@@ -188,8 +188,7 @@ public static class TableActions
         if (invalidateDependentActions)
         {
             // For an append only the new actions are invalidated, since nothing follows them; an
-            // insertion invalidates from the last inserted action to the end, which covers the
-            // earlier inserted ones only if they sit before it.
+            // insertion invalidates from the first inserted action to the end.
             if (index == -1)
             {
                 actions.ForEach(action => action.InvalidateOutput());
@@ -197,7 +196,7 @@ public static class TableActions
             }
             else
             {
-                InvalidateAction(actions[actions.Count-1]);
+                InvalidateAction(actions[0]);
             }
         }
 
@@ -246,9 +245,10 @@ public static class TableActions
 
         Table table = selectedNodes[0].Table;
 
-        // One slot above the first selected node; at the top this gives -1, which MoveActions
-        // still passes to Insert.
+        // One slot above the first selected node; at the top there is nowhere to move.
         int currentIndex = table.Actions.IndexOf(selectedNodes[0]) - 1;
+        if (currentIndex < 0)
+            return;
         MoveActions(selectedNodes, currentIndex);
     }
 
