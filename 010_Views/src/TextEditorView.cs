@@ -286,11 +286,8 @@ internal sealed class TextEditorView : AutoSizeCanvas, IScrollInfo
         GetScrollOwnerAdapter().VerticalSmallChange = 1;
         GetScrollOwnerAdapter().HorizontalSmallChange = 1;
 
-        GetScrollOwnerAdapter().ScrollChanged += (scrollSender, args) =>
-        {
-            InvalidateVisual();
-            UpdateCaret(true);
-        };
+        GetScrollOwnerAdapter().ScrollChanged -= OnScrollOwnerScrollChanged;
+        GetScrollOwnerAdapter().ScrollChanged += OnScrollOwnerScrollChanged;
 
         // The caret is reset to the start of the document each time the control is loaded.
         caret = new CaretLocator(GetDocument(), 0, 0);
@@ -303,6 +300,12 @@ internal sealed class TextEditorView : AutoSizeCanvas, IScrollInfo
         {
             ReflowDocument();
         }
+    }
+
+    private void OnScrollOwnerScrollChanged(object scrollSender, ScrollChangedEventArgs args)
+    {
+        InvalidateVisual();
+        UpdateCaret(true);
     }
 
     private CaretLocator GetCaretFromPoint(Point point)
@@ -847,7 +850,7 @@ internal sealed class TextEditorView : AutoSizeCanvas, IScrollInfo
                                 }
                             }
                         }
-                        else
+                        else if (caret.GetRowIndex() < GetDocument().GetTotalLength() - 1)
                         {
                             caret.SetColumnIndex(0);
                             caret.SetRowIndex(caret.GetRowIndex() + 1);
@@ -1704,6 +1707,7 @@ internal sealed class TextEditorView : AutoSizeCanvas, IScrollInfo
 
         try
         {
+            caret?.ComputeCaretOffset();
             GetDocument().ClearWrapWidth();
 
             caret?.ComputeColumnFromCaretOffset();
