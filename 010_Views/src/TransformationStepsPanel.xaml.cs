@@ -58,9 +58,12 @@ internal sealed class NewsFeedLoader
     {
         try
         {
-            var reader = XmlReader.Create("http://www.news-feed.example/feed");
-            var feed = SyndicationFeed.Load(reader);
-            reader.Close();
+            SyndicationFeed feed;
+            using (var reader = XmlReader.Create("http://www.news-feed.example/feed"))
+            {
+                feed = SyndicationFeed.Load(reader);
+                reader.Close();
+            }
             // Only the first five entries are kept. Titles have tag-like text removed, for example
             // "<b>New</b> release" becomes "New release".
             var newsItems = feed.Items.Take(5).Select(b =>
@@ -71,7 +74,7 @@ internal sealed class NewsFeedLoader
                 // The first link is used as the source; entries without links get a null uri.
                 item.SetSourceUri(b.Links != null && b.Links.Count > 0 ? b.Links[0].Uri : null);
                 return item;
-            });
+            }).ToList();
 
             // The list is cleared only after the feed loads, so a failed fetch keeps the previous
             // items.
