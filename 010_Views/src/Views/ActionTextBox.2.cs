@@ -77,12 +77,10 @@ namespace Views
                 // nothing without it.
                 this.action = transform;
 
-                // Each call adds another click handler, so repeated calls run the transform once
-                // per call.
-                this.actionBorder.MouseLeftButtonUp += (object sender, MouseButtonEventArgs args) =>
-                {
-                    this.ApplyTransform();
-                };
+                // The click handler is attached once per border, so repeated calls run the
+                // transform only once per click.
+                this.actionBorder.MouseLeftButtonUp -= this.OnActionBorderMouseLeftButtonUp;
+                this.actionBorder.MouseLeftButtonUp += this.OnActionBorderMouseLeftButtonUp;
             }
 
             this.actionImage = (Image)this.GetTemplateChild(ResourceStrings.Lookup(1419645035));
@@ -93,6 +91,14 @@ namespace Views
 
                 this.actionImage.ToolTip = toolTip;
             }
+        }
+
+        //<summary>
+        //  Called when the button is clicked.
+        //<summary>
+        private void OnActionBorderMouseLeftButtonUp(object sender, MouseButtonEventArgs args)
+        {
+            this.ApplyTransform();
         }
 
         //<summary>
