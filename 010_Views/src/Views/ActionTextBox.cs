@@ -195,6 +195,13 @@ namespace Views
         /// </summary>
         public void ConfigureClearAction()
         {
+            if (_imageHolder != null)
+            {
+                _imageHolder.MouseLeftButtonUp -= OnImageClick;
+            }
+            _clickfunction = null;
+            _clickFunctionAsync = null;
+
             Template = (ControlTemplate)FindResource("MorphPasswordBoxStyleImageHolder");
 
             ApplyTemplate();
@@ -226,6 +233,10 @@ namespace Views
             SetActionEnabled(false);
 
             TextChanged += (sender, e) =>
+            {
+                SetActionEnabled(!string.IsNullOrEmpty(Text));
+            };
+            Loaded += (sender, e) =>
             {
                 SetActionEnabled(!string.IsNullOrEmpty(Text));
             };
