@@ -166,7 +166,7 @@ namespace Views
     {
       IsContextMenuOpen = false;
       // If the pointer is still over the tile the buttons stay, as they would while hovering.
-      if (IsMouseDirectlyOver == false)
+      if (IsMouseOver == false)
       {
         WpfUtil.SetVisibility(false, ActionButtons);
       }
