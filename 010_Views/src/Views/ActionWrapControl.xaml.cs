@@ -16,9 +16,8 @@ namespace Views {
             // the action runs.
             this.ApplyState(ActionState.NotStarted);
             this.IconImage.Source = ActionIcons.GetIcon(e);
-            // This dereferences the action, so setting Action to null throws in the
-            // property-changed callback.
-            this.IconImage.ToolTip = e.DisplayName;
+            // A null action leaves the icon without a tooltip.
+            this.IconImage.ToolTip = (e != null) ? e.DisplayName : null;
         }
         public ActionState GetState() {
             return this.GetStateField();
