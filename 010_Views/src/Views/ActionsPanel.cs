@@ -31,11 +31,16 @@ namespace Views
     public void SetProject(Project project)
     {
       ItemsModel = new ActionItemsModel(project);
+      // Re-setting the context makes the item list read the new model.
+      DataContext = null;
+      DataContext = this;
     }
 
     public void SetAction(ActionBase action)
     {
       ItemsModel = new ActionItemsModel(action);
+      DataContext = null;
+      DataContext = this;
     }
 
     public void SetItemState(ActionBase action, ActionState state)
@@ -66,6 +71,7 @@ namespace Views
       {
         SetItemState(pair.Key, pair.Value);
       }
+      pendingStates.Clear();
     }
   }
 }
