@@ -120,10 +120,10 @@ namespace Views
 
             // Keys are compared case-insensitively, and a saved key that is no longer listed also
             // falls back to the first meaning.
-            if (!this.meanings.Any(m => string.Equals(m.Key, fallbackKey, StringComparison.OrdinalIgnoreCase)))
-            {
-                fallbackKey = this.meanings.FirstOrDefault()?.Key;
-            }
+            CatalogStateMeaning matchedMeaning = this.meanings.FirstOrDefault(m => string.Equals(m.Key, fallbackKey, StringComparison.OrdinalIgnoreCase));
+            fallbackKey = matchedMeaning != null
+                ? matchedMeaning.Key
+                : this.meanings.FirstOrDefault()?.Key;
 
             this.meaningCombo.SelectedValue = fallbackKey;
             // This call is made directly because setting SelectedValue may not raise
