@@ -60,7 +60,7 @@ namespace Views
 
             if (IncludeSubfolders != GetCommand().IncludeSubfolders)
             {
-                propertyChanges.Add("IncludeSubfolders", GetCommand().IncludeSubfolders, IncludeSubfolders);
+                propertyChanges.Add(GetCommand(), "IncludeSubfolders", GetCommand().IncludeSubfolders, IncludeSubfolders);
             }
         }
 
