@@ -48,9 +48,10 @@ namespace Views
 
         public void Rebuild()
         {
-            // Clearing children leaves existing row definitions in place; each rebuild adds new
-            // rows via AddGridRow, so the row count keeps growing.
+            // Children and row definitions are both cleared; each rebuild adds its rows again
+            // via AddGridRow.
             Children.Clear();
+            RowDefinitions.Clear();
 
             // .1) data connectors
             _dataConnectorButton = CreateDataConnectorButton(Localizer.Localize("Data sources"), ResourceLoader.GetImage("IconRemoteDatabaseConnection"), 17, new RoutedEventHandler(ManageDataConnections_Handler));
