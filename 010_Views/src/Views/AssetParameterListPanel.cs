@@ -137,7 +137,7 @@ namespace Views {
         }
         
         private void OnEditorValueChanged(object sender, EventArgs e) {
-            this.OnParameterChanged(e);
+            this.OnValueChanged(e);
         }
         
         /// <summary>
