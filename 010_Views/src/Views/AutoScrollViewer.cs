@@ -45,6 +45,7 @@ namespace Views {
             // In the designer the template parts are never looked up, so the bar and corner fields
             // stay null there.
             if (WpfUtil.IsDesignMode()) {
+                base.OnInitialized(e);
                 return;
             }
 
