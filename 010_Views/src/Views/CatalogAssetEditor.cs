@@ -21,7 +21,7 @@ namespace Views
 	/// </summary>
 	internal sealed class CatalogAssetEditor : UserControl
 	{
-		private static string _PathText;
+		private string _PathText;
 		private static string _ParameterText;
 		private static string _ColumnText;
 		private static readonly string _PathText_Input = Localizer.Localize("Path");
@@ -286,8 +286,10 @@ namespace Views
 				// Cancel any earlier lookup first, so a slower, stale result cannot overwrite the
 				// path of a newer asset.
 				CancelPendingLoad();
-				_AutocompleteCancellationSource = new CancellationTokenSource();
-				CatalogItemBase item = await CatalogOperations.GetItemBaseWithCallbacksAsync(_Asset.ItemId.Value, null, null, null, _AutocompleteCancellationSource);
+				CancellationTokenSource source = _AutocompleteCancellationSource = new CancellationTokenSource();
+				CatalogItemBase item = await CatalogOperations.GetItemBaseWithCallbacksAsync(_Asset.ItemId.Value, null, null, null, source);
+				if (source.IsCancellationRequested)
+					return;
 
 				if (item != null)
 				{
@@ -363,6 +365,7 @@ namespace Views
 		/// </summary>
 		public void ApplyAsset(CatalogAssetDefinition value)
 		{
+			CancelPendingLoad();
 			_Asset = value;
 			if (_Asset != null)
 			{
