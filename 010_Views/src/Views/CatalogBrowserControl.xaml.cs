@@ -288,11 +288,10 @@ namespace Views
 
         private async void Catalog_itemDir_OnClick(object sender, RoutedEventArgs e)
         {
-            // A folder tile click sets the directory directly and records no breadcrumb, so Back
-            // from here skips this step.
+            // A folder tile click enters the directory through EnterDirectoryAsync, so Back
+            // from here returns to the directory being left.
             var dir = (CatalogDirectory)((IconLabel)sender).Tag;
-            SetCurrentDirectory(dir);
-            await ReloadContentsAsync();
+            await EnterDirectoryAsync(dir);
         }
 
         public async Task ReloadContentsAsync()
@@ -307,6 +306,7 @@ namespace Views
             // empty rather than holding the previous directory's entries.
             _allDirectories = new List<CatalogDirectory>();
             _allItems = new List<CatalogItem>();
+            ItemsPanel.Children.Clear();
             // Any earlier error is cleared and hidden here. IsBusy reads the error state, so
             // without this the navigation commands would stay disabled after one failure.
             ErrorPanel.ShowException(null, null, string.Empty);
@@ -327,8 +327,8 @@ namespace Views
                     }
                 }, _cts.Token);
 
-            // A null result leaves the old tiles in ItemsPanel, since the panel is only cleared
-            // when records arrive.
+            // A null result leaves ItemsPanel empty, since the panel is cleared before the
+            // request.
             if (items is not null)
             {
                 _allDirectories = items.OfType<CatalogDirectory>().ToList();
