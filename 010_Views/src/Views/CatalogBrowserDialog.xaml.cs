@@ -308,14 +308,15 @@ namespace Views
                     }
                 }
 
-                // Busy is ended only on success. On an exception the handler shows the tip
-                // instead, and the busy indicator is not ended here.
+                // Busy is ended here on success. On an exception the handler ends it and shows
+                // the tip instead.
                 this.HideBusy();
                 this.resultsList.Bind(ss);
                 this.isShowingSearchDisplay = true;
                 this.ResetVisibilitySettings();
             }
             catch (Exception ex) {
+                this.HideBusy();
                 this.HandleCatalogSearchTextBoxError(ex, ResourceStrings.GetString(-1197663983));
             }
         }
