@@ -705,7 +705,7 @@ internal sealed class AnalysisTab : TabItemEx
         }
     }
 
-    public async void ApplyOpenedFileAsync(string path, Dataset dataset, AnalysisView analysisView)
+    public async Task ApplyOpenedFileAsync(string path, Dataset dataset, AnalysisView analysisView)
     {
         this.SetFileSource(path);
         this.Title = FileSystemUtil.SafeGetFileName(this.GetFileSource());

@@ -594,7 +594,7 @@ namespace Views
             }
             else
             {
-                tab.ApplyOpenedFileAsync(datasetName, dataset, analysisView);
+                await tab.ApplyOpenedFileAsync(datasetName, dataset, analysisView);
             }
 
             this.UpdateDetails();
