@@ -233,7 +233,6 @@ namespace Views
         {
             if (CanNavigateUp())
             {
-                NavigationHistory().Push(CurrentDirectory()?.Id);
                 Guid? parentId = CurrentDirectory().ParentId;
                 await NavigateToAsync(parentId);
             }
