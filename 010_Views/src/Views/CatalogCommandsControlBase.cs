@@ -121,6 +121,8 @@ abstract class CatalogCommandsControlBase :
                     GetCommandItems(),
                     item => item.Command));
 
+            RaiseCommandsChanged();
+
             return true;
         }
 
