@@ -143,8 +143,20 @@ namespace Views
                 return;
             }
 
-            _cancellationTokenSource = new ();
-            CatalogItem item = await CatalogOperations.GetItemWithCallbacksAsync(_targetDefinition.ItemId.Value, null, null, null, _cancellationTokenSource);
+            CancellationTokenSource cts = _cancellationTokenSource = new ();
+            CatalogItem item;
+            try
+            {
+                item = await CatalogOperations.GetItemWithCallbacksAsync(_targetDefinition.ItemId.Value, null, null, null, cts);
+            }
+            catch (OperationCanceledException)
+            {
+                return;
+            }
+            if (cts.IsCancellationRequested)
+            {
+                return;
+            }
             SetItemPath(item == null ? string.Empty : item.FullPath);
 
             _resultType = item?.ResultType;
