@@ -491,7 +491,7 @@ namespace Views
                 return false;
             }
 
-            if (!_commandControl.ShouldRunAction(GotoActionTab))
+            if (_commandControl == null || !_commandControl.ShouldRunAction(GotoActionTab))
             {
                 return false;
             }
@@ -631,6 +631,8 @@ namespace Views
 
                 _getParametersCancelTokenSource = new CancellationTokenSource();
 
+                CancellationToken cancelToken = _getParametersCancelTokenSource.Token;
+
                 IServerConnection serverConnection =
                     await ServerConnections.GetConnectionProvider().GetOrOpenConnectionAsync(ServerLinkManager.GetSelectedSpaceId(),
                                                                                              _getParametersCancelTokenSource.Token);
@@ -643,7 +645,9 @@ namespace Views
                     false,
                     false,
                     false,
-                    _getParametersCancelTokenSource.Token);
+                    cancelToken);
+
+                cancelToken.ThrowIfCancellationRequested();
 
                 if (result.IsOk)
                 {
@@ -675,7 +679,7 @@ namespace Views
                     serverConnection.ApiSession,
                     ServerLinkManager.GetSelectedServerLink().SelectedSpaceName,
                     itemId,
-                    _getParametersCancelTokenSource.Token,
+                    cancelToken,
                     false);
 
                 if (paramResult.IsOk)
