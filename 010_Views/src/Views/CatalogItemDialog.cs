@@ -315,9 +315,9 @@ internal sealed partial class CatalogItemDialog : DialogWindowBase
   
   private void OnContentFileChanged(object sender, Morph.CSContracts.StringEventArgs e)
   {
-    // The name is filled from the file name only while the item has no stored name, so a name the
-    // user already gave is kept.
-    if (string.IsNullOrEmpty(GetCatalogItem().Name))
+    // The name is filled from the file name only while the item has no stored name and the name box
+    // is empty, so a name the user already gave is kept.
+    if (string.IsNullOrEmpty(GetCatalogItem().Name) && string.IsNullOrEmpty(GetItemName()))
     {
       NameBox.Text = Morph.CSContracts.Util.FileSystemUtil.SafeGetFileNameWithoutExtension(e.Value);
     }
