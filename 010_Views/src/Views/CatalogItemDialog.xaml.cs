@@ -273,9 +273,8 @@ namespace Views
                     else // No catalog item command
                     {
                         // Without a command, the supplied values are copied onto the matching
-                        // filters by name. The first unknown name stops the copy and shows the
-                        // error page, but the editor is still loaded and switched to the
-                        // parameters page afterwards.
+                        // filters by name. The first unknown name stops the flow and shows the
+                        // error page.
                         if (!CollectionUtil.IsListNullOrEmpty(this.GetParameterValues()))
                         {
                             var arrayParameters = this.GetParameterValues();
@@ -290,7 +289,7 @@ namespace Views
                                 else
                                 {
                                     this.SetErrorMessage($"Parameter '{element.Key}' required for this URL does not exist");
-                                    break;
+                                    return;
                                 }
                             }
                         }
