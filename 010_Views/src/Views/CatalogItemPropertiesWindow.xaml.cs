@@ -93,7 +93,7 @@ namespace Views
         {
             if (await SaveItemAsync())
             {
-                Close();
+                DialogResult = true;
             }
         }
 
