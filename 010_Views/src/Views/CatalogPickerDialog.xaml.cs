@@ -169,6 +169,8 @@ namespace Views {
         }
 
         private void BtnClear_OnClick(object sender, RoutedEventArgs e) {
+            _cts?.Cancel();
+            HideBusy();
             SearchInput.Clear();
 
             if (_hasShownInfo) {
@@ -238,8 +240,9 @@ namespace Views {
                     // in the OperationCanceledException catch below.
                     _cts?.Cancel();
                     ShowBusy(string.Empty);
-                    _cts = new CancellationTokenSource();
-                    List<CatalogSearchResult> searchResults = await CatalogOperations.SearchRecordsAsync(GetSearchTerm()!, null, this, _cts);
+                    CancellationTokenSource cts = _cts = new CancellationTokenSource();
+                    List<CatalogSearchResult> searchResults = await CatalogOperations.SearchRecordsAsync(GetSearchTerm()!, null, this, cts);
+                    cts.Token.ThrowIfCancellationRequested();
 
                     List<CatalogSearchResult> filteredResults = new List<CatalogSearchResult>();
 
@@ -261,8 +264,8 @@ namespace Views {
                         }
                     }
 
-                    // Not reached when the search throws, so the busy overlay stays up on error
-                    // and on cancel.
+                    // Not reached when the search throws; on error and on cancel the overlay is
+                    // hidden elsewhere.
                     HideBusy();
                     ResultsList.ShowResults(filteredResults);
                     _hasShownInfo = true;
@@ -271,6 +274,7 @@ namespace Views {
             } catch (OperationCanceledException) {
                 // Obsolete or replaced (we will cancel the async search operation ourselves).
             } catch (Exception exception) {
+                HideBusy();
                 ErrorHandling(exception, ResourceStrings.ResolveString(548666734));
             }
         }
@@ -290,6 +294,7 @@ namespace Views {
 
         private void SetupSearch() {
             _cts?.Cancel();
+            HideBusy();
             SearchInput.Clear();
             _hasShownInfo = false;
             _hasFailed = false;
