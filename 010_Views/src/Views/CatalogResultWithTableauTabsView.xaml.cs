@@ -129,7 +129,19 @@ internal sealed partial class TableauAssetPanel : UserControl
             TableauAssetResult selectedTableauAssetResult = new TableauAssetResult();
             CopyAssetToFields(selectedTableauAssetResult);
             cancellationTokenSource = new CancellationTokenSource();
-            currentState = await itemSelectorDriver.GetCurrentAssetState(selectedTableauAssetResult, cancellationTokenSource.Token);
+            try
+            {
+                currentState = await itemSelectorDriver.GetCurrentAssetState(selectedTableauAssetResult, cancellationTokenSource.Token);
+            }
+            catch (OperationCanceledException)
+            {
+                return;
+            }
+            catch (Exception ex)
+            {
+                ShowTableauItemSelectorDriverLoadingException(ex);
+                return;
+            }
         }
         // A null result means nothing was chosen. The fields and ids are then left as they were.
         TableauItemSelectorDriver.ViewItem? selectedView = TableauViewBrowserDialog.ShowDialog(currentState, itemSelectorDriver, Window.GetWindow(this));
