@@ -27,9 +27,10 @@ namespace Views
             // placeholder beneath stale groups from the previous search.
             resultsStackPanel.Children.Clear();
             // A null list and an empty list are treated alike and produce only the placeholder
-            // row; no groups are built and the banner visibility is left as it was.
+            // row; no groups are built and the banner is hidden.
             if (Morph.CSContracts.Util.CollectionUtil.IsListNullOrEmpty(results))
             {
+                Morph.Wpf.Common.Utils.WpfUtil.SetVisibility(false, moreResultsBanner);
                 resultsStackPanel.Children.Add(ControlFactory.pre(LocalizedText.htr(-1438946335), new System.Windows.Thickness(0, 10, 0, 10),
                     System.Windows.HorizontalAlignment.Stretch, System.Windows.VerticalAlignment.Center, true, false, false, null, null));
                 return;
