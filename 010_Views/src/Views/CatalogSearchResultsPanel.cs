@@ -52,6 +52,7 @@ namespace Views
             this.ResultsPanel.Children.Clear();
             if (CollectionUtil.IsListNullOrEmpty(searchResults))
             {
+                WpfUtil.SetVisibility(false, this.TruncatedNotice);
                 this.ResultsPanel.Children.Add(ControlFactory.CreateTextBlock("No hits were found", new Thickness(0, 10, 0, 10), HorizontalAlignment.Stretch, VerticalAlignment.Center, true, false, false, null, null));
                 return;
             }
