@@ -31,8 +31,8 @@ internal sealed partial class CatalogSearchResultsView : UserControl
     private void PopulateResults(List<CatalogSearchResult> searchResults)
     {
         ResultsPanel.Children.Clear();
-        // A null or empty result list shows a help message instead of groups, and leaves the
-        // truncation notice as it was.
+        // A null or empty result list shows a help message instead of groups, and hides the
+        // truncation notice.
         if (CollectionUtil.IsListNullOrEmpty(searchResults))
         {
             ResultsPanel.Children.Add(
@@ -42,6 +42,7 @@ internal sealed partial class CatalogSearchResultsView : UserControl
                                                                      @" your processes. You can find these objects using the Global Catalog Search function in the Tools menu.",
                                                                      new Thickness(0, 10, 0, 10), HorizontalAlignment.Stretch, VerticalAlignment.Center,
                                                                      true, false, false, null, null));
+            WpfUtil.SetVisibility(false, TruncationNoticeControl);
             return;
         }
 
