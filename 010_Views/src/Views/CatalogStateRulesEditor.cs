@@ -225,6 +225,7 @@ namespace Views
 					ruleItem.MeaningColor = null;
 				}
 			}
+			this.RefreshList();
 		}
 
 		/// <summary>
