@@ -41,10 +41,14 @@ internal sealed class ChartDropHandler : ObjectWrapPanel
     {
         if (item is Series series)
         {
-            // Series use the raw index when dropped after and index - 1 otherwise, unlike the
-            // other item kinds, which add 1 when dropped after. For example, dropping before
-            // position 3 moves the series to 2.
-            GetChartEditor().MoveSeries(series, dropAfter ? index : index - 1);
+            // Series add 1 when dropped after, like the other item kinds. The series is taken out
+            // of its old position first, so a series moved forward goes one slot less: dropping
+            // before position 3 moves the series from 0 to 2, and from 5 to 3.
+            int newIndex = dropAfter ? index + 1 : index;
+            int oldIndex = GetChartEditor().GetChart().Series.IndexOf(series);
+            if (oldIndex != -1 && oldIndex < newIndex)
+                newIndex--;
+            GetChartEditor().MoveSeries(series, newIndex);
             return;
         }
 
