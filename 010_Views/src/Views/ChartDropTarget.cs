@@ -19,12 +19,16 @@ namespace Views
         }
 
         /// <summary>
-        /// Only an existing series gets a drop effect, which is Copy while Ctrl is held and Move
+        /// A single dragged column gets Copy. An existing series gets Copy while Ctrl is held and Move
         /// otherwise. Any other payload reports None here.
         /// </summary>
         protected override System.Windows.DragDropEffects GetDropEffect(object data)
         {
             bool result;
+            if (data is System.Collections.Generic.List<Column> && ((System.Collections.Generic.List<Column>)data).Count == 1)
+            {
+                return System.Windows.DragDropEffects.Copy;
+            }
             if (data is Series)
             {
                 if ((System.Windows.Input.Keyboard.Modifiers & System.Windows.Input.ModifierKeys.Control) == System.Windows.Input.ModifierKeys.Control)
