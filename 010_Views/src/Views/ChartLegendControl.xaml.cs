@@ -206,7 +206,7 @@ namespace Views
 
         private void mnuShowInWorkArea_Series_Click(object sender, System.Windows.RoutedEventArgs e)
         {
-            Presenter().WorkArea.LoadStripChartSeriesTab((Morph.CSContracts.Charting.Series)(Presenter().GetSelectedObject()));
+            Presenter().WorkArea.LoadStripChartSeriesTab((Morph.CSContracts.Charting.Series)SeriesTree.MenuItem());
         }
 
         private void menuItemMenuItem_Click_3(object sender, System.Windows.RoutedEventArgs e)
