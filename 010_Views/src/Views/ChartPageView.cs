@@ -46,6 +46,7 @@ namespace Views
       if (GetContent() != null)
       {
         GetContent().RemoveChanged(OnContentChanged);
+        GetContent().RemoveModified(OnContentModified);
       }
       ContentHost.Content = content;
       PreviewImage.Source = content.GetIcon();
