@@ -148,13 +148,15 @@ namespace Views
         }
 
         /// <summary>
-        /// Finds the row's button by SeriesComparer(false), not by reference, so an equal copy from
-        /// a caller also matches. If no row matches, nothing opens and no event fires.
+        /// Finds the row's button by reference first, then by SeriesComparer(false), so an equal
+        /// copy from a caller also matches. If no row matches, nothing opens and no event fires.
         /// </summary>
         public void EditSeries(Series b)
         {
             Series series = b;
             SeriesButton seriesButton = layoutGrid.Children.OfType<SeriesButton>()
+                .FirstOrDefault(s => ReferenceEquals(s.GetSeries(), series))
+                ?? layoutGrid.Children.OfType<SeriesButton>()
                 .FirstOrDefault(s => new SeriesComparer(false).Equals(s.GetSeries(), series));
             if (seriesButton == null)
             {
