@@ -76,6 +76,7 @@ namespace Views
             };
             // Ticks once a second, which matches the seconds resolution of the display.
             dispatcherTimer.Interval = new TimeSpan(0, 0, 1);
+            Closed += (s, a) => dispatcherTimer.Stop();
             dispatcherTimer.Start();
         }
 
