@@ -533,7 +533,7 @@ namespace Views
                     }
                     // Names and paths are added in the same order, so matching indexes refer to
                     // the same file.
-                    string fileName = Morph.CSContracts.Util.NixBasedPathUtil.GetFileNameWithExtension(path);
+                    string fileName = System.IO.Path.GetFileName(path);
                     fileNames.Add(fileName);
                     filePaths.Add(path);
                 }
