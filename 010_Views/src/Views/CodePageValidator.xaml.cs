@@ -38,7 +38,7 @@ namespace Views {
             }
             // Focus goes to the grid when an explicit code page is chosen, otherwise to the
             // selected radio option.
-            if (this.GetCodePage().HasValue) {
+            if ((modeRadioGroup.SelectedIndex != 0)) {
                 encodingGrid.FocusGrid();
             }
             else {
@@ -75,8 +75,8 @@ namespace Views {
             }
             // The first encoding is still selected so the grid always has a row picked when the
             // user switches to the second option.
-            this.modeRadioGroup.SelectedIndex = 0;
             this.encodingGrid.SetSelectedItem(this.encodingGrid.GetItems()[0]);
+            this.modeRadioGroup.SelectedIndex = 0;
         }
         private void OnRowActivated(int row) {
             this.Accept();
