@@ -108,7 +108,7 @@ namespace Views {
         private void UpdatePropertyValues() {
             // Choosing the column's saved type again restores the values edited for it; any other
             // type starts from that type's defaults.
-            if(this.Column.DataTypeName == this.GetDataTypeName()) {
+            if(this.originalPropertyValues != null && this.Column.DataTypeName == this.GetDataTypeName()) {
                 this.currentPropertyValues = this.originalPropertyValues;
             }
             else {
