@@ -376,6 +376,10 @@ namespace Views
         {
             foreach (ColumnItem entry in this.viewModel)
             {
+                if (entry.IsMissing || entry.FieldIndex < 0)
+                {
+                    continue;
+                }
                 entry.DataTypeName = string.Empty;
                 entry.IsUnknown = false;
                 this.ActivateOperand(entry);
