@@ -347,6 +347,7 @@ namespace Views
             {
                 CheckBox checkBox = (CheckBox)sender;
                 ColumnMappingItem item = (ColumnMappingItem)checkBox.Tag;
+                item.IsSelected = checkBox.IsChecked.Value;
                 // When a row is ticked and its combo box has nothing selected, an exact name match
                 // is chosen, falling back to a case-insensitive one. The exact match uses
                 // SingleOrDefault, so duplicate exact names would throw and be passed to
