@@ -439,6 +439,7 @@ namespace Views
             // Obtain the row bound to the sender.
             var cb = (CheckBox)sender;
             dataModel = (ColumnRow)cb.Tag;
+            dataModel.IsSelected = cb.IsChecked == true;
 
             // IsChecked is nullable, so an indeterminate state is handled like unticked.
             if (cb.IsChecked != null && (bool)cb.IsChecked)
@@ -453,8 +454,8 @@ namespace Views
                 {
                     var outputColumns = (List<DbColumn>)textBoxDataList.OutputDbColumns;
                     // The match ignores case. If two target columns differ only by case,
-                    // SingleOrDefault throws. If there is no match, the selection stays null.
-                    var c = outputColumns.SingleOrDefault(f => StringUtil.AreStringsEqualCaseInsensitive(f.Name, dataModel.ColumnName));
+                    // the first one is taken. If there is no match, the selection stays null.
+                    var c = outputColumns.FirstOrDefault(f => StringUtil.AreStringsEqualCaseInsensitive(f.Name, dataModel.ColumnName));
                     textBoxDataList.SelectedDbColumn = c;
                 }
             }
