@@ -288,9 +288,10 @@ namespace Views
         /// </summary>
         public void PositionNearMouse()
         {
-            // The mouse position is taken relative to this window, not the screen.
-            this.Top = Mouse.GetPosition(null).Y;
-            this.Left = Mouse.GetPosition(null).X;
+            // The mouse position is taken relative to this window and converted to screen coordinates.
+            var screenPosition = this.PointToScreen(Mouse.GetPosition(this));
+            this.Top = screenPosition.Y;
+            this.Left = screenPosition.X;
         }
 
         /// <summary>
