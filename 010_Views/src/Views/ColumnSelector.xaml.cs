@@ -168,9 +168,11 @@ namespace Views
                 bool isFirst = (rule == this.lsbColumns.Items[0]);
                 bool isLast = (rule == this.lsbColumns.Items[this.lsbColumns.Items.Count - 1]);
                 bool isSingleItem = this.lsbColumns.Items.Count == 1;
-                // The row is used without a null check, so this method relies on every container
-                // having been generated.
-                row.ApplyEditState(isFirst, isLast, isSingleItem);
+                // Rows whose containers have not been generated are skipped.
+                if (row != null)
+                {
+                    row.ApplyEditState(isFirst, isLast, isSingleItem);
+                }
             }
         }
 
@@ -212,6 +214,11 @@ namespace Views
                 this.lblExpression.Focus();
                 MessageDialogs.ShowError($"You must specify at least one conversion.", this);
                 return false;
+            }
+
+            if (this.GetRules() == null)
+            {
+                return true;
             }
 
             // Checks run in order and stop at the first failure, so only one error message is
