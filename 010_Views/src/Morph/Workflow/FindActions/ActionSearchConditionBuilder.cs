@@ -161,10 +161,9 @@ namespace Morph.Workflow.FindActions
         {
             ctl.IsSelected = true;
             ctl.BringIntoView();
-            // The setter calls back into Select. This check stops that second call from going
-            // round again.
+            // The field is set directly, so the setter does not call back into Select.
             if (SelectedCondition != ctl.GetCondition())
-                SelectedCondition = ctl.GetCondition();
+                _selectedCondition = ctl.GetCondition();
             var ctls = _controls.Values.Except(new[] { ctl });
             foreach (var ctl2 in ctls)
                 ctl2.IsSelected = false;
