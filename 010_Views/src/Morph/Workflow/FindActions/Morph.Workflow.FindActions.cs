@@ -320,7 +320,7 @@ namespace Morph.Workflow.FindActions
 
         /// <summary>
         /// Without a column name the window is only shown. With one, the conditions are replaced by
-        /// a single column condition and the search runs in the current mode.
+        /// a single column condition and the search runs in advanced mode.
         /// </summary>
         public void ShowAndFind(string columnName)
         {
@@ -329,6 +329,12 @@ namespace Morph.Workflow.FindActions
             {
                 conditionBuilder.Clear();
                 conditionBuilder.AddCondition(new ActionSearchConditionCreatesUsesColumn(columnName));
+                if (!AdvancedMode)
+                {
+                    AdvancedMode = true;
+                    SetAvailabilityOfControls();
+                    SetLayout();
+                }
                 Find();
             }
         }
@@ -849,8 +855,8 @@ namespace Morph.Workflow.FindActions
             LayoutSettings settings = Global.Configuration.FindActionsWindowConfiguration;
             ConfigurationUtil.SaveWindowLocationAndSize(this, settings.GetLocation());
             ColumnWidthConfiguration.SaveColumnWidths(lvwItems, settings.GetIntList());
-            settings.SetCaption(ConditionsAreaHeight);
-            settings.SetNote(ModulesAreaWidth);
+            settings.SetCaption(AdvancedMode ? ConditionsAreaHeight : _savedConditionsAreaHeight);
+            settings.SetNote(InAllModules ? ModulesAreaWidth : _savedModulesAreaWidth);
             settings.SetIsPinned(AdvancedMode);
             settings.SetIsLocked(InAllModules);
         }
