@@ -204,6 +204,8 @@ namespace Views
           replacesSelectedFile = FileBrowser.GetSelectedFile() != null &&
             StringUtil.AreStringsEqualCaseInsensitive(
               FileBrowser.GetSelectedFile().Name, fileName);
+        isPublishing = true;
+        UpdateControls();
         if (replacesSelectedFile)
         {
           if (!MessageService.Confirm("The file already exists.\r\nDo you want to replace it?", this))
@@ -228,8 +230,6 @@ namespace Views
         FileBrowser.GetApiClient().FileProgress += OnFileProgress;
 
         cancellation = new CancellationTokenSource();
-        isPublishing = true;
-        UpdateControls();
         // A fresh GUID name keeps each export apart from other temporary files; the previous one is
         // deleted here, and OnClosing deletes the last one when the dialog closes.
         if (!String.IsNullOrEmpty(tempFilePath))
@@ -292,6 +292,7 @@ namespace Views
         // publishing state.
         isPublishing = false;
         FileBrowser.GetApiClient().FileProgress -= OnFileProgress;
+        cancellation?.Dispose();
         cancellation = null;
         UpdateControls();
         Progress.Value = 0;

@@ -225,6 +225,9 @@ namespace App.Views
                 // file, so renaming only the letter case still counts as overwriting it.
                 var overwritesSelectedFile = this.Session.GetSelectedFile() != null && StringUtil.AreStringsEqualCaseInsensitive(this.Session.GetSelectedFile().Name, targetName);
 
+                this.isPublishing = true;
+                this.UpdateControls();
+
                 // An overwrite of the selected file is confirmed without a server call; any other
                 // name is checked for existence on the server first.
                 if (overwritesSelectedFile)
@@ -239,8 +242,8 @@ namespace App.Views
                     return;
                 }
 
-                // From here until the finally block, the wait cursor, progress handlers and the
-                // publishing flag are set and must all be undone on every exit path.
+                // From here until the finally block, the wait cursor and progress handlers are set;
+                // they and the publishing flag must all be undone on every exit path.
                 Mouse.OverrideCursor = Cursors.Wait;
 
                 ErrorLogger.cri(logMessage);
@@ -252,9 +255,6 @@ namespace App.Views
                 // Closing the dialog cancels this source, which ends the export through the
                 // OperationCanceledException path below.
                 this.cancellationSource = new CancellationTokenSource();
-                this.isPublishing = true;
-
-                this.UpdateControls();
 
                 try
                 {
@@ -306,6 +306,7 @@ namespace App.Views
                 this.Session.GetApiClient().OnDataDownloadProgress -= this.OnTransferProgress;
                 this.Session.GetApiClient().OnDataUploadProgress -= this.OnTransferProgress;
                 this.isPublishing = false;
+                this.cancellationSource?.Dispose();
                 this.cancellationSource = null;
                 this.UpdateControls();
                 this.TargetPathBox.Value = 0;
