@@ -308,9 +308,9 @@ namespace Views
 					MessageService.ShowError(validationResult.Message, this);
 				}
 
-				// Close is reached only after a result has been shown; on exceptions the dialog
-				// stays open so the user can retry.
-				Close();
+				// The dialog closes with a true result only after a result has been shown; on
+				// exceptions the dialog stays open so the user can retry.
+				DialogResult = true;
 			}
 			catch (Exception exception)
 			{
@@ -353,8 +353,8 @@ namespace Views
 			var dlg = new PublishProjectDialog();
 			dlg.SetProject(project);
 
-			// ShowDialog returns a nullable bool and .Value assumes a result was set; nothing in
-			// this file sets DialogResult.
+			// ShowDialog returns a nullable bool; DialogResult is set to true after an upload, and
+			// a dialog closed otherwise gives false.
 			return dlg.ShowDialog().Value;
 		}
 	}

@@ -377,7 +377,7 @@ namespace App.Views
 						Dialogs.ErrorMsgOk(validateTasksResult.Message, this);
 					}
 
-					Close();
+					DialogResult = true;
 				}
 				catch (Exception ex)
 				{
