@@ -53,7 +53,7 @@ namespace Morph
 
 		private void ReadItems()
 		{
-			Items = Global.Configuration.RecentActionSearches;
+			Items = Global.Configuration.RecentActionSearches ?? new ActionSearchCollection();
 		}
 
 		private void SaveItems()
