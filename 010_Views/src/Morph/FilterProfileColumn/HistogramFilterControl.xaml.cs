@@ -93,8 +93,13 @@ namespace Morph.FilterProfileColumn {
                 var val = (this.ctlHistogram.IntervalMin >= 0m ? this.ctlHistogram.IntervalMin.ToString(CultureInfo.InvariantCulture) : "(" + this.ctlHistogram.IntervalMin.ToString(CultureInfo.InvariantCulture) + ")");
                 filterExpression = this.IsFilterWithinRange ? $"[{_columnName}] = {val}" : $"[{_columnName}] != {val}";
             } else {
-                var valMin = (this.ctlHistogram.IntervalMin >= 0m ? this.ctlHistogram.IntervalMin.ToString(CultureInfo.InvariantCulture) : "(" + this.ctlHistogram.IntervalMin.ToString(CultureInfo.InvariantCulture) + ")");
-                var valMax = (this.ctlHistogram.IntervalMax >= 0m ? this.ctlHistogram.IntervalMax.ToString(CultureInfo.InvariantCulture) : "(" + this.ctlHistogram.IntervalMax.ToString(CultureInfo.InvariantCulture) + ")");
+                var intervalMin = this.ctlHistogram.IntervalMin;
+                var intervalMax = this.ctlHistogram.IntervalMax;
+                if (intervalMin > intervalMax) {
+                    HelperUtil.Swap(ref intervalMin, ref intervalMax);
+                }
+                var valMin = (intervalMin >= 0m ? intervalMin.ToString(CultureInfo.InvariantCulture) : "(" + intervalMin.ToString(CultureInfo.InvariantCulture) + ")");
+                var valMax = (intervalMax >= 0m ? intervalMax.ToString(CultureInfo.InvariantCulture) : "(" + intervalMax.ToString(CultureInfo.InvariantCulture) + ")");
                 // The outside-range filter is the complement of the inside-range one: with min 1
                 // and max 5, it becomes "[c] < 1 OR [c] >= 5".
                 filterExpression = this.IsFilterWithinRange ? $"[{_columnName}] >= {valMin} AND [{_columnName}] < {valMax}" : $"[{_columnName}] < {valMin} OR [{_columnName}] >= {valMax}";
@@ -135,7 +140,8 @@ namespace Morph.FilterProfileColumn {
                 return;
             }
 
-            _cts = new CancellationTokenSource();
+            var cts = new CancellationTokenSource();
+            _cts = cts;
             _ctsProgress = new CancellationTokenSource();
             this.ShowProgressIndicator(_ctsProgress.Token);
 
@@ -177,8 +183,10 @@ namespace Morph.FilterProfileColumn {
                 }
             } finally {
                 // The cursor is restored in finally, so a cancelled request or an error cannot
-                // leave the wait cursor showing.
-                this.SetParentWindowCursor(Cursors.Arrow);
+                // leave the wait cursor showing, unless a newer request has taken over.
+                if (_cts == cts) {
+                    this.SetParentWindowCursor(Cursors.Arrow);
+                }
             }
         }
 
