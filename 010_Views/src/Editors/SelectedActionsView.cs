@@ -15,8 +15,7 @@ internal sealed partial class SelectedActionsView : DetailControl
       : this()
     {
       this.SetTableControl(e0);
-      // Needs the table control already set by the line above; the count is read once here, so
-      // later selection changes leave this text as it is.
+      // Needs the table control already set by the line above; Refresh sets this text again.
       this.SummaryText.Text = string.Format(StringTable.bgw(1647221402), (object) this.GetTableControl().SelectedActions.Count, (object) e0.Table.Name);
     }
 
@@ -63,6 +62,7 @@ internal sealed partial class SelectedActionsView : DetailControl
     {
       // Rows and children are both rebuilt from the current selection; clearing only one would
       // leave stale rows or items.
+      this.SummaryText.Text = string.Format(StringTable.bgw(1647221402), (object) this.GetTableControl().SelectedActions.Count, (object) this.GetTableControl().Table.Name);
       this.ActionGrid.RowDefinitions.Clear();
       this.ActionGrid.Children.Clear();
       foreach (ActionBase action in this.GetTableControl().SelectedActions)

@@ -25,8 +25,7 @@ namespace Morph.Controls.WorkArea.Sidebar
 			: this()
 		{
 			TableControl = tableControl;
-			// The title uses the selection count at construction time and is not updated by
-			// Refresh.
+			// The title is set here and again in Refresh.
 			tbTitle.Text = string.Format(Localizer.Localize("SelectedActionsTableNamed"), TableControl.SelectedActions.Count, tableControl.Table.Name);
 		}
 
@@ -83,6 +82,7 @@ namespace Morph.Controls.WorkArea.Sidebar
 
 		public override void Refresh()
 		{
+			tbTitle.Text = string.Format(Localizer.Localize("SelectedActionsTableNamed"), TableControl.SelectedActions.Count, TableControl.Table.Name);
 			// table actions
 			grdActions.RowDefinitions.Clear();
 			grdActions.Children.Clear();
