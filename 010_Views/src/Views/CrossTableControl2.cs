@@ -459,6 +459,7 @@ namespace Views
                 return;
             }
 
+            CancellationTokenSource cts = null;
             try
             {
                 try
@@ -507,7 +508,7 @@ namespace Views
 
                     // A new source is made for each run. CancelLoading only reaches the most
                     // recent one.
-                    loadCancellation = new CancellationTokenSource();
+                    loadCancellation = cts = new CancellationTokenSource();
 
                     // LongRunning gives the computation its own thread instead of a pool worker.
                     // The token is passed both to the task, so a run cancelled before it starts
@@ -519,6 +520,7 @@ namespace Views
                         TaskScheduler.Default).StartNew(() =>
                         Morph.DataServices.CrossTable.Execute(config, loadCancellation.Token),
                         loadCancellation.Token);
+                    cts.Token.ThrowIfCancellationRequested();
 
                     var dataset = new Dataset(result.Dataset);
 
@@ -554,11 +556,14 @@ namespace Views
             }
             finally
             {
-                // The finally steps run after success, cancellation or error. The view is always
-                // refreshed and the placeholder is always removed.
-                tableGrid.SetMetricDataset(ResolveDataset());
-                tableGrid.Refresh();
-                ShowContent();
+                // The finally steps run after success, cancellation or error. The view is
+                // refreshed and the placeholder removed, unless a newer run owns them.
+                if (cts == null || loadCancellation == cts)
+                {
+                    tableGrid.SetMetricDataset(ResolveDataset());
+                    tableGrid.Refresh();
+                    ShowContent();
+                }
             }
         }
         //------------------------------------------------------------------------------------------
