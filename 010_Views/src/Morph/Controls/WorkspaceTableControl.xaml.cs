@@ -1739,7 +1739,7 @@ namespace Morph.Controls
           }
 
         // numeric?
-        if (ds.IsNumber)
+        if (ds?.IsNumber == true)
           {
           SetCellValueMenuHeader(mnuCellFilterGreater, Constants.MnuCellsFilterGreater, cell.Item1);
 
@@ -1752,7 +1752,7 @@ namespace Morph.Controls
           mnuCellFilterLess.Header = Constants.MnuCellsFilterLessByColumnNumeric;
           }
 
-        EnableControls(ds.IsNumber, mnuCellFilterGreater, mnuCellFilterLess);
+        EnableControls(ds?.IsNumber == true, mnuCellFilterGreater, mnuCellFilterLess);
 
         // trim cells to have their values considered
         mnuCellTrimAboveRow.IsEnabled = dataGrid.GetActiveCellRow() > 0;
