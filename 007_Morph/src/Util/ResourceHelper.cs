@@ -51,7 +51,8 @@ internal static class ResourceHelper
 
         // The resource stream is assumed to exist; a missing resource fails here rather than
         // returning null.
-        return new Icon(Application.GetResourceStream(new Uri($"pack://application:,,,{path}/{name}.ico"))!.Stream);
+        using var stream = Application.GetResourceStream(new Uri($"pack://application:,,,{path}/{name}.ico"))!.Stream;
+        return new Icon(stream);
     }
 
     /// <summary>

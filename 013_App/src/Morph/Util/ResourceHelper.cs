@@ -29,8 +29,9 @@ namespace Morph.Util
 
             // GetResourceStream returns null when no resource matches, and dereferencing .Stream
             // would then throw. Names must match a file whose Build Action is Resource.
-            return new Icon(Application.GetResourceStream(new System.Uri($"pack://application:,,,{path}/{name}.ico"))
-                .Stream);
+            using (var stream = Application.GetResourceStream(new System.Uri($"pack://application:,,,{path}/{name}.ico"))
+                .Stream)
+                return new Icon(stream);
         }
 
         /// <summary>
