@@ -219,10 +219,17 @@ internal class ActionTextBox : System.Windows.Controls.TextBox
 
     /// <summary>
     /// Clear mode starts disabled and enables the button only while text is non-empty, through the
-    /// TextChanged handler.
+    /// TextChanged handler, and on load for text set before it.
     /// </summary>
     public void ConfigureClearMode()
     {
+        if (clearTextButton != null)
+        {
+            clearTextButton.MouseLeftButtonUp -= ClearTextButton_MouseLeftButtonUp;
+        }
+        this.translateHandlerFunc = null;
+        this.translateAsyncHandlerFunc = null;
+
         this.Template = FindResource("textBoxControlTemplate") as ControlTemplate;
         ApplyTemplate();
 
@@ -249,6 +256,7 @@ internal class ActionTextBox : System.Windows.Controls.TextBox
         SetActionEnabled(false);
 
         TextChanged += extTextBox_TextChanged;
+        Loaded += (sender, e) => SetActionEnabled(!string.IsNullOrEmpty(this.Text));
     }
 
     /// <summary>
