@@ -30,9 +30,9 @@ namespace Views {
         public
         void
         BuildModeButtons() {
-            // Clearing children leaves RowDefinitions untouched, and each add appends a row, so
-            // calling this again adds rows after the old ones.
+            // Children and RowDefinitions are both cleared; each add appends its row again.
             this.Children.Clear();
+            this.RowDefinitions.Clear();
             this._lwRepositories_btnAddDatabase = this.AddByButton(Morph.CSContracts.Localization.Localizer.Localize(LocalizedText.htr(-1438955833)), ResourceImages.iss(LocalizedText.htr(-1438955811)), 17, new System.Windows.RoutedEventHandler(this.OnDataConnectorsClick));
             this.AddByMode(Morph.AppMode.WorkflowEditor, ResourceImages.iss(LocalizedText.htr(-1438955724)), 20);
             // RowDefinitions.Count - 1 is the row of the workflow button just added, so this panel
