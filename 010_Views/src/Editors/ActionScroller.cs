@@ -46,7 +46,7 @@ namespace Editors
 
         protected override void OnInitialized(EventArgs e)
         {
-            if (WpfUtil.IsDesignMode()) return;
+            if (WpfUtil.IsDesignMode()) { base.OnInitialized(e); return; }
 
             // The template is assigned and applied before the PART_ lookups, because FindName only
             // finds parts after ApplyTemplate. The template must define both scroll bar parts and

@@ -49,6 +49,7 @@ namespace Views
 			// small/large change accessors would throw.
 			if (WpfUtil.IsDesignMode())
 			{
+				base.OnInitialized(e);
 				return;
 			}
 			base.Template = (ControlTemplate)FindResource(StringTable.Get(-891060260));

@@ -71,6 +71,7 @@ internal class DragScrollViewer : ScrollViewer
 		{
 			// The template and scroll-bar lookup are skipped in design mode, so the scroll-bar
 			// fields stay null there.
+			base.OnInitialized(e);
 			return;
 		}
 

@@ -57,7 +57,10 @@ namespace Morph.Controls
         protected override void OnInitialized(EventArgs e)
         {
             if (WpfUtil.IsDesignMode())
+            {
+                base.OnInitialized(e);
                 return;
+            }
 
             // The template must be replaced and applied here so that the named parts can be looked
             // up; the base call comes last, after they are wired.
