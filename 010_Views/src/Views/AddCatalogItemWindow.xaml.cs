@@ -257,8 +257,8 @@ namespace Views
                 this.mResultView.AddStringHandler((sender, e) =>
                 {
                     // Fills the name from the chosen value's file name only while the item has no
-                    // saved name; typed-but-unsaved text in txtName is replaced.
-                    if (string.IsNullOrEmpty(this.AddedItem.Name))
+                    // saved name and txtName is empty, so a name the user typed is kept.
+                    if (string.IsNullOrEmpty(this.AddedItem.Name) && string.IsNullOrEmpty(this.CatalogItemName))
                     {
                         this.txtName.Text = FileSystemUtil.SafeGetFileNameWithoutExtension(e.Value);
                     }
