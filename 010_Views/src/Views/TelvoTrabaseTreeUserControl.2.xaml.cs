@@ -57,10 +57,9 @@ internal sealed partial class TelvoTrabaseTreeUserControl
                 {
                     if (item.Asset is CatalogDirectory dir)
                     {
-                        // Entering a directory this way sets it directly, without pushing onto the
-                        // back history.
-                        SetCurrentDirectory(dir);
-                        await ReloadAsync();
+                        // Entering a directory this way pushes the one being left onto the back
+                        // history.
+                        await NavigateToDirectoryAsync(dir);
                     }
                     else if (item.Asset is CatalogItem asset)
                     {
@@ -269,6 +268,7 @@ internal sealed partial class TelvoTrabaseTreeUserControl
 
         directories = new List<CatalogDirectory>();
         items = new List<CatalogItem>();
+        itemsList.Items.Clear();
         // Clears the old error first; HasError reads the panel, so back, up and refresh stay
         // disabled until it is empty again.
         errorPanel.SetError(null, null, string.Empty);
