@@ -26,6 +26,7 @@ namespace ActionViews
       // Null and empty results both show the "none matched" message rather than an empty panel.
       if (CollectionUtil.IsListNullOrEmpty((IList) b))
       {
+        WpfUtil.SetVisibility(false, this.OverflowNotice);
         this.ResultsPanel.Children.Add((UIElement) ControlFactory.ixh("outputCatalogDataItemsNoneMatched", new Thickness?(new Thickness(0.0, 10.0, 0.0, 10.0)), HorizontalAlignment.Stretch, VerticalAlignment.Center, true, false, false, null, null));
       }
       else

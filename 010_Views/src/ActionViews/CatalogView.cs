@@ -61,6 +61,7 @@ namespace ActionViews
 		private void DisplayResults(List<CatalogSearchResult> captions)
 		{
 			this.resultsPanel.Children.Clear();
+			WpfUtil.SetVisibility(false, this.moreResultsNotice);
 
 			// Checks the stored list rather than the argument; both are the same list on every
 			// caller shown.

@@ -55,6 +55,7 @@ internal sealed class CatalogResultsPanel : UserControl, System.Windows.Markup.I
 	private void ShowResults(System.Collections.Generic.List<Morph.CSContracts.Catalog.CatalogSearchResult> source)
 	{
 		ResultsStack.Children.Clear();
+		WpfUtil.SetVisibility(false, LimitNotice);
 		if (CollectionUtil.IsListNullOrEmpty(results))
 		{
 			ResultsStack.Children.Add(global::ControlFactory.CreateTextBlock(ResourceStrings.ResolveString(548657177), new System.Windows.Thickness(0, 10, 0, 10), System.Windows.HorizontalAlignment.Stretch, System.Windows.VerticalAlignment.Center, true, false, false, null, null));
