@@ -37,9 +37,16 @@ namespace Editors
 		{
 			if (data is Series)
 			{
-				// A series dropped on top of a slot takes that index; dropped between rows it goes
-				// one slot earlier, since the series is moved out of its old position first.
-				GetChartEditor().MoveSeries((Series)data, dropOnTop ? location : (location - 1));
+				// A series dropped on top of a slot goes after it; dropped between rows it takes that
+				// index. One slot less when it moves forward, since the series is moved out of its
+				// old position first.
+				int newIndex = dropOnTop ? location + 1 : location;
+				int oldIndex = GetChartEditor().GetChart().Series.IndexOf((Series)data);
+				if (oldIndex != -1 && oldIndex < newIndex)
+				{
+					newIndex--;
+				}
+				GetChartEditor().MoveSeries((Series)data, newIndex);
 				return;
 			}
 			if (data is Category)
