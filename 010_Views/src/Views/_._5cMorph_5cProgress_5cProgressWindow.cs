@@ -51,10 +51,12 @@ namespace Views
 			// Elapsed time is measured from when the window is built, not from when the run
 			// started.
 			this.startTime = DateTime.Now;
-			// The timer is not stored or stopped here; it ticks once a second on the UI thread.
+			// The timer is not stored; it ticks once a second on the UI thread until the window
+			// closes.
 			DispatcherTimer timer = new DispatcherTimer();
 			timer.Tick += new EventHandler(this.Timer_Tick);
 			timer.Interval = new TimeSpan(0, 0, 1);
+			this.Closed += (s, a) => timer.Stop();
 			timer.Start();
 		}
 
