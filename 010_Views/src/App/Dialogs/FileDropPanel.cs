@@ -203,7 +203,7 @@ namespace App.Dialogs
                     else if ( directoryPath != firstDirectoryPath )
                         return false;
 
-                    fileNames.Add( NixBasedPathUtil.GetFileNameWithExtension( path ) );
+                    fileNames.Add( System.IO.Path.GetFileName( path ) );
                     filePaths.Add( path );
                 }
 
