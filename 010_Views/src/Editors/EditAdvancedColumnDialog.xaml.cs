@@ -143,7 +143,7 @@ namespace Editors
             // Compared against the column's committed type, not the previous selection. Returning
             // to that type restores the cached values, and any other type starts from its
             // defaults.
-            if (this.Column.DataTypeName == this.__GetDataTypeName())
+            if (this.___PropsCache != null && this.Column.DataTypeName == this.__GetDataTypeName())
             {
                 //Selecting the original type used in the column, restore original custom values...
                 this.___PersistedProps = this.___PropsCache;
