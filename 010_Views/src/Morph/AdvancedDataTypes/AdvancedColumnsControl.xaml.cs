@@ -229,6 +229,8 @@ namespace Morph.AdvancedDataTypes
 			{
 				// The limited list has no dataset fields to suggest from, so its saved types stay.
 				if (_limitedMode) break;
+				// A missing column gets no new suggestion, so it keeps its saved type.
+				if (item.IsMissing) continue;
 
 				item.DataTypeName = string.Empty;
 				item.IsUnknown = false;

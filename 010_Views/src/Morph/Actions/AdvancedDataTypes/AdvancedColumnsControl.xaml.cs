@@ -229,6 +229,8 @@ namespace Morph.Actions.AdvancedDataTypes
             {
                 // The limited list has no dataset fields to suggest from, so its saved types stay.
                 if (_limitedMode) break;
+                // A missing column gets no new suggestion, so it keeps its saved type.
+                if (n.IsMissing) continue;
 
                 // Clearing the type and the unknown flag lets SetDefaultDataType suggest a fresh
                 // type; custom items keep IsCustom and are not re-suggested.
