@@ -131,13 +131,13 @@ namespace Views
         }
 
         /// <summary>
-        /// Mouse position is taken relative to this window, not the screen, so the result depends
-        /// on where the window currently is.
+        /// Mouse position is taken relative to this window and converted to screen coordinates.
         /// </summary>
         public void PlaceAtMouse()
         {
-            Top = Mouse.GetPosition(null).Y;
-            Left = Mouse.GetPosition(null).X;
+            var screenPosition = PointToScreen(Mouse.GetPosition(this));
+            Top = screenPosition.Y;
+            Left = screenPosition.X;
         }
 
         public void RefreshSearchOptions(ref ActionSearchService.SearchOptions options)
