@@ -172,6 +172,11 @@ namespace Editors
 				return false;
 			}
 
+			if (this.GetRules() == null)
+			{
+				return true;
+			}
+
 			foreach (Rule rule in this.GetRules())
 			{
 				if (string.IsNullOrWhiteSpace(rule.If))
