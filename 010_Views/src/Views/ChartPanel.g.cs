@@ -131,7 +131,7 @@ namespace Views {
         }
 
         private void seriesWorkArea_Click(object sender, System.Windows.RoutedEventArgs args) {
-            this.GetPresenter().WorkArea.oqk(((Morph.CSContracts.Charting.Series)(this.GetPresenter().GetSelectedObject())));
+            this.GetPresenter().WorkArea.oqk(((Morph.CSContracts.Charting.Series)(this.seriesTree.cpo())));
         }
 
         private void sortCategoriesAscending_Click(object sender, System.Windows.RoutedEventArgs args) {
