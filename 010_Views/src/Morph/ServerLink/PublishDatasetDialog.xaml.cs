@@ -166,9 +166,9 @@ namespace Morph.ServerLink
 
             try
             {
-                // A blank name uses TableName as it stands, without adding the extension. A typed
+                // A blank name uses TableName with the extension added. A typed
                 // name is trimmed and gets the extension.
-                var filename = String.IsNullOrWhiteSpace(txtName.Text) ? TableName : $"{txtName.Text.Trim()}{Constants.DataSetDef}";
+                var filename = String.IsNullOrWhiteSpace(txtName.Text) ? $"{TableName}{Constants.DataSetDef}" : $"{txtName.Text.Trim()}{Constants.DataSetDef}";
                 var currentFolder = ctlFileSelector.SelectedFile != null ? ctlFileSelector.SelectedFile.Path : ctlFileSelector.SelectedFolder.FullPath;
                 var path = FileBrowserItem.CombinePath(currentFolder, filename, ctlFileSelector.PathSeparator, false);
                 // Publishing over the selected file itself asks the replace question and skips the
