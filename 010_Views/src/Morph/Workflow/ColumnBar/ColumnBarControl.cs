@@ -52,7 +52,8 @@ namespace Morph.Workflow.ColumnBar
             UseLayoutRounding = false;
 
             // ColumnFormatTable is a type here, so this registration is static and holds a
-            // delegate to this instance. control_Unloaded removes it again.
+            // delegate to this instance. control_Unloaded removes it again, and the next Loaded
+            // adds it back.
             ColumnFormatTable.AddFormatChangedListener(columnFormatComboBox_FormatChanged);
             SetAvailabilityOfControls();
         }
@@ -60,6 +61,14 @@ namespace Morph.Workflow.ColumnBar
         private void control_Unloaded(object sender, RoutedEventArgs e)
         {
             ColumnFormatTable.RemoveFormatChangedListener(columnFormatComboBox_FormatChanged);
+            Loaded -= control_Reloaded;
+            Loaded += control_Reloaded;
+        }
+
+        private void control_Reloaded(object sender, RoutedEventArgs e)
+        {
+            Loaded -= control_Reloaded;
+            ColumnFormatTable.AddFormatChangedListener(columnFormatComboBox_FormatChanged);
         }
 
         #endregion
