@@ -37,6 +37,8 @@ namespace Morph.Controls.ColumnBar
             // removed on Unloaded or the static list keeps this control alive.
             ColumnFormatComboBox.AddColumnsChanged(columnFormatComboBox_FormatChanged);
             Unloaded += (s, e) => { ColumnFormatComboBox.RemoveColumnsChanged(columnFormatComboBox_FormatChanged); };
+            // Added again when the control is loaded anew; removing first keeps one registration.
+            Loaded += (s, e) => { ColumnFormatComboBox.RemoveColumnsChanged(columnFormatComboBox_FormatChanged); ColumnFormatComboBox.AddColumnsChanged(columnFormatComboBox_FormatChanged); };
 
             // Runs before any Update call, so the bar starts out in the no-table state with only
             // tbNoColumns visible.
