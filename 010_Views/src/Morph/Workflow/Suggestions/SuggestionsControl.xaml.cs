@@ -49,6 +49,7 @@ namespace Morph.Workflow.Suggestions
       // switching either one re-reads the field.
       if (_columnName == columnName && _mds == action.FirstOutput) return;
 
+      Cancel();
       _mds = action.FirstOutput;
       _columnName = columnName;
       _field = null;
@@ -108,7 +109,7 @@ namespace Morph.Workflow.Suggestions
       // Cancels any run still in progress before resetting, so an old worker's token is cancelled
       // and its progress calls stop reaching the bar.
       Cancel();
-      _analysisState = AnalysisState.Started;
+      _analysisState = _field != null ? AnalysisState.Started : AnalysisState.Complete;
       _hasSuggestions = false;
       _progress = 0;
       ctlProgress.Value = 0;
@@ -171,7 +172,10 @@ namespace Morph.Workflow.Suggestions
       var args = (Tuple<Field, CancellationTokenSource>)e.Argument!;
       var field = args.Item1;
       // Runs on a worker thread; results come back through the column, not a return value.
-      SuggestionRunner.GetSuggestions(field, args.Item2.Token, UpdateProgress);
+      SuggestionRunner.GetSuggestions(field, args.Item2.Token, () =>
+      {
+        if (!args.Item2.IsCancellationRequested) UpdateProgress();
+      });
 
       SuggestionBase[]? suggestions = null;
       if (field.Column.Suggestions != FSharpOption<SuggestionBase[]>.None)
@@ -179,8 +183,8 @@ namespace Morph.Workflow.Suggestions
         suggestions = field.Column.Suggestions.Value!;
       }
 
-      // The result is read once the worker reports completion, which marks the run complete even
-      // if it was cancelled mid-run.
+      // The result is read once the worker reports completion, which marks the run complete
+      // unless it was stopped or replaced.
       e.Result = suggestions;
     }
 
@@ -189,7 +193,8 @@ namespace Morph.Workflow.Suggestions
     /// </summary>
     private void worker_RunWorkerCompleted(object? sender, RunWorkerCompletedEventArgs e)
     {
-      if (!ReferenceEquals(sender, _worker))
+      // A worker that was stopped or replaced no longer owns the shown state.
+      if (!ReferenceEquals(sender, _worker) || _analysisState != AnalysisState.Started)
         return;
 
       if (e.Error == null)
