@@ -46,6 +46,7 @@ namespace Morph.FilterProfileColumn
             if (_columnName == columnName && ReferenceEquals(_mds, action.FirstOutput) ) // ReferenceEquals as we don't have common IEquatable<MetaDataset>
                 return;
 
+            CancelAsync();
             _mds = action.FirstOutput;
             _columnName = columnName;
             
@@ -96,7 +97,7 @@ namespace Morph.FilterProfileColumn
             CancelAsync();
 
             // Initialize state and UI
-            _analysisState = AnalysisState.Started;
+            _analysisState = _field != null ? AnalysisState.Started : AnalysisState.Complete;
             _hasSuggestions = false;
             _progress = 0;
             ctlProgress.Value = 0;
@@ -152,7 +153,10 @@ namespace Morph.FilterProfileColumn
         {
             var args = (Tuple<Field, CancellationTokenSource>)e.Argument!;
             var field = args.Item1;
-            SuggestionManager.Analyze(field, args.Item2.Token, UpdateProgress);
+            SuggestionManager.Analyze(field, args.Item2.Token, () =>
+            {
+                if (!args.Item2.IsCancellationRequested) UpdateProgress();
+            });
 
             SuggestionBase[]? suggestions = null;
             if (field.Column.Suggestions != FSharpOption<SuggestionBase[]>.None)
@@ -169,7 +173,8 @@ namespace Morph.FilterProfileColumn
         /// </summary>
         private void worker_RunWorkerCompleted(object? sender, RunWorkerCompletedEventArgs e)
         {
-            if (!ReferenceEquals(sender, _worker))
+            // A worker that was stopped or replaced no longer owns the shown state.
+            if (!ReferenceEquals(sender, _worker) || _analysisState != AnalysisState.Started)
                 return;
 
             if (e.Error == null)
