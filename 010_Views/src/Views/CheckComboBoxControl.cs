@@ -120,7 +120,7 @@ namespace Views
                     $"{EnumUtil.GetEnumDescription(Aggregation.Avg)}:\t{(_columnProfile.NumAvg.HasValue ? ContractsUtil.FormatNumber(_columnProfile.NumAvg.Value, format, null) : ResourceStrings.Get(-1197707972))}"
                 };
                
-                var text = texts[(int)GetSelectedKind()];
+                var text = texts[Math.Max(0, (int)GetSelectedKind())];
                 _lblContent.Text = text;
                 // Items are rebuilt only when a new profile arrives; a plain selection change
                 // keeps the list and only updates the label.
