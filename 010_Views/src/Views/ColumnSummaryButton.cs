@@ -84,7 +84,7 @@ internal sealed class ColumnSummaryButton: ToggleButton
                 $"{EnumUtil.GetEnumDescription(AggregateKind.Avg)}{Get(-1438996198)}{(profile.NumAvg.HasValue ? ContractsUtil.FormatNumber(profile.NumAvg.Value, format) : Get(-1439015469))}"];
             // Indexes by enum value, so the array order must match AggregateKind: Sum, Min, Max,
             // Avg at 0 to 3.
-            string text = summaries[(int)GetSelectedAggregate()];
+            string text = summaries[System.Math.Max(0, (int)GetSelectedAggregate())];
             label.Text = text;
             // Item texts are rebuilt only when the profile changes; a plain selection change just
             // updates the label.
