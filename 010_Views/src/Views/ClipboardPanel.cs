@@ -215,7 +215,7 @@ namespace Views
 					UpdateListBox();
 					clipboardLines.CollectionChanged += ItemsCollection_CollectionChanged;
 					OnItemsUpdated(EventArgs.Empty);
-					if (items.Count > MaxItems)
+					if (dataset.Length - (hasUnspecifiedAutoColumnHeaders ? 0 : 1) > MaxItems)
 						MessageBoxUtil.InformationMessageBox(string.Format(StringTable.GetString(-891061954), MaxItems));
 					return;
 				}
