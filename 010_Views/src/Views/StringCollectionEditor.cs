@@ -385,7 +385,7 @@ namespace Views
                     this.OnListChanged(EventArgs.Empty);
 
                     // Let the users know that we have hit the import cap.
-                    if (theStrings.Count > ImportCap)
+                    if (dataset.Length - (firstRowIsData ? 0 : 1) > ImportCap)
                         MessageBoxUtil.InformationMessageBox(
                         string.Format(ResourceStrings.Lookup(1419648090),
                             ImportCap), null, null);
