@@ -259,9 +259,8 @@ namespace Views
             else
             {
                 this.parameterType.SelectedIndex = 0;  // Default to static
-                // The picker input (timePicker) is not in this list, so it keeps whatever
-                // visibility it had before.
-                WpfUtil.SetVisibility(false, this.textBox, this.comboBox, this.dateTimePicker, this.datePicker);  // Hides all
+                // Every editor, including the picker input (timePicker), is hidden.
+                WpfUtil.SetVisibility(false, this.textBox, this.comboBox, this.dateTimePicker, this.timePicker, this.datePicker);  // Hides all
             }
         }
 
