@@ -59,7 +59,7 @@ namespace App.Views
 
         void HandleNew(object sender, RoutedEventArgs e)
         {
-            // Stops only when the user chose to save and saving did not succeed.
+            // Stops when the user cancels, or chose to save and saving did not succeed.
             if (!this.PromtUserForLinksToBeSaved())
             {
                 return;
@@ -154,8 +154,8 @@ namespace App.Views
                 return true;
             }
 
-            // Yes saves and No restores the panel from the link. Cancel (null) also continues,
-            // without saving.
+            // Yes saves and No restores the panel from the link. Cancel (null) stops, without
+            // saving.
             bool? answer = ErrorReporter.AskYesNoCancel("Do you want to save the current link?", this);
             if (answer is true)
             {
@@ -168,7 +168,7 @@ namespace App.Views
             }
             else
             {
-                return true;
+                return false;
             }
         }
 
