@@ -92,14 +92,14 @@ namespace Views
             _nonIntegerItem = ControlFactory.CreateMenuItem("Non-Number Non-Integers", OnIntegerFilterClick, null, null, null);
             _dateItem = ControlFactory.CreateMenuItem("Non-Numeric Dates", OnDateFilterClick, null, null, null);
             // Each expression filter embeds the column name directly into the expression text.
-            _dateTimeItem = ControlFactory.CreateMenuItem("Non-Numeric Datetimes", (sender, e) => ActionAccelerator.AddExpressionFilterAction($"IsProperDateTime({ColumnName})"), null, null, null);
+            _dateTimeItem = ControlFactory.CreateMenuItem("Non-Numeric Datetimes", (sender, e) => ActionAccelerator.AddExpressionFilterAction($"IsProperDateTime([{ColumnName}])"), null, null, null);
             // The negated items follow the separator in the same order as the positive ones above
             // it.
             _notNumberItem = ControlFactory.CreateMenuItem("Filter Current Data To Non-Non-Number Data", OnNotNumberFilterClick, null, null, null);
             _notIntegerItem = ControlFactory.CreateMenuItem("Non-Integer Numbers", OnNotIntegerFilterClick, null, null, null);
-            _notNonIntegerItem = ControlFactory.CreateMenuItem("Non-Integer Numbers", (sender, e) => ActionAccelerator.AddExpressionFilterAction($"!IsProperInt({ColumnName})"), null, null, null);
+            _notNonIntegerItem = ControlFactory.CreateMenuItem("Non-Integer Numbers", (sender, e) => ActionAccelerator.AddExpressionFilterAction($"!IsProperInt([{ColumnName}])"), null, null, null);
             _notDateItem = ControlFactory.CreateMenuItem("Numeric Non-Dates", OnNotDateFilterClick, null, null, null);
-            _notDateTimeItem = ControlFactory.CreateMenuItem("Numeric Non-Datetimes", (sender, e) => ActionAccelerator.AddExpressionFilterAction($"!IsProperDateTime({ColumnName})"), null, null, null);
+            _notDateTimeItem = ControlFactory.CreateMenuItem("Numeric Non-Datetimes", (sender, e) => ActionAccelerator.AddExpressionFilterAction($"!IsProperDateTime([{ColumnName}])"), null, null, null);
             cm.Items.Add(_numberItem);
             cm.Items.Add(_integerItem);
             cm.Items.Add(_nonIntegerItem);
@@ -119,12 +119,12 @@ namespace Views
 
         private void OnIntegerFilterClick(object sender, RoutedEventArgs e)
         {
-            ActionAccelerator.AddExpressionFilterAction($"IsProperInt({ColumnName})");
+            ActionAccelerator.AddExpressionFilterAction($"IsProperInt([{ColumnName}])");
         }
 
         private void OnDateFilterClick(object sender, RoutedEventArgs e)
         {
-            ActionAccelerator.AddExpressionFilterAction($"IsDate({ColumnName})");
+            ActionAccelerator.AddExpressionFilterAction($"IsDate([{ColumnName}])");
         }
 
         private void OnNotNumberFilterClick(object sender, RoutedEventArgs e)
@@ -136,12 +136,12 @@ namespace Views
 
         private void OnNotIntegerFilterClick(object sender, RoutedEventArgs e)
         {
-            ActionAccelerator.AddExpressionFilterAction($"!IsProperInt({ColumnName})");
+            ActionAccelerator.AddExpressionFilterAction($"!IsProperInt([{ColumnName}])");
         }
 
         private void OnNotDateFilterClick(object sender, RoutedEventArgs e)
         {
-            ActionAccelerator.AddExpressionFilterAction($"!IsDate({ColumnName})");
+            ActionAccelerator.AddExpressionFilterAction($"!IsDate([{ColumnName}])");
         }
 
         #endregion Private Methods
