@@ -183,10 +183,11 @@ namespace Views
                     dispatcher = null;
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
                 dataReader = null;
                 dispatcher = null;
+                ReportException(ex);
             }
             // The results and the table tree are reset for every connector change, including a
             // change to null.

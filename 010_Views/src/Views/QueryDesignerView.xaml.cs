@@ -188,10 +188,11 @@ namespace Views
           drd = null;
         }
       }
-      catch (Exception)
+      catch (Exception ex)
       {
         dr = null;
         drd = null;
+        this.ReportStatus(ex.Message);
       }
 
       this.resultsGrid.ClearResultsWithMessage(true, true);
