@@ -3,6 +3,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Morph.CSContracts.Logging;
 using Morph.CSContracts.ServerLink;
+using Morph.CSContracts.Util;
 using Morph.Server.Sdk.Model;
 
 namespace Morph.DataDrivers.MorphServer;
@@ -56,7 +57,7 @@ public class InMemoryPersistentSessionRepository : IPersistentSessionRepository 
 		// The session is passed with the identifier it was stored under, and the call waits for completion.
 		var session = _session;
 		var serverIdentifier = _serverIdentifier;
-		Task.Run(() => repository.PersistSessionAsync(session, serverIdentifier, CancellationToken.None)).GetAwaiter().GetResult();
+		TaskUtil.RunSync(() => repository.PersistSessionAsync(session, serverIdentifier, CancellationToken.None));
 	}
 
 	#endregion // Public Methods
