@@ -166,7 +166,7 @@ namespace Morph.DataDrivers.Text
                 Options.MaxLines - rowsAlreadyImported : 0);
             if (Options.MaxLines > 0 && maxLines == 0)
             {
-                List<string> columnNames = Options.FirstLineContainsHeaders ? GetColumnNamesFromFirstLine() : GetColumnNamesFromSchema();
+                List<string> columnNames = GetColumnNames();
                 using (var protoColumnsFactory = Common.ProtoDataset.BufferedProtoColumnsFactory.CreateWithDefaultProcessor())
                 {
                     var protoColumns = protoColumnsFactory.CreateProtoColumns(columnNames);
