@@ -193,8 +193,8 @@ internal partial class PreferencesDialog : DialogWindowBase
             CollectTraceLog = Preferences.GetShowTotals();
             AutoCalculateFullDatasetInsights = Preferences.GetShowEmptyCells();
             ThirdPartyServicesConsentGiven = Global.Configuration.ThirdPartyServicesConsentGiven;
-            // If loading fails before this line, the copy stays null, and both the security
-            // settings button and Apply would then work with null.
+            // If loading fails before this line, the copy stays null; the dialog is then closed,
+            // so neither the security settings button nor Apply works with it.
             _sslManagerConfiguration = ToSslSettings(Global.Configuration.SslManagerConfiguration);
         }
         catch (Exception ex)
