@@ -179,7 +179,7 @@ namespace Editors
 				// The loading panel is hidden unless a newer load is running.
 				if (loadingCancellation.IsCancellationRequested)
 				{
-					WpfUtil.SetVisibility(false, new UIElement[] { LoadingPanel });
+					HideLoading();
 				}
 			}
 			finally
