@@ -181,8 +181,10 @@ namespace App.Views
 
         private void UpdateButtonState()
         {
-            // Add is enabled whatever the number of items in the list.
-            addButton.IsEnabled = true;
+            // Add stays enabled whatever the number of items. clearButton opens the order dialog
+            // (as the Reorder button of WebRequestHeaderCollectionControl), which needs at least
+            // two headers.
+            clearButton.IsEnabled = headersList.Items.Count > 1;
         }
 
         public WebRequestHeaderCollection GetHeaders()
