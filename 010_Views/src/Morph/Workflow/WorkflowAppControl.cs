@@ -223,7 +223,7 @@ namespace Morph.Workflow
   private void control_Unloaded(object sender, RoutedEventArgs e)
   {
    // The handler is removed with a new delegate. Delegates with the same target and method compare
-   // equal, so this removes the one added in control_Loaded.
+   // equal, so this removes the one added in control_Loaded or control_Reloaded.
    ServerLinkManager.RemoveConnectionStateChanged(new EventHandler(serverLinkManager_StatusChanged));
    ServerLinkManager.RemoveSelectedSpaceChanged(serverLinkManager_SelectedSpaceNameChanged);
    ServerLinkManager.RemoveServerLinksChanged(serverLinkManager_ConfigurationChanged);
