@@ -148,7 +148,7 @@ internal sealed class ReportPagesView : ReorderableTabControl
 
     private void Designer_ObjectLocationSizeChanged(object sender, ObjectEventArgs e)
     {
-        _objectLocationSizeChanged?.Invoke(this, e);
+        OnObjectLocationSizeChanged(e.Object);
     }
 
     /// <summary>
