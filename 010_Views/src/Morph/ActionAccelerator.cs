@@ -160,13 +160,13 @@ namespace Morph
                     action.Columns.Add(new NameExpressionPair(sanitizedColumnName));
             }
 
-            // The insert anchor is the last selected column. The new columns go right after it,
-            // also when it is the last column of the current output.
+            // The insert anchor is the last selected column. When that is also the last column of
+            // the current output, the new columns go to the end; otherwise they go right after it.
             var afterColumn = columnNames[columnNames.Count - 1];
             // The length check keeps the last-field lookup from indexing an empty field array.
             if (ActiveAction.IsOutputValid && ActiveAction.FirstOutput.Dataset.Fields.Length > 0 &&
                 ActiveAction.FirstOutput.Dataset.Fields[ActiveAction.FirstOutput.Dataset.Fields.Length - 1].Name == afterColumn) // if afterColumn is the last column in the dataset
-                action.InsertPosition = new ColumnPositionRule(false) { Position = ColumnPosition.After, AfterColumnName = afterColumn }; // add new columns after the last column
+                action.InsertPosition = new ColumnPositionRule(false) { Position = ColumnPosition.Rightmost }; // add new columns at the end
             else
                 action.InsertPosition = new ColumnPositionRule(false) { Position = ColumnPosition.After, AfterColumnName = afterColumn }; // add new columns after the specified column
 
