@@ -57,7 +57,7 @@ internal abstract class VerifyActionPanelBase : UserControl
     {
         // Watches only the current Content, so a Content that is swapped later is not tracked
         // until this is called again.
-        watcher?.Detach();
+        StopContentHost();
         watcher = new AppControlWatcher(new object[] { Content }, onChanged, Array.Empty<string>());
         watcher.Attach();
     }
