@@ -144,15 +144,8 @@ namespace Views
             }
 
             CancellationTokenSource cts = _cancellationTokenSource = new ();
-            CatalogItem item;
-            try
-            {
-                item = await CatalogOperations.GetItemWithCallbacksAsync(_targetDefinition.ItemId.Value, null, null, null, cts);
-            }
-            catch (OperationCanceledException)
-            {
-                return;
-            }
+            // GetItemWithCallbacksAsync ends a cancelled call with null, so only the source is checked.
+            CatalogItem item = await CatalogOperations.GetItemWithCallbacksAsync(_targetDefinition.ItemId.Value, null, null, null, cts);
             if (cts.IsCancellationRequested)
             {
                 return;
