@@ -384,8 +384,9 @@ namespace Views
                     this.stringCollection.CollectionChanged += this.StringCollection_CollectionChanged;
                     this.OnListChanged(EventArgs.Empty);
 
-                    // Let the users know that we have hit the import cap.
-                    if (dataset.Length - (firstRowIsData ? 0 : 1) > ImportCap)
+                    // Let the users know that we have hit the import cap. The loop above stops at
+                    // ImportCap rows, header included, so rows were left out when there are more.
+                    if (dataset.Length > ImportCap)
                         MessageBoxUtil.InformationMessageBox(
                         string.Format(ResourceStrings.Lookup(1419648090),
                             ImportCap), null, null);
