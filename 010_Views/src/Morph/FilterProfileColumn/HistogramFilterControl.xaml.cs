@@ -152,7 +152,7 @@ namespace Morph.FilterProfileColumn {
                 // The histogram is computed off the UI thread, and the token is passed to both
                 // Task.Run and GetHistogram. A cancelled run throws OperationCanceledException,
                 // which is swallowed below.
-                var hg = await Task.Run(() => fld.GetHistogram(this.ctlHistogram.NumBins, _cts.Token), _cts.Token);
+                var hg = await Task.Run(() => fld.GetHistogram(this.ctlHistogram.NumBins, cts.Token), cts.Token);
 
                 // An empty or null bin list means the column could not be binned, and the message
                 // explains why.

@@ -122,7 +122,7 @@ namespace Morph.Workflow.FilterProfileColumn
                         SetParentWindowCursor(Cursors.Wait);
                         // Runs off the UI thread. The token is passed to both Task.Run and
                         // GetHistogram, so a cancelled request either never starts or stops early.
-                        var histogram = await Task.Run(() => field.Value.GetHistogram(ctlHistogram.GetStepWidth(), _cts.Token), _cts.Token);
+                        var histogram = await Task.Run(() => field.Value.GetHistogram(ctlHistogram.GetStepWidth(), cts.Token), cts.Token);
 
                         var hasBins = !histogram.Bins.IsListNullOrEmpty();
                         if (!hasBins)
