@@ -16,7 +16,7 @@ namespace Views
   /// </summary>
   internal sealed class CommandParameterEditor : UserControl
   {
-    static readonly string TextTypeText = Localizer.Localize("Unknown");
+    static readonly string TextTypeText = Localizer.Localize("Text");
     static readonly string VariableTypeText = Localizer.Localize("Variable");
     static readonly string ArrayTypeText = Localizer.Localize("Array");
 
