@@ -41,9 +41,8 @@ namespace Views
         public int FrameRate
         {
             get { return frameRate; }
-            // Also reloads, so when ImagePath is still empty a resource path with no file name is
-            // decoded.
-            set { frameRate = value; LoadImages(); }
+            // Also reloads, but only once ImagePath has been set.
+            set { frameRate = value; if (!String.IsNullOrEmpty(imagePath)) LoadImages(); }
         }
 
         public CirclingProgressIndicator()
@@ -184,6 +183,8 @@ namespace Views
 
         void EditParameter()
         {
+            if (Parameter == null)
+                return;
             // display a Dialog to input an Expression for this Parameter
             var newExpression = SimpleControlCreator.EditExpression(Parameter.Value, null, GetParameters(), ExpressionContext.EditParameters);
 
@@ -195,6 +196,7 @@ namespace Views
                 // All parameters are evaluated again after the edit, because other expressions may
                 // depend on this one.
                 Morph.Engine.Parameters.Evaluate(Morph.Engine.EvaluationContext.GlobalExpressionContext(AppServices.GetDefault()));
+                SetCurrentParameter(Parameter);
 
                 // ValueChanged is raised only after evaluation, so handlers see up-to-date values.
                 OnValueChanged(EventArgs.Empty);
