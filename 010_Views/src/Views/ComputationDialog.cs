@@ -14,6 +14,7 @@ namespace Views
         /// </summary>
         private string replacedComputationId = string.Empty;
         private bool editMode;
+        private bool preparingInputs;
         /// <summary>
         /// Preset name/value pairs applied to the fetched parameters before the form is shown;
         /// every key must match exactly one parameter name or the dialog switches to the error
@@ -219,10 +220,9 @@ namespace Views
             Morph.Wpf.Common.Utils.WpfUtil.SetVisibility(viewState == ComputationDialog.ViewState.Overview, new System.Windows.UIElement[]{parameterPanel});
             Morph.Wpf.Common.Utils.WpfUtil.SetVisibility(viewState == ComputationDialog.ViewState.Parameters, new System.Windows.UIElement[]{parametersGrid});
             Morph.Wpf.Common.Utils.WpfUtil.SetVisibility(viewState == ComputationDialog.ViewState.Error, new System.Windows.UIElement[]{errorPanel});
-            // The result grid is shared by Computing, Success and Canceled; Failed keeps it hidden
-            // and relies on resultTabs, which lives inside it, so failed details only show if that
-            // grid is visible by other means.
-            Morph.Wpf.Common.Utils.WpfUtil.SetVisibility(Morph.CSContracts.Util.HelperUtil.IsOneOf((object)viewState, new object[]{ComputationDialog.ViewState.Computing, ComputationDialog.ViewState.Success, ComputationDialog.ViewState.Canceled}), new System.Windows.UIElement[]{resultGrid});
+            // The result grid is shared by Computing, Success, Failed and Canceled; Failed shows
+            // resultTabs, which lives inside it, for the failed details.
+            Morph.Wpf.Common.Utils.WpfUtil.SetVisibility(Morph.CSContracts.Util.HelperUtil.IsOneOf((object)viewState, new object[]{ComputationDialog.ViewState.Computing, ComputationDialog.ViewState.Success, ComputationDialog.ViewState.Failed, ComputationDialog.ViewState.Canceled}), new System.Windows.UIElement[]{resultGrid});
             Morph.Wpf.Common.Utils.WpfUtil.SetVisibility(viewState == ComputationDialog.ViewState.Computing, new System.Windows.UIElement[]{computingPanel});
             // The auto-open toggle is hidden for replacements because those open their result
             // regardless of it.
@@ -350,13 +350,14 @@ namespace Views
         }
         /// <summary>
         /// values and parameters are both null when an item has no inputs. The statusLabel is
-        /// disabled for the whole run and re-enabled in finally, so a double click cannot start
-        /// twice; a Computing state also returns early.
+        /// disabled and a flag is held for the whole run, both reset in finally, so a double click
+        /// cannot start twice; a Computing state also returns early.
         /// </summary>
         protected async System.Threading.Tasks.Task PrepareInputsAsync(System.Collections.Generic.KeyValuePair<string, string>[] values, Morph.CSContracts.Parameters.ParameterCollection parameters) {
-            if (GetViewState() == ComputationDialog.ViewState.Computing) {
+            if (GetViewState() == ComputationDialog.ViewState.Computing || preparingInputs) {
                 return;
             }
+            preparingInputs = true;
             try {
                 try {
                     Morph.Wpf.Common.Utils.WpfUtil.EnableControls(false, new System.Windows.UIElement[]{statusLabel});
@@ -442,9 +443,12 @@ namespace Views
                                     if (slot.MaxFileSizeKB.HasValue && fileSizeKb > slot.MaxFileSizeKB.Value) {
                                         throw new System.Exception(ResourceStrings.ResolveString(548651295) + uploadFileInfo.FullName + ResourceStrings.ResolveString(548651283) + slot.MaxFileSizeKB + ResourceStrings.ResolveString(548651305));
                                     }
-                                    Microsoft.FSharp.Core.FSharpResult<Morph.DataDrivers.ExtendedMorphSdk.Model.UploadedFile, System.Exception> op = await connection.ApiClient.FileUploadAddFileAsync(connection.ApiSession, ServerLinkManager.GetSelectedServerLink().SelectedSpaceName, fileUploadContext.Id, slot.Id, uploadFileStream, uploadFileInfo.FullName, System.Threading.CancellationToken.None);
-                                    // Reads ResultValue without checking IsError, and the
-                                    // collected list is not used after the loop.
+                                    Microsoft.FSharp.Core.FSharpResult<Morph.DataDrivers.ExtendedMorphSdk.Model.UploadedFile, System.Exception> op = await connection.ApiClient.FileUploadAddFileAsync(connection.ApiSession, ServerLinkManager.GetSelectedServerLink().SelectedSpaceName, fileUploadContext.Id, slot.Id, uploadFileStream, System.IO.Path.GetFileName(uploadFileInfo.FullName), System.Threading.CancellationToken.None);
+                                    // A failed upload aborts the start; the collected list is
+                                    // not used after the loop.
+                                    if (op.IsError) {
+                                        throw op.ErrorValue;
+                                    }
                                     uploadedFiles.Add(op.ResultValue);
                                 }
                             }
@@ -469,6 +473,7 @@ namespace Views
                     ShowError(ex);
                 }
             } finally {
+                preparingInputs = false;
                 Morph.Wpf.Common.Utils.WpfUtil.EnableControls(true, new System.Windows.UIElement[]{statusLabel});
             }
         }
