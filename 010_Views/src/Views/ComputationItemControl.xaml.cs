@@ -40,6 +40,14 @@ namespace Views
             // or Running states. It must exist before SetComputation and UpdateStatusDisplay,
             // which call Stop or Start on it.
             timer = ControlFactory.CreateTimer(500, false, timer_OnTick);
+            Unloaded += (s, e) => timer.Stop();
+            Loaded += (s, e) =>
+            {
+                if (GetComputationAreaState() == AreaState.Running && !timer.IsEnabled)
+                {
+                    timer.Start();
+                }
+            };
             SetComputation(computation);
             // PrepareControls reads the event source, so the computation has to be set first.
             // UpdateStatusDisplay runs last because it sets the area state, which repaints the
@@ -266,6 +274,7 @@ namespace Views
 
         private void WarningIcon_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
+            e.Handled = true;
             OpenComputationParameters();
         }
 
