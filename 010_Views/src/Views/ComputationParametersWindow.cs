@@ -31,6 +31,7 @@ namespace Views {
         private string causalityId = Guid.NewGuid().ToString();
         private string replacedComputationId = string.Empty;
         private string projectPath = string.Empty;
+        private bool starting;
 
         public ComputationParametersWindow() {
             InitializeComponent();
@@ -177,7 +178,9 @@ namespace Views {
                 fileNameText.Text = project.FileNameWithExtension;
                 folderText.Text = project.FolderPath;
                 LoadParameters();
-                SetState(ComputationState.Parameters);
+                if (state != ComputationState.Error) {
+                    SetState(ComputationState.Parameters);
+                }
             } catch (Exception ex) {
                 ShowError(ex);
             }
@@ -252,9 +255,10 @@ namespace Views {
         protected async Task StartComputationAsync(KeyValuePair<string, string>[] values, ParameterCollection parameters) {
             // This guards against a second start while one is running, for example a double click
             // racing Ctrl+Enter.
-            if (GetState() == ComputationState.Computing) {
+            if (GetState() == ComputationState.Computing || starting) {
                 return;
             }
+            starting = true;
             try {
                 try {
                     // The run button is disabled for the duration of the start request. The
@@ -281,6 +285,7 @@ namespace Views {
                     ShowError(ex);
                 }
             } finally {
+                starting = false;
                 WpfUtil.EnableControls(true, new UIElement[] { runLabel });
             }
         }
@@ -343,7 +348,7 @@ namespace Views {
                 parametersView.LoadEntries(GetComputation().Parameters);
                 failedParametersView.LoadEntries(GetComputation().Parameters);
                 failureTabs.SelectedItem = errorsTab;
-            } else if (GetComputation().State is LocalSuccessComputationState) {
+            } else if (GetComputation().State is LocalSuccessComputationState || GetComputation().State is EmptySuccessComputationState) {
                 SetState(ComputationState.Success);
             } else if (GetComputation().State is StartingComputationState || GetComputation().State is RunningComputationState) {
                 SetState(ComputationState.Computing);
