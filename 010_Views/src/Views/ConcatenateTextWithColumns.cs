@@ -137,9 +137,9 @@ namespace Views
         /// </summary>
         public void ApplyChanges()
         {
-            // Assigns the edited clone itself, so later edits in the list change the settings
-            // directly.
-            this.GetSettings().Columns = this.ConcatenateColumnsList;
+            // Assigns a copy of the edited list, so later edits in the list do not change the
+            // settings until they are applied.
+            this.GetSettings().Columns = this.ConcatenateColumnsList.Clone();
             this.GetSettings().GroupColumns = new global::Morph.CSContracts.StringCollection(this.GroupColumnsByLinear.SelectedItems);
         }
         
