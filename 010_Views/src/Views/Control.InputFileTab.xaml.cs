@@ -76,9 +76,9 @@ internal sealed partial class InputFileSelector
             // added.
             if (inputFileDefinition!.FileNames.Contains(item.FileNameWithExtension, StringComparer.InvariantCultureIgnoreCase))
             {
-                // Remove uses the list's own comparison, so a stored name differing only in case
-                // from the file name may stay in the list.
-                inputFileDefinition.FileNames.Remove(item.FileNameWithExtension);
+                // The stored name is looked up without regard to case, so a name differing only in
+                // case from the file name is removed as well.
+                inputFileDefinition.FileNames.Remove(inputFileDefinition.FileNames.First(n => StringComparer.InvariantCultureIgnoreCase.Equals(n, item.FileNameWithExtension)));
             }
             else
             {
@@ -140,9 +140,8 @@ internal sealed partial class InputFileSelector
 
                 foreach (var fileName in this.GetDefinition()!.FileNames)
                 {
-                    // Lower-cased to match the dictionary keys; this uses the current culture
-                    // while the keys use the invariant one.
-                    if (!dict_FileName_InputFile.ContainsKey(fileName.ToLower()))
+                    // Lower-cased with the invariant culture to match the dictionary keys.
+                    if (!dict_FileName_InputFile.ContainsKey(fileName.ToLowerInvariant()))
                     {
                         targetRegexInputFiles.Add(new InputFileListItem(fileName));
                     }
@@ -242,7 +241,7 @@ internal sealed partial class InputFileSelector
                 var inputFile = inputFiles[i];
                 if (inputFileDefinition!.FileNames.Contains(inputFile.FileNameWithExtension, StringComparer.InvariantCultureIgnoreCase))
                 {
-                    inputFileDefinition.FileNames.Remove(inputFile.FileNameWithExtension);
+                    inputFileDefinition.FileNames.Remove(inputFileDefinition.FileNames.First(n => StringComparer.InvariantCultureIgnoreCase.Equals(n, inputFile.FileNameWithExtension)));
                 }
             }
 
