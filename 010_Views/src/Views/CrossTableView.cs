@@ -407,10 +407,10 @@ internal sealed class CrossTableView : UserControl
                 // The colour count is reused in the decimal variable so the multiplication stays
                 // in decimal arithmetic before truncation to int.
                 value = (decimal)gradientColors.Count;
-                // If maximum equals minimum the division by zero throws. Values outside the range
+                // If maximum equals minimum the first colour is used. Values outside the range
                 // give indexes below zero or at or above the list count, which the next line
                 // clamps to the first or last colour.
-                int value2 = (int)(num / num2 * value);
+                int value2 = (num2 == 0m) ? 0 : (int)(num / num2 * value);
                 NumberUtil.MakeBetween(ref value2, 0, gradientColors.Count - 1);
                 return gradientColors[value2];
             }
