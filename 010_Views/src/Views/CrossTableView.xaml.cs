@@ -624,12 +624,13 @@ namespace Views
                 // A new source is created for every run. CancelUpdate cancels whichever source is
                 // current.
                 _cancellationTokenSource = new CancellationTokenSource();
+                var token = _cancellationTokenSource.Token;
                 // LongRunning asks for a dedicated thread so a slow computation does not hold a
                 // thread-pool worker. The token is passed to StartNew too, so a cancel that comes
                 // before the task starts also ends in OperationCanceledException at the await.
                 CrossTableResult result =
                     await new TaskFactory(_cancellationTokenSource.Token, TaskCreationOptions.LongRunning, TaskContinuationOptions.None, TaskScheduler.Default)
-                        .StartNew(() => CrossTable.Execute(tableConfig, _cancellationTokenSource.Token), _cancellationTokenSource.Token);
+                        .StartNew(() => CrossTable.Execute(tableConfig, token), token);
 
                 var ds = new Dataset(result.Dataset);
                 // The gradient is stored only when the table has a metric. Without a metric there
