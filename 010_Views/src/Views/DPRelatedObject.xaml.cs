@@ -63,8 +63,9 @@ namespace Views
 			if( isrro )
 			{
 				ReportModelObject rmo = (ReportModelObject)GetReportItem( ).GetModelObject( );
-				// Each call appends another inline, so setting an item twice shows both names in
-				// the link.
+				// The link's inlines are replaced on each call, so the link shows only the current
+				// item's name.
+				ObjectLink.Inlines.Clear( );
 				ObjectLink.Inlines.Add( ((Morph.CSContracts.Reporting.ReportObject)rmo).DisplayName );
 				ObjectLink.Tag = rmo;
 			}
