@@ -204,6 +204,8 @@ internal sealed partial class DataConnectorSourcePage : ActionPageBase
             {
                 ErrorReporter.ShowError(s, Window.GetWindow(this));
                 Morph.Global.RecentDataConnectorsManager.Remove(b);
+                RecentList.Items.Remove(b);
+                UpdateControls();
                 return null;
             }
 
