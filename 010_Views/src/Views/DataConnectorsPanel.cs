@@ -74,6 +74,12 @@ namespace Views {
             classFilter.ItemsSource = classes;
             classFilter.SelectedIndex = 0;
             AppContext.GetMainWindow().GetClipboardMonitor().ClipboardChanged += OnClipboardChanged;
+            Loaded += (s, e) => {
+                AppContext.GetMainWindow().GetClipboardMonitor().ClipboardChanged -= OnClipboardChanged;
+                AppContext.GetMainWindow().GetClipboardMonitor().ClipboardChanged += OnClipboardChanged;
+                UpdateControls();
+            };
+            Unloaded += (s, e) => AppContext.GetMainWindow().GetClipboardMonitor().ClipboardChanged -= OnClipboardChanged;
         }
         
         public event System.EventHandler ConnectorsChanged;
