@@ -251,9 +251,9 @@ namespace Views
 
         private void UpdateControls()
         {
-            WpfUtil.EnableControls(HasCheckedConnectors(), new UIElement[] { editButton, deleteContextItem });
-            WpfUtil.EnableControls(IsCurrentConnectorChecked(), new UIElement[] { copyButton, editContextItem });
-            WpfUtil.EnableControls(CanCopy(), new UIElement[] { deleteButton, copyContextItem });
+            WpfUtil.EnableControls(HasCheckedConnectors(), new UIElement[] { deleteButton, deleteContextItem });
+            WpfUtil.EnableControls(IsCurrentConnectorChecked(), new UIElement[] { editButton, editContextItem });
+            WpfUtil.EnableControls(CanCopy(), new UIElement[] { copyButton, copyContextItem });
             WpfUtil.EnableControls(CanPaste(), new UIElement[] { pasteButton, pasteMenuItem });
             WpfUtil.EnableControls(CanRefresh(), new UIElement[] { refreshButton, refreshMenuItem });
         }
