@@ -610,7 +610,12 @@ namespace Views
                 QueryBuilderItem item = GetSelectedItem();
                 if (item != null)
                 {
-                    queryBuilder.MoveToTop(item);
+                    int index = queryGrid.GetSelectedColumn();
+                    QueryBuilderItem target = index > 0 ? queryGrid.GetColumns()[index - 1].Tag as QueryBuilderItem : null;
+                    if (target != null)
+                    {
+                        queryBuilder.MoveBefore(item, target);
+                    }
                     OnChanged(EventArgs.Empty);
                 }
             }
@@ -627,7 +632,19 @@ namespace Views
                 QueryBuilderItem item = GetSelectedItem();
                 if (item != null)
                 {
-                    queryBuilder.MoveToBottom(item);
+                    int index = queryGrid.GetSelectedColumn();
+                    if (index + 2 >= queryGrid.GetColumns().Count)
+                    {
+                        queryBuilder.MoveToBottom(item);
+                    }
+                    else
+                    {
+                        QueryBuilderItem target = queryGrid.GetColumns()[index + 2].Tag as QueryBuilderItem;
+                        if (target != null)
+                        {
+                            queryBuilder.MoveBefore(item, target);
+                        }
+                    }
                     OnChanged(EventArgs.Empty);
                 }
             }
