@@ -137,14 +137,20 @@ namespace Views
         }
 
         /// <summary>
-        /// Only the first six handlers attached in AddItem are detached here; the filter, columns
-        /// and parameters handlers stay on the tab.
+        /// All handlers attached in AddItem are detached here, including the filter, columns
+        /// and parameters handlers.
         /// </summary>
         public override void CloseSelectedTab()
         {
             // Handlers are detached before the base class closes the tab, while it is still
             // the selected item.
             this.DetachSelectedHandlers();
+            if (this.SelectedItem is AnalysisTab item)
+            {
+                item.RemoveFilterChangedHandler(this.ItemOnRefreshed);
+                item.RemoveColumnsChangedHandler(this.ItemOnClosed);
+                item.RemoveParametersChangedHandler(this.ItemOnPrinted);
+            }
             base.CloseSelectedTab();
         }
 
