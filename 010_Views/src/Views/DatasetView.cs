@@ -1679,9 +1679,9 @@ internal sealed class DatasetView : global::System.Windows.Controls.UserControl
 		{
 			for (int j = 0; j <= GetRowCount() - 1; j++)
 			{
-				// A line separator is added only once text exists, so the output never starts with
-				// an empty line, whether or not there is a header.
-				if (text.Length > 0)
+				// A line separator goes before every row that follows a header or an earlier row,
+				// so the output never starts with an empty line, whether or not there is a header.
+				if (copyColumnNames || j > 0)
 				{
 					text.Append(ResourceStrings.ResolveString(548604065));
 				}
@@ -1711,7 +1711,7 @@ internal sealed class DatasetView : global::System.Windows.Controls.UserControl
 		{
 			for (int i = 0; i <= rowNumbers.Count - 1; i++)
 			{
-				if (text.Length > 0)
+				if (i > 0)
 				{
 					text.Append(ResourceStrings.ResolveString(548604065));
 				}
