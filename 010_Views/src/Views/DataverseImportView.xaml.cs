@@ -104,6 +104,7 @@ namespace Views
                 try
                 {
                     CancelCreation();
+                    cancellationTokenSourceImportEntities?.Dispose();
                     cancellationTokenSourceImportEntities = new CancellationTokenSource();
                     var entities = await microsoftDataverseDriver.ImportEntities(cancellationTokenSourceImportEntities.Token);
                     var orderedEntities = entities.OrderBy((string q) => q).ToList();
