@@ -4,6 +4,7 @@ using Morph.Parameters;
 using Morph.Wpf.Common.Utils;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -128,7 +129,7 @@ namespace Views
                 // The chosen date is handed to the parameter combo as the default for a new
                 // parameter, always in day/month/year form, e.g. 5 March 2024 becomes
                 // "05/03/2024".
-                ParameterCombo.NewParameterValue = dateValue.Value.ToString("dd/MM/yyyy");
+                ParameterCombo.NewParameterValue = dateValue.Value.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture);
             }
             else
             {
