@@ -107,8 +107,8 @@ namespace Views
         MessageService.ShowError(caption + StringTable.Lookup(1419666309), null);
         return false;
       }
-      // Reached only when the text is blank, so this rejects an empty value.
-      if (!ParseDate().HasValue)
+      // Reached only when the text is blank, so this rejects an empty value when one is required.
+      if (required && !ParseDate().HasValue)
       {
         Focus();
         MessageService.ShowError(caption + StringTable.Lookup(1419666300), null);
