@@ -332,6 +332,9 @@ namespace Views
         private void ColumnCheckbox_CheckedOrUnchecked(object sender, System.Windows.RoutedEventArgs e)
         {
             if (_isInitializing) return;
+
+            var checkbox = (CheckBox)sender;
+            ((MappingRow)checkbox.Tag).IsSelected = checkbox.IsChecked == true;
             OnChanged(EventArgs.Empty);
         }
 
