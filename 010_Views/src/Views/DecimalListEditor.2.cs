@@ -370,6 +370,7 @@ namespace Views
         public void Clear2()
         {
             GetDecimals().Clear();
+            RebuildRows();
             OnListChanged(EventArgs.Empty);
         }
 
