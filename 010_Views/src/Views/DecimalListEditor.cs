@@ -386,6 +386,7 @@ internal sealed partial class DecimalListEditor : UserControl
             return;
         }
 
+        bool blockingShown = false;
         try
         {
             DecimalSeparator decimalSeparator = GetDecimalSeparator();
@@ -412,6 +413,7 @@ internal sealed partial class DecimalListEditor : UserControl
 
             Mouse.OverrideCursor = Cursors.Wait;
             DialogLauncher.ShowBlockingDialog(_Rs.ProcessingPleaseWait, null, Window.GetWindow(this), 200);
+            blockingShown = true;
             // Parsing runs off the UI thread while the blocking dialog and the wait cursor are
             // shown.
             Morph.FSContracts.Dataset ds = await Task.Run(() =>
@@ -430,6 +432,7 @@ internal sealed partial class DecimalListEditor : UserControl
 
             // The blocking dialog is closed before any message is shown.
             DialogLauncher.OnDialogClosed();
+            blockingShown = false;
             if (ds.IsEmpty)
             {
                 // The wait cursor is cleared before every message and every return after it is
@@ -518,7 +521,7 @@ internal sealed partial class DecimalListEditor : UserControl
                     UpdateEnabledState();
                     OnItemsChanged(EventArgs.Empty);
                     // The note appears only when some pasted values were dropped.
-                    if (numAddable != items.Count)
+                    if (numAddable != ds.Length)
                     {
                         // The wording is chosen to agree with the number actually added.
                         string plural = (numAddable == 1) ? _Rs.AddedDecimal : _Rs.ValuesHaveBeenAdded;
@@ -530,6 +533,10 @@ internal sealed partial class DecimalListEditor : UserControl
         }
         catch (Exception ex)
         {
+            if (blockingShown)
+            {
+                DialogLauncher.OnDialogClosed();
+            }
             Mouse.OverrideCursor = null;
             MessageDialogs.ShowError(_Rs.ProblemOccurredPasting + ex.Message, this);
         }
