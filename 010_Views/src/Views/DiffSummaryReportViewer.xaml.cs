@@ -53,12 +53,16 @@ internal sealed partial class ActionHelp : UserControl
 
         try
         {
-            // Initialization errors are swallowed so that an async void handler cannot crash the
-            // UI; the page is simply not shown.
+            // Initialization errors are caught so that an async void handler cannot crash the
+            // UI; the error is shown in place of the page.
             await InitializeWebViewAsync();
         }
-        catch
+        catch (Exception ex)
         {
+            statusText.Text = ex.Message;
+            Morph.Wpf.Common.Utils.WpfUtil.SetVisibility(visible: true, statusText);
+            Morph.Wpf.Common.Utils.WpfUtil.SetVisibility(visible: false, webViewBorder, webView);
+            return;
         }
 
         if (helpPageUri != null && !isWebViewBroken)
