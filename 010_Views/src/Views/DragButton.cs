@@ -47,6 +47,7 @@ namespace Views
                     RaiseDragStarted(e);
                 }
             }
+            base.OnMouseMove(e);
         }
 
         public void AddDragListener(MouseEventHandler e)
