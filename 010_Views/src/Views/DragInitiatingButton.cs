@@ -74,6 +74,8 @@ namespace Views
 
                 RaiseDragMoved(e);
             }
+
+            base.OnMouseMove(e);
         }
 
         #endregion Protected Methods
