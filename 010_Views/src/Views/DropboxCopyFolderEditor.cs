@@ -72,6 +72,7 @@ namespace Views
 		public override void OnFileBrowserSet()
 		{
 			FolderPathBox.SetInputDateMode(HasFileBrowser());
+			DestinationPathBox.SetInputDateMode(HasFileBrowser());
 		}
 
 		private string BrowseFolder(string path)
