@@ -138,6 +138,8 @@ internal sealed partial class EditDataCommandControl : DialogWindowBase
                 false,
                 (UIElement)this.editDatabaseData,
                 (UIElement)this.editImportData,
+                (UIElement)this.editImportFilesData,
+                (UIElement)this.editFromHub,
                 (UIElement)this.editFromCatologData,
                 (UIElement)this.GenerateDataPanelView,
                 (UIElement)this.editPasteData,
@@ -222,14 +224,14 @@ internal sealed partial class EditDataCommandControl : DialogWindowBase
                     this.editDataCommandControl = this.editFromHub;
                     break;
             }
+            // Runs only when a page is made current, right after the old one was detached, so
+            // each page is wired once. If no page was ever set, this throws.
+            this.editDataCommandControl.OnLoaded();
+            // A content change on the page closes the dialog with a positive result.
+            this.editDataCommandControl.AddContentChanged(new EventHandler(this.ButtonStartClicked));
+            this.editDataCommandControl.AddStateChanged(new EventHandler(this.OnPageStateChanged));
+            this.editDataCommandControl.AddErrorRaised(new ErrorEventHandler(this.OnErrorRaised));
         }
-        // Runs on both paths; on the error path it re-wires the same page, so repeated errors
-        // stack extra handlers. If no page was ever set, this throws.
-        this.editDataCommandControl.OnLoaded();
-        // A content change on the page closes the dialog with a positive result.
-        this.editDataCommandControl.AddContentChanged(new EventHandler(this.ButtonStartClicked));
-        this.editDataCommandControl.AddStateChanged(new EventHandler(this.OnPageStateChanged));
-        this.editDataCommandControl.AddErrorRaised(new ErrorEventHandler(this.OnErrorRaised));
         this.UpdateRunButton();
     }
 
