@@ -273,9 +273,9 @@ namespace Views
         private void ContextMenu_Opened(object sender, RoutedEventArgs e)
         {
             MenuItem m = LogicalTreeHelper.FindLogicalNode(m_ContextMenu, ResourceStrings.ResolveString(548576460)) as MenuItem;
-            // Enabled only when the grid's header row count lies within the list's index range, 0
-            // to Count-1 inclusive; with an empty list nothing qualifies.
-            m.IsEnabled = NumberUtil.IsBetween(fileGrid.GetHeaderRowCount(), 0, m_inputFileList.Count-1, true, true);
+            // Enabled only when a file row is selected in the grid; with an empty list nothing
+            // qualifies.
+            m.IsEnabled = fileGrid.GetSelectedItem() is InputFileListItem;
         }
 
         private void m_ContextMenuFileOpenMenu_Click(object sender, RoutedEventArgs e)
