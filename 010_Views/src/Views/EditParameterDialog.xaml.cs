@@ -168,7 +168,7 @@ namespace Views
             string selectedName = box.SelectedValue;
             if (!String.IsNullOrEmpty(selectedName))
             {
-                ServerSpace serverSpace = this.serverSpaces.FindByName(selectedName);  // Finds details
+                ServerSpace serverSpace = this.serverSpaces != null ? this.serverSpaces.FindByName(selectedName) : null;  // Finds details
                 if (serverSpace != null)
                 {
                     // Each letter goes on its own line, so the label reads vertically in a narrow
