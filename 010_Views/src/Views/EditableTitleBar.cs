@@ -289,10 +289,10 @@ namespace Views
                 }
                 // Reached when the text is unchanged, empty or whitespace, or the rename was not
                 // cancelled; an empty entry keeps the old title.
-                panel.Children.Remove(editBox);
+                WpfUtil.RemoveControls(panel.Children, editBox, warningButton, expandButton);
                 // Restores the controls in their original order; titleText must come last so it
                 // fills the space left by the right-docked buttons.
-                WpfUtil.AddControls(panel.Children, menuButton, icon, stateButton, editButton, openButton, titleText);
+                WpfUtil.AddControls(panel.Children, menuButton, icon, stateButton, editButton, openButton, warningButton, expandButton, titleText);
                 titleText.Text = string.IsNullOrEmpty(text) ? Title : text;
                 SetEditing(false);
                 UpdateButtons();
@@ -309,8 +309,8 @@ namespace Views
         {
             if (IsEditing())
             {
-                panel.Children.Remove(editBox);
-                WpfUtil.AddControls(panel.Children, menuButton, icon, stateButton, editButton, openButton, titleText);
+                WpfUtil.RemoveControls(panel.Children, editBox, warningButton, expandButton);
+                WpfUtil.AddControls(panel.Children, menuButton, icon, stateButton, editButton, openButton, warningButton, expandButton, titleText);
                 SetEditing(false);
                 UpdateButtons();
                 RaiseEditCancelled();
