@@ -20,7 +20,7 @@ namespace Views
 			{
 				return EnumUtil.GetEnumDescription((Enum)value);
 			}
-			return value.ToString();
+			return value == null ? null : value.ToString();
 		}
 		public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
 		{
