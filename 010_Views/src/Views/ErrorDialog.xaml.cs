@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using System.Windows;
 using System.Windows.Interop;
 using System.Windows.Media.Imaging;
@@ -58,6 +59,13 @@ namespace Views
         public void SetException( Exception value ) => _ex = value;
 
         public static void ShowError( Exception ex, string title, string message ) {
+            if ( Thread.CurrentThread.GetApartmentState() != ApartmentState.STA ) {
+                var thread = new Thread( () => ShowError( ex, title, message ) );
+                thread.SetApartmentState( ApartmentState.STA );
+                thread.Start();
+                thread.Join();
+                return;
+            }
             try {
                 var wnd = new ErrorDialog {
                     Owner = null
