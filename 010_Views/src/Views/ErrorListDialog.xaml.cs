@@ -117,8 +117,8 @@ namespace Views
             else if (global::AppServices.GetMainWindow().MigrationWasRunFromStaging())
             {
                 Hide();
-                // Sets the flag to true even though it was already true at this point.
-                global::AppServices.GetMainWindow().SetMigrationWasRunFromStaging(true);
+                // Resets the flag so later cancels are handled normally.
+                global::AppServices.GetMainWindow().SetMigrationWasRunFromStaging(false);
             }
 
             // This is checked after the hide branches, so a finished original job closes the
