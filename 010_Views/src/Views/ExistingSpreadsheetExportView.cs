@@ -125,7 +125,7 @@ namespace Views
         /// </summary>
         public void SaveDefinition()
         {
-            this.GetDefinition().FilePath = this.GetFilePath();
+            this.GetDefinition().FilePath = this.GetFilePath().Clone();
             this.GetDefinition().SpreadsheetNotFoundOption = this.GetNotFoundOption();
             this.GetDefinition().SheetMode = this.GetSheetMode();
 
