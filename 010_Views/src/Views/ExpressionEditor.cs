@@ -312,6 +312,7 @@ namespace Views
 			}
 			else
 			{
+				ExpressionBox.ClearErrorMarker();
 				Morph.Wpf.Common.Utils.WpfUtil.SetVisibility(false, ErrorLink, ErrorText);
 			}
 		}
