@@ -286,7 +286,7 @@ namespace Views
 
             // Case-insensitive substring match under the current culture, sorted. For example,
             // "ab" matches "TabName" and "ABC".
-            return GetParameterNames()
+            return (GetParameterNames() ?? Enumerable.Empty<string>())
                .Where(m => m.IndexOf(subString, StringComparison.CurrentCultureIgnoreCase) >= 0)
                .OrderBy(m => m);
 
@@ -435,7 +435,7 @@ namespace Views
             // first and the insertion follows.
             if(DateCalendar.SelectedDate.HasValue)
             {
-                InsertIntoExpression("FormatDate(" + ContractsUtil.FormatDateTimeAsIsoDate(DateCalendar.SelectedDate.Value));
+                InsertIntoExpression("FormatDate(" + ContractsUtil.FormatDateTimeAsIsoDate(DateCalendar.SelectedDate.Value) + ")");
             }
         }
 
