@@ -92,13 +92,13 @@ namespace Views
             NoLineBreaks.RecordChanges(changes);
             NoHiddenCharacters.RecordChanges(changes);
             IsNotInCase.RecordChanges(changes);
-            // The length, character and word-count editors use their own collect methods, which
-            // take the place of RecordChanges for these fields.
-            TextLengthLess.CollectChangeErrors(changes);
-            TextLengthGreater.CollectChangeErrors(changes);
+            // The length and word-count editors record their changes the same way as the other
+            // editors; the character editor uses its own CollectChanges.
+            TextLengthLess.RecordChanges(changes);
+            TextLengthGreater.RecordChanges(changes);
             Characters.CollectChanges(changes);
-            WordsMin.CollectChangeErrors(changes);
-            WordsMax.CollectChangeErrors(changes);
+            WordsMin.RecordChanges(changes);
+            WordsMax.RecordChanges(changes);
             // Each flag is compared before adding, so an unchanged toggle leaves no entry; the
             // entry holds the old and new values.
             if (GetAllowEmptyValues() != TextValuesVerification.AllowEmptyValues)
