@@ -321,7 +321,7 @@ internal sealed class FacetListView : UserControl, System.Windows.Markup.ICompon
         if (Mouse.RightButton == MouseButtonState.Pressed)
             return;
 
-        if (Keyboard.Modifiers == ModifierKeys.Shift && grid.GetHeaderRowCount() != anchorRow)
+        if (Keyboard.Modifiers == ModifierKeys.Shift && anchorRow >= 0 && grid.GetHeaderRowCount() != anchorRow)
         {
             var i1 = grid.GetHeaderRowCount();
             var i2 = anchorRow;
