@@ -169,8 +169,14 @@ namespace Views
 
             // The guard is combined with the grid's existing predicate and empty action rather
             // than replacing them.
-            fieldGrid.SetRowPredicate(fieldGrid.GetRowPredicate() + new Func<int, bool>(index =>
+            var previousPredicate = fieldGrid.GetRowPredicate();
+            fieldGrid.SetRowPredicate(new Func<int, bool>(index =>
             {
+                if (previousPredicate != null && !previousPredicate(index))
+                {
+                    return false;
+                }
+
                 if (!TryRunAction(null))
                 {
                     return false;
