@@ -194,7 +194,7 @@ namespace Views
 
             this.RaiseLocationChanged(EventArgs.Empty);
 
-            return null;
+            return entry.GetPartition();
             }
 
         private bool IsFileRow(int b)
@@ -295,7 +295,7 @@ namespace Views
             if (this.GetRowCount() <= 0)
                 return 0;
 
-            return this.GetItems().Count(p =>
+            return this.GetSelectedItems().Cast<FileListItem>().Count(p =>
                                           p.IsFolder);
             }
 
@@ -304,7 +304,7 @@ namespace Views
             if (this.GetRowCount() <= 0)
                 return 0;
 
-            return this.GetItems().Count(p =>
+            return this.GetSelectedItems().Cast<FileListItem>().Count(p =>
                                           !p.IsFolder);
             }
 
@@ -396,6 +396,14 @@ namespace Views
                 }
             catch (OperationCanceledException)
                 {
+                // Only the most recent listing resets the busy state; a newer listing has an
+                // uncancelled token source and stays in charge of it.
+                if (this.listingCancellation != null && this.listingCancellation.IsCancellationRequested)
+                    {
+                    this.SetIsBusy(false);
+                    this.RaiseListingCompleted(EventArgs.Empty);
+                    }
+
                 return false;
                 }
             catch (Exception ex)
