@@ -326,7 +326,7 @@ namespace Views
             }
 
             // make sure it is a legal filename - Windows's filename rules are a superset of UNIX's rules
-            if (GetDatasetName().IndexOfAny(Path.GetInvalidFileNameChars()) > 0)
+            if (GetDatasetName().IndexOfAny(Path.GetInvalidFileNameChars()) >= 0)
             {
                 fileNameBox?.Focus();
                 MessageDialogs.ShowError(Strings.Msg_IllegalDatasetNameCharacters, this);
