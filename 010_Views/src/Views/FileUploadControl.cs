@@ -35,7 +35,7 @@ namespace Views
         private void UpdateUi()
         {
             bool hasFiles = !CollectionUtil.IsListNullOrEmpty(this.GetUploadedFiles());
-            WpfUtil.SetVisibility(hasFiles, EmptyState);
+            WpfUtil.SetVisibility(!hasFiles, EmptyState);
             WpfUtil.SetVisibility(!hasFiles && (!_disableDragging || !_emptinessAllowed), HintText);
             WpfUtil.SetVisibility(!this.IsReadOnly(), ReadOnlyNotice);
             ContentBorder.Margin = !this.IsReadOnly() ? new Thickness(0,5,0,0) : new Thickness(0);
