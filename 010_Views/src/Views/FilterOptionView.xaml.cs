@@ -78,8 +78,9 @@ namespace Views
                                                      MouseButtonEventArgs e)
         {
             // Setting IsChecked in code does not raise Click, so clicking the name toggles the box
-            // without updating the button's enabled state.
+            // and updates the button's enabled state here.
             this.chkIsUsed.IsChecked = !this.chkIsUsed.IsChecked;
+            SetDependentControlsEnabled();
         }
 
         private void SetDependentControlsEnabled()
