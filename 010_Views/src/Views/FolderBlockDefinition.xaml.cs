@@ -3,6 +3,7 @@ using Morph.CSContracts;
 using Morph.CSContracts.Transformations;
 using Morph.CSContracts.Util;
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -42,6 +43,9 @@ namespace Views
         {
             _InputFileDefinition = value;
         }
+
+        // File names of the definition as they were before a folder change cleared them.
+        List<string> _SavedFileNames = null;
 
         string _FilePath = string.Empty;
         public string GetSelectedValue()
@@ -149,7 +153,9 @@ namespace Views
         void typifiedFolderPathControl_ValueChanged(object sender, EventArgs e)
         {
             // A different folder or path type invalidates files picked in the old folder, so the
-            // selection is cleared.
+            // selection is cleared. The original names are kept so a cancelled dialog can put them back.
+            if (_SavedFileNames == null)
+                _SavedFileNames = GetInputDefinition().FileNames.ToList();
             GetInputDefinition().FileNames.Clear();
             ShowVisibleMode();
         }
@@ -235,7 +241,14 @@ namespace Views
             if (inputFileDefinition != null)
                 subform.SetInputDefinition(inputFileDefinition);
 
-            return subform.ShowDialog().Value;
+            bool result = subform.ShowDialog().Value;
+            if (!result && subform._SavedFileNames != null)
+            {
+                subform.GetInputDefinition().FileNames.Clear();
+                foreach (string name in subform._SavedFileNames)
+                    subform.GetInputDefinition().FileNames.Add(name);
+            }
+            return result;
         }
     }
 }
