@@ -54,7 +54,7 @@ namespace Views
 
     public void OpenUserControl()
     {
-      _cellSetPreviewer.Dispose();
+      _cellSetPreviewer.UnsubscribeFormulas();
     }
 
     /// <summary>
