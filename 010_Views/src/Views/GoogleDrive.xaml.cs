@@ -829,6 +829,11 @@ namespace Views
         {
             set
             {
+                if (ItemContainerStyle.IsSealed)
+                {
+                    ItemContainerStyle = new System.Windows.Style(typeof(System.Windows.Controls.ListBoxItem),
+                                                                  ItemContainerStyle);
+                }
                 if (value != null)
                 {
                     ItemContainerStyle.Setters.Add(new System.Windows.Setter
