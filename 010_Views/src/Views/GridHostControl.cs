@@ -55,8 +55,8 @@ internal class GridHostControl: UserControl
     public void ApplyOptions(bool first, bool second) => _virtualGrid.Reset(first, second);
     public bool IsCellVisible(int col, int row) => _virtualGrid.ScrollIntoView(col, row);
     public void HandlePointClick(Point point) => _virtualGrid.ScrollTo(point.X, point.Y);
-    public void ScrollToRow(int index) => _virtualGrid.ScrollToColumn(index);
-    public void ScrollToColumn(int index) => _virtualGrid.ScrollToRow(index);
+    public void ScrollToRow(int index) => _virtualGrid.ScrollToRow(index);
+    public void ScrollToColumn(int index) => _virtualGrid.ScrollToColumn(index);
     /// <summary>The row of the focused cell; -1 when no cell is focused (the status bar then hides its row item).</summary>
     public int GetActiveRow() => _virtualGrid.GetFocusedRow();
     /// <summary>All columns of the grid, shown or not.</summary>

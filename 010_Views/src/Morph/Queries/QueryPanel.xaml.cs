@@ -821,7 +821,7 @@ namespace Morph.Queries
             // The grid pulls its cells from _messages through the style provider, so the row count
             // must match the list length.
             this.grdMessages.SetRowCount(this._messages.Count);
-            this.grdMessages.ScrollToColumn(this.grdMessages.GetRowCount() - 1);
+            this.grdMessages.ScrollToRow(this.grdMessages.GetRowCount() - 1);
 
             this.grdMessages.Refresh();
         }
