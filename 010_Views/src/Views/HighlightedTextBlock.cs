@@ -31,11 +31,15 @@ namespace Views
             this.Text = string.Empty;
             // The inlines are emptied so only the three runs below remain.
             this.Inlines.Clear();
+            if (StartIndex == null || EndIndex == null)
+            {
+                this.Inlines.Add(new Run { Text = text });
+            }
             // split the text at the range and highlight it.
             if (StartIndex != null)
             {
-                // Nothing is rebuilt unless both indices are set, and the text was cleared above,
-                // so the block stays empty.
+                // The text is only split when both indices are set; otherwise it is shown
+                // as a single plain run above.
                 if (EndIndex != null)
                 {
                     var beginning = text.Substring(0, StartIndex.Value);
