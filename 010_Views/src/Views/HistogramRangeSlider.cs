@@ -305,7 +305,7 @@ namespace Views {
       }
 
       protected override void OnMouseDown(MouseButtonEventArgs e) {
-        if (IsSingleValue()) {
+        if (IsSingleValue() || CollectionUtil.IsListNullOrEmpty(_bins)) {
           return;
         }
 
@@ -343,7 +343,7 @@ namespace Views {
       protected override void OnMouseMove(MouseEventArgs e) {
         Point position = e.GetPosition(this);
         if (!_isDraggingLower && !_isDraggingUpper) {
-          if (!IsSingleValue()) {
+          if (!IsSingleValue() && !CollectionUtil.IsListNullOrEmpty(_bins)) {
             decimal value = CoordinateToValue(position.X, _histogramRect.Left, _barsWidth, _minimum, _maximum), tolerance = ValuePerPixel(_minimum, _maximum, _barsWidth) * 5;
             // The resize cursor uses the same hit rules as OnMouseDown, so it appears exactly
             // where a drag would start.
@@ -362,9 +362,9 @@ namespace Views {
             return;
           }
           if (_isDraggingLower) {
-            _lowerSelected = CoordinateToValue(position.X, _histogramRect.Left, _histogramRect.Width, _minimum, _maximum);
+            _lowerSelected = CoordinateToValue(position.X, _histogramRect.Left, _barsWidth, _minimum, _maximum);
           } else if (_isDraggingUpper) {
-            _upperSelected = CoordinateToValue(position.X, _histogramRect.Left, _histogramRect.Width, _minimum, _maximum);
+            _upperSelected = CoordinateToValue(position.X, _histogramRect.Left, _barsWidth, _minimum, _maximum);
           }
           // The dragged value is clamped to the data range, but the order of the two values is
           // only restored in OnMouseUp.
@@ -477,7 +477,7 @@ namespace Views {
             rows.Add(new Tuple<string, string>(ResourceStrings.ResolveString(548617303), _bins[0].Upper.ToString()));
             rows.Add(new Tuple<string, string>(ResourceStrings.ResolveString(548628981), _bins[0].Count.ToString(ResourceStrings.ResolveString(548645810))));
           }
-        } else {
+        } else if (!CollectionUtil.IsListNullOrEmpty(_bins)) {
           // Get our X value into bin space.
           int binIndex = ChartHelpers.CoordinateToIndex(position.X, 0, _histogramRect.Left, _binWidth, _bins.Length);
           // Positions left of the first bin or right of the last give an index outside the array
