@@ -540,7 +540,7 @@ namespace Views
         }
         protected override void OnMouseDown(MouseButtonEventArgs e)
         {
-            if (IsSingleBin())
+            if (IsSingleBin() || CollectionUtil.IsListNullOrEmpty(_items))
             {
                 return;
             }
@@ -618,7 +618,7 @@ namespace Views
             // With no handle grabbed, a move only updates the cursor and the hover popup.
             if ((this._lowSelected == false) && (this._highSelected == false))
             {
-                if (!IsSingleBin())
+                if (!IsSingleBin() && !CollectionUtil.IsListNullOrEmpty(_items))
                 {
                     var selectedVal = MapPixelToValue(hotPoint.X, _actualBarsRect.Left,
                                                       this._actualBarsWidth,
@@ -835,7 +835,7 @@ namespace Views
                                                          this._items[0].Count.ToString("#0")));
                 }
             }
-            else
+            else if (!CollectionUtil.IsListNullOrEmpty(this._items))
             {
                 // Setting these will then be used for the popup.
                 int barIndex =
