@@ -102,7 +102,7 @@ namespace Views {
         public void CancelCalculations()
         {
             clMyCancelTokenSource?.Cancel();
-            clCancelLoadingTokenSource?.Cancel();
+            cl_CancelCurrentLoading();
         }
 
         public void Noop()
@@ -187,6 +187,7 @@ namespace Views {
             // early leaves the earlier, already cancelled sources in place.
             clMyCancelTokenSource = new CancellationTokenSource();
             clCancelLoadingTokenSource = new CancellationTokenSource();
+            var token = clMyCancelTokenSource.Token;
             ClShowLoadingDelayed(clCancelLoadingTokenSource.Token);
             try
             {
@@ -196,7 +197,8 @@ namespace Views {
                     var f = field.Value;
                     // The histogram is computed off the UI thread. The code after the await
                     // resumes on the UI thread, where the controls are touched.
-                    var histogram = await Task.Run(() => f.GetHistogram(rangeSlider.GetTickStep(), clMyCancelTokenSource.Token), clMyCancelTokenSource.Token);
+                    var histogram = await Task.Run(() => f.GetHistogram(rangeSlider.GetTickStep(), token), token);
+                    token.ThrowIfCancellationRequested();
                     var hasData = !CollectionUtil.IsListNullOrEmpty(histogram.Bins);
                     if (!hasData)
                         noticePanel.Text = Resource.NoSampleFound;
@@ -204,14 +206,13 @@ namespace Views {
                     // found.
                     cl_CancelCurrentLoading();
 
+                    rangeSlider.SetBins(histogram.Bins);
                     WpfUtil.SetVisibility(hasData, rangeSlider, binCountLabel);
                     // The range inputs are hidden when there is only one bin. IsSingleBin is read
-                    // before SetBins, so it reflects the slider's state before the new bins are
-                    // applied.
+                    // after SetBins, so it reflects the new bins.
                     WpfUtil.SetVisibility(hasData && !rangeSlider.IsSingleBin(), modeSelector, minLabel, minTextBox, maxLabel,
                         maxTextBox, rangeInputPanel);
                     WpfUtil.SetVisibility(!hasData, noticePanel);
-                    rangeSlider.SetBins(histogram.Bins);
                     if (hasData)
                     {
                         cl_ResetTextBoxBounds();
