@@ -109,7 +109,7 @@ namespace Views
             fileNameText.Text = "No project file.";
 
             if (project != null)
-                fileNameText.Text += " File: " + project.FileName;
+                fileNameText.Text = "File: " + project.FileName;
         }
 
         // Populates the list of parameters from a Project and its parameters
@@ -285,9 +285,9 @@ namespace Views
         public void Refresh()
         {
             isRefreshing = true;
-            SubscribePropertyChangedHandlers();
-            ShowPropertiesOverride();
             UnsubscribePropertyChangedHandlers();
+            ShowPropertiesOverride();
+            SubscribePropertyChangedHandlers();
             isRefreshing = false;
         }
 
