@@ -145,14 +145,20 @@ internal class ImageTextPanel : UserControl
     /// <returns>The button</returns>
     public Button AddRowButton(string content, double? width, double topMargin, HorizontalAlignment alignment, RoutedEventHandler click)
     {
-        // Every call appends two more Auto rows, while the button is always placed in row 1;
-        // calling this more than once stacks buttons in the same cell and leaves the extra rows
-        // empty.
-        WpfUtil.AddGridRows(grid, [GridLength.Auto, GridLength.Auto]);
+        // The first call appends two Auto rows (title and button); later calls append one Auto
+        // row each, and the button is placed in the last row so buttons stack downwards.
+        if (grid.RowDefinitions.Count == 0)
+        {
+            WpfUtil.AddGridRows(grid, [GridLength.Auto, GridLength.Auto]);
+        }
+        else
+        {
+            WpfUtil.AddGridRows(grid, [GridLength.Auto]);
+        }
 
         var result = ControlFactory.CreateTextButton(content, width, 24.0, new Thickness(5, topMargin, 5, 5), new Thickness(5, 0, 5, 0), alignment, VerticalAlignment.Center, click);
         // Spans both original columns so the button sits under the image and the text together.
-        WpfUtil.AddToGrid(result, grid, 0, 1, 2, 1);
+        WpfUtil.AddToGrid(result, grid, 0, grid.RowDefinitions.Count - 1, 2, 1);
         return result;
     }
 
