@@ -55,11 +55,11 @@ namespace Views
         public override void ReportChanges(PropertyChangeList l)
         {
             if (GetParsingErrors() != GetTransformation().ShowParsingErrors)
-                l.agj("> Set 'Show parsing errors' to {0} (was {1} before)", GetTransformation().ShowParsingErrors, GetParsingErrors());
+                l.agj("> Set 'Show parsing errors' to {0} (was {1} before)", GetParsingErrors(), GetTransformation().ShowParsingErrors);
             if (GetIgnoreQuoting() != GetTransformation().IgnoreQuoting)
-                l.agj("> Set 'Ignore quoting' to {0} (was {1} before)", GetTransformation().IgnoreQuoting, GetIgnoreQuoting());
+                l.agj("> Set 'Ignore quoting' to {0} (was {1} before)", GetIgnoreQuoting(), GetTransformation().IgnoreQuoting);
             if (!GetMaxLines().Equals(GetTransformation().MaxLines))
-                l.agj("> Set 'Maximum number of lines' to {0} (was {1} before)", GetTransformation().MaxLines, GetMaxLines());
+                l.agj("> Set 'Maximum number of lines' to {0} (was {1} before)", GetMaxLines(), GetTransformation().MaxLines);
         }
 
         /// <summary>
