@@ -268,13 +268,15 @@ namespace Views
                 _attributesCancellation?.Cancel();
                 this.BeginLoading();
                 if ((null != _dataverseDriver)) {
+                    System.Threading.CancellationTokenSource cancellation = null;
                     try {
                         var parameters = ((Morph.CSContracts.Actions.ActionBase)(((Morph.CSContracts.Commands.ImportMicrosoftDataverseCommandBase)(this.GetCommandEntity())).Action)).Module.Parameters;
                         // The table name may be typified text. It is resolved against the module
                         // parameters and the input dataset to get the actual table name sent to
                         // the service.
                         string entityName = this.EntityNameControl.GetTextValue(parameters, this.InputDataset, false);
-                        _attributesCancellation = new System.Threading.CancellationTokenSource();
+                        cancellation = new System.Threading.CancellationTokenSource();
+                        _attributesCancellation = cancellation;
                         // Column names are sorted by the default string comparer, which is
                         // culture-sensitive, so "name" sorts before "Owner".
                         var attributes = System.Linq.Enumerable.ToList<string>(System.Linq.Enumerable.OrderBy<string, string>(await _dataverseDriver.ImportEntityAttributes(entityName, _attributesCancellation.Token), ((string v) => v)));
@@ -287,12 +289,16 @@ namespace Views
                         this.Filters.SetAttributesList(_attributeCollection);
                     }
                     catch (System.OperationCanceledException ) {
+                        return;
                     }
                     catch (System.Exception ) {
                         _attributeCollection = new System.Collections.Generic.List<string>();
                     }
                     finally {
-                        this.EndLoading();
+                        if (((cancellation == null) 
+                                    || (cancellation == _attributesCancellation))) {
+                            this.EndLoading();
+                        }
                     }
                 }
                 this.EndLoading();
