@@ -182,8 +182,8 @@ namespace Views
             if (this.GetImportSelectedColumns())
             {
                 // In selected-columns mode the list is rebuilt on every refresh from the loaded
-                // attributes. The checked items come from the command's stored selection.
-                this.AttributeList.Initialize(this.attributes, this.GetCommand().AttributeCollections, true);
+                // attributes. The checked items are kept from the list's current selection.
+                this.AttributeList.Initialize(this.attributes, new StringCollection((IEnumerable<string>)this.AttributeList.SelectedItems), true);
             }
             WpfUtil.SetVisibility(this.GetImportSelectedColumns(), (UIElement)this.AttributeList);
             WpfUtil.EnableControls(this.GetImportOnlyTopRows(), (UIElement)this.TopRowsInput);
@@ -353,6 +353,7 @@ namespace Views
                 if (this.attributesCancellation != null)
                     this.attributesCancellation.Cancel();
                 this.ShowLoading();
+                bool cancelled = false;
                 if (this.dataDriver != null)
                 {
                     try
@@ -372,6 +373,7 @@ namespace Views
                     }
                     catch (OperationCanceledException)
                     {
+                        cancelled = true;
                     }
                     catch (Exception)
                     {
@@ -381,12 +383,14 @@ namespace Views
                     }
                     finally
                     {
-                        this.HideLoading();
+                        if (!cancelled)
+                            this.HideLoading();
                     }
                 }
-                // HideLoading also runs when there is no driver, so the loading panel is always
-                // hidden again once a name is present.
-                this.HideLoading();
+                // HideLoading also runs when there is no driver, so the loading panel is hidden
+                // again once a name is present, unless a newer request has taken over.
+                if (!cancelled)
+                    this.HideLoading();
             }
         }
 
