@@ -100,7 +100,7 @@ internal sealed partial class ImportWebApiPreviewPage: UserControl, IActionEdito
    /// </summary>
    private async void RequestPreview() {
       try {
-         CancelRequests();
+         CancelPreviewRequest();
          if (previewer == null) {
             DatasetPanel.ClearGrid();
             return;
