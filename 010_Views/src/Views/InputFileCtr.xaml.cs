@@ -90,6 +90,7 @@ namespace Views
             // The column set changes with the missing-files view, so the columns and their
             // property list are rebuilt from scratch.
             this.FileGrid.Columns.Clear();
+            this.columnProperties.Clear();
             this.AddColumn(Constants.NameRaw, 250, Constants.NameRaw, Constants.NameRaw, TextAlignment.Left);
             this.AddColumn(Constants.IsdRaw, 50, Constants.IsdRaw, null, TextAlignment.Left);
             // Missing files have no size or date to show.
