@@ -288,10 +288,9 @@ namespace Views
       {
         if (InputFileDialog.ShowInputFileDialog(GetInputFileDefinition()!, iterationDataset, GetSearchExtensions(), Window.GetWindow(this)))
         {
-          // The dialog may have changed the mode and include flag, so they are saved again as the
-          // folder-tab settings.
-          storedSingleFileMode = inputFileDefinition!.Mode;
-          storedIncludeSingleFilePaths = inputFileDefinition.IncludeFilePaths;
+          // The dialog may have changed the mode and include flag, so the controls are reloaded from
+          // the definition.
+          InitControlFile();
 
           OnChanged();
         }
