@@ -71,6 +71,7 @@ namespace Views
             // and proportional widths we want to blat them into on the UI, and what u want to call the
             // UI columns
             fileGrid.GetColumns().Clear();
+            columnDefinitions.Clear();
             // Column order here fixes the column indexes used by columnDefinitions.
             AddColumn("FileName", 250, "FileName", "FileName", TextAlignment.Left);
             // The "check" property is read by reflection like any other column; if
