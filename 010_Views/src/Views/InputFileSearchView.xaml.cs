@@ -350,7 +350,9 @@ namespace Views {
     public bool CommitToDefinition() {
       // Update model with latest UI values.
       GetInputDefinition().SearchString = SearchBox.Text;
-      GetInputDefinition().SearchExtension = GetSearchExtension();
+      if (ExtensionSelector.SelectedValue != null) {
+        GetInputDefinition().SearchExtension = GetSearchExtension();
+      }
       return true;
     }
 
