@@ -30,7 +30,7 @@ namespace Views
                // The template is set in the constructor, so the "ilmcTemplate" resource must be
                // reachable from this element when it is created.
                this.Template = (ControlTemplate)FindResource("ilmcTemplate");
-               DefaultExtension = "Browse for data file";
+               DialogTitle = "Browse for data file";
                SaveMode = false;
                DialogFilter = "Reference";
           }
