@@ -93,7 +93,7 @@ namespace Views
         {
             // Assumes IsChecked is never null, which holds for a non-three-state radio button.
             get => flagRadio.IsChecked.Value;
-            set => flagRadio.IsChecked = value;
+            set { if (value) flagRadio.IsChecked = true; else noFlagRadio.IsChecked = true; }
         }
     }
 }
