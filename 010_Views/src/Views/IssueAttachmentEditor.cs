@@ -475,6 +475,10 @@ namespace Views
 
         private void OnServerFilePathChanged(object sender, System.EventArgs e)
         {
+            if (this.attachment != null)
+            {
+                this.attachment.ServerFilePath = this.ServerFileEditor.TypifiedText;
+            }
 
             this.RaiseChanged(System.EventArgs.Empty);
         }
@@ -493,6 +497,10 @@ namespace Views
 
         private void OnAssetChanged(object sender, System.EventArgs e)
         {
+            if (this.attachment != null)
+            {
+                this.attachment.Asset = this.AssetEditor.Asset;
+            }
 
             this.UpdateTypeImage();
 
