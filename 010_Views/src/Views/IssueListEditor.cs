@@ -15,6 +15,8 @@ namespace Views
     /// </summary>
     private readonly BoardService boardService = new BoardService();
 
+    private int loadGeneration;
+
     public IssueListEditor(IssueCommandListIssues command) : base(command)
     {
       InitializeComponent();
@@ -97,6 +99,7 @@ namespace Views
     /// </summary>
     private async void gettingInputBoards()
     {
+      int generation = ++loadGeneration;
       BoardPicker.ActivatePicker();
       OnAttached();
       // A reload first cancels any earlier load. That cancelled load then lands in the empty
@@ -125,10 +128,13 @@ namespace Views
       }
       finally
       {
-        // Runs on success, failure and cancellation, so the picker is always deactivated after
-        // loading ends.
-        BoardPicker.DeactivatePicker();
-        OnAttached();
+        // Runs on success, failure and cancellation; the picker is deactivated only when the
+        // latest load ends.
+        if (generation == loadGeneration)
+        {
+          BoardPicker.DeactivatePicker();
+          OnAttached();
+        }
       }
     }
     private void cancelLoading() => boardService?.CancelLoading();
