@@ -40,7 +40,7 @@ namespace Views
             {
                 return;
             }
-            if (this.IsRefreshPending())
+            if (!this.IsRefreshPending())
             {
                 this.RefreshItems();
             }
