@@ -40,7 +40,6 @@ namespace Views {
         private void dje_zGMUHHJET4QUWPQQ_ejd(object sender, RoutedEventArgs e) {
             ImageButton button = (ImageButton)sender;
             GetAttachments().Remove((Morph.CSContracts.Actions.IssueAttachmentDefinition)button.Tag);
-            OnAttachmentsChanged(EventArgs.Empty);
         }
 
         private void dje_z8MJWU8CD93YRTR2_ejd(object sender, EventArgs e) {
