@@ -103,7 +103,7 @@ namespace Views
                 // handler-driven load on top of the explicit ExpandItemAsync call below.
                 rootItem.IsExpanded = true;
                 await ExpandItemAsync(rootItem);
-                rootItem.Expanded -= Tree_ItemExpanded;
+                rootItem.Expanded += Tree_ItemExpanded;
                 rootItem.IsSelected = true;
                 Mouse.OverrideCursor = null;
             }
