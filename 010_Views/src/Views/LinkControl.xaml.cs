@@ -41,9 +41,12 @@ internal sealed partial class CatalogItemPicker
     private async void decoratedLink_Click(object sender, RoutedEventArgs e)
     {
         var x_Win = Window.GetWindow(this);
-        // The tag is cast to a non-nullable Guid, so clicking a link whose tag was set to null
-        // throws here instead of doing nothing.
-        CatalogItem x_CatalogItem = await CatalogOperations.GetItemAsync(((Guid)((LinkTextBlock)sender).Tag), true, true, false, false, x_Win);
+        // Clicking a link whose tag was set to null does nothing.
+        if (!(((LinkTextBlock)sender).Tag is Guid x_Id))
+        {
+            return;
+        }
+        CatalogItem x_CatalogItem = await CatalogOperations.GetItemAsync(x_Id, true, true, false, false, x_Win);
         // A null result raises no event, so listeners only ever receive a found item.
         if (x_CatalogItem != null)
         {
