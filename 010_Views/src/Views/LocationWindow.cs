@@ -105,12 +105,11 @@ namespace Views
         }
 
         /// <summary>
-        /// A proposed name replaces the editor text with an empty second value, dropping the
-        /// destination path passed at creation.
+        /// A proposed name replaces the editor value, keeping the label used at creation.
         /// </summary>
         protected override void ReceiveProposedName(string text)
         {
-            nameEditor.SetText(text, string.Empty);
+            nameEditor.SetText(ResourceStrings.Get(-1197494901), text);
         }
 
         protected override void GenerateKeyCreationInstructions(FileTask task)
