@@ -315,6 +315,7 @@ namespace Views
         /// </summary>
         private async void LoadPartitions()
         {
+            CancellationTokenSource? cts = null;
             try
             {
                 _isLoadingPartitions = true;
@@ -336,7 +337,7 @@ namespace Views
                 WpfUtil.SetVisibility(true, ProgressIndicator);
                 ProgressIndicator.StartAnimation();
 
-                _cancellationTokenSource = new();
+                _cancellationTokenSource = cts = new();
                 Partition[] partitions;
                 // Server partitions are queried without a connector. Every other location type
                 // needs the selected DataConnector.
@@ -375,13 +376,16 @@ namespace Views
             }
             finally
             {
-                ProgressIndicator.StopAnimation();
-                WpfUtil.SetVisibility(false, ProgressIndicator);
-                _cancellationTokenSource = null;
-                _isLoadingPartitions = false;
-                // Runs on success, cancellation and failure alike, so the visibility of the
-                // partition controls and of the browse action always matches the finished state.
-                OnStarted();
+                if (_cancellationTokenSource == cts)
+                {
+                    ProgressIndicator.StopAnimation();
+                    WpfUtil.SetVisibility(false, ProgressIndicator);
+                    _cancellationTokenSource = null;
+                    _isLoadingPartitions = false;
+                    // Runs on success, cancellation and failure alike, so the visibility of the
+                    // partition controls and of the browse action always matches the finished state.
+                    OnStarted();
+                }
             }
         }
 
