@@ -88,6 +88,8 @@ namespace Views
 						LayoutHelper.Collapse(appBar);
 						startScreen.Initialize();
 						startScreen.RefreshRecent();
+						ComputationsService.GetInstance().ComputationsReloaded -= OnComputationsReloaded;
+						ComputationsService.GetInstance().ComputationsReloaded += OnComputationsReloaded;
 				}
 
 				private void OnUnloaded(object sender, RoutedEventArgs e)
