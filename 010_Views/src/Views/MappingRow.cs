@@ -28,7 +28,7 @@ namespace Views
         private MetaDataset metaDataset;
         public MappingRow()
         {
-            SetActionEnabled(true);
+            UpdateActionEnabled();
             ConfigureAsyncAction(ResourceLoader.GetImage("✒ Please enter the name of the Column"), "› &Column name:", new Func<String, Task<String>>(PickColumnTitleAsync));
         }
         public bool GetExcludeAttachments()
