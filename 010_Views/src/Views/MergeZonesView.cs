@@ -112,13 +112,13 @@ namespace Views
             this.ClearBars();
             for (int i = 0; (i <= (this.mergeDefinition.GetLeftTableZones().Length - 1)); i++)
             {
-                // Left and right table zones are both looked up with the left flag set to true.
-                // The side they are drawn on comes only from the x position passed in.
+                // Left table zones are looked up with the left flag set to true, right table zones
+                // with it set to false. The side they are drawn on comes from the x position passed in.
                 this.DrawZoneDefinition(this.BarsByZone[MergeSummary.ToZoneKind(this.mergeDefinition.GetLeftTableZones()[i].ProjectionId, true)], this.mergeDefinition.GetLeftTableZones()[i], this.leftX);
             }
             for (int j = 0; (j <= (this.mergeDefinition.GetRightTableZones().Length - 1)); j++)
             {
-                this.DrawZoneDefinition(this.BarsByZone[MergeSummary.ToZoneKind(this.mergeDefinition.GetRightTableZones()[j].ProjectionId, true)], this.mergeDefinition.GetRightTableZones()[j], this.rightX);
+                this.DrawZoneDefinition(this.BarsByZone[MergeSummary.ToZoneKind(this.mergeDefinition.GetRightTableZones()[j].ProjectionId, false)], this.mergeDefinition.GetRightTableZones()[j], this.rightX);
             }
             for (int k = 0; (k <= (this.mergeDefinition.GetResultTableZones().Length - 1)); k++)
             {
@@ -268,12 +268,13 @@ namespace Views
         private void PlaceRectangle(Rectangle rectangle, double left, double top, double width)
         {
             // The dashed frame is 2 pixels larger on every side than the zone it surrounds, so
-            // that it does not hide the edge of the bars inside it. Unlike labels and borders, it
-            // is not made visible here.
+            // that it does not hide the edge of the bars inside it. Like labels and borders, it
+            // is made visible here.
             rectangle.Height = (this.GetZoneHeight() + 4);
             rectangle.Width = (width + 4);
             Canvas.SetLeft(rectangle, (left - 2));
             Canvas.SetTop(rectangle, (top - 2));
+            WpfUtil.SetVisibility(true, rectangle);
         }
         
         private void PlaceBorder(Border target, double left, double top, double width)
