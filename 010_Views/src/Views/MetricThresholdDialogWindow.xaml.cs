@@ -63,7 +63,7 @@ namespace Views
 
         public void SetThresholds(List<MetricThresholdDefinition>? thresholds)
         {
-            ThresholdsEditor.SetThresholds(thresholds);
+            ThresholdsEditor.SetThresholds(thresholds ?? new List<MetricThresholdDefinition>());
             
             //deep copy the thresholds
             originalThresholds = thresholds != null ? thresholds.Select(threshold => threshold.Clone()).ToList() : [ ];
