@@ -75,7 +75,7 @@ namespace Views
                         {
                             b();
                         }
-                        thresholdDefinitionControl.FocusInvalidInput();
+                        thresholdDefinitionControl?.FocusInvalidInput();
                         MessageDialogs.ShowError(Localizer.Localize("MetricDefinitionErrorLowerThenPrevious"), this);
                         return false;
                     }
