@@ -278,7 +278,15 @@ internal sealed partial class ModuleControl : UserControl, IActionEditor
     /// </summary>
     private void SourceSelector_Changed(object sender, StringEventArgs e)
     {
-        dataset = BuildDataset(settings);
+        try
+        {
+            dataset = BuildDataset(settings);
+        }
+        catch (Exception ex)
+        {
+            MessageDialogs.ShowError(ex.Message, Window.GetWindow(this));
+            return;
+        }
         PagedGrid.LoadDataset(dataset);
         // An empty built dataset over a non-empty source means no field parameters are set, so the
         // grid shows a hint instead of the default search text.
@@ -414,8 +422,8 @@ internal sealed partial class ModuleControl : UserControl, IActionEditor
     }
 
     /// <summary>
-    /// async void: every exception other than OperationCanceledException and ArgumentException
-    /// escapes to the dispatcher, but the finally block still resets isRunning.
+    /// async void: exceptions are shown as messages rather than escaping to the dispatcher, and the
+    /// finally block still resets isRunning.
     /// </summary>
     private async void Run()
     {
@@ -535,6 +543,11 @@ internal sealed partial class ModuleControl : UserControl, IActionEditor
                 HideLoading();
                 MessageDialogs.ShowError(ResourceStrings.ResolveString(548619559) + ex.Message, Window.GetWindow(this));
             }
+            catch (Exception ex)
+            {
+                HideLoading();
+                MessageDialogs.ShowError(ResourceStrings.ResolveString(548619559) + ex.Message, Window.GetWindow(this));
+            }
         }
         finally
         {
@@ -596,7 +609,7 @@ internal sealed partial class ModuleControl : UserControl, IActionEditor
     {
         bool hasErrors = !CollectionUtil.IsListNullOrEmpty(errors);
         bool hasWarnings = !CollectionUtil.IsListNullOrEmpty(warnings);
-        // With no events, both event tabs are hidden and the result tab keeps its last state.
+        // With no events, both event tabs are hidden and the result tab is shown.
         if (hasErrors | hasWarnings)
         {
             WpfUtil.SetVisibility(hasErrors, new UIElement[] { ErrorsTab });
@@ -640,6 +653,8 @@ internal sealed partial class ModuleControl : UserControl, IActionEditor
         else
         {
             WpfUtil.SetVisibility(false, new UIElement[] { ErrorsTab, WarningsTab });
+            WpfUtil.SetVisibility(true, new UIElement[] { ResultTab });
+            ResultTabs.SelectedItem = ResultTab;
         }
     }
 }
