@@ -69,6 +69,7 @@ namespace Views
             }
             // The "no modules" label shows exactly when the filtered list is empty.
             WpfUtil.SetVisibility(c.Count == 0, this.NoModulesLabel);
+            this.UpdateListVisibility();
         }
         
         /// <summary>
