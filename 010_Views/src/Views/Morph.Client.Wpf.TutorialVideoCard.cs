@@ -376,7 +376,7 @@ namespace Views {
                         this.parameterComboBox});
             WpfUtil.SetVisibility((this.selection.Type == SlackBotChannelSelectionType.ChannelNameAsFirstColumnValue), new UIElement[] {
                         this.columnComboBox});
-            this.channelLabel.Text = "CardSlackMessageChannel.Channel";
+            this.channelLabel.Text = Localizer.Localize("CardSlackMessageChannel.Channel");
             if ((this.selection.Type == SlackBotChannelSelectionType.ChannelNameAsParameter)) {
                 this.InitializeParameterComboBox();
             }
