@@ -101,6 +101,11 @@ namespace Views
 				// found.
 				ConnectorComboBox.Initialize("DataSource-Download-PowerBi", null, GetAssetResult().ConnectorName, initialiseToFirstConnector: true);
 			}
+			else
+			{
+				UpdateVisibility();
+				return;
+			}
 
 			SetTargetType(GetAssetResult().TargetType);
 			SetWorkspaceEnabled(GetAssetResult().UseWorkspace);
@@ -191,10 +196,11 @@ namespace Views
 
 		public override void ReleaseResources()
 		{
-			// Cancels workspace and report loads still in flight before the base class releases
-			// the page.
+			// Cancels workspace, report and dashboard loads still in flight before the base class
+			// releases the page.
 			BeginLoading();
 			EndLoading();
+			ResetDashboardLoading();
 
 			base.ReleaseResources();
 		}
@@ -428,6 +434,7 @@ namespace Views
 			// selectors' cancel calls on that field do not target these checks.
 			var util = new DataConnectorLoader();
 			WpfUtil.SetVisibility(true, ConnectPrompt);
+			ErrorStatus.ShowException(null, null, string.Empty);
 			WpfUtil.SetVisibility(false, ErrorStatus);
 
 			// An empty name means the lookups below run without a workspace. It is used both when
