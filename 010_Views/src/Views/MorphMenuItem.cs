@@ -301,7 +301,7 @@ namespace Views
                     _thePanel.Children.Add(_menuButton);
                 }
                 _thePanel.Children.Add(_textBlock);
-                _textBlock.Text = _textBox.Text;
+                _textBlock.Text = text;
                 SetEditing(false);
                 // Raised only after the row has left edit mode, so handlers see the updated text
                 // and IsEditing() returns false.
