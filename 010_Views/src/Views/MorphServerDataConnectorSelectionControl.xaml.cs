@@ -184,7 +184,17 @@ internal sealed partial class ServerLinkSettingsControl : UserControl
         // and listeners are still told the connection changed.
         if (!IsServerLinkSelected() && morphServerDataConnector == null)
         {
-            OnConnectionChanged(EventArgs.Empty);
+            await _connInitLock.WaitAsync(_scannerCts.Token);
+            try
+            {
+                SetIsConnected(false);
+                UpdateVisibility();
+                OnConnectionChanged(EventArgs.Empty);
+            }
+            finally
+            {
+                _connInitLock.Release();
+            }
             return;
         }
         // Only a shared connector's name is saved; GetDefaultServerConnectorName reads it back on
