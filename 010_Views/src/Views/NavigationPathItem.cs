@@ -223,8 +223,7 @@ namespace Views
     {
       if (IsEditing())
       {
-        // Handlers validate the trimmed name, but the untrimmed text is what gets stored on the
-        // title below.
+        // Handlers validate the trimmed name, which is also what gets stored on the title below.
         var newName = editNameBox.Text.Trim();
         var args = new SaveRequestedEventArgs(this, GetTitle(), newName);
         RaiseValidating(args);
@@ -241,7 +240,7 @@ namespace Views
         if (detailsEnabled)
           mainPanel.Children.Add(detailsBox);
         mainPanel.Children.Add(titleText);
-        titleText.Text = editNameBox.Text;
+        titleText.Text = newName;
         // Editing is cleared before Committed fires, so handlers see the item out of edit mode.
         SetEditing(false);
         RaiseCommitted();
