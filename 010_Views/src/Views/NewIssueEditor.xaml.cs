@@ -38,6 +38,7 @@ namespace Views
         private bool _busyState;
         private bool _isClean = false;
         private string _startFileName = string.Empty;
+        private string? _connectionTemplate;
 
         private readonly IssueService _issueService = new IssueService();
 
@@ -123,7 +124,8 @@ namespace Views
             // confused with an old one.
             this.controlBar.SetOutstandingError(null, null, string.Empty);
 
-            this.currentConnection.Text = string.Format(this.currentConnection.Text,
+            _connectionTemplate ??= this.currentConnection.Text;
+            this.currentConnection.Text = string.Format(_connectionTemplate,
                                                         ServerLinkManager.GetSelectedSpaceName());
 
             // Refresh the content views...
@@ -543,7 +545,7 @@ namespace Views
 
                 if (result.IsError)
                 {
-                    throw new Exception("Creation of issue failed: " + result.ErrorValue.Message);
+                    throw new Exception(result.ErrorValue.Message);
                 }
 
                 // Mark as clean...
