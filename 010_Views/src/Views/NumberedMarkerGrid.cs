@@ -37,12 +37,13 @@ texts = value;
 /// </summary>
 private readonly Lazy<Geometry> arrowIcon = new Lazy<Geometry>(() => Geometry.Parse(ResourceStrings.ResolveString(548576096)));
 private void OnLoaded(object sender, System.Windows.RoutedEventArgs e) {
+this.Loaded -= OnLoaded;
 BuildLayout();
 }
 
 /// <summary>
-/// Runs on every Loaded event, so a grid that is unloaded and loaded again would add another two
-/// columns and another full set of rows.
+/// Runs on the first Loaded event only; a grid that is unloaded and loaded again keeps the
+/// columns and rows it already built.
 /// </summary>
 private void BuildLayout() {
 // Create two columns: one for the markers and one for the labels
