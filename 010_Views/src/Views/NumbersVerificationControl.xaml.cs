@@ -43,7 +43,7 @@ namespace Views
         public override void RecordChanges(NamedItemCollection changes)
         {
             this.OnlyNumbersEditor.RecordChanges(changes);
-            this.IsNotNumberEditor.CollectChangeErrors(changes);
+            this.IsNotNumberEditor.RecordChanges(changes);
             this.NumberTypeEditor.FromReference(changes);
             this.IsGreaterEditor.FromReference(changes);
             this.IsLessEditor.FromReference(changes);
