@@ -220,10 +220,12 @@ namespace Views
         //<summary>
         protected override void OnPreviewTextInput(TextCompositionEventArgs e)
         {
-            // When the text is within one character of MaxLength, the method returns without
-            // setting Handled, so the keystroke falls through to default handling.
+            // When the text is within one character of MaxLength, invalid characters are swallowed
+            // and valid keystrokes fall through to default handling.
             if (this.MaxLength > 0 && this.Text.Length >= (this.MaxLength - 1))
             {
+                e.Handled = !this.IsValidInput(e.Text);
+
                 return;
             }
 
@@ -341,10 +343,10 @@ namespace Views
                 // value rather than rejecting the key.
                 decimal number = Convert.ToDecimal(text);
 
-                decimal clamped = this.Clamp(number);
+                decimal clamped = this.MaxValue.HasValue && number > this.MaxValue.Value ? this.MaxValue.Value : number;
 
-                // Values outside the range are replaced by the nearest bound; for example, with
-                // MaxValue 100, typing a digit that makes 1005 shows 100.
+                // Values above MaxValue are replaced by it; for example, with MaxValue 100, typing
+                // a digit that makes 1005 shows 100.
                 if (number != clamped)
                 {
                     text = clamped.ToString();
