@@ -182,7 +182,7 @@ namespace Views
     /// <summary>
     /// Typed text never reaches the base editor: e.Handled is set on every path, so this method
     /// alone rebuilds Text and the caret. When the length guard returns early, the input is not
-    /// handled and falls through to normal insertion.
+    /// handled only when it is valid, and then falls through to normal insertion.
     /// </summary>
     protected override void OnPreviewTextInput(TextCompositionEventArgs e)
     {
@@ -190,6 +190,7 @@ namespace Views
       // point plus "0", still fits within MaxLength.
       if (MaxLength > 0 && Text.Length >= MaxLength - 1)
       {
+        e.Handled = !IsValidInput(e.Text);
         return;
       }
 
@@ -276,9 +277,9 @@ namespace Views
 
         if (!composed)
         {
-          // The check compares caret against the unedited Text length, while the slice is taken
-          // from the edited text.
-          text = text[..caret] + e.Text + (caret < Text.Length ? text[caret..] : string.Empty);
+          // The check compares caret against the edited text length, from which the slice is
+          // taken.
+          text = text[..caret] + e.Text + (caret < text.Length ? text[caret..] : string.Empty);
           caret++;
         }
 
@@ -293,8 +294,8 @@ namespace Views
           if (number != clamped)
           {
             // An out-of-range entry is replaced by the nearest bound. That bound is formatted with
-            // the current culture, not the invariant one.
-            text = clamped.ToString();
+            // the invariant culture.
+            text = clamped.ToString(CultureInfo.InvariantCulture);
           }
           else if (number == 0 && !text.Contains(decimalSeparator))
           {
