@@ -173,12 +173,12 @@ namespace Views
 
                 Morph.CSContracts.Logging.Loggers.Ui.Debug(logMessage);
 
+                _cancelSource = new CancellationTokenSource();
+
                 connection = await ServerConnections.GetConnectionProvider().GetOrOpenConnectionAsync(ServerLinkManager.GetSelectedSpaceId(),
                     CancellationToken.None);
 
                 connection.ApiClient.OnDataDownloadProgress += ApiClient_OnDataDownloadProgress;
-
-                _cancelSource = new CancellationTokenSource();
 
                 _downloadInProgress = true;
 
@@ -190,6 +190,8 @@ namespace Views
 
                 try
                 {
+                    _cancelSource.Token.ThrowIfCancellationRequested();
+
                     await new DataTransferUtility(connection.ApiClient, connection.ApiSession, connection.SpaceName).SpaceDownloadFileIntoFileAsync(GetProjectPath(), _tempFile,
                         _cancelSource.Token, true);
 
