@@ -35,6 +35,8 @@ namespace Views
             // This does not redraw anything; Relayout must be called afterwards to show the new
             // items.
             items = ItemLoader.GetItems();
+            columnCount = 0;
+            rowCount = 0;
         }
 
         /// <summary>
