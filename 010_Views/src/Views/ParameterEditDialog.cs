@@ -103,8 +103,8 @@ namespace Views
                 return false;
             }
 
-            // Any exception from here on is reported, yet the method still returns true, so the
-            // dialog closes as saved even though later steps may not have run.
+            // Any exception from here on is reported and the method returns false, so the
+            // dialog stays open rather than closing as saved.
             try
             {
                 param.Name = GetParamName();
@@ -149,6 +149,9 @@ namespace Views
             catch (Exception e)
             {
                 ReportError(e, null);
+                // Taken out again, so a retried OK does not see its own name as a duplicate.
+                paramMemory.Remove(param);
+                return false;
             }
 
             return true;
