@@ -430,7 +430,7 @@ namespace Views
         /// </summary>
         private void FireValueChanged()
         {
-            if (this.textValue != this.currentText.Value)
+            if (this.currentText != null && this.textValue != this.currentText.Value)
             {
                 this.UpdateObjectModel();
                 this.DebounceValueChanged(EventArgs.Empty);
@@ -485,7 +485,7 @@ namespace Views
             if (DateDialog.ShowDateDialog(ref date, null) && date.HasValue)
             {
                 strDate = date.Value;
-                return strDate.ToString(ResourceStrings.ResolveString(548615470));
+                return strDate.ToString(ResourceStrings.ResolveString(548615470), CultureInfo.InvariantCulture);
             }
 
             return this.textValue;
@@ -874,6 +874,11 @@ namespace Views
 
         public void SetParameterKind(HelperKind kind)
         {
+            if (this.paramKind == HelperKind.Date && kind != HelperKind.Date)
+            {
+                this.ClearInputPicker();
+            }
+
             this.paramKind = kind;
             this.ShowHideTextInputs();
             this.UpdateHeight();
