@@ -130,8 +130,14 @@ namespace Views
 				}
 			}
 
-			// Runs only after the current-password and confirmation checks pass; with no custom
-			// validator set, any new password, including an empty one, is accepted.
+			if (this.IsRequired && string.IsNullOrEmpty(GetNewPassword()))
+			{
+				this.NewPasswordInput.Focus();
+				return false;
+			}
+
+			// Runs only after the current-password, confirmation and required checks pass; with no
+			// custom validator set, any new password is accepted, an empty one only when not required.
 			return GetPasswordValidator() == null || GetPasswordValidator()(GetNewPassword());
 		}
 	}
