@@ -36,8 +36,9 @@ namespace Views
 
 			if (!string.IsNullOrEmpty(imagePath))
 			{
-				// Frames are added to the existing list, so showing a second picture keeps the
-				// frames of the first.
+				// The existing list is replaced by an empty one first, so showing a second picture
+				// drops the frames of the first, and SetFrames puts a running animation back at 0.
+				imagePreview.SetFrames(new System.Collections.Generic.List<System.Windows.Media.ImageSource>());
 				imagePreview.SetDefaultFrame(ResourceLoader.GetImage(imagePath));
 
 				for (int i = 1; i <= rotations; i++)
