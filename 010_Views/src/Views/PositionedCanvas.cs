@@ -24,13 +24,17 @@ namespace Views {
 
             var children = InternalChildren.OfType<FrameworkElement>();
             if (children.Any()) {
-                double width = children.Max(e => e.DesiredSize.Width + (double)e.GetValue(LeftProperty));
-                double height = children.Max(e => e.DesiredSize.Height + (double)e.GetValue(TopProperty));
+                double width = children.Max(e => e.DesiredSize.Width + OffsetOrZero((double)e.GetValue(LeftProperty)));
+                double height = children.Max(e => e.DesiredSize.Height + OffsetOrZero((double)e.GetValue(TopProperty)));
                 return new Size(width, height);
             }
 
             return new Size(0d, 0d);
 
+        }
+
+        private static double OffsetOrZero(double offset) {
+            return double.IsNaN(offset) ? 0d : offset;
         }
 
         protected override void OnRender(DrawingContext drawingContext) {
