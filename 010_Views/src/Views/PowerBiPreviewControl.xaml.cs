@@ -222,6 +222,7 @@ namespace Views
                 return;
             case 2:
                 this.parameterEditor = ((ParameterEditor2)(target));
+                this.parameterEditor.ValueChanged += new global::System.EventHandler(this.OnParameterValueChanged);
                 return;
             }
             this._contentLoaded = true;
