@@ -414,6 +414,7 @@ namespace Views
                 SetErrorsChecked(options.Errors);
                 SetNumbersMode(options.NumbersMode);
                 SetTextMode(options.TextMode);
+                UpdateControlStates();
 
                 UpdateCategoryMeter(state, CellCategory.Number_All);
                 UpdateCategoryMeter(state, CellCategory.Number_Integer);
