@@ -83,6 +83,7 @@ namespace Views
                             this.BooleansCheck.IsChecked = options.Booleans;
                             this.NullsCheck.IsChecked = options.Nulls;
                             this.ErrorsCheck.IsChecked = options.Errors;
+                            this.EnableInternalState();
 
                             // Checking a radio that was not already checked raises Checked, which
                             // runs RadioButtonChanged and writes the selection back to the view.
@@ -119,7 +120,9 @@ namespace Views
             this.TextDisplayModeControl(ProfilerFacetOptions.TextCategory.Text);
             // Setting IsChecked in code raises no Click, so the cleared state must be pushed to
             // the view explicitly.
+            this.EnableInternalState();
             this.UpdateInternalState();
+            this.UpdateReturnValues();
         }
 
         public override bool SupportsSelection => true;
