@@ -77,6 +77,7 @@ namespace Views
       {
         HighlightTransformation(pendingTransformation.Key, pendingTransformation.Value);
       }
+      _transformationsToExpand.Clear();
     }
   }
 }
