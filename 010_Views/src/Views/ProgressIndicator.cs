@@ -129,7 +129,7 @@ namespace Views
             {
                 // The value must lie in 0–100 with both ends included, and null is allowed. An
                 // out-of-range value throws before anything changes.
-                if (value != null && !NumberUtil.IsBetween((Double)value, 0, 100, true, true)) throw new ArgumentOutOfRangeException("Passed percentage value is outside expected limit.");
+                if (value != null && !NumberUtil.IsBetween((Double)value, 0, 100, true, true)) throw new ArgumentOutOfRangeException("value", "Passed percentage value is outside expected limit.");
                 _progressBarValue = value;
                 _ProgDUpdt();
             }
