@@ -391,6 +391,7 @@ namespace Views
                 }
 
                 // Close dialog and notify that a project was published
+                DialogResult = true;
                 Close();
             } catch (Exception ex) {
                 Mouse.OverrideCursor = null;
@@ -398,9 +399,11 @@ namespace Views
                 DialogService.Warning(string.Format(Res.Text("UploadFailed.Message"), ex.Message), this);
             } finally {
                 _publishing = false;
-                // _apiClient is dereferenced here without a null check; the guard at the top of
-                // the method ensures it was set when the upload began.
-                _apiClient.FileProgress -= OnApiClientFileProgress;
+                Mouse.OverrideCursor = null;
+                // _apiClient may have been cleared by a connector change while the upload ran.
+                if (_apiClient != null) {
+                    _apiClient.FileProgress -= OnApiClientFileProgress;
+                }
                 _cts = null;
                 UpdateUi();
                 // The bar is reset only after UpdateUi, so a finished upload shows 100 until the
