@@ -116,9 +116,9 @@ namespace Views {
                 catch (System.OperationCanceledException ) {
                 }
                 catch (System.Exception ex) {
-                    // The message is prefixed but keeps the inner exception of the failure, not
-                    // the failure itself.
-                    this.OnError(new System.Exception((ResourceStrings.Lookup(1419651238) + ex.Message), ex.InnerException));
+                    // The message is prefixed and the failure itself is kept as the inner
+                    // exception.
+                    this.OnError(new System.Exception((ResourceStrings.Lookup(1419651238) + ex.Message), ex));
                 }
                 finally {
                     // Runs on success, cancel and error alike, so the button and wait cursor
