@@ -39,6 +39,14 @@ namespace CharInput
                     UpdateElapsed();
                 }
             });
+            Unloaded += (s, e) => elapsedTimer.Stop();
+            Loaded += (s, e) =>
+            {
+                if (GetViewState() == ViewState.Running && !elapsedTimer.IsEnabled)
+                {
+                    elapsedTimer.Start();
+                }
+            };
 
             // The item has to be set before the header and view state are applied, because both
             // read it through GetComputationItem.
