@@ -215,7 +215,7 @@ namespace Views {
         private void UpdateVisibility() {
             WpfUtil.SetVisibility(state == ComputationState.Parameters, new UIElement[] { parameterPanel });
             WpfUtil.SetVisibility(state == ComputationState.Error, new UIElement[] { errorLabel });
-            WpfUtil.SetVisibility(HelperUtil.IsOneOf(state, new object[] { ComputationState.Computing, ComputationState.Success, ComputationState.Canceled }), new UIElement[] { resultGrid });
+            WpfUtil.SetVisibility(HelperUtil.IsOneOf(state, new object[] { ComputationState.Computing, ComputationState.Success, ComputationState.Failed, ComputationState.Canceled }), new UIElement[] { resultGrid });
             WpfUtil.SetVisibility(state == ComputationState.Computing, new UIElement[] { progressPanel });
             // The close-on-success toggle is offered only while it can still matter. A replacing
             // run opens its result anyway, and a run with warnings never auto-closes.
