@@ -206,6 +206,7 @@ public async override Task Update()
                     GetCore().AddColumnWithRowTotals);
 
         _cancellationTokenSource = new CancellationTokenSource();
+        var token = _cancellationTokenSource.Token;
 
         // LongRunning keeps the calculation off the shared pool threads; the same token is passed
         // both to the factory and to Execute so cancelling stops it before or during the run.
@@ -215,7 +216,7 @@ public async override Task Update()
             TaskContinuationOptions.None,
             TaskScheduler.Default).StartNew(() =>
         {
-        return Morph.DataServices.CrossTable.Execute(config, _cancellationTokenSource.Token);
+        return Morph.DataServices.CrossTable.Execute(config, token);
         },
         _cancellationTokenSource.Token);
 

@@ -253,9 +253,10 @@ internal sealed class CrossTableGrid : ReportElement
 				// A new token source is created for each query so CancelQuery stops only the query
 				// still running.
 				cancellation = new CancellationTokenSource();
+				var token = cancellation.Token;
 				// The calculation runs on a long-running thread pool task so the UI thread stays
 				// responsive.
-				CrossTableResult crossTableResult = await new TaskFactory(cancellation.Token, TaskCreationOptions.LongRunning, TaskContinuationOptions.None, TaskScheduler.Default).StartNew(() => Execute(config, cancellation.Token), cancellation.Token);
+				CrossTableResult crossTableResult = await new TaskFactory(cancellation.Token, TaskCreationOptions.LongRunning, TaskContinuationOptions.None, TaskScheduler.Default).StartNew(() => Execute(config, token), token);
 				Dataset dataset = new Dataset(crossTableResult.Dataset);
 				if (GetCrossTable().Metric != null)
 				{

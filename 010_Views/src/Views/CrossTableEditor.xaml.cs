@@ -458,6 +458,7 @@ namespace Views
                     GetCrossTableCore().AddColumnWithRowTotals);
 
                 _cancellationTokenSource = new CancellationTokenSource();
+                var token = _cancellationTokenSource.Token;
 
                 // LongRunning asks for a dedicated thread, so a long computation does not hold a
                 // thread-pool worker. The same token both stops a task that has not started and is
@@ -466,7 +467,7 @@ namespace Views
                                                    TaskCreationOptions.LongRunning,
                                                    TaskContinuationOptions.None,
                                                    TaskScheduler.Default)
-                    .StartNew(() => Morph.DataServices.CrossTable.Execute(config, _cancellationTokenSource.Token),
+                    .StartNew(() => Morph.DataServices.CrossTable.Execute(config, token),
                               _cancellationTokenSource.Token);
 
                 var dataset = new Dataset((IEnumerable<Field>)result.Dataset);
