@@ -67,6 +67,7 @@ namespace Editors
             if (isMmo)
             {
                 Morph.CSContracts.Reporting.ReportModelObject modelObject = (Morph.CSContracts.Reporting.ReportModelObject)this.CurrentReport().GetReportObject();
+                this.ReportLink.Inlines.Clear();
                 this.ReportLink.Inlines.Add(modelObject.DisplayName);
                 this.ReportLink.Tag = modelObject;
             }
