@@ -230,6 +230,8 @@ namespace Views
             {
                 MessageDialogs.ShowError(message, Window.GetWindow(this));
                 Global.RecentDataConnectorsManager.Remove(connectorName);
+                this.RecentList.Items.Remove(connectorName);
+                this.UpdateControls();
                 return null;
             }
             return connector;
