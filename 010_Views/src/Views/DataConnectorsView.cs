@@ -53,6 +53,13 @@ namespace Views
             classSelector.ItemsSource = classes;
             classSelector.SelectedIndex = 0;
             AppServices.GetMainController().GetClipboardMonitor().ClipboardChanged += OnClipboardChanged;
+            Loaded += (s, e) =>
+            {
+                AppServices.GetMainController().GetClipboardMonitor().ClipboardChanged -= OnClipboardChanged;
+                AppServices.GetMainController().GetClipboardMonitor().ClipboardChanged += OnClipboardChanged;
+                UpdateControls();
+            };
+            Unloaded += (s, e) => AppServices.GetMainController().GetClipboardMonitor().ClipboardChanged -= OnClipboardChanged;
         }
 
         public bool IsShared
