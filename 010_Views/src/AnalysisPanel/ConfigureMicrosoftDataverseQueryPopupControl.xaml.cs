@@ -103,6 +103,7 @@ namespace AnalysisPanel
                     // A new load cancels the one still running, so only the latest request can
                     // fill the list.
                     this.CancelLoading();
+                    this.cancellationTokenSource?.Dispose();
                     this.cancellationTokenSource = new CancellationTokenSource();
 
                     var list = (await this.dataverseDriver.ImportEntities(this.cancellationTokenSource.Token)).OrderBy(b => b).ToList();

@@ -162,6 +162,7 @@ namespace Views
                     // Stops any table-list load still in flight before starting a new one, so only
                     // the latest request owns _importCancellation.
                     HandleStop();
+                    _importCancellation?.Dispose();
                     _importCancellation = new System.Threading.CancellationTokenSource();
                     // Table names are sorted for display, using the same ordering as the columns.
                     var tables = System.Linq.Enumerable.ToList<string>(System.Linq.Enumerable.OrderBy<string, string>(await _dataverseDriver.ImportEntities(_importCancellation.Token), ((string v) => v)));
