@@ -543,7 +543,7 @@ namespace Views
 
                                 // Some pasted values were dropped, so the user is told how many
                                 // were added and what the limit is.
-                                if( available != newListOfDecimals.Count )
+                                if( available != srcDataset.Length )
                                 {
                                     var grammarNoun = available == 1 ? ResourceStrings.hzz(-1197616823) : ResourceStrings.hzz(-1197616804);
                                     MessageDisplay.jdb(string.Format(ResourceStrings.hzz(-1197616841), ContractsUtil.QuantityString( available, ResourceStrings.hzz(-1197616733)), grammarNoun, maxSize ), this);
