@@ -340,6 +340,7 @@ internal sealed partial class DecimalListEditor : UserControl
     public void Clear2()
     {
         GetValues().Clear();
+        RebuildRows();
         OnItemsChanged(EventArgs.Empty);
     }
 
