@@ -45,6 +45,7 @@ internal class DragButton : Button
                 OnDragStarted(e);
             }
         }
+        base.OnMouseMove(e);
     }
 
     private event MouseEventHandler dragStarted;
