@@ -86,9 +86,9 @@ namespace Views
 
         public override void OnFileBrowserSet()
         {
-            // Only the source folder input follows the file-browser state; the destination input
-            // keeps its mode.
+            // Both folder inputs follow the file-browser state, as both have the remote picker.
             inputTextBoxFolder.SetInputDateMode(HasFileBrowser());
+            inputTextBoxDestination.SetInputDateMode(HasFileBrowser());
         }
 
         private TypifiedText GetFolderPathTextBox()

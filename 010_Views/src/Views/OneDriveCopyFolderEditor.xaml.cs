@@ -67,12 +67,12 @@ namespace Views
         }
 
         /// <summary>
-        /// Only the source path box switches its input mode here. The destination box is left as it
-        /// is.
+        /// Both path boxes switch their input mode here, as both have the remote picker.
         /// </summary>
         public override void OnFileBrowserSet()
         {
             FolderPathBox.SetInputDateMode(HasFileBrowser());
+            DestinationPathBox.SetInputDateMode(HasFileBrowser());
         }
 
         /// <summary>

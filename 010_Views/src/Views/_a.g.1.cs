@@ -69,11 +69,11 @@ internal sealed partial class CopyFolderEditor : PropertyEditorBase2 {
     }
     
     /// <summary>
-    /// Only the source box switches input mode depending on whether a browser is available; the
-    /// destination box is left unchanged.
+    /// Both path boxes switch input mode depending on whether a browser is available.
     /// </summary>
     public override void OnContentReady() {
         this.sourcePathBox.SetInputDateMode(this.HasBrowser());
+        this.destinationPathBox.SetInputDateMode(this.HasBrowser());
     }
     
     private string BrowsePath(string path) {
