@@ -18,13 +18,13 @@ namespace Editors
 
       /// <summary>
       /// Convert gives the enum description when the member has one, otherwise ToString on the value;
-      /// a null value throws.
+      /// a null value gives null.
       /// </summary>
       public object ToDisplayText(object aValue)
       {
          if (aValue is Enum)
             return EnumUtil.GetEnumDescription((Enum)aValue);
-         return aValue.ToString();
+         return aValue == null ? null : aValue.ToString();
       }
 
 
