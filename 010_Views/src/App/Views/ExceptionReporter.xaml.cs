@@ -1,6 +1,7 @@
 namespace App.Views
 {
 	using System;
+	using System.Threading;
 	using System.Windows;
 	using System.Windows.Input;
 	using System.Windows.Interop;
@@ -136,6 +137,14 @@ namespace App.Views
 		/// </param>
 		public static void ShowError(Exception ex, string header, string errorMessage)
 		{
+			if (Thread.CurrentThread.GetApartmentState() != ApartmentState.STA)
+			{
+				var thread = new Thread(() => ShowError(ex, header, errorMessage));
+				thread.SetApartmentState(ApartmentState.STA);
+				thread.Start();
+				thread.Join();
+				return;
+			}
 			try
 			{
 				// Clears any app-wide wait cursor so the dialog shows a normal pointer.
