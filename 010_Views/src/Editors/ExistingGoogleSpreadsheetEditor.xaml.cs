@@ -124,7 +124,7 @@ namespace Editors
         {
             // The shared properties are written before the sheet controls apply their own, so
             // those controls see the new file path and mode when they run.
-            GetDefinition().FilePath = GetFilePath();
+            GetDefinition().FilePath = GetFilePath().Clone();
             GetDefinition().SpreadsheetNotFoundOption = GetNotFoundOption();
             GetDefinition().SheetMode = GetSheetMode();
 

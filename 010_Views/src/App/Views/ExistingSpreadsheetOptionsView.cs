@@ -108,7 +108,7 @@ namespace App.Views
         /// </summary>
         public void ApplyToDefinition()
         {
-            GetDefinition().FilePath = GetFilePath();
+            GetDefinition().FilePath = GetFilePath().Clone();
             GetDefinition().SpreadsheetNotFoundOption = GetNotFoundOption();
             GetDefinition().SheetMode = GetSheetMode();
             if (GetSheetMode() == ExportGoogleSheetsSheetMode.NewSheet)

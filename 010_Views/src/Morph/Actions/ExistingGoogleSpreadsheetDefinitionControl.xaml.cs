@@ -124,7 +124,7 @@ namespace Morph.Actions
     public void Apply()
     {
       // Apply changes of control for actiond efinition
-      ExistingGoogleSpreadsheetDefinition.FilePath = FilePath;
+      ExistingGoogleSpreadsheetDefinition.FilePath = FilePath.Clone();
       ExistingGoogleSpreadsheetDefinition.SpreadsheetNotFoundOption = SpreadsheetNotFoundOption;
       ExistingGoogleSpreadsheetDefinition.SheetMode = SheetMode;
 
