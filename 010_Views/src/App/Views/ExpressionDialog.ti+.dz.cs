@@ -542,8 +542,10 @@ namespace App.Views {
                     WpfUtil.SetVisibility(false, this.errorLink);
                     WpfUtil.SetVisibility(true, this.errorText);
                 }
-            } else
+            } else {
+                this.expressionBox.ahbv();
                 WpfUtil.SetVisibility(false, this.errorLink, this.errorText);
+            }
         }
         #endregion
 
