@@ -43,8 +43,8 @@ namespace Views
         }
 
         /// <summary>
-        /// The two column-count controls report through CollectChangeErrors, while the other six
-        /// use CollectChanges.
+        /// All eight controls, the two column-count controls too, record their changes through
+        /// CollectChanges.
         /// </summary>
         public override void ApplyPropertyChanges(NamedItemCollection changes)
         {
@@ -60,9 +60,9 @@ namespace Views
 
             this.NoColumnNameContains.CollectChanges(changes);
 
-            this.ColumnCountLess.CollectChangeErrors(changes);
+            this.ColumnCountLess.CollectChanges(changes);
 
-            this.ColumnCountGreater.CollectChangeErrors(changes);
+            this.ColumnCountGreater.CollectChanges(changes);
         }
 
         /// <summary>
