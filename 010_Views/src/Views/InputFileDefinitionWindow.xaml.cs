@@ -91,8 +91,16 @@ namespace Views
 
             wndw.Owner = window;
             // Returns true only when OK completed a successful save; Cancel and closing the window
-            // give false.
-            return (bool)wndw.ShowDialog();
+            // give false and put back the file names a folder change cleared.
+            var savedNames = inputDef != null ? new System.Collections.Generic.List<string>(inputDef.FileNames) : null;
+            bool accepted = (bool)wndw.ShowDialog();
+            if (!accepted && inputDef != null && savedNames != null)
+            {
+                inputDef.FileNames.Clear();
+                foreach (string name in savedNames)
+                    inputDef.FileNames.Add(name);
+            }
+            return accepted;
         }
     }
 }
