@@ -25,7 +25,11 @@ namespace App.Dialogs
       this.Text = string.Empty;
       this.Inlines.Clear();
 
-      // If either index is null, Text is still cleared and nothing is shown.
+      // If either index is null, the text is shown as a single plain run.
+      if (this.StartIndex == null || this.EndIndex == null)
+      {
+        this.Inlines.Add(new Run() { Text = text });
+      }
       if (this.StartIndex != null)
       {
         if (this.EndIndex != null)
