@@ -123,16 +123,17 @@ namespace Morph.Workflow.FilterProfileColumn
                         // Runs off the UI thread. The token is passed to both Task.Run and
                         // GetHistogram, so a cancelled request either never starts or stops early.
                         var histogram = await Task.Run(() => field.Value.GetHistogram(ctlHistogram.GetStepWidth(), cts.Token), cts.Token);
+                        cts.Token.ThrowIfCancellationRequested();
 
                         var hasBins = !histogram.Bins.IsListNullOrEmpty();
                         if (!hasBins)
                             lblMessage.Text = Localizer.Localize("There are no data to show.");
 
                         ctlProgress.Hide(true);
+                        ctlHistogram.SetBins(histogram.Bins);
                         WpfUtil.SetVisibility(hasBins, ctlHistogram, tbBins);
                         WpfUtil.SetVisibility(hasBins && !ctlHistogram.IsSingleValue(), rsFilter, tbMin, txtMin, tbMax, txtMax, btnFilter);
                         WpfUtil.SetVisibility(!hasBins, lblMessage);
-                        ctlHistogram.SetBins(histogram.Bins);
                         if (hasBins)
                         {
                             ShowRange();
