@@ -153,6 +153,7 @@ namespace Morph.FilterProfileColumn {
                 // Task.Run and GetHistogram. A cancelled run throws OperationCanceledException,
                 // which is swallowed below.
                 var hg = await Task.Run(() => fld.GetHistogram(this.ctlHistogram.NumBins, cts.Token), cts.Token);
+                cts.Token.ThrowIfCancellationRequested();
 
                 // An empty or null bin list means the column could not be binned, and the message
                 // explains why.
