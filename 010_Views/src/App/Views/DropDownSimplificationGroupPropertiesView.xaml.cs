@@ -69,10 +69,7 @@ namespace App.Views
 				this.cancelOperationSource.Cancel();
 			}
 
-			if (this.cancelDelaySource != null)
-			{
-				this.cancelDelaySource.Cancel();
-			}
+			this.CancelVisibilityWithDelay();
 		}
 
 		protected void OnRangeChanged()
@@ -127,9 +124,11 @@ namespace App.Views
 
 					// The same token is passed to Task.Run and to GetHistogram, so cancellation
 					// works both before the task starts and while it runs.
+					CancellationToken token = this.cancelOperationSource.Token;
 					Histogram histogram = await (Task.Run(
-						() => fsField.GetHistogram(this.histogram.GetNumBins(), this.cancelOperationSource.Token),
-						this.cancelOperationSource.Token));
+						() => fsField.GetHistogram(this.histogram.GetNumBins(), token),
+						token));
+					token.ThrowIfCancellationRequested();
 
 					bool isHistDataAvailable = !CollectionUtil.IsListNullOrEmpty(histogram.Bins);
 
