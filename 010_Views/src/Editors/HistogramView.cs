@@ -153,9 +153,11 @@ namespace Editors
 				Field histogramField = field.Value;
 				// Captured into a local so the background task reads the field value once, on the
 				// calling thread, not inside the lambda.
+				CancellationToken token = histogramCancellation.Token;
 				Histogram histogram = await Task.Run(
-					() => histogramField.GetHistogram(Chart.tss(), histogramCancellation.Token),
-					histogramCancellation.Token);
+					() => histogramField.GetHistogram(Chart.tss(), token),
+					token);
+				token.ThrowIfCancellationRequested();
 				bool hasBins = !CollectionUtil.IsListNullOrEmpty(histogram.Bins);
 				if (!hasBins)
 				{
