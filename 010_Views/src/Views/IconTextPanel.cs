@@ -102,19 +102,19 @@ namespace Views
         }
 
         /// <summary>
-        /// Adds two auto rows, so the text sits in row 0 and the button in row 1 spanning both
-        /// columns, centred under icon and text. Calling this twice adds more rows but places each
-        /// button in the same cell.
+        /// The first call adds two auto rows, so the text sits in row 0 and the button in row 1
+        /// spanning both columns, centred under icon and text; later calls add one row each and
+        /// place their button in it.
         /// </summary>
         public global::System.Windows.Controls.Button AddRowButton(string text, double width, global::System.Windows.RoutedEventHandler click)
         {
-            global::Morph.CSContracts.Util.WpfUtil.AddGridRows(this.contentGrid, new global::System.Windows.GridLength[]
+            global::Morph.CSContracts.Util.WpfUtil.AddGridRows(this.contentGrid, this.contentGrid.RowDefinitions.Count == 0 ? new global::System.Windows.GridLength[]
                     {
                                     global::System.Windows.GridLength.Auto,
                                     global::System.Windows.GridLength.Auto
-                    });
+                    } : new global::System.Windows.GridLength[] { global::System.Windows.GridLength.Auto });
             global::System.Windows.Controls.Button button = ControlFactory.CreateButton(text, width, 24, new global::System.Windows.Thickness(5), global::System.Windows.HorizontalAlignment.Center, global::System.Windows.VerticalAlignment.Center, click);
-            global::Morph.CSContracts.Util.WpfUtil.AddToGrid(button, this.contentGrid, 0, 1, 2, 1);
+            global::Morph.CSContracts.Util.WpfUtil.AddToGrid(button, this.contentGrid, 0, this.contentGrid.RowDefinitions.Count - 1, 2, 1);
             return button;
         }
 
