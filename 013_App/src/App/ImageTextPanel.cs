@@ -133,14 +133,17 @@ namespace App
 
 
         /// <summary>
-        /// Each call adds two more auto rows and places the button in row 1 across both starting
-        /// columns, so a second call puts its button in the same cell as the first.
+        /// The first call adds two auto rows and places the button in row 1 across both starting
+        /// columns; a later call adds one row and places its button there.
         /// </summary>
         public Button AddButtonRow(string content, double? width, double topMargin, HorizontalAlignment horizontalAlignment, RoutedEventHandler action)
         {
-            WpfUtil.AddGridRows(LayoutGrid, GridLength.Auto, GridLength.Auto);
+            if (LayoutGrid.RowDefinitions.Count == 0)
+                WpfUtil.AddGridRows(LayoutGrid, GridLength.Auto, GridLength.Auto);
+            else
+                WpfUtil.AddGridRows(LayoutGrid, GridLength.Auto);
             var button = ControlFactory.Button(content, width, 24, new Thickness(5, topMargin, 5, 5), new Thickness(5, 0, 5, 0), horizontalAlignment, VerticalAlignment.Center, action);
-            WpfUtil.AddToGrid(button, LayoutGrid, 0, 1, 2, 1);
+            WpfUtil.AddToGrid(button, LayoutGrid, 0, LayoutGrid.RowDefinitions.Count - 1, 2, 1);
             return button;
         }
 
