@@ -77,12 +77,15 @@ namespace Editors
 
         public Button AddButtonRow(string text, double width, HorizontalAlignment alignment, RoutedEventHandler click)
         {
-            // Adds two Auto rows: icon and text stay in row 0, and the button spans both columns
-            // in row 1. A second call adds more rows but puts its button in the same cell.
-            WpfUtil.AddGridRows(ContentGrid, new GridLength[] { GridLength.Auto, GridLength.Auto });
+            // The first call adds two Auto rows: icon and text stay in row 0, and the button spans
+            // both columns in row 1. A later call adds one row and puts its button there.
+            if (ContentGrid.RowDefinitions.Count == 0)
+                WpfUtil.AddGridRows(ContentGrid, new GridLength[] { GridLength.Auto, GridLength.Auto });
+            else
+                WpfUtil.AddGridRows(ContentGrid, new GridLength[] { GridLength.Auto });
 
             Button button = ControlFactory.CreateButton(text, width, 24, new Thickness(5), alignment, VerticalAlignment.Center, click);
-            WpfUtil.AddToGrid(button, ContentGrid, 0, 1, 2, 1);
+            WpfUtil.AddToGrid(button, ContentGrid, 0, ContentGrid.RowDefinitions.Count - 1, 2, 1);
 
             return button;
         }
