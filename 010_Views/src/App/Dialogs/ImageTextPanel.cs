@@ -98,12 +98,15 @@ namespace App.Dialogs
         #region other controls
 
         /// <summary>
-        /// Adds two Auto rows and places the button in row 1 spanning both the icon and text
-        /// columns. Each call adds two more rows but always uses row 1, so call it at most once.
+        /// The first call adds two Auto rows and places the button in row 1 spanning both the icon
+        /// and text columns; a later call adds one row and places its button there.
         /// </summary>
         public Button AddButtonRow( string buttonText, double? maxButtonWidth, double buttonMarginTop, HorizontalAlignment alignment, RoutedEventHandler clickHandler )
         {
-            WpfUtil.AddGridRows( grid, GridLength.Auto, GridLength.Auto );
+            if ( grid.RowDefinitions.Count == 0 )
+                WpfUtil.AddGridRows( grid, GridLength.Auto, GridLength.Auto );
+            else
+                WpfUtil.AddGridRows( grid, GridLength.Auto );
 
             Button btn = ControlFactory.CreateButton(
                 buttonText, maxButtonWidth, 24,
@@ -113,8 +116,8 @@ namespace App.Dialogs
                 clickHandler
             );
 
-            // Column 0, row 1, column span 2, row span 1.
-            WpfUtil.AddToGrid( btn, grid, 0, 1, 2, 1 );
+            // Column 0, last row, column span 2, row span 1.
+            WpfUtil.AddToGrid( btn, grid, 0, grid.RowDefinitions.Count - 1, 2, 1 );
 
             return btn;
         }
