@@ -52,11 +52,11 @@ namespace Editors
       // filled in.
       this.isLoading = true;
 
-      // Handlers are attached around ShowPropertiesOverride and removed afterwards, so after this
-      // call no change handlers remain attached. If the override throws, isLoading stays true.
-      this.SubscribePropertyChangedHandlers();
-      this.ShowPropertiesOverride();
+      // Handlers are removed around ShowPropertiesOverride and attached again afterwards, so
+      // user edits after this call raise changes. If the override throws, isLoading stays true.
       this.UnsubscribePropertyChangedHandlers();
+      this.ShowPropertiesOverride();
+      this.SubscribePropertyChangedHandlers();
 
       this.isLoading = false;
     }
