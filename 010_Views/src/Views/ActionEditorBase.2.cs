@@ -75,17 +75,13 @@ namespace Views
             // Ignore changes to controls while the action is being loaded onto the UI
             SuppressChanges = true;
 
-            // Handlers are attached only for the duration of ShowPropertiesOverride, so child
-            // changes fire OnChildChanged while the action is being loaded onto the controls;
-            // SuppressChanges is already true at that point, so HandlePropertyChange ignores any
-            // delta produced by that load.
-            SubscribePropertyChangedHandlers();
+            // Handlers are detached while the action is being loaded onto the controls, and
+            // attached again afterwards, so user edits after the load reach OnChildChanged.
+            UnsubscribePropertyChangedHandlers();
 
             ShowPropertiesOverride();
 
-            // Handlers are detached before SuppressChanges is cleared, so once the load finishes
-            // no child events reach OnChildChanged through these subscriptions.
-            UnsubscribePropertyChangedHandlers();
+            SubscribePropertyChangedHandlers();
 
             SuppressChanges = false;
         }
