@@ -126,9 +126,9 @@ namespace Views
             // Filters are always offered the loaded columns, whatever the column mode.
             this.Filters.SetAttributesList(_attributeCollection);
             // The column list is rebuilt from the loaded columns only in selected-columns mode,
-            // keeping the saved selection.
+            // keeping the current selection.
             if (this.ImportSelectedColumns) {
-                this.Attributes.Initialize(_attributeCollection, this.GetCommandEntity().AttributeCollections, true);
+                this.Attributes.Initialize(_attributeCollection, this.Attributes.SelectedItems, true);
             }
             Morph.Wpf.Common.Utils.WpfUtil.SetVisibility(this.ImportSelectedColumns, this.Attributes);
             Morph.Wpf.Common.Utils.WpfUtil.EnableControls(this.ImportTopRows, this.TopRowsBox);
