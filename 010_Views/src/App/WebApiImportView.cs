@@ -107,15 +107,14 @@ internal sealed class WebApiImportView : UserControl, System.Windows.Markup.ICom
         previewCancellation?.Cancel();
     }
     /// <summary>
-    /// Cancels both pending operations, so starting a test run also stops request text still being
-    /// built, and that text box is then cleared. While the run is in progress, the editor pane is
-    /// swapped for the loading pane.
+    /// Cancels only an earlier test run; request text still being built keeps running. While the
+    /// run is in progress, the editor pane is swapped for the loading pane.
     /// </summary>
     private async void LoadPreview ()
     {
         try
         {
-            CancelPending();
+            CancelPreview();
             if (previewer == null)
             {
                 DatasetGrid.ClearDataset();
