@@ -120,7 +120,7 @@ namespace Editors
         {
             try
             {
-                this.CancelPending();
+                this.CancelActiveWebRequestsOnly();
 
                 if (this.Previewer == null)
                 {
@@ -128,8 +128,8 @@ namespace Editors
                     return;
                 }
 
-                // A token source cannot be reused once cancelled, and CancelPending above may just
-                // have cancelled the previous one.
+                // A token source cannot be reused once cancelled, and CancelActiveWebRequestsOnly
+                // above may just have cancelled the previous one.
                 this.CancellationTokenRequestPreview = new CancellationTokenSource(); // re-create after possible cancel earlier
 
                 WpfUtil.SetVisibility(false, this.ResultsPanel);
