@@ -119,8 +119,8 @@ internal sealed class ImportWebApiView : global::System.Windows.Controls.UserCon
 
     private async void LoadDataset()
     {
-        // Cancels a preview still running too, because starting a dataset load supersedes it.
-        CancelRequests();
+        // Cancels only an earlier dataset load; a preview still running keeps going.
+        CancelDatasetLoad();
         if (previewer == null)
         {
             DatasetGrid.qke();
