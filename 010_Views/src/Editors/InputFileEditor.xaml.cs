@@ -207,9 +207,9 @@ namespace Editors
             {
                 if (InputFileDialog.ShowFileDialog(GetCurrentDefinition(), DialogTitle, (Window)AppActions.GetMainWindow()))
                 {
-                    // The dialog may have changed the mode of the shared definition, so it is
-                    // remembered again.
-                    lastMultiFileMode = GetDefinition().Mode;
+                    // The dialog may have changed the mode of the shared definition, so the
+                    // controls are reloaded from it.
+                    UpdateControls();
                     OnChanged(EventArgs.Empty);
                 }
             }
