@@ -417,7 +417,8 @@ namespace Views
             // Only the string and the extension are copied here. The search mode is written to the
             // definition as soon as it changes, in the selection handler.
             this.GetDefinition().SearchString = this.SearchBox.Text;
-            this.GetDefinition().SearchExtension = this.GetSelectedExtension();
+            if (this.ExtensionSelector.SelectedValue != null)
+                this.GetDefinition().SearchExtension = this.GetSelectedExtension();
 
             return true;
         }
