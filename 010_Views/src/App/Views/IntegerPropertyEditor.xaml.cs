@@ -96,7 +96,10 @@ namespace App.Views
 
         private void SetFlagChecked( bool isChecked )
         {
-            flagOption.IsChecked = isChecked;
+            if (isChecked)
+                flagOption.IsChecked = true;
+            else
+                defaultOption.IsChecked = true;
         }
     }
 }
