@@ -150,7 +150,14 @@ namespace App.Views
         /// </summary>
         private void SetFlagChecked(bool @value)
         {
-            (onRadio.IsChecked) = @value;
+            if (@value)
+            {
+                onRadio.IsChecked = true;
+            }
+            else
+            {
+                offRadio.IsChecked = true;
+            }
         }
     }
 }
