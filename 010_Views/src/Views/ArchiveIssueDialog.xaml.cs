@@ -17,6 +17,7 @@ internal sealed partial class ArchiveIssueDialog : CommandControlBase {
 
 	private readonly BoardService boardService = new BoardService();
 	private readonly IssueService issueService = new IssueService();
+	private int boardLoadGeneration;
 
 	/// <summary>
 	/// Opens a picker over the selected board's issues and returns the chosen issue's slug, or an
@@ -57,6 +58,7 @@ internal sealed partial class ArchiveIssueDialog : CommandControlBase {
 	/// </summary>
 	private async void LoadBoards()
 	{
+		int generation = ++boardLoadGeneration;
 		try
 		{
 			BoardSelector.ActivatePicker();
@@ -83,10 +85,13 @@ internal sealed partial class ArchiveIssueDialog : CommandControlBase {
 		}
 		finally
 		{
-			// Runs on every exit path so the picker never stays active after a failure or
-			// cancellation.
-			BoardSelector.DeactivatePicker();
-			OnAttached();
+			// Runs on every exit path; only the latest load deactivates the picker, so a cancelled
+			// older load leaves it active while the newer one runs.
+			if (generation == boardLoadGeneration)
+			{
+				BoardSelector.DeactivatePicker();
+				OnAttached();
+			}
 		}
 	}
 
