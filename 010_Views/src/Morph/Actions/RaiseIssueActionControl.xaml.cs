@@ -17,6 +17,7 @@ namespace Morph.Actions
 
 		private readonly BoardService _boardsHelper = new BoardService();
 		private readonly IssueService _issuesHelper = new IssueService();
+		private int _boardsLoadGeneration;
 
 		#endregion Private fields
 
@@ -270,6 +271,7 @@ namespace Morph.Actions
 		/// </summary>
 		private async void ShowBoards()
 		{
+			int generation = ++_boardsLoadGeneration;
 			try
 			{
 				ctlBoard.ActivatePicker();
@@ -297,10 +299,13 @@ namespace Morph.Actions
 			}
 			finally
 			{
-				// The finally runs on success, failure and cancellation alike, so the picker never
-				// stays in its busy state and message labels are shown or hidden to match.
-				ctlBoard.DeactivatePicker();
-				SetAvailabilityOfControls();
+				// The finally runs on success, failure and cancellation alike; only the latest load
+				// ends the picker's busy state and shows or hides the message labels to match.
+				if (generation == _boardsLoadGeneration)
+				{
+					ctlBoard.DeactivatePicker();
+					SetAvailabilityOfControls();
+				}
 			}
 		}
 
