@@ -48,8 +48,8 @@ namespace Views
         }
 
         /// <summary>
-        /// In the designer the control stays inert. Items load now only if the panel reports
-        /// loaded, and later list changes reload through the subscription.
+        /// In the designer the control stays inert. Items load now if the panel has none loaded
+        /// yet, and later list changes reload through the subscription.
         /// </summary>
         private void OnControlLoaded(object sender, System.EventArgs e)
         {
@@ -58,7 +58,7 @@ namespace Views
                 return;
             }
 
-            if (this.HasSelection())
+            if (!this.HasSelection())
             {
                 this.LoadItems();
             }
