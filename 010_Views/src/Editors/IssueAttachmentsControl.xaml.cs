@@ -64,11 +64,8 @@ namespace Editors
       var button = (ImageButton)sender;
       // The delete button's Tag is bound to its own definition, so the item to remove comes from
       // the button that was clicked.
+      // The change event comes from CollectionChanged.
       GetAttachments().Remove((IssueAttachmentDefinition)button.Tag);
-
-      // The event is raised here as well as from CollectionChanged, so listeners can see more than
-      // one notice for a single delete.
-      RaiseAttachmentsChanged(EventArgs.Empty);
     }
     //-------------------------------------------------------------------------------------------------------------
     private void ToolbarControl_DataConnectorChanged(object sender, EventArgs e)
