@@ -239,7 +239,7 @@ namespace Views
             WpfUtil.SetVisibility(true, BusyIndicator);
             BusyIndicator.StartAnimation();
 
-            _refreshPartitionsCts = new CancellationTokenSource();
+            var cts = _refreshPartitionsCts = new CancellationTokenSource();
             try
             {
                 Partition[] partitions;
@@ -281,15 +281,19 @@ namespace Views
             }
             finally
             {
-                BusyIndicator.StopAnimation();
-                WpfUtil.SetVisibility(false, BusyIndicator);
-                // The source is dropped here, so a later CancelPartitionQuerying call does nothing
-                // until the next refresh creates a new one.
-                _refreshPartitionsCts = null;
-                _isLoadingPartitions = false;
-                // OnStarted reads _isLoadingPartitions and PartitionList.HasItems, so it must run
-                // after both are reset in order to show the partition row and re-enable browsing.
-                OnStarted();
+                // Only the newest query ends the loading state; a cancelled older one leaves it.
+                if (_refreshPartitionsCts == cts)
+                {
+                    BusyIndicator.StopAnimation();
+                    WpfUtil.SetVisibility(false, BusyIndicator);
+                    // The source is dropped here, so a later CancelPartitionQuerying call does nothing
+                    // until the next refresh creates a new one.
+                    _refreshPartitionsCts = null;
+                    _isLoadingPartitions = false;
+                    // OnStarted reads _isLoadingPartitions and PartitionList.HasItems, so it must run
+                    // after both are reset in order to show the partition row and re-enable browsing.
+                    OnStarted();
+                }
             }
         }
 
