@@ -286,7 +286,7 @@ namespace Morph.Controls
                 if (skipInput == false)
                 {
                     // Replace text
-                    text = text.Substring(0, caret) + e.Text + (caret < Text.Length ? text.Substring(caret) : string.Empty);
+                    text = text.Substring(0, caret) + e.Text + (caret < text.Length ? text.Substring(caret) : string.Empty);
                     caret++;
                 }
 

@@ -330,9 +330,8 @@ namespace Views
 
             if (!isSpecial)
             {
-                // The bound check uses the original text length, while the substring uses the
-                // edited text.
-                text = text.Substring(0, caret) + e.Text + (caret < this.Text.Length ? text.Substring(caret) : string.Empty);
+                // The bound check uses the edited text length, from which the substring is taken.
+                text = text.Substring(0, caret) + e.Text + (caret < text.Length ? text.Substring(caret) : string.Empty);
 
                 caret++;
             }

@@ -267,9 +267,8 @@ namespace Views
 
             if (!flag)
             {
-                // The guard compares against this.Text, not the local text, which may be shorter
-                // after a selection was deleted.
-                text = text.Substring(0, caret) + e.Text + (caret < this.Text.Length ? text.Substring(caret) : string.Empty);
+                // The guard compares against the local text, from which the substring is taken.
+                text = text.Substring(0, caret) + e.Text + (caret < text.Length ? text.Substring(caret) : string.Empty);
                 caret++;
             }
 

@@ -233,11 +233,11 @@ namespace App.Controls
             // This chops off the last char because this input is delivered before InputText is updated
             if (MaxLength > 0)
             {
-                // Input is refused once the text is one short of MaxLength. With MaxLength 5,
-                // "1234" already blocks a fifth character, because this runs before the new
-                // character is added.
+                // Once the text is one short of MaxLength, invalid input is refused and valid
+                // input falls through to normal insertion, which MaxLength caps.
                 if (Text.Length >= MaxLength - 1)
                 {
+                    e.Handled = !IsNumericInput(e.Text);
                     return;
                 }
             }
@@ -349,10 +349,8 @@ namespace App.Controls
 
                     if (val != tmp)
                     {
-                        // This uses the current culture, unlike the invariant parse above, so
-                        // under a culture with a comma separator a clamped fraction comes back
-                        // with a comma.
-                        calcText = tmp.ToString();
+                        // This uses the invariant culture, as the parse above does.
+                        calcText = tmp.ToString(CultureInfo.InvariantCulture);
                     }
                     else if (val == decimal.Zero && !calcText.Contains(_decimalSeparator))
                     {
