@@ -147,11 +147,11 @@ namespace Morph.Publish
                     Mouse.OverrideCursor = Cursors.Wait;
                     Loggers.Ui.Debug(infoMsg);
 
+                    this._cts = new CancellationTokenSource();
                     connection = await this.ctlFileSelector.GetConnectionAsync();
                     // Unsubscribed in the finally block, so the dialog does not stay attached to
                     // the connection's client after this attempt.
                     connection.ApiClient.OnDataDownloadProgress += this.apiClient_FileProgress;
-                    this._cts = new CancellationTokenSource();
                     this._isInProgress = true;
                     // A fresh GUID name per attempt keeps separate attempts from sharing a temp
                     // file. The target path is not touched until the whole document is written
@@ -162,6 +162,7 @@ namespace Morph.Publish
                     FileOrigin? fileOrigin = null;
                     try
                     {
+                        _cts.Token.ThrowIfCancellationRequested();
                         var serverFileName = this.ctlFileSelector.SelectedFile.FullPath;
                         fileOrigin = await new FileOriginService().FetchOriginAsync(connection.ApiClient, connection.ApiSession, this.ctlFileSelector.ctlConnection.GetServerLinkTarget(), serverFileName, _cts.Token);
                         XDocument doc;
