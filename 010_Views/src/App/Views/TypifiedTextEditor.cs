@@ -463,9 +463,9 @@ internal class TypifiedTextEditor: UserControl
 	{
 		// CommitText compares against the text cache even in choice or parameter modes, where
 		// ApplyValueToTypifiedText writes a different cache; a lost focus or Return can therefore
-		// raise ValueChanged without the text having changed. It assumes a bound value and throws
-		// on null.
-		if (!(textValue == typifiedText.Value))
+		// raise ValueChanged without the text having changed. Before a value is bound it does
+		// nothing.
+		if (typifiedText != null && !(textValue == typifiedText.Value))
 		{
 			ApplyValueToTypifiedText();
 			OnValueChanged(EventArgs.Empty);
@@ -511,7 +511,7 @@ internal class TypifiedTextEditor: UserControl
 		}
 		if (DatePickerDialog2.PromptForDate(ref val, null) && val.HasValue)
 		{
-			return val.Value.ToString(StringResources.GetString(1620352923));
+			return val.Value.ToString(StringResources.GetString(1620352923), CultureInfo.InvariantCulture);
 		}
 		return textValue;
 	}
@@ -854,6 +854,10 @@ internal class TypifiedTextEditor: UserControl
 
 	public void SetParameterKind(HelperKind e)
 	{
+		if (parameterKind == HelperKind.Date && e != HelperKind.Date)
+		{
+			SetTextSuggestionsEnabled(false);
+		}
 		parameterKind = e;
 		UpdateTextEditors();
 	}
