@@ -33,16 +33,20 @@ namespace Views
             var children = InternalChildren.OfType<FrameworkElement>();
             if (children.Any())
             {
-                // An unset Canvas.Left reads as NaN, which turns the sum into NaN, so children are
-                // expected to have explicit positions.
-                var x = children.Max(c => c.DesiredSize.Width + (double)c.GetValue(Canvas.LeftProperty));
-                var y = children.Max(c => c.DesiredSize.Height + (double)c.GetValue(Canvas.TopProperty));
+                // An unset Canvas.Left reads as NaN; it counts as 0, where Canvas places such a child.
+                var x = children.Max(c => c.DesiredSize.Width + OffsetOrZero((double)c.GetValue(Canvas.LeftProperty)));
+                var y = children.Max(c => c.DesiredSize.Height + OffsetOrZero((double)c.GetValue(Canvas.TopProperty)));
 
                 return new Size(x, y);
             }
 
             // With no FrameworkElement children the canvas takes up no space.
             return new Size(0, 0);
+        }
+
+        private static double OffsetOrZero(double offset)
+        {
+            return double.IsNaN(offset) ? 0d : offset;
         }
 
         public event ObjectEventHandler ObjectRendered;
