@@ -96,7 +96,9 @@ namespace Views
             SetNumbersMode(ProfilerFacetOptions.NumberCategory.All);
             SetTextMode(ProfilerFacetOptions.TextCategory.All);
 
+            UpdateControlStates();
             PushSelectionState();
+            UpdateFooter();
         }
 
         /// <summary>
