@@ -148,9 +148,8 @@ namespace Views
             }
             catch (Exception ex)
             {
-                // Only the message of the original exception is kept; its own stack is lost and
-                // its inner exception becomes the new inner exception.
-                OnLoadFailed(new Exception("Unable to load Qlik tasks: " + ex.Message, ex.InnerException));
+                // The message is prefixed and the failure itself is kept as the inner exception.
+                OnLoadFailed(new Exception("Unable to load Qlik tasks: " + ex.Message, ex));
             }
             finally
             {
