@@ -1082,6 +1082,16 @@ namespace Views
 				// remove the item
 				parent.Remove( item );
 
+				// drop the cached controls of the deleted item
+				if( item is ConditionToken )
+				{
+					_itemLookup.Remove( item );
+				}
+				else
+				{
+					RecursiveRemoveFromLookup( (ConditionGroup)item );
+				}
+
 				// last item in a group with multiple statements? remove group
 				if( parent.Items.Count == 1 )
 				{
