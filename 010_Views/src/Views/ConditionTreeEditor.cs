@@ -1001,6 +1001,7 @@ namespace Views {
 				ConditionTree newTree = new ConditionTree();
 				newTree.Read(elem);
 				SetTree(newTree);
+				ClearSelection();
 				ApplyColumnDefinitions(columnDefinitions);
 				RebuildCanvas();
 				OnModified(EventArgs.Empty);
@@ -1034,6 +1035,10 @@ namespace Views {
 				ConditionTreeItem toRemove = group.Items.First();
 				// The lone item is detached before it is re-added, so it never has two parents.
 				group.Remove(toRemove);
+				if (group.IsNegated)
+				{
+					toRemove.IsNegated = !toRemove.IsNegated;
+				}
 				if (group.ParentGroup != null)
 				{
 					ConditionGroup g = group.ParentGroup;
@@ -1058,6 +1063,10 @@ namespace Views {
 					{
 						ConditionTreeItem toRemove = cg.Items.First();
 						cg.Remove(toRemove);
+						if (cg.IsNegated)
+						{
+							toRemove.IsNegated = !toRemove.IsNegated;
+						}
 						group.Remove(cg);
 						group.AddItem(toRemove);
 						changed = true;
