@@ -1236,6 +1236,11 @@ namespace Views
             if (group.Items.Count == 1)
             {
                 var onlyChild = group.Items[0];
+                if (group.IsNegated)
+                {
+                    onlyChild.IsNegated = !onlyChild.IsNegated;
+                }
+
                 group.Remove(onlyChild);
                 if (group.ParentGroup != null)
                 {
@@ -1268,6 +1273,11 @@ namespace Views
                     childGroup.Items.Count == 1)
                 {
                     var grandChild = childGroup.Items[0];
+                    if (childGroup.IsNegated)
+                    {
+                        grandChild.IsNegated = !grandChild.IsNegated;
+                    }
+
                     childGroup.Remove(grandChild);
                     group.Remove(childGroup);
                     group.AddItem(grandChild);
