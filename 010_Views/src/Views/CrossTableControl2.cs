@@ -147,6 +147,7 @@ namespace Views
             if (!operation.HasItems()) return;
 
             GetWorkArea().Project.IsChanged=true;
+            savedCore = GetAnalysisTable().Core.Clone();
 
             // suppressLog skips both the undo entry and the log line. The grid and the data are
             // still refreshed.
@@ -408,10 +409,12 @@ namespace Views
         public void IncludeSelectedRow() {
             // The filter uses the selected row's field name and the selected cell value. true
             // means include and false means exclude.
+            if (tableGrid.GetSelectedRow() >= tableGrid.GetCrossTable().Rows.Count) return;
             Morph.Workflow.ActionAccelerator.AddSelectionFilterAction(tableGrid.GetCrossTable().Rows[tableGrid.GetSelectedRow()].Name,tableGrid.GetSelectedCell(), true);
         }
 
         public void ExcludeSelectedRow() {
+            if (tableGrid.GetSelectedRow() >= tableGrid.GetCrossTable().Rows.Count) return;
             Morph.Workflow.ActionAccelerator.AddSelectionFilterAction(tableGrid.GetCrossTable().Rows[tableGrid.GetSelectedRow()].Name,tableGrid.GetSelectedCell(), false);
         }
 
@@ -518,7 +521,7 @@ namespace Views
                         TaskCreationOptions.LongRunning,
                         TaskContinuationOptions.None,
                         TaskScheduler.Default).StartNew(() =>
-                        Morph.DataServices.CrossTable.Execute(config, loadCancellation.Token),
+                        Morph.DataServices.CrossTable.Execute(config, cts.Token),
                         loadCancellation.Token);
                     cts.Token.ThrowIfCancellationRequested();
 
