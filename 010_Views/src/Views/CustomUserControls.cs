@@ -260,16 +260,17 @@ internal class IconLabel : DragInitiatingButton
         {
             // Places the badge's bottom edge at the icon's bottom, then moves it 5 down and 5
             // left; e.g. a 16-high icon and 10-high badge give top 6, margin top 11.
+            int column = Orientation == Orientation.Horizontal && IconAfterText ? 1 : 0;
+            int row = Orientation == Orientation.Vertical && IconAfterText ? 1 : 0;
             double top = IconHeight - badge.Height;
-            double left = _icon.TranslatePoint(new Point(0, 0), _grid).X;
+            double left = _icon.TranslatePoint(new Point(0, 0), _grid).X - (column == 1 ? _grid.ColumnDefinitions[1].Offset : 0);
             var margin = new Thickness(left - 5, top + 5, 0, 0);
 
             if (_badge == null)
             {
                 _badge = ControlFactory.CreateImage(badge, 16, 16, margin, HorizontalAlignment.Left, VerticalAlignment.Center, null);
-                // Always cell (0,0), which holds the icon only when the icon is before the text or
-                // the layout is vertical with the icon after.
-                WpfUtil.AddToGrid(_badge, _grid, 0, 0, 1, 1);
+                // Placed in the cell that holds the icon, whichever side of the text it is on.
+                WpfUtil.AddToGrid(_badge, _grid, column, row, 1, 1);
                 return;
             }
 
