@@ -345,7 +345,7 @@ namespace Views
       else if (name == ResourceStrings.ResolveString(548474187))
         e.SetIsHandled(this.DatasetGrid.CanCopyColumns());
       else if (name == ResourceStrings.ResolveString(548474174))
-        e.SetIsHandled(this.DatasetGrid.CanCutRows());
+        e.SetIsHandled(this.DatasetGrid.CanCopyRows());
       else if (name == ResourceStrings.ResolveString(548473932))
         e.SetIsHandled(this.DatasetGrid.CanMoveColumnLeft());
       else if (name == ResourceStrings.ResolveString(548651677))
@@ -559,6 +559,7 @@ namespace Views
       }
       catch (OperationCanceledException)
       {
+        Mouse.OverrideCursor = (System.Windows.Input.Cursor) null;
         result = false;
       }
       catch (Exception ex)
