@@ -87,7 +87,7 @@ namespace Views
 
         public int GetItemCount() { return panel1.Children.Count; }
 
-        public void UncheckAll() { GetToggleButtons().ForEach(e => e.IsChecked = false); }
+        public void UncheckAll() { GetToggleButtons().ForEach(e => e.IsChecked = false); _checkedIndex = -1; }
 
         /// <summary>
         /// Turns a user or code check into a selection by position. The index comes from the
@@ -129,7 +129,7 @@ namespace Views
         /// Semicolon-separated item list, meant for markup. "A;B" yields two buttons. Null or empty
         /// leaves the panel empty. Skipped in the designer.
         /// </summary>
-        public string ItemsText { set { if (WpfUtil.IsDesignMode()) return; panel1.Children.Clear(); if (string.IsNullOrEmpty(value)) return; foreach (string s in value.Split(';')) AddToggle(s, null, null, null, null); } }
+        public string ItemsText { set { if (WpfUtil.IsDesignMode()) return; panel1.Children.Clear(); _checkedIndex = -1; if (string.IsNullOrEmpty(value)) return; foreach (string s in value.Split(';')) AddToggle(s, null, null, null, null); } }
 
         public event EventHandler SelectionChanged;
 
