@@ -179,9 +179,9 @@ namespace Views
         /// </summary>
         private IEnumerable<string> filterStringList(string s)
         {
-            // Throws when no function list was set; this filter is used only while the variables
-            // view is shown.
-            return variableDeclarations.Where(x => x.IndexOf(s, StringComparison.CurrentCultureIgnoreCase) >= 0).
+            // Matches nothing when no function list was set; this filter is used only while the
+            // variables view is shown.
+            return (variableDeclarations ?? Enumerable.Empty<string>()).Where(x => x.IndexOf(s, StringComparison.CurrentCultureIgnoreCase) >= 0).
                 OrderBy(e => e);
         }
 
@@ -386,7 +386,7 @@ namespace Views
                 WpfUtil.SetVisibility(true, inputBox);
             }
             // Clearing the filter raises TextChanged, which refills the visible list unfiltered;
-            // with no function list that path would fail, which the order here does not prevent.
+            // with no function list that path yields an empty list.
             inputBox.Text = string.Empty;
         }
     }
