@@ -241,7 +241,7 @@ internal sealed class FilePathTextBox:TextBox
 
 	private void UpdateClearButton()
 	{ApplyTemplate();if(clearButton!=null)
-	{WpfUtil.SetVisibility(ShowClearButton,clearButton);}
+	{WpfUtil.SetVisibility(ShowClearButton&&!base.IsReadOnly,clearButton);}
 	}
 
 	/// <summary>
