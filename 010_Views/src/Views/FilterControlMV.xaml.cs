@@ -118,7 +118,7 @@ namespace Views
                             // ds; searchBox and modeSwitch must not be touched here.
                             var fields = SearchFilter.RunWith(fieldName, searchText, false, SearchType.SearchValue, exactMatch, token, ds.Dataset);
                             newField = fields.SingleOrDefault(fld => fld.Name == fieldName); 
-                            newCells = newField.GetUniqueValues(token);
+                            newCells = newField?.GetUniqueValues(token);
                         }, token);                    
                 }
                 catch (OperationCanceledException)
