@@ -205,6 +205,11 @@ namespace Views
             catch (Exception ex)
             {
                 Mouse.OverrideCursor = null;
+                foreach (TreeViewItem treeItem in _treeView.Items)
+                {
+                    AttachFolderHandlers(treeItem);
+                }
+
                 ReportError(ex, StringTable.Lookup(1419730225));
                 return false;
             }
