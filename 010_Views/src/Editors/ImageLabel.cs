@@ -365,15 +365,15 @@ namespace Editors
                 var offset = IconHeight - image.Height;
                 // TranslatePoint gives a usable position only after layout; before that the x used
                 // here may be 0.
-                double x = iconImage.TranslatePoint(new Point(0, 0), layoutGrid).X;
+                int column = Grid.GetColumn(iconImage), row = Grid.GetRow(iconImage);
+                double x = iconImage.TranslatePoint(new Point(0, 0), layoutGrid).X - (column > 0 ? layoutGrid.ColumnDefinitions[column].Offset : 0);
                 var margin = new Thickness(x - 5, offset + 5, 0, 0);
 
                 if (badgeImage == null)
                 {
                     badgeImage = ControlFactory.NewImage(image, 16, 16, margin, HorizontalAlignment.Left, VerticalAlignment.Center, null);
-                    // The badge goes into cell 0,0 and lines up with the icon only when the icon
-                    // is also in that cell, meaning not when the icon is placed after the label.
-                    badgeImage.AddToGrid(layoutGrid, 0, 0);
+                    // The badge goes into the icon's cell, whichever side of the label it is on.
+                    badgeImage.AddToGrid(layoutGrid, column, row);
                 }
                 else if (badgeImage.Source != image)
                 {
