@@ -25,6 +25,7 @@ namespace Views
         internal RecentItemsList recentFilesMenu;
         private bool inputDisabled;
         private bool contentMaximized;
+        private bool deferAutoRun;
         private ToolTip commandToolTip = new ToolTip();
 
         /// <summary>
@@ -937,7 +938,10 @@ namespace Views
                 }
                 // A failed startup load falls back to a new project. LoadProject has already
                 // loaded a blank project and shown the error.
-                if (!this.LoadProject(path, false))
+                this.deferAutoRun = runAfterOpen;
+                var loaded = this.LoadProject(path, false);
+                this.deferAutoRun = false;
+                if (!loaded)
                 {
                     if (isStartup)
                     {
@@ -1138,8 +1142,9 @@ namespace Views
                 }
                 this.EditorPanel.ClosePopups(false);
                 Mouse.OverrideCursor = null;
-                // Auto-run starts after the project is loaded and the wait cursor is cleared.
-                if (this.Workspace.GetProject().AutoRun)
+                // Auto-run starts after the project is loaded and the wait cursor is cleared,
+                // unless the caller starts it itself.
+                if (this.Workspace.GetProject().AutoRun && !this.deferAutoRun)
                 {
                     ModelRunner.StartAutoRun();
                 }
@@ -1607,10 +1612,12 @@ namespace Views
 
         protected override void OnPreviewKeyDown(KeyEventArgs e)
         {
-            // The key is marked handled, but the Tab logic below and the base call still run.
+            // The key is marked handled, and the Tab logic below is skipped.
             if (this.inputDisabled)
             {
                 e.Handled = true;
+                base.OnPreviewKeyDown(e);
+                return;
             }
             // Ctrl+Shift+Tab restores a tab and Ctrl+Tab removes one. Both work only when the
             // content is not maximized and the editor is not building; in those states the keys
