@@ -1958,7 +1958,7 @@ namespace Views
             {
                 imageToolTipPrefix += " - ";
             }
-            image.ToolTip = imageToolTipPrefix + ContractsUtil.QuantityString(rows, "<count> Rows") + StringTable.Lookup(1419669261) + ContractsUtil.QuantityString(columns, "<count> Columns");
+            image.ToolTip = imageToolTipPrefix + ContractsUtil.QuantityString(columns, "<count> Rows") + StringTable.Lookup(1419669261) + ContractsUtil.QuantityString(rows, "<count> Columns");
         }
 
         /// <summary>
@@ -2101,7 +2101,7 @@ namespace Views
             }
             catch (System.Exception ex)
             {
-                AppServices.HandleException(ex, UndoCommand.Name);
+                AppServices.HandleException(ex, RedoCommand.Name);
             }
         }
 
@@ -2131,10 +2131,11 @@ namespace Views
         /// <param name="e">The key arguments.</param>
         protected override void OnPreviewKeyDown(System.Windows.Input.KeyEventArgs e)
         {
-            // Marks the key handled but goes on; the shortcut handling below still runs.
+            // Marks the key handled and skips the shortcut handling below.
             if (disableInterations)
             {
                 e.Handled = true;
+                return;
             }
             bool ctrlDown = (System.Windows.Input.Keyboard.Modifiers & System.Windows.Input.ModifierKeys.Control) == System.Windows.Input.ModifierKeys.Control;
             bool shiftDown = (System.Windows.Input.Keyboard.Modifiers & System.Windows.Input.ModifierKeys.Shift) == System.Windows.Input.ModifierKeys.Shift;
