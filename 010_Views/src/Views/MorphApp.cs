@@ -1030,6 +1030,7 @@ namespace Views
         List<ActionBase> actions = ExtractSandboxActions(GetActiveTable(), index, false);
         ActivityLog.ActionsExtracted(GetActiveTable());
         PushCommand(new ExtractActionsCommand(this, GetActiveTable(), actions, index));
+        MarkChanged();
         if (GetProject().AutoRun)
           AutoRunController.RunProject();
       }
@@ -3187,9 +3188,8 @@ namespace Views
       {
         MarkChanged();
         GetSidePanel().CommitCurrentView();
-        // This reads AutoRun from the default application settings rather than from the project,
-        // unlike the other methods.
-        if (AppServices.GetDefault().AutoRun)
+        // This reads AutoRun from the project, like the other methods.
+        if (GetProject().AutoRun)
           AutoRunController.RunProject();
       }
       GetTableToolbar().ActivatePanel();
