@@ -164,12 +164,14 @@ namespace Views
             if (e.Key == Key.Up)
             {
                 increase();
+                e.Handled = true;
             }
             else if (e.Key == Key.Down)
             {
                 decrease();
+                e.Handled = true;
             }
-            // Up/Down are not marked handled.
+            // Up/Down are marked handled so the caret does not also move.
             base.OnPreviewKeyDown(e);
         }
 
@@ -258,9 +260,8 @@ namespace Views
                 }
                 else
                 {
-                    // Builds from this.Text, not the local text, so text from a deleted selection
-                    // comes back here.
-                    text = NumberFormatInfo.CurrentInfo.NegativeSign + this.Text;
+                    // Builds from the local text, so text from a deleted selection stays removed.
+                    text = NumberFormatInfo.CurrentInfo.NegativeSign + text;
                     caret++;
                 }
             }
@@ -576,11 +577,14 @@ namespace Views
         private static void onValueChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             NumericTextBox nest = (NumericTextBox)d;
-            nest.UpdateText((decimal?)e.NewValue);
+            if (nest.ParseText() != (decimal?)e.NewValue)
+            {
+                nest.UpdateText((decimal?)e.NewValue);
+            }
         }
 
         /// <summary>
-        /// Every text edit reparses Value, which then rewrites Text through onValueChanged.
+        /// Every text edit reparses Value; onValueChanged leaves Text alone when it already parses to that Value.
         /// </summary>
         protected override void OnTextChanged(TextChangedEventArgs e)
         {
