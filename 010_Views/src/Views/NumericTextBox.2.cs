@@ -205,10 +205,12 @@ namespace Views
             if (e.Key == Key.Up)
             {
                 this.IncrementValue();
+                e.Handled = true;
             }
             else if (e.Key == Key.Down)
             {
                 this.DecrementValue();
+                e.Handled = true;
             }
 
             base.OnPreviewKeyDown(e);
@@ -322,7 +324,7 @@ namespace Views
                 }
                 else
                 {
-                    text = NumberFormatInfo.CurrentInfo.NegativeSign + this.Text;
+                    text = NumberFormatInfo.CurrentInfo.NegativeSign + text;
 
                     caret++;
                 }
@@ -742,7 +744,10 @@ namespace Views
         //<summary>
         private static void OnValueChanged(DependencyObject sender, DependencyPropertyChangedEventArgs args)
         {
-            ((NumericTextBox)sender).DisplayValue((decimal?)args.NewValue);
+            if (((NumericTextBox)sender).ParseTextValue() != (decimal?)args.NewValue)
+            {
+                ((NumericTextBox)sender).DisplayValue((decimal?)args.NewValue);
+            }
         }
 
         //<summary>
