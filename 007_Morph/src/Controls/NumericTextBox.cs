@@ -45,12 +45,14 @@ namespace Morph.Controls
                                                                                               new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, OnValueChanged));
 
         /// <summary>
-        /// A null NewValue is passed on to SetValue as null, which leaves the text empty.
+        /// The new value is written to the text unless the text already parses to it, so text
+        /// being typed is kept as it is; a null NewValue otherwise leaves the text empty.
         /// </summary>
         private static void OnValueChanged(DependencyObject obj, DependencyPropertyChangedEventArgs args)
         {
             // Value has already been updated, use the new value with options to the control
-            ((NumericTextBox)obj).SetValue((decimal?)args.NewValue);
+            if (((NumericTextBox)obj).GetValue() != (decimal?)args.NewValue)
+                ((NumericTextBox)obj).SetValue((decimal?)args.NewValue);
 
         }
 

@@ -30,7 +30,12 @@ namespace Views
 
     public static readonly DependencyProperty ValueProperty = DependencyProperty.Register(
       "Value", typeof(decimal?), typeof(NumericTextBox),
-      new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, (obj, args) => ((NumericTextBox) obj).UpdateText(args.NewValue == null ? null : Convert.ToDecimal(args.NewValue, CultureInfo.InvariantCulture))));
+      new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, (obj, args) =>
+      {
+        // Text that already parses to the new value is kept as typed.
+        if (((NumericTextBox) obj).ParseValue() != (decimal?) args.NewValue)
+          ((NumericTextBox) obj).UpdateText(args.NewValue == null ? null : Convert.ToDecimal(args.NewValue, CultureInfo.InvariantCulture));
+      }));
 
     public NumericTextBox()
     {
