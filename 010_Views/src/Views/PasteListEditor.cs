@@ -579,6 +579,7 @@ namespace Views
                 return string.Empty;
             }
 
+            var blockingDialogOpen = false;
             try
             {
                 var header = string.Empty;
@@ -607,6 +608,7 @@ namespace Views
                 Mouse.OverrideCursor = Cursors.Wait;
                 DialogLauncher.ShowBlockingDialog(ResourceStrings.ResolveString(548604510), null,
                     Window.GetWindow(this), 200);
+                blockingDialogOpen = true;
                 // Parsing runs off the UI thread while a blocking dialog shows. Only the first
                 // column of the dataset is used below.
                 var dataset = await Task.Run(() => GetUseLegacyClipboardParser()
@@ -617,6 +619,7 @@ namespace Views
                         new TextSeparator(
                             TextSeparatorType.Comma), separator, thousandSeparator));
                 DialogLauncher.OnDialogClosed();
+                blockingDialogOpen = false;
 
                 // A single row that is treated as a header leaves no data to paste.
                 if (dataset.IsEmpty ||
@@ -732,6 +735,10 @@ namespace Views
             {
                 // The wait cursor is reset here because the failure may occur after it was set.
                 Mouse.OverrideCursor = null;
+                if (blockingDialogOpen)
+                {
+                    DialogLauncher.OnDialogClosed();
+                }
                 MessageDialogs.ShowError(ResourceStrings.ResolveString(548604150) + e.Message,
                     this);
                 return string.Empty;
