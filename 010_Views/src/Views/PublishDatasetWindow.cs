@@ -277,8 +277,9 @@ namespace Views
 
         Mouse.OverrideCursor = null;
         MessageService.ShowInfo(">>> The dataset has been successfully exported.", this);
-        // Close runs OnClosing, which removes the temporary file after a successful upload.
-        Close();
+        // Setting the dialog result closes the window and runs OnClosing, which removes the
+        // temporary file after a successful upload.
+        DialogResult = true;
       }
       catch (Exception ex)
       {
