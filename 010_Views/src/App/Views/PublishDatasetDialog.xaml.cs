@@ -291,7 +291,7 @@ namespace App.Views
                 Mouse.OverrideCursor = null;
 
                 MessageDialogs.fad(StringResources.bcp(1620431340), this);
-                this.Close();
+                this.DialogResult = true;
             }
             catch (Exception ex)
             {
