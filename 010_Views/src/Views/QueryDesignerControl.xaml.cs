@@ -391,9 +391,10 @@ namespace Views
                 {
                     this.connection = new DataReaderDispatcher(dataConnector);
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
                     this.connection = null;
+                    this.RaiseErrorOccurred(ex);
                 }
             }
 
@@ -596,6 +597,7 @@ namespace Views
             catch (Exception ex)
             {
                 this.itemGrid.ShowSecondPanel();
+                this.conditionTreeEditor.EndBusy();
                 this.RaiseErrorOccurred(new Exception("Update of columns unsuccessful: " + ex.Message, ex.InnerException));
                 // After a failure the items are still rebuilt from whatever was fetched; the views
                 // refresh only if a refresh was explicitly requested.
@@ -640,6 +642,7 @@ namespace Views
             catch (Exception ex)
             {
                 this.itemGrid.ShowSecondPanel();
+                this.conditionTreeEditor.EndBusy();
                 this.RaiseErrorOccurred(new Exception("Update of column types unsuccessful: " + ex.Message, ex.InnerException));
                 this.mapExpressionColumnNameDataTypes = new Dictionary<string, DbColumnType>();
                 this.UpdateQueryItems(true);
@@ -858,7 +861,7 @@ namespace Views
                         Name = column.Name,
                         IsIncluded = true,
                         /* Mark as missing if the column fetch has completed */
-                        IsMissing = dbColumns != null || !connection.IsGetColumnsInProgress(),
+                        IsMissing = dbColumns != null && !connection.IsGetColumnsInProgress(),
                         Ordinal = ordinal++,
                         SortOrder = column.SortOrder,
                         ColumnWidth = column.ColumnWidth
