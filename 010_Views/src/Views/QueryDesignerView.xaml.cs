@@ -192,7 +192,7 @@ namespace Views
       {
         dr = null;
         drd = null;
-        this.ReportStatus(ex.Message);
+        this.ReportError(ex, null);
       }
 
       this.resultsGrid.ClearResultsWithMessage(true, true);
