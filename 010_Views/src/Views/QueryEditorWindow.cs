@@ -116,15 +116,17 @@ namespace Views
           UpdateTitle();
         }
 
-        AppServices.GetMainWindow().GetClipboardMonitor().ClipboardChanged += (clipboardSender, args) =>
-        {
-          queryBuilder.UpdateControlVisibility();
-        };
+        AppServices.GetMainWindow().GetClipboardMonitor().ClipboardChanged += OnClipboardChanged;
       }
       catch (Exception ex)
       {
         ReportError(ex, null);
       }
+    }
+
+    private void OnClipboardChanged(object sender, EventArgs e)
+    {
+      queryBuilder.UpdateControlVisibility();
     }
 
     private void InitializeObjectsFromQuery()
@@ -165,6 +167,8 @@ namespace Views
         // A new delegate for the same instance method is removed, because delegates compare by
         // target and method.
         AppServices.GetRecentFiles().RemoveClickHandler(new ObjectEventHandler<Tuple<MenuItem, string>>(MenuItemClickEvent));
+
+        AppServices.GetMainWindow().GetClipboardMonitor().ClipboardChanged -= OnClipboardChanged;
 
         //Makes sure the old window gets focus after this window is closed
         AppServices.GetMainWindow().Focus();
