@@ -118,18 +118,18 @@ namespace Views
                     UpdateTitle();
                 }
 
-                // The clipboard handler is never removed, so this window stays referenced by the
-                // main window's watcher after it closes.
-                AppContext.GetMainWindow().GetClipboardWatcher().ClipboardChanged +=
-                    (object clipboardSender, EventArgs clipboardArgs) =>
-                {
-                    queryBuilderPanel.UpdateControlStates();
-                };
+                // The clipboard handler is removed in OnClosed.
+                AppContext.GetMainWindow().GetClipboardWatcher().ClipboardChanged += OnClipboardChanged;
             }
             catch (Exception ex)
             {
                 ReportException(ex, null);
             }
+        }
+
+        private void OnClipboardChanged(object sender, EventArgs e)
+        {
+            queryBuilderPanel.UpdateControlStates();
         }
 
         protected override void OnClosed(EventArgs e)
@@ -147,6 +147,8 @@ namespace Views
                 // Removal depends on the delegate matching the one added in OnLoaded. Both wrap
                 // the same method on this instance.
                 AppContext.GetRecentFiles().RemoveFileSelectedHandler(new ItemEventHandler2<Tuple<MenuItem, string>>(OnRecentFileClicked));
+
+                AppContext.GetMainWindow().GetClipboardWatcher().ClipboardChanged -= OnClipboardChanged;
 
                 AppContext.GetMainWindow().Focus();
 
