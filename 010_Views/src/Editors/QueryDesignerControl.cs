@@ -118,8 +118,9 @@ namespace Editors {
                 try {
                     dispatcher = new Morph.DataDrivers.Database.DataReaderDispatcher(dataConnector);
                 }
-                catch (System.Exception) {
+                catch (System.Exception ex) {
                     dispatcher = null;
+                    OnExceptionRaised(ex);
                 }
             }
             columnsPanel.kut(dispatcher?.SqlDialect);
