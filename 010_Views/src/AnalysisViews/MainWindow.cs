@@ -189,6 +189,7 @@ namespace AnalysisViews
             if (this.hitTestDisabled)
             {
                 e.Handled = true;
+                return;
             }
 
             bool control = (Keyboard.Modifiers & ModifierKeys.Control) == ModifierKeys.Control;

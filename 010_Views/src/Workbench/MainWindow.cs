@@ -157,6 +157,7 @@ namespace Workbench
 			if (inputBlocked == true)
 			{
 				e.Handled = true;
+				return;
 			}
 			bool isCtrl = ((Keyboard.Modifiers & ModifierKeys.Control) == ModifierKeys.Control);
 			bool isShift = ((Keyboard.Modifiers & ModifierKeys.Shift) == ModifierKeys.Shift);
