@@ -32,7 +32,7 @@ namespace Editors
         /// </summary>
         public SharePointColumnTextBox()
         {
-            yhn(true);
+            UpdateControlsState();
             yhl(IconLibrary.esq(StringTable.bgw(1647311838)), "SharePoint.SelectColumn", OnEditParameters);
         }
 
