@@ -72,7 +72,7 @@ namespace Editors
         //---------------------------------------------------------------------------------------------
         public void SetThresholds(List<MetricThresholdDefinition> thresholdDefinition)
         {
-            this.ThresholdsPanel.SetThresholds(thresholdDefinition);
+            this.ThresholdsPanel.SetThresholds(thresholdDefinition ?? new List<MetricThresholdDefinition>());
             // A null input gives an empty snapshot. Otherwise each definition is cloned into a new
             // list.
             this._thresholdDefinitionForOriginalObject = thresholdDefinition == null ?
