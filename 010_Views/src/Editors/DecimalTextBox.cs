@@ -133,10 +133,10 @@ namespace Editors {
             try {
                 // An unparseable result, such as a lone negative sign, makes the text "0".
                 var newValue = Convert.ToDecimal(newString);
-                decimal applicableValue = clampValue(newValue);
+                decimal applicableValue = Maximum.HasValue && newValue > Maximum ? Maximum.Value : newValue;
                 if (newValue != applicableValue) {
-                    // An out-of-range value is replaced by the nearest bound, so the text can
-                    // never exceed Minimum or Maximum.
+                    // A value above Maximum is replaced by it, so the text can never exceed
+                    // Maximum.
                     newString = applicableValue.ToString();
                 }
                 else if (newValue == decimal.Zero && !newString.Contains(System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalSeparator)) {

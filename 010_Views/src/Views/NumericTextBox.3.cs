@@ -275,10 +275,10 @@ namespace Views
 
             try
             {
-                // Out-of-range input is replaced by the nearest bound. Input that will not parse
+                // Input above Maximum is replaced by it. Input that will not parse
                 // falls back to "0".
                 decimal value = Convert.ToDecimal(text);
-                decimal newValue = applyRestrictions(value);
+                decimal newValue = Maximum != null && value > Maximum ? Maximum.Value : value;
                 if (value != newValue)
                 {
                     text = newValue.ToString();

@@ -295,10 +295,10 @@ namespace Views
           // below.
           number = Convert.ToDecimal(text, CultureInfo.InvariantCulture);
 
-          var clamped = Clamp(number);
+          var clamped = Maximum != null && number > Maximum ? Maximum.Value : number;
           if (number != clamped)
           {
-            // An out-of-range entry is replaced by the nearest bound. That bound is formatted with
+            // An entry above Maximum is replaced by it. That bound is formatted with
             // the invariant culture.
             text = clamped.ToString(CultureInfo.InvariantCulture);
           }

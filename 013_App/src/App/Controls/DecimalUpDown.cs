@@ -343,9 +343,9 @@ namespace App.Controls
                 try
                 {
                     val = Convert.ToDecimal(calcText, CultureInfo.InvariantCulture);
-                    // A value out of range is replaced by the nearest bound at once, so typing 9
+                    // A value above the maximum is replaced by it at once, so typing 9
                     // into a field with maximum 5 shows "5".
-                    var tmp = ValidateMinMaxRange(val);
+                    var tmp = GetMaximum() != null && val > GetMaximum() ? (decimal)GetMaximum() : val;
 
                     if (val != tmp)
                     {

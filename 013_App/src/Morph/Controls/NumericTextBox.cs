@@ -220,7 +220,7 @@ namespace Morph.Controls
                 decimal validateLimits = this.ValidateLimits(converted);
 
                 // If that's the case, update the text to reflect the corrected value
-                if (converted != validateLimits)
+                if (Math.Abs(validateLimits) < Math.Abs(converted))
                     text = validateLimits.ToString(CultureInfo.InvariantCulture);
                 // Special case: if the converted value is 0 and we don't have a decimal
                 // munus not taken into account (so "-0" will be seen as "0"), fix that
