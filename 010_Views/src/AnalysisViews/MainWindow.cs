@@ -181,14 +181,15 @@ namespace AnalysisViews
 
         /// <summary>
         /// While hit testing is disabled, every key is marked handled so routed commands and
-        /// controls ignore input. The Ctrl+Tab, F2 and Ctrl+PageDown/PageUp branches below still
-        /// run, because they do not check the flag.
+        /// controls ignore input, and the Ctrl+Tab, F2 and Ctrl+PageDown/PageUp branches below are
+        /// skipped.
         /// </summary>
         protected override void OnPreviewKeyDown(KeyEventArgs e)
         {
             if (this.hitTestDisabled)
             {
                 e.Handled = true;
+                base.OnPreviewKeyDown(e);
                 return;
             }
 

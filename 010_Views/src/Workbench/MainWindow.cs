@@ -149,14 +149,15 @@ namespace Workbench
 
 		/// <summary>
 		/// Handles Ctrl+Tab, Ctrl+Shift+Tab, F2 and Ctrl+PageDown/PageUp before child controls see
-		/// them. While input is blocked the event is marked handled, but the key checks below still
-		/// run.
+		/// them. While input is blocked the event is marked handled and the key checks below are
+		/// skipped.
 		/// </summary>
 		protected override void OnPreviewKeyDown(KeyEventArgs e)
 		{
 			if (inputBlocked == true)
 			{
 				e.Handled = true;
+				base.OnPreviewKeyDown(e);
 				return;
 			}
 			bool isCtrl = ((Keyboard.Modifiers & ModifierKeys.Control) == ModifierKeys.Control);
