@@ -279,7 +279,7 @@ namespace Views
         /// </summary>
         public virtual void Dispose()
         {
-            // Dispose detaches child handlers again; ShowProperties2 has normally already done so.
+            // Dispose detaches the child handlers that ShowProperties2 left attached.
             UnsubscribePropertyChangedHandlers();
         }
 
