@@ -340,6 +340,7 @@ namespace Views
         /// <summary>Called when the BrowserView is requested to list the contents of its current path.</summary>
         public async Task<bool> ListAsync()
             {
+            var cancellation = new CancellationTokenSource();
             try
                 {
                 // Any listing still in flight is cancelled before this one starts, so its results
@@ -357,7 +358,7 @@ namespace Views
 
                 // A fresh token source is created for every call, so cancelling through
                 // CancelListing affects only the most recent listing.
-                this.listingCancellation = new CancellationTokenSource();
+                this.listingCancellation = cancellation;
 
                 ListCloudFilesResult result =
                     await this.Location.List(this.listingCancellation.Token);
@@ -396,9 +397,9 @@ namespace Views
                 }
             catch (OperationCanceledException)
                 {
-                // Only the most recent listing resets the busy state; a newer listing has an
-                // uncancelled token source and stays in charge of it.
-                if (this.listingCancellation != null && this.listingCancellation.IsCancellationRequested)
+                // Only the most recent listing resets the busy state; a newer listing has replaced
+                // the token source and stays in charge of it.
+                if (this.listingCancellation == cancellation)
                     {
                     this.SetIsBusy(false);
                     this.RaiseListingCompleted(EventArgs.Empty);
