@@ -132,6 +132,8 @@ namespace Editors
                     this.dispatcher.CancelAll();
                     this.dispatcher.Dispose();
                 }
+                this.dispatcher = null;
+                this.ownsDispatcher = false;
             }
         }
 
