@@ -302,7 +302,9 @@ namespace Views
                         }
                     }
                 }
-                this.EndLoading();
+                else {
+                    this.EndLoading();
+                }
             }
         }
         
