@@ -36,9 +36,9 @@ namespace Views
         {
             InitializeComponent();
 
-            // The timer is created stopped and is started only by UpdateStatusDisplay for Starting
-            // or Running states. It must exist before SetComputation and UpdateStatusDisplay,
-            // which call Stop or Start on it.
+            // The timer is created stopped and is started by UpdateStatusDisplay for Starting or
+            // Running states, and again on Loaded while running; Unloaded stops it. It must exist
+            // before SetComputation and UpdateStatusDisplay, which call Stop or Start on it.
             timer = ControlFactory.CreateTimer(500, false, timer_OnTick);
             Unloaded += (s, e) => timer.Stop();
             Loaded += (s, e) =>
