@@ -85,7 +85,7 @@ namespace Morph.Explorer.DatasetViewer
                     var token = _cts.Token;
                     // The token is passed both to GetProfile and to Task.Run, so a run cancelled
                     // before it starts never calls GetProfile.
-                    var profileTask = Task.Run(() => Dataset!.GetProfile(_datasetGrid!.GetCurrentCellText(), _cts!.Token), _cts.Token);
+                    var profileTask = Task.Run(() => Dataset!.GetProfile(_datasetGrid!.GetCurrentCellText(), token), token);
                     var profileOpt = await profileTask;
                     token.ThrowIfCancellationRequested();
                     // A None profile becomes null, and the indicators receive null.
