@@ -344,11 +344,12 @@ namespace Views
                 // value rather than rejecting the key.
                 decimal number = Convert.ToDecimal(text);
 
-                decimal clamped = this.MaxValue.HasValue && number > this.MaxValue.Value ? this.MaxValue.Value : number;
+                decimal clamped = this.Clamp(number);
 
-                // Values above MaxValue are replaced by it; for example, with MaxValue 100, typing
-                // a digit that makes 1005 shows 100.
-                if (number != clamped)
+                // A bound replaces the entry only when it is closer to zero, so an entry on its
+                // way to the range is kept; for example, with MaxValue 100, typing a digit that
+                // makes 1005 shows 100, while 1 stays as typed when MinValue is 10.
+                if (Math.Abs(clamped) < Math.Abs(number))
                 {
                     text = clamped.ToString();
                 }
