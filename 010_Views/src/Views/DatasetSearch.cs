@@ -129,7 +129,7 @@ namespace Views
         /// Semicolon-separated item list, meant for markup. "A;B" yields two buttons. Null or empty
         /// leaves the panel empty. Skipped in the designer.
         /// </summary>
-        public string ItemsText { set { if (WpfUtil.IsDesignMode()) return; panel1.Children.Clear(); _checkedIndex = -1; if (string.IsNullOrEmpty(value)) return; foreach (string s in value.Split(';')) AddToggle(s, null, null, null, null); } }
+        public string ItemsText { set { if (WpfUtil.IsDesignMode()) return; ClearItems(); if (string.IsNullOrEmpty(value)) return; foreach (string s in value.Split(';')) AddToggle(s, null, null, null, null); } }
 
         public event EventHandler SelectionChanged;
 
