@@ -133,10 +133,10 @@ namespace Editors {
             try {
                 // An unparseable result, such as a lone negative sign, makes the text "0".
                 var newValue = Convert.ToDecimal(newString);
-                decimal applicableValue = Maximum.HasValue && newValue > Maximum ? Maximum.Value : newValue;
-                if (newValue != applicableValue) {
-                    // A value above Maximum is replaced by it, so the text can never exceed
-                    // Maximum.
+                decimal applicableValue = clampValue(newValue);
+                if (Math.Abs(applicableValue) < Math.Abs(newValue)) {
+                    // A bound replaces the value only when it is closer to zero, so a value on
+                    // its way into the range is kept and the text never grows past a bound.
                     newString = applicableValue.ToString();
                 }
                 else if (newValue == decimal.Zero && !newString.Contains(System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalSeparator)) {

@@ -275,11 +275,12 @@ namespace Views
 
             try
             {
-                // Input above Maximum is replaced by it. Input that will not parse
+                // A bound replaces the input only when it is closer to zero, so input on its way
+                // into the range is kept. Input that will not parse
                 // falls back to "0".
                 decimal value = Convert.ToDecimal(text);
-                decimal newValue = Maximum != null && value > Maximum ? Maximum.Value : value;
-                if (value != newValue)
+                decimal newValue = applyRestrictions(value);
+                if (Math.Abs(newValue) < Math.Abs(value))
                 {
                     text = newValue.ToString();
                 }

@@ -295,10 +295,10 @@ namespace Views
           // below.
           number = Convert.ToDecimal(text, CultureInfo.InvariantCulture);
 
-          var clamped = Maximum != null && number > Maximum ? Maximum.Value : number;
-          if (number != clamped)
+          var clamped = Clamp(number);
+          if (Math.Abs(clamped) < Math.Abs(number))
           {
-            // An entry above Maximum is replaced by it. That bound is formatted with
+            // A bound closer to zero replaces the entry. That bound is formatted with
             // the invariant culture.
             text = clamped.ToString(CultureInfo.InvariantCulture);
           }

@@ -343,11 +343,11 @@ namespace App.Controls
                 try
                 {
                     val = Convert.ToDecimal(calcText, CultureInfo.InvariantCulture);
-                    // A value above the maximum is replaced by it at once, so typing 9
-                    // into a field with maximum 5 shows "5".
-                    var tmp = GetMaximum() != null && val > GetMaximum() ? (decimal)GetMaximum() : val;
+                    // A bound closer to zero replaces the value at once, so typing 9
+                    // into a field with maximum 5 shows "5", while 1 is kept under minimum 10.
+                    var tmp = ValidateMinMaxRange(val);
 
-                    if (val != tmp)
+                    if (Math.Abs(tmp) < Math.Abs(val))
                     {
                         // This uses the invariant culture, as the parse above does.
                         calcText = tmp.ToString(CultureInfo.InvariantCulture);
