@@ -116,6 +116,7 @@ namespace Morph.Parameters
             }
             catch (Exception ex)
             {
+                _parameters.Remove(Parameter);
                 ReportError(ex, null);
             }
 
