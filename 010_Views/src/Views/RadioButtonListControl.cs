@@ -192,9 +192,9 @@ namespace Views
 
         public void FocusSelected()
         {
-            if (SelectedIndex > -1)
+            if (SelectedIndex > -1 && SelectedIndex < GetRadioButtons().Count)
             {
-                // Assumes SelectedIndex is below the button count.
+                // SelectedIndex is below the button count here.
                 GetRadioButtons()[SelectedIndex].Focus();
             }
             else if (CollectionChecks.Any(GetRadioButtons()))
