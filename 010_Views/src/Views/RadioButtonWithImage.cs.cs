@@ -374,8 +374,6 @@ namespace Views
 
             if (this.layoutOrientation == Orientation.Horizontal)
             {
-                WpfUtil.AddGridColumns(this.grid, GridLength.Auto, new GridLength(1, GridUnitType.Star));
-
                 this.iconImage.HorizontalAlignment = HorizontalAlignment.Left;
                 this.iconImage.VerticalAlignment = VerticalAlignment.Center;
 
