@@ -166,12 +166,13 @@ else if (GetImportMode () == ImportMode.QuickImport)
 	// A new GUID name per download keeps temp files from colliding; OnClosing deletes this file
 	// when the mode is still quick import.
 	targetPath = Path.Combine(tempFolder, fileId.ToString());
+	SetLocalFilePath (targetPath);
 }
 
 
-// OpenWrite does not truncate, so downloading over a longer existing file leaves its old tail
+// Create truncates, so downloading over a longer existing file leaves none of its old tail
 // bytes after the new content.
-FileStream stream = File.OpenWrite (targetPath);
+FileStream stream = File.Create (targetPath);
 try
 {
 await fileBrowser.GetApiClient().DownloadFileAsync (fileBrowser.GetApiSession(), fileBrowser.GetSelectedFile ().FullPath, stream, cancellation.Token);
