@@ -119,9 +119,8 @@ namespace Views
                         continue;
                     }
 
-                    // A favorite gets the empty-star image and a non-favorite the filled star,
-                    // which is the reverse of the field names.
-                    SearchResultItem newControl = new SearchResultItem(currentIsFav ? normalStarImageSource : favoritesImageSource,
+                    // A favorite gets the filled-star image and a non-favorite the empty star.
+                    SearchResultItem newControl = new SearchResultItem(currentIsFav ? favoritesImageSource : normalStarImageSource,
                                                                        Path.GetFileNameWithoutExtension(path),
                                                                        path,
                                                                        currentIsFav);
