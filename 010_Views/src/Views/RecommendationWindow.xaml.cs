@@ -470,7 +470,7 @@ internal sealed partial class RecommendationWindow : DialogWindowBase
 			if ((iSelYear > currentDate.Year) || ((iSelYear == currentDate.Year) && (iSelMonth > currentDate.Month)))
 			{
 				// установить фокус в элемент управления
-				RecommendationDatePicker.Focus();
+				MonthPicker.Focus();
 
 				// нужно выбрать малую дату
 				MessageDialogs.ShowError(Lib.Strings("ErrRecomDateSmall"), this);
