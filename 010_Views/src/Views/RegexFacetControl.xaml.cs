@@ -238,9 +238,9 @@ namespace Views
             // below reopens it with the focus on the pattern box.
             isEditingRegex = false;
             UpdateVisibility();
-            // The pattern is sent to the view only when the trimmed text differs from the current
-            // one, so a change to the case-sensitivity switch alone is not applied here.
-            if (GetFacetView().Pattern != GetPattern())
+            // The pattern is sent to the view only when the trimmed text or the case-sensitivity
+            // switch differs from the current one.
+            if (GetFacetView().Pattern != GetPattern() || GetFacetView().CaseInsensitive != !GetCaseSensitiveChecked())
             {
                PatternChanged(EventArgs.Empty);
                await GetFacetView().SetPattern(
