@@ -139,7 +139,7 @@ internal sealed partial class ReportObjectPanel2 : WorkAreaPanelBase
     private void ShowReportPage()
     {
         // The page is shown only when this sidebar call returns true.
-        if (this.GetSideBar().alhy(false) != false)
+        if (this.GetReportPart() != null && this.GetSideBar().alhy(false) != false)
         {
             this.GetSideBar().alhi(null);
             this.GetSideBar().alht(this.GetReportPart().ReportObject.Page);
