@@ -278,7 +278,7 @@ namespace Views {
                 return;
             }
             _contentLoaded = true;
-            System.Uri resourceLocater = new System.Uri("/Morph;component/selectsalesforcecolumnsdialog.xaml", System.UriKind.Relative);
+            System.Uri resourceLocater = new System.Uri("/Morph;component/salesforcefieldselector.xaml", System.UriKind.Relative);
             
             #line 1 "..\..\..\SalesforceFieldSelector.xaml"
             System.Windows.Application.LoadComponent(this, resourceLocater);
