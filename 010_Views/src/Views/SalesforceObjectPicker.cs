@@ -36,6 +36,7 @@ sealed class SalesforceObjectPicker : ParameterEditor2 {
                 // Cancels any earlier listing before replacing its token source, so a stale result
                 // cannot overwrite a newer one.
                 CancelListing();
+                _loadNodesCts?.Dispose();
                 _loadNodesCts = new CancellationTokenSource();
                 List<string> objectNames = 
                     await GetObjectExplorer().ListAvailableObjects(_loadNodesCts.Token);
