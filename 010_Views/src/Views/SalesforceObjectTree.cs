@@ -65,6 +65,7 @@ namespace Views
         protected override async void OnSelectedItemChanged(RoutedPropertyChangedEventArgs<object> e)
         {
             base.OnSelectedItemChanged(e);
+            CancellationTokenSource cts = null;
 
             try
             {
@@ -88,7 +89,8 @@ namespace Views
                 // Every tagged item in this tree holds a QualifiedObject, so this cast relies on
                 // nothing else ever being placed in Tag.
                 QualifiedObject tag = (QualifiedObject) GetSelectedItem().Tag;
-                selectionCancellation = new CancellationTokenSource();
+                cts = new CancellationTokenSource();
+                selectionCancellation = cts;
                 var descriptor = await explorer.DescribeObject(tag.ObjectName, true, selectionCancellation.Token);
                 RaiseFieldsRequested(tag, descriptor.FieldNames);
             }
@@ -106,8 +108,11 @@ namespace Views
             }
             finally
             {
-                Mouse.OverrideCursor = null;
-                DialogLauncher.OnDialogClosed();
+                if (cts == null || selectionCancellation == cts)
+                {
+                    Mouse.OverrideCursor = null;
+                    DialogLauncher.OnDialogClosed();
+                }
             }
         }
 
@@ -244,6 +249,9 @@ namespace Views
 
         private async void OnItemExpanded(object sender, RoutedEventArgs e)
         {
+            // Marking the event handled stops further handlers on the route from processing this
+            // expansion.
+            e.Handled = true;
             var isIncomingOrOutgoingRelationshipTVI = (e.OriginalSource as TreeViewItem);
             if (isIncomingOrOutgoingRelationshipTVI != null)
             {
@@ -278,9 +286,6 @@ namespace Views
 
                 }
             }
-            // Marking the event handled stops further handlers on the route from processing this
-            // expansion.
-            e.Handled = true;
         }
 
 
