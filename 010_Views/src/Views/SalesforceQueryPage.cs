@@ -183,8 +183,8 @@ internal sealed partial class SalesforceQueryPage : System.Windows.Controls.User
 
     public void ApplyToOriginal()
     {
-        // The original then shares the edited query's field name list rather than a copy.
-        this.originalQuery.FieldNames = this.GetQuery().FieldNames;
+        // The original gets a copy of the edited query's field name list rather than sharing it.
+        this.originalQuery.FieldNames = this.GetQuery().FieldNames.Clone();
         // Related objects whose field lists are empty or null are dropped, so removing their last
         // field also removes the relationship.
         this.originalQuery.Children = new Morph.CSContracts.Actions.Salesforce.SalesforceObjectCollection(this.GetQuery().Children.Where(child => !Morph.CSContracts.Util.CollectionUtil.IsListNullOrEmpty(child.FieldNames)));
