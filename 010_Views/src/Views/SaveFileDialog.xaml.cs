@@ -256,7 +256,7 @@ namespace Views
                 if (isExistingFileSelected)
                 {
                     // User has selected an existing file, if they continue it will be overwritten
-                    if (!MessageDialogs.ConfirmYesNo(existingFileOnServerMessage, this))
+                    if (!MessageDialogs.ConfirmYesNo(string.Format(existingFileOnServerMessage, GetUploadFileName()), this))
                     {
                         return false;
                     }
@@ -270,7 +270,7 @@ namespace Views
                         GetFullServerPath(),
                         CancellationToken.None).ConfigureAwait(true);
 
-                    if (exists && !MessageDialogs.ConfirmYesNo(existingFileOnServerMessage, this))
+                    if (exists && !MessageDialogs.ConfirmYesNo(string.Format(existingFileOnServerMessage, GetUploadFileName()), this))
                     {
                         return false;
                     }
