@@ -23,8 +23,8 @@ namespace Views
         private bool m_sharedMemoryOk;
         private readonly EventLatch<string> m_srcDebouncer;
         /// <summary>
-        /// Cancelled and never replaced by Load, so once Load has run every later debounced check
-        /// starts with an already cancelled token.
+        /// Cancelled and replaced by Load, so lookups still pending when Load runs are abandoned
+        /// while later debounced checks start with a fresh token.
         /// </summary>
         private CancellationTokenSource m_cancellation = new CancellationTokenSource();
 
@@ -82,6 +82,7 @@ namespace Views
             {
                 m_cancellation.Cancel();
             }
+            m_cancellation = new CancellationTokenSource();
         }
 
         public string GetValue()
