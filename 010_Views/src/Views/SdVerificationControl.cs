@@ -119,7 +119,7 @@ namespace Views
                 GetCondition().IsUsed = GetIsChecked();
             // The value is written only when the condition ends up used; an unchecked row keeps
             // its old value and skips the base save.
-            if (GetCondition().IsUsed)
+            if (GetCondition().IsUsedAlways || GetCondition().IsUsed)
             {
                 GetCondition().Value = Value;
                 base.SaveState();
