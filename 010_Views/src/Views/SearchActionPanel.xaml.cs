@@ -217,14 +217,14 @@ namespace Views
         {
             if (e.Key == Key.Return)
             {
-                await RunSearchReplaceAsync(false);
                 e.Handled = true;
+                await RunSearchReplaceAsync(false);
             }
         }
 
         private async void NumberSearchBox_KeyDown(object sender, KeyEventArgs e)
         {
-            if (e.Key == Key.Return)
+            if (e.Key == Key.Return && NumberSearchBox.Value.HasValue)
             {
                 await RunSearchReplaceAsync(false);
                 e.Handled = true;
@@ -261,8 +261,7 @@ namespace Views
 
         /// <summary>
         /// Returns the cell after the active one in row-major order. On the last column of the last
-        /// row, neither branch applies, so the position stays on the active cell and that cell is
-        /// tested again.
+        /// row, the position wraps to the first cell of the table.
         /// </summary>
         private void GetNextPosition(out int colPos, out int rowPos)
         {
@@ -285,6 +284,12 @@ namespace Views
             {
                 colPos = 0;
                 rowPos = rowPos + 1;
+            }
+            // wrap to the first cell of the table
+            else
+            {
+                colPos = 0;
+                rowPos = 0;
             }
         }
 
@@ -419,7 +424,7 @@ namespace Views
 
         private bool? SearchEmpty(EmptySearchMode emptySearchMode, Dataset dataset, ref int fieldIndex, ref int rowIndex, CancellationToken token)
         {
-            bool? found = null;
+            bool? found = false;
             while (rowIndex < dataset.Length)
             {
                 while (fieldIndex < dataset.Fields.Length)
@@ -467,6 +472,7 @@ namespace Views
 
         private async Task RunSearchReplaceAsync(bool searchFromStart)
         {
+            CancellationTokenSource findingCellSource = null;
             try
             {
                 // Cancels any scan and progress-label delay still running before new token sources
@@ -546,7 +552,7 @@ namespace Views
                 }
 
                 this.tokenSource = new CancellationTokenSource();
-                this.tokenSourceFindingCell = new CancellationTokenSource();
+                findingCellSource = this.tokenSourceFindingCell = new CancellationTokenSource();
                 bool? success = false;
                 this.ShowFindingTableCellLabel(this.tokenSourceFindingCell.Token);
                 switch (GetSearchMode())
@@ -562,7 +568,7 @@ namespace Views
                         break;
                     case SearchMode.Number:
                         // The Search button is enabled only when the number box has a value, so
-                        // Value is expected to be set here. Pressing Return skips that check.
+                        // Value is expected to be set here. Return is ignored while the box is empty.
                         var number = NumberSearchBox.Value.Value;
                         var numberSearchMode = GetNumberSearchMode();
                         success = await Task.Run(() => SearchNumber(number, numberSearchMode, searchDataset, ref fieldIndex, ref rowIndex, this.tokenSource.Token));
@@ -573,7 +579,8 @@ namespace Views
                         break;
                 }
 
-                HideSearch();
+                if (findingCellSource == this.tokenSourceFindingCell)
+                    HideSearch();
 
                 if (success.HasValue)
                 {
@@ -600,6 +607,8 @@ namespace Views
             }
             catch (Exception ex)
             {
+                if (findingCellSource != null && findingCellSource == this.tokenSourceFindingCell)
+                    HideSearch();
                 AppServices.LogAndShowError(ex, Morph.WpfForms.Properties.Resources.SearchReplaceActionPanel_RunSearchReplace__Failed_to_search_or_replace_with_unexpected_error_);
             }
         }
