@@ -358,6 +358,7 @@ internal partial class SearchWindow2
             if (startRowIndex <= dataset.Length - 1)
             {
                 ActivateProgressBar(ongoingSearchCancellationTokenSource.Token);
+                CancellationToken scanToken = cancellationTokenSource.Token;
                 switch (SelectedSearchMode())
                 {
                     case SearchMode.Text:
@@ -368,20 +369,20 @@ internal partial class SearchWindow2
                             // await they hold the position of the matching cell, which SelectRange
                             // then uses.
                             match = await Task.Run(() => SearchText(value, mode, df, ref startColumnIndex,
-                                ref startRowIndex, cancellationTokenSource!.Token));
+                                ref startRowIndex, scanToken));
                             break;
                         }
                     case SearchMode.Number:
                         {
                             decimal value = SelectedDecimalValue()!.Value;
                             NumberSearchMode mode = SelectedNumberSearchMode();
-                            match = await Task.Run(() => SearchNumber(value, mode, df, ref startColumnIndex, ref startRowIndex, cancellationTokenSource!.Token));
+                            match = await Task.Run(() => SearchNumber(value, mode, df, ref startColumnIndex, ref startRowIndex, scanToken));
                             break;
                         }
                     case SearchMode.Empty:
                         {
                             EmptySearchMode mode = SelectedEmptySearchMode();
-                            match = await Task.Run(() => SearchEmpty(mode, df, ref startColumnIndex, ref startRowIndex, cancellationTokenSource!.Token));
+                            match = await Task.Run(() => SearchEmpty(mode, df, ref startColumnIndex, ref startRowIndex, scanToken));
                             break;
                         }
                 }
