@@ -98,7 +98,7 @@ namespace Views
                     String tableName = action.Table?.Name;
                     String moduleName = action.Module?.Name;
                     // Adapt the description to a single line for the table view
-                    String note = action.Note.Replace("\r", " ");
+                    String note = action.Note.Replace("\r\n", " ").Replace("\r", " ").Replace("\n", " ");
 
                     SelectActionListItem item = new SelectActionListItem(displayImageSource, displayName, tableName, 
                         moduleName, note, action);
