@@ -60,7 +60,7 @@ internal sealed class SelectionOptionControl : PopupToggleButton
 
     public void ClearOptions()
     {
-        _optionGroup.AddSeparator();
+        _optionGroup.ItemsText = string.Empty;
     }
 
     public string ItemsText
