@@ -531,10 +531,10 @@ namespace Views
         /// </summary>
         private void NavigateSaveLocation()
         {
-            // A stored Server location falls back to Sandbox when no configured server link is
-            // selected, because the Server option was not added in that case. The location is read
-            // from configuration twice, once to check it and once to apply it.
-            if (Morph.Global.Configuration.SendSaveDialogConfiguration.GetLocation() == ExecutionLevel.Server)
+            // A stored Server or RaiseIssue location falls back to Sandbox when no configured server
+            // link is selected, because those options were not added in that case. The location is
+            // read from configuration twice, once to check it and once to apply it.
+            if (HelperUtil.IsOneOf(Morph.Global.Configuration.SendSaveDialogConfiguration.GetLocation(), ExecutionLevel.Server, ExecutionLevel.RaiseIssue))
             {
                 if (ServerLinkManager.GetSelectedServerLink()?.IsConfigured != true)
                 {
@@ -562,7 +562,7 @@ namespace Views
             WpfUtil.SetVisibility(SelectedSaveLocation() == ExecutionLevel.RaiseIssue, raiseIssuePanel);
             // Sandbox, Module, File and Clipboard always enable the action button. Otherwise it
             // depends on the server connection reported by serverPanel.
-            WpfUtil.EnableControls(!HelperUtil.IsOneOf(ExecutionLevel.Server, ExecutionLevel.RaiseIssue) ||
+            WpfUtil.EnableControls(!HelperUtil.IsOneOf(SelectedSaveLocation(), ExecutionLevel.Server, ExecutionLevel.RaiseIssue) ||
                                    serverPanel.IsServerConnected(), actionButton);
         }
         /// <summary>
