@@ -239,9 +239,8 @@ namespace Views {
             ServerLinkDialog dialog = new ServerLinkDialog();
             dialog.SetServerLink(serverLink);
             if ((owner != null)) {
-                // The owner argument is checked only for null; the main window is used as owner
-                // whatever window was passed.
-                dialog.Owner = AppServices.GetMainWindow();
+                // The passed window becomes the owner, so the dialog is centred over it.
+                dialog.Owner = owner;
             }
             // Value is safe here because ShowDialog returns false, not null, when the window
             // closes without a result.
@@ -297,6 +296,9 @@ namespace Views {
             return;
             case 4:
             this.BusyIndicator = ((RefreshButton)(target));
+            
+            this.BusyIndicator.Click += new System.Windows.RoutedEventHandler(this.OnRefreshClick);
+            
             return;
             case 5:
             this.ErrorPanel = ((ErrorPanel)(target));
