@@ -94,7 +94,9 @@ internal sealed partial class ServerLinkDialog2 : DialogWindowBase
       catch( OperationCanceledException )
       {
          Mouse.OverrideCursor = null;
-         DialogResult = true;
+         // The token is cancelled only when the dialog closes, so the result is set only while it is still shown.
+         if( IsVisible )
+            DialogResult = true;
       }
       catch( Exception e )
       {
