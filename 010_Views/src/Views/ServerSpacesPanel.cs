@@ -192,7 +192,7 @@ namespace Views
                     // so these programmatic changes do not write back through cfh or raise
                     // SelectedSpaceChanged; it is reattached after the selection is settled.
                     this.spaceSelector.SelectionChanged -= this.OnSpaceSelectionChanged;
-                    this.spaceSelector.ItemsSource = AppServices.gpw().cfe().Spaces.Names;
+                    this.spaceSelector.ItemsSource = AppServices.gpw().cfe().Spaces?.Names;
                     // Nothing is preselected when the space list is null or empty, or when no
                     // space name is stored; the handler is still reattached below.
                     if (!CollectionUtil.IsListNullOrEmpty(AppServices.gpw().cfe().Spaces) && !string.IsNullOrEmpty(AppServices.gpw().cfe().SelectedSpaceName))
