@@ -81,7 +81,7 @@ namespace Views
             // still visible.
             fadeOut.Completed += (sender, args) =>
             {
-               WebView.CoreWebView2.Navigate(source);
+               WebView.CoreWebView2?.Navigate(source);
                ContentBorder.BeginAnimation(OpacityProperty, fadeIn);
             };
             ContentBorder.BeginAnimation(OpacityProperty, fadeOut);
@@ -90,7 +90,7 @@ namespace Views
          {
             // open Web Browser
             ContentBorder.Opacity = 0.0;
-            WebView.CoreWebView2.Navigate(source);
+            WebView.CoreWebView2?.Navigate(source);
             ContentBorder.BeginAnimation(OpacityProperty, fadeIn);
          }
       }
