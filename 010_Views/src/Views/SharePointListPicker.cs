@@ -29,13 +29,14 @@ internal sealed class SharePointListPicker : ParameterEditor2
 	}
 	private async System.Threading.Tasks.Task<System.Tuple<System.Collections.IEnumerable, System.Exception>> LoadListTitlesAsync()
 	{
+		System.Threading.CancellationTokenSource source = null;
 		try
 		{
 			if (GetListDriver() != null)
 			{
 				// Cancels any load still running before this one replaces its token source.
 				CancelLoad();
-				cancellationSource = new System.Threading.CancellationTokenSource();
+				cancellationSource = source = new System.Threading.CancellationTokenSource();
 				string[] listTitlesAsync = await listDriver.GetListTitlesAsync(cancellationSource.Token);
 				// A null or empty title list is treated as a failure, so it is logged and returned
 				// as an error.
@@ -61,7 +62,10 @@ internal sealed class SharePointListPicker : ParameterEditor2
 		finally
 		{
 			// Runs on every exit, so CancelLoad after a load has finished does nothing.
-			cancellationSource = null;
+			if (cancellationSource == source)
+			{
+				cancellationSource = null;
+			}
 		}
 		// Reached only after cancellation, which is reported as an error rather than an empty
 		// result.
