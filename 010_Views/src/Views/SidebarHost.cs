@@ -487,7 +487,12 @@ namespace Views
       return !this.IsReportObjectShown() ? (ReportObjectPanel2) null : (ReportObjectPanel2) this.GetCurrentPanel();
     }
 
-    public void Dispose() => this.GetCurrentPanel()?.Dispose();
+    public void Dispose()
+    {
+      if (this.workArea != null)
+        this.workArea.SelectionChanged -= new EventHandler(this.OnSelectionChanged);
+      this.GetCurrentPanel()?.Dispose();
+    }
 
     public void SwitchToAnalysisMode2()
     {
