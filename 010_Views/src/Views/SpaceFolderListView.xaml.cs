@@ -97,6 +97,7 @@ internal sealed partial class SpaceFolderListView : UserControl
   public void StopLoading()
   {
     LoadingOverlay.CancelPending();
+    LoadingOverlay.Hide(true);
   }
 
   private void OnPathSelected(StringEventArgs e)
