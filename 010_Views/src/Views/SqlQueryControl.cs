@@ -221,6 +221,9 @@ namespace Views {
                         && this.dispatcher.IsAsyncOperationInProgress())) {
                 this.dispatcher.CancelAll();
             }
+            if ((this.dispatcher != null)) {
+                this.dispatcher.Dispose();
+            }
             this.ResultPanel.ResetDataset();
             if ((e == null)) {
                 this.dispatcher = null;
@@ -379,6 +382,7 @@ namespace Views {
             }
             catch (System.Exception ex) {
                 this.ColumnEditor.HideLoading();
+                this.ConditionEditor.EndRefresh();
                 this.RaiseStatusText(StringTable.GetString(-891146527) + ex.Message);
                 // After a failure, the items are rebuilt with whatever arrived, so the panels show
                 // the saved selection. Saved columns that are not among the loaded columns are
@@ -557,6 +561,7 @@ namespace Views {
                 if (!itemsByKey.ContainsKey(new System.Tuple<string, bool>(columnItem.Name, false))) {
                     Morph.Queries.QueryBuilderItem missing = new Morph.Queries.QueryBuilderItem();
                     missing.Name = columnItem.Name;
+                    missing.ModelOrdinal = this.queryModel.SelectItems.IndexOf(columnItem);
                     missing.IsIncluded = true;
                     // Marked missing only if the column list was fetched, or no fetch is running.
                     // During a load the item is not flagged yet.
