@@ -66,12 +66,12 @@ internal sealed partial class HttpResponseSuccess
                 changes.AddItem(GetResponse(), nameof(Morph.CSContracts.Actions.HttpResponse.HttpResponseSuccess.UseBodyType), GetResponse().UseBodyType, ChkUseBodyType);
             }
 
-            if (CmbBodyType != GetResponse().BodyType)
+            if (ChkUseBodyType && CmbBodyType != GetResponse().BodyType)
             {
                 changes.AddItem(GetResponse(), nameof(Morph.CSContracts.Actions.HttpResponse.HttpResponseSuccess.BodyType), GetResponse().BodyType, CmbBodyType);
             }
 
-            if (!CtlCharset.Equals(GetResponse().CharsetDefinition))
+            if (ChkUseBodyType && !CtlCharset.Equals(GetResponse().CharsetDefinition))
             {
                 changes.AddItem(GetResponse(), nameof(Morph.CSContracts.Actions.HttpResponse.HttpResponseSuccess.CharsetDefinition), GetResponse().CharsetDefinition, CtlCharset);
             }
