@@ -103,6 +103,10 @@ namespace Views {
             @in.SetSourceBrowser(e);
             @in.SetSelectedPath(v);
             @in.SetMessageText(by);
+            if ((@do != null)) {
+                @in.Owner = @do;
+                @in.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterOwner;
+            }
             if ((string.IsNullOrEmpty(@as) == false)) {
                 @in.Title = @as;
             }
