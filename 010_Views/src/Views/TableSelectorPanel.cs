@@ -172,7 +172,7 @@ namespace Views
 			// The name column fills the rest: for an ActualWidth of 500, a scroll bar of 17 and a
 			// tab column of 120, it gets 500 - 17 - 120 - 1 = 362.
 			nameColumn.Width = tableList.ActualWidth - scrollBarWidth - tabColumn.Width - 1;
-			tableList.SelectAll();
+			tableList.InvalidateVisual();
 		}
 
 		void TabComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -187,13 +187,13 @@ namespace Views
 			string selectedItem = tabComboBox.SelectedItem != null ? tabComboBox.SelectedItem.ToString() : String.Empty;
 			List<Table> filteredOjects = this.allTables;
 			// Index 0 is either "All tabs" or the only entry, so only a later index narrows by
-			// tab; the selected text is compared with TabName as is, so "<Recent data>" matches no
-			// table.
+			// tab; "<Recent data>" matches tables with no tab name, and any other entry is
+			// compared with TabName as is.
 			if (tabComboBox.SelectedIndex > 0)
 			{
 				filteredOjects =
 					this.allTables.Where(
-					t => t.TabName == selectedItem).ToList();
+					t => selectedItem == "<Recent data>" ? String.IsNullOrEmpty(t.TabName) : t.TabName == selectedItem).ToList();
 			}
 			// A blank or whitespace-only search leaves the list unfiltered; otherwise names are
 			// matched case-insensitively on any part.
