@@ -57,8 +57,23 @@ namespace Views
       this.optionSelector.AddToGrid(grid, 2, 0, 1, 1);
       this.Content = (object) grid;
       // Unloading disposes the panel, so an owned reader is released when the panel leaves the
-      // visual tree.
+      // visual tree; it is created again when the panel is loaded back.
       this.Unloaded += new RoutedEventHandler(this.OnUnloaded);
+      this.Loaded += new RoutedEventHandler(this.OnLoaded);
+    }
+
+    private void OnLoaded(object sender, RoutedEventArgs e)
+    {
+      if (!this.ownsTablesReader || this.tablesReader != null || this.connector == null)
+        return;
+      try
+      {
+        this.tablesReader = (ITablesListReaderDispatcher) new MetadataReaderDispatcher(this.connector);
+      }
+      catch (Exception ex)
+      {
+        this.OnErrorOccurred(ex);
+      }
     }
 
     public void Dispose()
@@ -69,6 +84,7 @@ namespace Views
         return;
       this.tablesReader.CancelAll();
       ((IDisposable) this.tablesReader).Dispose();
+      this.tablesReader = null;
     }
 
     private void OnUnloaded(object sender, RoutedEventArgs e) => this.Dispose();
@@ -320,6 +336,8 @@ namespace Views
             this.tableComboBox.SetTables(this.connector.Name, this.connector.IsShared, this.typifiedText.Value);
           this.reloadButton.ActivateIcon();
           List<DbTable> list = await this.tablesReader.GetTablesAndViewsAsync();
+          if (this.typifiedText == null)
+            return false;
           this.tableComboBox.SetTables(this.connector.Name, this.connector.IsShared, list, this.typifiedText.Value);
           this.OnLoading(EventArgs.Empty);
         }
