@@ -32,7 +32,7 @@ namespace Views
 			};
 			treeView.ItemDoubleClicked += (object sender, ObjectEventArgs e) =>
 			{
-				OnViewChosen(e);
+				OnTreeItemDoubleClicked(sender, e);
 			};
 			base.Content = treeView;
 		}
@@ -109,7 +109,7 @@ namespace Views
 				}
 				// The view itself is looked up in the container of the last project or workbook
 				// expanded on the path. If it is absent, nothing is selected.
-				if (ancestorItem != null)
+				if (ancestorItem != null && parent != null)
 				{
 					parent = FindChildItem(parent.Items, GetCurrentState().View.Id);
 					if (parent != null)
@@ -118,10 +118,14 @@ namespace Views
 						parent.IsSelected = true;
 					}
 				}
+				WpfUtil.EnableControls(enable: true, treeView);
+				Mouse.OverrideCursor = null;
 				isLoadingPath = false;
 			}
 			catch (OperationCanceledException)
 			{
+				WpfUtil.EnableControls(enable: true, treeView);
+				Mouse.OverrideCursor = null;
 				isLoadingPath = false;
 			}
 			catch (Exception ex)
@@ -166,6 +170,8 @@ namespace Views
 			}
 			catch (OperationCanceledException)
 			{
+				WpfUtil.EnableControls(enable: true, treeView);
+				Mouse.OverrideCursor = null;
 			}
 			catch (Exception ex)
 			{
