@@ -127,9 +127,9 @@ internal sealed class TeamsBotChannelEditor : UserControl
         {
             List<Tuple<string, string>>? list = await channelsProvider();
 
-            if (!CollectionUtil.IsListNullOrEmpty(list))
+            if (!CollectionUtil.IsListNullOrEmpty(list) && selection is not null)
             {
-                // Assumes Item has been set; with no selection this dereference throws.
+                // The picker is opened only while an item is set.
                 object value = new ValueTuple<string, string>(selection!.ChannelId, selection.ChannelName);
 
                 // The picker is seeded with a ValueTuple but its result is cast to a Tuple, so a
