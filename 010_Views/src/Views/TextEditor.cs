@@ -322,16 +322,16 @@ namespace Views
          selectAllMenuItem.IsEnabled = CanSelectAll();
       }
       /// <summary>
-      /// Calls ResetUndo, not Undo.
+      /// Undoes the last edit.
       /// </summary>
       private void OnUndoMenuClick(object sender, RoutedEventArgs e)
       {
-         ResetUndo();
+         Undo();
       }
       private void OnRedoMenuClick(object sender, RoutedEventArgs e)
       {
-         // Calls Outdent, not Redo.
-         Outdent();
+         // Redoes the last undone edit.
+         Redo();
       }
       private void OnCutMenuClick(object sender, RoutedEventArgs e)
       {
