@@ -173,6 +173,8 @@ if (ti != null) {
 this.ThumbnailGrid.TryRemoveItem(ti);
 }
 
+this.RemoveDropTarget.SetActive(false);
+
 v.Handled = true;
 }
 
