@@ -85,8 +85,9 @@ internal sealed partial class TimedMessageWindow : Window {
             // The abort flag lets CloseImmediately win over a tick that was already queued, so an
             // aborted window is closed rather than shown.
             if(!this.aborted) {
-                // ShowDialog blocks until the window closes, so the timer is only stopped
-                // afterwards and must not tick again meanwhile.
+                // ShowDialog blocks until the window closes, so the timer is stopped first
+                // and must not tick again meanwhile.
+                this.timer.Stop();
                 this.ShowDialog();
             } else {
                 this.Close();
