@@ -130,6 +130,7 @@ namespace Views
          GetItems().ForEach(DetachItem);
 
          panel.Children.Clear();
+         selectedIndex = -1;
       }
       public int GetItemCount()
       {
@@ -365,9 +366,10 @@ namespace Views
          {
             if (WpfUtil.IsDesignMode()) return;
 
-            // Children are cleared without detaching their handlers, and SelectedIndex keeps its
-            // old value.
+            // Children are cleared without detaching their handlers, and SelectedIndex is reset
+            // to -1.
             panel.Children.Clear();
+            selectedIndex = -1;
 
             if (!string.IsNullOrEmpty(value))
             {
