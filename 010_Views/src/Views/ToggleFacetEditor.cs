@@ -67,6 +67,7 @@ namespace Views
         {
             //Click on toggle button by activating body text block
             this.Toggle.IsChecked = !this.Toggle.IsChecked;
+            this.SetVisualsByPotentialPlus();
         }
 
         #endregion
