@@ -116,6 +116,7 @@ namespace Views
                 {
                     AddItem(title);
                 }
+            ApplySelectedIndex(SelectedIndex);
         }
 
 
