@@ -106,9 +106,8 @@ namespace Views
             ApplyState(DisplayState.Disabled);
             Thumbnail.Source = 
                 ActionIconResolver.brd(value);
-            // value is read without a null check, so binding null to Transformation reaches this
-            // line with nothing to read DisplayName from.
-            Thumbnail.ToolTip = value.DisplayName;
+            // Binding null to Transformation leaves the tooltip empty.
+            Thumbnail.ToolTip = value != null ? value.DisplayName : null;
         }
     }
 }
