@@ -232,7 +232,10 @@ namespace Views
             {
                 WpfUtil.SetVisibility(true, itsDatePicker!);
                 WpfUtil.SetVisibility(false, itsParameterPicker!, itsColumnPicker!);
+                itsDatePicker!.SelectedDateChanged -= itsDatePicker_SelectedDateChanged;
                 itsDatePicker!.SelectedDate = itsSelectedDate;
+                itsDatePicker!.SelectedDateChanged += itsDatePicker_SelectedDateChanged;
+                itsParameterPicker!.NewParameterValue = itsSelectedDate != null ? itsSelectedDate.Value.ToString("yyyy-MM-dd") : string.Empty;
             }
             else if (itsTypifiedDate.Type == TypifiedDateType.Parameter)
             {
