@@ -84,7 +84,7 @@ namespace Views
                     OnTypeChanged(EventArgs.Empty);
                 }
             };
-            WpfUtil.AddToGrid(typeComboPicker, grid, 1, 0);
+            WpfUtil.AddToGrid(typeComboPicker, grid, 0, 1);
 
             datePicker = new DateValuePicker
             {
