@@ -88,10 +88,12 @@ namespace Views
         /// </summary>
         private void tbx_Value_TextChanged(object sender, TextChangedEventArgs e) {
             decimalNumber = tbx_Value.Value;
+            cmb_Parameter.SelectionChanged -= new SelectionChangedEventHandler(cmb_Parameter_SelectionChanged);
             if (decimalNumber != null)
                 cmb_Parameter.SetSelectedValue(decimalNumber.ToString());
             else
                 cmb_Parameter.SetSelectedValue(string.Empty);
+            cmb_Parameter.SelectionChanged += new SelectionChangedEventHandler(cmb_Parameter_SelectionChanged);
             UpdateTypifiedNumber();
             OnValueChanged(e);
         }
