@@ -243,9 +243,9 @@ public bool Validate(string errorText, Action onError)
 * error text is used when the given one is null or empty.*/
 {
 if (typifiedText == null) return false;
-// Validation runs only while IsValidationSuppressed is true; otherwise the result is true without
+// Validation runs only while IsValidationSuppressed is false; otherwise the result is true without
 // checking the editor.
-if (!IsValidationSuppressed) return true;
+if (IsValidationSuppressed) return true;
 if (typifiedText.Type == TypifiedTextType.Parameter)
 {
 // The given error text is kept unless it is null or empty.
