@@ -102,6 +102,7 @@ namespace Views
             {
                 _DataReaderDispatcher.CancelAll();
                 _DataReaderDispatcher.Dispose();
+                _DataReaderDispatcher = null;
             }
         }
 
@@ -292,6 +293,9 @@ namespace Views
         /// </summary>
         public void SetDataConnector(DbDataConnectorBase dataSource, DataReaderDispatcher aliveDataReaderDispatcher)
         {
+            this.Dispose();
+            _DataReaderDispatcher = null;
+            _LocalDataReaderDispatcher = false;
             _DataField_DataSource = dataSource;
             if (_DataField_DataSource != null)
             {
@@ -363,6 +367,11 @@ namespace Views
             {
                 try
                 {
+                    if (_DataReaderDispatcher == null && _LocalDataReaderDispatcher && _DataField_DataSource != null)
+                    {
+                        _DataReaderDispatcher = new DataReaderDispatcher(_DataField_DataSource);
+                    }
+
                     if (_DataReaderDispatcher != null)
                     {
                         _DataFieldControlExpression.Clear();
@@ -397,6 +406,7 @@ namespace Views
             finally
             {
                 _ParameterButtonToggleExpression.StopBlinking();
+                _DataFieldControlExpression.TextChanged -= this.OnDataFieldControlExpressionTextChanged;
                 _DataFieldControlExpression.TextChanged += this.OnDataFieldControlExpressionTextChanged;
             }
         }
