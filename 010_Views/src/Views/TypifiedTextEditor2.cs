@@ -80,9 +80,14 @@ namespace Views
 
             this.Content = grid;
             this.UpdateEditor();
-            // Unloading disposes the owned dispatcher, so a control that is unloaded and loaded
-            // again has no working dispatcher left.
+            // Unloading disposes the owned dispatcher; loading again creates a new one for the
+            // same connector.
             this.Unloaded += (e, v) => this.Dispose();
+            this.Loaded += (e, v) =>
+            {
+                if (this.readerDispatcher == null && this.isReaderDispatcherOwned && this.connector != null)
+                    this.SetConnector(this.connector, null);
+            };
         }
 
         public void Dispose()
@@ -91,6 +96,7 @@ namespace Views
             {
                 this.readerDispatcher.CancelAll();
                 this.readerDispatcher.Dispose();
+                this.readerDispatcher = null;
             }
         }
 
@@ -271,6 +277,7 @@ namespace Views
             finally
             {
                 this.innerTypeSwitcher.StopSpinning();
+                this.innerTableSelector.SelectedTableChanged -= this.innerTableSelectorChanged;
                 this.innerTableSelector.SelectedTableChanged += this.innerTableSelectorChanged;
             }
         }
@@ -317,6 +324,9 @@ namespace Views
             }
             else
             {
+                this.Dispose();
+                this.readerDispatcher = null;
+                this.isReaderDispatcherOwned = false;
                 // Without a connector, the saved table name is kept in an empty list so it is
                 // still shown.
                 if (this.value != null && this.value.HasValue)
