@@ -27,9 +27,10 @@ namespace Views
             itemsList.ItemContainerGenerator.StatusChanged += ItemContainerGenerator_StatusChanged;
             ((INotifyCollectionChanged)itemsList.Items).CollectionChanged += (sender, e) =>
             {
-                // Only Add and Remove change the count compared against MaxItems, so other
+                // Add, Remove and Reset change the count compared against MaxItems, so other
                 // collection actions leave the add button as it is.
-                if (e.Action == NotifyCollectionChangedAction.Add || e.Action == NotifyCollectionChangedAction.Remove)
+                if (e.Action == NotifyCollectionChangedAction.Add || e.Action == NotifyCollectionChangedAction.Remove
+                    || (e.Action == NotifyCollectionChangedAction.Reset && GetItems() != null))
                 {
                     UpdateAddButton();
                 }
