@@ -151,7 +151,7 @@ namespace Views
                 valueAssistComboBox.Clear(false);
                 parameterComboBox.Clear(false);
                 columnComboBox.Initialize();
-                WpfUtil.SetVisibility(false, valueAssistComboBox, parameterComboBox, columnComboBox);
+                WpfUtil.SetVisibility(false, valueAssistComboBox, parameterComboBox, columnComboBox, deleteButton);
             }
         }
 
@@ -269,18 +269,18 @@ namespace Views
                 // The names are copied before a missing current value is appended, so an entry
                 // added just below is not in this fill.
                 var validValues = knownValueTuples.Select(c => c.Item1).ToList();
-                if (typifiedNamedValue.Type == TypifiedNamedValueType.Value && typifiedNamedValue.HasValue)
+                if (typifiedNamedValue != null && typifiedNamedValue.Type == TypifiedNamedValueType.Value && typifiedNamedValue.HasValue)
                 {
                     Tuple<string, string> peek;
                     if (!string.IsNullOrEmpty(typifiedNamedValue.Value))
                     {
                         // Match by stored value first, and fall back to display name only when the
-                        // value is empty. SingleOrDefault throws if two pairs match.
-                        peek = knownValueTuples.SingleOrDefault(c => c.Item2 == typifiedNamedValue.Value);
+                        // value is empty. The first matching pair is taken if several match.
+                        peek = knownValueTuples.FirstOrDefault(c => c.Item2 == typifiedNamedValue.Value);
                     }
                     else
                     {
-                        peek = knownValueTuples.SingleOrDefault(c => c.Item1 == typifiedNamedValue.Name);
+                        peek = knownValueTuples.FirstOrDefault(c => c.Item1 == typifiedNamedValue.Name);
                     }
                     if ((peek != null ? knownValueTuples.IndexOf(peek) : -1) == -1)
                     {
