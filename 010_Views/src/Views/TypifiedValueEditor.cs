@@ -598,11 +598,16 @@ namespace Views
         /// </param>
         public void LoadValue(TypifiedTextNumberDate newValue)
         {
-            // Only the buffer of the loaded type is overwritten. The other buffers keep what an
-            // earlier value left in them, and a later type switch stores that content.
+            // Every buffer is cleared, and only the buffer of the loaded type is then filled from
+            // the new value, so a later type switch stores no content of an earlier value.
             this.typifiedTextParameter = newValue;
             if (this.typifiedTextParameter != null)
             {
+                this.textValue = string.Empty;
+                this.numberValue = string.Empty;
+                this.dateValue = null;
+                this.parameterValue = string.Empty;
+                this.booleanValue = string.Empty;
                 if (this.typifiedTextParameter.Type == TypifiedTextNumberDateType.Text)
                 {
                     this.textValue = this.typifiedTextParameter.Value;
