@@ -8,6 +8,7 @@ namespace Views
     internal sealed partial class DeleteFolderWindow : FileTaskWindowBase
     {
         private string currentPath = String.Empty;
+        private bool deleteStarted;
 
         public DeleteFolderWindow()
         {
@@ -42,7 +43,7 @@ namespace Views
         /// </summary>
         protected override void OnStarted()
         {
-            WpfUtil.SetVisibility(!CanCancel() && !IsStopped(), DeleteButton);
+            WpfUtil.SetVisibility(!deleteStarted && !CanCancel() && !IsStopped(), DeleteButton);
             WpfUtil.SetVisibility(CanCancel() && !IsStopped(), WarningPanel);
 
             WpfUtil.SetVisibility(!IsStopped(), LocationView, PathInput);
@@ -71,6 +72,7 @@ namespace Views
         {
             PathInput.SetTexts(ResourceStrings.ResolveString(548518321), GetCurrentPath());
             // The task is set before OnStarted so the visibility pass sees it running.
+            deleteStarted = true;
             SetFileTask(FileOperationService.DeleteFolder2(this));
             OnStarted();
         }
