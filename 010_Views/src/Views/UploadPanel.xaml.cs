@@ -285,7 +285,7 @@ namespace Views
               {
                 UploadResult.RemoteFileInfo info = succeeded.iap().Value;
                 string modified = info.ias().ToLocalTime()
-                                      .ToString(CultureInfo.InvariantCulture.DateTimeFormat.LongDatePattern, CultureInfo.InvariantCulture);
+                                      .ToString(CultureInfo.InvariantCulture.DateTimeFormat.FullDateTimePattern, CultureInfo.InvariantCulture);
                 question = ResourceStrings.hzz(-1197655430) + info.Name + ResourceStrings.hzz(-1197655528) + modified + ResourceStrings.hzz(-1197507342);
               }
               proceed = MessageDisplay.jdd(question, this);
