@@ -17,6 +17,7 @@ namespace Views
         FileUploadsParameter _Parameter;
         bool _ShowsHint;
         bool _Locked;
+        int _BatchFileCount;
 
         #endregion fields
 
@@ -47,8 +48,8 @@ namespace Views
         }
 
         /// <summary>
-        /// Builds one tag per limit actually set; a count or size of zero means no limit and gets
-        /// no tag.
+        /// Builds one tag per limit above zero; a maximum count or size of zero gets no tag, though
+        /// ValidateFile still refuses files against it.
         /// </summary>
         void InitializeAttributeValidationResult()
         {
@@ -77,7 +78,7 @@ namespace Views
                 requirementsPanel.AddTag($"File should be smaller than {GetParameter().MaxFileSizeKB} KB.");
             }
 
-            WpfUtil.SetVisibility(!requirementsPanel.HasTags(), requirementsPanel);
+            WpfUtil.SetVisibility(requirementsPanel.HasTags(), requirementsPanel);
         }
 
         /// <summary>
@@ -102,15 +103,17 @@ namespace Views
                     }
 
                     FileInfo w_FileInfo = new FileInfo(w_FilePath);
+                    _BatchFileCount = w_FilesToAdd.Count;
                     if (!ValidateFile(w_FileInfo))
                     {
                         return;
                     }
 
                     UploadedFileInfo w_UploadedFileInfo = UploadedFileInfo.FromFileInfo(w_FileInfo);
-                    // Duplicates are checked only against files already in the list, not against
+                    // Duplicates are checked against files already in the list and against
                     // others in the same batch.
-                    if (GetFiles().Any(a_X => a_X.Equals(w_UploadedFileInfo)))
+                    if (GetFiles().Any(a_X => a_X.Equals(w_UploadedFileInfo))
+                        || w_FilesToAdd.Any(a_X => a_X.Equals(w_UploadedFileInfo)))
                     {
                         WindowHelper.ActivateParentWindow(this);
                         MessageDialogs.ShowError("The file " + w_FileInfo.Name + " already exists.", Window.GetWindow(this));
@@ -135,10 +138,9 @@ namespace Views
         {
             if (GetParameter() != null)
             {
-                // Counts only files already added, not earlier files of the same batch, so a batch
-                // can exceed the maximum by several. A MaxFileCount of zero makes this refuse
-                // every file.
-                if (GetFiles().Count + 1 > GetParameter().MaxFileCount)
+                // Counts files already added and earlier files of the same batch. A MaxFileCount
+                // of zero refuses every file, as the parameter's own count check does.
+                if (GetFiles().Count + _BatchFileCount + 1 > GetParameter().MaxFileCount)
                 {
                     WindowHelper.ActivateParentWindow(this);
                     MessageDialogs.ShowError($"Maxiumum allowed number of uploaded files is {GetParameter().MaxFileCount}.", Window.GetWindow(this));
