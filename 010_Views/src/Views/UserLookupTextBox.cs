@@ -91,6 +91,7 @@ namespace Views
         {
             SetUserName(userName);
             SetUserId(userId);
+            CancelLookup();
             if (!string.IsNullOrEmpty(userName) || !string.IsNullOrEmpty(userId))
             {
                 ResolveUser();
@@ -195,7 +196,7 @@ namespace Views
             }
             catch (System.Exception ex)
             {
-                MessageDialogs.ShowError(Morph.CSContracts.Localization.Localizer.Localize("Error while looking up user(s): " + ex.Message), this);
+                MessageDialogs.ShowError(Morph.CSContracts.Localization.Localizer.Localize("Error while looking up user(s): ") + ex.Message, this);
                 return null;
             }
             return GetUserName();
