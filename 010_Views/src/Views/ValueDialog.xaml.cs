@@ -112,16 +112,16 @@ internal sealed partial class ValueDialog : DialogWindowBase
     }
 
     /// <summary>
-    /// Both accessors map straight to IsRequired, so the flag is passed through unchanged.
+    /// Both accessors map to IsRequired, so the flag is passed through inverted.
     /// </summary>
     public bool IsEmptyAllowed()
     {
-        return ValueEditor.IsRequired;
+        return !ValueEditor.IsRequired;
     }
 
     public void SetEmptyAllowed(bool emptyAllowed)
     {
-        ValueEditor.IsRequired = emptyAllowed;
+        ValueEditor.IsRequired = !emptyAllowed;
     }
 
     /// <summary>
