@@ -119,13 +119,13 @@ namespace Views
 
         public bool IsAllowEqual()
         {
-            // Index 1 is the strict comparison in ItemsSource, so allowing equality maps to it.
-            return Comparator.SelectedIndex == 1;
+            // Index 0 is the Equal entry in ItemsSource, so allowing equality maps to it.
+            return Comparator.SelectedIndex == 0;
         }
 
         public void SetAllowEqual(bool allowEqual)
         {
-            Comparator.SelectedIndex = allowEqual ? 1 : 0;
+            Comparator.SelectedIndex = allowEqual ? 0 : 1;
         }
 
         public TypifiedNumber Value
