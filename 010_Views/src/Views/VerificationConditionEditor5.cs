@@ -64,7 +64,7 @@ namespace Views {
 
       private void UpdateControls() {
          Morph.Wpf.Common.Utils.WpfUtil.EnableControls(IsUsedChecked(), new System.Windows.UIElement[] {this.editButton, (System.Windows.UIElement)(object)this.numberBox});
-         Morph.Wpf.Common.Utils.WpfUtil.SetVisibility(!(string.IsNullOrEmpty((((object)((System.Windows.Controls.ContentControl)this.SecondaryLabel).Content)).ToString())), new System.Windows.UIElement[] {this.SecondaryLabel});
+         Morph.Wpf.Common.Utils.WpfUtil.SetVisibility(!(string.IsNullOrEmpty((((object)((System.Windows.Controls.ContentControl)this.SecondaryLabel).Content))?.ToString())), new System.Windows.UIElement[] {this.SecondaryLabel});
          return;
       }
 
