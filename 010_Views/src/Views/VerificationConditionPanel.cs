@@ -109,9 +109,10 @@ namespace Views {
             if ((this.GetCondition().IsUsedAlways != true)) {
                 this.GetCondition().IsUsed = this.IsConditionEnabled();
             }
-            // Reads the model's IsUsed after it was just updated, so an always-used condition
-            // applies its value only if its stored IsUsed is true.
-            if (this.GetCondition().IsUsed) {
+            // Reads the model's IsUsed after it was just updated; an always-used condition
+            // applies its value whatever its stored IsUsed holds.
+            if (((this.GetCondition().IsUsedAlways == true) 
+                        || this.GetCondition().IsUsed)) {
                 this.GetCondition().Value = this.Value;
                 base.ApplyChanges();
             }
