@@ -74,13 +74,13 @@ internal sealed class VerificationItemView : ActionEditorBase2, System.Windows.M
     /// </summary>
     /// <returns><see langword="true"/> if the verification condition is used, otherwise <see langword="false"/>.</returns>
     public bool IsUsedSelected()
-        => usageSelector.SelectedIndex == 1;
+        => usageSelector.SelectedIndex == 0;
 
     /// <summary>
     /// Sets the verification condition used.
     /// </summary>
     public void SetUsed(bool used)
-        => usageSelector.SelectedIndex = used ? 1 : 0;
+        => usageSelector.SelectedIndex = used ? 0 : 1;
 
     /// <summary>
     /// Determines whether the item is shown as selected.
