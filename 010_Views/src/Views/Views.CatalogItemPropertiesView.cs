@@ -120,7 +120,7 @@ namespace Views {
             if (!pathBox.ValidateInput(ResourceStrings.ResolveString(548545015), false, SelectGeneralTab, false)) {
                 return false;
             }
-            if (GetPath().IndexOfAny(Path.GetInvalidPathChars()) > 0) {
+            if (GetPath().IndexOfAny(Path.GetInvalidPathChars()) >= 0) {
                 MessageDialogs.ShowError(ResourceStrings.ResolveString(548544996), (DependencyObject)this);
                 return false;
             }
