@@ -94,6 +94,10 @@ namespace Views
                 return;
             }
             System.Windows.Controls.VirtualizingStackPanel panel = Morph.Wpf.Common.Utils.WpfUtil.FindFirstVisualChild<System.Windows.Controls.VirtualizingStackPanel>(this.itemsControl);
+            if ((panel == null))
+            {
+                return;
+            }
             this.isRefreshing = true;
             foreach (System.Windows.UIElement child in panel.Children)
             {
