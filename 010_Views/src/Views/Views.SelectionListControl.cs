@@ -258,7 +258,7 @@ namespace Views
         {
             var items = allItems;
             if (items == null) return false;
-            return items.Any(item => item.IsSelected);
+            return items.Any(item => item.IsMissing);
         }
 
         public bool HasVisibleItems()
@@ -507,6 +507,7 @@ namespace Views
                         {
                             MessageDialogs.ShowError($"{ResourceStrings.ResolveString(548573217)}{invalidCount.QuantityString(ResourceStrings.ResolveString(548604265))}{ResourceStrings.ResolveString(548575216)}{invalidCount.IsAreString()}{ResourceStrings.ResolveString(548575132)}",
                                 this);
+                            return;
                         }
                     }
 
