@@ -319,6 +319,12 @@ namespace Views
 			ShowTopic(GetTopic());
 		}
 
+		private async void ShowStoredTopicWhenReady()
+		{
+			await tutorialView.WaitUntilReadyAsync();
+			ShowTopic(GetTopic());
+		}
+
 		private void DismissLink_Click(object sender, RoutedEventArgs e)
 		{
 			dismissed = true;
@@ -354,8 +360,8 @@ namespace Views
 
 		/// <summary>
 		/// Reuses a single static window: a second call while it is open re-targets the same
-		/// instance instead of opening another. The new topic is stored now and shown by
-		/// Window_Loaded once the content view is ready.
+		/// instance instead of opening another. The new topic is stored now and shown once the
+		/// content view is ready, by Window_Loaded on first load or at once if already loaded.
 		/// </summary>
 		public static void ShowTutorial(ChartNote note, Action closeCallback, Window owner)
 		{
@@ -364,6 +370,10 @@ namespace Views
 				SetInstance(new TutorialWindow());
 			}
 			GetInstance().SetTopic(note);
+			if (GetInstance().IsLoaded)
+			{
+				GetInstance().ShowStoredTopicWhenReady();
+			}
 			GetInstance().SetOnClose(closeCallback);
 			GetInstance().Owner = owner;
 			GetInstance().ShowActivated = true;
