@@ -50,9 +50,8 @@ namespace Views
         /// </summary>
         protected override bool CanEditObject()
         {
-            // The ?. covers only a null WorkArea, because GetWorkAreaControl itself dereferences
-            // the workspace table.
-            return GetWorkAreaControl()?.AnalysisMode ?? false;
+            // The ?. covers both a null workspace table and a null WorkArea.
+            return GetWorkspaceTable()?.WorkArea?.AnalysisMode ?? false;
         }
 
         /// <summary>
@@ -118,13 +117,14 @@ namespace Views
                 GetWorkAreaControl().AppControl.SwitchFromDiagramMode();
             }
 
-            // Unlike the other requests, the cross table is always added to the workspace table.
-            // In analysis mode the panel also gets NewCrossTab, without being shown first.
-            GetWorkspaceTable().AddCrossTable(null);
-
             if (GetWorkAreaControl().AnalysisMode)
             {
+                GetWorkAreaControl().ShowAnalysisObjectsPanel();
                 GetWorkAreaControl().AnalysisPanel.TableViewAnalysisControl().NewCrossTab();
+            }
+            else
+            {
+                GetWorkspaceTable().AddCrossTable(null);
             }
         }
 
