@@ -8,7 +8,8 @@ using Morph.CSContracts.Util;
 namespace Views {
     /// <summary>
     /// Side panel that hosts exactly one editor (currentEditor) in gridMain, plus an optional
-    /// selection list docked to its left, and a drop-zone overlay sharing the grid cell.
+    /// selection list that fills the space right of it, and a drop-zone overlay sharing the grid
+    /// cell.
     /// </summary>
     internal sealed class WorkspaceHost : UserControl, IDisposable {
         private ProjectPanelBase currentEditor;
@@ -53,10 +54,13 @@ namespace Views {
         }
 
         /// <summary>
-        /// Subscribes to TabsChanged on every call and never unsubscribes, so calling this twice
-        /// with the same model makes each tab change run Refresh twice.
+        /// Moves the TabsChanged subscription from the previous model to the new one, so each tab
+        /// change runs Refresh once.
         /// </summary>
         public void SetModel(ProjectHost value) {
+            if (model != null) {
+                model.TabsChanged -= new EventHandler(Model_TabsChanged);
+            }
             model = value;
             model.TabsChanged += new EventHandler(Model_TabsChanged);
         }
@@ -123,8 +127,8 @@ namespace Views {
         }
 
         /// <summary>
-        /// Passing null removes the list and collapses the panel; a non-null list is docked left of
-        /// the editor and does not change the expanded state.
+        /// Passing null removes the list and collapses the panel; a non-null list is added last, so
+        /// it fills the space right of the editor, and does not change the expanded state.
         /// </summary>
         public void SetCurrentPanel(Control uc) {
             if (editorSelectionList != null) {
@@ -421,6 +425,9 @@ namespace Views {
         }
 
         public void Dispose() {
+            if (model != null) {
+                model.TabsChanged -= new EventHandler(Model_TabsChanged);
+            }
             if (GetCurrentView() != null) {
                 GetCurrentView().Dispose();
             }
