@@ -786,6 +786,7 @@ namespace Views
             List<TransformationBase> removed = DetachTransformations(GetSelectedTable(), index, false);
             ErrorLogger.LogSandboxCollapsed(GetSelectedTable());
             PushUndoAction(new CollapseSandboxAction(this, GetSelectedTable(), removed, index));
+            MarkChanged();
             if (GetProject().AutoRun)
             {
                 ModelRunner.RunAll();
@@ -2294,7 +2295,7 @@ namespace Views
                         image.Image = WpfUtil.ByteArrayToBitmap(Convert.FromBase64String(image.SerializedImage));
                     }
                 }
-                InsertTab(tab, TabList.Items.IndexOf(position));
+                InsertTab(tab, TabList.Items.IndexOf(FindTabItem(position)));
                 PushUndoAction(new PasteTabAction(this, tab));
                 SelectTab(tab);
                 ErrorLogger.LogTabPasted(tab);
