@@ -31,9 +31,9 @@ namespace Views
 
         protected override FiltersPanel GetFiltersPanel()
         {
-            // Returns null when no table is set, but throws if the work area has no analysis
+            // Returns null when there is no table, work area or analysis
             // panel.
-            return WorkAreaControl()?.AnalysisPanel.GetFiltersPanel();
+            return WorkAreaControl()?.AnalysisPanel?.GetFiltersPanel();
         }
 
         protected override void ResetFilterState()
