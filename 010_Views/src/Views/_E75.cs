@@ -133,6 +133,7 @@ TextWrapping = TextWrapping.Wrap;
 // used in single-line mode.
 this.InputBox.Height = Double.NaN;
 
+this.MaxHeight = Double.PositiveInfinity;
 this.Height = 300.0;
 }
 
