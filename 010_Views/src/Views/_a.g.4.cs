@@ -94,7 +94,8 @@ internal sealed partial class SalesforceQueryEditor : System.Windows.Controls.Us
             // explorer in place; the catch clears them again before rethrowing.
             this.objectPicker.SetObjectExplorer(null);
             this.fieldsPanel.SetObjectExplorer(null);
-            // Any previous driver is dropped here without being disposed.
+            // Any previous driver is disposed before it is dropped.
+            this._driver?.Dispose();
             this._driver = null;
             if (salesforceDataConnector != null)
             {
