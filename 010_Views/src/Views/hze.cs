@@ -66,7 +66,6 @@ namespace Views
             if (path != null && current != path)
             {
                 SetPath(path);
-                RaisePathChanged(GetPath());
             }
         }
 
