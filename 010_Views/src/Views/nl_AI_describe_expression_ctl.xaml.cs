@@ -155,9 +155,10 @@ namespace Views
             if (!Global.GetUserThirdPartyConsent(Window.GetWindow(this)))
                 return;
 
-            // Set before the try so the finally block always clears it and re-enables the buttons,
-            // even on cancellation or failure.
+            // Set before the try so the finally block clears it and re-enables the buttons, even on
+            // cancellation or failure, unless a newer request has taken over.
             m_generatingExpression = true;
+            CancellationTokenSource? cts = null;
             OnGenerationStarted(EventArgs.Empty);
 
             try
@@ -173,7 +174,7 @@ namespace Views
                 c_expressionCursorPosition = RecentStringList.Count() - 1;
                 WpfUtil.EnableControls(false, ExpressionTextBox, ExpressionEditor);
                 WpfUtil.SetVisibility(true, GeneratingIndicator);
-                m_ctsGenerating = new CancellationTokenSource();
+                cts = m_ctsGenerating = new CancellationTokenSource();
                 // Field and function names are passed as arrays; a null list becomes an empty one
                 // so the service always gets both.
                 string rawGeneratedText = await GetAiClient().GenerateExpression(GetPromptText(), L_supplementalEpilogueLines.ToArray(), L_supplementalSetupLines.ToArray(), m_ctsGenerating.Token);
@@ -203,10 +204,15 @@ namespace Views
             }
             finally
             {
-                m_generatingExpression = false;
-                WpfUtil.EnableControls(true, ExpressionTextBox, ExpressionEditor);
-                WpfUtil.SetVisibility(false, GeneratingIndicator);
-                SetButtonsEnabledStates();
+                if (cts == null || cts == m_ctsGenerating)
+                {
+                    m_generatingExpression = false;
+                    WpfUtil.EnableControls(true, ExpressionTextBox, ExpressionEditor);
+                    WpfUtil.SetVisibility(false, GeneratingIndicator);
+                    SetButtonsEnabledStates();
+                    m_ctsGenerating = null;
+                }
+                cts?.Dispose();
             }
         }
 
