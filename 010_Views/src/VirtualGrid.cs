@@ -1260,6 +1260,8 @@ internal sealed partial class VirtualGrid : Canvas, IScrollInfo
     public void SetFontFamilyName(string value)
     {
         fontFamilyName = value;
+        typeface = null;
+        SetFonts();
     }
 
     public int GetFontSize()
@@ -1781,6 +1783,10 @@ internal sealed partial class VirtualGrid : Canvas, IScrollInfo
             if (IsEditable)
             {
                 BeginEdit();
+                if (IsEditing())
+                {
+                    return;
+                }
             }
 
             if (GetFocusedRow() == -1 && GetFocusedColumn() != -1 && GetOnHeaderDoubleClick() != null && !isOverHeaderIcon)
@@ -1795,7 +1801,10 @@ internal sealed partial class VirtualGrid : Canvas, IScrollInfo
 
         // Any open edit is committed before the click changes focus. If validation fails, the edit
         // stays open.
-        CommitEdit();
+        if (!CommitEdit())
+        {
+            return;
+        }
 
         if (resizeColumn > -1 && e.ChangedButton == MouseButton.Left)
         {
@@ -3252,10 +3261,10 @@ internal sealed partial class VirtualGrid : Canvas, IScrollInfo
         {
             if (e.Key == Key.Enter)
             {
-                CommitEdit();
+                bool committed = CommitEdit();
                 // Enter commits and moves down one row, unless the focused row is already the
                 // last.
-                if (GetFocusedRow() < GetScrollToColumn() - 1)
+                if (committed && GetFocusedRow() < GetScrollToColumn() - 1)
                 {
                     SetFocusedRow(GetFocusedRow() + 1);
                     Refresh();
@@ -3438,7 +3447,7 @@ internal sealed partial class VirtualGrid : Canvas, IScrollInfo
             return false;
         }
 
-        double left = 4;
+        double left = GetColumnOffset(column) + 4;
         double size = 13;
         double top = GetHeaderHeight() + GetRowHeight() * row + (GetRowHeight() - size) / 2;
 
@@ -3511,7 +3520,7 @@ internal sealed partial class VirtualGrid : Canvas, IScrollInfo
         double widest = WpfUtil.FormatText(StringUtil.AbbreviateMultilineTextWithEllipsis(columns[column].Name), GetTypeface(), GetFontSize(), true, foregroundBrush).Width +
             (columns[column].SortIndicatorType == SortIndicator.None ? 4 : 24) + 6;
 
-        for (int row = firstVisibleRow; row <= lastRow; row++)
+        for (int row = Math.Max(firstVisibleRow, 0); row <= lastRow; row++)
         {
             Tuple<string, TextAlignment, Brush, Brush> formattedCell = new Tuple<string, TextAlignment, Brush, Brush>(string.Empty, TextAlignment.Left, null, null);
             if (GetCellTextProvider() != null)
