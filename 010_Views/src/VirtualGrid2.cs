@@ -840,6 +840,7 @@ internal sealed class VirtualGrid2 : Canvas, IScrollInfo
 		}
 		this.itemsSource = value;
 		this.GetSelectedItems().Clear();
+		this.clickedIndex = -1;
 		this.SetSelectedRow(-1);
 		this.RefreshLayout(true);
 	}
@@ -1578,10 +1579,11 @@ internal sealed class VirtualGrid2 : Canvas, IScrollInfo
 				if (iconIndex > -1 && this.GetCellClicked() != null)
 				{
 					this.GetCellClicked()(this.GetSelectedRow(), iconIndex);
-					return;
 				}
-
-				this.GetRowClicked()?.Invoke(this.GetSelectedRow());
+				else
+				{
+					this.GetRowClicked()?.Invoke(this.GetSelectedRow());
+				}
 			}
 
 			this.wasDoubleClickOnColWidthSep = false;
@@ -2071,7 +2073,14 @@ internal sealed class VirtualGrid2 : Canvas, IScrollInfo
 
 		// The current row is looked up again by item, because indexes after the removed item shift
 		// down by one.
-		this.SetSelectedItem(selectedItem == itemToDelete ? null : selectedItem);
+		if (selectedItem == itemToDelete || selectedItem == null)
+		{
+			this.SetSelectedRow(-1);
+		}
+		else
+		{
+			this.SetSelectedItem(selectedItem);
+		}
 
 		if (refreshLayout)
 		{
@@ -2311,12 +2320,20 @@ internal sealed class VirtualGrid2 : Canvas, IScrollInfo
 
 			if (objValue != null && StringUtil.StringStartsWithCaseInsensitive(objValue.ToString(), text))
 			{
-				this.SetSelectedRow(i);
+				if (!this.TrySelectRow(i))
+				{
+					continue;
+				}
+
+				this.GetSelectedItems().Clear();
+				this.GetSelectedItems().Add(this.GetItems()[i]);
+				this.clickedIndex = i;
 				if (!this.EnsureRowVisible(this.GetSelectedRow(), false))
 				{
 					this.Redraw();
 				}
 
+				this.GetSelectionChanged()?.Invoke();
 				return true;
 			}
 		}
@@ -2727,9 +2744,10 @@ internal sealed class VirtualGrid2 : Canvas, IScrollInfo
 	{
 		if (this.GetIconCount() > 0)
 		{
-			// Icon slot from x divided by icon size, for example x = 20 with an icon size of 16
-			// gives slot 1. Only slots below the icon count are valid.
-			var num = (int)Math.Ceiling((rawPointX + this.HorizontalOffset) / this.GetIconSize()) - 1;
+			// Icon slot from x, measured from the first icon, divided by icon size, for example
+			// x = 20 with an icon size of 16 gives slot 1. Only slots below the icon count are valid.
+			var iconsLeft = (this.GetShowCheckBoxes() ? 21 : 0) + this.GetIconLeftPadding();
+			var num = (int)Math.Ceiling((rawPointX + this.HorizontalOffset - iconsLeft) / this.GetIconSize()) - 1;
 
 			if (NumberUtil.IsBetween(num, 0, this.GetIconCount() - 1, true, true))
 			{
@@ -3036,7 +3054,7 @@ internal sealed class VirtualGrid2 : Canvas, IScrollInfo
 	private void UpdateToolTip(Point point)
 	{
 		var row = this.GetListIndexOfMousePointer(point, this.GetIsExtendingSelection(), false);
-		var column = this.GetColumnAt(point.X, false);
+		var column = this.GetColumnAt(point.X + this.HorizontalOffset, false);
 		var icon = this.GetXListIndexOfMousePointer(point.X);
 
 		// The tooltip is rebuilt only when the row, column or icon under the pointer changes, so
