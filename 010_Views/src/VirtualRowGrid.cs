@@ -147,12 +147,17 @@ internal sealed class VirtualRowGrid : Grid, IScrollInfo
 
     /// <summary>
     /// Recomputes the extent and visible rows straight away, so the scroll bar range follows the
-    /// new count. The row controls are not rebound until RefreshRows runs.
+    /// new count. Unless more rows are needed than are built, the row controls are not rebound
+    /// until RefreshRows runs.
     /// </summary>
     public void SetRowCount(int b)
     {
         this.rowCount = b;
         this.UpdateScrollInfo();
+        if (this.screenHeight > this.RowDefinitions.Count)
+        {
+            this.RebuildLayout(false);
+        }
     }
 
     /// <summary>
@@ -419,7 +424,17 @@ internal sealed class VirtualRowGrid : Grid, IScrollInfo
 
         this.GetActionClicked()?.Invoke(row);
         this.UpdateScrollInfo();
-        this.RefreshRows();
+        this.screenOffset.Y = Math.Max(0, Math.Min(this.screenOffset.Y, this.extentSize.Height - this.viewportSize.Height));
+        this.UpdateScrollInfo();
+        this.ScrollOwner.InvalidateScrollInfo();
+        if (this.screenHeight != this.RowDefinitions.Count)
+        {
+            this.RebuildLayout(false);
+        }
+        else
+        {
+            this.RefreshRows();
+        }
     }
 
     /* IScrollInfo */
@@ -515,11 +530,19 @@ internal sealed class VirtualRowGrid : Grid, IScrollInfo
             return this.scrollOwner;
         }
 
-        // Each assignment adds another ScrollChanged subscription.
+        // Each assignment moves the ScrollChanged subscription to the new owner.
         set
         {
+            if (this.scrollOwner != null)
+            {
+                this.scrollOwner.ScrollChanged -= this.ScrollOwner_ScrollChanged;
+            }
+
             this.scrollOwner = value;
-            this.scrollOwner.ScrollChanged += this.ScrollOwner_ScrollChanged;
+            if (this.scrollOwner != null)
+            {
+                this.scrollOwner.ScrollChanged += this.ScrollOwner_ScrollChanged;
+            }
         }
     }
 
