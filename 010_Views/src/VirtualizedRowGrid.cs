@@ -280,11 +280,14 @@ internal sealed class VirtualizedRowGrid : Grid, IScrollInfo
         get => this._scrollOwner;
         set
         {
+            if (this._scrollOwner is not null) this._scrollOwner.ScrollChanged -= OnScrollOwnerScrollChanged;
             this._scrollOwner = value;
             // Any scroll change re-fills the rows from the providers.
-            this._scrollOwner.ScrollChanged += (_, _) => RefreshRows();
+            if (this._scrollOwner is not null) this._scrollOwner.ScrollChanged += OnScrollOwnerScrollChanged;
         }
     }
+
+    private void OnScrollOwnerScrollChanged(object sender, ScrollChangedEventArgs e) => RefreshRows();
 
     public void SetHorizontalOffset(double offset)
     {
