@@ -67,10 +67,10 @@ internal sealed class WindowLayoutSettings4
 		{
 			// Requires ResetLayout or a set layout first, because layout is null until then.
 			GetLayout().Read(xElement);
-			SetIsMaximized(xElement.GetXElementBoolValue(ResourceStrings.ResolveString(548581838), GetIsMaximized()));
-			// The title is read as an attribute but saved below as a child element, so a saved
-			// title is not read back.
-			SetDefaultTitle(xElement.GetXAttributeValue(ResourceStrings.ResolveString(548581884), GetDefaultTitle()));
+			SetIsMaximized(xElement.GetXElementBoolValue(ResourceStrings.ResolveString(548581856), GetIsMaximized()));
+			// The title is read from the child element that is saved below.
+			XElement titleElement = xElement.Element(ResourceStrings.ResolveString(548581884));
+			SetDefaultTitle(titleElement != null ? titleElement.Value : GetDefaultTitle());
 		}
 	}
 
@@ -79,7 +79,7 @@ internal sealed class WindowLayoutSettings4
 		XElement xElement = new XElement(GetElementName());
 		parent.Add(xElement);
 		GetLayout().Save(xElement);
-		// The maximized flag is written under a different name from the one read in LoadLayout.
+		// The maximized flag is written under the same name as the one read in LoadLayout.
 		xElement.Add(new XElement(ResourceStrings.ResolveString(548581856), GetIsMaximized()), new XElement(ResourceStrings.ResolveString(548581884), GetDefaultTitle()));
 	}
 }
