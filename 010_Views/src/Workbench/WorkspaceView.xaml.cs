@@ -63,7 +63,7 @@ namespace Workbench
                 // Space left for the side bar once the splitter, the content column's 200 minimum,
                 // the right side column and a 20 px margin are taken out. For example, width 1000,
                 // splitter 2, side column 150 gives 1000 - 2 - 200 - 150 - 20 = 628.
-                double maxWidth = width - splitterColumn.ActualWidth - minWidthColumn.MinWidth - sideColumn.ActualWidth - 20;
+                double maxWidth = Math.Max(0, width - splitterColumn.ActualWidth - minWidthColumn.MinWidth - sideColumn.ActualWidth - 20);
                 sideBarColumn.MaxWidth = maxWidth;
 
                 // Lowering MaxWidth alone leaves a larger Width in place. The column is cut back
@@ -639,7 +639,7 @@ namespace Workbench
                     {
                         SetModuleMode(false);
                     }
-                    else if (CurrentModelObject() != action.Table)
+                    else if (!(action is ChartAction) && CurrentModelObject() != action.Table)
                     {
                         SetModuleMode(false);
                     }
@@ -2968,9 +2968,12 @@ namespace Workbench
             // Catch from the enable list
             if (tableAffected == null) { tableAffected = existsActionsToEnable ? enableList[0].Table : null; }
 
-            tableAffected.Module.CallersRequireRecalculation = true;
+            if (tableAffected != null)
+            {
+                tableAffected.Module.CallersRequireRecalculation = true;
 
-            moduleTree.kqh(tableAffected.Module);
+                moduleTree.kqh(tableAffected.Module);
+            }
 
             // If all affected actions belong to the same table
             bool sameTable = tableAffected != null;
