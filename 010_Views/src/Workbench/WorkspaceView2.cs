@@ -456,9 +456,12 @@ namespace Workbench
 														? ModelObjectState.Collapsed
 														: ModelObjectState.Normal;
 
-				// Width and position come back from the model object, which maximising did not
-				// change.
+				// Size and position come back from the model object, which maximising did not
+				// change. A collapsed panel is held at MinHeight.
 				GetMovingControl().Width = GetMovingControl().ModelObject.Width;
+				GetMovingControl().Height = spObjOriginalIsCollapsedValue
+														? GetMovingControl().MinHeight
+														: GetMovingControl().ModelObject.Height;
 
 				Canvas.SetLeft(GetMovingControl(), GetMovingControl().ModelObject.Left);
 				Canvas.SetTop(GetMovingControl(), GetMovingControl().ModelObject.Top);
@@ -1367,7 +1370,6 @@ namespace Workbench
 
 			if (e.Data.GetDataPresent(typeof(List<ActionBase>)))
 				{
-				position.Offset(scrollViewer.HorizontalOffset, scrollViewer.VerticalOffset);
 				// Drops that land on a panel, not bare canvas, are ignored here.
 				if (WpfUtil.ObjectFromPoint(grdWorkspace, position) != grdWorkspace) return;
 
