@@ -46,9 +46,10 @@ namespace Morph.DataServices.ColumnMatchAnalysis.ScoredMatching
       }
       else
       {
-        // Rows are capped at √n so the pairs divide roughly evenly between the two sides. With n =
-        // 10000 and groups of 500 × 300, rows = 100 and columns = 10000 / 100 = 100.
-        int num4 = (int)global::System.Math.Sqrt((double)n);
+        // Rows are capped at √n, or at n / matched fields when that is larger, so the pairs divide
+        // roughly evenly between the two sides. With n = 10000 and groups of 500 × 300, rows = 100
+        // and columns = 10000 / 100 = 100.
+        int num4 = global::System.Math.Max((int)global::System.Math.Sqrt((double)n), n / num2);
         int num5;
         if (num4 < num)
         {
