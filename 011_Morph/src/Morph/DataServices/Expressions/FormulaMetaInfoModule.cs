@@ -50,8 +50,8 @@ namespace Morph.DataServices.Expressions
       // Sets are unioned. HasNestedFormula is true if either side has it; IsConstant and
       // IsDeterministic are true only if both sides have them. Example: fromField("A") merged with
       // fromParameter("p") gives Fields {A}, Parameters {p} and IsConstant false. Warnings from
-      // both inputs are dropped, and the result's array is always empty.
-      return new FormulaMetaInfo(info1.parameterNames + info2.parameterNames, info1.fieldNames + info2.fieldNames, info1.declaredVariables + info2.declaredVariables, info1.usedVariables + info2.usedVariables, info1.nestedFormulas + info2.nestedFormulas, info1.hasNestedFormula || info2.hasNestedFormula, info1.isConstant && info2.isConstant, info1.isDeterministic && info2.isDeterministic, Array.Empty<FormulaWarning>());
+      // both inputs are appended, those of info1 first.
+      return new FormulaMetaInfo(info1.parameterNames + info2.parameterNames, info1.fieldNames + info2.fieldNames, info1.declaredVariables + info2.declaredVariables, info1.usedVariables + info2.usedVariables, info1.nestedFormulas + info2.nestedFormulas, info1.hasNestedFormula || info2.hasNestedFormula, info1.isConstant && info2.isConstant, info1.isDeterministic && info2.isDeterministic, ArrayModule.Append<FormulaWarning>(info1.warnings, info2.warnings));
     }
   }
 }
