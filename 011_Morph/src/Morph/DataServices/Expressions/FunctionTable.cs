@@ -1132,7 +1132,7 @@ namespace Morph.DataServices.Expressions
         internal sealed class EmptyTextFunction : FSharpFunc<Unit, Cell>
         {
             internal static readonly EmptyTextFunction Instance = new EmptyTextFunction();
-            public override Cell Invoke(Unit unit) => Cell.NewText("\r\n");
+            public override Cell Invoke(Unit unit) => Cell.NewText(string.Empty);
         }
 
         internal sealed class NewLineFunction : FSharpFunc<Unit, Cell>
