@@ -163,9 +163,9 @@ namespace Morph.DataServices.Expressions.Library.Evaluation.Functions
             if (_arg1 is Cell.Number n1)
             {
                 var monthOpt = Shared.ToOptionalInt(n1.Item);
-                // An input with no int value from ToOptionalInt, or a value outside 1..13, returns
+                // An input with no int value from ToOptionalInt, or a value outside 1..12, returns
                 // the error cell.
-                if (monthOpt != null && monthOpt.Value >= 1 && monthOpt.Value <= 13)
+                if (monthOpt != null && monthOpt.Value >= 1 && monthOpt.Value <= 12)
                 {
                     var month = monthOpt.Value;
                     DateTimeFormatInfo info = new System.Globalization.DateTimeFormatInfo();
