@@ -106,4 +106,13 @@ public class FormulaPiecesTests
         Assert.True(FunctionsNumber.funRound(Cell.NewNumber(1m), Cell.NewNumber(29m)).IsError);
         Assert.True(FunctionsMisc.funAsNumber(Cell.NewText("1e3")).IsError);
     }
+
+    // SQUARE of a number whose square is past the decimal range gives an error cell, as the other
+    // number functions do on overflow, not an OverflowException that stops the run.
+    [Fact]
+    public void Square_past_the_decimal_range_is_an_error_cell()
+    {
+        Assert.Equal(Cell.NewNumber(16m), FunctionsNumber.funSquare(Cell.NewNumber(4m)));
+        Assert.True(FunctionsNumber.funSquare(Cell.NewNumber(1000000000000000m)).IsError);
+    }
 }

@@ -163,7 +163,14 @@ namespace Morph.DataServices.Expressions.Library.Evaluation.Functions
             if (true && _arg1.IsNumber)
             {
                 decimal x = ((Cell.Number)_arg1).Item;
-                return Cell.NewNumber((x * x));
+                try
+                {
+                    return Cell.NewNumber((x * x));
+                }
+                catch (OverflowException)
+                {
+                    return Cell.NewError("Result of SQUARE cannot be represented");
+                }
             }
             return Cell.NewError("Invalid argument for SQUARE");
         }
