@@ -160,7 +160,7 @@ namespace Morph.DataServices
                 case JTokenType.Undefined:
                     return Cell.Nothing;
                 case JTokenType.Date:
-                    DateTime d = (DateTime)value.Value;
+                    DateTime d = value.Value is DateTimeOffset dateTimeOffset ? dateTimeOffset.DateTime : (DateTime)value.Value;
                     long ticks = d.Ticks;
                     // Dates outside this inclusive tick range are not converted to an OADate
                     // number. They become an error cell holding the date's round-trip text.
@@ -363,9 +363,9 @@ namespace Morph.DataServices
                 if (string.Equals(collectFieldName, String.Empty))
                 {
                     collectFieldName = baseJsonPath;
-                } else if (collectFieldName.StartsWith(JSON_PATH_OPEN_ESCAPER)) //string is already escaped as a path
+                } else if (fieldName.StartsWith(JSON_PATH_OPEN_ESCAPER)) //string is already escaped as a path
                 {
-                    collectFieldName = baseJsonPath + collectFieldName;
+                    collectFieldName = baseJsonPath + fieldName;
                 }
                 else
                 {
