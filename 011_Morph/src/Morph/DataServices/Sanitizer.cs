@@ -366,6 +366,7 @@ namespace Morph.DataServices
     {
       string fileNameWithoutExtension = global::System.IO.Path.GetFileNameWithoutExtension(fullPath);
       string extension = global::System.IO.Path.GetExtension(fullPath);
+      string directory = global::System.IO.Path.GetDirectoryName(fullPath) ?? string.Empty;
       MatchCollection matches = regexp.Matches(fileNameWithoutExtension);
       GroupCollection groups = matches.Count == 0 ? Match.Empty.Groups : matches[0].Groups;
       string baseName;
@@ -390,7 +391,7 @@ namespace Morph.DataServices
       while (uniqueNames.Contains(newFilePath.ToLower()))
       {
         newSuffix = newSuffix + 1;
-        newFilePath = baseName + FormatStringSource.awh(-1288342252) + newSuffix.ToString() + FormatStringSource.awh(-1288342028) + extension;
+        newFilePath = global::System.IO.Path.Combine(directory, baseName + FormatStringSource.awh(-1288342252) + newSuffix.ToString() + FormatStringSource.awh(-1288342028) + extension);
       }
       baseNames.contents = baseNames.contents.Add(key, newSuffix);
       return newFilePath;
