@@ -71,8 +71,9 @@ namespace Morph.FSContracts.Profiling.Domain
 
             // The first tick fires at once. With no fields, WhenAll is already complete, so one
             // empty report ends the run.
-            this.timer = new Timer(new FieldProfiling.FieldDrainer.ProfileWorkState(this, token, calculatedFieldCollection).Run, null, TimeSpan.Zero,
+            this.timer = new Timer(new FieldProfiling.FieldDrainer.ProfileWorkState(this, token, calculatedFieldCollection).Run, null, Timeout.InfiniteTimeSpan,
                 Timeout.InfiniteTimeSpan);
+            this.timer.Change(TimeSpan.Zero, Timeout.InfiniteTimeSpan);
         }
 
         public event ProfileCalculatedEventHandler ProfileCalculated
