@@ -36,7 +36,8 @@ internal sealed partial class Program
         catch (Exception ex)
         {
             Console.WriteLine(ex.Message);
-            // Environment.Exit skips the finally block, so loggers are not flushed on this path.
+            // Environment.Exit skips the finally block, so loggers are flushed here first.
+            Loggers.CloseAndFlush();
             Environment.Exit(500);
         }
         finally
