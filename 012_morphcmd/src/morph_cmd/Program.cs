@@ -47,16 +47,15 @@ namespace morph_cmd
             catch (Exception e)
             {
                 Console.WriteLine(e.Message);
-                // Environment.Exit ends the process with 500 from inside the catch.
-                Environment.Exit(500);
+                // Returns 500 from inside the catch so the finally block still flushes the logs.
+                return 500;
             }
             finally
             {
                 Loggers.CloseAndFlush();
             }
 
-            // Only reached if Exit returns, which keeps the compiler satisfied that every path
-            // returns a value.
+            // Not reached, since the try and catch blocks both return a value.
             return 500;
         }
 
