@@ -369,8 +369,11 @@ namespace App
         void ParameterComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             this.parameterNameValue = this.parameterComboBox.SelectedValue;
-            this.commandParameterValue.Value = this.parameterNameValue;
-            this.RaiseValueChanged(EventArgs.Empty);
+            if (this.commandParameterValue.Type == CommandParameterValueType.ParameterName)
+            {
+                this.commandParameterValue.Value = this.parameterNameValue;
+                this.RaiseValueChanged(EventArgs.Empty);
+            }
         }
 
         /// <summary>
