@@ -121,8 +121,8 @@ namespace App
 
         private void OnParametersChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            // Only add and remove change the row count, which is all the button states depend on.
-            if (e.Action == NotifyCollectionChangedAction.Add || e.Action == NotifyCollectionChangedAction.Remove)
+            // Add, remove and reset change the row count, which is all the button states depend on.
+            if (e.Action == NotifyCollectionChangedAction.Add || e.Action == NotifyCollectionChangedAction.Remove || e.Action == NotifyCollectionChangedAction.Reset)
             {
                 this.UpdateButtonStates();
             }
