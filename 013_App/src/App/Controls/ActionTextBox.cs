@@ -60,6 +60,7 @@ internal class ActionTextBox : System.Windows.Controls.TextBox
             beingSetProgramatically = true;
             Text = preload;
             beingSetProgramatically = false;
+            preload = string.Empty;
         }
     }
 
