@@ -103,6 +103,8 @@ internal sealed class CheckListBox : ScrollableHost
 
     private IEnumerable<string> sourceItemTexts;
 
+    private IEnumerable<Tuple<string, object>>? sourceTaggedItems;
+
     /// <summary>
     /// Replaces all content. The checked names may be enumerated twice, so they should not be a
     /// one-shot sequence. Duplicate texts in items each become their own entry.
@@ -114,6 +116,8 @@ internal sealed class CheckListBox : ScrollableHost
         sortItems = sort;
 
         sourceItemTexts = items;
+
+        sourceTaggedItems = null;
 
         List<string> itemList = items.ToList();
 
@@ -165,10 +169,11 @@ internal sealed class CheckListBox : ScrollableHost
         sortItems = sort;
 
         // The projection is deferred and keeps a reference to the caller's sequence, so a later
-        // paste rebuilds from that sequence's contents as they are then. The tags are not kept, so
-        // a paste after this overload rebuilds through the untagged SetItems and every tag becomes
-        // null.
+        // paste rebuilds from that sequence's contents as they are then. The tagged source is kept
+        // as well, so a paste after this overload rebuilds with the same tags.
         sourceItemTexts = items.Select(item => item.Item1);
+
+        sourceTaggedItems = items;
 
         List<Tuple<string, object>> itemList = items.ToList();
 
@@ -216,6 +221,8 @@ internal sealed class CheckListBox : ScrollableHost
         sortItems = sort;
 
         sourceItemTexts = items.Select(item => item.Item1);
+
+        sourceTaggedItems = items;
 
         List<Tuple<string, object>> itemList = items.ToList();
 
@@ -797,7 +804,14 @@ internal sealed class CheckListBox : ScrollableHost
                 // Rebuilds every item from the stored source texts with the merged names checked.
                 // Pasted lines that match no source item come back flagged and checked, so the
                 // clipboard can add entries as well as check them.
-                SetItems(sourceItemTexts, checkedTexts, sortItems);
+                if (sourceTaggedItems != null)
+                {
+                    SetTaggedItems(sourceTaggedItems, checkedTexts, sortItems, false);
+                }
+                else
+                {
+                    SetItems(sourceItemTexts, checkedTexts, sortItems);
+                }
 
                 RaiseItemsChanged(checkedTexts);
             }
