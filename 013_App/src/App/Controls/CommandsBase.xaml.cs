@@ -171,9 +171,9 @@ namespace App.Controls
             // Command-Changed Event
             RaiseChanged();
 
-            if (AppState.GetInstance().GetTasksRepository().SpaceTasks.GetJobById(_currentTask.ID) != null)
+            if (Repository().SpaceTasks.GetJobById(_currentTask.ID) != null)
             {
-                AppState.GetInstance().GetTasksRepository().SpaceTasks.UpdateJob(_currentTask);
+                Repository().SpaceTasks.UpdateJob(_currentTask);
                 return;
             }
 
