@@ -28,11 +28,12 @@ internal sealed class ContextMenuHost : SplitButtonControl
     public ContextMenu Menu
     {
         get { return currentUIElement;  }
-        // A null value throws here; a replaced menu keeps its Closed subscription to this host.
+        // A null value clears the menu; a replaced menu loses its Closed subscription to this host.
         set 
         { 
+            if (currentUIElement != null) currentUIElement.Closed -= ContextMenu_Closed;
             currentUIElement = value;
-            currentUIElement.Closed += ContextMenu_Closed;
+            if (currentUIElement != null) currentUIElement.Closed += ContextMenu_Closed;
         }
     }
 
