@@ -268,8 +268,9 @@ namespace App.Controls
         ResultTableSelector.SetItemsFromStrings(tableNames, noneTable.Name, false);
         return;
       }
-      // With no project or start module the list is only cleared, so ResultTableName then depends
-      // on whatever the selector reports.
+      // With no project or start module the list holds only the "none" entry and the selection is
+      // cleared, so ResultTableName then depends on whatever the selector reports.
+      ResultTableSelector.SetItemsFromStrings(new List<string> { noneTable.Name }, noneTable.Name, false);
       ResultTableSelector.ClearSelection();
     }
 
