@@ -63,8 +63,8 @@ namespace App.Controls
         /// </summary>
         public void ClearDataset()
         {
-            // The dataset reference is dropped, but columns already on the grid are not removed
-            // here.
+            // The dataset reference is dropped, and SetScrollFlags(true, true) removes the columns
+            // already on the grid.
             SetDataset(null);
             Grid.SetScrollFlags(true, true);
         }
@@ -155,8 +155,8 @@ namespace App.Controls
 
         public bool HasData()
         {
-            // This returns the grid's IsEmpty result as is.
-            return Grid.IsEmpty();
+            // This returns the negation of the grid's IsEmpty result.
+            return !Grid.IsEmpty();
         }
 
         public DataGridColumnCollection Columns => Grid.Columns;
