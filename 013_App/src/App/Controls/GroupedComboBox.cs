@@ -130,6 +130,11 @@ internal class GroupedComboBox : ComboBox
     {
         var template = new DataTemplate();
         var factory = BuildItemVisualTree();
+        if (factory == null)
+        {
+            ItemTemplate = null;
+            return null;
+        }
         template.VisualTree = factory;
         ItemTemplate = template;
 
