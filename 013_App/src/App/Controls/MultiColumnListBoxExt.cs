@@ -151,7 +151,7 @@ internal class FilterComboBox : MultiColumnComboBox<MissableItem>
 	/// </summary>
 	public bool ContainsItem(string val)
 	{
-		return this.Items.Any(i => i.Value == val);
+		return this.Items.Any(i => object.Equals(i.Value, val));
 	}
 
 	private static void SelectedValue_PropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
