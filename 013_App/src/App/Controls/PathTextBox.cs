@@ -73,8 +73,10 @@ internal sealed class PathTextBox : TextBox
         }
         else if (e.Key == Key.Delete)
         {
-            // Delete raises the change notice before the base handler has removed any text.
+            // Delete raises the change notice after the base handler has removed the text.
+            base.OnKeyDown(e);
             OnChanged(EventArgs.Empty);
+            return;
         }
         base.OnKeyDown(e);
     }
