@@ -255,7 +255,7 @@ namespace App.Controls
             this.ApplyTemplate();
             if (this.relativeBorder == null)
                 return;
-            WpfUtil.SetVisibility(this.CanMakeRelative, (UIElement)this.relativeBorder);
+            WpfUtil.SetVisibility(this.CanMakeRelative && !this.IsReadOnly, (UIElement)this.relativeBorder);
         }
 
         /// <summary>
