@@ -47,9 +47,10 @@ internal sealed partial class ProgressDialog : Window
     /// </summary>
     private void OnTimerTick(object sender, EventArgs e)
     {
+        timer.Stop();
         if (!isClosed)
         {
-            // ShowDialog blocks until the dialog closes, so the Stop below runs only after that.
+            // ShowDialog blocks until the dialog closes, so the timer is stopped before it.
             ShowDialog();
         }
         else
