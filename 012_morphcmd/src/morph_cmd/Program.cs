@@ -114,6 +114,8 @@ namespace morph_cmd
             catch (Exception e)
             {
                 Console.WriteLine(e.Message);
+                // Environment.Exit skips Main's finally block, so loggers are flushed here first.
+                Loggers.CloseAndFlush();
                 Environment.Exit(500);
             }
 
