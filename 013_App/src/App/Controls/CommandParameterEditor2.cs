@@ -205,9 +205,12 @@ namespace App.Controls
             // The selected input name also becomes the remembered input value for later type
             // switches.
             inputValue = inputComboBox.SelectedValue!;
-            currentValue!.Value = inputValue;
+            if (currentValue!.Type == CommandParameterValueType.Input)
+            {
+                currentValue.Value = inputValue;
 
-            RaiseValueChanged(EventArgs.Empty);
+                RaiseValueChanged(EventArgs.Empty);
+            }
         }
 
         /// <summary>
