@@ -85,9 +85,10 @@ namespace App.Controls
         private void Items_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
             if (e.Action == NotifyCollectionChangedAction.Add ||
-                e.Action == NotifyCollectionChangedAction.Remove)
+                e.Action == NotifyCollectionChangedAction.Remove ||
+                e.Action == NotifyCollectionChangedAction.Reset)
             {
-                // Only adds and removes change the row count that the button enablement depends
+                // Adds, removes and resets change the row count that the button enablement depends
                 // on.
                 UpdateButtons();
             }
