@@ -135,8 +135,11 @@ namespace Views
     void OnArrayComboBoxOnSelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
     {
       _array = _arrayComboBox.SelectedValue;
-      _value.Value = _array;
-      RaiseValueChanged(System.EventArgs.Empty);
+      if (_value.Type == CommandParameterValueType.ListOption)
+      {
+        _value.Value = _array;
+        RaiseValueChanged(System.EventArgs.Empty);
+      }
     }
 
     void UpdateTextControl()
