@@ -106,9 +106,9 @@ internal sealed partial class ParameterListEditor : UserControl
 
     private void IoSetup_ItemsChanged(object? sender, NotifyCollectionChangedEventArgs e)
     {
-        // Replace, Move and Reset are ignored, so a reset of the collection does not update the
-        // buttons; SetParameters and Refresh call UpdateButtons themselves.
-        if (e.Action == NotifyCollectionChangedAction.Add || e.Action == NotifyCollectionChangedAction.Remove)
+        // Replace and Move are ignored, as they keep the row count; SetParameters and Refresh
+        // call UpdateButtons themselves.
+        if (e.Action == NotifyCollectionChangedAction.Add || e.Action == NotifyCollectionChangedAction.Remove || e.Action == NotifyCollectionChangedAction.Reset)
         {
             UpdateButtons();
         }
