@@ -43,6 +43,7 @@ namespace Views
                 _settingText = true;
                 Text = _initialText;
                 _settingText = false;
+                _initialText = string.Empty;
             }
         }
 
