@@ -120,6 +120,7 @@ namespace App.Views
         /// </summary>
         private void PrepareAnimation()
         {
+            StopAnimation();
             _gifDecoder = new GifBitmapDecoder(new Uri(StringResources.Get(1620410934) + GifPath), BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.Default);
             // Despite the local name, this is the whole seconds of one loop. Example: 25 frames at
             // 10 give 2.
@@ -131,6 +132,10 @@ namespace App.Views
             // Shows the first frame right away, so the image is not blank before the animation
             // starts.
             Source = _gifDecoder.Frames[0];
+            if (IsVisible)
+            {
+                StartAnimation();
+            }
         }
 
         private static void OnFrameChanged(DependencyObject target, DependencyPropertyChangedEventArgs e)
