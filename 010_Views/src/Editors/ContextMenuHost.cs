@@ -37,12 +37,16 @@ namespace Editors
 
         public void SetContextMenu(ContextMenu undoContextMenu)
         {
+            // A replaced menu loses its Closed handler, so only the current menu reports
+            // MenuClosed; a null value clears the menu.
+            if (this.ContextMenu != null) this.ContextMenu.Closed -= OnContextMenuClosed;
             this.ContextMenu = undoContextMenu;
-            // Each call adds a Closed handler to the given menu; handlers on a replaced menu stay
-            // attached and still report MenuClosed.
-            this.ContextMenu.Closed += (v, s) => {
-                MenuClosed();
-            };
+            if (this.ContextMenu != null) this.ContextMenu.Closed += OnContextMenuClosed;
+        }
+
+        private void OnContextMenuClosed(object v, RoutedEventArgs s)
+        {
+            MenuClosed();
         }
 }
 }

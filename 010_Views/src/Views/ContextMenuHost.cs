@@ -37,16 +37,19 @@ namespace Views
         }
 
         /// <summary>
-        /// The Closed hook restores the idle look; a null menu throws here, and a replaced menu
-        /// keeps its old subscription.
+        /// The Closed hook restores the idle look; a null menu clears the menu, and a replaced menu
+        /// loses its subscription.
         /// </summary>
         public void SetMenu(ContextMenu contextMenu)
         {
+            if (menu != null) menu.Closed -= OnMenuClosed;
             menu = contextMenu;
-            menu.Closed += new System.Windows.RoutedEventHandler((object sender, System.Windows.RoutedEventArgs args) =>
-            {
-                RefreshIdleStyle();
-            });
+            if (menu != null) menu.Closed += OnMenuClosed;
+        }
+
+        private void OnMenuClosed(object sender, System.Windows.RoutedEventArgs args)
+        {
+            RefreshIdleStyle();
         }
     }
 }

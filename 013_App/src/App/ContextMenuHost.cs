@@ -61,12 +61,13 @@ namespace App
         public ContextMenu Menu
         {
             get { return contextMenu; }
-            // Assigning null throws here, and the Closed handler is not detached from the previous
-            // menu.
+            // A null value clears the menu; a replaced menu loses its Closed subscription to this
+            // host.
             set
             {
+                if (contextMenu != null) contextMenu.Closed -= OnClosed;
                 contextMenu = value;
-                contextMenu.Closed += OnClosed;
+                if (contextMenu != null) contextMenu.Closed += OnClosed;
             }
         }
     }

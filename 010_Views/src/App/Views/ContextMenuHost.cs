@@ -54,9 +54,10 @@ namespace App.Views
         /// <param name="e"></param>
         public void SetContextMenu(ContextMenu e)
         {
-            // e must be non-null, because the next line subscribes to its Closed event.
+            // A null e clears the menu; a replaced menu loses its Closed subscription.
+            if (_cm != null) _cm.Closed -= ContextMenu_Closed;
             _cm = e;
-            _cm.Closed += ContextMenu_Closed;
+            if (_cm != null) _cm.Closed += ContextMenu_Closed;
         }
 
         /// <summary>
