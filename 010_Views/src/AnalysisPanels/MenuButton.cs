@@ -55,10 +55,11 @@ namespace AnalysisPanels
 			}
 			set
 			{
+				// Assigning a new menu detaches the handler from the previous one, and a null value
+				// clears the menu.
+				if (this._menu != null) this._menu.Closed -= new RoutedEventHandler(this.Menu_Closed);
 				this._menu = value;
-				// Assigning a new menu does not detach the handler from the previous one, and a
-				// null value throws here.
-				this._menu.Closed += new RoutedEventHandler(this.Menu_Closed);
+				if (this._menu != null) this._menu.Closed += new RoutedEventHandler(this.Menu_Closed);
 			}
 		}
 	}

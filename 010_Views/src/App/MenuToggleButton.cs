@@ -114,13 +114,14 @@ namespace App
         }
 
         /// <summary>
-        /// Each call adds a Closed handler to the new menu and never removes the one on the old
-        /// menu. A null value throws here.
+        /// Each call moves the Closed handler from the old menu to the new one. A null value
+        /// clears the menu.
         /// </summary>
         public void SetContextMenu(ContextMenu value)
         {
+            if (this.menu != null) this.menu.Closed -= new RoutedEventHandler(this.OnMenuClosed);
             this.menu = value;
-            this.menu.Closed += new RoutedEventHandler(this.OnMenuClosed);
+            if (this.menu != null) this.menu.Closed += new RoutedEventHandler(this.OnMenuClosed);
         }
 
         public ImageSource Image

@@ -242,9 +242,11 @@ namespace Editors
 		/// <summary />
 		public void SetDropdownMenu (ContextMenu menu)
 		{
+			// The Closed handler moves from the old menu to the new one, and a null menu clears
+			// the menu.
+			if (m_contextMenu != null) m_contextMenu.Closed -= new RoutedEventHandler (OnContextMenuClosed);
 			m_contextMenu = menu;
-			// Each call adds another Closed handler, and a null menu throws here.
-			m_contextMenu.Closed += new RoutedEventHandler (OnContextMenuClosed);
+			if (m_contextMenu != null) m_contextMenu.Closed += new RoutedEventHandler (OnContextMenuClosed);
 		}
 		#endregion Methods
 		

@@ -27,10 +27,11 @@ namespace Views
             get { return _menu; }
             set
             {
+                // The handler is removed from a replaced menu, so only the current menu raises
+                // MenuClosed through this control; a null value clears the menu.
+                if (_menu != null) _menu.Closed -= OnContextMenuClosed;
                 _menu = value;
-                // Handlers from earlier menus are not removed, so an old menu that is replaced can
-                // still raise MenuClosed through this control.
-                _menu.Closed += OnContextMenuClosed;
+                if (_menu != null) _menu.Closed += OnContextMenuClosed;
             }
         }
         #endregion

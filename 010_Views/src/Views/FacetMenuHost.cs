@@ -47,10 +47,10 @@ internal sealed class FacetMenuHost : ImageToggleButton
 		}
 		set
 		{
+			// A replaced menu loses the Closed handler, and a null value clears the menu.
+			if (_menu != null) _menu.Closed -= OnMenuClosed;
 			_menu = value;
-			// Setting a null menu throws here, because the Closed handler is added without a
-			// check.
-			_menu.Closed += OnMenuClosed;
+			if (_menu != null) _menu.Closed += OnMenuClosed;
 		}
 	}
 }

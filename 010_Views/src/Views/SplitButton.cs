@@ -192,13 +192,14 @@ namespace Views
         }
 
         /// <summary>
-        /// The Closed handler is not removed from a menu that is being replaced. A null value
-        /// throws here.
+        /// The Closed handler is removed from a menu that is being replaced. A null value clears
+        /// the menu.
         /// </summary>
         public void SetMenu(ContextMenu value)
         {
+            if (this.menu != null) this.menu.Closed -= this.OnMenuClosed;
             this.menu = value;
-            this.menu.Closed += this.OnMenuClosed;
+            if (this.menu != null) this.menu.Closed += this.OnMenuClosed;
         }
 
         protected override void OnMouseEnter(MouseEventArgs e)

@@ -245,9 +245,10 @@ namespace Morph.Controls
             }
             set
             {
+                // The handler is detached from a replaced menu, and a null value clears the menu.
+                if (_menu != null) _menu.Closed -= menu_Closed;
                 _menu = value;
-                // The handler is not detached from a replaced menu, and a null value throws here.
-                _menu.Closed += menu_Closed;
+                if (_menu != null) _menu.Closed += menu_Closed;
             }
         }
 
