@@ -148,6 +148,11 @@ namespace App
             DataTemplate dtEntry = new DataTemplate();
 
             FrameworkElementFactory fefFactory = CreateItemElement();
+            if (fefFactory == null)
+            {
+                ItemTemplate = null;
+                return null;
+            }
 
             dtEntry.VisualTree = fefFactory;
 
@@ -158,8 +163,8 @@ namespace App
 
         protected virtual FrameworkElementFactory CreateItemElement()
         {
-            // Both paths must be set; otherwise this returns null and the item template is left
-            // without a visual tree.
+            // Both paths must be set; otherwise this returns null and no item template is set, so
+            // the items use the default rendering.
             if (!String.IsNullOrEmpty(ImageMemberPath) && !String.IsNullOrEmpty(TextMemberPath))
             {
                 // Top level element container.

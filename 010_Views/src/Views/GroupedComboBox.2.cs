@@ -110,6 +110,11 @@ namespace Views
     {
       DataTemplate template = new DataTemplate();
       FrameworkElementFactory visualTree = CreateItemVisualTree();
+      if (visualTree == null)
+      {
+        ItemTemplate = null;
+        return null;
+      }
       template.VisualTree = visualTree;
       ItemTemplate = template;
       return template;
@@ -120,8 +125,8 @@ namespace Views
     /// </summary>
     protected virtual FrameworkElementFactory CreateItemVisualTree()
     {
-      // An icon and text tree is built only when both binding paths are set; otherwise the
-      // template has no visual tree.
+      // An icon and text tree is built only when both binding paths are set; otherwise no item
+      // template is set and the items use the default rendering.
       if (!string.IsNullOrEmpty(iconBinding) && !string.IsNullOrEmpty(textBinding))
       {
         FrameworkElementFactory panel = CreateStackPanel();

@@ -114,6 +114,11 @@ namespace Views
         {
             DataTemplate listboxItemDataTemplate = new();
             FrameworkElementFactory? listBoxItemStackPanelElementFactory = CreateItemVisualTree();
+            if (listBoxItemStackPanelElementFactory == null)
+            {
+                ItemTemplate = null;
+                return null;
+            }
             listboxItemDataTemplate.VisualTree = listBoxItemStackPanelElementFactory;
             ItemTemplate = listboxItemDataTemplate;
             return listboxItemDataTemplate;

@@ -98,6 +98,11 @@ namespace App
 			DataTemplate template = new DataTemplate();
 
 			FrameworkElementFactory itemTree = BuildItemTree();
+			if (itemTree == null)
+			{
+				ItemTemplate = null;
+				return null;
+			}
 			template.VisualTree = itemTree;
 
 			ItemTemplate = template;
@@ -105,8 +110,8 @@ namespace App
 		}
 
 		/// <summary>
-		/// Returns null when either the image or the text path is empty, which leaves ItemTemplate
-		/// with no visual tree; both paths must be set for the icon-and-text layout.
+		/// Returns null when either the image or the text path is empty, which leaves the items to
+		/// the default rendering; both paths must be set for the icon-and-text layout.
 		/// </summary>
 		protected virtual FrameworkElementFactory BuildItemTree()
 		{
