@@ -269,7 +269,7 @@ namespace Morph.Controls
 
             if (_buttonBorder2 != null)
             {
-                WpfUtil.SetVisibility(ShowAbsoluteRelativeButton, _buttonBorder2);
+                WpfUtil.SetVisibility(ShowAbsoluteRelativeButton && !IsReadOnly, _buttonBorder2);
             }
         }
 

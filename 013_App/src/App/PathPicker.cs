@@ -238,7 +238,7 @@ internal sealed class PathPicker : TextBox {
     this.ApplyTemplate();
     if (this.toggleRelativeButton == null)
       return;
-    WpfUtil.SetVisibility(this.ShowValidateButton, this.toggleRelativeButton);
+    WpfUtil.SetVisibility(this.ShowValidateButton && !this.IsReadOnly, this.toggleRelativeButton);
   }
 
   /// <summary>
