@@ -37,14 +37,14 @@ namespace Views {
         /// operation that finishes before the interval never flashes a window.
         /// </summary>
         private void ShowHide(object sender, EventArgs e) {
+            // ShowDialog blocks until the dialog closes, so the timer is stopped before it.
+            _showHideTimer.Stop();
             if (!_hideRequested) {
                 ShowDialog();
             } else {
                 Close();
             }
 
-            // Runs only after ShowDialog returns, that is once the dialog has closed, so the timer
-            // fires at most once per show.
             _showHideTimer.Stop();
         }
 

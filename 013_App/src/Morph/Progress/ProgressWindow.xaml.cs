@@ -61,10 +61,11 @@ namespace Morph.Progress
 
         /// <summary>
         /// The flag covers a cancel that arrived after the timer was queued; ShowDialog blocks, so
-        /// the timer stop runs only after the dialog closes.
+        /// the timer is stopped before it.
         /// </summary>
         private void timer_Tick(object sender, EventArgs e)
         {
+            _timer.Stop();
             // Возможно, за пределами этого окна идет отмена вызова - проверяем
             if (!_cancelShow)
                 ShowDialog();
