@@ -979,7 +979,8 @@ namespace App.Controls
 
         /// <summary>
         /// Sets the text in the edit box with a decimal value or NULL.
-        /// <remarks>Does not set the value, it is set from the text in <see cref="ParseText" />.</remarks>
+        /// <remarks>Does not set a number value, it is set from the text in <see cref="ParseText" />;
+        /// a NULL clears the value as well.</remarks>
         /// </summary>
         /// <param name="value"> The value. </param>
         public void SetTextFromValue(decimal? value)
@@ -993,6 +994,10 @@ namespace App.Controls
                 _isTextChanging = !value.HasValue;
                 Text = toText;
                 _isTextChanging = false;
+                if (!value.HasValue)
+                {
+                    Value = null;
+                }
             }
         }
 
