@@ -58,6 +58,9 @@ namespace Views
             // Load relationships when a node is expanded
             AddHandler(TreeViewItem.ExpandedEvent, new RoutedEventHandler(async (s, e) =>
             {
+                // Marking the event handled stops the routed Expanded event from bubbling through
+                // the ancestor items and loading again for each of them.
+                e.Handled = true;
                 // e.OriginalSource is the node being expanded
                 var node = e.OriginalSource as TreeViewItem;
 
@@ -84,10 +87,6 @@ namespace Views
                         node.Items.Add(CreateLabelItem("Max depth reached")); // stop
                     }
                 }
-
-                // Marking the event handled stops the routed Expanded event from bubbling through
-                // the ancestor items and loading again for each of them.
-                e.Handled = true;
             }));
         }
 
@@ -145,7 +144,8 @@ namespace Views
 
             // The source is created after the previous one is cancelled and is stored in a field,
             // so the next selection change or CancelLoads can cancel this request.
-            this.tokenSourceOnSelectionChanged = new CancellationTokenSource();
+            var tokenSource = new CancellationTokenSource();
+            this.tokenSourceOnSelectionChanged = tokenSource;
             try
             {
                 var value = await this.explorer.DescribeObject(nodeInfo.ObjectName, true,
@@ -166,8 +166,11 @@ namespace Views
             }
             finally
             {
-                Mouse.OverrideCursor = null;
-                BusyIndicator.Hide();
+                if (this.tokenSourceOnSelectionChanged == tokenSource)
+                {
+                    Mouse.OverrideCursor = null;
+                    BusyIndicator.Hide();
+                }
             }
         }
 

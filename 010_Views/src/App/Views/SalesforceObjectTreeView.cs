@@ -93,6 +93,7 @@ namespace App.Views
         protected override async void OnSelectedItemChanged(System.Windows.RoutedPropertyChangedEventArgs<object> e)
         {
             base.OnSelectedItemChanged(e);
+            System.Threading.CancellationTokenSource cancelSource = null;
             try
             {
                 // Cancels the previous describe so a slower, older response cannot report fields
@@ -108,7 +109,8 @@ namespace App.Views
                 System.Windows.Input.Mouse.OverrideCursor = System.Windows.Input.Cursors.Wait;
                 BusyIndicator.Show("Processing...", null, System.Windows.Window.GetWindow(this));
                 NodeTag selectedComposite = (NodeTag)GetSelectedTreeItem().Tag;
-                _mcancelSource = new System.Threading.CancellationTokenSource();
+                cancelSource = new System.Threading.CancellationTokenSource();
+                _mcancelSource = cancelSource;
                 // Awaited on the UI context, so the code after it can touch tree items and raise
                 // the event on that thread.
                 var result = await _mSfOe.DescribeObject(selectedComposite.ObjectName, true, _mcancelSource.Token);
@@ -127,8 +129,11 @@ namespace App.Views
             }
             finally
             {
-                System.Windows.Input.Mouse.OverrideCursor = null;
-                BusyIndicator.Hide();
+                if (cancelSource == null || _mcancelSource == cancelSource)
+                {
+                    System.Windows.Input.Mouse.OverrideCursor = null;
+                    BusyIndicator.Hide();
+                }
             }
         }
 
@@ -234,6 +239,8 @@ namespace App.Views
 
         private async void HandleTreeItemExpand(object sender, System.Windows.RoutedEventArgs e)
         {
+            // Marks the event handled so it does not route past this tree.
+            e.Handled = true;
             if (e.OriginalSource is System.Windows.Controls.TreeViewItem expandedItem)
             {
                 if (expandedItem == _mggTvChildData)
@@ -256,9 +263,6 @@ namespace App.Views
                     }
                 }
             }
-
-            // Marks the event handled so it does not route past this tree.
-            e.Handled = true;
         }
 
         /// <summary>
