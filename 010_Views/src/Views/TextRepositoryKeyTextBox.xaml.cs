@@ -75,6 +75,7 @@ namespace Views
         public override void CancelPending()
         {
             keyValidationCancellationTokenSource?.Cancel();
+            keyValidationCancellationTokenSource = new CancellationTokenSource();
         }
 
         public string GetValue()
