@@ -226,8 +226,8 @@ namespace Views
         {
             if (e.Key == Key.Return && NumberSearchBox.Value.HasValue)
             {
-                await RunSearchReplaceAsync(false);
                 e.Handled = true;
+                await RunSearchReplaceAsync(false);
             }
         }
 
