@@ -555,6 +555,7 @@ namespace Views
                 findingCellSource = this.tokenSourceFindingCell = new CancellationTokenSource();
                 bool? success = false;
                 this.ShowFindingTableCellLabel(this.tokenSourceFindingCell.Token);
+                var scanToken = this.tokenSource.Token;
                 switch (GetSearchMode())
                 {
                     case SearchMode.Text:
@@ -564,18 +565,18 @@ namespace Views
                         // through the ref parameters, so fieldIndex and rowIndex hold the matching
                         // cell only when the result is true. A null result means the search was
                         // cancelled, and then no message is shown.
-                        success = await Task.Run(() => SearchText(text, textSearchMode, searchDataset, ref fieldIndex, ref rowIndex, this.tokenSource.Token));
+                        success = await Task.Run(() => SearchText(text, textSearchMode, searchDataset, ref fieldIndex, ref rowIndex, scanToken));
                         break;
                     case SearchMode.Number:
                         // The Search button is enabled only when the number box has a value, so
                         // Value is expected to be set here. Return is ignored while the box is empty.
                         var number = NumberSearchBox.Value.Value;
                         var numberSearchMode = GetNumberSearchMode();
-                        success = await Task.Run(() => SearchNumber(number, numberSearchMode, searchDataset, ref fieldIndex, ref rowIndex, this.tokenSource.Token));
+                        success = await Task.Run(() => SearchNumber(number, numberSearchMode, searchDataset, ref fieldIndex, ref rowIndex, scanToken));
                         break;
                     case SearchMode.Empty:
                         var emptySearchMode = GetEmptySearchMode();
-                        success = await Task.Run(() => SearchEmpty(emptySearchMode, searchDataset, ref fieldIndex, ref rowIndex, this.tokenSource.Token));
+                        success = await Task.Run(() => SearchEmpty(emptySearchMode, searchDataset, ref fieldIndex, ref rowIndex, scanToken));
                         break;
                 }
 
