@@ -146,12 +146,11 @@ internal partial class SearchWindow2
         {
             // Enter triggers a search only when the Find button is enabled, so empty or invalid
             // input is ignored. The key is marked handled either way.
+            e.Handled = true;
             if (SearchButton.IsEnabled)
             {
                 await ExecuteSearchAsync(false);
             }
-
-            e.Handled = true;
         }
     }
 
@@ -164,12 +163,11 @@ internal partial class SearchWindow2
     {
         if (e.Key == Key.Enter)
         {
+            e.Handled = true;
             if (SearchButton.IsEnabled)
             {
                 await ExecuteSearchAsync(false);
             }
-
-            e.Handled = true;
         }
     }
 
@@ -341,6 +339,7 @@ internal partial class SearchWindow2
             // cancelled by CancelAsyncSearch at the start of every search and on close.
             cancellationTokenSource = new CancellationTokenSource();
             ongoingSearchCancellationTokenSource = new CancellationTokenSource();
+            CancellationTokenSource progressSource = ongoingSearchCancellationTokenSource;
 
             // match stays false when there is no row to search from. That case falls through to
             // the "no match" prompts below.
@@ -387,7 +386,8 @@ internal partial class SearchWindow2
                         }
                 }
 
-                DeactivateProgressBar();
+                if (progressSource == ongoingSearchCancellationTokenSource)
+                    DeactivateProgressBar();
             }
 
             // A null match means the search was cancelled, and nothing is shown.
