@@ -132,7 +132,7 @@ namespace Views
     }
 
     /// <summary>
-    /// Carriage returns in notes become spaces so each note fits on one grid row; "a\rb" shows as
+    /// Line breaks in notes become spaces so each note fits on one grid row; "a\r\nb" shows as
     /// "a b".
     /// </summary>
     private void PopulateList(List<TransformationBase> actions)
@@ -144,7 +144,7 @@ namespace Views
           ActionIconResolver.GetImageForAction(action),
           action.LongDisplayName,
           action.Table.Name,
-          action.Note.Replace("\r", " "),
+          action.Note.Replace("\r\n", " ").Replace("\r", " ").Replace("\n", " "),
           action);
         findActionsListItems.Add(findActionsListItem);
       }
