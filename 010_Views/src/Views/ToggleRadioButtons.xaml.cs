@@ -172,9 +172,9 @@ namespace Views
         public void FocusSelected()
         {
 
-            // With SelectedIndex past the last button this throws; with no selection the first
-            // button gets focus, if any.
-            if (SelectedIndex > -1)
+            // With no selection, or SelectedIndex past the last button, the first button gets
+            // focus, if any.
+            if (SelectedIndex > -1 && SelectedIndex < GetRadioButtons().Count)
                 GetRadioButtons()[SelectedIndex].Focus();
             else if(CollectionChecks.HasItems(GetRadioButtons()))
                 GetRadioButtons()[0].Focus();
