@@ -144,10 +144,9 @@ namespace Editors
         private void AddToReport()
         {
             // The add goes ahead when adcm returns true or null; only an explicit false stops it.
-            if (GetSideBar().adcm(false) != false)
+            if (GetReport() != null && GetSideBar().adcm(false) != false)
             {
                 GetSideBar().adbw(null);
-                // GetReport must not be null here; the Add button does not check for it.
                 GetSideBar().adch(GetReport().ReportObject.Page);
             }
         }
