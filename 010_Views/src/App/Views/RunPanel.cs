@@ -119,7 +119,7 @@ namespace App.Views
                     // changes are not treated as user selections and sent back through
                     // OnSpaceSelectionChanged.
                     SpaceSelector.SelectionChanged -= OnSpaceSelectionChanged;
-                    SpaceSelector.ItemsSource = ConnectorHostProvider.GetServerStatus().Spaces.Names;
+                    SpaceSelector.ItemsSource = ConnectorHostProvider.GetServerStatus().Spaces?.Names;
                     // A selection is restored only when there are spaces and a selected name
                     // exists; otherwise the selector keeps whatever the new ItemsSource gives it.
                     if (!ConnectorHostProvider.GetServerStatus().Spaces.IsListNullOrEmpty() && !String.IsNullOrEmpty(ConnectorHostProvider.GetServerStatus().SelectedSpaceName))
