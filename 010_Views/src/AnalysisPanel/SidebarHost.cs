@@ -621,6 +621,8 @@ namespace AnalysisPanel
 
 		public void Dispose()
 		{
+			if (_mgr != null)
+				_mgr.SelectionChanged -= OnWorkAreaSelectionChanged;
 			GetCurrentContent()?.Dispose();
 		}
 
