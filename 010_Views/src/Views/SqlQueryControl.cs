@@ -419,6 +419,7 @@ namespace Views {
             }
             catch (System.Exception ex) {
                 this.ColumnEditor.HideLoading();
+                this.ConditionEditor.EndRefresh();
                 this.RaiseStatusText(StringTable.GetString(-891146594) + ex.Message);
                 this.expressionTypes = new System.Collections.Generic.Dictionary<string, Morph.CSContracts.DbColumnType>();
                 this.RebuildItems(true);
