@@ -95,6 +95,7 @@ namespace Views
                     {
                         AddItem(title);
                     }
+                ApplySelectedIndex(SelectedIndex);
             }
         }
 
