@@ -15,6 +15,7 @@ namespace Editors {
 		private DateTime? dateValue;
 		private string parameterValue = string.Empty;
 		private TypifiedDate typifiedDate;
+		private bool loadingDate;
 
 		/// <summary>
 		/// Edits mutate the bound TypifiedDate instance in place. The property itself is never
@@ -64,7 +65,9 @@ namespace Editors {
 					}
 
 					UpdateValue();
-					OnValueChanged(s);
+					if (!loadingDate) {
+						OnValueChanged(s);
+					}
 				};
 
 			WpfUtil.AddToGrid(datePicker, grid, 0, 0, 1, 1);
@@ -117,7 +120,9 @@ namespace Editors {
 			if (typifiedDate.Type == TypifiedDateType.Date) {
 				WpfUtil.SetVisibility(true, new UIElement[] { datePicker });
 				WpfUtil.SetVisibility(false, new UIElement[] { parameterBox });
+				loadingDate = true;
 				datePicker.SelectedDate = dateValue;
+				loadingDate = false;
 			}
 			else if (typifiedDate.Type == TypifiedDateType.Parameter) {
 				WpfUtil.SetVisibility(true, new UIElement[] { parameterBox });
