@@ -202,13 +202,13 @@ internal sealed class TypifiedValueEditor2 : UserControl
         {
             var values = (from pair in this.pages
                 select pair.Item1).ToList();
-            if (this.namedValue.Type == TypifiedNamedValueType.FixedValue && this.namedValue.HasValue)
+            if (this.namedValue != null && this.namedValue.Type == TypifiedNamedValueType.FixedValue && this.namedValue.HasValue)
             {
-                // Matches by Value when one is set, otherwise by Name. SingleOrDefault throws if
+                // Matches by Value when one is set, otherwise by Name. The first match is taken if
                 // two pages share that value or name.
                 var value = !string.IsNullOrEmpty(this.namedValue.Value)
-                    ? this.pages.SingleOrDefault(MatchesValue)
-                    : this.pages.SingleOrDefault(MatchesName);
+                    ? this.pages.FirstOrDefault(MatchesValue)
+                    : this.pages.FirstOrDefault(MatchesName);
                 // An unmatched value is added to pages, so the selection index and the pages list
                 // stay aligned. The display list "values" was built before this, so the added
                 // entry is not in it.
@@ -460,7 +460,7 @@ internal sealed class TypifiedValueEditor2 : UserControl
             this.fixedValueComboBox.Clear(false);
             this.parameterComboBox.Clear(false);
             this.columnComboBox.ClearSelection();
-            WpfUtil.SetVisibility(false, this.fixedValueComboBox, this.parameterComboBox, this.columnComboBox);
+            WpfUtil.SetVisibility(false, this.fixedValueComboBox, this.parameterComboBox, this.columnComboBox, this.pickButton);
         }
     }
 
