@@ -344,10 +344,10 @@ namespace Editors
                             {
                                 SpaceFileResult.RemoteFileInfo info = existing.msx().Value;
                                 // The modified time is converted to local time and formatted with
-                                // the invariant long date pattern, so the text does not follow the
-                                // user's regional settings.
+                                // the invariant full date and time pattern, so the text does not follow
+                                // the user's regional settings.
                                 string modified = info.msv().ToLocalTime()
-                                    .ToString(CultureInfo.InvariantCulture.DateTimeFormat.LongDatePattern, CultureInfo.InvariantCulture);
+                                    .ToString(CultureInfo.InvariantCulture.DateTimeFormat.FullDateTimePattern, CultureInfo.InvariantCulture);
                                 question = string.Concat(LocalizedStrings.mal(977473787), info.Name,
                                     LocalizedStrings.mal(977473689), modified, LocalizedStrings.mal(977340298));
                             }
