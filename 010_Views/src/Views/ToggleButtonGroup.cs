@@ -140,6 +140,7 @@ namespace Views
       public void UncheckAll()
       {
          GetItems().ForEach(b => b.IsChecked = false);
+         selectedIndex = -1;
       }
 
       /// <summary>
