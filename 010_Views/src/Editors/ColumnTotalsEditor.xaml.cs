@@ -112,6 +112,10 @@ namespace Editors
 				return;
 			}
 			VirtualizingStackPanel virtualizingStackPanel = WpfUtil.FindFirstVisualChild<VirtualizingStackPanel>(itemsControl);
+			if (virtualizingStackPanel == null)
+			{
+				return;
+			}
 			isRefreshing = true;
 			foreach (ContentPresenter contentPresenter in virtualizingStackPanel.Children)
 			{

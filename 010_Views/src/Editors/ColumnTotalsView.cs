@@ -104,6 +104,9 @@ namespace Editors
             var panel =
                     WpfUtil.FindFirstVisualChild<VirtualizingStackPanel>(this
                                     .ColumnNames);
+            if (panel == null) {
+                return;
+            }
 
             // Don't set the model values when loading the dialog, so set this boolean to true
             this.suppressChangedEvents = true;

@@ -109,6 +109,10 @@ namespace Views
             // With a VirtualizingStackPanel only realized rows are children, so rows off screen
             // are filled when their containers are generated.
             var itemspresenter = WpfUtil.FindFirstVisualChild<VirtualizingStackPanel>(ColumnList);
+            if (itemspresenter == null)
+            {
+                return;
+            }
             this._Invalidating = true;
             foreach (var objitem in itemspresenter.Children)
             {
