@@ -248,12 +248,12 @@ namespace Views
     public bool HasItems() => !CollectionUtil.IsListNullOrEmpty((IList) this.allItems);
 
     /// <summary>
-    /// Gets whether the suggestions list is not empty and contains any selected items.
+    /// Gets whether the suggestions list is not empty and contains any missing items.
     /// </summary>
     public bool HasMissingItems()
     {
       List<SelectableItem> sourceList = this.allItems;
-      return sourceList != null && sourceList.Any<SelectableItem>((Func<SelectableItem, bool>) (b => b.IsSelected));
+      return sourceList != null && sourceList.Any<SelectableItem>((Func<SelectableItem, bool>) (b => b.IsMissing));
     }
 
     /// <summary>Gets whether the list is not empty or not.</summary>
@@ -485,13 +485,15 @@ namespace Views
             int num = 0;
             for (int index = 0; index <= array.Length - 1; ++index)
             {
-              // The validator only counts entries for the message. Entries it rejects are still
-              // pasted and selected.
+              // The validator counts the entries it rejects; any rejected entry stops the paste.
               if (!this.GetItemValidator()(array[index]))
                 ++num;
             }
             if (num > 0)
+            {
               ErrorReporter.een($"There {num.QuantityString("entry")} that {num.IsAreString()} not applicable for this selling entity.", (DependencyObject) this);
+              return;
+            }
           }
           if (replaceSelection)
           {

@@ -762,9 +762,8 @@ internal sealed class CheckListBox : ScrollableHost
                 {
                     int invalidCount = 0;
 
-                    // Lines the filter rejects are only counted and reported. They are still
-                    // merged below, so a rejected line still ends up checked, flagged if it
-                    // matches no source item.
+                    // Lines the filter rejects are counted and reported, and stop the paste, so
+                    // no rejected line ends up checked.
                     for (int index = 0; index <= lines.Length - 1; index++)
                     {
                         if (GetItemFilter()?.Invoke(lines[index]) == false)
@@ -776,6 +775,7 @@ internal sealed class CheckListBox : ScrollableHost
                     if (invalidCount > 0)
                     {
                         MessageDialogs.ShowError($"{ResourceStrings.aau(-1182738930)}{ContractsUtil.QuantityString(invalidCount, ResourceStrings.aau(-1182738879))}{ResourceStrings.aau(-1182738867)}{ContractsUtil.IsAreString(invalidCount)}{ResourceStrings.aau(-1182738783)}", this);
+                        return;
                     }
                 }
 
