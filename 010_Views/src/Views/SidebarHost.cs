@@ -60,12 +60,13 @@ namespace Views
     public void SetUpdateSuspended(bool value) => this.updateSuspended = value;
     public WorkAreaControl GetWorkArea() => this.workArea;
     /// <summary>
-    /// Subscribes without unsubscribing a previous work area, so calling this twice leaves the old
-    /// handler attached. Must be called before any Show method, since they read the work area
-    /// without a null check.
+    /// Moves the SelectionChanged subscription from a previous work area to the new one. Must be
+    /// called before any Show method, since they read the work area without a null check.
     /// </summary>
     public void AttachWorkArea(WorkAreaControl value)
     {
+      if (this.workArea != null)
+        this.workArea.SelectionChanged -= new EventHandler(this.OnSelectionChanged);
       this.workArea = value;
       this.workArea.SelectionChanged += new EventHandler(this.OnSelectionChanged);
     }
