@@ -103,8 +103,7 @@ namespace Morph
                     this.txtText.VerticalScrollBarVisibility = ScrollBarVisibility.Hidden;
                     this.txtText.TextWrapping = TextWrapping.NoWrap;
                     this.txtText.Height = 24;
-                    // Fixes the window at 120 in single-line mode; multi-line sets no MaxHeight,
-                    // so a cap from a single-line setting would stay.
+                    // Fixes the window at 120 in single-line mode; multi-line lifts the cap again.
                     this.Height = 120;
                     this.MaxHeight = 120;
                 }
@@ -116,6 +115,7 @@ namespace Morph
                     this.txtText.VerticalScrollBarVisibility = ScrollBarVisibility.Auto;
                     this.txtText.TextWrapping = TextWrapping.Wrap;
                     this.txtText.Height = double.NaN;
+                    this.MaxHeight = double.PositiveInfinity;
                     this.Height = 300;
                 }
                 // The starting height becomes the minimum, so the grip can only enlarge the
