@@ -2163,7 +2163,7 @@ namespace Views
         {
           if (action is ChartTransformation && GetActiveObject() != ((ChartTransformation)action).Chart)
             SetDetailMode(false);
-          else if (GetActiveObject() != action.Table)
+          else if (!(action is ChartTransformation) && GetActiveObject() != action.Table)
             SetDetailMode(false);
         }
         if (GetActiveAction() == action && IsActionSelected())
