@@ -899,7 +899,6 @@ namespace Views {
                 return;
             }
             if (e.Data.GetDataPresent(typeof(List<ActionBase>))) {
-                position.Offset(scrollHost.HorizontalOffset, scrollHost.VerticalOffset);
                 if (!(HitTestAt(position) is ChildExtentCanvas)) {
                     return;
                 }
