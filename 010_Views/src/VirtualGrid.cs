@@ -2587,7 +2587,11 @@ internal sealed partial class VirtualGrid : Canvas, IScrollInfo
             case Key.Tab:
                 if (IsEditable)
                 {
-                    CommitEdit();
+                    if (!CommitEdit())
+                    {
+                        e.Handled = true;
+                        break;
+                    }
                     // Tab after the last column wraps to the first column of the next row. On the
                     // last cell it stays put.
                     if (GetFocusedColumn() + 1 > Columns.Count - 1)
