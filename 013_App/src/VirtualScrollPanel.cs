@@ -92,8 +92,11 @@ internal sealed partial class VirtualScrollPanel : Grid, IScrollInfo
         get { return scrollOwner; }
         set
         {
+            if (scrollOwner != null)
+                scrollOwner.ScrollChanged -= OnScrollOwnerScrollChanged;
             scrollOwner = value;
-            scrollOwner.ScrollChanged += OnScrollOwnerScrollChanged;
+            if (scrollOwner != null)
+                scrollOwner.ScrollChanged += OnScrollOwnerScrollChanged;
         }
     }
 
