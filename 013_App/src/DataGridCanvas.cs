@@ -536,6 +536,10 @@ else
 if (IsEditable())
 {
 BeginEdit();
+if (isEditing)
+{
+return;
+}
 }
 
 if (GetSelectedRow() == -1 && GetSelectedColumn() != -1 && GetColumnDoubleClickHandler() != null && !isOverSortButton)
