@@ -532,6 +532,7 @@ namespace Views
                 SetCurrentQuery(query);
 
                 savedQuery = GetCurrentQuery().Clone();
+                isModified = false;
 
                 ConnectorBindingHelper.ApplyWindowSize(this, GetCurrentQuery().WindowWidth, GetCurrentQuery().WindowHeight);
 
@@ -555,6 +556,7 @@ namespace Views
                 // Set the query default, because we had to clear it
                 SetCurrentQuery(new Query());
                 savedQuery = GetCurrentQuery().Clone();
+                isModified = false;
 
                 return false;
             }
@@ -648,7 +650,7 @@ namespace Views
         {
             // A change counts as modified either when the builder reported an edit or when the
             // current query no longer equals the snapshot taken at the last load, save or new. The
-            // flag is never reset here, so after any builder edit the query stays modified.
+            // flag is cleared whenever that snapshot is taken.
             return isModified || (savedQuery != null && GetCurrentQuery() != null && !savedQuery.Equals(GetCurrentQuery()));
         }
 
@@ -1237,18 +1239,18 @@ namespace Views
                 dialog.LoadQueryFromFile(filePath, false);
             }
 
+            // The error handler is attached before the window is shown, so errors raised during
+            // loading are forwarded.
+            dialog.AddErrorHandler(new ErrorEventHandler((object sender, ErrorEventArgs args) =>
+            {
+                OnEditorError((QueryWindow)sender, args.GetException(), args.GetMessage());
+            }));
+
             dialog.Show();
 
             // Pending dispatcher work is run, so OnLoaded finishes before the caller gets the
             // window.
             WpfUtil.DoEvents();
-
-            // The error handler is attached only after the window is shown. Errors raised during
-            // loading are not forwarded.
-            dialog.AddErrorHandler(new ErrorEventHandler((object sender, ErrorEventArgs args) =>
-            {
-                OnEditorError((QueryWindow)sender, args.GetException(), args.GetMessage());
-            }));
 
             return dialog;
         }
@@ -1266,14 +1268,14 @@ namespace Views
             // The query is set before Show, so OnLoaded displays it and does not create a new one.
             dialog.SetCurrentQuery(new Query(name, flag));
 
-            dialog.Show();
-
-            WpfUtil.DoEvents();
-
             dialog.AddErrorHandler(new ErrorEventHandler((object sender, ErrorEventArgs args) =>
             {
                 OnEditorError((QueryWindow)sender, args.GetException(), args.GetMessage());
             }));
+
+            dialog.Show();
+
+            WpfUtil.DoEvents();
 
             return dialog;
         }
