@@ -1288,15 +1288,15 @@ namespace Views
         window.LoadFromFile(fileName, false);        
       }
       
-      window.Show();
-      // The error handler is attached only after Show and DoEvents. Any error reported before that
-      // invokes an empty errorRaised and has no effect.
-      WpfUtil.DoEvents();
+      // The error handler is attached before Show, so errors reported while the window loads
+      // also reach it.
       window.AddErrorHandler((sender, e) =>
       {
         // Every reported error is logged with its statement and closes the window.
         CloseWithError((QueryEditorWindow)sender, e.GetException(), e.GetStatement());
       });
+      window.Show();
+      WpfUtil.DoEvents();
 
       return window;
     }
@@ -1316,12 +1316,12 @@ namespace Views
       // Only the query is set here. OnLoaded builds the controls from it when the window loads.
       window.SetQuery(new Query(fileName, readOnly));
 
-      window.Show();
-      WpfUtil.DoEvents();
       window.AddErrorHandler((sender, e) =>
       {
         CloseWithError((QueryEditorWindow)sender, e.GetException(), e.GetStatement());
       });
+      window.Show();
+      WpfUtil.DoEvents();
 
       return window;
     }
@@ -1339,12 +1339,12 @@ namespace Views
       // Empty state makes InitializeDataConnectors show the connector setup overlay, whether or
       // not connectors exist.
       window.SetEmptyState(true);
-      window.Show();
-      WpfUtil.DoEvents();
       window.AddErrorHandler((sender, e) =>
       {
         CloseWithError((QueryEditorWindow)sender, e.GetException(), e.GetStatement());
       });
+      window.Show();
+      WpfUtil.DoEvents();
 
       return window;
     }

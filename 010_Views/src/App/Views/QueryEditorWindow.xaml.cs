@@ -1146,9 +1146,9 @@ namespace App.Views
 			window.Owner = owner ?? AppShell.krp();
 			window.LoadQuery(new Query(definition, withData, checkChanges));
 			ActionValueFormatter.cfx(window, 300, 100);
+			window.AddClosed((sender, e) => CloseWithError((QueryEditorWindow)sender, e.GetException(), e.GetMessage()));
 			window.Show();
 			WpfUtil.DoEvents();
-			window.AddClosed((sender, e) => CloseWithError((QueryEditorWindow)sender, e.GetException(), e.GetMessage()));
 			return window;
 		}
 
@@ -1166,9 +1166,9 @@ namespace App.Views
 			window.Owner = owner ?? AppShell.krp();
 			window.LoadQuery(new Query(dataConnector.Name, true, false));
 			ActionValueFormatter.cfx(window, 300, 100);
+			window.AddClosed((sender, e) => CloseWithError((QueryEditorWindow)sender, e.GetException(), e.GetMessage()));
 			window.Show();
 			WpfUtil.DoEvents();
-			window.AddClosed((sender, e) => CloseWithError((QueryEditorWindow)sender, e.GetException(), e.GetMessage()));
 			return window;
 		}
 

@@ -1116,11 +1116,10 @@ namespace App.Views
 			obj.Owner = owner ?? AppContext2.GetMainWindow();
 			obj.LoadQueryObject(new Query(dataConnectorName, isSpecialform));
 			TextExporter.PositionWindow(obj, 300, 100);
-			obj.Show();
-			// Pumps pending messages so the window is shown and laid out before the error callback
-			// is attached.
-			WpfUtil.DoEvents();
 			obj.AddClosedCallback((object o, ErrorEventArgs args) => CloseWithError((QueryWindow)o, args.GetException(), args.GetMessage()));
+			obj.Show();
+			// Pumps pending messages so the window is shown and laid out before it is returned.
+			WpfUtil.DoEvents();
 			return obj;
 		}
 
@@ -1140,9 +1139,9 @@ namespace App.Views
 			obj.Owner = owner ?? AppContext2.GetMainWindow();
 			obj.LoadQueryObject(new Query(dataConnectorBase.Name, true));
 			TextExporter.PositionWindow(obj, 300, 100);
+			obj.AddClosedCallback((object o, ErrorEventArgs args) => CloseWithError((QueryWindow)o, args.GetException(), args.GetMessage()));
 			obj.Show();
 			WpfUtil.DoEvents();
-			obj.AddClosedCallback((object o, ErrorEventArgs args) => CloseWithError((QueryWindow)o, args.GetException(), args.GetMessage()));
 			return obj;
 		}
 
