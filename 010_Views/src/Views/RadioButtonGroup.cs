@@ -114,6 +114,7 @@ internal sealed class RadioButtonGroup : UserControl
                     AddOption(item);
                 }
             }
+            ApplyAllProperties(SelectedIndex);
         }
     }
 
@@ -136,6 +137,7 @@ internal sealed class RadioButtonGroup : UserControl
                 AddOption(item);
             }
         }
+        ApplyAllProperties(SelectedIndex);
     }
 
     public string GetOptionText(int index)
