@@ -903,8 +903,8 @@ namespace Views
 
         private ReportItemControl HitTestItem(Point point) {
             // The callback keeps the first visible hit and stops, so the topmost element decides
-            // the result; _lastHitElement is not reset, so an empty hit returns the last element
-            // found before.
+            // the result; _lastHitElement is reset first, so an empty hit returns null.
+            _lastHitElement = null;
             VisualTreeHelper.HitTest(canvas, HitTestFilters.HitTestFilterVisibleOnly, HitTestCallback, new PointHitTestParameters(point));
             return _lastHitElement != null ? WpfUtil.FindParentByType<ReportItemControl>(_lastHitElement) : null;
         }
