@@ -876,6 +876,7 @@ namespace Views
 
 		private ReportObjectView FindViewAt(Point point)
 		{
+			hitElement = null;
 			VisualTreeHelper.HitTest(Canvas, HitTestFilters.HitTestFilterVisibleOnly, OnHitTestResult, new PointHitTestParameters(point));
 			if (hitElement != null)
 			{
