@@ -126,7 +126,7 @@ namespace Views
             else
             {
                 // Without a table there is no range to check.
-                if (_tableControl != null && RowInput.Value.Value - 1 > _tableControl.RowCount - 1)
+                if (_tableControl != null && (RowInput.Value.Value < 1 || RowInput.Value.Value - 1 > _tableControl.RowCount - 1))
                 {
                     RangeMessage.Text = "1 - " + Morph.CSContracts.Util.ContractsUtil.QuantityString(_tableControl.RowCount, "row");
                 }
