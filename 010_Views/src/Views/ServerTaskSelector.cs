@@ -75,6 +75,7 @@ namespace Views
 					// Dispose and SetConnection cancel only the source created by the most recent
 					// refresh.
 					SpaceTasksList tasksList = await apiClient.GetTasksListAsync(apiSession, refreshCancellation.Token);
+					refreshCancellation.Token.ThrowIfCancellationRequested();
 					List<MorphServerTask> tasks = new List<MorphServerTask>();
 					foreach (SpaceTasksListItem item in tasksList.Items)
 					{
