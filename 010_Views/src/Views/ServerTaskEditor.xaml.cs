@@ -269,6 +269,7 @@ namespace Views
                 if (this.connection?.IsAlive == true)
                 {
                     Morph.Server.Sdk.Model.SpaceTasksList tasksList = await ((IMorphServerApiClient)this.connection.ApiClient).GetTasksListAsync(this.connection.ApiSession, this.connection.SpaceName, cancellationToken: loadCancellation.Token);
+                    loadCancellation.Token.ThrowIfCancellationRequested();
                     System.Collections.Generic.List<Morph.CSContracts.Actions.MorphServerTask> tasks = new System.Collections.Generic.List<Morph.CSContracts.Actions.MorphServerTask>();
                     foreach (Morph.Server.Sdk.Model.SpaceTasksListItem item in tasksList.Items)
                     {

@@ -158,6 +158,7 @@ namespace Views
 						// A new source is made for each load, which cancels the earlier one, and
 						// Dispose or SetSource cancels whichever one is current.
 						SpaceTasksList spaceTasksList = await this.connection.GetApiClient().GetTasksListAsync(this.connection.GetSpaceName(), loadTokenSource.Token);
+						loadTokenSource.Token.ThrowIfCancellationRequested();
 						List<MorphServerTask> list = new List<MorphServerTask>();
 						foreach (SpaceTasksListItem spaceTasksListItem in spaceTasksList.Items)
 						{
