@@ -237,6 +237,7 @@ namespace Views
             // Only collections passed in here get the change handler. The default collection made
             // with the field is never listened to. Detaching from an unlistened collection is
             // harmless, because removing an unregistered delegate does nothing.
+            this.stringCollection.CollectionChanged -= this.StringCollection_CollectionChanged;
             this.stringCollection = stringCol;
 
             // The rows are rebuilt before the handler is attached, so the refresh itself cannot
@@ -438,7 +439,7 @@ namespace Views
                     this.OnListChanged(EventArgs.Empty);
 
                     // Tell the user that not all strings were added.
-                    if (numStringsToAdd != theStrings.Count)
+                    if (numStringsToAdd != dataset.Length - (firstRowIsData ? 0 : 1))
                     {
                         // The verb is chosen to agree with a count of one or more in the message.
                         string verbForm = (numStringsToAdd == 1)
