@@ -686,7 +686,7 @@ namespace Editors
                   UpdateView();
 
                   // some items could not be inserted, as the collection could not hold them all.
-                  if (insertItems != values.Count)
+                  if (insertItems != dataset.Length - (containsHeader ? 0 : 1))
                   {
                     string maxMsg = insertItems == 1 ? Loc("value") : "values";
                     MessageDialog.ShowInformation(string.Format("{0} {1} inserted since the collection is limited to {2} values.", ContractsUtil.QuantityString(insertItems, "value"), maxMsg, MaxItems), this);

@@ -238,7 +238,7 @@ namespace Views
 				UpdateListBox();
 				clipboardLines.CollectionChanged += ItemsCollection_CollectionChanged;
 				OnItemsUpdated(EventArgs.Empty);
-				if (numAdded != items.Count)
+				if (numAdded != dataset.Length - (hasUnspecifiedAutoColumnHeaders ? 0 : 1))
 				{
 					string missing = numAdded == 1 ? StringTable.GetString(-891062230) : StringTable.GetString(-891062185);
 					MessageBoxUtil.InformationMessageBox(string.Format(StringTable.GetString(-891062212), ContractsUtil.QuantityString(numAdded, StringTable.GetString(-891084455)), missing, MaxItems));

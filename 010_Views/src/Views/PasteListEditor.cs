@@ -713,7 +713,7 @@ namespace Views
                             OnItemRemoved(EventArgs.Empty);
 
                             // The notice appears only when some pasted items were dropped.
-                            if (addCount != pastedItems.Count)
+                            if (addCount != dataset.Length - (!firstRowIsData ? 1 : 0))
                             {
                                 var verb =
                                     addCount == 1

@@ -539,7 +539,7 @@ internal sealed class StringListEditor : System.Windows.Controls.UserControl
                         SetItems(sc);
                         UpdateAddEnabled();
                         OnItemsModified(System.EventArgs.Empty);
-                        if (count != newValues.Count)
+                        if (count != dataset.Length - (sendValueForAllEmpty ? 0 : 1))
                         {
                             var plural = count == 1 ? ResourceText.aqa(1453149050) : ResourceText.aqa(1453149047);
                             MessageDisplay.my(string.Format(ResourceText.aqa(1453148928), Morph.CSContracts.Util.ContractsUtil.QuantityString(count, ResourceText.aqa(1453149076)), plural, max), this);

@@ -614,7 +614,7 @@ namespace App.Views
 
                             // A smaller i than the number pasted means some values were dropped,
                             // so the user is told.
-                            if (i != rawValues.Count)
+                            if (i != ds.Length - (firstRowIsData ? 0 : 1))
                             {
                                 string notAllString = i == 1 ? "Added the first one only" : "Stopped adding more.";
                                 Dialogs.Inform(string.Format("A maximum of {0} allowed. {1}", ContractsUtil.QuantityString(maxLines, "value"), notAllString), this);

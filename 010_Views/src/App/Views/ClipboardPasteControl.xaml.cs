@@ -600,7 +600,7 @@ namespace App.Views
 
                         UpdateState();
 
-                        if (countToAdd != pastedItems.Count)
+                        if (countToAdd != dataset.Length - (firstRowIsData ? 0 : 1))
                         {
                             var verb = countToAdd == 1 ? Translate (StringLookup.beh (-1811253120)) : StringLookup.beh (-1811253107);
                             ErrorReporter.jqs (string.Format (StringLookup.beh (-1811253062), ContractsUtil.QuantityString (countToAdd, StringLookup.beh (-1811195604)), verb, MaxItems), this);

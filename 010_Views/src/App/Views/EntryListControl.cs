@@ -543,7 +543,7 @@ namespace App.Views
 
 								// Reports how many values were taken when some were dropped by the
 								// cap.
-								if (count != listText.Count)
+								if (count != dataset.Length - (firstRowContainsColumnNames ? 0 : 1))
 								{
 									string moreMessage = count == 1 ? ResourceStrings.bcp(1620423101) : ResourceStrings.bcp(1620423046);
 									MessageDialogs.fad(string.Format(ResourceStrings.bcp(1620423083), ContractsUtil.QuantityString(count, ResourceStrings.bcp(1620351258)), moreMessage, max), this);

@@ -548,7 +548,7 @@ namespace App.Views
                             {
                                 for (int i = 0; i <= maxCount - 1; i++) GetItems().Add(items[i]);
                                 UpdateControls();
-                                if (maxCount != items.Count)
+                                if (maxCount != dataset.Length - (ignoreHeader ? 0 : 1))
                                 {
                                     string item = maxCount == 1
                                                       ? Localize(StringResources.Get(1620423101))

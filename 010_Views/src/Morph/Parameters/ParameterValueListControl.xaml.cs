@@ -641,7 +641,7 @@ namespace Morph.Parameters
                                         Values.Add(listValues[i]);
                                     }
                                     SetAvailabilityOfControls();
-                                    if (numberOfValuesOfRoom != listValues.Count)
+                                    if (numberOfValuesOfRoom != dataset.Length - ((!show1) ? 1 : 0))
                                     {
                                         var itemOrItems = (numberOfValuesOfRoom == 1 ? Localizer.Localize("item") : Localizer.Localize("items"));
                                         MessageDialogs.ShowInformation($"The text in the clipboard is %{ContractsUtil.QuantityString(numberOfValuesOfRoom, "VALUE")} too many, so only the first {itemOrItems} of the {MaxValues} available values are inserted in the list.", this);

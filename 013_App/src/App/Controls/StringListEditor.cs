@@ -599,7 +599,7 @@ internal sealed partial class StringListEditor : UserControl
                     UpdateDataCollection();
                     OnListChanged(EventArgs.Empty);
 
-                    if (countToAdd != values.Count)
+                    if (countToAdd != dataset.Length - (hasNoHeader ? 0 : 1))
                     {
                         var verb = countToAdd == 1 ? ResourceStrings.GetString(-1182740312) : ResourceStrings.GetString(-1182740385);
                         MessageDialogs.ShowInformation(
