@@ -378,6 +378,12 @@ namespace Views
             MorphServerTaskParameter mp2 = (MorphServerTaskParameter)e.Tag;
             NoteTextBlock control =
                 WpfUtil.FindItemControl<NoteTextBlock>(parameterList, mp2, ResourceStrings.Lookup(1419657168), true);
+            if (control == null)
+            {
+                GetHost()?.NotifyChanged();
+                return;
+            }
+
             control.Note = string.Empty;
             if (_mTask != null)
             {
