@@ -227,6 +227,11 @@ namespace Morph.Controls.Transformations
             CallParameterPair pair = (CallParameterPair)cboParameterName1.Tag;
 
             var ctlNote = WpfUtil.FindItemControl<NoteTextBlock>(this.ctlParameters, pair, "ctlNote", true);
+            if (ctlNote == null)
+            {
+                this.GetContext().LayoutUpdateStartBindingAndCurrency();
+                return;
+            }
 
             ctlNote.Note = string.Empty;
             if (_project != null)
