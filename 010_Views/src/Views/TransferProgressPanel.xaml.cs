@@ -142,10 +142,9 @@ namespace Views
             {
                 if (total.HasValue)
                 {
-                    // Integer division happens before the double conversion, so the percent is
-                    // truncated: 999 of 1000 gives 99, not 99.9. A total of zero is shown as
-                    // complete.
-                    double percent = total.Value == 0 ? 100d : transferred * 100L / total.Value;
+                    // Division is done in double, so 999 of 1000 gives 99.9. A total of zero is
+                    // shown as complete.
+                    double percent = total.Value == 0 ? 100d : transferred * 100d / total.Value;
                     progressGauge.Value = new System.Nullable<double>(percent);
                     percentText.Text = $"{Math.Round(percent)}{StringTable.GetString(548498696)}";
                     sizeText.Text = ContractsUtil.FormatSizeInBytes(transferred) + StringTable.GetString(548498688) + ContractsUtil.FormatSizeInBytes(total.Value);
