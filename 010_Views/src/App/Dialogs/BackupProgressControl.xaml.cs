@@ -208,10 +208,9 @@ namespace App.Dialogs
     {
       if (totalBytes.HasValue)
       {
-        // Integer division truncates before the conversion to double: 1,999 of 4,000 bytes gives
-        // 49, not 49.975. A total of zero is shown as complete, and bytesDone above about
-        // 92 petabytes overflows the multiply.
-        double percent = totalBytes.Value == 0 ? 100d : bytesDone * 100L / totalBytes.Value;
+        // Division is done in double: 1,999 of 4,000 bytes gives 49.975. A total of zero is shown
+        // as complete.
+        double percent = totalBytes.Value == 0 ? 100d : bytesDone * 100d / totalBytes.Value;
         this.PercentProgressBar.Value = percent;
         this.PercentText.Text = string.Format("{0}%", Math.Round(percent));
         this.PercentSizeText.Text = ContractsUtil.FormatSizeInBytes(bytesDone) + " / " + ContractsUtil.FormatSizeInBytes(totalBytes.Value);
