@@ -308,7 +308,7 @@ namespace Views
             else if (typifiedTextDate.Type == TypifiedTextDateType.Parameter)
             {
                 if (string.IsNullOrEmpty(erroneousValue))
-                    erroneousValue = "Column Name Value";
+                    erroneousValue = "Parameter Value";
                 
                 return cbxParameterValue.ValidateRequired(erroneousValue, onValid);
             }
