@@ -381,11 +381,17 @@ namespace Views
 
         public TypifiedText BuildTypifiedText()
         {
-            // This reads the type straight from the selector's numeric index, so the option order
-            // must match the TypifiedTextType numbering. With no text applied it returns null.
+            // This maps the selector's chosen label back to a type, so it works whichever options
+            // are shown. With no text applied it returns null.
             if (editedText == null)
                 return null;
-            editedText.Type = (TypifiedTextType) typeSelector.dje_qFJ7GCTLVNGM6AVM6TVSLTWR8U3_ejd;
+            string selectedLabel = typeSelector.mzt();
+            if (selectedLabel == ChoiceLabel)
+                editedText.Type = TypifiedTextType.Literal;
+            else if (selectedLabel == TextLabel)
+                editedText.Type = TypifiedTextType.ParameterName;
+            else if (selectedLabel == GetParameterLabel())
+                editedText.Type = TypifiedTextType.HeaderName;
             UpdateValue();
             return editedText;
         }
