@@ -1067,7 +1067,7 @@ namespace Views
 
         /// <summary>
         /// Collapses single-item groups into their parent, and a single-item root into the root
-        /// item. Unlike RemoveItem, it does not carry a group's negation over to the lifted item.
+        /// item. Like RemoveItem, it carries a group's negation over to the lifted item.
         /// </summary>
         private void NormalizeGroup(ConditionGroup grp)
         {
@@ -1078,6 +1078,10 @@ namespace Views
             {
                 ConditionTreeItem single = grp.Items[0];
                 grp.Remove(single);
+                if (grp.IsNegated)
+                {
+                    single.IsNegated = !single.IsNegated;
+                }
                 if (grp.ParentGroup != null)
                 {
                     ConditionGroup parent = grp.ParentGroup;
@@ -1102,6 +1106,10 @@ namespace Views
                     {
                         var singleItem = group.Items[0];
                         group.Remove(singleItem);
+                        if (group.IsNegated)
+                        {
+                            singleItem.IsNegated = !singleItem.IsNegated;
+                        }
                         grp.Remove(group);
                         // The lifted item is appended at the end of grp, not put back at the
                         // group's old position, so flattening can change sibling order.
