@@ -1140,6 +1140,10 @@ namespace App.Views
             {
                 ConditionTreeItem lastitem = group.Items[0];
                 group.Remove(lastitem);
+                if (group.IsNegated)
+                {
+                    lastitem.IsNegated = !lastitem.IsNegated;
+                }
                 if (((ConditionTreeItem)group).ParentGroup != null)
                 {
                     ConditionGroup parent = ((ConditionTreeItem)group).ParentGroup;
@@ -1164,6 +1168,10 @@ namespace App.Views
                     {
                         ConditionTreeItem lastitem = childgroup.Items[0];
                         childgroup.Remove(lastitem);
+                        if (childgroup.IsNegated)
+                        {
+                            lastitem.IsNegated = !lastitem.IsNegated;
+                        }
                         group.Remove(childgroup);
                         group.AddItem(lastitem);
                         normalized = true;
