@@ -394,8 +394,8 @@ namespace Views
 
         public bool AllowEmpty
         {
-            get { return numberBox.ShowButtons; }
-            set { numberBox.ShowButtons = value; }
+            get { return !numberBox.IsRequired; }
+            set { numberBox.IsRequired = !value; }
         }
 
         public string ParameterName
