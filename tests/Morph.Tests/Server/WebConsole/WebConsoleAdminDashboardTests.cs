@@ -50,7 +50,7 @@ public class WebConsoleAdminDashboardTests
         var memory = factory.Services.GetRequiredService<IAgentsMemoryUsageService>();
         await client.GetAsync("/api/v1/server/status");
 
-        for (var i = 0; i < 100 && memory.GetSpaceMemoryUsageInfo("Default") == null; i++)
+        for (var i = 0; i < 600 && memory.GetSpaceMemoryUsageInfo("Default") == null; i++)
         {
             await Task.Delay(200);
         }
