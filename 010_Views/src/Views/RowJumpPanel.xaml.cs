@@ -65,7 +65,7 @@ namespace Views
                     // last 0-based index. With 10 rows, an input of 11 gives 10 > 9 and shows the
                     // range "1 - " plus the quantity of 10 rows.
                     if (RowInput.Value.HasValue &&
-                        RowInput.Value.Value - 1 > _tableControl.RowCount - 1)
+                        (RowInput.Value.Value < 1 || RowInput.Value.Value - 1 > _tableControl.RowCount - 1))
                     {
                         RangeMessage.Text = "1 - " + Morph.CSContracts.Util.ContractsUtil.QuantityString(_tableControl.RowCount, "row");
                     }
