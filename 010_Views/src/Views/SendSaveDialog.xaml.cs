@@ -560,9 +560,10 @@ namespace Views
             WpfUtil.SetVisibility(SelectedSaveLocation() == ExecutionLevel.Clipboard, clipboardPanel);
             WpfUtil.SetVisibility(SelectedSaveLocation() == ExecutionLevel.Server, serverPanel);
             WpfUtil.SetVisibility(SelectedSaveLocation() == ExecutionLevel.RaiseIssue, raiseIssuePanel);
-            // Sandbox, Module, File and Clipboard always enable the action button. Otherwise it
-            // depends on the server connection reported by serverPanel.
-            WpfUtil.EnableControls(!HelperUtil.IsOneOf(SelectedSaveLocation(), ExecutionLevel.Server, ExecutionLevel.RaiseIssue) ||
+            // Server enables the action button only while serverPanel, which is set up for that
+            // location alone, reports a connection. RaiseIssue checks the connection itself when it
+            // submits, and the other locations always enable the button.
+            WpfUtil.EnableControls(SelectedSaveLocation() != ExecutionLevel.Server ||
                                    serverPanel.IsServerConnected(), actionButton);
         }
         /// <summary>
