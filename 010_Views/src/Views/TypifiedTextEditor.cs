@@ -299,7 +299,6 @@ namespace Views
             _DataField_DataSource = dataSource;
             if (_DataField_DataSource != null)
             {
-                this.Dispose();
                 if (aliveDataReaderDispatcher == null)
                 {
                     try
