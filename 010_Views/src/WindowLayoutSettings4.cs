@@ -69,8 +69,7 @@ internal sealed class WindowLayoutSettings4
 			GetLayout().Read(xElement);
 			SetIsMaximized(xElement.GetXElementBoolValue(ResourceStrings.ResolveString(548581856), GetIsMaximized()));
 			// The title is read from the child element that is saved below.
-			XElement titleElement = xElement.Element(ResourceStrings.ResolveString(548581884));
-			SetDefaultTitle(titleElement != null ? titleElement.Value : GetDefaultTitle());
+			SetDefaultTitle(xElement.GetXElementValue(ResourceStrings.ResolveString(548581884), GetDefaultTitle()));
 		}
 	}
 
