@@ -181,7 +181,7 @@ namespace Morph.DataServices.Expressions.Library.Evaluation.Functions
             if (_arg1 is Cell.Number n1)
             {
                 var monthOpt = Shared.ToOptionalInt(n1.Item);
-                if (monthOpt != null && monthOpt.Value >= 1 && monthOpt.Value <= 13)
+                if (monthOpt != null && monthOpt.Value >= 1 && monthOpt.Value <= 12)
                 {
                     var month = monthOpt.Value;
                     return Cell.NewText(localMonth(month));
