@@ -54,9 +54,6 @@ namespace morph_cmd
             {
                 Loggers.CloseAndFlush();
             }
-
-            // Not reached, since the try and catch blocks both return a value.
-            return 500;
         }
 
         static async Task<int> Run(CommonRunOptions options, ProgramConfiguration configuration)
