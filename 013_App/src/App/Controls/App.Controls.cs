@@ -62,11 +62,6 @@ internal sealed class AnimatedGifImage : Image
 			};
 			// Show the first frame at once, before any animation runs.
 			base.Source = _decoder.Frames[0];
-			// A visible control switches to the new animation at once so no old frame index outlives the new GIF.
-			if (base.IsVisible)
-			{
-				StartAnimation();
-			}
 		}
 	}
 
