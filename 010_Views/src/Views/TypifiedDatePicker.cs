@@ -59,7 +59,7 @@ namespace Views
         {
             var grid = new Grid();
 
-            WpfUtil.AddGridRows(grid,
+            WpfUtil.AddGridColumns(grid,
                 new GridLength(1, GridUnitType.Star),
                 GridLength.Auto);
 
@@ -84,7 +84,7 @@ namespace Views
                     OnTypeChanged(EventArgs.Empty);
                 }
             };
-            WpfUtil.AddToGrid(typeComboPicker, grid, 0, 1);
+            WpfUtil.AddToGrid(typeComboPicker, grid, 1, 0);
 
             datePicker = new DateValuePicker
             {
