@@ -19,7 +19,7 @@ void
 Accept() {
 if (
 this.IsMultiLine() == false &&
-string.IsNullOrWhiteSpace(
+string.IsNullOrEmpty(
 this.GetText())) {
 MessageService.ShowError(StringTable.Lookup(1419723319), null);
 this.InputBox.Focus();
