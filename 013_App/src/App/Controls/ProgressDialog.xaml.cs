@@ -57,7 +57,6 @@ internal sealed partial class ProgressDialog : Window
         {
             Close();
         }
-        timer.Stop();
     }
 
     public void StartTimer(int interval)
