@@ -309,16 +309,15 @@ namespace Views
 			base.OnPreviewKeyDown(e);
 		}
 
+		private void Window_Loaded(object sender, RoutedEventArgs e)
+		{
+			ShowStoredTopicWhenReady();
+		}
+
 		/// <summary>
 		/// Waits for the content view to report it is ready, because showing a topic before then
 		/// would hand content to a view that cannot display it yet.
 		/// </summary>
-		private async void Window_Loaded(object sender, RoutedEventArgs e)
-		{
-			await tutorialView.WaitUntilReadyAsync();
-			ShowTopic(GetTopic());
-		}
-
 		private async void ShowStoredTopicWhenReady()
 		{
 			await tutorialView.WaitUntilReadyAsync();
