@@ -39,8 +39,8 @@ namespace Views
         #region Public Methods
 
         /// <summary>
-        /// Both paths are needed; if either is empty the item template becomes empty and items fall
-        /// back to default display.
+        /// Both paths are needed; if either is empty no item template is set and items fall back to
+        /// default display.
         /// </summary>
         public void SetPaths(string textPropertyName, string iconPropertyName)
         {
