@@ -94,6 +94,8 @@ internal sealed class RadioButtonGroup : UserControl
                     AddItem(item);
                 }
             }
+
+            UpdateSelection(SelectedIndex);
         }
     }
 

@@ -111,6 +111,8 @@ namespace App.Controls
                         AddItem(item);
                     }
                 }
+
+                UpdateSelection(SelectedIndex);
             }
         }
         public string[] GetItems() => GetButtons().Select(GetButtonText).ToArray();
