@@ -456,12 +456,10 @@ namespace Workbench
 														? ModelObjectState.Collapsed
 														: ModelObjectState.Normal;
 
-				// Size and position come back from the model object, which maximising did not
-				// change. A collapsed panel is held at MinHeight.
+				// The State setter has set the height back (the model's for Normal, MinHeight for
+				// Collapsed). Width and position come back from the model object, which maximising
+				// did not change.
 				GetMovingControl().Width = GetMovingControl().ModelObject.Width;
-				GetMovingControl().Height = spObjOriginalIsCollapsedValue
-														? GetMovingControl().MinHeight
-														: GetMovingControl().ModelObject.Height;
 
 				Canvas.SetLeft(GetMovingControl(), GetMovingControl().ModelObject.Left);
 				Canvas.SetTop(GetMovingControl(), GetMovingControl().ModelObject.Top);
