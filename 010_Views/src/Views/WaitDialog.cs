@@ -44,8 +44,6 @@ namespace Views {
             } else {
                 Close();
             }
-
-            _showHideTimer.Stop();
         }
 
         public void StartAutoCloseTimer(int interval) {

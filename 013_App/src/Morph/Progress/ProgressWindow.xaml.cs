@@ -71,7 +71,6 @@ namespace Morph.Progress
                 ShowDialog();
             else
                 Close();
-            _timer.Stop();
         }
 
         /// <summary>
