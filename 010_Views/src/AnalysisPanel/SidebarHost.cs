@@ -84,11 +84,13 @@ namespace AnalysisPanel
 		}
 
 		/// <summary>
-		/// Subscribes to SelectionChanged on every call and never unsubscribes, so setting the same
-		/// work area twice makes each selection change refresh the sidebar twice.
+		/// Moves the SelectionChanged subscription from a previous work area to the new one, so each
+		/// selection change refreshes the sidebar once.
 		/// </summary>
 		public void SetWorkArea(WorkAreaControl workArea)
 		{
+			if (_mgr != null)
+				_mgr.SelectionChanged -= OnWorkAreaSelectionChanged;
 			_mgr = workArea;
 			_mgr.SelectionChanged += OnWorkAreaSelectionChanged;
 		}

@@ -77,13 +77,17 @@ internal sealed class SidebarHostControl : UserControl, IDisposable
 
 	public void SetWorkArea(WorkAreaControl b)
 	{
+		// The handler moves from a previous work area to the new one, so each selection change
+		// rebuilds the panel once.
+		if (workArea != null)
+			workArea.SelectionChanged -= OnWorkAreaSelectionChanged;
 		workArea = b;
-		// Every call adds another handler, so calling this twice makes each selection change
-		// rebuild the panel twice.
-		workArea.SelectionChanged += delegate
-		{
-			ShowForSelection();
-		};
+		workArea.SelectionChanged += OnWorkAreaSelectionChanged;
+	}
+
+	private void OnWorkAreaSelectionChanged(object sender, EventArgs e)
+	{
+		ShowForSelection();
 	}
 
 	/// <summary>
