@@ -641,6 +641,8 @@ internal sealed class SidebarHostControl : UserControl, IDisposable
 
 	public void Dispose()
 	{
+		if (workArea != null)
+			workArea.SelectionChanged -= OnWorkAreaSelectionChanged;
 		GetCurrentPanel()?.Dispose();
 	}
 
