@@ -266,9 +266,8 @@ namespace Editors
 
         public void CopyFilteredSelection()
         {
-            // FieldNames is assigned by reference, so from here on both queries share one list.
-            // Later edits to the working query's fields will show up in originalQuery too.
-            originalQuery.FieldNames = GetQuery().FieldNames;
+            // The original gets a copy of the edited query's field name list rather than sharing it.
+            originalQuery.FieldNames = GetQuery().FieldNames.Clone();
             // Only child objects that still have fields are kept, so related objects emptied
             // through deletion are not stored.
             originalQuery.Children = new SalesforceObjectCollection(GetQuery().Children.Where(e => !CollectionUtil.IsListNullOrEmpty(e.FieldNames)));
