@@ -88,14 +88,15 @@ namespace Views
                     else
                     {
                         FileInfo fileInfo = new FileInfo(path);
-                        if (!this.AreFileConditionsFulfilled(fileInfo))
+                        if (!this.AreFileConditionsFulfilled(fileInfo, toBeUploadedFiles.Count))
                         {
                             return;
                         }
                         UploadedFileInfo uploadedFileInfo = UploadedFileInfo.FromFileInfo(fileInfo);
-                        // Duplicates are found through UploadedFileInfo.Equals, and only against
-                        // files already in the list.
-                        if (this.GetUploadedFiles().Any(x => x.Equals(uploadedFileInfo)))
+                        // Duplicates are found through UploadedFileInfo.Equals, against files
+                        // already in the list and earlier files of the same batch.
+                        if (this.GetUploadedFiles().Any(x => x.Equals(uploadedFileInfo))
+                            || toBeUploadedFiles.Any(x => x.Equals(uploadedFileInfo)))
                         {
                             ActionImages.PlayExclamation(this);
                             ErrorReporter.ShowError("File already added: "+fileInfo.Name, Window.GetWindow(this));
@@ -118,14 +119,13 @@ namespace Views
         /// Shows an error and returns false at the first failing limit, checked in the order count,
         /// extension, size. With no parameter set, every file passes.
         /// </summary>
-        private bool AreFileConditionsFulfilled(FileInfo fileInfo)
+        private bool AreFileConditionsFulfilled(FileInfo fileInfo, int batchCount)
         {
             if (this.GetParameter() != null)
             {
-                // Counts the incoming file as already added, so with 3 files listed and
-                // MaxFileCount 3 a fourth is refused. Files earlier in the same batch are not
-                // counted, because they are not in the list yet.
-                if (this.GetUploadedFiles().Count + 1 > this.GetParameter().MaxFileCount)
+                // Counts the incoming file and the earlier files of the same batch as already
+                // added, so with 3 files listed and MaxFileCount 3 a fourth is refused.
+                if (this.GetUploadedFiles().Count + batchCount + 1 > this.GetParameter().MaxFileCount)
                 {
                     ActionImages.PlayExclamation(this);
                     ErrorReporter.ShowError($"There are already {this.GetParameter().MaxFileCount} file(s).", Window.GetWindow(this));
