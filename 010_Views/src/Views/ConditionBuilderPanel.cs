@@ -1732,6 +1732,12 @@ namespace Views
 				// remove old (only) child of parent
 				parent.Remove( onlyChild );
 
+				// a negated group passes its negation on to the child that replaces it
+				if( parent.IsNegated )
+				{
+					onlyChild.IsNegated = !onlyChild.IsNegated;
+				}
+
 				// remove parent
 				if( parent.ParentGroup != null )
 				{
@@ -1768,6 +1774,12 @@ namespace Views
 
 						// remove child of child
 						childGroup.Remove( orphan );
+
+						// the orphan keeps the negation of the group it leaves
+						if( childGroup.IsNegated )
+						{
+							orphan.IsNegated = !orphan.IsNegated;
+						}
 
 						// remove child from parent
 						parent.Remove( childGroup );
