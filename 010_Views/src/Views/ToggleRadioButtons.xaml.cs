@@ -192,9 +192,6 @@ namespace Views
         {
             SetItems(EnumUtil.GetEnumDescriptions<T>());
             SelectedIndex = Convert.ToInt32(value);
-            // Called explicitly because setting SelectedIndex to its current value raises no
-            // change callback, yet the buttons were just rebuilt.
-            ApplySelectedIndex(SelectedIndex);
         }
 
         #endregion
