@@ -96,7 +96,6 @@ internal sealed partial class SpaceFolderListView : UserControl
 
   public void StopLoading()
   {
-    LoadingOverlay.CancelPending();
     LoadingOverlay.Hide(true);
   }
 
