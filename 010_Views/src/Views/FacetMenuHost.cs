@@ -9,7 +9,7 @@ internal sealed class FacetMenuHost : ImageToggleButton
 	public FacetMenuHost()
 	{
 		// Assigning through the property hooks Closed on the first menu; setting a new menu later
-		// subscribes again without unhooking the old one.
+		// moves the hook from the old menu to the new one.
 		Menu = new ContextMenu();
 	}
 	private void OnMenuClosed(object sender, EventArgs e)
