@@ -109,8 +109,8 @@ namespace Views
             // No left border is drawn, so the line between the two parts is not doubled.
             this.arrowBorder.BorderThickness = new Thickness(0d, 1d, 1d, 1d);
 
-            // A menu is always present from construction on, and SetMenu hooks Closed so the
-            // normal look comes back when the menu shuts.
+            // A menu is present from construction on, until SetMenu clears it, and SetMenu hooks
+            // Closed so the normal look comes back when the menu shuts.
             this.SetMenu(new ContextMenu());
         }
 
