@@ -127,7 +127,6 @@ namespace App
             // An empty path keeps the previous decoder and animation.
             if (!string.IsNullOrEmpty(this.SourcePath))
             {
-                this.StopAnimation();
                 this.decoder = new GifBitmapDecoder(new Uri(ResourceStrings.Get(1453154283) + this.SourcePath), BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.Default);
                 // Duration works out to frames divided by segment count, in seconds; for example
                 // 25 frames with 10 segments gives 2 s plus 500 ms. A segment count of zero
@@ -141,10 +140,6 @@ namespace App
                     RepeatBehavior = RepeatBehavior.Forever
                 };
                 this.Source = this.decoder.Frames[0];
-                if (this.IsVisible)
-                {
-                    this.StartAnimation();
-                }
             }
         }
 
