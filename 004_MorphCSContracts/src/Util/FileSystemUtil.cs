@@ -291,7 +291,7 @@ namespace Morph.CSContracts.Util
                 {
                 }
 
-                await Task.Delay(DeleteAttemptDelayMilliseconds, cancellationToken);
+                await Task.Delay(DeleteAttemptDelayMilliseconds, cancellationToken).ConfigureAwait(false);
             }
         }
 

@@ -180,6 +180,10 @@ await fileBrowser.GetApiClient().DownloadFileAsync (fileBrowser.GetApiSession(),
 catch (OperationCanceledException)
 {
 System.Windows.Input.Mouse.OverrideCursor = null;
+// A cancel comes from OnClosing while the stream still holds the file, so the partial temp file is
+// deleted here, once the stream is closed.
+stream.Dispose ();
+if (GetImportMode() == ImportMode.QuickImport) FileSystemUtil.DeleteTempFileWithSeveralAttempts(targetPath, CancellationToken.None);
 return;
 }
 finally { if (stream != null) stream.Dispose (); }
