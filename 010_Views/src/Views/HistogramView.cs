@@ -102,7 +102,7 @@ namespace Views {
         public void CancelCalculations()
         {
             clMyCancelTokenSource?.Cancel();
-            cl_CancelCurrentLoading();
+            clCancelLoadingTokenSource?.Cancel();
         }
 
         public void Noop()
