@@ -164,11 +164,11 @@ namespace Editors
 					EmptyMessage.Text = StringTable.bgw(1647196860);
 				}
 				HideLoading();
+				Chart.ttf(histogram.Bins);
 				WpfUtil.SetVisibility(hasBins, new UIElement[] { Chart, BinCountText });
 				// Range controls need bins and stay hidden while Chart.ttu() is true.
 				WpfUtil.SetVisibility(hasBins && !Chart.ttu(), new UIElement[] { ModeSelector, RangeLabel, MinTextBox, MidLabel, MaxTextBox, RangePanel });
 				WpfUtil.SetVisibility(!hasBins, new UIElement[] { EmptyMessage });
-				Chart.ttf(histogram.Bins);
 				if (hasBins)
 				{
 					UpdateRangeText();

@@ -163,12 +163,12 @@ namespace Morph.FilterProfileColumn {
                 }
 
                 this.HideProgressIndicator();
+                // SetData is also called with an empty result, so any earlier plot is replaced.
+                this.ctlHistogram.SetData(hg.Bins);
                 WpfUtil.SetVisibility(shouldShow, this.ctlHistogram, this.tbBins);
                 WpfUtil.SetVisibility(shouldShow && !this.ctlHistogram.UseDefaultSettings, this.rsFilter, this.tbMin, this.txtMin, this.tbMax, this.txtMax, this.btnFilter);
                 WpfUtil.SetVisibility(!shouldShow, this.lblMessage);
 
-                // SetData is also called with an empty result, so any earlier plot is replaced.
-                this.ctlHistogram.SetData(hg.Bins);
                 if (shouldShow) {
                     this.ShowRange();
                     this.tbBins.Text = string.Format(Localizer.Localize("Num bins: {0}"), hg.Bins.Length);
