@@ -89,7 +89,10 @@ internal sealed partial class ServerLinkDialog2 : DialogWindowBase
          await ServerLinkManager.ReconnectAsync( reconnectCancellation.Token );
 
          Mouse.OverrideCursor = null;
-         DialogResult = true;
+         // A close during the reconnect ends it without an exception, so the result is set only
+         // while the dialog is still shown.
+         if( IsVisible )
+            DialogResult = true;
       }
       catch( OperationCanceledException )
       {
