@@ -390,8 +390,8 @@ internal abstract class AutoCompleteTextBox : TextBox
 
     /// <summary>
     /// Highlighting is stored in the grid's header and footer row counts. The header is set to -1,
-    /// and the footer holds the chosen column index, which is also the row the grid scrolls to. For
-    /// example, column 3 gives selected rows [3], footer 3, and a scroll to row 3.
+    /// and the footer holds the chosen column index, which is also the column the grid scrolls to. For
+    /// example, column 3 gives selected rows [3], footer 3, and a scroll to column 3.
     /// </summary>
     private void SetSearchCriteriaAndHighlightColumn (int columnIndex) {
         if (columnIndex is -1) {
@@ -403,7 +403,7 @@ internal abstract class AutoCompleteTextBox : TextBox
             GetColumnSource().SetSelectedRows([columnIndex]);
             GetColumnSource().SetHeaderRowCount(-1);
             GetColumnSource().SetFooterRowCount(GetColumnSource().GetSelectedRows().First());
-            GetColumnSource().ScrollToRow(GetColumnSource().GetFooterRowCount());
+            GetColumnSource().ScrollToColumn(GetColumnSource().GetFooterRowCount());
         }
 
         GetColumnSource().Refresh();
