@@ -44,9 +44,6 @@ namespace Views
             _InputFileDefinition = value;
         }
 
-        // File names of the definition as they were before a folder change cleared them.
-        List<string> _SavedFileNames = null;
-
         string _FilePath = string.Empty;
         public string GetSelectedValue()
         {
@@ -153,9 +150,7 @@ namespace Views
         void typifiedFolderPathControl_ValueChanged(object sender, EventArgs e)
         {
             // A different folder or path type invalidates files picked in the old folder, so the
-            // selection is cleared. The original names are kept so a cancelled dialog can put them back.
-            if (_SavedFileNames == null)
-                _SavedFileNames = GetInputDefinition().FileNames.ToList();
+            // selection is cleared.
             GetInputDefinition().FileNames.Clear();
             ShowVisibleMode();
         }
@@ -241,12 +236,15 @@ namespace Views
             if (inputFileDefinition != null)
                 subform.SetInputDefinition(inputFileDefinition);
 
+            // The dialog edits the file names in place (a folder change clears them, the folder
+            // panel ticks them), so they are kept here for a cancelled dialog to put back.
+            List<string> savedFileNames = inputFileDefinition?.FileNames.ToList();
             bool result = subform.ShowDialog().Value;
-            if (!result && subform._SavedFileNames != null)
+            if (!result && savedFileNames != null)
             {
-                subform.GetInputDefinition().FileNames.Clear();
-                foreach (string name in subform._SavedFileNames)
-                    subform.GetInputDefinition().FileNames.Add(name);
+                inputFileDefinition.FileNames.Clear();
+                foreach (string name in savedFileNames)
+                    inputFileDefinition.FileNames.Add(name);
             }
             return result;
         }
