@@ -204,9 +204,9 @@ namespace Morph.Controls
             // Add the inputted char at the caret if not a special symbol
             if (!needUpdateText)
             {
-                // Uses the length of the original Text, not the edited copy, to decide whether
-                // text follows the caret.
-                text = text.Substring(0, caretIndex) + e.Text + (caretIndex < this.Text.Length ? text.Substring(caretIndex) : string.Empty);
+                // Uses the length of the edited copy, from which the tail is taken, to decide
+                // whether text follows the caret.
+                text = text.Substring(0, caretIndex) + e.Text + (caretIndex < text.Length ? text.Substring(caretIndex) : string.Empty);
                 caretIndex++;
             }
 
