@@ -18,6 +18,8 @@ namespace Morph.Actions
 		private readonly BoardService _boardsHelper = new BoardService();
 		private readonly IssueService _issuesHelper = new IssueService();
 		private int _boardsLoadGeneration;
+		private int _issueTypesLoadGeneration;
+		private int _issueStatesLoadGeneration;
 
 		#endregion Private fields
 
@@ -319,6 +321,7 @@ namespace Morph.Actions
 		/// </summary>
 		private async void ShowIssueTypes()
 		{
+			int generation = ++_issueTypesLoadGeneration;
 			try
 			{
 				ctlIssueType.ActivatePicker();
@@ -337,8 +340,12 @@ namespace Morph.Actions
 			}
 			finally
 			{
-				ctlIssueType.DeactivatePicker();
-				SetAvailabilityOfControls();
+				// As in ShowBoards, only the latest load ends the picker's busy state.
+				if (generation == _issueTypesLoadGeneration)
+				{
+					ctlIssueType.DeactivatePicker();
+					SetAvailabilityOfControls();
+				}
 			}
 		}
 
@@ -347,6 +354,7 @@ namespace Morph.Actions
 		/// </summary>
 		private async void ShowIssueStates()
 		{
+			int generation = ++_issueStatesLoadGeneration;
 			try
 			{
 				ctlIssueState.ActivatePicker();
@@ -365,8 +373,12 @@ namespace Morph.Actions
 			}
 			finally
 			{
-				ctlIssueState.DeactivatePicker();
-				SetAvailabilityOfControls();
+				// As in ShowBoards, only the latest load ends the picker's busy state.
+				if (generation == _issueStatesLoadGeneration)
+				{
+					ctlIssueState.DeactivatePicker();
+					SetAvailabilityOfControls();
+				}
 			}
 		}
 
