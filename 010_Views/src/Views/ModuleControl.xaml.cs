@@ -538,11 +538,6 @@ internal sealed partial class ModuleControl : UserControl, IActionEditor
             catch (OperationCanceledException)
             {
             }
-            catch (ArgumentException ex)
-            {
-                HideLoading();
-                MessageDialogs.ShowError(ResourceStrings.ResolveString(548619559) + ex.Message, Window.GetWindow(this));
-            }
             catch (Exception ex)
             {
                 HideLoading();
