@@ -169,7 +169,7 @@ internal partial class ConnectToServerDialog : DialogWindowBase, INotifyProperty
             // On failure _externalProviders keeps its earlier value, which is null on the first
             // load, and no message is shown.
             Loggers.Network.Error(ex, nameof(FetchExternalProviders));
-            OnPropertyChanged(nameof(HasExternalProviders));
+            OnPropertyChanged(nameof(IsExternalAllowed));
 
         }
     }
