@@ -32,7 +32,6 @@ namespace Views
         {
             this.InitializeComponent();
             this.LoadModules();
-            this.UpdateListVisibility();
         }
         
         public Morph.FSContracts.IDataset GetDataset()
