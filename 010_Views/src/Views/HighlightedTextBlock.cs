@@ -29,7 +29,7 @@ namespace Views
             var text = this.Text;
             // clear the text.
             this.Text = string.Empty;
-            // The inlines are emptied so only the three runs below remain.
+            // The inlines are emptied so only the runs added below remain.
             this.Inlines.Clear();
             if (StartIndex == null || EndIndex == null)
             {
