@@ -28,8 +28,8 @@ namespace Views
         private MetaDataset metaDataset;
         public MappingRow()
         {
-            UpdateActionEnabled();
             ConfigureAsyncAction(ResourceLoader.GetImage("✒ Please enter the name of the Column"), "› &Column name:", new Func<String, Task<String>>(PickColumnTitleAsync));
+            UpdateActionEnabled();
         }
         public bool GetExcludeAttachments()
         {
