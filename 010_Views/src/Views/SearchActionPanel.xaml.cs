@@ -261,7 +261,8 @@ namespace Views
 
         /// <summary>
         /// Returns the cell after the active one in row-major order. On the last column of the last
-        /// row, the position wraps to the first cell of the table.
+        /// row, the position moves past the last row, so nothing is scanned and the search ends with
+        /// the prompt to continue from the start of the table.
         /// </summary>
         private void GetNextPosition(out int colPos, out int rowPos)
         {
@@ -280,16 +281,10 @@ namespace Views
                 colPos = colPos + 1;
             }
             // increase rowPos, start in next row
-            else if (rowPos < this.tableControl.RowCount - 1)
+            else if (rowPos <= this.tableControl.RowCount - 1)
             {
                 colPos = 0;
                 rowPos = rowPos + 1;
-            }
-            // wrap to the first cell of the table
-            else
-            {
-                colPos = 0;
-                rowPos = 0;
             }
         }
 
