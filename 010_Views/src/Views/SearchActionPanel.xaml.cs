@@ -307,10 +307,10 @@ namespace Views
 
         private bool? SearchText(string searchText, TextSearchMode textSearchMode, Dataset dataset, ref int fieldIndex, ref int rowIndex, CancellationToken token)
         {
-            // This starts at null, so if the scan range holds no cells (start row at or past
-            // dataset.Length) the method returns null and the caller shows no message, as it does
-            // for a cancelled search.
-            bool? found = null;
+            // This starts at false rather than null, so if the scan range holds no cells (start row
+            // at or past dataset.Length) the method returns false and the "no matches" prompt
+            // appears; only a cancelled search returns null.
+            bool? found = false;
             while (rowIndex < dataset.Length)
             {
                 while (fieldIndex < dataset.Fields.Length)
