@@ -61,7 +61,6 @@ namespace ActionViews
 		private void DisplayResults(List<CatalogSearchResult> captions)
 		{
 			this.resultsPanel.Children.Clear();
-			WpfUtil.SetVisibility(false, this.moreResultsNotice);
 
 			// Checks the stored list rather than the argument; both are the same list on every
 			// caller shown.
@@ -70,6 +69,7 @@ namespace ActionViews
 				var emptyMessage = ControlFactory.CreateHeaderTextBlock(ApplicationMessages.CatalogAllHitsEmpty, new Thickness(0, 10, 0, 10),
 					HorizontalAlignment.Stretch, VerticalAlignment.Center, true, false, false, null, null);
 				this.resultsPanel.Children.Add(emptyMessage);
+				WpfUtil.SetVisibility(false, this.moreResultsNotice);
 				return;
 			}
 
@@ -113,6 +113,7 @@ namespace ActionViews
 				var emptyMessage = ControlFactory.CreateHeaderTextBlock(ApplicationMessages.CatalogPaticularHitsEmpty, new Thickness(0, 10, 0, 10),
 					HorizontalAlignment.Stretch, VerticalAlignment.Center, true, false, false, null, null);
 				this.resultsPanel.Children.Add(emptyMessage);
+				WpfUtil.SetVisibility(false, this.moreResultsNotice);
 				return;
 			}
 
