@@ -99,14 +99,7 @@ namespace Views
         {
             if (editedText != null && typeSelector != null)
             {
-                // The selected label is mapped back to a type by string comparison, so the three
-                // labels must stay distinct; if two are equal, the earlier branch always wins.
-                if (typeSelector.mzt() == ChoiceLabel)
-                    editedText.Type = TypifiedTextType.Literal;
-                else if (typeSelector.mzt() == TextLabel)
-                    editedText.Type = TypifiedTextType.ParameterName;
-                else if (typeSelector.mzt() == GetParameterLabel())
-                    editedText.Type = TypifiedTextType.HeaderName;
+                ApplySelectedType();
                 // Each mode keeps its own cached value, so switching modes restores what was last
                 // entered in that mode instead of carrying over the previous mode's text.
                 if (editedText.Type == TypifiedTextType.ParameterName)
@@ -385,15 +378,21 @@ namespace Views
             // are shown. With no text applied it returns null.
             if (editedText == null)
                 return null;
-            string selectedLabel = typeSelector.mzt();
-            if (selectedLabel == ChoiceLabel)
-                editedText.Type = TypifiedTextType.Literal;
-            else if (selectedLabel == TextLabel)
-                editedText.Type = TypifiedTextType.ParameterName;
-            else if (selectedLabel == GetParameterLabel())
-                editedText.Type = TypifiedTextType.HeaderName;
+            ApplySelectedType();
             UpdateValue();
             return editedText;
+        }
+
+        private void ApplySelectedType()
+        {
+            // The selected label is mapped back to a type by string comparison, so the three
+            // labels must stay distinct; if two are equal, the earlier branch always wins.
+            if (typeSelector.mzt() == ChoiceLabel)
+                editedText.Type = TypifiedTextType.Literal;
+            else if (typeSelector.mzt() == TextLabel)
+                editedText.Type = TypifiedTextType.ParameterName;
+            else if (typeSelector.mzt() == GetParameterLabel())
+                editedText.Type = TypifiedTextType.HeaderName;
         }
 
         public void ApplyTypifiedText(TypifiedText text)
