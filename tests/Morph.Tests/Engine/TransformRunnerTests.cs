@@ -7,7 +7,7 @@ using static Morph.Tests.Engine.DispatchedRunnerTests;
 
 namespace Morph.Tests.Engine;
 
-// Transform steps brought back into the engine's dispatch (issue 53), each run through the dispatch step on a small
+// Transform steps brought back into the engine's dispatch, each run through the dispatch step on a small
 // input table.
 public class TransformRunnerTests
 {

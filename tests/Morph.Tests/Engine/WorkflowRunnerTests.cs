@@ -9,7 +9,7 @@ using static Morph.Tests.Engine.DispatchedRunnerTests;
 
 namespace Morph.Tests.Engine;
 
-// Workflow steps brought back into the engine's dispatch (issue 53), each run through the dispatch step.
+// Workflow steps brought back into the engine's dispatch, each run through the dispatch step.
 public class WorkflowRunnerTests
 {
     // System information gives one row with a column per chosen item, in the runner's order; off a server the
