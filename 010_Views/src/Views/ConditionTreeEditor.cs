@@ -465,7 +465,7 @@ namespace Views {
 				}
 				catch (Exception ex)
 				{
-					DialogService.yc(ex.Message, null);
+					DialogService.ShowError(ex.Message, null);
 				}
 			}
 		}
@@ -735,7 +735,7 @@ namespace Views {
 				}
 				catch (Exception ex)
 				{
-					DialogService.yc(ex.Message, null);
+					DialogService.ShowError(ex.Message, null);
 				}
 			}
 		}
@@ -848,7 +848,7 @@ namespace Views {
 				}
 				catch (Exception ex)
 				{
-					DialogService.yc(ex.Message, null);
+					DialogService.ShowError(ex.Message, null);
 				}
 			}
 		}
@@ -965,7 +965,7 @@ namespace Views {
 			catch (Exception ex)
 			{
 				ActionLogger.abf(ex, StringTable.fsk(-891083990));
-				DialogService.yc(StringTable.fsk(-891083977) + ex.Message, null);
+				DialogService.ShowError(StringTable.fsk(-891083977) + ex.Message, null);
 			}
 		}
 
@@ -1009,7 +1009,7 @@ namespace Views {
 			catch (Exception ex)
 			{
 				ActionLogger.abf(ex, StringTable.fsk(-891083810));
-				DialogService.yc(StringTable.fsk(-891083868) + ex.Message, null);
+				DialogService.ShowError(StringTable.fsk(-891083868) + ex.Message, null);
 			}
 		}
 

@@ -189,7 +189,7 @@ namespace Views
             catch (Exception e)
             {
                 // The message leaves the opening parenthesis unclosed.
-                DialogService.yc("Error opening connection repository (" + e.Message, this);
+                DialogService.ShowError("Error opening connection repository (" + e.Message, this);
             }
         }
 
@@ -225,7 +225,7 @@ namespace Views
             }
             catch (Exception e)
             {
-                DialogService.yc("Error getting database connection password (" + e.Message, this);
+                DialogService.ShowError("Error getting database connection password (" + e.Message, this);
                 return;
             }
 
@@ -241,7 +241,7 @@ namespace Views
                 }
                 catch (Exception e)
                 {
-                    DialogService.yc("Error setting connection password (" + e.Message, this);
+                    DialogService.ShowError("Error setting connection password (" + e.Message, this);
                 }
             }
         }
@@ -255,7 +255,7 @@ namespace Views
             }
             catch (Exception e)
             {
-                DialogService.yc("Error getting data connector collection (" + e.Message, this);
+                DialogService.ShowError("Error getting data connector collection (" + e.Message, this);
                 // Null signals failure to callers after the error has already been shown.
                 return null;
             }

@@ -12,17 +12,9 @@ namespace Views
         /// Shows the error message in a message box, owned by the window that holds <paramref name="owner"/>
         /// (none when it is null).
         /// </summary>
-        public static void yc(string message, DependencyObject owner)
-        {
-            MessageBoxUtil.ErrorMessageBox(message, null, owner == null ? null : Window.GetWindow(owner));
-        }
-
-        /// <summary>
-        /// <see cref="yc" /> under the name most views call it by.
-        /// </summary>
         public static void ShowError(string message, DependencyObject owner)
         {
-            yc(message, owner);
+            MessageBoxUtil.ErrorMessageBox(message, null, owner == null ? null : Window.GetWindow(owner));
         }
 
         /// <summary>

@@ -408,7 +408,7 @@ namespace Views
                 onInvalid();
             }
             this.Focus();
-            DialogService.yc(message, null);
+            DialogService.ShowError(message, null);
             return false;
         }
 

@@ -347,7 +347,7 @@ namespace Views
             if (sqlExpression != null && (this.GetCurrentExpression() == null || this.GetCurrentExpression() != sqlExpression))
             {
                 NameTextBox.Focus();
-                DialogService.yc(StringTable.fsk(-891147353), this);
+                DialogService.ShowError(StringTable.fsk(-891147353), this);
                 return false;
             }
             return true;
