@@ -33,8 +33,7 @@ internal sealed class ChartCategoryDropPanel : ObjectWrapPanel {
             if (string.IsNullOrWhiteSpace(series0.ColumnName))
                 return System.Windows.DragDropEffects.None;
             // Holding Ctrl copies the series; without it the series is moved.
-            var result0 = ((System.Windows.Input.Keyboard.Modifiers & System.Windows.Input.ModifierKeys.Control) == System.Windows.Input.ModifierKeys.Control ? System.Windows.DragDropEffects.Copy : System.Windows.DragDropEffects.Move);
-            return result0;
+            return ((System.Windows.Input.Keyboard.Modifiers & System.Windows.Input.ModifierKeys.Control) == System.Windows.Input.ModifierKeys.Control ? System.Windows.DragDropEffects.Copy : System.Windows.DragDropEffects.Move);
         }
         if ((dragItem is System.Collections.Generic.List<Morph.Controls.DataGrid.DataGridColumn>)) {
             var dataGridColumns0 = dragItem as System.Collections.Generic.List<Morph.Controls.DataGrid.DataGridColumn>;

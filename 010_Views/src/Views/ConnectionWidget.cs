@@ -119,8 +119,7 @@ sealed partial class ConnectionWidget : UserControl
 
             if (datasetName != null)
             {
-                var dataResult = await _loader.LoadDataflowsAsync(_dataConnector, datasetName);
-                return dataResult;
+                return await _loader.LoadDataflowsAsync(_dataConnector, datasetName);
             }
         }
 

@@ -249,8 +249,7 @@ namespace Views
 				return null;
 			}
 
-			var d			= await _loader.LoadDatasetsAsync(PowerBiConnector, url, GetDatasetCaption());
-			return d;
+			return await _loader.LoadDatasetsAsync(PowerBiConnector, url, GetDatasetCaption());
 		}
 
 		public void

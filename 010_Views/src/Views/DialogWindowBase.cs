@@ -177,8 +177,7 @@ internal class DialogWindowBase : System.Windows.Window
 
     protected System.String LocalizeText(System.String text)
     {
-        var localized = Morph.CSContracts.Localization.Localizer.Localize(this, text);
-        return localized;
+        return Morph.CSContracts.Localization.Localizer.Localize(this, text);
     }
 
     protected static void ReportError(System.Exception exception, System.String message)

@@ -97,8 +97,7 @@ internal sealed partial class DownloadFileEditor : PropertyEditorBase2
     {
         // The radio button index is cast directly to the enum, so the option order in the box must
         // match the enum's numeric values.
-        var value = (FileExistsOption)existsOptionBox.SelectedIndex;
-        return value;
+        return (FileExistsOption)existsOptionBox.SelectedIndex;
     }
 
     void SetExistsOption(FileExistsOption value)

@@ -20,8 +20,7 @@ namespace Views
             {
                 // The two false arguments are passed unchanged to ShowFileDialog, and its returned
                 // text becomes the picked location.
-                string text = ShowFileDialog(fileLocation, false, false);
-                return text;
+                return ShowFileDialog(fileLocation, false, false);
             });
         }
 
@@ -77,8 +76,7 @@ namespace Views
 
         private CSContracts.TypifiedText GetRemoteFolderPath()
         {
-            CSContracts.TypifiedText r = DropboxConnector.TypifiedText;
-            return r;
+            return DropboxConnector.TypifiedText;
         }
 
         private void SetRemoteFolderPath(CSContracts.TypifiedText value)
@@ -98,8 +96,7 @@ namespace Views
 
         private bool GetIncludeSubfolders()
         {
-            bool r = (IncludeSubfoldersCheckBox.IsChecked.Value);
-            return r;
+            return (IncludeSubfoldersCheckBox.IsChecked.Value);
         }
 
         private void SetIncludeSubfolders(bool value)

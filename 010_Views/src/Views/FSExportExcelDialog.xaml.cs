@@ -26,8 +26,7 @@ namespace Views
 
         public CatalogItem GetCatalogItem()
         {
-            var r = _CatalogItem;
-            return r;
+            return _CatalogItem;
         }
 
         public void SetCatalogItem(CatalogItem value)
@@ -37,8 +36,7 @@ namespace Views
 
         public ComputationItem GetComputationItem()
         {
-            var r = _ComputationItem;
-            return r;
+            return _ComputationItem;
         }
 
         public void SetComputation(ComputationItem value)
@@ -48,8 +46,7 @@ namespace Views
 
         private string GetSavePath()
         {
-            var r = ExportExcelLocationDropBoxFile.GetPathText();
-            return r;
+            return ExportExcelLocationDropBoxFile.GetPathText();
         }
 
         private void SetSavePath(string value)

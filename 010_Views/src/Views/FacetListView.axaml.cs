@@ -120,8 +120,7 @@ internal sealed class FacetListView : UserControl, System.Windows.Markup.ICompon
         if (GetFacetView()?.IsInvalid != false)
             return false;
         var fac = GetFacetView().FetchState();
-        var aps = fac.Changed;
-        return aps;
+        return fac.Changed;
     }
 
     /// <summary>

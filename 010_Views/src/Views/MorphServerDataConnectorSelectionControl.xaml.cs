@@ -308,8 +308,7 @@ internal sealed partial class ServerLinkSettingsControl : UserControl
             var useDataConnectorChecked = dataConnectorRadio.IsChecked.GetValueOrDefault();
             if (useDataConnectorChecked)
             {
-                var proj = dataConnectorComboBox.GetDataConnector<MorphServerDataConnector>();
-                return proj;
+                return dataConnectorComboBox.GetDataConnector<MorphServerDataConnector>();
             }
             else
                 return null;

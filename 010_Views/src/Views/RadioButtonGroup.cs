@@ -369,8 +369,7 @@ internal sealed class RadioButtonGroup : UserControl
         }
         else
         {
-            int index = GetButtons().IndexOf(selected);
-            return index;
+            return GetButtons().IndexOf(selected);
         }
     }
 

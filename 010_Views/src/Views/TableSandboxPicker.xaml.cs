@@ -230,8 +230,7 @@ namespace Views
         {
             // Both the empty option and the custom-name option create a new sandbox; only
             // useTableRadio sends to an existing table.
-            var result = emptyRadio.IsChecked.Value || customNameRadio.IsChecked.Value;
-            return result;
+            return emptyRadio.IsChecked.Value || customNameRadio.IsChecked.Value;
         }
         public bool IsCustomNameSelected()
         {
