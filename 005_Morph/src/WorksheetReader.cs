@@ -106,7 +106,7 @@ internal sealed class WorksheetReader : WorksheetReaderBase, IDisposable
     /// </summary>
     public static WorksheetReader Open(SourceToken source, byte[] data, SharedStringsTable sharedStringsTable)
     {
-        List<BiffRecord> records = RecordReader2.ReadRecords(source, data);
+        List<BiffRecord> records = BiffRecordReader.ReadRecords(source, data);
         return new WorksheetReader(source, records, sharedStringsTable);
     }
 

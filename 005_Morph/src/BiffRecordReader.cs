@@ -4,7 +4,7 @@ using System.IO;
 /// <summary>
 /// Reads the binary records of a sheet stream.
 /// </summary>
-internal sealed class RecordReader2
+internal sealed class BiffRecordReader
 {
 	public static List<BiffRecord> ReadRecords(SourceToken token, byte[] data)
 	{
