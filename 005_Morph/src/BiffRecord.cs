@@ -151,7 +151,7 @@ internal class BiffRecord
             case 517:
                 return new VariableFormat(record);
             case 516:
-                return new HeaderRecord2(record);
+                return new LabelRecord(record);
             case 253:
                 return new PageHeaderReader(record);
             case 515:

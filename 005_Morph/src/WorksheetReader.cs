@@ -339,7 +339,7 @@ internal sealed class WorksheetReader : WorksheetReaderBase, IDisposable
 
                             break;
                         case 516:
-                            var label = rowRecord as HeaderRecord2;
+                            var label = rowRecord as LabelRecord;
                             column.Add(label.Label);
                             break;
                         case 253:

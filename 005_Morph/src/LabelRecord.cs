@@ -1,14 +1,14 @@
 #pragma warning disable CS0162, CS0219, CS0414, CS1998
-internal sealed class HeaderRecord2 : ExtendedRecord
+internal sealed class LabelRecord : ExtendedRecord
 {
     /// <summary>
     /// Wraps an existing raw record; the parameterless form builds a new record of type 516.
     /// </summary>
-    public HeaderRecord2(BiffRecord record) : base(record)
+    public LabelRecord(BiffRecord record) : base(record)
     {
         return;
     }
-    public HeaderRecord2()
+    public LabelRecord()
     {
         SetTypeCode(516);
         return;
