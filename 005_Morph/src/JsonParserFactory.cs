@@ -35,7 +35,7 @@ internal static class JsonParserFactory {
 			{
 				return new JsonFlattener();
 			}
-			return new JsonFlattener2(
+			return new SelectedPathsJsonFlattener(
 				selectedChildPaths);
 		}
 		if (loadAllPaths)

@@ -10,11 +10,11 @@ using Newtonsoft.Json.Linq;
 /// the objects above it, but only the selected paths become columns. A selected path that a node
 /// lacks (or where a scalar stands in for its subtree) gets a null entry.
 /// </summary>
-internal sealed class JsonFlattener2 : JsonParserBase {
+internal sealed class SelectedPathsJsonFlattener : JsonParserBase {
 	private readonly PathIndex pathIndex;
 
 	/// <param name="selectedChildPaths">Child paths to be imported; PathIndex throws when it is null or empty.</param>
-	public JsonFlattener2(List<string>? selectedChildPaths) {
+	public SelectedPathsJsonFlattener(List<string>? selectedChildPaths) {
 		pathIndex = new PathIndex(selectedChildPaths);
 	}
 
