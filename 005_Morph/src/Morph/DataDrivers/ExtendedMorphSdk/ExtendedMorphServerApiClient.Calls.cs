@@ -74,17 +74,17 @@ namespace Morph.DataDrivers.ExtendedMorphSdk
 			Call(session, (s, t) => restAdapter.ChangeSharedConnectorWritePassword(s, spaceName, protectionOtpToken, SharedConnectorMapper.ToChangeWritePasswordRequestDto(request), t), _ => 1, cancellationToken);
 
 		public Task<FSharpResult<SharedConnectorsGetListV6Response, Exception>> SharedConnectorsGetListV6Async(ApiSession session, string spaceName, CancellationToken cancellationToken) =>
-			Call(session, (s, t) => restAdapter.GetSharedConnectorsV6(s, spaceName, protectionOtpToken, t), SharedConnectorMapper2.ToResponseModel, cancellationToken);
+			Call(session, (s, t) => restAdapter.GetSharedConnectorsV6(s, spaceName, protectionOtpToken, t), SharedConnectorV6Mapper.ToResponseModel, cancellationToken);
 
 		public Task<FSharpResult<SharedConnectorV6, Exception>> SharedConnectorUpdateV6Async(ApiSession session, string spaceName, Guid recordId, SharedConnectorUpdateRequestV6 request, CancellationToken cancellationToken) =>
-			Call(session, (s, t) => restAdapter.UpdateSharedConnectorV6(s, spaceName, protectionOtpToken, recordId, SharedConnectorMapper2.ToUpdateRequestDto(request), t), SharedConnectorMapper2.ToConnectorModel, cancellationToken);
+			Call(session, (s, t) => restAdapter.UpdateSharedConnectorV6(s, spaceName, protectionOtpToken, recordId, SharedConnectorV6Mapper.ToUpdateRequestDto(request), t), SharedConnectorV6Mapper.ToConnectorModel, cancellationToken);
 
 		public Task<FSharpResult<SharedConnectorV6, Exception>> SharedConnectorCreateV6Async(ApiSession session, string spaceName, SharedConnectorCreateRequestV6 request, CancellationToken cancellationToken) =>
-			Call(session, (s, t) => restAdapter.CreateSharedConnectorV6(s, spaceName, protectionOtpToken, SharedConnectorMapper2.ToCreateRequestDto(request), t), SharedConnectorMapper2.ToConnectorModel, cancellationToken);
+			Call(session, (s, t) => restAdapter.CreateSharedConnectorV6(s, spaceName, protectionOtpToken, SharedConnectorV6Mapper.ToCreateRequestDto(request), t), SharedConnectorV6Mapper.ToConnectorModel, cancellationToken);
 
 		/// <summary>The server answers with no content; success carries 1, the one record deleted.</summary>
 		public Task<FSharpResult<int, Exception>> SharedConnectorDeleteV6Async(ApiSession session, string spaceName, Guid recordId, SharedConnectorDeleteRequestV6 request, CancellationToken cancellationToken) =>
-			Call(session, (s, t) => restAdapter.DeleteSharedConnectorV6(s, spaceName, protectionOtpToken, recordId, SharedConnectorMapper2.ToDeleteRequestDto(request), t), _ => 1, cancellationToken);
+			Call(session, (s, t) => restAdapter.DeleteSharedConnectorV6(s, spaceName, protectionOtpToken, recordId, SharedConnectorV6Mapper.ToDeleteRequestDto(request), t), _ => 1, cancellationToken);
 
 		// Mutable states
 

@@ -6,7 +6,7 @@ using Morph.DataDrivers.ExtendedMorphSdk.Model;
 /// <summary>
 /// Maps V6 DTOs to SDK models with minimal derived fields.
 /// </summary>
-internal static class SharedConnectorMapper2
+internal static class SharedConnectorV6Mapper
 {
     /// <summary>
     /// Maps list response.
