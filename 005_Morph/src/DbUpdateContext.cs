@@ -264,7 +264,7 @@ internal sealed class DbUpdateContext
       {
         ParameterBase pb = pc.GetEvaluatedByName(matchingColumn.ColumnNameOrValue.Value);
         // The parameter is validated against the column type before its literal is built.
-        ColumnValidator2.ValidateParameter(pb, cl.DataType, true, true);
+        DbColumnValueValidator.ValidateParameter(pb, cl.DataType, true, true);
         literal = LiteralsGenerator.ParameterToLiteral(dialect, pb, cl.DataType);
       }
       else
@@ -363,7 +363,7 @@ internal sealed class DbUpdateContext
     DbColumnType[] colTypes = Array.ConvertAll(dbColumnMaps, m => m.DbColumnType);
 
     // Call common check method.
-    ColumnValidator2.ValidateFields(fields, colTypes, true, true, ct);
+    DbColumnValueValidator.ValidateFields(fields, colTypes, true, true, ct);
 
   }
 

@@ -91,7 +91,7 @@ namespace Morph.DataDrivers.Database
                 bool canUseNullKeyValues = true;
                 // Null key values are accepted here; whether they match in the database depends on
                 // the dialect's IsNullAllowedInMatching.
-                ColumnValidator2.ValidateDataset(keys, dbDataTypes, isNullableInMatching, canUseNullKeyValues, cancellationToken);
+                DbColumnValueValidator.ValidateDataset(keys, dbDataTypes, isNullableInMatching, canUseNullKeyValues, cancellationToken);
             }
 
             // All batches run in one transaction, so a failure in any batch rolls back every
@@ -141,7 +141,7 @@ namespace Morph.DataDrivers.Database
                 bool isNullAllowedInMatching = SqlDialect.IsNullAllowedInMatching;
                 bool isMergeTypesSupported = SqlDialect.IsExtendedDbColumnTypeSupported(DbColumnTypeExtended.MERGE);
                 // Null keys are allowed only where the dialect supports the Merge column type.
-                ColumnValidator2.ValidateDataset(keys, dbDataTypes, isNullAllowedInMatching, isMergeTypesSupported, cancellationToken);
+                DbColumnValueValidator.ValidateDataset(keys, dbDataTypes, isNullAllowedInMatching, isMergeTypesSupported, cancellationToken);
             }
 
             DbTable tempTable;

@@ -61,7 +61,7 @@ namespace Morph.DataDrivers.Database {
 			bool supportsJson = dialect.IsExtendedDbColumnTypeSupported(DbColumnTypeExtended.JSON);
 			// The key values are validated against the database column types before any SQL is
 			// built. Whether null keys are accepted depends on the dialect.
-			ColumnValidator2.ValidateDataset(mapData.Keys, colTypes, dialect.IsNullAllowedInMatching, supportsJson, cancellationToken);
+			DbColumnValueValidator.ValidateDataset(mapData.Keys, colTypes, dialect.IsNullAllowedInMatching, supportsJson, cancellationToken);
 			
 			// Calculate batch size for the SQL dialect
 			var batchSize = DatabaseUtil.CalculateBatchSize(dialect, mapData.MatchingColumns.Length);

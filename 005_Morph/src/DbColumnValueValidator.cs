@@ -11,7 +11,7 @@ using Morph.FSContracts;
 /// Checks dataset cells against target database column types before writing, throwing on the first
 /// invalid value.
 /// </summary>
-internal static class ColumnValidator2
+internal static class DbColumnValueValidator
 {
 	/// <summary>
 	/// Text and String columns reject values longer than 255 characters.
