@@ -73,7 +73,7 @@ public partial class WorksheetRangeReader
   /// </summary>
   private CellRange2 Scan(CancellationToken cancellationToken)
   {
-    var state = new ReadState2()
+    var state = new ScanState()
     {
       owner = this,
       minColumn = -1,
@@ -314,7 +314,7 @@ public partial class WorksheetRangeReader
     return typeValue.SequenceEqual("inlineStr".AsSpan()) ? CellKind.FormulaString : CellKind.Number2;
   }
 
-  private void ScanCell(ref ReadState2 state)
+  private void ScanCell(ref ScanState state)
   {
     string reference = reader.GetAttribute("r");
     state.column = GetColumnNumber(reference.AsSpan(), state.row, state.column);
@@ -621,7 +621,7 @@ public partial class WorksheetRangeReader
   }
 
   [StructLayout(LayoutKind.Auto)]
-  private struct ReadState2
+  private struct ScanState
   {
     public WorksheetRangeReader owner;
     public int column;
