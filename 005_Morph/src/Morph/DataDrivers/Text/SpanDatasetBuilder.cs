@@ -35,7 +35,7 @@ public class SpanDatasetBuilder :
     uint distributionIdx = 0;
 
     /// <summary>One writer per output column.</summary>
-    private ColumnWriter2[] Columns;
+    private ColumnBlockWriter[] Columns;
 
     /// <summary>The $errors column, or null when parsing errors are not shown.</summary>
     ProtoColumn errorsColumn;
@@ -87,13 +87,13 @@ public class SpanDatasetBuilder :
 
         this.SharedSpanBuilder = new BlockPool(spanSize);
 
-        this.Columns = new ColumnWriter2[names.Length];
+        this.Columns = new ColumnBlockWriter[names.Length];
 
         bool quickInt = settings.NumericValuesTreatment == NumericValuesTreatmentOption.MakeDataTypeNumericWhenPossible;
 
         for (int i=0; i < Columns.Length; i++)
         {
-            this.Columns[i] = new ColumnWriter2(this.SharedSpanBuilder, names[i], OnStreamPostAppend, quickInt);
+            this.Columns[i] = new ColumnBlockWriter(this.SharedSpanBuilder, names[i], OnStreamPostAppend, quickInt);
         }
     }
 
@@ -278,7 +278,7 @@ public class SpanDatasetBuilder :
         }
     }
 
-    private void OnStreamPostAppend(ColumnWriter2 col, bool isFirst, int futureChunkCount)
+    private void OnStreamPostAppend(ColumnBlockWriter col, bool isFirst, int futureChunkCount)
     {
         // if this is going to be a large column, extend the column capacity right away.
         if(isFirst)
@@ -361,7 +361,7 @@ public class SpanDatasetBuilder :
         else if (numberOfColumnsToAdd == 0)
             return;
 
-        var capture = new ColumnWriter2[this.Columns.Length + numberOfColumnsToAdd];
+        var capture = new ColumnBlockWriter[this.Columns.Length + numberOfColumnsToAdd];
 
         int lenOld = this.Columns.Length;
         Array.Copy(sourceArray: this.Columns, sourceIndex: 0,
@@ -378,7 +378,7 @@ public class SpanDatasetBuilder :
 
             // new columns start after the lines already processed
             proto.Offset(ProcessedLinesCount);
-            capture[lenOld + i] = new ColumnWriter2(SharedSpanBuilder, proto, OnStreamPostAppend, quickInt);
+            capture[lenOld + i] = new ColumnBlockWriter(SharedSpanBuilder, proto, OnStreamPostAppend, quickInt);
         }
 
         this.Columns = capture;
@@ -493,10 +493,10 @@ public class SpanDatasetBuilder :
     }
 
     /// <summary>Accumulates the values of one column into blocks and queues the filled blocks for the workers.</summary>
-    private sealed class ColumnWriter2
+    private sealed class ColumnBlockWriter
     {
         private LockCell mutex;
-        Action<ColumnWriter2, bool, int> afterWrittenCallback;
+        Action<ColumnBlockWriter, bool, int> afterWrittenCallback;
         BlockPool sharedSpanBuilder;
         TextBlock currentSegment;
 
@@ -509,8 +509,8 @@ public class SpanDatasetBuilder :
 
         public ConcurrentQueue<TextBlock> readyBlocks = new ConcurrentQueue<TextBlock>();
 
-        public ColumnWriter2(BlockPool recycler, ProtoColumn column,
-            Action<ColumnWriter2, bool, int> afterWrittenCallback,
+        public ColumnBlockWriter(BlockPool recycler, ProtoColumn column,
+            Action<ColumnBlockWriter, bool, int> afterWrittenCallback,
             bool alwaysMakeQuickInt)
         {
             this.Data = column;
