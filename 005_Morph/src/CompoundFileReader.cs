@@ -313,8 +313,7 @@ internal sealed class CompoundFileReader : IDisposable
         var offset = GetBBOffsetFromSigOffset(blockNum);
         DataReader.BaseStream.Position = offset;
         // jump to the offset and get the array
-        var dataArray = DataReader.ReadBytes(GetSectorSize());
-        return dataArray;
+        return DataReader.ReadBytes(GetSectorSize());
     }
 
     /// <summary>
@@ -326,8 +325,7 @@ internal sealed class CompoundFileReader : IDisposable
         var offset = GetSBOffsetFromSigOffset(blockNum);
         dataStream.Seek(offset, SeekOrigin.Begin);
         // jump to the offset and get the array
-        var dataArray = DataDriversUtil.ReadStreamBytes(dataStream, GetMiniSectorSize());
-        return dataArray;
+        return DataDriversUtil.ReadStreamBytes(dataStream, GetMiniSectorSize());
     }
 
     private byte[] GetDataFromBBChainBlock(int blockNum)

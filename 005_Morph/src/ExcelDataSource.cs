@@ -38,8 +38,7 @@ internal sealed class ExcelDataSource : WorkbookReaderBase
 
         var pkg = new ZipDocumentStore(filePath);
         var catalog = ModelReader.ReadModel(pkg, cancellationToken);
-        var result = new ExcelDataSource(pkg, catalog);
-        return result;
+        return new ExcelDataSource(pkg, catalog);
     }
 
     /// <summary>

@@ -2581,8 +2581,7 @@ internal sealed class ExtendedApiEndpoints
 		var headers = ApiSessionExtensions.BuildHeaders(session, protectionOtpToken);
 		var query = new NameValueCollection();
 
-		var result = await restClient.PostAsync<CreateIssueRequestDto, IssueDto>(url, issue, query, headers, ct);
-		return result;
+		return await restClient.PostAsync<CreateIssueRequestDto, IssueDto>(url, issue, query, headers, ct);
 	}
 
 	/// <summary> Update an existing issue </summary>

@@ -343,8 +343,7 @@ internal static class RestApiHelpers
             // Zero matches give null. Two or more throw, and no match is chosen.
             if (flows.Count > 1)
                 throw new SystemFailureException("Multiple flows were found by the flow name '" + flowName + "'.");
-            var flow = flows[0];
-            return flow;
+            return flows[0];
         }
         else
         {
@@ -355,8 +354,7 @@ internal static class RestApiHelpers
                 return null;
             if (flows.Count > 1)
                 throw new SystemFailureException("Multiple flows were found by the flow name '" + flowName + "'.");
-            var flow = flows[0];
-            return flow;
+            return flows[0];
         }
     }
 

@@ -116,8 +116,7 @@ internal sealed class SheetsWriter : IDisposable
     {
         var req = this._sheetsService.Spreadsheets.Get(spreadsheetId);
         req.IncludeGridData = includeGridData;
-        var response = await this.SendRequestAsync(req, cancellationToken);
-        return response;
+        return await this.SendRequestAsync(req, cancellationToken);
     }
 
     public async Task<ValueRange> GetValuesAsync(string spreadsheetId, string range, CancellationToken cancellationToken)

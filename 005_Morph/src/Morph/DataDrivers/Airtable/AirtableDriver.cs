@@ -326,8 +326,7 @@ namespace Morph.DataDrivers.Airtable
                 temp[k] = aux;
             }
 
-            var finalFields = temp.OrderBy(x => x.Key).Select(x => (Field)x.Value).ToArray();
-            return finalFields;
+            return temp.OrderBy(x => x.Key).Select(x => (Field)x.Value).ToArray();
         }
 
         private Cell GetDefaultCell(AirtableFieldDescriptor field)

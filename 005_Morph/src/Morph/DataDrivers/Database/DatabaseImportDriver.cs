@@ -72,8 +72,7 @@ namespace Morph.DataDrivers.Database {
 				case QueryLocationType.File: {
 					// ImportFile runs synchronously on the calling thread, so only the inline
 					// branch actually awaits anything.
-					var dataset = ImportFile(options.FilePath, token);
-					return dataset;
+					return ImportFile(options.FilePath, token);
 				}
 				default:
 					throw new UnsupportedEnumValueException(options.QueryLocationType);

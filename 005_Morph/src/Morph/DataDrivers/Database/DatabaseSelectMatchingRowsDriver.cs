@@ -124,8 +124,7 @@ namespace Morph.DataDrivers.Database {
 
 					// Done. Get the result
 
-					var result = wr.BuildDbDataset(cancellationToken);
-					return result;
+					return wr.BuildDbDataset(cancellationToken);
 
 
 				} finally {

@@ -439,8 +439,7 @@ namespace Morph.DataDrivers.FileSplitter
             // creation order.
             var dsColb = new ColumnBuilder("FilePath");
             fileNames.ForEach(s => dsColb.Add(FSContracts.Cell.NewText(s)));
-            var dataset = new Dataset(new Field[]{ dsColb.ToField()});
-            return dataset;
+            return new Dataset(new Field[]{ dsColb.ToField()});
         }
     }
 }

@@ -310,8 +310,7 @@ public class DatasetExportDriver
 
             return new EncryptedFieldItem(x, _encryptionSetting);
         }));
-        var hibc = new File(fileName, hibcData.ToList());
-        return hibc;
+        return new File(fileName, hibcData.ToList());
     }
 
     /// <summary>

@@ -37,8 +37,7 @@ namespace Morph.DataDrivers.MorphServer
 
 			if (providers.Items.OfType<AnonymousIdP>().Any())
 			{
-				var session = await client.OpenAnonymousSessionAsync(token);
-				return session;
+				return await client.OpenAnonymousSessionAsync(token);
 			}
 
 			// With no anonymous provider there is no way to sign in without settings, so this

@@ -254,8 +254,7 @@ namespace Morph.DataDrivers.MorphServer
             Loggers.Network.Verbose("Opening session for {ServerId}", serverId);
             using var apiClient = CreateStandaloneClient(serverId);
             await WaitUntilServerReadyAsync(apiClient, token);
-            var session = await _authenticator.OpenSession(apiClient, credentials, serverId, token);
-            return session;
+            return await _authenticator.OpenSession(apiClient, credentials, serverId, token);
         }
 
         private async Task<ServerConnection> OpenNewConnection(IExtendedMorphServerApiClient apiClient, ServerSpaceIdentifier spaceIdentifier, ConnectorAuthOverride? authOverride, CancellationToken token)
@@ -263,15 +262,13 @@ namespace Morph.DataDrivers.MorphServer
             if (authOverride != null)
             {
                 Loggers.Network.Verbose("Trying to override session for space {SpaceName}, user {User}", spaceIdentifier.Space, authOverride.Username);
-                var overridenConnection = await TryOpenNewSessionConnectionWithAuthOverride(apiClient, spaceIdentifier, authOverride, token);
-                return overridenConnection;
+                return await TryOpenNewSessionConnectionWithAuthOverride(apiClient, spaceIdentifier, authOverride, token);
             }
 
             if (spaceIdentifier.LegacyAuthMode != LegacyAuthMode.None)
             {
                 Loggers.Network.Verbose("Trying to open a new legacy connection for space {SpaceName}", spaceIdentifier.Space);
-                var legacyConnection = await TryOpenNewLegacyConnectionAsync(apiClient, spaceIdentifier, token);
-                return legacyConnection;
+                return await TryOpenNewLegacyConnectionAsync(apiClient, spaceIdentifier, token);
             }
                 
             Loggers.Network.Verbose("Trying to open a new connection for space {SpaceName}", spaceIdentifier.Space);
@@ -303,8 +300,7 @@ namespace Morph.DataDrivers.MorphServer
             
             var spaceNames = await GetSpacesByApiKnowAsync(apiClient, token, spaceIdentifier, session);
             var spacesPermissions = await GetSpacesNamesByEnumerationAsync(apiClient, spaceIdentifier, session, token);
-            var connection = new ServerConnection(apiClient, session, spaceNames, spacesPermissions, spaceIdentifier.Space, true);
-            return connection;
+            return new ServerConnection(apiClient, session, spaceNames, spacesPermissions, spaceIdentifier.Space, true);
         }
 
         private async static Task<List<string>> GetSpacesByApiKnowAsync(IExtendedMorphServerApiClient apiClient, CancellationToken token, ServerSpaceIdentifier spaceIdentifier, ApiSession? session)
@@ -359,8 +355,7 @@ namespace Morph.DataDrivers.MorphServer
             var spaceNames = await GetSpacesByApiKnowAsync(apiClient, token, spaceIdentifier, session);
             
             // The last constructor argument is false here, while every other path passes true.
-            var connection = new ServerConnection(apiClient, session, spaceNames, spaceEnumeration.UserPermissions ?? new(), spaceIdentifier.Space, false);
-            return connection;
+            return new ServerConnection(apiClient, session, spaceNames, spaceEnumeration.UserPermissions ?? new(), spaceIdentifier.Space, false);
         }
 
         private async Task<ServerConnection?> FindPooledConnection(ServerSpaceIdentifier spaceIdentifier, ConnectorAuthOverride? authOverride, CancellationToken token)

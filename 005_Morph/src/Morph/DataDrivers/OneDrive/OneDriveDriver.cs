@@ -889,8 +889,7 @@ namespace Morph.DataDrivers.OneDrive
 			var url = BuildUri(relativeItemPath, "children?select=name,size,file,folder,id,lastModifiedDateTime,createdDateTime,webUrl,createdBy,parentReference");
 			var chunks = (await pager.GetTokensAsync(QueryArgs.RawQuery(url.ToString()), RequestBodyFactory.Get, FilterArgs.None, token)).SelectMany(page => page.SelectTokens("value[*]"));
 
-			var items = chunks.Select(i => i.ToObject<OneDriveItem>()).ToArray();
-			return items;
+			return chunks.Select(i => i.ToObject<OneDriveItem>()).ToArray();
 		}
 
 		/// <summary>

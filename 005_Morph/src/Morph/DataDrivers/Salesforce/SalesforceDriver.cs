@@ -175,16 +175,14 @@ namespace Morph.DataDrivers.Salesforce
             if (parseComplexObjects)
                 schema.CustomProperties["complexObjects"] = StringResolver.Lookup(-1523344565);
 
-            var columns = await tabularIntegrator.GetFieldsBySchemaAsync(args, FilterArgs.None, schema, token).ConfigureAwait(false);
-            return columns;
+            return await tabularIntegrator.GetFieldsBySchemaAsync(args, FilterArgs.None, schema, token).ConfigureAwait(false);
         }
 
         public async Task<Morph.FSContracts.Field[]> ExecuteQuery(SalesforceQueryBuilder queryBuilder, CancellationToken token)
         {
             var args = QueryArgs.RawQuery(queryBuilder.Build());
             var schema = PredictSchema(queryBuilder, token);
-            var columns = await tabularIntegrator.GetFieldsBySchemaAsync(args, FilterArgs.None, schema, token).ConfigureAwait(false);
-            return columns;
+            return await tabularIntegrator.GetFieldsBySchemaAsync(args, FilterArgs.None, schema, token).ConfigureAwait(false);
         }
 
         public Task<CommandResult> InsertRecords(string objectName, Morph.FSContracts.Dataset dataset, ExportDbColumnMappingMode columnMappingMode, NamePairCollection columnMappings, SalesforceResultHandlingOption resultHandlingOption, PolymorphicFieldMapping[] polymorphicFieldMappings, CancellationToken token = default(CancellationToken))
@@ -248,8 +246,7 @@ namespace Morph.DataDrivers.Salesforce
             // first field is null and total is 0.
             if (total == 0)
             {
-                var result = CommandResult.OnlyHeaders(dataset);
-                return result;
+                return CommandResult.OnlyHeaders(dataset);
             }
 
             var processed = 0;

@@ -47,8 +47,7 @@ namespace Morph.DataDrivers.Tableau
 
                 // The path is joined with '/' and starts with "#/", so every part after the host
                 // lands in the fragment, e.g. "#/site/abc/views/Sales/Overview".
-                var url = new Uri(connector.HostAsUri, string.Join('/', pieces));
-                return url;
+                return new Uri(connector.HostAsUri, string.Join('/', pieces));
             }
             finally
             {

@@ -123,7 +123,6 @@ public class ConcurrentMultiValueDictionary<TKey, TValue>
         }
 
         // A copy is returned, so later changes to the key do not affect the caller's enumeration.
-        var lst = values.ToList();
-        return lst;
+        return values.ToList();
     }
 }

@@ -197,8 +197,7 @@ namespace Morph.DataDrivers.Xml
 
 			try
 			{
-				var document = XmlDocument.ReadText(docData.Item, options.DtdProcessing);
-				return document;
+				return XmlDocument.ReadText(docData.Item, options.DtdProcessing);
 			}
 			catch (Exception ex)
 			{

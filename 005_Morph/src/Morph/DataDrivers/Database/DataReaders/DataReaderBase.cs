@@ -498,8 +498,7 @@ namespace Morph.DataDrivers.Database.DataReaders
             {
                 using var builder2 = new BufferedDbReader(reader, DateTimeOffsetMode);
                 builder2.AppendRows(SqlDialect, reader, token);
-                var result = builder2.BuildDbDataset(token);
-                return result;
+                return builder2.BuildDbDataset(token);
             }
             catch (Exception)
             {
@@ -556,8 +555,7 @@ namespace Morph.DataDrivers.Database.DataReaders
             // Distinct values of one column, sorted ascending. This is used to list possible
             // values.
             var sql = GenerateSql(new SqlQueryModelWrapper(model), false);
-            var set = RunQuery(sql, token).Dataset;
-            return set;
+            return RunQuery(sql, token).Dataset;
         }
 
         /// <summary>

@@ -71,8 +71,7 @@ public class ScpFileTransferHandler : FileTransferHandlerBase, ICanDownloadFileS
     /// Always opens a fresh connection; pooled reuse happens only through the session pool below.
     /// </summary>
     private async Task<FileTransferSession> GetOrCreateSession(FileTransferCommandContextBase commandContext, CancellationToken cancellationToken) {
-        var connectionInfo = await ScpAuthenticationBroker.Connect(SshDataConnector, cancellationToken);
-        return connectionInfo;
+        return await ScpAuthenticationBroker.Connect(SshDataConnector, cancellationToken);
     }
 
     public override async Task<FileTransferSession> GetOrOpenSession(FileTransferCommandContextBase commandContext, CancellationToken cancellationToken) {

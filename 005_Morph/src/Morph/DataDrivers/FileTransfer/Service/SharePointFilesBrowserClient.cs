@@ -26,8 +26,7 @@ namespace Morph.DataDrivers.FileTransfer.Service
 		public async Task<FileBrowserSession> OpenSession(string documentLibraryName, CancellationToken cancellationToken)
 		{
 			var session = await FileTransferHandler.GetOrOpenSession(CreateCommandContext(documentLibraryName), cancellationToken);
-			var fileBrowserSession = new FileBrowserSession(FileTransferHandler, session);
-			return fileBrowserSession;
+			return new FileBrowserSession(FileTransferHandler, session);
 		}
 
 		public async Task<SharePointFilesBrowsingResult> BrowseFilesAsync(FileBrowserSession session, BrowseEntityTypes entityTypes, string documentLibraryName, string path, CancellationToken cancellationToken)
@@ -40,8 +39,7 @@ namespace Morph.DataDrivers.FileTransfer.Service
 				throw new ArgumentNullException(nameof(path));
 			}
 			var filesResult = await _ListFilesAsync(session, commandContext, entityTypes, path, cancellationToken);
-			var result = new SharePointFilesBrowsingResult(documentLibraryName, filesResult);
-			return result;
+			return new SharePointFilesBrowsingResult(documentLibraryName, filesResult);
 		}
 
 		#endregion

@@ -216,8 +216,7 @@ public class GoogleDriveCommandDriver : IDisposable
         var client = await GoogleDriveFileTransferClient.Create(_dataConnector, _fileSessionPool, cancellationToken);
         var remoteFolderPath = command.RemoteFolderPath.GetTextValue(parameters, metaDataset);
         var cloudFileList = await client.ListFoldersAsync(CreateCommandContext(command), remoteFolderPath, cancellationToken);
-        var filedSet = CloudFilesHelper.ConvertCloudFoldersListToFiledSet(cloudFileList, command.Columns, cancellationToken);
-        return filedSet;
+        return CloudFilesHelper.ConvertCloudFoldersListToFiledSet(cloudFileList, command.Columns, cancellationToken);
     }
 
     public async Task CreateFolderAsync(GoogleDriveCommandCreateFolder command, ParameterCollection parameters, CancellationToken cancellationToken, MetaDataset metaDataset = null)

@@ -222,8 +222,7 @@ namespace Morph.DataDrivers.GoogleApi.Drive
             // it.
             await GetPathInfo(path, new PathItem(rootFolder, null));
 
-            var result = bag.ToList();
-            return result;
+            return bag.ToList();
         }
 
 
@@ -432,8 +431,7 @@ namespace Morph.DataDrivers.GoogleApi.Drive
                     {
                         normalizedPath = normalizedPath.Substring(0, normalizedPath.Length - 1);
                     }
-                    var info = new GoogleDrivePathInfo(normalizedPath, items);
-                    return info;
+                    return new GoogleDrivePathInfo(normalizedPath, items);
                 }
             }
 
@@ -441,8 +439,7 @@ namespace Morph.DataDrivers.GoogleApi.Drive
             // the root-level result, possibly only a missing-file placeholder, is final.
             if (!path.Contains('/'))
             {
-                var info = new GoogleDrivePathInfo(path, items);
-                return info;
+                return new GoogleDrivePathInfo(path, items);
             }
 
             // Trying to find path with any prefix
@@ -451,8 +448,7 @@ namespace Morph.DataDrivers.GoogleApi.Drive
 
                 if (items.Any(a => a.IsItemFound))
                 {
-                    var info = new GoogleDrivePathInfo(path, items);
-                    return info;
+                    return new GoogleDrivePathInfo(path, items);
                 }
             }
 
@@ -475,8 +471,7 @@ namespace Morph.DataDrivers.GoogleApi.Drive
                 }
             }
 
-            var resolvedInfo = new GoogleDrivePathInfo(path, items);
-            return resolvedInfo;
+            return new GoogleDrivePathInfo(path, items);
         }
 
 

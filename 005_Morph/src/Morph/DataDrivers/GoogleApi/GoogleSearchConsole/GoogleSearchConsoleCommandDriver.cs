@@ -126,8 +126,7 @@ namespace Morph.DataDrivers.GoogleApi.GoogleSearchConsole
         {
             var request = requestService.GetRequest("webmasters/v3/sites");
             var response = await request.ExecuteGetJToken(cancellationToken);
-            var sites = response.SelectTokens("$.siteEntry[*].siteUrl").Values<string>().ToList();
-            return sites;
+            return response.SelectTokens("$.siteEntry[*].siteUrl").Values<string>().ToList();
         }
 
         private static Task AddKeyColumns(ColumnScope scope, JsonMappingBuilder.MappingRule rule, JToken keysToken)

@@ -238,8 +238,7 @@ namespace Morph.DataDrivers.Json.JsonPath
 			var pathItemsCopy = new IPathPart[this.pathParts.Length - 1];
 			Array.Copy(this.pathParts, pathItemsCopy, this.pathParts.Length - 1);
 
-			var parent = new SimpleJsonPath(this._PrefixedWithRoot, pathItemsCopy);
-			return parent;
+			return new SimpleJsonPath(this._PrefixedWithRoot, pathItemsCopy);
 		}
 
 		/// <summary>

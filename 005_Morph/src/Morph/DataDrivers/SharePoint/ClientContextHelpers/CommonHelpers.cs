@@ -24,8 +24,7 @@ namespace Morph.DataDrivers.SharePoint.ClientContextHelpers
 		static internal string GetWebUrl(string siteUrl)
 		{
 			var uri = new Uri(siteUrl);
-			var url = uri.GetComponents(UriComponents.Scheme | UriComponents.UserInfo | UriComponents.Host | UriComponents.Port | UriComponents.Path, UriFormat.Unescaped).ToString();
-			return url;
+			return uri.GetComponents(UriComponents.Scheme | UriComponents.UserInfo | UriComponents.Host | UriComponents.Port | UriComponents.Path, UriFormat.Unescaped).ToString();
 		}
 
 		public static string CreateSubsiteUrl(string siteUrl, string subsitePath)

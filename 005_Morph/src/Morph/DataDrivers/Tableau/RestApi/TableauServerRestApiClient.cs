@@ -362,8 +362,7 @@ namespace Morph.DataDrivers.Tableau.RestApi
             if (!string.IsNullOrEmpty(filterExpression))
                 queryParameters.Add("filter", filterExpression);
             url = AppendQueryString(url, queryParameters);
-            var doc = await InvokeAndParseAsync(HttpMethod.Get, url, authData.AuthToken, token);
-            return doc;
+            return await InvokeAndParseAsync(HttpMethod.Get, url, authData.AuthToken, token);
         }
 
         public async Task<List<Project>> QueryAllProjectsAsync(AuthData authData, CancellationToken token)
@@ -442,8 +441,7 @@ namespace Morph.DataDrivers.Tableau.RestApi
             if (!string.IsNullOrEmpty(filterExpression))
                 queryParameters.Add("filter", filterExpression);
             url = AppendQueryString(url, queryParameters);
-            var doc = await InvokeAndParseAsync(HttpMethod.Get, url, authData.AuthToken, token);
-            return doc;
+            return await InvokeAndParseAsync(HttpMethod.Get, url, authData.AuthToken, token);
         }
 
         public async Task<Datasource> PublishDataSourceAsync(AuthData authData, FileUpload fileUpload, string projectId, string datasourceName, string datasourceFileType, string datasourceDescription, bool overwrite, bool append, CancellationToken token)
@@ -502,8 +500,7 @@ namespace Morph.DataDrivers.Tableau.RestApi
                 throw new ArgumentException("Cannot determine proper workbook identifier. Neither invalid or empty.");
             var url = string.Format("{0}.{1}/sites/{2}/workbooks/{3}", currentApiVersion.Major, currentApiVersion.Minor, authData.SiteId, workbookId);
             var doc = await InvokeAndParseAsync(HttpMethod.Get, url, authData.AuthToken, token);
-            var workbook = Workbook.ParseWorkbook(doc);
-            return workbook;
+            return Workbook.ParseWorkbook(doc);
         }
 
         public async Task<List<Workbook>> QueryWorkbooksForSiteAsync(Version currentApiVersion, AuthData authData, int pageNumber, CancellationToken token)
@@ -533,8 +530,7 @@ namespace Morph.DataDrivers.Tableau.RestApi
             if (pageNumber > 1)
                 queryParameters.Add("pageNumber", pageNumber.ToString());
             url = AppendQueryString(url, queryParameters);
-            var doc = await InvokeAndParseAsync(HttpMethod.Get, url, authData.AuthToken, token);
-            return doc;
+            return await InvokeAndParseAsync(HttpMethod.Get, url, authData.AuthToken, token);
         }
         #endregion
 
@@ -555,8 +551,7 @@ namespace Morph.DataDrivers.Tableau.RestApi
             if (pageNumber > 1)
                 queryParameters.Add("pageNumber", pageNumber.ToString());
             url = AppendQueryString(url, queryParameters);
-            var doc = await InvokeAndParseAsync(HttpMethod.Get, url, authData.AuthToken, token);
-            return doc;
+            return await InvokeAndParseAsync(HttpMethod.Get, url, authData.AuthToken, token);
         }
         #endregion
 
@@ -645,8 +640,7 @@ namespace Morph.DataDrivers.Tableau.RestApi
             if (!string.IsNullOrEmpty(filterExpression))
                 queryParameters.Add("filter", filterExpression);
             url = AppendQueryString(url, queryParameters);
-            var doc = await InvokeAndParseAsync(HttpMethod.Get, url, authData.AuthToken, token);
-            return doc;
+            return await InvokeAndParseAsync(HttpMethod.Get, url, authData.AuthToken, token);
         }
 
         public async Task<string> RunFlowNowAsync(Version currentApiVersion, AuthData authData, string flowId, CancellationToken token)
@@ -669,8 +663,7 @@ namespace Morph.DataDrivers.Tableau.RestApi
             var tsxsd = responseDoc.Root.GetDefaultNamespace();
             // The job ID is read from the first job element's id attribute; a response without one
             // throws here.
-            var jobId = responseDoc.Descendants(tsxsd + "job").Attributes("id").First().Value;
-            return jobId;
+            return responseDoc.Descendants(tsxsd + "job").Attributes("id").First().Value;
         }
 
         public async Task<string> RunExtractRefreshTaskAsync(Version currentApiVersion, AuthData authData, string taskId, CancellationToken token)
@@ -690,8 +683,7 @@ namespace Morph.DataDrivers.Tableau.RestApi
             var content = new StringContent(xml.ToString(), Encoding.UTF8, NetworkUtil.MediaTypeOctetStream);
             var responseDoc = await InvokeAndParseAsync(HttpMethod.Post, url, authData.AuthToken, null, content, token);
             var tsxsd = responseDoc.Root.GetDefaultNamespace();
-            var jobId = responseDoc.Descendants(tsxsd + "job").Attributes("id").First().Value;
-            return jobId;
+            return responseDoc.Descendants(tsxsd + "job").Attributes("id").First().Value;
         }
         #endregion
 
@@ -702,8 +694,7 @@ namespace Morph.DataDrivers.Tableau.RestApi
             var url = $"{authData.SiteId}/fileUploads";
             var doc = await InvokeAndParseAsync(HttpMethod.Post, url, authData.AuthToken, token);
             var tsxsd = doc.Root.GetDefaultNamespace();
-            var fi = FileUpload.Parse(doc.Root.Element(tsxsd + "fileUpload"));
-            return fi;
+            return FileUpload.Parse(doc.Root.Element(tsxsd + "fileUpload"));
         }
 
         public async Task<FileUpload> AppendToFileUploadAsync(AuthData authData, FileUpload fileUpload, string filePath, int chunkLength, CancellationToken token)
@@ -765,8 +756,7 @@ namespace Morph.DataDrivers.Tableau.RestApi
                 mimeRequestContent.Add(fileItem);
                 var doc = await InvokeAndParseAsync(HttpMethod.Put, url, authData.AuthToken, null, mimeRequestContent, token);
                 var tsxsd = doc.Root.GetDefaultNamespace();
-                var fi = FileUpload.Parse(doc.Root.Element(tsxsd + "fileUpload"));
-                return fi;
+                return FileUpload.Parse(doc.Root.Element(tsxsd + "fileUpload"));
             }
         }
         #endregion
