@@ -104,8 +104,7 @@ namespace Morph {
       Window owner = null;
       if(ownerObject != null)
         owner = Window.GetWindow(ownerObject);
-      var retVal = YesNoCancelMessageBox(message, owner);
-      return retVal;
+      return YesNoCancelMessageBox(message, owner);
     }
 
     public static void ExceptionMessageBox(Exception ex, DependencyObject ownerObject = null) {

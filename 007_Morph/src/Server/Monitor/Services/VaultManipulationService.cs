@@ -60,8 +60,7 @@ public class VaultManipulationService
         var exportedKey = _vault.ExportActiveMasterKey(password);
         File.WriteAllText(filePath, exportedKey.ToJson());
         // The thumbprint is read after the file is written, so a failed write returns nothing.
-        var key = _vault.GetActiveMasterKeyThumbprint();
-        return key;
+        return _vault.GetActiveMasterKeyThumbprint();
     }
 
     public string GetActiveKeyThumbprint()
@@ -80,8 +79,7 @@ public class VaultManipulationService
         }
 
         InitializeOnce();
-        var thumbprint = _vault.GetActiveMasterKeyThumbprint();
-        return thumbprint;
+        return _vault.GetActiveMasterKeyThumbprint();
     }
 
     public void ImportKey(string password, string fileName)
