@@ -280,42 +280,42 @@ internal sealed class ColumnTable
     return columns.Count;
   }
 
-  public void dzp(string name, bool repeat)
+  public void DeclarePathColumn(string name, bool repeat)
   {
     DeclareColumn(name, repeat);
   }
 
-  public void eaa(string name)
+  public void AddPathJsonNull(string name)
   {
     AddNullJsonValue(name);
   }
 
-  public void dzw(List<string> names)
+  public void AddPathNulls(List<string> names)
   {
     AddNullValues(names);
   }
 
-  public void dzz(JValue? value, string name, List<string> nullNames)
+  public void AddPathValueWithNulls(JValue? value, string name, List<string> nullNames)
   {
     AddValueWithNulls(value, name, nullNames);
   }
 
-  public void dzy(JValue? value, string name)
+  public void AddPathValue(JValue? value, string name)
   {
     AddValue(value, name);
   }
 
-  public void dzy(List<JValue?> values, List<string> names)
+  public void AddPathValue(List<JValue?> values, List<string> names)
   {
     AddRowValues(values, names);
   }
 
-  public void dzu(List<string> names)
+  public void EnablePathRepeat(List<string> names)
   {
     EnableRepeatFor(names);
   }
 
-  public void dzv(List<string> names)
+  public void DisablePathRepeat(List<string> names)
   {
     DisableRepeatFor(names);
   }

@@ -42,7 +42,7 @@ internal sealed class HierarchicalJsonParser: JsonParserBase {
 		var childNode = pathIndex.GetNode(dateKey);
 		if (childNode.CheckFlagged())
 		{
-			columnBuilder.dzp(dateKey, false);
+			columnBuilder.DeclarePathColumn(dateKey, false);
 		}
 
 		if (tokens is JArray) {
@@ -50,10 +50,10 @@ internal sealed class HierarchicalJsonParser: JsonParserBase {
 			// descendant columns so they stay aligned.
 			if (tokens.Count == 0) {
 				if (childNode.CheckFlagged()) {
-					columnBuilder.eaa(dateKey);
+					columnBuilder.AddPathJsonNull(dateKey);
 				}
 				if (childNode.HasItems()) {
-					columnBuilder.dzw(childNode.GetAllItems());
+					columnBuilder.AddPathNulls(childNode.GetAllItems());
 				}
 				return;
 			}
@@ -66,15 +66,15 @@ internal sealed class HierarchicalJsonParser: JsonParserBase {
 				case JValue value:
 					if (childNode.CheckFlagged()) {
 						if (childNode.HasItems()) {
-							columnBuilder.dzz(
+							columnBuilder.AddPathValueWithNulls(
 								value, 
 								dateKey, 
 								childNode.GetAllItems());
 						} else {
-							columnBuilder.dzy(value, dateKey);
+							columnBuilder.AddPathValue(value, dateKey);
 						}
 					} else if(childNode.HasItems()){
-						columnBuilder.dzw(childNode.GetAllItems());
+						columnBuilder.AddPathNulls(childNode.GetAllItems());
 					}
 
 					continue;
@@ -82,21 +82,21 @@ internal sealed class HierarchicalJsonParser: JsonParserBase {
 					if (childNode.HasPlainItems()) {
 						ProcessObject(obj, childNode, cancellationToken);
 					} else if (childNode.CheckFlagged()) {
-						columnBuilder.eaa(dateKey); 
+						columnBuilder.AddPathJsonNull(dateKey); 
 					}
 
 					if (childNode.HasSpecialItems()) {
-						columnBuilder.dzw(childNode.GetSpecialItems()); 
+						columnBuilder.AddPathNulls(childNode.GetSpecialItems()); 
 					}
 					continue;
 				case JArray arr:
 					if (childNode.HasPlainItems()) {
-						columnBuilder.dzw(childNode.GetPlainItems());
+						columnBuilder.AddPathNulls(childNode.GetPlainItems());
 					}
 					if (childNode.HasSpecialItems()) {
 						ProcessTokens(arr, childNode, cancellationToken);
 					} else if (childNode.CheckFlagged()) {
-						columnBuilder.eaa(dateKey); 
+						columnBuilder.AddPathJsonNull(dateKey); 
 					}
 					break;
 			}
@@ -130,13 +130,13 @@ internal sealed class HierarchicalJsonParser: JsonParserBase {
 			}
 		}
 		if (values.Count > 0) {
-			columnBuilder.dzy(
+			columnBuilder.AddPathValue(
 				values,
 				targetPaths);
 		}
-		// dzu and dzv bracket the nested descent so targetPaths share the scope of the children
+		// EnablePathRepeat and DisablePathRepeat bracket the nested descent so targetPaths share the scope of the children
 		// processed between them.
-		columnBuilder.dzu(targetPaths);
+		columnBuilder.EnablePathRepeat(targetPaths);
 		foreach ((string _, FileGroup childNode, JProperty jChild) in pathIndex.MapChildren(node, obj)) {
 			cancellationToken.ThrowIfCancellationRequested();
 			if (childNode.HasAnyItems()) {
@@ -144,7 +144,7 @@ internal sealed class HierarchicalJsonParser: JsonParserBase {
 				// still emitted.
 				if (jChild == null || jChild.Value is JValue) {
 					if (childNode.HasItems()) {
-						columnBuilder.dzw(childNode.GetAllItems());
+						columnBuilder.AddPathNulls(childNode.GetAllItems());
 					}
 				} else {
 					if (jChild.Value is JObject child) {
@@ -152,11 +152,11 @@ internal sealed class HierarchicalJsonParser: JsonParserBase {
 							ProcessObject(child, childNode, cancellationToken);
 						}
 						if (childNode.HasSpecialItems()) {
-							columnBuilder.dzw(childNode.GetSpecialItems());
+							columnBuilder.AddPathNulls(childNode.GetSpecialItems());
 						}
 					} else if(jChild.Value is JArray arr){
 						if (childNode.HasPlainItems()) {
-							columnBuilder.dzw(childNode.GetPlainItems());
+							columnBuilder.AddPathNulls(childNode.GetPlainItems());
 						}
 						if (childNode.HasSpecialItems()) {
 							ProcessTokens(arr, childNode, cancellationToken);
@@ -165,6 +165,6 @@ internal sealed class HierarchicalJsonParser: JsonParserBase {
 				}
 			}
 		}
-		columnBuilder.dzv(targetPaths);
+		columnBuilder.DisablePathRepeat(targetPaths);
 	}
 }
