@@ -38,11 +38,11 @@ internal sealed class HierarchicalJsonParser: JsonParserBase {
 		CancellationToken cancellationToken) {
 		// Arrays are looked up under the node name with "[]" appended, so selected paths must use
 		// that suffix for array levels.
-		string dateKey = (tokens is JArray) ? node.GetBaseName() + "[]" : node.GetBaseName();
-		var childNode = pathIndex.GetNode(dateKey);
+		string pathKey = (tokens is JArray) ? node.GetBaseName() + "[]" : node.GetBaseName();
+		var childNode = pathIndex.GetNode(pathKey);
 		if (childNode.CheckFlagged())
 		{
-			columnBuilder.DeclarePathColumn(dateKey, false);
+			columnBuilder.DeclarePathColumn(pathKey, false);
 		}
 
 		if (tokens is JArray) {
@@ -50,7 +50,7 @@ internal sealed class HierarchicalJsonParser: JsonParserBase {
 			// descendant columns so they stay aligned.
 			if (tokens.Count == 0) {
 				if (childNode.CheckFlagged()) {
-					columnBuilder.AddPathJsonNull(dateKey);
+					columnBuilder.AddPathJsonNull(pathKey);
 				}
 				if (childNode.HasItems()) {
 					columnBuilder.AddPathNulls(childNode.GetAllItems());
@@ -68,10 +68,10 @@ internal sealed class HierarchicalJsonParser: JsonParserBase {
 						if (childNode.HasItems()) {
 							columnBuilder.AddPathValueWithNulls(
 								value, 
-								dateKey, 
+								pathKey, 
 								childNode.GetAllItems());
 						} else {
-							columnBuilder.AddPathValue(value, dateKey);
+							columnBuilder.AddPathValue(value, pathKey);
 						}
 					} else if(childNode.HasItems()){
 						columnBuilder.AddPathNulls(childNode.GetAllItems());
@@ -82,7 +82,7 @@ internal sealed class HierarchicalJsonParser: JsonParserBase {
 					if (childNode.HasPlainItems()) {
 						ProcessObject(obj, childNode, cancellationToken);
 					} else if (childNode.CheckFlagged()) {
-						columnBuilder.AddPathJsonNull(dateKey); 
+						columnBuilder.AddPathJsonNull(pathKey); 
 					}
 
 					if (childNode.HasSpecialItems()) {
@@ -96,7 +96,7 @@ internal sealed class HierarchicalJsonParser: JsonParserBase {
 					if (childNode.HasSpecialItems()) {
 						ProcessTokens(arr, childNode, cancellationToken);
 					} else if (childNode.CheckFlagged()) {
-						columnBuilder.AddPathJsonNull(dateKey); 
+						columnBuilder.AddPathJsonNull(pathKey); 
 					}
 					break;
 			}
