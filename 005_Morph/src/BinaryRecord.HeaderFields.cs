@@ -8,13 +8,13 @@
 internal sealed partial class BinaryRecord
 {
     /// <summary>The number of FAT sectors.</summary>
-    public int dru() { return GetThirdOffset(); }
+    public int GetFatSectorCount() { return GetThirdOffset(); }
 
     /// <summary>The first DIFAT sector (-2 when the header holds all FAT sector ids).</summary>
-    public int dsg() { return GetFifthLength(); }
+    public int GetFirstDifatSector() { return GetFifthLength(); }
 
     /// <summary>The FAT sector ids held by the header.</summary>
-    public int[] dsk() { return GetIndexTable(); }
+    public int[] GetHeaderFatSectorIds() { return GetIndexTable(); }
 
     /// <summary>The first sector of the mini FAT.</summary>
     public int GetStartSector() { return GetFourthLength(); }

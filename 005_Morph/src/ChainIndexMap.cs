@@ -33,8 +33,8 @@ internal sealed partial class ChainIndexMap
     public ChainIndexMap(CompoundFileReader reader)
     {
         this.reader = reader;
-        count = reader.GetHeader().dru();
-        firstSectorId = reader.GetHeader().dsg();
+        count = reader.GetHeader().GetFatSectorCount();
+        firstSectorId = reader.GetHeader().GetFirstDifatSector();
         entriesPerSector = reader.GetSectorSize() / 4 - 1;
         BuildIndex();
     }
@@ -49,7 +49,7 @@ internal sealed partial class ChainIndexMap
         HashSet<int> visitedSectors = new HashSet<int>();
         int sectorId;
         // The chain ends at -2; a sector id seen twice throws instead of looping forever.
-        for (sectorId = reader.GetHeader().dsg(); sectorId != -2; sectorId = ReadSector(sectorId))
+        for (sectorId = reader.GetHeader().GetFirstDifatSector(); sectorId != -2; sectorId = ReadSector(sectorId))
         {
             if (!visitedSectors.Add(sectorId))
             {
@@ -61,7 +61,7 @@ internal sealed partial class ChainIndexMap
     /// <summary>Adds the entries held by the header.</summary>
     private void ReadHeaderEntries()
     {
-        int[] array = reader.GetHeader().dsk();
+        int[] array = reader.GetHeader().GetHeaderFatSectorIds();
         for (int i = 0; i < array.Length; i++)
         {
             entries.Add(array[i]);
