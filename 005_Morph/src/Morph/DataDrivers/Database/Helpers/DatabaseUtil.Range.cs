@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Data.Common;
 using System.Runtime.CompilerServices;
-using Tug = System.Tuple<int, int>;
+using InclusiveRange = System.Tuple<int, int>;
 
 namespace Morph.DataDrivers.Database.Helpers
 {
@@ -13,7 +13,7 @@ namespace Morph.DataDrivers.Database.Helpers
         /// Splits the inclusive range [Item1, Item2] into consecutive inclusive chunks of stride
         /// values; the last chunk may be shorter.
         /// </summary>
-        private static IEnumerable<Tug> Range(Tug minMax, int stride)
+        private static IEnumerable<InclusiveRange> Range(InclusiveRange minMax, int stride)
         {
             if (minMax.Item1 < 0)
             {
@@ -38,7 +38,7 @@ namespace Morph.DataDrivers.Database.Helpers
                 var min = start + i * stride;
                 // The last chunk ends exactly at last rather than at a full stride.
                 var max = i == chunks - 1 ? last : start + (i + 1) * stride - 1;
-                var chunk = new Tug(min, max);
+                var chunk = new InclusiveRange(min, max);
                 yield return chunk;
             }
         }
