@@ -10,9 +10,9 @@ namespace Morph.DataDrivers.ExtendedMorphSdk.Dto {
   [DataContract]
   public class UpdateBoardRequestDto
   {
-        private Guid qdc;
+        private Guid id;
 
-        private string qdd;
+        private string displayName;
 
         /// <summary>
         /// Starts as an empty list, so a new request serializes an empty sections array rather than
@@ -28,17 +28,17 @@ namespace Morph.DataDrivers.ExtendedMorphSdk.Dto {
     [DataMember(Name = "id")]
     public Guid Id
     {
-            get { return this.qdc; }
+            get { return this.id; }
 
-            set { this.qdc = value; }
+            set { this.id = value; }
         }
 
     [DataMember(Name = "displayName")]
     public string DisplayName
     {
-            get { return this.qdd; }
+            get { return this.displayName; }
 
-            set { this.qdd = value; }
+            set { this.displayName = value; }
         }
 
     [DataMember(Name = "sections")]

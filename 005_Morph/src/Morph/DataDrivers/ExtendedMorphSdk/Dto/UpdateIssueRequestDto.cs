@@ -8,23 +8,23 @@ namespace Morph.DataDrivers.ExtendedMorphSdk.Dto {
   [DataContract]
   public class UpdateIssueRequestDto
   {
-        private string qdf;
+        private string title;
 
-        private string qdg;
+        private string description;
 
-        private string qdh;
+        private string typeId;
 
-        private string qdi;
+        private string stateId;
 
-        private IssueSystemStateDto qdj;
+        private IssueSystemStateDto systemState;
 
-        private IssueSetAssigneeDto qdk;
+        private IssueSetAssigneeDto assignee;
 
-        private string qdl;
+        private string dueDateLocal;
 
-        private List<IssueAttachmentDto> qdm;
+        private List<IssueAttachmentDto> attachments;
 
-        private List<IssueCustomPropertyDto> qdn;
+        private List<IssueCustomPropertyDto> customProperties;
 
     public UpdateIssueRequestDto()
     {
@@ -33,49 +33,49 @@ namespace Morph.DataDrivers.ExtendedMorphSdk.Dto {
     [DataMember(Name = "title")]
     public string Title
     {
-            get { return this.qdf; }
+            get { return this.title; }
 
-            set { this.qdf = value; }
+            set { this.title = value; }
         }
 
     [DataMember(Name = "description")]
     public string Description
     {
-            get { return this.qdg; }
+            get { return this.description; }
 
-            set { this.qdg = value; }
+            set { this.description = value; }
         }
 
     [DataMember(Name = "typeId")]
     public string TypeId
     {
-            get { return this.qdh; }
+            get { return this.typeId; }
 
-            set { this.qdh = value; }
+            set { this.typeId = value; }
         }
 
     [DataMember(Name = "stateId")]
     public string StateId
     {
-            get { return this.qdi; }
+            get { return this.stateId; }
 
-            set { this.qdi = value; }
+            set { this.stateId = value; }
         }
 
     [DataMember(Name = "systemState")]
     public IssueSystemStateDto SystemState
     {
-            get { return this.qdj; }
+            get { return this.systemState; }
 
-            set { this.qdj = value; }
+            set { this.systemState = value; }
         }
 
     [DataMember(Name = "assignee")]
     public IssueSetAssigneeDto Assignee
     {
-            get { return this.qdk; }
+            get { return this.assignee; }
 
-            set { this.qdk = value; }
+            set { this.assignee = value; }
         }
 
     /// <summary>
@@ -85,9 +85,9 @@ namespace Morph.DataDrivers.ExtendedMorphSdk.Dto {
     [DataMember(Name = "dueDateLocal")]
     public string DueDateLocal
     {
-            get { return this.qdl; }
+            get { return this.dueDateLocal; }
 
-            set { this.qdl = value; }
+            set { this.dueDateLocal = value; }
         }
 
     /// <summary>
@@ -96,17 +96,17 @@ namespace Morph.DataDrivers.ExtendedMorphSdk.Dto {
     [DataMember(Name = "attachments")]
     public List<IssueAttachmentDto> Attachments
     {
-            get { return this.qdm; }
+            get { return this.attachments; }
 
-            set { this.qdm = value; }
+            set { this.attachments = value; }
         }
 
     [DataMember(Name = "customProperties")]
     public List<IssueCustomPropertyDto> CustomProperties
     {
-            get { return this.qdn; }
+            get { return this.customProperties; }
 
-            set { this.qdn = value; }
+            set { this.customProperties = value; }
         }
     }
 }

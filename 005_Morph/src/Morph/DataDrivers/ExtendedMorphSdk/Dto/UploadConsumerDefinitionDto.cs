@@ -7,17 +7,17 @@ namespace Morph.DataDrivers.ExtendedMorphSdk.Dto {
   [DataContract]
   public class UploadConsumerDefinitionDto
   {
-        private string qdo;
+        private string targetType;
 
-        private string qdp;
+        private string serverSpaceId;
 
-        private string qdq;
+        private string taskId;
 
-        private string qdr;
+        private string webSpaceId;
 
-        private string qds;
+        private string webTaskId;
 
-        private string qdt;
+        private string catalogEntityId;
 
     public UploadConsumerDefinitionDto()
     {
@@ -26,49 +26,49 @@ namespace Morph.DataDrivers.ExtendedMorphSdk.Dto {
     [DataMember(Name = "targetType")]
     public string TargetType
     {
-            get { return this.qdo; }
+            get { return this.targetType; }
 
-            set { this.qdo = value; }
+            set { this.targetType = value; }
         }
 
     [DataMember(Name = "serverSpaceId")]
     public string ServerSpaceId
     {
-            get { return this.qdp; }
+            get { return this.serverSpaceId; }
 
-            set { this.qdp = value; }
+            set { this.serverSpaceId = value; }
         }
 
     [DataMember(Name = "taskId")]
     public string TaskId
     {
-            get { return this.qdq; }
+            get { return this.taskId; }
 
-            set { this.qdq = value; }
+            set { this.taskId = value; }
         }
 
     [DataMember(Name = "webSpaceId")]
     public string WebSpaceId
     {
-            get { return this.qdr; }
+            get { return this.webSpaceId; }
 
-            set { this.qdr = value; }
+            set { this.webSpaceId = value; }
         }
 
     [DataMember(Name = "webTaskId")]
     public string WebTaskId
     {
-            get { return this.qds; }
+            get { return this.webTaskId; }
 
-            set { this.qds = value; }
+            set { this.webTaskId = value; }
         }
 
     [DataMember(Name = "catalogEntityId")]
     public string CatalogEntityId
     {
-            get { return this.qdt; }
+            get { return this.catalogEntityId; }
 
-            set { this.qdt = value; }
+            set { this.catalogEntityId = value; }
         }
 
     /// <summary>

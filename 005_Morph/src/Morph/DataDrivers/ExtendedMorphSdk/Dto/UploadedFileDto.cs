@@ -7,15 +7,15 @@ namespace Morph.DataDrivers.ExtendedMorphSdk.Dto {
   [DataContract]
   public class UploadedFileDto
   {
-        private string qdu;
+        private string id;
 
-        private string qdv;
+        private string originalFileName;
 
-        private string qdw;
+        private string originalExtension;
 
-        private string qdx;
+        private string contentType;
 
-        private long? qdy;
+        private long? estimatedSize;
 
     public UploadedFileDto()
     {
@@ -24,33 +24,33 @@ namespace Morph.DataDrivers.ExtendedMorphSdk.Dto {
     [DataMember(Name = "id")]
     public string Id
     {
-            get { return this.qdu; }
+            get { return this.id; }
 
-            set { this.qdu = value; }
+            set { this.id = value; }
         }
 
     [DataMember(Name = "originalFileName")]
     public string OriginalFileName
     {
-            get { return this.qdv; }
+            get { return this.originalFileName; }
 
-            set { this.qdv = value; }
+            set { this.originalFileName = value; }
         }
 
     [DataMember(Name = "originalExtension")]
     public string OriginalExtension
     {
-            get { return this.qdw; }
+            get { return this.originalExtension; }
 
-            set { this.qdw = value; }
+            set { this.originalExtension = value; }
         }
 
     [DataMember(Name = "contentType")]
     public string ContentType
     {
-            get { return this.qdx; }
+            get { return this.contentType; }
 
-            set { this.qdx = value; }
+            set { this.contentType = value; }
         }
 
     /// <summary>
@@ -60,9 +60,9 @@ namespace Morph.DataDrivers.ExtendedMorphSdk.Dto {
     [DataMember(Name = "estimatedSize")]
     public long? EstimatedSize
     {
-            get { return this.qdy; }
+            get { return this.estimatedSize; }
 
-            set { this.qdy = value; }
+            set { this.estimatedSize = value; }
         }
     }
 }

@@ -7,9 +7,9 @@ namespace Morph.DataDrivers.ExtendedMorphSdk.Dto {
   [DataContract]
   public class UrlQueryParameterDto
   {
-        private string qdz;
+        private string name;
 
-        private string qea;
+        private string value;
 
     public UrlQueryParameterDto()
     {
@@ -18,17 +18,17 @@ namespace Morph.DataDrivers.ExtendedMorphSdk.Dto {
     [DataMember(Name = "name")]
     public string Name
     {
-            get { return this.qdz; }
+            get { return this.name; }
 
-            set { this.qdz = value; }
+            set { this.name = value; }
         }
 
     [DataMember(Name = "value")]
     public string Value
     {
-            get { return this.qea; }
+            get { return this.value; }
 
-            set { this.qea = value; }
+            set { this.value = value; }
         }
     }
 }

@@ -7,9 +7,9 @@ namespace Morph.DataDrivers.ExtendedMorphSdk.Dto {
   [DataContract]
   public class UsersDirectorySearchResponseDto
   {
-        private UsersDirectorySearchResultItemDto[] qeb;
+        private UsersDirectorySearchResultItemDto[] values;
 
-        private bool qec;
+        private bool hasMore;
 
     public UsersDirectorySearchResponseDto()
     {
@@ -18,9 +18,9 @@ namespace Morph.DataDrivers.ExtendedMorphSdk.Dto {
     [DataMember(Name = "values")]
     public UsersDirectorySearchResultItemDto[] Values
     {
-            get { return this.qeb; }
+            get { return this.values; }
 
-            set { this.qeb = value; }
+            set { this.values = value; }
         }
 
     /// <summary>
@@ -29,9 +29,9 @@ namespace Morph.DataDrivers.ExtendedMorphSdk.Dto {
     [DataMember(Name = "hasMore")]
     public bool HasMore
     {
-            get { return this.qec; }
+            get { return this.hasMore; }
 
-            set { this.qec = value; }
+            set { this.hasMore = value; }
         }
     }
 }

@@ -7,13 +7,13 @@ namespace Morph.DataDrivers.ExtendedMorphSdk.Dto {
   [DataContract]
   public sealed class UsersDirectorySearchResultItemDto
   {
-        private string qed;
+        private string userId;
 
-        private string qee;
+        private string userName;
 
-        private string qef;
+        private string fullName;
 
-        private string qeg;
+        private string email;
 
     public UsersDirectorySearchResultItemDto()
     {
@@ -22,33 +22,33 @@ namespace Morph.DataDrivers.ExtendedMorphSdk.Dto {
     [DataMember(Name = "userId")]
     public string UserId
     {
-            get { return this.qed; }
+            get { return this.userId; }
 
-            set { this.qed = value; }
+            set { this.userId = value; }
         }
 
     [DataMember(Name = "userName")]
     public string UserName
     {
-            get { return this.qee; }
+            get { return this.userName; }
 
-            set { this.qee = value; }
+            set { this.userName = value; }
         }
 
     [DataMember(Name = "fullName")]
     public string FullName
     {
-            get { return this.qef; }
+            get { return this.fullName; }
 
-            set { this.qef = value; }
+            set { this.fullName = value; }
         }
 
     [DataMember(Name = "email")]
     public string Email
     {
-            get { return this.qeg; }
+            get { return this.email; }
 
-            set { this.qeg = value; }
+            set { this.email = value; }
         }
     }
 }

@@ -7,11 +7,11 @@ namespace Morph.DataDrivers.ExtendedMorphSdk.Dto {
   [DataContract]
   public sealed class WarningsCollectionItemDto
   {
-        private string qeh;
+        private string message;
 
-        private string qei;
+        private string location;
 
-        private string qej;
+        private string timestamp;
 
     public WarningsCollectionItemDto()
     {
@@ -20,25 +20,25 @@ namespace Morph.DataDrivers.ExtendedMorphSdk.Dto {
     [DataMember(Name = "message")]
     public string Message
     {
-            get { return this.qeh; }
+            get { return this.message; }
 
-            set { this.qeh = value; }
+            set { this.message = value; }
         }
 
     [DataMember(Name = "location")]
     public string Location
     {
-            get { return this.qei; }
+            get { return this.location; }
 
-            set { this.qei = value; }
+            set { this.location = value; }
         }
 
     [DataMember(Name = "timestamp")]
     public string Timestamp
     {
-            get { return this.qej; }
+            get { return this.timestamp; }
 
-            set { this.qej = value; }
+            set { this.timestamp = value; }
         }
     }
 }

@@ -7,13 +7,13 @@ namespace Morph.DataDrivers.ExtendedMorphSdk.Dto {
   [DataContract]
   internal sealed class WebHookAcknowledgeMessagesRequestDto
   {
-        private string qek;
+        private string webHookEndpointId;
 
-        private string qel;
+        private string webHookSecretKey;
 
-        private WebHookMessageAcknowledgmentDto[] qem;
+        private WebHookMessageAcknowledgmentDto[] acknowledgments;
 
-        private string qen;
+        private string sessionId;
 
     public WebHookAcknowledgeMessagesRequestDto()
     {
@@ -22,25 +22,25 @@ namespace Morph.DataDrivers.ExtendedMorphSdk.Dto {
     [DataMember(Name = "webHookEndpointId")]
     public string WebHookEndpointId
     {
-            get { return this.qek; }
+            get { return this.webHookEndpointId; }
 
-            set { this.qek = value; }
+            set { this.webHookEndpointId = value; }
         }
 
     [DataMember(Name = "webHookSecretKey")]
     public string WebHookSecretKey
     {
-            get { return this.qel; }
+            get { return this.webHookSecretKey; }
 
-            set { this.qel = value; }
+            set { this.webHookSecretKey = value; }
         }
 
     [DataMember(Name = "acknowledgments")]
     public WebHookMessageAcknowledgmentDto[] Acknowledgments
     {
-            get { return this.qem; }
+            get { return this.acknowledgments; }
 
-            set { this.qem = value; }
+            set { this.acknowledgments = value; }
         }
 
     /// <summary>
@@ -49,9 +49,9 @@ namespace Morph.DataDrivers.ExtendedMorphSdk.Dto {
     [DataMember(Name = "sessionId")]
     public string SessionId
     {
-            get { return this.qen; }
+            get { return this.sessionId; }
 
-            set { this.qen = value; }
+            set { this.sessionId = value; }
         }
     }
 }

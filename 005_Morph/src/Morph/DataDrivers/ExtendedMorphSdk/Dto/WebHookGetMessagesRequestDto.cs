@@ -7,15 +7,15 @@ namespace Morph.DataDrivers.ExtendedMorphSdk.Dto {
   [DataContract]
   internal sealed class WebHookGetMessagesRequestDto
   {
-        private string qep;
+        private string webHookEndpointId;
 
-        private string qeq;
+        private string webHookSecretKey;
 
-        private int qer;
+        private int limit;
 
-        private bool qes;
+        private bool peekOnly;
 
-        private string qet;
+        private string sessionId;
 
     public WebHookGetMessagesRequestDto()
     {
@@ -24,17 +24,17 @@ namespace Morph.DataDrivers.ExtendedMorphSdk.Dto {
     [DataMember(Name = "webHookEndpointId")]
     public string WebHookEndpointId
     {
-            get { return this.qep; }
+            get { return this.webHookEndpointId; }
 
-            set { this.qep = value; }
+            set { this.webHookEndpointId = value; }
         }
 
     [DataMember(Name = "webHookSecretKey")]
     public string WebHookSecretKey
     {
-            get { return this.qeq; }
+            get { return this.webHookSecretKey; }
 
-            set { this.qeq = value; }
+            set { this.webHookSecretKey = value; }
         }
 
     /// <summary>
@@ -43,9 +43,9 @@ namespace Morph.DataDrivers.ExtendedMorphSdk.Dto {
     [DataMember(Name = "limit")]
     public int Limit
     {
-            get { return this.qer; }
+            get { return this.limit; }
 
-            set { this.qer = value; }
+            set { this.limit = value; }
         }
 
     /// <summary>
@@ -54,17 +54,17 @@ namespace Morph.DataDrivers.ExtendedMorphSdk.Dto {
     [DataMember(Name = "peekOnly")]
     public bool PeekOnly
     {
-            get { return this.qes; }
+            get { return this.peekOnly; }
 
-            set { this.qes = value; }
+            set { this.peekOnly = value; }
         }
 
     [DataMember(Name = "sessionId")]
     public string SessionId
     {
-            get { return this.qet; }
+            get { return this.sessionId; }
 
-            set { this.qet = value; }
+            set { this.sessionId = value; }
         }
     }
 }

@@ -7,9 +7,9 @@ namespace Morph.DataDrivers.ExtendedMorphSdk.Dto {
   [DataContract]
   internal sealed class WebHookGetMessagesResponseDto
   {
-        private WebHookMessageEnvelopeDto[] qeu;
+        private WebHookMessageEnvelopeDto[] values;
 
-        private string qev;
+        private string popResult;
 
     public WebHookGetMessagesResponseDto()
     {
@@ -18,17 +18,17 @@ namespace Morph.DataDrivers.ExtendedMorphSdk.Dto {
     [DataMember(Name = "values")]
     public WebHookMessageEnvelopeDto[] Values
     {
-            get { return this.qeu; }
+            get { return this.values; }
 
-            set { this.qeu = value; }
+            set { this.values = value; }
         }
 
     [DataMember(Name = "popResult")]
     public string PopResult
     {
-            get { return this.qev; }
+            get { return this.popResult; }
 
-            set { this.qev = value; }
+            set { this.popResult = value; }
         }
     }
 }

@@ -7,9 +7,9 @@ namespace Morph.DataDrivers.ExtendedMorphSdk.Dto {
   [DataContract]
   internal sealed class WebHookMessageAcknowledgmentDto
   {
-        private string qew;
+        private string messageId;
 
-        private string qex;
+        private string acknowledgmentSignal;
 
     public WebHookMessageAcknowledgmentDto()
     {
@@ -18,17 +18,17 @@ namespace Morph.DataDrivers.ExtendedMorphSdk.Dto {
     [DataMember(Name = "messageId")]
     public string MessageId
     {
-            get { return this.qew; }
+            get { return this.messageId; }
 
-            set { this.qew = value; }
+            set { this.messageId = value; }
         }
 
     [DataMember(Name = "acknowledgmentSignal")]
     public string AcknowledgmentSignal
     {
-            get { return this.qex; }
+            get { return this.acknowledgmentSignal; }
 
-            set { this.qex = value; }
+            set { this.acknowledgmentSignal = value; }
         }
     }
 }

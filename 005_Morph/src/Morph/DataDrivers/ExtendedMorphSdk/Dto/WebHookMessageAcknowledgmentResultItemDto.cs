@@ -7,9 +7,9 @@ namespace Morph.DataDrivers.ExtendedMorphSdk.Dto {
   [DataContract]
   internal sealed class WebHookMessageAcknowledgmentResultItemDto
   {
-        private string qey;
+        private string messageId;
 
-        private WebHookMessageAcknowledgmentResultPayloadDto qez;
+        private WebHookMessageAcknowledgmentResultPayloadDto payload;
 
     public WebHookMessageAcknowledgmentResultItemDto()
     {
@@ -18,17 +18,17 @@ namespace Morph.DataDrivers.ExtendedMorphSdk.Dto {
     [DataMember(Name = "messageId")]
     public string MessageId
     {
-            get { return this.qey; }
+            get { return this.messageId; }
 
-            set { this.qey = value; }
+            set { this.messageId = value; }
         }
 
     [DataMember(Name = "payload")]
     public WebHookMessageAcknowledgmentResultPayloadDto Payload
     {
-            get { return this.qez; }
+            get { return this.payload; }
 
-            set { this.qez = value; }
+            set { this.payload = value; }
         }
     }
 }

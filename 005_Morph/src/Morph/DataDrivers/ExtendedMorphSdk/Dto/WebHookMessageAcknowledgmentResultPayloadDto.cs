@@ -7,11 +7,11 @@ namespace Morph.DataDrivers.ExtendedMorphSdk.Dto {
   [DataContract]
   internal sealed class WebHookMessageAcknowledgmentResultPayloadDto
   {
-        private string qfa;
+        private string acknowledgmentResult;
 
-        private string qfb;
+        private string message;
 
-        private int qfc;
+        private int code;
 
     public WebHookMessageAcknowledgmentResultPayloadDto()
     {
@@ -20,17 +20,17 @@ namespace Morph.DataDrivers.ExtendedMorphSdk.Dto {
     [DataMember(Name = "acknowledgmentResult")]
     public string AcknowledgmentResult
     {
-            get { return this.qfa; }
+            get { return this.acknowledgmentResult; }
 
-            set { this.qfa = value; }
+            set { this.acknowledgmentResult = value; }
         }
 
     [DataMember(Name = "message")]
     public string Message
     {
-            get { return this.qfb; }
+            get { return this.message; }
 
-            set { this.qfb = value; }
+            set { this.message = value; }
         }
 
     /// <summary>
@@ -39,9 +39,9 @@ namespace Morph.DataDrivers.ExtendedMorphSdk.Dto {
     [DataMember(Name = "code")]
     public int Code
     {
-            get { return this.qfc; }
+            get { return this.code; }
 
-            set { this.qfc = value; }
+            set { this.code = value; }
         }
     }
 }

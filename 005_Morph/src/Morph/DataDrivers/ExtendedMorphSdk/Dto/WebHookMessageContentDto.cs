@@ -8,21 +8,21 @@ namespace Morph.DataDrivers.ExtendedMorphSdk.Dto {
   [DataContract]
   internal sealed class WebHookMessageContentDto
   {
-        private string qfd;
+        private string bodyBase64;
 
-        private string qfe;
+        private string path;
 
-        private string qff;
+        private string httpMethod;
 
-        private List<StringKeyValueItemDto> qfg;
+        private List<StringKeyValueItemDto> queryStringParameters;
 
-        private List<StringKeyValueItemDto> qfh;
+        private List<StringKeyValueItemDto> pathParameters;
 
-        private List<StringKeyValueItemDto> qfi;
+        private List<StringKeyValueItemDto> headers;
 
-        private bool? qfj;
+        private bool? isBase64Encoded;
 
-        private string qfk;
+        private string pushDateTime;
 
     public WebHookMessageContentDto()
     {
@@ -34,25 +34,25 @@ namespace Morph.DataDrivers.ExtendedMorphSdk.Dto {
     [DataMember(Name = "bodyBase64")]
     public string BodyBase64
     {
-            get { return this.qfd; }
+            get { return this.bodyBase64; }
 
-            set { this.qfd = value; }
+            set { this.bodyBase64 = value; }
         }
 
     [DataMember(Name = "path")]
     public string Path
     {
-            get { return this.qfe; }
+            get { return this.path; }
 
-            set { this.qfe = value; }
+            set { this.path = value; }
         }
 
     [DataMember(Name = "httpMethod")]
     public string HttpMethod
     {
-            get { return this.qff; }
+            get { return this.httpMethod; }
 
-            set { this.qff = value; }
+            set { this.httpMethod = value; }
         }
 
     /// <summary>
@@ -61,25 +61,25 @@ namespace Morph.DataDrivers.ExtendedMorphSdk.Dto {
     [DataMember(Name = "queryStringParameters")]
     public List<StringKeyValueItemDto> QueryStringParameters
     {
-            get { return this.qfg; }
+            get { return this.queryStringParameters; }
 
-            set { this.qfg = value; }
+            set { this.queryStringParameters = value; }
         }
 
     [DataMember(Name = "pathParameters")]
     public List<StringKeyValueItemDto> PathParameters
     {
-            get { return this.qfh; }
+            get { return this.pathParameters; }
 
-            set { this.qfh = value; }
+            set { this.pathParameters = value; }
         }
 
     [DataMember(Name = "headers")]
     public List<StringKeyValueItemDto> Headers
     {
-            get { return this.qfi; }
+            get { return this.headers; }
 
-            set { this.qfi = value; }
+            set { this.headers = value; }
         }
 
     /// <summary>
@@ -88,17 +88,17 @@ namespace Morph.DataDrivers.ExtendedMorphSdk.Dto {
     [DataMember(Name = "isBase64Encoded")]
     public bool? IsBase64Encoded
     {
-            get { return this.qfj; }
+            get { return this.isBase64Encoded; }
 
-            set { this.qfj = value; }
+            set { this.isBase64Encoded = value; }
         }
 
     [DataMember(Name = "pushDateTime")]
     public string PushDateTime
     {
-            get { return this.qfk; }
+            get { return this.pushDateTime; }
 
-            set { this.qfk = value; }
+            set { this.pushDateTime = value; }
         }
     }
 }

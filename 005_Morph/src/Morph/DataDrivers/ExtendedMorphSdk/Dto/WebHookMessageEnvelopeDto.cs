@@ -7,23 +7,23 @@ namespace Morph.DataDrivers.ExtendedMorphSdk.Dto {
   [DataContract]
   internal sealed class WebHookMessageEnvelopeDto
   {
-        private string qfl;
+        private string id;
 
-        private string qfm;
+        private string clientId;
 
-        private string qfn;
+        private string webHookId;
 
-        private string qfo;
+        private string pubicKeyHash;
 
-        private string qfp;
+        private string pushDateTime;
 
-        private string qfq;
+        private string popDateTime;
 
-        private string qfr;
+        private string handledDateTime;
 
-        private WebHookMessageContentDto qfs;
+        private WebHookMessageContentDto webHookMessageContent;
 
-        private string qft;
+        private string error;
 
     public WebHookMessageEnvelopeDto()
     {
@@ -32,25 +32,25 @@ namespace Morph.DataDrivers.ExtendedMorphSdk.Dto {
     [DataMember(Name = "id")]
     public string Id
     {
-            get { return this.qfl; }
+            get { return this.id; }
 
-            set { this.qfl = value; }
+            set { this.id = value; }
         }
 
     [DataMember(Name = "clientId")]
     public string ClientId
     {
-            get { return this.qfm; }
+            get { return this.clientId; }
 
-            set { this.qfm = value; }
+            set { this.clientId = value; }
         }
 
     [DataMember(Name = "webHookId")]
     public string WebHookId
     {
-            get { return this.qfn; }
+            get { return this.webHookId; }
 
-            set { this.qfn = value; }
+            set { this.webHookId = value; }
         }
 
     /// <summary>
@@ -60,25 +60,25 @@ namespace Morph.DataDrivers.ExtendedMorphSdk.Dto {
     [DataMember(Name = "pubicKeyHash")]
     public string PubicKeyHash
     {
-            get { return this.qfo; }
+            get { return this.pubicKeyHash; }
 
-            set { this.qfo = value; }
+            set { this.pubicKeyHash = value; }
         }
 
     [DataMember(Name = "pushDateTime")]
     public string PushDateTime
     {
-            get { return this.qfp; }
+            get { return this.pushDateTime; }
 
-            set { this.qfp = value; }
+            set { this.pushDateTime = value; }
         }
 
     [DataMember(Name = "popDateTime")]
     public string PopDateTime
     {
-            get { return this.qfq; }
+            get { return this.popDateTime; }
 
-            set { this.qfq = value; }
+            set { this.popDateTime = value; }
         }
 
     /// <summary>
@@ -87,25 +87,25 @@ namespace Morph.DataDrivers.ExtendedMorphSdk.Dto {
     [DataMember(Name = "handledDateTime")]
     public string HandledDateTime
     {
-            get { return this.qfr; }
+            get { return this.handledDateTime; }
 
-            set { this.qfr = value; }
+            set { this.handledDateTime = value; }
         }
 
     [DataMember(Name = "webHookMessageContent")]
     public WebHookMessageContentDto WebHookMessageContent
     {
-            get { return this.qfs; }
+            get { return this.webHookMessageContent; }
 
-            set { this.qfs = value; }
+            set { this.webHookMessageContent = value; }
         }
 
     [DataMember(Name = "error")]
     public string Error
     {
-            get { return this.qft; }
+            get { return this.error; }
 
-            set { this.qft = value; }
+            set { this.error = value; }
         }
     }
 }

@@ -7,9 +7,9 @@ namespace Morph.DataDrivers.ExtendedMorphSdk.Dto {
   [DataContract]
   public sealed class WorkflowResultErrorInfoDto
   {
-        private string qfu;
+        private string description;
 
-        private string qfv;
+        private string location;
 
     public WorkflowResultErrorInfoDto()
     {
@@ -18,17 +18,17 @@ namespace Morph.DataDrivers.ExtendedMorphSdk.Dto {
     [DataMember(Name = "description")]
     public string Description
     {
-            get { return this.qfu; }
+            get { return this.description; }
 
-            set { this.qfu = value; }
+            set { this.description = value; }
         }
 
     [DataMember(Name = "location")]
     public string Location
     {
-            get { return this.qfv; }
+            get { return this.location; }
 
-            set { this.qfv = value; }
+            set { this.location = value; }
         }
     }
 }
