@@ -11,17 +11,17 @@ namespace Morph.DataDrivers.FileManager.Adapters;
 /// </summary>
 public class OneDriveAdapter: FileTransferServiceBasedAdapter
 {
-    private readonly OneDriveDataConnector tar;
+    private readonly OneDriveDataConnector oneDriveConnector;
     
     public OneDriveAdapter(FileTask task, OneDriveDataConnector dataConnector, IFileSessionPool sessionPool, OneDriveLocation location) : base(task, location, sessionPool)
     {
-        tar = dataConnector;
+        oneDriveConnector = dataConnector;
     }
 
     protected override Task<FileTransferClient> CreateFileTransferClientAsync()
     {
         // Client creation does no I/O, so the client is wrapped in a completed task; the cast
         // makes the result type FileTransferClient as the override requires.
-        return Task.FromResult(new OneDriveFileTransferClient(tar, FileSessionPool) as FileTransferClient);
+        return Task.FromResult(new OneDriveFileTransferClient(oneDriveConnector, FileSessionPool) as FileTransferClient);
     }
 }
