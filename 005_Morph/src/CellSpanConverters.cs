@@ -14,7 +14,7 @@ static class CellSpanConverters
     /// Day zero of OLE Automation dates. Subtracting it from a converted serial number turns a cell
     /// number into a duration, so 0.5 gives twelve hours and 1.25 gives thirty hours.
     /// </summary>
-    private static DateTime fal = DateTime.FromOADate(0);
+    private static DateTime oaDateEpoch = DateTime.FromOADate(0);
     /// <summary>
     /// Range checks are done on the decimal before narrowing, because the decimal To methods throw
     /// on out-of-range input. The decimal comparison also keeps fractions, so 127.5 fails against
@@ -62,7 +62,7 @@ internal static void FillNullableDateTimeNanos(ParquetColumnWriterBase c,Span<Ce
 /// rejected. A duration longer than one day is reported to the writer but still stored, so 1.25 is
 /// kept as thirty hours.
 /// </summary>
-internal static void FillNullableTimeSpans(ParquetColumnWriterBase c,Span<Cell>s,Span<TimeSpan?>t){for(int i=0;i<s.Length;i++){var e=s[i];var v=ContractsUtil.CellToDateTime(e);if(e is Cell.Number&&v.HasValue){var ts=v.Value-fal;if(ts.TotalDays>1){c.ValidateCell(e,i);}t[i]=ts;}else if(e.IsNothing)t[i]=null;else{c.ValidateCell(e,i);t[i]=null;}}}
+internal static void FillNullableTimeSpans(ParquetColumnWriterBase c,Span<Cell>s,Span<TimeSpan?>t){for(int i=0;i<s.Length;i++){var e=s[i];var v=ContractsUtil.CellToDateTime(e);if(e is Cell.Number&&v.HasValue){var ts=v.Value-oaDateEpoch;if(ts.TotalDays>1){c.ValidateCell(e,i);}t[i]=ts;}else if(e.IsNothing)t[i]=null;else{c.ValidateCell(e,i);t[i]=null;}}}
 /// <summary>
 /// Only text cells that Guid.TryParse accepts become identifiers; a number cell is always reported.
 /// </summary>
@@ -96,7 +96,7 @@ internal static void FillDateTimeNanos(ParquetColumnWriterBase c,Span<Cell>s,Spa
 /// reported yet still written. Empty cells have no null here, so they are reported and stored as
 /// zero.
 /// </summary>
-internal static void FillTimeSpans(ParquetColumnWriterBase c,Span<Cell>s,Span<TimeSpan>t){for(int i=0;i<s.Length;i++){var e=s[i];var v=ContractsUtil.CellToDateTime(e);if(e is Cell.Number&&v.HasValue){var ts=v.Value-fal;if(ts.TotalDays>1){c.ValidateCell(e,i);}t[i]=ts;}else{c.ValidateCell(e,i);t[i]=default;}}}
+internal static void FillTimeSpans(ParquetColumnWriterBase c,Span<Cell>s,Span<TimeSpan>t){for(int i=0;i<s.Length;i++){var e=s[i];var v=ContractsUtil.CellToDateTime(e);if(e is Cell.Number&&v.HasValue){var ts=v.Value-oaDateEpoch;if(ts.TotalDays>1){c.ValidateCell(e,i);}t[i]=ts;}else{c.ValidateCell(e,i);t[i]=default;}}}
 internal static void FillGuids(ParquetColumnWriterBase c,Span<Cell>s,Span<Guid>t){for(int i=0;i<s.Length;i++){var e=s[i];if(e is Cell.Text v&&Guid.TryParse(v.Item,out var g))t[i]=g;else{c.ValidateCell(e,i);t[i]=default;}}}
 public static void FillInt96s(ParquetColumnWriterBase a,Span<Cell>b,Span<Int96>c){for(int i=0;i<b.Length;i++){var e=b[i];if(ContractsUtil.CellToDateTime(e)is{}v)c[i]=ParquetUtils.ToInt96Timestamp(v);else{a.ValidateCell(e,i);c[i]=default;}}}
 }
