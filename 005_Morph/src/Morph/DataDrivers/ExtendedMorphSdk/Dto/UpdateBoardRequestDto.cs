@@ -18,7 +18,7 @@ namespace Morph.DataDrivers.ExtendedMorphSdk.Dto {
         /// Starts as an empty list, so a new request serializes an empty sections array rather than
         /// null.
         /// </summary>
-        private List<BoardSectionDto> qde =
+        private List<BoardSectionDto> sections =
             new List<BoardSectionDto>();
 
     public UpdateBoardRequestDto()
@@ -44,9 +44,9 @@ namespace Morph.DataDrivers.ExtendedMorphSdk.Dto {
     [DataMember(Name = "sections")]
     public List<BoardSectionDto> Sections
     {
-            get { return this.qde; }
+            get { return this.sections; }
 
-            set { this.qde = value; }
+            set { this.sections = value; }
         }
     }
 }

@@ -11,7 +11,7 @@ namespace Morph.DataDrivers.ExtendedMorphSdk.Dto {
         /// Starts as an empty array so a response with no values can still be enumerated without a
         /// null check.
         /// </summary>
-        private WebHookMessageAcknowledgmentResultItemDto[] qeo =
+        private WebHookMessageAcknowledgmentResultItemDto[] values =
             new WebHookMessageAcknowledgmentResultItemDto[0];
 
     public WebHookAcknowledgeMessagesResponseDto()
@@ -21,9 +21,9 @@ namespace Morph.DataDrivers.ExtendedMorphSdk.Dto {
     [DataMember(Name = "values")]
     public WebHookMessageAcknowledgmentResultItemDto[] Values
     {
-            get { return this.qeo; }
+            get { return this.values; }
 
-            set { this.qeo = value; }
+            set { this.values = value; }
         }
     }
 }
