@@ -254,7 +254,7 @@ namespace Morph.DataDrivers.GoogleApi.Sheets {
         /// spreadsheet via parsing a Spreadsheet object.
         /// </summary>
         private bool DoesSheetExist(Spreadsheet spreadsheet, string title) =>
-        spreadsheet.Sheets.Where(s => s.Properties.SheetType == GoogleApiUtil.rrv).Any(s => s.Properties.Title == title);
+        spreadsheet.Sheets.Where(s => s.Properties.SheetType == GoogleApiUtil.GridSheetType).Any(s => s.Properties.Title == title);
 
         /// <summary>
         /// Creates a new Google Sheets spreadsheet with a single sheet with the specified

@@ -129,7 +129,7 @@ namespace Morph.DataDrivers.GoogleApi.Sheets
                         " Searching in all drives available to the connection account.");
                 // A shortcut file is resolved to its target, so the mime type checked below is the
                 // target's and not the shortcut's.
-                fileIdAndMimeType = file.MimeType == GoogleApiUtil.rsg ?
+                fileIdAndMimeType = file.MimeType == GoogleApiUtil.ShortcutMimeType ?
                     (file.ShortcutDetails.TargetId, file.ShortcutDetails.TargetMimeType)
                     : (file.Id, file.MimeType);
             }
@@ -139,7 +139,7 @@ namespace Morph.DataDrivers.GoogleApi.Sheets
                 // file is not found.
                 driveActions?.Dispose();
             }
-            if (fileIdAndMimeType.mimeType != GoogleApiUtil.rsa)
+            if (fileIdAndMimeType.mimeType != GoogleApiUtil.SpreadsheetMimeType)
                 throw new Exception("'" + fileName + "' is not an importable spreadsheet");
             // The null-forgiving operator assumes the connector always has a Sheets throttle; if
             // it is null, throttle.Value throws here.
@@ -167,7 +167,7 @@ namespace Morph.DataDrivers.GoogleApi.Sheets
                 file = await GoogleDriveUtil.GetFileByIdAsync(driveService, fileId, token);
             if (file == null)
                 throw new Exception("Google Drive file " + fileId + " does not exist");
-            if (file.MimeType != GoogleApiUtil.rsa)
+            if (file.MimeType != GoogleApiUtil.SpreadsheetMimeType)
                 throw new Exception("Google Drive file " + fileId + " is not a spreadsheet");
             // The throttle is checked only after the Drive lookup, so a null throttle still costs
             // one Drive request before failing.
@@ -188,10 +188,10 @@ namespace Morph.DataDrivers.GoogleApi.Sheets
 
         public List<string> GetWorksheetAndRangeNames()
         {
-            // Only sheets whose type matches GoogleApiUtil.rrv are listed, so other sheet types
+            // Only sheets whose type matches GoogleApiUtil.GridSheetType are listed, so other sheet types
             // are left out, while named ranges are always added.
             IEnumerable<string> worksheetNames = spreadsheet.Sheets
-                .Where(sheet => sheet.Properties.SheetType == GoogleApiUtil.rrv)
+                .Where(sheet => sheet.Properties.SheetType == GoogleApiUtil.GridSheetType)
                 .Select(sheet => sheet.Properties.Title);
             if (spreadsheet.NamedRanges != null)
                 worksheetNames = worksheetNames.Concat(spreadsheet.NamedRanges.Select(range => range.Name));
@@ -221,7 +221,7 @@ namespace Morph.DataDrivers.GoogleApi.Sheets
             {
                 // A title match on a non-worksheet sheet throws instead of falling through to "not
                 // found".
-                if (sheet.Properties.SheetType != GoogleApiUtil.rrv)
+                if (sheet.Properties.SheetType != GoogleApiUtil.GridSheetType)
                     throw new Exception("Sheet '" + name + "' is not a worksheet");
                 ValueRange valueRange2 = await service.GetValuesAsync(FileId, sheet.Properties.Title, cancellationToken);
                 return SheetRange.CreateFromOffset(valueRange2, OffsetRange, SkipLines, 100);
