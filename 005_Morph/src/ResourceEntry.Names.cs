@@ -4,9 +4,9 @@
 /// </summary>
 internal partial struct ResourceEntry
 {
-    public readonly ushort fzf => Major;
+    public readonly ushort SupportingBookIndex => Major;
 
-    public readonly ushort fzg => Minor;
+    public readonly ushort FirstSheetIndex => Minor;
 
-    public readonly ushort fzh => Build;
+    public readonly ushort LastSheetIndex => Build;
 }

@@ -91,23 +91,23 @@ internal sealed class WorkbookModel
             throw new Exception(string.Format("Отсутствует элемент {0} в таблице с типлами условного форматирования.", (object)index));
         ResourceEntry entry = GetWorkbook().GetEntries()[(int)index];
         // ElementAtOrDefault turns an out-of-range index into null, which is reported just below.
-        FlagsRecord flags = GetRelationships().ElementAtOrDefault<FlagsRecord>((int)entry.fzf);
+        FlagsRecord flags = GetRelationships().ElementAtOrDefault<FlagsRecord>((int)entry.SupportingBookIndex);
         if (flags == null)
             throw new Exception(string.Format("Отсутствует элемент с индексом (в priority) '{0}' в таблице с дескрипторами условного форматирования.", (object)index));
         if (!flags.GetHasExtension())
             throw new Exception(string.Format("Указанный индекс '{0}' в таблице с типлами указывает на не-ссылочный от  регион (cows unit reference type).", (object)index));
-        // fzg and fzh are an inclusive index range into the sheet list; a reversed pair is
+        // FirstSheetIndex and LastSheetIndex are an inclusive index range into the sheet list; a reversed pair is
         // rejected.
-        if ((int)entry.fzg > (int)entry.fzh)
-            throw new Exception(string.Format("Попытка получить доступ к срезу массиву пуста ('{0}' больше, чем '{1}').", (object)entry.fzg, (object)entry.fzh));
-        // Example: fzg 2, fzh 4 gives 3 entries.
-        RecordHeader[] cells = new RecordHeader[(int)entry.fzh - (int)entry.fzg + 1];
-        for (ushort cellIndex = entry.fzg; (int)cellIndex <= (int)entry.fzh; ++cellIndex)
+        if ((int)entry.FirstSheetIndex > (int)entry.LastSheetIndex)
+            throw new Exception(string.Format("Попытка получить доступ к срезу массиву пуста ('{0}' больше, чем '{1}').", (object)entry.FirstSheetIndex, (object)entry.LastSheetIndex));
+        // Example: FirstSheetIndex 2, LastSheetIndex 4 gives 3 entries.
+        RecordHeader[] cells = new RecordHeader[(int)entry.LastSheetIndex - (int)entry.FirstSheetIndex + 1];
+        for (ushort cellIndex = entry.FirstSheetIndex; (int)cellIndex <= (int)entry.LastSheetIndex; ++cellIndex)
         {
             RecordHeader cell = GetSheets().ElementAtOrDefault<RecordHeader>((int)cellIndex);
             if (cell == null)
                 throw new Exception(string.Format("Отсутствует элемент с индексом {0}:{1} в таблице с формулами условного форматирования.", (object)index, (object)cellIndex));
-            cells[(int)cellIndex - (int)entry.fzg] = cell;
+            cells[(int)cellIndex - (int)entry.FirstSheetIndex] = cell;
         }
         return cells;
     }
