@@ -84,7 +84,7 @@ internal static class BatchBuilder
         }
         finally
         {
-            ((IDisposable)writer).Dispose();
+            writer.Dispose();
         }
     }
 
@@ -141,7 +141,7 @@ internal static class BatchBuilder
         }
         finally
         {
-            ((IDisposable)writer).Dispose();
+            writer.Dispose();
         }
     }
 

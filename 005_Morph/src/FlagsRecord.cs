@@ -56,12 +56,12 @@ internal sealed class FlagsRecord : BiffRecord
             }
             finally
             {
-                ((IDisposable)binaryReader).Dispose();
+                binaryReader.Dispose();
             }
         }
         finally
         {
-            ((IDisposable)memoryStream).Dispose();
+            memoryStream.Dispose();
         }
     }
 }

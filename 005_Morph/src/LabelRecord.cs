@@ -32,12 +32,12 @@ internal sealed class LabelRecord : ExtendedRecord
             }
             finally
             {
-                ((System.IDisposable)reader).Dispose();
+                reader.Dispose();
             }
         }
         finally
         {
-            ((System.IDisposable)stream).Dispose();
+            stream.Dispose();
         }
         return;
     }
