@@ -48,7 +48,7 @@ internal static class JsonPathExtractor
 
         if (column[0] is Cell.Text ct)
         {
-            return JsonPathExtractor2.ExtractPaths(ct.Item, options, cancellationOption);
+            return JsonTokenPathExtractor.ExtractPaths(ct.Item, options, cancellationOption);
         }
 
         throw new Exception("Invalid JSON in column " + ContractsUtil.ColumnName(columnName) + StringResolver.Lookup(-1523435266));
@@ -84,7 +84,7 @@ internal static class JsonPathExtractor
         if (column[0] is Cell.Text ct)
         {
             var jsonPathOptions = new ViewOptions(true, false, true);
-            return JsonPathExtractor2.ExtractPaths(ct.Item, jsonInput, jsonPathOptions, cancellationOption);
+            return JsonTokenPathExtractor.ExtractPaths(ct.Item, jsonInput, jsonPathOptions, cancellationOption);
         }
 
         throw new Exception("Invalid JSON in column " + ContractsUtil.ColumnName(columnName) + StringResolver.Lookup(-1523435266));

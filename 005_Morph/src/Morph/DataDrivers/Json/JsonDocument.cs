@@ -73,7 +73,7 @@ namespace Morph.DataDrivers.Json
     public string[] GetJsonPaths(CancellationToken cancellationToken)
     {
       // Lists every path the extractor finds in the whole document, not only property paths.
-      return Array.ConvertAll(JsonPathExtractor2.ExtractPaths(Document, cancellationToken), info => info.JsonPath);
+      return Array.ConvertAll(JsonTokenPathExtractor.ExtractPaths(Document, cancellationToken), info => info.JsonPath);
     }
 
     public string[] GetPropertiesListForJsonPath(string jsonPath, CancellationToken cancellationToken)
@@ -83,7 +83,7 @@ namespace Morph.DataDrivers.Json
         throw new ArgumentNullException(@"jsonPath");
       }
       ViewOptions options = new ViewOptions(true, false, true);
-      return Array.ConvertAll(JsonPathExtractor2.ExtractPaths(Document, jsonPath, options, cancellationToken), info => info.JsonPath);
+      return Array.ConvertAll(JsonTokenPathExtractor.ExtractPaths(Document, jsonPath, options, cancellationToken), info => info.JsonPath);
     }
 
     public JToken[] GetJsonTokensByPath(string jsonPath)

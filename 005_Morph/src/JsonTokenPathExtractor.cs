@@ -13,7 +13,7 @@ using Newtonsoft.Json.Linq;
 /// Walks a JSON tree and records, per path, the path kind and every token kind seen there. Paths
 /// ending in "[*]" stand for all elements of an array.
 /// </summary>
-internal static class JsonPathExtractor2
+internal static class JsonTokenPathExtractor
 {
     /// <summary>
     /// Scalars record their own kind and stop. Arrays and objects record their kind at their own
