@@ -70,7 +70,7 @@ internal abstract class ColumnReaderBase
 {
   protected ProtoColumn column;
 
-  internal abstract void ReadColumnValue(long p0, ColumnReader p1);
+  internal abstract void ReadColumnValue(long rowsToRead, ColumnReader columnReader);
 
   protected ColumnReaderBase()
   {
