@@ -33,7 +33,7 @@ namespace Morph.DataDrivers.MorphServer
 			this.spaceIdentifier = spaceIdentifier;
 		}
 
-		public async Task<Cell> Refactor_MoveToREST_SharedmemSvc_SharedMemoryAdd(string key, SharedMemoryState value, MissingKeyBehavior missingKeyBehavior, CancellationToken token)
+		public async Task<Cell> SharedMemoryAdd(string key, SharedMemoryState value, MissingKeyBehavior missingKeyBehavior, CancellationToken token)
 		{
 			var conn = await connectionProvider.GetOrOpenConnectionAsync(spaceIdentifier, token);
 			var res = await conn.ApiClient.SharedMemoryIncrement(conn.ApiSession, conn.SpaceName, key, ((Cell.Number)value.ToCell()).Item, missingKeyBehavior, token);
