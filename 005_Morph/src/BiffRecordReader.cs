@@ -10,8 +10,8 @@ internal sealed class BiffRecordReader
 	{
 		using (var stream = new MemoryStream(data))
 		{
-			// The stream starts at the offset held in the token's flags, not at zero.
-			stream.Position = (long)token.GetFlags();
+			// The stream starts at the offset held in the token, not at zero.
+			stream.Position = (long)token.GetStreamOffset();
 			return ReadAll(stream);
 		}
 	}

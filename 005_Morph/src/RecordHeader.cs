@@ -1,12 +1,12 @@
 using System.IO;
 
 /// <summary>
-/// Header record with type code 133 whose body is a 4-byte size, a kind byte, a status byte and
+/// Header record with type code 133 whose body is a 4-byte stream offset, a kind byte, a status byte and
 /// then a string.
 /// </summary>
 internal sealed class RecordHeader : BiffRecord
 {
-    private uint size;
+    private uint streamOffset;
     private byte kind;
     private byte status;
     private string label;
@@ -20,14 +20,14 @@ internal sealed class RecordHeader : BiffRecord
         SetTypeCode(133);
     }
 
-    public uint GetSize2()
+    public uint GetStreamOffset()
     {
-        return size;
+        return streamOffset;
     }
 
-    private void SetSize2(uint value)
+    private void SetStreamOffset(uint value)
     {
-        size = value;
+        streamOffset = value;
     }
 
     public byte GetKind()
@@ -67,7 +67,7 @@ internal sealed class RecordHeader : BiffRecord
         {
             // The field order follows the payload layout; if it is changed, every later field
             // shifts.
-            SetSize2(reader.ReadUInt32());
+            SetStreamOffset(reader.ReadUInt32());
             SetKind(reader.ReadByte());
             SetStatus(reader.ReadByte());
             // Passes 8 as the length width, so the label's length prefix is a single byte.

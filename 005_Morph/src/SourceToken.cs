@@ -2,7 +2,7 @@ internal sealed class SourceToken {
     /// <summary>
     /// Only the ODBC-style kind is accepted; the name check runs before the kind check.
     /// </summary>
-    public SourceToken( string name, int id, DataSourceType type, uint lastModifiedAt) {
+    public SourceToken( string name, int id, DataSourceType type, uint streamOffset) {
         m_name= name ?? throw new System.ArgumentNullException(StringResolver.Lookup(-1523372897));
         m_id= id;
         dataSourceType= type;
@@ -10,7 +10,7 @@ internal sealed class SourceToken {
             throw new Exception(StringResolver.Lookup(-1523372910));
         }
         
-        SetLastModificationTimeUtcAsPosix(lastModifiedAt);
+        SetStreamOffset(streamOffset);
     }
     
     public string GetText() {
@@ -26,19 +26,19 @@ internal sealed class SourceToken {
     }
     
     /// <summary>
-    /// Returns the stored modification time, a POSIX UTC value in seconds, under this name.
+    /// Returns the stream position of the sheet's BOF record, where its records start.
     /// </summary>
-    public uint GetFlags() {
-        return m_lastModifiedAt;
+    public uint GetStreamOffset() {
+        return m_streamOffset;
     }
 
-    void SetLastModificationTimeUtcAsPosix( uint lastModifiedAt) {
-        m_lastModifiedAt= lastModifiedAt;
+    void SetStreamOffset( uint streamOffset) {
+        m_streamOffset= streamOffset;
     }
 
 
     private readonly string m_name;
     private readonly int m_id;
     private readonly DataSourceType dataSourceType;
-    private uint m_lastModifiedAt;
+    private uint m_streamOffset;
 }

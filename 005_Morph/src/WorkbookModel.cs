@@ -72,7 +72,7 @@ internal sealed class WorkbookModel
             return null;
         RecordHeader sheet = GetSheets()[index];
         // The returned position is one-based, while the list index is zero-based.
-        return new SourceToken(sheet.GetLabel(), index + 1, (DataSourceType)sheet.GetStatus(), sheet.GetSize2());
+        return new SourceToken(sheet.GetLabel(), index + 1, (DataSourceType)sheet.GetStatus(), sheet.GetStreamOffset());
     }
 
     public DefinedName FindNamedRange(string name)
