@@ -32,7 +32,7 @@ internal sealed class ColumnCatalog
         // marked false.
         return new WorkbookParts(
             Array.ConvertAll(Array.FindAll(sheets, sheet => sheet.IsVisible()), sheet => new SheetEntry2(sheet.Name(), sheet.SheetId(), sheet.State())),
-            Array.ConvertAll(Array.FindAll(entries, entry => !entry.isEnabled), entry => new WorkbookSheetEntry(entry.name, false)));
+            Array.ConvertAll(Array.FindAll(entries, entry => !entry.isEnabled), entry => new NamedRangeEntry(entry.name, false)));
     }
 
     public CatalogDefinition FindSheet(string name)

@@ -67,7 +67,7 @@ internal sealed class ExcelFileSource : WorkbookReaderBase {
     private static WorkbookParts CreateParts(WorkbookModel model) {
         return new WorkbookParts(
             model.GetTables().Select((sheet, index) => new SheetEntry2(sheet.GetLabel(), index + 1, ToSheetState(sheet.GetKind()))).ToArray(),
-            model.GetNamedRanges().ConvertAll(definedName => new WorkbookSheetEntry(definedName.GetText(), false)));
+            model.GetNamedRanges().ConvertAll(definedName => new NamedRangeEntry(definedName.GetText(), false)));
     }
 
     /// <summary>

@@ -9,9 +9,9 @@ using System.Linq;
 internal sealed class WorkbookParts
 {
     private readonly SheetEntry2[] sheets;
-    private readonly WorkbookSheetEntry[] tables;
+    private readonly NamedRangeEntry[] tables;
 
-    public WorkbookParts(IEnumerable<SheetEntry2> sheets, IEnumerable<WorkbookSheetEntry> tables)
+    public WorkbookParts(IEnumerable<SheetEntry2> sheets, IEnumerable<NamedRangeEntry> tables)
     {
         if (sheets == null)
             throw new ArgumentNullException(nameof(sheets));
@@ -25,10 +25,10 @@ internal sealed class WorkbookParts
     public IReadOnlyList<SheetEntry2> GetSheets() => sheets;
 
     /// <summary>The named ranges in the order the workbook lists them.</summary>
-    public IReadOnlyList<WorkbookSheetEntry> GetTables() => tables;
+    public IReadOnlyList<NamedRangeEntry> GetTables() => tables;
 
     /// <summary>The named ranges sorted by name.</summary>
-    public IEnumerable<WorkbookSheetEntry> OrderedTables() => tables.OrderBy(table => table.Name);
+    public IEnumerable<NamedRangeEntry> OrderedTables() => tables.OrderBy(table => table.Name);
 
     public int SheetCount() => sheets.Length;
 

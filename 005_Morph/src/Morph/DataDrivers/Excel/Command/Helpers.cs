@@ -113,7 +113,7 @@ public static partial class Helpers
 
                                 if (showHiddenEntries || name.Visible)
                                 {
-                                    result.Add(new WorkbookSheetEntry(workbookName, !name.Visible));
+                                    result.Add(new NamedRangeEntry(workbookName, !name.Visible));
                                 }
                             }
                             // ReSharper disable once EmptyGeneralCatchClause

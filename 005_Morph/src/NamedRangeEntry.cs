@@ -1,14 +1,14 @@
 using Morph.CSContracts.Util;
 using WkbkMdl = Morph.DataDrivers.Excel.Common.Model;
 /// <summary>
-/// Sheet entry for a workbook; the name must be non-empty.
+/// Named range entry of a workbook; the name must be non-empty.
 /// </summary>
-internal sealed class WorkbookSheetEntry : WkbkMdl.IWorkbookEntry
+internal sealed class NamedRangeEntry : WkbkMdl.IWorkbookEntry
 {
     private readonly string _sheetName;
     private readonly int? _sheetPosition;
     private readonly bool _sheetIsHidden;
-    public WorkbookSheetEntry(string sheetName, bool sheetIsHidden)
+    public NamedRangeEntry(string sheetName, bool sheetIsHidden)
     {
         StringUtil.EnsureNonEmptyStringArgument(sheetName, nameof(sheetName));
         _sheetName = sheetName;
