@@ -31,7 +31,7 @@ internal sealed class ColumnCatalog
         // Only visible sheets are kept, together with only the disabled config entries, each
         // marked false.
         return new WorkbookParts(
-            Array.ConvertAll(Array.FindAll(sheets, sheet => sheet.IsVisible()), sheet => new SheetEntry2(sheet.Name(), sheet.SheetId(), sheet.State())),
+            Array.ConvertAll(Array.FindAll(sheets, sheet => sheet.IsVisible()), sheet => new WorksheetEntry(sheet.Name(), sheet.SheetId(), sheet.State())),
             Array.ConvertAll(Array.FindAll(entries, entry => !entry.isEnabled), entry => new NamedRangeEntry(entry.name, false)));
     }
 

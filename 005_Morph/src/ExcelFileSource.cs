@@ -66,7 +66,7 @@ internal sealed class ExcelFileSource : WorkbookReaderBase {
 
     private static WorkbookParts CreateParts(WorkbookModel model) {
         return new WorkbookParts(
-            model.GetTables().Select((sheet, index) => new SheetEntry2(sheet.GetLabel(), index + 1, ToSheetState(sheet.GetKind()))).ToArray(),
+            model.GetTables().Select((sheet, index) => new WorksheetEntry(sheet.GetLabel(), index + 1, ToSheetState(sheet.GetKind()))).ToArray(),
             model.GetNamedRanges().ConvertAll(definedName => new NamedRangeEntry(definedName.GetText(), false)));
     }
 

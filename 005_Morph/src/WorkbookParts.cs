@@ -8,10 +8,10 @@ using System.Linq;
 /// </summary>
 internal sealed class WorkbookParts
 {
-    private readonly SheetEntry2[] sheets;
+    private readonly WorksheetEntry[] sheets;
     private readonly NamedRangeEntry[] tables;
 
-    public WorkbookParts(IEnumerable<SheetEntry2> sheets, IEnumerable<NamedRangeEntry> tables)
+    public WorkbookParts(IEnumerable<WorksheetEntry> sheets, IEnumerable<NamedRangeEntry> tables)
     {
         if (sheets == null)
             throw new ArgumentNullException(nameof(sheets));
@@ -22,7 +22,7 @@ internal sealed class WorkbookParts
     }
 
     /// <summary>The sheets in workbook order.</summary>
-    public IReadOnlyList<SheetEntry2> GetSheets() => sheets;
+    public IReadOnlyList<WorksheetEntry> GetSheets() => sheets;
 
     /// <summary>The named ranges in the order the workbook lists them.</summary>
     public IReadOnlyList<NamedRangeEntry> GetTables() => tables;

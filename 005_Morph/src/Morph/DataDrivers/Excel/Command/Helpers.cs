@@ -67,7 +67,7 @@ public static partial class Helpers
                             var sheetState = sheet.Visible == -1 ? SheetState.Visible : SheetState.Hidden;
                             if (sheetState == SheetState.Visible || showHiddenEntries)
                             {
-                                result.Add(new SheetEntry2(sheet.Name, i, sheetState));
+                                result.Add(new WorksheetEntry(sheet.Name, i, sheetState));
                             }
 
                             // A matched sheet is released here as well; its name and index have

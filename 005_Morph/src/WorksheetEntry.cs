@@ -5,7 +5,7 @@ using Morph.CSContracts.Util;
 using Morph.DataDrivers.Excel.Common.Model;
 using Morph.DataDrivers.Excel.Import.Model;
 
-internal sealed class SheetEntry2 : IWorkbookEntry
+internal sealed class WorksheetEntry : IWorkbookEntry
 {
     /// <summary>
     /// Constructor for Workbook Entry
@@ -13,7 +13,7 @@ internal sealed class SheetEntry2 : IWorkbookEntry
     /// <param name="sheetName">Sheet name (not empty)</param>
     /// <param name="position">Position of the sheet in the ordered list of workbook entries (must be positive number)</param>
     /// <param name="state">State of the sheet.</param>
-    public SheetEntry2(string sheetName, int position, SheetState state)
+    public WorksheetEntry(string sheetName, int position, SheetState state)
     {
         StringUtil.EnsureNonEmptyStringArgument(sheetName
             , "Workbook Entry Name");
