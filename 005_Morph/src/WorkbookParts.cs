@@ -8,10 +8,10 @@ using System.Linq;
 /// </summary>
 internal sealed class WorkbookParts
 {
-    private readonly SheetEntry2[] sheets;
-    private readonly WorkbookSheetEntry[] tables;
+    private readonly WorksheetEntry[] sheets;
+    private readonly NamedRangeEntry[] tables;
 
-    public WorkbookParts(IEnumerable<SheetEntry2> sheets, IEnumerable<WorkbookSheetEntry> tables)
+    public WorkbookParts(IEnumerable<WorksheetEntry> sheets, IEnumerable<NamedRangeEntry> tables)
     {
         if (sheets == null)
             throw new ArgumentNullException(nameof(sheets));
@@ -22,13 +22,13 @@ internal sealed class WorkbookParts
     }
 
     /// <summary>The sheets in workbook order.</summary>
-    public IReadOnlyList<SheetEntry2> GetSheets() => sheets;
+    public IReadOnlyList<WorksheetEntry> GetSheets() => sheets;
 
     /// <summary>The named ranges in the order the workbook lists them.</summary>
-    public IReadOnlyList<WorkbookSheetEntry> GetTables() => tables;
+    public IReadOnlyList<NamedRangeEntry> GetTables() => tables;
 
     /// <summary>The named ranges sorted by name.</summary>
-    public IEnumerable<WorkbookSheetEntry> OrderedTables() => tables.OrderBy(table => table.Name);
+    public IEnumerable<NamedRangeEntry> OrderedTables() => tables.OrderBy(table => table.Name);
 
     public int SheetCount() => sheets.Length;
 

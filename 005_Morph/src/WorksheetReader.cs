@@ -106,7 +106,7 @@ internal sealed class WorksheetReader : WorksheetReaderBase, IDisposable
     /// </summary>
     public static WorksheetReader Open(SourceToken source, byte[] data, SharedStringsTable sharedStringsTable)
     {
-        List<BiffRecord> records = RecordReader2.ReadRecords(source, data);
+        List<BiffRecord> records = BiffRecordReader.ReadRecords(source, data);
         return new WorksheetReader(source, records, sharedStringsTable);
     }
 
@@ -339,7 +339,7 @@ internal sealed class WorksheetReader : WorksheetReaderBase, IDisposable
 
                             break;
                         case 516:
-                            var label = rowRecord as HeaderRecord2;
+                            var label = rowRecord as LabelRecord;
                             column.Add(label.Label);
                             break;
                         case 253:

@@ -10,15 +10,15 @@ namespace Morph.DataDrivers.ExtendedMorphSdk.Dto {
   [DataContract]
   public class UpdateBoardRequestDto
   {
-        private Guid qdc;
+        private Guid id;
 
-        private string qdd;
+        private string displayName;
 
         /// <summary>
         /// Starts as an empty list, so a new request serializes an empty sections array rather than
         /// null.
         /// </summary>
-        private List<BoardSectionDto> qde =
+        private List<BoardSectionDto> sections =
             new List<BoardSectionDto>();
 
     public UpdateBoardRequestDto()
@@ -28,25 +28,25 @@ namespace Morph.DataDrivers.ExtendedMorphSdk.Dto {
     [DataMember(Name = "id")]
     public Guid Id
     {
-            get { return this.qdc; }
+            get { return this.id; }
 
-            set { this.qdc = value; }
+            set { this.id = value; }
         }
 
     [DataMember(Name = "displayName")]
     public string DisplayName
     {
-            get { return this.qdd; }
+            get { return this.displayName; }
 
-            set { this.qdd = value; }
+            set { this.displayName = value; }
         }
 
     [DataMember(Name = "sections")]
     public List<BoardSectionDto> Sections
     {
-            get { return this.qde; }
+            get { return this.sections; }
 
-            set { this.qde = value; }
+            set { this.sections = value; }
         }
     }
 }

@@ -4,14 +4,14 @@ using System.IO;
 /// <summary>
 /// Reads the binary records of a sheet stream.
 /// </summary>
-internal sealed class RecordReader2
+internal sealed class BiffRecordReader
 {
 	public static List<BiffRecord> ReadRecords(SourceToken token, byte[] data)
 	{
 		using (var stream = new MemoryStream(data))
 		{
-			// The stream starts at the offset held in the token's flags, not at zero.
-			stream.Position = (long)token.GetFlags();
+			// The stream starts at the offset held in the token, not at zero.
+			stream.Position = (long)token.GetStreamOffset();
 			return ReadAll(stream);
 		}
 	}
