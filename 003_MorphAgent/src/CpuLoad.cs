@@ -3,7 +3,7 @@ namespace Morph.Agent
     /// <summary>
     /// Consume / Heat functions
     /// </summary>
-    public static class CH
+    public static class CpuLoad
     {
         /// <summary> 
         /// Occupies a given percentage of a CPU core.
