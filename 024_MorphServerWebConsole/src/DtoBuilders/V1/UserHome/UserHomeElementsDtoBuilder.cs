@@ -100,17 +100,17 @@ public static class UserHomeElementsDtoBuilder
         /// ToDictionary throws on a repeated key, so each feature may appear only once on each side
         /// of the table.
         /// </summary>
-        private static readonly System.Collections.Generic.Dictionary<TrackedFeature, SpaceFeatureTypeDto> Dict1 =
+        private static readonly System.Collections.Generic.Dictionary<TrackedFeature, SpaceFeatureTypeDto> DtoByModel =
             array.ToDictionary(x => x.Item1, x => x.Item2);
         
         
-        private static readonly System.Collections.Generic.Dictionary<SpaceFeatureTypeDto, TrackedFeature> Dict2 =
+        private static readonly System.Collections.Generic.Dictionary<SpaceFeatureTypeDto, TrackedFeature> ModelByDto =
             array.ToDictionary(x => x.Item2, x => x.Item1);
 
         public static SpaceFeatureTypeDto ToDto(TrackedFeature model)
         {
             // An unmapped value fails loudly instead of falling back to a default feature type.
-            if (!Dict1.TryGetValue(model, out var result))
+            if (!DtoByModel.TryGetValue(model, out var result))
                 throw new Exception("SpaceFeatureTypeD map failed");
             
             return result;
@@ -118,7 +118,7 @@ public static class UserHomeElementsDtoBuilder
         
         public static TrackedFeature ToModel(SpaceFeatureTypeDto dto)
         {
-            if (!Dict2.TryGetValue(dto, out var result))
+            if (!ModelByDto.TryGetValue(dto, out var result))
                 throw new Exception("SpaceFeatureType map failed");
             
             return result;

@@ -17,7 +17,7 @@ public static class RolePermissionsDtoBuilder
     /// from this list, and ToDictionary throws on a duplicate key when the class is first used. A
     /// permission missing here makes both conversions throw for it.
     /// </summary>
-    private static readonly List<(SpaceRolePermission Model, RolePermissionDto Dto)> Array1 = new()
+    private static readonly List<(SpaceRolePermission Model, RolePermissionDto Dto)> PermissionPairs = new()
     {
         // The task permissions stand in the DTO under their earlier names; every other space role permission has the
         // DTO case of its own name. The other DTO values (launcher links, queues, schedules, workers, users and
@@ -56,21 +56,21 @@ public static class RolePermissionsDtoBuilder
     /// <summary>
     /// Model to DTO lookup, built once from the table above.
     /// </summary>
-    private static readonly Dictionary<SpaceRolePermission, RolePermissionDto> Dict1 =
-        Array1.ToDictionary(x => x.Model, x => x.Dto);
+    private static readonly Dictionary<SpaceRolePermission, RolePermissionDto> DtoByModel =
+        PermissionPairs.ToDictionary(x => x.Model, x => x.Dto);
 
     /// <summary>
     /// DTO to model lookup. It only builds if no DTO value is paired with two model values.
     /// </summary>
-    private static readonly Dictionary<RolePermissionDto, SpaceRolePermission> Dict2 =
-        Array1.ToDictionary(x => x.Dto, x => x.Model);
+    private static readonly Dictionary<RolePermissionDto, SpaceRolePermission> ModelByDto =
+        PermissionPairs.ToDictionary(x => x.Dto, x => x.Model);
 
     /// <summary>
     /// Throws for any model permission not listed in the table rather than returning a default.
     /// </summary>
     public static RolePermissionDto ToDto(SpaceRolePermission model)
     {
-        if (!Dict1.TryGetValue(model, out var dto))
+        if (!DtoByModel.TryGetValue(model, out var dto))
             throw new Exception("RolePermission map failed");
         return dto;
     }
@@ -81,7 +81,7 @@ public static class RolePermissionsDtoBuilder
     /// </summary>
     public static SpaceRolePermission ToModel(RolePermissionDto dto)
     {
-        if (!Dict2.TryGetValue(dto, out var model))
+        if (!ModelByDto.TryGetValue(dto, out var model))
             throw new Exception("RolePermission map failed");
         return model;
     }
