@@ -20,7 +20,7 @@ public static class ApiEndpointRequestSampleDtoBuilder
     ApiEndpointRequestSampleSegmentDto segments)
   {
     // A query key with several values, e.g. a=1&a=2, expands into two entries with the same name.
-    static IEnumerable<UrlQueryParameterDto> EnumerateQueryParameters1(
+    static IEnumerable<UrlQueryParameterDto> EnumerateQueryParameters(
       KeyValuePair<string, Microsoft.Extensions.Primitives.StringValues> arg)
     {
       foreach (string str in arg.Value)
@@ -32,7 +32,7 @@ public static class ApiEndpointRequestSampleDtoBuilder
     }
 
     // Headers flatten the same way, giving one HeaderDto per value.
-    static IEnumerable<HeaderDto> EnumerateHeaderDto1(
+    static IEnumerable<HeaderDto> EnumerateHeaders(
       KeyValuePair<string, Microsoft.Extensions.Primitives.StringValues> arg)
     {
       foreach (string str in arg.Value)
@@ -83,9 +83,9 @@ public static class ApiEndpointRequestSampleDtoBuilder
       requestSampleDto.RequestBody = apiServerTransaction.ApiTransactionRequestData.RequestBody.DefaultValue<string>(string.Empty);
     }
     if (segments.HasFlag((Enum) ApiEndpointRequestSampleSegmentDto.HeadersList))
-      requestSampleDto.RequestHeaders = apiServerTransaction.ApiTransactionRequestData.Headers.SelectMany<KeyValuePair<string, Microsoft.Extensions.Primitives.StringValues>, HeaderDto>(new Func<KeyValuePair<string, Microsoft.Extensions.Primitives.StringValues>, IEnumerable<HeaderDto>>(EnumerateHeaderDto1)).ToArray<HeaderDto>();
+      requestSampleDto.RequestHeaders = apiServerTransaction.ApiTransactionRequestData.Headers.SelectMany<KeyValuePair<string, Microsoft.Extensions.Primitives.StringValues>, HeaderDto>(new Func<KeyValuePair<string, Microsoft.Extensions.Primitives.StringValues>, IEnumerable<HeaderDto>>(EnumerateHeaders)).ToArray<HeaderDto>();
     if (segments.HasFlag((Enum) ApiEndpointRequestSampleSegmentDto.QueryParametersList))
-      requestSampleDto.UrlQueryParameters = apiServerTransaction.ApiTransactionRequestData.QueryParameters.SelectMany<KeyValuePair<string, Microsoft.Extensions.Primitives.StringValues>, UrlQueryParameterDto>(new Func<KeyValuePair<string, Microsoft.Extensions.Primitives.StringValues>, IEnumerable<UrlQueryParameterDto>>(EnumerateQueryParameters1)).ToArray<UrlQueryParameterDto>();
+      requestSampleDto.UrlQueryParameters = apiServerTransaction.ApiTransactionRequestData.QueryParameters.SelectMany<KeyValuePair<string, Microsoft.Extensions.Primitives.StringValues>, UrlQueryParameterDto>(new Func<KeyValuePair<string, Microsoft.Extensions.Primitives.StringValues>, IEnumerable<UrlQueryParameterDto>>(EnumerateQueryParameters)).ToArray<UrlQueryParameterDto>();
     if (segments.HasFlag((Enum) ApiEndpointRequestSampleSegmentDto.AssignedParametersList))
     {
       // No bound parameters give an empty array, not null, so the console can tell "requested but

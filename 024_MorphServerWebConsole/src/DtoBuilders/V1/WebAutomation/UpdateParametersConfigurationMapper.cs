@@ -37,7 +37,7 @@ public static class UpdateParametersConfigurationMapper
         return new WebTaskUpdateParametersConfigurationDto
         {
             ShowDefaultParameterValues = model.ShowDefaultParameterValues,
-            Items = model.ParametersBindings.Select(Map2).ToArray()
+            Items = model.ParametersBindings.Select(MapToDto).ToArray()
         };
     }
 
@@ -45,7 +45,7 @@ public static class UpdateParametersConfigurationMapper
     /// The IsNotProvided and similar checks use when guards because those cases carry no data; only
     /// ConstantValue and AssignedByUser carry a value to copy.
     /// </summary>
-    private static WebTaskUpdateParameterConfigurationDto Map2(WebTaskParameterBinding model)
+    private static WebTaskUpdateParameterConfigurationDto MapToDto(WebTaskParameterBinding model)
     {
         switch (model.BindingSource)
         {
