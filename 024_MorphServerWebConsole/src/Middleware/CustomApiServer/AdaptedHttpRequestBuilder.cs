@@ -14,10 +14,10 @@ namespace Morph.Server.WebConsole.Middleware.CustomApiServer
 
     public IAdaptedHttpRequest Build(HttpContext context, RequestSamples requestSamples, ApiProxyOptions proxyOptions, IDisposableChain disposableChain)
     {
-      if ((object)context == null)
+      if (context == null)
         throw new ArgumentNullException(nameof(context));
 
-      if ((object)disposableChain == null)
+      if (disposableChain == null)
         throw new ArgumentNullException(nameof(disposableChain));
 
       var headerDictionary = AdaptedHeaderDictionaryBuilder.Build(context.Request.Headers);

@@ -53,7 +53,7 @@ public static class ApiEndpointRequestSampleDtoBuilder
       RequestDateUtc = apiServerTransaction.ApiTransactionRequest.requestStartTimeUtc
     };
     // Details carries the URL, method and URL segment only when requested.
-    if (segments.HasFlag((Enum) ApiEndpointRequestSampleSegmentDto.Details))
+    if (segments.HasFlag(ApiEndpointRequestSampleSegmentDto.Details))
       requestSampleDto.Details = new ApiEndpointRequestSampleDetailsDto()
       {
         Url = apiServerTransaction.ApiTransactionRequest.displayUrl.Url,
@@ -62,7 +62,7 @@ public static class ApiEndpointRequestSampleDtoBuilder
       };
     // The limited body wins when both body flags are set. With MaxRequestBodySampleChars 1000, a
     // 1500-char body sends its first 1000 chars and marks it truncated.
-    if (segments.HasFlag((Enum) ApiEndpointRequestSampleSegmentDto.RequestBodyWithLimit))
+    if (segments.HasFlag(ApiEndpointRequestSampleSegmentDto.RequestBodyWithLimit))
     {
       // A missing body is treated as an empty string, so it never counts as truncated.
       var str = apiServerTransaction.ApiTransactionRequestData.RequestBody.DefaultValue<string>(string.Empty);
@@ -77,16 +77,16 @@ public static class ApiEndpointRequestSampleDtoBuilder
         requestSampleDto.RequestBodyWasTruncated = new bool?(false);
       }
     }
-    else if (segments.HasFlag((Enum) ApiEndpointRequestSampleSegmentDto.RequestBodyNoLimit))
+    else if (segments.HasFlag(ApiEndpointRequestSampleSegmentDto.RequestBodyNoLimit))
     {
       requestSampleDto.RequestBodyWasTruncated = new bool?(false);
       requestSampleDto.RequestBody = apiServerTransaction.ApiTransactionRequestData.RequestBody.DefaultValue<string>(string.Empty);
     }
-    if (segments.HasFlag((Enum) ApiEndpointRequestSampleSegmentDto.HeadersList))
+    if (segments.HasFlag(ApiEndpointRequestSampleSegmentDto.HeadersList))
       requestSampleDto.RequestHeaders = apiServerTransaction.ApiTransactionRequestData.Headers.SelectMany<KeyValuePair<string, Microsoft.Extensions.Primitives.StringValues>, HeaderDto>(new Func<KeyValuePair<string, Microsoft.Extensions.Primitives.StringValues>, IEnumerable<HeaderDto>>(EnumerateHeaders)).ToArray<HeaderDto>();
-    if (segments.HasFlag((Enum) ApiEndpointRequestSampleSegmentDto.QueryParametersList))
+    if (segments.HasFlag(ApiEndpointRequestSampleSegmentDto.QueryParametersList))
       requestSampleDto.UrlQueryParameters = apiServerTransaction.ApiTransactionRequestData.QueryParameters.SelectMany<KeyValuePair<string, Microsoft.Extensions.Primitives.StringValues>, UrlQueryParameterDto>(new Func<KeyValuePair<string, Microsoft.Extensions.Primitives.StringValues>, IEnumerable<UrlQueryParameterDto>>(EnumerateQueryParameters)).ToArray<UrlQueryParameterDto>();
-    if (segments.HasFlag((Enum) ApiEndpointRequestSampleSegmentDto.AssignedParametersList))
+    if (segments.HasFlag(ApiEndpointRequestSampleSegmentDto.AssignedParametersList))
     {
       // No bound parameters give an empty array, not null, so the console can tell "requested but
       // none" from "not requested".
@@ -106,7 +106,7 @@ public static class ApiEndpointRequestSampleDtoBuilder
           if (item.BindingSource.IsRequestBody)
           {
             var str = apiServerTransaction.ApiTransactionRequestData.RequestBody.DefaultValue<string>(string.Empty);
-            parameterValue = !segments.HasFlag((Enum) ApiEndpointRequestSampleSegmentDto.RequestBodyNoLimit) ? (str.Length > 0 ? "[Request Body]" : str) : str;
+            parameterValue = !segments.HasFlag(ApiEndpointRequestSampleSegmentDto.RequestBodyNoLimit) ? (str.Length > 0 ? "[Request Body]" : str) : str;
           }
           return new AssignedModuleParameterDto()
           {
@@ -118,7 +118,7 @@ public static class ApiEndpointRequestSampleDtoBuilder
       }
     }
     // When the transaction has no input records, an empty set DTO is sent instead of null.
-    if (segments.HasFlag((Enum) ApiEndpointRequestSampleSegmentDto.RunSessionInputDataRecords))
+    if (segments.HasFlag(ApiEndpointRequestSampleSegmentDto.RunSessionInputDataRecords))
       requestSampleDto.RunSessionInputData = apiServerTransaction.RunSessionInputDataRecordsSet.Match<Morph.FSContracts.RunSessionInputDataRecordsSet, RunSessionInputDataRecordsSetDto>((Func<Morph.FSContracts.RunSessionInputDataRecordsSet, RunSessionInputDataRecordsSetDto>) (some => new RunSessionInputDataRecordsSetDto()
       {
         Records = ((IEnumerable<Morph.FSContracts.RunSessionInputDataRecord>) some.Records).Select<Morph.FSContracts.RunSessionInputDataRecord, RunSessionInputDataRecordDto>((Func<Morph.FSContracts.RunSessionInputDataRecord, RunSessionInputDataRecordDto>) (x => new RunSessionInputDataRecordDto()
