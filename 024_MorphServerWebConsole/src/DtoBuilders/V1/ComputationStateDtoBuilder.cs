@@ -65,8 +65,7 @@ public static class ComputationStateDtoBuilder
       {
         // Only a task-finished state carries a result-obtaining token; the other terminal states
         // carry a journal entry id instead.
-        ComputationStateDataDto result = new ComputationStateDataDto.Finished(taskFinished.WorkflowExecutionResult.ResultObtainingToken, taskFinished.FinishTimestamp);
-        return result;
+        return new ComputationStateDataDto.Finished(taskFinished.WorkflowExecutionResult.ResultObtainingToken, taskFinished.FinishTimestamp);
       }
       case ComputationState.Success success:
       {
@@ -75,47 +74,40 @@ public static class ComputationStateDtoBuilder
         {
           if (payload is ComputationResultSuccessPayload.DatasetRef datasetRef)
           {
-            ComputationStateDataDto result = new ComputationStateDataDto.Success(success.JournalEntryId.ToString(), datasetRef.resultId, "Dataset", datasetRef.rows, datasetRef.cols, dataTracker.ItemTypeString, dataTracker.ItemTrackId, success.FinishTimestamp);
-            return result;
+            return new ComputationStateDataDto.Success(success.JournalEntryId.ToString(), datasetRef.resultId, "Dataset", datasetRef.rows, datasetRef.cols, dataTracker.ItemTypeString, dataTracker.ItemTrackId, success.FinishTimestamp);
           }
           if (payload is ComputationResultSuccessPayload.Scalar scalar)
           {
-            ComputationStateDataDto result = new ComputationStateDataDto.Success(success.JournalEntryId.ToString(), scalar.value, "Scalar", null, null, dataTracker.ItemTypeString, dataTracker.ItemTrackId, success.FinishTimestamp);
-            return result;
+            return new ComputationStateDataDto.Success(success.JournalEntryId.ToString(), scalar.value, "Scalar", null, null, dataTracker.ItemTypeString, dataTracker.ItemTrackId, success.FinishTimestamp);
           }
           // A Record payload is reported with the same "Nothing" kind and no value as an empty
           // payload.
           if (payload is ComputationResultSuccessPayload.Record)
           {
-            ComputationStateDataDto result = new ComputationStateDataDto.Success(success.JournalEntryId.ToString(), null, "Nothing", null, null, dataTracker.ItemTypeString, dataTracker.ItemTrackId, success.FinishTimestamp);
-            return result;
+            return new ComputationStateDataDto.Success(success.JournalEntryId.ToString(), null, "Nothing", null, null, dataTracker.ItemTypeString, dataTracker.ItemTrackId, success.FinishTimestamp);
           }
           // Any other non-empty payload subtype has no mapping and throws.
           throw new NotSupportedException("Type of specified Success payload is not supported");
         }
-        ComputationStateDataDto result2 = new ComputationStateDataDto.Success(success.JournalEntryId.ToString(), null, "Nothing", null, null, dataTracker.ItemTypeString, dataTracker.ItemTrackId, success.FinishTimestamp);
-        return result2;
+        return new ComputationStateDataDto.Success(success.JournalEntryId.ToString(), null, "Nothing", null, null, dataTracker.ItemTypeString, dataTracker.ItemTrackId, success.FinishTimestamp);
       }
       case ComputationState.Failure failure:
       {
         // An error without a location gets an empty string, so Location is never null.
-        ComputationStateDataDto result = new ComputationStateDataDto.Failed(failure.JournalEntryId.ToString(), failure.Errors.Select((MorphError x) => new WorkflowResultErrorInfoDto
+        return new ComputationStateDataDto.Failed(failure.JournalEntryId.ToString(), failure.Errors.Select((MorphError x) => new WorkflowResultErrorInfoDto
         {
           Description = x.Message,
           Location = x.Location?.Description ?? string.Empty
         }).ToList<WorkflowResultErrorInfoDto>(), failure.FinishTimestamp);
-        return result;
       }
       case ComputationState.Canceled canceled:
       {
-        ComputationStateDataDto result = new ComputationStateDataDto.Canceled(canceled.JournalEntryId.ToString(), canceled.FinishTimestamp);
-        return result;
+        return new ComputationStateDataDto.Canceled(canceled.JournalEntryId.ToString(), canceled.FinishTimestamp);
       }
       // A timeout is reported as a cancellation; the response does not tell the two apart.
       case ComputationState.TimedOut timedOut:
       {
-        ComputationStateDataDto result = new ComputationStateDataDto.Canceled(timedOut.JournalEntryId.ToString(), timedOut.FinishTimestamp);
-        return result;
+        return new ComputationStateDataDto.Canceled(timedOut.JournalEntryId.ToString(), timedOut.FinishTimestamp);
       }
       default:
         throw new NotSupportedException("Not supported ComputationState");
