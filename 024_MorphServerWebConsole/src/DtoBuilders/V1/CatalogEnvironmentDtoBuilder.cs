@@ -60,8 +60,7 @@ namespace Morph.Server.WebConsole.DtoBuilders.V1
                               Connectors = await GetConnectorsPermissionsAsync(initiatorContext, spaceResource, cancellationToken)
                             };
       // Item types are sent as their enum names, in the order the kinds are enumerated.
-      var result = new CatalogEnvironmentDto(SpaceFeatureStateDtoBuilder.ToDto(aggregatedSpaceFeaturesState.Catalog), creationAllowed.Select(x => x.ToString()).ToArray(), userPermissions);
-      return result;
+      return new CatalogEnvironmentDto(SpaceFeatureStateDtoBuilder.ToDto(aggregatedSpaceFeaturesState.Catalog), creationAllowed.Select(x => x.ToString()).ToArray(), userPermissions);
     }
 
 

@@ -115,8 +115,7 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
 
             var sessionContext = DtoBuilders.V1.FileManagerDtoMapper.ToFileManagerSessionContext(CurrentContext.Space, commonParameters);
 
-            var response = await base.DownloadFile(sessionContext, parentFolderPath, fileName, cancellationToken);
-            return response;
+            return await base.DownloadFile(sessionContext, parentFolderPath, fileName, cancellationToken);
         }
 
         /// <summary>
@@ -194,8 +193,7 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
 
             // Unlike the query-bound paths, request.FolderPath is passed as sent, with no null
             // normalization.
-            var response = await RenameFile(sessionContext, request.FolderPath, request.Name, request.NewName, cancellationToken);
-            return response;
+            return await RenameFile(sessionContext, request.FolderPath, request.Name, request.NewName, cancellationToken);
         }
 
         [HttpDelete("files")]
@@ -210,8 +208,7 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
 
             // filePath is required by model validation, so an empty query value is rejected before
             // this point.
-            var response = await base.DeleteFile(sessionContext, filePath, cancellationToken);
-            return response;
+            return await base.DeleteFile(sessionContext, filePath, cancellationToken);
         }
 
         [HttpPost("folders")]
@@ -226,8 +223,7 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
 
             // The folder name and parent path come from the body and are passed through unchanged,
             // without the empty-string normalization used for query paths.
-            var response = await CreateFolder(sessionContext, request.ParentFolderPath, request.NewFolderName, cancellationToken);
-            return response;
+            return await CreateFolder(sessionContext, request.ParentFolderPath, request.NewFolderName, cancellationToken);
         }
 
         [HttpPost("folders/rename")]
@@ -242,8 +238,7 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
 
             // The old and new names are both relative to the same parent, so this call renames a
             // folder in place and does not move it.
-            var response = await RenameFolder(sessionContext, request.ParentFolderPath, request.OldFolderName, request.NewFolderName, cancellationToken);
-            return response;
+            return await RenameFolder(sessionContext, request.ParentFolderPath, request.OldFolderName, request.NewFolderName, cancellationToken);
         }
 
         /// <summary>
@@ -260,8 +255,7 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
 
             var sessionContext = DtoBuilders.V1.FileManagerDtoMapper.ToFileManagerSessionContext(CurrentContext.Space, commonParameters);
 
-            var response = await base.DeleteFolder(sessionContext, request.FolderPath, cancellationToken);
-            return response;
+            return await base.DeleteFolder(sessionContext, request.FolderPath, cancellationToken);
         }
     }
 }

@@ -139,8 +139,7 @@ public class TriggerUpdateRequestDtoMapper
         // once.
         using (var sr = new System.IO.StreamReader(streamBody))
         {
-            var body = await sr.ReadToEndAsync();
-            return body;
+            return await sr.ReadToEndAsync();
         }
     }
 }
@@ -172,8 +171,7 @@ public class TriggerRequestDeserializer
     {
         using (var sr = new System.IO.StreamReader(streamBody))
         {
-            var body = await sr.ReadToEndAsync();
-            return body;
+            return await sr.ReadToEndAsync();
         }
     }
 }

@@ -24,8 +24,7 @@ public static class WebSpaceAclBatchUpsertDtoMapper
             WebSpaceAclRoleDtoMapper.ToModel(requestDto.Role)
         );
         
-        var command = new BatchUpsertWebSpaceAclEmail(spaceName, data);
-        return command;
+        return new BatchUpsertWebSpaceAclEmail(spaceName, data);
     }
     
     #endregion

@@ -23,8 +23,7 @@ public static class WebSpaceAclItemDtoMapper
             WebSpaceAclRoleDtoMapper.ToModel(requestDto.Role)
         );
         
-        var command = new AddWebSpaceAclEmail(spaceName, data);
-        return command;
+        return new AddWebSpaceAclEmail(spaceName, data);
     }
     
     public static UpdateWebSpaceAclEmail ToUpdateWebSpaceAclEmailCommand(
@@ -36,8 +35,7 @@ public static class WebSpaceAclItemDtoMapper
         
         // Only the role can be updated; the email is fixed by aclId.
         var data = new UpdateWebSpaceAclEmailData(WebSpaceAclRoleDtoMapper.ToModel(requestDto.Role));
-        var command = new UpdateWebSpaceAclEmail(spaceName, aclId, data);
-        return command;
+        return new UpdateWebSpaceAclEmail(spaceName, aclId, data);
     }
     
     #endregion

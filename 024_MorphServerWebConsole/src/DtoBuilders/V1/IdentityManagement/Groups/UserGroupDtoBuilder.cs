@@ -69,7 +69,6 @@ public static class UserGroupDtoBuilder
 
     // Notes are trimmed before they form the content data, so the signature covers the trimmed
     // text.
-    var contentData = new FSLogic.Models.UserGroupContent(dto.Notes.SomeTrimmed());
-    return contentData;
+    return new FSLogic.Models.UserGroupContent(dto.Notes.SomeTrimmed());
   }
 }
