@@ -107,13 +107,11 @@ namespace Morph.DataServices.Aux.Utils
             var remainingBitsLen = 64 - usedBits;
             if (remainingBitsLen >= _bitWidth)
             {
-                int value = (int)((cur >> usedBits) & bitMask);
-                return value;
+                return (int)((cur >> usedBits) & bitMask);
             }
             // read first part, fill with second
 			var next = _data[dataIdx + 1];
-			int intValue = (int)(((cur >> usedBits) | (next << remainingBitsLen)) & bitMask);
-			return intValue;
+			return (int)(((cur >> usedBits) | (next << remainingBitsLen)) & bitMask);
         }
     }
 }
