@@ -59,7 +59,7 @@ public sealed class StopPageApiMiddleware
 			{
 				if (!context.Request.Path.StartsWithSegments("/api/v1/server/status", StringComparison.OrdinalIgnoreCase))
 				{
-					// In response to #319553: добавим задержку к ответам апи для клиентских объектов на время перезапуска, чтобы они не обрабатывали бесконечно
+					// Добавим задержку к ответам апи для клиентских объектов на время перезапуска, чтобы они не обрабатывали бесконечно
 					// запросы инициализации (например, сбрасывали в цикле токен после получения 401) 
 					var result = ErrorResponseBuilder.ServiceNotReady(
 						isStoping
