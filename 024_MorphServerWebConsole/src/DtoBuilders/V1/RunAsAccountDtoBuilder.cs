@@ -66,7 +66,7 @@ public static class RunAsAccountDtoBuilder
     /// <summary>
     /// Copies only PID, RAM and CPU from the process metrics into the dashboard shape.
     /// </summary>
-    private static DashboadComputingAgentProcessInfoDto topDto(AgentProcessMetrics p) => new()
+    private static DashboadComputingAgentProcessInfoDto ToProcessInfoDto(AgentProcessMetrics p) => new()
     {
         Pid = p.PID,
         Ram = p.RAMMemory,
@@ -94,7 +94,7 @@ public static class RunAsAccountDtoBuilder
             case AgentStatus.Initializing s_Initializing:
                 return new DashboardComputingAgentStatusDataDto.Starting()
                 {
-                    ProcessInfo = topDto(s_Initializing.AgentProcessMetrics)
+                    ProcessInfo = ToProcessInfoDto(s_Initializing.AgentProcessMetrics)
                 };
             case AgentStatus.Failed sFailed:
                 return new DashboardComputingAgentStatusDataDto.Error()
@@ -116,7 +116,7 @@ public static class RunAsAccountDtoBuilder
                 {
                     return new DashboardComputingAgentStatusDataDto.InUse()
                     {
-                        ProcessInfo = topDto(s_Running.AgentProcessMetrics),
+                        ProcessInfo = ToProcessInfoDto(s_Running.AgentProcessMetrics),
                         JobsCount = jobsCount
                     };
                 }
@@ -124,7 +124,7 @@ public static class RunAsAccountDtoBuilder
                 {
                     return new DashboardComputingAgentStatusDataDto.Idle()
                     {
-                        ProcessInfo = topDto(s_Running.AgentProcessMetrics)
+                        ProcessInfo = ToProcessInfoDto(s_Running.AgentProcessMetrics)
                     };
                 }
             }
@@ -138,7 +138,7 @@ public static class RunAsAccountDtoBuilder
                 {
                     return new DashboardComputingAgentStatusDataDto.InUse()
                     {
-                        ProcessInfo = topDto(s_Stopping.AgentProcessMetrics),
+                        ProcessInfo = ToProcessInfoDto(s_Stopping.AgentProcessMetrics),
                         JobsCount = jobsCount
                     };
                 }
@@ -146,7 +146,7 @@ public static class RunAsAccountDtoBuilder
                 {
                     return new DashboardComputingAgentStatusDataDto.Idle()
                     {
-                        ProcessInfo = topDto(s_Stopping.AgentProcessMetrics)
+                        ProcessInfo = ToProcessInfoDto(s_Stopping.AgentProcessMetrics)
                     };
                 }
             }
