@@ -13,17 +13,17 @@ namespace System.Runtime.CompilerServices
         /// <summary>
         /// One flag applies to the whole annotated type.
         /// </summary>
-        public NullableAttribute(byte a)
+        public NullableAttribute(byte flag)
         {
-            NullableFlags = new[] { a };
+            NullableFlags = new[] { flag };
         }
 
         /// <summary>
         /// One flag per type position, kept as the given array without copying it.
         /// </summary>
-        public NullableAttribute(byte[] a)
+        public NullableAttribute(byte[] flags)
         {
-            NullableFlags = a;
+            NullableFlags = flags;
         }
     }
 }
