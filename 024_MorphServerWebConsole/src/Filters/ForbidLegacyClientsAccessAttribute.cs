@@ -43,5 +43,5 @@ public class ForbidLegacyClientsAccessAttribute : Attribute, IResourceFilter, IO
     /// <summary>
     /// Runs after the licence filter (7) and before the SP2 write check (9).
     /// </summary>
-    int IOrderedFilter.Order => 8;
+    int IOrderedFilter.Order => FiltersOrder.ForbidLegacyClient;
 }

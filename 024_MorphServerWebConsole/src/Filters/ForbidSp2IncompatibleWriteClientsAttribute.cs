@@ -51,5 +51,5 @@ public sealed class ForbidSp2IncompatibleWriteClientsAttribute : Attribute, IAsy
                && descriptor.MethodInfo.GetCustomAttributes( typeof( AllowSp2IncompatibleAccessAttribute ), true ).Length != 0;
     }
 
-    int IOrderedFilter.Order => 9;
+    int IOrderedFilter.Order => FiltersOrder.ForbidSp2IncompatibleWriteClient;
 }

@@ -23,5 +23,5 @@ public class ModelStateValidationFilter : ActionFilterAttribute, IOrderedFilter
     /// <summary>
     /// Runs after the resource-level access checks.
     /// </summary>
-    int IOrderedFilter.Order => 10;
+    int IOrderedFilter.Order => FiltersOrder.ModelStateValidation;
 }

@@ -36,5 +36,5 @@ public class ProtectionTokenRequiredAttribute : Attribute, IResourceFilter, IOrd
     /// <summary>
     /// Lowest order among these resource filters, so this check runs first.
     /// </summary>
-    int IOrderedFilter.Order => 5;
+    int IOrderedFilter.Order => FiltersOrder.ProtectionTokenRequired;
 }
