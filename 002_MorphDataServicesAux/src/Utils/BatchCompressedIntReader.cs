@@ -65,8 +65,8 @@ namespace Morph.DataServices.Aux.Utils
                     fixed (int* target = _buffer)
                     {
                         Bitpacker.BatchUnpack64(accessStart, target, bw, NumBatches);
-                        _currentStart += 512;
-                        return 512;
+                        _currentStart += ReadBufferLen;
+                        return ReadBufferLen;
                     }
                 }
             }
