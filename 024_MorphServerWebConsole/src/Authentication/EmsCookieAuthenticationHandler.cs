@@ -62,7 +62,7 @@ public class EmsCookieAuthenticationHandler : AuthenticationHandler<EmsCookieAut
 
     protected override Task HandleForbiddenAsync(AuthenticationProperties properties)
     {
-        Response.StatusCode = 403;
+        Response.StatusCode = StatusCodes.Status403Forbidden;
         return Task.CompletedTask;
     }
 }

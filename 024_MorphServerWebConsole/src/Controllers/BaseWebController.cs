@@ -16,7 +16,7 @@ namespace Morph.Server.WebConsole.Controllers
         {
             if (User?.Identity?.IsAuthenticated == true)
             {
-                return StatusCode(403);
+                return StatusCode(StatusCodes.Status403Forbidden);
             }
 
             return base.Challenge("cookie");

@@ -102,7 +102,7 @@ namespace Morph.Server.WebConsole.Controllers
             }
             catch (UnauthorizedAccessException)
             {
-                return StatusCode(403);
+                return StatusCode(StatusCodes.Status403Forbidden);
             }
             catch (Exception ex)
             {
@@ -149,29 +149,29 @@ namespace Morph.Server.WebConsole.Controllers
             }
             catch (ItemNotFoundException ex)
             {
-                return StatusCode(404, ex.Message ?? "Item not found");
+                return StatusCode(StatusCodes.Status404NotFound, ex.Message ?? "Item not found");
             }
             catch (FileNotFoundException ex)
             {
-                return StatusCode(404, ex.Message ?? "File not found");
+                return StatusCode(StatusCodes.Status404NotFound, ex.Message ?? "File not found");
             }
             catch (InvalidDataException ex)
             {
-                return StatusCode(500, ex.Message ?? "File download failed");
+                return StatusCode(StatusCodes.Status500InternalServerError, ex.Message ?? "File download failed");
             }
             catch (OperationCanceledException ex)
             {
                 // A cancelled request maps to 400. This catch is placed ahead of the general
                 // Exception handler.
-                return StatusCode(400, ex.Message ?? "Operation canceled");
+                return StatusCode(StatusCodes.Status400BadRequest, ex.Message ?? "Operation canceled");
             }
             catch (FileTransferFailedException ex)
             {
-                return StatusCode(500, ex.Message ?? "File transfer failed");
+                return StatusCode(StatusCodes.Status500InternalServerError, ex.Message ?? "File transfer failed");
             }
             catch (UnauthorizedAccessException)
             {
-                return StatusCode(403);
+                return StatusCode(StatusCodes.Status403Forbidden);
             }
             catch (Exception ex)
             {
@@ -211,7 +211,7 @@ namespace Morph.Server.WebConsole.Controllers
             }
             catch (UnauthorizedAccessException)
             {
-                return StatusCode(403);
+                return StatusCode(StatusCodes.Status403Forbidden);
             }
             catch (Exception ex)
             {

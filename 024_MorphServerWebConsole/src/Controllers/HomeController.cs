@@ -19,7 +19,7 @@ public class HomeController : WebController
     /// </summary>
     public IActionResult Error()
     {
-        Response.StatusCode = 500;
+        Response.StatusCode = StatusCodes.Status500InternalServerError;
         var exceptionFeature = HttpContext.Features.Get<IExceptionHandlerFeature>();
         // Without an exception feature the action was reached by a direct request rather than by
         // the exception handler, so it answers 404.

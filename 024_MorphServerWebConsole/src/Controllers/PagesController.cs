@@ -96,7 +96,7 @@ public class PagesController: WebController
 
     private IActionResult PageNotFound()
     {
-        Response.StatusCode = 404;
+        Response.StatusCode = StatusCodes.Status404NotFound;
         return Content("The requested page was not found or couldn't be accessed.");
     }
 }

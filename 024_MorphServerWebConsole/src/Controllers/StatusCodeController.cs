@@ -51,7 +51,7 @@ public class StatusCodeController : Controller
                             var apiResult = ErrorResponseBuilder.Unauthorized("Unauthorized");
                             // The Windows external auth path forces status 401 explicitly on the
                             // unauthorized result.
-                            apiResult.StatusCode = 401;
+                            apiResult.StatusCode = StatusCodes.Status401Unauthorized;
                             return apiResult;
                         }
                         return ErrorResponseBuilder.Unauthorized("Unauthorized");

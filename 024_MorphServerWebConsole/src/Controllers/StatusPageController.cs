@@ -13,7 +13,7 @@ public class StatusPageController : Controller
     public IActionResult Index([FromServices] IGlobalServerStatusService globalServerStatusService)
     {
         // Always return "503 Service Unavailable"
-        Response.StatusCode = 503;
+        Response.StatusCode = StatusCodes.Status503ServiceUnavailable;
         return View();
     }
 }

@@ -20,7 +20,7 @@ public class WebController : Controller
         // An authenticated user who lacks rights gets 403 rather than a login redirect; only
         // anonymous users are challenged with the cookie scheme.
         if (!IdentityHelper.IsAnonymous(User.Identity))
-            return StatusCode(403);
+            return StatusCode(StatusCodes.Status403Forbidden);
 
         return base.Challenge("cookie");
     }

@@ -95,7 +95,7 @@ namespace Morph.Server.WebConsole.Filters
                     var viewResult = new ViewResult
                     {
                         ViewName = "Views/StatusCode/Error.cshtml",
-                        StatusCode = 403
+                        StatusCode = StatusCodes.Status403Forbidden
                     };
 
                     context.Result = viewResult;

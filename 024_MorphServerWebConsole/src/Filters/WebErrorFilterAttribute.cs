@@ -70,7 +70,7 @@ public class WebErrorFilterAttribute : ExceptionFilterAttribute
         var result = new ViewResult { ViewName = "~/Views/Home/Error.cshtml" };
         result.ViewData = new ViewDataDictionary( _modelMetadataProvider, context.ModelState );
         result.ViewData.Add( "ErrorMessage", context.Exception.Message );
-        result.StatusCode = 500;
+        result.StatusCode = StatusCodes.Status500InternalServerError;
 
         context.Result = result;
         context.ExceptionHandled = true;

@@ -40,7 +40,7 @@ public class FileResultExecutorEnhancedBase : FileResultExecutorBase
                 if (!context.Response.HasStarted)
                 {
                     context.Response.Clear();
-                    context.Response.StatusCode  = 500;
+                    context.Response.StatusCode  = StatusCodes.Status500InternalServerError;
                     context.Response.ContentType = "text/plain";
                     await context.Response.WriteAsync(ex.Message);
                     return;

@@ -43,14 +43,14 @@ namespace Morph.Server.WebConsole.Middleware.CustomApiServer
         var customUrlPrefix = routeData.Values[ApiServerConstants.CustomUrlPrefixKey]?.ToString();
         if (string.IsNullOrEmpty(customUrlPrefix))
         {
-          context.Response.StatusCode = 404;
+          context.Response.StatusCode = StatusCodes.Status404NotFound;
           return;
         }
 
         // No empty url path as apiserver doesn't have default resource
         if (!AllowEmptyUrlSegment && !(routeData.Values["path"] is string))
         {
-          context.Response.StatusCode = 404;
+          context.Response.StatusCode = StatusCodes.Status404NotFound;
           return;
         }
 
@@ -58,7 +58,7 @@ namespace Morph.Server.WebConsole.Middleware.CustomApiServer
 
         if (!_apiServerRoutedModules.TryFindRunnableModule(customUrlPrefix, out var module))
         {
-          context.Response.StatusCode = 404;
+          context.Response.StatusCode = StatusCodes.Status404NotFound;
           return;
         }
 
@@ -76,7 +76,7 @@ namespace Morph.Server.WebConsole.Middleware.CustomApiServer
         _eventBusPipe.LogException(ex, "ApiServer TrafficEntryPoint exception");
         if (!context.Response.HasStarted)
         {
-          context.Response.StatusCode = 500;
+          context.Response.StatusCode = StatusCodes.Status500InternalServerError;
         }
       }
     }
