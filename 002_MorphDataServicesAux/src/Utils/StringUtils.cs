@@ -72,8 +72,8 @@ namespace Morph.DataServices.Aux.Utils
 
         public static string FindLongestCommonSubstring(string s1, string s2)
         {
-            var span1 = (ReadOnlySpan<char>)s1.AsSpan();
-            var span2 = (ReadOnlySpan<char>)s2.AsSpan();
+            var span1 = s1.AsSpan();
+            var span2 = s2.AsSpan();
 
             if(span1.Length == 0 || span2.Length == 0) return "";
 
@@ -119,8 +119,8 @@ namespace Morph.DataServices.Aux.Utils
             // at least 1 element is acceptable
             minAcceptableLen = minAcceptableLen == 0 ? 1 : minAcceptableLen;
 
-            var workSpan1 = (ReadOnlySpan<char>)s1.AsSpan();
-            var workSpan2 = (ReadOnlySpan<char>)s2.AsSpan();
+            var workSpan1 = s1.AsSpan();
+            var workSpan2 = s2.AsSpan();
 
             var spanSize = (s2.Length + 1) * 2;
 
