@@ -25,12 +25,12 @@ namespace Morph.Server.WebConsole.Hubs {
             } catch (ObjectDisposedException) {
                 // Cancelled or server is shutting down - ignore the exception
             } catch (Exception ex) {
-                ((IEventBusPipe)_eventBusPipe).LogException(ex, "Error processing SignalR notification");
+                _eventBusPipe.LogException(ex, "Error processing SignalR notification");
             }
         }
 
         public Task HandleException(SignalRNotification value, Exception ex) {
-            ((IEventBusPipe)_eventBusPipe).LogException(ex, "Unhandled exception in SignalR notification");
+            _eventBusPipe.LogException(ex, "Unhandled exception in SignalR notification");
             return Task.CompletedTask;
         }
     }

@@ -27,9 +27,9 @@ public static class CustomApiServerProjectInfoResponseDtoBuilder
     }
     return new CustomApiServerProjectInfoResponseDto()
     {
-      ProjectSharing = ((IEnumerable<ApiServerEndpoint>) sameProjectEndpoints).Select<ApiServerEndpoint, ApiEndpointRefDto>((Func<ApiServerEndpoint, ApiEndpointRefDto>) (x => new ApiEndpointRefDto(((ServerEndpoint<ApiEndpointId, ApiServerEndpointDefinition, ApiServerEndpointConfiguration>) x).EndpointId.AsString(), ((ServerEndpoint<ApiEndpointId, ApiServerEndpointDefinition, ApiServerEndpointConfiguration>) x).Configuration.Definition.EndpointName))).ToArray<ApiEndpointRefDto>(),
+      ProjectSharing = sameProjectEndpoints.Select<ApiServerEndpoint, ApiEndpointRefDto>(x => new ApiEndpointRefDto(x.EndpointId.AsString(), x.Configuration.Definition.EndpointName)).ToArray<ApiEndpointRefDto>(),
       EditorInfo = EditorInfoDtoBuilder.ToDto(morphProjectModuleInfoCollection.ProjectSignatureVerificationResult),
-      Modules = ((IEnumerable<MorphProjectModuleInfo>) morphProjectModuleInfoCollection.Modules).Select<MorphProjectModuleInfo, ProjectModuleInfoDto>(new Func<MorphProjectModuleInfo, ProjectModuleInfoDto>(ProjectModuleInfoDtoBuilder.ToDto)).ToArray<ProjectModuleInfoDto>()
+      Modules = morphProjectModuleInfoCollection.Modules.Select<MorphProjectModuleInfo, ProjectModuleInfoDto>(new Func<MorphProjectModuleInfo, ProjectModuleInfoDto>(ProjectModuleInfoDtoBuilder.ToDto)).ToArray<ProjectModuleInfoDto>()
     };
   }
 }

@@ -48,11 +48,11 @@ public static class DatasetOpsDtoBuilder
     // With no password, encryption is turned off even if column names are given.
     if (dtoEncryptionMode == null || string.IsNullOrEmpty(dtoEncryptionMode.EncryptionPassword))
     {
-      return (DatasetEncryptionDescriptor) new DatasetEncryptionDescriptor.Disabled();
+      return new DatasetEncryptionDescriptor.Disabled();
     }
     string[] columnNames = dtoEncryptionMode.ColumnNames;
     // Non-empty column names encrypt only those columns; otherwise the whole dataset is encrypted
     // with the password.
-    return columnNames != null && columnNames.Any() ? (DatasetEncryptionDescriptor) new DatasetEncryptionDescriptor.Columns(dtoEncryptionMode.ColumnNames, dtoEncryptionMode.EncryptionPassword) : (DatasetEncryptionDescriptor) new DatasetEncryptionDescriptor.Full(dtoEncryptionMode.EncryptionPassword);
+    return columnNames != null && columnNames.Any() ? new DatasetEncryptionDescriptor.Columns(dtoEncryptionMode.ColumnNames, dtoEncryptionMode.EncryptionPassword) : new DatasetEncryptionDescriptor.Full(dtoEncryptionMode.EncryptionPassword);
   }
 }

@@ -89,7 +89,7 @@ namespace Morph.Server.WebConsole.DtoBuilders.V1
                     {
                         return new MappedDriveErrorDto { Message = m.error.Message };
                     }
-                    return (MappedDriveErrorDto?)null;
+                    return null;
                 },
                 () => null
             );

@@ -76,9 +76,9 @@ public static class WorkerMemoryLimitDtoDtoBuilder
         return new MemoryLimitDto
         {
             SoftLimitEnabled = softLimitRule?.Enabled ?? false,
-            SoftLimitGb = (decimal?)(softLimitRule?.Threshold?.ToGigaBytes()),
+            SoftLimitGb = softLimitRule?.Threshold?.ToGigaBytes(),
             HardLimitEnabled = hardLimitRule?.Enabled ?? false,
-            HardLimitGb = (decimal?)(hardLimitRule?.Threshold?.ToGigaBytes()),
+            HardLimitGb = hardLimitRule?.Threshold?.ToGigaBytes(),
         };
     }
 }

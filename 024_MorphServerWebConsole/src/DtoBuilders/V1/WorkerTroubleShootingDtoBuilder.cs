@@ -52,7 +52,7 @@ public static class WorkerTroubleShootingDtoBuilder
             IsAutoRecycleEnabled = configuration.AutoRecycleIntervalHours.IsSome(),
             AutoRecycleIntervalHours = configuration.AutoRecycleIntervalHours.Match(
                 convert,
-                () => (int?)null)
+                () => null)
         };
     }
 }

@@ -61,7 +61,7 @@ public abstract class FileManagerBaseApiController : FeatureBaseApiController
             stream,
             retrieval.ContentType,
             retrieval.FileName,
-            lastModified: retrieval.LastWriteTimeUtc.HasValue ? new DateTimeOffset(retrieval.LastWriteTimeUtc.Value) : (DateTimeOffset?)null,
+            lastModified: retrieval.LastWriteTimeUtc.HasValue ? new DateTimeOffset(retrieval.LastWriteTimeUtc.Value) : null,
             entityTag: null);
     }
 

@@ -54,7 +54,7 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
 
             // Results are looked up by the normalized space name, so the same id in another space
             // is not found.
-            var sanitizedSpaceName = ((IServerSpaceLight)_currentContext.Space).NameNormalized;
+            var sanitizedSpaceName = _currentContext.Space.NameNormalized;
             var it = await _resultManagerService.GetResult(_currentContext.InitiatorContext,id,sanitizedSpaceName,token);
             // The result is handed to the response for disposal because its stream is still being
             // read after this method returns.
@@ -85,7 +85,7 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
             if(!authResult.Succeeded)
                 return Challenge(_currentContext, "Getting result metadata for current space is forbidden.");
 
-            var sanitizedSpaceName = ((IServerSpaceLight)_currentContext.Space).NameNormalized;
+            var sanitizedSpaceName = _currentContext.Space.NameNormalized;
             var metaData = _resultManagerService.GetMetadata(id, sanitizedSpaceName);
 
             if (metaData is null) return ErrorResponseBuilder.NotFound("Specified result Id was not found");
@@ -154,7 +154,7 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
             if (await fileSystem.FileExistsAsync(targetPhysicalPath, token) && !request.Overwrite)
                 return ErrorResponseBuilder.Conflict($"File '{fileName}' already exists. Pass overwrite=true to replace it.");
 
-            var sanitizedSpaceName = ((IServerSpaceLight)space).NameNormalized;
+            var sanitizedSpaceName = space.NameNormalized;
             using var result = await _resultManagerService.GetResult(_currentContext.InitiatorContext, id, sanitizedSpaceName, token);
             if (result.IsNotFound) return ErrorResponseBuilder.NotFound("Specified result Id was not found");
 

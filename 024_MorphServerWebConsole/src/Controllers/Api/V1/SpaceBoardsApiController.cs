@@ -199,9 +199,9 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
                     dataset.ContentType,
                     dataset.FileName,
                     dataset.LastWriteTimeUtc == null
-                        ? (DateTimeOffset?)null
+                        ? null
                         : new DateTimeOffset(dataset.LastWriteTimeUtc.Value),
-                    (Microsoft.Net.Http.Headers.EntityTagHeaderValue)null);
+                    null);
             }
             catch (Exception e)
             {
@@ -427,7 +427,7 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
             // after the response has been returned no longer reaches the agent.
             using (cancellationToken.Register(() =>
                    {
-                       ((BusinessLogic.Services.ComputingAgents.ICanManageAgent)agent).AgentManagement
+                       agent.AgentManagement
                            .CancelDistributedJob(distributedJobId);
                    }))
             {
@@ -450,7 +450,7 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
                     // value only.
                     return File(datasetStreamWithMetrics.DatasetStream, datasetStreamWithMetrics.ContentType,
                         datasetStreamWithMetrics.FileName ?? "", datasetStreamWithMetrics.LastModified,
-                        (Microsoft.Net.Http.Headers.EntityTagHeaderValue)null);
+                        null);
                 }
                 catch (Exception e)
                 {

@@ -212,7 +212,7 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1 {
 				}
 				var stream = await retrieval.GetResultStream(token);
 				// The last write time becomes Last-Modified. No entity tag is sent.
-				return File(stream, retrieval.ContentType, retrieval.FileName, retrieval.LastWriteTimeUtc != null ? new DateTimeOffset(retrieval.LastWriteTimeUtc.Value) : (DateTimeOffset?)null, null);
+				return File(stream, retrieval.ContentType, retrieval.FileName, retrieval.LastWriteTimeUtc != null ? new DateTimeOffset(retrieval.LastWriteTimeUtc.Value) : null, null);
 			} catch (ItemNotFoundException nfex) {
 				return ErrorResponseBuilder.NotFound(nfex.Message ?? "Item not found");
 			} catch (FileNotFoundException fex) {
@@ -365,7 +365,7 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1 {
 
 			try {
 				// The service reports success as a bool. False becomes 404.
-				return await _catalogService.DeleteItem(space, id, false, _currentContext.InitiatorContext, token) ? (IActionResult)Ok() : NotFound();
+				return await _catalogService.DeleteItem(space, id, false, _currentContext.InitiatorContext, token) ? Ok() : NotFound();
 			} catch (Exception ex) {
 				return this.BuildErrorResponse("Deleting data catalog entry failed", ex);
 			}
@@ -380,7 +380,7 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1 {
                 return AuthorizationChallengeResponse(_currentContext, authorizationResult, "Catalog is disabled or permissions are insufficient");
 
 			try {
-				return await _catalogService.DeleteDirectory(space, id, false, _currentContext.InitiatorContext, token) ? (IActionResult) Ok() : NotFound();
+				return await _catalogService.DeleteDirectory(space, id, false, _currentContext.InitiatorContext, token) ? Ok() : NotFound();
 			} catch (Exception ex) {
 				return this.BuildErrorResponse("Deleting data catalog entry failed", ex);
 			}

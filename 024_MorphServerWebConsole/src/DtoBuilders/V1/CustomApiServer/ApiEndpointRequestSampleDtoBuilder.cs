@@ -97,7 +97,7 @@ public static class ApiEndpointRequestSampleDtoBuilder
       else
       {
         var parametersCollection = apiServerTransaction.BoundParametersCollection.Value;
-        requestSampleDto.AssignedParameters = ((IEnumerable<ApiHandlerBoundParameter>) parametersCollection.Items).Select<ApiHandlerBoundParameter, AssignedModuleParameterDto>((Func<ApiHandlerBoundParameter, AssignedModuleParameterDto>) (item =>
+        requestSampleDto.AssignedParameters = parametersCollection.Items.Select<ApiHandlerBoundParameter, AssignedModuleParameterDto>(item =>
         {
           var parameterValue = item.ParameterValue;
           // A parameter bound from the request body shows the full body only with the
@@ -114,23 +114,23 @@ public static class ApiEndpointRequestSampleDtoBuilder
             Value = parameterValue,
             BindingSource = ModuleParameterBindingDtoBuilder.ToDto(item.BindingSource)
           };
-        })).ToArray<AssignedModuleParameterDto>();
+        }).ToArray<AssignedModuleParameterDto>();
       }
     }
     // When the transaction has no input records, an empty set DTO is sent instead of null.
     if (segments.HasFlag(ApiEndpointRequestSampleSegmentDto.RunSessionInputDataRecords))
-      requestSampleDto.RunSessionInputData = apiServerTransaction.RunSessionInputDataRecordsSet.Match<Morph.FSContracts.RunSessionInputDataRecordsSet, RunSessionInputDataRecordsSetDto>((Func<Morph.FSContracts.RunSessionInputDataRecordsSet, RunSessionInputDataRecordsSetDto>) (some => new RunSessionInputDataRecordsSetDto()
+      requestSampleDto.RunSessionInputData = apiServerTransaction.RunSessionInputDataRecordsSet.Match<Morph.FSContracts.RunSessionInputDataRecordsSet, RunSessionInputDataRecordsSetDto>(some => new RunSessionInputDataRecordsSetDto()
       {
-        Records = ((IEnumerable<Morph.FSContracts.RunSessionInputDataRecord>) some.Records).Select<Morph.FSContracts.RunSessionInputDataRecord, RunSessionInputDataRecordDto>((Func<Morph.FSContracts.RunSessionInputDataRecord, RunSessionInputDataRecordDto>) (x => new RunSessionInputDataRecordDto()
+        Records = some.Records.Select<Morph.FSContracts.RunSessionInputDataRecord, RunSessionInputDataRecordDto>(x => new RunSessionInputDataRecordDto()
         {
           Key = x.Key,
-          Items = ((IEnumerable<Morph.FSContracts.RunSessionInputValueItem>) x.Items).Select<Morph.FSContracts.RunSessionInputValueItem, RunSessionInputValueItemDto>((Func<Morph.FSContracts.RunSessionInputValueItem, RunSessionInputValueItemDto>) (w => new RunSessionInputValueItemDto()
+          Items = x.Items.Select<Morph.FSContracts.RunSessionInputValueItem, RunSessionInputValueItemDto>(w => new RunSessionInputValueItemDto()
           {
             Name = w.Name,
             Value = w.Value.AsNullableString()
-          })).ToArray<RunSessionInputValueItemDto>()
-        })).ToArray<RunSessionInputDataRecordDto>()
-      }), (Func<RunSessionInputDataRecordsSetDto>) (() => new RunSessionInputDataRecordsSetDto()));
+          }).ToArray<RunSessionInputValueItemDto>()
+        }).ToArray<RunSessionInputDataRecordDto>()
+      }, () => new RunSessionInputDataRecordsSetDto());
     return requestSampleDto;
   }
 }

@@ -36,7 +36,7 @@ public static class ApiEndpointRequestSamplesListDtoBuilder
     return new ApiEndpointRequestSamplesListDto()
     {
       EndpointId = apiEndpointId.AsString(),
-      Requests = apiServerTransactions.Select<ApiServerTransaction, ApiEndpointRequestSampleDto>((Func<ApiServerTransaction, ApiEndpointRequestSampleDto>) (x => ApiEndpointRequestSampleDtoBuilder.ToDto(x, settings, segments))).ToArray<ApiEndpointRequestSampleDto>()
+      Requests = apiServerTransactions.Select<ApiServerTransaction, ApiEndpointRequestSampleDto>(x => ApiEndpointRequestSampleDtoBuilder.ToDto(x, settings, segments)).ToArray<ApiEndpointRequestSampleDto>()
     };
   }
 

@@ -24,7 +24,7 @@ public static class ApiEnvironmentDtoBuilder
     var settingsDto = ApiEnvironmentSettingsDtoBuilder.ToDto(serverModule.Environment.Settings);
     var spaceFeatureStateDto = SpaceFeatureStateDtoBuilder.ToDto<object>(serverModule.State);
     // Each space name that shares the module's base folder becomes one sharing entry.
-    BaseFolderSharingDto[] baseFolderShares = serverModule.CrossLinks.SameBaseFolder.Select<string, BaseFolderSharingDto>((Func<string, BaseFolderSharingDto>) (spaceName => new BaseFolderSharingDto(spaceName))).ToArray<BaseFolderSharingDto>();
+    BaseFolderSharingDto[] baseFolderShares = serverModule.CrossLinks.SameBaseFolder.Select<string, BaseFolderSharingDto>(spaceName => new BaseFolderSharingDto(spaceName)).ToArray<BaseFolderSharingDto>();
     var httpMethodAllowanceDto = HttpMethodAllowanceCollectionDtoBuilder.ToDto(httpMethodAllowanceCollection);
     return new ApiEnvironmentDto(settingsDto, baseFolderShares, spaceFeatureStateDto, httpMethodAllowanceDto);
   }

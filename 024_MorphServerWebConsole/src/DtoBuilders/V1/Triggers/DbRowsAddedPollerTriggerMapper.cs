@@ -58,8 +58,8 @@ namespace Morph.Server.WebConsole.DtoBuilders.V1.Triggers
             // Failed patch operations only add entries to modelState; the mapping below still
             // runs, so the caller decides from modelState whether to keep the result.
             jsonPatchDoc.ApplyTo(updateDto, modelState);
-            var c = await DbRowsAddedPollerTriggerDtoMapper.ToModel((TriggerSourceConfiguration)config, updateDto, _dbTriggerUtilitiesServiceFactory.Create(serverSpace));
-            return (c, (CreateTriggerRequestBaseDto)updateDto);
+            var c = await DbRowsAddedPollerTriggerDtoMapper.ToModel(config, updateDto, _dbTriggerUtilitiesServiceFactory.Create(serverSpace));
+            return (c, updateDto);
         }
         protected override CreateDbRowsAddedPollerTriggerRequestDto DeserializeCore(string json)
         {

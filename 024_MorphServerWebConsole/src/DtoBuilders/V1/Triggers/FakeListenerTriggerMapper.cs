@@ -25,7 +25,7 @@ namespace Morph.Server.WebConsole.DtoBuilders.V1.Triggers
         public override NotificationSourceType GetNotificationSourceType() => NotificationSourceType.NewListener(ListenerType.FakeListener);
         protected override Task<TriggerSourceConfiguration> CreateConfigurationCore(Guid taskId, CreateFakeListenerTriggerRequestDto dto, IServerSpace serverSpace)
         {
-            return Task.FromResult((TriggerSourceConfiguration)FakeListenerTriggerDtoMapper.ToModel(taskId, dto));
+            return Task.FromResult(FakeListenerTriggerDtoMapper.ToModel(taskId, dto));
         }
         protected override TriggerBaseDto ConvertToDtoCore(TriggerSegmentDto segments, FakeListenerConfiguration config, TriggerDataModel model)
         {
@@ -42,7 +42,7 @@ namespace Morph.Server.WebConsole.DtoBuilders.V1.Triggers
             // Invalid operations are recorded in modelState rather than thrown; the result is
             // still returned and must not be stored while modelState holds errors.
             jsonPatchDoc.ApplyTo(updateDto, modelState);
-            TriggerSourceConfiguration c = FakeListenerTriggerDtoMapper.ToModel((TriggerSourceConfiguration)config, updateDto);
+            TriggerSourceConfiguration c = FakeListenerTriggerDtoMapper.ToModel(config, updateDto);
             // The patched update request is returned too, as the base request type, so the caller
             // can validate or echo what the client effectively submitted.
             return Task.FromResult((c, (CreateTriggerRequestBaseDto)updateDto));

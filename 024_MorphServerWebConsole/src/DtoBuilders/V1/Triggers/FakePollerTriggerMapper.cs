@@ -25,7 +25,7 @@ namespace Morph.Server.WebConsole.DtoBuilders.V1.Triggers
         public override NotificationSourceType GetNotificationSourceType() => NotificationSourceType.NewPoller(PollerType.FakePoller);
         protected override Task<TriggerSourceConfiguration> CreateConfigurationCore(Guid taskId, CreateFakePollerTriggerRequestDto dto, IServerSpace serverSpace)
         {
-            return Task.FromResult((TriggerSourceConfiguration)FakePollerTriggerDtoMapper.ToModel(taskId, dto));
+            return Task.FromResult(FakePollerTriggerDtoMapper.ToModel(taskId, dto));
         }
         protected override TriggerBaseDto ConvertToDtoCore(TriggerSegmentDto segments, FakePollerConfiguration config, TriggerDataModel model)
         {
@@ -44,7 +44,7 @@ namespace Morph.Server.WebConsole.DtoBuilders.V1.Triggers
             jsonPatchDoc.ApplyTo(updateDto, modelState);
             // The model is rebuilt from the original configuration plus the patched request, so
             // values the request does not carry come from the saved configuration.
-            TriggerSourceConfiguration c = FakePollerTriggerDtoMapper.ToModel((TriggerSourceConfiguration)config, updateDto);
+            TriggerSourceConfiguration c = FakePollerTriggerDtoMapper.ToModel(config, updateDto);
             return Task.FromResult((c, (CreateTriggerRequestBaseDto)updateDto));
         }
         protected override CreateFakePollerTriggerRequestDto DeserializeCore(string json)

@@ -20,7 +20,7 @@ public static class SchedulerTriggerDtoMapper
         // schedule.
         var schedule = requestDto.Schedule is not null
             ? ScheduleDtoBuilder.ToModel(requestDto.Schedule)
-            : (ScheduleBase)new NoSchedule();
+            : new NoSchedule();
         return new SchedulerConfiguration(
             CompositeTriggerSourceId.GenerateNew(
                 TriggerOwner.NewJob(taskId)),
@@ -41,7 +41,7 @@ public static class SchedulerTriggerDtoMapper
         if (schedulerRequestDto is null) throw new ArgumentNullException(nameof(schedulerRequestDto));
         var schedule = schedulerRequestDto.Schedule is not null
             ? ScheduleDtoBuilder.ToModel(schedulerRequestDto.Schedule)
-            : (ScheduleBase)new NoSchedule();
+            : new NoSchedule();
         return new SchedulerConfiguration(
             originalConfiguration.Id,
             TriggerSwitchDtoMapper.ToModel(schedulerRequestDto.Switch),

@@ -43,7 +43,7 @@ public static class WebSpaceAppearanceDtoMapper
                 x => new ImageDto
                 {
                     OriginalUrl = x.originalUrl
-                }), (ImageDto)null),
+                }), null),
             HeaderBackgroundColor = OptionExt.DefaultValue(appearance.backgroundColor, string.Empty),
             WelcomeScreenText = MessageTextDtoMapper.ToDto(appearance.welcomeScreenText),
             WelcomeScreenTitle = appearance.welcomeScreenTitle

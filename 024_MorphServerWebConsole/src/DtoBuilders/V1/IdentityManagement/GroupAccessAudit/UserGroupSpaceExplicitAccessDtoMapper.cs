@@ -32,7 +32,7 @@ public static class UserGroupSpaceExplicitAccessDtoMapper
     return new SpaceAccessItemDto()
     {
       SpaceName = item.spaceName,
-      RoleRefs = item.roles.Select<RoleEntity, RoleRefDto>((Func<RoleEntity, RoleRefDto>) (x => RoleRefMapper.ToDto(item.spaceName, x))).ToArray<RoleRefDto>()
+      RoleRefs = item.roles.Select<RoleEntity, RoleRefDto>(x => RoleRefMapper.ToDto(item.spaceName, x)).ToArray<RoleRefDto>()
     };
   }
 }

@@ -28,7 +28,7 @@ public static class UserGroupsDashboardDtoBuilder
     return new UserGroupsDashboardDto()
     {
       HasMore = hasMore,
-      Values = (userGroupEntities.Select<UserGroupEntity, UserGroupsDashboardListItemDto>((Func<UserGroupEntity, UserGroupsDashboardListItemDto>) (x => UserGroupsDashboardDtoBuilder.ToItemDto(x, idPDefinitionResolver)))).ToArray<UserGroupsDashboardListItemDto>()
+      Values = (userGroupEntities.Select<UserGroupEntity, UserGroupsDashboardListItemDto>(x => UserGroupsDashboardDtoBuilder.ToItemDto(x, idPDefinitionResolver))).ToArray<UserGroupsDashboardListItemDto>()
     };
   }
 

@@ -25,7 +25,7 @@ public static class EntraDtoBuilder
     entraCredentials.IsEnabled = dto.IsEnabled;
     // A null tenant id stays null, but any other value must parse as a GUID or Guid.Parse throws
     // FormatException; "D" formatting in ToDto writes it back in the same hyphenated form.
-    entraCredentials.TenantId = dto.TenantId != null ? Guid.Parse(dto.TenantId) : (Guid?)null;
+    entraCredentials.TenantId = dto.TenantId != null ? Guid.Parse(dto.TenantId) : null;
     entraCredentials.ClientId = dto.ClientId;
     entraCredentials.ClientSecret = dto.ClientSecret;
     entraCredentials.RedirectHost = dto.RedirectHost;
