@@ -42,7 +42,7 @@ public static class Bitfuncs
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     public static int MaxValueForBitWidth(byte bw)
     {
-        Debug.Assert((uint)bw <= 32u, "Bit width must be between 0 and 32.");
+        Debug.Assert(bw <= 32u, "Bit width must be between 0 and 32.");
         // For bw = 32 the shift count is masked to 0, so 1 << 32 is 1 and the result is 0, not
         // uint.MaxValue; callers need bw below 32 for a meaningful int.
         return (1 << bw) - 1;
@@ -51,7 +51,7 @@ public static class Bitfuncs
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     public static uint Mask(byte bw)
     {
-        Debug.Assert((uint)bw <= 32u);
+        Debug.Assert(bw <= 32u);
         // Same shift-count masking as above: bw = 32 yields 0 rather than all ones.
         return (1U << bw) - 1u;
     }

@@ -127,7 +127,7 @@ public abstract class IntCompressorBase {
 		Int32 wordOffset = (Int32)(((long)_packedCount * _bitWidth) >> 6);
 		Int32 needed = Bitfuncs.GetNeededUInt64StorageSize((long)_packedCount + count, _bitWidth);
 		if (needed > _packed.Length) {
-			Int32 grown = (Int32)Math.Min(Bitfuncs.MaxArrayLength / 8, Math.Max(needed, _packed.Length + (_packed.Length >> 1)));
+			Int32 grown = Math.Min(Bitfuncs.MaxArrayLength / 8, Math.Max(needed, _packed.Length + (_packed.Length >> 1)));
 			Array.Resize(ref _packed, grown);
 		}
 

@@ -127,7 +127,7 @@ namespace Morph.DataServices.Aux.Utils
             // Reused for every search; inputs only shrink, so its size stays enough.
             Span<int> twoLineBuffer = new int[spanSize];  // alloc once, clean before each use
 
-            var (startIdxOfFirstSpan, startIdxOfSecondSpan, maxLen) = FindLcsRangeInSpans((ReadOnlySpan<char>)workSpan1, (ReadOnlySpan<char>)workSpan2, ref twoLineBuffer);
+            var (startIdxOfFirstSpan, startIdxOfSecondSpan, maxLen) = FindLcsRangeInSpans(workSpan1, workSpan2, ref twoLineBuffer);
 
             if(maxLen < minAcceptableLen) return [];
 
