@@ -1,6 +1,6 @@
 using Dtos = Morph.Server.Dto.V1.IdentityManagement.UsersResolve;
 using Model = Morph.Server.FSLogic.Models.IdentitiesEntities;
-using Model2 = Morph.Server.FSLogic.Models.UsersManagementModels;
+using UsersManagementModels = Morph.Server.FSLogic.Models.UsersManagementModels;
 using Morph.FSContracts;
 using System;
 using System.Linq;
@@ -13,7 +13,7 @@ public static class UserAutoSuggestResponseDtoBuilder
     /// Only the null result itself is checked; items are mapped without a per-item null check,
     /// unlike the dashboard builder.
     /// </summary>
-    public static Dtos.UserAutoSuggestResponseDto ToDto(Model2.SearchUsersResult autoSuggestUsersResult)
+    public static Dtos.UserAutoSuggestResponseDto ToDto(UsersManagementModels.SearchUsersResult autoSuggestUsersResult)
     {
         if (autoSuggestUsersResult is null)
         {
