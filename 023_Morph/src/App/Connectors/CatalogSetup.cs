@@ -5,7 +5,7 @@ namespace App.Connectors
 {
     /// <summary>
     /// Fills the catalog requirement lists of <see cref="CatalogOperations"/> in the order of their init
-    /// levels, from the lists CatalogOperations.2.cs builds for the same operations.
+    /// levels, from the lists CatalogOperations.NavSpaceSwitcher.cs builds for the same operations.
     /// </summary>
     internal static class CatalogSetup
     {

@@ -5,7 +5,7 @@ namespace App.Connectors
 {
     /// <summary>
     /// Runs before the issue requirement lists of <see cref="IssuesOperations"/> are read; the lists
-    /// themselves are built by IssuesOperations.2.cs, so it only marks the ten of them as set.
+    /// themselves are built by IssuesOperations.Requirements.cs, so it only marks the ten of them as set.
     /// </summary>
     internal static class IssuesSetup
     {

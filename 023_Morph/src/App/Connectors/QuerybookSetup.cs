@@ -5,7 +5,7 @@ namespace App.Connectors
 {
     /// <summary>
     /// Fills the querybook requirement lists of <see cref="QuerybookOperations"/> in the order of their init
-    /// levels, from the lists QuerybookOperations.2.cs builds for the same operations.
+    /// levels, from the lists QuerybookOperations.RequirementSets.cs builds for the same operations.
     /// </summary>
     internal static class QuerybookSetup
     {

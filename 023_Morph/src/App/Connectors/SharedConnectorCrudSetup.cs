@@ -9,7 +9,7 @@ namespace App.Connectors
     /// <summary>
     /// Fills the shared connector requirement lists of <see cref="SpaceSharedConnectorsCrudOperations"/>
     /// in the order of their init levels, one shared connector requirement per list with the operation
-    /// of the same name (as the lists beside them in SpaceSharedConnectorsCrudOperations.2.cs are built).
+    /// of the same name (as the lists beside them in SpaceSharedConnectorsCrudOperations.RequirementSets.cs are built).
     /// </summary>
     internal static class SharedConnectorCrudSetup
     {

@@ -11,7 +11,7 @@ namespace Morph.Server.FSLogic.Authorization.Operations {
     public abstract partial class ComputationItemOperations {
         /// <summary>
         /// Reading one item, reading its extended information and cancelling it, by the names their callers use: the
-        /// computation item requirements the computation item handler checks (ComputationItemOperations.2.cs; this
+        /// computation item requirements the computation item handler checks (ComputationItemOperations.Requirements.cs; this
         /// copy named them by operation, which no handler reads).
         /// </summary>
         public static IAuthorizationRequirement[] ComputationItemGetSingle => GetSingleRequirements;

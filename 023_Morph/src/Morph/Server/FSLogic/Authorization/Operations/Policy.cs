@@ -13,13 +13,13 @@ namespace Morph.Server.FSLogic.Authorization.Operations {
     public abstract partial class Policy {
         /// <summary>
         /// The administrator access, by the name its callers use: the requirement the admin handler
-        /// checks (AdminRequirements, Policy.2.cs; this copy named it by operation, which no handler reads).
+        /// checks (AdminRequirements, Policy.Requirements.cs; this copy named it by operation, which no handler reads).
         /// </summary>
         public static IAuthorizationRequirement[] AdminAccess => AdminRequirements;
 
         /// <summary>
         /// The administrator access signed in via the monitor (the rescue login), by the name its callers
-        /// use: AdminWebSpaceRequirements (Policy.2.cs).
+        /// use: AdminWebSpaceRequirements (Policy.Requirements.cs).
         /// </summary>
         public static IAuthorizationRequirement[] AdminAccessViaMonitor => AdminWebSpaceRequirements;
     }

@@ -11,7 +11,7 @@ namespace Morph.Server.FSLogic.Authorization.Operations {
     public abstract partial class SpaceOperations {
         /// <summary>
         /// The space status, by the name its callers use: the space requirement the space handler checks
-        /// (StatusRequirements, SpaceOperations.2.cs; this copy named it by operation, which no handler reads).
+        /// (StatusRequirements, SpaceOperations.Requirements.cs; this copy named it by operation, which no handler reads).
         /// </summary>
         public static IAuthorizationRequirement[] Status => StatusRequirements;
     }

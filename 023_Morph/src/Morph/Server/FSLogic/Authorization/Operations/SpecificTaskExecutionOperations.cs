@@ -11,7 +11,7 @@ namespace Morph.Server.FSLogic.Authorization.Operations {
     public abstract partial class SpecificTaskExecutionOperations {
         /// <summary>
         /// Plain execution and execution with parameters, by the names their callers use: the task execution
-        /// requirements the task execution handler checks (SpecificTaskExecutionOperations.2.cs; this copy named
+        /// requirements the task execution handler checks (SpecificTaskExecutionOperations.Requirements.cs; this copy named
         /// them by operation, with an organization-level access, which no handler reads).
         /// </summary>
         public static IAuthorizationRequirement[] TaskExecution => TaskExecutionRequirements;

@@ -11,7 +11,7 @@ namespace Morph.Server.FSLogic.Authorization.Operations {
     public abstract partial class SpecificTaskOperations {
         /// <summary>
         /// The sets by the names their callers use: the specific task requirements the specific task handler checks
-        /// (SpecificTaskOperations.2.cs; this copy named them by operation, each with an organization-level access,
+        /// (SpecificTaskOperations.Requirements.cs; this copy named them by operation, each with an organization-level access,
         /// which no handler reads).
         /// </summary>
         public static IAuthorizationRequirement[] TaskCreate => CreateRequirements;

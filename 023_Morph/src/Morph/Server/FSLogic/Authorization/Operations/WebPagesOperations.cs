@@ -11,7 +11,7 @@ namespace Morph.Server.FSLogic.Authorization.Operations {
     public abstract partial class WebPagesOperations {
         /// <summary>
         /// Seeing web pages, by the name its callers use: the web pages requirement its handlers check
-        /// (SeeWebPagesRequirements, WebPagesOperations.2.cs; this copy named it by operation, which no handler reads).
+        /// (SeeWebPagesRequirements, WebPagesOperations.Requirements.cs; this copy named it by operation, which no handler reads).
         /// </summary>
         public static IAuthorizationRequirement[] SeeWebPages => SeeWebPagesRequirements;
     }
