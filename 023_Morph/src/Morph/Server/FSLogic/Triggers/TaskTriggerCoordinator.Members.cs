@@ -16,7 +16,7 @@ using Morph.Server.FSLogic.Models.Triggers.TriggerConfigurations;
 namespace Morph.Server.FSLogic.Triggers;
 
 /// <summary>
-/// The task trigger coordinator of one space (TaskTriggerCoordinator.2.cs holds its entry points): its constructor,
+/// The task trigger coordinator of one space (TaskTriggerCoordinator.EntryPoints.cs holds its entry points): its constructor,
 /// the class members its interface members forward to, and the state machines its entry points start, each of
 /// which runs one step of the coordinator below. A task's trigger goes to the controller of its kind (schedule,
 /// gateway push, poller, listener); a controller that the server does not register is absent, and a trigger of its
