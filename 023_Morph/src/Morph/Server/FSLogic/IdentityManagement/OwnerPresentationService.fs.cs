@@ -26,7 +26,7 @@ public sealed partial class OwnerPresentationService : IOwnerPresentationService
 	{
 		Dictionary<UserId, OwnerView> dictionary = new Dictionary<UserId, OwnerView>();
 		// Choose drops the None entries. The ids are passed on as they are, duplicates included.
-		UserId[] array = ArrayModule.OfSeq(SeqModule.Map<OwnerRef, UserId>(ben.OwnerRefMapper.hbw, SeqModule.Choose<FSharpOption<OwnerRef>, OwnerRef>(ben.OwnerOptionFilter.hbv, owners)));
+		UserId[] array = ArrayModule.OfSeq(SeqModule.Map<OwnerRef, UserId>(OwnerRefClosures.OwnerRefMapper.Instance, SeqModule.Choose<FSharpOption<OwnerRef>, OwnerRef>(OwnerRefClosures.OwnerOptionFilter.Instance, owners)));
 		// With no ids there is no query. The returned lookup is then empty, so every owner it is
 		// asked about reports Missing.
 		if (array.Length > 0)

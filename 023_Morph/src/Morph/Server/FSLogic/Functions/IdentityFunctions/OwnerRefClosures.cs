@@ -7,13 +7,13 @@ namespace Morph.Server.FSLogic.Functions.IdentityFunctions.OwnerPresentationServ
     /// <summary>
     /// The closures the owner presentation service maps the stored owner references through.
     /// </summary>
-    internal static class ben
+    internal static class OwnerRefClosures
     {
         /// <summary>Keeps the references that are set (Some) and drops the empty ones (None).</summary>
         [Serializable]
         internal sealed class OwnerOptionFilter : FSharpFunc<FSharpOption<OwnerRef>, FSharpOption<OwnerRef>>
         {
-            internal static readonly OwnerOptionFilter hbv = new OwnerOptionFilter();
+            internal static readonly OwnerOptionFilter Instance = new OwnerOptionFilter();
 
             public override FSharpOption<OwnerRef> Invoke(FSharpOption<OwnerRef> owner) => owner;
         }
@@ -22,7 +22,7 @@ namespace Morph.Server.FSLogic.Functions.IdentityFunctions.OwnerPresentationServ
         [Serializable]
         internal sealed class OwnerRefMapper : FSharpFunc<OwnerRef, UserId>
         {
-            internal static readonly OwnerRefMapper hbw = new OwnerRefMapper();
+            internal static readonly OwnerRefMapper Instance = new OwnerRefMapper();
 
             public override UserId Invoke(OwnerRef owner) => owner.userId;
         }
