@@ -266,7 +266,7 @@ namespace AuthorizationRequirementHandlers
     }
 
     /// <summary>
-    /// Initiator check that authorizes the sign-in system module or a user with the ephemeral dae
+    /// Initiator check that authorizes the sign-in system module or a user with the ephemeral IsAdminRescueSignedIn
     /// flag.
     /// </summary>
     static class InitiatorClosures
@@ -287,14 +287,14 @@ namespace AuthorizationRequirementHandlers
                 global::Morph.Server.FSLogic.Models.InitiatorType initiator = context.initiator;
                 // The initiator decides which branch runs. System initiators are matched by module
                 // name and all others by ephemeral permissions, so a system initiator never
-                // reaches the dae check below.
+                // reaches the IsAdminRescueSignedIn check below.
                 if (initiator is global::Morph.Server.FSLogic.Models.InitiatorType.System)
                 {
                     global::Morph.Server.FSLogic.Models.InitiatorType.System systemInitiator = (global::Morph.Server.FSLogic.Models.InitiatorType.System)initiator;
                     global::Morph.Server.FSLogic.Models.SystemInitiatorDetail detail = systemInitiator._e;
                     global::Morph.Server.FSLogic.Models.InitiatorSystemSubtype subtype = detail.dbm;
                     // Only subtype tag 5 (SystemModule) can be authorized here. Every other system
-                    // subtype falls through to NotApplicable, and the ephemeral dae flag is never
+                    // subtype falls through to NotApplicable, and the ephemeral IsAdminRescueSignedIn flag is never
                     // consulted for system initiators.
                     if (subtype.Tag == 5)
                     {
@@ -317,7 +317,7 @@ namespace AuthorizationRequirementHandlers
                         return new global::Ply.Ply<global::Morph.Server.FSLogic.Models.AuthorizationModels.RequirementResult>(RequirementResult.NotApplicable);
                 }
                 else
-                    if (context.effectivePermissions.EphemeralPermissions.dae == true)
+                    if (context.effectivePermissions.EphemeralPermissions.IsAdminRescueSignedIn == true)
                         return new global::Ply.Ply<global::Morph.Server.FSLogic.Models.AuthorizationModels.RequirementResult>(RequirementResult.Authorize);
                     else
                         return new global::Ply.Ply<global::Morph.Server.FSLogic.Models.AuthorizationModels.RequirementResult>(RequirementResult.NotApplicable);
@@ -327,7 +327,7 @@ namespace AuthorizationRequirementHandlers
     }
 
     /// <summary>
-    /// Administrator check. daf gates entry, and with requireRescueLogin set, dae must also hold or
+    /// Administrator check. IsServerWebAdmin gates entry, and with requireRescueLogin set, IsAdminRescueSignedIn must also hold or
     /// the request is denied.
     /// </summary>
     static class AdminAuthorizationClosures
@@ -347,14 +347,14 @@ namespace AuthorizationRequirementHandlers
 
             public override global::Ply.Ply<global::Morph.Server.FSLogic.Models.AuthorizationModels.RequirementResult> Invoke(global::Microsoft.FSharp.Core.Unit unitVar)
             {
-                // When daf is false the result is NotApplicable rather than Deny, even if
-                // requireRescueLogin is set. Only a user with daf can reach the Deny below.
-                if (context.effectivePermissions.EphemeralPermissions.daf == true)
+                // When IsServerWebAdmin is false the result is NotApplicable rather than Deny, even if
+                // requireRescueLogin is set. Only a user with IsServerWebAdmin can reach the Deny below.
+                if (context.effectivePermissions.EphemeralPermissions.IsServerWebAdmin == true)
                     if (requirement.requireRescueLogin == true)
                     {
-                        // With daf set and a rescue-login demand, a false dae is the one case in
+                        // With IsServerWebAdmin set and a rescue-login demand, a false IsAdminRescueSignedIn is the one case in
                         // this handler that returns an explicit Deny instead of NotApplicable.
-                        if (context.effectivePermissions.EphemeralPermissions.dae == true)
+                        if (context.effectivePermissions.EphemeralPermissions.IsAdminRescueSignedIn == true)
                             return new global::Ply.Ply<global::Morph.Server.FSLogic.Models.AuthorizationModels.RequirementResult>(RequirementResult.Authorize);
                         else
                             return new global::Ply.Ply<global::Morph.Server.FSLogic.Models.AuthorizationModels.RequirementResult>(RequirementResult.NewDeny(new global::Morph.Server.FSLogic.Models.AuthorizationModels.AuthorizationFailureReason("User must be signed in via Server Monitor")));

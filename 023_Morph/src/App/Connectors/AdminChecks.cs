@@ -6,7 +6,7 @@ using Morph.Server.FSLogic.Models.AuthorizationModels;
 
 namespace App.Connectors {
   /// <summary>
-  /// Admin rights come from the fww flag; a rescue-login requirement also needs fwv.
+  /// Admin rights come from the IsServerWebAdmin flag; a rescue-login requirement also needs IsAdminRescueSignedIn.
   /// </summary>
   internal static class AdminChecks {
     [Serializable()]
@@ -25,12 +25,12 @@ namespace App.Connectors {
       }
 
       public override Ply<RequirementResult> Invoke(Unit unitVar) {
-        if (context.effectivePermissions.EphemeralPermissions.fww) {
+        if (context.effectivePermissions.EphemeralPermissions.IsServerWebAdmin) {
           if (requirement.requireRescueLogin) {
-            if (context.effectivePermissions.EphemeralPermissions.fwv)
+            if (context.effectivePermissions.EphemeralPermissions.IsAdminRescueSignedIn)
               return new Ply<RequirementResult>(RequirementResult.Authorize);
 
-            // An admin without fwv is refused, not passed on, so no later check can grant the
+            // An admin without IsAdminRescueSignedIn is refused, not passed on, so no later check can grant the
             // request.
             return new Ply<RequirementResult>(RequirementResult.NewDeny(new AuthorizationFailureReason("User must be signed in via Hub Monitor")));
           }

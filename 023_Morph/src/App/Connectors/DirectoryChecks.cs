@@ -7,7 +7,7 @@ using Morph.Server.FSLogic.Models.AuthorizationModels;
 namespace App.Connectors {
   /// <summary>
   /// The users directory: its look-ups serve the identity management pages, which are the web
-  /// administrator's (AdminAccess), so a web administrator (fww) runs every operation of it; for
+  /// administrator's (AdminAccess), so a web administrator (IsServerWebAdmin) runs every operation of it; for
   /// any other caller no space grant names the directory, and the check passes on.
   /// </summary>
   internal static class UsersDirectoryChecks {
@@ -23,7 +23,7 @@ namespace App.Connectors {
       }
 
       public override Ply<RequirementResult> Invoke(Unit unitVar) {
-        if (context.effectivePermissions.EphemeralPermissions.fww)
+        if (context.effectivePermissions.EphemeralPermissions.IsServerWebAdmin)
           return new Ply<RequirementResult>(RequirementResult.Authorize);
         return new Ply<RequirementResult>(RequirementResult.NotApplicable);
       }
@@ -46,7 +46,7 @@ namespace App.Connectors {
       }
 
       public override Ply<RequirementResult> Invoke(Unit unitVar) {
-        if (context.effectivePermissions.EphemeralPermissions.fww)
+        if (context.effectivePermissions.EphemeralPermissions.IsServerWebAdmin)
           return new Ply<RequirementResult>(RequirementResult.Authorize);
         return new Ply<RequirementResult>(RequirementResult.NotApplicable);
       }

@@ -29,7 +29,7 @@ namespace App.Connectors
             }
 
             public override Ply<RequirementResult> Invoke(Unit unitVar) =>
-                new Ply<RequirementResult>(context.effectivePermissions.EphemeralPermissions.fww ? RequirementResult.Authorize : RequirementResult.NotApplicable);
+                new Ply<RequirementResult>(context.effectivePermissions.EphemeralPermissions.IsServerWebAdmin ? RequirementResult.Authorize : RequirementResult.NotApplicable);
         }
 
         [Serializable]

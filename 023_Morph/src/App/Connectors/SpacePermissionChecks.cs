@@ -107,7 +107,7 @@ namespace App.Connectors {
     }
 
     /// <summary>
-    /// Grants any request when the ephemeral fww flag is set; otherwise passes on without refusing.
+    /// Grants any request when the ephemeral IsServerWebAdmin flag is set; otherwise passes on without refusing.
     /// </summary>
     [Serializable()]
     internal sealed class EphemeralAccessCheck : FSharpFunc<Unit, Ply<RequirementResult>> {
@@ -121,7 +121,7 @@ namespace App.Connectors {
       }
 
       public override Ply<RequirementResult> Invoke(Unit unitVar) {
-        if (context.effectivePermissions.EphemeralPermissions.fww)
+        if (context.effectivePermissions.EphemeralPermissions.IsServerWebAdmin)
           return new Ply<RequirementResult>(RequirementResult.Authorize);
 
         return new Ply<RequirementResult>(RequirementResult.NotApplicable);
@@ -129,7 +129,7 @@ namespace App.Connectors {
     }
 
     /// <summary>
-    /// Behaves exactly like EphemeralAccessCheck: authorizes on fww, otherwise NotApplicable.
+    /// Behaves exactly like EphemeralAccessCheck: authorizes on IsServerWebAdmin, otherwise NotApplicable.
     /// </summary>
     [Serializable()]
     internal sealed class EphemeralOnlyCheck : FSharpFunc<Unit, Ply<RequirementResult>> {
@@ -143,7 +143,7 @@ namespace App.Connectors {
       }
 
       public override Ply<RequirementResult> Invoke(Unit unitVar) {
-        if (context.effectivePermissions.EphemeralPermissions.fww)
+        if (context.effectivePermissions.EphemeralPermissions.IsServerWebAdmin)
           return new Ply<RequirementResult>(RequirementResult.Authorize);
 
         return new Ply<RequirementResult>(RequirementResult.NotApplicable);
@@ -151,8 +151,8 @@ namespace App.Connectors {
     }
 
     /// <summary>
-    /// Decides ACL-item operations by the operation tag: the fww flag alone for tags 1 and 2, or
-    /// fww or a space role for the rest.
+    /// Decides ACL-item operations by the operation tag: the IsServerWebAdmin flag alone for tags 1 and 2, or
+    /// IsServerWebAdmin or a space role for the rest.
     /// </summary>
     [Serializable()]
     internal sealed class WebSpaceAclItemRequirementCheck : FSharpFunc<Unit, Ply<RequirementResult>> {
@@ -172,8 +172,8 @@ namespace App.Connectors {
       }
 
       public override Ply<RequirementResult> Invoke(Unit unitVar) {
-        // The fww flag is read once and overrides the per-space role test in every branch.
-        var a = context.effectivePermissions.EphemeralPermissions.fww;
+        // The IsServerWebAdmin flag is read once and overrides the per-space role test in every branch.
+        var a = context.effectivePermissions.EphemeralPermissions.IsServerWebAdmin;
         bool b;
         switch (requirement.operationMame.Tag) {
           case 0:
@@ -181,7 +181,7 @@ namespace App.Connectors {
               b = true;
             else {
               // Holders of external-user management may act only on entries that are not
-              // suspended; a suspended entry yields NotApplicable unless fww is set.
+              // suspended; a suspended entry yields NotApplicable unless IsServerWebAdmin is set.
               if (SpacePermissionChecks.HasAclItemSpacePermission(resource, context, SpaceRolePermission.WebAutomationManageExternalUsers))
                 b = !resource.aclItem.gfj.isSuspended;
               else
@@ -189,7 +189,7 @@ namespace App.Connectors {
             }
 
             break;
-          // Tags 1 and 2 are open only to fww holders; a space role is not enough.
+          // Tags 1 and 2 are open only to IsServerWebAdmin holders; a space role is not enough.
           case 1:
             b = a;
             break;
@@ -217,7 +217,7 @@ namespace App.Connectors {
 
     /// <summary>
     /// Permitted-domain operations: tag 0 also accepts external-user management in the space, all
-    /// other tags need fww.
+    /// other tags need IsServerWebAdmin.
     /// </summary>
     [Serializable()]
     internal sealed class WebSpacePermittedDomainCheck : FSharpFunc<Unit, Ply<RequirementResult>> {
@@ -237,7 +237,7 @@ namespace App.Connectors {
       }
 
       public override Ply<RequirementResult> Invoke(Unit unitVar) {
-        var a = context.effectivePermissions.EphemeralPermissions.fww;
+        var a = context.effectivePermissions.EphemeralPermissions.IsServerWebAdmin;
         bool b;
         switch (requirement.operationMame.Tag) {
           case 0:
@@ -263,7 +263,7 @@ namespace App.Connectors {
     }
 
     /// <summary>
-    /// ACL operations on a web space: tags 5 and 6 need fww; every other tag, including 3 via the
+    /// ACL operations on a web space: tags 5 and 6 need IsServerWebAdmin; every other tag, including 3 via the
     /// default, also accepts external-user management.
     /// </summary>
     [Serializable()]
@@ -284,7 +284,7 @@ namespace App.Connectors {
       }
 
       public override Ply<RequirementResult> Invoke(Unit unitVar) {
-        var a = context.effectivePermissions.EphemeralPermissions.fww;
+        var a = context.effectivePermissions.EphemeralPermissions.IsServerWebAdmin;
         bool b;
         switch (requirement.operationMame.Tag) {
           case 0:
@@ -338,7 +338,7 @@ namespace App.Connectors {
     }
 
     /// <summary>
-    /// Every operation tag reduces to the fww flag, so space management is granted only to fww
+    /// Every operation tag reduces to the IsServerWebAdmin flag, so space management is granted only to IsServerWebAdmin
     /// holders.
     /// </summary>
     [Serializable()]
@@ -356,7 +356,7 @@ namespace App.Connectors {
       }
 
       public override Ply<RequirementResult> Invoke(Unit unitVar) {
-        var a = context.effectivePermissions.EphemeralPermissions.fww;
+        var a = context.effectivePermissions.EphemeralPermissions.IsServerWebAdmin;
         bool b;
         switch (requirement.operationMame.Tag) {
           case 0:

@@ -118,9 +118,9 @@ namespace App.Connectors
 
       public override Ply<RequirementResult> Invoke(Unit unitVar)
       {
-        // An ephemeral session with fww set may pick any folder before any space lookup, so this
+        // An ephemeral session with IsServerWebAdmin set may pick any folder before any space lookup, so this
         // grant holds even when the user has no permissions recorded for the space.
-        if (context.effectivePermissions.EphemeralPermissions.fww && string.Equals(requirement.filePickerScope, "spacelocation_any_folder"))
+        if (context.effectivePermissions.EphemeralPermissions.IsServerWebAdmin && string.Equals(requirement.filePickerScope, "spacelocation_any_folder"))
           return new Ply<RequirementResult>(RequirementResult.Authorize);
         FSharpOption<SpaceEffectivePermissions> permissions = context.effectivePermissions.TryGetForSpaceOption(resource.serverSpace);
         if (object.ReferenceEquals(permissions, null))
@@ -148,7 +148,7 @@ namespace App.Connectors
       {
         // The no-space picker scopes depend only on the ephemeral flag, not on any space
         // permission.
-        bool isEphemeral = context.effectivePermissions.EphemeralPermissions.fww;
+        bool isEphemeral = context.effectivePermissions.EphemeralPermissions.IsServerWebAdmin;
         bool authorized;
         if (string.Equals(requirement.filePickerScope, "repository"))
           authorized = isEphemeral;

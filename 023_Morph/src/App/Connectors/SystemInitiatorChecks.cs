@@ -7,7 +7,7 @@ using Morph.Server.FSLogic.UserSignIn;
 
 namespace App.Connectors {
   /// <summary>
-  /// System initiators pass only as the sign-in service module; other initiators need the fwv
+  /// System initiators pass only as the sign-in service module; other initiators need the IsAdminRescueSignedIn
   /// ephemeral flag.
   /// </summary>
   internal static class SystemInitiatorChecks {
@@ -53,7 +53,7 @@ namespace App.Connectors {
           return new Ply<RequirementResult>(RequirementResult.NotApplicable);
         }
         else {
-          if (context.effectivePermissions.EphemeralPermissions.fwv)
+          if (context.effectivePermissions.EphemeralPermissions.IsAdminRescueSignedIn)
             return new Ply<RequirementResult>(RequirementResult.Authorize);
           return new Ply<RequirementResult>(RequirementResult.NotApplicable);
         }

@@ -11,13 +11,13 @@ namespace App.Connectors {
   /// <summary>
   /// The web task rules (PermissionModels.Pending.cs handlers). Seeing, adding, editing and removing
   /// web tasks is the one space role permission WebAutomationViewAddEditDeleteWebTasks; a web
-  /// administrator (fww) holds it in every space, as for the web space checks beside these
+  /// administrator (IsServerWebAdmin) holds it in every space, as for the web space checks beside these
   /// (SpacePermissionChecks). An orphan web task (a gateway task whose server task is gone) is
   /// listed and removed under the same permission of its space. Otherwise the check passes on.
   /// </summary>
   internal static class WebTaskChecks {
     internal static Ply<RequirementResult> Decide(AuthorizationHandlerContext context, IServerSpaceLight space) {
-      var a = context.effectivePermissions.EphemeralPermissions.fww;
+      var a = context.effectivePermissions.EphemeralPermissions.IsServerWebAdmin;
       if (!a) {
         var b = context.effectivePermissions.TryGetForSpaceOption(space);
         a = b != null && b.Value.effectivePermissions.Contains(SpaceRolePermission.WebAutomationViewAddEditDeleteWebTasks);

@@ -5,8 +5,8 @@ namespace Morph.Server.FSLogic.Models.UserPermissions
 {
     /// <summary>
     /// The permissions a user holds for the current sign-in only (not stored with the account).
-    /// The handlers read them as flags under the names of the compiled fields: the web administration (daf, fww) and
-    /// the sign-in through the administrator rescue login, the server monitor's (dae, fwv: the admin checks demand it of
+    /// The handlers read them as flags: the web administration (IsServerWebAdmin) and
+    /// the sign-in through the administrator rescue login, the server monitor's (IsAdminRescueSignedIn: the admin checks demand it of
     /// an administrator where the rescue login is required, and the elevation of a user to web administrator).
     /// </summary>
     [Serializable]
@@ -25,16 +25,8 @@ namespace Morph.Server.FSLogic.Models.UserPermissions
         /// <summary>Signed in through the administrator rescue login.</summary>
         public bool IsAdminRescueSignedIn => this.Permissions.Contains(EphemeralUserPermission.AdminRescueSignedId);
 
-        internal bool daf => this.IsServerWebAdmin;
-
-        internal bool dae => this.IsAdminRescueSignedIn;
-
-        internal bool fww => this.IsServerWebAdmin;
-
-        internal bool fwv => this.IsAdminRescueSignedIn;
-
         /// <summary>
-        /// The flag the admin issues rule grants the issue settings by (IssueRequirementRules.2.cs: the setting of
+        /// The flag the admin issues rule grants the issue settings by (IssueRequirementRules.IssueEphemeralPermissionCheck.cs: the setting of
         /// them no space role grants): of the sign-in's permissions, the web administration is the one that grants.
         /// </summary>
         internal bool boardsRead => this.IsServerWebAdmin;
