@@ -13,7 +13,7 @@ public static class EventMetadataSectionSerializer
     /// </summary>
     public static EventMetadataSection Serialize(EventBase e) => new EventMetadataSection(
         e.EventId,
-        e.fne,
+        e.eventName,
         e.eventCategory,
         1,
         e._timestamp).DataOrFailIfAnyPropertyIsNotValid();

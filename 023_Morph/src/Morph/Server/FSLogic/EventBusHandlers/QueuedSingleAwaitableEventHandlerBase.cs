@@ -25,7 +25,7 @@ namespace Morph.Server.FSLogic.EventBusHandlers
 
         public override void LogException(TEvent evnt, Exception ex)
         {
-            string text = $"Handler {HandlerName}(): Error occured during processing {evnt.GetType().Name}() message. Event name: {evnt.fne}()";
+            string text = $"Handler {HandlerName}(): Error occured during processing {evnt.GetType().Name}() message. Event name: {evnt.eventName}()";
             Pipe.enqueueLogEvent(LogObject.NewException(LogLevel.Error, ex, text));
         }
 

@@ -17,7 +17,7 @@ namespace Morph.Server.FSLogic.Events
         internal FSharpOption<long> _eventId;
 
         /// <summary>The event's name as the journal records it (for example "issue.updated").</summary>
-        internal string fne;
+        internal string eventName;
 
         /// <summary>The event's category as the journal records it (for example "computation.events").</summary>
         internal string eventCategory;
@@ -30,7 +30,7 @@ namespace Morph.Server.FSLogic.Events
         protected EventBase(string eventName, string eventCategory)
             : this()
         {
-            this.fne = eventName;
+            this.eventName = eventName;
             this.eventCategory = eventCategory;
         }
 

@@ -17,7 +17,7 @@ namespace Morph.Server.FSLogic.Events
         protected GatewayEndpointEventBase(InitiatorContext initiatorContext, string endpointId)
             : base(null, "events", initiatorContext)
         {
-            this.fne = this.GetType().Name;
+            this.eventName = this.GetType().Name;
             this.sourceEndpointId = endpointId;
         }
 

@@ -18,7 +18,7 @@ namespace Morph.Server.FSLogic.Events
         protected UserSessionBaseEvent(InitiatorContext initiatorContext)
             : base(null, "events", initiatorContext)
         {
-            this.fne = this.GetType().Name;
+            this.eventName = this.GetType().Name;
         }
 
         public override EventSourceType EventSource => EventSourceType.SystemDefault();
