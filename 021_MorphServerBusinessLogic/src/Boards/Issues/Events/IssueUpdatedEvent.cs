@@ -21,7 +21,7 @@ namespace Morph.Server.BusinessLogic.Boards.Issues.Events {
         public IssueEntity Issue { get; }
 
         /// <summary>The space of the issue (the notification hubs read its name).</summary>
-        public IServerSpace Space => this.bco;
+        public IServerSpace Space => this.space;
 
         public override EventSourceType EventSource {
             get {

@@ -39,7 +39,7 @@ public class EventBaseWithContextSerializer
 		return new (
 			spaceName,
 			EventMetadataSectionSerializer.Serialize(e),
-			InitiatorSectionSerializer.Serialize(e.hod),
+			InitiatorSectionSerializer.Serialize(e.initiatorContext),
 			EventSourceTypeSectionSerializer.Serialize(e.EventSource),
 			pd,
 			null,

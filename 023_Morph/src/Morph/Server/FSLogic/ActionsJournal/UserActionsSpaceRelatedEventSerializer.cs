@@ -27,12 +27,12 @@ namespace Morph.Server.FSLogic.ActionsJournal
                 ? FSharpOption<ProjectDetailsSection>.Some(new ProjectDetailsSection(details.Value.projectPath, details.Value.projectLastEditedTimestamp))
                 : null;
             var generalSection = EventMetadataSectionSerializer.Serialize(e);
-            var initiatorContextSection = InitiatorSectionSerializer.Serialize(e.bcn);
+            var initiatorContextSection = InitiatorSectionSerializer.Serialize(e.initiatorContext);
             var eventSourceSection = EventSourceTypeSectionSerializer.Serialize(e.EventSource);
 
             // The workspace name is always set as Some; the last two sections are passed as None
             // because this event kind carries no data for them.
-            return new JournalEventFullRecord(FSharpOption<string>.Some(e.bco.Name), generalSection, initiatorContextSection, eventSourceSection, projectMetadata, null, null);
+            return new JournalEventFullRecord(FSharpOption<string>.Some(e.space.Name), generalSection, initiatorContextSection, eventSourceSection, projectMetadata, null, null);
         }
     }
 }

@@ -21,7 +21,7 @@ namespace Morph.Server.FSLogic.Events
             this.ProjectDetails = projectDetails;
         }
 
-        public IServerSpace Space => this.bco;
+        public IServerSpace Space => this.space;
 
         public Guid CatalogItemId { get; }
 
@@ -97,7 +97,7 @@ namespace Morph.Server.FSLogic.Events
             this.ProjectDetails = projectDetails;
         }
 
-        public IServerSpace Space => this.bco;
+        public IServerSpace Space => this.space;
 
         public Guid CatalogItemId { get; }
 

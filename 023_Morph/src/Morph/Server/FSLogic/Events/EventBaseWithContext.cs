@@ -25,8 +25,5 @@ namespace Morph.Server.FSLogic.Events
         /// Each concrete event fixes its own source kind.
         /// </summary>
         public abstract EventSourceType EventSource { get; }
-
-        // The initiator context under the name the journal serializer reads.
-        internal InitiatorContext hod => this.initiatorContext;
     }
 }

@@ -47,7 +47,7 @@ namespace Morph.Server.FSLogic.Events
             this.eventSource = eventSource;
         }
 
-        public IServerSpace Space => this.bco;
+        public IServerSpace Space => this.space;
     }
 
     /// <summary>A file of the space, by its path.</summary>

@@ -22,7 +22,7 @@ namespace Morph.Server.FSLogic.Events
             this.ProjectDetails = projectDetails;
         }
 
-        public IServerSpace Space => this.bco;
+        public IServerSpace Space => this.space;
 
         public Guid TaskId { get; }
 
@@ -162,7 +162,7 @@ namespace Morph.Server.FSLogic.Events
             this.TaskGroups = taskGroups;
         }
 
-        public IServerSpace Space => this.bco;
+        public IServerSpace Space => this.space;
 
         public SpaceTaskGroups TaskGroups { get; }
 

@@ -18,7 +18,7 @@ namespace Morph.Server.FSLogic.Events
             this.ConnectorName = connectorName;
         }
 
-        public IServerSpace Space => this.bco;
+        public IServerSpace Space => this.space;
 
         public string ConnectorName { get; }
 
@@ -37,7 +37,7 @@ namespace Morph.Server.FSLogic.Events
         {
         }
 
-        public IServerSpace Space => this.bco;
+        public IServerSpace Space => this.space;
 
         public override EventSourceType EventSource => EventSourceType.NewRepository(this.Space.Name);
     }
@@ -78,7 +78,7 @@ namespace Morph.Server.FSLogic.Events
             this.WebTaskId = webTaskId;
         }
 
-        public IServerSpace Space => this.bco;
+        public IServerSpace Space => this.space;
 
         public WebTaskId WebTaskId { get; }
 

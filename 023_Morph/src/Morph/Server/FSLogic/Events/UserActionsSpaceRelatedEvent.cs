@@ -11,7 +11,7 @@ namespace Morph.Server.FSLogic.Events
     public abstract class UserActionsSpaceRelatedEvent : EventBaseWithContext, IHasServerSpace
     {
         /// <summary>The space the action was taken in.</summary>
-        internal IServerSpace bco;
+        internal IServerSpace space;
 
         protected UserActionsSpaceRelatedEvent()
         {
@@ -20,13 +20,10 @@ namespace Morph.Server.FSLogic.Events
         protected UserActionsSpaceRelatedEvent(string eventName, InitiatorContext initiatorContext, IServerSpace space)
             : base(eventName, "events", initiatorContext)
         {
-            this.bco = space;
+            this.space = space;
         }
 
-        /// <summary>The user (or caller) who took the action.</summary>
-        internal InitiatorContext bcn => this.initiatorContext;
-
         /// <summary>The space the journal records the action in.</summary>
-        IServerSpace IHasServerSpace.Space => this.bco;
+        IServerSpace IHasServerSpace.Space => this.space;
     }
 }
