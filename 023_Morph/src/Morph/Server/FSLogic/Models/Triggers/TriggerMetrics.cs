@@ -10,15 +10,15 @@ namespace Morph.Server.FSLogic.Models.Triggers
     [Serializable]
     public sealed class TriggerMetrics : IEquatable<TriggerMetrics>
     {
-        internal FSharpOption<DateTime> foq;
+        internal FSharpOption<DateTime> lastTriggeredUtc;
 
-        internal FSharpOption<DateTime> fos;
+        internal FSharpOption<DateTime> lastExecutionUtc;
 
-        internal FSharpOption<string> fot;
+        internal FSharpOption<string> lastErrorMessage;
 
-        internal FSharpOption<string> fou;
+        internal FSharpOption<string> nextExecutionUtcStr;
 
-        internal bool fov;
+        internal bool hasState;
 
         public TriggerMetrics(
             FSharpOption<DateTime> lastTriggeredUtc,
@@ -27,29 +27,29 @@ namespace Morph.Server.FSLogic.Models.Triggers
             FSharpOption<string> nextExecutionUtcStr,
             bool hasState)
         {
-            this.foq = lastTriggeredUtc;
-            this.fos = lastExecutionUtc;
-            this.fot = lastErrorMessage;
-            this.fou = nextExecutionUtcStr;
-            this.fov = hasState;
+            this.lastTriggeredUtc = lastTriggeredUtc;
+            this.lastExecutionUtc = lastExecutionUtc;
+            this.lastErrorMessage = lastErrorMessage;
+            this.nextExecutionUtcStr = nextExecutionUtcStr;
+            this.hasState = hasState;
         }
 
-        public FSharpOption<DateTime> LastTriggeredUtc => this.foq;
+        public FSharpOption<DateTime> LastTriggeredUtc => this.lastTriggeredUtc;
 
-        public FSharpOption<DateTime> LastExecutionUtc => this.fos;
+        public FSharpOption<DateTime> LastExecutionUtc => this.lastExecutionUtc;
 
-        public FSharpOption<string> LastErrorMessage => this.fot;
+        public FSharpOption<string> LastErrorMessage => this.lastErrorMessage;
 
-        public FSharpOption<string> NextExecutionUtcStr => this.fou;
+        public FSharpOption<string> NextExecutionUtcStr => this.nextExecutionUtcStr;
 
-        public bool HasState => this.fov;
+        public bool HasState => this.hasState;
 
         public bool Equals(TriggerMetrics other) =>
-            other is not null && Equals(this.foq, other.foq) && Equals(this.fos, other.fos) && Equals(this.fot, other.fot)
-            && Equals(this.fou, other.fou) && this.fov == other.fov;
+            other is not null && Equals(this.lastTriggeredUtc, other.lastTriggeredUtc) && Equals(this.lastExecutionUtc, other.lastExecutionUtc) && Equals(this.lastErrorMessage, other.lastErrorMessage)
+            && Equals(this.nextExecutionUtcStr, other.nextExecutionUtcStr) && this.hasState == other.hasState;
 
         public override bool Equals(object obj) => this.Equals(obj as TriggerMetrics);
 
-        public override int GetHashCode() => HashCode.Combine(this.foq, this.fos, this.fot, this.fou, this.fov);
+        public override int GetHashCode() => HashCode.Combine(this.lastTriggeredUtc, this.lastExecutionUtc, this.lastErrorMessage, this.nextExecutionUtcStr, this.hasState);
     }
 }

@@ -153,11 +153,11 @@ public partial class GatewayPushTriggerInstance
         var metrics = this._triggerDataModel.fph;
         var updatedModel = new TriggerDataModel(
             new Metrics(
-                metrics.foq,
+                metrics.lastTriggeredUtc,
                 FSharpOption<DateTime>.Some(failedAt),
-                metrics.fot,
-                metrics.fou,
-                metrics.fov),
+                metrics.lastErrorMessage,
+                metrics.nextExecutionUtcStr,
+                metrics.hasState),
             this._triggerDataModel.fpi,
             TriggerOperationalState.NewGatewayPushOperational(newOpState));
 
@@ -194,9 +194,9 @@ public partial class GatewayPushTriggerInstance
             new Metrics(
                 FSharpOption<DateTime>.Some(now),
                 FSharpOption<DateTime>.Some(now),
-                metrics.fot,
-                metrics.fou,
-                metrics.fov),
+                metrics.lastErrorMessage,
+                metrics.nextExecutionUtcStr,
+                metrics.hasState),
             model.fpi,
             model.fpj);
 
@@ -213,7 +213,7 @@ public partial class GatewayPushTriggerInstance
     /// </summary>
     private async ValueTask updateMetricsAndNotifyIfErrorChanged(TriggerDataModel model) {
         var currentModel = this._triggerDataModel;
-        var oldErrorMessage = currentModel.fph.fot;
+        var oldErrorMessage = currentModel.fph.lastErrorMessage;
         
         // Evaluate current state to determine error message
         FSharpOption<string> errorMessageOpt = null;
@@ -225,11 +225,11 @@ public partial class GatewayPushTriggerInstance
         }
             
         var updatedMetrics = new Metrics(
-            model.fph.foq,
-            model.fph.fos,
+            model.fph.lastTriggeredUtc,
+            model.fph.lastExecutionUtc,
             errorMessageOpt,
-            model.fph.fou,
-            model.fph.fov);
+            model.fph.nextExecutionUtcStr,
+            model.fph.hasState);
             
         var updatedModel = new TriggerDataModel(
             updatedMetrics,
