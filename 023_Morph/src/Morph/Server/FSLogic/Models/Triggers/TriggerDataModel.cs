@@ -9,36 +9,36 @@ namespace Morph.Server.FSLogic.Models.Triggers
     [Serializable]
     public sealed class TriggerDataModel : IEquatable<TriggerDataModel>, IStructuralEquatable
     {
-        internal TriggerMetrics fph;
+        internal TriggerMetrics metrics;
 
-        internal TriggerSourceConfiguration fpi;
+        internal TriggerSourceConfiguration configuration;
 
-        internal TriggerOperationalState fpj;
+        internal TriggerOperationalState operationalState;
 
         public TriggerDataModel(TriggerMetrics metrics, TriggerSourceConfiguration configuration, TriggerOperationalState operationalState)
         {
-            this.fph = metrics;
-            this.fpi = configuration;
-            this.fpj = operationalState;
+            this.metrics = metrics;
+            this.configuration = configuration;
+            this.operationalState = operationalState;
         }
 
-        public TriggerMetrics Metrics => this.fph;
+        public TriggerMetrics Metrics => this.metrics;
 
-        public TriggerSourceConfiguration Configuration => this.fpi;
+        public TriggerSourceConfiguration Configuration => this.configuration;
 
-        public TriggerOperationalState OperationalState => this.fpj;
+        public TriggerOperationalState OperationalState => this.operationalState;
 
         public bool Equals(TriggerDataModel other) =>
-            other is not null && Equals(this.fph, other.fph) && Equals(this.fpi, other.fpi) && Equals(this.fpj, other.fpj);
+            other is not null && Equals(this.metrics, other.metrics) && Equals(this.configuration, other.configuration) && Equals(this.operationalState, other.operationalState);
 
         public override bool Equals(object obj) => this.Equals(obj as TriggerDataModel);
 
         public bool Equals(object other, IEqualityComparer comparer) =>
-            other is TriggerDataModel o && comparer.Equals(this.fph, o.fph) && comparer.Equals(this.fpi, o.fpi) && comparer.Equals(this.fpj, o.fpj);
+            other is TriggerDataModel o && comparer.Equals(this.metrics, o.metrics) && comparer.Equals(this.configuration, o.configuration) && comparer.Equals(this.operationalState, o.operationalState);
 
-        public override int GetHashCode() => HashCode.Combine(this.fph, this.fpi, this.fpj);
+        public override int GetHashCode() => HashCode.Combine(this.metrics, this.configuration, this.operationalState);
 
         public int GetHashCode(IEqualityComparer comparer) =>
-            HashCode.Combine(this.fph == null ? 0 : comparer.GetHashCode(this.fph), this.fpi == null ? 0 : comparer.GetHashCode(this.fpi), this.fpj == null ? 0 : comparer.GetHashCode(this.fpj));
+            HashCode.Combine(this.metrics == null ? 0 : comparer.GetHashCode(this.metrics), this.configuration == null ? 0 : comparer.GetHashCode(this.configuration), this.operationalState == null ? 0 : comparer.GetHashCode(this.operationalState));
     }
 }

@@ -17,13 +17,13 @@ public partial class GatewayPushTriggerInstance
     {
         var currentModel = this._triggerDataModel;
         this._triggerDataModel = new TriggerDataModel(
-            currentModel.fph,
+            currentModel.metrics,
             newConfig,
-            currentModel.fpj);
+            currentModel.operationalState);
 
         // Compares against the previous model's configuration, read before the swap, not against
         // the model just built.
-        if (!LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<TriggerSourceConfiguration>(currentModel.fpi, newConfig))
+        if (!LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<TriggerSourceConfiguration>(currentModel.configuration, newConfig))
         {
             await this.callback.NotifyModelChanged(this._triggerDataModel);
         }
@@ -45,7 +45,7 @@ public partial class GatewayPushTriggerInstance
         // Sync and auth are replaced outright and the state becomes operational whatever it was
         // before.
         var updatedModel = new TriggerDataModel(
-            this._triggerDataModel.fph,
+            this._triggerDataModel.metrics,
             newConfig,
             TriggerOperationalState.NewGatewayPushOperational(
                 new GatewayPushOperationalState(
@@ -68,8 +68,8 @@ public partial class GatewayPushTriggerInstance
                 opState.fpg);
                 
             var updatedModel = new TriggerDataModel(
-                this._triggerDataModel.fph,
-                this._triggerDataModel.fpi,
+                this._triggerDataModel.metrics,
+                this._triggerDataModel.configuration,
                 TriggerOperationalState.NewGatewayPushOperational(updatedOpState));
                 
             await this.setModelAndNotify(updatedModel);
@@ -150,7 +150,7 @@ public partial class GatewayPushTriggerInstance
 
         // The failure time is also written into the second metrics slot, which
         // ResetMetricsAndNotify sets as well.
-        var metrics = this._triggerDataModel.fph;
+        var metrics = this._triggerDataModel.metrics;
         var updatedModel = new TriggerDataModel(
             new Metrics(
                 metrics.lastTriggeredUtc,
@@ -158,7 +158,7 @@ public partial class GatewayPushTriggerInstance
                 metrics.lastErrorMessage,
                 metrics.nextExecutionUtcStr,
                 metrics.hasState),
-            this._triggerDataModel.fpi,
+            this._triggerDataModel.configuration,
             TriggerOperationalState.NewGatewayPushOperational(newOpState));
 
         await this.setModelAndNotify(updatedModel);
@@ -177,8 +177,8 @@ public partial class GatewayPushTriggerInstance
                 GatewayPushProcessingState.Ready);
                 
             var updatedModel = new TriggerDataModel(
-                this._triggerDataModel.fph,
-                this._triggerDataModel.fpi,
+                this._triggerDataModel.metrics,
+                this._triggerDataModel.configuration,
                 TriggerOperationalState.NewGatewayPushOperational(newOpState));
                 
             await this.setModelAndNotify(updatedModel);
@@ -188,7 +188,7 @@ public partial class GatewayPushTriggerInstance
     private async ValueTask ResetMetricsAndNotify() {
         var now = DateTime.UtcNow;
         var model = this._triggerDataModel;
-        var metrics = model.fph;
+        var metrics = model.metrics;
         // Both time metrics get the same instant; the other metrics are kept.
         this._triggerDataModel = new TriggerDataModel(
             new Metrics(
@@ -197,8 +197,8 @@ public partial class GatewayPushTriggerInstance
                 metrics.lastErrorMessage,
                 metrics.nextExecutionUtcStr,
                 metrics.hasState),
-            model.fpi,
-            model.fpj);
+            model.configuration,
+            model.operationalState);
 
         // Runs after the reset so any failure clear notifies with the reset metrics, then the
         // final notify and bound task see the cleared state.
@@ -213,11 +213,11 @@ public partial class GatewayPushTriggerInstance
     /// </summary>
     private async ValueTask updateMetricsAndNotifyIfErrorChanged(TriggerDataModel model) {
         var currentModel = this._triggerDataModel;
-        var oldErrorMessage = currentModel.fph.lastErrorMessage;
+        var oldErrorMessage = currentModel.metrics.lastErrorMessage;
         
         // Evaluate current state to determine error message
         FSharpOption<string> errorMessageOpt = null;
-        if (model.fpj is TriggerOperationalState.GatewayPushOperational op) {
+        if (model.operationalState is TriggerOperationalState.GatewayPushOperational op) {
             var evaluated = this.evaluateErrorMessage(op.item);
             if (evaluated != null) {
                 errorMessageOpt = FSharpOption<string>.Some(evaluated.Value.Item1);
@@ -225,16 +225,16 @@ public partial class GatewayPushTriggerInstance
         }
             
         var updatedMetrics = new Metrics(
-            model.fph.lastTriggeredUtc,
-            model.fph.lastExecutionUtc,
+            model.metrics.lastTriggeredUtc,
+            model.metrics.lastExecutionUtc,
             errorMessageOpt,
-            model.fph.nextExecutionUtcStr,
-            model.fph.hasState);
+            model.metrics.nextExecutionUtcStr,
+            model.metrics.hasState);
             
         var updatedModel = new TriggerDataModel(
             updatedMetrics,
-            model.fpi,
-            model.fpj);
+            model.configuration,
+            model.operationalState);
             
         // Update model if something changed
         if (!currentModel.Equals(updatedModel, LanguagePrimitives.GenericEqualityComparer)) {
@@ -249,7 +249,7 @@ public partial class GatewayPushTriggerInstance
                     var newMsg = errorMessageOpt.Value;
                     if (!string.Equals(oldMsg, newMsg)) {
                         await this.callback.RaiseTaskBoundTriggerFailedEvent(
-                            updatedModel.fpi, 
+                            updatedModel.configuration, 
                             updatedModel, 
                             newMsg);
                     }
@@ -258,7 +258,7 @@ public partial class GatewayPushTriggerInstance
             } else if (errorMessageOpt != null) {
                 var errorMsg = errorMessageOpt.Value;
                 await this.callback.RaiseTaskBoundTriggerFailedEvent(
-                    updatedModel.fpi, 
+                    updatedModel.configuration, 
                     updatedModel, 
                     errorMsg);
             }

@@ -59,7 +59,7 @@ namespace Morph.Server.FSLogic.Triggers.GatewayPush
     /// Item2 is an F# option, so reading Value fails when it holds no configuration. The explicit
     /// interface property below does the same read.
     /// </summary>
-    public Models.Triggers.GatewayPushConfiguration Configuration => _triggerDataModel.fpi.Item2.Value;
+    public Models.Triggers.GatewayPushConfiguration Configuration => _triggerDataModel.configuration.Item2.Value;
     public Models.Triggers.TriggerDataModel TriggerDataModel => _triggerDataModel;
 
     public Models.Triggers.GatewayPushSyncState SyncState => getOperationalState().fpe;
@@ -156,7 +156,7 @@ namespace Morph.Server.FSLogic.Triggers.GatewayPush
     Models.Triggers.TriggerDataModel Models.Triggers.IGatewayPushTriggerInstance.TriggerDataModel => _triggerDataModel;
 
     Models.Triggers.GatewayPushConfiguration Models.Triggers.IGatewayPushTriggerInstance.Configuration =>
-      _triggerDataModel.fpi.Item2.Value;
+      _triggerDataModel.configuration.Item2.Value;
 
     Models.Triggers.GatewayPushSyncState Models.Triggers.IGatewayPushTriggerInstance.SyncState =>
       getOperationalState().fpe;
@@ -194,14 +194,14 @@ namespace Morph.Server.FSLogic.Triggers.GatewayPush
 
     internal Models.Triggers.GatewayPushOperationalState getOperationalState()
     {
-      var state = _triggerDataModel.fpj;
+      var state = _triggerDataModel.operationalState;
       if (state is Models.Triggers.TriggerOperationalState.GatewayPushOperational gatewayPushOperational)
       {
         var result = gatewayPushOperational.item;
         return result;
       }
       // Every property that reads the operational state goes through here. SyncState,
-      // AuthorizationState and evaluateErrorMessage therefore throw whenever the model's fpj holds
+      // AuthorizationState and evaluateErrorMessage therefore throw whenever the model's operationalState holds
       // any other TriggerOperationalState case.
       throw new Exception("Expected GatewayPushOperational state but found different operational state");
     }
