@@ -236,7 +236,7 @@ namespace PollerInternals
 
         internal static async ValueTask SendCommandMachine(PollerController controller, CompositeTriggerSourceId id, ExecutorWorkerLink link, PollerHostCommand command)
         {
-            var triggerHookId = link.ete._triggerHookId;
+            var triggerHookId = link.executorInstanceKey._triggerHookId;
 
             // A command may only go to the poller this callback belongs to. The link's hook id
             // must structurally equal this id, or nothing is sent.
@@ -249,7 +249,7 @@ namespace PollerInternals
             // distinct ids.
             var commandId = TriggerCommandId.NewTriggerCommandId(Guid.NewGuid());
 
-            var envelope = new TriggerHostCommandEnvelope(link.etd, new TriggerHostCommandData(commandId, TriggerHostCommand.NewPollerCommand(link.ete, command)));
+            var envelope = new TriggerHostCommandEnvelope(link.worker, new TriggerHostCommandData(commandId, TriggerHostCommand.NewPollerCommand(link.executorInstanceKey, command)));
 
             await controller.triggerHostCommandDispatcher.SendCommandAsync(envelope).ConfigureAwait(false);
         }

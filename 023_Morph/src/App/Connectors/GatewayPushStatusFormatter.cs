@@ -15,14 +15,14 @@ internal static class GatewayPushStatusFormatter
         static FSharpOption<Tuple<string, DateTime>> describe(string message, DateTime timestamp) =>
             FSharpOption<Tuple<string, DateTime>>.Some(new Tuple<string, DateTime>(message, timestamp));
 
-        var syncStatus = state.fpe.fpa;
-        var syncedAt = state.fpe.fpb;
+        var syncStatus = state.syncState.status;
+        var syncedAt = state.syncState.recordedAt;
 
         // When synced, problems come from authorization and are stamped with the current time,
         // since the sync time says nothing about them.
         if (syncStatus.IsSynced)
         {
-            var authState = state.fpf;
+            var authState = state.authorizationState;
             if (authState.IsNotInitialized)
             {
                 return describe("not initialized", DateTime.UtcNow);

@@ -19,7 +19,7 @@ namespace Morph.Server.FSLogic.Models.Triggers
 			{
 				// F# generic equality compares the precondition values structurally, not by
 				// reference.
-				return LanguagePrimitives.HashCompare.GenericEqualityIntrinsic(preconditionString1.fpr, fakePollerFilter.preconditionString1.fpr);
+				return LanguagePrimitives.HashCompare.GenericEqualityIntrinsic(preconditionString1.rawValue, fakePollerFilter.preconditionString1.rawValue);
 			}
 			// Any other filter kind, including null, is never the same.
 			return false;
@@ -40,7 +40,7 @@ namespace Morph.Server.FSLogic.Models.Triggers.TriggerFilters
 			{
 				// Equal preconditions, compared structurally, decide sameness for listener filters
 				// too.
-				return LanguagePrimitives.HashCompare.GenericEqualityIntrinsic(preconditionString1.fpr, fakeListenerFilter.preconditionString1.fpr);
+				return LanguagePrimitives.HashCompare.GenericEqualityIntrinsic(preconditionString1.rawValue, fakeListenerFilter.preconditionString1.rawValue);
 			}
 			return false;
 		}

@@ -3,20 +3,20 @@ using System;
 namespace Morph.Server.FSLogic.Models.Triggers
 {
     /// <summary>
-    /// Which worker runs a trigger's executor (an F# record, read by its compiled field names): the
+    /// Which worker runs a trigger's executor (an F# record): the
     /// leased worker the commands for the executor go to, and the executor's key.
     /// </summary>
     [Serializable]
     public sealed class ExecutorWorkerLink
     {
-        internal readonly ILeasedTriggerWorker etd;
+        internal readonly ILeasedTriggerWorker worker;
 
-        internal readonly TriggerExecutorInstanceKey ete;
+        internal readonly TriggerExecutorInstanceKey executorInstanceKey;
 
         public ExecutorWorkerLink(ILeasedTriggerWorker worker, TriggerExecutorInstanceKey executorInstanceKey)
         {
-            this.etd = worker;
-            this.ete = executorInstanceKey;
+            this.worker = worker;
+            this.executorInstanceKey = executorInstanceKey;
         }
     }
 }

@@ -10,26 +10,26 @@ namespace Morph.Server.FSLogic.Models.Triggers
     [Serializable]
     public sealed class FilterOptionalStringValue : IEquatable<FilterOptionalStringValue>
     {
-        internal readonly FSharpOption<string> fpr;
+        internal readonly FSharpOption<string> rawValue;
 
         internal readonly bool isChecked;
 
         public FilterOptionalStringValue(FSharpOption<string> rawValue, bool isChecked)
         {
-            this.fpr = rawValue;
+            this.rawValue = rawValue;
             this.isChecked = isChecked;
         }
 
-        public FSharpOption<string> RawValue => this.fpr;
+        public FSharpOption<string> RawValue => this.rawValue;
 
         public bool IsChecked => this.isChecked;
 
         public bool Equals(FilterOptionalStringValue other) =>
-            other is not null && other.isChecked == this.isChecked && Equals(other.fpr, this.fpr);
+            other is not null && other.isChecked == this.isChecked && Equals(other.rawValue, this.rawValue);
 
         public override bool Equals(object obj) => this.Equals(obj as FilterOptionalStringValue);
 
-        public override int GetHashCode() => HashCode.Combine(this.isChecked, this.fpr);
+        public override int GetHashCode() => HashCode.Combine(this.isChecked, this.rawValue);
     }
 
     [Serializable]

@@ -66,30 +66,30 @@ namespace Morph.Server.FSLogic.Models.Triggers
     [Serializable]
     public sealed class GatewayPushOperationalState : IEquatable<GatewayPushOperationalState>
     {
-        internal GatewayPushSyncState fpe;
+        internal GatewayPushSyncState syncState;
 
-        internal GatewayPushAuthorizationState fpf;
+        internal GatewayPushAuthorizationState authorizationState;
 
-        internal GatewayPushProcessingState fpg;
+        internal GatewayPushProcessingState processingState;
 
         public GatewayPushOperationalState(GatewayPushSyncState syncState, GatewayPushAuthorizationState authorizationState, GatewayPushProcessingState processingState)
         {
-            this.fpe = syncState;
-            this.fpf = authorizationState;
-            this.fpg = processingState;
+            this.syncState = syncState;
+            this.authorizationState = authorizationState;
+            this.processingState = processingState;
         }
 
-        public GatewayPushSyncState SyncState => this.fpe;
+        public GatewayPushSyncState SyncState => this.syncState;
 
-        public GatewayPushAuthorizationState AuthorizationState => this.fpf;
+        public GatewayPushAuthorizationState AuthorizationState => this.authorizationState;
 
-        public GatewayPushProcessingState ProcessingState => this.fpg;
+        public GatewayPushProcessingState ProcessingState => this.processingState;
 
         public bool Equals(GatewayPushOperationalState other) =>
-            other is not null && Equals(this.fpe, other.fpe) && Equals(this.fpf, other.fpf) && Equals(this.fpg, other.fpg);
+            other is not null && Equals(this.syncState, other.syncState) && Equals(this.authorizationState, other.authorizationState) && Equals(this.processingState, other.processingState);
 
         public override bool Equals(object obj) => this.Equals(obj as GatewayPushOperationalState);
 
-        public override int GetHashCode() => HashCode.Combine(this.fpe, this.fpf, this.fpg);
+        public override int GetHashCode() => HashCode.Combine(this.syncState, this.authorizationState, this.processingState);
     }
 }

@@ -99,24 +99,24 @@ namespace Morph.Server.FSLogic.Models.Triggers
     [Serializable]
     public sealed class GatewayPushSyncState : IEquatable<GatewayPushSyncState>
     {
-        internal GatewayPushSyncStatus fpa;
+        internal GatewayPushSyncStatus status;
 
-        internal DateTime fpb;
+        internal DateTime recordedAt;
 
         public GatewayPushSyncState(GatewayPushSyncStatus status, DateTime recordedAt)
         {
-            this.fpa = status;
-            this.fpb = recordedAt;
+            this.status = status;
+            this.recordedAt = recordedAt;
         }
 
-        public GatewayPushSyncStatus Status => this.fpa;
+        public GatewayPushSyncStatus Status => this.status;
 
-        public DateTime RecordedAt => this.fpb;
+        public DateTime RecordedAt => this.recordedAt;
 
-        public bool Equals(GatewayPushSyncState other) => other is not null && Equals(this.fpa, other.fpa) && this.fpb == other.fpb;
+        public bool Equals(GatewayPushSyncState other) => other is not null && Equals(this.status, other.status) && this.recordedAt == other.recordedAt;
 
         public override bool Equals(object obj) => this.Equals(obj as GatewayPushSyncState);
 
-        public override int GetHashCode() => HashCode.Combine(this.fpa, this.fpb);
+        public override int GetHashCode() => HashCode.Combine(this.status, this.recordedAt);
     }
 }

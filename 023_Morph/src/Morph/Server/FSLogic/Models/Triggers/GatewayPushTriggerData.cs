@@ -10,17 +10,17 @@ namespace Morph.Server.FSLogic.Models.Triggers
     [Serializable]
     public sealed class DropboxPushTriggerData
     {
-        internal FSharpOption<string> fqe;
+        internal FSharpOption<string> watchFolder;
 
-        internal bool fqf;
+        internal bool includeSubfolders;
 
-        internal string[] fqg;
+        internal string[] extensions;
 
         public DropboxPushTriggerData(FSharpOption<string> watchFolder, bool includeSubfolders, string[] extensions)
         {
-            this.fqe = watchFolder;
-            this.fqf = includeSubfolders;
-            this.fqg = extensions;
+            this.watchFolder = watchFolder;
+            this.includeSubfolders = includeSubfolders;
+            this.extensions = extensions;
         }
     }
 

@@ -51,7 +51,7 @@ public partial class GatewayPushTriggerInstance
                 new GatewayPushOperationalState(
                     syncState,
                     authState,
-                    opState.fpg)));
+                    opState.processingState)));
                     
         await this.setModelAndNotify(updatedModel);
         return this._triggerDataModel;
@@ -61,11 +61,11 @@ public partial class GatewayPushTriggerInstance
         var opState = this.getOperationalState();
         
         // Update only if changed
-        if (!opState.fpe.fpa.Equals(newSyncState.fpa)) {
+        if (!opState.syncState.status.Equals(newSyncState.status)) {
             var updatedOpState = new GatewayPushOperationalState(
                 newSyncState,
-                opState.fpf,
-                opState.fpg);
+                opState.authorizationState,
+                opState.processingState);
                 
             var updatedModel = new TriggerDataModel(
                 this._triggerDataModel.metrics,
@@ -137,15 +137,15 @@ public partial class GatewayPushTriggerInstance
         var opState = this.getOperationalState();
 
         // Update only if the failure is new or its message changed
-        if (opState.fpg is GatewayPushProcessingState.LastMessageFailed failed &&
+        if (opState.processingState is GatewayPushProcessingState.LastMessageFailed failed &&
             string.Equals(failed._errorMessage, errorMessage)) {
             return;
         }
 
         var failedAt = DateTime.UtcNow;
         var newOpState = new GatewayPushOperationalState(
-            opState.fpe,
-            opState.fpf,
+            opState.syncState,
+            opState.authorizationState,
             GatewayPushProcessingState.NewLastMessageFailed(errorMessage, failedAt));
 
         // The failure time is also written into the second metrics slot, which
@@ -170,10 +170,10 @@ public partial class GatewayPushTriggerInstance
     private async ValueTask ClearProcessingFailure() {
         var opState = this.getOperationalState();
         
-        if (opState.fpg is GatewayPushProcessingState.LastMessageFailed) {
+        if (opState.processingState is GatewayPushProcessingState.LastMessageFailed) {
             var newOpState = new GatewayPushOperationalState(
-                opState.fpe,
-                opState.fpf,
+                opState.syncState,
+                opState.authorizationState,
                 GatewayPushProcessingState.Ready);
                 
             var updatedModel = new TriggerDataModel(

@@ -62,9 +62,9 @@ namespace Morph.Server.FSLogic.Triggers.GatewayPush
     public Models.Triggers.GatewayPushConfiguration Configuration => _triggerDataModel.configuration.Item2.Value;
     public Models.Triggers.TriggerDataModel TriggerDataModel => _triggerDataModel;
 
-    public Models.Triggers.GatewayPushSyncState SyncState => getOperationalState().fpe;
+    public Models.Triggers.GatewayPushSyncState SyncState => getOperationalState().syncState;
 
-    public Models.Triggers.GatewayPushAuthorizationState AuthorizationState => getOperationalState().fpf;
+    public Models.Triggers.GatewayPushAuthorizationState AuthorizationState => getOperationalState().authorizationState;
 
     public FSharpOption<int> CurrentVersion => _currentVersion;
 
@@ -159,10 +159,10 @@ namespace Morph.Server.FSLogic.Triggers.GatewayPush
       _triggerDataModel.configuration.Item2.Value;
 
     Models.Triggers.GatewayPushSyncState Models.Triggers.IGatewayPushTriggerInstance.SyncState =>
-      getOperationalState().fpe;
+      getOperationalState().syncState;
 
     Models.Triggers.GatewayPushAuthorizationState Models.Triggers.IGatewayPushTriggerInstance.AuthorizationState =>
-      getOperationalState().fpf;
+      getOperationalState().authorizationState;
 
     FSharpOption<int> Models.Triggers.IGatewayPushTriggerInstance.CurrentVersion => _currentVersion;
 
@@ -208,7 +208,7 @@ namespace Morph.Server.FSLogic.Triggers.GatewayPush
 
     internal FSharpOption<Tuple<string, DateTime>> evaluateErrorMessage(Models.Triggers.GatewayPushOperationalState state)
     {
-      var processingState = state.fpg;
+      var processingState = state.processingState;
       // Only a LastMessageFailed processing state gives a message and time taken straight from the
       // state. Every other case is handed to DescribeOperationalState.
       if (processingState is Models.Triggers.GatewayPushProcessingState.LastMessageFailed lastMessageFailed)

@@ -38,9 +38,9 @@ namespace Morph.Server.FSLogic.Triggers.GatewayPush.Handlers
             // All three fields are replaced together, so the webhook service always receives the
             // full Dropbox setting set.
             var patchDoc = new JsonPatchDocument<DropboxTriggerConfigDto>()
-                .Replace(_ => _.Path, OptionExt.NoneAsEmptyString(d.fqe))
-                .Replace(_ => _.IncludeSubfolders, d.fqf)
-                .Replace(_ => _.Extensions, d.fqg);
+                .Replace(_ => _.Path, OptionExt.NoneAsEmptyString(d.watchFolder))
+                .Replace(_ => _.IncludeSubfolders, d.includeSubfolders)
+                .Replace(_ => _.Extensions, d.extensions);
 
             return client.Configure(webhookId, patchDoc, ct);
         }
@@ -71,10 +71,10 @@ namespace Morph.Server.FSLogic.Triggers.GatewayPush.Handlers
                 config.id,
                 trigger.fqu ? TriggerSwitch.Enabled : TriggerSwitch.Disabled,
                 config.notes,
-                new DropboxGatewayPushFilter(d.fqf, new FilterStringArrayValue(d.fqg, d.fqg.Length > 0)),
+                new DropboxGatewayPushFilter(d.includeSubfolders, new FilterStringArrayValue(d.extensions, d.extensions.Length > 0)),
                 config.documentVersion,
                 gatewayRef,
-                d.fqe);
+                d.watchFolder);
         }
     }
 }
