@@ -12,29 +12,29 @@ namespace Morph.Server.FSLogic.Models
     [CompilationMapping(SourceConstructFlags.RecordType)]
     public sealed class JournalDbOdbcSettings : IEquatable<JournalDbOdbcSettings>, IStructuralEquatable
     {
-        internal readonly string fsc;
-        internal readonly JournalExternalDbType fsd;
-        internal readonly FSharpOption<string> fse;
-        internal readonly FSharpOption<string> fsf;
+        internal readonly string dataSourceName;
+        internal readonly JournalExternalDbType dbType;
+        internal readonly FSharpOption<string> userName;
+        internal readonly FSharpOption<string> password;
 
         public JournalDbOdbcSettings(string dataSourceName, JournalExternalDbType dbType, FSharpOption<string> userName, FSharpOption<string> password)
         {
-            fsc = dataSourceName;
-            fsd = dbType;
-            fse = userName;
-            fsf = password;
+            this.dataSourceName = dataSourceName;
+            this.dbType = dbType;
+            this.userName = userName;
+            this.password = password;
         }
 
-        public string DataSourceName => fsc;
+        public string DataSourceName => dataSourceName;
 
-        public JournalExternalDbType DbType => fsd;
+        public JournalExternalDbType DbType => dbType;
 
-        public FSharpOption<string> UserName => fse;
+        public FSharpOption<string> UserName => userName;
 
-        public FSharpOption<string> Password => fsf;
+        public FSharpOption<string> Password => password;
 
         public bool Equals(JournalDbOdbcSettings other) =>
-            other is not null && string.Equals(fsc, other.fsc) && fsd == other.fsd && Equals(fse, other.fse) && Equals(fsf, other.fsf);
+            other is not null && string.Equals(dataSourceName, other.dataSourceName) && dbType == other.dbType && Equals(userName, other.userName) && Equals(password, other.password);
 
         public bool Equals(object other, IEqualityComparer comp) => Equals(other as JournalDbOdbcSettings);
 
@@ -42,7 +42,7 @@ namespace Morph.Server.FSLogic.Models
 
         public int GetHashCode(IEqualityComparer comp) => GetHashCode();
 
-        public override int GetHashCode() => HashCode.Combine(fsc, fsd, fse, fsf);
+        public override int GetHashCode() => HashCode.Combine(dataSourceName, dbType, userName, password);
     }
 
     /// <summary>

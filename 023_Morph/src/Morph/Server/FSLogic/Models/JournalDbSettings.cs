@@ -9,13 +9,13 @@ namespace Morph.Server.FSLogic.Models
     [Serializable]
     public sealed class JournalDbSettings
     {
-        internal readonly string fsg;
+        internal readonly string internalDbFilePath;
 
         public JournalDbSettings(string internalDbFilePath)
         {
-            this.fsg = internalDbFilePath;
+            this.internalDbFilePath = internalDbFilePath;
         }
 
-        public string InternalDbFilePath => fsg;
+        public string InternalDbFilePath => internalDbFilePath;
     }
 }

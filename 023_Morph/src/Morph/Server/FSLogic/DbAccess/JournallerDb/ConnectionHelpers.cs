@@ -26,7 +26,7 @@ public static class ConnectionHelpers
             case JournalDbConfiguration.External e1:
                 var dbSettings = e1.item;
 
-                var engine = dbSettings.fsd;
+                var engine = dbSettings.dbType;
 
                 switch (engine)
                 {
@@ -69,7 +69,7 @@ public static class ConnectionHelpers
             default:
                 var c1 = new SQLiteDataConnector
                 {
-                    FileName = settings.fsg,
+                    FileName = settings.internalDbFilePath,
                     FailIfMissing = false
                 };
 
@@ -85,9 +85,9 @@ public static class ConnectionHelpers
 
                 var dataConnector2 = new OdbcDataConnector
                 {
-                    DataSourceName = odbcSettings.fsc,
-                    UserName = odbcSettings.fse?.Value,
-                    Password = odbcSettings.fsf?.Value,
+                    DataSourceName = odbcSettings.dataSourceName,
+                    UserName = odbcSettings.userName?.Value,
+                    Password = odbcSettings.password?.Value,
                     SqlDialectType = new SqlDialectType(dialect.GetType())
                 };
 
