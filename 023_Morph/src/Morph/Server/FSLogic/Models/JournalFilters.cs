@@ -192,22 +192,22 @@ namespace Morph.Server.FSLogic.Models
     [Serializable]
     public sealed class FinishedWorkflowsFilter
     {
-        internal readonly FilterTarget gen;
-        internal readonly DateRangeFilter[] geo;
-        internal readonly string[] gep;
-        internal readonly InitiatorFilter[] geq;
-        internal readonly FSharpOption<ComputationResultFilter> ger;
-        internal readonly bool ges;
+        internal readonly FilterTarget target;
+        internal readonly DateRangeFilter[] dates;
+        internal readonly string[] projectPaths;
+        internal readonly InitiatorFilter[] initiators;
+        internal readonly FSharpOption<ComputationResultFilter> result;
+        internal readonly bool hasWarnings;
 
         public FinishedWorkflowsFilter(FilterTarget target, DateRangeFilter[] dates, string[] projectPaths, InitiatorFilter[] initiators,
             FSharpOption<ComputationResultFilter> result, bool hasWarnings)
         {
-            gen = target;
-            geo = dates;
-            gep = projectPaths;
-            geq = initiators;
-            ger = result;
-            ges = hasWarnings;
+            this.target = target;
+            this.dates = dates;
+            this.projectPaths = projectPaths;
+            this.initiators = initiators;
+            this.result = result;
+            this.hasWarnings = hasWarnings;
         }
     }
 
@@ -218,17 +218,17 @@ namespace Morph.Server.FSLogic.Models
     [Serializable]
     public sealed class UserActionsFilter
     {
-        internal readonly FilterTarget geu;
-        internal readonly DateRangeFilter[] gev;
-        internal readonly string[] gew;
-        internal readonly InitiatorFilter[] gex;
+        internal readonly FilterTarget target;
+        internal readonly DateRangeFilter[] dates;
+        internal readonly string[] eventNames;
+        internal readonly InitiatorFilter[] initiators;
 
         public UserActionsFilter(FilterTarget target, DateRangeFilter[] dates, string[] eventNames, InitiatorFilter[] initiators)
         {
-            geu = target;
-            gev = dates;
-            gew = eventNames;
-            gex = initiators;
+            this.target = target;
+            this.dates = dates;
+            this.eventNames = eventNames;
+            this.initiators = initiators;
         }
     }
 }

@@ -173,7 +173,7 @@ namespace Morph.Server.FSLogic.DbAccess.JournallerDb.Mappers
             // every given filter narrows the result.
             var group = new ConditionGroup(ConditionGroupType.And);
             {
-                var t_items = _mapFilterTarget(filter.gen);
+                var t_items = _mapFilterTarget(filter.target);
                 group.AddItems(t_items);
             }
 
@@ -183,21 +183,21 @@ namespace Morph.Server.FSLogic.DbAccess.JournallerDb.Mappers
 
             // Each Length check keeps an empty Or group out of the And group. An empty array
             // leaves that field unfiltered.
-            if (filter.geo.Length > 0)
-                lst.Add(_mapDateRangesFilter("timestamp", filter.geo));
+            if (filter.dates.Length > 0)
+                lst.Add(_mapDateRangesFilter("timestamp", filter.dates));
 
-            if (filter.gep.Length > 0)
-                lst.Add(ConditionsBuilder.mapToOrGropup(FSharpFunc<string, ConditionTreeItem>.FromConverter(s => ConditionsBuilder.createTextEqualsCondition("project_path", s)), filter.gep));
+            if (filter.projectPaths.Length > 0)
+                lst.Add(ConditionsBuilder.mapToOrGropup(FSharpFunc<string, ConditionTreeItem>.FromConverter(s => ConditionsBuilder.createTextEqualsCondition("project_path", s)), filter.projectPaths));
 
-            if (filter.geq.Length > 0)
-                lst.Add(_mapInitiatorFilters(filter.geq));
+            if (filter.initiators.Length > 0)
+                lst.Add(_mapInitiatorFilters(filter.initiators));
 
-            // A null ger (None) leaves the outcome unfiltered.
-            if (filter.ger != null)
+            // A null result (None) leaves the outcome unfiltered.
+            if (filter.result != null)
             {
-                if (filter.ger.Value.IsSuccess)
+                if (filter.result.Value.IsSuccess)
                     lst.Add(ConditionsBuilder.createTextEqualsCondition("result", "Success"));
-                else if (filter.ger.Value.IsCanceled)
+                else if (filter.result.Value.IsCanceled)
                     lst.Add(ConditionsBuilder.createTextEqualsCondition("result", "Canceled.By_User"));
                 else
                 {
@@ -212,7 +212,7 @@ namespace Morph.Server.FSLogic.DbAccess.JournallerDb.Mappers
                 }
             }
 
-            if (filter.ges)
+            if (filter.hasWarnings)
                 lst.Add(ConditionsBuilder.createNumberGreaterCondition("warnings_count", "0", false));
 
             {
@@ -229,7 +229,7 @@ namespace Morph.Server.FSLogic.DbAccess.JournallerDb.Mappers
             var group = new ConditionGroup(ConditionGroupType.And);
 
             {
-                var t_items = _mapFilterTarget(filter.geu);
+                var t_items = _mapFilterTarget(filter.target);
                 group.AddItems(t_items);
             }
 
@@ -240,15 +240,15 @@ namespace Morph.Server.FSLogic.DbAccess.JournallerDb.Mappers
             lst.Add(ConditionsBuilder.createTextEqualsCondition("event_category", "events"));
             lst.Add(ConditionsBuilder.createTextEqualsCondition("initiator_type", "User"));
 
-            if (filter.gev.Length > 0)
-                lst.Add(_mapDateRangesFilter("timestamp", filter.gev));
+            if (filter.dates.Length > 0)
+                lst.Add(_mapDateRangesFilter("timestamp", filter.dates));
 
-            if (filter.gew.Length > 0)
+            if (filter.eventNames.Length > 0)
                 lst.Add(ConditionsBuilder.mapToOrGropup(
-                    FSharpFunc<string, ConditionTreeItem>.FromConverter(s => ConditionsBuilder.createTextEqualsCondition("event_name", s)), filter.gew));
+                    FSharpFunc<string, ConditionTreeItem>.FromConverter(s => ConditionsBuilder.createTextEqualsCondition("event_name", s)), filter.eventNames));
 
-            if (filter.gex.Length > 0)
-                lst.Add(_mapInitiatorFilters(filter.gex));
+            if (filter.initiators.Length > 0)
+                lst.Add(_mapInitiatorFilters(filter.initiators));
 
             {
                 var t_items = lst.ToArray();
