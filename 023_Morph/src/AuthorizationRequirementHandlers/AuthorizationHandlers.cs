@@ -292,7 +292,7 @@ namespace AuthorizationRequirementHandlers
                 {
                     global::Morph.Server.FSLogic.Models.InitiatorType.System systemInitiator = (global::Morph.Server.FSLogic.Models.InitiatorType.System)initiator;
                     global::Morph.Server.FSLogic.Models.SystemInitiatorDetail detail = systemInitiator._e;
-                    global::Morph.Server.FSLogic.Models.InitiatorSystemSubtype subtype = detail.dbm;
+                    global::Morph.Server.FSLogic.Models.InitiatorSystemSubtype subtype = detail.subtype;
                     // Only subtype tag 5 (SystemModule) can be authorized here. Every other system
                     // subtype falls through to NotApplicable, and the ephemeral IsAdminRescueSignedIn flag is never
                     // consulted for system initiators.

@@ -27,7 +27,7 @@ namespace App.Connectors {
         if (a.IsSystem) {
           var b = (InitiatorType.System)a;
           SystemInitiatorDetail d = b._e;
-          InitiatorSystemSubtype e = d.fxs;
+          InitiatorSystemSubtype e = d.subtype;
           // Only subtype tag 6 (SystemModule) carries a module name; other system subtypes pass
           // on.
           if (e.Tag == 6) {

@@ -45,7 +45,7 @@ namespace Morph.Server.FSLogic.ActionsJournal
 
           // The secondary subtype holds the id or name of the task, watcher, endpoint, module or
           // hook behind the call. Unknown subtypes throw.
-          switch (systemInitiator._e.fxs)
+          switch (systemInitiator._e.subtype)
           {
             case InitiatorSystemSubtype.Scheduler schedulerCall:
               subtype = "Scheduler";
@@ -98,7 +98,7 @@ namespace Morph.Server.FSLogic.ActionsJournal
 
           // Flags are checked in this order. Any client that is not Web, ExcelAddon or SFTP is
           // recorded as Desktop.
-          switch (userInitiator._u.fxr)
+          switch (userInitiator._u.subtype)
           {
             case { IsWeb: true }: subtype = "Web"; break;
             case { IsExcelAddon: true }: subtype = "ExcelAddon"; break;

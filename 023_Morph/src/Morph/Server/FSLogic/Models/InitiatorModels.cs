@@ -71,19 +71,19 @@ namespace Morph.Server.FSLogic.Models
 
         public UserInitiatorDetail(InitiatorUserSubtype subtype, UserRole role)
         {
-            this.fxr = subtype;
+            this.subtype = subtype;
             this.Role = role;
         }
 
-        internal readonly InitiatorUserSubtype fxr;
+        internal readonly InitiatorUserSubtype subtype;
 
-        public InitiatorUserSubtype Subtype => this.fxr;
+        public InitiatorUserSubtype Subtype => this.subtype;
 
         public UserRole Role { get; }
 
-        public bool Equals(UserInitiatorDetail other) => other is not null && Equals(this.fxr, other.fxr) && this.Role == other.Role;
+        public bool Equals(UserInitiatorDetail other) => other is not null && Equals(this.subtype, other.subtype) && this.Role == other.Role;
         public override bool Equals(object obj) => this.Equals(obj as UserInitiatorDetail);
-        public override int GetHashCode() => HashCode.Combine(this.fxr, this.Role);
+        public override int GetHashCode() => HashCode.Combine(this.subtype, this.Role);
     }
 
     /// <summary>
@@ -215,15 +215,12 @@ namespace Morph.Server.FSLogic.Models
     {
         public SystemInitiatorDetail(InitiatorSystemSubtype subtype)
         {
-            this.fxs = subtype;
+            this.subtype = subtype;
         }
 
-        internal readonly InitiatorSystemSubtype fxs;
+        internal readonly InitiatorSystemSubtype subtype;
 
-        public InitiatorSystemSubtype Subtype => this.fxs;
-
-        // The subtype under the compiled name the initiator closures of AuthorizationRequirementHandlers read.
-        internal InitiatorSystemSubtype dbm => this.fxs;
+        public InitiatorSystemSubtype Subtype => this.subtype;
     }
 
     /// <summary>
