@@ -68,7 +68,7 @@ namespace App.Connectors
         /// </summary>
         static IdPTypeSettings()
         {
-            IdPType.fnp = "Type";
+            IdPType.xmlAttributeName = "Type";
             IdPType.fnq = 0;
         }
     }

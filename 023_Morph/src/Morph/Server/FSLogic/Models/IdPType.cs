@@ -5,13 +5,13 @@ namespace Morph.Server.FSLogic.Models
 {
     /// <summary>
     /// The kind of an identity provider, as the F# union of nullary cases shows itself to C#. It is
-    /// written to the credentials XML as the attribute named by <see cref="fnp"/>.
+    /// written to the credentials XML as the attribute named by <see cref="xmlAttributeName"/>.
     /// </summary>
     [Serializable]
     public sealed class IdPType : IEquatable<IdPType>
     {
         /// <summary>Name of the XML attribute (set by App.Connectors.IdPTypeSettings).</summary>
-        internal static string fnp = "Type";
+        internal static string xmlAttributeName = "Type";
 
         /// <summary>Version of the XML form (set by App.Connectors.IdPTypeSettings).</summary>
         internal static int fnq;
@@ -66,13 +66,13 @@ namespace Morph.Server.FSLogic.Models
 
         public void ToXml(XElement xElement)
         {
-            xElement.Add(new XAttribute(fnp, this.ToString()));
+            xElement.Add(new XAttribute(xmlAttributeName, this.ToString()));
         }
 
         /// <summary>Reads the kind written by <see cref="ToXml"/>; a missing attribute gives Unknown.</summary>
         public static IdPType NewFromXml(XElement xElement)
         {
-            var attribute = xElement.Attribute(fnp);
+            var attribute = xElement.Attribute(xmlAttributeName);
             return attribute == null ? Unknown : FromString(attribute.Value);
         }
 
