@@ -121,11 +121,11 @@ namespace App.Connectors
     {
       // A space that cannot be found is fatal here, and the exception message carries the
       // requested name.
-      Microsoft.FSharp.Core.FSharpOption<IServerSpace> space = (@this.spaceService.TryGetSpace(rb.gna));
+      Microsoft.FSharp.Core.FSharpOption<IServerSpace> space = (@this.spaceService.TryGetSpace(rb.spaceName));
       if (space != null) {
         IServerSpace value1 = space.Value;
         string spaceName = ((global::Morph.Server.FSLogic.IServerSpaceLight)value1).Name;
-        Microsoft.FSharp.Core.FSharpOption<ServerJob> t1 = (@this.spaceTasksService.GetSpaceTaskOption(value1, rb.gnb));
+        Microsoft.FSharp.Core.FSharpOption<ServerJob> t1 = (@this.spaceTasksService.GetSpaceTaskOption(value1, rb.taskId));
         Microsoft.FSharp.Core.FSharpOption<ServerJob> matchValue;
         if (t1 != null) {
           matchValue = t1;
@@ -135,18 +135,18 @@ namespace App.Connectors
           // pointed at the same space name and task id, which keeps its stored values instead of
           // failing.
           OnPushReceivedAction triggerAction = prevAction;
-          if (triggerAction is OnPushReceivedAction.TriggerTask && string.Equals(((OnPushReceivedAction.TriggerTask)triggerAction)._boundTask.gna, spaceName) && LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<Guid>(((OnPushReceivedAction.TriggerTask)triggerAction)._boundTask.gnb, rb.gnb)) {
+          if (triggerAction is OnPushReceivedAction.TriggerTask && string.Equals(((OnPushReceivedAction.TriggerTask)triggerAction)._boundTask.spaceName, spaceName) && LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<Guid>(((OnPushReceivedAction.TriggerTask)triggerAction)._boundTask.taskId, rb.taskId)) {
             BoundTask triggerBoundTask = ((OnPushReceivedAction.TriggerTask)triggerAction)._boundTask;
-            return Microsoft.FSharp.Core.FSharpOption<BoundTask>.Some(new BoundTask(spaceName, triggerBoundTask.gnb, triggerBoundTask.gnc));
+            return Microsoft.FSharp.Core.FSharpOption<BoundTask>.Some(new BoundTask(spaceName, triggerBoundTask.taskId, triggerBoundTask.taskName));
           }
           else {
             // The same fallback applies to a previous disabled binding, matched on the same two
             // keys.
             OnPushReceivedAction disabledAction = prevAction;
-            if (disabledAction is OnPushReceivedAction.DisabledBoundTask && string.Equals(((OnPushReceivedAction.DisabledBoundTask)disabledAction)._boundTask.gna, spaceName) && LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<Guid>(((OnPushReceivedAction.DisabledBoundTask)disabledAction)._boundTask.gnb, rb.gnb))
+            if (disabledAction is OnPushReceivedAction.DisabledBoundTask && string.Equals(((OnPushReceivedAction.DisabledBoundTask)disabledAction)._boundTask.spaceName, spaceName) && LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<Guid>(((OnPushReceivedAction.DisabledBoundTask)disabledAction)._boundTask.taskId, rb.taskId))
             {
               BoundTask disabledBoundTask = ((OnPushReceivedAction.DisabledBoundTask)disabledAction)._boundTask;
-              return Microsoft.FSharp.Core.FSharpOption<BoundTask>.Some(new BoundTask(spaceName, disabledBoundTask.gnb, disabledBoundTask.gnc));
+              return Microsoft.FSharp.Core.FSharpOption<BoundTask>.Some(new BoundTask(spaceName, disabledBoundTask.taskId, disabledBoundTask.taskName));
             }
             else {
               // There is no live task and no matching previous action, so there is nothing to
@@ -161,7 +161,7 @@ namespace App.Connectors
         return Microsoft.FSharp.Core.FSharpOption<BoundTask>.Some(new BoundTask(spaceName, value2.ID, global::System.IO.Path.GetFileNameWithoutExtension(value2._projectPath)));
       }
       else {
-        throw new MissingSpaceReactiveTaskException(Microsoft.FSharp.Core.PrintfModule.PrintFormatToStringThenFail<FSharpFunc<string, string>, string>(new Microsoft.FSharp.Core.PrintfFormat<FSharpFunc<string, string>, Unit, string, string, string>("Space %s not found")).Invoke(rb.gna));
+        throw new MissingSpaceReactiveTaskException(Microsoft.FSharp.Core.PrintfModule.PrintFormatToStringThenFail<FSharpFunc<string, string>, string>(new Microsoft.FSharp.Core.PrintfFormat<FSharpFunc<string, string>, Unit, string, string, string>("Space %s not found")).Invoke(rb.spaceName));
       }
     }
     

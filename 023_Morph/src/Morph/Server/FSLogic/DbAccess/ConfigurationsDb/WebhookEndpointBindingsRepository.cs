@@ -99,15 +99,15 @@ namespace Morph.Server.FSLogic.DbAccess.ConfigurationsDb
                 string type;
                 // Only the two action kinds that carry a bound task can be stored; the stored type
                 // string must match the names mapWebHookEndpointMappingEntity accepts.
-                switch (requestData.gne.Tag)
+                switch (requestData.onPushReceivedAction.Tag)
                 {
                     case OnPushReceivedAction.Tags.TriggerTask:
-                        var triggerTask = ((OnPushReceivedAction.TriggerTask)requestData.gne);
+                        var triggerTask = ((OnPushReceivedAction.TriggerTask)requestData.onPushReceivedAction);
                         boundTask = triggerTask._boundTask;
                         type = "TriggerTask";
                         break;
                     case OnPushReceivedAction.Tags.DisabledBoundTask:
-                        var disabledBinding = ((OnPushReceivedAction.DisabledBoundTask)requestData.gne);
+                        var disabledBinding = ((OnPushReceivedAction.DisabledBoundTask)requestData.onPushReceivedAction);
                         boundTask = disabledBinding._boundTask;
                         type = "DisabledBoundTask";
                         break;
@@ -117,7 +117,7 @@ namespace Morph.Server.FSLogic.DbAccess.ConfigurationsDb
 
                 // The lookup normalizes tenant and endpoint ids, so an update matches an existing
                 // row regardless of case or surrounding spaces.
-                var existingBinding = tryFindByEndpointId(tenantId, requestData.gnd);
+                var existingBinding = tryFindByEndpointId(tenantId, requestData.endpointId);
 
                 SqlEntity entity;
                 if (existingBinding != null)
@@ -137,17 +137,17 @@ namespace Morph.Server.FSLogic.DbAccess.ConfigurationsDb
                     // normalized so later lookups can compare them directly.
                     entity.SetColumn("id", Guid.NewGuid().ToString());
                     entity.SetColumn("TenantId", normalize(tenantId));
-                    entity.SetColumn("EndpointId", normalize(requestData.gnd));
+                    entity.SetColumn("EndpointId", normalize(requestData.endpointId));
                 }
                 // With OnConflict.Update, an insert that collides with an existing row updates it
                 // instead of failing.
                 entity.OnConflict = OnConflict.Update;
                 entity.SetColumn("LastUpdated", DateTime.UtcNow);
-                entity.SetColumn("SpaceName", boundTask.gna);
+                entity.SetColumn("SpaceName", boundTask.spaceName);
                 // TaskId is stored as the GUID's string form and parsed back with Guid.Parse when
                 // read.
-                entity.SetColumn("TaskId", boundTask.gnb.ToString());
-                entity.SetColumn("TaskName", boundTask.gnc);
+                entity.SetColumn("TaskId", boundTask.taskId.ToString());
+                entity.SetColumn("TaskName", boundTask.taskName);
                 entity.SetColumn("OnPushReceivedAction", type);
                 return mapWebHookEndpointMappingEntity(entity);
             }

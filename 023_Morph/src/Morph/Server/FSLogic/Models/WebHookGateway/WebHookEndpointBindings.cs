@@ -4,27 +4,27 @@ namespace Morph.Server.FSLogic.Models.WebHookGateway
 {
     /// <summary>
     /// The task of a space a gateway web hook endpoint is bound to (an F# record; its fields are read as
-    /// gna, gnb and gnc by the bindings repository).
+    /// spaceName, taskId and taskName by the bindings repository).
     /// </summary>
     [Serializable]
     public sealed class BoundTask
     {
-        internal readonly string gna;
-        internal readonly Guid gnb;
-        internal readonly string gnc;
+        internal readonly string spaceName;
+        internal readonly Guid taskId;
+        internal readonly string taskName;
 
         public BoundTask(string spaceName, Guid taskId, string taskName)
         {
-            this.gna = spaceName;
-            this.gnb = taskId;
-            this.gnc = taskName;
+            this.spaceName = spaceName;
+            this.taskId = taskId;
+            this.taskName = taskName;
         }
 
-        public string SpaceName => this.gna;
+        public string SpaceName => this.spaceName;
 
-        public Guid TaskId => this.gnb;
+        public Guid TaskId => this.taskId;
 
-        public string TaskName => this.gnc;
+        public string TaskName => this.taskName;
     }
 
     /// <summary>
@@ -129,22 +129,22 @@ namespace Morph.Server.FSLogic.Models.WebHookGateway
     }
 
     /// <summary>
-    /// Binds a gateway web hook endpoint to a task (fields gnd, the endpoint id, and gne, the action).
+    /// Binds a gateway web hook endpoint to a task (fields endpointId, the endpoint id, and onPushReceivedAction, the action).
     /// </summary>
     [Serializable]
     public sealed class AddOrUpdateWebHookBindingRequest
     {
-        internal readonly string gnd;
-        internal readonly OnPushReceivedAction gne;
+        internal readonly string endpointId;
+        internal readonly OnPushReceivedAction onPushReceivedAction;
 
         public AddOrUpdateWebHookBindingRequest(string endpointId, OnPushReceivedAction onPushReceivedAction)
         {
-            this.gnd = endpointId;
-            this.gne = onPushReceivedAction;
+            this.endpointId = endpointId;
+            this.onPushReceivedAction = onPushReceivedAction;
         }
 
-        public string EndpointId => this.gnd;
+        public string EndpointId => this.endpointId;
 
-        public OnPushReceivedAction OnPushReceivedAction => this.gne;
+        public OnPushReceivedAction OnPushReceivedAction => this.onPushReceivedAction;
     }
 }
