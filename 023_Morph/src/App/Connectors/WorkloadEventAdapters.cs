@@ -72,7 +72,7 @@ namespace App.Connectors
 
             public override Guid Invoke(ActiveLinkedAgent x)
             {
-                return x.hbc.Id;
+                return x.runAsAccountRef.Id;
             }
 
             /// <summary>
@@ -106,7 +106,7 @@ namespace App.Connectors
             {
                 // Update returns the rule actions this refresh produced; they are appended to the
                 // shared list, so one list gathers results across every agent updated in the pass.
-                EvaluatedAction[] a = existingValue.Update(LinkedAgent.hbd, LinkedAgent.hbe.rules);
+                EvaluatedAction[] a = existingValue.Update(LinkedAgent.activeAgentInstanceId, LinkedAgent.memoryLimit.rules);
                 evaluatedActions.AddRange(a);
                 // The same watcher instance is handed back, so the stored entry keeps its identity
                 // and is only mutated by Update.

@@ -95,24 +95,24 @@ namespace Morph.Server.FSLogic.Models
 
     /// <summary>
     /// A run-as account linked to its active agent instance, with the account's worker memory limit
-    /// (the workload watcher reads the compiled fields hbc, hbd and hbe).
+    /// (the workload watcher reads the fields runAsAccountRef, activeAgentInstanceId and memoryLimit).
     /// </summary>
     [Serializable]
     public sealed class ActiveLinkedAgent
     {
-        internal readonly RunAsAccountRef hbc;
-        internal readonly Guid hbd;
-        internal readonly WorkerMemoryLimitConfiguration hbe;
+        internal readonly RunAsAccountRef runAsAccountRef;
+        internal readonly Guid activeAgentInstanceId;
+        internal readonly WorkerMemoryLimitConfiguration memoryLimit;
 
         public ActiveLinkedAgent(RunAsAccountRef runAsAccountRef, Guid activeAgentInstanceId, WorkerMemoryLimitConfiguration memoryLimit)
         {
-            this.hbc = runAsAccountRef;
-            this.hbd = activeAgentInstanceId;
-            this.hbe = memoryLimit;
+            this.runAsAccountRef = runAsAccountRef;
+            this.activeAgentInstanceId = activeAgentInstanceId;
+            this.memoryLimit = memoryLimit;
         }
 
-        public RunAsAccountRef RunAsAccountRef => this.hbc;
-        public Guid ActiveAgentInstanceId => this.hbd;
-        public WorkerMemoryLimitConfiguration MemoryLimit => this.hbe;
+        public RunAsAccountRef RunAsAccountRef => this.runAsAccountRef;
+        public Guid ActiveAgentInstanceId => this.activeAgentInstanceId;
+        public WorkerMemoryLimitConfiguration MemoryLimit => this.memoryLimit;
     }
 }
