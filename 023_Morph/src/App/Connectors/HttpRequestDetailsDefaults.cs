@@ -16,10 +16,10 @@ namespace App.Connectors {
     /// dictionary, so changing one never shows in the other.
     /// </summary>
     static HttpRequestDetailsDefaults() {
-      Morph.Server.FSLogic.Models.UserSignIn.HttpRequestDetails.hlz = new Morph.Server.FSLogic.Models.UserSignIn.HttpRequestDetails(IPAddress.Loopback, IPAddress.Loopback, true, new Dictionary<string, StringValues>());
+      Morph.Server.FSLogic.Models.UserSignIn.HttpRequestDetails.loopbackDefault = new Morph.Server.FSLogic.Models.UserSignIn.HttpRequestDetails(IPAddress.Loopback, IPAddress.Loopback, true, new Dictionary<string, StringValues>());
       // hmb is set after each assignment, ending at 5 once both defaults exist.
       Morph.Server.FSLogic.Models.UserSignIn.HttpRequestDetails.hmb = 4;
-      Morph.Server.FSLogic.Models.UserSignIn.HttpRequestDetails.hma = new Morph.Server.FSLogic.Models.UserSignIn.HttpRequestDetails(IPAddress.None, IPAddress.None, false, new Dictionary<string, StringValues>());
+      Morph.Server.FSLogic.Models.UserSignIn.HttpRequestDetails.unknownAddressDefault = new Morph.Server.FSLogic.Models.UserSignIn.HttpRequestDetails(IPAddress.None, IPAddress.None, false, new Dictionary<string, StringValues>());
       Morph.Server.FSLogic.Models.UserSignIn.HttpRequestDetails.hmb = 5;
     }
   }

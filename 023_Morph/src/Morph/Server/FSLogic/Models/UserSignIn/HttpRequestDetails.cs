@@ -13,8 +13,8 @@ namespace Morph.Server.FSLogic.Models.UserSignIn
     public sealed class HttpRequestDetails
     {
         /// <summary>Shared defaults (a loopback request and one of unknown address), set by App.Connectors.HttpRequestDetailsDefaults.</summary>
-        internal static HttpRequestDetails hlz;
-        internal static HttpRequestDetails hma;
+        internal static HttpRequestDetails loopbackDefault;
+        internal static HttpRequestDetails unknownAddressDefault;
         internal static int hmb;
 
         internal IPAddress clientRequestIp;
