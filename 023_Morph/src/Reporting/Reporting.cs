@@ -350,19 +350,19 @@ namespace Reporting
       public override Unit Invoke(MorphError e)
       {
         string text;
-        // A missing apk gives an empty description cell rather than failing. The same empty text
+        // A missing location gives an empty description cell rather than failing. The same empty text
         // is then used in every detail row.
-        if (ReferenceEquals(e.apk, null))
+        if (ReferenceEquals(e.location, null))
           text = string.Empty;
         else
-          text = e.apk.Description;
+          text = e.location.Description;
         var text_ = text;
-        // The first %s takes e.api in bold, and the second takes the description.
+        // The first %s takes e.message in bold, and the second takes the description.
         var format_ = PrintfModule.PrintFormatToStringThen<FSharpFunc<string, FSharpFunc<string, string>>>(new PrintfFormat<FSharpFunc<string, FSharpFunc<string, string>>, Unit, string, string, Tuple<string, string>>("<tr>\n\r\n                            <td><b>%s</b></td>\n\r\n                            <td>%s</td>\n\r\n                            </tr>\n"));
-        var row = FSharpFunc<string, string>.InvokeFast(new StringPairFactory(format_), e.api, text_);
+        var row = FSharpFunc<string, string>.InvokeFast(new StringPairFactory(format_), e.message, text_);
         Builder.Append(row);
-        var strings = e.apl;
-        // A null or empty apl writes no "Details:" row and no detail rows, so an error without
+        var strings = e.innerMessages;
+        // A null or empty innerMessages writes no "Details:" row and no detail rows, so an error without
         // details takes exactly one table row.
         if (strings != null && strings.Length != 0)
         {
@@ -375,7 +375,7 @@ namespace Reporting
           // line is shown beside the description of the error it belongs to.
           var fun = new TableRowRenderer(text_);
           // Map is lazy; Iterate is what produces the rows and hands each one to render in the
-          // same order as apl. Detail rows reach the output only through render, not through
+          // same order as innerMessages. Detail rows reach the output only through render, not through
           // Builder directly.
           SeqModule.Iterate(render, SeqModule.Map(fun, strings));
         }

@@ -183,7 +183,7 @@ namespace App.Connectors {
               // Holders of external-user management may act only on entries that are not
               // suspended; a suspended entry yields NotApplicable unless IsServerWebAdmin is set.
               if (SpacePermissionChecks.HasAclItemSpacePermission(resource, context, SpaceRolePermission.WebAutomationManageExternalUsers))
-                b = !resource.aclItem.gfj.isSuspended;
+                b = !resource.aclItem.State.isSuspended;
               else
                 b = false;
             }
@@ -201,7 +201,7 @@ namespace App.Connectors {
             if (a)
               b = true;
             else if (SpacePermissionChecks.HasAclItemSpacePermission(resource, context, SpaceRolePermission.WebAutomationManageExternalUsers))
-              b = !resource.aclItem.gfj.isSuspended;
+              b = !resource.aclItem.State.isSuspended;
             else
               b = false;
 

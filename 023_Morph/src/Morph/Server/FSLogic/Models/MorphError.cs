@@ -37,11 +37,6 @@ namespace Morph.Server.FSLogic.Models
         public Location Location => this.location;
 
         public string[] InnerMessages => this.innerMessages;
-
-        // The fields under the compiled names the report rows read (message, location, inner messages in field order).
-        internal string api => this.message;
-        internal Location apk => this.location;
-        internal string[] apl => this.innerMessages;
     }
 
     /// <summary>

@@ -24,8 +24,5 @@ namespace Morph.Server.FSLogic.Models.WebTasks
         public WebSpaceAclRole Role { get; }
 
         public WebSpaceUserState State { get; }
-
-        /// <summary>The state under the name of the compiled field the authorization checks read.</summary>
-        internal WebSpaceUserState gfj => this.State;
     }
 }
