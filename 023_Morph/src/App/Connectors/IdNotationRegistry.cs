@@ -74,7 +74,7 @@ namespace App.Connectors
             OdptNotation = IdNotation.NewIdNotation("odpt");
             // The Base36 fields are set from this constructor, so they hold their values only
             // after this class has been touched.
-            Base36.fms = new BigInteger(36ul);
+            Base36.radix = new BigInteger(36ul);
             // Lowering with the invariant culture keeps the digit alphabet fixed to 0-9 followed
             // by a-z whatever the current culture is.
             Base36.Chars36Lower = "0123456789ABCDEFGHIJKLMNOPQRSTUVWXYZ".ToLower(CultureInfo.InvariantCulture);

@@ -76,7 +76,7 @@ namespace Morph.Server.FSLogic
     /// </summary>
     internal static class Base36
     {
-        internal static BigInteger fms = new BigInteger(36ul);
+        internal static BigInteger radix = new BigInteger(36ul);
 
         internal static string Chars36Lower = "0123456789ABCDEFGHIJKLMNOPQRSTUVWXYZ".ToLower(CultureInfo.InvariantCulture);
     }
