@@ -25,7 +25,7 @@ namespace App.Connectors
             // reading back settings already saved with the old code. A permission missing from
             // this list has no code at all. A repeated permission key throws while the dictionary
             // is built.
-            SpaceRolePermissionsConfigurationMap.map1 = ExtraTopLevelOperators.CreateDictionary(new[]
+            SpaceRolePermissionsConfigurationMap.permissionToCode = ExtraTopLevelOperators.CreateDictionary(new[]
             {
                 Tuple.Create(SpaceRolePermission.RepositoryReadConnectors,                "RepoR"),
                 Tuple.Create(SpaceRolePermission.RepositoryCreateEditDeleteConnectors,    "RepoCED"),
@@ -64,8 +64,8 @@ namespace App.Connectors
             // Built by swapping each pair of the first table, so it has to come after that table
             // is assigned. Two permissions sharing a code would make a duplicate key here and
             // throw.
-            SpaceRolePermissionsConfigurationMap.map2 = ExtraTopLevelOperators.CreateDictionary(
-                SpaceRolePermissionsConfigurationMap.map1.Select(x => Tuple.Create(x.Value, x.Key)));
+            SpaceRolePermissionsConfigurationMap.codeToPermission = ExtraTopLevelOperators.CreateDictionary(
+                SpaceRolePermissionsConfigurationMap.permissionToCode.Select(x => Tuple.Create(x.Value, x.Key)));
         }
     }
 }
