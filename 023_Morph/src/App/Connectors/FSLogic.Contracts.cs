@@ -593,12 +593,12 @@ namespace App.Connectors {
         static WebSpaceConfigurationDefaults()
         {
             Morph.Server.FSLogic.Models.WebTasks.WebSpaceConfiguration.version = 1;
-            // gff is 3 while the fail-safe value is constructed and 4 afterwards, so the order of
+            // InitStage is 3 while the fail-safe value is constructed and 4 afterwards, so the order of
             // these lines matters.
-            Morph.Server.FSLogic.Models.WebTasks.WebSpaceConfiguration.gff = 3;
+            Morph.Server.FSLogic.Models.WebTasks.WebSpaceConfiguration.InitStage = 3;
             // The fail-safe web space has all three text fields set to the empty string.
             Morph.Server.FSLogic.Models.WebTasks.WebSpaceConfiguration.failSafeValue = new Morph.Server.FSLogic.Models.WebTasks.WebSpaceConfiguration("", "", "");
-            Morph.Server.FSLogic.Models.WebTasks.WebSpaceConfiguration.gff = 4;
+            Morph.Server.FSLogic.Models.WebTasks.WebSpaceConfiguration.InitStage = 4;
         }
     }
 }

@@ -69,7 +69,7 @@ namespace App.Connectors
         static IdPTypeSettings()
         {
             IdPType.xmlAttributeName = "Type";
-            IdPType.fnq = 0;
+            IdPType.InitStage = 0;
         }
     }
 }

@@ -17,10 +17,10 @@ namespace App.Connectors {
     /// </summary>
     static HttpRequestDetailsDefaults() {
       Morph.Server.FSLogic.Models.UserSignIn.HttpRequestDetails.loopbackDefault = new Morph.Server.FSLogic.Models.UserSignIn.HttpRequestDetails(IPAddress.Loopback, IPAddress.Loopback, true, new Dictionary<string, StringValues>());
-      // hmb is set after each assignment, ending at 5 once both defaults exist.
-      Morph.Server.FSLogic.Models.UserSignIn.HttpRequestDetails.hmb = 4;
+      // InitStage is set after each assignment, ending at 5 once both defaults exist.
+      Morph.Server.FSLogic.Models.UserSignIn.HttpRequestDetails.InitStage = 4;
       Morph.Server.FSLogic.Models.UserSignIn.HttpRequestDetails.unknownAddressDefault = new Morph.Server.FSLogic.Models.UserSignIn.HttpRequestDetails(IPAddress.None, IPAddress.None, false, new Dictionary<string, StringValues>());
-      Morph.Server.FSLogic.Models.UserSignIn.HttpRequestDetails.hmb = 5;
+      Morph.Server.FSLogic.Models.UserSignIn.HttpRequestDetails.InitStage = 5;
     }
   }
 }

@@ -27,7 +27,7 @@ namespace App.Connectors
       // 32 zero bytes give a 44-character Base64 string.
       PollerSettings.EmptyHash = Convert.ToBase64String(ArrayModule.ZeroCreate<byte>(32));
       WebResponseChangedFullBodyStrategy.emptyCheckBuffer = ArrayModule.ZeroCreate<byte>(1);
-      WebResponseChangedFullBodyStrategy.ick = 1;
+      WebResponseChangedFullBodyStrategy.InitStage = 1;
       XmlReaderSettings xmlReaderSettings = new XmlReaderSettings();
       // XmlReader throws if its async read methods are called without this flag.
       xmlReaderSettings.Async = true;
@@ -36,7 +36,7 @@ namespace App.Connectors
       xmlReaderSettings.DtdProcessing = DtdProcessing.Prohibit;
       xmlReaderSettings.XmlResolver = (XmlResolver) null;
       WebResponseChangedXmlBodyStrategy.settings = xmlReaderSettings;
-      WebResponseChangedXmlBodyStrategy.icl = 3;
+      WebResponseChangedXmlBodyStrategy.InitStage = 3;
     }
   }
 }

@@ -15,7 +15,7 @@ internal static class SessionPersistence
     static SessionPersistence()
     {
         UserSessionPersistedData.version = 1;
-        UserSessionPersistedData.fxt = 7;
+        UserSessionPersistedData.InitStage = 7;
     }
 
     /// <summary>Group Ids.</summary>

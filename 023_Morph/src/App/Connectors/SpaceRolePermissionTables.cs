@@ -20,10 +20,10 @@ internal static class SpaceRolePermissionTables
         // A value added to the enum appears here automatically, but it gets no dependency entry
         // below unless one is added by hand.
         global::Morph.Server.FSLogic.Models.UserPermissions.SpaceRolePermissionsDependencyResolver.allPermissions = Microsoft.FSharp.Collections.SeqModule.ToArray<global::Morph.Server.FSLogic.Models.UserPermissions.SpaceRolePermission>(Microsoft.FSharp.Collections.SeqModule.Choose<global::Morph.Server.FSLogic.Models.UserPermissions.SpaceRolePermission, global::Morph.Server.FSLogic.Models.UserPermissions.SpaceRolePermission>(global::App.Connectors.SpaceRolePermissionTables.NoneFilter.Instance, Microsoft.FSharp.Collections.SeqModule.Cast<global::Morph.Server.FSLogic.Models.UserPermissions.SpaceRolePermission>((global::System.Collections.IEnumerable)global::System.Enum.GetValues(typeof(global::Morph.Server.FSLogic.Models.UserPermissions.SpaceRolePermission))))!);
-        // fxc records how far this initializer has got. It is 1 once allPermissions is set, 2 once
+        // InitStage records how far this initializer has got. It is 1 once allPermissions is set, 2 once
         // dependencies is set and 3 when readOnlyDict is ready. The check before readOnlyDict
         // depends on these steps running in this order.
-        global::Morph.Server.FSLogic.Models.UserPermissions.SpaceRolePermissionsDependencyResolver.fxc = 1;
+        global::Morph.Server.FSLogic.Models.UserPermissions.SpaceRolePermissionsDependencyResolver.InitStage = 1;
         // Each entry maps a permission to the permissions it directly needs. TasksEditProjectPath,
         // for example, lists both TasksSeeAndRun and TasksEditNotProjectPath, so its entry already
         // holds the full chain without a recursive walk. CreateDictionary throws if the same key
@@ -43,10 +43,10 @@ internal static class SpaceRolePermissionTables
             global::Morph.Server.FSLogic.Models.UserPermissions.SpaceRolePermission.QuerybooksOpenAndRunQueries,
             global::Morph.Server.FSLogic.Models.UserPermissions.SpaceRolePermission.QuerybooksModify
         }), global::Microsoft.FSharp.Collections.FSharpList<global::System.Tuple<global::Morph.Server.FSLogic.Models.UserPermissions.SpaceRolePermission, global::Morph.Server.FSLogic.Models.UserPermissions.SpaceRolePermission[]>>.Empty))))))))))))))))))))))))))));
-        global::Morph.Server.FSLogic.Models.UserPermissions.SpaceRolePermissionsDependencyResolver.fxc = 2;
-        // fxc is set to 2 just above, so this guard never fires here; it stops readOnlyDict from
+        global::Morph.Server.FSLogic.Models.UserPermissions.SpaceRolePermissionsDependencyResolver.InitStage = 2;
+        // InitStage is set to 2 just above, so this guard never fires here; it stops readOnlyDict from
         // being built on a resolver whose dependencies table has not yet been assigned.
-        if (global::Morph.Server.FSLogic.Models.UserPermissions.SpaceRolePermissionsDependencyResolver.fxc < 2)
+        if (global::Morph.Server.FSLogic.Models.UserPermissions.SpaceRolePermissionsDependencyResolver.InitStage < 2)
         {
             // static initializer for SpaceRolePermissionsDependencyResolver.readOnlyDict
             global::Microsoft.FSharp.Core.LanguagePrimitives.IntrinsicFunctions.FailStaticInit();
@@ -55,7 +55,7 @@ internal static class SpaceRolePermissionTables
         // still holding dependencies can change what readOnlyDict reports. The arrays inside are
         // shared too and stay writable through either view.
         global::Morph.Server.FSLogic.Models.UserPermissions.SpaceRolePermissionsDependencyResolver.readOnlyDict = new global::System.Collections.ObjectModel.ReadOnlyDictionary<global::Morph.Server.FSLogic.Models.UserPermissions.SpaceRolePermission, global::Morph.Server.FSLogic.Models.UserPermissions.SpaceRolePermission[]>(global::Morph.Server.FSLogic.Models.UserPermissions.SpaceRolePermissionsDependencyResolver.dependencies);
-        global::Morph.Server.FSLogic.Models.UserPermissions.SpaceRolePermissionsDependencyResolver.fxc = 3;
+        global::Morph.Server.FSLogic.Models.UserPermissions.SpaceRolePermissionsDependencyResolver.InitStage = 3;
     }
 
     /// <summary>

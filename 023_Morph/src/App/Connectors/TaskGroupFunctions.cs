@@ -26,7 +26,7 @@ namespace App.Connectors
     static TaskGroupFunctions()
     {
       SpaceTaskGroups.version = 1;
-      SpaceTaskGroups.hag = 2;
+      SpaceTaskGroups.InitStage = 2;
     }
 
     [Serializable]

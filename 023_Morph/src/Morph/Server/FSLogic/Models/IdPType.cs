@@ -13,8 +13,8 @@ namespace Morph.Server.FSLogic.Models
         /// <summary>Name of the XML attribute (set by App.Connectors.IdPTypeSettings).</summary>
         internal static string xmlAttributeName = "Type";
 
-        /// <summary>Version of the XML form (set by App.Connectors.IdPTypeSettings).</summary>
-        internal static int fnq;
+        /// <summary>How far the static initializer has got (set by App.Connectors.IdPTypeSettings).</summary>
+        internal static int InitStage;
 
         public static class Tags
         {

@@ -20,7 +20,7 @@ namespace Morph.Server.FSLogic.Models
         /// </summary>
         internal static int version;
 
-        internal static int hag;
+        internal static int InitStage;
 
         static SpaceTaskGroups()
         {

@@ -21,7 +21,7 @@ namespace Morph.Server.FSLogic.Models
         /// <summary>The version of the XML written (set by the loading of the session persistence).</summary>
         internal static int version = 1;
 
-        internal static int fxt;
+        internal static int InitStage;
 
         internal IPAddress clientIp;
         internal string sessionTokenHash;

@@ -13,7 +13,7 @@ namespace Morph.Server.FSLogic.Models.UserPermissions
         internal static SpaceRolePermission[] allPermissions;
 
         /// <summary>How far the tables are filled (F# static init stage).</summary>
-        internal static int fxc;
+        internal static int InitStage;
 
         internal static IDictionary<SpaceRolePermission, SpaceRolePermission[]> dependencies;
 

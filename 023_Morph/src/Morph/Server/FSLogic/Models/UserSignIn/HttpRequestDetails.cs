@@ -15,7 +15,7 @@ namespace Morph.Server.FSLogic.Models.UserSignIn
         /// <summary>Shared defaults (a loopback request and one of unknown address), set by App.Connectors.HttpRequestDetailsDefaults.</summary>
         internal static HttpRequestDetails loopbackDefault;
         internal static HttpRequestDetails unknownAddressDefault;
-        internal static int hmb;
+        internal static int InitStage;
 
         internal IPAddress clientRequestIp;
         internal IPAddress serverRequestIp;

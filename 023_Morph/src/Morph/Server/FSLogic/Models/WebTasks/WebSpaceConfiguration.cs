@@ -10,7 +10,7 @@ namespace Morph.Server.FSLogic.Models.WebTasks
     public sealed class WebSpaceConfiguration
     {
         internal static int version;
-        internal static int gff;
+        internal static int InitStage;
         internal static WebSpaceConfiguration failSafeValue;
 
         public WebSpaceConfiguration(string name, string slug, string description)

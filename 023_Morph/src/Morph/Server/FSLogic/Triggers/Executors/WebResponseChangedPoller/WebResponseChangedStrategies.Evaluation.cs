@@ -105,7 +105,7 @@ namespace Morph.Server.FSLogic.Triggers.Executors.WebResponseChangedPoller
 
     public partial class WebResponseChangedFullBodyStrategy
     {
-        internal static int ick;
+        internal static int InitStage;
 
         public WebResponseChangedFullBodyStrategy(ChangeType changeType)
         {
@@ -168,7 +168,7 @@ namespace Morph.Server.FSLogic.Triggers.Executors.WebResponseChangedPoller
 
     public partial class WebResponseChangedXmlBodyStrategy
     {
-        internal static int icl;
+        internal static int InitStage;
 
         public WebResponseChangedXmlBodyStrategy(string xPath, ChangeType changeType, MissingBehavior missingBehavior)
         {
