@@ -18,11 +18,11 @@ namespace Morph.Server.BusinessLogic.Querybooks.Repository
     /// </summary>
     public class QuerybookRepository
     {
-        SqliteRepositoryBase bgt;
+        SqliteRepositoryBase database;
 
         public QuerybookRepository(SqliteRepositoryBase database)
         {
-            this.bgt = database;
+            this.database = database;
         }
 
         /// <summary>
@@ -320,7 +320,7 @@ namespace Morph.Server.BusinessLogic.Querybooks.Repository
 
         public Querybook Get(Guid id)
         {
-            return bgt.WrapInTransaction(tx =>
+            return database.WrapInTransaction(tx =>
             {
                 var entity = SelectBook(tx,
                     $"{QuerybookTableAlias}.{QuerybookColumnNames.Id}=@{QuerybookColumnNames.Id}",
@@ -335,9 +335,9 @@ namespace Morph.Server.BusinessLogic.Querybooks.Repository
         /// </summary>
         public Querybook GetByQueryId(Guid queryId)
         {
-            return bgt.WrapInTransaction(tx =>
+            return database.WrapInTransaction(tx =>
             {
-                var bookIdStr = bgt.ExecuteScalarInTransaction<string>(
+                var bookIdStr = database.ExecuteScalarInTransaction<string>(
                     $"SELECT {QuerybookQueryColumnNames.QuerybookId} FROM {QuerybookQueriesTableName} WHERE {QuerybookQueryColumnNames.QueryId}=@QueryId",
                     tx,
                     [new SQLiteParameter("@QueryId", queryId.ToString("D"))]);
@@ -356,7 +356,7 @@ namespace Morph.Server.BusinessLogic.Querybooks.Repository
         /// </summary>
         public string GetQueryAnalysisView(Guid queryId)
         {
-            return bgt.WrapInTransaction(tx => bgt.ExecuteScalarInTransaction<string>(
+            return database.WrapInTransaction(tx => database.ExecuteScalarInTransaction<string>(
                 $"SELECT {QuerybookQueryColumnNames.AnalysisView} FROM {QuerybookQueriesTableName} WHERE {QuerybookQueryColumnNames.QueryId}=@QueryId",
                 tx,
                 [new SQLiteParameter("@QueryId", queryId.ToString("D"))]));
@@ -367,7 +367,7 @@ namespace Morph.Server.BusinessLogic.Querybooks.Repository
         /// </summary>
         public bool SetQueryAnalysisView(Guid queryId, string analysisViewXml)
         {
-            return bgt.WrapInTransaction(tx => bgt.ExecuteScalarInTransaction<int>(
+            return database.WrapInTransaction(tx => database.ExecuteScalarInTransaction<int>(
                 $"UPDATE {QuerybookQueriesTableName} SET {QuerybookQueryColumnNames.AnalysisView}=@AnalysisView WHERE {QuerybookQueryColumnNames.QueryId}=@QueryId; select changes();",
                 tx,
                 [new SQLiteParameter("@AnalysisView", analysisViewXml), new SQLiteParameter("@QueryId", queryId.ToString("D"))]) == 1);
@@ -379,10 +379,10 @@ namespace Morph.Server.BusinessLogic.Querybooks.Repository
         /// </summary>
         public List<Querybook> List(int offset, int limit, QuerybookSortField sortField, Morph.CSContracts.SortOrder sortOrder)
         {
-            return bgt.WrapInTransaction(tx =>
+            return database.WrapInTransaction(tx =>
             {
                 var sql = CreateBookSelector(null, BuildOrderByClause(sortField, sortOrder), "@Offset", "@Limit", includeQueryCount: true);
-                return bgt.ExecuteQueryInTransaction(sql, tx, ReadBooks,
+                return database.ExecuteQueryInTransaction(sql, tx, ReadBooks,
                     new SQLiteParameter("@Offset", offset),
                     new SQLiteParameter("@Limit", limit));
             });
@@ -390,8 +390,8 @@ namespace Morph.Server.BusinessLogic.Querybooks.Repository
 
         public int GetTotalCount()
         {
-            return bgt.WrapInTransaction(tx =>
-                bgt.ExecuteScalarInTransaction<int>("SELECT COUNT(*) FROM " + QuerybooksTableName, tx));
+            return database.WrapInTransaction(tx =>
+                database.ExecuteScalarInTransaction<int>("SELECT COUNT(*) FROM " + QuerybooksTableName, tx));
         }
 
         /// <summary>
@@ -400,7 +400,7 @@ namespace Morph.Server.BusinessLogic.Querybooks.Repository
         /// </summary>
         public Querybook Create(string name, string connectorName, string userIdentity, List<QuerybookQuery>? initialQueries = null)
         {
-            return bgt.WrapInTransaction(tx =>
+            return database.WrapInTransaction(tx =>
             {
                 var now = DateTime.UtcNow;
                 var entity = new Querybook
@@ -417,7 +417,7 @@ namespace Morph.Server.BusinessLogic.Querybooks.Repository
                 BuildSearchLookup(entity);
                 var parameters = CreateBookParameters(entity).ToArray();
 
-                bgt.ExecuteScalarInTransaction<int>(
+                database.ExecuteScalarInTransaction<int>(
                     $"INSERT INTO {QuerybooksTableName}\r\n" +
                     $"                    ({string.Join(", ", parameters.Select(s => s.columnName))})\r\n" +
                     $"                    VALUES\r\n" +
@@ -443,7 +443,7 @@ namespace Morph.Server.BusinessLogic.Querybooks.Repository
         // Duplicates a querybook's metadata plus its queries under a new identity.
         public Querybook Clone(Guid sourceId, string newName, string userIdentity)
         {
-            return bgt.WrapInTransaction(tx =>
+            return database.WrapInTransaction(tx =>
             {
                 var source = SelectBook(tx,
                     $"{QuerybookTableAlias}.{QuerybookColumnNames.Id}=@{QuerybookColumnNames.Id}",
@@ -484,7 +484,7 @@ namespace Morph.Server.BusinessLogic.Querybooks.Repository
                 BuildSearchLookup(entity);
                 var parameters = CreateBookParameters(entity).ToArray();
 
-                bgt.ExecuteScalarInTransaction<int>(
+                database.ExecuteScalarInTransaction<int>(
                     $"INSERT INTO {QuerybooksTableName}\r\n" +
                     $"                    ({string.Join(", ", parameters.Select(s => s.columnName))})\r\n" +
                     $"                    VALUES\r\n" +
@@ -508,7 +508,7 @@ namespace Morph.Server.BusinessLogic.Querybooks.Repository
         /// </summary>
         public Querybook Update(Guid id, string name, string connectorName, string userIdentity)
         {
-            return bgt.WrapInTransaction(tx =>
+            return database.WrapInTransaction(tx =>
             {
                 var entity = new Querybook
                 {
@@ -521,7 +521,7 @@ namespace Morph.Server.BusinessLogic.Querybooks.Repository
                 };
                 BuildSearchLookup(entity);
 
-                bgt.ExecuteScalarInTransaction<int>(
+                database.ExecuteScalarInTransaction<int>(
                     $"UPDATE {QuerybooksTableName}\r\n" +
                     $"                    SET {QuerybookColumnNames.Name}=@{QuerybookColumnNames.Name},\r\n" +
                     $"                        {QuerybookColumnNames.ConnectorName}=@{QuerybookColumnNames.ConnectorName},\r\n" +
@@ -551,7 +551,7 @@ namespace Morph.Server.BusinessLogic.Querybooks.Repository
         {
             // A null list is treated as empty, which deletes every existing query of the book.
             if (incoming == null) incoming = [];
-            return bgt.WrapInTransaction(tx =>
+            return database.WrapInTransaction(tx =>
             {
                 // A missing querybook yields null.
                 if (!BookExists(tx, querybookId)) return null;
@@ -606,12 +606,12 @@ namespace Morph.Server.BusinessLogic.Querybooks.Repository
 
         public int Delete(Guid id)
         {
-            return bgt.WrapInTransaction(tx =>
+            return database.WrapInTransaction(tx =>
             {
                 // The DELETE is followed by SELECT changes(), so the scalar is the number of rows
                 // removed: 0 for an unknown id, 1 otherwise. Query rows rely on the ON DELETE
                 // CASCADE declared in the schema.
-                return bgt.ExecuteScalarInTransaction<int>(
+                return database.ExecuteScalarInTransaction<int>(
                     $"DELETE FROM {QuerybooksTableName} WHERE {QuerybookColumnNames.Id}=@{QuerybookColumnNames.Id}; SELECT changes();",
                     tx,
                     CreateBookParameter(new Querybook { Id = id }, QuerybookColumnNames.Id, "@" + QuerybookColumnNames.Id));
@@ -629,7 +629,7 @@ namespace Morph.Server.BusinessLogic.Querybooks.Repository
         private Querybook SelectBook(SQLiteTransaction tx, string whereClause, SQLiteParameter parameter)
         {
             var selector = CreateBookSelector(whereClause, null, null, null, includeQueryCount: false);
-            var book = bgt.ExecuteQueryInTransaction(selector, tx, ReadBooks, parameter).FirstOrDefault();
+            var book = database.ExecuteQueryInTransaction(selector, tx, ReadBooks, parameter).FirstOrDefault();
             if (book != null)
             {
                 book.Queries = GetQueries(tx, book.Id);
@@ -639,7 +639,7 @@ namespace Morph.Server.BusinessLogic.Querybooks.Repository
 
         private List<QuerybookQuery> GetQueries(SQLiteTransaction tx, Guid querybookId)
         {
-            return bgt.ExecuteQueryInTransaction(CreateQuerySelector(), tx, ReadQueries,
+            return database.ExecuteQueryInTransaction(CreateQuerySelector(), tx, ReadQueries,
                 new SQLiteParameter("@" + QuerybookQueryColumnNames.QuerybookId, querybookId.ToString("D")));
         }
 
@@ -690,7 +690,7 @@ namespace Morph.Server.BusinessLogic.Querybooks.Repository
                 valueGroups.Add("(" + string.Join(", ", placeholders) + ")");
             }
 
-            bgt.ExecuteScalarInTransaction<int>(
+            database.ExecuteScalarInTransaction<int>(
                 $"INSERT INTO {QuerybookQueriesTableName}\r\n" +
                 $"                ({string.Join(", ", columns)})\r\n" +
                 $"                VALUES\r\n" +
@@ -707,7 +707,7 @@ namespace Morph.Server.BusinessLogic.Querybooks.Repository
         private void UpdateQueryRow(SQLiteTransaction tx, Guid querybookId, QuerybookQuery query)
         {
             BuildQuerySearchLookup(query);
-            bgt.ExecuteScalarInTransaction<int>(
+            database.ExecuteScalarInTransaction<int>(
                 $"UPDATE {QuerybookQueriesTableName}\r\n" +
                 $"                SET {QuerybookQueryColumnNames.Name}=@{QuerybookQueryColumnNames.Name},\r\n" +
                 $"                    {QuerybookQueryColumnNames.SqlText}=@{QuerybookQueryColumnNames.SqlText},\r\n" +
@@ -753,7 +753,7 @@ namespace Morph.Server.BusinessLogic.Querybooks.Repository
             var selectParams = new List<SQLiteParameter>(idParams);
             selectParams.Add(new SQLiteParameter("@" + QuerybookQueryColumnNames.QuerybookId, querybookId.ToString("D")));
 
-            bgt.ExecuteScalarInTransaction<int>(
+            database.ExecuteScalarInTransaction<int>(
                 $"DELETE FROM {QuerybookQueriesTableName}\r\n" +
                 $"                WHERE {QuerybookQueryColumnNames.QuerybookId}=@{QuerybookQueryColumnNames.QuerybookId}\r\n" +
                 $"                  AND {QuerybookQueryColumnNames.QueryId} IN ({string.Join(", ", idParams.Select(p => p.ParameterName))});",
@@ -763,7 +763,7 @@ namespace Morph.Server.BusinessLogic.Querybooks.Repository
 
         private bool BookExists(SQLiteTransaction tx, Guid querybookId)
         {
-            var count = bgt.ExecuteScalarInTransaction<int>(
+            var count = database.ExecuteScalarInTransaction<int>(
                 "SELECT EXISTS(SELECT 1 FROM Querybooks WHERE Id=@Id)",
                 tx,
                 CreateBookParameter(new Querybook { Id = querybookId }, "Id", "@Id"));
@@ -773,7 +773,7 @@ namespace Morph.Server.BusinessLogic.Querybooks.Repository
 
         private void EnsureNotStale(SQLiteTransaction tx, Guid querybookId, DateTime expectedUpdatedUtc)
         {
-            var storedRaw = bgt.ExecuteScalarInTransaction<string>(
+            var storedRaw = database.ExecuteScalarInTransaction<string>(
                 $"SELECT {QuerybookColumnNames.UpdatedUTC} FROM Querybooks WHERE {QuerybookColumnNames.Id}=@{QuerybookColumnNames.Id}",
                 tx,
                 CreateBookParameter(new Querybook { Id = querybookId }, QuerybookColumnNames.Id, "@" + QuerybookColumnNames.Id));
@@ -812,7 +812,7 @@ namespace Morph.Server.BusinessLogic.Querybooks.Repository
         {
             // Only the timestamp and editor change. The other columns stay as stored.
             var entity = new Querybook { Id = querybookId, UpdatedUTC = DateTime.UtcNow, LastEditedBy = userIdentity };
-            bgt.ExecuteScalarInTransaction<int>(
+            database.ExecuteScalarInTransaction<int>(
                 $"UPDATE {QuerybooksTableName} SET {QuerybookColumnNames.UpdatedUTC}=@{QuerybookColumnNames.UpdatedUTC}, {QuerybookColumnNames.LastEditedBy}=@{QuerybookColumnNames.LastEditedBy} WHERE {QuerybookColumnNames.Id}=@{QuerybookColumnNames.Id};",
                 tx,
                 CreateBookParameter(entity, QuerybookColumnNames.UpdatedUTC, "@" + QuerybookColumnNames.UpdatedUTC),
