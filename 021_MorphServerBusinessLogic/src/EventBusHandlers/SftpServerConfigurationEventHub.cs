@@ -46,8 +46,7 @@ public sealed class SftpServerConfigurationEventHub(
                         {
                             // The disable call gets a 60000 ms limit plus the request's own token,
                             // so the awaiting caller is released when either runs out.
-                            var result = await _sftpServerService.DisableServerAsync(60000, request.CancellationToken);
-                            return result;
+                            return await _sftpServerService.DisableServerAsync(60000, request.CancellationToken);
                         });
                 // The orchestrator is re-initialised after the awaited request completes, with no
                 // token, so the per-space state is rebuilt even if the caller has cancelled.

@@ -20,8 +20,7 @@ namespace Morph
             // tables keep their typing data. Each list entry pairs a module with its output
             // tables.
             FSharpList<Tuple<CSContracts.Module, CSContracts.Table[]>> outputs = Morph.Engine.ModelServices.RunSequenceOfModules(proj);
-            var doc = CSContracts.Documentation.DocumentGenerator.GenerateHtml(proj, sharedDataConnectors, outputs);
-            return doc;
+            return CSContracts.Documentation.DocumentGenerator.GenerateHtml(proj, sharedDataConnectors, outputs);
         }
     }
 }

@@ -95,8 +95,7 @@ namespace Morph.Server.BusinessLogic.Services
             using (var hmac = new HMACSHA256(key128))
             {
                 var messageBytes = Encoding.UTF8.GetBytes(message);
-                var hash = hmac.ComputeHash(messageBytes);
-                return hash;
+                return hmac.ComputeHash(messageBytes);
             }
         }
 

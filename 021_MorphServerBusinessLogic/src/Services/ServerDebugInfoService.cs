@@ -22,8 +22,7 @@ namespace Morph.Server.BusinessLogic.Services
         private string GetLogFilePath()
         {
             var logsFolder = _settingsManager.CurrentSettings.LogsFolder;
-            var logFilePath = _fileSystem.Path.Combine(logsFolder, debugInfoFile);
-            return logFilePath;
+            return _fileSystem.Path.Combine(logsFolder, debugInfoFile);
         }
 
         /// <summary>

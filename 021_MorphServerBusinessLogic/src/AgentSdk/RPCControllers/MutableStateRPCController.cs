@@ -200,8 +200,7 @@ namespace Morph.Server.BusinessLogic.AgentSdk.RPCControllers
                         strategyEnum, System.Threading.CancellationToken.None,
                         overwriteBehavior).ConfigureAwait(false)
             };
-            var dto = MutableStateDtoBuilder.ToDto(key, savedState);
-            return dto;
+            return MutableStateDtoBuilder.ToDto(key, savedState);
         }
 
         public async Task<DeleteMutableStateResponseDto> DeleteMutableState(DeleteMutableStateRequestDto request, CallContext context = default)

@@ -71,8 +71,7 @@ namespace Morph.Server.BusinessLogic.Boards.Serializer
 
         private static XElement SerializePlaceholderItem(BoardSectionPlaceholderItem result)
         {
-            var element = new XElement("_discard");
-            return element;
+            return new XElement("_discard");
         }
 
         private static BoardSectionPlaceholderItem DeserializePlaceholderItem(XElement element)

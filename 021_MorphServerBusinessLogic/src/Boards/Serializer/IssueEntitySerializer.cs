@@ -185,13 +185,11 @@ namespace Morph.Server.BusinessLogic.Boards.Serializer
             RegisterIssueMapper(new IssueMapper<IssueSystemState.ArchivedState>("SystemState_Archived",
                 result =>
                 {
-                    var contextElement = new XElement("_discard");
-                    return contextElement;
+                    return new XElement("_discard");
                 },
                 (XElement element) =>
                 {
-                    var item = new IssueSystemState.ArchivedState();
-                    return item;
+                    return new IssueSystemState.ArchivedState();
                 })
             );
 

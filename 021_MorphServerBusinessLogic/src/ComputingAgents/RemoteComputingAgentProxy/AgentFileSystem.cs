@@ -448,8 +448,7 @@ namespace Morph.Server.BusinessLogic.ComputingAgents.RemoteComputingAgentProxy
       var drivesResponse = await servicesProxyPool.Get<IFilesRPCController>().GetDrives(request, cancellationToken.AsCallContext()).ConfigureAwait(false);
       // Each drive DTO is converted to a DriveInfoItem, and the order returned by the worker is
       // kept.
-      var drives = drivesResponse.Drives.Select(DriveInfoItemDtoBuilder.ToModel).ToArray();
-      return drives;
+      return drivesResponse.Drives.Select(DriveInfoItemDtoBuilder.ToModel).ToArray();
     }
 
     public async Task<AccessAuditResult> AuditFileAccessAsync(string fullPath, bool checkWrite, CancellationToken cancellationToken = default)

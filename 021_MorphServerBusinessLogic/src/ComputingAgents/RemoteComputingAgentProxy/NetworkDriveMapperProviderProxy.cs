@@ -70,8 +70,7 @@ namespace Morph.Server.BusinessLogic.ComputingAgents.RemoteComputingAgentProxy
 
             var responseDto = result.Values;
             // Each returned DTO is converted one to one; an empty reply yields an empty list.
-            var responseModel = responseDto.Select(SystemMappedNetworkDriveDtoBuilder.ToModel).ToList();
-            return responseModel;
+            return responseDto.Select(SystemMappedNetworkDriveDtoBuilder.ToModel).ToList();
         }
 
         public async Task<Microsoft.FSharp.Core.FSharpResult<Microsoft.FSharp.Core.Unit, string>> UnmapDriveAsync(string drive, CancellationToken cancellationToken)

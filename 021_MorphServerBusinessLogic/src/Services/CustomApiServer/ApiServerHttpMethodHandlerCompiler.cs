@@ -99,8 +99,7 @@ public class ApiServerHttpMethodHandlerCompiler : IApiServerHttpMethodHandlerCom
                 // sends no body.
                 var onSuccess = new ResponseProcessingOptions(!ApiHttpMethods.IsHead(method.HttpMethod));
                 var tokens = BuildTokens(method);
-                var handler = new ApiHttpMethodHandler(endpointDefinition, method, ok.route, tokens, onSuccess);
-                return handler;
+                return new ApiHttpMethodHandler(endpointDefinition, method, ok.route, tokens, onSuccess);
             case CustomRouteParseResult.Error err:
                 throw err.ex;
             default:

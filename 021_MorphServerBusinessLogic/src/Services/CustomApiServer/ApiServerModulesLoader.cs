@@ -278,8 +278,7 @@ namespace Morph.Server.BusinessLogic.Services.CustomApiServer
             ODataServerEndpoint[] odataEndpoints = configurations.Select(config =>
             {
                 var routeInfo = _customApiRouteParser.Parse(config.Definition.UrlPath, false);
-                var wrappedModel = new ODataServerEndpoint(config, routeInfo);
-                return wrappedModel;
+                return new ODataServerEndpoint(config, routeInfo);
             }).ToArray();
 
             return new ODataEndpointsCollection(odataEndpoints);

@@ -205,8 +205,7 @@ namespace Morph.Server.BusinessLogic.Services.FileMonitorService
                 var normalizedSpaceName = SpaceBaseHelper.NormalizeName(spaceName);
                 var coordinator = await GetOrAddCoordinator(normalizedSpaceName);
                 var phySubscription = await GetOrAddPhySubscription(coordinator, filePath);
-                var virtualSubscription = phySubscription.AddVirtual(onFileModifiedHandler);
-                return virtualSubscription;
+                return phySubscription.AddVirtual(onFileModifiedHandler);
             }
             catch (Exception e)
             {

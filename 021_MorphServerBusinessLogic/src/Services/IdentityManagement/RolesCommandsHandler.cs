@@ -41,8 +41,7 @@ public class RolesCommandsHandler : CommandsHandlerBase, IRolesCommandsHandler
     [
         new(["UNIQUE constraint failed", "Scope", "ResourceId", "RoleNameNormalized"], (u, dbScope) =>
         {
-            var exception = new RoleNameAlreadyUsed($"Role '{u.Item2.name}' already exists.");
-            return exception;
+            return new RoleNameAlreadyUsed($"Role '{u.Item2.name}' already exists.");
         })
     ];
 
@@ -50,8 +49,7 @@ public class RolesCommandsHandler : CommandsHandlerBase, IRolesCommandsHandler
     [
         new(["UNIQUE constraint failed", "Scope", "ResourceId", "RoleNameNormalized"], (u, dbScope) =>
         {
-            var exception = new RoleNameAlreadyUsed($"Role '{u.content.name}' already exists.");
-            return exception;
+            return new RoleNameAlreadyUsed($"Role '{u.content.name}' already exists.");
         })
     ];
 
@@ -59,8 +57,7 @@ public class RolesCommandsHandler : CommandsHandlerBase, IRolesCommandsHandler
     [
         new(["UNIQUE constraint failed", "Scope", "ResourceId", "RoleNameNormalized"], (u, dbScope) =>
         {
-            var exception = new RoleNameAlreadyUsed($"Role 'Default' already exists.");
-            return exception;
+            return new RoleNameAlreadyUsed($"Role 'Default' already exists.");
         })
     ];
 
@@ -68,8 +65,7 @@ public class RolesCommandsHandler : CommandsHandlerBase, IRolesCommandsHandler
     [
         new(["UNIQUE constraint failed", "Scope", "ResourceId", "RoleNameNormalized"], (u, dbScope) =>
         {
-            var exception = new RoleNameAlreadyUsed($"Role 'Anonymous' already exists.");
-            return exception;
+            return new RoleNameAlreadyUsed($"Role 'Anonymous' already exists.");
         })
     ];
 
@@ -104,8 +100,7 @@ public class RolesCommandsHandler : CommandsHandlerBase, IRolesCommandsHandler
             inheritedPermissionsEntity = dbScope.RolesRepository.GetById(roleScope, inheritedRoleId)
                 .ValueOrRaiseExceptionAction(() =>
                 {
-                    var exception = new InheritedRoleNotFound(inheritedRoleId);
-                    return exception;
+                    return new InheritedRoleNotFound(inheritedRoleId);
                 })
                 .SomeIfNotNull();
         }
@@ -382,8 +377,7 @@ public class RolesCommandsHandler : CommandsHandlerBase, IRolesCommandsHandler
             roleScope,
             content);
         // Only adds the role to the repository; the caller owns the commit.
-        var resultEntity = rolesRepository.AddRole(addRoleDbCommand);
-        return resultEntity;
+        return rolesRepository.AddRole(addRoleDbCommand);
     }
 
     private static RoleEntity CreateDefaultRoleEntity(RoleScope roleScope, IRolesRepository rolesRepository)
@@ -400,8 +394,7 @@ public class RolesCommandsHandler : CommandsHandlerBase, IRolesCommandsHandler
             RoleKind.SystemDefault,
             roleScope,
             content);
-        var resultEntity = rolesRepository.AddRole(addRoleDbCommand);
-        return resultEntity;
+        return rolesRepository.AddRole(addRoleDbCommand);
     }
 
     private void ValidateUserDefinedRoleName(RoleKind roleKind, string roleName)

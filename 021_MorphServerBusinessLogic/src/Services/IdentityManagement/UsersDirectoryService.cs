@@ -114,8 +114,7 @@ namespace Morph.Server.BusinessLogic.Services.IdentityManagement
 
             using (var dbScope = _dbContext.CreateScope())
             {
-                var user = dbScope.UsersRepository.GetById(lookupUsersRequest.id);
-                return user;
+                return dbScope.UsersRepository.GetById(lookupUsersRequest.id);
             }
         }
 
@@ -159,8 +158,7 @@ namespace Morph.Server.BusinessLogic.Services.IdentityManagement
                     // Search tokens are rebuilt from the optional term each time the command is
                     // built. A None term gives whatever the token builder returns for no input.
                     var searchTokens = LookupStringComposerBase.BuildSearchTokens(searchTerm);
-                    var query = _queryUserAccountsSqlBuilder.BuildUsersAccountsQuery(command, searchTokens, paging );
-                    return query;
+                    return _queryUserAccountsSqlBuilder.BuildUsersAccountsQuery(command, searchTokens, paging );
                 },
                 (IDataReader reader) =>
                 {

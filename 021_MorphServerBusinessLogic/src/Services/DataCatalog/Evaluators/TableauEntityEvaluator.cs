@@ -33,8 +33,7 @@ namespace Morph.Server.BusinessLogic.Services.DataCatalog.Evaluators
             var evaluation = await EvaluateCoreAsync(space, assetResult, overrideParameters, false, token);
             // Plain evaluation returns only the URL; any filters the driver computes are used only
             // on the embed path.
-            var entityResult = new CatalogEvaluatedEntity.GoToUrl() { Url = evaluation.Url.AbsoluteUri };
-            return entityResult;
+            return new CatalogEvaluatedEntity.GoToUrl() { Url = evaluation.Url.AbsoluteUri };
         }
 
         public async Task<CatalogEvaluatedEntity> EvaluateEmbeddedAsync(

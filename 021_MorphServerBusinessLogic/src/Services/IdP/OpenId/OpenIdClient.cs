@@ -84,8 +84,7 @@ namespace Morph.Server.BusinessLogic.Services.IdP.OpenId
                 Query = UrlHelper.ToQueryString(queryParameters)
             };
 
-            var url = uriBuilder.Uri.ToString();
-            return url;
+            return uriBuilder.Uri.ToString();
         }
 
         /// <summary>
@@ -141,8 +140,7 @@ namespace Morph.Server.BusinessLogic.Services.IdP.OpenId
         public async Task<JwtSecurityToken> GetAndValidateUserTokenAsync(string token, CancellationToken cancellationToken = default)
         {
             var configuration = await _configurationManager.GetConfigurationAsync(cancellationToken);
-            var result = GetAndValidateToken(token, validateAudience: true, configuration);
-            return result;
+            return GetAndValidateToken(token, validateAudience: true, configuration);
         }
 
         public async Task QueryConfigurationAsync(CancellationToken cancellationToken = default)

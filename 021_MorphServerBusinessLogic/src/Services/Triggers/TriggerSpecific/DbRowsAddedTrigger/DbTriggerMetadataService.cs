@@ -17,8 +17,7 @@ public class DbTriggerMetadataService : IDbTriggerMetadataService
     {
         var dataReader = DataReadersFactory.CreateReader(connector);
 
-        var tables = await dataReader.GetFilteredAndOrderedTablesAndViewsAsync(cancellationToken);
-        return tables;
+        return await dataReader.GetFilteredAndOrderedTablesAndViewsAsync(cancellationToken);
     }
 
     /// <summary>
@@ -33,8 +32,7 @@ public class DbTriggerMetadataService : IDbTriggerMetadataService
         var dataReader = DataReadersFactory.CreateReader(connector);
 
         var dbTable = dataReader.SqlDialect.ParseTableName(qualifiedTableName);
-        var taskResult = await dataReader.GetColumnsAsync(dbTable, cancellationToken);
-        return taskResult;
+        return await dataReader.GetColumnsAsync(dbTable, cancellationToken);
     }
 
     /// <summary>
@@ -50,7 +48,6 @@ public class DbTriggerMetadataService : IDbTriggerMetadataService
         var dataReader = DataReadersFactory.CreateReader(connector);
 
         var dbTable = dataReader.SqlDialect.ParseTableName(qualifiedTableName);
-        var taskResult = await dataReader.GetColumnByNameAsync(dbTable, columnName, cancellationToken);
-        return taskResult;
+        return await dataReader.GetColumnByNameAsync(dbTable, columnName, cancellationToken);
     }
 }
