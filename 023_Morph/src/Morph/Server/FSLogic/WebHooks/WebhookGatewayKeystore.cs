@@ -193,8 +193,7 @@ using System;
         {
             // Choose drops every container the mapper yields None for, so the result can be
             // shorter than the input.
-            var r2 = ArrayModule.OfSeq<WebhookGatewayKeyPair>(SeqModule.Choose<GatewayKeyPairContainer, WebhookGatewayKeyPair>(ComparisonHelpers.KeyPairImportSteps.ContainerKeyPairMapper.Instance, keyPairsContainers));
-            return r2;
+            return ArrayModule.OfSeq<WebhookGatewayKeyPair>(SeqModule.Choose<GatewayKeyPairContainer, WebhookGatewayKeyPair>(ComparisonHelpers.KeyPairImportSteps.ContainerKeyPairMapper.Instance, keyPairsContainers));
         }
         internal Dictionary<string, WebhookGatewayKeyPair> buildKeyPairsDict(GatewayKeyPairContainer[] keyPairsContainers)
         {

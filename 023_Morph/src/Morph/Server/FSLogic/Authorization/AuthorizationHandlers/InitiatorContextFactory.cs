@@ -39,8 +39,7 @@ namespace Morph.Server.FSLogic.Authorization.AuthorizationHandlers
 
                 // The final argument is null, which is F# None, because anonymous requests carry
                 // no session id.
-                var commandInvocationContext = new InitiatorContext(initiator1, auth, clientDetails1, anonIdentity.userIdentity, anonIdentity.claimsPrincipal, anonIdentity.effectivePermissions, null);
-                return commandInvocationContext;
+                return new InitiatorContext(initiator1, auth, clientDetails1, anonIdentity.userIdentity, anonIdentity.claimsPrincipal, anonIdentity.effectivePermissions, null);
             }
 
             throw new Exception("Anonymous has not been created");
@@ -99,8 +98,7 @@ namespace Morph.Server.FSLogic.Authorization.AuthorizationHandlers
 
                 // System contexts have no HTTP request, so they get no client details and no
                 // session id.
-                var commandInvocationContext = new InitiatorContext(initiator1, auth, ClientDetails.None(), systemIdentity.userIdentity, systemIdentity.claimsPrincipal, systemIdentity.effectivePermissions, null);
-                return commandInvocationContext;
+                return new InitiatorContext(initiator1, auth, ClientDetails.None(), systemIdentity.userIdentity, systemIdentity.claimsPrincipal, systemIdentity.effectivePermissions, null);
             }
 
             throw new Exception("system user has not been created");
@@ -117,8 +115,7 @@ namespace Morph.Server.FSLogic.Authorization.AuthorizationHandlers
                 var auth = InitiatorAuthentication.System;
                 var initiator1 = InitiatorType.NewSystem(new SystemInitiatorDetail(initiatorSystemSubtype));
 
-                var commandInvocationContext = new InitiatorContext(initiator1, auth, ClientDetails.None(), systemIdentity.userIdentity, systemIdentity.claimsPrincipal, systemIdentity.effectivePermissions, null);
-                return commandInvocationContext;
+                return new InitiatorContext(initiator1, auth, ClientDetails.None(), systemIdentity.userIdentity, systemIdentity.claimsPrincipal, systemIdentity.effectivePermissions, null);
             }
 
             throw new Exception("system user has not been created");
@@ -138,8 +135,7 @@ namespace Morph.Server.FSLogic.Authorization.AuthorizationHandlers
             {
                 var systemIdentity = systemIdentityOpt.Value;
                 var auth = initiatorAuthentication;
-                var commandInvocationContext = new InitiatorContext(initiatorType, auth, clientDetails, systemIdentity.userIdentity, systemIdentity.claimsPrincipal, systemIdentity.effectivePermissions, null);
-                return commandInvocationContext;
+                return new InitiatorContext(initiatorType, auth, clientDetails, systemIdentity.userIdentity, systemIdentity.claimsPrincipal, systemIdentity.effectivePermissions, null);
             }
 
             throw new Exception("system user has not been created");

@@ -140,8 +140,7 @@ namespace Morph.Server.FSLogic.DbAccess.CustomApiServerDb
           }
           comp = LanguagePrimitives.GenericComparer;
           compare = global::System.String.CompareOrdinal(this.rowVersion, obj.rowVersion);
-          var compare2 = compare;
-          return compare2;
+          return compare;
         }
         // A null row sorts before any row, and two nulls compare equal.
         return 1;
@@ -196,8 +195,7 @@ namespace Morph.Server.FSLogic.DbAccess.CustomApiServerDb
             }
           }
           compare = global::System.String.CompareOrdinal(this.rowVersion, that.rowVersion);
-          var compare2 = compare;
-          return compare2;
+          return compare;
         }
         return 1;
       }
@@ -222,8 +220,7 @@ namespace Morph.Server.FSLogic.DbAccess.CustomApiServerDb
         hashes0[0] = -1640531527 + ((this.rowVersion == null ? 0 : this.rowVersion.GetHashCode()) + ((hashes0[0] << 6) + (hashes0[0] >> 2)));
         hashes0[0] = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<global::System.DateTime>(comp, this.lastUpdated) + ((hashes0[0] << 6) + (hashes0[0] >> 2)));
         hashes0[0] = -1640531527 + ((this.configurationXml == null ? 0 : this.configurationXml.GetHashCode()) + ((hashes0[0] << 6) + (hashes0[0] >> 2)));
-        var matchVal = hashes0[0];
-        return matchVal;
+        return hashes0[0];
       }
       return 0;
     }

@@ -37,8 +37,7 @@ namespace Morph.Server.FSLogic.Triggers.Executors
                     return fileListener;
 
                 case FakeListenerConfiguration fakeBinaryTriggerConfig:
-                    var fakeListener = new FakeListenerExecutor(executionContext, fakeBinaryTriggerConfig);
-                    return fakeListener;
+                    return new FakeListenerExecutor(executionContext, fakeBinaryTriggerConfig);
                 // Any configuration type without a case ends here, so creating the executor fails
                 // rather than returning null.
                 default:
@@ -88,15 +87,13 @@ namespace Morph.Server.FSLogic.Triggers.Executors
                     return dbRowsAddedPollerExecutor;
 
                 case FakePollerConfiguration fakePollerConfig:
-                    var fakePollerExecutor = new FakePollerExecutor(executionContext, fakePollerConfig);
-                    return fakePollerExecutor;
+                    return new FakePollerExecutor(executionContext, fakePollerConfig);
 
                 case WebResponseChangedPollerConfiguration webResponseCheckConfig:
 
                     // The web poller needs no extra services beyond the context and its
                     // configuration.
-                    var webResponseChangedPollerExecutor = new WebResponseChangedPollerExecutor(executionContext, webResponseCheckConfig);
-                    return webResponseChangedPollerExecutor;
+                    return new WebResponseChangedPollerExecutor(executionContext, webResponseCheckConfig);
 
                 // Unmatched poller configuration types throw here instead of producing a poller.
                 default:

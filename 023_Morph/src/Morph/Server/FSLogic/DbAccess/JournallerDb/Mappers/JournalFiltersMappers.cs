@@ -220,8 +220,7 @@ namespace Morph.Server.FSLogic.DbAccess.JournallerDb.Mappers
                 group.AddItems(t_items);
             }
 
-            var _filter = _createFilterObject(group);
-            return _filter;
+            return _createFilterObject(group);
         }
 
         public static IJournallerEventsFilter mapUserActionsFilter(UserActionsFilter filter)
@@ -255,8 +254,7 @@ namespace Morph.Server.FSLogic.DbAccess.JournallerDb.Mappers
                 group.AddItems(t_items);
             }
 
-            var _filter = _createFilterObject(group);
-            return _filter;
+            return _createFilterObject(group);
         }
 
         [Serializable]
