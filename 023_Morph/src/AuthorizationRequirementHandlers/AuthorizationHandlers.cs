@@ -84,7 +84,7 @@ namespace AuthorizationRequirementHandlers
             {
                 // Same feature gate as for catalog items, but applied to a whole space resource.
                 // Tag 1 denies and any other tag is NotApplicable.
-                if (resource.serverSpace.SpaceFeatures.DataCatalog.@switch.Tag == 1)
+                if (resource.serverSpace.SpaceFeatures.DataCatalog.@switch.Tag == global::Morph.Server.FSLogic.Models.Spaces.SpaceFeatureToggle.Tags.Disabled)
                     return new global::Ply.Ply<global::Morph.Server.FSLogic.Models.AuthorizationModels.RequirementResult>(RequirementResult.NewDeny(new global::Morph.Server.FSLogic.Models.AuthorizationModels.AuthorizationFailureFeatureDisabled("DataCatalog disabled")));
                 else
                     return new global::Ply.Ply<global::Morph.Server.FSLogic.Models.AuthorizationModels.RequirementResult>(RequirementResult.NotApplicable);
@@ -225,7 +225,7 @@ namespace AuthorizationRequirementHandlers
             {
                 // Tag 1 of the WebPages switch denies with a feature-disabled reason. Any other
                 // tag is NotApplicable.
-                if (resource.serverSpace.SpaceFeatures.WebPages.@switch.Tag == 1)
+                if (resource.serverSpace.SpaceFeatures.WebPages.@switch.Tag == global::Morph.Server.FSLogic.Models.Spaces.SpaceFeatureToggle.Tags.Disabled)
                     return new global::Ply.Ply<global::Morph.Server.FSLogic.Models.AuthorizationModels.RequirementResult>(RequirementResult.NewDeny(new global::Morph.Server.FSLogic.Models.AuthorizationModels.AuthorizationFailureFeatureDisabled("WebPages disabled")));
                 else
                     return new global::Ply.Ply<global::Morph.Server.FSLogic.Models.AuthorizationModels.RequirementResult>(RequirementResult.NotApplicable);

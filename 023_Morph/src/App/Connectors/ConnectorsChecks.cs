@@ -25,7 +25,7 @@ namespace App.Connectors {
         FeatureConfigurationBase a = resource.serverSpace.SpaceFeatures.Connectors;
         // Switch tag 1 means the feature is off; the refusal applies whatever the caller's rights
         // are.
-        if (a.@switch.Tag == 1)
+        if (a.@switch.Tag == SpaceFeatureToggle.Tags.Disabled)
           return new Ply<RequirementResult>(RequirementResult.NewDeny(new AuthorizationFailureFeatureDisabled("The Connectors feature is not enabled for this space")));
 
         return new Ply<RequirementResult>(RequirementResult.NotApplicable);

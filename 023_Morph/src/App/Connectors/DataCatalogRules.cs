@@ -26,7 +26,7 @@ namespace App.Connectors
                 Morph.Server.FSLogic.Models.Spaces.FeatureConfigurationBase catalogFeature = resource.serverSpace.SpaceFeatures.DataCatalog;
 
                 // Only case 1 denies. Every other case leaves the decision to other rules.
-                if (catalogFeature.@switch.Tag == 1)
+                if (catalogFeature.@switch.Tag == Morph.Server.FSLogic.Models.Spaces.SpaceFeatureToggle.Tags.Disabled)
                 {
                     return new Ply.Ply<RequirementResult>(RequirementResult.NewDeny(new AuthorizationFailureFeatureDisabled("DataCatalog disabled")));
                 }

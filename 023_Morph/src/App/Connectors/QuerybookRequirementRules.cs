@@ -28,7 +28,7 @@ namespace App.Connectors
 
                 // Only switch case 1 denies. Every other case of the switch falls through to
                 // NotApplicable, not Authorize.
-                if (catalogFeature.@switch.Tag == 1)
+                if (catalogFeature.@switch.Tag == Morph.Server.FSLogic.Models.Spaces.SpaceFeatureToggle.Tags.Disabled)
                 {
                     return new Ply.Ply<RequirementResult>(RequirementResult.NewDeny(new AuthorizationFailureFeatureDisabled(Microsoft.FSharp.Core.PrintfModule.PrintFormatToStringThen<string>(new Microsoft.FSharp.Core.PrintfFormat<string, Microsoft.FSharp.Core.Unit, string, string, string>("Catalog is not enabled in the space '%P()')", new object[] { ((Morph.Server.FSLogic.IServerSpaceLight)resource.serverSpace).Name }, null)))));
                 }

@@ -24,7 +24,7 @@ namespace App.Connectors {
 
       public override Ply<RequirementResult> Invoke(Unit unitVar) {
         FeatureConfigurationBase a = resource.serverSpace.SpaceFeatures.WebPages;
-        if (a.@switch.Tag == 1)
+        if (a.@switch.Tag == SpaceFeatureToggle.Tags.Disabled)
           return new Ply<RequirementResult>(RequirementResult.NewDeny(new AuthorizationFailureFeatureDisabled("WebPages disabled")));
 
         return new Ply<RequirementResult>(RequirementResult.NotApplicable);

@@ -62,7 +62,7 @@ namespace App.Connectors
         {
             // A switch tag of 1 counts as turned off. Every other tag counts as on, so a feature
             // is visible unless it is explicitly switched off.
-            return feature.@switch.Tag == 1;
+            return feature.@switch.Tag == SpaceFeatureToggle.Tags.Disabled;
         }
 
         internal static bool CanSeeTaskPermission(SpaceCapabilitiesDiscoveryEvaluator evaluator, IServerSpace serverSpace, SpacePermission publicVisiblePermission, SpaceEffectivePermissions permissions)

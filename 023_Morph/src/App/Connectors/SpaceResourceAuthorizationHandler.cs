@@ -175,11 +175,11 @@ namespace App.Connectors
       // Scope names are matched exactly and case-sensitively; an unlisted scope falls through to
       // false.
       if (string.Equals(scope, "spacelocation_any_folder"))
-        authorized = effectivePermsInSpace.effectivePermissions.Contains(SpaceRolePermission.TasksSeeAndRun) || effectivePermsInSpace.effectivePermissions.Contains(SpaceRolePermission.CatalogReadAssets) || resource.serverSpace.SpaceFeatures.ApiServer.@switch.Tag != 1;
+        authorized = effectivePermsInSpace.effectivePermissions.Contains(SpaceRolePermission.TasksSeeAndRun) || effectivePermsInSpace.effectivePermissions.Contains(SpaceRolePermission.CatalogReadAssets) || resource.serverSpace.SpaceFeatures.ApiServer.@switch.Tag != Morph.Server.FSLogic.Models.Spaces.SpaceFeatureToggle.Tags.Disabled;
       else if (string.Equals(scope, "spacelocation_any_file"))
         authorized = effectivePermsInSpace.effectivePermissions.Contains(SpaceRolePermission.TasksSeeAndRun) || effectivePermsInSpace.effectivePermissions.Contains(SpaceRolePermission.CatalogReadAssets);
       else if (string.Equals(scope, "apiserver_morph_projects"))
-        authorized = resource.serverSpace.SpaceFeatures.ApiServer.@switch.Tag != 1;
+        authorized = resource.serverSpace.SpaceFeatures.ApiServer.@switch.Tag != Morph.Server.FSLogic.Models.Spaces.SpaceFeatureToggle.Tags.Disabled;
       else if (string.Equals(scope, "morph_projects_root"))
         authorized = effectivePermsInSpace.effectivePermissions.Contains(SpaceRolePermission.TasksSeeAndRun) || effectivePermsInSpace.effectivePermissions.Contains(SpaceRolePermission.CatalogReadAssets) || effectivePermsInSpace.effectivePermissions.Contains(SpaceRolePermission.WebAutomationViewAddEditDeleteWebTasks);
       else if (string.Equals(scope, "spacelocation_public_folder"))
