@@ -41,7 +41,7 @@ namespace AuthorizationRequirementHandlers
                     global::Microsoft.FSharp.Core.FSharpOption< global::Morph.Server.FSLogic.Models.UserPermissions.SpaceEffectivePermissions> _perms = perms;
                     global::Morph.Server.FSLogic.Models.UserPermissions.SpaceEffectivePermissions x = _perms.Value;
                     bool flag;
-                    if (requirement.catalogOperationName.Tag == 1)
+                    if (requirement.catalogOperationName.Tag == global::Morph.Server.FSLogic.Authorization.OperationNames.CatalogOperationName.Tags.CatalogItemsList)
                     {
                         // Catalog access is granted by CatalogReadAssets in the target space.
                         flag = x.effectivePermissions.Contains(global::Morph.Server.FSLogic.Models.UserPermissions.SpaceRolePermission.CatalogReadAssets);

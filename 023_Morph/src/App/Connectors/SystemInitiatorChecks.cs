@@ -30,7 +30,7 @@ namespace App.Connectors {
           InitiatorSystemSubtype e = d.subtype;
           // Only subtype tag 6 (SystemModule) carries a module name; other system subtypes pass
           // on.
-          if (e.Tag == 6) {
+          if (e.Tag == InitiatorSystemSubtype.Tags.SystemModule) {
             var g = (InitiatorSystemSubtype.SystemModule)e;
             string h = g._name;
             string f = h;
