@@ -115,8 +115,7 @@ namespace Morph.PostInstall
 
       public override bool Invoke(string x)
       {
-        bool result = x.StartsWith("--");
-        return result;
+        return x.StartsWith("--");
       }
 
       internal static readonly OptionPrefixTest Instance = new OptionPrefixTest();
@@ -137,8 +136,7 @@ namespace Morph.PostInstall
 
       public override string Invoke(string arg20)
       {
-        string result = this.SecondFunc.Invoke(arg20);
-        return result;
+        return this.SecondFunc.Invoke(arg20);
       }
 
       [DebuggerBrowsable(DebuggerBrowsableState.Never)]
@@ -180,8 +178,7 @@ namespace Morph.PostInstall
 
       public override string Invoke(string arg20)
       {
-        string result = this.SecondFunc.Invoke(arg20);
-        return result;
+        return this.SecondFunc.Invoke(arg20);
       }
 
       [DebuggerBrowsable(DebuggerBrowsableState.Never)]
@@ -219,8 +216,7 @@ namespace Morph.PostInstall
 
       public override string Invoke(string arg20)
       {
-        string result = this.SecondFunc.Invoke(arg20);
-        return result;
+        return this.SecondFunc.Invoke(arg20);
       }
 
       [DebuggerBrowsable(DebuggerBrowsableState.Never)]
@@ -258,8 +254,7 @@ namespace Morph.PostInstall
 
       public override string Invoke(string arg20)
       {
-        string result = this.SecondFunc.Invoke(arg20);
-        return result;
+        return this.SecondFunc.Invoke(arg20);
       }
 
       [DebuggerBrowsable(DebuggerBrowsableState.Never)]
@@ -297,8 +292,7 @@ namespace Morph.PostInstall
 
       public override string Invoke(string arg20)
       {
-        string result = this.SecondFunc.Invoke(arg20);
-        return result;
+        return this.SecondFunc.Invoke(arg20);
       }
 
       [DebuggerBrowsable(DebuggerBrowsableState.Never)]
@@ -336,8 +330,7 @@ namespace Morph.PostInstall
 
       public override string Invoke(string arg20)
       {
-        string result = this.SecondFunc.Invoke(arg20);
-        return result;
+        return this.SecondFunc.Invoke(arg20);
       }
 
       [DebuggerBrowsable(DebuggerBrowsableState.Never)]

@@ -369,8 +369,7 @@ public static Tuple<bool, List<Tuple<LogRecordType, string>>> moveFiles(string[]
 public static FSharpOption<string> getServiceAccount(string serviceId){
 	try
 	{
-		var serviceAccount=queryScProperty("qc", serviceId, "SERVICE_START_NAME");
-		return serviceAccount;
+		return queryScProperty("qc", serviceId, "SERVICE_START_NAME");
 	}
 	catch (Exception exn)
 	{
