@@ -68,8 +68,8 @@ namespace App.Connectors
         /// </summary>
         static IdPTypeSettings()
         {
-            IdPType.fnp = "Type";
-            IdPType.fnq = 0;
+            IdPType.xmlAttributeName = "Type";
+            IdPType.InitStage = 0;
         }
     }
 }

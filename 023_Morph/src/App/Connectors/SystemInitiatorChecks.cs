@@ -7,7 +7,7 @@ using Morph.Server.FSLogic.UserSignIn;
 
 namespace App.Connectors {
   /// <summary>
-  /// System initiators pass only as the sign-in service module; other initiators need the fwv
+  /// System initiators pass only as the sign-in service module; other initiators need the IsAdminRescueSignedIn
   /// ephemeral flag.
   /// </summary>
   internal static class SystemInitiatorChecks {
@@ -27,10 +27,10 @@ namespace App.Connectors {
         if (a.IsSystem) {
           var b = (InitiatorType.System)a;
           SystemInitiatorDetail d = b._e;
-          InitiatorSystemSubtype e = d.fxs;
+          InitiatorSystemSubtype e = d.subtype;
           // Only subtype tag 6 (SystemModule) carries a module name; other system subtypes pass
           // on.
-          if (e.Tag == 6) {
+          if (e.Tag == InitiatorSystemSubtype.Tags.SystemModule) {
             var g = (InitiatorSystemSubtype.SystemModule)e;
             string h = g._name;
             string f = h;
@@ -53,7 +53,7 @@ namespace App.Connectors {
           return new Ply<RequirementResult>(RequirementResult.NotApplicable);
         }
         else {
-          if (context.effectivePermissions.EphemeralPermissions.fwv)
+          if (context.effectivePermissions.EphemeralPermissions.IsAdminRescueSignedIn)
             return new Ply<RequirementResult>(RequirementResult.Authorize);
           return new Ply<RequirementResult>(RequirementResult.NotApplicable);
         }

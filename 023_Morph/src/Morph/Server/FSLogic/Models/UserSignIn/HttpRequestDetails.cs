@@ -13,9 +13,9 @@ namespace Morph.Server.FSLogic.Models.UserSignIn
     public sealed class HttpRequestDetails
     {
         /// <summary>Shared defaults (a loopback request and one of unknown address), set by App.Connectors.HttpRequestDetailsDefaults.</summary>
-        internal static HttpRequestDetails hlz;
-        internal static HttpRequestDetails hma;
-        internal static int hmb;
+        internal static HttpRequestDetails loopbackDefault;
+        internal static HttpRequestDetails unknownAddressDefault;
+        internal static int InitStage;
 
         internal IPAddress clientRequestIp;
         internal IPAddress serverRequestIp;

@@ -59,12 +59,12 @@ namespace Morph.Server.FSLogic.Triggers.GatewayPush
     /// Item2 is an F# option, so reading Value fails when it holds no configuration. The explicit
     /// interface property below does the same read.
     /// </summary>
-    public Models.Triggers.GatewayPushConfiguration Configuration => _triggerDataModel.fpi.Item2.Value;
+    public Models.Triggers.GatewayPushConfiguration Configuration => _triggerDataModel.configuration.Item2.Value;
     public Models.Triggers.TriggerDataModel TriggerDataModel => _triggerDataModel;
 
-    public Models.Triggers.GatewayPushSyncState SyncState => getOperationalState().fpe;
+    public Models.Triggers.GatewayPushSyncState SyncState => getOperationalState().syncState;
 
-    public Models.Triggers.GatewayPushAuthorizationState AuthorizationState => getOperationalState().fpf;
+    public Models.Triggers.GatewayPushAuthorizationState AuthorizationState => getOperationalState().authorizationState;
 
     public FSharpOption<int> CurrentVersion => _currentVersion;
 
@@ -156,13 +156,13 @@ namespace Morph.Server.FSLogic.Triggers.GatewayPush
     Models.Triggers.TriggerDataModel Models.Triggers.IGatewayPushTriggerInstance.TriggerDataModel => _triggerDataModel;
 
     Models.Triggers.GatewayPushConfiguration Models.Triggers.IGatewayPushTriggerInstance.Configuration =>
-      _triggerDataModel.fpi.Item2.Value;
+      _triggerDataModel.configuration.Item2.Value;
 
     Models.Triggers.GatewayPushSyncState Models.Triggers.IGatewayPushTriggerInstance.SyncState =>
-      getOperationalState().fpe;
+      getOperationalState().syncState;
 
     Models.Triggers.GatewayPushAuthorizationState Models.Triggers.IGatewayPushTriggerInstance.AuthorizationState =>
-      getOperationalState().fpf;
+      getOperationalState().authorizationState;
 
     FSharpOption<int> Models.Triggers.IGatewayPushTriggerInstance.CurrentVersion => _currentVersion;
 
@@ -194,21 +194,21 @@ namespace Morph.Server.FSLogic.Triggers.GatewayPush
 
     internal Models.Triggers.GatewayPushOperationalState getOperationalState()
     {
-      var state = _triggerDataModel.fpj;
+      var state = _triggerDataModel.operationalState;
       if (state is Models.Triggers.TriggerOperationalState.GatewayPushOperational gatewayPushOperational)
       {
         var result = gatewayPushOperational.item;
         return result;
       }
       // Every property that reads the operational state goes through here. SyncState,
-      // AuthorizationState and evaluateErrorMessage therefore throw whenever the model's fpj holds
+      // AuthorizationState and evaluateErrorMessage therefore throw whenever the model's operationalState holds
       // any other TriggerOperationalState case.
       throw new Exception("Expected GatewayPushOperational state but found different operational state");
     }
 
     internal FSharpOption<Tuple<string, DateTime>> evaluateErrorMessage(Models.Triggers.GatewayPushOperationalState state)
     {
-      var processingState = state.fpg;
+      var processingState = state.processingState;
       // Only a LastMessageFailed processing state gives a message and time taken straight from the
       // state. Every other case is handed to DescribeOperationalState.
       if (processingState is Models.Triggers.GatewayPushProcessingState.LastMessageFailed lastMessageFailed)
