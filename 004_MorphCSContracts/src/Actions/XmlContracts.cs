@@ -1,7 +1,7 @@
 namespace Morph.CSContracts.Actions
 {
     /// <summary>
-    /// XML attribute (Attr) and element (Element_) names of StatusAction, SubfieldAction, SubtotalAction, SystemInformationAction_: Save writes and ReadOverride reads each under the same constant.
+    /// XML attribute (Attr) and element (Element_) names of StatusAction, SubfieldAction, SubtotalAction, SystemInformationAction: Save writes and ReadOverride reads each under the same constant.
     /// </summary>
     public static class XmlContracts
     {
