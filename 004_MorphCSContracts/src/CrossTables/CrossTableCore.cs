@@ -288,34 +288,34 @@ namespace Morph.CSContracts.CrossTables
 
         public void Read(XElement data)
         {
-            Rows.Read(data.Element(_CrossTableX.RowColsX));
+            Rows.Read(data.Element(CrossTableXmlNames.RowColsX));
 
-            AddRowWithColumnTotals = XmlUtil.GetXAttributeBoolValue(data, _CrossTableX.AddRowWithColTotalsX, false);
-            SortRows = XmlUtil.GetXAttributeBoolValue(data, _CrossTableX.SortRows, false);
+            AddRowWithColumnTotals = XmlUtil.GetXAttributeBoolValue(data, CrossTableXmlNames.AddRowWithColTotalsX, false);
+            SortRows = XmlUtil.GetXAttributeBoolValue(data, CrossTableXmlNames.SortRows, false);
             // Sort details are read only when sorting is on. Otherwise the current values stay,
             // matching Save, which writes them only when the flag is set.
             if (SortRows)
             {
-                RowsSortColumn = XmlUtil.GetXAttributeValue(data, _CrossTableX.RowsSortColumn, true, false);
-                RowsSortAggregation = XmlUtil.GetXAttributeEnumValue<PivotAggregation>(data, _CrossTableX.RowsSortAggregation, PivotAggregation.Sum);
-                RowsSortOrder = XmlUtil.GetXAttributeEnumValue<SortOrder>(data, _CrossTableX.RowsSortOrder, SortOrder.Ascending);
+                RowsSortColumn = XmlUtil.GetXAttributeValue(data, CrossTableXmlNames.RowsSortColumn, true, false);
+                RowsSortAggregation = XmlUtil.GetXAttributeEnumValue<PivotAggregation>(data, CrossTableXmlNames.RowsSortAggregation, PivotAggregation.Sum);
+                RowsSortOrder = XmlUtil.GetXAttributeEnumValue<SortOrder>(data, CrossTableXmlNames.RowsSortOrder, SortOrder.Ascending);
             }
 
-            Columns.Read(data.Element(_CrossTableX.ColsX));
-            AddColumnWithRowTotals = XmlUtil.GetXAttributeBoolValue(data, _CrossTableX.AddColsWithRowTotalsX, false);
-            SortColumns = XmlUtil.GetXAttributeBoolValue(data, _CrossTableX.SortCols, false);
+            Columns.Read(data.Element(CrossTableXmlNames.ColsX));
+            AddColumnWithRowTotals = XmlUtil.GetXAttributeBoolValue(data, CrossTableXmlNames.AddColsWithRowTotalsX, false);
+            SortColumns = XmlUtil.GetXAttributeBoolValue(data, CrossTableXmlNames.SortCols, false);
             if (SortColumns)
             {
-                ColumnsSortOrder = XmlUtil.GetXAttributeEnumValue<SortOrder>(data, _CrossTableX.ColsSortOrder, SortOrder.Ascending);
+                ColumnsSortOrder = XmlUtil.GetXAttributeEnumValue<SortOrder>(data, CrossTableXmlNames.ColsSortOrder, SortOrder.Ascending);
             }
 
-            Metrics.Read(data.Element(_CrossTableX.MetricsX));
+            Metrics.Read(data.Element(CrossTableXmlNames.MetricsX));
             // A missing width attribute gives DefaultMetricColumnWidth, so an unset width reads
             // back as 80.
-            MetricColumnWidth = XmlUtil.GetXAttributeIntValue(data, _CrossTableX.MetricColWidthX, DefaultMetricColumnWidth);
+            MetricColumnWidth = XmlUtil.GetXAttributeIntValue(data, CrossTableXmlNames.MetricColWidthX, DefaultMetricColumnWidth);
 
             // The default of true matches the field initialiser and IsEmpty.
-            IsLegendExpanded = XmlUtil.GetXAttributeBoolValue(data, _CrossTableX.IsLegendExpandedX, true);
+            IsLegendExpanded = XmlUtil.GetXAttributeBoolValue(data, CrossTableXmlNames.IsLegendExpandedX, true);
         }
 
         public XElement Save(string name)
@@ -329,35 +329,35 @@ namespace Morph.CSContracts.CrossTables
         public void Save(XElement data)
         {
             data.Add(
-                Rows.Save(_CrossTableX.RowColsX),
-                XmlUtil.CreateAttribute(_CrossTableX.AddRowWithColTotalsX, AddRowWithColumnTotals),
-                XmlUtil.CreateAttribute(_CrossTableX.SortRows, SortRows)
+                Rows.Save(CrossTableXmlNames.RowColsX),
+                XmlUtil.CreateAttribute(CrossTableXmlNames.AddRowWithColTotalsX, AddRowWithColumnTotals),
+                XmlUtil.CreateAttribute(CrossTableXmlNames.SortRows, SortRows)
                 );
             // Skipping these attributes when sorting is off keeps the saved XML from holding
             // settings that Read would ignore.
             if (SortRows)
             {
                 data.Add(
-                    XmlUtil.CreateAttribute(_CrossTableX.RowsSortColumn, RowsSortColumn),
-                    XmlUtil.CreateAttribute(_CrossTableX.RowsSortAggregation, RowsSortAggregation),
-                    XmlUtil.CreateAttribute(_CrossTableX.RowsSortOrder, RowsSortOrder)
+                    XmlUtil.CreateAttribute(CrossTableXmlNames.RowsSortColumn, RowsSortColumn),
+                    XmlUtil.CreateAttribute(CrossTableXmlNames.RowsSortAggregation, RowsSortAggregation),
+                    XmlUtil.CreateAttribute(CrossTableXmlNames.RowsSortOrder, RowsSortOrder)
                     );
             }
 
             data.Add(
-                Columns.Save(_CrossTableX.ColsX),
-                XmlUtil.CreateAttribute(_CrossTableX.AddColsWithRowTotalsX, AddColumnWithRowTotals),
-                XmlUtil.CreateAttribute(_CrossTableX.SortCols, SortColumns)
+                Columns.Save(CrossTableXmlNames.ColsX),
+                XmlUtil.CreateAttribute(CrossTableXmlNames.AddColsWithRowTotalsX, AddColumnWithRowTotals),
+                XmlUtil.CreateAttribute(CrossTableXmlNames.SortCols, SortColumns)
                 );
             if (SortColumns)
             {
-                data.Add(XmlUtil.CreateAttribute(_CrossTableX.ColsSortOrder, ColumnsSortOrder));
+                data.Add(XmlUtil.CreateAttribute(CrossTableXmlNames.ColsSortOrder, ColumnsSortOrder));
             }
 
             data.Add(
-                Metrics.Save(_CrossTableX.MetricsX),
-                XmlUtil.CreateAttribute(_CrossTableX.MetricColWidthX, MetricColumnWidth),
-                XmlUtil.CreateAttribute(_CrossTableX.IsLegendExpandedX, IsLegendExpanded)
+                Metrics.Save(CrossTableXmlNames.MetricsX),
+                XmlUtil.CreateAttribute(CrossTableXmlNames.MetricColWidthX, MetricColumnWidth),
+                XmlUtil.CreateAttribute(CrossTableXmlNames.IsLegendExpandedX, IsLegendExpanded)
                 );
         }
 

@@ -4,7 +4,7 @@ namespace Morph.CSContracts.CrossTables
     /// The names of the elements and attributes a cross table's settings are saved under (CrossTableCore.Read and
     /// Save).
     /// </summary>
-    internal static class _CrossTableX
+    internal static class CrossTableXmlNames
     {
         public const string RowColsX = "Rows";
         public const string AddRowWithColTotalsX = "AddRowWithColumnTotals";
