@@ -10,7 +10,7 @@ using Morph.CSContracts.DataConnectors;
 
 namespace Morph.CSContracts.Actions;
 
-using static Bj;
+using static ImportDelimitedTextStrings;
 
 /// <summary>
 /// Import step for one delimited text table. The settings persist as XML through Save and

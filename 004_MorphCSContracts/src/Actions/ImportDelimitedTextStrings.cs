@@ -5,7 +5,7 @@ namespace Morph.CSContracts.Actions
     /// "using static"). The XML names are the ones the delimited-text import has always saved
     /// under (InputFile, SkipLines, Separator, TextEncoding ...).
     /// </summary>
-    public static class Bj
+    public static class ImportDelimitedTextStrings
     {
         // XML element and attribute names.
         public const string CGE00 = "InputFile";
