@@ -8,32 +8,32 @@ namespace Morph.CSContracts.Util
         /// The padded counter's operations: volatile read and write of the count, and its use as a try-lock
         /// (0 free, 1 taken).
         /// </summary>
-        private partial struct ze
+        private partial struct PaddedCounter
         {
-            internal long lds()
+            internal long Read()
             {
-                return Volatile.Read(ref ldr);
+                return Volatile.Read(ref Value);
             }
 
-            internal void lds(long value)
+            internal void Write(long value)
             {
-                Volatile.Write(ref ldr, value);
+                Volatile.Write(ref Value, value);
             }
 
             /// <summary>
             /// Takes the lock when it is free; false (without waiting) when another thread holds it.
             /// </summary>
-            internal bool mdj()
+            internal bool TryLock()
             {
-                return Interlocked.CompareExchange(ref ldr, 1, 0) == 0;
+                return Interlocked.CompareExchange(ref Value, 1, 0) == 0;
             }
 
             /// <summary>
-            /// Releases the lock taken by mdj.
+            /// Releases the lock taken by TryLock.
             /// </summary>
-            internal void mdk()
+            internal void Unlock()
             {
-                Volatile.Write(ref ldr, 0);
+                Volatile.Write(ref Value, 0);
             }
         }
     }

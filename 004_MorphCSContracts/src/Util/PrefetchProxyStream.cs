@@ -12,18 +12,18 @@ namespace Morph.CSContracts.Util
 
         // Separate cache lines to prevent false sharing between threads
         [StructLayout(LayoutKind.Explicit, Size = 64)]
-        private partial struct ze
+        private partial struct PaddedCounter
         {
             [FieldOffset(0)]
-            internal long ldr;
+            internal long Value;
         }
 
         /// <summary>
         /// Produced and consumed only grow. Their difference is the number of unread bytes.
         /// </summary>
-        private ze _producedCount; // Total bytes prefetched (Producer)
-        private ze _consumedCount; // Total bytes read by user (Consumer)
-        private ze _producerLock; // Lock for the single producer.
+        private PaddedCounter _producedCount; // Total bytes prefetched (Producer)
+        private PaddedCounter _consumedCount; // Total bytes read by user (Consumer)
+        private PaddedCounter _producerLock; // Lock for the single producer.
 
         private volatile bool _endOfSource;
         private volatile bool _disposed;
@@ -49,8 +49,8 @@ namespace Morph.CSContracts.Util
 
         private bool IsDrained()
         {
-            long total = _producedCount.lds();
-            long consumed = _consumedCount.lds();
+            long total = _producedCount.Read();
+            long consumed = _consumedCount.Read();
             return total == consumed;
         }
 
@@ -136,9 +136,9 @@ namespace Morph.CSContracts.Util
 
         private int ReadFromBuffer(Span<byte> destStart)
         {
-            long t = this._producedCount.lds();
+            long t = this._producedCount.Read();
             int total, firstChunk;
-            long consumed = this._consumedCount.lds();
+            long consumed = this._consumedCount.Read();
             long avail = t - consumed;
             if (avail <= 0) return 0;
             if (avail > destStart.Length) avail = destStart.Length;
@@ -161,7 +161,7 @@ namespace Morph.CSContracts.Util
             }
 
             // Publish new read pos
-            _consumedCount.lds(consumed + total);
+            _consumedCount.Write(consumed + total);
             return total;
         }
 
@@ -174,7 +174,7 @@ namespace Morph.CSContracts.Util
             int prefetched;
             // Only one thread fills at a time. A caller that loses the race gets 0 rather than
             // waiting.
-            if (_producerLock.mdj())
+            if (_producerLock.TryLock())
             {
                 try
                 {
@@ -182,7 +182,7 @@ namespace Morph.CSContracts.Util
                 }
                 finally
                 {
-                    _producerLock.mdk();
+                    _producerLock.Unlock();
                 }
             }
             else
@@ -201,13 +201,13 @@ namespace Morph.CSContracts.Util
 
             while (prefetched < maxPrefetchByteCount && !_endOfSource)
             {
-                long intVal = this._producedCount.lds();
+                long intVal = this._producedCount.Read();
 
                 // Calculate Free Space
                 int free;
                 long occupied;
                 int pos = (int)(intVal % bufferSize);
-                long t2 = this._consumedCount.lds();
+                long t2 = this._consumedCount.Read();
                 occupied = intVal - t2;
                 // Produced minus consumed never exceeds capacity, so free is between 0 and
                 // capacity. With capacity 8, produced 10 and consumed 4, 6 bytes are occupied and
@@ -239,7 +239,7 @@ namespace Morph.CSContracts.Util
                 intVal += readBytes;
                 // Produced is advanced only after the source wrote the bytes, so readers never see
                 // unwritten slots.
-                _producedCount.lds(intVal);
+                _producedCount.Write(intVal);
 
                 // If we didn't fill the linear segment, stop reading
                 if (readBytes < linearLen) break;
