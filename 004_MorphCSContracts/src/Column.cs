@@ -96,8 +96,7 @@ namespace Morph.CSContracts
         {
             // Shallow copy: the clone keeps the same Table reference until it is added to another
             // collection, which then overwrites it.
-            var r = (Column)this.MemberwiseClone();
-            return r;
+            return (Column)this.MemberwiseClone();
         }
     }
 }

@@ -57,8 +57,7 @@ namespace Morph.CSContracts
         {
             // Throws on duplicate or null names, which the keyed collection already rejects on
             // insert.
-            var r = this.ToDictionary(c => c.Name, c => c.Format);
-            return r;
+            return this.ToDictionary(c => c.Name, c => c.Format);
         }
 
         public ColumnCollection Clone()

@@ -41,8 +41,7 @@ public static class ActionSearchUtils
     /// </summary>
     public static IEnumerable<ExpandedWord> TokenizeExpandQuery(string query)
     {
-        var qTokens = ActionSynonymExpander.ExpandQueryVariants(TokenizeQuery(query));
-        return qTokens;
+        return ActionSynonymExpander.ExpandQueryVariants(TokenizeQuery(query));
     }
 
     /// <summary>

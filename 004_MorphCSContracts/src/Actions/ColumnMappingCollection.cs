@@ -45,8 +45,7 @@ namespace Morph.CSContracts.Actions
         public ColumnMappingCollection Clone()
         {
             // Builds a new collection with the same pairs in the same order.
-            var mappings = new ColumnMappingCollection(from m in this select m);
-            return mappings;
+            return new ColumnMappingCollection(from m in this select m);
         }
     }
 }

@@ -132,8 +132,7 @@ namespace Morph.CSContracts.Actions
         {
             // A memberwise copy shares the Action reference with the original. The strings can be
             // shared because they are immutable.
-            var item = (ColumnPositionRule)this.MemberwiseClone();
-            return item;
+            return (ColumnPositionRule)this.MemberwiseClone();
         }
 
         /// <summary>

@@ -100,8 +100,7 @@ namespace Morph.CSContracts.Actions
         {
             // Each rule is cloned, so the new collection holds new rule objects, but their Action
             // references are still shared.
-            var rules = new ColumnPositionRuleCollection(from r in this select r.Clone());
-            return rules;
+            return new ColumnPositionRuleCollection(from r in this select r.Clone());
         }
     }
 }

@@ -60,8 +60,7 @@ namespace Morph.CSContracts.Actions
 
         public XElement Save(string name)
         {
-            var res = new XElement(name, XmlUtil.CreateAttribute(XmlTagNames.Name, this.Name), XmlUtil.CreateAttribute(XmlTagNames.Type, this.Type));
-            return res;
+            return new XElement(name, XmlUtil.CreateAttribute(XmlTagNames.Name, this.Name), XmlUtil.CreateAttribute(XmlTagNames.Type, this.Type));
         }
 
         public ExportPowerBiColumn Clone()

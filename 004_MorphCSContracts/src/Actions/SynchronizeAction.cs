@@ -136,8 +136,7 @@ public class SynchronizeAction : ActionBase
     public override ActionBase Clone()
     {
         // No fields of this class are copied here.
-        var res = base.Clone<SynchronizeAction>();
-        return res;
+        return base.Clone<SynchronizeAction>();
     }
 
     /// <summary>

@@ -39,7 +39,6 @@ public class EmailCommandListFolders : EmailCommandBase
 
     public override EmailCommandBase Clone(EmailCommandAction action)
     {
-        EmailCommandListFolders res = new EmailCommandListFolders(action);
-        return res;
+        return new EmailCommandListFolders(action);
     }
 }

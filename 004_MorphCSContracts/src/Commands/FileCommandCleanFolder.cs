@@ -82,8 +82,7 @@ namespace Morph.CSContracts.Commands
         {
             // Enums copy by value, so only the path needs Clone to keep the new command from
             // holding this command's path object.
-            var res = new FileCommandCleanFolder(action) { FolderPath = this.FolderPath.Clone(), CleanSubfoldersOption = this.CleanSubfoldersOption };
-            return res;
+            return new FileCommandCleanFolder(action) { FolderPath = this.FolderPath.Clone(), CleanSubfoldersOption = this.CleanSubfoldersOption };
         }
 
 

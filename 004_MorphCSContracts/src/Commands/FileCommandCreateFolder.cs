@@ -86,8 +86,7 @@ namespace Morph.CSContracts.Commands
         public override FileCommandBase Clone(FileCommandAction action)
         {
             // Text and path go through Clone; the enum copies by value.
-            var res = new FileCommandCreateFolder(action) { FolderName = this.FolderName.Clone(), ParentFolderPath = this.ParentFolderPath.Clone(), FolderExistsOption = this.FolderExistsOption };
-            return res;
+            return new FileCommandCreateFolder(action) { FolderName = this.FolderName.Clone(), ParentFolderPath = this.ParentFolderPath.Clone(), FolderExistsOption = this.FolderExistsOption };
         }
 
 

@@ -73,8 +73,7 @@ namespace Morph.CSContracts.Commands
         public override FileCommandBase Clone(FileCommandAction action)
         {
             // The path goes through Clone; the enum copies by value.
-            var res = new FileCommandDeleteFile(action) { FilePath = this.FilePath.Clone(), FileNotFoundOption = this.FileNotFoundOption };
-            return res;
+            return new FileCommandDeleteFile(action) { FilePath = this.FilePath.Clone(), FileNotFoundOption = this.FileNotFoundOption };
         }
 
 

@@ -72,8 +72,7 @@ namespace Morph.CSContracts.Commands
         public override FileCommandBase Clone(FileCommandAction action)
         {
             // The path goes through Clone; the enum copies by value.
-            var res = new FileCommandDeleteFolder(action) { FolderPath = this.FolderPath.Clone(), FolderNotExistsOption = this.FolderNotExistsOption };
-            return res;
+            return new FileCommandDeleteFolder(action) { FolderPath = this.FolderPath.Clone(), FolderNotExistsOption = this.FolderNotExistsOption };
         }
 
 

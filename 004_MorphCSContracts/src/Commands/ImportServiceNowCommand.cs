@@ -141,8 +141,7 @@ namespace Morph.CSContracts.Commands
         {
             // An empty element is still written so that the command keeps its place when the
             // action is saved.
-            XElement ret = new XElement(name);
-            return ret;
+            return new XElement(name);
         }
 
         public override ImportServiceNowCommandBase Clone(ImportServiceNowAction action)

@@ -50,8 +50,7 @@ namespace Morph.CSContracts.Commands
         {
             // Writes an element with only the given name and no attributes or children. Read
             // accepts this because it ignores its input.
-            var res = new XElement(name);
-            return res;
+            return new XElement(name);
         }
 
         public override IssueCommandBase Clone(IssueCommandAction action)

@@ -85,8 +85,7 @@ namespace Morph.CSContracts.Commands
         /// </summary>
         public override string GetDescription()
         {
-            var descr = "Download the folder " + RemoteFolderPath.ToString("");
-            return descr;
+            return "Download the folder " + RemoteFolderPath.ToString("");
         }
 
         /// <summary>

@@ -69,8 +69,7 @@ namespace Morph.CSContracts.Commands
         /// </summary>
         public override string GetDescription()
         {
-            var res = "Get file info from: " + RemoteFolderPath.ToString("");
-            return res;
+            return "Get file info from: " + RemoteFolderPath.ToString("");
         }
 
         /// <summary>

@@ -70,8 +70,7 @@ namespace Morph.CSContracts.Commands
         /// </summary>
         public override string GetDescription()
         {
-            string res = "Get folder info from: " + RemoteFolderPath.ToString("");
-            return res;
+            return "Get folder info from: " + RemoteFolderPath.ToString("");
         }
 
         /// <summary>

@@ -154,8 +154,7 @@ public class JiraDataConnector : DataConnectorBase, IOAuth2DataConnector
 
     public OAuth2ClientConfiguration BuildOAuth2ClientConfiguration()
     {
-        var config = new OAuth2ClientConfiguration();
-        return config;
+        return new OAuth2ClientConfiguration();
     }
 
     public void SaveSessionToken(OAuth2SessionToken token)

@@ -750,8 +750,7 @@ namespace Morph.CSContracts.EditableDataset
             {
                 return null;
             }
-            var cell = columnData.Cells[r];
-            return cell;
+            return columnData.Cells[r];
         }
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public string[] GetColumnNames() => columnsData.Select(col => col.Name).ToArray();

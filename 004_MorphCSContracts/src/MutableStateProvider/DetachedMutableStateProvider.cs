@@ -75,8 +75,7 @@ public class DetachedMutableStateProvider : MutableStateProviderBase
         // The snapshot is read once. Changes made to the source after this point are not seen by
         // the detached copy.
         var snapshot = await source.GetStatesSnapshot(connectorId, token);
-        var provider = new DetachedMutableStateProvider(snapshot);
-        return provider;
+        return new DetachedMutableStateProvider(snapshot);
     }
 
     /// <summary>

@@ -524,8 +524,7 @@ namespace Morph.CSContracts.MutableStateProvider
             cmd.Parameters.AddRange(parameters);
             try
             {
-                var result = await cmd.ExecuteNonQueryAsync(token);
-                return result;
+                return await cmd.ExecuteNonQueryAsync(token);
             }
             catch (Exception)
             {

@@ -32,8 +32,7 @@ namespace Morph.CSContracts.MutableStates
 
         protected override XElement SaveInternal(string name)
         {
-            var r = new XElement(name);
-            return r;
+            return new XElement(name);
         }
 
         protected override void ReadInternal(XElement data)

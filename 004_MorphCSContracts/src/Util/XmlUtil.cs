@@ -67,8 +67,7 @@ namespace Morph.CSContracts.Util
         public static T GetXElementEnumValue<T>(XElement el, string elementName, T defaultValue = default(T))
         {
             if (el.Element(elementName) == null) return defaultValue;
-            T value = EnumUtil.GetEnumFromName<T>(el.Element(elementName).Value);
-            return value;
+            return EnumUtil.GetEnumFromName<T>(el.Element(elementName).Value);
         }
 
         /// <summary>
@@ -209,8 +208,7 @@ namespace Morph.CSContracts.Util
         public static T GetXAttributeEnumValue<T>(XElement el, string attributeName, T defaultValue = default(T))
         {
             if (el.Attribute(attributeName) == null) return defaultValue;
-            T value =(T) Enum.Parse(typeof(T),el.Attribute(attributeName).Value);
-            return value;
+            return (T) Enum.Parse(typeof(T),el.Attribute(attributeName).Value);
         }
 
         public static T? GetXAttributeNullableEnumValue<T>(XElement el, string attributeName)
