@@ -14,12 +14,12 @@ namespace Morph.CSContracts.RareLimiting
     {
         public ActionOnDispose(FSharpOption<System.Action> action)
         {
-            this.fau = action;
+            this._action = action;
         }
         protected virtual void Dispose(bool disposing)
         {
             // Later Dispose calls do nothing, so the callback cannot run twice.
-            if (this.fav)
+            if (this._disposed)
             {
                 return;
             }
@@ -29,23 +29,23 @@ namespace Morph.CSContracts.RareLimiting
                 // marked disposed unless the exception escapes first.
                 try
                 {
-                    Morph.FSContracts.OptionExt.MatchSome<System.Action>(this.fau, new Action<System.Action>(delegate (System.Action callback)
+                    Morph.FSContracts.OptionExt.MatchSome<System.Action>(this._action, new Action<System.Action>(delegate (System.Action callback)
                     {
                         callback();
                     }));
                 }
                 finally
                 {
-                    this.fau = null;
+                    this._action = null;
                 }
             }
-            this.fav = true;
+            this._disposed = true;
         }
         public void Dispose()
         {
             this.Dispose(true);
         }
-        private FSharpOption<System.Action> fau;
-        private bool fav;
+        private FSharpOption<System.Action> _action;
+        private bool _disposed;
     }
 }
