@@ -51,14 +51,14 @@ public class ExpressionFilterAction : ActionBase
     /// Starts empty rather than null, so an unset condition fails the required-string check instead
     /// of throwing.
     /// </summary>
-    string bkk = string.Empty;
+    string _condition = string.Empty;
     /// <summary>
     /// Формула, которая функционируя как фильтр должна вырачиваться в F#'ов true. 
     /// </summary>			
     public string Condition
     {
-        get { return this.bkk; }
-        set { this.bkk = value; }
+        get { return this._condition; }
+        set { this._condition = value; }
     }
 
     #endregion

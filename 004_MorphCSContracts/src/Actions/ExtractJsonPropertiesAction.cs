@@ -36,54 +36,54 @@ public class ExtractJsonPropertiesAction : ActionBase, IActionWithInitializableC
 
     #endregion
 
-    string bks = string.Empty;
+    string _columnName = string.Empty;
     /// <summary>
     /// Колонка, в которой находится JSON для разбора
     /// </summary>
     public string ColumnName
     {
-        get { return this.bks; }
-        set { this.bks = value; }
+        get { return this._columnName; }
+        set { this._columnName = value; }
     }
 
-    ExtractJsonColumnNamesMode bkt;
+    ExtractJsonColumnNamesMode _columnNamesMode;
     /// <summary>
     /// Режим заполнения имен столбцов. 
     /// </summary>
     public ExtractJsonColumnNamesMode ColumnNamesMode
     {
-        get { return this.bkt; }
-        set { this.bkt = value; }
+        get { return this._columnNamesMode; }
+        set { this._columnNamesMode = value; }
     }
 
-    ExtractJsonColumnCollection bku = new ExtractJsonColumnCollection();
+    ExtractJsonColumnCollection _columnNames = new ExtractJsonColumnCollection();
     /// <summary>
     /// Список столбцов.
     /// </summary>
     public ExtractJsonColumnCollection ColumnNames
     {
-        get { return this.bku; }
-        set { this.bku = value; }
+        get { return this._columnNames; }
+        set { this._columnNames = value; }
     }
 
-    ColumnPositionRule bkv = new ColumnPositionRule( false );
+    ColumnPositionRule _insertPosition = new ColumnPositionRule( false );
     /// <summary>
     /// Позиция, в котрой вставляется разобранный JSON.
     /// </summary>
     public ColumnPositionRule InsertPosition
     {
-        get { return this.bkv; }
-        set { this.bkv = value; }
+        get { return this._insertPosition; }
+        set { this._insertPosition = value; }
     }
 
-    JsonPathNotFoundOption bkw;
+    JsonPathNotFoundOption _pathNotFoundOption;
     /// <summary>
     /// Опция, определяющая действие при несоответствии данных и сруктуры JSON
     /// </summary>
     public JsonPathNotFoundOption PathNotFoundOption
     {
-        get { return this.bkw; }
-        set { this.bkw = value; }
+        get { return this._pathNotFoundOption; }
+        set { this._pathNotFoundOption = value; }
     }
 
     #region IActionWithInitializableColumn Members

@@ -22,7 +22,7 @@ namespace Morph.CSContracts.Actions;
 [ActionCapability(ActionCapability.Formula)]
 public class SkipOnConditionInAnotherTableAction : SkipOnConditionAction
 {
-    private Table? dcr;
+    private Table? _otherTable;
     private string dcq = string.Empty;
 
     public SkipOnConditionInAnotherTableAction() : base(2)
@@ -33,19 +33,19 @@ public class SkipOnConditionInAnotherTableAction : SkipOnConditionAction
     {
         get
         {
-            return dcr;
+            return _otherTable;
         }
 
         set
         {
-            dcr = value;
+            _otherTable = value;
 
             // Linking a table copies its Output into SecondInput and records its name. Clearing it
             // nulls SecondInput but keeps the last stored name.
-            if (dcr is not null)
+            if (_otherTable is not null)
             {
-                SecondInput = dcr.Output;
-                OtherTableName = dcr.Name;
+                SecondInput = _otherTable.Output;
+                OtherTableName = _otherTable.Name;
             }
             else
             {
@@ -60,9 +60,9 @@ public class SkipOnConditionInAnotherTableAction : SkipOnConditionAction
         {
             // A linked table's live name wins, so renames show at once. The stored name only
             // answers while no table is linked.
-            if (dcr is not null)
+            if (_otherTable is not null)
             {
-                return dcr.Name;
+                return _otherTable.Name;
             }
 
             return dcq;

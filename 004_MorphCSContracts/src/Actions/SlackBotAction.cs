@@ -24,10 +24,10 @@ namespace Morph.CSContracts.Actions;
 [LogicOwner(CodeOwners.Prileren_Zaltezo)]
 public class SlackBotAction : ActionBase, IActionWithDataConnector<SlackBotDataConnector>
 {
-    private SlackBotContentType dcu;
-    private DataConnectorDefinition dcs = new();
-    private SlackBotChannelSelection dct = new();
-    private string dcv = string.Empty;
+    private SlackBotContentType _contentType;
+    private DataConnectorDefinition _dataConnectorDefinition = new();
+    private SlackBotChannelSelection _channel = new();
+    private string _parameterizedText = string.Empty;
 
     public SlackBotAction() : base(1, 1)
     {
@@ -40,12 +40,12 @@ public class SlackBotAction : ActionBase, IActionWithDataConnector<SlackBotDataC
     {
         get
         {
-            return dcs;
+            return _dataConnectorDefinition;
         }
 
         set
         {
-            dcs = value;
+            _dataConnectorDefinition = value;
         }
     }
 
@@ -70,12 +70,12 @@ public class SlackBotAction : ActionBase, IActionWithDataConnector<SlackBotDataC
     {
         get
         {
-            return dct;
+            return _channel;
         }
 
         set
         {
-            dct = value;
+            _channel = value;
         }
     }
 
@@ -86,12 +86,12 @@ public class SlackBotAction : ActionBase, IActionWithDataConnector<SlackBotDataC
     {
         get
         {
-            return dcu;
+            return _contentType;
         }
 
         set
         {
-            dcu = value;
+            _contentType = value;
         }
     }
 
@@ -102,12 +102,12 @@ public class SlackBotAction : ActionBase, IActionWithDataConnector<SlackBotDataC
     {
         get
         {
-            return dcv;
+            return _parameterizedText;
         }
 
         set
         {
-            dcv = value;
+            _parameterizedText = value;
         }
     }
 

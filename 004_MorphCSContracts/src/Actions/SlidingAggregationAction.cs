@@ -23,17 +23,17 @@ namespace Morph.CSContracts.Actions;
  ActionCapability(ActionCapability.AddColumn)]
 public class SlidingAggregationAction : ActionBase, IActionWithInitializableColumn
 {
-    private SlidingAggregation dcy;
-    private SlidingAggregationOffset dda;
-    private bool ddb;
-    private string dcw = string.Empty;
-    private string dcx = string.Empty;
+    private SlidingAggregation _aggregation;
+    private SlidingAggregationOffset _offset;
+    private bool _inGroups;
+    private string _newColumnName = string.Empty;
+    private string _targetColumnName = string.Empty;
     /// <summary>
     /// The window size is read as an integer and may come from a module parameter, which is why its
     /// checks and parameter collection use Module.Parameters.
     /// </summary>
-    private TypifiedNumber dcz = new();
-    private StringCollection ddc = new();
+    private TypifiedNumber _windowSize = new();
+    private StringCollection _groupColumns = new();
 
     public SlidingAggregationAction() : base(1, 1)
     {
@@ -46,12 +46,12 @@ public class SlidingAggregationAction : ActionBase, IActionWithInitializableColu
     {
         get
         {
-            return dcw;
+            return _newColumnName;
         }
 
         set
         {
-            dcw = value;
+            _newColumnName = value;
         }
     }
 
@@ -62,12 +62,12 @@ public class SlidingAggregationAction : ActionBase, IActionWithInitializableColu
     {
         get
         {
-            return dcx;
+            return _targetColumnName;
         }
 
         set
         {
-            dcx = value;
+            _targetColumnName = value;
         }
     }
 
@@ -78,12 +78,12 @@ public class SlidingAggregationAction : ActionBase, IActionWithInitializableColu
     {
         get
         {
-            return dcy;
+            return _aggregation;
         }
 
         set
         {
-            dcy = value;
+            _aggregation = value;
         }
     }
 
@@ -94,12 +94,12 @@ public class SlidingAggregationAction : ActionBase, IActionWithInitializableColu
     {
         get
         {
-            return dcz;
+            return _windowSize;
         }
 
         set
         {
-            dcz = value;
+            _windowSize = value;
         }
     }
 
@@ -110,12 +110,12 @@ public class SlidingAggregationAction : ActionBase, IActionWithInitializableColu
     {
         get
         {
-            return dda;
+            return _offset;
         }
 
         set
         {
-            dda = value;
+            _offset = value;
         }
     }
 
@@ -126,12 +126,12 @@ public class SlidingAggregationAction : ActionBase, IActionWithInitializableColu
     {
         get
         {
-            return ddb;
+            return _inGroups;
         }
 
         set
         {
-            ddb = value;
+            _inGroups = value;
         }
     }
 
@@ -142,12 +142,12 @@ public class SlidingAggregationAction : ActionBase, IActionWithInitializableColu
     {
         get
         {
-            return ddc;
+            return _groupColumns;
         }
 
         set
         {
-            ddc = value;
+            _groupColumns = value;
         }
     }
 

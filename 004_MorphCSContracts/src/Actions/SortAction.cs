@@ -18,7 +18,7 @@ namespace Morph.CSContracts.Actions;
 [ActionCapability(ActionCapability.Sort)]
 public class SortAction : ActionBase, IActionWithInitializableColumn
 {
-    private SortColumnCollection ddd;
+    private SortColumnCollection _sortColumns;
 
     public SortAction() : base(1, 1)
     {
@@ -41,12 +41,12 @@ public class SortAction : ActionBase, IActionWithInitializableColumn
     {
         get
         {
-            return ddd;
+            return _sortColumns;
         }
 
         set
         {
-            ddd = value;
+            _sortColumns = value;
         }
     }
 
@@ -143,8 +143,8 @@ public class SortColumn : IXmlPersistable
     /// Both fields are an immutable string and an enum, so MemberwiseClone in Clone yields a fully
     /// independent copy.
     /// </summary>
-    private SortOrder ddi;
-    private string ddh = string.Empty;
+    private SortOrder _sortOrder;
+    private string _columnName = string.Empty;
 
     public SortColumn()
     {
@@ -160,12 +160,12 @@ public class SortColumn : IXmlPersistable
     {
         get
         {
-            return ddh;
+            return _columnName;
         }
 
         set
         {
-            ddh = value;
+            _columnName = value;
         }
     }
 
@@ -173,12 +173,12 @@ public class SortColumn : IXmlPersistable
     {
         get
         {
-            return ddi;
+            return _sortOrder;
         }
 
         set
         {
-            ddi = value;
+            _sortOrder = value;
         }
     }
 

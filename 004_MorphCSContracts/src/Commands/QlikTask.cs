@@ -19,13 +19,13 @@ namespace Morph.CSContracts.Commands
     public class QlikTask
     {
         // Id
-        private Guid fby;
+        private Guid _id;
 
         // Name
-        private string fbz = string.Empty;
+        private string _name = string.Empty;
 
         // Stream name
-        private string fca = string.Empty;
+        private string _streamName = string.Empty;
 
         /// <summary>
         /// Creates a new empty Qlik task. 
@@ -50,8 +50,8 @@ namespace Morph.CSContracts.Commands
         /// </summary>
         public Guid Id
         {
-            get { return this.fby; }
-            set { this.fby = value; }
+            get { return this._id; }
+            set { this._id = value; }
         }
 
         /// <summary>
@@ -59,8 +59,8 @@ namespace Morph.CSContracts.Commands
         /// </summary>
         public string Name
         {
-            get { return this.fbz; }
-            set { this.fbz = value; }
+            get { return this._name; }
+            set { this._name = value; }
         }
 
         /// <summary>
@@ -68,8 +68,8 @@ namespace Morph.CSContracts.Commands
         /// </summary>
         public string StreamName
         {
-            get { return this.fca; }
-            set { this.fca = value; }
+            get { return this._streamName; }
+            set { this._streamName = value; }
         }
 
         /// <summary>

@@ -18,7 +18,7 @@ namespace Morph.CSContracts.Commands
     public abstract class SalesforceCommandBase : IActionCommand
     {
         // Options
-        private SalesforceCommandAction fcb;
+        private SalesforceCommandAction _action;
 
         /// <summary>
         /// Each command is bound to one action. Clone takes a new action so the copy never shares
@@ -34,8 +34,8 @@ namespace Morph.CSContracts.Commands
         /// </summary>
         public SalesforceCommandAction Action
         {
-            get { return this.fcb; }
-            set { this.fcb = value; }
+            get { return this._action; }
+            set { this._action = value; }
         }
 
         /// <summary>
@@ -114,7 +114,7 @@ namespace Morph.CSContracts.Commands
     public class SalesforceCommandDelete : SalesforceCommandBase
     {
         // Record ids column name
-        private string fcc = string.Empty;
+        private string _recordIdsColumnName = string.Empty;
 
         public SalesforceCommandDelete(SalesforceCommandAction action)
             : base(action)
@@ -126,20 +126,20 @@ namespace Morph.CSContracts.Commands
         /// </summary>
         public string RecordIdsColumnName
         {
-            get { return this.fcc; }
-            set { this.fcc = value; }
+            get { return this._recordIdsColumnName; }
+            set { this._recordIdsColumnName = value; }
         }
 
         // Error handling
-        private SalesforceDeleteErrorHandlingOption fcd;
+        private SalesforceDeleteErrorHandlingOption _errorHandlingOption;
 
         /// <summary>
         /// Gets or sets how errors should be handled.
         /// </summary>
         public SalesforceDeleteErrorHandlingOption ErrorHandlingOption
         {
-            get { return this.fcd; }
-            set { this.fcd = value; }
+            get { return this._errorHandlingOption; }
+            set { this._errorHandlingOption = value; }
         }
 
         /// <summary>
@@ -227,10 +227,10 @@ namespace Morph.CSContracts.Commands
     public class SalesforceCommandUpdate : SalesforceCommandBase
     {
         // Record ids column name
-        private string fce = string.Empty;
+        private string _recordIdsColumnName = string.Empty;
 
         // Update Mode
-        private SalesforceUpdateMode fcf;
+        private SalesforceUpdateMode _mode;
 
         public SalesforceCommandUpdate(SalesforceCommandAction action)
             : base(action)
@@ -242,8 +242,8 @@ namespace Morph.CSContracts.Commands
         /// </summary>
         public string RecordIdsColumnName
         {
-            get { return this.fce; }
-            set { this.fce = value; }
+            get { return this._recordIdsColumnName; }
+            set { this._recordIdsColumnName = value; }
         }
 
         /// <summary>
@@ -251,44 +251,44 @@ namespace Morph.CSContracts.Commands
         /// </summary>
         public SalesforceUpdateMode Mode
         {
-            get { return this.fcf; }
-            set { this.fcf = value; }
+            get { return this._mode; }
+            set { this._mode = value; }
         }
 
         // ResultHandling
-        private SalesforceResultHandlingOption fcg;
+        private SalesforceResultHandlingOption _resultHandlingOption;
 
         /// <summary>
         /// Gets or sets how results should be handled.
         /// </summary>
         public SalesforceResultHandlingOption ResultHandlingOption
         {
-            get { return this.fcg; }
-            set { this.fcg = value; }
+            get { return this._resultHandlingOption; }
+            set { this._resultHandlingOption = value; }
         }
 
         // Column mapping mode
-        private ExportDbColumnMappingMode fch;
+        private ExportDbColumnMappingMode _columnMappingMode;
 
         /// <summary>
         /// Gets or sets the mode for column mapping.
         /// </summary>
         public ExportDbColumnMappingMode ColumnMappingMode
         {
-            get { return this.fch; }
-            set { this.fch = value; }
+            get { return this._columnMappingMode; }
+            set { this._columnMappingMode = value; }
         }
 
         // Salesforce-column mapping
-        private SalesforceColumnMappingCollection fci = new SalesforceColumnMappingCollection();
+        private SalesforceColumnMappingCollection _columnMappings = new SalesforceColumnMappingCollection();
 
         /// <summary>
         /// Gets or sets the table-column mappings. 
         /// </summary>
         public SalesforceColumnMappingCollection ColumnMappings
         {
-            get { return this.fci; }
-            set { this.fci = value; }
+            get { return this._columnMappings; }
+            set { this._columnMappings = value; }
         }
 
         /// <summary>

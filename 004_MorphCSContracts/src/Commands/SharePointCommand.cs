@@ -16,7 +16,7 @@ namespace Morph.CSContracts.Commands
     /// </summary>
     public abstract class SharePointCommandBase : IActionCommand
     {
-        private SharePointCommandAction fcq;
+        private SharePointCommandAction _action;
 
         /// <summary>
         /// The action is stored before any subclass field initializers are used, so FirstInput and
@@ -29,8 +29,8 @@ namespace Morph.CSContracts.Commands
 
         public SharePointCommandAction Action 
         {
-            get { return this.fcq; }
-            set { this.fcq = value; }
+            get { return this._action; }
+            set { this._action = value; }
         }
 
         /// <summary>
@@ -112,39 +112,39 @@ namespace Morph.CSContracts.Commands
         }
 
         // Source folder path
-        private TypifiedText fcr = new TypifiedText(TypifiedTextType.Text);
+        private TypifiedText _folderPath = new TypifiedText(TypifiedTextType.Text);
 
         /// <summary>
         /// Gets or sets the path of the folder or sub folder to copy.
         /// </summary>
         public TypifiedText FolderPath 
         {
-            get { return this.fcr; }
-            set { this.fcr = value; }
+            get { return this._folderPath; }
+            set { this._folderPath = value; }
         }
 
         // Destination folder path
-        private TypifiedText fcs = new TypifiedText(TypifiedTextType.Text);
+        private TypifiedText _destinationPath = new TypifiedText(TypifiedTextType.Text);
 
         /// <summary>
         /// Gets or sets the destination path to copy the folder to. 
         /// </summary>
         public TypifiedText DestinationPath 
         {
-            get { return this.fcs; }
-            set { this.fcs = value; }
+            get { return this._destinationPath; }
+            set { this._destinationPath = value; }
         }
 
         // Copy folder exists option
-        private CopyFolderExistsOption fct;
+        private CopyFolderExistsOption _copyFolderExistsOption;
 
         /// <summary>
         /// Gets or sets the option for what to do in case the destination folder already exists. 
         /// </summary>
         public CopyFolderExistsOption CopyFolderExistsOption
         {
-            get { return this.fct; }
-            set { this.fct = value; }
+            get { return this._copyFolderExistsOption; }
+            set { this._copyFolderExistsOption = value; }
         }
 
         /// <summary>

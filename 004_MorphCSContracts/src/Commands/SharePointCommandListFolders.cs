@@ -24,15 +24,15 @@ namespace Morph.CSContracts.Commands
             : base(action)
         { }
 
-        private TypifiedText fdn = new TypifiedText(TypifiedTextType.Text);
-        public TypifiedText RemoteFolderPath { get { return fdn; } set { fdn = value; } }
+        private TypifiedText _remoteFolderPath = new TypifiedText(TypifiedTextType.Text);
+        public TypifiedText RemoteFolderPath { get { return _remoteFolderPath; } set { _remoteFolderPath = value; } }
 
         /// <summary>
         /// Starts with the folder-name-with-path column, so a new step passes the "no columns
         /// selected" check.
         /// </summary>
-        private FolderColumnCollection fdo = new FolderColumnCollection() { FolderColumn.FolderNameWithPath };
-        public FolderColumnCollection Columns { get { return fdo; } set { fdo = value; } }
+        private FolderColumnCollection _columns = new FolderColumnCollection() { FolderColumn.FolderNameWithPath };
+        public FolderColumnCollection Columns { get { return _columns; } set { _columns = value; } }
 
         public override void ValidateProperties(ErrorCollection res, ParameterCollection parameters)
         {

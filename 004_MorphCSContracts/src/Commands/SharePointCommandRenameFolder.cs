@@ -23,25 +23,25 @@ namespace Morph.CSContracts.Commands
             : base(action)
         { }
 
-        private TypifiedText fdp = new TypifiedText(TypifiedTextType.Text);
-        public TypifiedText FolderPath { get { return fdp; } set { fdp = value; } }
+        private TypifiedText _folderPath = new TypifiedText(TypifiedTextType.Text);
+        public TypifiedText FolderPath { get { return _folderPath; } set { _folderPath = value; } }
 
-        private TypifiedText fdq = new TypifiedText(TypifiedTextType.Text);
-        public TypifiedText NewName { get { return fdq; } set { fdq = value; } }
+        private TypifiedText _newName = new TypifiedText(TypifiedTextType.Text);
+        public TypifiedText NewName { get { return _newName; } set { _newName = value; } }
 
         /// <summary>
         /// A new step starts with Fail. This differs from the value used when the attribute is
         /// missing on load.
         /// </summary>
-        private FolderNotFoundOption fdr = Morph.CSContracts.FolderNotFoundOption.Fail;
-        public FolderNotFoundOption FolderNotFoundOption { get { return fdr; } set { fdr = value; } }
+        private FolderNotFoundOption _folderNotFoundOption = Morph.CSContracts.FolderNotFoundOption.Fail;
+        public FolderNotFoundOption FolderNotFoundOption { get { return _folderNotFoundOption; } set { _folderNotFoundOption = value; } }
 
         /// <summary>
         /// A new step starts with HaltProjectExecution. This differs from the value used when the
         /// attribute is missing on load.
         /// </summary>
-        private FolderConflictOption fds = FolderConflictOption.HaltProjectExecution;
-        public FolderConflictOption FolderExistsOption { get { return fds; } set { fds = value; } }
+        private FolderConflictOption _folderExistsOption = FolderConflictOption.HaltProjectExecution;
+        public FolderConflictOption FolderExistsOption { get { return _folderExistsOption; } set { _folderExistsOption = value; } }
         
         public override void CollectColumnNames(List<string> refColumnNames)
         {

@@ -23,17 +23,17 @@ namespace Morph.CSContracts.Commands
             : base(action)
         { }
 
-        private TypifiedPath fdt = new TypifiedPath();
-        public TypifiedPath LocalFilePath { get { return fdt; } set { fdt = value; } }
+        private TypifiedPath _localFilePath = new TypifiedPath();
+        public TypifiedPath LocalFilePath { get { return _localFilePath; } set { _localFilePath = value; } }
 
-        private TypifiedText fdu = new TypifiedText(TypifiedTextType.Text);
-        public TypifiedText RemoteFolderPath { get { return fdu; } set { fdu = value; } }
+        private TypifiedText _remoteFolderPath = new TypifiedText(TypifiedTextType.Text);
+        public TypifiedText RemoteFolderPath { get { return _remoteFolderPath; } set { _remoteFolderPath = value; } }
 
         /// <summary>
         /// A new step starts with HaltProjectExecution.
         /// </summary>
-        private FileExistsOption fdv = FileExistsOption.HaltProjectExecution;
-        public FileExistsOption FileExistsOption { get { return fdv; } set { fdv = value; } }
+        private FileExistsOption _fileExistsOption = FileExistsOption.HaltProjectExecution;
+        public FileExistsOption FileExistsOption { get { return _fileExistsOption; } set { _fileExistsOption = value; } }
 
         public override void CollectParameterNames(List<string> refParameterNames)
         {

@@ -26,11 +26,11 @@ namespace Morph.CSContracts.Commands
         /// This is a plain column name, not typified text, so it is not passed to
         /// CollectParameterNames.
         /// </summary>
-        private string fdw = string.Empty;
-        public string FileListColumnName { get { return fdw; } set { fdw = value; } }
+        private string _fileListColumnName = string.Empty;
+        public string FileListColumnName { get { return _fileListColumnName; } set { _fileListColumnName = value; } }
 
-        private TypifiedText fdx = new TypifiedText(TypifiedTextType.Text);
-        public TypifiedText RemoteFolderPath { get { return fdx; } set { fdx = value; } }
+        private TypifiedText _remoteFolderPath = new TypifiedText(TypifiedTextType.Text);
+        public TypifiedText RemoteFolderPath { get { return _remoteFolderPath; } set { _remoteFolderPath = value; } }
 
         public override void CollectParameterNames(List<string> refParameterNames)
         {

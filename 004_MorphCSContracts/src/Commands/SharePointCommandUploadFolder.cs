@@ -23,18 +23,18 @@ namespace Morph.CSContracts.Commands
             : base(action)
         { }
 
-        private TypifiedPath fdy = new TypifiedPath();
-        public TypifiedPath LocalFolderPath { get { return fdy; } set { fdy = value; } }
+        private TypifiedPath _localFolderPath = new TypifiedPath();
+        public TypifiedPath LocalFolderPath { get { return _localFolderPath; } set { _localFolderPath = value; } }
 
-        private TypifiedText fdz = new TypifiedText(TypifiedTextType.Text);
-        public TypifiedText RemoteFolderPath { get { return fdz; } set { fdz = value; } }
+        private TypifiedText _remoteFolderPath = new TypifiedText(TypifiedTextType.Text);
+        public TypifiedText RemoteFolderPath { get { return _remoteFolderPath; } set { _remoteFolderPath = value; } }
 
         /// <summary>
         /// There is no initializer, so a new step starts with the enum's zero value. A project
         /// without the attribute loads as Fail instead.
         /// </summary>
-        private UploadFolderExistsOption fea;
-        public UploadFolderExistsOption UploadFolderExistsOption { get { return fea; } set { fea = value; } }
+        private UploadFolderExistsOption _uploadFolderExistsOption;
+        public UploadFolderExistsOption UploadFolderExistsOption { get { return _uploadFolderExistsOption; } set { _uploadFolderExistsOption = value; } }
 
         public override void CollectColumnNames(List<string> refColumnNames)
         {

@@ -13,7 +13,7 @@ namespace Morph.CSContracts.Commands
     /// </summary>
     public abstract class SharePointListCommandBase : IActionCommand
     {
-        private SharePointListCommandAction feb;
+        private SharePointListCommandAction _action;
 
         public abstract void ValidateProperties(ErrorCollection res, ParameterCollection parameters);
         public abstract void GenerateDocumentation(Step step, Project proj);
@@ -26,7 +26,7 @@ namespace Morph.CSContracts.Commands
             Action = action;
         }
 
-        public SharePointListCommandAction Action { get { return feb; } set { feb = value; } }
+        public SharePointListCommandAction Action { get { return _action; } set { _action = value; } }
 
         /// <summary>
         /// These no-op defaults let steps without parameters or columns skip overriding.

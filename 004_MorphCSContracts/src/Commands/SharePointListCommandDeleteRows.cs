@@ -26,11 +26,11 @@ namespace Morph.CSContracts.Commands
         /// There is no initializer, so a new step starts with the enum's zero value. A project
         /// without the attribute loads as RowsWithIdsInColumn.
         /// </summary>
-        private SharePointListDeleteMode fec;
-        public SharePointListDeleteMode DeleteMode { get { return fec; } set { fec = value; } }
+        private SharePointListDeleteMode _deleteMode;
+        public SharePointListDeleteMode DeleteMode { get { return _deleteMode; } set { _deleteMode = value; } }
 
-        private string fed = string.Empty;
-        public string RowIdsColumnName { get { return fed; } set { fed = value; } }
+        private string _rowIdsColumnName = string.Empty;
+        public string RowIdsColumnName { get { return _rowIdsColumnName; } set { _rowIdsColumnName = value; } }
 
         public override void CollectColumnNames(List<string> refColumnNames)
         {

@@ -18,125 +18,125 @@ namespace Morph.CSContracts.DataCatalog
         /// </summary>
         public DataCatalogItem()
         {
-            this.cos = DataCatalogResultType.WorkflowTable;
-            this.cop = string.Empty;
-            this.coq = string.Empty;
-            this.cor = string.Empty;
-            this.cot = string.Empty;
-            this.cou = new TypifiedText(TypifiedTextType.Text);
-            this.cov = string.Empty;
-            this.cow = string.Empty;
-            this.cox = new StringCollection();
-            this.coy = new FieldMetadataCollection();
+            this._resultType = DataCatalogResultType.WorkflowTable;
+            this._name = string.Empty;
+            this._dataViewCategoryName = string.Empty;
+            this._iconName = string.Empty;
+            this._workflowTableName = string.Empty;
+            this._serverFileName = new TypifiedText(TypifiedTextType.Text);
+            this._description = string.Empty;
+            this._longDescription = string.Empty;
+            this._parameterNames = new StringCollection();
+            this._fieldMetadata = new FieldMetadataCollection();
         }
         public string Name
         {
             get
             {
-                return this.cop;
+                return this._name;
             }
             set
             {
-                this.cop = value;
+                this._name = value;
             }
         }
         public string DataViewCategoryName
         {
             get
             {
-                return this.coq;
+                return this._dataViewCategoryName;
             }
             set
             {
-                this.coq = value;
+                this._dataViewCategoryName = value;
             }
         }
         public string IconName
         {
             get
             {
-                return this.cor;
+                return this._iconName;
             }
             set
             {
-                this.cor = value;
+                this._iconName = value;
             }
         }
         public DataCatalogResultType ResultType
         {
             get
             {
-                return this.cos;
+                return this._resultType;
             }
             set
             {
-                this.cos = value;
+                this._resultType = value;
             }
         }
         public string WorkflowTableName
         {
             get
             {
-                return this.cot;
+                return this._workflowTableName;
             }
             set
             {
-                this.cot = value;
+                this._workflowTableName = value;
             }
         }
         public TypifiedText ServerFileName
         {
             get
             {
-                return this.cou;
+                return this._serverFileName;
             }
             set
             {
-                this.cou = value;
+                this._serverFileName = value;
             }
         }
         public string Description
         {
             get
             {
-                return this.cov;
+                return this._description;
             }
             set
             {
-                this.cov = value;
+                this._description = value;
             }
         }
         public string LongDescription
         {
             get
             {
-                return this.cow;
+                return this._longDescription;
             }
             set
             {
-                this.cow = value;
+                this._longDescription = value;
             }
         }
         public StringCollection ParameterNames
         {
             get
             {
-                return this.cox;
+                return this._parameterNames;
             }
             set
             {
-                this.cox = value;
+                this._parameterNames = value;
             }
         }
         public FieldMetadataCollection FieldMetadata
         {
             get
             {
-                return this.coy;
+                return this._fieldMetadata;
             }
             set
             {
-                this.coy = value;
+                this._fieldMetadata = value;
             }
         }
         /// <summary>
@@ -201,15 +201,15 @@ namespace Morph.CSContracts.DataCatalog
             result.Add(this.FieldMetadata.Save(bs.vg(-496130133)));
             return result;
         }
-        private DataCatalogResultType cos;
-        private string cop = string.Empty;
-        private string coq = string.Empty;
-        private string cor = string.Empty;
-        private string cot = string.Empty;
-        private TypifiedText cou = new TypifiedText(TypifiedTextType.Text);
-        private string cov = string.Empty;
-        private string cow = string.Empty;
-        private StringCollection cox = new StringCollection();
-        private FieldMetadataCollection coy = new FieldMetadataCollection();
+        private DataCatalogResultType _resultType;
+        private string _name = string.Empty;
+        private string _dataViewCategoryName = string.Empty;
+        private string _iconName = string.Empty;
+        private string _workflowTableName = string.Empty;
+        private TypifiedText _serverFileName = new TypifiedText(TypifiedTextType.Text);
+        private string _description = string.Empty;
+        private string _longDescription = string.Empty;
+        private StringCollection _parameterNames = new StringCollection();
+        private FieldMetadataCollection _fieldMetadata = new FieldMetadataCollection();
     }
 }

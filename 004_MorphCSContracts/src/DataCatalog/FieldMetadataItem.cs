@@ -13,65 +13,65 @@ namespace Morph.CSContracts.DataCatalog
     {
         public FieldMetadataItem()
         {
-            this.coz = string.Empty;
-            this.cpa = string.Empty;
-            this.cpb = false;
-            this.cpc = FieldDataRole.Dimension;
-            this.cpd = FieldDataType.Number;
+            this._columnName = string.Empty;
+            this._description = string.Empty;
+            this._isOptional = false;
+            this._dataRole = FieldDataRole.Dimension;
+            this._dataType = FieldDataType.Number;
         }
         public string ColumnName
         {
             get
             {
-                return this.coz;
+                return this._columnName;
             }
             set
             {
-                this.coz = value;
+                this._columnName = value;
             }
         }
         public string Description
         {
             get
             {
-                return this.cpa;
+                return this._description;
             }
             set
             {
-                this.cpa = value;
+                this._description = value;
             }
         }
         public bool IsOptional
         {
             get
             {
-                return this.cpb;
+                return this._isOptional;
             }
             set
             {
-                this.cpb = value;
+                this._isOptional = value;
             }
         }
         public FieldDataRole DataRole
         {
             get
             {
-                return this.cpc;
+                return this._dataRole;
             }
             set
             {
-                this.cpc = value;
+                this._dataRole = value;
             }
         }
         public FieldDataType DataType
         {
             get
             {
-                return this.cpd;
+                return this._dataType;
             }
             set
             {
-                this.cpd = value;
+                this._dataType = value;
             }
         }
         /// <summary>
@@ -101,11 +101,11 @@ namespace Morph.CSContracts.DataCatalog
                 new XAttribute(bs.vg(-496182702), this.DataType)
             });
         }
-        private string coz = string.Empty;
-        private string cpa = string.Empty;
-        private bool cpb = false;
-        private FieldDataRole cpc = FieldDataRole.Dimension;
-		private FieldDataType cpd = FieldDataType.Number;
+        private string _columnName = string.Empty;
+        private string _description = string.Empty;
+        private bool _isOptional = false;
+        private FieldDataRole _dataRole = FieldDataRole.Dimension;
+		private FieldDataType _dataType = FieldDataType.Number;
 
     }
 }
