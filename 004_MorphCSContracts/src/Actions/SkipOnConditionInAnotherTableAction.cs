@@ -23,7 +23,7 @@ namespace Morph.CSContracts.Actions;
 public class SkipOnConditionInAnotherTableAction : SkipOnConditionAction
 {
     private Table? _otherTable;
-    private string dcq = string.Empty;
+    private string _otherTableName = string.Empty;
 
     public SkipOnConditionInAnotherTableAction() : base(2)
     {
@@ -65,12 +65,12 @@ public class SkipOnConditionInAnotherTableAction : SkipOnConditionAction
                 return _otherTable.Name;
             }
 
-            return dcq;
+            return _otherTableName;
         }
 
         set
         {
-            dcq = value;
+            _otherTableName = value;
         }
     }
 

@@ -15,7 +15,7 @@ public static class TaskUtil
     /// on the caller's synchronization context. This is what lets GetResult block the caller
     /// without deadlocking on a context that is waiting for it.
     /// </summary>
-    private static TaskFactory lnt = new TaskFactory(
+    private static TaskFactory _taskFactory = new TaskFactory(
         CancellationToken.None,
         TaskCreationOptions.None,
         TaskContinuationOptions.None,
@@ -379,10 +379,10 @@ public static class TaskUtil
     /// <summary>
     /// Runs the async method synchronously by trickling down the exceptions to the caller thread.
     /// </summary>
-    public static TResult RunSync<TResult>(Func<Task<TResult>> func) => lnt.StartNew(func).Unwrap().GetAwaiter().GetResult();
+    public static TResult RunSync<TResult>(Func<Task<TResult>> func) => _taskFactory.StartNew(func).Unwrap().GetAwaiter().GetResult();
 
     /// <summary>
     /// Runs the async method synchronously by trickling down the exceptions to the caller thread.
     /// </summary>
-    public static void RunSync(Func<Task> func) => lnt.StartNew(func).Unwrap().GetAwaiter().GetResult();
+    public static void RunSync(Func<Task> func) => _taskFactory.StartNew(func).Unwrap().GetAwaiter().GetResult();
 }
