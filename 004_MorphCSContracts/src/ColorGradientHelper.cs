@@ -195,8 +195,8 @@ namespace Morph.CSContracts
             /// Alpha comes first in the constructor, as CloneColor shows, so Transparent has alpha
             /// 0 and Black has alpha 255. Each access returns a new struct.
             /// </summary>
-            public static ColorStruct Transparent => new ColorStruct((byte)0, (byte)255, (byte)255, (byte)255);
-            public static ColorStruct Black => new ColorStruct((byte)255, (byte)0, (byte)0, (byte)0);
+            public static ColorStruct Transparent => new ColorStruct(0, 255, 255, 255);
+            public static ColorStruct Black => new ColorStruct(255, 0, 0, 0);
         }
     }
 }

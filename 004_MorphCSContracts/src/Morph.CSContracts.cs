@@ -216,7 +216,7 @@ namespace Morph.CSContracts
         {
             // This assumes the action's first input is a MetaDataset; any other input type makes
             // the cast throw.
-            return GetTextValue(action.Module.Parameters, (MetaDataset)action.FirstInput);
+            return GetTextValue(action.Module.Parameters, action.FirstInput);
         }
 
         public string GetTextValue(ParameterCollection parameters, MetaDataset metaDataset = null, bool dateAsNumber = false)

@@ -280,7 +280,7 @@ namespace Morph.CSContracts
         public string GetTextValue(Actions.ActionBase action)
         {
             // FirstInput is cast explicitly, so an input that is not a MetaDataset throws here.
-            return GetTextValue(action.Module.Parameters, (MetaDataset)action.FirstInput);
+            return GetTextValue(action.Module.Parameters, action.FirstInput);
         }
 
         /// <summary>

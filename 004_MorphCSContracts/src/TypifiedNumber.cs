@@ -126,7 +126,7 @@ namespace Morph.CSContracts
 
         public int? GetIntValue(Morph.CSContracts.Actions.ActionBase action)
         {
-            return GetIntValue(action.Module.Parameters, (MetaDataset)action.FirstInput);
+            return GetIntValue(action.Module.Parameters, action.FirstInput);
         }
 
 

@@ -463,7 +463,7 @@ namespace Morph.CSContracts.Actions
             switch (this.commandType)
             {
                 case DropboxCommandType.DownloadFile:
-                    return new PathInfo[] { PathInfo.Combined(this.CommandDownloadFile.LocalFolderPath, this.CommandDownloadFile.RemoteFilePath, base.Project, parameters, (MetaDataset) base.FirstInput, DependencyKind.Write, false) };
+                    return new PathInfo[] { PathInfo.Combined(this.CommandDownloadFile.LocalFolderPath, this.CommandDownloadFile.RemoteFilePath, base.Project, parameters, base.FirstInput, DependencyKind.Write, false) };
 
                 case DropboxCommandType.UploadFile:
                     return new PathInfo[] { PathInfo.FromTypifiedPath(this.CommandUploadFile.LocalFilePath, base.Project, parameters, base.FirstInput, false, DependencyKind.Read) };

@@ -111,7 +111,7 @@ namespace Morph.CSContracts.Actions
         {
             // Name, type and value are always written, even when empty, because Read treats them
             // as optional; label and note are dropped when empty.
-            var res = new XElement(name, XmlUtil.CreateAttribute("name", Name), XmlUtil.CreateAttribute("type", (object)Type), XmlUtil.CreateAttribute("value", Value));
+            var res = new XElement(name, XmlUtil.CreateAttribute("name", Name), XmlUtil.CreateAttribute("type", Type), XmlUtil.CreateAttribute("value", Value));
             XmlUtil.AddStringAttributeIfNotEmpty(res, "label", Label);
             XmlUtil.AddStringAttributeIfNotEmpty(res, "note", Note);
             return res;

@@ -325,7 +325,7 @@ public class AzureBlobStorageCommandAction : ActionBase, IActionWithDataConnecto
 			// an empty array, never null.
 			case AzureBlobStorageCommandType.DownloadFile:
 				// The written path combines the local folder with the remote file path.
-				return new[]{ PathInfo.Combined(CommandDownloadFile.LocalFolderPath, CommandDownloadFile.RemoteFilePath, Project, parameters, (MetaDataset) FirstInput, DependencyKind.Write, false) };
+				return new[]{ PathInfo.Combined(CommandDownloadFile.LocalFolderPath, CommandDownloadFile.RemoteFilePath, Project, parameters, FirstInput, DependencyKind.Write, false) };
 			case AzureBlobStorageCommandType.UploadFile:
 				return new[]{ PathInfo.FromTypifiedPath(CommandUploadFile.LocalFilePath, Project, parameters, FirstInput, false, DependencyKind.Read) };
 			default:

@@ -215,7 +215,7 @@ namespace Morph.CSContracts.Actions
         public object GetCallableUnit(ActionBase action)
         {
             // FirstInput must be null or a MetaDataset; any other type makes this cast throw.
-            return (GetCallableUnit(action.Project, action.Module.Parameters, (MetaDataset)action.FirstInput));
+            return (GetCallableUnit(action.Project, action.Module.Parameters, action.FirstInput));
         }
 
         /// <summary>
@@ -247,7 +247,7 @@ namespace Morph.CSContracts.Actions
 
         public ParameterCollection GetCallableUnitParameters(ActionBase action)
         {
-            return (GetCallableUnitParameters(action.Project, action.Module.Parameters, (MetaDataset)action.FirstInput));
+            return (GetCallableUnitParameters(action.Project, action.Module.Parameters, action.FirstInput));
         }
 
         /// <summary>

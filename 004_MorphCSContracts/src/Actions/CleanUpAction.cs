@@ -255,7 +255,7 @@ namespace Morph.CSContracts.Actions
             if (this.ColumnsMode == CleanUpColumnsMode.Single)
                 CollectColumnNames(this.ColumnName);
             else if (this.ColumnsMode == CleanUpColumnsMode.Selected)
-                CollectColumnNames((IEnumerable<string>)this.ColumnNames);
+                CollectColumnNames(this.ColumnNames);
         }
 
         // Reads only the column data that belongs to the stored mode, so the property for the

@@ -148,7 +148,7 @@ namespace Morph.CSContracts.Actions
             this.BottomThreshold.CollectColumnNames(this.RefColumnNames);
             this.BucketWidth.CollectColumnNames(this.RefColumnNames);
             this.UpperThreshold.CollectColumnNames(this.RefColumnNames);
-            this.CollectColumnNames((IEnumerable<string>)new[] { this.ColumnName, this.BucketColumnName });
+            this.CollectColumnNames(new[] { this.ColumnName, this.BucketColumnName });
         }
 
         // Every name read here must match the name written in Save. Missing attributes fall back

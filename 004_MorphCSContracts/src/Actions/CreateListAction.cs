@@ -95,7 +95,7 @@ namespace Morph.CSContracts.Actions
             }
             if (this.Mode == CreateListMode.TwoColumns)
             {
-                CollectColumnNames((IEnumerable<string>)new[] { this.ColumnName, this.ColumnName2 });
+                CollectColumnNames(new[] { this.ColumnName, this.ColumnName2 });
             }
         }
 

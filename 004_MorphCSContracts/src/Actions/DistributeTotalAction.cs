@@ -121,7 +121,7 @@ public class DistributeTotalAction : ActionBase
         // throw InvalidCastException.
         if ( SecondTable != null )
         {
-            MatchingColumns = MorphUtil.InitializeMatchingColumns((MetaDataset)FirstInput, (MetaDataset)SecondTable.Output);
+            MatchingColumns = MorphUtil.InitializeMatchingColumns(FirstInput, SecondTable.Output);
         }
     }
     #endregion

@@ -205,7 +205,7 @@ namespace Morph.CSContracts.Actions
 					PathInfo[] res = new PathInfo[1];
 					// Reports the folder that will be created, built from the parent path and the
 					// new folder name rather than from an existing path.
-					res[0] = PathInfo.Combined(CommandCreateFolder.ParentFolderPath, CommandCreateFolder.FolderName, Project, parameters, (MetaDataset)FirstInput, DependencyKind.Command, true);
+					res[0] = PathInfo.Combined(CommandCreateFolder.ParentFolderPath, CommandCreateFolder.FolderName, Project, parameters, FirstInput, DependencyKind.Command, true);
 					return res;
 				}
 
@@ -272,7 +272,7 @@ namespace Morph.CSContracts.Actions
 						if (folder != null)
 						{
 							// Calculate new pathname...
-							string newName = CommandRename.NewName.GetTextValue(parameters, (MetaDataset)FirstInput);
+							string newName = CommandRename.NewName.GetTextValue(parameters, FirstInput);
 							string newPath = Path.Combine(folder, newName);
 
 							// The folder half takes the path type of the source, so the derived
@@ -303,7 +303,7 @@ namespace Morph.CSContracts.Actions
 					res[0] = PathInfo.FromTypifiedPath(CommandCopyMove.FilePath, Project, parameters, FirstInput, false, DependencyKind.Command);
 					// The target is combined from the destination and the source path, so it moves
 					// whenever either one changes.
-					res[1] = PathInfo.Combined(CommandCopyMove.DestinationPath, CommandCopyMove.FilePath, Project, parameters, (MetaDataset)FirstInput, DependencyKind.Write);
+					res[1] = PathInfo.Combined(CommandCopyMove.DestinationPath, CommandCopyMove.FilePath, Project, parameters, FirstInput, DependencyKind.Write);
 					return res;
 				}
 
@@ -457,7 +457,7 @@ namespace Morph.CSContracts.Actions
 		{
 			FileCommandType ctype = GetCommandType(commandType);
 
-			return ((Enum)ctype).GetEnumDescription();
+			return ctype.GetEnumDescription();
 		}
 
 		/// <summary>

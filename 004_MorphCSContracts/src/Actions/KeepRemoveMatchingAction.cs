@@ -98,7 +98,7 @@ public class KeepRemoveMatchingAction : ActionBase
         // Column pairs are rebuilt from both inputs only when a second table is linked; otherwise
         // the existing pairs are kept. Both inputs are cast to MetaDataset.
         if (SecondTable is not null)
-            MatchingColumns = InitializeMatchingColumns((MetaDataset)FirstInput, (MetaDataset)SecondTable.Output);
+            MatchingColumns = InitializeMatchingColumns(FirstInput, SecondTable.Output);
     }
     /// <summary>
     /// Each pair is checked against both inputs: Name1 against the first, Name2 against the second.

@@ -98,7 +98,7 @@ namespace Morph.CSContracts.Actions
 			if (this.SecondTable != null) {
 				// The matching pairs are rebuilt from both inputs and replace any existing pairs.
 				// When no second table is attached, the current pairs are kept as they are.
-				this.MatchingColumns = MorphUtil.InitializeMatchingColumns((MetaDataset) this.FirstInput, (MetaDataset) this.SecondTable.Output);
+				this.MatchingColumns = MorphUtil.InitializeMatchingColumns(this.FirstInput, this.SecondTable.Output);
 			}
 		}
 

@@ -187,7 +187,7 @@ public class MorphServerCommandAction : ActionBase, IActionWithDataConnector<Mor
                     CommandDownloadFile.LocalFolderPath,
                     CommandDownloadFile.ServerFilePath,
                     Project, parameters,
-                    (MetaDataset)FirstInput,
+                    FirstInput,
                     DependencyKind.Write, isFolder: false)};
             default:
                 return Array.Empty<PathInfo>();

@@ -410,7 +410,7 @@ namespace Morph.CSContracts.Actions
 			{
 				case OneDriveCommandType.DownloadFile:
 					return new [] { PathInfo.Combined(CommandDownloadFile.LocalFolderPath, CommandDownloadFile.RemoteFilePath, Project, parameters, 
-						(MetaDataset)FirstInput, DependencyKind.Write, false) };
+						FirstInput, DependencyKind.Write, false) };
 
 				case OneDriveCommandType.UploadFile:
 					return new [] { PathInfo.FromTypifiedPath(CommandUploadFile.LocalFilePath, Project, parameters, FirstInput, false, DependencyKind.Read) };

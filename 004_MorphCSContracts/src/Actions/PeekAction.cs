@@ -162,7 +162,7 @@ public class PeekAction : ActionBase {
     }
 
     public override ActionBase Clone() {
-        PeekAction res = (PeekAction)base.Clone<PeekAction>();
+        PeekAction res = base.Clone<PeekAction>();
         res.ColumnName2 = ColumnName2;
         res.UseLastRow = UseLastRow;
         // RowNumber is cloned so the copy and the source do not share one mutable object.

@@ -119,7 +119,7 @@ public class PivotAction : ActionBase {
     }
 
     public override ActionBase Clone() {
-        PivotAction res = (PivotAction)base.Clone<PivotAction>();
+        PivotAction res = base.Clone<PivotAction>();
         res.LabelsColumnName = LabelsColumnName;
         res.DataColumnName = DataColumnName;
         res.UseAggregation = UseAggregation;

@@ -92,7 +92,7 @@ public class PlaySoundAction : ActionBase {
     }
 
     public override ActionBase Clone() {
-        PlaySoundAction res = (PlaySoundAction)base.Clone<PlaySoundAction>();
+        PlaySoundAction res = base.Clone<PlaySoundAction>();
         // FilePath is cloned so the copies do not share one path object.
         res.FilePath = FilePath.Clone();
         res.CustomSound = CustomSound;

@@ -150,7 +150,7 @@ public class PowerBiCommandAction : ActionBase, IActionWithDataConnector<PowerBi
     }
 
     public override ActionBase Clone() {
-        PowerBiCommandAction res = (PowerBiCommandAction)base.Clone<PowerBiCommandAction>();
+        PowerBiCommandAction res = base.Clone<PowerBiCommandAction>();
         res.DataConnectorDefinition = DataConnectorDefinition.Clone();
         // Each command is cloned with the new action as its owner.
         res.CommandListWorkspaces = (PowerBiCommandListWorkspaces)CommandListWorkspaces.Clone(res);

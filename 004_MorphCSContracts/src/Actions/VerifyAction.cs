@@ -373,7 +373,7 @@ namespace Morph.CSContracts.Actions
 			if (AllowsColumns(Mode) && RequiresColumns(ColumnsMode))
 			{
 				// Explicit columns come first. The five fixed names below are added in every mode.
-				RefColumnNames.AddRange((IEnumerable<string>)ColumnNames);
+				RefColumnNames.AddRange(ColumnNames);
 			}
 			RefColumnNames.AddRange(new string[5]
 			{

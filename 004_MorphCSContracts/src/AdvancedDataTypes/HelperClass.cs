@@ -47,7 +47,7 @@ namespace Morph.CSContracts.AdvancedDataTypes
             foreach (var xe in this)
             {
                 // Writing under the runtime type name lets Read recreate the same subclass.
-                root.Add((object)xe.Save(xe.GetType().Name));
+                root.Add(xe.Save(xe.GetType().Name));
             }
             return root;
         }

@@ -40,7 +40,7 @@ public class ExcelCommandDeleteSheet : ExcelCommandBase
     /// </summary>
     public override void Read(XElement data) => this.SheetName.Read(data.Element("SheetName"));
 
-    public override XElement Save(string name) => new XElement(name, (object)this.SheetName.Save("SheetName"));
+    public override XElement Save(string name) => new XElement(name, this.SheetName.Save("SheetName"));
 
     /// <summary>
     /// Calls Clone on the sheet name instead of sharing the same instance with the copy.

@@ -57,10 +57,10 @@ public class ExcelCommandListSheetsRanges : ExcelCommandBase
 
     public override XElement Save(string name)
     {
-        XElement element = new XElement((XName)name, (object)XmlUtil.CreateAttribute("Mode", (object)this.Mode));
+        XElement element = new XElement((XName)name, XmlUtil.CreateAttribute("Mode", this.Mode));
         // The flag is written only for modes that include worksheets, matching Read.
         if (ExcelCommandListSheetsRanges.EnableAddColumnWithSheetPosition(this.Mode))
-            element.Add((object)XmlUtil.CreateAttribute("AddColumnWithSheetPosition", (object)this.AddColumnWithSheetPosition));
+            element.Add(XmlUtil.CreateAttribute("AddColumnWithSheetPosition", this.AddColumnWithSheetPosition));
         return element;
     }
 
@@ -83,6 +83,6 @@ public class ExcelCommandListSheetsRanges : ExcelCommandBase
     public static bool EnableAddColumnWithSheetPosition(
       ExcelCommandListSheetsRangesMode mode)
     {
-        return HelperUtil.IsOneOf((object)mode, ExcelCommandListSheetsRangesMode.Sheets, ExcelCommandListSheetsRangesMode.SheetsAndNamedRanges);
+        return HelperUtil.IsOneOf(mode, ExcelCommandListSheetsRangesMode.Sheets, ExcelCommandListSheetsRangesMode.SheetsAndNamedRanges);
     }
 }

@@ -33,7 +33,7 @@ public class ExcelCommandRecalculateWorkbook : ExcelCommandBase
     /// <summary>
     /// The attribute is always written, even when false.
     /// </summary>
-    public override XElement Save(string name) => new XElement((XName)name, (object)XmlUtil.CreateAttribute("RebuildingAllRelationships", (object)this.RebuildingAllRelationships));
+    public override XElement Save(string name) => new XElement((XName)name, XmlUtil.CreateAttribute("RebuildingAllRelationships", this.RebuildingAllRelationships));
 
     public override ExcelCommandBase Clone(ExcelCommandAction action) => new ExcelCommandRecalculateWorkbook(action) { RebuildingAllRelationships = this.RebuildingAllRelationships };
 

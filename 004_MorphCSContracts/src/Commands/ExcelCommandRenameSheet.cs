@@ -56,7 +56,7 @@ public class ExcelCommandRenameSheet : ExcelCommandBase
         if (string.IsNullOrEmpty(str))
             return;
         // The property is reported as "name", the same key the new name is saved under.
-        res.AddError((Error)new InvalidPropertyValueError("name", str));
+        res.AddError(new InvalidPropertyValueError("name", str));
     }
 
     public override void Read(XElement data)
@@ -67,7 +67,7 @@ public class ExcelCommandRenameSheet : ExcelCommandBase
         this.NewName.Read(data.Element("name"));
     }
 
-    public override XElement Save(string name) => new XElement((XName)name, (object)this.CurrentName.Save("CurrentSheetName"), (object)this.NewName.Save("name"));
+    public override XElement Save(string name) => new XElement((XName)name, this.CurrentName.Save("CurrentSheetName"), this.NewName.Save("name"));
 
     public override ExcelCommandBase Clone(ExcelCommandAction action) => new ExcelCommandRenameSheet(action) { CurrentName = this.CurrentName.Clone(), NewName = this.NewName.Clone() };
 

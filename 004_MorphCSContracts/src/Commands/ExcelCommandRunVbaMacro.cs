@@ -60,7 +60,7 @@ public class ExcelCommandRunVbaMacro : ExcelCommandBase
         {
             string str = ExcelCommandRunVbaMacro.ValidateMacroName(this.MacroName.GetTextValue(parameters, this.FirstInput, false));
             if (!string.IsNullOrEmpty(str))
-                res.AddError((Error)new InvalidPropertyValueError("macro name", str));
+                res.AddError(new InvalidPropertyValueError("macro name", str));
         }
         // 10 is the argument cap and equals MaxArgumentCount.
         this.MacroArguments.ValidateProperties(res, "Macro arguments", true, parameters, this.FirstInput, 10);
@@ -75,7 +75,7 @@ public class ExcelCommandRunVbaMacro : ExcelCommandBase
         this.MacroFailureOption = XmlUtil.GetXAttributeEnumValue(data, "MacroFailureOption", ExcelCommandMacroFailureOption.Fail);
     }
 
-    public override XElement Save(string name) => new XElement((XName)name, (object)this.MacroName.Save("macroname"), (object)this.MacroArguments.Save("Arguments"), (object)XmlUtil.CreateAttribute("CaptureReturnValue", (object)this.CaptureReturnValue), (object)XmlUtil.CreateAttribute("MacroFailureOption", (object)this.MacroFailureOption));
+    public override XElement Save(string name) => new XElement((XName)name, this.MacroName.Save("macroname"), this.MacroArguments.Save("Arguments"), XmlUtil.CreateAttribute("CaptureReturnValue", this.CaptureReturnValue), XmlUtil.CreateAttribute("MacroFailureOption", this.MacroFailureOption));
 
     public override ExcelCommandBase Clone(ExcelCommandAction action) => new ExcelCommandRunVbaMacro(action) { MacroName = this.MacroName.Clone(), MacroArguments = this.MacroArguments.Clone(), CaptureReturnValue = this.CaptureReturnValue, MacroFailureOption = this.MacroFailureOption };
 
@@ -121,6 +121,6 @@ public class ExcelCommandRunVbaMacro : ExcelCommandBase
         // The length test runs first, so a 256-character name gets the length message even though
         // the pattern allows 256. A leading digit passes the pattern and is then rejected with its
         // own message.
-        return input.Length > (int)byte.MaxValue ? "may not be longer than 255 characters" : (!Regex.IsMatch(input, "^[0-9A-Za-z][_0-9A-Za-z]{0,255}$") ? "must start with a letter or a digit, and contain only letters, digits, and underscores" : (!Regex.IsMatch(input, "^[0-9]") ? (string)null : "may not start with a digit"));
+        return input.Length > byte.MaxValue ? "may not be longer than 255 characters" : (!Regex.IsMatch(input, "^[0-9A-Za-z][_0-9A-Za-z]{0,255}$") ? "must start with a letter or a digit, and contain only letters, digits, and underscores" : (!Regex.IsMatch(input, "^[0-9]") ? null : "may not start with a digit"));
     }
 }

@@ -78,8 +78,8 @@ public class ExcelCommandSavePdf : ExcelCommandBase
         // Page bounds are checked only when a page range is chosen.
         if (!this.SaveAllPages)
         {
-            this.FromPage.ValidateProperties(res, "From page", true, parameters, this.FirstInput, new decimal?((decimal)num1), new decimal?((decimal)maximum), new bool?(false));
-            this.ToPage.ValidateProperties(res, "To page", true, parameters, this.FirstInput, new decimal?((decimal)num1), new decimal?((decimal)maximum), new bool?(false));
+            this.FromPage.ValidateProperties(res, "From page", true, parameters, this.FirstInput, new decimal?(num1), new decimal?(maximum), new bool?(false));
+            this.ToPage.ValidateProperties(res, "To page", true, parameters, this.FirstInput, new decimal?(num1), new decimal?(maximum), new bool?(false));
         }
         // Worksheet names are required only when not saving all worksheets; a null or empty list
         // then adds an error for "Worksheet names".
@@ -109,12 +109,12 @@ public class ExcelCommandSavePdf : ExcelCommandBase
 
     public override XElement Save(string name)
     {
-        XElement element = new XElement((XName)name, (object)this.PdfFileName.Save("PdfFileName"), (object)XmlUtil.CreateAttribute("SaveAllPages", (object)this.SaveAllPages), (object)XmlUtil.CreateAttribute("SaveAllWorksheets", (object)this.SaveAllWorksheets), (object)XmlUtil.CreateAttribute("FileExistsOption", (object)this.FileExistsOption));
+        XElement element = new XElement((XName)name, this.PdfFileName.Save("PdfFileName"), XmlUtil.CreateAttribute("SaveAllPages", this.SaveAllPages), XmlUtil.CreateAttribute("SaveAllWorksheets", this.SaveAllWorksheets), XmlUtil.CreateAttribute("FileExistsOption", this.FileExistsOption));
         // Optional elements are added only when their flag is off, matching what Read expects.
         if (!this.SaveAllPages)
-            element.Add((object)this.FromPage.Save("FromPage"), (object)this.ToPage.Save("ToPage"));
+            element.Add(this.FromPage.Save("FromPage"), this.ToPage.Save("ToPage"));
         if (!this.SaveAllWorksheets)
-            element.Add((object)this.WorksheetNames.Save("WorksheetNames"));
+            element.Add(this.WorksheetNames.Save("WorksheetNames"));
         return element;
     }
 
@@ -145,9 +145,9 @@ public class ExcelCommandSavePdf : ExcelCommandBase
         }
         else
         {
-            step.Items.Add((SectionItemBase)new Paragraph("The following worksheets are saved to the PDF files:"));
+            step.Items.Add(new Paragraph("The following worksheets are saved to the PDF files:"));
             // Names are listed as stored, without checking them against the workbook.
-            step.Items.Add((SectionItemBase)new List(ListType.Unordered, (IEnumerable<string>)this.WorksheetNames));
+            step.Items.Add(new List(ListType.Unordered, this.WorksheetNames));
         }
         step.Description.AddFileExistsOption(this.FileExistsOption);
     }

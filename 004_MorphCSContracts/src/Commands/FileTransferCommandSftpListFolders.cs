@@ -50,7 +50,7 @@ public class FileTransferCommandSftpListFolders : FileTransferCommandBase
     public override void CollectColumnNames(List<string> refColumnNames)
     {
         this.RemoteFolderPath.CollectColumnNames(refColumnNames);
-        refColumnNames.AddRange((IEnumerable<string>)this.Columns.Descriptions);
+        refColumnNames.AddRange(this.Columns.Descriptions);
     }
 
     public override void CollectParameterNames(List<string> refParameterNames) => this.RemoteFolderPath.CollectParameterNames(refParameterNames);
@@ -82,15 +82,15 @@ public class FileTransferCommandSftpListFolders : FileTransferCommandBase
     /// </summary>
     public override XElement Save(string name) => new XElement((XName)name, new object[2]
     {
-        (object) this._remoteFolderPath.Save("Path"),
-        (object) this._columns.Save("Columns")
+        this._remoteFolderPath.Save("Path"),
+        this._columns.Save("Columns")
     });
 
     /// <summary>
     /// The copy is bound to the given action, because FirstInput, Project and Module all resolve
     /// through Action.
     /// </summary>
-    public override FileTransferCommandBase Clone(FileTransferAction action) => (FileTransferCommandBase)new FileTransferCommandSftpListFolders(action)
+    public override FileTransferCommandBase Clone(FileTransferAction action) => new FileTransferCommandSftpListFolders(action)
     {
         RemoteFolderPath = this._remoteFolderPath.Clone(),
         Columns = this._columns.Clone()
@@ -102,7 +102,7 @@ public class FileTransferCommandSftpListFolders : FileTransferCommandBase
       this.RemoteFolderPath.AddAsPathToDocumentation(paragraph, "Remote Folder Path", string.Empty, false);
       // The connector text goes into the step description, with " from " before the connector.
       this.Action.DataConnectorDefinition.GenerateDocumentation<SshDataConnector>(step.Description, this.Project, sharedDataConnectors, this.Module.Parameters, " from ", "IfFilesystem");
-      step.Items.Add((SectionItemBase)new Paragraph("Columns to Return:"));
-      step.Items.Add((SectionItemBase)new Documentation.List(ListType.Unordered, this.Columns.Descriptions));
+      step.Items.Add(new Paragraph("Columns to Return:"));
+      step.Items.Add(new Documentation.List(ListType.Unordered, this.Columns.Descriptions));
     }
 }

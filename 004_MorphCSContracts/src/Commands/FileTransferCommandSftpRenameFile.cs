@@ -95,17 +95,17 @@ public class FileTransferCommandSftpRenameFile : FileTransferCommandBase
     /// </summary>
     public override XElement Save(string name) => new XElement((XName)name, new object[4]
     {
-        (object) this._newName.Save("NewName"),
-        (object) this._oldFilePath.Save("OldFilePath"),
-        (object) XmlUtil.CreateAttribute("FileNotFoundOption", (object) this.FileNotFoundOption),
-        (object) XmlUtil.CreateAttribute("FileExistsOption", (object) this.FileExistsOption)
+        this._newName.Save("NewName"),
+        this._oldFilePath.Save("OldFilePath"),
+        XmlUtil.CreateAttribute("FileNotFoundOption", this.FileNotFoundOption),
+        XmlUtil.CreateAttribute("FileExistsOption", this.FileExistsOption)
     });
 
     /// <summary>
     /// The enum options copy by assignment, and the text settings go through their own Clone(). The
     /// copy belongs to the action passed in, not to this step's action.
     /// </summary>
-    public override FileTransferCommandBase Clone(FileTransferAction action) => (FileTransferCommandBase)new FileTransferCommandSftpRenameFile(action)
+    public override FileTransferCommandBase Clone(FileTransferAction action) => new FileTransferCommandSftpRenameFile(action)
     {
         NewName = this._newName.Clone(),
         OldFilePath = this._oldFilePath.Clone(),
@@ -121,7 +121,7 @@ public class FileTransferCommandSftpRenameFile : FileTransferCommandBase
       this.Action.DataConnectorDefinition.GenerateDocumentation<SshDataConnector>(step.Description, this.Project, sharedDataConnectors, this.Module.Parameters, " to ", "SFTP");
       // The lowercased enum description is followed directly by "s.", so it has to read as a verb
       // stem inside this sentence.
-      step.Description.AddText($"{", only if the file "}{EnumUtil.GetEnumDescription((Enum)this._fileNotFoundOption).ToLower()}{"s."}", null);
-      step.Description.AddText($"{"And if there is already a file with that name: "}{EnumUtil.GetEnumDescription((Enum)this._fileExistsOption).ToLower()}{"."}", null);
+      step.Description.AddText($"{", only if the file "}{EnumUtil.GetEnumDescription(this._fileNotFoundOption).ToLower()}{"s."}", null);
+      step.Description.AddText($"{"And if there is already a file with that name: "}{EnumUtil.GetEnumDescription(this._fileExistsOption).ToLower()}{"."}", null);
     }
 }

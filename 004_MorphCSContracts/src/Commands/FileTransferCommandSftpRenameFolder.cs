@@ -100,17 +100,17 @@ public class FileTransferCommandSftpRenameFolder : FileTransferCommandBase
     /// </summary>
     public override XElement Save(string name) => new XElement((XName)name, new object[4]
     {
-        (object) this._newName.Save("NewName"),
-        (object) this._remoteFolderPath.Save("RemoteFolderPath"),
-        (object) XmlUtil.CreateAttribute("FolderNotFoundOption", (object) this.FolderNotFoundOption),
-        (object) XmlUtil.CreateAttribute("FolderExistsOption", (object) this.FolderExistsOption)
+        this._newName.Save("NewName"),
+        this._remoteFolderPath.Save("RemoteFolderPath"),
+        XmlUtil.CreateAttribute("FolderNotFoundOption", this.FolderNotFoundOption),
+        XmlUtil.CreateAttribute("FolderExistsOption", this.FolderExistsOption)
     });
 
     /// <summary>
     /// The enum options copy by assignment, and the text settings go through their own Clone(). The
     /// copy belongs to the action passed in.
     /// </summary>
-    public override FileTransferCommandBase Clone(FileTransferAction action) => (FileTransferCommandBase)new FileTransferCommandSftpRenameFolder(action)
+    public override FileTransferCommandBase Clone(FileTransferAction action) => new FileTransferCommandSftpRenameFolder(action)
     {
         NewName = this._newName.Clone(),
         RemoteFolderPath = this._remoteFolderPath.Clone(),
@@ -126,7 +126,7 @@ public class FileTransferCommandSftpRenameFolder : FileTransferCommandBase
       this.Action.DataConnectorDefinition.GenerateDocumentation<SshDataConnector>(step.Description, this.Project, sharedDataConnectors, this.Module.Parameters, " to ", "SFTP");
       // Both sentences splice the lowercased enum description into fixed wording, so those
       // description texts must read naturally mid-sentence.
-      step.Description.AddText($"{", only if there's already a folder with that name: "}{EnumUtil.GetEnumDescription((Enum)this._folderExistsOption).ToLower()}{"."}", null);
-      step.Description.AddText($"{"And if the folder "}{EnumUtil.GetEnumDescription((Enum)this._folderNotFoundOption).ToLower()}{" exists."}", null);
+      step.Description.AddText($"{", only if there's already a folder with that name: "}{EnumUtil.GetEnumDescription(this._folderExistsOption).ToLower()}{"."}", null);
+      step.Description.AddText($"{"And if the folder "}{EnumUtil.GetEnumDescription(this._folderNotFoundOption).ToLower()}{" exists."}", null);
     }
 }

@@ -94,17 +94,17 @@ public class FileTransferCommandSftpUpload : FileTransferCommandBase
     /// </summary>
     public override XElement Save(string name) => new XElement((XName)name, new object[4]
     {
-        (object) this._localFilePath.Save("LocalFilePath"),
-        (object) this._remoteFolderPath.Save("RemoteFolderPath"),
-        (object) XmlUtil.CreateAttribute("FileExistsOption", (object) this.FileExistsOption),
-        (object) XmlUtil.CreateAttribute("DontUseTempFiles", (object) this.DontUseTempFiles)
+        this._localFilePath.Save("LocalFilePath"),
+        this._remoteFolderPath.Save("RemoteFolderPath"),
+        XmlUtil.CreateAttribute("FileExistsOption", this.FileExistsOption),
+        XmlUtil.CreateAttribute("DontUseTempFiles", this.DontUseTempFiles)
     });
 
     /// <summary>
     /// The copy belongs to the action passed in. The path settings go through their own Clone(),
     /// and the option and flag copy by assignment.
     /// </summary>
-    public override FileTransferCommandBase Clone(FileTransferAction action) => (FileTransferCommandBase)new FileTransferCommandSftpUpload(action)
+    public override FileTransferCommandBase Clone(FileTransferAction action) => new FileTransferCommandSftpUpload(action)
     {
         LocalFilePath = this._localFilePath.Clone(),
         RemoteFolderPath = this._remoteFolderPath.Clone(),

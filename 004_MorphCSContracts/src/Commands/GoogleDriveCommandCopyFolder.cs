@@ -82,16 +82,16 @@ public class GoogleDriveCommandCopyFolder : GoogleDriveCommandBase
     /// </summary>
     public override XElement Save(string name) => new XElement((XName)name, new object[3]
     {
-        (object) this._folderPath.Save("FolderPath"),
-        (object) this._destinationPath.Save("DestinationPath"),
-        (object) XmlUtil.CreateAttribute(nameof (CopyFolderExistsOption), (object) this.CopyFolderExistsOption)
+        this._folderPath.Save("FolderPath"),
+        this._destinationPath.Save("DestinationPath"),
+        XmlUtil.CreateAttribute(nameof (CopyFolderExistsOption), this.CopyFolderExistsOption)
     });
 
     /// <summary>
     /// The enum option copies by assignment, and the path texts go through their own Clone(). The
     /// copy belongs to the action passed in.
     /// </summary>
-    public override GoogleDriveCommandBase Clone(GoogleDriveCommandAction action) => (GoogleDriveCommandBase)new GoogleDriveCommandCopyFolder(action)
+    public override GoogleDriveCommandBase Clone(GoogleDriveCommandAction action) => new GoogleDriveCommandCopyFolder(action)
     {
         FolderPath = this._folderPath.Clone(),
         DestinationPath = this._destinationPath.Clone(),
@@ -107,6 +107,6 @@ public class GoogleDriveCommandCopyFolder : GoogleDriveCommandBase
       step.Description.AddText($"{" to "}", null);
       this.DestinationPath.AddAsPathToDocumentation(step.Description, "Destination Path", string.Empty, false);
       // The lowercased enum description ends this sentence, so its text must read mid-sentence.
-      step.Description.AddText($"{", and if there's already a folder with the same name: "}{EnumUtil.GetEnumDescription((Enum)this.CopyFolderExistsOption).ToLower()}{"."}", null);
+      step.Description.AddText($"{", and if there's already a folder with the same name: "}{EnumUtil.GetEnumDescription(this.CopyFolderExistsOption).ToLower()}{"."}", null);
     }
 }

@@ -82,16 +82,16 @@ public class GoogleDriveCommandCreateFolder : GoogleDriveCommandBase
     /// </summary>
     public override XElement Save(string name) => new XElement((XName)name, new object[3]
     {
-        (object) this._parentFolderPath.Save("ParentFolderPath"),
-        (object) this._folderName.Save("FolderName"),
-        (object) XmlUtil.CreateAttribute("FolderExistsOption", (object) this.FolderExistsOption)
+        this._parentFolderPath.Save("ParentFolderPath"),
+        this._folderName.Save("FolderName"),
+        XmlUtil.CreateAttribute("FolderExistsOption", this.FolderExistsOption)
     });
 
     /// <summary>
     /// The enum option copies by assignment, and the text settings go through their own Clone().
     /// The copy belongs to the action passed in.
     /// </summary>
-    public override GoogleDriveCommandBase Clone(GoogleDriveCommandAction action) => (GoogleDriveCommandBase)new GoogleDriveCommandCreateFolder(action)
+    public override GoogleDriveCommandBase Clone(GoogleDriveCommandAction action) => new GoogleDriveCommandCreateFolder(action)
     {
         ParentFolderPath = this._parentFolderPath.Clone(),
         FolderName = this._folderName.Clone(),
@@ -110,6 +110,6 @@ public class GoogleDriveCommandCreateFolder : GoogleDriveCommandBase
       step.Description.AddText(".", null);
       // The exists option goes into a separate paragraph through AddParagraph, rather than into
       // the running description text.
-      step.AddParagraph($"{"And if there's already a folder with the same name: "}{EnumUtil.GetEnumDescription((Enum)this.FolderExistsOption).ToLower()}{"."}");
+      step.AddParagraph($"{"And if there's already a folder with the same name: "}{EnumUtil.GetEnumDescription(this.FolderExistsOption).ToLower()}{"."}");
     }
 }

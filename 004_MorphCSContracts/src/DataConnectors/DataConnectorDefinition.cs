@@ -165,11 +165,11 @@ namespace Morph.CSContracts.DataConnectors
                     // The evaluated text value takes precedence, and the evaluated value's string
                     // form is the fallback.
                     if (param.IsEvaluatedText){
-                        dataConnectorName = (string)param.EvaluatedTextValue;
+                        dataConnectorName = param.EvaluatedTextValue;
                     }
                     else if (param.IsEvaluated)
                     {
-                        dataConnectorName = (string)param.EvaluatedValueToString();
+                        dataConnectorName = param.EvaluatedValueToString();
                     }
 
                 }
@@ -288,7 +288,7 @@ namespace Morph.CSContracts.DataConnectors
             if (param == null) return null;
             // Unlike GetDataConnector, this path does not check IsEvaluated or prefer the
             // evaluated text value.
-            return (string)param.EvaluatedValueToString();
+            return param.EvaluatedValueToString();
         }
 
         /// <summary>

@@ -15,7 +15,7 @@ namespace Morph.CSContracts.Facets
             _owner = owner;
             facet = cf;
             // The field name is captured here; Restore looks the field up again by this name.
-            _usedFieldNames = new[] { ((IFacetBackingField)cf).UsedFields.ReferencedField.Name };
+            _usedFieldNames = new[] { cf.UsedFields.ReferencedField.Name };
         }
 
         public override bool IsInvalid => facet == null || facet.invalid;

@@ -15,7 +15,7 @@ namespace Morph.CSContracts.Facets
         {
             _owner = owner;
             facet = cf;
-            _usedFieldNames = new[] { ((IFacetBackingField)cf).UsedFields.ReferencedField.Name };
+            _usedFieldNames = new[] { cf.UsedFields.ReferencedField.Name };
         }
 
         internal override IFacetBackingField internalBackingField()

@@ -58,7 +58,7 @@ CREATE TABLE IF NOT EXISTS mutable_state (
             if (source is PowerBiDataConnector pbi)
             {
                 // Works on a clone, so source stays unchanged if the insert throws.
-                var migrated = (DataConnectorBase)pbi.Clone();
+                var migrated = pbi.Clone();
                 var msalState = new MsalMutableState();
                 msalState.ReadFromConnector(migrated);
                 // The insert uses the caller's transaction, so a rollback also removes the stored

@@ -189,7 +189,7 @@ namespace Morph.CSContracts.OAuth2
       if (!CollectionUtil.IsListNullOrEmpty(this.Scopes))
       {
         subsection.AddParagraph("The connection requests the following scopes from the authorization server:");
-        subsection.Items.Add(new Morph.CSContracts.Documentation.List(ListType.Unordered, (IEnumerable<string>) this.Scopes));
+        subsection.Items.Add(new Morph.CSContracts.Documentation.List(ListType.Unordered, this.Scopes));
       }
       // This early return ends the method when there are no parameters, so any section added later
       // must go above it.
