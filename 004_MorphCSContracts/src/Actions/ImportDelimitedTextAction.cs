@@ -344,11 +344,11 @@ public class ImportDelimitedTextAction : ActionBase, IActionWithInputFile, IActi
             // instead of asking the definition to describe itself.
             if (InputFileDefinition.ArePropertiesValid(this.Project, Module.Parameters, FirstInput) == false)
             {
-                return new InputOutputDescription(Bz2, string.Empty, false);
+                return new InputOutputDescription(DelimitedTextInputName, string.Empty, false);
             }
             else
             {
-                return InputFileDefinition.ToInputOutputDescription(Bz2);
+                return InputFileDefinition.ToInputOutputDescription(DelimitedTextInputName);
             }
         }
     }

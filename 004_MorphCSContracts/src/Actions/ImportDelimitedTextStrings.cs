@@ -59,6 +59,6 @@ namespace Morph.CSContracts.Actions
         /// <summary>
         /// The input's name in the step's InputOutputDescription.
         /// </summary>
-        public const string Bz2 = "Delimited text";
+        public const string DelimitedTextInputName = "Delimited text";
     }
 }
