@@ -388,37 +388,37 @@ public class ImportDelimitedTextAction : ActionBase, IActionWithInputFile, IActi
 
     public override void ReadOverride(XElement data)
     {
-        InputFileDefinition.Read(data.Element(CGE00));
-        SkipLines.Read(data.Element(CGE20));
+        InputFileDefinition.Read(data.Element(XmlInputFile));
+        SkipLines.Read(data.Element(XmlSkipLines));
         // MaxLines is read only when its element exists. Otherwise it keeps its current value,
         // which is 0 for a freshly built action.
-        if (data.Element(CGE05) != null)
+        if (data.Element(XmlMaxLines) != null)
         {
-            MaxLines.Read(data.Element(CGE05));
+            MaxLines.Read(data.Element(XmlMaxLines));
         }
-        Separator.Read(data.Element(CGE01));
-        Encoding.Read(data.Element(CGE06));
-        DecimalSeparator = data.GetXAttributeEnumValue<DecimalSeparator>(CH4C, DecimalSeparator.Point);
-        ThousandSeparator = data.GetXAttributeEnumValue<ThousandSeparator>(CJC8, ThousandSeparator.Default);
-        ShowParsingErrors = data.GetXAttributeBoolValue(CGE10, true);
-        IgnoreQuoting = data.GetXAttributeBoolValue(CGE25, false);
-        NumericValuesTreatmentOption = data.GetXAttributeEnumValue<NumericValuesTreatmentOption>(CGE11, NumericValuesTreatmentOption.AlwaysAsNumbers);
-        ColumnsDontHaveHeaders = data.GetXAttributeBoolValue(CGE15, false);
-        LoadAllColumns = data.GetXAttributeBoolValue(CGE30, false);
+        Separator.Read(data.Element(XmlSeparator));
+        Encoding.Read(data.Element(XmlTextEncoding));
+        DecimalSeparator = data.GetXAttributeEnumValue<DecimalSeparator>(XmlDecimalSeparator, DecimalSeparator.Point);
+        ThousandSeparator = data.GetXAttributeEnumValue<ThousandSeparator>(XmlThousandSeparator, ThousandSeparator.Default);
+        ShowParsingErrors = data.GetXAttributeBoolValue(XmlShowParsingErrors, true);
+        IgnoreQuoting = data.GetXAttributeBoolValue(XmlIgnoreQuoting, false);
+        NumericValuesTreatmentOption = data.GetXAttributeEnumValue<NumericValuesTreatmentOption>(XmlNumericValuesTreatmentOption, NumericValuesTreatmentOption.AlwaysAsNumbers);
+        ColumnsDontHaveHeaders = data.GetXAttributeBoolValue(XmlColumnsDontHaveHeaders, false);
+        LoadAllColumns = data.GetXAttributeBoolValue(XmlLoadAllColumns, false);
         // ColumnNames is read only for a subset and only if its element exists. Otherwise the
         // existing collection is kept.
         if (LoadAllColumns == false)
         {
-            if (data.Element(CGE02) != null)
+            if (data.Element(XmlColumnNames) != null)
             {
-                ColumnNames.Read(data.Element(CGE02));
+                ColumnNames.Read(data.Element(XmlColumnNames));
             }
         }
         // This flag is saved only when all columns are loaded, so it is read only in that case.
         // Otherwise it keeps its current value.
         if (LoadAllColumns == true)
         {
-            AddColumnsWhenRowsHaveMoreValuesThanHeaders = data.GetXAttributeBoolValue(CGE31, false);
+            AddColumnsWhenRowsHaveMoreValuesThanHeaders = data.GetXAttributeBoolValue(XmlAddColumnsWhenRowsHaveMoreValuesThanHeaders, false);
         }
     }
 
@@ -428,17 +428,17 @@ public class ImportDelimitedTextAction : ActionBase, IActionWithInputFile, IActi
 
         // The element and attribute names here must match those used in ReadOverride, or saved
         // settings will not load back.
-        to.Add(InputFileDefinition.Save(CGE00), SkipLines.Save(CGE20), MaxLines.Save(CGE05), Separator.Save(CGE01), Encoding.Save(CGE06), DecimalSeparator.CreateAttribute(CH4C), ThousandSeparator.CreateAttribute(CJC8), ShowParsingErrors.CreateAttribute(CGE10), IgnoreQuoting.CreateAttribute(CGE25), NumericValuesTreatmentOption.CreateAttribute(CGE11), ColumnsDontHaveHeaders.CreateAttribute(CGE15), LoadAllColumns.CreateAttribute(CGE30));
+        to.Add(InputFileDefinition.Save(XmlInputFile), SkipLines.Save(XmlSkipLines), MaxLines.Save(XmlMaxLines), Separator.Save(XmlSeparator), Encoding.Save(XmlTextEncoding), DecimalSeparator.CreateAttribute(XmlDecimalSeparator), ThousandSeparator.CreateAttribute(XmlThousandSeparator), ShowParsingErrors.CreateAttribute(XmlShowParsingErrors), IgnoreQuoting.CreateAttribute(XmlIgnoreQuoting), NumericValuesTreatmentOption.CreateAttribute(XmlNumericValuesTreatmentOption), ColumnsDontHaveHeaders.CreateAttribute(XmlColumnsDontHaveHeaders), LoadAllColumns.CreateAttribute(XmlLoadAllColumns));
 
         // Exactly one of ColumnNames and AddColumnsWhenRowsHaveMoreValuesThanHeaders is written,
         // depending on LoadAllColumns. A round trip therefore drops the other one.
         if (!LoadAllColumns)
         {
-            to.Add(ColumnNames.Save(CGE02));
+            to.Add(ColumnNames.Save(XmlColumnNames));
         }
         else
         {
-            to.Add(AddColumnsWhenRowsHaveMoreValuesThanHeaders.CreateAttribute(CGE31));
+            to.Add(AddColumnsWhenRowsHaveMoreValuesThanHeaders.CreateAttribute(XmlAddColumnsWhenRowsHaveMoreValuesThanHeaders));
         }
 
         return to;
@@ -480,15 +480,15 @@ public class ImportDelimitedTextAction : ActionBase, IActionWithInputFile, IActi
 
         // The sentence names either all columns or the count of listed columns, and either a
         // single file or a folder, depending on Mode.
-        step.Description.AddText(string.Format(CGG00, LoadAllColumns ? CGG10 : ContractsUtil.QuantityString(ColumnNames, (CGG20)) + ColumnCountSuffix, InputFileDefinition.Mode == InputFileDefinitionMode.Single ? CGG30 : CGG40));
+        step.Description.AddText(string.Format(DocImportFrom, LoadAllColumns ? DocAllColumns : ContractsUtil.QuantityString(ColumnNames, (DocColumn)) + ColumnCountSuffix, InputFileDefinition.Mode == InputFileDefinitionMode.Single ? DocADelimitedTextFile : DocDelimitedTextFiles));
 
-        InputFileDefinition.GenerateDocumentation(step, CGG50);
+        InputFileDefinition.GenerateDocumentation(step, DocDelimitedText);
 
-        string paragraph = CGG60;
+        string paragraph = DocImportOptions;
         paragraph += Separator.GenerateDocumentation(false);
-        paragraph += CGG70 + Encoding.GenerateDocumentation(CGG80);
-        paragraph += CGG90 + DecimalSeparator.GetDescription().ToLower();
-        paragraph += CGG70 + TypifiedNumber.ThousandSeparatorDescription(ThousandSeparator, DecimalSeparator);
+        paragraph += DocListSeparator + Encoding.GenerateDocumentation(DocEncodingIs);
+        paragraph += DocDecimal + DecimalSeparator.GetDescription().ToLower();
+        paragraph += DocListSeparator + TypifiedNumber.ThousandSeparatorDescription(ThousandSeparator, DecimalSeparator);
 
         if (SkipLines.HasValue)
         {
@@ -496,11 +496,11 @@ public class ImportDelimitedTextAction : ActionBase, IActionWithInputFile, IActi
             // a count of lines.
             if (SkipLines.Type == TypifiedNumberType.FirstValue)
             {
-                paragraph += CGG100 + ContractsUtil.ColumnName(SkipLines.Value);
+                paragraph += DocSkippedLinesByFirstValueIn + ContractsUtil.ColumnName(SkipLines.Value);
             }
             else
             {
-                paragraph += $"{CGG110}{SkipLines.ToQuantityString(CGG120, CGG130)}";
+                paragraph += $"{DocSkipped}{SkipLines.ToQuantityString(DocLine, DocNumberByFirstValueIn)}";
             }
         }
 
@@ -508,31 +508,31 @@ public class ImportDelimitedTextAction : ActionBase, IActionWithInputFile, IActi
         {
             // MaxLines is described only when it has a value, and without the prefix text used for
             // SkipLines.
-            paragraph += $"{CGG140}{MaxLines.ToQuantityString(null, CGG130)}";
+            paragraph += $"{DocMaximumLinesLoaded}{MaxLines.ToQuantityString(null, DocNumberByFirstValueIn)}";
         }
 
         if (ShowParsingErrors == true)
         {
-            paragraph += CGG150;
+            paragraph += DocErroneousRowsLogged;
         }
 
         if (IgnoreQuoting == true)
         {
-            paragraph += CGG160;
+            paragraph += DocQuotingNotProcessed;
         }
 
         if (AddColumnsWhenRowsHaveMoreValuesThanHeaders == true)
         {
-            paragraph += CGG170;
+            paragraph += DocColumnsAddedForExtraValues;
         }
 
-        paragraph += $"{CGG180}{NumericValuesTreatmentOption.GetDescription().ToLower()}";
+        paragraph += $"{DocNumericValuesTreatedAs}{NumericValuesTreatmentOption.GetDescription().ToLower()}";
 
         if (ColumnsDontHaveHeaders == true)
         {
-            paragraph += CGG190;
+            paragraph += DocNoColumnNames;
         }
-        paragraph += CGG200;
+        paragraph += DocPeriod;
 
         step.AddParagraph(paragraph);
 

@@ -8,43 +8,43 @@ namespace Morph.CSContracts.Actions
     public static class ImportDelimitedTextStrings
     {
         // XML element and attribute names.
-        public const string CGE00 = "InputFile";
-        public const string CGE01 = "Separator";
-        public const string CGE02 = "ColumnNames";
-        public const string CGE05 = "MaxLines";
-        public const string CGE06 = "TextEncoding";
-        public const string CGE10 = "ShowParsingErrors";
-        public const string CGE11 = "NumericValuesTreatmentOption";
-        public const string CGE15 = "ColumnsDontHaveHeaders";
-        public const string CGE20 = "SkipLines";
-        public const string CGE25 = "IgnoreQuoting";
-        public const string CGE30 = "LoadAllColumns";
-        public const string CGE31 = "AddColumnsWhenRowsHaveMoreValuesThanHeaders";
-        public const string CH4C = "DecimalSeparator";
-        public const string CJC8 = "ThousandSeparator";
+        public const string XmlInputFile = "InputFile";
+        public const string XmlSeparator = "Separator";
+        public const string XmlColumnNames = "ColumnNames";
+        public const string XmlMaxLines = "MaxLines";
+        public const string XmlTextEncoding = "TextEncoding";
+        public const string XmlShowParsingErrors = "ShowParsingErrors";
+        public const string XmlNumericValuesTreatmentOption = "NumericValuesTreatmentOption";
+        public const string XmlColumnsDontHaveHeaders = "ColumnsDontHaveHeaders";
+        public const string XmlSkipLines = "SkipLines";
+        public const string XmlIgnoreQuoting = "IgnoreQuoting";
+        public const string XmlLoadAllColumns = "LoadAllColumns";
+        public const string XmlAddColumnsWhenRowsHaveMoreValuesThanHeaders = "AddColumnsWhenRowsHaveMoreValuesThanHeaders";
+        public const string XmlDecimalSeparator = "DecimalSeparator";
+        public const string XmlThousandSeparator = "ThousandSeparator";
 
         // Documentation texts.
-        public const string CGG00 = "Import {0} from {1}";
-        public const string CGG10 = "all columns";
-        public const string CGG20 = "column";
-        public const string CGG30 = "a delimited text file.";
-        public const string CGG40 = "delimited text files.";
-        public const string CGG50 = "delimited text";
-        public const string CGG60 = "Import options: ";
-        public const string CGG70 = ", ";
-        public const string CGG80 = "encoding is";
-        public const string CGG90 = ", decimal ";
-        public const string CGG100 = ", skipped a number of lines specified by the first value in ";
-        public const string CGG110 = ", skipped ";
-        public const string CGG120 = "line";
-        public const string CGG130 = "a number of {0} specified by the first value in ";
-        public const string CGG140 = ", maximum lines loaded: ";
-        public const string CGG150 = ", erroneous rows recorded in log";
-        public const string CGG160 = ", quoted strings not processed as single fields";
-        public const string CGG170 = ", columns added for rows with more values than headers";
-        public const string CGG180 = ", numeric values treated as ";
-        public const string CGG190 = ", no column names in the first line";
-        public const string CGG200 = ".";
+        public const string DocImportFrom = "Import {0} from {1}";
+        public const string DocAllColumns = "all columns";
+        public const string DocColumn = "column";
+        public const string DocADelimitedTextFile = "a delimited text file.";
+        public const string DocDelimitedTextFiles = "delimited text files.";
+        public const string DocDelimitedText = "delimited text";
+        public const string DocImportOptions = "Import options: ";
+        public const string DocListSeparator = ", ";
+        public const string DocEncodingIs = "encoding is";
+        public const string DocDecimal = ", decimal ";
+        public const string DocSkippedLinesByFirstValueIn = ", skipped a number of lines specified by the first value in ";
+        public const string DocSkipped = ", skipped ";
+        public const string DocLine = "line";
+        public const string DocNumberByFirstValueIn = "a number of {0} specified by the first value in ";
+        public const string DocMaximumLinesLoaded = ", maximum lines loaded: ";
+        public const string DocErroneousRowsLogged = ", erroneous rows recorded in log";
+        public const string DocQuotingNotProcessed = ", quoted strings not processed as single fields";
+        public const string DocColumnsAddedForExtraValues = ", columns added for rows with more values than headers";
+        public const string DocNumericValuesTreatedAs = ", numeric values treated as ";
+        public const string DocNoColumnNames = ", no column names in the first line";
+        public const string DocPeriod = ".";
 
         /// <summary>
         /// Follows the column count in the opening sentence; the selected names are listed after it.
