@@ -49,16 +49,16 @@ public class SalesforceExportColumn : IXmlPersistable
 
   public void Read(System.Xml.Linq.XElement data)
   {
-    ColumnName = XmlUtil.GetXAttributeValue(data, CT.ColumnName, true, false);
-    SalesforceColumnName = XmlUtil.GetXAttributeValue(data, CT.SalesforceColumnName, true, false);
+    ColumnName = XmlUtil.GetXAttributeValue(data, SalesforceExportColumnXmlNames.ColumnName, true, false);
+    SalesforceColumnName = XmlUtil.GetXAttributeValue(data, SalesforceExportColumnXmlNames.SalesforceColumnName, true, false);
   }
 
   public virtual System.Xml.Linq.XElement Save(string name)
   {
     // Both attributes are always written, even when empty.
     return new System.Xml.Linq.XElement(name,
-                             XmlUtil.CreateAttribute(CT.ColumnName, ColumnName),
-                             XmlUtil.CreateAttribute(CT.SalesforceColumnName, SalesforceColumnName));
+                             XmlUtil.CreateAttribute(SalesforceExportColumnXmlNames.ColumnName, ColumnName),
+                             XmlUtil.CreateAttribute(SalesforceExportColumnXmlNames.SalesforceColumnName, SalesforceColumnName));
   }
   #endregion IXmlPersistable implementation
 
