@@ -62,8 +62,7 @@ public class ExcelCommandRunVbaMacro : ExcelCommandBase
             if (!string.IsNullOrEmpty(str))
                 res.AddError(new InvalidPropertyValueError("macro name", str));
         }
-        // 10 is the argument cap and equals MaxArgumentCount.
-        this.MacroArguments.ValidateProperties(res, "Macro arguments", true, parameters, this.FirstInput, 10);
+        this.MacroArguments.ValidateProperties(res, "Macro arguments", true, parameters, this.FirstInput, MaxArgumentCount);
     }
 
     public override void Read(XElement data)

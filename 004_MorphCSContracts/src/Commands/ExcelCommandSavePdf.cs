@@ -72,8 +72,8 @@ public class ExcelCommandSavePdf : ExcelCommandBase
     public override void ValidateProperties(ErrorCollection res, ParameterCollection parameters)
     {
         int num1 = 1;
-        // Same value as MaxPages; page numbers must lie between 1 and 32766.
-        int maximum = 32766;
+        // Page numbers must lie between 1 and 32766.
+        int maximum = MaxPages;
         this.PdfFileName.ValidateProperties(res, "PDF file name", true, this.Action.Project, parameters, this.FirstInput, true);
         // Page bounds are checked only when a page range is chosen.
         if (!this.SaveAllPages)
