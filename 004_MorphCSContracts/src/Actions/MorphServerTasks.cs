@@ -427,11 +427,10 @@ public class MorphServerTaskParameter : IXmlPersistable
     /// <param name="name">XML data</param>
     public XElement Save(string name)
     {
-        var result = new XElement(name, new object[] {
+        return new XElement(name, new object[] {
             XmlUtil.CreateAttribute(nameof(Name), Name),
             Value.Save(nameof(Value))
         });
-        return result;
     }
 
     /// <summary>

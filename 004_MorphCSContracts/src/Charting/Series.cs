@@ -151,14 +151,13 @@ namespace Morph.CSContracts.Charting
         /// </summary>
         public XElement Save(string name)
         {
-            XElement e = new XElement(
+            return new XElement(
                 name,
                 XmlUtil.CreateAttribute("ColumnName", ColumnName),
                 XmlUtil.CreateAttribute("Color", Color.Serialize()),
                 XmlUtil.CreateAttribute("Style", Style),
                 XmlUtil.CreateAttribute("Aggregation", Aggregation),
                 XmlUtil.CreateAttribute("Size", Size));
-            return e;
         }
 
         /// <summary>

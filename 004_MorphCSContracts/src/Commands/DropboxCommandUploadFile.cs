@@ -94,25 +94,23 @@ public class DropboxCommandUploadFile : DropboxCommandBase
     public override XElement Save(string name)
     {
         // Element and attribute names here must match the ones Read looks up.
-        XElement res = new XElement(
+        return new XElement(
             name,
             LocalFilePath.Save("SourceFileOrFolderPath"),
             RemoteFolderPath.Save("RemoteFolderPath"),
             XmlUtil.CreateAttribute("FileExistsOption", FileExistsOption));
-        return res;
     }
 
     public override DropboxCommandBase Clone(DropboxCommandAction action)
     {
         // The typified values go through their own Clone() instead of sharing the reference. The
         // enum is copied by value.
-        DropboxCommandUploadFile res = new DropboxCommandUploadFile(action)
+        return new DropboxCommandUploadFile(action)
         {
             LocalFilePath = LocalFilePath.Clone(),
             RemoteFolderPath = RemoteFolderPath.Clone(),
             FileExistsOption = FileExistsOption
         };
-        return res;
     }
 
     public override void GenerateDocumentation(Step step, Project proj)

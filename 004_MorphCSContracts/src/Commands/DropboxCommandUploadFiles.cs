@@ -89,12 +89,11 @@ public class DropboxCommandUploadFiles : DropboxCommandBase
 
     public override DropboxCommandBase Clone(DropboxCommandAction action)
     {
-        DropboxCommandUploadFiles res = new DropboxCommandUploadFiles(action)
+        return new DropboxCommandUploadFiles(action)
         {
             FileListColumnName = FileListColumnName,
             RemoteFolderPath = RemoteFolderPath.Clone()
         };
-        return res;
     }
 
     public override void GenerateDocumentation(Step step, Project proj)

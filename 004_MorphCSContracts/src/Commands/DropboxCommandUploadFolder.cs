@@ -111,13 +111,12 @@ public class DropboxCommandUploadFolder : DropboxCommandBase
 
     public override DropboxCommandBase Clone(DropboxCommandAction action)
     {
-        DropboxCommandUploadFolder res = new DropboxCommandUploadFolder(action)
+        return new DropboxCommandUploadFolder(action)
         {
             LocalFolderPath = LocalFolderPath.Clone(),
             RemoteFolderPath = RemoteFolderPath.Clone(),
             UploadFolderExistsOption = UploadFolderExistsOption
         };
-        return res;
     }
 
     public override void GenerateDocumentation(Step step, Project proj)

@@ -165,7 +165,7 @@ public abstract class EmailCommandMarkDelete : EmailCommandBase
     {
         // Action is set in the initializer because the new() constraint permits only the
         // parameterless constructor.
-        T res = new T()
+        return new T()
         {
             Action = action,
             MessageIdsColumnName = MessageIdsColumnName,
@@ -173,7 +173,6 @@ public abstract class EmailCommandMarkDelete : EmailCommandBase
             FolderName = FolderName.Clone(),
             FailureOption = FailureOption
         };
-        return res;
 
     }
 }

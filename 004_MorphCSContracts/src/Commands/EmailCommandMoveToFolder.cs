@@ -215,7 +215,7 @@ public class EmailCommandMoveToFolder : EmailCommandBase
     {
         // Both folder values are cloned, so the copy does not share them by reference with this
         // command.
-        EmailCommandMoveToFolder res = new EmailCommandMoveToFolder(action)
+        return new EmailCommandMoveToFolder(action)
         {
             MessageIdsColumnName = MessageIdsColumnName,
             UseInboxAsSource = UseInboxAsSource,
@@ -224,7 +224,6 @@ public class EmailCommandMoveToFolder : EmailCommandBase
             DestinationFolderName = DestinationFolderName.Clone(),
             FailureOption = FailureOption
         };
-        return res;
 
     }
 }

@@ -105,7 +105,7 @@ namespace Morph.CSContracts.Commands
         {
             // Enums copy by value; the two paths go through Clone so the copy does not hold this
             // command's path objects.
-            var res = new FileCommandCopyMoveFile(action)
+            return new FileCommandCopyMoveFile(action)
             {
                 Mode = this.Mode,
                 FilePath = this.FilePath.Clone(),
@@ -113,7 +113,6 @@ namespace Morph.CSContracts.Commands
                 FileNotFoundOption = this.FileNotFoundOption,
                 FileExistsOption = this.FileExistsOption
             };
-            return res;
         }
 
 

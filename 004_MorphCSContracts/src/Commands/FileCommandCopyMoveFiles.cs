@@ -96,14 +96,13 @@ namespace Morph.CSContracts.Commands
         {
             // Strings are immutable and enums copy by value, so only the destination path needs
             // Clone.
-            var res = new FileCommandCopyMoveFiles(action)
+            return new FileCommandCopyMoveFiles(action)
             {
                 Mode = this.Mode,
                 FileListColumnName = this.FileListColumnName,
                 DestinationPath = this.DestinationPath.Clone(),
                 FileExistsOption = this.FileExistsOption
             };
-            return res;
         }
 
 

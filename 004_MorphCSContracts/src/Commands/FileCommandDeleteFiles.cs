@@ -71,12 +71,11 @@ namespace Morph.CSContracts.Commands
         public override FileCommandBase Clone(FileCommandAction action)
         {
             // The string is immutable and the enum copies by value, so neither needs a Clone.
-            var res = new FileCommandDeleteFiles(action) 
+            return new FileCommandDeleteFiles(action) 
             { 
                 FileListColumnName = this.FileListColumnName,
                 FileNotFoundOption = this.FileNotFoundOption
             };
-            return res;
         }
 
 

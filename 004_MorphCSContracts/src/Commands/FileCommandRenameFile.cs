@@ -178,13 +178,12 @@ namespace Morph.CSContracts.Commands
         {
             // XElement keeps attributes apart from child elements, so mixing them in one argument
             // list is allowed. Attribute names must stay unique, or XElement throws.
-            XElement res = new XElement(name,
+            return new XElement(name,
                 Morph.CSContracts.Util.XmlUtil.CreateAttribute("Mode", Mode),
                 FilePath.Save("FilePath"),
                 NewName.Save("NewName"),
                 Morph.CSContracts.Util.XmlUtil.CreateAttribute("FileNotFoundOption", FileNotFoundOption),
                 Morph.CSContracts.Util.XmlUtil.CreateAttribute("FileExistsOption", FileExistsOption));
-            return res;
         }
 
         /// <summary>

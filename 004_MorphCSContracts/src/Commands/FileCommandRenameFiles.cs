@@ -135,11 +135,10 @@ namespace Morph.CSContracts.Commands
         {
             // All three attributes are written even when a column name is empty.
             // FileCommandZipListOfFiles instead omits an empty column name.
-            XElement res = new XElement(name,
+            return new XElement(name,
                 Morph.CSContracts.Util.XmlUtil.CreateAttribute("FileListColumnName", FileListColumnName),
                 Morph.CSContracts.Util.XmlUtil.CreateAttribute("NewNamesColumnName", NewNamesColumnName),
                 Morph.CSContracts.Util.XmlUtil.CreateAttribute("FileExistsOption", FileExistsOption));
-            return res;
         }
 
         /// <summary>

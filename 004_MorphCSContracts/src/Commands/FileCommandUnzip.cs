@@ -160,12 +160,11 @@ namespace Morph.CSContracts.Commands
         {
             // Two child elements and two attributes. Attribute names must stay unique, or XElement
             // throws.
-            XElement res = new XElement(name,
+            return new XElement(name,
                 FilePath.Save("FilePath"),
                 FolderPath.Save("FolderPath"),
                 Morph.CSContracts.Util.XmlUtil.CreateAttribute("CreateFolderIfDoesntExist", CreateFolderIfDoesntExist),
                 Morph.CSContracts.Util.XmlUtil.CreateAttribute("FileExistsOption", FileExistsOption));
-            return res;
         }
 
         /// <summary>

@@ -131,10 +131,9 @@ namespace Morph.CSContracts.Commands
         {
             // The whole state is these two child elements. A new setting needs a matching change
             // in Read and Clone.
-            XElement res = new XElement(name,
+            return new XElement(name,
             FilePath.Save("FilePath"),
             ArchivePath.Save("ArchivePath"));
-            return res;
         }
 
         /// <summary>

@@ -147,11 +147,10 @@ namespace Morph.CSContracts.Commands
         {
             // The attribute sits between the two child elements. XElement stores it apart from
             // them, so its position in the list does not matter.
-            XElement res = new XElement(name,
+            return new XElement(name,
             FolderPath.Save("FolderPath"),
             XmlUtil.CreateAttribute("IncludeFolderItself", IncludeFolderItself),
             ArchivePath.Save("ArchivePath"));
-            return res;
         }
 
         /// <summary>

@@ -100,12 +100,11 @@ namespace Morph.CSContracts.Commands
 
         public override XElement Save(string name)
         {
-            XElement retVal = new XElement(
+            return new XElement(
                 XName.Get(name),
                 LocalFilePath.Save(Tags.LocalFile),
                 ServerFolderPath.Save(Tags.FinalFile),
                 XmlUtil.CreateAttribute(Tags.FileExistsOption, FileExistsOption));
-            return retVal;
         }
 
         /// <summary>

@@ -131,7 +131,7 @@ public class JiraDataConnector : DataConnectorBase, IOAuth2DataConnector
     {
         // This is built again on every read of OAuth2Configuration, so changes to ClientId,
         // ClientSecret or FullAccess show up in the next configuration.
-        var config = new OAuth2Configuration
+        return new OAuth2Configuration
         {
             AuthorizationUrl = "https://auth.atlassian.com/authorize",
             TokenUrl = "https://auth.atlassian.com/oauth/token",
@@ -142,7 +142,6 @@ public class JiraDataConnector : DataConnectorBase, IOAuth2DataConnector
             OAuth2ResponseType = OAuth2ResponseType.Code,
             OAuth2ResponseMode = OAuth2ResponseMode.None,
         };
-        return config;
     }
 
     public Task<OAuth2SessionToken> GetSessionToken(bool allowCache, CancellationToken token)

@@ -916,13 +916,12 @@ namespace Morph.CSContracts.EditableDataset
             {
                 list[i] = Cell.Nothing;
             }
-            var newCell = new ColumnData()
+            return new ColumnData()
             {
                 Name = x,
                 Cells = cells,
                 MetaColumn = new MetaColumn(x)
             };
-            return newCell;
         }
         /// <summary>
         /// Only the name is used; the cells are ignored.

@@ -56,12 +56,11 @@ public sealed class TextLengthFacet : IBasicFacet, IFacetRowFilter
     {
         cancellationToken.ThrowIfCancellationRequested();
         var selected = restoreSelection ? state.State?.SelectedCells : null;
-        var facet = new TextLengthFacet(FacetUtils.CreateProxyForField(field, cache), selected)
+        return new TextLengthFacet(FacetUtils.CreateProxyForField(field, cache), selected)
         {
             SortOrder = state.SortOrder,
             SortMode = state.SortColumn,
         };
-        return facet;
     }
 
     public FacetSavedStateBase SaveState(bool withData)

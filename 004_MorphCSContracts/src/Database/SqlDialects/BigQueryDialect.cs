@@ -87,7 +87,7 @@ namespace Morph.CSContracts.Database.SqlDialects
             var queryModel = modelWrapper.Model;
             // Clauses follow SELECT grammar: FROM, WHERE, GROUP BY, HAVING, ORDER BY, then LIMIT.
             // Reordering these calls produces invalid SQL.
-            var sql =
+            return
                 GetSelect(queryModel) +
                 GetSelectColumns(queryModel) +
                 GetFrom(modelWrapper) +
@@ -96,7 +96,6 @@ namespace Morph.CSContracts.Database.SqlDialects
                 GetHaving(modelWrapper, insertParameters) +
                 GetOrderByColumns(queryModel) +
                 GetLimit(modelWrapper);
-            return sql;
         }
 
         public override void ValidateQuotedIdentifier(string identifier)

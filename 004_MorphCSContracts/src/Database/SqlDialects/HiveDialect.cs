@@ -143,11 +143,10 @@ namespace Morph.CSContracts.Database.SqlDialects
         protected override string _GenerateSql(SqlQueryModelWrapper modelWrapper, bool insertParameters)
         {
             var model = modelWrapper.Model;
-            var sql = GetSelect(model) + GetSelectColumns(model)
+            return GetSelect(model) + GetSelectColumns(model)
                       + GetFrom(modelWrapper) + GetWhere(modelWrapper, insertParameters) + GetGroupBy(model)
                       + GetHaving(modelWrapper, insertParameters) + GetOrderByColumns(model)
                       + GetLimit(modelWrapper);
-            return sql;
         }
 
         public override void ValidateQuotedIdentifier(string identifier)

@@ -121,8 +121,7 @@ namespace Morph.CSContracts.Database.SqlDialects
         {
             var model = modelWrapper.Model;
             // Clauses are concatenated in SQL order, so GetLimit must stay last.
-            string sql = GetSelect(model) + GetSelectColumns(model) + GetFrom(modelWrapper) + GetWhere(modelWrapper, insertParameters) + GetGroupBy(model) + GetHaving(modelWrapper, insertParameters) + GetOrderByColumns(model) + GetLimit(modelWrapper);
-            return sql;
+            return GetSelect(model) + GetSelectColumns(model) + GetFrom(modelWrapper) + GetWhere(modelWrapper, insertParameters) + GetGroupBy(model) + GetHaving(modelWrapper, insertParameters) + GetOrderByColumns(model) + GetLimit(modelWrapper);
         }
 
         /// <summary>

@@ -148,7 +148,7 @@ namespace Morph.CSContracts.Database.SqlDialects
     protected override string _GenerateSql(SqlQueryModelWrapper modelWrapper, bool insertParameters)
     {
       var model = modelWrapper.Model;
-      var sql =
+      return
         GetSelect(model)
         + GetSelectColumns(model)
         + GetFrom(modelWrapper)
@@ -159,7 +159,6 @@ namespace Morph.CSContracts.Database.SqlDialects
         + GetOrderByColumns(model)
         + GetLimit(modelWrapper)
         ;
-      return sql;
     }
 
     #endregion SQL commands

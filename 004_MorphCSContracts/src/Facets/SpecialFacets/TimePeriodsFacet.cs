@@ -88,12 +88,11 @@ public sealed class TimePeriodsFacet : IFacetViewSupportEvaluator, IFacetRowFilt
     {
         cancellationToken.ThrowIfCancellationRequested();
         var selected = restoreSelection ? state.State?.SelectedCells : null;
-        var facet = new TimePeriodsFacet(FacetUtils.CreateProxyForField(field, cache), state.Mode, selected)
+        return new TimePeriodsFacet(FacetUtils.CreateProxyForField(field, cache), state.Mode, selected)
         {
             SortOrder = state.SortOrder,
             SortMode = state.SortColumn,
         };
-        return facet;
     }
 
     public FacetSavedStateBase SaveState(bool withData)
