@@ -750,8 +750,7 @@ namespace Morph.CSContracts.EditableDataset
             {
                 return null;
             }
-            var cell = columnData.Cells[r];
-            return cell;
+            return columnData.Cells[r];
         }
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public string[] GetColumnNames() => columnsData.Select(col => col.Name).ToArray();
@@ -917,13 +916,12 @@ namespace Morph.CSContracts.EditableDataset
             {
                 list[i] = Cell.Nothing;
             }
-            var newCell = new ColumnData()
+            return new ColumnData()
             {
                 Name = x,
                 Cells = cells,
                 MetaColumn = new MetaColumn(x)
             };
-            return newCell;
         }
         /// <summary>
         /// Only the name is used; the cells are ignored.
