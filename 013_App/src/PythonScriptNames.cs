@@ -1,7 +1,7 @@
 /// <summary>
 /// The names a Python script step's properties are notified and saved under: each the name of its property.
 /// </summary>
-internal static class D
+internal static class PythonScriptPropertyNames
 {
     public const string ScriptPath = "ScriptPath";
     public const string ScriptName = "ScriptName";

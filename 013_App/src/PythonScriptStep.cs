@@ -51,10 +51,10 @@ internal sealed class PythonScriptStep : JobNodeBase
         set
         {
             _scriptPath = value;
-            RaisePropertyChanged(D.ScriptPath);
-            RaisePropertyChanged(D.ScriptName);
-            RaisePropertyChanged(D.DisplayName);
-            RaisePropertyChanged(D.DisplayPath);
+            RaisePropertyChanged(PythonScriptPropertyNames.ScriptPath);
+            RaisePropertyChanged(PythonScriptPropertyNames.ScriptName);
+            RaisePropertyChanged(PythonScriptPropertyNames.DisplayName);
+            RaisePropertyChanged(PythonScriptPropertyNames.DisplayPath);
         }
     }
 
@@ -97,9 +97,9 @@ internal sealed class PythonScriptStep : JobNodeBase
     public override void Read(XElement e)
     {
         XElement pythonScript = e.Element(WPFResources.BackupPythonScriptNode);
-        ScriptPath = XmlUtil.GetXElementValue(pythonScript, D.ScriptPath, string.Empty);
-        PythonEnvironmentType = XmlUtil.SafeGetXElementEnumValue<PythonEnvironmentType>(pythonScript, D.PythonEnvironmentType, default(PythonEnvironmentType));
-        VirtualEnvPath = XmlUtil.GetXElementValue(pythonScript, D.VirtualEnvPath, string.Empty);
+        ScriptPath = XmlUtil.GetXElementValue(pythonScript, PythonScriptPropertyNames.ScriptPath, string.Empty);
+        PythonEnvironmentType = XmlUtil.SafeGetXElementEnumValue<PythonEnvironmentType>(pythonScript, PythonScriptPropertyNames.PythonEnvironmentType, default(PythonEnvironmentType));
+        VirtualEnvPath = XmlUtil.GetXElementValue(pythonScript, PythonScriptPropertyNames.VirtualEnvPath, string.Empty);
         WorkingDirectoryMode = XmlUtil.SafeGetXElementEnumValue(pythonScript, "WorkingDirectoryMode", ScriptLocation.PythonScript);
         WorkingDirectory = XmlUtil.GetXElementValue(pythonScript, "WorkingDirectory", string.Empty);
         Arguments = XmlUtil.GetXElementValue(pythonScript, "Arguments", string.Empty);
@@ -116,9 +116,9 @@ internal sealed class PythonScriptStep : JobNodeBase
         XElement pythonJob = new XElement(WPFResources.BackupPythonScriptNode);
         root.Add(pythonJob);
         pythonJob.Add(
-            new XElement(D.ScriptPath, ScriptPath),
-            new XElement(D.PythonEnvironmentType, PythonEnvironmentType),
-            new XElement(D.VirtualEnvPath, VirtualEnvPath),
+            new XElement(PythonScriptPropertyNames.ScriptPath, ScriptPath),
+            new XElement(PythonScriptPropertyNames.PythonEnvironmentType, PythonEnvironmentType),
+            new XElement(PythonScriptPropertyNames.VirtualEnvPath, VirtualEnvPath),
             new XElement("WorkingDirectoryMode", WorkingDirectoryMode),
             new XElement("WorkingDirectory", WorkingDirectory),
             new XElement("Arguments", Arguments),
