@@ -14,7 +14,7 @@ internal static class PythonScriptPropertyNames
 /// <summary>
 /// The element a Python script step is saved in, below the step's root element.
 /// </summary>
-internal static class WPFResources
+internal static class PythonScriptElementNames
 {
     public const string BackupPythonScriptNode = "PythonScript";
 }

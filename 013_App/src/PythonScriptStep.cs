@@ -96,7 +96,7 @@ internal sealed class PythonScriptStep : JobNodeBase
     /// </summary>
     public override void Read(XElement e)
     {
-        XElement pythonScript = e.Element(WPFResources.BackupPythonScriptNode);
+        XElement pythonScript = e.Element(PythonScriptElementNames.BackupPythonScriptNode);
         ScriptPath = XmlUtil.GetXElementValue(pythonScript, PythonScriptPropertyNames.ScriptPath, string.Empty);
         PythonEnvironmentType = XmlUtil.SafeGetXElementEnumValue<PythonEnvironmentType>(pythonScript, PythonScriptPropertyNames.PythonEnvironmentType, default(PythonEnvironmentType));
         VirtualEnvPath = XmlUtil.GetXElementValue(pythonScript, PythonScriptPropertyNames.VirtualEnvPath, string.Empty);
@@ -113,7 +113,7 @@ internal sealed class PythonScriptStep : JobNodeBase
     public override XElement Save(string rootElementName)
     {
         XElement root = new XElement(rootElementName);
-        XElement pythonJob = new XElement(WPFResources.BackupPythonScriptNode);
+        XElement pythonJob = new XElement(PythonScriptElementNames.BackupPythonScriptNode);
         root.Add(pythonJob);
         pythonJob.Add(
             new XElement(PythonScriptPropertyNames.ScriptPath, ScriptPath),
