@@ -166,7 +166,7 @@ namespace App.Controls
         }
         [DebuggerNonUserCode]
         [GeneratedCode("PresentationBuildTasks", "10.0.14.0")]
-        internal Delegate CreateEventDelegate(Type A_1, string A_2) => Delegate.CreateDelegate(A_1, (object)this, A_2);
+        internal Delegate CreateEventDelegate(Type delegateType, string handler) => Delegate.CreateDelegate(delegateType, (object)this, handler);
         [DebuggerNonUserCode]
         [GeneratedCode("PresentationBuildTasks", "10.0.14.0")]
         [EditorBrowsable(EditorBrowsableState.Never)]
