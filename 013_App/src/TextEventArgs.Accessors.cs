@@ -5,7 +5,7 @@ public sealed partial class TextEventArgs
 {
     public string Text
     {
-        get => _name;
-        set => _name = value;
+        get => _text;
+        set => _text = value;
     }
 }

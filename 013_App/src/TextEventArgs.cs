@@ -4,7 +4,7 @@ public sealed partial class TextEventArgs
    : EventArgs
 {
     private bool _isRTL = false;
-    private string _name = string.Empty;
+    private string _text = string.Empty;
     public TextEventArgs() { }
     public TextEventArgs(string Text) => this.Text = Text;
 }
