@@ -437,8 +437,7 @@ namespace Morph.DataServices.Expressions.Compilation {
             else
             {
                 AstNodeInfo astNode = formula.resultNode;
-                ExpressionBlock bodyConv = Compiler.CompileNode(fieldVariables, MapModule.Empty<String, Expression>(), astNode);
-                return bodyConv;
+                return Compiler.CompileNode(fieldVariables, MapModule.Empty<String, Expression>(), astNode);
             }
         }
 
@@ -452,8 +451,7 @@ namespace Morph.DataServices.Expressions.Compilation {
             FSharpMap<String, Expression> fieldVariablesDict = matchValue.Item1;
             ExpressionBlock fieldVariablesBlock = matchValue.Item2;
             ExpressionBlock body = Compiler.CompileFormula(FSharpOption<FSharpMap<String, Expression>>.Some(fieldVariablesDict), formula);
-            ExpressionBlock mergedBlock = ExpressionBlockModule.merge(body, fieldVariablesBlock);
-            return mergedBlock;
+            return ExpressionBlockModule.merge(body, fieldVariablesBlock);
         }
 
         /// <summary>

@@ -1481,8 +1481,7 @@ namespace Morph.DataServices.Expressions.Library.Evaluation.Functions
                 {
                     return "\n";
                 }
-                var item = value.Item;
-                return item;
+                return value.Item;
             }
             return string.Empty;
         }
