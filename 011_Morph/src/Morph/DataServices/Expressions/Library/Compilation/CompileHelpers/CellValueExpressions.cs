@@ -18,23 +18,23 @@ namespace Morph.DataServices.Expressions.Library.Compilation.CompileHelpers {
 public static class CellExpressions {
   public static Type cellType =>typeof(Cell);
 
-  internal static Type TextType=>CellReflectionCache.aru;
-  internal static MethodInfo TextConversionMethod=>CellReflectionCache.arv;
-  internal static Type NumberType=>CellReflectionCache.arw;
-  internal static MethodInfo NumberConversionMethod=>CellReflectionCache.arx;
-  internal static Type BooleanType=>CellReflectionCache.ary;
-  internal static MethodInfo BooleanConversionMethod=>CellReflectionCache.arz;
+  internal static Type TextType=>CellReflectionCache.TextType;
+  internal static MethodInfo TextConversionMethod=>CellReflectionCache.TextConversionMethod;
+  internal static Type NumberType=>CellReflectionCache.NumberType;
+  internal static MethodInfo NumberConversionMethod=>CellReflectionCache.NumberConversionMethod;
+  internal static Type BooleanType=>CellReflectionCache.BooleanType;
+  internal static MethodInfo BooleanConversionMethod=>CellReflectionCache.BooleanConversionMethod;
   #region tables
-  internal static IDictionary<string, MethodInfo> CellMethodsByName=>CellReflectionCache.asa;
-  internal static Tuple<string,MethodInfo>[] CellMethodEntries=>CellReflectionCache.asb;
-  internal static PropertyInfo[] CellProperties => CellReflectionCache.asc;
-  internal static Tuple<string,MethodInfo>[] CellMethodIndex=>CellReflectionCache.asd;
+  internal static IDictionary<string, MethodInfo> CellMethodsByName=>CellReflectionCache.CellMethodsByName;
+  internal static Tuple<string,MethodInfo>[] CellMethodEntries=>CellReflectionCache.CellMethodEntries;
+  internal static PropertyInfo[] CellProperties => CellReflectionCache.CellProperties;
+  internal static Tuple<string,MethodInfo>[] CellMethodIndex=>CellReflectionCache.CellMethodIndex;
   internal static MethodInfo GetCellMethod(string a) =>CellMethodsByName[a];
 
-  internal static IDictionary<string, MethodInfo> CellFactoryByName=>CellReflectionCache.ase;
-  internal static Tuple<string, MethodInfo>[] CellFactoryEntries => CellReflectionCache.asf;
-  internal static MethodInfo[] CellFactoryMethods => CellReflectionCache.asg;
-  internal static Tuple<string,MethodInfo>[] CellFactoryPairs=>CellReflectionCache.ash;
+  internal static IDictionary<string, MethodInfo> CellFactoryByName=>CellReflectionCache.CellFactoryByName;
+  internal static Tuple<string, MethodInfo>[] CellFactoryEntries => CellReflectionCache.CellFactoryEntries;
+  internal static MethodInfo[] CellFactoryMethods => CellReflectionCache.CellFactoryMethods;
+  internal static Tuple<string,MethodInfo>[] CellFactoryPairs=>CellReflectionCache.CellFactoryPairs;
   internal static MethodInfo GetCellFactory(string a) => CellFactoryByName[a];
    #endregion
 
@@ -150,7 +150,7 @@ public static class CellExpressions {
     return Expression.Call(CellFactoryByName[KeyResolver.aop(925087213)],arg);
   }
 
-    public static Expression NewNothing => CellReflectionCache.asi;
+    public static Expression NewNothing => CellReflectionCache.NothingConstant;
    
 
   /// <summary>

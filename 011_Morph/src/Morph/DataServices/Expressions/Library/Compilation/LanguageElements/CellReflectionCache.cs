@@ -17,46 +17,46 @@ namespace Morph.DataServices.Expressions.Library.Compilation.LanguageElements
         private static MethodInfo ItemGetter(Type caseType) => caseType.GetProperty("Item").GetGetMethod();
 
         /// <summary>Cell.Text, and the getter of its text.</summary>
-        internal static readonly Type aru = typeof(Cell.Text);
-        internal static readonly MethodInfo arv = ItemGetter(aru);
+        internal static readonly Type TextType = typeof(Cell.Text);
+        internal static readonly MethodInfo TextConversionMethod = ItemGetter(TextType);
 
         /// <summary>Cell.Number, and the getter of its decimal.</summary>
-        internal static readonly Type arw = typeof(Cell.Number);
-        internal static readonly MethodInfo arx = ItemGetter(arw);
+        internal static readonly Type NumberType = typeof(Cell.Number);
+        internal static readonly MethodInfo NumberConversionMethod = ItemGetter(NumberType);
 
         /// <summary>Cell.Boolean, and the getter of its bool.</summary>
-        internal static readonly Type ary = typeof(Cell.Boolean);
-        internal static readonly MethodInfo arz = ItemGetter(ary);
+        internal static readonly Type BooleanType = typeof(Cell.Boolean);
+        internal static readonly MethodInfo BooleanConversionMethod = ItemGetter(BooleanType);
 
         /// <summary>The readable public instance properties of Cell.</summary>
-        internal static readonly PropertyInfo[] asc =
+        internal static readonly PropertyInfo[] CellProperties =
             typeof(Cell).GetProperties(BindingFlags.Public | BindingFlags.Instance).Where(p => p.CanRead).ToArray();
 
         /// <summary>Property name and getter of each readable property.</summary>
-        internal static readonly Tuple<string, MethodInfo>[] asb =
-            asc.Select(p => Tuple.Create(p.Name, p.GetGetMethod())).ToArray();
+        internal static readonly Tuple<string, MethodInfo>[] CellMethodEntries =
+            CellProperties.Select(p => Tuple.Create(p.Name, p.GetGetMethod())).ToArray();
 
         /// <summary>The same pairs, as the index the dictionary is built from.</summary>
-        internal static readonly Tuple<string, MethodInfo>[] asd = asb;
+        internal static readonly Tuple<string, MethodInfo>[] CellMethodIndex = CellMethodEntries;
 
         /// <summary>Getter by property name (IsNumber, Content ...).</summary>
-        internal static readonly IDictionary<string, MethodInfo> asa =
-            asd.GroupBy(t => t.Item1).ToDictionary(g => g.Key, g => g.First().Item2);
+        internal static readonly IDictionary<string, MethodInfo> CellMethodsByName =
+            CellMethodIndex.GroupBy(t => t.Item1).ToDictionary(g => g.Key, g => g.First().Item2);
 
         /// <summary>The public static New... factories of Cell.</summary>
-        internal static readonly MethodInfo[] asg =
+        internal static readonly MethodInfo[] CellFactoryMethods =
             typeof(Cell).GetMethods(BindingFlags.Public | BindingFlags.Static).Where(m => m.Name.StartsWith("New", StringComparison.Ordinal)).ToArray();
 
         /// <summary>Name and method of each factory.</summary>
-        internal static readonly Tuple<string, MethodInfo>[] ash = asg.Select(m => Tuple.Create(m.Name, m)).ToArray();
+        internal static readonly Tuple<string, MethodInfo>[] CellFactoryPairs = CellFactoryMethods.Select(m => Tuple.Create(m.Name, m)).ToArray();
 
-        internal static readonly Tuple<string, MethodInfo>[] asf = ash;
+        internal static readonly Tuple<string, MethodInfo>[] CellFactoryEntries = CellFactoryPairs;
 
         /// <summary>Factory by name (NewNumber, NewText ...).</summary>
-        internal static readonly IDictionary<string, MethodInfo> ase =
-            asf.GroupBy(t => t.Item1).ToDictionary(g => g.Key, g => g.First().Item2);
+        internal static readonly IDictionary<string, MethodInfo> CellFactoryByName =
+            CellFactoryEntries.GroupBy(t => t.Item1).ToDictionary(g => g.Key, g => g.First().Item2);
 
         /// <summary>The empty cell as a constant of type Cell.</summary>
-        internal static readonly Expression asi = Expression.Constant(Cell.Nothing, typeof(Cell));
+        internal static readonly Expression NothingConstant = Expression.Constant(Cell.Nothing, typeof(Cell));
     }
 }
