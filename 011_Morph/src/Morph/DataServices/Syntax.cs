@@ -326,7 +326,7 @@ namespace Morph.DataServices
         /// The text of a cell as the text functions take it: a blank cell gives an empty text,
         /// any other cell its Content.
         /// </summary>
-        public static string __n5adc0bab2f87d74373b6a737(Cell cell) =>
+        public static string TextOfCell(Cell cell) =>
             Cell.Empty.Equals(cell) ? string.Empty : cell.Content;
 
         private static readonly string[] OperatorSymbols = { "<=", ">=", "<>", "!=", "==", "&&", "||", "+", "-", "*", "/", "%", "^", "&", "=", "<", ">", "!" };

@@ -1049,8 +1049,8 @@ namespace Morph.Engine
             }
             public override FSContracts.Cell Invoke(Tuple<FSContracts.Cell, FSContracts.Cell> arguments)
             {
-                string left = Morph.DataServices.Syntax.__n5adc0bab2f87d74373b6a737(arguments.Item1);
-                string right = Morph.DataServices.Syntax.__n5adc0bab2f87d74373b6a737(arguments.Item2);
+                string left = Morph.DataServices.Syntax.TextOfCell(arguments.Item1);
+                string right = Morph.DataServices.Syntax.TextOfCell(arguments.Item2);
                 return FSContracts.Cell.NewText(left + right);
             }
         }
@@ -1402,7 +1402,7 @@ namespace Morph.Engine
             }
             public override FSContracts.Cell Invoke(FSContracts.Cell cell)
             {
-                string text = Morph.DataServices.Syntax.__n5adc0bab2f87d74373b6a737(cell);
+                string text = Morph.DataServices.Syntax.TextOfCell(cell);
                 return FSContracts.Cell.NewText(text.ToLowerInvariant());
             }
         }
@@ -1419,7 +1419,7 @@ namespace Morph.Engine
             }
             public override FSContracts.Cell Invoke(FSContracts.Cell cell)
             {
-                string text = Morph.DataServices.Syntax.__n5adc0bab2f87d74373b6a737(cell);
+                string text = Morph.DataServices.Syntax.TextOfCell(cell);
                 return FSContracts.Cell.NewText(text.ToUpperInvariant());
             }
         }
@@ -1437,7 +1437,7 @@ namespace Morph.Engine
             }
             public override FSContracts.Cell Invoke(FSContracts.Cell cell)
             {
-                string text = Morph.DataServices.Syntax.__n5adc0bab2f87d74373b6a737(cell);
+                string text = Morph.DataServices.Syntax.TextOfCell(cell);
                 return FSContracts.Cell.NewText(text.Trim());
             }
         }

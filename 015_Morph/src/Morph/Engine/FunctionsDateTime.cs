@@ -412,7 +412,7 @@ namespace Morph.Engine
     internal static Morph.FSContracts.Cell NdxDateFromTextWithStyles(Morph.FSContracts.Cell dateValue, Morph.FSContracts.Cell formatValue)
     {
       Morph.FSContracts.Cell dateFromTextWithStyles;
-      var date = Syntax.__n5adc0bab2f87d74373b6a737(dateValue);
+      var date = Syntax.TextOfCell(dateValue);
       if (formatValue.Tag == Morph.FSContracts.Cell.Tags.Text)
       {
         var s = date;
