@@ -19,6 +19,6 @@ internal static class ComboBoxHelper
     public static bool ValidateValues(IEnumerable<string> values, Func<string, Control?> findControl, string namesText, string nameText, Action? onFailed)
         => ValidateNoDuplicates(values, findControl, namesText, nameText, onFailed);
 
-    public static bool pa(IEnumerable<string> names, Func<string, Control?> findControl, string namesText, string nameText, Action? onFailed)
+    public static bool ValidateNames(IEnumerable<string> names, Func<string, Control?> findControl, string namesText, string nameText, Action? onFailed)
         => ValidateNoDuplicates(names, findControl, namesText, nameText, onFailed);
 }
