@@ -77,10 +77,10 @@ internal static partial class ControlFactory
 
     /// <summary>
     /// A menu item with an icon (header, image, tooltip, tag, click handler), as the launcher parameter list makes its
-    /// menu (the call under the obfuscated name acn): the App.Controls icon item, made as <see cref="CreateIconMenuItem"/>
+    /// menu: the App.Controls icon item, made as <see cref="CreateIconMenuItem"/>
     /// makes the 010 one.
     /// </summary>
-    public static IconMenuItem acn(string header, ImageSource? img, string? tooltip, object? tag, RoutedEventHandler? clickHandler)
+    public static IconMenuItem CreateAppIconMenuItem(string header, ImageSource? img, string? tooltip, object? tag, RoutedEventHandler? clickHandler)
     {
         var result = new IconMenuItem
         {

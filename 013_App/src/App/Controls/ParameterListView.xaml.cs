@@ -112,7 +112,7 @@ namespace App.Controls
 
         private void AddMenuItem(ItemCollection items, string text, ValueKind kind)
         {
-            IconMenuItem menuItem = ControlFactory.acn(text, GetTypeIcon(kind), null, kind, AddMenuItemClick);
+            IconMenuItem menuItem = ControlFactory.CreateAppIconMenuItem(text, GetTypeIcon(kind), null, kind, AddMenuItemClick);
             menuItem.Template = (ControlTemplate)FindResource(ResourceStrings.aau(-1182728433));
             items.Add(menuItem);
         }

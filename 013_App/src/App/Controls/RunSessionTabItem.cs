@@ -1192,7 +1192,7 @@ namespace App.Controls
                     // The foreach variable is a fresh variable on each iteration, so each menu
                     // item's handler captures its own command. The dataset and current row are
                     // read when the item is clicked, not when the menu is built.
-                    IconMenuItem menuItem = ControlFactory.acn(command.Name, command.Image, null, command, (sender, e) => OnRunRequested(new DatasetJobContext(GetTaskItem(), command, resultDataset, actionSelector.GetCurrentColumn())));
+                    IconMenuItem menuItem = ControlFactory.CreateAppIconMenuItem(command.Name, command.Image, null, command, (sender, e) => OnRunRequested(new DatasetJobContext(GetTaskItem(), command, resultDataset, actionSelector.GetCurrentColumn())));
                     menuItem.IsEnabled = AppState.CanExecuteCommands();
                     if (menuItem.IsEnabled)
                     {
