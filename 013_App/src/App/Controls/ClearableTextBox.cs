@@ -101,9 +101,9 @@ namespace App.Controls
             return borderVisible;
         }
 
-        public void SetBorderVisible(bool e)
+        public void SetBorderVisible(bool visible)
         {
-            borderVisible = e;
+            borderVisible = visible;
             UpdateBorderVisibility();
         }
 
@@ -142,7 +142,7 @@ namespace App.Controls
             }
         }
 
-        private void OnClearButtonMouseLeftButtonUp(object e, MouseButtonEventArgs @as)
+        private void OnClearButtonMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
             Clear();
         }

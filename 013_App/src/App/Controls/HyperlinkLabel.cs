@@ -68,40 +68,40 @@ namespace App.Controls
             return link.Style;
         }
 
-        public void SetLinkStyle(Style e)
+        public void SetLinkStyle(Style style)
         {
-            link.Style = e;
+            link.Style = style;
         }
 
-        private void OnLinkPreviewMouseDown(object e, MouseButtonEventArgs @as)
+        private void OnLinkPreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
-            if (@as.LeftButton == MouseButtonState.Pressed)
+            if (e.LeftButton == MouseButtonState.Pressed)
             {
                 // Start point is taken relative to the link, while moves are measured against the
                 // whole label.
-                dragStart = @as.GetPosition(link);
+                dragStart = e.GetPosition(link);
             }
         }
 
-        private void OnLinkPreviewMouseUp(object e, MouseButtonEventArgs @as)
+        private void OnLinkPreviewMouseUp(object sender, MouseButtonEventArgs e)
         {
             // Releasing the button cancels any pending drag so a plain click never raises a drag.
             dragStart = null;
         }
 
-        private void OnLinkPreviewMouseMove(object e, MouseEventArgs @as)
+        private void OnLinkPreviewMouseMove(object sender, MouseEventArgs e)
         {
             // User still holding down the mouse button
-            if (@as.LeftButton == MouseButtonState.Pressed && dragStart.HasValue)
+            if (e.LeftButton == MouseButtonState.Pressed && dragStart.HasValue)
             {
                 // And watch to see if they dragged at spot away from original press
                 // If so, do a thing!
-                if (WpfHelpers.IsDragBeyondThreshold(dragStart.Value, @as.GetPosition(this), 20, 20))
+                if (WpfHelpers.IsDragBeyondThreshold(dragStart.Value, e.GetPosition(this), 20, 20))
                 {
                     // Clearing the start point makes a drag fire once per press, not on every
                     // later move.
                     dragStart = default;
-                    RaiseDragInitiated(@as);
+                    RaiseDragInitiated(e);
                 }
             }
         }
@@ -110,14 +110,14 @@ namespace App.Controls
         /// Handlers are combined by hand rather than as an event; removing one not added leaves the
         /// list unchanged.
         /// </summary>
-        public void AddDragInitiatedHandler(MouseEventHandler e)
+        public void AddDragInitiatedHandler(MouseEventHandler handler)
         {
-            dragInitiated = (MouseEventHandler?)Delegate.Combine(dragInitiated, e);
+            dragInitiated = (MouseEventHandler?)Delegate.Combine(dragInitiated, handler);
         }
 
-        public void RemoveDragInitiatedHandler(MouseEventHandler e)
+        public void RemoveDragInitiatedHandler(MouseEventHandler handler)
         {
-            dragInitiated = (MouseEventHandler?)Delegate.Remove(dragInitiated, e);
+            dragInitiated = (MouseEventHandler?)Delegate.Remove(dragInitiated, handler);
         }
 
         #endregion Public Methods
@@ -137,9 +137,9 @@ namespace App.Controls
         /// Runs for every LinkText change, including bindings, keeping the run text in step with
         /// the property.
         /// </summary>
-        private static void OnLinkTextChanged(DependencyObject e, DependencyPropertyChangedEventArgs @as)
+        private static void OnLinkTextChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            ((HyperlinkLabel)e).SetLinkText((string)@as.NewValue);
+            ((HyperlinkLabel)d).SetLinkText((string)e.NewValue);
         }
 
         #endregion Static Methods
@@ -157,9 +157,9 @@ namespace App.Controls
         /// Writes the run directly without updating LinkText, so the property can disagree with
         /// what is shown.
         /// </summary>
-        public void SetLinkText(string e)
+        public void SetLinkText(string text)
         {
-            linkRun.Text = e;
+            linkRun.Text = text;
         }
 
         public string GetLinkText()
@@ -179,14 +179,14 @@ namespace App.Controls
 
         #region Public Methods
 
-        public void AddLinkKeyDownHandler(KeyEventHandler e)
+        public void AddLinkKeyDownHandler(KeyEventHandler handler)
         {
-            linkKeyDown = (KeyEventHandler?)Delegate.Combine(linkKeyDown, e);
+            linkKeyDown = (KeyEventHandler?)Delegate.Combine(linkKeyDown, handler);
         }
 
-        public void RemoveLinkKeyDownHandler(KeyEventHandler e)
+        public void RemoveLinkKeyDownHandler(KeyEventHandler handler)
         {
-            linkKeyDown = (KeyEventHandler?)Delegate.Remove(linkKeyDown, e);
+            linkKeyDown = (KeyEventHandler?)Delegate.Remove(linkKeyDown, handler);
         }
 
         #endregion Public Methods
@@ -217,14 +217,14 @@ namespace App.Controls
 
         #region Private Methods
 
-        private void OnLinkClick(object e, RoutedEventArgs @as)
+        private void OnLinkClick(object sender, RoutedEventArgs e)
         {
-            RaiseLinkClicked(@as);
+            RaiseLinkClicked(e);
         }
 
-        private void OnLinkKeyDown(object e, KeyEventArgs @as)
+        private void OnLinkKeyDown(object sender, KeyEventArgs e)
         {
-            RaiseLinkKeyDown(@as);
+            RaiseLinkKeyDown(e);
         }
 
         #endregion Private Methods
