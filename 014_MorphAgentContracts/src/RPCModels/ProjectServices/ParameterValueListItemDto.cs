@@ -1,10 +1,12 @@
+using ProtoBuf;
+
 namespace Morph.AgentContracts.RPCModels.ProjectServices {
-    [PBC]
+    [ProtoContract]
     public sealed class ParameterValueListItemDto {
         /// <summary>
         /// Both strings start empty, so a new item never holds null.
         /// </summary>
-        [PM(1)] public string Value { get; set; } = string.Empty;
-        [PM(2)] public string Label { get; set; } = string.Empty;
+        [ProtoMember(1)] public string Value { get; set; } = string.Empty;
+        [ProtoMember(2)] public string Label { get; set; } = string.Empty;
     }
 }
