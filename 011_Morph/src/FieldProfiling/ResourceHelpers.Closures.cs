@@ -25,7 +25,7 @@ namespace FieldProfiling
       public override Unit Invoke(Candidate<AccessResult> x)
       {
         x.CompletionSource.SetException(this.ex);
-        return (Unit) null;
+        return null;
       }
     }
 
@@ -90,7 +90,7 @@ namespace FieldProfiling
       public override Unit Invoke(KeyValuePair<string, ResourceQueue<AccessResult>> arg)
       {
         arg.Value.FailAll(this.ex);
-        return (Unit) null;
+        return null;
       }
     }
 
@@ -117,7 +117,7 @@ namespace FieldProfiling
         catch (Exception)
         {
         }
-        return (Unit) null;
+        return null;
       }
     }
   }

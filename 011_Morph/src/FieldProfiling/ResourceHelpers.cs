@@ -22,7 +22,7 @@ namespace FieldProfiling
       public override Unit Invoke(object x)
       {
         this.@this.candidatesInQueue.Remove(x);
-        return (Unit) null;
+        return null;
       }
     }
   }

@@ -216,7 +216,7 @@ namespace Morph.DataServices
 
     void IDisposable.Dispose()
     {
-      ((WaitHandle)this.mutex).Dispose();
+      this.mutex.Dispose();
     }
 
     /// <summary>
@@ -293,21 +293,21 @@ namespace Morph.DataServices
       // processes the queues.
       this.workerThread.Join();
       ObjectDisposedException disposedException = new ObjectDisposedException(FormatStringSource.awh(-1288371216));
-      this.FailPendingRequests((Exception) disposedException);
+      this.FailPendingRequests(disposedException);
     }
 
     internal void RemoveIdleResources(ConcurrentDictionary<string, ResourceInfo> resources)
     {
       // The idle entries are copied into an array before any removal, so the set being removed
       // stays fixed while the dictionary changes.
-      KeyValuePair<string, ResourceInfo>[] kvpArray = SeqModule.ToArray<KeyValuePair<string, ResourceInfo>>(SeqModule.Filter<KeyValuePair<string, ResourceInfo>>((FSharpFunc<KeyValuePair<string, ResourceInfo>, bool>) ResourceHelpers.ResourceInfoPredicate.Instance, (IEnumerable<KeyValuePair<string, ResourceInfo>>) resources));
+      KeyValuePair<string, ResourceInfo>[] kvpArray = SeqModule.ToArray<KeyValuePair<string, ResourceInfo>>(SeqModule.Filter<KeyValuePair<string, ResourceInfo>>(ResourceHelpers.ResourceInfoPredicate.Instance, resources));
       if (kvpArray == null)
         throw new ArgumentNullException(FormatStringSource.awh(-1288351416));
       int index = 0;
       for (; index < kvpArray.Length; ++index)
       {
         KeyValuePair<string, ResourceInfo> entry = kvpArray[index];
-        ResourceInfo removed = (ResourceInfo) null;
+        ResourceInfo removed = null;
         // Each entry leaves the map before its mutex is disposed, so lookups stop finding it
         // first.
         resources.TryRemove(entry.Key, out removed);
@@ -330,7 +330,7 @@ namespace Morph.DataServices
       this.FailQueues<ReleaseExclusiveAccessResult>(error, this.releaseQueues);
       ICollection<ResourceInfo> values = this.resourceOwners.Values;
       // Every owner's mutex is disposed, but the entries stay in resourceOwners.
-      SeqModule.Iterate<ResourceInfo>((FSharpFunc<ResourceInfo, Unit>) ResourceHelpers.ResourceInfoDisposer.Instance, (IEnumerable<ResourceInfo>) values);
+      SeqModule.Iterate<ResourceInfo>(ResourceHelpers.ResourceInfoDisposer.Instance, values);
     }
   }
 }
