@@ -162,11 +162,11 @@ namespace App.Controls
                 return;
             this.contentLoaded = true;
             Uri resourceLocator = new Uri(ResourceStrings.aau(-1182731869), UriKind.Relative);
-            System.Windows.Application.LoadComponent((object)this, resourceLocator);
+            System.Windows.Application.LoadComponent(this, resourceLocator);
         }
         [DebuggerNonUserCode]
         [GeneratedCode("PresentationBuildTasks", "10.0.14.0")]
-        internal Delegate CreateEventDelegate(Type delegateType, string handler) => Delegate.CreateDelegate(delegateType, (object)this, handler);
+        internal Delegate CreateEventDelegate(Type delegateType, string handler) => Delegate.CreateDelegate(delegateType, this, handler);
         [DebuggerNonUserCode]
         [GeneratedCode("PresentationBuildTasks", "10.0.14.0")]
         [EditorBrowsable(EditorBrowsableState.Never)]

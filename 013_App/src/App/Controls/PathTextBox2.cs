@@ -308,7 +308,7 @@ namespace App.Controls
 
         protected void OnPathChanged(EventArgs e)
         {
-            PathChanged?.Invoke((object)this, e);
+            PathChanged?.Invoke(this, e);
         }
 
         public static string ComputeSelectedPath(
