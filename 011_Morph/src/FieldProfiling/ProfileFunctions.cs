@@ -33,26 +33,26 @@ namespace FieldProfiling
         return num1;
       if (num1 > 0)
         return num1;
-      int cwy1 = obj1.count;
-      int cwy2 = obj2.count;
+      int count1 = obj1.count;
+      int count2 = obj2.count;
       // Yields -1, 0 or 1 without subtraction, so extreme int values cannot overflow; e.g. count 3
       // against 7 gives 0 - 1 = -1.
-      int num2 = (cwy1 > cwy2 ? 1 : 0) - (cwy1 < cwy2 ? 1 : 0);
+      int num2 = (count1 > count2 ? 1 : 0) - (count1 < count2 ? 1 : 0);
       if (num2 < 0)
         return num2;
       if (num2 > 0)
         return num2;
-      int cwz1 = obj1.isSelected ? 1 : 0;
-      int cwz2 = obj2.isSelected ? 1 : 0;
+      int selected1 = obj1.isSelected ? 1 : 0;
+      int selected2 = obj2.isSelected ? 1 : 0;
       // Subtracting 0/1 flags cannot overflow, so plain subtraction is enough here.
-      int num3 = cwz1 - cwz2;
+      int num3 = selected1 - selected2;
       if (num3 < 0)
         return num3;
       if (num3 > 0)
         return num3;
-      int cxa1 = obj1.totalCount;
-      int cxa2 = obj2.totalCount;
-      return (cxa1 > cxa2 ? 1 : 0) - (cxa1 < cxa2 ? 1 : 0);
+      int totalCount1 = obj1.totalCount;
+      int totalCount2 = obj2.totalCount;
+      return (totalCount1 > totalCount2 ? 1 : 0) - (totalCount1 < totalCount2 ? 1 : 0);
     }
 
     /// <summary>
@@ -69,30 +69,30 @@ namespace FieldProfiling
       // obj3, not obj2.
       if ((ProfileLine) obj2 != null)
       {
-        Cell cwx = obj1.value;
+        Cell value = obj1.value;
         Cell cell = obj3.value;
-        int num1 = cwx.CompareTo((object) cell, comparer);
+        int num1 = value.CompareTo((object) cell, comparer);
         if (num1 < 0)
           return num1;
         if (num1 > 0)
           return num1;
-        int cwy1 = obj1.count;
-        int cwy2 = obj3.count;
-        int num2 = (cwy1 > cwy2 ? 1 : 0) - (cwy1 < cwy2 ? 1 : 0);
+        int count1 = obj1.count;
+        int count2 = obj3.count;
+        int num2 = (count1 > count2 ? 1 : 0) - (count1 < count2 ? 1 : 0);
         if (num2 < 0)
           return num2;
         if (num2 > 0)
           return num2;
-        int cwz1 = obj1.isSelected ? 1 : 0;
-        int cwz2 = obj3.isSelected ? 1 : 0;
-        int num3 = cwz1 - cwz2;
+        int selected1 = obj1.isSelected ? 1 : 0;
+        int selected2 = obj3.isSelected ? 1 : 0;
+        int num3 = selected1 - selected2;
         if (num3 < 0)
           return num3;
         if (num3 > 0)
           return num3;
-        int cxa1 = obj1.totalCount;
-        int cxa2 = obj3.totalCount;
-        return (cxa1 > cxa2 ? 1 : 0) - (cxa1 < cxa2 ? 1 : 0);
+        int totalCount1 = obj1.totalCount;
+        int totalCount2 = obj3.totalCount;
+        return (totalCount1 > totalCount2 ? 1 : 0) - (totalCount1 < totalCount2 ? 1 : 0);
       }
       return 1;
     }
