@@ -10,8 +10,8 @@ namespace Morph.DataServices.Expressions.Library.Evaluation {
     /// 0.
     /// </summary>
     [global::Microsoft.FSharp.Core.CompilationArgumentCounts(new int[] { 1, 1 })]
-    internal static global::Morph.FSContracts.Cell FirstSuccessOr(global::Morph.FSContracts.Cell[] cells, global::System.Lazy<global::Morph.FSContracts.Cell> fallback) {
-      FSharpOption<global::Morph.FSContracts.Cell> found = global::Microsoft.FSharp.Collections.ArrayModule.TryFind<global::Morph.FSContracts.Cell>(global::Morph.DataServices.Expressions.Library.Evaluation.ErrorPropagation.SuccessMatcher.Instance, cells);
+    internal static global::Morph.FSContracts.Cell FirstErrorOr(global::Morph.FSContracts.Cell[] cells, global::System.Lazy<global::Morph.FSContracts.Cell> fallback) {
+      FSharpOption<global::Morph.FSContracts.Cell> found = global::Microsoft.FSharp.Collections.ArrayModule.TryFind<global::Morph.FSContracts.Cell>(global::Morph.DataServices.Expressions.Library.Evaluation.ErrorPropagation.ErrorCellMatcher.Instance, cells);
       if ((object) found == null) {
         return global::Microsoft.FSharp.Control.LazyExtensions.Force<global::Morph.FSContracts.Cell>(fallback);
       } else {
@@ -50,7 +50,7 @@ namespace Morph.DataServices.Expressions.Library.Evaluation {
       } else {
         // Takes the first cell with Tag 0 in array order; an empty array finds nothing and falls
         // through to fn.
-        FSharpOption<global::Morph.FSContracts.Cell> found = global::Microsoft.FSharp.Collections.ArrayModule.TryFind<global::Morph.FSContracts.Cell>(global::Morph.DataServices.Expressions.Library.Evaluation.ErrorPropagation.SuccessFilter.Instance, args);
+        FSharpOption<global::Morph.FSContracts.Cell> found = global::Microsoft.FSharp.Collections.ArrayModule.TryFind<global::Morph.FSContracts.Cell>(global::Morph.DataServices.Expressions.Library.Evaluation.ErrorPropagation.ErrorCellFilter.Instance, args);
         // F# None is represented as null, so a reference check detects that nothing matched.
         if ((object) found == null) {
           return global::Microsoft.FSharp.Control.LazyExtensions.Force<global::Morph.FSContracts.Cell>(fn);
@@ -63,21 +63,21 @@ namespace Morph.DataServices.Expressions.Library.Evaluation {
     /// Stateless predicate, so one shared Instance serves every call.
     /// </summary>
     [global::System.Serializable]
-    internal sealed class SuccessFilter : FSharpFunc<global::Morph.FSContracts.Cell, bool> {
+    internal sealed class ErrorCellFilter : FSharpFunc<global::Morph.FSContracts.Cell, bool> {
       [global::System.Diagnostics.DebuggerNonUserCode]
-      internal SuccessFilter() {
+      internal ErrorCellFilter() {
       }
-      internal static readonly global::Morph.DataServices.Expressions.Library.Evaluation.ErrorPropagation.SuccessFilter Instance = new global::Morph.DataServices.Expressions.Library.Evaluation.ErrorPropagation.SuccessFilter();
+      internal static readonly global::Morph.DataServices.Expressions.Library.Evaluation.ErrorPropagation.ErrorCellFilter Instance = new global::Morph.DataServices.Expressions.Library.Evaluation.ErrorPropagation.ErrorCellFilter();
       public override bool Invoke(global::Morph.FSContracts.Cell cell) {
         return cell.Tag == 0;
       }
     }
     [global::System.Serializable]
-    internal sealed class SuccessMatcher : FSharpFunc<global::Morph.FSContracts.Cell, bool> {
+    internal sealed class ErrorCellMatcher : FSharpFunc<global::Morph.FSContracts.Cell, bool> {
       [global::System.Diagnostics.DebuggerNonUserCode]
-      internal SuccessMatcher() {
+      internal ErrorCellMatcher() {
       }
-      internal static readonly global::Morph.DataServices.Expressions.Library.Evaluation.ErrorPropagation.SuccessMatcher Instance = new global::Morph.DataServices.Expressions.Library.Evaluation.ErrorPropagation.SuccessMatcher();
+      internal static readonly global::Morph.DataServices.Expressions.Library.Evaluation.ErrorPropagation.ErrorCellMatcher Instance = new global::Morph.DataServices.Expressions.Library.Evaluation.ErrorPropagation.ErrorCellMatcher();
       public override bool Invoke(global::Morph.FSContracts.Cell cell) {
         if (cell.Tag == 0)
           return true;
