@@ -269,7 +269,7 @@ namespace Morph.DataServices.Expressions {
                 Lazy<Cell> result = LazyExtensions.Create<Cell>(new BinaryEvaluationThunk(evaluate, args));
                 // TryFind scans the whole array, so an element beyond index 1 can still be
                 // returned even though evaluate never sees it.
-                FSharpOption<Cell> found = ArrayModule.TryFind<Cell>(IsValueCellPredicate.Instance, args);
+                FSharpOption<Cell> found = ArrayModule.TryFind<Cell>(IsErrorCellBinaryPredicate.Instance, args);
                 // At runtime an F# None is null, so a null here means no operand is at Tag 0.
                 return found != null ? found.Value : result.Value;
             }
@@ -292,13 +292,13 @@ namespace Morph.DataServices.Expressions {
 
         /// <summary>
         /// Pass-through test for binary operators: true only for the Cell union case with Tag 0.
-        /// IsSuccessCellPredicate and IsSucceededCellPredicate make the same test for ternary and
+        /// IsErrorCellTernaryPredicate and IsErrorCellUnaryPredicate make the same test for ternary and
         /// unary operators. Changing one alters pass-through for that arity only.
         /// </summary>
         [Serializable]
-        internal sealed class IsValueCellPredicate : FSharpFunc<Cell, bool> {
-            internal IsValueCellPredicate() { }
-            internal static readonly IsValueCellPredicate Instance = new IsValueCellPredicate();
+        internal sealed class IsErrorCellBinaryPredicate : FSharpFunc<Cell, bool> {
+            internal IsErrorCellBinaryPredicate() { }
+            internal static readonly IsErrorCellBinaryPredicate Instance = new IsErrorCellBinaryPredicate();
             public override bool Invoke(Cell cell) => cell.Tag == 0;
         }
 
@@ -373,7 +373,7 @@ namespace Morph.DataServices.Expressions {
                         // TryFind returns the first match in array order. For args = [x, e1, e2]
                         // with both e1 and e2 at Tag 0, the result is e1. The scan also runs past
                         // index 2 if the array is longer.
-                        FSharpOption<Cell> found = ArrayModule.TryFind<Cell>(IsSuccessCellPredicate.Instance, args);
+                        FSharpOption<Cell> found = ArrayModule.TryFind<Cell>(IsErrorCellTernaryPredicate.Instance, args);
                         return found != null ? found.Value : result.Value;
                 }
             }
@@ -395,9 +395,9 @@ namespace Morph.DataServices.Expressions {
         /// 0 case as the binary and unary predicates.
         /// </summary>
         [Serializable]
-        internal sealed class IsSuccessCellPredicate : FSharpFunc<Cell, bool> {
-            internal IsSuccessCellPredicate() { }
-            internal static readonly IsSuccessCellPredicate Instance = new IsSuccessCellPredicate();
+        internal sealed class IsErrorCellTernaryPredicate : FSharpFunc<Cell, bool> {
+            internal IsErrorCellTernaryPredicate() { }
+            internal static readonly IsErrorCellTernaryPredicate Instance = new IsErrorCellTernaryPredicate();
             public override bool Invoke(Cell cell) => cell.Tag == 0;
         }
 
@@ -466,7 +466,7 @@ namespace Morph.DataServices.Expressions {
             public override Cell Invoke(Cell[] args) {
                 Lazy<Cell> result = LazyExtensions.Create<Cell>(new UnaryEvaluationThunk(evaluate, args));
                 // Scans every element of args, not just args[0].
-                FSharpOption<Cell> found = ArrayModule.TryFind<Cell>(IsSucceededCellPredicate.Instance, args);
+                FSharpOption<Cell> found = ArrayModule.TryFind<Cell>(IsErrorCellUnaryPredicate.Instance, args);
                 return found != null ? found.Value : result.Value;
             }
         }
@@ -490,9 +490,9 @@ namespace Morph.DataServices.Expressions {
         /// predicates.
         /// </summary>
         [Serializable]
-        internal sealed class IsSucceededCellPredicate : FSharpFunc<Cell, bool> {
-            internal IsSucceededCellPredicate() { }
-            internal static readonly IsSucceededCellPredicate Instance = new IsSucceededCellPredicate();
+        internal sealed class IsErrorCellUnaryPredicate : FSharpFunc<Cell, bool> {
+            internal IsErrorCellUnaryPredicate() { }
+            internal static readonly IsErrorCellUnaryPredicate Instance = new IsErrorCellUnaryPredicate();
             public override bool Invoke(Cell cell) => cell.Tag == 0;
         }
     }
