@@ -130,7 +130,7 @@ namespace FieldProfiling
       token.ThrowIfCancellationRequested();
       Cell cell = @this.getCellByUniqueValueIndex.Invoke(ix);
       // The tag test comes first so Content is not searched for excluded cells.
-      return cell.Tag != 4 && cell.Content.IndexOf(filterLowered, StringComparison.OrdinalIgnoreCase) >= 0;
+      return cell.Tag != Cell.Tags.Number && cell.Content.IndexOf(filterLowered, StringComparison.OrdinalIgnoreCase) >= 0;
     }
 
     /// <summary>

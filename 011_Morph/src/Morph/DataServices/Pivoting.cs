@@ -39,7 +39,7 @@ namespace Morph.DataServices
           Cell cell = found.Value;
           string errorMessage;
           // TryFind matched a tag-0 cell, so the other branch cannot be reached.
-          if (cell.Tag == 0) errorMessage = ((Cell.Error)cell).Item;
+          if (cell.Tag == Cell.Tags.Error) errorMessage = ((Cell.Error)cell).Item;
           else errorMessage = Helper.systemfail<string>("impossible");
           errorText = FSharpOption<string>.Some(errorMessage);
         }
@@ -49,7 +49,7 @@ namespace Morph.DataServices
       {
         ConstantColumn constant = (ConstantColumn)column;
         Cell cell = constant.Constant;
-        if (cell.Tag == 0)
+        if (cell.Tag == Cell.Tags.Error)
         {
           Cell.Error error = (Cell.Error)cell;
           errorText = FSharpOption<string>.Some(error.Item);
@@ -839,7 +839,7 @@ namespace Morph.DataServices
       /// </summary>
       internal static decimal? MinDecimal(decimal? current, Cell cell)
       {
-        if (cell.Tag == 4)
+        if (cell.Tag == Cell.Tags.Number)
         {
           Cell.Number number = (Cell.Number)cell;
           decimal value = number.Item;
@@ -864,7 +864,7 @@ namespace Morph.DataServices
       /// </summary>
       internal static decimal? MaxDecimal(decimal? current, Cell cell)
       {
-        if (cell.Tag == 4)
+        if (cell.Tag == Cell.Tags.Number)
         {
           Cell.Number number = (Cell.Number)cell;
           decimal value = number.Item;
@@ -927,7 +927,7 @@ namespace Morph.DataServices
 
       public override bool Invoke(Cell cell)
       {
-        if (cell.Tag == 0)
+        if (cell.Tag == Cell.Tags.Error)
           return true;
         else return false;
       }

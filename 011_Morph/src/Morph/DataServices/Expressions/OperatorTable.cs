@@ -299,7 +299,7 @@ namespace Morph.DataServices.Expressions {
         internal sealed class IsErrorCellBinaryPredicate : FSharpFunc<Cell, bool> {
             internal IsErrorCellBinaryPredicate() { }
             internal static readonly IsErrorCellBinaryPredicate Instance = new IsErrorCellBinaryPredicate();
-            public override bool Invoke(Cell cell) => cell.Tag == 0;
+            public override bool Invoke(Cell cell) => cell.Tag == Cell.Tags.Error;
         }
 
         /// <summary>
@@ -368,7 +368,7 @@ namespace Morph.DataServices.Expressions {
                     // evaluate instead of being returned. Example: args = [x, e, y] with only e at
                     // Tag 0 calls evaluate(x, e, y).
                     case 2:
-                        return args[0].Tag == 0 ? args[0] : result.Value;
+                        return args[0].Tag == Cell.Tags.Error ? args[0] : result.Value;
                     default:
                         // TryFind returns the first match in array order. For args = [x, e1, e2]
                         // with both e1 and e2 at Tag 0, the result is e1. The scan also runs past
@@ -398,7 +398,7 @@ namespace Morph.DataServices.Expressions {
         internal sealed class IsErrorCellTernaryPredicate : FSharpFunc<Cell, bool> {
             internal IsErrorCellTernaryPredicate() { }
             internal static readonly IsErrorCellTernaryPredicate Instance = new IsErrorCellTernaryPredicate();
-            public override bool Invoke(Cell cell) => cell.Tag == 0;
+            public override bool Invoke(Cell cell) => cell.Tag == Cell.Tags.Error;
         }
 
         [Serializable]
@@ -493,7 +493,7 @@ namespace Morph.DataServices.Expressions {
         internal sealed class IsErrorCellUnaryPredicate : FSharpFunc<Cell, bool> {
             internal IsErrorCellUnaryPredicate() { }
             internal static readonly IsErrorCellUnaryPredicate Instance = new IsErrorCellUnaryPredicate();
-            public override bool Invoke(Cell cell) => cell.Tag == 0;
+            public override bool Invoke(Cell cell) => cell.Tag == Cell.Tags.Error;
         }
     }
 }

@@ -73,7 +73,7 @@ namespace Morph.FSContracts.Profiling
             // A tag of 4 marks a numeric cell, so numbers are skipped even when their text
             // contains the filter. The tag check comes first, so Content is never searched for
             // them.
-            return cell.Tag != 4 && cell.Content.IndexOf(filterText, StringComparison.OrdinalIgnoreCase) >= 0;
+            return cell.Tag != Cell.Tags.Number && cell.Content.IndexOf(filterText, StringComparison.OrdinalIgnoreCase) >= 0;
         }
 
 
@@ -177,7 +177,7 @@ namespace Morph.FSContracts.Profiling
                         for (var it = 0; it < uniqueValuesCount; it++)
                         {
                             var cell = getCellByUniqueValueIndex(it);
-                            if ((cell.Tag == 3))
+                            if ((cell.Tag == Cell.Tags.Text))
                             {
                                 selVec.Set(it, isSelected);
                             }
@@ -191,7 +191,7 @@ namespace Morph.FSContracts.Profiling
                         for (var it = 0; it < uniqueValuesCount; it++)
                         {
                             var cell = getCellByUniqueValueIndex(it);
-                            if ((cell.Tag == 0))
+                            if ((cell.Tag == Cell.Tags.Error))
                             {
                                 selVec.Set(it, isSelected);
                             }
@@ -205,7 +205,7 @@ namespace Morph.FSContracts.Profiling
                         for (var it = 0; it < uniqueValuesCount; it++)
                         {
                             var cell = getCellByUniqueValueIndex(it);
-                            if ((cell.Tag == 4))
+                            if ((cell.Tag == Cell.Tags.Number))
                             {
                                 selVec.Set(it, isSelected);
                             }
@@ -219,7 +219,7 @@ namespace Morph.FSContracts.Profiling
                         for (var it = 0; it < uniqueValuesCount; it++)
                         {
                             var cell = getCellByUniqueValueIndex(it);
-                            if ((cell.Tag == 4))
+                            if ((cell.Tag == Cell.Tags.Number))
                             {
                                 // The cast is valid only because the tag check above has confirmed
                                 // that the cell is a number.
@@ -238,7 +238,7 @@ namespace Morph.FSContracts.Profiling
                         for (var it = 0; it < uniqueValuesCount; it++)
                         {
                             var cell = getCellByUniqueValueIndex(it);
-                            if ((cell.Tag == 4))
+                            if ((cell.Tag == Cell.Tags.Number))
                             {
                                 var d = ((Cell.Number)cell).Item;
                                 // Truncate drops the fractional part, so only values such as 2.5
@@ -297,7 +297,7 @@ namespace Morph.FSContracts.Profiling
                         for (var it = 0; it < uniqueValuesCount; it++)
                         {
                             var cell = getCellByUniqueValueIndex(it);
-                            if ((cell.Tag == 3))
+                            if ((cell.Tag == Cell.Tags.Text))
                             {
                                 if ((((Cell.Text)cell).Item.Length == len))
                                 {
@@ -317,7 +317,7 @@ namespace Morph.FSContracts.Profiling
                         for (var it = 0; it < uniqueValuesCount; it++)
                         {
                             var cell = getCellByUniqueValueIndex(it);
-                            if ((cell.Tag == 3))
+                            if ((cell.Tag == Cell.Tags.Text))
                             {
                                 if ((((Cell.Text)cell).Item.Length == len))
                                 {

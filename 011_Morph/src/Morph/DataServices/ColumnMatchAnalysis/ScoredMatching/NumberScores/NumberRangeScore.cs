@@ -47,7 +47,7 @@ namespace Morph.DataServices.ColumnMatchAnalysis.ScoredMatching.NumberScores
             public override FSharpOption<double> Invoke(Cell _arg)
             {
                 // Only Number cells (tag 4) yield a value. Every other kind of cell gives None.
-                if (_arg.Tag == 4)
+                if (_arg.Tag == Cell.Tags.Number)
                 {
                     decimal item = ((Cell.Number)_arg).Item;
                     // Converting decimal to double can round. For example, 0.1234567890123456789m

@@ -23,7 +23,7 @@ namespace Morph.DataServices.Expressions.Library.Evaluation {
     /// </summary>
     [global::Microsoft.FSharp.Core.CompilationArgumentCounts(new int[] { 1, 1 })]
     internal static global::Morph.FSContracts.Cell FirstArgOr(global::Morph.FSContracts.Cell[] cells, global::System.Lazy<global::Morph.FSContracts.Cell> fallback) {
-      if (cells[0].Tag == 0)
+      if (cells[0].Tag == global::Morph.FSContracts.Cell.Tags.Error)
         return cells[0];
       else {
         return global::Microsoft.FSharp.Control.LazyExtensions.Force<global::Morph.FSContracts.Cell>(fallback);
@@ -42,7 +42,7 @@ namespace Morph.DataServices.Expressions.Library.Evaluation {
       } else if (tag == 2) {
         // Throws IndexOutOfRangeException when args is empty; later arguments are never looked at
         // in this mode.
-        if (args[0].Tag == 0)
+        if (args[0].Tag == global::Morph.FSContracts.Cell.Tags.Error)
           return args[0];
         else {
           return global::Microsoft.FSharp.Control.LazyExtensions.Force<global::Morph.FSContracts.Cell>(fn);
@@ -69,7 +69,7 @@ namespace Morph.DataServices.Expressions.Library.Evaluation {
       }
       internal static readonly global::Morph.DataServices.Expressions.Library.Evaluation.ErrorPropagation.ErrorCellFilter Instance = new global::Morph.DataServices.Expressions.Library.Evaluation.ErrorPropagation.ErrorCellFilter();
       public override bool Invoke(global::Morph.FSContracts.Cell cell) {
-        return cell.Tag == 0;
+        return cell.Tag == global::Morph.FSContracts.Cell.Tags.Error;
       }
     }
     [global::System.Serializable]
@@ -79,7 +79,7 @@ namespace Morph.DataServices.Expressions.Library.Evaluation {
       }
       internal static readonly global::Morph.DataServices.Expressions.Library.Evaluation.ErrorPropagation.ErrorCellMatcher Instance = new global::Morph.DataServices.Expressions.Library.Evaluation.ErrorPropagation.ErrorCellMatcher();
       public override bool Invoke(global::Morph.FSContracts.Cell cell) {
-        if (cell.Tag == 0)
+        if (cell.Tag == global::Morph.FSContracts.Cell.Tags.Error)
           return true;
         else {
           return false;

@@ -51,7 +51,7 @@ public static class CellExpressions {
   public static Expression IsNumber(Expression arg) {
     FSharpOption<Cell> tmp_=TryGetConstantCell(arg);
     if(tmp_!=null){FSharpOption<Cell> varup=tmp_;
-    return varup.Value.Tag==4 ? Expression.Constant(true):Expression.Constant(false);}
+    return varup.Value.Tag==Cell.Tags.Number ? Expression.Constant(true):Expression.Constant(false);}
     return Expression.Call(arg,CellMethodsByName[KeyResolver.aop(925086804)]);
   }
 
@@ -61,7 +61,7 @@ public static class CellExpressions {
   public static Expression IsBoolean(Expression arg) {
     FSharpOption<Cell> tmp_=TryGetConstantCell(arg);
     if(tmp_!=null){FSharpOption<Cell> varup=tmp_;
-    return varup.Value.Tag==2 ? Expression.Constant(true):Expression.Constant(false);}
+    return varup.Value.Tag==Cell.Tags.Boolean ? Expression.Constant(true):Expression.Constant(false);}
     return Expression.Call(arg,CellMethodsByName[KeyResolver.aop(925086811)]);
   }
 
@@ -71,7 +71,7 @@ public static class CellExpressions {
   public static Expression IsText(Expression arg){
     FSharpOption<Cell> tmp_=TryGetConstantCell(arg);
     if(tmp_!=null){FSharpOption<Cell> varup=tmp_;
-    return varup.Value.Tag==3 ? Expression.Constant(true):Expression.Constant(false);}
+    return varup.Value.Tag==Cell.Tags.Text ? Expression.Constant(true):Expression.Constant(false);}
     return Expression.Call(arg,CellMethodsByName[KeyResolver.aop(925086795)]);
   }
 
@@ -81,7 +81,7 @@ public static class CellExpressions {
   public static Expression IsNothing(Expression arg) {
     FSharpOption<Cell> tmp_=TryGetConstantCell(arg);
     if(tmp_!=null){FSharpOption<Cell> varup=tmp_;
-    return varup.Value.Tag==1 ? Expression.Constant(true):Expression.Constant(false);}
+    return varup.Value.Tag==Cell.Tags.Nothing ? Expression.Constant(true):Expression.Constant(false);}
     return Expression.Call(arg,CellMethodsByName[KeyResolver.aop(925087160)]);
   }
 
@@ -91,7 +91,7 @@ public static class CellExpressions {
   public static Expression IsError(Expression arg){
     FSharpOption<Cell> tmp_=TryGetConstantCell(arg);
     if(tmp_!=null){FSharpOption<Cell> varup=tmp_;
-    return varup.Value.Tag==0 ? Expression.Constant(true):Expression.Constant(false);}
+    return varup.Value.Tag==Cell.Tags.Error ? Expression.Constant(true):Expression.Constant(false);}
     return Expression.Call(arg,CellMethodsByName[KeyResolver.aop(925087144)]);
   }
 
@@ -103,7 +103,7 @@ public static class CellExpressions {
     FSharpOption<Cell> tmp_=TryGetConstantCell(arg);
     if(tmp_!=null){FSharpOption<Cell> varup=tmp_;
     // Folds only when the constant really holds a number, so the cast cannot fail here.
-    if(varup.Value.Tag==4){decimal ia=((Cell.Number)varup.Value).Item;return Expression.Constant(ia);}}
+    if(varup.Value.Tag==Cell.Tags.Number){decimal ia=((Cell.Number)varup.Value).Item;return Expression.Constant(ia);}}
     return Expression.Call(Expression.Convert(arg,NumberType),NumberConversionMethod);
   }
 
@@ -114,7 +114,7 @@ public static class CellExpressions {
   public static Expression Text(Expression arg) {
     FSharpOption<Cell> tmp_=TryGetConstantCell(arg);
     if(tmp_!=null){FSharpOption<Cell> varup=tmp_;
-    if(varup.Value.Tag==3){string ia=((Cell.Text)varup.Value).Item;return Expression.Constant(ia);}}
+    if(varup.Value.Tag==Cell.Tags.Text){string ia=((Cell.Text)varup.Value).Item;return Expression.Constant(ia);}}
     return Expression.Call(Expression.Convert(arg,TextType),TextConversionMethod);
   }
 
@@ -125,7 +125,7 @@ public static class CellExpressions {
   public static Expression Boolean(Expression arg) {
     FSharpOption<Cell> tmp_=TryGetConstantCell(arg);
     if(tmp_!=null){FSharpOption<Cell> varup=tmp_;
-    if(varup.Value.Tag==2){bool ia=((Cell.Boolean)varup.Value).Item;return Expression.Constant(ia);}}
+    if(varup.Value.Tag==Cell.Tags.Boolean){bool ia=((Cell.Boolean)varup.Value).Item;return Expression.Constant(ia);}}
     return Expression.Call(Expression.Convert(arg,BooleanType),BooleanConversionMethod);
   }
 
@@ -166,7 +166,7 @@ public static class CellExpressions {
     /// </summary>
     public static Expression PropagateError(Expression arg, Expression expr) {
     FSharpOption<Cell> tmp_=TryGetConstantCell(arg);
-    if(tmp_!=null){FSharpOption<Cell> varup=tmp_;return varup.Value.Tag==0 ? arg:expr;}
+    if(tmp_!=null){FSharpOption<Cell> varup=tmp_;return varup.Value.Tag==Cell.Tags.Error ? arg:expr;}
     // Both branches are passed lazily so the condition builder only forces the ones it uses.
     return CommonExpressions.Condition(IsError(arg),Microsoft.FSharp.Control.LazyExtensions.Create(new ArgumentThunk(arg)),Microsoft.FSharp.Control.LazyExtensions.Create(new ExpressionThunk(expr)));
   }

@@ -1934,7 +1934,7 @@ namespace Morph.DataServices.Expressions.Library.Evaluation.Functions
                         {
                             // With an empty first list, only tag 1 or text in the second cell
                             // gives false. Any other tag falls through to the error.
-                            if (tags2Cell.Tag == 1 || tags2Cell.Tag == 3)
+                            if (tags2Cell.Tag == Cell.Tags.Nothing || tags2Cell.Tag == Cell.Tags.Text)
                             {
                                 return Cell.NewBoolean(false);
                             }
@@ -2012,7 +2012,7 @@ namespace Morph.DataServices.Expressions.Library.Evaluation.Functions
                 {
                     case 1:
                         {
-                            if (tags2Cell.Tag == 1 || tags2Cell.Tag == 3)
+                            if (tags2Cell.Tag == Cell.Tags.Nothing || tags2Cell.Tag == Cell.Tags.Text)
                             {
                                 return Cell.NewBoolean(false);
                             }
