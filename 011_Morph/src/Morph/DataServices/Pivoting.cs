@@ -659,14 +659,14 @@ namespace Morph.DataServices
           // give 10 / 3.
           switch (cell.Tag)
           {
-            case 0:
-            case 1:
+            case Cell.Tags.Error:
+            case Cell.Tags.Nothing:
               continue;
-            case 2:
-            case 3:
+            case Cell.Tags.Boolean:
+            case Cell.Tags.Text:
               countColumns[labelIdx][groupIdx]++;
               break;
-            case 4:
+            case Cell.Tags.Number:
               Cell.Number number = (Cell.Number)cell;
               decimal value = number.Item;
               // A sum beyond the decimal range throws OverflowException out of the parallel loop.
@@ -892,8 +892,8 @@ namespace Morph.DataServices
       {
         switch (cell.Tag)
         {
-          case 0:
-          case 1:
+          case Cell.Tags.Error:
+          case Cell.Tags.Nothing:
             return current;
           default:
             int count;

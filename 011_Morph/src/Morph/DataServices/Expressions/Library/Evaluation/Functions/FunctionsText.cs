@@ -1580,13 +1580,13 @@ namespace Morph.DataServices.Expressions.Library.Evaluation.Functions
         {
             switch (tags1Cell.Tag)
             {
-                case 1:
+                case Cell.Tags.Nothing:
                     {
                         switch (tags2Cell.Tag)
                         {
-                            case 1:
+                            case Cell.Tags.Nothing:
                                 return Cell.Nothing;
-                            case 3:
+                            case Cell.Tags.Text:
                                 {
                                     var text = ((Cell.Text)tags2Cell).Item;
                                     FSharpFunc<string, bool> fSharpFunc = NonBlankFilter14.Instance;
@@ -1610,12 +1610,12 @@ namespace Morph.DataServices.Expressions.Library.Evaluation.Functions
                         }
                         break;
                     }
-                case 3:
+                case Cell.Tags.Text:
                     {
                         var text = ((Cell.Text)tags1Cell).Item;
                         switch (tags2Cell.Tag)
                         {
-                            case 1:
+                            case Cell.Tags.Nothing:
                                 {
                                     FSharpFunc<string, bool> fSharpFunc = NonBlankFilter15.Instance;
                                     var array = text.Split(new[]
@@ -1635,7 +1635,7 @@ namespace Morph.DataServices.Expressions.Library.Evaluation.Functions
                                     }
                                     return Cell.Nothing;
                                 }
-                            case 3:
+                            case Cell.Tags.Text:
                                 {
                                     var text2 = ((Cell.Text)tags2Cell).Item;
                                     return UnionTagTexts(separator, text2, text, null);
@@ -1680,13 +1680,13 @@ namespace Morph.DataServices.Expressions.Library.Evaluation.Functions
         {
             switch (tags1Cell.Tag)
             {
-                case 1:
+                case Cell.Tags.Nothing:
                     {
                         switch (tags2Cell.Tag)
                         {
-                            case 1:
+                            case Cell.Tags.Nothing:
                                 return Cell.Nothing;
-                            case 3:
+                            case Cell.Tags.Text:
                                 {
                                     var text = ((Cell.Text)tags2Cell).Item;
                                     FSharpFunc<string, bool> fSharpFunc = NonBlankFilter04.Instance;
@@ -1710,12 +1710,12 @@ namespace Morph.DataServices.Expressions.Library.Evaluation.Functions
                         }
                         break;
                     }
-                case 3:
+                case Cell.Tags.Text:
                     {
                         var text = ((Cell.Text)tags1Cell).Item;
                         switch (tags2Cell.Tag)
                         {
-                            case 1:
+                            case Cell.Tags.Nothing:
                                 {
                                     FSharpFunc<string, bool> fSharpFunc = NonBlankFilter05.Instance;
                                     var array = text.Split(new[]
@@ -1735,7 +1735,7 @@ namespace Morph.DataServices.Expressions.Library.Evaluation.Functions
                                     }
                                     return Cell.Nothing;
                                 }
-                            case 3:
+                            case Cell.Tags.Text:
                                 {
                                     var text2 = ((Cell.Text)tags2Cell).Item;
                                     FSharpFunc<string, bool> fSharpFunc = NonBlankFilter01.Instance;
@@ -1808,13 +1808,13 @@ namespace Morph.DataServices.Expressions.Library.Evaluation.Functions
         {
             switch (tags1Cell.Tag)
             {
-                case 1:
+                case Cell.Tags.Nothing:
                     {
                         switch (tags2Cell.Tag)
                         {
-                            case 1:
+                            case Cell.Tags.Nothing:
                                 return Cell.Nothing;
-                            case 3:
+                            case Cell.Tags.Text:
                                 {
                                     var text = ((Cell.Text)tags2Cell).Item;
                                     FSharpFunc<string, bool> fSharpFunc = NonBlankFilter09.Instance;
@@ -1838,12 +1838,12 @@ namespace Morph.DataServices.Expressions.Library.Evaluation.Functions
                         }
                         break;
                     }
-                case 3:
+                case Cell.Tags.Text:
                     {
                         var text = ((Cell.Text)tags1Cell).Item;
                         switch (tags2Cell.Tag)
                         {
-                            case 1:
+                            case Cell.Tags.Nothing:
                                 {
                                     FSharpFunc<string, bool> fSharpFunc = NonBlankFilter10.Instance;
                                     var array = text.Split(new[]
@@ -1863,7 +1863,7 @@ namespace Morph.DataServices.Expressions.Library.Evaluation.Functions
                                     }
                                     return Cell.Nothing;
                                 }
-                            case 3:
+                            case Cell.Tags.Text:
                                 {
                                     var text2 = ((Cell.Text)tags2Cell).Item;
                                     FSharpFunc<string, bool> fSharpFunc = NonBlankFilter06.Instance;
@@ -1930,7 +1930,7 @@ namespace Morph.DataServices.Expressions.Library.Evaluation.Functions
             {
                 switch (tags1Cell.Tag)
                 {
-                    case 1:
+                    case Cell.Tags.Nothing:
                         {
                             // With an empty first list, only tag 1 or text in the second cell
                             // gives false. Any other tag falls through to the error.
@@ -1940,13 +1940,13 @@ namespace Morph.DataServices.Expressions.Library.Evaluation.Functions
                             }
                             break;
                         }
-                    case 3:
+                    case Cell.Tags.Text:
                         {
                             switch (tags2Cell.Tag)
                             {
-                                case 1:
+                                case Cell.Tags.Nothing:
                                     return Cell.NewBoolean(false);
-                                case 3:
+                                case Cell.Tags.Text:
                                     {
                                         var text = ((Cell.Text)tags1Cell).Item;
                                         var text2 = ((Cell.Text)tags2Cell).Item;
@@ -2010,7 +2010,7 @@ namespace Morph.DataServices.Expressions.Library.Evaluation.Functions
             {
                 switch (tags1Cell.Tag)
                 {
-                    case 1:
+                    case Cell.Tags.Nothing:
                         {
                             if (tags2Cell.Tag == Cell.Tags.Nothing || tags2Cell.Tag == Cell.Tags.Text)
                             {
@@ -2018,13 +2018,13 @@ namespace Morph.DataServices.Expressions.Library.Evaluation.Functions
                             }
                             break;
                         }
-                    case 3:
+                    case Cell.Tags.Text:
                         {
                             switch (tags2Cell.Tag)
                             {
-                                case 1:
+                                case Cell.Tags.Nothing:
                                     return Cell.NewBoolean(false);
-                                case 3:
+                                case Cell.Tags.Text:
                                     {
                                         var text = ((Cell.Text)tags1Cell).Item;
                                         var text2 = ((Cell.Text)tags2Cell).Item;
@@ -2077,11 +2077,11 @@ namespace Morph.DataServices.Expressions.Library.Evaluation.Functions
             {
                 switch (tagsCell.Tag)
                 {
-                    case 1:
+                    case Cell.Tags.Nothing:
                         {
                             return Cell.NewNumber(new decimal(0, 0, 0, false, 0));
                         }
-                    case 3:
+                    case Cell.Tags.Text:
                         {
                             var text = ((Cell.Text)tagsCell).Item;
                             FSharpFunc<string, bool> func2 = NonBlankFilter26.Instance;
@@ -2115,11 +2115,11 @@ namespace Morph.DataServices.Expressions.Library.Evaluation.Functions
             {
                 switch (tagsCell.Tag)
                 {
-                    case 1:
+                    case Cell.Tags.Nothing:
                         {
                             return Cell.Nothing;
                         }
-                    case 3:
+                    case Cell.Tags.Text:
                         {
                             var text = ((Cell.Text)tagsCell).Item;
                             FSharpFunc<string, bool> func2 = NonBlankFilter27.Instance;
@@ -2857,13 +2857,13 @@ namespace Morph.DataServices.Expressions.Library.Evaluation.Functions
             {
                 switch (tags1Cell.Tag)
                 {
-                    case 1:
+                    case Cell.Tags.Nothing:
                         {
                             switch (tags2Cell.Tag)
                             {
-                                case 1:
+                                case Cell.Tags.Nothing:
                                     return Cell.Nothing;
-                                case 3:
+                                case Cell.Tags.Text:
                                     {
                                         var text2 = ((Cell.Text)tags2Cell).Item;
                                         FSharpFunc<string, bool> func2 = NonBlankFilter23.Instance;
@@ -2888,12 +2888,12 @@ namespace Morph.DataServices.Expressions.Library.Evaluation.Functions
                             break;
                         }
 
-                    case 3:
+                    case Cell.Tags.Text:
                         {
                             var text = ((Cell.Text)tags1Cell).Item;
                             switch (tags2Cell.Tag)
                             {
-                                case 1:
+                                case Cell.Tags.Nothing:
                                     {
                                         FSharpFunc<string, bool> func2 = NonBlankFilter19.Instance;
                                         var array = text.Split(new[]
@@ -2913,7 +2913,7 @@ namespace Morph.DataServices.Expressions.Library.Evaluation.Functions
                                         }
                                         return Cell.Nothing;
                                     }
-                                case 3:
+                                case Cell.Tags.Text:
                                     {
                                         var text2 = ((Cell.Text)tags2Cell).Item;
                                         FSharpFunc<string, bool> func2 = NonBlankFilter18.Instance;
