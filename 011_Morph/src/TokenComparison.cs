@@ -32,37 +32,37 @@ internal static class TokenComparison
   {
     switch (a.Tag)
     {
-      case 2:
+      case Token.Tags.Number:
         Token.Number obj = (Token.Number)a;
         Token.Number obj2 = (Token.Number)b;
         return decimal.Compare(obj._value, obj2._value);
-      case 3:
+      case Token.Tags.Date:
         Token.Date date = (Token.Date)a;
         Token.Date date2 = (Token.Date)b;
         return DateTime.Compare(date._date, date2._date);
-      case 4:
+      case Token.Tags.Text:
         Token.Text text = (Token.Text)a;
         Token.Text text2 = (Token.Text)b;
         // Ordinal comparison, so case and culture matter, and a null string sorts before any
         // non-null one.
         return string.CompareOrdinal(text._content, text2._content);
-      case 5:
+      case Token.Tags.Field:
         Token.Field field = (Token.Field)a;
         Token.Field field2 = (Token.Field)b;
         return string.CompareOrdinal(field._fieldName, field2._fieldName);
-      case 6:
+      case Token.Tags.Parameter:
         Token.Parameter parameter = (Token.Parameter)a;
         Token.Parameter parameter2 = (Token.Parameter)b;
         return string.CompareOrdinal(parameter._parameterName, parameter2._parameterName);
-      case 7:
+      case Token.Tags.Function:
         Token.Function function = (Token.Function)a;
         Token.Function function2 = (Token.Function)b;
         return string.CompareOrdinal(function._functionName, function2._functionName);
-      case 8:
+      case Token.Tags.Variable:
         Token.Variable variable = (Token.Variable)a;
         Token.Variable variable2 = (Token.Variable)b;
         return string.CompareOrdinal(variable._variableName, variable2._variableName);
-      case 30:
+      case Token.Tags.Comment:
         Token.Comment comment = (Token.Comment)a;
         Token.Comment comment2 = (Token.Comment)b;
         return string.CompareOrdinal(comment.item, comment2.item);
@@ -80,35 +80,35 @@ internal static class TokenComparison
   {
     switch (a.Tag)
     {
-      case 2:
+      case Token.Tags.Number:
         Token.Number obj = (Token.Number)a;
         Token.Number obj2 = (Token.Number)b;
         return decimal.Compare(obj._value, obj2._value);
-      case 3:
+      case Token.Tags.Date:
         Token.Date date = (Token.Date)a;
         Token.Date date2 = (Token.Date)b;
         return DateTime.Compare(date._date, date2._date);
-      case 4:
+      case Token.Tags.Text:
         Token.Text text = (Token.Text)a;
         Token.Text text2 = (Token.Text)b;
         return string.CompareOrdinal(text._content, text2._content);
-      case 5:
+      case Token.Tags.Field:
         Token.Field field = (Token.Field)a;
         Token.Field field2 = (Token.Field)b;
         return string.CompareOrdinal(field._fieldName, field2._fieldName);
-      case 6:
+      case Token.Tags.Parameter:
         Token.Parameter parameter = (Token.Parameter)a;
         Token.Parameter parameter2 = (Token.Parameter)b;
         return string.CompareOrdinal(parameter._parameterName, parameter2._parameterName);
-      case 7:
+      case Token.Tags.Function:
         Token.Function function = (Token.Function)a;
         Token.Function function2 = (Token.Function)b;
         return string.CompareOrdinal(function._functionName, function2._functionName);
-      case 8:
+      case Token.Tags.Variable:
         Token.Variable variable = (Token.Variable)a;
         Token.Variable variable2 = (Token.Variable)b;
         return string.CompareOrdinal(variable._variableName, variable2._variableName);
-      case 30:
+      case Token.Tags.Comment:
         Token.Comment comment = (Token.Comment)a;
         Token.Comment comment2 = (Token.Comment)b;
         return string.CompareOrdinal(comment.item, comment2.item);
@@ -127,45 +127,45 @@ internal static class TokenComparison
     int num = 0;
     switch (b.Tag)
     {
-      case 2:
+      case Token.Tags.Number:
         Token.Number number = (Token.Number)b;
         num = 2;
         // With tag 2, (2 << 6) + (2 >> 2) = 128, so the result is -1640531527 + payloadHash + 128.
         // In an unchecked context the sum wraps on overflow.
         num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<decimal>(a, number._value) + ((num << 6) + (num >> 2)));
         return num;
-      case 3:
+      case Token.Tags.Date:
         Token.Date date = (Token.Date)b;
         num = 3;
         num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<DateTime>(a, date._date) + ((num << 6) + (num >> 2)));
         return num;
-      case 4:
+      case Token.Tags.Text:
         Token.Text text2 = (Token.Text)b;
         num = 4;
         // A null string hashes as 0, so a null payload still gives a defined hash.
         num = -1640531527 + (((text2._content != null) ? text2._content.GetHashCode() : 0) + ((num << 6) + (num >> 2)));
         return num;
-      case 5:
+      case Token.Tags.Field:
         Token.Field field = (Token.Field)b;
         num = 5;
         num = -1640531527 + (((field._fieldName != null) ? field._fieldName.GetHashCode() : 0) + ((num << 6) + (num >> 2)));
         return num;
-      case 6:
+      case Token.Tags.Parameter:
         Token.Parameter parameter = (Token.Parameter)b;
         num = 6;
         num = -1640531527 + (((parameter._parameterName != null) ? parameter._parameterName.GetHashCode() : 0) + ((num << 6) + (num >> 2)));
         return num;
-      case 7:
+      case Token.Tags.Function:
         Token.Function function = (Token.Function)b;
         num = 7;
         num = -1640531527 + (((function._functionName != null) ? function._functionName.GetHashCode() : 0) + ((num << 6) + (num >> 2)));
         return num;
-      case 8:
+      case Token.Tags.Variable:
         Token.Variable variable = (Token.Variable)b;
         num = 8;
         num = -1640531527 + (((variable._variableName != null) ? variable._variableName.GetHashCode() : 0) + ((num << 6) + (num >> 2)));
         return num;
-      case 30:
+      case Token.Tags.Comment:
         Token.Comment comment = (Token.Comment)b;
         num = 30;
         // With tag 30 the tag part is (30 << 6) + (30 >> 2) = 1920 + 7 = 1927.
@@ -187,38 +187,38 @@ internal static class TokenComparison
   {
     switch (a.Tag)
     {
-      case 2:
+      case Token.Tags.Number:
         Token.Number obj = (Token.Number)a;
         Token.Number obj2 = (Token.Number)b;
         // Decimal equality goes by value, so 1.0 and 1.00 are equal here.
         return obj._value == obj2._value;
-      case 3:
+      case Token.Tags.Date:
         Token.Date date = (Token.Date)a;
         Token.Date date2 = (Token.Date)b;
         // Compares ticks only. DateTimeKind is ignored.
         return DateTime.Equals(date._date, date2._date);
-      case 4:
+      case Token.Tags.Text:
         Token.Text text = (Token.Text)a;
         Token.Text text2 = (Token.Text)b;
         // Ordinal and null-aware: two nulls are equal, and null is never equal to non-null.
         return string.Equals(text._content, text2._content);
-      case 5:
+      case Token.Tags.Field:
         Token.Field field = (Token.Field)a;
         Token.Field field2 = (Token.Field)b;
         return string.Equals(field._fieldName, field2._fieldName);
-      case 6:
+      case Token.Tags.Parameter:
         Token.Parameter parameter = (Token.Parameter)a;
         Token.Parameter parameter2 = (Token.Parameter)b;
         return string.Equals(parameter._parameterName, parameter2._parameterName);
-      case 7:
+      case Token.Tags.Function:
         Token.Function function = (Token.Function)a;
         Token.Function function2 = (Token.Function)b;
         return string.Equals(function._functionName, function2._functionName);
-      case 8:
+      case Token.Tags.Variable:
         Token.Variable variable = (Token.Variable)a;
         Token.Variable variable2 = (Token.Variable)b;
         return string.Equals(variable._variableName, variable2._variableName);
-      case 30:
+      case Token.Tags.Comment:
         Token.Comment comment = (Token.Comment)a;
         Token.Comment comment2 = (Token.Comment)b;
         return string.Equals(comment.item, comment2.item);
@@ -236,35 +236,35 @@ internal static class TokenComparison
   {
     switch (a.Tag)
     {
-      case 2:
+      case Token.Tags.Number:
         Token.Number obj = (Token.Number)a;
         Token.Number obj2 = (Token.Number)b;
         return obj._value == obj2._value;
-      case 3:
+      case Token.Tags.Date:
         Token.Date date = (Token.Date)a;
         Token.Date date2 = (Token.Date)b;
         return DateTime.Equals(date._date, date2._date);
-      case 4:
+      case Token.Tags.Text:
         Token.Text text = (Token.Text)a;
         Token.Text text2 = (Token.Text)b;
         return string.Equals(text._content, text2._content);
-      case 5:
+      case Token.Tags.Field:
         Token.Field field = (Token.Field)a;
         Token.Field field2 = (Token.Field)b;
         return string.Equals(field._fieldName, field2._fieldName);
-      case 6:
+      case Token.Tags.Parameter:
         Token.Parameter parameter = (Token.Parameter)a;
         Token.Parameter parameter2 = (Token.Parameter)b;
         return string.Equals(parameter._parameterName, parameter2._parameterName);
-      case 7:
+      case Token.Tags.Function:
         Token.Function function = (Token.Function)a;
         Token.Function function2 = (Token.Function)b;
         return string.Equals(function._functionName, function2._functionName);
-      case 8:
+      case Token.Tags.Variable:
         Token.Variable variable = (Token.Variable)a;
         Token.Variable variable2 = (Token.Variable)b;
         return string.Equals(variable._variableName, variable2._variableName);
-      case 30:
+      case Token.Tags.Comment:
         Token.Comment comment = (Token.Comment)a;
         Token.Comment comment2 = (Token.Comment)b;
         return string.Equals(comment.item, comment2.item);
