@@ -9,8 +9,8 @@ using Morph.Wpf.Common.Utils;
 namespace App;
 
 internal sealed partial class ItemPickerDialog : DialogWindow {
-  private IEnumerable items = (IEnumerable) null;
-  private object selectedItem = (object) null;
+  private IEnumerable items = null;
+  private object selectedItem = null;
   private int selectedIndex;
   private string displayMemberPath = string.Empty;
 

@@ -245,7 +245,7 @@ namespace Morph.DataServices
       {
         // Clearing the owner comes first, so the entry reads as free even if ReleaseMutex throws.
         // It throws when the calling thread does not hold the mutex.
-        this.owner = (object) null;
+        this.owner = null;
         this.mutex.ReleaseMutex();
         return ReleaseExclusiveAccessResult.Released;
       }

@@ -37,11 +37,11 @@ namespace App.Controls
                 {
                     if (value != null)
                     {
-                        this.Icon = (object)Morph.Util.ControlFactories.CreateImage(value, value.Width, value.Height, new Thickness?(), HorizontalAlignment.Left, VerticalAlignment.Center);
+                        this.Icon = Morph.Util.ControlFactories.CreateImage(value, value.Width, value.Height, new Thickness?(), HorizontalAlignment.Left, VerticalAlignment.Center);
                     }
                     else
                     {
-                        this.Icon = (object)null;
+                        this.Icon = null;
                     }
                 }
             }
