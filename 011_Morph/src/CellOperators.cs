@@ -10,8 +10,8 @@ internal static class CellOperators {
   /// <summary>
   /// Each closure wraps the single shared instance of its operation.
   /// </summary>
-  [DebuggerBrowsable(DebuggerBrowsableState.Never)] internal static readonly FSharpFunc<Tuple<Cell,Cell>,Cell> CellFirstOperator = new Morph.DataServices.Expressions.Library.Evaluation.Operators.ArithmeticAddClosure(Morph.DataServices.Expressions.Library.Evaluation.Operators.AddOperation.Instance);
-  [DebuggerBrowsable(DebuggerBrowsableState.Never)] internal static readonly FSharpFunc<Tuple<Cell,Cell>,Cell> CellSecondOperator = new Morph.DataServices.Expressions.Library.Evaluation.Operators.ArithmeticSubtractClosure(Morph.DataServices.Expressions.Library.Evaluation.Operators.SubtractOperation.Instance);
-  [DebuggerBrowsable(DebuggerBrowsableState.Never)] internal static readonly FSharpFunc<Tuple<Cell,Cell>,Cell> CellThirdOperator = new Morph.DataServices.Expressions.Library.Evaluation.Operators.ArithmeticMultiplyClosure(Morph.DataServices.Expressions.Library.Evaluation.Operators.MultiplyOperation.Instance);
+  [DebuggerBrowsable(DebuggerBrowsableState.Never)] internal static readonly FSharpFunc<Tuple<Cell,Cell>,Cell> CellAddOperator = new Morph.DataServices.Expressions.Library.Evaluation.Operators.ArithmeticAddClosure(Morph.DataServices.Expressions.Library.Evaluation.Operators.AddOperation.Instance);
+  [DebuggerBrowsable(DebuggerBrowsableState.Never)] internal static readonly FSharpFunc<Tuple<Cell,Cell>,Cell> CellSubtractOperator = new Morph.DataServices.Expressions.Library.Evaluation.Operators.ArithmeticSubtractClosure(Morph.DataServices.Expressions.Library.Evaluation.Operators.SubtractOperation.Instance);
+  [DebuggerBrowsable(DebuggerBrowsableState.Never)] internal static readonly FSharpFunc<Tuple<Cell,Cell>,Cell> CellMultiplyOperator = new Morph.DataServices.Expressions.Library.Evaluation.Operators.ArithmeticMultiplyClosure(Morph.DataServices.Expressions.Library.Evaluation.Operators.MultiplyOperation.Instance);
   [DebuggerBrowsable(DebuggerBrowsableState.Never)] internal static int InitOrderStamp;
 }

@@ -75,17 +75,17 @@ namespace Morph.DataServices.Expressions.Library.Evaluation
 
         public static FSharpFunc<Tuple<Cell, Cell>, Cell> opAdd
         {
-            get { return CellOperators.CellFirstOperator; }
+            get { return CellOperators.CellAddOperator; }
         }
 
         public static FSharpFunc<Tuple<Cell, Cell>, Cell> opSubtract
         {
-            get { return CellOperators.CellSecondOperator; }
+            get { return CellOperators.CellSubtractOperator; }
         }
 
         public static FSharpFunc<Tuple<Cell, Cell>, Cell> opMultiply
         {
-            get { return CellOperators.CellThirdOperator; }
+            get { return CellOperators.CellMultiplyOperator; }
         }
 
         /// <summary>
