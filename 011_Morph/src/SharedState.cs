@@ -2,7 +2,7 @@ using System.Text.RegularExpressions;
 
 internal static class SharedState
 {
-    internal static readonly Regex CachedRegex;
+    internal static readonly Regex EmailRegex;
 
     /// <summary>
     /// The address pattern that FunctionsText.emailRegex (ISEMAIL) reads; the default word
@@ -10,7 +10,7 @@ internal static class SharedState
     /// </summary>
     static SharedState()
     {
-        CachedRegex = new Regex(Morph.DataServices.Expressions.Library.Evaluation.Functions.FunctionsText.GetDefaultMessage());
+        EmailRegex = new Regex(Morph.DataServices.Expressions.Library.Evaluation.Functions.FunctionsText.GetEmailPattern());
     }
 
     internal static readonly char[] Separators;

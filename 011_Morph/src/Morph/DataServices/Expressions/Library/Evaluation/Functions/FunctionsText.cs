@@ -1303,11 +1303,11 @@ namespace Morph.DataServices.Expressions.Library.Evaluation.Functions
         public static Cell funLinebreak() => Cell.NewText(Environment.NewLine);
 
         [DebuggerNonUserCode]
-        internal static string GetDefaultMessage() => "(([A-Z0-9a-z._%+-]+)(\\s+<)?\\s*@" +
+        internal static string GetEmailPattern() => "(([A-Z0-9a-z._%+-]+)(\\s+<)?\\s*@" +
             "(\\s*[A-Z-0-9a-z.-][\\s]*)+\\.(\\s*" +
             "[A-Z0-9a-z-][\\s]*)+(>)?)";
 
-        public static Regex emailRegex => SharedState.CachedRegex;
+        public static Regex emailRegex => SharedState.EmailRegex;
 
         /// <summary>
         /// A match of zero length counts as no address.
