@@ -162,7 +162,7 @@ namespace App.Controls
                     return false;
                 }
             }
-            if (!ComboBoxHelper.ValidateNoDuplicates(GetParameters().Select(parameter => parameter.ParameterName), GetCommandParameterControl, Localizer.Localize("ParameterControl_DuplicatedPropertyNameMessageTitle"), Localizer.Localize("ParameterControl_DuplicatedPropertyNameMessageText"), doAfterValidateFailed))
+            if (!DuplicateNameValidator.ValidateNoDuplicates(GetParameters().Select(parameter => parameter.ParameterName), GetCommandParameterControl, Localizer.Localize("ParameterControl_DuplicatedPropertyNameMessageTitle"), Localizer.Localize("ParameterControl_DuplicatedPropertyNameMessageText"), doAfterValidateFailed))
             {
                 return false;
             }

@@ -149,7 +149,7 @@ namespace App.Controls
                     return false;
                 }
             }
-            return ComboBoxHelper.ValidateNames(this.GetItems().Select<NameValueSetting, string>(item => item.Name), new Func<string, Control>(this.FindEditorByName), ResourceStrings.aau(-1182731955), ResourceStrings.aau(-1182743577), focus);
+            return DuplicateNameValidator.ValidateNames(this.GetItems().Select<NameValueSetting, string>(item => item.Name), new Func<string, Control>(this.FindEditorByName), ResourceStrings.aau(-1182731955), ResourceStrings.aau(-1182743577), focus);
         }
 
         private string Localize(string aStr) => Localizer.Localize((object)this, aStr);

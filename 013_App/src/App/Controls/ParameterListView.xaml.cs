@@ -68,7 +68,7 @@ namespace App.Controls
                     return false;
                 }
             }
-            if (!ComboBoxHelper.ValidateNames(GetItems().Select(i => i.Name), FindNameTextBox, ResourceStrings.aau(-1182731955), ResourceStrings.aau(-1182743577), onInvalid))
+            if (!DuplicateNameValidator.ValidateNames(GetItems().Select(i => i.Name), FindNameTextBox, ResourceStrings.aau(-1182731955), ResourceStrings.aau(-1182743577), onInvalid))
             {
                 return false;
             }

@@ -263,7 +263,7 @@ internal sealed partial class StringListEditor : UserControl
 
         // ValidateEntries acts as AllowDuplicates in the copy App.StringListEditor: true, the default, lets equal
         // entries through, and false checks them.
-        if (!ValidateEntries && !ComboBoxHelper.ValidateValues(_dataList, FindTextBox, fieldName, itemsName, onFailed))
+        if (!ValidateEntries && !DuplicateNameValidator.ValidateValues(_dataList, FindTextBox, fieldName, itemsName, onFailed))
         {
             return false;
         }

@@ -11,7 +11,7 @@ namespace App.Controls;
 /// message names the duplicates. The check is the desktop's <see cref="DesktopValidationUtil.ValidateDuplicateNames"/>
 /// (the same arguments: names, the control of a name, the names and name texts, what runs before the message).
 /// </summary>
-internal static class ComboBoxHelper
+internal static class DuplicateNameValidator
 {
     public static bool ValidateNoDuplicates(IEnumerable<string> names, Func<string, Control?> findControl, string namesText, string nameText, Action? onFailed)
         => DesktopValidationUtil.ValidateDuplicateNames(names, findControl, namesText, nameText, onFailed);
