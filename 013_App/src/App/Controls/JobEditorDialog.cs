@@ -127,7 +127,7 @@ namespace App.Controls
                     (autoselection.TaskDefinition as ProjectReference).ProjectPath = TaskGroup().GetTaskName();
                 }
             }
-            TaskSelector.SetItems(systemTasks, autoselection, new DataViewIdComparer());
+            TaskSelector.SetItems(systemTasks, autoselection, new ScheduledJobIdComparer());
             SetParameters();
             // Filtering of parameters is turned off for JobEntry commands.
             ParameterEditor.SetFilterEnabled(!(TaskGroup() is JobEntry));

@@ -1,6 +1,6 @@
 using System.Collections;
 
-internal sealed partial class DataViewIdComparer
+internal sealed partial class ScheduledJobIdComparer
 {
     bool IEqualityComparer.Equals(object x, object y) => Equals(x as ScheduledJob, y as ScheduledJob);
 

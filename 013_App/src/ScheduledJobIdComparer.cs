@@ -1,7 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 
-internal sealed partial class DataViewIdComparer : IEqualityComparer<ScheduledJob>, IEqualityComparer
+internal sealed partial class ScheduledJobIdComparer : IEqualityComparer<ScheduledJob>, IEqualityComparer
 {
     /// <summary>
     /// Null never equals anything, including another null; matching is by IdAsString.
