@@ -6,8 +6,8 @@ using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Core;
 using Morph.FSContracts;
 using Morph.FSContracts.Profiling.Domain;
-using l = Microsoft.FSharp.Collections.FSharpList<Morph.FSContracts.Field>;
-using Dom = Morph.FSContracts.Profiling.Domain.FullTableProfileCalculator;
+using FieldList = Microsoft.FSharp.Collections.FSharpList<Morph.FSContracts.Field>;
+using DomainProfileCalculator = Morph.FSContracts.Profiling.Domain.FullTableProfileCalculator;
 
 namespace FieldProfiling
 {
@@ -18,7 +18,7 @@ namespace FieldProfiling
         /// empty, even if jobs are still adding, so call after CompleteAdding or accept a partial
         /// result.
         /// </summary>
-        internal static Field[] DrainToArray<TState>(TState state, l collected, BlockingCollection<Field> fields)
+        internal static Field[] DrainToArray<TState>(TState state, FieldList collected, BlockingCollection<Field> fields)
         {
             while (true)
             {
@@ -29,7 +29,7 @@ namespace FieldProfiling
                 }
                 // Consing prepends, so the list ends up newest first; the Reverse below restores
                 // take order, e.g. taking a, b, c gives [c; b; a] and then [a, b, c].
-                collected = l.Cons(field, collected);
+                collected = FieldList.Cons(field, collected);
             }
             return ListModule.ToArray(ListModule.Reverse(collected));
         }
@@ -52,10 +52,10 @@ namespace FieldProfiling
         [Serializable]
         internal sealed class ProfileWorkState
         {
-            public readonly Dom @this;
+            public readonly DomainProfileCalculator @this;
             public readonly CancellationToken token;
             public readonly BlockingCollection<Field> processedFields;
-            public ProfileWorkState(Dom @this, CancellationToken token, BlockingCollection<Field> processedFields)
+            public ProfileWorkState(DomainProfileCalculator @this, CancellationToken token, BlockingCollection<Field> processedFields)
             {
                 this.@this = @this;
                 this.token = token;
