@@ -6,8 +6,8 @@ using Microsoft.FSharp.Core;
 using Microsoft.FSharp.Collections;
 using Morph.FSContracts;
 using FSProfiling = Morph.FSContracts.Profiling;
-using F = Morph.FSContracts.Profiling.Domain.FieldProfileInfoModule;
-using D = Morph.FSContracts.Profiling.Domain.DatasetProfileInfoModule;
+using FieldProfileInfoModule = Morph.FSContracts.Profiling.Domain.FieldProfileInfoModule;
+using DatasetProfileInfoModule = Morph.FSContracts.Profiling.Domain.DatasetProfileInfoModule;
 
 namespace Morph.DataServices
 {
@@ -53,7 +53,7 @@ namespace Morph.DataServices
                 // stream.
                 vector.Array[index >> 5] = vector.Array[index >> 5] | (1u << (index & 31));
             }
-            return F.calculateVectorSelection(token, FSProfiling.Domain.VocabularySelection.NewPartial(vector), field);
+            return FieldProfileInfoModule.calculateVectorSelection(token, FSProfiling.Domain.VocabularySelection.NewPartial(vector), field);
         }
 
         internal static FSharpOption<int[]> SortIndices(CancellationToken token, Field field, FSProfiling.Domain.SortInfo sortInfo)
@@ -244,7 +244,7 @@ namespace Morph.DataServices
                     sorting = FSharpOption<FSProfiling.Domain.DatasetSorting>.Some(new FSProfiling.Domain.DatasetSorting(target.Item2, order.Value));
                 }
             }
-            view = D.calculateViewVector(token, filter, sorting);
+            view = DatasetProfileInfoModule.calculateViewVector(token, filter, sorting);
             // When neither a filter nor a sort gives a view, the original fields are returned
             // unchanged.
             if (view != null)
