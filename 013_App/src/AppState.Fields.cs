@@ -2,8 +2,7 @@ using System.Security.Cryptography;
 using Morph.CSContracts.Encryption;
 
 /// <summary>
-/// The state fields of AppState (split out of AppBootstrap.cs, the text unchanged; the main window field stays there
-/// with the start-up that creates it).
+/// The state fields of AppState (the main window field stands in AppBootstrap.cs, with the start-up that creates it).
 /// </summary>
 internal static partial class AppState
 {

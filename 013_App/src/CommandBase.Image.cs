@@ -1,6 +1,6 @@
 /// <summary>
-/// The image of a command (moved out of ComboBoxCommand.cs, the text unchanged: the rest of CommandBase uses no WPF, so
-/// the tests compile it without this part).
+/// The image of a command, apart from the rest of CommandBase, which uses no WPF, so that the tests compile it without
+/// this part.
 /// </summary>
 internal abstract partial class CommandBase
 {
