@@ -1,7 +1,7 @@
 /// <summary>
 /// The names a Python script step's properties are notified and saved under: each the name of its property.
 /// </summary>
-internal static class D
+internal static class PythonScriptPropertyNames
 {
     public const string ScriptPath = "ScriptPath";
     public const string ScriptName = "ScriptName";
@@ -14,7 +14,7 @@ internal static class D
 /// <summary>
 /// The element a Python script step is saved in, below the step's root element.
 /// </summary>
-internal static class WPFResources
+internal static class PythonScriptElementNames
 {
     public const string BackupPythonScriptNode = "PythonScript";
 }

@@ -149,7 +149,7 @@ namespace App.Controls
                     return false;
                 }
             }
-            return ComboBoxHelper.pa(this.GetItems().Select<NameValueSetting, string>(item => item.Name), new Func<string, Control>(this.FindEditorByName), ResourceStrings.aau(-1182731955), ResourceStrings.aau(-1182743577), focus);
+            return DuplicateNameValidator.ValidateNames(this.GetItems().Select<NameValueSetting, string>(item => item.Name), new Func<string, Control>(this.FindEditorByName), ResourceStrings.aau(-1182731955), ResourceStrings.aau(-1182743577), focus);
         }
 
         private string Localize(string aStr) => Localizer.Localize((object)this, aStr);
@@ -162,11 +162,11 @@ namespace App.Controls
                 return;
             this.contentLoaded = true;
             Uri resourceLocator = new Uri(ResourceStrings.aau(-1182731869), UriKind.Relative);
-            System.Windows.Application.LoadComponent((object)this, resourceLocator);
+            System.Windows.Application.LoadComponent(this, resourceLocator);
         }
         [DebuggerNonUserCode]
         [GeneratedCode("PresentationBuildTasks", "10.0.14.0")]
-        internal Delegate CreateEventDelegate(Type A_1, string A_2) => Delegate.CreateDelegate(A_1, (object)this, A_2);
+        internal Delegate CreateEventDelegate(Type delegateType, string handler) => Delegate.CreateDelegate(delegateType, this, handler);
         [DebuggerNonUserCode]
         [GeneratedCode("PresentationBuildTasks", "10.0.14.0")]
         [EditorBrowsable(EditorBrowsableState.Never)]

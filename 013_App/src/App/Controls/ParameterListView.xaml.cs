@@ -68,7 +68,7 @@ namespace App.Controls
                     return false;
                 }
             }
-            if (!ComboBoxHelper.pa(GetItems().Select(i => i.Name), FindNameTextBox, ResourceStrings.aau(-1182731955), ResourceStrings.aau(-1182743577), onInvalid))
+            if (!DuplicateNameValidator.ValidateNames(GetItems().Select(i => i.Name), FindNameTextBox, ResourceStrings.aau(-1182731955), ResourceStrings.aau(-1182743577), onInvalid))
             {
                 return false;
             }
@@ -112,7 +112,7 @@ namespace App.Controls
 
         private void AddMenuItem(ItemCollection items, string text, ValueKind kind)
         {
-            IconMenuItem menuItem = ControlFactory.acn(text, GetTypeIcon(kind), null, kind, AddMenuItemClick);
+            IconMenuItem menuItem = ControlFactory.CreateAppIconMenuItem(text, GetTypeIcon(kind), null, kind, AddMenuItemClick);
             menuItem.Template = (ControlTemplate)FindResource(ResourceStrings.aau(-1182728433));
             items.Add(menuItem);
         }

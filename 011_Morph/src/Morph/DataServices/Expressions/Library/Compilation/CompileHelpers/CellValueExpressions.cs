@@ -18,23 +18,23 @@ namespace Morph.DataServices.Expressions.Library.Compilation.CompileHelpers {
 public static class CellExpressions {
   public static Type cellType =>typeof(Cell);
 
-  internal static Type TextType=>CellReflectionCache.aru;
-  internal static MethodInfo TextConversionMethod=>CellReflectionCache.arv;
-  internal static Type NumberType=>CellReflectionCache.arw;
-  internal static MethodInfo NumberConversionMethod=>CellReflectionCache.arx;
-  internal static Type BooleanType=>CellReflectionCache.ary;
-  internal static MethodInfo BooleanConversionMethod=>CellReflectionCache.arz;
+  internal static Type TextType=>CellReflectionCache.TextType;
+  internal static MethodInfo TextConversionMethod=>CellReflectionCache.TextConversionMethod;
+  internal static Type NumberType=>CellReflectionCache.NumberType;
+  internal static MethodInfo NumberConversionMethod=>CellReflectionCache.NumberConversionMethod;
+  internal static Type BooleanType=>CellReflectionCache.BooleanType;
+  internal static MethodInfo BooleanConversionMethod=>CellReflectionCache.BooleanConversionMethod;
   #region tables
-  internal static IDictionary<string, MethodInfo> CellMethodsByName=>CellReflectionCache.asa;
-  internal static Tuple<string,MethodInfo>[] CellMethodEntries=>CellReflectionCache.asb;
-  internal static PropertyInfo[] CellProperties => CellReflectionCache.asc;
-  internal static Tuple<string,MethodInfo>[] CellMethodIndex=>CellReflectionCache.asd;
+  internal static IDictionary<string, MethodInfo> CellMethodsByName=>CellReflectionCache.CellMethodsByName;
+  internal static Tuple<string,MethodInfo>[] CellMethodEntries=>CellReflectionCache.CellMethodEntries;
+  internal static PropertyInfo[] CellProperties => CellReflectionCache.CellProperties;
+  internal static Tuple<string,MethodInfo>[] CellMethodIndex=>CellReflectionCache.CellMethodIndex;
   internal static MethodInfo GetCellMethod(string a) =>CellMethodsByName[a];
 
-  internal static IDictionary<string, MethodInfo> CellFactoryByName=>CellReflectionCache.ase;
-  internal static Tuple<string, MethodInfo>[] CellFactoryEntries => CellReflectionCache.asf;
-  internal static MethodInfo[] CellFactoryMethods => CellReflectionCache.asg;
-  internal static Tuple<string,MethodInfo>[] CellFactoryPairs=>CellReflectionCache.ash;
+  internal static IDictionary<string, MethodInfo> CellFactoryByName=>CellReflectionCache.CellFactoryByName;
+  internal static Tuple<string, MethodInfo>[] CellFactoryEntries => CellReflectionCache.CellFactoryEntries;
+  internal static MethodInfo[] CellFactoryMethods => CellReflectionCache.CellFactoryMethods;
+  internal static Tuple<string,MethodInfo>[] CellFactoryPairs=>CellReflectionCache.CellFactoryPairs;
   internal static MethodInfo GetCellFactory(string a) => CellFactoryByName[a];
    #endregion
 
@@ -51,7 +51,7 @@ public static class CellExpressions {
   public static Expression IsNumber(Expression arg) {
     FSharpOption<Cell> tmp_=TryGetConstantCell(arg);
     if(tmp_!=null){FSharpOption<Cell> varup=tmp_;
-    return varup.Value.Tag==4 ? Expression.Constant(true):Expression.Constant(false);}
+    return varup.Value.Tag==Cell.Tags.Number ? Expression.Constant(true):Expression.Constant(false);}
     return Expression.Call(arg,CellMethodsByName[KeyResolver.aop(925086804)]);
   }
 
@@ -61,7 +61,7 @@ public static class CellExpressions {
   public static Expression IsBoolean(Expression arg) {
     FSharpOption<Cell> tmp_=TryGetConstantCell(arg);
     if(tmp_!=null){FSharpOption<Cell> varup=tmp_;
-    return varup.Value.Tag==2 ? Expression.Constant(true):Expression.Constant(false);}
+    return varup.Value.Tag==Cell.Tags.Boolean ? Expression.Constant(true):Expression.Constant(false);}
     return Expression.Call(arg,CellMethodsByName[KeyResolver.aop(925086811)]);
   }
 
@@ -71,7 +71,7 @@ public static class CellExpressions {
   public static Expression IsText(Expression arg){
     FSharpOption<Cell> tmp_=TryGetConstantCell(arg);
     if(tmp_!=null){FSharpOption<Cell> varup=tmp_;
-    return varup.Value.Tag==3 ? Expression.Constant(true):Expression.Constant(false);}
+    return varup.Value.Tag==Cell.Tags.Text ? Expression.Constant(true):Expression.Constant(false);}
     return Expression.Call(arg,CellMethodsByName[KeyResolver.aop(925086795)]);
   }
 
@@ -81,7 +81,7 @@ public static class CellExpressions {
   public static Expression IsNothing(Expression arg) {
     FSharpOption<Cell> tmp_=TryGetConstantCell(arg);
     if(tmp_!=null){FSharpOption<Cell> varup=tmp_;
-    return varup.Value.Tag==1 ? Expression.Constant(true):Expression.Constant(false);}
+    return varup.Value.Tag==Cell.Tags.Nothing ? Expression.Constant(true):Expression.Constant(false);}
     return Expression.Call(arg,CellMethodsByName[KeyResolver.aop(925087160)]);
   }
 
@@ -91,7 +91,7 @@ public static class CellExpressions {
   public static Expression IsError(Expression arg){
     FSharpOption<Cell> tmp_=TryGetConstantCell(arg);
     if(tmp_!=null){FSharpOption<Cell> varup=tmp_;
-    return varup.Value.Tag==0 ? Expression.Constant(true):Expression.Constant(false);}
+    return varup.Value.Tag==Cell.Tags.Error ? Expression.Constant(true):Expression.Constant(false);}
     return Expression.Call(arg,CellMethodsByName[KeyResolver.aop(925087144)]);
   }
 
@@ -103,7 +103,7 @@ public static class CellExpressions {
     FSharpOption<Cell> tmp_=TryGetConstantCell(arg);
     if(tmp_!=null){FSharpOption<Cell> varup=tmp_;
     // Folds only when the constant really holds a number, so the cast cannot fail here.
-    if(varup.Value.Tag==4){decimal ia=((Cell.Number)varup.Value).Item;return Expression.Constant(ia);}}
+    if(varup.Value.Tag==Cell.Tags.Number){decimal ia=((Cell.Number)varup.Value).Item;return Expression.Constant(ia);}}
     return Expression.Call(Expression.Convert(arg,NumberType),NumberConversionMethod);
   }
 
@@ -114,7 +114,7 @@ public static class CellExpressions {
   public static Expression Text(Expression arg) {
     FSharpOption<Cell> tmp_=TryGetConstantCell(arg);
     if(tmp_!=null){FSharpOption<Cell> varup=tmp_;
-    if(varup.Value.Tag==3){string ia=((Cell.Text)varup.Value).Item;return Expression.Constant(ia);}}
+    if(varup.Value.Tag==Cell.Tags.Text){string ia=((Cell.Text)varup.Value).Item;return Expression.Constant(ia);}}
     return Expression.Call(Expression.Convert(arg,TextType),TextConversionMethod);
   }
 
@@ -125,7 +125,7 @@ public static class CellExpressions {
   public static Expression Boolean(Expression arg) {
     FSharpOption<Cell> tmp_=TryGetConstantCell(arg);
     if(tmp_!=null){FSharpOption<Cell> varup=tmp_;
-    if(varup.Value.Tag==2){bool ia=((Cell.Boolean)varup.Value).Item;return Expression.Constant(ia);}}
+    if(varup.Value.Tag==Cell.Tags.Boolean){bool ia=((Cell.Boolean)varup.Value).Item;return Expression.Constant(ia);}}
     return Expression.Call(Expression.Convert(arg,BooleanType),BooleanConversionMethod);
   }
 
@@ -150,7 +150,7 @@ public static class CellExpressions {
     return Expression.Call(CellFactoryByName[KeyResolver.aop(925087213)],arg);
   }
 
-    public static Expression NewNothing => CellReflectionCache.asi;
+    public static Expression NewNothing => CellReflectionCache.NothingConstant;
    
 
   /// <summary>
@@ -166,7 +166,7 @@ public static class CellExpressions {
     /// </summary>
     public static Expression PropagateError(Expression arg, Expression expr) {
     FSharpOption<Cell> tmp_=TryGetConstantCell(arg);
-    if(tmp_!=null){FSharpOption<Cell> varup=tmp_;return varup.Value.Tag==0 ? arg:expr;}
+    if(tmp_!=null){FSharpOption<Cell> varup=tmp_;return varup.Value.Tag==Cell.Tags.Error ? arg:expr;}
     // Both branches are passed lazily so the condition builder only forces the ones it uses.
     return CommonExpressions.Condition(IsError(arg),Microsoft.FSharp.Control.LazyExtensions.Create(new ArgumentThunk(arg)),Microsoft.FSharp.Control.LazyExtensions.Create(new ExpressionThunk(expr)));
   }

@@ -11,7 +11,7 @@ namespace App.Controls;
 /// message names the duplicates. The check is the desktop's <see cref="DesktopValidationUtil.ValidateDuplicateNames"/>
 /// (the same arguments: names, the control of a name, the names and name texts, what runs before the message).
 /// </summary>
-internal static class ComboBoxHelper
+internal static class DuplicateNameValidator
 {
     public static bool ValidateNoDuplicates(IEnumerable<string> names, Func<string, Control?> findControl, string namesText, string nameText, Action? onFailed)
         => DesktopValidationUtil.ValidateDuplicateNames(names, findControl, namesText, nameText, onFailed);
@@ -19,6 +19,6 @@ internal static class ComboBoxHelper
     public static bool ValidateValues(IEnumerable<string> values, Func<string, Control?> findControl, string namesText, string nameText, Action? onFailed)
         => ValidateNoDuplicates(values, findControl, namesText, nameText, onFailed);
 
-    public static bool pa(IEnumerable<string> names, Func<string, Control?> findControl, string namesText, string nameText, Action? onFailed)
+    public static bool ValidateNames(IEnumerable<string> names, Func<string, Control?> findControl, string namesText, string nameText, Action? onFailed)
         => ValidateNoDuplicates(names, findControl, namesText, nameText, onFailed);
 }
