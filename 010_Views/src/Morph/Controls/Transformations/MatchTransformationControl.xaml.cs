@@ -18,12 +18,12 @@ namespace Morph.Controls.Transformations {
             // Reset first, because both messages below are built onto this value.
             lblPrevalidation1.Text = null;
             if (GetModule().Tables.Count == 1 && string.IsNullOrEmpty(CastedTransformation.LookupTableName)) {
-                lblPrevalidation1.Text = Cxs.LookupTableIsNotSetWhereExactlyOneAreAvailableForLookup;
+                lblPrevalidation1.Text = MatchTransformationTexts.LookupTableIsNotSetWhereExactlyOneAreAvailableForLookup;
             }
             if (!CastedTransformation.IsFirstInputCalculated) {
                 // Appends to the lookup-table message if there is one. When the first message is
                 // null, concatenation yields just this text.
-                lblPrevalidation1.Text += Cxs.PreviousBlockHasNotBeenRunYet(Action.DisplayName);
+                lblPrevalidation1.Text += MatchTransformationTexts.PreviousBlockHasNotBeenRunYet(Action.DisplayName);
             }
             WpfUtil.SetVisibility(!string.IsNullOrEmpty(lblPrevalidation1.Text), lblPrevalidation1);
             cboColumnName.Initialize(GetKnownColumns(CastedTransformation.ColumnName), CastedTransformation.ColumnName);
@@ -109,26 +109,26 @@ namespace Morph.Controls.Transformations {
         public override bool Validate() {
             // Checks run in field order and stop at the first failure, so only one problem is
             // reported at a time.
-            if (!cboColumnName.ValidateSelection(Cxs.Column, null)) {
+            if (!cboColumnName.ValidateSelection(MatchTransformationTexts.Column, null)) {
                 return false;
             }
-            if (!cboLookupTable.EnsureSelected(Cxs.LookupTable, null)) {
+            if (!cboLookupTable.EnsureSelected(MatchTransformationTexts.LookupTable, null)) {
                 return false;
             }
-            if (!cboLookupColumnName.ValidateSelection(Cxs.LookupColumn, null)) {
+            if (!cboLookupColumnName.ValidateSelection(MatchTransformationTexts.LookupColumn, null)) {
                 return false;
             }
             // The compile check of earlier blocks needs a chosen table. A missing table was
             // already handled by the reference check above.
             if (LookupTable != null) {
-                if (!ValidationHelper.ValidateTableDependency(Action, LookupTable, cboLookupTable, Cxs.MatchTransformation)) {
+                if (!ValidationHelper.ValidateTableDependency(Action, LookupTable, cboLookupTable, MatchTransformationTexts.MatchTransformation)) {
                     return false;
                 }
             }
             // The default expression matters only when it will be used. For the other options it
             // was emptied and is not checked.
             if (NoMatchOption == NoMatchOption.UseDefault) {
-                if (!ctlDefaultValue.ValidateRequired(Cxs.DefaultValue)) {
+                if (!ctlDefaultValue.ValidateRequired(MatchTransformationTexts.DefaultValue)) {
                     return false;
                 }
             }
@@ -141,10 +141,10 @@ namespace Morph.Controls.Transformations {
             // A saved name with no resolved table and the first entry still selected means the
             // user has not yet picked a replacement.
             if (!string.IsNullOrEmpty(CastedTransformation.LookupTableName) && CastedTransformation.LookupTable == null && cboLookupTable.GetSelectedIndex()==0) {
-                lblPrevalidation2.Text = Cxs.LookupTableMustBeSelected;
+                lblPrevalidation2.Text = MatchTransformationTexts.LookupTableMustBeSelected;
             }
             else if (LookupTable != null && !LookupTable.Output.IsCalculated()) {
-                lblPrevalidation2.Text = Cxs.LookupTableIsNotCalculatedYet;
+                lblPrevalidation2.Text = MatchTransformationTexts.LookupTableIsNotCalculatedYet;
             }
             WpfUtil.SetVisibility(!string.IsNullOrEmpty(lblPrevalidation2.Text), lblPrevalidation2);
             if (LookupTable != null && LookupTable.Output.IsCalculated()) {

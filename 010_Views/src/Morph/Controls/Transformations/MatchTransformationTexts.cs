@@ -4,7 +4,7 @@ namespace Morph.Controls.Transformations
     /// Texts the match editor (MatchTransformationControl.xaml.cs) names its fields and its notes by: each text is read
     /// off its name, the field names as the editor's page labels them ("Column", "Lookup table", "Lookup column").
     /// </summary>
-    internal static class Cxs
+    internal static class MatchTransformationTexts
     {
         public const string Column = "Column";
         public const string LookupTable = "Lookup table";
