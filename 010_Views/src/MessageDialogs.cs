@@ -194,8 +194,7 @@ internal static class MessageDialogs
             window = Window.GetWindow(dependObject);
         }
         // The called overload clears the flag and raises the close event.
-        bool? result = ConfirmYesNoCancel(message, window);
-        return result;
+        return ConfirmYesNoCancel(message, window);
     }
 
     /// <summary>

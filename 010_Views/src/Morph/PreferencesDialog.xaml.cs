@@ -234,8 +234,7 @@ internal partial class PreferencesDialog : DialogWindowBase
     public static bool ShowPreferencesDialog(Window owner = null)
     {
         // A closed dialog without OK gives a null DialogResult, which becomes false.
-        var toReturn = new PreferencesDialog{Owner = owner}.ShowDialog().GetValueOrDefault();
-        return toReturn;
+        return new PreferencesDialog{Owner = owner}.ShowDialog().GetValueOrDefault();
     }
     /// <summary>
     ///     Applies the changes made to the preferences

@@ -47,8 +47,7 @@ internal partial class ProjectEarlierVersionDialog : DialogWindowBase
         var dlg = new ProjectEarlierVersionDialog {ProjectAppVersion = projectAppVersion, CurrentAppVersion = currentAppVersion, Owner = owner};
         // Cancel or the window close button leave DialogResult null, which is returned as false.
         // Only Save returns true.
-        var toReturn = dlg.ShowDialog().GetValueOrDefault();
-        return toReturn;
+        return dlg.ShowDialog().GetValueOrDefault();
     }
 
     /// <summary>

@@ -147,8 +147,7 @@ namespace Morph.AdvancedOptions
             var dialogResult = dlg.ShowDialog();
             // This is true only when OK was pressed and the watcher reported at least one property
             // change. Cancelling, or pressing OK with no edits, returns false.
-            var result = dialogResult.GetValueOrDefault() && dlg.ArePropertiesChanged;
-            return result;
+            return dialogResult.GetValueOrDefault() && dlg.ArePropertiesChanged;
         }
 
         #endregion

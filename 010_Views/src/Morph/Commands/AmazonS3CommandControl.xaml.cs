@@ -226,8 +226,7 @@ internal partial class AmazonS3CommandControl : UserControl, IDisposable
         if (dataConnector is null) return new();
         var driver = new AmazonCommandDriver(dataConnector, Global.FileSessionPool);
 
-        var buckets = (await driver.ListBucketsAsync(token)).Select(b => b.BucketName).ToList();
-        return buckets;
+        return (await driver.ListBucketsAsync(token)).Select(b => b.BucketName).ToList();
     }
 
     public string? ShowFileBrowserDialog(string path, bool allowFiles)

@@ -184,8 +184,7 @@ namespace Morph.Publish
 		public async Task<IServerConnection> GetConnectionAsync()
 		{
 			// Do not dispose the created connection
-			var connection = await ServerConnections.GetConnectionAsync(_cts!.Token);
-			return connection;
+			return await ServerConnections.GetConnectionAsync(_cts!.Token);
 		}
 
 		private async Task CreateNewFolder()

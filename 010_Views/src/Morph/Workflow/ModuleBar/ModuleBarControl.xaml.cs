@@ -848,8 +848,7 @@ namespace Morph.Workflow.ModuleBar
     {
       get
       {
-        bool containsData = Clipboard.ContainsData(ModuleSchema.SerializableFormat);
-        return containsData;
+        return Clipboard.ContainsData(ModuleSchema.SerializableFormat);
       }
     }
 
