@@ -24,15 +24,15 @@ namespace App.Dialogs
     {
       Grid grid = new Grid();
       this.border = ControlFactory.CreateBorder((Panel) grid, "PrimaryHueLightBrush", "PrimaryHueMidBrush", new Thickness?(), new Thickness?(), new CornerRadius?(), new Thickness?());
-      this.Content = (object) this.border;
+      this.Content = this.border;
       this.textBlock = ControlFactory.CreateTextBlock(string.Empty, new Thickness?(new Thickness(2.0)), HorizontalAlignment.Center, VerticalAlignment.Center, false, true, false);
       this.fillRectangle = new Rectangle()
       {
-        Fill = (Brush) this.FindResource((object) "PrimaryHueMidBrush"),
+        Fill = (Brush) this.FindResource("PrimaryHueMidBrush"),
         Stretch = Stretch.Fill
       };
-      WpfUtil.AddToGrid((UIElement) this.fillRectangle, grid, 0, 0);
-      WpfUtil.AddToGrid((UIElement) this.textBlock, grid, 0, 0);
+      WpfUtil.AddToGrid(this.fillRectangle, grid, 0, 0);
+      WpfUtil.AddToGrid(this.textBlock, grid, 0, 0);
       this.SizeChanged += new SizeChangedEventHandler(this.BasicProgressBar_SizeChanged);
       this.IsVisibleChanged += new DependencyPropertyChangedEventHandler(this.ProgressBar_IsVisibleChanged);
     }

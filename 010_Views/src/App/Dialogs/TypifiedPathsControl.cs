@@ -286,12 +286,12 @@ namespace App.Dialogs
     {
       // Reads the field once through the null-conditional call, so a handler removed at the same
       // moment cannot cause a null call.
-      this.dataChanged?.Invoke((object) this, e);
+      this.dataChanged?.Invoke(this, e);
     }
 
     protected void OnChanged(EventArgs e)
     {
-      this.changed?.Invoke((object) this, e);
+      this.changed?.Invoke(this, e);
     }
   }
 }

@@ -24,11 +24,11 @@ namespace App.Views
       this.Loaded += (RoutedEventHandler) ((e, s) =>
       {
         DependencyPropertyDescriptor descriptor = DependencyPropertyDescriptor.FromProperty(TextBlock.TextProperty, typeof (TextBlock));
-        descriptor.RemoveValueChanged((object) this, new EventHandler(this.OnTextChanged));
-        descriptor.AddValueChanged((object) this, new EventHandler(this.OnTextChanged));
-        this.UpdateToolTip((TextBlock) this);
+        descriptor.RemoveValueChanged(this, new EventHandler(this.OnTextChanged));
+        descriptor.AddValueChanged(this, new EventHandler(this.OnTextChanged));
+        this.UpdateToolTip(this);
       });
-      this.Unloaded += (RoutedEventHandler) ((e, s) => DependencyPropertyDescriptor.FromProperty(TextBlock.TextProperty, typeof (TextBlock)).RemoveValueChanged((object) this, new EventHandler(this.OnTextChanged)));
+      this.Unloaded += (RoutedEventHandler) ((e, s) => DependencyPropertyDescriptor.FromProperty(TextBlock.TextProperty, typeof (TextBlock)).RemoveValueChanged(this, new EventHandler(this.OnTextChanged)));
     }
 
     private object autoToolTip;
@@ -49,16 +49,16 @@ namespace App.Views
       if (e.ActualWidth < width)
       {
         this.autoToolTip = StringUtil.AbbreviateWithEllipsis(e.Text, 150);
-        ToolTipService.SetToolTip((DependencyObject) e, this.autoToolTip);
+        ToolTipService.SetToolTip(e, this.autoToolTip);
       }
       else
-        ToolTipService.SetToolTip((DependencyObject) e, (object) null);
+        ToolTipService.SetToolTip(e, null);
     }
 
     private void ClearAutoToolTip(TextBlock e)
     {
-      if (this.autoToolTip != null && ReferenceEquals(ToolTipService.GetToolTip((DependencyObject) e), this.autoToolTip))
-        ToolTipService.SetToolTip((DependencyObject) e, (object) null);
+      if (this.autoToolTip != null && ReferenceEquals(ToolTipService.GetToolTip(e), this.autoToolTip))
+        ToolTipService.SetToolTip(e, null);
       this.autoToolTip = null;
     }
 
