@@ -434,10 +434,10 @@ internal sealed class ReportPagesView : ReorderableTabControl
     public ReportDesignerControl ReportDesigner() => GetSelectedDesigner();
 
     /// <summary>
-    /// The report object panel's tabs button (kgv at its call): the object selection is dropped and the side bar
+    /// The report object panel's tabs button: the object selection is dropped and the side bar
     /// shows the report with its page tabs.
     /// </summary>
-    public void kgv()
+    public void ShowReportOverview()
     {
         SetSelectedObject(null);
         GetWorkArea()?.SideBar.ShowReportOverview();

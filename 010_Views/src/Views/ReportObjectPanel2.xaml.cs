@@ -108,7 +108,7 @@ internal sealed partial class ReportObjectPanel2 : WorkAreaPanelBase
 
     private void TabsButton_Click(object sender, RoutedEventArgs e)
     {
-        this.GetReportTabs().kgv();
+        this.GetReportTabs().ShowReportOverview();
     }
 
     public override void Refresh()
