@@ -832,7 +832,7 @@ internal sealed class ReportPagesView : ReorderableTabControl
             ReportPage page = ((ReportTab)e.Object).GetPage();
             RenamePage(page, e.GetNewValue());
             Loggers.Ui.Debug(ResourceStrings.GetString(548521896), e.GetOldValue(), e.GetNewValue(), GetModule().DisplayName);
-            UndoRedoManager.Push2(new ReportPageAction3(page, e.GetOldValue(), e.GetNewValue()));
+            UndoRedoManager.Push2(new ReportPageRenameAction(page, e.GetOldValue(), e.GetNewValue()));
         }
         catch (Exception ex)
         {

@@ -4,17 +4,17 @@ using Morph.CSContracts.PdfReporting;
 /// Undoable rename of a report page (ReportPagesView pushes it with the old and new name); both directions
 /// switch to the page's module and extensions mode before giving the page the matching name.
 /// </summary>
-internal sealed class ReportPageAction3 : WorkAreaAction
+internal sealed class ReportPageRenameAction : WorkAreaAction
 {
     private readonly ReportPage _reportPage;
-    private readonly string _originalReportHistory = string.Empty;
-    private readonly string _revisedReportHistory = string.Empty;
+    private readonly string _oldName = string.Empty;
+    private readonly string _newName = string.Empty;
 
-    public ReportPageAction3(ReportPage page, string originalReportHistory, string revisedReportHistory)
+    public ReportPageRenameAction(ReportPage page, string oldName, string newName)
     {
         _reportPage = page;
-        _originalReportHistory = originalReportHistory;
-        _revisedReportHistory = revisedReportHistory;
+        _oldName = oldName;
+        _newName = newName;
     }
 
     public override void Remove2()
@@ -23,7 +23,7 @@ internal sealed class ReportPageAction3 : WorkAreaAction
         WorkAreaAction.GetAppControl().SwitchToExtensionsMode();
         WorkAreaAction.GetWorkArea().ReportTabControl.RenamePage(
             _reportPage,
-            _originalReportHistory);
+            _oldName);
     }
 
     public override void Restore()
@@ -32,7 +32,7 @@ internal sealed class ReportPageAction3 : WorkAreaAction
         WorkAreaAction.GetAppControl().SwitchToExtensionsMode();
         WorkAreaAction.GetWorkArea().ReportTabControl.RenamePage(
             _reportPage,
-            _revisedReportHistory);
+            _newName);
     }
 
     public override string Description
@@ -40,8 +40,8 @@ internal sealed class ReportPageAction3 : WorkAreaAction
         get
         {
             return
-                ResourceStrings.ResolveString(548434449) + _originalReportHistory
-                + ResourceStrings.ResolveString(548434501) + _revisedReportHistory;
+                ResourceStrings.ResolveString(548434449) + _oldName
+                + ResourceStrings.ResolveString(548434501) + _newName;
         }
     }
 }
