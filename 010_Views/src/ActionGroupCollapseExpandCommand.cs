@@ -3,7 +3,7 @@ using Morph.CSContracts.Actions;
 using System.Collections.Generic;
 
 /// <summary>
-/// Undoable command whose Remove2 expands the table's group back into the listed actions and whose
+/// Undoable command whose Undo expands the table's group back into the listed actions and whose
 /// Restore collapses them again at insertIndex.
 /// </summary>
 internal sealed class ActionGroupCollapseExpandCommand : WorkAreaAction
@@ -21,7 +21,7 @@ internal sealed class ActionGroupCollapseExpandCommand : WorkAreaAction
 		this.insertIndex = insertIndex;
 	}
 
-	public override void Remove2()
+	public override void Undo()
 	{
 		GetWorkArea().ExpandSandbox(table, actions);
 		// Both directions re-select the workspace of table.Group so the user sees the affected

@@ -23,7 +23,7 @@ internal sealed class ActionMoveCommand : WorkAreaAction
 		this.insertIndex = insertIndex;
 	}
 
-	public override void Remove2()
+	public override void Undo()
 	{
 		// Navigation to the target happens before fromTable is removed from the work area.
 		GetWorkArea().NavigateToTable(toTable, null);

@@ -34,7 +34,7 @@ internal sealed class ActionStateChange : WorkAreaAction
     /// <summary>
     /// Undo puts back the states captured in the constructor and refreshes the views.
     /// </summary>
-    public override void Remove2()
+    public override void Undo()
     {
         RefreshAfterChange();
     }

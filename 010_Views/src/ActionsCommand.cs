@@ -11,7 +11,7 @@ internal class ActionsCommand : WorkAreaAction
     #region Fields
     /// <summary>
     /// All actions are assumed to belong to the table of the first one; an empty list makes
-    /// Remove2, Restore and Description throw.
+    /// Undo, Restore and Description throw.
     /// </summary>
     protected List<ActionBase> actions;
     protected int insertIndex;
@@ -41,7 +41,7 @@ internal class ActionsCommand : WorkAreaAction
     /// <summary>
     /// Removes the actions from their table.
     /// </summary>
-    public override void Remove2()
+    public override void Undo()
     {
         // The work area navigates to the table before removing the actions, both when undoing and
         // when redoing.

@@ -23,7 +23,7 @@ sealed class AddAnalysisObjectAction : WorkAreaAction
     /// The object is inserted back at its recorded index, so undo brings back its former position
     /// in the list.
     /// </summary>
-    public override void Remove2()
+    public override void Undo()
     {
         avw.AnalysisObjects.Insert(_index, _go);
         if (GetWorkArea().AnalysisMode)

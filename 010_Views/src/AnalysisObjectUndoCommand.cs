@@ -1,5 +1,5 @@
 /// <summary>
-/// Undo entry for deleting an analysis chart or cross table; Remove2 deletes it again and Restore
+/// Undo entry for deleting an analysis chart or cross table; Undo deletes it again and Restore
 /// puts it back.
 /// </summary>
 internal sealed class AnalysisObjectUndoCommand : WorkAreaAction
@@ -12,7 +12,7 @@ internal sealed class AnalysisObjectUndoCommand : WorkAreaAction
         mAnalysisView = mAnalysisObject.AnalysisView;
     }
 
-    public override void Remove2()
+    public override void Undo()
     {
         mAnalysisView.AnalysisObjects.Remove(mAnalysisObject);
 

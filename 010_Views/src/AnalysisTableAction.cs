@@ -5,7 +5,7 @@ using System.Collections.Generic;
 
 /// <summary>
 /// Undo/redo entry of a reorder of the analysis objects: it returns the work area to the analysis table view
-/// and puts the object tabs in order; Remove2 applies the transfers list, Restore the deductions list.
+/// and puts the object tabs in order; Undo applies the transfers list, Restore the deductions list.
 /// </summary>
 internal sealed class AnalysisTableAction : WorkAreaAction
 {
@@ -25,7 +25,7 @@ internal sealed class AnalysisTableAction : WorkAreaAction
         get { return Loc._Table + _view.Table.Name; }
     }
 
-    public override void Remove2()
+    public override void Undo()
     {
         // Extensions and diagram modes are left before analysis mode is entered, so the sidebar
         // check below sees analysis mode active.

@@ -25,11 +25,11 @@ internal sealed class CompositeAction : WorkAreaAction
         }
     }
 
-    public override void Remove2()
+    public override void Undo()
     {
         if (navigationCommand != null)
         {
-            navigationCommand.Remove2();
+            navigationCommand.Undo();
             return;
         }
 
@@ -37,8 +37,8 @@ internal sealed class CompositeAction : WorkAreaAction
         {
             // Undone in reverse order of Restore: the follow-up change first, then the main
             // action.
-            tableActionsChange?.Remove2();
-            actionsCommand.Remove2();
+            tableActionsChange?.Undo();
+            actionsCommand.Undo();
         }
     }
 

@@ -411,7 +411,7 @@ internal sealed class RenameModuleCommand : WorkAreaAction
     /// <summary>
     /// Applies the new name; Restore puts back the name given as restoredName.
     /// </summary>
-    public override void Remove2()
+    public override void Undo()
     {
         WorkAreaAction.GetModuleBar().RenameModule(module, appliedName);
     }

@@ -1,9 +1,9 @@
 /// <summary>
-/// Undo step for adding a group: Remove2 takes it out of the work area and Restore puts it back at
+/// Undo step for adding a group: Undo takes it out of the work area and Restore puts it back at
 /// its saved index and selects it.
 /// </summary>
 internal class GroupCommand:WorkAreaAction{protected Morph.CSContracts.Group group;protected int groupIndex;public GroupCommand(Morph.CSContracts.Group newGroup,int index){group=newGroup;groupIndex=index;}
-public override void Remove2(){WorkAreaAction.GetWorkArea().RemoveGroup(group);}
+public override void Undo(){WorkAreaAction.GetWorkArea().RemoveGroup(group);}
 public override void Restore(){WorkAreaAction.GetWorkArea().AddGroup(group,groupIndex);WorkAreaAction.GetWorkArea().SelectedGroup=group;}
 /// <summary>
 /// Description reads group.Module.Name, so the group must belong to a module.

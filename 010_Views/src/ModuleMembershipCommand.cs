@@ -13,7 +13,7 @@ internal sealed class ModuleMembershipCommand : WorkAreaAction
     /// <summary>
     /// Undoable removal of a set of modules; Restore adds them back in the same order.
     /// </summary>
-    public override void Remove2()
+    public override void Undo()
     {
         foreach (var module in _modules)
         {

@@ -17,10 +17,10 @@ internal sealed class ModuleMoveCommand : NavigationCommand
 
     // Methods
 
-    public override void Remove2() {
+    public override void Undo() {
         // The module bar is refreshed after the base step so it shows the collections as they are
         // once the move is applied.
-        base.Remove2();
+        base.Undo();
         WorkAreaAction.GetModuleBar().Refresh();
     }
 

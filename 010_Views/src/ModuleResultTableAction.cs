@@ -18,7 +18,7 @@ internal sealed class ModuleResultTableAction : WorkAreaAction
     /// With no result table, the flag is cleared and the earlier selection restored; otherwise the
     /// given table is marked and selected.
     /// </summary>
-    public override void Remove2()
+    public override void Undo()
     {
         if (resultTable == null)
         {

@@ -14,7 +14,7 @@ internal sealed class ModuleSelectionAction(Module module, List<string> configBT
 
     private readonly List<string> BulletSectionText = bulletTextBTree;
 
-    public override void Remove2()
+    public override void Undo()
     {
         GetAppControl().SwitchFromAnalysisMode();
         GetAppControl().SwitchFromExtensionsMode();

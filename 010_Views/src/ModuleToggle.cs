@@ -14,7 +14,7 @@ internal sealed class ModuleToggle : WorkAreaAction
         _Index = index;
     }
 
-    public override void Remove2()
+    public override void Undo()
     {
         WorkAreaAction.GetModuleBar().AddModule(_Module, _Index, true);
     }

@@ -17,7 +17,7 @@ internal class ModuleToggleAction : WorkAreaAction
     /// insertIndex should be the module's position before removal, so that Restore returns it to
     /// the same place.
     /// </summary>
-    public override void Remove2()
+    public override void Undo()
     {
         WorkAreaAction.GetModuleBar().RemoveModule(module);
     }

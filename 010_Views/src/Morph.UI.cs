@@ -39,7 +39,7 @@ internal sealed class ReportObjectNavigator : WorkAreaAction
     /// Undo of a deleted object. The steps run in order: select the module, switch mode, open the page's tab,
     /// then put the object back on the page, selected (its designer is found through the open tab).
     /// </summary>
-    public override void Remove2()
+    public override void Undo()
     {
         GetModuleBar().SelectModule(reportObject.Module);
 
@@ -49,7 +49,7 @@ internal sealed class ReportObjectNavigator : WorkAreaAction
     }
 
     /// <summary>
-    /// Redo: the same navigation as Remove2, then the object is taken off the page again.
+    /// Redo: the same navigation as Undo, then the object is taken off the page again.
     /// </summary>
     public override void Restore()
     {

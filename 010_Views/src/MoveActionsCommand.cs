@@ -7,7 +7,7 @@ using Morph.CSContracts.Actions;
 /// </summary>
 internal sealed class MoveActionsCommand (List<ActionBase> input) : WorkAreaAction
 {
-    public override void Remove2 () {
+    public override void Undo () {
         // Navigate to the owning table first so the moved actions are on screen when the move is
         // applied.
         GetWorkArea().NavigateToTable(input[0].Table, null);

@@ -39,7 +39,7 @@ internal sealed class MoveActionsCommand2 : WorkAreaAction
 	/// <summary>
 	/// Undo: navigates to the table before moving so the change is visible.
 	/// </summary>
-	public override void Remove2()
+	public override void Undo()
 	{
 		WorkAreaAction.GetWorkArea().NavigateToTable(actions[0].Table);
 		WorkAreaAction.GetWorkArea().MoveActions(actions, originalIndex);

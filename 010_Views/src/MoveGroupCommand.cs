@@ -30,7 +30,7 @@ internal sealed class MoveGroupCommand : WorkAreaAction
 
     // Overriden methods
 
-    public override void Remove2()
+    public override void Undo()
     {
         // The table leaves the new group before it is removed, so removal never happens while the
         // table is still in it.

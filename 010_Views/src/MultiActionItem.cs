@@ -2,7 +2,7 @@ using Morph.CSContracts.Actions;
 using System.Collections.Generic;
 
 /// <summary>
-/// An undoable step that moves several actions of one table together. Remove2 moves them right, and
+/// An undoable step that moves several actions of one table together. Undo moves them right, and
 /// Restore moves them back left.
 /// </summary>
 internal sealed class MultiActionItem : WorkAreaAction
@@ -14,7 +14,7 @@ internal sealed class MultiActionItem : WorkAreaAction
         _actions = actions;
     }
 
-    public override void Remove2()
+    public override void Undo()
     {
         // The list must not be empty, and the first action's table is used for all of them.
         WorkAreaAction.GetWorkArea().NavigateToTable(_actions[0].Table, null);

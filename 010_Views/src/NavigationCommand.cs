@@ -43,7 +43,7 @@ internal class NavigationCommand : WorkAreaAction {
     /// Undo: every binding goes back to its original value before the workspace is refreshed, so
     /// the refresh sees the restored state.
     /// </summary>
-    public override void Remove2() {
+    public override void Undo() {
         foreach (PropertyBinding property in this.Items) {
             property.ApplyOriginalValue();
         }

@@ -3,7 +3,7 @@ using Morph.CSContracts;
 using Morph.CSContracts.Actions;
 
 /// <summary>
-/// Undoable group that clears the notes of unmodified actions; Remove2 and Restore apply every
+/// Undoable group that clears the notes of unmodified actions; Undo and Restore apply every
 /// recorded change and then refresh the table controls once.
 /// </summary>
 internal sealed class NoteActionGroup : WorkAreaAction
@@ -41,11 +41,11 @@ internal sealed class NoteActionGroup : WorkAreaAction
 
     #region Methods
 
-    public override void Remove2()
+    public override void Undo()
     {
         foreach (var package in _propertyMetadatas)
         {
-            package.Remove2();
+            package.Undo();
         }
 
         WorkAreaAction.GetWorkArea().RefreshTableControls();

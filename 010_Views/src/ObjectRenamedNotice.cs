@@ -1,7 +1,7 @@
 using Morph.CSContracts.Analysis;
 
 /// <summary>
-/// Undoable rename of an analysis object; Remove2 applies newName and Restore applies oldName.
+/// Undoable rename of an analysis object; Undo applies newName and Restore applies oldName.
 /// </summary>
 internal sealed class ObjectRenamedNotice : WorkAreaAction
 {
@@ -18,7 +18,7 @@ internal sealed class ObjectRenamedNotice : WorkAreaAction
 		this.oldName = oldName;
 	}
 
-	public override void Remove2()
+	public override void Undo()
 	{
 		// The collection key is changed before Name so that the collection lookup matches the new
 		// name.

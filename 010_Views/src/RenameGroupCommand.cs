@@ -17,7 +17,7 @@ internal sealed class RenameGroupCommand : WorkAreaAction
 
     // Methods
 
-    public override void Remove2() {
+    public override void Undo() {
         // Applies the new name; Restore applies the old one, so the two must stay mirror images.
         WorkAreaAction.GetWorkArea().RenameGroup(_group, _newName);
     }

@@ -23,7 +23,7 @@ internal class ReportActionCommand : WorkAreaAction
         reportPage = page;
     }
 
-    public override void Remove2()
+    public override void Undo()
     {
         // The steps run in this order: the module and mode are set before the page is looked up in
         // ReportTabControl.
@@ -38,7 +38,7 @@ internal class ReportActionCommand : WorkAreaAction
         WorkAreaAction.GetModuleBar().SelectModule(reportObject.Module);
         WorkAreaAction.GetAppControl().SwitchToExtensionsMode();
         WorkAreaAction.GetWorkArea().ReportTabControl.SelectPage(reportPage);
-        // Redo puts the object back on the page and selects it; undo (Remove2) takes it off again.
+        // Redo puts the object back on the page and selects it; undo (Undo) takes it off again.
         WorkAreaAction.GetWorkArea().ReportTabControl.AddObjectToPage(reportObject, reportPage, true);
     }
 

@@ -25,7 +25,7 @@ internal sealed class ReportModuleExtensionsCommand : WorkAreaAction
         this.extensionsOnRestore = extensionsOnRestore;
     }
 
-    public override void Remove2()
+    public override void Undo()
     {
         GetModuleBar().SelectModule(report.Module);
         GetAppControl().SwitchToExtensionsMode();

@@ -19,7 +19,7 @@ internal sealed class ReportObjectMove : WorkAreaAction
 	/// Selects the module and switches mode first so the report tab control shows the affected
 	/// report.
 	/// </summary>
-	public override void Remove2()
+	public override void Undo()
 	{
 		GetModuleBar().SelectModule(_TargetPage.Report.Module);
 		GetAppControl().SwitchToExtensionsMode();

@@ -14,7 +14,7 @@ internal class ReportPageAction : WorkAreaAction
         Index = index;
     }
 
-    public override void Remove2()
+    public override void Undo()
     {
         // The page's module and extensions mode are selected first so the report tab control being
         // changed is the one on screen.

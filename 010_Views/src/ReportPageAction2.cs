@@ -25,7 +25,7 @@ internal sealed class ReportPageAction2 : WorkAreaAction
         this._nodeIndex = nodeIndex;            
     }
 
-    public override void Remove2()
+    public override void Undo()
     {
         // The mode switch and the module selection come first, so the report tab control shows
         // that module's pages before a page is selected.

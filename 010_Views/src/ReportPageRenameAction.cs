@@ -17,7 +17,7 @@ internal sealed class ReportPageRenameAction : WorkAreaAction
         _newName = newName;
     }
 
-    public override void Remove2()
+    public override void Undo()
     {
         WorkAreaAction.GetModuleBar().SelectModule(_reportPage.Module);
         WorkAreaAction.GetAppControl().SwitchToExtensionsMode();

@@ -13,10 +13,10 @@ internal sealed class StartModuleCommand : WorkAreaAction {
     }
 
     /// <summary>
-    /// Undo and redo set the flag to opposite modules; the Remove2 and Restore pairing must stay
+    /// Undo and redo set the flag to opposite modules; the Undo and Restore pairing must stay
     /// crossed like this.
     /// </summary>
-    public override void Remove2() {
+    public override void Undo() {
         WorkAreaAction.GetModuleBar().SetStartModuleFlag(this.moduleToActivate);
     }
 

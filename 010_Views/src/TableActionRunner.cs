@@ -2,7 +2,7 @@ using Morph.CSContracts;
 using Morph.CSContracts.Actions;
 
 /// <summary>
-/// Undoable split of a table's actions into a derived table; Remove2 undoes the split and Restore
+/// Undoable split of a table's actions into a derived table; Undo undoes the split and Restore
 /// applies it again.
 /// </summary>
 internal sealed class TableActionRunner : WorkAreaAction
@@ -22,7 +22,7 @@ internal sealed class TableActionRunner : WorkAreaAction
 
 	#region Overrides of WorkAreaAction
 
-	public override void Remove2()
+	public override void Undo()
 	{
 		GetWorkArea().NavigateToTable(_sourceTable, null);
 		GetWorkArea().MergeActions(_sourceTable, _targetTable);

@@ -28,7 +28,7 @@ internal sealed class TableActionsChange : WorkAreaAction
     /// <summary>
     /// Puts the actions back at the recorded row index after showing their table.
     /// </summary>
-    public override void Remove2()
+    public override void Undo()
     {
         GetWorkArea().NavigateToTable(_actions[0].Table, null);
         GetWorkArea().AddActions(_actions[0].Table, _actions, _insertionRowIndex, true, false);

@@ -25,7 +25,7 @@ internal class TableGroupAction : WorkAreaAction
     /// Undo removes the table before the group it may belong to, then goes back to the workspace of
     /// the original group.
     /// </summary>
-    public override void Remove2()
+    public override void Undo()
     {
         GetWorkArea().RemoveTable(table);
         if (newGroup != null)

@@ -38,7 +38,7 @@ internal sealed class TableSplitMergeCommand : WorkAreaAction
     //     Redo the SplitActions
     //
     //----------------------------------------------------------
-    public override void Remove2()
+    public override void Undo()
     {
         GetWorkArea().NavigateToTable(OutputTable, null);
         GetWorkArea().SplitActions(OutputTable, InputTable, DeriveTableAction, StepCount - 1, TableName, AnalysisStepCount);

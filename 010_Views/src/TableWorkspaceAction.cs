@@ -27,7 +27,7 @@ internal sealed class TableWorkspaceAction : WorkAreaAction
         _doShowTableActions = CurTable.Module.IsResultTable(CurTable);
         _tablesToOmit = FindDependents(CurTable);
     }
-    public override void Remove2()
+    public override void Undo()
     {
         // Dependents are reset to their stored original values before the table comes back, so
         // that they point at it again.

@@ -57,11 +57,11 @@ internal static class UndoRedoManager
 		{
 			return;
 		}
-		// The action moves to the redo stack before Remove2 runs, so if Remove2 throws it stays on
+		// The action moves to the redo stack before its Undo runs, so if that throws it stays on
 		// the redo stack.
 		var blockOperation = GetUndoStack().Pop();
 		GetRedoStack().Push(blockOperation);
-		blockOperation.Remove2();
+		blockOperation.Undo();
 		GetWorkArea().Project.IsChanged = true;
 		// Grouped actions only refresh the diagram; any other action switches the app out of
 		// diagram mode.

@@ -13,7 +13,7 @@ internal abstract class WorkAreaAction
     /// </summary>
     private static WorkAreaControl workArea;
 
-    public abstract void Remove2();
+    public abstract void Undo();
 
     public abstract void Restore();
 

@@ -163,7 +163,7 @@ internal sealed class MoveActionsToTableAction : WorkAreaAction
     /// Undo: links are restored first, then the actions return to the source table at their old
     /// position n.
     /// </summary>
-    public override void Remove2()
+    public override void Undo()
     {
         _applyMapping();
 

@@ -85,7 +85,7 @@ internal sealed class TableRenameCommand : WorkAreaAction {
         this.newName = newName;
         this.oldName = oldName;
     }
-    public override void Remove2() {
+    public override void Undo() {
         WorkAreaAction.GetWorkArea().RenameTable(table, newName);
         // Both directions leave extensions mode and select the table's group so the renamed table
         // is visible.
@@ -171,7 +171,7 @@ internal sealed class GroupAddAction : WorkAreaAction {
     /// Dependent actions are invalidated before the group is added, and the original bindings are
     /// applied after, so the links point at the re-added tables.
     /// </summary>
-    public override void Remove2() {
+    public override void Undo() {
         InvalidateDependentActions();
         WorkAreaAction.GetWorkArea().AddGroup(group, index);
         ApplyBindings();

@@ -7,7 +7,7 @@ namespace Morph.Tests.Desktop;
 // An action editor's change recorded for undo (010 ActionContainer.Apply): the change list takes the action as its
 // source, the editor records each changed setting under the action's property name (HierarchyPathActionControl:
 // "PathType", "ReversePaths"), the container adds the modification state, the editor applies its values; undo
-// (NavigationCommand.Remove2) sets every binding's original value back through ReflectionUtil.SetPropertyValue, and
+// (NavigationCommand.Undo) sets every binding's original value back through ReflectionUtil.SetPropertyValue, and
 // redo (Restore) the changed one.
 public class ActionEditorUndoTests
 {
