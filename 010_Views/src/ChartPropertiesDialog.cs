@@ -67,7 +67,7 @@ internal sealed class ChartPropertiesDialog : DialogBase
         var log = NewLogItem();
         if (log.Any())
         {
-            UndoRedoManager.Push2(new NavigationCommand(log, GetChart()));
+            UndoRedoManager.Push(new NavigationCommand(log, GetChart()));
         }
         var message = $"{ResourceStrings.GetString(548422971)}{GetChart().Name}{ResourceStrings.GetString(548645499)}{GetTableControl().Table.Name}{ResourceStrings.GetString(548609287)}";
         // Appends one entry per logged change, made of the target type name and its property name.

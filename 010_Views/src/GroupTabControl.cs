@@ -177,7 +177,7 @@ internal sealed class GroupTabControl : ReorderableTabControl
 			if (GetSelectedGroup().Note != comment)
 			{
 				// add comment modification to undo stack before changing
-				UndoRedoManager.Push2(new ObjectDescriptionItem(GetSelectedGroup(), GetSelectedGroup().Note, comment));
+				UndoRedoManager.Push(new ObjectDescriptionItem(GetSelectedGroup(), GetSelectedGroup().Note, comment));
 				// change comment
 				GetSelectedGroup().Note = comment;
 			}
@@ -313,7 +313,7 @@ internal sealed class GroupTabControl : ReorderableTabControl
 			Loggers.Ui.Debug("Insert group " + group.Name + " into module " + group.Module.Name);
 
 			// add to undo stack
-			UndoRedoManager.Push2(new GroupCommand(group, index));
+			UndoRedoManager.Push(new GroupCommand(group, index));
 
 			// select tab
 			SelectedItem = tabItem;
@@ -438,7 +438,7 @@ internal sealed class GroupTabControl : ReorderableTabControl
 			LogHelpers.LogGroup(delGroup);
 
 			// add tab removal to undo stack
-			UndoRedoManager.Push2(new GroupAddAction(delGroup, GetItems().IndexOf(tabItem)));
+			UndoRedoManager.Push(new GroupAddAction(delGroup, GetItems().IndexOf(tabItem)));
 
 			RemoveGroup(delGroup);
 
@@ -530,7 +530,7 @@ internal sealed class GroupTabControl : ReorderableTabControl
 
 			// Undo is recorded only after a successful rename; a throw cancels the edit and pushes
 			// nothing.
-			UndoRedoManager.Push2(new RenameGroupCommand(group, e.GetOldValue(), e.GetNewValue()));
+			UndoRedoManager.Push(new RenameGroupCommand(group, e.GetOldValue(), e.GetNewValue()));
 		}
 		catch (Exception ex)
 		{
@@ -604,7 +604,7 @@ internal sealed class GroupTabControl : ReorderableTabControl
 			List<string> orderNew = GetModule().Groups.Names.ToList();
 
 			// log to the undo stack
-			UndoRedoManager.Push2(new ModuleSelectionAction(GetModule(), orderOld, orderNew));
+			UndoRedoManager.Push(new ModuleSelectionAction(GetModule(), orderOld, orderNew));
 		}
 		catch (Exception ex)
 		{
@@ -636,7 +636,7 @@ internal sealed class GroupTabControl : ReorderableTabControl
 			List<string> orderNew = GetModule().Groups.Names.ToList();
 
 			// log to the undo stack
-			UndoRedoManager.Push2(new ModuleSelectionAction(GetModule(), orderOld, orderNew));
+			UndoRedoManager.Push(new ModuleSelectionAction(GetModule(), orderOld, orderNew));
 
 
 			SelectItem(item);
@@ -669,7 +669,7 @@ internal sealed class GroupTabControl : ReorderableTabControl
 			List<string> orderNew = GetModule().Groups.Names.ToList();
 
 			// log to the undo stack
-			UndoRedoManager.Push2(new ModuleSelectionAction(GetModule(), orderOld, orderNew));
+			UndoRedoManager.Push(new ModuleSelectionAction(GetModule(), orderOld, orderNew));
 
 
 			SelectItem(item);
@@ -725,7 +725,7 @@ internal sealed class GroupTabControl : ReorderableTabControl
 				Loggers.Ui.Debug("Reorder tabs within tabcontrol activated for module {0}", GetModule().DisplayName);
 
 				// log to the undo stack
-				UndoRedoManager.Push2(new ModuleSelectionAction(GetModule(), orderOld, orderNew));
+				UndoRedoManager.Push(new ModuleSelectionAction(GetModule(), orderOld, orderNew));
 
 				// set group collection property equal to reordered collection
 				GetModule().Groups = reordered;
@@ -936,7 +936,7 @@ internal sealed class GroupTabControl : ReorderableTabControl
 
 
 			// add to undo stack
-			UndoRedoManager.Push2(new GroupTitle(copyGroup, newTabLocation));
+			UndoRedoManager.Push(new GroupTitle(copyGroup, newTabLocation));
 
 
 			// Select pasted tab

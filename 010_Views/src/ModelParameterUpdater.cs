@@ -111,7 +111,7 @@ internal sealed class ModelParameterUpdater : ParameterEditorBase
                 triggerAndInvalidate(prev);
                 // The undo entry is pushed after the changes are applied, so it records the state
                 // that has just been reached.
-                UndoRedoManager.Push2(new NavigationCommand(prev, null));
+                UndoRedoManager.Push(new NavigationCommand(prev, null));
                 RaiseChanged(this, EventArgs.Empty);
                 // UI refresh and auto-run happen only for the module shown in the work area.
                 if (mod == Morph.Global.Module)

@@ -128,7 +128,7 @@ internal abstract class ReportObjectEditor : UserControl
         changes.AddItem(propertyName, oldValue, newValue);
         Loggers.Ui.Debug(ResourceStrings.ResolveString(548523359) + ReportObject.DisplayName + ResourceStrings.ResolveString(548609287) +
             StringUtil.JoinStringList(changes.SelectNames(), ResourceStrings.ResolveString(548612233)));
-        UndoRedoManager.Push2(new NavigationCommand(changes, null));
+        UndoRedoManager.Push(new NavigationCommand(changes, null));
     }
 
     public void RefreshObjectControl()

@@ -218,7 +218,7 @@ internal sealed class ReportPagesView : ReorderableTabControl
         Loggers.Ui.Debug(ResourceStrings.GetString(548523043), reportObject.DisplayName, GetSelectedPage().Name, GetSelectedPage().Module.DisplayName);
         // The undo entry is pushed before the object is added to the page, so it exists even if
         // placement later fails.
-        UndoRedoManager.Push2(new ReportActionCommand(reportObject, GetSelectedPage()));
+        UndoRedoManager.Push(new ReportActionCommand(reportObject, GetSelectedPage()));
         if (!location.HasValue)
         {
             ReportDesignerControl designer = GetSelectedDesigner();
@@ -244,7 +244,7 @@ internal sealed class ReportPagesView : ReorderableTabControl
         {
             Loggers.Ui.Debug(ResourceStrings.GetString(548520534), reportObject.DisplayName, GetSelectedPage().Name, GetSelectedPage().Module.DisplayName);
             // The undo entry is pushed before removal, while the object is still on the page.
-            UndoRedoManager.Push2(new ReportObjectNavigator(reportObject, GetSelectedPage()));
+            UndoRedoManager.Push(new ReportObjectNavigator(reportObject, GetSelectedPage()));
             RemoveObjectFromPage(reportObject, GetSelectedPage());
         }
     }
@@ -312,7 +312,7 @@ internal sealed class ReportPagesView : ReorderableTabControl
                 // The undo entry records the source page before MoveObjectBetweenPages changes
                 // reportObject.Page. The last argument tells undo whether the target page was
                 // created by this move.
-                UndoRedoManager.Push2(new ReportObjectMove(reportObject, reportObject.Page, targetPage, createNewPage));
+                UndoRedoManager.Push(new ReportObjectMove(reportObject, reportObject.Page, targetPage, createNewPage));
                 MoveObjectBetweenPages(reportObject, targetPage);
             }
         }
@@ -339,7 +339,7 @@ internal sealed class ReportPagesView : ReorderableTabControl
                 ReportTable reportTable = reportObject as ReportTable;
                 string objectName = reportTable != null ? reportTable.TableName : reportObject.GetType().Name;
                 Loggers.Ui.Debug(ResourceStrings.GetString(548520466), new object[] { objectName, reportObject.Page.Name, newPage.Name, newPage.Report.Module.DisplayName });
-                UndoRedoManager.Push2(new ReportObjectMove(reportObject, reportObject.Page, newPage, true));
+                UndoRedoManager.Push(new ReportObjectMove(reportObject, reportObject.Page, newPage, true));
                 MoveObjectBetweenPages(reportObject, newPage);
             }
         }
@@ -650,7 +650,7 @@ internal sealed class ReportPagesView : ReorderableTabControl
             // selected.
             await tab.GetDesigner().Refresh();
             Loggers.Ui.Debug(ResourceStrings.GetString(548523116), page.Name, page.Module.DisplayName);
-            UndoRedoManager.Push2(new ReportPageAction(page, -1));
+            UndoRedoManager.Push(new ReportPageAction(page, -1));
             SelectedItem = tab;
         }
         catch (Exception ex)
@@ -692,7 +692,7 @@ internal sealed class ReportPagesView : ReorderableTabControl
             if (!CollectionUtil.IsListNullOrEmpty(page.ReportObjects) && !MessageDialogs.ConfirmYesNo(ResourceStrings.GetString(548520303), this))
                 return;
             Loggers.Ui.Debug(ResourceStrings.GetString(548520254), page.Name, page.Module.DisplayName);
-            UndoRedoManager.Push2(new ReportPageAction2(page, index));
+            UndoRedoManager.Push(new ReportPageAction2(page, index));
             RemovePage(page);
         }
         catch (Exception ex)
@@ -728,7 +728,7 @@ internal sealed class ReportPagesView : ReorderableTabControl
             List<string> oldNames = GetReport().Pages.Names.ToList();
             GetReportPages().MoveItem(page, newIndex);
             List<string> newNames = GetReport().Pages.Names.ToList();
-            UndoRedoManager.Push2(new ReportModuleExtensionsCommand(GetReport(), oldNames, newNames));
+            UndoRedoManager.Push(new ReportModuleExtensionsCommand(GetReport(), oldNames, newNames));
         }
         catch (Exception ex)
         {
@@ -752,7 +752,7 @@ internal sealed class ReportPagesView : ReorderableTabControl
             // not go through OnTabItemMoved.
             MoveTab(tab, newIndex);
             List<string> newNames = GetReport().Pages.Names.ToList();
-            UndoRedoManager.Push2(new ReportModuleExtensionsCommand(GetReport(), oldNames, newNames));
+            UndoRedoManager.Push(new ReportModuleExtensionsCommand(GetReport(), oldNames, newNames));
             SelectPageTab(tab);
         }
         catch (Exception ex)
@@ -773,7 +773,7 @@ internal sealed class ReportPagesView : ReorderableTabControl
             GetReport().Pages.MoveItem(page, newIndex);
             MoveTab(tab, newIndex);
             List<string> newNames = GetReport().Pages.Names.ToList();
-            UndoRedoManager.Push2(new ReportModuleExtensionsCommand(GetReport(), oldNames, newNames));
+            UndoRedoManager.Push(new ReportModuleExtensionsCommand(GetReport(), oldNames, newNames));
             SelectPageTab(tab);
         }
         catch (Exception ex)
@@ -792,7 +792,7 @@ internal sealed class ReportPagesView : ReorderableTabControl
             List<string> oldNames = GetReport().Pages.Names.ToList();
             List<string> newNames = pages.Names.ToList();
             Loggers.Ui.Debug(ResourceStrings.GetString(548521870), GetReport().Module.DisplayName);
-            UndoRedoManager.Push2(new ReportModuleExtensionsCommand(GetReport(), oldNames, newNames));
+            UndoRedoManager.Push(new ReportModuleExtensionsCommand(GetReport(), oldNames, newNames));
             GetReport().Pages = pages;
             ReorderPages(newNames);
             OnPagesChanged(EventArgs.Empty);
@@ -832,7 +832,7 @@ internal sealed class ReportPagesView : ReorderableTabControl
             ReportPage page = ((ReportTab)e.Object).GetPage();
             RenamePage(page, e.GetNewValue());
             Loggers.Ui.Debug(ResourceStrings.GetString(548521896), e.GetOldValue(), e.GetNewValue(), GetModule().DisplayName);
-            UndoRedoManager.Push2(new ReportPageRenameAction(page, e.GetOldValue(), e.GetNewValue()));
+            UndoRedoManager.Push(new ReportPageRenameAction(page, e.GetOldValue(), e.GetNewValue()));
         }
         catch (Exception ex)
         {
@@ -938,7 +938,7 @@ internal sealed class ReportPagesView : ReorderableTabControl
             }
             ReportTab tab = AddPageTab(page, index);
             SelectedItem = tab;
-            UndoRedoManager.Push2(new PastePageAction(page, index));
+            UndoRedoManager.Push(new PastePageAction(page, index));
             WpfUtil.Refresh(this);
             await tab.RefreshAsync();
         }
@@ -1009,7 +1009,7 @@ internal sealed class ReportPagesView : ReorderableTabControl
                 }
             }
             ResizableReportItem control = GetSelectedDesigner().AddReportObject(reportObject, true);
-            UndoRedoManager.Push2(new ReportObjectItem(reportObject, GetSelectedPage()));
+            UndoRedoManager.Push(new ReportObjectItem(reportObject, GetSelectedPage()));
             WpfUtil.Refresh(this);
             ReportTable pastedTable = reportObject as ReportTable;
             // Totals are recalculated only for a table that resolved and has totals configured. A

@@ -58,7 +58,7 @@ internal sealed class TableWindow : TableWindowBase
         var l = this.BuildPropertyChanges();
         if (l.Any())
         {
-            UndoRedoManager.Push2(new NavigationCommand(l, this.GetCrossTable()));
+            UndoRedoManager.Push(new NavigationCommand(l, this.GetCrossTable()));
         }
         // For example: "CrossTable:A->Table:B: T(CrossTableCore)", where T is the target's type
         // name.

@@ -44,7 +44,7 @@ internal static class UndoRedoManager
 	/// A new action clears redo, because redo entries only apply on top of the state they were
 	/// undone from.
 	/// </summary>
-	public static void Push2(WorkAreaAction action)
+	public static void Push(WorkAreaAction action)
 	{
 		GetUndoStack().Push(action);
 		GetRedoStack().Clear();

@@ -145,7 +145,7 @@ namespace Views
                 {
                     changes.Add(new PropertyBinding(column, ResourceStrings.ResolveString(548615341), column.Format, format));
                 }
-                UndoRedoManager.Push2(new NavigationCommand(changes, null));
+                UndoRedoManager.Push(new NavigationCommand(changes, null));
             }
 
             // Formats are assigned after the undo push. The work area is then notified, and the

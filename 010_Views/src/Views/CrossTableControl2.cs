@@ -155,7 +155,7 @@ namespace Views
             {
                 // The operation is pushed before the grid is reinitialised, so undo records the
                 // change even if the recompute below fails or is cancelled.
-                UndoRedoManager.Push2(new NavigationCommand(operation, null));
+                UndoRedoManager.Push(new NavigationCommand(operation, null));
                 var message =
                     ResourceStrings.ResolveString(548434783) + GetAnalysisTable().Name +
                     ResourceStrings.ResolveString(548645499) + GetTableControl().Table.Name +
@@ -354,7 +354,7 @@ namespace Views
             savedCore = GetAnalysisTable().Core.Clone();
 
             Loggers.Ui.Debug(ResourceStrings.ResolveString(548439407) + GetAnalysisTable().Name + ResourceStrings.ResolveString(548645499) + Table.Name);
-            UndoRedoManager.Push2(new NavigationCommand(operation, null));
+            UndoRedoManager.Push(new NavigationCommand(operation, null));
 
             if(GetWorkArea().SideBar.Visible())
                 GetWorkArea().SideBar.Sync();

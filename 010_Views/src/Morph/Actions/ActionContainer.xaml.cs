@@ -510,7 +510,7 @@ namespace Morph.Actions
 
                 // Pushed only after the editor applied successfully, so a failed apply leaves no
                 // undo entry.
-                UndoRedoManager.Push2(new NavigationCommand(changes, null));
+                UndoRedoManager.Push(new NavigationCommand(changes, null));
                 _contentControl.Action.IsEdited = true;
                 _contentControl.Action.ValidateProperties();
                 // Dependent actions are invalidated and callers of this module are flagged so that
@@ -663,7 +663,7 @@ namespace Morph.Actions
         /// </summary>
         private void ctlNote_NoteChanged(object sender, ValueChangingEventArgs e)
         {
-            UndoRedoManager.Push2(new ObjectDescriptionItem(Action, Action.Note, ctlNote.Note));
+            UndoRedoManager.Push(new ObjectDescriptionItem(Action, Action.Note, ctlNote.Note));
             Action.Note = ctlNote.Note;
             if (Action.ModificationState == ModificationState.None)
             {
@@ -856,7 +856,7 @@ namespace Morph.Actions
         {
             if (Action.WarningMode != warningMode)
             {
-                UndoRedoManager.Push2(new ActionWarningContract(Action, Action.WarningMode, warningMode));
+                UndoRedoManager.Push(new ActionWarningContract(Action, Action.WarningMode, warningMode));
                 Action.WarningMode = warningMode;
             }
         }
@@ -866,7 +866,7 @@ namespace Morph.Actions
         /// </summary>
         private void ToggleAutoStatus()
         {
-            UndoRedoManager.Push2(new NegatedActionDescriptor(Action, !Action.AutoStatus));
+            UndoRedoManager.Push(new NegatedActionDescriptor(Action, !Action.AutoStatus));
             Action.AutoStatus = !Action.AutoStatus;
         }
 

@@ -218,7 +218,7 @@ static class ActionAccelerator
 		Loggers.Ui.Debug("Modify action {Step} / {ModuleName}: {Changes}", action.DisplayNameAndLocation, action.Module.DisplayName, StringUtil.JoinStringList(propertyChanges.SelectNames(), Resources.DecimalSeparatorComma));
 		// The old and new values are pushed to the undo stack before validation and recalculation,
 		// so a change that fails validation can still be undone.
-		UndoRedoManager.Push2(new NavigationCommand(propertyChanges, null));
+		UndoRedoManager.Push(new NavigationCommand(propertyChanges, null));
 		action.ValidateProperties();
 		action.Calculate();
 		// Actions downstream in the same module read this action's output, so they are invalidated

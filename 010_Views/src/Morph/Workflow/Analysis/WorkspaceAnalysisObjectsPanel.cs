@@ -80,7 +80,7 @@ namespace Morph.Workflow.Analysis
         /// </summary>
         protected override void HandlePropertiesChanged(NamedItemCollection propertyChanges)
         {
-            UndoRedoManager.Push2(new NavigationCommand(propertyChanges, propertyChanges.GetSource()));
+            UndoRedoManager.Push(new NavigationCommand(propertyChanges, propertyChanges.GetSource()));
             var analysisObject = propertyChanges.GetSource() as AnalysisObject;
             if(analysisObject != null)
             {
@@ -110,7 +110,7 @@ namespace Morph.Workflow.Analysis
         /// </summary>
         protected override void OnObjectAdded(CSContracts.ObjectEventArgs<AnalysisObject> e)
         {
-            UndoRedoManager.Push2(new AnalysisObjectUndoCommand(e.Object));
+            UndoRedoManager.Push(new AnalysisObjectUndoCommand(e.Object));
             base.OnObjectAdded(e);
         }
 
@@ -120,7 +120,7 @@ namespace Morph.Workflow.Analysis
         /// </summary>
         protected override void OnObjectRemoved(CSContracts.ObjectEventArgs<System.Tuple<AnalysisObject, AnalysisView, int>> e)
         {
-            UndoRedoManager.Push2(new AddAnalysisObjectAction(e.Object.Item1, e.Object.Item2, e.Object.Item3));
+            UndoRedoManager.Push(new AddAnalysisObjectAction(e.Object.Item1, e.Object.Item2, e.Object.Item3));
             base.OnObjectRemoved(e);
         }
 
@@ -129,13 +129,13 @@ namespace Morph.Workflow.Analysis
         /// </summary>
         protected override void OnObjectRenamed(CSContracts.ObjectEventArgs<System.Tuple<AnalysisObject, string, string>> e)
         {
-            UndoRedoManager.Push2(new ObjectRenamedNotice(e.Object.Item1, e.Object.Item2, e.Object.Item3));
+            UndoRedoManager.Push(new ObjectRenamedNotice(e.Object.Item1, e.Object.Item2, e.Object.Item3));
             base.OnObjectRenamed(e);
         }
 
         protected override void OnNoteChanged(CSContracts.ObjectEventArgs<System.Tuple<AnalysisObject, string, string>> e)
         {
-            UndoRedoManager.Push2(new ObjectDescriptionItem(e.Object.Item1, e.Object.Item2, e.Object.Item3));
+            UndoRedoManager.Push(new ObjectDescriptionItem(e.Object.Item1, e.Object.Item2, e.Object.Item3));
             base.OnNoteChanged(e);
         }
 
@@ -144,7 +144,7 @@ namespace Morph.Workflow.Analysis
         /// </summary>
         protected override void OnObjectsReordered(CSContracts.ObjectEventArgs<System.Tuple<AnalysisView, System.Collections.Generic.List<string>, System.Collections.Generic.List<string>>> e)
         {
-            UndoRedoManager.Push2(new AnalysisTableAction(e.Object.Item1, e.Object.Item2, e.Object.Item3));
+            UndoRedoManager.Push(new AnalysisTableAction(e.Object.Item1, e.Object.Item2, e.Object.Item3));
             base.OnObjectsReordered(e);
         }
 

@@ -191,7 +191,7 @@ namespace Morph.Workflow.ModuleBar
         AddModule(module, -1, select);
 
         // The action is recorded with index -1, matching the append done above.
-        UndoRedoManager.Push2(new ModuleToggleAction(module, -1));
+        UndoRedoManager.Push(new ModuleToggleAction(module, -1));
 
         IsExpanded = true;
 
@@ -278,7 +278,7 @@ namespace Morph.Workflow.ModuleBar
 
         RemoveModule(module);
 
-        UndoRedoManager.Push2(new ModuleToggle(module, index));
+        UndoRedoManager.Push(new ModuleToggle(module, index));
 
         Refresh();
       }
@@ -363,7 +363,7 @@ namespace Morph.Workflow.ModuleBar
         Loggers.Ui.Debug("RenameModule: {Name} > {NewName}", module.Name, newName);
 
         // Pushed before the rename, while module.Name still holds the old name that undo restores.
-        UndoRedoManager.Push2(new RenameModuleCommand(module, module.Name, newName));
+        UndoRedoManager.Push(new RenameModuleCommand(module, module.Name, newName));
 
         RenameModule(module, newName);
 
@@ -437,7 +437,7 @@ namespace Morph.Workflow.ModuleBar
         Loggers.Ui.Debug("SetStartModuleFlag: {Name}", module.Name);
 
         // Pushed before the change, so the command captures the previous start module.
-        UndoRedoManager.Push2(new StartModuleCommand(module, Project.StartModule));
+        UndoRedoManager.Push(new StartModuleCommand(module, Project.StartModule));
 
         SetStartModuleFlag(module);
       }
@@ -755,7 +755,7 @@ namespace Morph.Workflow.ModuleBar
         }
 
         // All imported modules share one undo entry, so a single undo removes the whole import.
-        UndoRedoManager.Push2(new ModuleMembershipCommand(modules));
+        UndoRedoManager.Push(new ModuleMembershipCommand(modules));
 
       }
       catch (Exception exception)
@@ -793,7 +793,7 @@ namespace Morph.Workflow.ModuleBar
         Loggers.Ui.Debug("Drag the modules in the list to change their order.");
 
         // Pushed before the assignment, so the command still sees the old order.
-        UndoRedoManager.Push2(new ModuleMoveCommand(Project, Project.Modules, newModules));
+        UndoRedoManager.Push(new ModuleMoveCommand(Project, Project.Modules, newModules));
 
         Project.Modules = newModules;
 
@@ -871,7 +871,7 @@ namespace Morph.Workflow.ModuleBar
 
         Module module = PasteModule(clipboardData.ToString(), index);
 
-        UndoRedoManager.Push2(new ModuleDescriptionItem(module, index));
+        UndoRedoManager.Push(new ModuleDescriptionItem(module, index));
 
         SelectModule(module);
       }
@@ -900,7 +900,7 @@ namespace Morph.Workflow.ModuleBar
 
         var module = PasteModule(xml, index);
 
-        UndoRedoManager.Push2(new ModuleItem(module, index));
+        UndoRedoManager.Push(new ModuleItem(module, index));
 
         SelectModule(module);
       }

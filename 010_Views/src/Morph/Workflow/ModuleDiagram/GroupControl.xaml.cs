@@ -474,7 +474,7 @@ namespace Morph.Workflow.ModuleDiagram
 
                     // The undo entry is pushed only after RenameGroup succeeds. If it throws, no
                     // undo entry is pushed.
-                    UndoRedoManager.Push2(new RenameGroupCommand(Group, origName, newName));
+                    UndoRedoManager.Push(new RenameGroupCommand(Group, origName, newName));
                     ModuleDiagram.Refresh();
                     if (WorkArea.SideBar.IsSearching)
                         WorkArea.SideBar.Search();

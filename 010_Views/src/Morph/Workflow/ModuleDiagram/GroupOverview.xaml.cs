@@ -35,7 +35,7 @@ internal partial class GroupOverviewControl : WorkAreaPanelBase
     {
         // The undo item must be built before the assignment below, since it reads the old note
         // from the group.
-        UndoRedoManager.Push2(new ObjectDescriptionItem(this.Group, this.Group.Note, this.ctlNote.Note));
+        UndoRedoManager.Push(new ObjectDescriptionItem(this.Group, this.Group.Note, this.ctlNote.Note));
         this.Group.Note = this.ctlNote.Note;
     }
 

@@ -695,7 +695,7 @@ namespace Morph.Workflow.ModuleDiagram
                 this.WorkArea.TabControl.AddPages(group, -1);
                 Loggers.Ui.Debug("Added new group: " + group.Name + " to module: " + group.Module.Name);
                 // An undo entry is pushed before the group is placed on the diagram.
-                UndoRedoManager.Push2(new GroupCommand(group, -1));
+                UndoRedoManager.Push(new GroupCommand(group, -1));
 
 				if (pt == null)
 				{

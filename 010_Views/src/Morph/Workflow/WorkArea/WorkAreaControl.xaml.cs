@@ -1256,7 +1256,7 @@ namespace Morph.Workflow.WorkArea
 
         RenameTable(tbl, newName);
         Loggers.Ui.Debug(Constants.LogStartRenameTable, oldName, newName, Module.DisplayName);
-        UndoRedoManager.Push2(new TableRenameCommand(tbl, oldName, newName));
+        UndoRedoManager.Push(new TableRenameCommand(tbl, oldName, newName));
         if (Module.AutoRun)
           RunController.RunOnMainWindowThread();
 
@@ -1304,7 +1304,7 @@ namespace Morph.Workflow.WorkArea
         AnalysisMode = false;
         // The new table's active action is marked as selected.
         SelectedWorkspace.AddTable(newTable, true).IsActiveActionSelected = true;
-        UndoRedoManager.Push2(new TableGroupAction(newTable));
+        UndoRedoManager.Push(new TableGroupAction(newTable));
         AppControl.ShowTipAfterImportFile();
 
         // forceRun calculates only the last added action. Otherwise auto-run decides whether the
@@ -1341,7 +1341,7 @@ namespace Morph.Workflow.WorkArea
 
         // The undo record is pushed while the table still exists, before its state files are
         // deleted and it is removed.
-        UndoRedoManager.Push2(new TableWorkspaceAction(SelectedTableControl.Table));
+        UndoRedoManager.Push(new TableWorkspaceAction(SelectedTableControl.Table));
 
         foreach (var action in SelectedTableControl.Table.Actions)
           if (action is IActionWithExternalState)
@@ -1439,7 +1439,7 @@ namespace Morph.Workflow.WorkArea
         if (srcTable != null && srcTable.State == TableState.Hidden)
           tableCtl.SetState(TableState.Hidden);
 
-        UndoRedoManager.Push2(new TableGroupRelation(newTable, selGroup, newGroup));
+        UndoRedoManager.Push(new TableGroupRelation(newTable, selGroup, newGroup));
         QuickTutorialManager.TryShowTip(ActionItem.DeriveTable, null);
 
         // With auto-run the module runs; otherwise only the new derive action is started.
@@ -1504,7 +1504,7 @@ namespace Morph.Workflow.WorkArea
         TableActions.InsertAction(newTable, action, -1, false);
         AddTable(newTable, false);
 
-        UndoRedoManager.Push2(new GroupTransferDescription(newTable, selGroup, newGroup));
+        UndoRedoManager.Push(new GroupTransferDescription(newTable, selGroup, newGroup));
 
         if (Module.AutoRun)
           RunController.RunOnMainWindowThread();
@@ -1543,7 +1543,7 @@ namespace Morph.Workflow.WorkArea
         var action = new SandboxAction(ds);
         TableActions.InsertAction(newTable, action, -1, false);
         AddTable(newTable, false);
-        UndoRedoManager.Push2(new GroupTransferDescription(newTable, selGroup, newGroup));
+        UndoRedoManager.Push(new GroupTransferDescription(newTable, selGroup, newGroup));
         if (Module.AutoRun)
           RunController.RunOnMainWindowThread();
         else
@@ -1667,7 +1667,7 @@ namespace Morph.Workflow.WorkArea
         int idx = SelectedTable.ActiveActionIndex;
         var actions = CollapseSandbox(SelectedTable, idx, false);
         Loggers.Ui.Debug(Constants.LogStartCollapseSandbox, SelectedTable.Name, SelectedTable.Module.DisplayName);
-        UndoRedoManager.Push2(new ActionGroupCollapseExpandCommand(SelectedTable, actions, idx));
+        UndoRedoManager.Push(new ActionGroupCollapseExpandCommand(SelectedTable, actions, idx));
         if (Module.AutoRun)
           RunController.RunOnMainWindowThread();
       }
@@ -1796,7 +1796,7 @@ namespace Morph.Workflow.WorkArea
         Loggers.Ui.Debug(Constants.LogStartMoveTableToGroup, new object[] { tbl.Name, tbl.Group.Name, newGroup.Name, newGroup.Module.DisplayName });
 
         //Register do/undo action
-        UndoRedoManager.Push2(new MoveGroupCommand(tbl, tbl.Group, newGroup, createNew));
+        UndoRedoManager.Push(new MoveGroupCommand(tbl, tbl.Group, newGroup, createNew));
 
         //Move the Table
         MoveToGroup(tbl, newGroup);
@@ -1852,7 +1852,7 @@ namespace Morph.Workflow.WorkArea
         Loggers.Ui.Debug(Constants.LogStartMoveTableToGroup, new object[] { tbl.Name, tbl.Group.Name, newGroup.Name, newGroup.Module.DisplayName });
 
         //Register do/undo action
-        UndoRedoManager.Push2(new MoveGroupCommand(tbl, tbl.Group, newGroup, true));
+        UndoRedoManager.Push(new MoveGroupCommand(tbl, tbl.Group, newGroup, true));
 
         //Move the Table
         MoveToGroup(tbl, newGroup);
@@ -1878,7 +1878,7 @@ namespace Morph.Workflow.WorkArea
       {
         LogHelpers.LogActionsOnTable(actions, table);
 
-        UndoRedoManager.Push2(new ActionsCommand(actions, index));
+        UndoRedoManager.Push(new ActionsCommand(actions, index));
         AddActions(table, actions, index, true, true);
 
         if (Module.AutoRun)
@@ -1942,7 +1942,7 @@ namespace Morph.Workflow.WorkArea
 
           // The undo record keeps the position of the first listed action.
           var idx = SelectedTable.Actions.IndexOf(actions[0]);
-          UndoRedoManager.Push2(new TableActionsChange(actions, idx));
+          UndoRedoManager.Push(new TableActionsChange(actions, idx));
           foreach (var action in actions)
             if (action is IActionWithExternalState)
               TableActions.DeleteStateFile(action);
@@ -1982,7 +1982,7 @@ namespace Morph.Workflow.WorkArea
           actions.Add(tbl.Actions[i]);
 
         Loggers.Ui.Debug(Constants.LogStartRemoveDown, ActiveAction.Table.Name, ActiveAction.DisplayName, ActiveAction.Module.DisplayName);
-        UndoRedoManager.Push2(new TableActionsChange(actions, idx));
+        UndoRedoManager.Push(new TableActionsChange(actions, idx));
         RemoveActions(actions);
 
         if (Module.AutoRun)
@@ -2014,7 +2014,7 @@ namespace Morph.Workflow.WorkArea
         var newTable = WindowHelper.CreateTableAt(SelectedWorkspace, location, null, Constants.NewTableName, true, null);
         LogHelpers.LogActionsTableMove(actions, table, newTable);
         MoveOutActions(actions, newTable);
-        UndoRedoManager.Push2(new ActionMoveCommand(actions, newTable, table, idx));
+        UndoRedoManager.Push(new ActionMoveCommand(actions, newTable, table, idx));
 
         if (Module.AutoRun)
           RunController.RunOnMainWindowThread();
@@ -2101,7 +2101,7 @@ namespace Morph.Workflow.WorkArea
           var changes = new NamedItemCollection();
           changes.SetSource(deriveAction);
           changes.AddItem(nameof(deriveAction.SourceTable), oldTable, srcTable);
-          UndoRedoManager.Push2(new CompositeAction(changes));
+          UndoRedoManager.Push(new CompositeAction(changes));
           InvalidateAction(deriveAction);
           deriveAction.Module.CallersRequireRecalculation = true;
         }
@@ -2115,7 +2115,7 @@ namespace Morph.Workflow.WorkArea
           AddActions(SelectedTable, new List<ActionBase>(1) { deriveAction }, 0, true, false);
           if (sbAction != null)
             RemoveActions(new List<ActionBase> { sbAction });
-          UndoRedoManager.Push2(new CompositeAction(deriveAction, sbAction, 0));
+          UndoRedoManager.Push(new CompositeAction(deriveAction, sbAction, 0));
         }
 
         if (SideBar.IsTableOverviewShown())
@@ -2171,7 +2171,7 @@ namespace Morph.Workflow.WorkArea
 
         var actions = SelectedActions.ToList();
         LogHelpers.LogActionDisplayNames(actions);
-        UndoRedoManager.Push2(new MultiActionItem(actions));
+        UndoRedoManager.Push(new MultiActionItem(actions));
         MoveLeftActions(actions);
 
         if (Module.AutoRun)
@@ -2217,7 +2217,7 @@ namespace Morph.Workflow.WorkArea
 
         var actions = SelectedActions.ToList();
         LogHelpers.LogActionLocations(actions);
-        UndoRedoManager.Push2(new MoveActionsCommand(actions));
+        UndoRedoManager.Push(new MoveActionsCommand(actions));
         MoveRightActions(actions);
 
         if (Module.AutoRun)
@@ -2239,7 +2239,7 @@ namespace Morph.Workflow.WorkArea
       try
       {
         LogHelpers.LogActionIndex(actions.ToList(), newIndex);
-        UndoRedoManager.Push2(new MoveActionsCommand2(actions, newIndex));
+        UndoRedoManager.Push(new MoveActionsCommand2(actions, newIndex));
         MoveActions(actions, newIndex);
 
         if (Module.AutoRun)
@@ -2266,7 +2266,7 @@ namespace Morph.Workflow.WorkArea
         // The old position is read before anything moves, for the undo record.
         var oldIndex = actions[0].Table.Actions.IndexOf(actions[0]);
         LogHelpers.LogActionIndexInTable(actions, toTblCtl.Table, newIndex);
-        UndoRedoManager.Push2(new MoveActionsToTableAction(actions.ToList(), oldIndex, toTblCtl.Table, newIndex));
+        UndoRedoManager.Push(new MoveActionsToTableAction(actions.ToList(), oldIndex, toTblCtl.Table, newIndex));
         MoveActionsToTable(actions.ToList(), toTblCtl.Table, newIndex);
         AppControl.ShowStatus(false);
         SelectedTableControl = toTblCtl;
@@ -2291,7 +2291,7 @@ namespace Morph.Workflow.WorkArea
       try
       {
         LogHelpers.LogActionPosition(actions, toTblCtl.Table, newIndex);
-        UndoRedoManager.Push2(new MultiActionDescription(CopyActionsToTable(actions, toTblCtl.Table, newIndex), newIndex));
+        UndoRedoManager.Push(new MultiActionDescription(CopyActionsToTable(actions, toTblCtl.Table, newIndex), newIndex));
         SelectedTableControl = toTblCtl;
         AppControl.ShowStatus(false);
 
@@ -2327,7 +2327,7 @@ namespace Morph.Workflow.WorkArea
 
         Loggers.Ui.Debug(Constants.LogStartSplitActions, new object[] { tblCtlSrc.Table.Name, tblDeriv.Name, idx, tblCtlSrc.Table.Actions[idx].DisplayName, tblCtlSrc.Table.Module.DisplayName });
 
-        UndoRedoManager.Push2(new TableActionRunner(tblCtlSrc.Table, tblDeriv, action, idx));
+        UndoRedoManager.Push(new TableActionRunner(tblCtlSrc.Table, tblDeriv, action, idx));
         SplitActions(tblCtlSrc.Table, tblDeriv, action, idx);
 
         if (Module.AutoRun)
@@ -2371,7 +2371,7 @@ namespace Morph.Workflow.WorkArea
         var targetTable = deps[0];
         Loggers.Ui.Debug(Constants.LogStartMergeActions, targetTable.Name, SelectedTableControl.Table.Name, SelectedTableControl.Table.Module.DisplayName);
 
-        UndoRedoManager.Push2(new TableSplitMergeCommand(SelectedTableControl.Table, deps[0]));
+        UndoRedoManager.Push(new TableSplitMergeCommand(SelectedTableControl.Table, deps[0]));
         MergeActions(SelectedTableControl.Table, deps[0]);
 
         if (Module.AutoRun)
@@ -2397,7 +2397,7 @@ namespace Morph.Workflow.WorkArea
 
         Loggers.Ui.Debug(Constants.LogStartRemoveAnnotations, actions.Count);
 
-        UndoRedoManager.Push2(new NoteActionGroup(actions));
+        UndoRedoManager.Push(new NoteActionGroup(actions));
 
         foreach (var action in actions)
           if (!string.IsNullOrEmpty(action.Note))
@@ -2713,7 +2713,7 @@ namespace Morph.Workflow.WorkArea
         if (CollectionUtil.IsListNullOrEmpty(actions) || actions.All(b => b is DeriveTableAction))
           return false;
 
-        UndoRedoManager.Push2(new ActionStateChange(actions, enabledState));
+        UndoRedoManager.Push(new ActionStateChange(actions, enabledState));
         foreach (var action in actions)
         {
           if (!(action is DeriveTableAction))
@@ -3208,13 +3208,13 @@ namespace Morph.Workflow.WorkArea
         RemoveResultTableFlag(table.Module);
         // The undo record keeps both the new result table (null here) and the previous one, so
         // either direction can be restored.
-        UndoRedoManager.Push2(new ModuleResultTableAction(table.Module, null, oldResultTable));
+        UndoRedoManager.Push(new ModuleResultTableAction(table.Module, null, oldResultTable));
       }
       else
       {
         Loggers.Ui.Debug(Constants.LogSetResultTable, table.Module.Name, table.Name);
         SetResultTableFlag(table.Module, table);
-        UndoRedoManager.Push2(new ModuleResultTableAction(table.Module, table, oldResultTable));
+        UndoRedoManager.Push(new ModuleResultTableAction(table.Module, table, oldResultTable));
       }
     }
 
@@ -3345,7 +3345,7 @@ namespace Morph.Workflow.WorkArea
         }
 
         AddTable(tbl);
-        UndoRedoManager.Push2(new TableDescriptor(tbl));
+        UndoRedoManager.Push(new TableDescriptor(tbl));
 
         if (Module.AutoRun)
           RunController.RunOnMainWindowThread();
@@ -3465,7 +3465,7 @@ namespace Morph.Workflow.WorkArea
 
           LogHelpers.LogActionsForTable(actions, SelectedTable, index);
           AddActions(SelectedTable, actions, index, true);
-          UndoRedoManager.Push2(new SelectionDescription(actions, index));
+          UndoRedoManager.Push(new SelectionDescription(actions, index));
 
           if (Module.AutoRun)
             RunController.RunOnMainWindowThread();
@@ -3543,7 +3543,7 @@ namespace Morph.Workflow.WorkArea
           AddTable(table);
           LogHelpers.LogTableActionCount(table);
 
-          UndoRedoManager.Push2(new TableActionDescriptor(table));
+          UndoRedoManager.Push(new TableActionDescriptor(table));
           if (Module.AutoRun)
             RunController.RunOnMainWindowThread();
         }

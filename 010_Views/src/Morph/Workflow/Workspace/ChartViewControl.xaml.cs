@@ -457,7 +457,7 @@ namespace Morph.Workflow.Workspace
 
       if (!undo)
       {
-        UndoRedoManager.Push2(new NavigationCommand(propertyChanges, AnalysisChart));
+        UndoRedoManager.Push(new NavigationCommand(propertyChanges, AnalysisChart));
 
         // For example, "Chart 'Sales' in table 'Orders' changed: Series.Color, ChartCore.Title",
         // using the target's type name and the property name.

@@ -1106,7 +1106,7 @@ namespace Morph.Workflow.Workspace
                 note = note.Trim();
                 if (action.Note != note)
                 {
-                    UndoRedoManager.Push2(new ObjectDescriptionItem(action, action.Note, note));
+                    UndoRedoManager.Push(new ObjectDescriptionItem(action, action.Note, note));
                     action.Note = note;
                     // An action already in another modification state keeps that state; only None
                     // becomes Modified.

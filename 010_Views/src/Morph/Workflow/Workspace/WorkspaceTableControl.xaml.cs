@@ -706,7 +706,7 @@ internal partial class WorkspaceTableControl : UserControl {
       // Instead of adding a chart to the Analysis Panel, just show the chart in the main table view
       SetView(analysisChart);
     }
-    UndoRedoManager.Push2(new AnalysisObjectUndoCommand(analysisChart));
+    UndoRedoManager.Push(new AnalysisObjectUndoCommand(analysisChart));
     if (WorkArea.SideBar.IsOpen)
       WorkArea.SideBar.CurrentSideView.Refresh();
   }
@@ -719,7 +719,7 @@ internal partial class WorkspaceTableControl : UserControl {
       // Instead of adding a cross to the Analysis Panel, just show the cross in the main table view
       SetView(analysisCrossTable);
     }
-    UndoRedoManager.Push2(new AnalysisObjectUndoCommand(analysisCrossTable));
+    UndoRedoManager.Push(new AnalysisObjectUndoCommand(analysisCrossTable));
     if (WorkArea.SideBar.IsOpen)
       WorkArea.SideBar.CurrentSideView.Refresh();
   }
@@ -729,7 +729,7 @@ internal partial class WorkspaceTableControl : UserControl {
     // was. Afterwards the control always returns to the data grid, whichever object was on show.
     int index = Table.AnalysisView.AnalysisObjects.IndexOf(aObj);
     Table.AnalysisView.AnalysisObjects.Remove(aObj);
-    UndoRedoManager.Push2(new AddAnalysisObjectAction(aObj, Table.AnalysisView, index));
+    UndoRedoManager.Push(new AddAnalysisObjectAction(aObj, Table.AnalysisView, index));
 
     SetView();
     if (WorkArea.SideBar.IsOpen)

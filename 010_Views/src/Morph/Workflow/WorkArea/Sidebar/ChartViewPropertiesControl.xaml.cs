@@ -388,7 +388,7 @@ namespace Morph.Workflow.WorkArea.Sidebar
         {
             // The undo item captures the old note from the chart, so it must be pushed before the
             // chart's note is overwritten.
-            UndoRedoManager.Push2(new ObjectDescriptionItem(this.AnalysisChart,
+            UndoRedoManager.Push(new ObjectDescriptionItem(this.AnalysisChart,
                 this.AnalysisChart.Note,
                 this.ctlNote.Note));
             this.AnalysisChart.Note = this.ctlNote.Note;

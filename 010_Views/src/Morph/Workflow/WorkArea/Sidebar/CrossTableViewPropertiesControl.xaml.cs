@@ -280,7 +280,7 @@ namespace Morph.Workflow.WorkArea.Sidebar
         {
             // The undo entry records the old and new note, so it must be pushed before the note is
             // overwritten.
-            UndoRedoManager.Push2(new ObjectDescriptionItem(this.AnalysisCrossTable, this.AnalysisCrossTable.Note, this.ctlNote.Note));
+            UndoRedoManager.Push(new ObjectDescriptionItem(this.AnalysisCrossTable, this.AnalysisCrossTable.Note, this.ctlNote.Note));
 
             this.AnalysisCrossTable.Note = this.ctlNote.Note;
             // A longer or shorter note changes the space left for the scroll area.
@@ -362,7 +362,7 @@ namespace Morph.Workflow.WorkArea.Sidebar
 
             // propertyChanges was captured before the core was replaced, so the undo entry holds
             // both the old and the new core.
-            UndoRedoManager.Push2(new NavigationCommand(propertyChanges, this.AnalysisCrossTable));
+            UndoRedoManager.Push(new NavigationCommand(propertyChanges, this.AnalysisCrossTable));
             this.TableControl.Refresh();
             this.GetWorkArea().ReportTabControl.RefreshTableAnalysis(this.TableControl.Table, this.AnalysisCrossTable);
             // Takes a new baseline from the applied core, which leaves no pending changes and

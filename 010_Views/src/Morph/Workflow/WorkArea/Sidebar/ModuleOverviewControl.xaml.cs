@@ -62,7 +62,7 @@ namespace Morph.Workflow.WorkArea.Sidebar
 
         private void ctlNote_NoteChanged(object sender, ValueChangingEventArgs e)
         {
-            UndoRedoManager.Push2(new ObjectDescriptionItem(this.GetModule(), this.GetModule().Note, this.ctlNote.Note));
+            UndoRedoManager.Push(new ObjectDescriptionItem(this.GetModule(), this.GetModule().Note, this.ctlNote.Note));
 
             this.GetModule().Note = this.ctlNote.Note;
         }

@@ -110,7 +110,7 @@ namespace  Morph.Workflow.WorkArea.Sidebar
         {
             // The undo item is pushed before assigning, because the old note is read from
             // Table.Note and is lost once the new one is written.
-            UndoRedoManager.Push2(new ObjectDescriptionItem(Table, Table.Note, ctlNote.Note));
+            UndoRedoManager.Push(new ObjectDescriptionItem(Table, Table.Note, ctlNote.Note));
             Table.Note = ctlNote.Note;
         }
 
