@@ -52,7 +52,7 @@ internal sealed class ExecutionSettings {
     Location().Read(xElement);
     SetExecutionLevel(Morph.CSContracts.Util.XmlUtil.GetXElementEnumValue(xElement, ResourceStrings.ResolveString(548572084), global::ExecutionLevel.Sandbox));
   }
-  public void Save11(System.Xml.Linq.XElement parent) {
+  public void Save(System.Xml.Linq.XElement parent) {
     System.Xml.Linq.XElement xElement = new System.Xml.Linq.XElement(SectionName());
     parent.Add(xElement);
     Location().Save(xElement);

@@ -98,7 +98,7 @@ internal sealed class LayoutSettings2
         }
     }
 
-    public void Save4(XElement parent)
+    public void Save(XElement parent)
     {
         // Adds a new child on every call, so saving twice to the same parent gives two elements
         // with this name.

@@ -77,7 +77,7 @@ internal sealed class MainWindowSettings
         SetMode(XmlUtil.GetXElementEnumValue(element, "Mode", CapabilitiesSystemsMode.Capabilities));
     }
 
-    public void Save8 (XElement input) {
+    public void Save (XElement input) {
         var element = new XElement(GetSectionName());
         input.Add(element);
         // Size and position

@@ -73,7 +73,7 @@ internal sealed class MainWindowSettings2
     /// Always appends a new element, so saving twice into the same parent gives duplicate elements;
     /// the attribute is written only when non-empty.
     /// </summary>
-    public void Save9(XElement parent)
+    public void Save(XElement parent)
     {
         var element = new XElement(GetElementName());
         parent.Add(element);

@@ -72,7 +72,7 @@ internal sealed class SecondaryWindowSettings
     /// <summary>
     /// Appends a new element on each call; the attribute is omitted when empty.
     /// </summary>
-    public void Save10(XElement parent)
+    public void Save(XElement parent)
     {
         var element = new XElement(GetElementName());
         parent.Add(element);

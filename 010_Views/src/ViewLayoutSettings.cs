@@ -115,7 +115,7 @@ internal sealed class ViewLayoutSettings
     /// Saves this object to a node in the configuration file.
     /// </summary>
     /// <param name="pluginsNode"></param>
-    public void Save12(XElement pluginsNode)
+    public void Save(XElement pluginsNode)
     {
         // Adds a new section every time it is called. Saving twice into the same node produces
         // duplicate sections.

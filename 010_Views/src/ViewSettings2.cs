@@ -76,7 +76,7 @@ internal sealed class ViewSettings2
         GetIntList().Read(element);
     }
 
-    public void Save7 (XElement input) {
+    public void Save (XElement input) {
         var element = new XElement(GetSectionName());
         input.Add(element);
         // Size and position

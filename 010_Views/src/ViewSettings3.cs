@@ -116,8 +116,8 @@ internal sealed class ViewSettings3
 	public void WriteTo(XElement element)
 	{
 		XElement e = new XElement(GetElementName());
-		GetWorkAreaSettings().Save6(e);
-		GetModuleDiagramSettings().Save9(e);
+		GetWorkAreaSettings().Save(e);
+		GetModuleDiagramSettings().Save(e);
 		GetMainWindowPlacement().Save(e);
 		GetWorkAreaPlacement().Save(e);
 		GetDialogPlacement().Save(e);

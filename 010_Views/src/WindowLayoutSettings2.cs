@@ -70,7 +70,7 @@ internal sealed class WindowLayoutSettings2
     /// This always adds a new element, so calling it twice on the same parent writes duplicates. An
     /// empty provider writes no attribute.
     /// </summary>
-    public void Save6(XElement parent)
+    public void Save(XElement parent)
     {
         var element = new XElement(GetElementName());
         parent.Add(element);

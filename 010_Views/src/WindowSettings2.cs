@@ -76,7 +76,7 @@ internal sealed class WindowSettings2
   /// <summary>
   /// Export configuration option settings.
   /// </summary>
-  public void Save3(XElement xml)
+  public void Save(XElement xml)
   {
     var configXml = new XElement(GetSectionName());
     xml.Add(configXml);

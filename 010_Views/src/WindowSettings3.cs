@@ -30,7 +30,7 @@ internal sealed class WindowSettings3
         SetMaximized(XmlUtil.GetXElementBoolValue(current, mMaximizedElementName, false));
     }
 
-    public void Save5(XElement xElement)
+    public void Save(XElement xElement)
     {
         var current = new XElement(GetElementName());
         // A new element is added on every save, so saving twice into the same parent gives

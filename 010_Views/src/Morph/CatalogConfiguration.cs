@@ -95,8 +95,8 @@ namespace Morph
             commandDialogSettings.Save(element);
             publishWindowLayout.Save(element);
             computationDialogSettings.Save(element);
-            settings.Save9(element);
-            catalogUiStateConfiguration.Save9(element);
+            settings.Save(element);
+            catalogUiStateConfiguration.Save(element);
             config.Add(element);
         }
     }

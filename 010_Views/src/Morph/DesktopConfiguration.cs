@@ -382,15 +382,15 @@ namespace Morph
             config.Add(PreferencesDialogLocation.Save(nameof(PreferencesDialogLocation)));
             config.Add(DocumentationDialogLocation.Save(nameof(DocumentationDialogLocation)));
 
-            CapabilitiesDialogConfiguration.Save8(config);
-            SalesforceFieldSelectorDialogConfiguration.Save10(config);
-            SelectActionDialogConfiguration.Save7(config);
+            CapabilitiesDialogConfiguration.Save(config);
+            SalesforceFieldSelectorDialogConfiguration.Save(config);
+            SelectActionDialogConfiguration.Save(config);
             SuggestionsDialogConfiguration.SaveToXml(config);
             ExpressionDialogConfiguration.SaveToXml(config);
             QueryWindowConfiguration.SaveToXml(config);
             AnalysisViewConfiguration.SaveToXml(config);
             FindActionsWindowConfiguration.SaveToXml(config);
-            ParameterizedTextDialogConfiguration.Save5(config);
+            ParameterizedTextDialogConfiguration.Save(config);
             return config;
         }
 
