@@ -283,7 +283,7 @@ internal static class FileOperationService
 		return FileManagerEngineProvider.GetEngine().UseTagBuilder((FileTask fileTask) => new FileTransferJob(fileTask, DropAction.UploadFiles, dlg.Location, (ILocation)null, dlg, new Views.FileTaskStatusView(GetTasksControl()), cts, location)).UploadFiles(location, dlg.GetSelectedPaths().ToArray(), dlg.GetConflictOption(), cts.Token);
 	}
 
-	public static FileTask? UploadFiles2(Views.UploadConflictWindow dlg)
+	public static FileTask? UploadFiles(Views.UploadConflictWindow dlg)
 	{
 		Views.UploadConflictWindow dlg2 = dlg;
 		CancellationTokenSource cts = new CancellationTokenSource();
@@ -306,7 +306,7 @@ internal static class FileOperationService
 		return fileTasksRunner.UploadFiles(location, removableDrivePaths, dlg2.GetConflictOption(), cts.Token);
 	}
 
-	public static FileTask? DeleteFiles2(Views.FileTaskWindow dlg)
+	public static FileTask? DeleteFiles(Views.FileTaskWindow dlg)
 	{
 		Views.FileTaskWindow dlg2 = dlg;
 		CancellationTokenSource cts = new CancellationTokenSource();
@@ -319,7 +319,7 @@ internal static class FileOperationService
 		return fileManagerEngine.DeleteFiles(location, filesToDelete, OnDeletedFileNotFound.Ignore, cts.Token);
 	}
 
-	public static FileTask? CreateFolder2(Views.NewFolderDialog dlg)
+	public static FileTask? CreateFolder(Views.NewFolderDialog dlg)
 	{
 		Views.NewFolderDialog dlg2 = dlg;
 		CancellationTokenSource cts = new CancellationTokenSource();
@@ -329,7 +329,7 @@ internal static class FileOperationService
 		return fileTasksRunner.CreateFolder(location, dlg2.GetFolderName(), cts.Token);
 	}
 
-	public static FileTask? DeleteFolder2(Views.DeleteFolderWindow dlg)
+	public static FileTask? DeleteFolder(Views.DeleteFolderWindow dlg)
 	{
 		Views.DeleteFolderWindow dlg2 = dlg;
 		CancellationTokenSource cts = new CancellationTokenSource();
@@ -339,7 +339,7 @@ internal static class FileOperationService
 		return fileTasksRunner.DeleteFolder(location, dlg2.GetCurrentPath(), cts.Token);
 	}
 
-	public static FileTask? RenameFolder2(Views.EditNameWindow dlg)
+	public static FileTask? RenameFolder(Views.EditNameWindow dlg)
 	{
 		Views.EditNameWindow dlg2 = dlg;
 		CancellationTokenSource cts = new CancellationTokenSource();
@@ -349,7 +349,7 @@ internal static class FileOperationService
 		return fileTasksRunner.RenameFolder(location, dlg2.GetCurrentName(), dlg2.GetNameText(), cts.Token);
 	}
 
-	public static FileTask? RenameFile2(Views.FileNameDialog dlg)
+	public static FileTask? RenameFile(Views.FileNameDialog dlg)
 	{
 		Views.FileNameDialog dlg2 = dlg;
 		CancellationTokenSource cts = new CancellationTokenSource();
@@ -359,7 +359,7 @@ internal static class FileOperationService
 		return fileTasksRunner.RenameFile(location, dlg2.GetOriginalName(), dlg2.GetNameInput(), cts.Token);
 	}
 
-	public static FileTask? ZipFiles2(Views.ZipFileDialog dlg)
+	public static FileTask? ZipFiles(Views.ZipFileDialog dlg)
 	{
 		Views.ZipFileDialog dlg2 = dlg;
 		CancellationTokenSource cts = new CancellationTokenSource();
@@ -374,7 +374,7 @@ internal static class FileOperationService
 		return fileTasksRunner.ZipFiles(location, itemsToAddToTheZip, zipFilePath, dlg2.GetCollisionResolution(), cts.Token);
 	}
 
-	public static FileTask? ZipFolder2(Views.LocationDialog3 dlg)
+	public static FileTask? ZipFolder(Views.LocationDialog3 dlg)
 	{
 		Views.LocationDialog3 dlg2 = dlg;
 		CancellationTokenSource cts = new CancellationTokenSource();
@@ -387,7 +387,7 @@ internal static class FileOperationService
 		return fileTasksRunner.ZipFolder(location, pathsToZip, zipFilePath, cts.Token);
 	}
 
-	public static FileTask? UnzipFile2(Views.UnzipFileDialog dlg)
+	public static FileTask? UnzipFile(Views.UnzipFileDialog dlg)
 	{
 		Views.UnzipFileDialog dlg2 = dlg;
 		CancellationTokenSource cts = new CancellationTokenSource();
@@ -401,7 +401,7 @@ internal static class FileOperationService
 		return fileTasksRunner.UnzipFile(location, zipFilePath, folderToZipItsContent, property, cts.Token);
 	}
 
-	public static FileTask? CopyFolder2(Views.Control_CopyDirectory_Target dlg)
+	public static FileTask? CopyFolder(Views.Control_CopyDirectory_Target dlg)
 	{
 		Views.Control_CopyDirectory_Target dlg2 = dlg;
 		CancellationTokenSource cts = new CancellationTokenSource();
@@ -414,7 +414,7 @@ internal static class FileOperationService
 		return fileTasksRunner.CopyFolder(location, dlg2.GetLocation(), dlg2.GetDisplayPath(), dlg2.GetConflictOption(), cts.Token);
 	}
 
-	public static FileTask? CopyListOfFiles2(Views.FileLocationWindow dlg)
+	public static FileTask? CopyListOfFiles(Views.FileLocationWindow dlg)
 	{
 		Views.FileLocationWindow dlg2 = dlg;
 		CancellationTokenSource cts = new CancellationTokenSource();
@@ -427,7 +427,7 @@ internal static class FileOperationService
 		return fileTasksRunner.CopyListOfFiles(location, destinationFolder, filesToCopy, dlg2.GetConflictOption(), cts.Token);
 	}
 
-	public static FileTask? UploadFolder2(Views.DownloadFolderDialog dlg)
+	public static FileTask? UploadFolder(Views.DownloadFolderDialog dlg)
 	{
 		Views.DownloadFolderDialog dlg2 = dlg;
 		CancellationTokenSource cts = new CancellationTokenSource();
@@ -438,7 +438,7 @@ internal static class FileOperationService
 		return fileTasksRunner.UploadFolder(location, dlg2.GetDestinationPath(), dlg2.GetConflictOption(), cts.Token);
 	}
 
-	public static FileTask? DownloadFolder2(Views.ConflictDialog dlg)
+	public static FileTask? DownloadFolder(Views.ConflictDialog dlg)
 	{
 		Views.ConflictDialog dlg2 = dlg;
 		CancellationTokenSource cts = new CancellationTokenSource();

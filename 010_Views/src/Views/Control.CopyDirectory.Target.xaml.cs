@@ -136,7 +136,7 @@ internal sealed partial class Control_CopyDirectory_Target
         progressPanel.SetLabelText(GetLocation()!.DisplayPath);
         preview.ResetPreview();
         // The copy operation reads this window's target, display path and conflict option.
-        SetFileTask(FileOperationService.CopyFolder2(this));
+        SetFileTask(FileOperationService.CopyFolder(this));
         OnStarted();
     }
 

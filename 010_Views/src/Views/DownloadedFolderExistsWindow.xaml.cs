@@ -177,7 +177,7 @@ namespace Views
 
             this.PathInput.ResetPreview();
 
-            this.SetFileTask(FileOperationService.UploadFolder2(this));
+            this.SetFileTask(FileOperationService.UploadFolder(this));
 
             this.OnStarted();
         }

@@ -86,7 +86,7 @@ internal sealed partial class EditNameWindow : FileTaskWindowBase
         {
             this.StatusLine.SetTexts("Rename at location:{0}", this.GetCurrentName());
             // The task is set before OnStarted so the visibility checks see the running task.
-            base.SetFileTask(FileOperationService.RenameFolder2(this));
+            base.SetFileTask(FileOperationService.RenameFolder(this));
             this.OnStarted();
         }
     }

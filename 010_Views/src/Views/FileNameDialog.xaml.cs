@@ -143,7 +143,7 @@ namespace Views
             // later.
             this.headerPanel.SetTexts (ResourceStrings.ResolveString (548518213), GetOriginalName ());
             // The rename reads its input from this window, so the name must be validated first.
-            SetFileTask (FileOperationService.RenameFile2 (this));
+            SetFileTask (FileOperationService.RenameFile (this));
             OnStarted();
         }
 

@@ -127,7 +127,7 @@ internal sealed partial class FileTaskWindow
         MessageSection.ResetPreview();
         ProgressSection.SetThumbnail(ResourceLoader.GetImage(ResourceStrings.ResolveString(548612714)));
         // The task is set before OnStarted, because the visibility checks read its state.
-        SetFileTask(FileOperationService.DeleteFiles2(this));
+        SetFileTask(FileOperationService.DeleteFiles(this));
         OnStarted();
     }
 

@@ -183,7 +183,7 @@ internal sealed partial class FileLocationWindow : FileTaskWindowBase
 
         MessagePanel.ResetPreview();
 
-        SetFileTask(FileOperationService.CopyListOfFiles2(this));
+        SetFileTask(FileOperationService.CopyListOfFiles(this));
         OnStarted();
     }
 

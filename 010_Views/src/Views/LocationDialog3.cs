@@ -113,7 +113,7 @@ namespace Views
             ResultMessage.SetTexts(
                 ResourceStrings.ResolveString(548517778),
                 GetFileName());
-            SetFileTask(FileOperationService.ZipFolder2(this));
+            SetFileTask(FileOperationService.ZipFolder(this));
             OnStarted();
         }
 

@@ -189,7 +189,7 @@ namespace Views
             previewPanel.ResetPreview();
             // The upload service reads the window itself for its paths, names and locations, so
             // these must all be set before Start is clicked.
-            SetFileTask(FileOperationService.UploadFiles2(this));
+            SetFileTask(FileOperationService.UploadFiles(this));
             OnStarted();
         }
 

@@ -73,7 +73,7 @@ namespace Views
             }
             StatusView.SetTexts(ResourceStrings.ResolveString(548519754), GetFolderName());
             // OnStarted runs after the task is set so the visibility reflects the running task.
-            SetFileTask(FileOperationService.CreateFolder2(this));
+            SetFileTask(FileOperationService.CreateFolder(this));
 
             OnStarted();
         }

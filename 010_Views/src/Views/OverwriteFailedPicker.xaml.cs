@@ -108,7 +108,7 @@ namespace Views {
             NewFolderName.ResetPreview();
             // The progress thumbnail and label are set before the task is attached, so the first
             // progress update already shows them.
-            SetFileTask(FileOperationService.DownloadFolder2(this));
+            SetFileTask(FileOperationService.DownloadFolder(this));
             // Called again so the panels switch from the choice view to the progress view once the
             // task can be cancelled.
             OnStarted();

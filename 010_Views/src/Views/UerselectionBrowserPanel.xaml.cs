@@ -73,7 +73,7 @@ namespace Views
             PathInput.SetTexts(ResourceStrings.ResolveString(548518321), GetCurrentPath());
             // The task is set before OnStarted so the visibility pass sees it running.
             deleteStarted = true;
-            SetFileTask(FileOperationService.DeleteFolder2(this));
+            SetFileTask(FileOperationService.DeleteFolder(this));
             OnStarted();
         }
 

@@ -88,7 +88,7 @@ namespace Views
                 return;
             }
             StatusView.SetTexts(ResourceStrings.ResolveString(548518194), GetTargetPath());
-            SetFileTask(FileOperationService.UnzipFile2(this));
+            SetFileTask(FileOperationService.UnzipFile(this));
 
             OnStarted();
         }

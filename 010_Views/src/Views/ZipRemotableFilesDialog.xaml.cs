@@ -86,7 +86,7 @@ internal sealed partial class ZipFileDialog
 
         tblWpfStatus.SetTexts(ResourceStrings.ResolveString(548517778), GetFileName());
         // The task is set before OnStarted so the visibility checks see it as running.
-        SetFileTask(FileOperationService.ZipFiles2(this));
+        SetFileTask(FileOperationService.ZipFiles(this));
         OnStarted();
     }
     private void btnWpfZip_Click(object sender, RoutedEventArgs e)

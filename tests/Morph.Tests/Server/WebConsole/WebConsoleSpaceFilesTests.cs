@@ -160,7 +160,7 @@ public class WebConsoleSpaceFilesTests
         Assert.True(await sdk.SpaceFileExistsAsync(ApiSession.Anonymous("Default"), "Default", "/Umsätze.morph", CancellationToken.None));
     }
 
-    // The desktop's delete of files in a server link folder (FileOperationService.DeleteFiles2 asks the file manager to
+    // The desktop's delete of files in a server link folder (FileOperationService.DeleteFiles asks the file manager to
     // pass over a file not found): a file gone from the server is passed over, not asked about, and the others are deleted.
     [Fact]
     public async Task The_file_manager_deletes_on_the_server_link_passing_over_a_missing_file()
