@@ -46,7 +46,7 @@ internal static class ExpandSideBarFlyout {
 	private static void OnPreviewKeyDown(object sender, global::System.Windows.Input.KeyEventArgs e) {
 		// Typing inside the active flyout keeps it open; key presses anywhere else close it.
 		if (!global::Views.ToolWindow.GetInstance().IsActive) {
-			Hide2();
+			Hide();
 		}
 	}
 
@@ -56,7 +56,7 @@ internal static class ExpandSideBarFlyout {
 
 	private static void HideIfMouseOutside() {
 		if (global::Views.ToolWindow.GetInstance().IsVisible && !IsMouseOverFlyout()) {
-			Hide2();
+			Hide();
 		}
 	}
 
@@ -76,7 +76,7 @@ internal static class ExpandSideBarFlyout {
 
 	/// <summary>
 	/// Waits 500 ms and shows the flyout only if the pointer is still over the anchor or the
-	/// flyout. A Hide2 call during the wait cancels the wait, and the resulting cancellation is
+	/// flyout. A Hide call during the wait cancels the wait, and the resulting cancellation is
 	/// swallowed.
 	/// </summary>
 	public static async void ShowDelayedAsync(global::ActionInfo action, global::System.Windows.FrameworkElement target, global::Morph.Controls.ImageButton button, global::ArrowPlacement placement) {
@@ -85,7 +85,7 @@ internal static class ExpandSideBarFlyout {
 		}
 		try {
 			if (anchor != target) {
-				Hide2();
+				Hide();
 			}
 			anchor = target;
 			anchorButton = button;
@@ -97,7 +97,7 @@ internal static class ExpandSideBarFlyout {
 			await global::System.Threading.Tasks.Task.Delay(500, token);
 			if (!token.IsCancellationRequested) {
 				if (IsMouseOverFlyout()) {
-					Show2(action, anchor, anchorButton, placement);
+					Show(action, anchor, anchorButton, placement);
 				}
 			}
 		}
@@ -109,12 +109,12 @@ internal static class ExpandSideBarFlyout {
 	/// Positions and shows the flyout at once. Screen points are divided by the DPI scale to get
 	/// WPF device-independent units.
 	/// </summary>
-	public static void Show2(global::ActionInfo action, global::System.Windows.FrameworkElement target, global::Morph.Controls.ImageButton button, global::ArrowPlacement placement) {
+	public static void Show(global::ActionInfo action, global::System.Windows.FrameworkElement target, global::Morph.Controls.ImageButton button, global::ArrowPlacement placement) {
 		if (!IsEnabled()) {
 			return;
 		}
 		if (anchor != target) {
-			Hide2();
+			Hide();
 		}
 		hideTimer.Stop();
 		anchor = target;
@@ -175,7 +175,7 @@ internal static class ExpandSideBarFlyout {
 	/// <summary>
 	/// Also cancels any pending delayed show, even when the flyout is not visible.
 	/// </summary>
-	public static void Hide2() {
+	public static void Hide() {
 		if (!IsEnabled()) {
 			return;
 		}

@@ -56,7 +56,7 @@ namespace Morph
         private void window_SizeChanged(object sender, SizeChangedEventArgs e)
         {
             // Window resizing closes the side bar flyout.
-            ExpandSideBarFlyout.Hide2();
+            ExpandSideBarFlyout.Hide();
         }
 
         #endregion

@@ -32,7 +32,7 @@ internal sealed partial class ActionButton : UserControl, System.Windows.Markup.
         if (Morph.Global.Configuration.WorkflowEditorConfiguration.GetHoverTooltipMode() == default)
         {
             // Assumes SetCommandType has run; with no action this dereference throws.
-            ExpandSideBarFlyout.Show2(action!, this, null, ArrowPlacement.Left);
+            ExpandSideBarFlyout.Show(action!, this, null, ArrowPlacement.Left);
         }
 
         base.OnMouseEnter(e);
@@ -49,7 +49,7 @@ internal sealed partial class ActionButton : UserControl, System.Windows.Markup.
         // it does not reach the button beneath.
         if (!string.IsNullOrEmpty(action!.GetCategory()))
         {
-            ExpandSideBarFlyout.Hide2();
+            ExpandSideBarFlyout.Hide();
             Morph.Global.OpenActionHelp(action.GetCategory());
         }
 

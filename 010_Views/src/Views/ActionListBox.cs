@@ -22,7 +22,7 @@ internal sealed partial class ActionListBox : ListBox
 		// Items without a help topic swallow the click without opening help.
 		if (!string.IsNullOrEmpty(actionListItem.Mapping.GetCategory()))
 		{
-			ExpandSideBarFlyout.Hide2();
+			ExpandSideBarFlyout.Hide();
 			Morph.Global.OpenActionHelp(actionListItem.Mapping.GetCategory());
 		}
 		// Marked handled so the click does not also select the list item underneath.
@@ -49,11 +49,11 @@ internal sealed partial class ActionListBox : ListBox
 		// flyout already open.
 		if (Morph.Global.Configuration.WorkflowEditorConfiguration.GetHoverTooltipMode() == 0)
 		{
-			ExpandSideBarFlyout.Show2(actionListItem.Mapping, body, null, ArrowPlacement.Right);
+			ExpandSideBarFlyout.Show(actionListItem.Mapping, body, null, ArrowPlacement.Right);
 		}
 		else
 		{
-			ExpandSideBarFlyout.Hide2();
+			ExpandSideBarFlyout.Hide();
 		}
 		e.Handled = true;
 	}

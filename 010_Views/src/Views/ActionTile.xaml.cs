@@ -63,11 +63,11 @@ namespace Views
       {
         // With standard tooltips, help shows right away on enter; in any other mode, a flyout
         // already open is closed, and hover-button mode shows it on mouse move instead.
-        ExpandSideBarFlyout.Show2((ActionInfo)Tag, this, null, ArrowPlacement.Left);
+        ExpandSideBarFlyout.Show((ActionInfo)Tag, this, null, ArrowPlacement.Left);
       }
       else
       {
-        ExpandSideBarFlyout.Hide2();
+        ExpandSideBarFlyout.Hide();
       }
 
       base.OnMouseEnter(e);
@@ -127,7 +127,7 @@ namespace Views
       // get it.
       if (string.IsNullOrEmpty(GetHelpTopic()) == false)
       {
-        ExpandSideBarFlyout.Hide2();
+        ExpandSideBarFlyout.Hide();
         Global.OpenActionHelp(GetHelpTopic());
       }
 

@@ -1709,7 +1709,7 @@ namespace Morph.Workflow
    ShowStatus();
    SideBar.UpdateForSelection();
    ToolWindowManager.HideWindows();
-   ExpandSideBarFlyout.Hide2();
+   ExpandSideBarFlyout.Hide();
   }
 
   /// <summary>
@@ -1746,7 +1746,7 @@ namespace Morph.Workflow
    ShowStatus();
    SideBar.UpdateForSelection();
    ToolWindowManager.HideWindows();
-   ExpandSideBarFlyout.Hide2();
+   ExpandSideBarFlyout.Hide();
   }
 
   public void SwitchFromExtensionsMode()
@@ -2278,7 +2278,7 @@ namespace Morph.Workflow
    if (WorkArea.ExtensionsMode || WorkArea.DiagramMode || IsHomeScreenShown)
    {
     ToolWindowManager.HideWindows();
-    ExpandSideBarFlyout.Hide2();
+    ExpandSideBarFlyout.Hide();
    }
    else
    {

@@ -547,7 +547,7 @@ namespace Morph.Workflow.ActionCatalog
     /// </summary>
     private void AddAction(ActionInfo mapping)
     {
-      ExpandSideBarFlyout.Hide2();
+      ExpandSideBarFlyout.Hide();
 
       var action = (ActionBase)Activator.CreateInstance(mapping.GetItemType());
       action.AutoStatus = ActionRegistry.IsInSpecialGroup(mapping);
@@ -667,7 +667,7 @@ namespace Morph.Workflow.ActionCatalog
     /// </summary>
     private void btnAdd_BigMouseMove(object sender, MouseEventArgs e)
     {
-      ExpandSideBarFlyout.Hide2();
+      ExpandSideBarFlyout.Hide();
 
       var borderButton = (ActionTile)sender;
       var mapping = (ActionInfo)borderButton.Tag;
