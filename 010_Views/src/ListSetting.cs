@@ -71,7 +71,7 @@ internal sealed class ListSetting
         GetItems().Insert(0, str);
     }
 
-    public void RemoveAt2(int i)
+    public void RemoveAt(int i)
     {
         GetItems().RemoveAt(i);
     }

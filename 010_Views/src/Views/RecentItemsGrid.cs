@@ -56,7 +56,7 @@ namespace Views
                 // first.
                 if (favorites.GetCount() >= 5)
                 {
-                    favorites.RemoveAt2(favorites.GetCount() - 1);
+                    favorites.RemoveAt(favorites.GetCount() - 1);
                 }
                 favorites.InsertFirst(body.Id);
                 // Rebuilding the grid refreshes the marks after the store changes.
