@@ -134,7 +134,7 @@ sealed class ConditionHistory
     /// <summary>
     /// Clears this instance.
     /// </summary>
-    public void Clear4()
+    public void Clear()
     {
         // Drops all history in both directions. The editor's current tree is left unchanged.
         GetUndoStack().Clear();

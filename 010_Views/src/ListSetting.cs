@@ -55,13 +55,13 @@ internal sealed class ListSetting
     /// The separator is not checked, so an item containing it will split into several items on
     /// reload.
     /// </summary>
-    public bool Contains2(string str)
+    public bool Contains(string str)
     {
         return !CollectionUtil.IsListNullOrEmpty(GetItems()) &&
                GetItems().Contains(str);
     }
 
-    public void Add2(string str)
+    public void Add(string str)
     {
         GetItems().Add(str);
     }

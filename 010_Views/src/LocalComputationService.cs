@@ -262,7 +262,7 @@ public sealed class LocalComputationService : ILocalComputationShim
             }
         }
         else
-            computation.Cancel3();
+            computation.Cancel();
         return true;
     }
 
@@ -354,7 +354,7 @@ public sealed class LocalComputationService : ILocalComputationShim
 
         public ComputationItem GetItem() => _item;
 
-        public void Cancel3()
+        public void Cancel()
         {
             // Repeated calls do nothing. The Cancelled state set here has no FinishTimestamp; the
             // continuation replaces it with its own state when the run stops.

@@ -36,7 +36,7 @@ namespace Views
                 WpfUtil.AddGridRow(this, null, 26);
                 WpfUtil.AddToGrid(ControlFactory.CreateLinkTextBlock(item.Text, new Thickness(0, 5, 0, 5), OnItemClick, HorizontalAlignment.Left, VerticalAlignment.Center, LocalizedStrings.mal(977358439), item, true, true, item.GetSourceUri()?.ToString()), this, 1, RowDefinitions.Count - 1, 1, 1);
                 // The 16x16 image marks the items not visited yet, in the narrow first column.
-                if (!favorites.Contains2(item.Id))
+                if (!favorites.Contains(item.Id))
                 {
                     WpfUtil.AddToGrid(ControlFactory.CreateImage(ResourceLoader.GetImage(LocalizedStrings.mal(977358429)), 16, 16, new Thickness(0, 7, 5, 3), HorizontalAlignment.Left, VerticalAlignment.Top, LocalizedStrings.mal(977358412)), this, 0, RowDefinitions.Count - 1, 1, 1);
                 }
@@ -50,7 +50,7 @@ namespace Views
             {
                 Morph.Global.OpenPage(body.GetSourceUri().ToString());
             }
-            if (!favorites.Contains2(body.Id))
+            if (!favorites.Contains(body.Id))
             {
                 // At five visited items or more the last (oldest) is dropped before the new Id goes
                 // first.
