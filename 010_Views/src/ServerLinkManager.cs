@@ -69,7 +69,7 @@ internal static class ServerLinkManager
         OnServerLinksChanged();
     }
 
-    public static bool HasAccessToSpace2(string spaceName)
+    public static bool HasAccessToSpace(string spaceName)
     {
         // Returns false until a health check has obtained a connection.
         return _serverConnection?.HasAccessToSpace(spaceName) ?? false;

@@ -102,7 +102,7 @@ namespace Morph.ServerLink
         case ConnectionState.Connected:
           // Without access to the selected space, the Host text is used as the format instead of
           // ConnectedAsX; both receive the localized space name.
-          var format = ServerLinkManager.HasAccessToSpace2(ServerLinkManager.GetSelectedServerLink().SelectedSpaceName) ? Morph.CSContracts.Localization.Localizer.Localize(TextIds.ConnectedAsX) : Morph.CSContracts.Localization.Localizer.Localize(TextIds.Host);
+          var format = ServerLinkManager.HasAccessToSpace(ServerLinkManager.GetSelectedServerLink().SelectedSpaceName) ? Morph.CSContracts.Localization.Localizer.Localize(TextIds.ConnectedAsX) : Morph.CSContracts.Localization.Localizer.Localize(TextIds.Host);
           _tbConnected.Text = string.Format(format, Morph.CSContracts.Localization.Localizer.Localize(ServerLinkManager.GetSelectedServerLink().SelectedSpaceName));
           Content = _tbConnected;
           break;

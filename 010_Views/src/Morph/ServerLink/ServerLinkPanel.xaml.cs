@@ -132,11 +132,11 @@ namespace Morph.ServerLink
 
         private void ShowServerLink()
         {
-            // True only when connected and HasAccessToSpace2 reports no access for the selected
+            // True only when connected and HasAccessToSpace reports no access for the selected
             // space; this drives the label text, the no-access image and the border style below.
             var canDownload =
                 ServerLinkManager.GetConnectionState() == ConnectionState.Connected &&
-                !ServerLinkManager.HasAccessToSpace2(ServerLinkManager.GetSelectedSpaceName());
+                !ServerLinkManager.HasAccessToSpace(ServerLinkManager.GetSelectedSpaceName());
 
             lblServerSpace.Text = canDownload ?
                 Localizer.Localize(DataDictionaryConstants.ContinueWithoutWarehouse) :

@@ -282,7 +282,7 @@ namespace Morph.ServerLink
                 ServerSpace selectedSpace = _availableSpaces.FindByName(spaceName);
                 // A space missing from the server list counts as local, so only a known space the
                 // user cannot reach shows the warning.
-                bool isLocalSpace = cboSpace.GetSelectedItem().IsMissing || ServerLinkManager.HasAccessToSpace2(spaceName);
+                bool isLocalSpace = cboSpace.GetSelectedItem().IsMissing || ServerLinkManager.HasAccessToSpace(spaceName);
 
                 if (selectedSpace != null)
                 {
