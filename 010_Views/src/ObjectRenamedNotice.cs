@@ -1,29 +1,29 @@
 using Morph.CSContracts.Analysis;
 
 /// <summary>
-/// Undoable rename of an analysis object; Undo applies newName and Restore applies oldName.
+/// Undoable rename of an analysis object; Undo applies oldName and Restore applies newName.
 /// </summary>
 internal sealed class ObjectRenamedNotice : WorkAreaAction
 {
 	private readonly AnalysisObject analysisObject;
 
-	private readonly string newName = string.Empty;
-
 	private readonly string oldName = string.Empty;
 
-	public ObjectRenamedNotice(AnalysisObject analysisObject, string newName, string oldName)
+	private readonly string newName = string.Empty;
+
+	public ObjectRenamedNotice(AnalysisObject analysisObject, string oldName, string newName)
 	{
 		this.analysisObject = analysisObject;
-		this.newName = newName;
 		this.oldName = oldName;
+		this.newName = newName;
 	}
 
 	public override void Undo()
 	{
 		// The collection key is changed before Name so that the collection lookup matches the new
 		// name.
-		analysisObject.AnalysisView.AnalysisObjects.ChangeKey(analysisObject, newName);
-		analysisObject.Name = newName;
+		analysisObject.AnalysisView.AnalysisObjects.ChangeKey(analysisObject, oldName);
+		analysisObject.Name = oldName;
 		if (GetWorkArea().AnalysisMode)
 		{
 			// In analysis mode the view is refreshed only when the object's table is the maximized
@@ -42,8 +42,8 @@ internal sealed class ObjectRenamedNotice : WorkAreaAction
 
 	public override void Restore()
 	{
-		analysisObject.AnalysisView.AnalysisObjects.ChangeKey(analysisObject, oldName);
-		analysisObject.Name = oldName;
+		analysisObject.AnalysisView.AnalysisObjects.ChangeKey(analysisObject, newName);
+		analysisObject.Name = newName;
 		if (GetWorkArea().AnalysisMode)
 		{
 			if (analysisObject.AnalysisView.Table == GetWorkArea().MaximizedTableControl.Table)
@@ -57,7 +57,7 @@ internal sealed class ObjectRenamedNotice : WorkAreaAction
 		}
 	}
 
-	public override string Description => "AnalysisObjectRenameCommand" + newName + "AnalysisObjectRenameCommandTo" + oldName;
+	public override string Description => "AnalysisObjectRenameCommand" + oldName + "AnalysisObjectRenameCommandTo" + newName;
 
 	public override bool IsGrouped()
 	{
