@@ -1,6 +1,6 @@
 /// <summary>
 /// The desktop's named texts read by name (a resource set the tree does not hold): the undo entry of an analysis
-/// reorder (AnalysisTableAction), the text parameter editor, the condition editors, the connection tester, the
+/// reorder (AnalysisObjectsReorderAction), the text parameter editor, the condition editors, the connection tester, the
 /// catalog parameter properties and the file association dialog. Each text is the one its name spells; a text
 /// that its caller joins to a name directly ends in the space that parts them.
 /// </summary>

@@ -144,7 +144,7 @@ namespace Morph.Workflow.Analysis
         /// </summary>
         protected override void OnObjectsReordered(CSContracts.ObjectEventArgs<System.Tuple<AnalysisView, System.Collections.Generic.List<string>, System.Collections.Generic.List<string>>> e)
         {
-            UndoRedoManager.Push(new AnalysisTableAction(e.Object.Item1, e.Object.Item2, e.Object.Item3));
+            UndoRedoManager.Push(new AnalysisObjectsReorderAction(e.Object.Item1, e.Object.Item2, e.Object.Item3));
             base.OnObjectsReordered(e);
         }
 

@@ -5,19 +5,19 @@ using System.Collections.Generic;
 
 /// <summary>
 /// Undo/redo entry of a reorder of the analysis objects: it returns the work area to the analysis table view
-/// and puts the object tabs in order; Undo applies the transfers list, Restore the deductions list.
+/// and puts the object tabs in order; Undo applies the old order, Restore the new one.
 /// </summary>
-internal sealed class AnalysisTableAction : WorkAreaAction
+internal sealed class AnalysisObjectsReorderAction : WorkAreaAction
 {
     private readonly AnalysisView _view;
-    private readonly List<string> _transfers;
-    private readonly List<string> _deductions;
+    private readonly List<string> _oldOrder;
+    private readonly List<string> _newOrder;
 
-    public AnalysisTableAction(AnalysisView view, List<string> transfers, List<string> deductions)
+    public AnalysisObjectsReorderAction(AnalysisView view, List<string> oldOrder, List<string> newOrder)
     {
         _view = view;
-        _transfers = transfers;
-        _deductions = deductions;
+        _oldOrder = oldOrder;
+        _newOrder = newOrder;
     }
 
     public override string Description
@@ -39,7 +39,7 @@ internal sealed class AnalysisTableAction : WorkAreaAction
             // Items are reselected only when the maximized table is this action's table, so
             // another table's list is never changed.
             GetWorkArea().AnalysisPanel
-                .GetAnalysisWorkspaceView().ReorderObjects(_transfers);
+                .GetAnalysisWorkspaceView().ReorderObjects(_oldOrder);
         }
     }
 
@@ -53,7 +53,7 @@ internal sealed class AnalysisTableAction : WorkAreaAction
         if (GetWorkArea().AnalysisMode && _view.Table == GetWorkArea().MaximizedTableControl.Table)
         {
             GetWorkArea().AnalysisPanel
-                .GetAnalysisWorkspaceView().ReorderObjects(_deductions);
+                .GetAnalysisWorkspaceView().ReorderObjects(_newOrder);
         }
     }
 }
