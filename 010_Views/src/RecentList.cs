@@ -34,9 +34,9 @@ internal sealed class RecentList
   /// </summary>
   public bool ContainsItem(ExternalFileReference item)
   {
-    // Matching uses ItemEqualityComparer2, while IndexOfItem and RemoveItem use IsSameAs.
+    // Matching uses ExternalFileReferenceComparer, while IndexOfItem and RemoveItem use IsSameAs.
     return !CollectionUtil.IsListNullOrEmpty(GetItems()) &&
-           GetItems().Contains(item, new ItemEqualityComparer2());
+           GetItems().Contains(item, new ExternalFileReferenceComparer());
   }
 
   /// <summary>

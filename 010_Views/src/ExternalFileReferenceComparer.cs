@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 
-internal sealed class ItemEqualityComparer2 : IEqualityComparer<ExternalFileReference>
+internal sealed class ExternalFileReferenceComparer : IEqualityComparer<ExternalFileReference>
 {
-    public ItemEqualityComparer2()
+    public ExternalFileReferenceComparer()
     {
     }
 
