@@ -7,9 +7,9 @@ using System.Xml.Linq;
 /// Keys action nodes by name together with their enabled flag, so the same name may appear once
 /// enabled and once disabled.
 /// </summary>
-internal sealed class ItemCollection2 : KeyedCollection<Tuple<string, bool>, ActionNode>
+internal sealed class ActionNodeCollection : KeyedCollection<Tuple<string, bool>, ActionNode>
 {
-    public ItemCollection2()
+    public ActionNodeCollection()
     {
     }
 
