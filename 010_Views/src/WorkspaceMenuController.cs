@@ -12,7 +12,7 @@ using Morph.Workflow.Workspace;
 internal sealed class WorkspaceMenuController
 {
     private readonly WorkspaceControl workspace;
-    private readonly TableConnector3 tableConnector;
+    private readonly DerivePin tableConnector;
     private ContextMenu deriveMenu;
     private MenuItem deriveTableItem;
     private MenuItem deriveTableAltItem;
@@ -25,7 +25,7 @@ internal sealed class WorkspaceMenuController
     public WorkspaceMenuController(WorkspaceControl workspace)
     {
         this.workspace = workspace;
-        tableConnector = new TableConnector3();
+        tableConnector = new DerivePin();
         tableConnector.AddClickHandler(OnConnectorClick);
         BuildMenu();
         RegisterShortcuts();
@@ -59,12 +59,12 @@ internal sealed class WorkspaceMenuController
         commandMenu.Clear3();
     }
 
-    public TableConnector3 HitTestTableMenu(Point point)
+    public DerivePin HitTestTableMenu(Point point)
     {
         var hit = VisualTreeHelper.HitTest(workspace.canvas, point);
         // The connector is found through the hit path's Tag, so only paths tagged with a connector
         // count as hits.
-        if (hit != null && hit.VisualHit is Path path && path.Tag is TableConnector3 connector)
+        if (hit != null && hit.VisualHit is Path path && path.Tag is DerivePin connector)
         {
             return connector;
         }

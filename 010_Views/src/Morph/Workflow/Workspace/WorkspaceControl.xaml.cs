@@ -426,7 +426,7 @@ namespace Morph.Workflow.Workspace
             CancelObjectEventArgs args = null;
 
             // Clicks on a table menu pin pass through untouched.
-            TableConnector3 pin = DerivePinManager.HitTestTableMenu(pt);
+            DerivePin pin = DerivePinManager.HitTestTableMenu(pt);
             if (pin != null)
             {
                 return;
@@ -466,7 +466,7 @@ namespace Morph.Workflow.Workspace
 
             Point pt = e.GetPosition(canvas);
             WorkspaceTableControl tblCtl = TableControlFromPoint(pt);
-            TableConnector3 pin = DerivePinManager.HitTestTableMenu(pt);
+            DerivePin pin = DerivePinManager.HitTestTableMenu(pt);
             // The context menu opens only on empty canvas, not over a table or a pin.
             if (e.ChangedButton == MouseButton.Right)
             {

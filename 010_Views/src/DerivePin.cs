@@ -12,7 +12,7 @@ using Views;
 /// Draws a table's outgoing connector on the canvas: a short line from the table's right edge
 /// ending in a clickable circle with a plus.
 /// </summary>
-internal sealed class TableConnector3
+internal sealed class DerivePin
 {
 	private WorkspaceTableControl table = null!;
 	private Path? linePath;
@@ -20,7 +20,7 @@ internal sealed class TableConnector3
 	private Path? plusPath;
 	private MouseButtonEventHandler? click;
 
-	public TableConnector3()
+	public DerivePin()
 	{
 	}
 
