@@ -2239,7 +2239,7 @@ namespace Morph.Workflow.WorkArea
       try
       {
         LogHelpers.LogActionIndex(actions.ToList(), newIndex);
-        UndoRedoManager.Push(new MoveActionsCommand2(actions, newIndex));
+        UndoRedoManager.Push(new MoveActionsToIndexCommand(actions, newIndex));
         MoveActions(actions, newIndex);
 
         if (Module.AutoRun)

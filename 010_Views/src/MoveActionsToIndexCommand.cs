@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-internal sealed class MoveActionsCommand2 : WorkAreaAction
+internal sealed class MoveActionsToIndexCommand : WorkAreaAction
 {
 	private readonly List<Morph.CSContracts.Actions.ActionBase> actions;
 
@@ -23,7 +23,7 @@ internal sealed class MoveActionsCommand2 : WorkAreaAction
 	/// <summary>
 	/// Assumes movedActions is non-empty and contiguous in the table's action list.
 	/// </summary>
-	public MoveActionsCommand2(List<Morph.CSContracts.Actions.ActionBase> movedActions, int newIndex)
+	public MoveActionsToIndexCommand(List<Morph.CSContracts.Actions.ActionBase> movedActions, int newIndex)
 	{
 		actions = movedActions;
 		Morph.CSContracts.Table table = actions[0].Table;
