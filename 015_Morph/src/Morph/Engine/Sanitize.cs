@@ -160,11 +160,11 @@ namespace Morph.Engine
                         if (result == '<')
                         {
                             int num = text2.IndexOf('>', i + 1);
-                            // With no closing '>', the rest of the text from i is handed to k.cdb,
+                            // With no closing '>', the rest of the text from i is handed to SanitizeTextHelpers.AppendRest,
                             // and the loop ends.
                             if (num == -1)
                             {
-                                k.cdb(text3, text2, i);
+                                SanitizeTextHelpers.AppendRest(text3, text2, i);
                                 i = text2.Length;
                             }
                             else
