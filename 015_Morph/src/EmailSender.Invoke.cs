@@ -1,4 +1,4 @@
-// The Invoke bodies of the SMTP sender's steps declared in f_020_smtp_request.cs: open the client
+// The Invoke bodies of the SMTP sender's steps declared in EmailSender.cs: open the client
 // (with the run's certificate validator on it), send the built message, dispose the attachments
 // and disconnect, then close the client.
 using System;
