@@ -504,7 +504,7 @@ internal static partial class ActionRunner
         }
         if (Action is global::Morph.CSContracts.Actions.SlackBotAction slackBotAction)
         {
-            return AwaitResult(global::ActionRunners2.ExecuteSlackBotAsync(Context, slackBotAction));
+            return AwaitResult(global::SlackBotActionRunner.ExecuteSlackBotAsync(Context, slackBotAction));
         }
         if (Action is global::Morph.CSContracts.Actions.SendPushoverMessageAction sendPushoverMessageAction)
         {

@@ -5,7 +5,7 @@ using Morph.Engine;
 using Morph.Engine.Types;
 using Morph.FSContracts;
 
-internal static partial class ActionRunners2
+internal static partial class SlackBotActionRunner
 {
 	/// <summary>
 	/// Sends the message to its channel with the driver and, once Slack has answered, gives the input fields on.

@@ -14,7 +14,7 @@ using Morph.Server.Sdk.Helper;
 /// Requires a Slackbot connector.
 /// See https://api.slack.com/bot-users
 /// </summary>
-internal static partial class ActionRunners2
+internal static partial class SlackBotActionRunner
 {
 	/// <summary>
 	/// Takes the input fields from the action properties and requires a chat bot connector; a
