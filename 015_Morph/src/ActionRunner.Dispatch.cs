@@ -520,11 +520,11 @@ internal static partial class ActionRunner
         }
         if (Action is global::Morph.CSContracts.Actions.DownloadFileAction downloadFileAction)
         {
-            return Finish(global::ActionRunners3.DownloadFile(Context, downloadFileAction));
+            return Finish(global::NetworkActionRunners.DownloadFile(Context, downloadFileAction));
         }
         if (Action is global::Morph.CSContracts.Actions.FileTransferAction fileTransferAction)
         {
-            return AwaitResult(global::ActionRunners3.RunFileTransfer(Context, fileTransferAction));
+            return AwaitResult(global::NetworkActionRunners.RunFileTransfer(Context, fileTransferAction));
         }
         if (Action is global::Morph.CSContracts.Actions.SshCommandAction sshCommandAction)
         {

@@ -179,7 +179,7 @@ public class ConnectorRunnerTests : IDisposable
         };
         var context = Place(action, null, null);
 
-        var result = ActionRunners3.DownloadFile(context, action);
+        var result = NetworkActionRunners.DownloadFile(context, action);
 
         Assert.Equal("/files/report.csv", (await served).url);
         Assert.Equal("a,b\n1,2\n", File.ReadAllText(target));

@@ -20,7 +20,7 @@ using Util = Morph.CSContracts.Util;
 using Morph.Engine;
 using Morph.Engine.Types;
 
-internal static partial class ActionRunners3
+internal static partial class NetworkActionRunners
 {
     /// <summary>
     /// This marks a curried F# function of two single-argument groups, so F# callers see
@@ -110,7 +110,7 @@ internal static partial class ActionRunners3
         Task<ActionResult> builder;
         // The closure's body runs through Ply's task primitives, and the resulting task is
         // returned without being awaited here.
-        builder = Ply.TplPrimitives.runAsTask<ActionResult>(new ActionRunners3.RunFileTransferClosure(ec, a));
+        builder = Ply.TplPrimitives.runAsTask<ActionResult>(new NetworkActionRunners.RunFileTransferClosure(ec, a));
         return builder;
     }
 

@@ -1,4 +1,4 @@
-// The Invoke bodies of the closures declared in ActionRunners3.cs (the file transfer runner).
+// The Invoke bodies of the closures declared in NetworkActionRunners.cs (the file transfer runner).
 using System;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
@@ -11,7 +11,7 @@ using Morph.DataDrivers.FileTransfer;
 using Morph.FSContracts;
 using Morph.Engine.Types;
 
-internal static partial class ActionRunners3
+internal static partial class NetworkActionRunners
 {
     /// <summary>
     /// The result of a command that gives no fields: the first input's fields, unchanged, with the
