@@ -65,7 +65,7 @@ namespace Morph.FSContracts
         int Length { get; }
 
         [global::Microsoft.FSharp.Core.CompilationArgumentCountsAttribute(new int[] { 1, 1 })]
-        Cell RefCell(int A_1, int A_2);
+        Cell RefCell(int col, int row);
 
         IField[] Fields { get; }
 
@@ -74,19 +74,19 @@ namespace Morph.FSContracts
         /// <summary>
         /// Returns None rather than null when no field has the given name.
         /// </summary>
-        FSharpOption<IField> FindField(string A_1);
+        FSharpOption<IField> FindField(string name);
 
         /// <summary>
         /// None means no profile for that name; the token lets a long profile computation be
         /// cancelled.
         /// </summary>
         [global::Microsoft.FSharp.Core.CompilationArgumentCountsAttribute(new int[] { 1, 1 })]
-        FSharpOption<ColumnProfile> GetProfile(string A_1, CancellationToken A_2);
+        FSharpOption<ColumnProfile> GetProfile(string name, CancellationToken token);
 
-        Field[] ToFields(CancellationToken A_1);
+        Field[] ToFields(CancellationToken token);
 
         [global::Microsoft.FSharp.Core.CompilationArgumentCountsAttribute(new int[] { 1, 1 })]
-        Field[] SelectFields(CancellationToken A_1, string[] A_2);
+        Field[] SelectFields(CancellationToken token, string[] names);
     }
 
     [global::Microsoft.FSharp.Core.CompilationMappingAttribute((global::Microsoft.FSharp.Core.SourceConstructFlags)3)]
@@ -111,15 +111,15 @@ namespace Morph.FSContracts
 
         int Length { get; }
 
-        void Add(decimal A_1);
+        void Add(decimal value);
 
-        void Add(long A_1);
+        void Add(long value);
 
-        void Add(string A_1);
+        void Add(string value);
 
-        void AddError(string A_1);
+        void AddError(string message);
 
-        void Add(bool A_1);
+        void Add(bool value);
 
         void AddNothing();
 
@@ -128,6 +128,6 @@ namespace Morph.FSContracts
         /// </summary>
         Field ToField();
 
-        void Offset(int A_1);
+        void Offset(int count);
     }
 }
