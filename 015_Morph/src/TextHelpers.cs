@@ -9,7 +9,7 @@ internal static class TextHelpers
     /// Appends the rest of text, from index on, to builder: an unclosed '&lt;' and all that
     /// follows it is kept as it is.
     /// </summary>
-    internal static void fzf(StringBuilder builder, string text, int index)
+    internal static void AppendRest(StringBuilder builder, string text, int index)
     {
         builder.Append(text, index, text.Length - index);
     }

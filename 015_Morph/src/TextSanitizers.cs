@@ -129,10 +129,10 @@ internal static class TextSanitizers
             {
                 var closing = text.IndexOf('>', index + 1);
                 // With no closing '>' the rest of the text from this '<' is passed to
-                // TextHelpers.fzf and scanning stops.
+                // TextHelpers.AppendRest and scanning stops.
                 if(closing == -1)
                 {
-                    TextHelpers.fzf(builder, text, index);
+                    TextHelpers.AppendRest(builder, text, index);
                     index = text.Length;
                 }
                 else
