@@ -704,7 +704,7 @@ internal static partial class ActionRunner
         }
         if (Action is global::Morph.CSContracts.Actions.ConstructHttpResponseAction constructHttpResponseAction)
         {
-            return Finish(global::Morph.Engine.ConstructHttpResponse.cpb(Context, constructHttpResponseAction));
+            return Finish(global::Morph.Engine.ConstructHttpResponse.BuildResponse(Context, constructHttpResponseAction));
         }
         if (Action is global::Morph.CSContracts.Actions.DeriveTableAction deriveTableAction)
         {

@@ -51,6 +51,6 @@ public class ConstructHttpResponseTests
         table.Actions.Add(action);
         action.FirstInput = new ActionMetaDataset(null) { Dataset = new Dataset(new[] { new Field("K", new UncompressedColumn(new[] { Cell.NewText("x") })) }) };
         var context = new EvaluationContext(new Model(project.StartModule), null, CancellationToken.None, null, "test");
-        return ConstructHttpResponse.cpb(context, action).Fields;
+        return ConstructHttpResponse.BuildResponse(context, action).Fields;
     }
 }

@@ -25,7 +25,7 @@ namespace Morph.Engine
         /// Builds the success record. Headers are added first, then an optional Content-Type, then
         /// BodyContents and ResponseCode.
         /// </summary>
-        internal static ProtoRecord cpb(EvaluationContext context, HttpResponseSuccess action)
+        internal static ProtoRecord BuildResponse(EvaluationContext context, HttpResponseSuccess action)
         {
             ProtoRecord rec = new ProtoRecord();
 
@@ -119,7 +119,7 @@ namespace Morph.Engine
         /// file contents. The server reads the file using the options serialized in
         /// ServerJsonConfig.
         /// </summary>
-        internal static ProtoRecord cpb(EvaluationContext context, HttpResponseFileDownload action)
+        internal static ProtoRecord BuildResponse(EvaluationContext context, HttpResponseFileDownload action)
         {
             ConstructHttpResponseAction config = action.Action;
             Tuple<Dataset, Field[], int> def = config.Properties;
@@ -217,7 +217,7 @@ namespace Morph.Engine
         /// <summary>
         /// A redirect has no body, only the target URL and a 3xx code.
         /// </summary>
-        internal static ProtoRecord cpb(EvaluationContext context, HttpResponseRedirect action)
+        internal static ProtoRecord BuildResponse(EvaluationContext context, HttpResponseRedirect action)
         {
             ProtoRecord rec = new ProtoRecord();
 
@@ -254,7 +254,7 @@ namespace Morph.Engine
             return rec;
         }
 
-        internal static ProtoRecord cpb(EvaluationContext context, HttpResponseError action)
+        internal static ProtoRecord BuildResponse(EvaluationContext context, HttpResponseError action)
         {
             ProtoRecord rec = new ProtoRecord();
 
@@ -301,7 +301,7 @@ namespace Morph.Engine
         /// Dispatches on the concrete response subtype. A new subtype must be added here, or it
         /// falls through to the system failure.
         /// </summary>
-        internal static ActionResult cpb(EvaluationContext context, ConstructHttpResponseAction action)
+        internal static ActionResult BuildResponse(EvaluationContext context, ConstructHttpResponseAction action)
         {
             HttpResponseBase response = action.Response;
             HttpResponseSuccess s = response as HttpResponseSuccess;
@@ -309,28 +309,28 @@ namespace Morph.Engine
 
             if (s != null)
             {
-                proto = cpb(context, s);
+                proto = BuildResponse(context, s);
             }
             else
             {
                 HttpResponseRedirect r = response as HttpResponseRedirect;
                 if (r != null)
                 {
-                    proto = cpb(context, r);
+                    proto = BuildResponse(context, r);
                 }
                 else
                 {
                     HttpResponseFileDownload dl = response as HttpResponseFileDownload;
                     if (dl != null)
                     {
-                        proto = cpb(context, dl);
+                        proto = BuildResponse(context, dl);
                     }
                     else
                     {
                         HttpResponseError e = response as HttpResponseError;
                         if (e != null)
                         {
-                            proto = cpb(context, e);
+                            proto = BuildResponse(context, e);
                         }
                         else
                         {
