@@ -14,8 +14,8 @@ namespace Morph.Engine
 	static partial class OneDrive
 	{
 		/// <summary>
-		/// Runs the action's one command on the driver (bfi calls it inside the try of bfh); the
-		/// awaited fields go through bfk to dvh(action, fields).
+		/// Runs the action's one command on the driver (ExecuteCommandClosure calls it inside the try of RunCommandClosure); the
+		/// awaited fields go through FieldsAwaitState to dvh(action, fields).
 		/// </summary>
 		internal static Ply.Ply<ActionResult> dvh(EvaluationContext context, OneDriveCommandAction action, CancellationToken token, OneDriveDriver driver)
 		{
@@ -43,10 +43,10 @@ namespace Morph.Engine
 			}
 
 			var awaiter = task.GetAwaiter();
-			return Ply.TplPrimitives.Binder<ActionResult>.Await<TaskAwaiter<Field[]>, Field[]>(ref awaiter, new bfk(action, awaiter));
+			return Ply.TplPrimitives.Binder<ActionResult>.Await<TaskAwaiter<Field[]>, Field[]>(ref awaiter, new FieldsAwaitState(action, awaiter));
 		}
 
-		internal sealed partial class bfj
+		internal sealed partial class DriverDisposer
 		{
 			public override Unit Invoke(Unit u)
 			{
@@ -55,7 +55,7 @@ namespace Morph.Engine
 			}
 		}
 
-		internal sealed partial class bfk
+		internal sealed partial class FieldsAwaitState
 		{
 			public override Ply.Ply<ActionResult> Invoke(Unit u)
 			{

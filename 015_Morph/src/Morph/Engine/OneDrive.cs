@@ -42,19 +42,19 @@ namespace Morph.Engine
 		[CompilationArgumentCounts(new int[] { 1, 1 })]
 		internal static Task<ActionResult> dvh(EvaluationContext context, OneDriveCommandAction action)
 		{
-			return Ply.TplPrimitives.runAsTask<ActionResult>(new bfh(context, action));
+			return Ply.TplPrimitives.runAsTask<ActionResult>(new RunCommandClosure(context, action));
 		}
 
 
         [Serializable]
-        internal sealed class bfh : FSharpFunc<Unit, Ply.Ply<ActionResult>>
+        internal sealed class RunCommandClosure : FSharpFunc<Unit, Ply.Ply<ActionResult>>
 		{
 			public EvaluationContext context;
 
 			public OneDriveCommandAction action;
 
 			[DebuggerNonUserCode]
-			internal bfh(EvaluationContext context, OneDriveCommandAction action)
+			internal RunCommandClosure(EvaluationContext context, OneDriveCommandAction action)
 			{
 				this.context = context;
 				this.action = action;
@@ -70,15 +70,15 @@ namespace Morph.Engine
 				// and the module parameters.
 				var odConnection = action.DataConnectorDefinition.GetDataConnector<OneDriveDataConnector>(connections, project.DataConnectors, action.Module.Parameters);
                 var driver = new OneDriveDriver(odConnection, context.RunSessionConfig.FileSessionPool);
-				// The driver is created before the try, and bfj receives it, so the driver is
+				// The driver is created before the try, and DriverDisposer receives it, so the driver is
 				// released whether the command succeeds, fails or is cancelled.
-				return Ply.TplPrimitives.tryFinally<ActionResult>(new bfi(context, action, token, driver) ,
-					(new bfj(driver)) );
+				return Ply.TplPrimitives.tryFinally<ActionResult>(new ExecuteCommandClosure(context, action, token, driver) ,
+					(new DriverDisposer(driver)) );
 			} 
 		}
 
         [Serializable]
-        internal sealed class bfi : FSharpFunc<Unit, Ply.Ply<ActionResult>>
+        internal sealed class ExecuteCommandClosure : FSharpFunc<Unit, Ply.Ply<ActionResult>>
 		{
 			public EvaluationContext context;
 
@@ -90,7 +90,7 @@ namespace Morph.Engine
 			public OneDriveDriver disposable;
 
 			[DebuggerNonUserCode]
-			internal bfi(EvaluationContext context, OneDriveCommandAction action, CancellationToken token, OneDriveDriver disposable)
+			internal ExecuteCommandClosure(EvaluationContext context, OneDriveCommandAction action, CancellationToken token, OneDriveDriver disposable)
 			{
 				this.context = context;
 				this.action = action;
@@ -107,7 +107,7 @@ namespace Morph.Engine
 		}
 
         [Serializable]
-        internal sealed partial class bfj : FSharpFunc<Unit, Unit>
+        internal sealed partial class DriverDisposer : FSharpFunc<Unit, Unit>
 		{
 			/// <summary>
 			/// The only state the finally handler needs.
@@ -116,14 +116,14 @@ namespace Morph.Engine
 			public OneDriveDriver disposable;
 
 			[DebuggerNonUserCode]
-			internal bfj(OneDriveDriver disposable)
+			internal DriverDisposer(OneDriveDriver disposable)
 			{
 				this.disposable = disposable;
 			}
 		}
 
         [Serializable]
-        internal sealed partial class bfk : FSharpFunc<Unit, Ply.Ply<ActionResult>>
+        internal sealed partial class FieldsAwaitState : FSharpFunc<Unit, Ply.Ply<ActionResult>>
 		{
 			/// <summary>
 			/// Continuation state: after the await, action is used to shape the returned fields.
@@ -135,7 +135,7 @@ namespace Morph.Engine
 			public TaskAwaiter<Field[]> awt;
 
 			[DebuggerNonUserCode]
-			internal bfk(OneDriveCommandAction action, TaskAwaiter<Field[]> awt)
+			internal FieldsAwaitState(OneDriveCommandAction action, TaskAwaiter<Field[]> awt)
 			{
 				this.action = action;
 				this.awt = awt;
