@@ -465,7 +465,7 @@ internal static partial class ComparisonHelpers {
             Cell2 self = this;
             Cell2 otherCell = other as Cell2;
             if (otherCell != null) {
-                return self.ksa(otherCell, comparer);
+                return self.EqualsWithComparer(otherCell, comparer);
             } else {
                 return false;
             }

@@ -728,7 +728,7 @@ internal static partial class ComparisonHelpers
     internal sealed partial class Cell2
     {
         /// <summary>Structural equality under a comparer: every field is a primitive.</summary>
-        internal bool ksa(Cell2 other, IEqualityComparer comparer)
+        internal bool EqualsWithComparer(Cell2 other, IEqualityComparer comparer)
         {
             return Index == other.Index && Offset == other.Offset && Kind == other.Kind;
         }
