@@ -13,7 +13,7 @@ namespace Morph.Engine
       /// vocabulary entry of the half-open range and keeps its result in ValidRows; a result that is
       /// not boolean fails with the first row holding that entry.
       /// </summary>
-      internal void men(Tuple<int, int> range, ParallelLoopState state)
+      internal void FilterRange(Tuple<int, int> range, ParallelLoopState state)
       {
         for (int index = range.Item1; index < range.Item2; index++)
         {

@@ -143,7 +143,7 @@ namespace Morph.Engine
       }
       // The range is half-open, covering entries 1 to Length - 1.
       var part = Partitioner.Create(1, compressed2.Vocabulary.Length);
-      Parallel.ForEach((Partitioner<Tuple<int, int>>)part, new Action<Tuple<int, int>, ParallelLoopState>(new ParallelFilterContext(ct, formula, compressed2, input1, resvec).men));
+      Parallel.ForEach((Partitioner<Tuple<int, int>>)part, new Action<Tuple<int, int>, ParallelLoopState>(new ParallelFilterContext(ct, formula, compressed2, input1, resvec).FilterRange));
       return DatasetModule.Filter(new CompressedColumnRowFilter(compressed2, resvec), ct, input.Fields);
     }
 
