@@ -98,7 +98,7 @@ namespace RunnerHost {
             Session = session;
         }
 
-        internal async Task<RunSessionState> dkc() {
+        internal async Task<RunSessionState> RunListedAsync() {
             Manager.AddSession(Session);
             try {
                 return await Session.RunAsync();

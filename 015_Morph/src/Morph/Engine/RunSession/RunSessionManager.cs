@@ -41,7 +41,7 @@ namespace Morph.Engine.RunSession {
             // Task<RunSessionState>; without it the caller would get a task that completes when
             // the session starts, not when it finishes. If runSession.Token is already cancelled,
             // the returned task ends as cancelled without the session running.
-            global::System.Threading.Tasks.Task<RunSessionState> @as = global::System.Threading.Tasks.TaskExtensions.Unwrap(global::System.Threading.Tasks.Task.Factory.StartNew((global::System.Func<global::System.Threading.Tasks.Task<RunSessionState> >)(new global::RunnerHost.SessionRunner(this, runSession).dkc), runSession.Token, global::System.Threading.Tasks.TaskCreationOptions.LongRunning | global::System.Threading.Tasks.TaskCreationOptions.HideScheduler, this.taskScheduler));
+            global::System.Threading.Tasks.Task<RunSessionState> @as = global::System.Threading.Tasks.TaskExtensions.Unwrap(global::System.Threading.Tasks.Task.Factory.StartNew((global::System.Func<global::System.Threading.Tasks.Task<RunSessionState> >)(new global::RunnerHost.SessionRunner(this, runSession).RunListedAsync), runSession.Token, global::System.Threading.Tasks.TaskCreationOptions.LongRunning | global::System.Threading.Tasks.TaskCreationOptions.HideScheduler, this.taskScheduler));
             TaskScheduler by = taskScheduler;
             v = (by as SmartThreadPoolTaskScheduler);
             // Queue depth can only be read from the SmartThreadPool scheduler; with any other
