@@ -33,7 +33,7 @@ namespace FSharpAdapters
         Task task = (Task) arg;
         // CheckThis fails if the reference cell is still unset, e.g. when invoked before the
         // scheduler finished constructing.
-        LanguagePrimitives.IntrinsicFunctions.CheckThis<SeparateThreadPoolTaskScheduler>(this.self.contents).djj(task);
+        LanguagePrimitives.IntrinsicFunctions.CheckThis<SeparateThreadPoolTaskScheduler>(this.self.contents).RunTask(task);
       }
     }
 
@@ -54,7 +54,7 @@ namespace FSharpAdapters
 
       internal Unit QueueTaskAndReturnUnit(Task node)
       {
-        this.@this.djj(node);
+        this.@this.RunTask(node);
         // Unit is represented by null, so this returns F#'s unit value.
         return (Unit) null;
       }

@@ -7,7 +7,7 @@ namespace Morph.Engine
     {
         /// Runs a task handed over by the pool or by a dedicated long-running thread
         /// (the name the scheduler's continuations call).
-        internal void djj(Task task)
+        internal void RunTask(Task task)
         {
             ExecuteTask(task);
         }
@@ -15,7 +15,7 @@ namespace Morph.Engine
         /// The work item queued on the pool: runs the task and gives F#'s unit.
         internal Unit ExecuteQueuedTask(Task task)
         {
-            djj(task);
+            RunTask(task);
             return null;
         }
     }
