@@ -44,7 +44,7 @@ internal sealed partial class SmartThreadPoolTaskScheduler : System.Threading.Ta
             return;
         }
 
-        Pool.QueueWorkItem(new Func<Task, Microsoft.FSharp.Core.Unit>(new Boxes.ValueHolder(this).hqw), v, WorkItemPriority.Normal);
+        Pool.QueueWorkItem(new Func<Task, Microsoft.FSharp.Core.Unit>(new Boxes.ValueHolder(this).RunTask), v, WorkItemPriority.Normal);
     }
 
     protected override bool TryExecuteTaskInline(Task v, bool ad)

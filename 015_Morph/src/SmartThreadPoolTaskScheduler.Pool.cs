@@ -16,7 +16,7 @@ internal sealed partial class SmartThreadPoolTaskScheduler
     {
         Pool = new SmartThreadPool(IdleTimeout, maxThreads);
         var self = new Boxes.ValueHolder(this);
-        TaskThreadStart = task => self.hqw((Task)task);
+        TaskThreadStart = task => self.RunTask((Task)task);
         Volatile.Write(ref InitLevel, 1);
     }
 }
@@ -26,7 +26,7 @@ internal static partial class Boxes
     internal sealed partial class ValueHolder
     {
         /// <summary>Runs a task the pool (or a long-running task's own thread) took.</summary>
-        internal Microsoft.FSharp.Core.Unit hqw(Task task)
+        internal Microsoft.FSharp.Core.Unit RunTask(Task task)
         {
             Source.ExecuteTask(task);
             return null;
