@@ -1,5 +1,5 @@
 // The Invoke bodies of the e-mail command closures (EmailWorkflows.cs), which stood nowhere, with the two
-// members they call under their compiled names (dwv, one pass of the mapping loop; dws, the result of the
+// members they call (RunMappingStep, one pass of the mapping loop; BuildCommandResult, the result of the
 // command) and the runner that opens the mail service of the connector for the command: the command reads its
 // settings (EmailFetchContext.FromCommand), opens the source folder, builds the operation of its kind (mark read
 // or unread, move to the trash, delete, or move to the destination folder, looked up once), finds the messages of
@@ -25,14 +25,14 @@ internal static partial class EmailWorkflows
     }
 
     /// <summary>One pass of the mapping loop: the operation on the item at the index, its result stored there.</summary>
-    internal static Ply<Unit> dwv<T0, T1>(CancellationToken token, FSharpFunc<int, FSharpFunc<T0, Task<T1>>> operation, T0[] items, T1[] results, int index) =>
+    internal static Ply<Unit> RunMappingStep<T0, T1>(CancellationToken token, FSharpFunc<int, FSharpFunc<T0, Task<T1>>> operation, T0[] items, T1[] results, int index) =>
         Await(operation.Invoke(index).Invoke(items[index]), awaiter => new BatchContinuation<T1>(results, index, awaiter));
 
     /// <summary>
     /// The command's result: the failed rows as messages under Warn, the id column rebuilt from the results
     /// and, under Result, the status column beside it.
     /// </summary>
-    internal static Tuple<string[], Field, FSharpOption<Field>> dws(EmailFolderRef folderRef, MessageFailureHandling failureHandling, Field field, FSharpResult<string, Exception>[] results)
+    internal static Tuple<string[], Field, FSharpOption<Field>> BuildCommandResult(EmailFolderRef folderRef, MessageFailureHandling failureHandling, Field field, FSharpResult<string, Exception>[] results)
     {
         string[] messages = failureHandling != MessageFailureHandling.Warn
             ? Array.Empty<string>()

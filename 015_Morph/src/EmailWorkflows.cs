@@ -165,7 +165,7 @@ internal static partial class EmailWorkflows
             target[targetIndex] = mapped;
             num++;
         }
-        return new Ply.Ply<Tuple<string[], Morph.FSContracts.Field, FSharpOption<Morph.FSContracts.Field>>>(EmailWorkflows.dws(folderRef, messageFailureHandling, field2, array));
+        return new Ply.Ply<Tuple<string[], Morph.FSContracts.Field, FSharpOption<Morph.FSContracts.Field>>>(EmailWorkflows.BuildCommandResult(folderRef, messageFailureHandling, field2, array));
     }
     /// <summary>
     /// Builds the provider services from the factory, then runs the configured command over the id
@@ -325,7 +325,7 @@ internal static partial class EmailWorkflows
         /// Reads Current only after EnumeratorMoveNext has returned true in the loop condition.
         /// Evaluating this body without that call first would read an undefined position.
         /// </summary>
-        public override Ply.Ply<Unit> Invoke(Unit unit) => EmailWorkflows.dwv<T0, T1>(this.Token, this.Operation, this.Items, this.Results, this.Enumerator.Current);
+        public override Ply.Ply<Unit> Invoke(Unit unit) => EmailWorkflows.RunMappingStep<T0, T1>(this.Token, this.Operation, this.Items, this.Results, this.Enumerator.Current);
     }
 
     [Serializable]
