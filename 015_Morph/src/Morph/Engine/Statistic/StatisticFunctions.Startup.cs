@@ -6,8 +6,8 @@ namespace Morph.Engine.Statistic
     /// The module-level values of StatisticFunctions (the compiled start-up holder): the one random
     /// generator its random pivot selection shares.
     /// </summary>
-    internal static class iv
+    internal static class StatisticFunctionsStartup
     {
-        internal static readonly Random cko = new Random();
+        internal static readonly Random SharedRandom = new Random();
     }
 }

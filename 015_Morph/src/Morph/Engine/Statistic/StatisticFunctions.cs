@@ -9,7 +9,7 @@ namespace Morph.Engine.Statistic
 {
     public static partial class StatisticFunctions
     {
-        internal static Random randomGenerator => iv.cko;
+        internal static Random randomGenerator => StatisticFunctionsStartup.SharedRandom;
 
         /// <summary>
         /// Returns the <paramref name="n"/>-th smallest value of <paramref name="column"/> among the rows
