@@ -18,8 +18,8 @@ internal static class CompressedBitArrayComparer
 	internal static int CompareChecked(CompressedBitArray a, CompressedBitArray b, Unit d)
 	{
 		_ = LanguagePrimitives.GenericComparer;
-		int first = a.ru;
-		int second = b.ru;
+		int first = a._length;
+		int second = b._length;
 		// Yields only -1, 0 or 1. Plain subtraction could overflow for the int field and would
 		// wrap for the ulong fields below.
 		int num3 = ((first > second) ? 1 : 0) - ((first < second) ? 1 : 0);
@@ -32,8 +32,8 @@ internal static class CompressedBitArrayComparer
 			return num3;
 		}
 		_ = LanguagePrimitives.GenericComparer;
-		ulong num = a.rv;
-		ulong num2 = b.rv;
+		ulong num = a._countUL;
+		ulong num2 = b._countUL;
 		int num4 = ((num > num2) ? 1 : 0) - ((num < num2) ? 1 : 0);
 		if (num4 < 0)
 		{
@@ -44,8 +44,8 @@ internal static class CompressedBitArrayComparer
 			return num4;
 		}
 		_ = LanguagePrimitives.GenericComparer;
-		num = a.rw;
-		num2 = b.rw;
+		num = a._bitWidthUL;
+		num2 = b._bitWidthUL;
 		int num5 = ((num > num2) ? 1 : 0) - ((num < num2) ? 1 : 0);
 		if (num5 < 0)
 		{
@@ -56,8 +56,8 @@ internal static class CompressedBitArrayComparer
 			return num5;
 		}
 		_ = LanguagePrimitives.GenericComparer;
-		num = a.rx;
-		num2 = b.rx;
+		num = a._mask;
+		num2 = b._mask;
 		return ((num > num2) ? 1 : 0) - ((num < num2) ? 1 : 0);
 	}
 
@@ -65,8 +65,8 @@ internal static class CompressedBitArrayComparer
 	[CompilerGenerated]
 	internal static int Compare(CompressedBitArray a, CompressedBitArray b, Unit Z)
 	{
-		int first = a.ru;
-		int second = b.ru;
+		int first = a._length;
+		int second = b._length;
 		int num3 = ((first > second) ? 1 : 0) - ((first < second) ? 1 : 0);
 		if (num3 < 0)
 		{
@@ -76,8 +76,8 @@ internal static class CompressedBitArrayComparer
 		{
 			return num3;
 		}
-		ulong num = a.rv;
-		ulong num2 = b.rv;
+		ulong num = a._countUL;
+		ulong num2 = b._countUL;
 		int num4 = ((num > num2) ? 1 : 0) - ((num < num2) ? 1 : 0);
 		if (num4 < 0)
 		{
@@ -87,8 +87,8 @@ internal static class CompressedBitArrayComparer
 		{
 			return num4;
 		}
-		num = a.rw;
-		num2 = b.rw;
+		num = a._bitWidthUL;
+		num2 = b._bitWidthUL;
 		int num5 = ((num > num2) ? 1 : 0) - ((num < num2) ? 1 : 0);
 		if (num5 < 0)
 		{
@@ -98,8 +98,8 @@ internal static class CompressedBitArrayComparer
 		{
 			return num5;
 		}
-		num = a.rx;
-		num2 = b.rx;
+		num = a._mask;
+		num2 = b._mask;
 		return ((num > num2) ? 1 : 0) - ((num < num2) ? 1 : 0);
 	}
 }

@@ -13,7 +13,7 @@ namespace Morph.FSContracts
     {
       // Sizes the builder from the column's row count, and takes the vocabulary's last index as
       // the largest value it must hold, so a vocabulary of 10 entries allows values 0 to 9.
-      return new IntCompressor(column.vector.ru, column.vocabulary.Length - 1);
+      return new IntCompressor(column.vector._length, column.vocabulary.Length - 1);
     }
 
     public static IntCompressor init(int maxInt, int count, FSharpFunc<int, int> fn)
@@ -40,7 +40,7 @@ namespace Morph.FSContracts
     public static void addVector(CompressedBitArray array, IntCompressor columnVectorBuilder)
     {
       // The cast to int assumes every stored value fits in an int.
-      for (int rowIdx = 0; rowIdx < array.ru; rowIdx++)
+      for (int rowIdx = 0; rowIdx < array._length; rowIdx++)
       {
         columnVectorBuilder.Add((int)array._get(rowIdx));
       }

@@ -16,40 +16,40 @@ namespace Morph.FSContracts
     [CompilationMapping(SourceConstructFlags.RecordType)]
     public sealed class CompressedBitArray : IColumnVector, IEquatable<CompressedBitArray>, IStructuralEquatable, IComparable<CompressedBitArray>, IComparable, IStructuralComparable
     {
-        internal readonly ulong[] rs;
-        internal readonly int rt;
-        internal readonly int ru;
-        internal readonly ulong rv;
-        internal readonly ulong rw;
-        internal readonly ulong rx;
+        internal readonly ulong[] _array;
+        internal readonly int _bitWidth;
+        internal readonly int _length;
+        internal readonly ulong _countUL;
+        internal readonly ulong _bitWidthUL;
+        internal readonly ulong _mask;
 
         public CompressedBitArray(ulong[] array, int bitWidth, int length, ulong countUL, ulong bitWidthUL, ulong mask)
         {
-            rs = array;
-            rt = bitWidth;
-            ru = length;
-            rv = countUL;
-            rw = bitWidthUL;
-            rx = mask;
+            _array = array;
+            _bitWidth = bitWidth;
+            _length = length;
+            _countUL = countUL;
+            _bitWidthUL = bitWidthUL;
+            _mask = mask;
         }
 
         [CompilationMapping(SourceConstructFlags.Field, 0)]
-        public ulong[] Array => rs;
+        public ulong[] Array => _array;
 
         [CompilationMapping(SourceConstructFlags.Field, 1)]
-        public int BitWidth => rt;
+        public int BitWidth => _bitWidth;
 
         [CompilationMapping(SourceConstructFlags.Field, 2)]
-        public int Length => ru;
+        public int Length => _length;
 
         [CompilationMapping(SourceConstructFlags.Field, 3)]
-        public ulong CountUL => rv;
+        public ulong CountUL => _countUL;
 
         [CompilationMapping(SourceConstructFlags.Field, 4)]
-        public ulong BitWidthUL => rw;
+        public ulong BitWidthUL => _bitWidthUL;
 
         [CompilationMapping(SourceConstructFlags.Field, 5)]
-        public ulong Mask => rx;
+        public ulong Mask => _mask;
 
         /// <summary>The entry at index, as item gives it.</summary>
         public int this[int index] => item(index, this);
@@ -88,11 +88,11 @@ namespace Morph.FSContracts
             return create(words, bitWidth, count);
         }
 
-        internal ulong[] data => rs;
-        internal int bitWidth => rt;
-        internal ulong mask => rx;
-        internal ulong lengthAsUInt64 => rv;
-        internal ulong bitWidthAsUInt64 => rw;
+        internal ulong[] data => _array;
+        internal int bitWidth => _bitWidth;
+        internal ulong mask => _mask;
+        internal ulong lengthAsUInt64 => _countUL;
+        internal ulong bitWidthAsUInt64 => _bitWidthUL;
 
         /// <summary>
         /// Wraps packed words holding count entries of bitWidth bits; the mask keeps the low
@@ -110,29 +110,29 @@ namespace Morph.FSContracts
         public static int item(int index, CompressedBitArray vector)
         {
             ulong cuIndex = unchecked((ulong)index);
-            if (cuIndex >= vector.rv)
+            if (cuIndex >= vector._countUL)
                 throw new IndexOutOfRangeException();
-            ulong totalBits = cuIndex * vector.rw;
+            ulong totalBits = cuIndex * vector._bitWidthUL;
             int offset = unchecked((int)(totalBits & 63UL));
             int word = unchecked((int)(totalBits >> 6));
             int rest = 64 - offset;
-            if (vector.rt > rest)
+            if (vector._bitWidth > rest)
             {
-                ulong lo = vector.rs[word] >> offset;
-                ulong hi = vector.rs[word + 1] & ((1UL << (vector.rt - rest)) - 1UL);
+                ulong lo = vector._array[word] >> offset;
+                ulong hi = vector._array[word + 1] & ((1UL << (vector._bitWidth - rest)) - 1UL);
                 return unchecked((int)(lo | (hi << rest)));
             }
-            return unchecked((int)((vector.rs[word] >> offset) & vector.rx));
+            return unchecked((int)((vector._array[word] >> offset) & vector._mask));
         }
 
         public bool Equals(CompressedBitArray obj)
         {
             if (ReferenceEquals(this, obj)) return true;
             if (obj is null) return false;
-            if (rt != obj.rt || ru != obj.ru || rv != obj.rv || rw != obj.rw || rx != obj.rx) return false;
-            if (ReferenceEquals(rs, obj.rs)) return true;
-            if (rs is null || obj.rs is null || rs.Length != obj.rs.Length) return false;
-            return rs.AsSpan().SequenceEqual(obj.rs);
+            if (_bitWidth != obj._bitWidth || _length != obj._length || _countUL != obj._countUL || _bitWidthUL != obj._bitWidthUL || _mask != obj._mask) return false;
+            if (ReferenceEquals(_array, obj._array)) return true;
+            if (_array is null || obj._array is null || _array.Length != obj._array.Length) return false;
+            return _array.AsSpan().SequenceEqual(obj._array);
         }
 
         public override bool Equals(object obj) => Equals(obj as CompressedBitArray);
@@ -144,17 +144,17 @@ namespace Morph.FSContracts
         public int GetHashCode(IEqualityComparer comp)
         {
             int num = 0;
-            num = -1640531527 + (rx.GetHashCode() + ((num << 6) + (num >> 2)));
-            num = -1640531527 + (rw.GetHashCode() + ((num << 6) + (num >> 2)));
-            num = -1640531527 + (rv.GetHashCode() + ((num << 6) + (num >> 2)));
-            num = -1640531527 + (ru + ((num << 6) + (num >> 2)));
-            num = -1640531527 + (rt + ((num << 6) + (num >> 2)));
+            num = -1640531527 + (_mask.GetHashCode() + ((num << 6) + (num >> 2)));
+            num = -1640531527 + (_bitWidthUL.GetHashCode() + ((num << 6) + (num >> 2)));
+            num = -1640531527 + (_countUL.GetHashCode() + ((num << 6) + (num >> 2)));
+            num = -1640531527 + (_length + ((num << 6) + (num >> 2)));
+            num = -1640531527 + (_bitWidth + ((num << 6) + (num >> 2)));
             int arrayHash = 0;
-            if (rs != null)
+            if (_array != null)
             {
                 // Like F#'s structural array hash, only the first 18 words count.
-                for (int i = 0; i < rs.Length && i < 18; i++)
-                    arrayHash = -1640531527 + (rs[i].GetHashCode() + ((arrayHash << 6) + (arrayHash >> 2)));
+                for (int i = 0; i < _array.Length && i < 18; i++)
+                    arrayHash = -1640531527 + (_array[i].GetHashCode() + ((arrayHash << 6) + (arrayHash >> 2)));
             }
             return -1640531527 + (arrayHash + ((num << 6) + (num >> 2)));
         }

@@ -4,21 +4,21 @@ namespace Morph.FSContracts
     [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.ObjectType)]
     public class CompressedBitArrayDebugView
     {
-        public string ItemsCnt { get { if (this.bitArray.ru > this.maxItems) { global::Microsoft.FSharp.Core.FSharpFunc<int, global::Microsoft.FSharp.Core.FSharpFunc<int, string>> format = global::Microsoft.FSharp.Core.PrintfModule.PrintFormatToStringThen<global::Microsoft.FSharp.Core.FSharpFunc<int, global::Microsoft.FSharp.Core.FSharpFunc<int, string>>>(new global::Microsoft.FSharp.Core.PrintfFormat<global::Microsoft.FSharp.Core.FSharpFunc<int, global::Microsoft.FSharp.Core.FSharpFunc<int, string>>, global::Microsoft.FSharp.Core.Unit, string, string, global::System.Tuple<int, int>>("Shown first %d of %d\n")); return global::Microsoft.FSharp.Core.FSharpFunc<int, int>.InvokeFast<string>(format, this.maxItems, this.bitArray.ru); } return global::Microsoft.FSharp.Core.PrintfModule.PrintFormatToStringThen<global::Microsoft.FSharp.Core.FSharpFunc<int, string>>(new global::Microsoft.FSharp.Core.PrintfFormat<global::Microsoft.FSharp.Core.FSharpFunc<int, string>, global::Microsoft.FSharp.Core.Unit, string, string, int>("Show all %d items\n")).Invoke(this.bitArray.ru); } }
+        public string ItemsCnt { get { if (this.bitArray._length > this.maxItems) { global::Microsoft.FSharp.Core.FSharpFunc<int, global::Microsoft.FSharp.Core.FSharpFunc<int, string>> format = global::Microsoft.FSharp.Core.PrintfModule.PrintFormatToStringThen<global::Microsoft.FSharp.Core.FSharpFunc<int, global::Microsoft.FSharp.Core.FSharpFunc<int, string>>>(new global::Microsoft.FSharp.Core.PrintfFormat<global::Microsoft.FSharp.Core.FSharpFunc<int, global::Microsoft.FSharp.Core.FSharpFunc<int, string>>, global::Microsoft.FSharp.Core.Unit, string, string, global::System.Tuple<int, int>>("Shown first %d of %d\n")); return global::Microsoft.FSharp.Core.FSharpFunc<int, int>.InvokeFast<string>(format, this.maxItems, this.bitArray._length); } return global::Microsoft.FSharp.Core.PrintfModule.PrintFormatToStringThen<global::Microsoft.FSharp.Core.FSharpFunc<int, string>>(new global::Microsoft.FSharp.Core.PrintfFormat<global::Microsoft.FSharp.Core.FSharpFunc<int, string>, global::Microsoft.FSharp.Core.Unit, string, string, int>("Show all %d items\n")).Invoke(this.bitArray._length); } }
 
         public int[] Items { get { return this.cachedItems; } }
 
-        public ulong[] RawArray { get { return this.bitArray.rs; } }
+        public ulong[] RawArray { get { return this.bitArray._array; } }
 
-        public int BitWidth { get { return this.bitArray.rt; } }
+        public int BitWidth { get { return this.bitArray._bitWidth; } }
 
-        public int Length { get { return this.bitArray.ru; } }
+        public int Length { get { return this.bitArray._length; } }
 
-        public ulong CountUL { get { return this.bitArray.rv; } }
+        public ulong CountUL { get { return this.bitArray._countUL; } }
 
-        public ulong BitWidthUL { get { return this.bitArray.rw; } }
+        public ulong BitWidthUL { get { return this.bitArray._bitWidthUL; } }
 
-        public ulong Mask { get { return this.bitArray.rx; } }
+        public ulong Mask { get { return this.bitArray._mask; } }
 
         internal CompressedBitArray bitArray;
 
