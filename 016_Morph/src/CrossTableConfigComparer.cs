@@ -13,7 +13,7 @@ using Morph.FSContracts.SortTypes;
 [Serializable]
 internal static class CrossTableConfigComparer {
 	/// <summary>
-	/// Folds the eight fields in from tc down to sv. Each step is num = -1640531527 + (fieldHash +
+	/// Folds the eight fields in from _addColumnWithRowTotals down to _inputDataset. Each step is num = -1640531527 + (fieldHash +
 	/// (num &lt;&lt; 6) + (num &gt;&gt; 2)), and int overflow wraps. It reads the same fields as
 	/// AreEqual, so equal configs hash alike.
 	/// </summary>
@@ -22,19 +22,19 @@ internal static class CrossTableConfigComparer {
 	[CompilerGenerated]
 	internal static int ComputeHashCode(IEqualityComparer a, CrossTableConfig b, Unit Z) {
 		int num = 0;
-		// With num at 0 and tc true, this gives -1640531527 + 1 = -1640531526.
-		num = -1640531527 + ((b.tc ? 1 : 0) + ((num << 6) + (num >> 2)));
-		num = -1640531527 + ((b.tb ? 1 : 0) + ((num << 6) + (num >> 2)));
-		num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<FSharpOption<RowsSort>>(a, b.ta) + ((num << 6) + (num >> 2)));
-		num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<FSharpOption<SortOrder>>(a, b.sz) + ((num << 6) + (num >> 2)));
-		num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<FSharpOption<Metric>>(a, b.sy) + ((num << 6) + (num >> 2)));
-		num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<FSharpOption<string>>(a, b.sx) + ((num << 6) + (num >> 2)));
-		num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<string[]>(a, b.sw) + ((num << 6) + (num >> 2)));
-		return -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<IDataset>(a, b.sv) + ((num << 6) + (num >> 2)));
+		// With num at 0 and _addColumnWithRowTotals true, this gives -1640531527 + 1 = -1640531526.
+		num = -1640531527 + ((b._addColumnWithRowTotals ? 1 : 0) + ((num << 6) + (num >> 2)));
+		num = -1640531527 + ((b._addRowWithColumnTotals ? 1 : 0) + ((num << 6) + (num >> 2)));
+		num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<FSharpOption<RowsSort>>(a, b._rowsSorting) + ((num << 6) + (num >> 2)));
+		num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<FSharpOption<SortOrder>>(a, b._columnsSorting) + ((num << 6) + (num >> 2)));
+		num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<FSharpOption<Metric>>(a, b._metric) + ((num << 6) + (num >> 2)));
+		num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<FSharpOption<string>>(a, b._tableColumn) + ((num << 6) + (num >> 2)));
+		num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<string[]>(a, b._tableRowColumns) + ((num << 6) + (num >> 2)));
+		return -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<IDataset>(a, b._inputDataset) + ((num << 6) + (num >> 2)));
 	}
 
 	/// <summary>
-	/// Checks sv through tc in turn and stops at the first difference. A null b gives false.
+	/// Checks _inputDataset through _addColumnWithRowTotals in turn and stops at the first difference. A null b gives false.
 	/// </summary>
 	[DebuggerNonUserCode]
 	[SpecialName]
@@ -44,36 +44,36 @@ internal static class CrossTableConfigComparer {
 		{
 			return false;
 		}
-		if (!LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic(c, a.sv, b.sv))
+		if (!LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic(c, a._inputDataset, b._inputDataset))
 		{
 			return false;
 		}
-		if (!LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic(c, a.sw, b.sw))
+		if (!LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic(c, a._tableRowColumns, b._tableRowColumns))
 		{
 			return false;
 		}
-		if (!LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic(c, a.sx, b.sx))
+		if (!LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic(c, a._tableColumn, b._tableColumn))
 		{
 			return false;
 		}
-		if (!LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic(c, a.sy, b.sy))
+		if (!LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic(c, a._metric, b._metric))
 		{
 			return false;
 		}
-		if (!LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic(c, a.sz, b.sz))
+		if (!LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic(c, a._columnsSorting, b._columnsSorting))
 		{
 			return false;
 		}
-		if (!LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic(c, a.ta, b.ta))
+		if (!LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic(c, a._rowsSorting, b._rowsSorting))
 		{
 			return false;
 		}
 		// The two bools are compared directly, without the comparer.
-		if (a.tb != b.tb)
+		if (a._addRowWithColumnTotals != b._addRowWithColumnTotals)
 		{
 			return false;
 		}
-		if (a.tc != b.tc)
+		if (a._addColumnWithRowTotals != b._addColumnWithRowTotals)
 		{
 			return false;
 		}

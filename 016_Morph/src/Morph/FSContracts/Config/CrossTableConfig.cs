@@ -109,51 +109,51 @@ namespace Morph.FSContracts.CrossTableConfig
     [CompilationMapping(SourceConstructFlags.RecordType)]
     public sealed class CrossTableConfig : IEquatable<CrossTableConfig>, IStructuralEquatable
     {
-        internal readonly IDataset sv;
-        internal readonly string[] sw;
-        internal readonly FSharpOption<string> sx;
-        internal readonly FSharpOption<Metric> sy;
-        internal readonly FSharpOption<SortOrder> sz;
-        internal readonly FSharpOption<RowsSort> ta;
-        internal readonly bool tb;
-        internal readonly bool tc;
+        internal readonly IDataset _inputDataset;
+        internal readonly string[] _tableRowColumns;
+        internal readonly FSharpOption<string> _tableColumn;
+        internal readonly FSharpOption<Metric> _metric;
+        internal readonly FSharpOption<SortOrder> _columnsSorting;
+        internal readonly FSharpOption<RowsSort> _rowsSorting;
+        internal readonly bool _addRowWithColumnTotals;
+        internal readonly bool _addColumnWithRowTotals;
 
         public CrossTableConfig(IDataset inputDataset, string[] tableRowColumns, FSharpOption<string> tableColumn, FSharpOption<Metric> metric,
             FSharpOption<SortOrder> columnsSorting, FSharpOption<RowsSort> rowsSorting, bool addRowWithColumnTotals, bool addColumnWithRowTotals)
         {
-            sv = inputDataset;
-            sw = tableRowColumns;
-            sx = tableColumn;
-            sy = metric;
-            sz = columnsSorting;
-            ta = rowsSorting;
-            tb = addRowWithColumnTotals;
-            tc = addColumnWithRowTotals;
+            _inputDataset = inputDataset;
+            _tableRowColumns = tableRowColumns;
+            _tableColumn = tableColumn;
+            _metric = metric;
+            _columnsSorting = columnsSorting;
+            _rowsSorting = rowsSorting;
+            _addRowWithColumnTotals = addRowWithColumnTotals;
+            _addColumnWithRowTotals = addColumnWithRowTotals;
         }
 
         [CompilationMapping(SourceConstructFlags.Field, 0)]
-        public IDataset InputDataset => sv;
+        public IDataset InputDataset => _inputDataset;
 
         [CompilationMapping(SourceConstructFlags.Field, 1)]
-        public string[] TableRowColumns => sw;
+        public string[] TableRowColumns => _tableRowColumns;
 
         [CompilationMapping(SourceConstructFlags.Field, 2)]
-        public FSharpOption<string> TableColumn => sx;
+        public FSharpOption<string> TableColumn => _tableColumn;
 
         [CompilationMapping(SourceConstructFlags.Field, 3)]
-        public FSharpOption<Metric> Metric => sy;
+        public FSharpOption<Metric> Metric => _metric;
 
         [CompilationMapping(SourceConstructFlags.Field, 4)]
-        public FSharpOption<SortOrder> ColumnsSorting => sz;
+        public FSharpOption<SortOrder> ColumnsSorting => _columnsSorting;
 
         [CompilationMapping(SourceConstructFlags.Field, 5)]
-        public FSharpOption<RowsSort> RowsSorting => ta;
+        public FSharpOption<RowsSort> RowsSorting => _rowsSorting;
 
         [CompilationMapping(SourceConstructFlags.Field, 6)]
-        public bool AddRowWithColumnTotals => tb;
+        public bool AddRowWithColumnTotals => _addRowWithColumnTotals;
 
         [CompilationMapping(SourceConstructFlags.Field, 7)]
-        public bool AddColumnWithRowTotals => tc;
+        public bool AddColumnWithRowTotals => _addColumnWithRowTotals;
 
         public bool Equals(CrossTableConfig obj) => obj is not null && CrossTableConfigComparer.AreEqual(this, obj, LanguagePrimitives.GenericEqualityComparer, null);
 
