@@ -116,8 +116,8 @@ namespace Morph.Engine
             RegressionColumn trendColumn = RegressionColumn.NewTrendColumn(columnName, builder.ToColumn());
             return new SimpleLinearRegressionResult(
                 trendColumn,
-                ConstantColumnWhen(config.exg, config, alpha),
-                ConstantColumnWhen(config.exh, config, beta));
+                ConstantColumnWhen(config._addAlphaColumn, config, alpha),
+                ConstantColumnWhen(config._addBetaColumn, config, beta));
         }
 
         /// <summary>
@@ -137,8 +137,8 @@ namespace Morph.Engine
             RegressionColumn extrapolatedColumn = RegressionColumn.NewExtrapolatedColumn(builder.ToColumn());
             return new SimpleLinearRegressionResult(
                 extrapolatedColumn,
-                ConstantColumnWhen(config.exg, config, alpha),
-                ConstantColumnWhen(config.exh, config, beta));
+                ConstantColumnWhen(config._addAlphaColumn, config, alpha),
+                ConstantColumnWhen(config._addBetaColumn, config, beta));
         }
 
         private static FSharpOption<ColumnBase> ConstantColumnWhen(bool enabled, SimpleLinearRegressionConfig config, decimal value)
@@ -147,9 +147,9 @@ namespace Morph.Engine
             {
                 return null;
             }
-            // The constant column repeats the single coefficient across config.exe.Length rows,
+            // The constant column repeats the single coefficient across config._category.Length rows,
             // for example 5 rows all holding 2.5.
-            return FSharpOption<ColumnBase>.Some(new ConstantColumn(config.exe.Length, Cell.NewNumber(value)));
+            return FSharpOption<ColumnBase>.Some(new ConstantColumn(config._category.Length, Cell.NewNumber(value)));
         }
 
         /// <summary>
@@ -204,7 +204,7 @@ namespace Morph.Engine
             }
             // The X and Y fields are reported as involved only after every result field has been
             // created.
-            action.InvolvedFields(new Field[] { config.exe, config.exf });
+            action.InvolvedFields(new Field[] { config._category, config._series });
             // The new fields go after the original ones, in the same order as the prepared
             // columns.
             return FSharpResult<Field[], SimpleLinearRegressionError>.NewOk(ArrayModule.Append(fields, newFields));

@@ -12,21 +12,21 @@ namespace Morph.Engine
             /// are added or reordered.
             /// </summary>
             [global::Microsoft.FSharp.Core.CompilationMappingAttribute(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 5)]
-            public bool AddBetaColumn { get { return this.exh; } }
+            public bool AddBetaColumn { get { return this._addBetaColumn; } }
 
             /// <summary>
             /// Index 6 in the record's field order. It stays distinct from the indexes on the
             /// neighbouring properties.
             /// </summary>
             [global::Microsoft.FSharp.Core.CompilationMappingAttribute(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 6)]
-            public global::Morph.Engine.SimpleLinearRegression.RegressionMode RegressionMode { get { return this.exi; } }
+            public global::Morph.Engine.SimpleLinearRegression.RegressionMode RegressionMode { get { return this._regressionMode; } }
 
             /// <summary>
-            /// Index 7 is the last position in the record's field order, matching exj being the
+            /// Index 7 is the last position in the record's field order, matching _groupingMode being the
             /// last field compared in Equals.
             /// </summary>
             [global::Microsoft.FSharp.Core.CompilationMappingAttribute(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 7)]
-            public global::Morph.Engine.SimpleLinearRegression.GroupingMode GroupingMode { get { return this.exj; } }
+            public global::Morph.Engine.SimpleLinearRegression.GroupingMode GroupingMode { get { return this._groupingMode; } }
 
             /// <summary>
             /// %A prints the record structurally, one field per line with nested values expanded,
@@ -46,27 +46,27 @@ namespace Morph.Engine
             {
                 if ((object)this != null)
                 {
-                    // Fields are folded in reverse order, exj first and exc last. Each step adds
+                    // Fields are folded in reverse order, _groupingMode first and _dataset last. Each step adds
                     // the constant, the field hash and (num << 6) + (num >> 2) of the running
                     // value, and wraps on overflow in the default unchecked context.
                     int num = 0;
                     // With num still 0 both shifts give 0, so this step is just -1640531527 plus
-                    // the hash of exj.
-                    num = -1640531527 + (this.exj.GetHashCode(comp) + ((num << 6) + (num >> 2)));
-                    num = -1640531527 + (this.exi.GetHashCode(comp) + ((num << 6) + (num >> 2)));
-                    // Booleans contribute 1 or 0 directly, so two configs that differ only in exh
+                    // the hash of _groupingMode.
+                    num = -1640531527 + (this._groupingMode.GetHashCode(comp) + ((num << 6) + (num >> 2)));
+                    num = -1640531527 + (this._regressionMode.GetHashCode(comp) + ((num << 6) + (num >> 2)));
+                    // Booleans contribute 1 or 0 directly, so two configs that differ only in _addBetaColumn
                     // still differ after mixing.
-                    num = -1640531527 + ((this.exh ? 1 : 0) + ((num << 6) + (num >> 2)));
-                    num = -1640531527 + ((this.exg ? 1 : 0) + ((num << 6) + (num >> 2)));
+                    num = -1640531527 + ((this._addBetaColumn ? 1 : 0) + ((num << 6) + (num >> 2)));
+                    num = -1640531527 + ((this._addAlphaColumn ? 1 : 0) + ((num << 6) + (num >> 2)));
                     // Field values go through the comparer passed in, so a custom comparer
                     // controls how these nested values hash.
-                    num = -1640531527 + (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<global::Morph.FSContracts.Field>(comp, this.exf) + ((num << 6) + (num >> 2)));
-                    num = -1640531527 + (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<global::Morph.FSContracts.Field>(comp, this.exe) + ((num << 6) + (num >> 2)));
-                    num = -1640531527 + (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<global::Morph.FSContracts.CompressedColumn>(comp, this.exd) + ((num << 6) + (num >> 2)));
+                    num = -1640531527 + (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<global::Morph.FSContracts.Field>(comp, this._series) + ((num << 6) + (num >> 2)));
+                    num = -1640531527 + (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<global::Morph.FSContracts.Field>(comp, this._category) + ((num << 6) + (num >> 2)));
+                    num = -1640531527 + (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<global::Morph.FSContracts.CompressedColumn>(comp, this._categoryColumn) + ((num << 6) + (num >> 2)));
                     // The array is hashed through F# generic hashing, which looks at its elements
                     // rather than its reference. Two arrays with equal contents give the same
                     // hash.
-                    num = -1640531527 + (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<global::Morph.FSContracts.Field[]>(comp, this.exc) + ((num << 6) + (num >> 2)));
+                    num = -1640531527 + (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<global::Morph.FSContracts.Field[]>(comp, this._dataset) + ((num << 6) + (num >> 2)));
                     return num;
                 }
                 return 0;
@@ -95,14 +95,14 @@ namespace Morph.Engine
                         // The field order matches the hash, and && stops at the first unequal
                         // field, so cheap checks placed later never run once an earlier field
                         // differs.
-                        return global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<global::Morph.FSContracts.Field[]>(comp, this.exc, other.exc)
-                            && global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<global::Morph.FSContracts.CompressedColumn>(comp, this.exd, other.exd)
-                            && global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<global::Morph.FSContracts.Field>(comp, this.exe, other.exe)
-                            && global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<global::Morph.FSContracts.Field>(comp, this.exf, other.exf)
-                            && this.exg == other.exg
-                            && this.exh == other.exh
-                            && this.exi.Equals((object)other.exi, comp)
-                            && this.exj.Equals((object)other.exj, comp);
+                        return global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<global::Morph.FSContracts.Field[]>(comp, this._dataset, other._dataset)
+                            && global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<global::Morph.FSContracts.CompressedColumn>(comp, this._categoryColumn, other._categoryColumn)
+                            && global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<global::Morph.FSContracts.Field>(comp, this._category, other._category)
+                            && global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<global::Morph.FSContracts.Field>(comp, this._series, other._series)
+                            && this._addAlphaColumn == other._addAlphaColumn
+                            && this._addBetaColumn == other._addBetaColumn
+                            && this._regressionMode.Equals((object)other._regressionMode, comp)
+                            && this._groupingMode.Equals((object)other._groupingMode, comp);
                     }
                     return false;
                 }
@@ -119,14 +119,14 @@ namespace Morph.Engine
                 {
                     if ((object)obj != null)
                     {
-                        return global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<global::Morph.FSContracts.Field[]>(this.exc, obj.exc)
-                            && global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<global::Morph.FSContracts.CompressedColumn>(this.exd, obj.exd)
-                            && global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<global::Morph.FSContracts.Field>(this.exe, obj.exe)
-                            && global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<global::Morph.FSContracts.Field>(this.exf, obj.exf)
-                            && this.exg == obj.exg
-                            && this.exh == obj.exh
-                            && this.exi.Equals(obj.exi)
-                            && this.exj.Equals(obj.exj);
+                        return global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<global::Morph.FSContracts.Field[]>(this._dataset, obj._dataset)
+                            && global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<global::Morph.FSContracts.CompressedColumn>(this._categoryColumn, obj._categoryColumn)
+                            && global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<global::Morph.FSContracts.Field>(this._category, obj._category)
+                            && global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<global::Morph.FSContracts.Field>(this._series, obj._series)
+                            && this._addAlphaColumn == obj._addAlphaColumn
+                            && this._addBetaColumn == obj._addBetaColumn
+                            && this._regressionMode.Equals(obj._regressionMode)
+                            && this._groupingMode.Equals(obj._groupingMode);
                     }
                     return false;
                 }

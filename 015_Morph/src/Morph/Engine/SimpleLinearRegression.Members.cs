@@ -9,25 +9,25 @@ namespace Morph.Engine
     {
         public sealed partial class SimpleLinearRegressionConfig
         {
-            internal Field[] exc;
-            internal CompressedColumn exd;
-            internal Field exe;
-            internal Field exf;
-            internal bool exg;
-            internal bool exh;
-            internal RegressionMode exi;
-            internal GroupingMode exj;
+            internal Field[] _dataset;
+            internal CompressedColumn _categoryColumn;
+            internal Field _category;
+            internal Field _series;
+            internal bool _addAlphaColumn;
+            internal bool _addBetaColumn;
+            internal RegressionMode _regressionMode;
+            internal GroupingMode _groupingMode;
 
             public SimpleLinearRegressionConfig(Field[] dataset, CompressedColumn categoryColumn, Field category, Field series, bool addAlphaColumn, bool addBetaColumn, RegressionMode regressionMode, GroupingMode groupingMode)
             {
-                exc = dataset;
-                exd = categoryColumn;
-                exe = category;
-                exf = series;
-                exg = addAlphaColumn;
-                exh = addBetaColumn;
-                exi = regressionMode;
-                exj = groupingMode;
+                _dataset = dataset;
+                _categoryColumn = categoryColumn;
+                _category = category;
+                _series = series;
+                _addAlphaColumn = addAlphaColumn;
+                _addBetaColumn = addBetaColumn;
+                _regressionMode = regressionMode;
+                _groupingMode = groupingMode;
             }
         }
 
@@ -145,7 +145,7 @@ namespace Morph.Engine
         internal static FSharpResult<SimpleLinearRegressionResult, SimpleLinearRegressionError> extrapolate(System.Threading.CancellationToken cancellationToken, SimpleLinearRegressionConfig config, Field[] groupFields)
         {
             return ResultModule.Map(FSharpFunc<Tuple<FSharpOption<Cell[]>, FSharpOption<Cell[]>, Cell[]>, SimpleLinearRegressionResult>.FromConverter(ToExtrapolatedResult),
-                run(FSharpFunc<System.Threading.CancellationToken, FSharpFunc<DataPoint[], Tuple<decimal, decimal, Cell[]>>>.FromConverter(token => FSharpFunc<DataPoint[], Tuple<decimal, decimal, Cell[]>>.FromConverter(points => ComputeFilledCells(config.exf, token, points))), cancellationToken, config, groupFields));
+                run(FSharpFunc<System.Threading.CancellationToken, FSharpFunc<DataPoint[], Tuple<decimal, decimal, Cell[]>>>.FromConverter(token => FSharpFunc<DataPoint[], Tuple<decimal, decimal, Cell[]>>.FromConverter(points => ComputeFilledCells(config._series, token, points))), cancellationToken, config, groupFields));
         }
     }
 }

@@ -409,7 +409,7 @@ namespace Morph.Engine
                 SimpleLinearRegression.RegressionColumn _arg = regressionColumn;
                 ColumnBase column;
                 Field[] fields;
-                // A trend column is added as a new named column, and the existing fields in exc
+                // A trend column is added as a new named column, and the existing fields in _dataset
                 // are returned unchanged.
                 if (_arg is SimpleLinearRegression.RegressionColumn.TrendColumn)
                 {
@@ -417,17 +417,17 @@ namespace Morph.Engine
                     string item = trendColumn.item1;
                     column = trendColumn.item2;
                     list.Add(new Tuple<string, ColumnBase>(item, column));
-                    fields = this.config.exc;
+                    fields = this.config._dataset;
                 }
                 else
                 {
-                    // An extrapolated column adds no new column. It replaces the field exf inside
-                    // exc, so the output keeps the same field list with the extrapolated values in
+                    // An extrapolated column adds no new column. It replaces the field _series inside
+                    // _dataset, so the output keeps the same field list with the extrapolated values in
                     // that field's place.
                     SimpleLinearRegression.RegressionColumn.ExtrapolatedColumn extrapolatedColumn = (SimpleLinearRegression.RegressionColumn.ExtrapolatedColumn)_arg;
                     column = extrapolatedColumn.item;
-                    Field field = new Field(this.config.exf, column);
-                    fields = DatasetModule.ReplaceFieldsIn(this.config.exc, new Field[] { field });
+                    Field field = new Field(this.config._series, column);
+                    fields = DatasetModule.ReplaceFieldsIn(this.config._dataset, new Field[] { field });
                 }
                 Field[] item2 = fields;
                 // New columns are ordered trend first (when present), then alpha, then beta. A
@@ -498,7 +498,7 @@ namespace Morph.Engine
                 GroupErrorMapping errorMapping = new GroupErrorMapping(this.groupFields, group);
                 // The group's rows become data points here. ResultModule.Map runs the calculator
                 // only when this succeeds, so a failing group never reaches the regression.
-                FSharpResult<SimpleLinearRegression.DataPoint[], SimpleLinearRegression.SimpleLinearRegressionError> result = SimpleLinearRegression.CollectDataPoints(this.token, this.config.exd, this.config.exf.Column, group);
+                FSharpResult<SimpleLinearRegression.DataPoint[], SimpleLinearRegression.SimpleLinearRegressionError> result = SimpleLinearRegression.CollectDataPoints(this.token, this.config._categoryColumn, this.config._series.Column, group);
                 // Only errors from building the points pass through errorMapping. The calculator
                 // returns a plain tuple, so anything it throws escapes uncaught. It is applied to
                 // the token before Map runs, even for a group that has already failed.
@@ -551,10 +551,10 @@ namespace Morph.Engine
                 // the default value of T, or of Cell in the alpha and beta arrays.
                 T[] regressionCells = ArrayModule.ZeroCreate<T>(this.datasetLength);
                 FSharpOption<Cell[]> alphaOption;
-                // The alpha array exists only when exg is set and the beta array only when exh is
+                // The alpha array exists only when _addAlphaColumn is set and the beta array only when _addBetaColumn is
                 // set. Otherwise the option is None, which F# stores as null, and nothing is
                 // written for it.
-                if (this.config.exg)
+                if (this.config._addAlphaColumn)
                 {
                     alphaOption = FSharpOption<Cell[]>.Some(ArrayModule.ZeroCreate<Cell>(this.datasetLength));
                 }
@@ -564,7 +564,7 @@ namespace Morph.Engine
                 }
                 FSharpOption<Cell[]> alphaCells = alphaOption;
                 FSharpOption<Cell[]> betaOption;
-                if (this.config.exh)
+                if (this.config._addBetaColumn)
                 {
                     betaOption = FSharpOption<Cell[]>.Some(ArrayModule.ZeroCreate<Cell>(this.datasetLength));
                 }

@@ -28,7 +28,7 @@ namespace Morph.Engine
     {
       // The row count is taken from the category field's length, so the category is treated as
       // spanning every row of the dataset.
-      var rowCount = config.exe.Length;
+      var rowCount = config._category.Length;
 
       int[][] rowGrouping = Morph.DataServices.RowGrouping.groupColumns(
         rowCount, 
@@ -55,13 +55,13 @@ namespace Morph.Engine
       var mkOutputField = new ResultToColumns(config);
 
       FSharpResult<SimpleLinearRegressionResult, SimpleLinearRegressionError> unitOp;
-      var regressionMode = config.exi;
+      var regressionMode = config._regressionMode;
 
       // Any mode that is not ExtrapolateMissingValues is cast to CalculateTrend below, so a new
       // RegressionMode case would make that cast throw.
       if (regressionMode is RegressionMode._ExtrapolateMissingValues)
       {
-        var grouping = config.exj;
+        var grouping = config._groupingMode;
 
         // Likewise, any grouping that is not NoGrouping is cast to GroupedRegression.
         if (grouping is GroupingMode._NoGrouping)
@@ -81,7 +81,7 @@ namespace Morph.Engine
       {
         var calc = (RegressionMode.CalculateTrend)regressionMode;
         var newCol = calc._newColumnName;
-        var grouping = config.exj;
+        var grouping = config._groupingMode;
 
         if (grouping is GroupingMode._NoGrouping)
           unitOp = CalculatePrediction(

@@ -404,7 +404,7 @@ namespace Morph.Engine
     internal static FSharpResult<SimpleLinearRegressionResult, SimpleLinearRegressionError> CalculatePrediction(System.Threading.CancellationToken cancellationToken, SimpleLinearRegressionConfig config, string columnName)
     {
       // Only a successful collection is mapped. A collection error is returned as is.
-      return ResultModule.Map<DataPoint[], SimpleLinearRegressionResult, SimpleLinearRegressionError>(FSharpFunc<DataPoint[], SimpleLinearRegressionResult>.FromConverter(points => ComputeTrendResult(cancellationToken, config, columnName, points)), CollectDataPoints(cancellationToken, config.exd, config.exf.Column));
+      return ResultModule.Map<DataPoint[], SimpleLinearRegressionResult, SimpleLinearRegressionError>(FSharpFunc<DataPoint[], SimpleLinearRegressionResult>.FromConverter(points => ComputeTrendResult(cancellationToken, config, columnName, points)), CollectDataPoints(cancellationToken, config._categoryColumn, config._series.Column));
     }
 
     /// <summary>
@@ -459,12 +459,12 @@ namespace Morph.Engine
       {
         DataPoint.Defined defined = (DataPoint.Defined) point;
         DefinedDataPoint definedPoint = defined.item;
-        cell = config.exf[definedPoint._i];
+        cell = config._series[definedPoint._i];
       }
       else if (point is DataPoint.Skipped)
       {
         DataPoint.Skipped skipped = (DataPoint.Skipped) point;
-        cell = config.exf[skipped._index];
+        cell = config._series[skipped._index];
       }
       else
       {
@@ -481,7 +481,7 @@ namespace Morph.Engine
     {
       // Uses the whole-column overload, so the filled column has one cell per row of the category
       // column.
-      return ResultModule.Map<DataPoint[], SimpleLinearRegressionResult, SimpleLinearRegressionError>(FSharpFunc<DataPoint[], SimpleLinearRegressionResult>.FromConverter(points => ComputeExtrapolatedResult(cancellationToken, config, points)), CollectDataPoints(cancellationToken, config.exd, config.exf.Column));
+      return ResultModule.Map<DataPoint[], SimpleLinearRegressionResult, SimpleLinearRegressionError>(FSharpFunc<DataPoint[], SimpleLinearRegressionResult>.FromConverter(points => ComputeExtrapolatedResult(cancellationToken, config, points)), CollectDataPoints(cancellationToken, config._categoryColumn, config._series.Column));
     }
   }
 }
