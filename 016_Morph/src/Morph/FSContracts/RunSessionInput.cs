@@ -13,23 +13,23 @@ namespace Morph.FSContracts
     [CompilationMapping(SourceConstructFlags.RecordType)]
     public sealed class RunSessionInputValueItem : IEquatable<RunSessionInputValueItem>, IStructuralEquatable
     {
-        internal readonly string aai;
-        internal readonly FSharpOption<string> aaj;
+        internal readonly string _name;
+        internal readonly FSharpOption<string> _value;
 
         public RunSessionInputValueItem(string name, FSharpOption<string> value)
         {
-            aai = name;
-            aaj = value;
+            _name = name;
+            _value = value;
         }
 
         [CompilationMapping(SourceConstructFlags.Field, 0)]
-        public string Name => aai;
+        public string Name => _name;
 
         [CompilationMapping(SourceConstructFlags.Field, 1)]
-        public FSharpOption<string> Value => aaj;
+        public FSharpOption<string> Value => _value;
 
         public bool Equals(RunSessionInputValueItem obj)
-            => obj is not null && string.Equals(aai, obj.aai) && Equals(aaj, obj.aaj);
+            => obj is not null && string.Equals(_name, obj._name) && Equals(_value, obj._value);
 
         public override bool Equals(object obj) => Equals(obj as RunSessionInputValueItem);
 
@@ -40,8 +40,8 @@ namespace Morph.FSContracts
         public int GetHashCode(IEqualityComparer comp)
         {
             int num = 0;
-            num = -1640531527 + ((aaj == null ? 0 : aaj.Value?.GetHashCode() ?? 0) + ((num << 6) + (num >> 2)));
-            return -1640531527 + ((aai?.GetHashCode() ?? 0) + ((num << 6) + (num >> 2)));
+            num = -1640531527 + ((_value == null ? 0 : _value.Value?.GetHashCode() ?? 0) + ((num << 6) + (num >> 2)));
+            return -1640531527 + ((_name?.GetHashCode() ?? 0) + ((num << 6) + (num >> 2)));
         }
     }
 
@@ -53,29 +53,29 @@ namespace Morph.FSContracts
     [CompilationMapping(SourceConstructFlags.RecordType)]
     public sealed class RunSessionInputDataRecord : IEquatable<RunSessionInputDataRecord>, IStructuralEquatable
     {
-        internal readonly string aaf;
-        internal readonly RunSessionInputValueItem[] aag;
+        internal readonly string _key;
+        internal readonly RunSessionInputValueItem[] _items;
 
         public RunSessionInputDataRecord(string key, RunSessionInputValueItem[] items)
         {
-            aaf = key;
-            aag = items;
+            _key = key;
+            _items = items;
         }
 
         [CompilationMapping(SourceConstructFlags.Field, 0)]
-        public string Key => aaf;
+        public string Key => _key;
 
         [CompilationMapping(SourceConstructFlags.Field, 1)]
-        public RunSessionInputValueItem[] Items => aag;
+        public RunSessionInputValueItem[] Items => _items;
 
         /// <summary>
         /// The first item of the record with the given name (ordinal), or None.
         /// </summary>
         public FSharpOption<RunSessionInputValueItem> GetValueOption(string name)
         {
-            if (aag != null)
+            if (_items != null)
             {
-                foreach (var item in aag)
+                foreach (var item in _items)
                 {
                     if (item != null && string.Equals(item.Name, name))
                         return FSharpOption<RunSessionInputValueItem>.Some(item);
@@ -86,12 +86,12 @@ namespace Morph.FSContracts
 
         public bool Equals(RunSessionInputDataRecord obj)
         {
-            if (obj is null || !string.Equals(aaf, obj.aaf)) return false;
-            if (ReferenceEquals(aag, obj.aag)) return true;
-            if (aag is null || obj.aag is null || aag.Length != obj.aag.Length) return false;
-            for (int i = 0; i < aag.Length; i++)
+            if (obj is null || !string.Equals(_key, obj._key)) return false;
+            if (ReferenceEquals(_items, obj._items)) return true;
+            if (_items is null || obj._items is null || _items.Length != obj._items.Length) return false;
+            for (int i = 0; i < _items.Length; i++)
             {
-                if (!Equals(aag[i], obj.aag[i])) return false;
+                if (!Equals(_items[i], obj._items[i])) return false;
             }
             return true;
         }
@@ -105,13 +105,13 @@ namespace Morph.FSContracts
         public int GetHashCode(IEqualityComparer comp)
         {
             int items = 0;
-            if (aag != null)
+            if (_items != null)
             {
-                for (int i = 0; i < aag.Length && i < 18; i++)
-                    items = -1640531527 + ((aag[i]?.GetHashCode() ?? 0) + ((items << 6) + (items >> 2)));
+                for (int i = 0; i < _items.Length && i < 18; i++)
+                    items = -1640531527 + ((_items[i]?.GetHashCode() ?? 0) + ((items << 6) + (items >> 2)));
             }
             int num = -1640531527 + items;
-            return -1640531527 + ((aaf?.GetHashCode() ?? 0) + ((num << 6) + (num >> 2)));
+            return -1640531527 + ((_key?.GetHashCode() ?? 0) + ((num << 6) + (num >> 2)));
         }
     }
 

@@ -52,9 +52,9 @@ namespace Morph.Sessions.Mapping
 
             public override Tuple<string, Morph.FSContracts.RunSessionInputDataRecord> Invoke(Morph.FSContracts.RunSessionInputDataRecord record)
             {
-                // Only pairs each record with its aaf value; records sharing a value yield
+                // Only pairs each record with its _key value; records sharing a value yield
                 // duplicate keys, which this selector does not detect.
-                return new Tuple<string, Morph.FSContracts.RunSessionInputDataRecord>(record.aaf, record);
+                return new Tuple<string, Morph.FSContracts.RunSessionInputDataRecord>(record._key, record);
             }
         };
         [Serializable]
@@ -74,8 +74,8 @@ namespace Morph.Sessions.Mapping
             public override bool Invoke(Morph.FSContracts.RunSessionInputValueItem item)
             {
                 // Static string.Equals compares ordinally and case-sensitively, and treats two
-                // nulls as equal, so a null name matches items whose aai is null.
-                return string.Equals(item.aai, name);
+                // nulls as equal, so a null name matches items whose _name is null.
+                return string.Equals(item._name, name);
             }
         };
     }
