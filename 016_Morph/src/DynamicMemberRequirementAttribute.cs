@@ -8,9 +8,9 @@ using System.Diagnostics.CodeAnalysis;
 /// </summary>
 internal sealed class DynamicMemberRequirementAttribute : Attribute
 {
-	private Type kt;
+	private Type _targetType;
 
-	private DynamicallyAccessedMemberTypes ks;
+	private DynamicallyAccessedMemberTypes _memberTypes;
 
 	[DebuggerNonUserCode]
 	public Type TargetType
@@ -18,7 +18,7 @@ internal sealed class DynamicMemberRequirementAttribute : Attribute
 		[DebuggerNonUserCode]
 		get
 		{
-			return kt;
+			return _targetType;
 		}
 	}
 
@@ -28,14 +28,14 @@ internal sealed class DynamicMemberRequirementAttribute : Attribute
 		[DebuggerNonUserCode]
 		get
 		{
-			return ks;
+			return _memberTypes;
 		}
 	}
 
 	[DebuggerNonUserCode]
 	public DynamicMemberRequirementAttribute(DynamicallyAccessedMemberTypes memberTypes, Type targetType)
 	{
-		ks = memberTypes;
-		kt = targetType;
+		_memberTypes = memberTypes;
+		_targetType = targetType;
 	}
 }
