@@ -64,7 +64,7 @@ namespace JobDeduplication
                                 // string.Equals is ordinal and case-sensitive, and two null names
                                 // count as equal, so only one parameter with a null name is ever
                                 // kept.
-                                return string.Equals(Reference.ml, parameter.ml);
+                                return string.Equals(Reference._name, parameter._name);
                         }
                 }
 
@@ -89,7 +89,7 @@ namespace JobDeduplication
                                 // A new JobParameter is built from the same three field values, so
                                 // references held in those fields are shared with the source
                                 // parameter.
-                                return new JobParameter(parameter.ml, parameter.mm, parameter.mn);
+                                return new JobParameter(parameter._name, parameter._value, parameter._description);
                         }
                 }
         }

@@ -186,11 +186,11 @@ namespace JobDeduplication
 
             public override XElement Invoke(JobParameter arg)
             {
-                // ml goes to the "value" attribute and mm to "type". If either is null,
+                // _name goes to the "value" attribute and _value to "type". If either is null,
                 // SetAttributeValue removes that attribute, and the reader then fails on the
                 // element.
-                var v = arg.mm;
-                var value = arg.ml;
+                var v = arg._value;
+                var value = arg._name;
                 var element = new XElement(XName.Get("parameter"));
                 element.SetAttributeValue(XName.Get("value"), value);
                 element.SetAttributeValue(XName.Get("type"), v);

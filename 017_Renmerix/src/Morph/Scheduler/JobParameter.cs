@@ -15,44 +15,44 @@ namespace Morph.Scheduler
         /// <summary>
         /// The name.
         /// </summary>
-        internal string ml;
+        internal string _name;
 
         /// <summary>
         /// The value, as text.
         /// </summary>
-        internal string mm;
+        internal string _value;
 
         /// <summary>
         /// A note on the parameter; empty when none.
         /// </summary>
-        internal string mn;
+        internal string _description;
 
         public JobParameter(string name, string value, string description)
         {
-            ml = name;
-            mm = value;
-            mn = description ?? string.Empty;
+            _name = name;
+            _value = value;
+            _description = description ?? string.Empty;
         }
 
         public JobParameter(string name, string value) : this(name, value, string.Empty)
         {
         }
 
-        public string Key => ml;
-        public string Name => ml;
-        public string Value => mm;
-        public string Description => mn;
+        public string Key => _name;
+        public string Name => _name;
+        public string Value => _value;
+        public string Description => _description;
 
         /// <summary>
         /// The parameter as "name=value".
         /// </summary>
-        public string StringValue => $"{ml}={mm}";
+        public string StringValue => $"{_name}={_value}";
 
         public XElement XmlSerialize()
             => new XElement(XName.Get("Parameter"),
-                new XAttribute(XName.Get("Name"), ml ?? string.Empty),
-                new XAttribute(XName.Get("Value"), mm ?? string.Empty),
-                new XAttribute(XName.Get("Description"), mn ?? string.Empty));
+                new XAttribute(XName.Get("Name"), _name ?? string.Empty),
+                new XAttribute(XName.Get("Value"), _value ?? string.Empty),
+                new XAttribute(XName.Get("Description"), _description ?? string.Empty));
 
         /// <summary>
         /// Reads what XmlSerialize wrote; a missing Name or Value throws, a missing Description is
@@ -64,7 +64,7 @@ namespace Morph.Scheduler
                 element.Attribute(XName.Get("Value")).Value,
                 element.Attribute(XName.Get("Description"))?.Value ?? string.Empty);
 
-        public JobParameter Clone() => new JobParameter(ml, mm, mn);
+        public JobParameter Clone() => new JobParameter(_name, _value, _description);
 
         public override string ToString() => StringValue;
     }
