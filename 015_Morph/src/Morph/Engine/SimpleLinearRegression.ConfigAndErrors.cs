@@ -550,11 +550,11 @@ namespace Morph.Engine
             /// points here, so the constructor must keep taking that exact type.
             /// </summary>
             [global::System.Runtime.CompilerServices.SpecialName]
-            internal sealed class marker1_DuplicateCategoryValue {
+            internal sealed class DuplicateCategoryValueDebugView {
               [global::System.Diagnostics.DebuggerBrowsableAttribute(global::System.Diagnostics.DebuggerBrowsableState.Never)]
               internal Morph.Engine.SimpleLinearRegression.SimpleLinearRegressionError.DuplicateCategoryValue item;
               [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
-              public marker1_DuplicateCategoryValue(Morph.Engine.SimpleLinearRegression.SimpleLinearRegressionError.DuplicateCategoryValue item) {
+              public DuplicateCategoryValueDebugView(Morph.Engine.SimpleLinearRegression.SimpleLinearRegressionError.DuplicateCategoryValue item) {
                 this.item = item;
               }
             }
@@ -564,11 +564,11 @@ namespace Morph.Engine
             /// LessThanTwoDataPointsInGroup.
             /// </summary>
             [global::System.Runtime.CompilerServices.SpecialName]
-            internal sealed class marker1_LessThanTwoDataPointsInGroup {
+            internal sealed class LessThanTwoDataPointsInGroupDebugView {
               [global::System.Diagnostics.DebuggerBrowsableAttribute(global::System.Diagnostics.DebuggerBrowsableState.Never)]
               internal Morph.Engine.SimpleLinearRegression.SimpleLinearRegressionError.LessThanTwoDataPointsInGroup item;
               [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
-              public marker1_LessThanTwoDataPointsInGroup(Morph.Engine.SimpleLinearRegression.SimpleLinearRegressionError.LessThanTwoDataPointsInGroup item) {
+              public LessThanTwoDataPointsInGroupDebugView(Morph.Engine.SimpleLinearRegression.SimpleLinearRegressionError.LessThanTwoDataPointsInGroup item) {
                 this.item = item;
               }
             }
@@ -577,11 +577,11 @@ namespace Morph.Engine
             /// Debugger view for case 3. It wraps a NonNumberSeriesValue instance.
             /// </summary>
             [global::System.Runtime.CompilerServices.SpecialName]
-            internal sealed class marker1_NonNumberSeriesValue {
+            internal sealed class NonNumberSeriesValueDebugView {
               [global::System.Diagnostics.DebuggerBrowsableAttribute(global::System.Diagnostics.DebuggerBrowsableState.Never)]
               internal Morph.Engine.SimpleLinearRegression.SimpleLinearRegressionError.NonNumberSeriesValue item;
               [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
-              public marker1_NonNumberSeriesValue(Morph.Engine.SimpleLinearRegression.SimpleLinearRegressionError.NonNumberSeriesValue item) {
+              public NonNumberSeriesValueDebugView(Morph.Engine.SimpleLinearRegression.SimpleLinearRegressionError.NonNumberSeriesValue item) {
                 this.item = item;
               }
             }
@@ -589,7 +589,7 @@ namespace Morph.Engine
             [global::System.Serializable]
             [global::System.Runtime.CompilerServices.SpecialName]
             [global::System.Diagnostics.DebuggerDisplayAttribute("{__DebugDisplay(),nq}")]
-            [global::System.Diagnostics.DebuggerTypeProxyAttribute(typeof(global::Morph.Engine.SimpleLinearRegression.SimpleLinearRegressionError.marker1_DuplicateCategoryValue))]
+            [global::System.Diagnostics.DebuggerTypeProxyAttribute(typeof(global::Morph.Engine.SimpleLinearRegression.SimpleLinearRegressionError.DuplicateCategoryValueDebugView))]
             public class DuplicateCategoryValue : global::Morph.Engine.SimpleLinearRegression.SimpleLinearRegressionError {
 
               [global::System.Diagnostics.DebuggerBrowsableAttribute(global::System.Diagnostics.DebuggerBrowsableState.Never)]
@@ -614,7 +614,7 @@ namespace Morph.Engine
             [global::System.Serializable]
             [global::System.Runtime.CompilerServices.SpecialName]
             [global::System.Diagnostics.DebuggerDisplayAttribute("{__DebugDisplay(),nq}")]
-            [global::System.Diagnostics.DebuggerTypeProxyAttribute(typeof(global::Morph.Engine.SimpleLinearRegression.SimpleLinearRegressionError.marker1_LessThanTwoDataPointsInGroup))]
+            [global::System.Diagnostics.DebuggerTypeProxyAttribute(typeof(global::Morph.Engine.SimpleLinearRegression.SimpleLinearRegressionError.LessThanTwoDataPointsInGroupDebugView))]
             public partial class LessThanTwoDataPointsInGroup : global::Morph.Engine.SimpleLinearRegression.SimpleLinearRegressionError {
 
               [global::System.Diagnostics.DebuggerBrowsableAttribute(global::System.Diagnostics.DebuggerBrowsableState.Never)]

@@ -34,7 +34,7 @@ namespace Morph.Engine
             /// the offending entry.
             /// </summary>
             [Serializable]
-            [DebuggerTypeProxy(typeof(marker1_NonNumberSeriesValue))]
+            [DebuggerTypeProxy(typeof(NonNumberSeriesValueDebugView))]
             [DebuggerDisplay("{__DebugDisplay(),nq}")]
             public class NonNumberSeriesValue : SimpleLinearRegressionError
             {
