@@ -144,8 +144,7 @@ internal static class RegExpColumnActions
 		// cb, or the new column and the selected rows no longer line up.
 		int[] newRI = ListExt.toRevArray<int>(selector);
 
-		Field[] newFlds = DatasetModule.AppendField(newField, DatasetModule.SelectRows(newRI, ct, flds));
-		return newFlds;
+		return DatasetModule.AppendField(newField, DatasetModule.SelectRows(newRI, ct, flds));
 	}
 
 	internal static ActionResult ExecuteRegExpAction(EvaluationContext ec, RegExpAction ac)

@@ -141,8 +141,7 @@ internal static partial class MailAttachmentWorkflow
     /// </summary>
     internal static Task<bool> HasAttachmentsAsync(CancellationToken cancelToken, bool includeAll, ImapFolder folder, IMessageSummary summary)
     {
-        Task<bool> task = TplPrimitives.runAsTask(new HasAttachmentComputation(includeAll, summary));
-        return task;
+        return TplPrimitives.runAsTask(new HasAttachmentComputation(includeAll, summary));
     }
 
     internal static Task<string[]> GetAttachmentNamesAsync(CancellationToken cancelToken, bool includeInline, string subject, ImapFolder folder, IMessageSummary summary)
@@ -174,8 +173,7 @@ internal static partial class MailAttachmentWorkflow
             if ((imapCommandException != null) && Folder.IsOpen)
             {
                 var nullStuff = (FSharpOption<Tuple<MimeEntity, string>[]>)null;
-                var ret = new Ply<FSharpOption<Tuple<MimeEntity, string>[]>>(nullStuff);
-                return ret;
+                return new Ply<FSharpOption<Tuple<MimeEntity, string>[]>>(nullStuff);
             }
             // Capture(...).Throw() rethrows with the original stack trace. The default return
             // after it is never reached and only satisfies the compiler.

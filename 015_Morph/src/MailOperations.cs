@@ -28,8 +28,7 @@ internal static partial class MailOperations
             {
                 folder = null;
             }
-            Ply.Ply<Microsoft.FSharp.Core.FSharpOption<Microsoft.Exchange.WebServices.Data.Folder>> result = new Ply.Ply<Microsoft.FSharp.Core.FSharpOption<Microsoft.Exchange.WebServices.Data.Folder>>(folder);
-            return result;
+            return new Ply.Ply<Microsoft.FSharp.Core.FSharpOption<Microsoft.Exchange.WebServices.Data.Folder>>(folder);
         }
     }
     [System.Serializable]

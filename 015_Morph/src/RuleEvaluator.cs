@@ -167,8 +167,7 @@ static class RuleEvaluator
         {
             // Checked per row so cancellation can stop the parallel fill part-way.
             ct.ThrowIfCancellationRequested();
-            Morph.FSContracts.Cell cell = EvaluateRuleChain(ds, lastThen, rowNo, rules);
-            return cell;
+            return EvaluateRuleChain(ds, lastThen, rowNo, rules);
         });
 
         // One cell per dataset row, computed in parallel; rows share the parsed formulas.

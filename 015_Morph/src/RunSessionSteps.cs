@@ -26,8 +26,7 @@ internal static partial class RunSessionSteps
         // The result is read back from the session through a getter rather than returning the
         // argument, so the returned state is whatever Session.State holds when the combined step
         // runs.
-        var result = Ply.TplPrimitives.combine<RunSessionState>(step, new RunSessionStateGetter(session));
-        return result;
+        return Ply.TplPrimitives.combine<RunSessionState>(step, new RunSessionStateGetter(session));
     }
 
     internal static Ply.Ply<RunSessionState> AppendErrors(RunSessionState state, Morph.CSContracts.Errors.Error[] errors)
@@ -182,8 +181,7 @@ internal static partial class RunSessionSteps
         public override Ply.Ply<RunSessionState> Invoke
             (Microsoft.FSharp.Core.Unit v)
         {
-            var result = Ply.TplPrimitives.tryWith<RunSessionState>(new RunSessionBody(Session), new RunSessionExceptionHandler(Session));
-            return result;
+            return Ply.TplPrimitives.tryWith<RunSessionState>(new RunSessionBody(Session), new RunSessionExceptionHandler(Session));
         }
     }
 

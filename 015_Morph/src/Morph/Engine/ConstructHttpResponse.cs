@@ -343,8 +343,7 @@ namespace Morph.Engine
             ProtoRecord record = proto;
             // The record's fields are passed to NewFields, and that result is reversed before it
             // is returned, with no warnings attached.
-            ActionResult res = new ActionResult(ArrayModule.Reverse<Field>(action.NewFields(record.ToFields())), new string[] { }, new Warning[] { }, null);
-            return res;
+            return new ActionResult(ArrayModule.Reverse<Field>(action.NewFields(record.ToFields())), new string[] { }, new Warning[] { }, null);
         }
     }
 }

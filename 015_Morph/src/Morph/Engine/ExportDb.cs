@@ -45,8 +45,7 @@ namespace Morph.Engine
             fromSqlCommand = new onSqlCommandAction(context, action);
             ValueTask<ActionResult> vt = Ply.TplPrimitives.run<ActionResult>(fromSqlCommand);
             if (vt.IsCompletedSuccessfully) {
-                Task<ActionResult> completedTask = Task.FromResult(vt.Result);
-                return completedTask;
+                return Task.FromResult(vt.Result);
             }
             else {
                 return vt.AsTask();
@@ -70,8 +69,7 @@ namespace Morph.Engine
             FSharpFunc<Unit, Ply.Ply<ActionResult>> plyAction = new onExportDbAction(context, action);
             ValueTask<ActionResult> vt = Ply.TplPrimitives.run<ActionResult>(plyAction);
             if (vt.IsCompletedSuccessfully) {
-                Task<ActionResult> completedTask = Task.FromResult(vt.Result);
-                return completedTask;
+                return Task.FromResult(vt.Result);
             }
             else {
                 return vt.AsTask();
@@ -86,8 +84,7 @@ namespace Morph.Engine
             FSharpFunc<Unit, Ply.Ply<ActionResult>> plyAction2 = new onUpdateDbAction(context, action);
             ValueTask<ActionResult> vt = Ply.TplPrimitives.run(plyAction2);
             if (vt.IsCompletedSuccessfully) {
-                Task<ActionResult> completedTask = Task.FromResult(vt.Result);
-                return completedTask; 
+                return Task.FromResult(vt.Result);
             }
             else {
                 return vt.AsTask();
@@ -102,8 +99,7 @@ namespace Morph.Engine
             FSharpFunc<Unit, Ply.Ply<ActionResult>> plyAction = new onDeleteDbRowsByKeysAction(context, action);
             ValueTask<ActionResult> vt = Ply.TplPrimitives.run(plyAction);
             if (vt.IsCompletedSuccessfully) {
-                Task<ActionResult> completedTask = Task.FromResult(vt.Result);
-                return completedTask; 
+                return Task.FromResult(vt.Result);
             }
             else {
                 return vt.AsTask();

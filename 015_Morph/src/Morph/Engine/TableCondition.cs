@@ -770,8 +770,7 @@ namespace Morph.Engine {
                             return num;
                     }
                     // TableEmpty and TableNotEmpty hash to their tags, 0 and 1.
-                    var result = this._tag;
-                    return result;
+                    return this._tag;
                 }
                 return 0;
             }

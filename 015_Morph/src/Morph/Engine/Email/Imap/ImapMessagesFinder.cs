@@ -24,8 +24,7 @@ namespace Morph.Engine.Email.Imap
             SearchQuery baseQuery = (filters.SeenFilter.IsSeen ? SearchQuery.Seen : 
                 (filters.SeenFilter.IsNotSeen ? SearchQuery.NotSeen : SearchQuery.All));
             var q2 = ImapQueryFactory.ApplyIf(filters.FromFilter != null, new ImapQueryFactory.FromSearchFunc(filters)).Invoke(baseQuery);
-            var q3 = ImapQueryFactory.ApplyIf(filters.SubjectFilter != null, new ImapQueryFactory.SubjectSearchFunc(filters)).Invoke(q2);
-            return q3;
+            return ImapQueryFactory.ApplyIf(filters.SubjectFilter != null, new ImapQueryFactory.SubjectSearchFunc(filters)).Invoke(q2);
         }
 
         internal Task<IMessageSummary[]> FindMessagesAsync(ImapFolder folder, MessagesFilter filters, 
