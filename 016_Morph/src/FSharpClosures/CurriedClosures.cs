@@ -18,8 +18,7 @@ namespace FSharpClosures {
             public override FSharpFunc<int, Unit> Invoke(int a) {
                 FSharpFunc<int, Unit> b = Inner.Invoke(a);
                 // A new wrapper is allocated on every call; none is cached or shared.
-                ForwardingIntClosure c = new ForwardingIntClosure(b);
-                return c;
+                return new ForwardingIntClosure(b);
             }
         }
         [Serializable]

@@ -246,8 +246,7 @@ namespace Morph.FSContracts
             }
             // The nothing flag comes from what the remapping recorded, not from the hasNothing
             // argument.
-            var qcol = new CompressedColumn (newVocabulary, newVector, qOutNothing.Value, isExact);
-            return qcol;
+            return new CompressedColumn (newVocabulary, newVector, qOutNothing.Value, isExact);
         }
 
     }
