@@ -22,31 +22,27 @@ namespace Morph.WebHook.Client
 		{
 			// Only one call is made with no paging parameters, so the result holds whatever page
 			// the service returns by default.
-			var result = await GetAsync<PaginationResult<WorkspaceDto>>($"/api/1.1/workspace", queryParams: null, cancellationToken, additionalHeaders: null);
-			return result;
+			return await GetAsync<PaginationResult<WorkspaceDto>>($"/api/1.1/workspace", queryParams: null, cancellationToken, additionalHeaders: null);
 		}
 
 		public async Task<WorkspaceDto> Create(WorkspaceDto dto, CancellationToken cancellationToken)
 		{
 			var request = dto;
-			var result = await PostAsync<WorkspaceDto, WorkspaceDto>($"/api/1.1/workspace", request, queryParams: null, cancellationToken, additionalHeaders: null);
-			return result;
+			return await PostAsync<WorkspaceDto, WorkspaceDto>($"/api/1.1/workspace", request, queryParams: null, cancellationToken, additionalHeaders: null);
 		}
 
 		public async Task<WorkspaceDto> Update(WorkspaceDto dto, CancellationToken cancellationToken)
 		{
 			var request = dto;
 			// The route id comes from dto.Id, so dto must carry the id of an existing workspace.
-			var result = await PutAsync<WorkspaceDto, WorkspaceDto>($"/api/1.1/workspace/{dto.Id}", request, queryParams: null, cancellationToken, additionalHeaders: null);
-			return result;
+			return await PutAsync<WorkspaceDto, WorkspaceDto>($"/api/1.1/workspace/{dto.Id}", request, queryParams: null, cancellationToken, additionalHeaders: null);
 		}
 
 		public async Task<WorkspaceDto> Deactivate(string id, CancellationToken cancellationToken)
 		{
 			// Deactivate is a POST with no body, and it returns the workspace as it is afterwards.
 			var request = default(NoContentRequest);
-			var result = await PostAsync<NoContentRequest, WorkspaceDto>($"/api/1.1/workspace/{id}/deactivate", request, queryParams: null, cancellationToken, additionalHeaders: null);
-			return result;
+			return await PostAsync<NoContentRequest, WorkspaceDto>($"/api/1.1/workspace/{id}/deactivate", request, queryParams: null, cancellationToken, additionalHeaders: null);
 		}
 
 		public async Task Delete(string id, CancellationToken cancellationToken)
