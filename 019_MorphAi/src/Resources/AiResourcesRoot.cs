@@ -24,8 +24,7 @@ namespace Morph.Ai.Resources
         public static Stream OpenCommunityLookupResourceStream()
         {
             var asm = _resourceRootAssembly.Value;
-            var res = asm.GetManifestResourceStream(CommunityLookupResourceName);
-            return res;
+            return asm.GetManifestResourceStream(CommunityLookupResourceName);
         }
 
         public static string GetModelResourceName(string modelName)
@@ -39,8 +38,7 @@ namespace Morph.Ai.Resources
         public static Stream OpenModelResourceStream(string modelName)
         {
             var asm = _resourceRootAssembly.Value;
-            var res = asm.GetManifestResourceStream(GetModelResourceName(modelName));
-            return res;
+            return asm.GetManifestResourceStream(GetModelResourceName(modelName));
         }
 
         /// <summary>
