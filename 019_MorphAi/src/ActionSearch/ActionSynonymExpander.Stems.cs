@@ -6,14 +6,14 @@ namespace Morph.Ai.ActionSearch;
 
 public partial class ActionSynonymExpander
 {
-	private Dictionary<string, string[]> _bookActions;
+	private Dictionary<string, string[]> _synonymsByStem;
 
 	/// <summary>
 	/// The synonyms map keyed by the Porter stem of each word, as SynonymsFor looks words up; words
 	/// that share a stem pool their synonyms.
 	/// </summary>
-	private Dictionary<string, string[]> bookActions =>
-		_bookActions ??= synonymsMap
+	private Dictionary<string, string[]> synonymsByStem =>
+		_synonymsByStem ??= synonymsMap
 			.GroupBy(kv => PorterStemmer.Stem(kv.Key))
 			.ToDictionary(g => g.Key, g => g.SelectMany(kv => kv.Value).Distinct().ToArray());
 }

@@ -13,9 +13,9 @@ public partial class ActionSynonymExpander
 	{
 		// The original word always comes first, in its original casing, even with no synonyms.
 		yield return word;
-		// Lookup key is the lowercased stem, so bookActions must be keyed by stems from the same
+		// Lookup key is the lowercased stem, so synonymsByStem must be keyed by stems from the same
 		// stemmer.
-		if (bookActions.TryGetValue(PorterStemmer.Stem(word.ToLowerInvariant()), out var synonyms))
+		if (synonymsByStem.TryGetValue(PorterStemmer.Stem(word.ToLowerInvariant()), out var synonyms))
 			foreach (var synonym in synonyms)
 				yield return synonym;
 	}
