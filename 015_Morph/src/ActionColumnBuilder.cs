@@ -241,7 +241,7 @@ internal static class ActionColumnBuilder
         }
         addRepetitionCount = addCount;
         // RepeatAfter is set, validated and saved only with Repeat; without it one block covers the table.
-        repeatAfter = repeat ? action.RepeatAfter.GetIntValue(context.Model.Parameters, (MetaDataset)action.FirstInput).Value : System.Math.Max(rowCount, 1);
+        repeatAfter = repeat ? action.RepeatAfter.GetIntValue(context.Model.Parameters, action.FirstInput).Value : System.Math.Max(rowCount, 1);
         // Checked before any division so that the DivRem, modulo and division below never see zero
         // or a negative divisor.
         if (repeatAfter < 1)

@@ -26,44 +26,44 @@ internal static partial class ActionCommandDispatcher
 		switch (commandType)
 		{
 			case GoogleDriveCommandType.DownloadFile:
-				task = driver.DownloadFileAsync(action.CommandDownloadFile, context.Model.Project, context.Model.Parameters, context.CancellationToken, (MetaDataset)action.FirstInput);
+				task = driver.DownloadFileAsync(action.CommandDownloadFile, context.Model.Project, context.Model.Parameters, context.CancellationToken, action.FirstInput);
 				break;
 			case GoogleDriveCommandType.DownloadFiles:
 				// Register the list column before the driver reads the dataset rows.
 				action.InvolvedInputField(action.CommandDownloadFiles.FileListColumnName);
-				task = driver.DownloadFilesAsync(action.CommandDownloadFiles, context.Model.Project, context.Model.Parameters, dataset, context.CancellationToken, (MetaDataset)action.FirstInput);
+				task = driver.DownloadFilesAsync(action.CommandDownloadFiles, context.Model.Project, context.Model.Parameters, dataset, context.CancellationToken, action.FirstInput);
 				break;
 			case GoogleDriveCommandType.DownloadFolder:
-				task = driver.DownloadFolderAsync(action.CommandDownloadFolder, context.Model.Project, context.Model.Parameters, (MetaDataset)action.FirstInput, context.CancellationToken);
+				task = driver.DownloadFolderAsync(action.CommandDownloadFolder, context.Model.Project, context.Model.Parameters, action.FirstInput, context.CancellationToken);
 				break;
 			case GoogleDriveCommandType.UploadFile:
-				task = driver.UploadFileAsync(action.CommandUploadFile, context.Model.Project, context.Model.Parameters, context.CancellationToken, (MetaDataset)action.FirstInput);
+				task = driver.UploadFileAsync(action.CommandUploadFile, context.Model.Project, context.Model.Parameters, context.CancellationToken, action.FirstInput);
 				break;
 			case GoogleDriveCommandType.UploadFiles:
 				action.InvolvedInputField(action.CommandUploadFiles.FileListColumnName);
-				task = driver.UploadFilesAsync(action.CommandUploadFiles, context.Model.Project, context.Model.Parameters, dataset, context.CancellationToken, (MetaDataset)action.FirstInput);
+				task = driver.UploadFilesAsync(action.CommandUploadFiles, context.Model.Project, context.Model.Parameters, dataset, context.CancellationToken, action.FirstInput);
 				break;
 			case GoogleDriveCommandType.UploadFolder:
-				task = driver.UploadFolderAsync(action.CommandUploadFolder, context.Model.Project, context.Model.Parameters, (MetaDataset)action.FirstInput, context.CancellationToken);
+				task = driver.UploadFolderAsync(action.CommandUploadFolder, context.Model.Project, context.Model.Parameters, action.FirstInput, context.CancellationToken);
 				break;
 			case GoogleDriveCommandType.DeleteFile:
-				task = driver.DeleteFileAsync(action.CommandDeleteFile, context.Model.Project, context.Model.Parameters, context.CancellationToken, (MetaDataset)action.FirstInput);
+				task = driver.DeleteFileAsync(action.CommandDeleteFile, context.Model.Project, context.Model.Parameters, context.CancellationToken, action.FirstInput);
 				break;
 			case GoogleDriveCommandType.DeleteFiles:
 				action.InvolvedInputField(action.CommandDeleteFiles.FileListColumnName);
 				task = driver.DeleteFilesAsync(action.CommandDeleteFiles, context.Model.Project, dataset, context.CancellationToken);
 				break;
 			case GoogleDriveCommandType.CreateFolder:
-				task = driver.CreateFolderAsync(action.CommandCreateFolder, context.Model.Parameters, context.CancellationToken, (MetaDataset)action.FirstInput);
+				task = driver.CreateFolderAsync(action.CommandCreateFolder, context.Model.Parameters, context.CancellationToken, action.FirstInput);
 				break;
 			case GoogleDriveCommandType.RenameFolder:
-				task = driver.RenameFolderAsync(action.CommandRenameFolder, context.Model.Parameters, context.CancellationToken, (MetaDataset)action.FirstInput);
+				task = driver.RenameFolderAsync(action.CommandRenameFolder, context.Model.Parameters, context.CancellationToken, action.FirstInput);
 				break;
 			case GoogleDriveCommandType.CopyFolder:
-				task = driver.CopyFolderAsync(action.CommandCopyFolder, context.Model.Parameters, context.CancellationToken, (MetaDataset)action.FirstInput);
+				task = driver.CopyFolderAsync(action.CommandCopyFolder, context.Model.Parameters, context.CancellationToken, action.FirstInput);
 				break;
 			case GoogleDriveCommandType.DeleteFolder:
-				task = driver.DeleteFolderAsync(action.CommandDeleteFolder, context.Model.Parameters, context.CancellationToken, (MetaDataset)action.FirstInput);
+				task = driver.DeleteFolderAsync(action.CommandDeleteFolder, context.Model.Parameters, context.CancellationToken, action.FirstInput);
 				break;
 			default:
 				task = Helper.systemfail<Task>(StringLookup.LookupString(-1667708810));
@@ -79,10 +79,10 @@ internal static partial class ActionCommandDispatcher
 		switch (commandType)
 		{
 			case GoogleDriveCommandType.ListFiles:
-				task = driver.ListFilesAsync(action.CommandListFiles, context.Model.Parameters, context.CancellationToken, (MetaDataset)action.FirstInput);
+				task = driver.ListFilesAsync(action.CommandListFiles, context.Model.Parameters, context.CancellationToken, action.FirstInput);
 				break;
 			case GoogleDriveCommandType.ListFolders:
-				task = driver.ListFoldersAsync(action.CommandListFolders, context.Model.Parameters, context.CancellationToken, (MetaDataset)action.FirstInput);
+				task = driver.ListFoldersAsync(action.CommandListFolders, context.Model.Parameters, context.CancellationToken, action.FirstInput);
 				break;
 			default:
 				task = Helper.systemfail<Task<Field[]>>(StringLookup.LookupString(-1667708810));

@@ -33,13 +33,13 @@ internal static partial class ActionCommandDispatcher
 				var cmdRunTask = action.CommandRunTask;
 				// GetTaskId takes the module parameters and the first input, so the task can be
 				// fixed in the command or resolved from parameter values at run time.
-				Guid guid = cmdRunTask.Task.GetTaskId(action.Module.Parameters, (MetaDataset)action.FirstInput);
+				Guid guid = cmdRunTask.Task.GetTaskId(action.Module.Parameters, action.FirstInput);
 				task = driver.RunTaskAsync(cmdRunTask, guid, context.Model.Project, context.CancellationToken);
 				break;
 			case MorphServerCommandType.EnableDisableTask:
 
 				var cmdEnableDisableTask = action.CommandEnableDisableTask;
-				var guid2 = cmdEnableDisableTask.Task.GetTaskId(action.Module.Parameters, (MetaDataset)action.FirstInput);
+				var guid2 = cmdEnableDisableTask.Task.GetTaskId(action.Module.Parameters, action.FirstInput);
 				// The already-in-same-state option travels with the request, so the driver, not
 				// this dispatcher, decides what happens when the task already has the requested
 				// mode.
@@ -144,7 +144,7 @@ internal static partial class ActionCommandDispatcher
 		{
 			// A null FSharpOption is F#'s None; passing it explicitly picks the constructor
 			// overload without an execution context.
-			driver = new MorphServerCommandDriver(dataConnector, context.ServerConnections, (FSharpOption<ServerExecutionContext>) null);
+			driver = new MorphServerCommandDriver(dataConnector, context.ServerConnections, null);
 		}
 
 

@@ -129,7 +129,7 @@ internal static partial class ActionCommandDispatcher
 		QlikCloudDriver.EntityDefinition space;
 		if (qlikCloudCommandDeleteFile.InSpace)
 		{
-			space = new QlikCloudDriver.EntityDefinition.ByName(qlikCloudCommandDeleteFile.SpaceName.GetTextValue(context.Model.Parameters, (MetaDataset)action.FirstInput, false));
+			space = new QlikCloudDriver.EntityDefinition.ByName(qlikCloudCommandDeleteFile.SpaceName.GetTextValue(context.Model.Parameters, action.FirstInput, false));
 		}
 		else
 		{
@@ -148,7 +148,7 @@ internal static partial class ActionCommandDispatcher
 		}
 
 		var app2 = app;
-		var filePath = qlikCloudCommandDeleteFile.RemoteFilePath.GetTextValue(context.Model.Parameters, (MetaDataset)action.FirstInput, false);
+		var filePath = qlikCloudCommandDeleteFile.RemoteFilePath.GetTextValue(context.Model.Parameters, action.FirstInput, false);
 
 		var task = driver.DeleteFile(filePath, space2, app2, context.CancellationToken);
 		var task2 = Microsoft.FSharp.Control.FSharpAsync.AwaitTask(task);
@@ -184,7 +184,7 @@ internal static partial class ActionCommandDispatcher
 		QlikCloudDriver.EntityDefinition space;
 		if (qlikCloudCommandUploadFile.PutInSpace)
 		{
-			space = new QlikCloudDriver.EntityDefinition.ByName(qlikCloudCommandUploadFile.SpaceName.GetTextValue(context.Model.Parameters, (MetaDataset)action.FirstInput, false));
+			space = new QlikCloudDriver.EntityDefinition.ByName(qlikCloudCommandUploadFile.SpaceName.GetTextValue(context.Model.Parameters, action.FirstInput, false));
 		}
 		else
 		{
@@ -205,7 +205,7 @@ internal static partial class ActionCommandDispatcher
 		var app2 = app;
 		// The path is resolved to an absolute one first, so GetFileName yields the remote name.
 		// For example, a resolved path ending in data\sales.csv uploads as sales.csv.
-		var absoluteFilePath = qlikCloudCommandUploadFile.FilePath.GetAbsolutePathValue(context.Model.Project, context.Model.Parameters, (MetaDataset)action.FirstInput);
+		var absoluteFilePath = qlikCloudCommandUploadFile.FilePath.GetAbsolutePathValue(context.Model.Project, context.Model.Parameters, action.FirstInput);
 		var fileName = System.IO.Path.GetFileName(absoluteFilePath);
 		QlikCloudFileExistsOption fileExistsOption = qlikCloudCommandUploadFile.FileExistsOption;
 		bool replaceFile;

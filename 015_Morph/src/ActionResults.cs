@@ -24,12 +24,12 @@ static class ActionResults
   {
     // FirstInput must be a MetaDataset; any other input type makes this cast throw
     // InvalidCastException. The result reuses that dataset's field array as its columns.
-    return new ActionResult(((MetaDataset)v.FirstInput).Dataset.Fields, new string[0], new Warning[] { }, null);
+    return new ActionResult(v.FirstInput.Dataset.Fields, new string[0], new Warning[] { }, null);
   }
 
   internal static ActionResult CreateFromActionWithMessages(ActionBase v, string[] ad)
   {
-    return new ActionResult(((MetaDataset)v.FirstInput).Dataset.Fields, ad, new Warning[] { }, null);
+    return new ActionResult(v.FirstInput.Dataset.Fields, ad, new Warning[] { }, null);
   }
 
   internal static ActionResult CreateFromImport(ImportResult v)

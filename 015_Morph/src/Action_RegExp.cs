@@ -157,7 +157,7 @@ internal static class RegExpColumnActions
 		List<string> ws = new List<string>();
 
 		string fldName = ac.ColumnName;
-		string pattern = ac.RegExp.GetTextValue(ec.Model.Parameters, (MetaDataset)ac.FirstInput, false);
+		string pattern = ac.RegExp.GetTextValue(ec.Model.Parameters, ac.FirstInput, false);
 		string newFldName = ac.NewColumnName;
 		Field colOpt = DatasetModule.TrySelectField(fldName, flds);
 		// The regex is built once for the whole column, so any cost of compiling it is spent once

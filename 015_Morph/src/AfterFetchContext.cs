@@ -273,7 +273,7 @@ internal sealed class AfterFetchContext : IEquatable<AfterFetchContext>, ICompar
         // resolved against the action, so the stored path is absolute.
         if (action.AttachmentsMode != FetchEmailAttachmentsMode.DoNotFetch)
         {
-            attachmentOptions = FSharpOption<FetchOptions>.Some(new FetchOptions(action.AttachmentsMode, action.AttachmentsFolderPath.GetAbsolutePathValue(action.Project, action.Module.Parameters, (MetaDataset)action.FirstInput), action.EnableImagesInAttachments));
+            attachmentOptions = FSharpOption<FetchOptions>.Some(new FetchOptions(action.AttachmentsMode, action.AttachmentsFolderPath.GetAbsolutePathValue(action.Project, action.Module.Parameters, action.FirstInput), action.EnableImagesInAttachments));
         }
         else
         {
@@ -287,7 +287,7 @@ internal sealed class AfterFetchContext : IEquatable<AfterFetchContext>, ICompar
         }
         else
         {
-            string folderName = action.FolderName.GetTextValue((ActionBase)action);
+            string folderName = action.FolderName.GetTextValue(action);
             // A null, empty or whitespace-only folder name throws rather than naming a custom
             // folder.
             if (string.IsNullOrWhiteSpace(folderName))
@@ -300,7 +300,7 @@ internal sealed class AfterFetchContext : IEquatable<AfterFetchContext>, ICompar
         FSharpOption<string> senderFilter = null;
         if (action.PreFilterBySender)
         {
-            string senderText = action.SenderContainsText.GetTextValue((ActionBase)action);
+            string senderText = action.SenderContainsText.GetTextValue(action);
             // A filter is set only when its pre-filter flag is on and the text is non-empty.
             // Unlike the folder name, whitespace-only text is still kept as a filter.
             if (!string.IsNullOrEmpty(senderText))
@@ -311,7 +311,7 @@ internal sealed class AfterFetchContext : IEquatable<AfterFetchContext>, ICompar
         FSharpOption<string> subjectFilter = null;
         if (action.PreFilterBySubject)
         {
-            string subjectText = action.SubjectContainsText.GetTextValue((ActionBase)action);
+            string subjectText = action.SubjectContainsText.GetTextValue(action);
             if (!string.IsNullOrEmpty(subjectText))
             {
                 subjectFilter = FSharpOption<string>.Some(subjectText);
@@ -322,13 +322,13 @@ internal sealed class AfterFetchContext : IEquatable<AfterFetchContext>, ICompar
         switch (action.FetchMode)
         {
             case FetchEmailMode.LastMessages:
-                int? lastMessages = action.LastMessages.GetIntValue((ActionBase)action);
+                int? lastMessages = action.LastMessages.GetIntValue(action);
                 // An unset count becomes 0. For example, FetchByLastMessages with no LastMessages
                 // value yields NewLastMessages(0), and LastHours behaves the same way.
                 messagesSearchMode = MessagesSearchMode.NewLastMessages(lastMessages ?? 0);
                 break;
             case FetchEmailMode.LastHours:
-                int? lastHours = action.LastHours.GetIntValue((ActionBase)action);
+                int? lastHours = action.LastHours.GetIntValue(action);
                 messagesSearchMode = MessagesSearchMode.NewLastHours(lastHours ?? 0);
                 break;
             default:

@@ -22,7 +22,7 @@ internal static partial class AirtableActionRunner
         var parameters = context.Model.Parameters;
         Task<Field[]> read = driver.GetTableData(
             action.TableName.GetTextValue(parameters, action.FirstInput),
-            action.UseTopRows ? action.TopRows.GetIntValue(parameters, (MetaDataset)action.FirstInput) : null,
+            action.UseTopRows ? action.TopRows.GetIntValue(parameters, action.FirstInput) : null,
             action.UseFilter ? action.Filter : null,
             action.ImportAllColumns ? null : action.ColumnNames,
             action.ImportSystemId,

@@ -703,7 +703,7 @@ internal static partial class AttachmentFetchFlows
             // ExceptionDispatchInfo keeps the original stack trace. The return below only
             // satisfies the compiler and is never reached.
             System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(error).Throw();
-            return new Ply<Field[]>((Field[])null);
+            return new Ply<Field[]>(null);
         }
     }
 
@@ -948,7 +948,7 @@ internal static partial class AttachmentFetchFlows
         public override Ply<Tuple<Tuple<FetchedMessage, FSharpOption<AttachmentSource>>[], T0[]>> Invoke(Unit unit)
         {
             System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(this.error).Throw();
-            return new Ply<Tuple<Tuple<FetchedMessage, FSharpOption<AttachmentSource>>[], T0[]>>((Tuple<Tuple<FetchedMessage, FSharpOption<AttachmentSource>>[], T0[]>)null);
+            return new Ply<Tuple<Tuple<FetchedMessage, FSharpOption<AttachmentSource>>[], T0[]>>(null);
         }
     }
 

@@ -250,7 +250,7 @@ internal static partial class DateTimeColumnFactory {
         Morph.FSContracts.ConstantColumn constantColumn = column as Morph.FSContracts.ConstantColumn;
 
         if (constantColumn != null)
-            return new Morph.FSContracts.ConstantColumn(((Morph.FSContracts.ColumnBase)constantColumn).Length,
+            return new Morph.FSContracts.ConstantColumn(constantColumn.Length,
                 cellFunc.Invoke(constantColumn.Constant));
 
         Morph.FSContracts.CompressedColumn compressedColumn = column as Morph.FSContracts.CompressedColumn;
@@ -265,7 +265,7 @@ internal static partial class DateTimeColumnFactory {
                     new DateTimeColumnFactory.VocabularyCellMapper(token, cellFunc, producedNothing), compressedColumn.Vocabulary);
             // The result may hold Nothing for two reasons: the transform produced it for some
             // entry, or the source column already held it. Either one alone is enough.
-            bool hasNothing = producedNothing.contents || ((Morph.FSContracts.ColumnBase)compressedColumn).HasNothing;
+            bool hasNothing = producedNothing.contents || compressedColumn.HasNothing;
 
             // Deduplication is needed because distinct inputs can map to the same output. For
             // example, a vocabulary of [slot0, 2021-03-05, 2021-07-09] under the year transform

@@ -39,7 +39,7 @@ internal static partial class CatalogItemActionMapper
     {
       ServerRunEnv env = ServerEnvOf(Context, "Catalog item retrieval");
       ParameterCollection parameters = Context.Model.Parameters;
-      MetaDataset input = (MetaDataset)Action.FirstInput;
+      MetaDataset input = Action.FirstInput;
       System.Threading.CancellationToken token = Context.CancellationToken;
       string itemPath = Action.ItemPath.GetTextValue(parameters, input);
       // The call parameters are evaluated against the inbound dataset.

@@ -38,7 +38,7 @@ internal static partial class CatalogItemActionMapper
     var derivedDataset1 = ((RetrievalResult.Transparent)retrievalResult);
     {
       string[] warnings1 = derivedDataset1.warnings;
-      string[] warnings = ((IEnumerable<string>)warnings1).ToArray();
+      string[] warnings = warnings1.ToArray();
       // Pass-through keeps the first input's fields unchanged; FirstInput must be a MetaDataset or
       // the cast throws.
       var functionResult = new ActionResult(((MetaDataset)((ActionBase)act).FirstInput).Dataset.Fields, warnings, new Warning[0], null);

@@ -180,7 +180,7 @@ internal static class CleanUpEvaluator
 
 	internal static Field[] CleanUpFields(EvaluationContext context, CleanUpAction action)
 	{
-		Tuple<Dataset, Field[], int> properties = ((ActionBase)action).Properties;
+		Tuple<Dataset, Field[], int> properties = action.Properties;
 		Field[] fields = properties.Item2;
 		CancellationToken token = context.CancellationToken;
 		Field[] selected;
@@ -193,7 +193,7 @@ internal static class CleanUpEvaluator
 			selected = fields;
 			break;
 		case CleanUpColumnsMode.Selected:
-			selected = DatasetModule.TrySelectFields((IEnumerable<string>)action.ColumnNames, fields);
+			selected = DatasetModule.TrySelectFields(action.ColumnNames, fields);
 			break;
 		default:
 			selected = Helper.systemfail<Field[]>(StringLookup.LookupString(-1667710517));

@@ -193,7 +193,7 @@ internal static partial class ColumnActions {
 			Cell value = formula.Execute.Invoke(0, dataset);
 			return new ConstantColumn(rowCount, value);
 		}
-		return BuildCompressedColumn(formula, token, fieldIndex, field, column, (Unit)null);
+		return BuildCompressedColumn(formula, token, fieldIndex, field, column, null);
 	}
 
 	/// <summary>
@@ -522,7 +522,7 @@ internal static partial class ColumnActions {
 		// Names are made unique against the existing names and against names already accepted, in
 		// list order, so later duplicates get the altered name.
 		sanitized = CreateNameSanitizer(FSharpList<NameExpressionPair>.Empty, existingNames).Invoke(selected);
-		resolved = ResolveFieldsInOrder((ActionBase)action, context, input, sanitized, existingNames);
+		resolved = ResolveFieldsInOrder(action, context, input, sanitized, existingNames);
 		addedFields = resolved.Item1;
 		string[] resolveWarnings = resolved.Item2;
 		IDictionary<string, int> order;
@@ -549,7 +549,7 @@ internal static partial class ColumnActions {
 				message = PrintfModule.PrintFormatToStringThen<FSharpFunc<string, string>>(new PrintfFormat<FSharpFunc<string, string>, Unit, string, string, string>("Column %s (target of position specifier) does not exist")).Invoke(name);
 				throw new Exception(message);
 			}
-			resultFields = SpliceFields(addedFields, existingFields, afterIndex, (Unit)null);
+			resultFields = SpliceFields(addedFields, existingFields, afterIndex, null);
 			break;
 		default:
 			throw new Exception("Unexpected position specifier");
@@ -567,7 +567,7 @@ internal static partial class ColumnActions {
 		Field[] fields;
 		Tuple<Field, string[]>[] mapped;
 		Field[] resultFields;
-		Tuple<Dataset, Field[], int> properties = ((ActionBase)action).Properties;
+		Tuple<Dataset, Field[], int> properties = action.Properties;
 		Dataset dataset = properties.Item1;
 		fields = properties.Item2;
 		NameExpressionPairCollection columns = action.Columns;
@@ -643,7 +643,7 @@ internal static partial class ColumnActions {
 			ColumnBase column = evaluated.Item1;
 			int? width = default(int?);
 			ColumnFormat? format = default(ColumnFormat?);
-			return new Tuple<Field, string[]>(Action.NewField(name, column, (string)null, width, format), warnings);
+			return new Tuple<Field, string[]>(Action.NewField(name, column, null, width, format), warnings);
 		}
 	}
 
@@ -750,10 +750,10 @@ internal static partial class ColumnActions {
 			} else {
 				FSharpOption<TypifiedExpression> some = found;
 				TypifiedExpression expression = some.Value;
-				Tuple<ColumnBase, string[]> evaluated = EvaluateColumn((ActionBase)Action, field.Name, expression, Context, Dataset);
+				Tuple<ColumnBase, string[]> evaluated = EvaluateColumn(Action, field.Name, expression, Context, Dataset);
 				string[] warnings = evaluated.Item2;
 				ColumnBase column = evaluated.Item1;
-				return new Tuple<Field, string[]>(((ActionBase)Action).InvolvedField(field.Name, column, field.MetaColumn), warnings);
+				return new Tuple<Field, string[]>(Action.InvolvedField(field.Name, column, field.MetaColumn), warnings);
 			}
 			return new Tuple<Field, string[]>(field, System.Array.Empty<string>());
 		}

@@ -157,12 +157,12 @@ internal static partial class ColumnDiffs {
   /// row-count row, then the per-column findings.
   /// </summary>
   internal static global::Morph.FSContracts.Field[] CompareTables(global::Morph.Engine.EvaluationContext ec, global::Morph.CSContracts.Actions.CompareTablesAction args) {
-    global::System.Tuple<global::Morph.FSContracts.Dataset, global::Morph.FSContracts.Field[], int> patternInput = ((global::Morph.CSContracts.Actions.ActionBase)args).Properties;
+    global::System.Tuple<global::Morph.FSContracts.Dataset, global::Morph.FSContracts.Field[], int> patternInput = args.Properties;
     
     int count1 = patternInput.Item3;
     global::Morph.FSContracts.Field[] fields1 = patternInput.Item2;
     
-    global::System.Tuple<global::Morph.FSContracts.Dataset, global::Morph.FSContracts.Field[], int> patternInput1 = ((global::Morph.CSContracts.Actions.ActionBase)args).Properties2;
+    global::System.Tuple<global::Morph.FSContracts.Dataset, global::Morph.FSContracts.Field[], int> patternInput1 = args.Properties2;
     
     global::Morph.FSContracts.Field[] fields2 = patternInput1.Item2;
     int count2 = patternInput1.Item3;
@@ -310,7 +310,7 @@ internal static partial class ColumnDiffs {
     }
     // The four assembled columns become the action's result fields, in the order name, type, left,
     // right.
-    return ((global::Morph.CSContracts.Actions.ActionBase)args).NewFields(new global::Morph.FSContracts.Field[]{msgName.ToField(), msgType.ToField(), msgLhs.ToField(), msgRhs.ToField()});
+    return args.NewFields(new global::Morph.FSContracts.Field[]{msgName.ToField(), msgType.ToField(), msgLhs.ToField(), msgRhs.ToField()});
   }
   
   [global::System.Serializable]

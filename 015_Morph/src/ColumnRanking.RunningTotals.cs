@@ -27,7 +27,7 @@ static partial class ColumnRanking
         int[][] groups;
         if (action.ResetInsideGroups)
         {
-            Field[] groupFields = Morph.DataServices.DatasetModule.SelectFields((System.Collections.Generic.IEnumerable<string>)action.GroupColumns, fields);
+            Field[] groupFields = Morph.DataServices.DatasetModule.SelectFields(action.GroupColumns, fields);
             groups = Morph.DataServices.RowGrouping.groupFields(rowCount, token, groupFields);
         }
         else

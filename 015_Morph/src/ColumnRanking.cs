@@ -76,7 +76,7 @@ int i;FSharpOption<decimal> total;Cell error;Nullable<decimal> sum, seed=default
 sum=ArrayModule.Fold<int, Nullable<decimal>>(new DecimalSumClosure(field), seed, rows);
 total=sum.HasValue?FSharpOption<decimal>.Some(sum.Value):null;
 // When the fold returns no sum, nothing is written and the cells keep their values.
-if((object)total==null)return;
+if(total==null)return;
 // A zero total would make each share a division by zero, so every row in the group gets the same
 // error cell instead.
 if(total.Value==0m){
@@ -456,7 +456,7 @@ return new IntAccumulator(TargetField, Accumulator, totals);
 /// </summary>
 [CompilationArgumentCounts(new int[]{1,1})]
 internal static Field[] AddRunningTotalField(Morph.Engine.EvaluationContext context, RunningTotalAction action){
-System.Tuple<Dataset, Field[], int> properties=((ActionBase)action).Properties;
+System.Tuple<Dataset, Field[], int> properties=action.Properties;
 int rowCount=properties.Item3;Field[] fields=properties.Item2;CancellationToken token=context.CancellationToken;
 if(rowCount==0)return Morph.DataServices.DatasetModule.AppendField(Morph.DataServices.FieldModule.createZeroLengthColumn(action.NewColumnName), fields);
 Unit none=null;

@@ -10,7 +10,7 @@ internal static class DeduplicateHandler
     {
         // The action's properties come through ActionBase. Item1 holds the dataset that the fields
         // are resolved against.
-        var properties = ((Morph.CSContracts.Actions.ActionBase)action).Properties;
+        var properties = action.Properties;
         Morph.FSContracts.Dataset dataset = properties.Item1;
 
         // Field resolution receives the run's cancellation token, so stopping the run also stops
@@ -28,7 +28,7 @@ internal static class DeduplicateHandler
             fields = Morph.DataServices.Deduplicate.SelectedColumns(cancellation, dataset, columnNames);
             // InvolvedFields gets the column names together with the resolved fields. It is
             // skipped on the all-columns path, which returns the resolved fields directly.
-            return ((Morph.CSContracts.Actions.ActionBase)action).InvolvedFields(action.ColumnNames, fields);
+            return action.InvolvedFields(action.ColumnNames, fields);
         }
     }
 }

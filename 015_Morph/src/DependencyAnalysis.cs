@@ -60,7 +60,7 @@ internal static partial class DependencyAnalysis
 
         public override int Invoke(ActionBase v)
         {
-            return ((object)v).GetHashCode();
+            return v.GetHashCode();
         }
     }
 
@@ -142,7 +142,7 @@ internal static partial class DependencyAnalysis
 
         public override int Invoke(ActionBase v)
         {
-            return ((object)v).GetHashCode();
+            return v.GetHashCode();
         }
     }
 
@@ -365,7 +365,7 @@ internal static partial class DependencyAnalysis
 
     internal static ActionNode[] BuildActionNodes(ActionBase v)
     {
-        return BuildNodeChain(new Dictionary<ActionBase, ActionNode>(), (FSharpOption<ActionNode>)null, v);
+        return BuildNodeChain(new Dictionary<ActionBase, ActionNode>(), null, v);
     }
 
     [CompilationArgumentCounts(new[] { 1, 1 })]
@@ -374,7 +374,7 @@ internal static partial class DependencyAnalysis
         FSharpRef<HashSet<ActionBase>> @as =
             new FSharpRef<HashSet<ActionBase>>(new HashSet<ActionBase>());
         FSharpFunc<ActionNode, FSharpOption<ActionNode>> by = new PathFinder(v, @as);
-        FSharpOption<ActionNode> fSharpOption = SeqModule.TryPick(by, (IEnumerable<ActionNode>)ad);
+        FSharpOption<ActionNode> fSharpOption = SeqModule.TryPick(by, ad);
         if (fSharpOption != null)
         {
             var value = fSharpOption.Value;

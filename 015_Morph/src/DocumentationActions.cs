@@ -17,7 +17,7 @@ internal static class DocumentationActions
         {
             throw new Exception(StringLookup.LookupString(-1667702015));
         }
-        string projectPath = projectFileName.GetAbsolutePathValue(context.Model.Project, context.Model.Parameters, (MetaDataset)action.FirstInput);
+        string projectPath = projectFileName.GetAbsolutePathValue(context.Model.Project, context.Model.Parameters, action.FirstInput);
 
         var project = new Project();
         project.ReadFile(projectPath, true);
@@ -46,7 +46,7 @@ internal static class DocumentationActions
             {
                 throw new Exception(StringLookup.LookupString(-1667701975));
             }
-            string outputPath = outputFileName.GetAbsolutePathValue(context.Model.Project, context.Model.Parameters, (MetaDataset)action.FirstInput);
+            string outputPath = outputFileName.GetAbsolutePathValue(context.Model.Project, context.Model.Parameters, action.FirstInput);
             DocumentGenerator.GenerateHtml(project, context.RunSessionConfig.SharedConnectorSet, sequence, outputPath);
         }
 

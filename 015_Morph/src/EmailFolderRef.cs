@@ -115,7 +115,7 @@ internal class EmailFolderRef : IEquatable<EmailFolderRef>, IStructuralEquatable
         {
             EmailFolderDefinition folder = ((FolderCase)this).Folder;
             EmailFolderDefinition otherFolder = ((FolderCase)other).Folder;
-            return folder.CompareTo((object)otherFolder, LanguagePrimitives.GenericComparer);
+            return folder.CompareTo(otherFolder, LanguagePrimitives.GenericComparer);
         }
         return 0;
     }
@@ -146,7 +146,7 @@ internal class EmailFolderRef : IEquatable<EmailFolderRef>, IStructuralEquatable
         {
             EmailFolderDefinition folder = ((FolderCase)this).Folder;
             EmailFolderDefinition otherFolder = ((FolderCase)other).Folder;
-            return folder.CompareTo((object)otherFolder, comparer);
+            return folder.CompareTo(otherFolder, comparer);
         }
         return 0;
     }

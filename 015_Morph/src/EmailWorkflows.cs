@@ -39,7 +39,7 @@ internal static partial class EmailWorkflows
         1,
         1
     })]
-    internal static Task<FSharpFunc<CancellationToken, FSharpFunc<TMessageSimpleId, Task<FSharpResult<TMessageSimpleId, Exception>>>>> MoveMessageAsync<TFolder, TMessageSimpleId>(CancellationToken token, EmailFolderRef folderRef, IFoldersService<TFolder> folders, IMessagesService<TFolder, TMessageSimpleId> service) => Ply.TplPrimitives.runAsTask<FSharpFunc<CancellationToken, FSharpFunc<TMessageSimpleId, Task<FSharpResult<TMessageSimpleId, Exception>>>>>((Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, Ply.Ply<FSharpFunc<CancellationToken, FSharpFunc<TMessageSimpleId, Task<FSharpResult<TMessageSimpleId, Exception>>>>>>)new EmailWorkflows.FolderMoveClosure<TFolder, TMessageSimpleId>(token, folderRef, folders, service));
+    internal static Task<FSharpFunc<CancellationToken, FSharpFunc<TMessageSimpleId, Task<FSharpResult<TMessageSimpleId, Exception>>>>> MoveMessageAsync<TFolder, TMessageSimpleId>(CancellationToken token, EmailFolderRef folderRef, IFoldersService<TFolder> folders, IMessagesService<TFolder, TMessageSimpleId> service) => Ply.TplPrimitives.runAsTask<FSharpFunc<CancellationToken, FSharpFunc<TMessageSimpleId, Task<FSharpResult<TMessageSimpleId, Exception>>>>>(new EmailWorkflows.FolderMoveClosure<TFolder, TMessageSimpleId>(token, folderRef, folders, service));
     /// <summary>
     /// Drives the per-index loop. The condition and the body share one enumerator, so they must be
     /// evaluated in strict alternation.
@@ -55,7 +55,7 @@ internal static partial class EmailWorkflows
         1,
         1
     })]
-    internal static Task<U[]> MapArrayAsync<T, U>(CancellationToken token, FSharpFunc<int, FSharpFunc<T, Task<U>>> operation, T[] items) => Ply.TplPrimitives.runAsTask<U[]>((Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, Ply.Ply<U[]>>)new EmailWorkflows.ArrayMapAsyncBody<T, U>(token, operation, items));
+    internal static Task<U[]> MapArrayAsync<T, U>(CancellationToken token, FSharpFunc<int, FSharpFunc<T, Task<U>>> operation, T[] items) => Ply.TplPrimitives.runAsTask<U[]>(new EmailWorkflows.ArrayMapAsyncBody<T, U>(token, operation, items));
 
     /// <summary>
     /// Turns a per-message failure into a step failure, but only when the policy is Fail. The index
@@ -90,7 +90,7 @@ internal static partial class EmailWorkflows
         1,
         1
     })]
-    internal static Task<FSharpResult<TMessageSimpleId, Exception>> HandleFailureAsync<TMessageSimpleId>(CancellationToken token, Morph.Engine.Email.MessageFailureHandling failureHandling, FSharpFunc<CancellationToken, FSharpFunc<TMessageSimpleId, Task<FSharpResult<TMessageSimpleId, Exception>>>> operation, int attempt, FSharpResult<TMessageSimpleId, Exception> result) => Ply.TplPrimitives.runAsTask<FSharpResult<TMessageSimpleId, Exception>>((Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, Ply.Ply<FSharpResult<TMessageSimpleId, Exception>>>)new EmailWorkflows.RetryFailureStep<TMessageSimpleId>(token, failureHandling, operation, attempt, result));
+    internal static Task<FSharpResult<TMessageSimpleId, Exception>> HandleFailureAsync<TMessageSimpleId>(CancellationToken token, Morph.Engine.Email.MessageFailureHandling failureHandling, FSharpFunc<CancellationToken, FSharpFunc<TMessageSimpleId, Task<FSharpResult<TMessageSimpleId, Exception>>>> operation, int attempt, FSharpResult<TMessageSimpleId, Exception> result) => Ply.TplPrimitives.runAsTask<FSharpResult<TMessageSimpleId, Exception>>(new EmailWorkflows.RetryFailureStep<TMessageSimpleId>(token, failureHandling, operation, attempt, result));
 
     /// <summary>
     /// Rebuilds the id column under the same name as the source field. The result can then replace
@@ -178,7 +178,7 @@ internal static partial class EmailWorkflows
         1,
         1
     })]
-    internal static Task<Tuple<string[], Morph.FSContracts.Field, FSharpOption<Morph.FSContracts.Field>>> FetchMessagesAsync<TFolder, TMessageId, TMessageSimpleId>(CancellationToken token, IEmailServiceFactory<TFolder, TMessageId, TMessageSimpleId> factory, EmailFetchContext fetch, Morph.FSContracts.Field field) => Ply.TplPrimitives.runAsTask<Tuple<string[], Morph.FSContracts.Field, FSharpOption<Morph.FSContracts.Field>>>((Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, Ply.Ply<Tuple<string[], Morph.FSContracts.Field, FSharpOption<Morph.FSContracts.Field>>>>)new EmailWorkflows.EmailCommandContinuation<TFolder, TMessageId, TMessageSimpleId>(token, factory, fetch, field));
+    internal static Task<Tuple<string[], Morph.FSContracts.Field, FSharpOption<Morph.FSContracts.Field>>> FetchMessagesAsync<TFolder, TMessageId, TMessageSimpleId>(CancellationToken token, IEmailServiceFactory<TFolder, TMessageId, TMessageSimpleId> factory, EmailFetchContext fetch, Morph.FSContracts.Field field) => Ply.TplPrimitives.runAsTask<Tuple<string[], Morph.FSContracts.Field, FSharpOption<Morph.FSContracts.Field>>>(new EmailWorkflows.EmailCommandContinuation<TFolder, TMessageId, TMessageSimpleId>(token, factory, fetch, field));
 
     /// <summary>
     /// The involved field is replaced in place so column positions stay stable. The extra field is
@@ -197,7 +197,7 @@ internal static partial class EmailWorkflows
         else
         {
             Morph.FSContracts.Field value = extraField.Value;
-            resultFields = Morph.DataServices.DatasetModule.AppendField(((Morph.CSContracts.Actions.ActionBase)action).NewField(value), replacedFields);
+            resultFields = Morph.DataServices.DatasetModule.AppendField(action.NewField(value), replacedFields);
         }
         // No warnings are produced here. Per-row problems travel inside the cells rather than as
         // warnings.
@@ -213,7 +213,7 @@ internal static partial class EmailWorkflows
         1,
         1
     })]
-    internal static Task<Morph.Engine.Types.ActionResult> RunEmailCommandAsync(Morph.Engine.EvaluationContext context, Morph.CSContracts.Actions.EmailCommandAction action) => Ply.TplPrimitives.runAsTask<Morph.Engine.Types.ActionResult>((Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, Ply.Ply<Morph.Engine.Types.ActionResult>>)new EmailWorkflows.EmailCommandClosure(context, action));
+    internal static Task<Morph.Engine.Types.ActionResult> RunEmailCommandAsync(Morph.Engine.EvaluationContext context, Morph.CSContracts.Actions.EmailCommandAction action) => Ply.TplPrimitives.runAsTask<Morph.Engine.Types.ActionResult>(new EmailWorkflows.EmailCommandClosure(context, action));
 
     [Serializable]
     internal sealed partial class BatchContinuation<T0> : FSharpFunc<Unit, Ply.Ply<Unit>>
@@ -387,7 +387,7 @@ internal static partial class EmailWorkflows
         /// Marking as unread yields no new id. The message keeps its id, so success is mapped from
         /// unit back to the same id, and the column stays unchanged for that row.
         /// </summary>
-        public override Task<FSharpResult<T1, Exception>> Invoke(CancellationToken token, T1 messageId) => Morph.FSContracts.Result.mapAsync<Unit, T1, Exception>((Microsoft.FSharp.Core.FSharpFunc<Unit, T1>)new EmailWorkflows.IdentityThunk<T1>(messageId), this.Service.MarkAsUnreadAsync(token, messageId));
+        public override Task<FSharpResult<T1, Exception>> Invoke(CancellationToken token, T1 messageId) => Morph.FSContracts.Result.mapAsync<Unit, T1, Exception>(new EmailWorkflows.IdentityThunk<T1>(messageId), this.Service.MarkAsUnreadAsync(token, messageId));
     }
 
     [Serializable]
@@ -495,7 +495,7 @@ internal static partial class EmailWorkflows
         /// Deletion returns unit. The deleted message's id is returned as the Ok value, so every
         /// operation shares one result shape.
         /// </summary>
-        public override Task<FSharpResult<T1, Exception>> Invoke(CancellationToken token, T1 messageId) => Morph.FSContracts.Result.mapAsync<Unit, T1, Exception>((Microsoft.FSharp.Core.FSharpFunc<Unit, T1>)new EmailWorkflows.ValueThunk<T1>(messageId), this.Service.DeleteAsync(token, messageId));
+        public override Task<FSharpResult<T1, Exception>> Invoke(CancellationToken token, T1 messageId) => Morph.FSContracts.Result.mapAsync<Unit, T1, Exception>(new EmailWorkflows.ValueThunk<T1>(messageId), this.Service.DeleteAsync(token, messageId));
     }
 
     [Serializable]
@@ -567,7 +567,7 @@ internal static partial class EmailWorkflows
                 // therefore have exactly as many entries as the field has cells. With three cells
                 // and results [Ok "a"; Error; Ok "c"], the column becomes "a", original cell 2,
                 // "c".
-                Morph.DataDrivers.Common.ProtoDataset.ProtoColumnExtensions.AddFromCell((Morph.FSContracts.IProtoColumn)this.Column, this.Cells[index]);
+                Morph.DataDrivers.Common.ProtoDataset.ProtoColumnExtensions.AddFromCell(this.Column, this.Cells[index]);
             }
             return null;
         }
@@ -914,7 +914,7 @@ internal static partial class EmailWorkflows
         /// Like marking unread, the read flag leaves the id unchanged, so the input id is reported
         /// on success.
         /// </summary>
-        public override Task<FSharpResult<T1, Exception>> Invoke(CancellationToken token, T1 messageId) => Morph.FSContracts.Result.mapAsync<Unit, T1, Exception>((Microsoft.FSharp.Core.FSharpFunc<Unit, T1>)new EmailWorkflows.ReadValueThunk<T1>(messageId), this.Service.MarkAsReadAsync(token, messageId));
+        public override Task<FSharpResult<T1, Exception>> Invoke(CancellationToken token, T1 messageId) => Morph.FSContracts.Result.mapAsync<Unit, T1, Exception>(new EmailWorkflows.ReadValueThunk<T1>(messageId), this.Service.MarkAsReadAsync(token, messageId));
     }
 
     [Serializable]

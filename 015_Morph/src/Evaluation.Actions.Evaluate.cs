@@ -19,7 +19,7 @@ internal static partial class DropboxCommandRunner
     {
         // Only a file listing yields new fields; other commands pass the input fields through.
         var resultFields = action.CommandType == DropboxCommandType.ListFiles
-            ? ((ActionBase)action).NewFields(fields)
+            ? action.NewFields(fields)
             : fields;
 
         return new Ply.Ply<ActionResult>(
@@ -34,7 +34,7 @@ internal static partial class DropboxCommandRunner
         {
             var cancel = context.CancellationToken;
             var connector = context.RequireConnector<DropboxDataConnector>(
-                (IActionWithDataConnector<DropboxDataConnector>)action);
+                action);
             var driver = new DropboxDriver(connector, context.RunSessionConfig.FileSessionPool);
 
             // The driver is disposed whether the command completes or throws.

@@ -65,7 +65,7 @@ internal static partial class IssueCommandRunner
     {
       // Any other result is assumed to be the Dataset case; a third case would fail this cast.
       RetrievalResult.Dataset retrieved = (RetrievalResult.Dataset) result;
-      string[] array = Microsoft.FSharp.Collections.SeqModule.ToArray<string>((IEnumerable<string>) retrieved.warnings);
+      string[] array = Microsoft.FSharp.Collections.SeqModule.ToArray<string>(retrieved.warnings);
       // The retrieved data becomes new fields using the action's format settings.
       actionResult = new ActionResult(parameters.NewFieldsWithFormat(retrieved.data), array, Array.Empty<Warning>(), null);
     }

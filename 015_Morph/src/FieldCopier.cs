@@ -26,7 +26,7 @@ internal static class FieldCopier
         Dataset selected;
         // A null dataset is treated as empty, so the step is marked skipped and has zero columns
         // to copy.
-        if (LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<Dataset>(action.Dataset, (Dataset)null))
+        if (LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<Dataset>(action.Dataset, null))
         {
             selected = DatasetModule.empty;
         }
@@ -35,7 +35,7 @@ internal static class FieldCopier
             selected = action.Dataset;
         }
         Dataset dataset = selected;
-        ((ActionBase)action).Table.IsSkipped = dataset.Width == 0;
+        action.Table.IsSkipped = dataset.Width == 0;
         Field[] sourceFields = dataset.Fields;
         if (sourceFields == null)
         {

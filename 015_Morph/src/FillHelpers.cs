@@ -575,7 +575,7 @@ internal static partial class FillHelpers
 	/// </summary>
 	internal static GroupingPlan BuildGroupingPlan(Morph.CSContracts.Actions.FillGapsAction action)
 	{
-		Field[] fields = ((MetaDataset)action.FirstInput).Dataset.Fields;
+		Field[] fields = action.FirstInput.Dataset.Fields;
 		StringCollection columnNames = action.ColumnNames;
 		Field[] array = DatasetModule.TrySelectFields(columnNames, fields);
 		GroupingMode mode;
@@ -799,7 +799,7 @@ internal static partial class FillHelpers
 		Tuple<Dataset, Field[], int> properties = action.Properties;
 		Field[] item = properties.Item2;
 		CancellationToken mdp = context.CancellationToken;
-		int? rowNumber = action.RowNumber.GetIntValue(context.Model.Parameters, (MetaDataset)action.FirstInput);
+		int? rowNumber = action.RowNumber.GetIntValue(context.Model.Parameters, action.FirstInput);
 		if (!rowNumber.HasValue)
 		{
 			throw new Exception(StringLookup.LookupString(-1667701828));

@@ -46,12 +46,12 @@ internal abstract class FolderProviderBase<TFolder> : IProviderFolderNamesServic
   /// </summary>
   internal Task<TFolder> ResolveFolderByName(CancellationToken ct, string name)
   {
-    return TplPrimitives.runAsTask<TFolder>((FSharpFunc<Unit, Ply<TFolder>>) new FolderLookup.FolderFetchClosure<TFolder>(this, ct, name));
+    return TplPrimitives.runAsTask<TFolder>(new FolderLookup.FolderFetchClosure<TFolder>(this, ct, name));
   }
 
   internal Task<TFolder> ResolveFolderByDefinition(CancellationToken ct, EmailFolderDefinition definition)
   {
-    return TplPrimitives.runAsTask<TFolder>((FSharpFunc<Unit, Ply<TFolder>>) new FolderLookup.FolderDefinitionThunk<TFolder>(this, ct, definition));
+    return TplPrimitives.runAsTask<TFolder>(new FolderLookup.FolderDefinitionThunk<TFolder>(this, ct, definition));
   }
 
   /// <summary>
@@ -60,7 +60,7 @@ internal abstract class FolderProviderBase<TFolder> : IProviderFolderNamesServic
   /// </summary>
   internal Task<bool> CheckFolderExists(CancellationToken ct, string name)
   {
-    return TplPrimitives.runAsTask<bool>((FSharpFunc<Unit, Ply<bool>>) new FolderLookup.FolderExistsThunk<TFolder>(this, ct, name));
+    return TplPrimitives.runAsTask<bool>(new FolderLookup.FolderExistsThunk<TFolder>(this, ct, name));
   }
 
   /// <summary>

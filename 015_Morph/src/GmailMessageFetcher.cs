@@ -15,7 +15,7 @@ internal static partial class GmailMessageFetcher
 	internal static Ply.Ply<FSharpOption<FetchedMessage>> FetchMessage(GmFetchedMessage message)
 	{
 		FSharpOption<FetchedMessage> result;
-		if ((object)message == null)
+		if (message == null)
 		{
 			result = null;
 		}
@@ -35,7 +35,7 @@ internal static partial class GmailMessageFetcher
 		GmFetchedMessage message = fetched.Item1;
 		string[] labels = fetched.Item2;
 		FSharpOption<Tuple<FetchedMessage, string[]>> result;
-		if ((object)message == null)
+		if (message == null)
 		{
 			result = null;
 		}

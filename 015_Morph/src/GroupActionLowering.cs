@@ -39,7 +39,7 @@ internal static class GroupActionLowering
                 //create a new field based on the existing data
                 var newField = group.NewField(columnName,
                                            columnBase,
-                                           (string)null,
+                                           null,
                                            DefaultWidth,
                                            DefaultFormat
                                            );
@@ -118,7 +118,7 @@ internal static class GroupActionLowering
                 // A true flag keeps the lookup result as is, and a false flag inverts it. For
                 // example, with selected values {A}, a row holding A gets the group value when the
                 // flag is true and keeps A when it is false.
-                Func<bool, bool> groupAllButSelectedFunc = groupAllButSelected ? v => v : (Func<bool, bool>)(v => !v);
+                Func<bool, bool> groupAllButSelectedFunc = groupAllButSelected ? v => v : (v => !v);
 
                 return groupAllButSelectedFunc(hashtableResult.ContainsKey(currentCell)) ?
                     groupValue.Execute.Invoke(index, dataset) : //if the value is included int the hashtable, group with the groupvalue.

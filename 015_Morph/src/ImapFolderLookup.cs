@@ -53,7 +53,7 @@ internal static partial class ImapFolderLookup
     public override Ply<FSharpOption<ImapFolder>> Invoke([In] Exception ex)
     {
       if (ex is FolderNotFoundException)
-        return Ply.TplPrimitives.ret<FSharpOption<ImapFolder>>((FSharpOption<ImapFolder>) null);
+        return Ply.TplPrimitives.ret<FSharpOption<ImapFolder>>(null);
       // Rethrows with the original stack trace kept rather than wrapping the exception.
       ExceptionDispatchInfo.Capture(ex).Throw();
       // Never reached, because Throw does not return; present only to satisfy the return type.
@@ -147,7 +147,7 @@ internal static partial class ImapFolderLookup
     /// <summary>
     /// The cast assumes the client's Inbox is an ImapFolder, which holds for an IMAP store.
     /// </summary>
-    public override Ply<ImapFolder> Invoke([In] Unit arg0) => Ply.TplPrimitives.ret<ImapFolder>((ImapFolder) ((MailStore) this.Source.Client).Inbox);
+    public override Ply<ImapFolder> Invoke([In] Unit arg0) => Ply.TplPrimitives.ret<ImapFolder>((ImapFolder) this.Source.Client.Inbox);
   }
 
   [Serializable]

@@ -16,7 +16,7 @@ internal static partial class ImapOperations
     internal static Ply.Ply<UniqueId> ExpungeAndRequireUid(ImapFolderMessageStore store, UniqueId? messageUid)
     {
         ImapFolder folder = store.Folder;
-        ((MailFolder)folder).Expunge(default(CancellationToken));
+        folder.Expunge(default(CancellationToken));
         if (!messageUid.HasValue)
         {
             throw new Exception(StringLookup.LookupString(-1667703017));
@@ -69,7 +69,7 @@ internal static partial class ImapOperations
     internal static Ply.Ply<UniqueId> ExpungeAndRequireUidTask(ImapFolderMessageStore store, UniqueId? messageUid)
     {
         ImapFolder folder = store.Folder;
-        ((MailFolder)folder).Expunge(default(CancellationToken));
+        folder.Expunge(default(CancellationToken));
         if (!messageUid.HasValue)
         {
             throw new Exception(StringLookup.LookupString(-1667703017));

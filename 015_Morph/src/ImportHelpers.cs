@@ -254,7 +254,7 @@ internal static partial class ImportHelpers
                         else
                         {
                             var connector =
-                                context.GetDataConnector<MorphServerDataConnector>((IActionWithDataConnector)action);
+                                context.GetDataConnector<MorphServerDataConnector>(action);
                             result2 = LoadDatasetFromServer(datasetImportDriver, GetServerConnection(context, mdp, connector),
                                 filePath);
                         }
@@ -536,7 +536,7 @@ internal static partial class ImportHelpers
             // nothing is copied here.
             return Task.FromResult(
                 new Morph.DataDrivers.Common.ImportResult(item2,
-                    (IReadOnlyCollection<string>)item));
+                    item));
         }
     }
 

@@ -25,13 +25,13 @@ static partial class ImportODataActions {
     Field[] fs;
     switch (v.CommandType) {
       case ImportODataCommandType.ImportEntity:
-        fs = ((ActionBase)v).NewFields(ad);
+        fs = v.NewFields(ad);
         break;
       case ImportODataCommandType.ImportEntities:
-        fs = ((ActionBase)v).NewFields(ad);
+        fs = v.NewFields(ad);
         break;
       case ImportODataCommandType.ImportEntityAttributes:
-        fs = ((ActionBase)v).NewFields(ad);
+        fs = v.NewFields(ad);
         break;
       default:
         fs = ad;
@@ -46,7 +46,7 @@ static partial class ImportODataActions {
   /// and surfaces any failure through the returned task.
   /// </summary>
   internal static Task<ActionResult> ExecuteAsync (EvaluationContext v, ImportODataAction ad) {
-    return TplPrimitives.runAsTask<ActionResult>((FSharpFunc<Unit, Ply.Ply<ActionResult>>)new ActionExecutionClosure(v, ad));
+    return TplPrimitives.runAsTask<ActionResult>(new ActionExecutionClosure(v, ad));
   }
 
   /// <summary>
@@ -93,7 +93,7 @@ static partial class ImportODataActions {
       System.Threading.CancellationToken ad = this.Context.CancellationToken;
       // The connector may be either a dedicated OData connector or a generic web location. The
       // driver receives whichever one is configured.
-      FSharpChoice<Morph.CSContracts.DataConnectors.MicrosoftODataConnector, Morph.CSContracts.DataConnectors.WebLocationDataConnector> @as = this.Context.RequireConnector<Morph.CSContracts.DataConnectors.MicrosoftODataConnector, Morph.CSContracts.DataConnectors.WebLocationDataConnector>((IActionWithDataConnector<Morph.CSContracts.DataConnectors.MicrosoftODataConnector, Morph.CSContracts.DataConnectors.WebLocationDataConnector>)this.Action);
+      FSharpChoice<Morph.CSContracts.DataConnectors.MicrosoftODataConnector, Morph.CSContracts.DataConnectors.WebLocationDataConnector> @as = this.Context.RequireConnector<Morph.CSContracts.DataConnectors.MicrosoftODataConnector, Morph.CSContracts.DataConnectors.WebLocationDataConnector>(this.Action);
       ODataDriver by = new ODataDriver(@as);
       // tryFinally disposes the driver whether the import completes, fails or is cancelled. The
       // driver is created before this point, so a failure while resolving the connector leaves

@@ -9,7 +9,7 @@ internal static class KeepDuplicatesRunner
 {
     internal static Field[] ExecuteKeepDuplicates(EvaluationContext context, KeepDuplicatesAction action)
     {
-        Tuple<Dataset, Field[], int> properties = ((ActionBase)action).Properties;
+        Tuple<Dataset, Field[], int> properties = action.Properties;
         Dataset dataset = properties.Item1;
         System.Threading.CancellationToken cancellationToken = context.CancellationToken;
         KeepDuplicateFields compareFields;
@@ -24,7 +24,7 @@ internal static class KeepDuplicatesRunner
             StringCollection columnNames = action.ColumnNames;
             // Only the named columns that TrySelectFields finds in the dataset are compared; the
             // names come from the step's first input.
-            compareFields = KeepDuplicateFields.NewSpecific(DatasetModule.TrySelectFields((System.Collections.Generic.IEnumerable<string>)columnNames, fields));
+            compareFields = KeepDuplicateFields.NewSpecific(DatasetModule.TrySelectFields(columnNames, fields));
         }
         // The cancellation token comes from the evaluation context, so a cancelled evaluation can
         // stop this step.

@@ -334,7 +334,7 @@ static class LookupColumnBuilder
         CancellationToken ct = context.CancellationToken;
         Model model = context.Model;
         var messages = new List<string>();
-        Dataset lookupTable = ((MetaDataset)action.LookupTable.Output).Dataset;
+        Dataset lookupTable = action.LookupTable.Output.Dataset;
         Field sourceField = dataset.GetField(action.ColumnName);
         Field lookupField = lookupTable.GetField(action.LookupColumnName);
         Field returnField = lookupTable.GetField(action.ReturnColumnName);

@@ -69,7 +69,7 @@ internal static partial class MailUtilities
         {
             throw new ArgumentException(StringLookup.LookupString(-1667698054), StringLookup.LookupString(-1667697768));
         }
-        return DateTimeOffset.Now.AddHours((double)(0 - hours)).LocalDateTime;
+        return DateTimeOffset.Now.AddHours((0 - hours)).LocalDateTime;
     }
 
     /// <summary>
@@ -80,7 +80,7 @@ internal static partial class MailUtilities
     {
         // 0 - hours - 48 is plain int arithmetic, so an hours value near int.MaxValue wraps
         // around. Normal values stay well inside the range.
-        return DateTimeOffset.Now.AddHours((double)(0 - hours - 48)).LocalDateTime;
+        return DateTimeOffset.Now.AddHours((0 - hours - 48)).LocalDateTime;
     }
 
     /// <summary>

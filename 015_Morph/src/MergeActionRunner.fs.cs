@@ -20,10 +20,10 @@ internal static class MergeActionRunner {
   internal static Morph.Engine.Types.ActionResult RunMerge(Morph.Engine.EvaluationContext context, Morph.CSContracts.Actions.MergeAction action) {
     // Properties belongs to the first input and Properties2 to the second; each is a dataset, its
     // fields and an int, and only the last two are used here.
-    Tuple<Morph.FSContracts.Dataset, Morph.FSContracts.Field[], int> item1 = ((Morph.CSContracts.Actions.ActionBase)action).Properties;
+    Tuple<Morph.FSContracts.Dataset, Morph.FSContracts.Field[], int> item1 = action.Properties;
     int item3 = item1.Item3;
     Morph.FSContracts.Field[] fields = item1.Item2;
-    Tuple<Morph.FSContracts.Dataset, Morph.FSContracts.Field[], int> item2 = ((Morph.CSContracts.Actions.ActionBase)action).Properties2;
+    Tuple<Morph.FSContracts.Dataset, Morph.FSContracts.Field[], int> item2 = action.Properties2;
     int item31 = item2.Item3;
     Morph.FSContracts.Field[] fields1 = item2.Item2;
     Morph.CSContracts.Actions.MatchingColumnCollection col = action.MatchingColumns;
@@ -91,7 +91,7 @@ internal static class MergeActionRunner {
     }
 
     public override Morph.FSContracts.Field Invoke(Morph.FSContracts.Field field) {
-      return ((Morph.CSContracts.Actions.ActionBase)MergeOwner).InvolvedField(field);
+      return MergeOwner.InvolvedField(field);
     }
   }
 

@@ -35,7 +35,7 @@ internal static partial class MessageBodyFetcher
             IList<IMessageSummary> summaries = Awaiter.GetResult();
             if (summaries.Count == 0)
             {
-                return new Ply<FSharpOption<Tuple<IMessageSummary, FetchedMessage>>>((FSharpOption<Tuple<IMessageSummary, FetchedMessage>>)null);
+                return new Ply<FSharpOption<Tuple<IMessageSummary, FetchedMessage>>>(null);
             }
             IMessageSummary summary = summaries[0];
             InternetAddressList addresses = new InternetAddressList(summary.Envelope.Cc.Concat(summary.Envelope.Bcc));

@@ -348,7 +348,7 @@ internal static partial class MessageBodyFetcher
         {
             // The cast picks the Ply constructor that takes an option. A null option is None,
             // which means no body, not an empty string.
-            return new Ply<FSharpOption<string>>((FSharpOption<string>)null);
+            return new Ply<FSharpOption<string>>(null);
         }
     }
 
@@ -500,7 +500,7 @@ internal static partial class MessageBodyFetcher
 
         public override Ply<FSharpOption<Tuple<FetchedMessage, string[]>>> Invoke(Unit unit)
         {
-            return new Ply<FSharpOption<Tuple<FetchedMessage, string[]>>>((FSharpOption<Tuple<FetchedMessage, string[]>>)null);
+            return new Ply<FSharpOption<Tuple<FetchedMessage, string[]>>>(null);
         }
     }
 
@@ -591,7 +591,7 @@ internal static partial class MessageBodyFetcher
 
         public override Ply<FSharpOption<string>> Invoke(Unit unit)
         {
-            return new Ply<FSharpOption<string>>((FSharpOption<string>)null);
+            return new Ply<FSharpOption<string>>(null);
         }
     }
 

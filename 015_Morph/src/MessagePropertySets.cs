@@ -20,7 +20,7 @@ internal static class MessagePropertySets
 
     internal static PropertySet BuildMessageProperties(bool useTextBody, bool includeAttachments)
     {
-        PropertyDefinitionBase bodyContentProperty = useTextBody ? (PropertyDefinitionBase)ItemSchema.TextBody : MessagePropertySets.SecondaryExtendedProperty;
+        PropertyDefinitionBase bodyContentProperty = useTextBody ? ItemSchema.TextBody : MessagePropertySets.SecondaryExtendedProperty;
         PropertySet propertySet = new PropertySet(new PropertyDefinitionBase[11]
         {
             EmailMessageSchema.From,

@@ -19,7 +19,7 @@ internal sealed partial class MessageStoreAdapter : IMessagesService<Folder, Ite
   internal Task<FSharpResult<TResult, Exception>> ProjectMessageAsync<TResult>(FSharpFunc<EmailMessage, TResult> projection, PropertySet propertySet, ItemId messageId)
   {
     return Ply.TplPrimitives.runAsTask<FSharpResult<TResult, Exception>>(
-               (FSharpFunc<Unit, Ply.Ply<FSharpResult<TResult, Exception>>>)
+               
                   new MailOperations.EmailBindTryStep<TResult>(this, projection, propertySet, messageId)
            ); 
   }
@@ -30,7 +30,7 @@ internal sealed partial class MessageStoreAdapter : IMessagesService<Folder, Ite
   internal Task<FSharpResult<Unit, Exception>> SetReadStateAsync(bool isRead, ItemId messageId)
   {
     return Ply.TplPrimitives.runAsTask<FSharpResult<Unit, Exception>>(
-               (FSharpFunc<Unit, Ply.Ply<FSharpResult<Unit, Exception>>>)
+               
                    new MailOperations.MarkReadStep(this, isRead, messageId)
             );
   }
@@ -41,7 +41,7 @@ internal sealed partial class MessageStoreAdapter : IMessagesService<Folder, Ite
   Task<FSharpResult<ItemId, Exception>[]> IMessagesService<Folder, ItemId>.FindExistingMessages(CancellationToken cancellationToken, Folder folder, string[] messageIds)
   {
     return Ply.TplPrimitives.runAsTask<FSharpResult<ItemId, Exception>[]>(
-               (FSharpFunc<Unit, Ply.Ply<FSharpResult<ItemId, Exception>[]>>)
+               
                    new MailOperations.ItemBatchBindStep(this, folder, messageIds)
             );
   }
@@ -53,7 +53,7 @@ internal sealed partial class MessageStoreAdapter : IMessagesService<Folder, Ite
   Task<FSharpResult<ItemId, Exception>> IMessagesService<Folder, ItemId>.MoveToFolderAsync(CancellationToken cancellationToken, Folder folder, ItemId messageId)
   {
     return Ply.TplPrimitives.runAsTask<FSharpResult<ItemId, Exception>>(
-               (FSharpFunc<Unit, Ply.Ply<FSharpResult<ItemId, Exception>>>)
+               
                    new MailOperations.ItemMoveToFolderStep(this, folder, messageId)
             );
   }
@@ -61,7 +61,7 @@ internal sealed partial class MessageStoreAdapter : IMessagesService<Folder, Ite
   Task<FSharpResult<ItemId, Exception>> IMessagesService<Folder, ItemId>.MoveToTrashAsync(CancellationToken cancellationToken, ItemId messageId)
   {
     return Ply.TplPrimitives.runAsTask<FSharpResult<ItemId, Exception>>(
-                (FSharpFunc<Unit, Ply.Ply<FSharpResult<ItemId, Exception>>>)
+                
                    new MailOperations.ItemBindByIdStep(this, messageId)
             );
   }
@@ -69,21 +69,21 @@ internal sealed partial class MessageStoreAdapter : IMessagesService<Folder, Ite
   Task<FSharpResult<Unit, Exception>> IMessagesService<Folder, ItemId>.DeleteAsync(CancellationToken cancellationToken, ItemId messageId)
   {
     return Ply.TplPrimitives.runAsTask<FSharpResult<Unit, Exception>>(
-              (FSharpFunc<Unit, Ply.Ply<FSharpResult<Unit, Exception>>>)
+              
                   new MailOperations.ItemHardDeleteStep(this, messageId)
             );
   }
   Task<FSharpResult<Unit, Exception>> IMessagesService<Folder, ItemId>.MarkAsReadAsync(CancellationToken cancellationToken, ItemId messageId)
   {
     return Ply.TplPrimitives.runAsTask<FSharpResult<Unit, Exception>>(
-              (FSharpFunc<Unit, Ply.Ply<FSharpResult<Unit, Exception>>>)
+              
                    new MailOperations.MarkReadStep(this, true, messageId)
             );
   }
   Task<FSharpResult<Unit, Exception>> IMessagesService<Folder, ItemId>.MarkAsUnreadAsync(CancellationToken cancellationToken, ItemId messageId)
   {
     return Ply.TplPrimitives.runAsTask<FSharpResult<Unit, Exception>>(
-               (FSharpFunc<Unit, Ply.Ply<FSharpResult<Unit, Exception>>>)
+               
                   new MailOperations.MarkReadStep(this, false, messageId)
             );
   }
@@ -92,6 +92,6 @@ internal sealed partial class MessageStoreAdapter : IMessagesService<Folder, Ite
   /// </summary>
   string IMessagesService<Folder, ItemId>.MessageIdToString(ItemId messageId)
   {
-    return ((object)messageId).ToString();
+    return messageId.ToString();
   }
 }

@@ -409,7 +409,7 @@ internal static class MinMaxFilter
         {
             // Percent must be an integer from 0 through 100. Otherwise, including when it cannot
             // be evaluated, the action fails before any row is read.
-            int? percent = action.Percent.GetIntValue(context.Model.Parameters, (Morph.CSContracts.MetaDataset)action.FirstInput);
+            int? percent = action.Percent.GetIntValue(context.Model.Parameters, action.FirstInput);
             if (!(percent.HasValue && percent.Value >= 0 && percent.Value <= 100))
             {
                 throw new Exception(StringLookup.LookupString(-1667723941));
@@ -419,7 +419,7 @@ internal static class MinMaxFilter
         else
         {
             // Count must be non-negative. Zero is allowed and selects no values.
-            int? count = action.Count.GetIntValue(context.Model.Parameters, (Morph.CSContracts.MetaDataset)action.FirstInput);
+            int? count = action.Count.GetIntValue(context.Model.Parameters, action.FirstInput);
             if (!(count.HasValue && count.Value >= 0))
             {
                 throw new Exception(StringLookup.LookupString(-1667723631));

@@ -67,7 +67,7 @@ internal static class ModelWalker {
       return FSharpList<Table>.Empty;
     }
     FSharpList<Table> upstream;
-    upstream = ListModule.Collect<ActionBase,Table>(collector, SeqModule.ToList<ActionBase>((IEnumerable<ActionBase>)table.Actions));
+    upstream = ListModule.Collect<ActionBase,Table>(collector, SeqModule.ToList<ActionBase>(table.Actions));
     visited.contents.Add(table);
     return Operators.op_Append<Table>(upstream, FSharpList<Table>.Cons(table, FSharpList<Table>.Empty));
   }
@@ -126,15 +126,15 @@ internal static class ModelWalker {
     if (definition.Type == CallableUnitType.Module) {
       // Names are compared with ordinal, case-sensitive equality after the name is resolved in the
       // source module's context.
-      return string.Equals(definition.ModuleName.SafeGetTextValue(sourceModule.Parameters, (MetaDataset)action.FirstInput, false), targetModule.Name);
+      return string.Equals(definition.ModuleName.SafeGetTextValue(sourceModule.Parameters, action.FirstInput, false), targetModule.Name);
     }
     return false;
   }
 
   internal static bool HasAction(ModelMetaDataset dataset) {
-    if ((object)dataset != null) {
+    if (dataset != null) {
       ActionBase action = dataset.Action;
-      return (object)action != null;
+      return action != null;
     }
     return false;
   }
@@ -184,9 +184,9 @@ internal static class ModelWalker {
           Tuple<Table,Tuple<ActionBase,Lineage>[]>[] groups = ArrayModule.GroupBy<Tuple<ActionBase,Lineage>,Table>(TableSelector.Instance, steps);
           LineageNode[] nodes = new LineageNode[groups.Length];
           for (int i = 0; i < nodes.Length; i++) {
-            nodes[i] = new LineageNode(groups[i].Item1, (IEnumerable<Tuple<ActionBase,Lineage>>)groups[i].Item2);
+            nodes[i] = new LineageNode(groups[i].Item1, groups[i].Item2);
           }
-          result.contents = FSharpOption<List<LineageNode>>.Some(new List<LineageNode>((IEnumerable<LineageNode>)nodes));
+          result.contents = FSharpOption<List<LineageNode>>.Some(new List<LineageNode>(nodes));
           return;
         }
         // A modifying action is added to the path. Any other lineage passes through to the inputs
@@ -276,7 +276,7 @@ internal static class ModelWalker {
     }
     public override Unit Invoke(ActionBase action) {
       FSharpList<ActionBase> path = DependencyAnalysis.FindActionPath(action, Steps);
-      ActionNavigator.fqx((IEnumerable<ActionBase>)path);
+      ActionNavigator.fqx(path);
       // F# represents unit as null.
       return null;
     }
@@ -478,7 +478,7 @@ internal static class ModelWalker {
       if (caller != null && caller.CallableUnitDefinition.Type == CallableUnitType.Module) {
         // The module name may come from a parameter or from data, so it is resolved against the
         // calling module's parameters and the action's first input.
-        string moduleName = caller.CallableUnitDefinition.ModuleName.SafeGetTextValue(Module.Parameters, (MetaDataset)action.FirstInput, false);
+        string moduleName = caller.CallableUnitDefinition.ModuleName.SafeGetTextValue(Module.Parameters, action.FirstInput, false);
         FSharpOption<Module> called = MapModule.TryFind<string,Module>(moduleName, modules);
         if (called != null) {
           return new Tuple<FSharpMap<string,Module>,FSharpList<Module>>(modules.Remove(moduleName), FSharpList<Module>.Cons(called.Value, found));
@@ -506,7 +506,7 @@ internal static class ModelWalker {
     }
     public override bool Invoke(Warning warning) {
       // A null warning never matches a session.
-      if ((object)warning != null) {
+      if (warning != null) {
         return string.Equals(warning.RunSessionId, SessionId);
       }
       return false;
@@ -620,7 +620,7 @@ internal static class ModelWalker {
         if (connectorAction != null) {
           DataConnectorDefinition definition = connectorAction.DataConnectorDefinition;
           bool scopeMatches;
-          if ((object)definition != null) {
+          if (definition != null) {
             // An embedded-connector condition matches only definitions that are not shared, and
             // the reverse. An action with no definition never matches.
             scopeMatches = connectorAction.DataConnectorDefinition.IsShared == !usesDataConnector.IsEmbedded;
@@ -672,7 +672,7 @@ internal static class ModelWalker {
       ParameterName = parameterName;
     }
     public override bool Invoke(ActionBase action) {
-      if (SeqModule.Exists<string>(new StringEqualityTest(ParameterName), (IEnumerable<string>)action.RefParameterNames)) {
+      if (SeqModule.Exists<string>(new StringEqualityTest(ParameterName), action.RefParameterNames)) {
         return true;
       }
       // A ParameterTableAction always counts as referencing the parameter, whatever its name.

@@ -51,7 +51,7 @@ internal static class ActionGraphBuilder {
         // TailOrNull is null only for the empty list, so the run must hold at least one action.
         // ConvertNode calls this only for nodes that are neither shared nor built, so the starting
         // node is always collected.
-        if ((object)collected.Item1.TailOrNull == null) {
+        if (collected.Item1.TailOrNull == null) {
             chain = Morph.FSContracts.Helper.systemfail<Tuple<Microsoft.FSharp.Collections.FSharpList<Morph.CSContracts.Actions.ActionBase>, Microsoft.FSharp.Core.FSharpOption<ActionNode>>>(StringLookup.LookupString(-1667718165));
         }
         else {
@@ -63,7 +63,7 @@ internal static class ActionGraphBuilder {
         ActionNode end;
         actions = chain.Item1;
         next = chain.Item2;
-        if ((object)next == null) {
+        if (next == null) {
             return new ActionRef(actions, null);
         }
         end = next.Value;
@@ -90,7 +90,7 @@ internal static class ActionGraphBuilder {
         if (isShared) {
             if (isBuilt) {
                 // A shared node is built once, and every later reference gets the same step.
-                return (ActionItem)node.Step.Value;
+                return node.Step.Value;
             }
             return BuildNode(node);
         }
@@ -111,7 +111,7 @@ internal static class ActionGraphBuilder {
             if (item is ActionRef) {
                 ActionRef reference = (ActionRef)item;
                 Microsoft.FSharp.Core.FSharpOption<ExecutionStep> target = reference.Step;
-                if ((object)target == null) {
+                if (target == null) {
                     return;
                 }
                 item = target.Value;
@@ -127,7 +127,7 @@ internal static class ActionGraphBuilder {
                     Microsoft.FSharp.Collections.FSharpList<ActionItem> tail = rest.TailOrNull;
                     // The loop runs once per element, because the final empty cell has a null
                     // tail.
-                    while ((object)tail != null) {
+                    while (tail != null) {
                         ActionItem input = rest.HeadOrDefault;
                         assign.Invoke(input);
                         rest = tail;
@@ -187,7 +187,7 @@ internal static class ActionGraphBuilder {
     internal static ActionItem[] ConvertModelNodes(Morph.Engine.Model model) {
         // Cycles are rejected first because conversion and depth assignment recurse through inputs
         // and would not end on a cycle. An empty node array gives an empty result.
-        if ((object)CycleDetection.FindCycleInModel(model) != null) {
+        if (CycleDetection.FindCycleInModel(model) != null) {
             throw new Exception(StringLookup.LookupString(-1667736445));
         }
         ActionNode[] nodes = DependencyAnalysis.BuildModelNodes(model);

@@ -24,7 +24,7 @@ internal sealed partial class SmartThreadPoolTaskScheduler : System.Threading.Ta
     internal int QueuedCount()
     {
         if (Volatile.Read(ref InitLevel) < 1) Microsoft.FSharp.Core.LanguagePrimitives.IntrinsicFunctions.FailInit();
-        return ((Amib.Threading.Internal.WorkItemsGroupBase)Pool).WaitingCallbacks;
+        return Pool.WaitingCallbacks;
     }
 
     #region  Task Scheduler Inheritage

@@ -33,7 +33,7 @@ internal static partial class CatalogCommandRunner
       {
          RetrievalResult.Transparent transparent = (RetrievalResult.Transparent)retrievalResult;
          string[] warnings = SeqModule.ToArray<string>(transparent.warnings);
-         result = new ActionResult(((MetaDataset)action.FirstInput).Dataset.Fields, 
+         result = new ActionResult(action.FirstInput.Dataset.Fields, 
                warnings, Array.Empty<Warning>(), null);
       }
       else
@@ -48,7 +48,7 @@ internal static partial class CatalogCommandRunner
             // Copies the array but not the fields, so both arrays share the same Field objects.
             FSharpFunc<Field[], Field[]> copier = FieldArrayCopier.Instance;
             result = new ActionResult(
-                  FieldPadding.AppendFieldsParallel(((MetaDataset)action.FirstInput).Dataset.Fields, 
+                  FieldPadding.AppendFieldsParallel(action.FirstInput.Dataset.Fields, 
                      data, copier, context.CancellationToken), 
                   SeqModule.ToArray<string>(warnings), Array.Empty<Warning>(), null);
          }

@@ -55,7 +55,7 @@ internal static class PlaySoundActions
       Ply<Unit> unitVar;
       if (this.Action.CustomSound)
       {
-        string filePath = this.Action.FilePath.GetAbsolutePathValue(this.Action.Project, this.Context.Model.Parameters, (MetaDataset) this.Action.FirstInput);
+        string filePath = this.Action.FilePath.GetAbsolutePathValue(this.Action.Project, this.Context.Model.Parameters, this.Action.FirstInput);
         // Play starts asynchronous playback, so the step finishes without waiting for the sound to
         // end.
         new SoundPlayer(filePath).Play();

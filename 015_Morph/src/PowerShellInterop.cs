@@ -15,20 +15,20 @@ internal static partial class PowerShellInterop
     {
       case Cell.Tags.Boolean:
         bool flag = ((Cell.Boolean) ColObject).Item;
-        return new PSObject((object) flag);
+        return new PSObject(flag);
       case Cell.Tags.Text:
         string str = ((Cell.Text) ColObject).Item;
-        return new PSObject((object) str);
+        return new PSObject(str);
       case Cell.Tags.Number:
         Cell.Number number = (Cell.Number) ColObject;
         FSharpOption<int> fsharpOption = Morph.FSContracts.Helper.DecimalToInt(number.Item);
         // Whole numbers become int so PowerShell sees an integer; any value DecimalToInt does not
         // map to an int keeps its decimal form.
-        return fsharpOption != null ? new PSObject((object) fsharpOption.Value) : new PSObject((object) number.Item);
+        return fsharpOption != null ? new PSObject((object) fsharpOption.Value) : new PSObject(number.Item);
       default:
         // Any tag other than Boolean, Text or Number reaches the script as an empty string rather
         // than null.
-        return new PSObject((object) string.Empty);
+        return new PSObject(string.Empty);
     }
   }
 
@@ -69,7 +69,7 @@ internal static partial class PowerShellInterop
         Col1.AddNothing();
         Col2.Add("<<Cmdlet(s) not recognized>>");
       }
-      else if (!(reason == (Exception) null))
+      else if (!(reason == null))
       {
         string str = reason.Message;
         Col1.AddNothing();
@@ -92,7 +92,7 @@ internal static partial class PowerShellInterop
           Exception exception = OperationalErrors[0].Exception;
           // The first error record's exception message is used only when no invocation-state
           // reason exists; a record without an exception falls through to the generic text.
-          if (!(exception == (Exception) null))
+          if (!(exception == null))
             throw new Exception(OperationalErrors[0].Exception.Message);
         }
         throw new Exception("<<Error, no details>>");
@@ -104,7 +104,7 @@ internal static partial class PowerShellInterop
     // reported no errors.
     if (reason is PSSnapInException)
       throw new Exception("<<Cmdlet(s) not recognized>>");
-    if (!(reason == (Exception) null))
+    if (!(reason == null))
     {
       string message = reason.Message;
       throw new Exception(message);
@@ -142,12 +142,12 @@ internal static partial class PowerShellInterop
       else
       {
         // The unwrapped base object is stored, not the PSObject wrapper.
-        this.valueColumn.AddObject((object) obj.BaseObject, false);
+        this.valueColumn.AddObject(obj.BaseObject, false);
       }
       // The marker column gets an empty entry for every output row, keeping it aligned with the
       // value column.
       this.markerColumn.AddNothing();
-      return (Unit) null;
+      return null;
     }
   }
 
@@ -166,7 +166,7 @@ internal static partial class PowerShellInterop
       // Removing a handler that was never added does nothing, so calling this more than once is
       // harmless.
       this.collection.DataAdded -= v;
-      return (Unit) null;
+      return null;
     }
   }
 
@@ -200,7 +200,7 @@ internal static partial class PowerShellInterop
     public override Unit Invoke(EventHandler<DataAddedEventArgs> v)
     {
       this.collection.DataAdded += v;
-      return (Unit) null;
+      return null;
     }
   }
 
@@ -257,7 +257,7 @@ internal static partial class PowerShellInterop
       string obj = this.errorRecords[v.Index].ToString();
       this.markerColumn.AddNothing();
       this.textColumn.Add(obj);
-      return (Unit) null;
+      return null;
     }
   }
 
@@ -285,7 +285,7 @@ internal static partial class PowerShellInterop
     public override Unit Invoke(EventHandler<DataAddedEventArgs> v)
     {
       this.errorRecords.DataAdded += v;
-      return (Unit) null;
+      return null;
     }
   }
 
@@ -302,7 +302,7 @@ internal static partial class PowerShellInterop
     public override Unit Invoke(EventHandler<DataAddedEventArgs> v)
     {
       this.errorRecords.DataAdded -= v;
-      return (Unit) null;
+      return null;
     }
   }
 }

@@ -5,13 +5,13 @@ internal static class PrimaryFieldSelector
 {
     internal static Field[] ChoosePrimaryFields(EitherTableAction action)
     {
-        System.Tuple<Dataset, Field[], int> primary = ((ActionBase)action).Properties;
+        System.Tuple<Dataset, Field[], int> primary = action.Properties;
         Field[] primaryFields;
         System.Tuple<Dataset, Field[], int> secondary;
         Field[] secondaryFields;
         int primaryCount = primary.Item3;
         primaryFields = primary.Item2;
-        secondary = ((ActionBase)action).Properties2;
+        secondary = action.Properties2;
         int secondaryCount = secondary.Item3;
         secondaryFields = secondary.Item2;
         // The preferred input supplies the columns unless its count is zero, in which case the

@@ -28,7 +28,7 @@ internal static class RecordComparer {
       MessagesSearchMode otherSearchMode;
       searchMode = left.SearchModeValue;
       otherSearchMode = right.SearchModeValue;
-      searchModeResult = searchMode.CompareTo((object) otherSearchMode, comparer);
+      searchModeResult = searchMode.CompareTo(otherSearchMode, comparer);
     }
     if (searchModeResult < 0) {
       return searchModeResult;
@@ -81,7 +81,7 @@ internal static class RecordComparer {
       MessagesFilter otherFilter;
       filter = left.FilterValue;
       otherFilter = right.FilterValue;
-      filterResult = filter.CompareTo((object) otherFilter, comparer);
+      filterResult = filter.CompareTo(otherFilter, comparer);
     }
     if (filterResult < 0) {
       return filterResult;
@@ -94,7 +94,7 @@ internal static class RecordComparer {
       MessagesSearchMode otherSearchMode;
       searchMode = left.SearchModeValue;
       otherSearchMode = right.SearchModeValue;
-      searchModeResult = searchMode.CompareTo((object) otherSearchMode, comparer);
+      searchModeResult = searchMode.CompareTo(otherSearchMode, comparer);
     }
     if (searchModeResult < 0) {
       return searchModeResult;

@@ -87,7 +87,7 @@ internal static class RollUpOperations {
 
   [global::Microsoft.FSharp.Core.CompilationArgumentCountsAttribute(new int[] { 1, 1 })]
   internal static ActionResult ExecuteRollUp(EvaluationContext context, RollUpAction action) {
-    Tuple<Dataset, Field[], int> properties = ((ActionBase)action).Properties;
+    Tuple<Dataset, Field[], int> properties = action.Properties;
     int rowCount = properties.Item3;
     Field[] fields = properties.Item2;
     CancellationToken cancelToken = context.CancellationToken;
@@ -111,7 +111,7 @@ internal static class RollUpOperations {
     Field[] resultFields;
     switch (action.ResultType) {
     case Morph.CSContracts.RollUpResultType.UpdateColumn:
-      resultFields = DatasetModule.ReplaceField(((ActionBase)action).InvolvedField(new Field(valueField, column)), fields);
+      resultFields = DatasetModule.ReplaceField(action.InvolvedField(new Field(valueField, column)), fields);
       break;
     case Morph.CSContracts.RollUpResultType.NewColumn:
       resultFields = DatasetModule.AppendField(((ActionBase)action).NewField(action.NewColumnName, column, (string)null, optionalInt, columnFormat), fields);

@@ -156,7 +156,7 @@ internal sealed partial class RunSession2
                 .Invoke(MaxDatasetLength);
             return;
         }
-        ((MetaDataset)action.Output[0]).Dataset = dataset;
+        (action.Output[0]).Dataset = dataset;
         if (CompletedProgress != null)
         {
             // The count is the run-wide total so far, not this action's warnings.

@@ -82,7 +82,7 @@ internal static partial class RunSessionSteps
             Microsoft.FSharp.Core.FSharpOption<Morph.CSContracts.Errors.Error[]> runErrors = v.RunErrors;
             Microsoft.FSharp.Core.FSharpOption<Morph.CSContracts.Errors.Error[]> filtered;
             // FSharpOption None is represented as null, so this null check is the None case.
-            if ((object) runErrors == null)
+            if (runErrors == null)
             {
                 filtered = null;
             }

@@ -163,7 +163,7 @@ internal static partial class SasRecordReader
             // next 0 give 17 spaces. Two input bytes are used.
             int count = nibble * 256 + next + 16;
             for (int i = 0; i <= count; ++i)
-              output[outIndex++] = (byte) 32;
+              output[outIndex++] = 32;
             inIndex += 1;
             break;
           }
@@ -172,7 +172,7 @@ internal static partial class SasRecordReader
             // Same as the space run, but fills with zero bytes.
             int count = nibble * 256 + next + 16;
             for (int i = 0; i <= count; ++i)
-              output[outIndex++] = (byte) 0;
+              output[outIndex++] = 0;
             inIndex += 1;
             break;
           }
@@ -229,7 +229,7 @@ internal static partial class SasRecordReader
             // inIndex.
             int count = nibble + 1;
             for (int i = 0; i <= count; ++i)
-              output[outIndex++] = (byte) 64;
+              output[outIndex++] = 64;
             break;
           }
           case 224:
@@ -237,7 +237,7 @@ internal static partial class SasRecordReader
             // Writes nibble + 2 spaces from the command byte alone.
             int count = nibble + 1;
             for (int i = 0; i <= count; ++i)
-              output[outIndex++] = (byte) 32;
+              output[outIndex++] = 32;
             break;
           }
           case 240:
@@ -245,7 +245,7 @@ internal static partial class SasRecordReader
             // Writes nibble + 2 zero bytes from the command byte alone.
             int count = nibble + 1;
             for (int i = 0; i <= count; ++i)
-              output[outIndex++] = (byte) 0;
+              output[outIndex++] = 0;
             break;
           }
           default:
@@ -917,7 +917,7 @@ internal static partial class SasRecordReader
       Part part = entry.Item1;
       Cell2 cell = entry.Item2;
       Element element = entry.Item3;
-      byte[] block = SeqModule.Item<byte[]>((int) part.TextBlockIndex, this.Blocks);
+      byte[] block = SeqModule.Item<byte[]>(part.TextBlockIndex, this.Blocks);
       // Offsets inside a text block count from after its leading integer-sized header. So the
       // first IntegerLength bytes are dropped before any name, format or label is cut out.
       int textStart = this.Source.Header.IntegerLength >= 0 ? this.Source.Header.IntegerLength : 0;
@@ -1116,7 +1116,7 @@ internal static partial class SasRecordReader
         default:
           // Pages start right after the file header. Seeking on every fresh enumeration lets the
           // sequence be walked more than once over the same reader.
-          this.Source.Reader.BaseStream.Seek((long) this.Source.Header.HeaderLength, SeekOrigin.Begin);
+          this.Source.Reader.BaseStream.Seek(this.Source.Header.HeaderLength, SeekOrigin.Begin);
           // Pages are numbered 1 to PageCount. With a count of 0 there are no pages, and the
           // sequence ends at once.
           this.Enumerator = ((IEnumerable<int>) SeqModule.ToList<int>(Operators.CreateSequence<int>(Operators.OperatorIntrinsics.RangeInt32(1, 1, this.Source.Header.PageCount)))).GetEnumerator();
@@ -1442,7 +1442,7 @@ internal static partial class SasRecordReader
           this.Current = null;
           return 0;
         default:
-          this.Source.Reader.BaseStream.Seek((long) this.Source.Header.HeaderLength, SeekOrigin.Begin);
+          this.Source.Reader.BaseStream.Seek(this.Source.Header.HeaderLength, SeekOrigin.Begin);
           this.Enumerator = ((IEnumerable<int>) SeqModule.ToList<int>(Operators.CreateSequence<int>(Operators.OperatorIntrinsics.RangeInt32(1, 1, this.Source.Header.PageCount)))).GetEnumerator();
           this.State = 1;
           advance = true;

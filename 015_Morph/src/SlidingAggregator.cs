@@ -1196,7 +1196,7 @@ internal static class SlidingAggregator
             }
             string columnName = Sanitizer.sanitizeColumnName(action.NewColumnName);
             SlidingAggregationOffset offset = action.Offset;
-            int? windowSizeValue = action.WindowSize.GetIntValue(context.metaDatasetNames.tableMain, (MetaDataset)action.FirstInput);
+            int? windowSizeValue = action.WindowSize.GetIntValue(context.metaDatasetNames.tableMain, action.FirstInput);
             // A missing window size becomes 0 and is rejected along with negative ones. The window
             // arithmetic needs a size of at least 1.
             int windowSize = windowSizeValue.GetValueOrDefault();

@@ -29,7 +29,7 @@ static partial class SmtpConnections {
     /// </summary>
     public override Ply.Ply<Unit> Invoke (Unit v) {
       this.Awaiter.GetResult();
-      TaskAwaiter<Unit> awaiter = MailSending.SendMailDetectOAuth2Async(this.Cancellation, (IHasEmailCredentials)this.Connector, this.Client).GetAwaiter();
+      TaskAwaiter<Unit> awaiter = MailSending.SendMailDetectOAuth2Async(this.Cancellation, this.Connector, this.Client).GetAwaiter();
       return TplPrimitives.Binder<Unit>.Await<TaskAwaiter<Unit>, Unit>(ref awaiter, new UnitAwaiterClosure(awaiter));
     }
   }

@@ -19,7 +19,7 @@ static partial class SmtpConnections {
   /// which the caller then owns, or the exception from the failed connect.
   /// </summary>
   internal static Task<SmtpClient> CreateSmtpClientAsync (System.Threading.CancellationToken v, ISslCertificateValidator ad, ISmtpDataConnector @as) {
-    return TplPrimitives.runAsTask<SmtpClient>((FSharpFunc<Unit, Ply.Ply<SmtpClient>>)new SmtpClientFactory(v, ad, @as));
+    return TplPrimitives.runAsTask<SmtpClient>(new SmtpClientFactory(v, ad, @as));
   }
 
   [Serializable]
@@ -137,7 +137,7 @@ static partial class SmtpConnections {
     /// original stack trace. The return is never reached but the signature needs a value.
     /// </summary>
     public override Ply.Ply<Unit> Invoke (Exception v) {
-      ((MailKit.MailService)this.Client).Dispose();
+      this.Client.Dispose();
       ExceptionDispatchInfo.Capture(v).Throw();
       return TplPrimitives.zero;
     }

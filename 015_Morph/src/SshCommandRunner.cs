@@ -40,7 +40,7 @@ internal static class SshCommandRunner
         }
         else
         {
-            commands = ((global::Morph.CSContracts.Actions.ActionBase)action).Module.Parameters.InsertInText(action.Commands, true, null);
+            commands = action.Module.Parameters.InsertInText(action.Commands, true, null);
         }
 
         global::Microsoft.FSharp.Control.FSharpAsync<global::Morph.FSContracts.Field[]> dataSrcAsync = global::Microsoft.FSharp.Control.FSharpAsync.AwaitTask<global::Morph.FSContracts.Field[]>(driver.ExecuteCommandAsync(commands, action.HaltIfExitCodeIsNotZero, action.CaptureOutput, cancellationToken));

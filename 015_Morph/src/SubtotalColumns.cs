@@ -66,7 +66,7 @@ internal static class SubtotalColumns
         // target field.
         for (int index = 0; index < values.Length; ++index)
           ((ColumnAssembler) textColumn).Add(values[index]);
-        return ((ProtoColumnBase) textColumn).ToField().Column;
+        return textColumn.ToField().Column;
       case 1:
         AggregationType.NumberAggregation numberAggregation = (AggregationType.NumberAggregation) aggregationFunction;
         FSharpFunc<int[], Decimal?> numberAggregate = numberAggregation.Item;
@@ -81,7 +81,7 @@ internal static class SubtotalColumns
           else
             ((ColumnAssembler) protoColumn1).AddNothing();
         }
-        return ((ProtoColumnBase) protoColumn1).ToField().Column;
+        return protoColumn1.ToField().Column;
       case 2:
         AggregationType.IntAggregation intAggregation = (AggregationType.IntAggregation) aggregationFunction;
         FSharpFunc<int[], int?> intAggregate = intAggregation.Item;
@@ -98,7 +98,7 @@ internal static class SubtotalColumns
           else
             ((ColumnAssembler) protoColumn2).AddNothing();
         }
-        return ((ProtoColumnBase) protoColumn2).ToField().Column;
+        return protoColumn2.ToField().Column;
       default:
         AggregationType.CellAggregation cellAggregation = (AggregationType.CellAggregation) aggregationFunction;
         FSharpFunc<int[], Cell> cellAggregate = cellAggregation.Item;
@@ -161,14 +161,14 @@ internal static class SubtotalColumns
   /// </summary>
   internal static Field[] ApplySubtotal(EvaluationContext context, SubtotalAction action)
   {
-    Tuple<Dataset, Field[], int> properties = ((ActionBase) action).Properties;
+    Tuple<Dataset, Field[], int> properties = action.Properties;
     int num = properties.Item3;
     Field[] fieldArray = properties.Item2;
     CancellationToken ct = context.CancellationToken;
     // With zero rows, nothing is aggregated and only an empty column is appended, so the target
     // and group columns are not looked up.
     if (num == 0)
-      return DatasetModule.AppendField(((ActionBase) action).NewEmptyField(action.NewColumnName, 0), fieldArray);
+      return DatasetModule.AppendField(action.NewEmptyField(action.NewColumnName, 0), fieldArray);
     Field targetField = DatasetModule.TrySelectField(action.TargetColumnName, fieldArray);
     ColumnBase column;
     if (!action.SubtotalInsideGroups)
@@ -179,7 +179,7 @@ internal static class SubtotalColumns
     {
       // Rows are grouped by the values of the group columns. Each inner array lists the row
       // indexes of one group.
-      Field[] fields = DatasetModule.SelectFields((IEnumerable<string>) action.GroupColumns, fieldArray);
+      Field[] fields = DatasetModule.SelectFields(action.GroupColumns, fieldArray);
       int[][] arrays = RowGrouping.groupFields(num, ct, fields);
       column = SubtotalColumns.AggregateColumn(ct, action.Mode, targetField, arrays);
     }

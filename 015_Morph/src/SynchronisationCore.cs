@@ -23,10 +23,10 @@ internal static class LookupColumnModule
 	})]
 	internal static Field[] AppendLookupColumn(EvaluationContext context, PeekAction action)
 		{
-			Dataset target = ((MetaDataset)action.FirstInput).Dataset;
+			Dataset target = action.FirstInput.Dataset;
 			Field[] fields = target.Fields;
 			int rowCount = target.Length;
-			Dataset source = ((MetaDataset)action.SecondInput).Dataset;
+			Dataset source = action.SecondInput.Dataset;
 			string tableName = action.SecondInput.Table.Name;
 			int sourceRowCount = source.Length;
 			string columnName = action.ColumnName2;
@@ -37,7 +37,7 @@ internal static class LookupColumnModule
 			}
 			else
 			{
-				int? requestedRow = action.RowNumber.GetIntValue(context.Model.Parameters, (MetaDataset)action.FirstInput);
+				int? requestedRow = action.RowNumber.GetIntValue(context.Model.Parameters, action.FirstInput);
 				// RowNumber is one-based: 1 selects index 0 and 5 selects index 4. Null, zero or
 				// negative values throw before the source is examined.
 				if (requestedRow.HasValue && requestedRow.Value > 0)
@@ -80,7 +80,7 @@ internal static class LookupColumnModule
 			// The value at rowIndex is repeated rowCount times and keeps the source column's
 			// metadata. For example, 3 target rows and index 2 give three copies of source row 3's
 			// value. The new field goes through InvolvedField before it is appended.
-			return DatasetModule.AppendField(((ActionBase)action).InvolvedField(new Field(columnName, new ConstantColumn(rowCount, column[rowIndex]), column.MetaColumn)), fields);
+			return DatasetModule.AppendField(action.InvolvedField(new Field(columnName, new ConstantColumn(rowCount, column[rowIndex]), column.MetaColumn)), fields);
 		}
 
 	[Serializable]

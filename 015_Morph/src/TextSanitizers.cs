@@ -155,7 +155,7 @@ internal static class TextSanitizers
         // Codes 0 to 31 except 9, 10 and 13. Tab, line feed and carriage return are left out so
         // that the TabsMode and LineBreaksMode settings alone decide what happens to them.
         var systemCodes = ListModule.Map<int, char>(IntToCharConverter.Instance, FSharpList<int>.Cons(0, FSharpList<int>.Cons(1, FSharpList<int>.Cons(2, FSharpList<int>.Cons(3, FSharpList<int>.Cons(4, FSharpList<int>.Cons(5, FSharpList<int>.Cons(6, FSharpList<int>.Cons(7, FSharpList<int>.Cons(8, FSharpList<int>.Cons(11, FSharpList<int>.Cons(12, FSharpList<int>.Cons(14, FSharpList<int>.Cons(15, FSharpList<int>.Cons(16, FSharpList<int>.Cons(17, FSharpList<int>.Cons(18, FSharpList<int>.Cons(19, FSharpList<int>.Cons(20, FSharpList<int>.Cons(21, FSharpList<int>.Cons(22, FSharpList<int>.Cons(23, FSharpList<int>.Cons(24, FSharpList<int>.Cons(25, FSharpList<int>.Cons(26, FSharpList<int>.Cons(27, FSharpList<int>.Cons(28, FSharpList<int>.Cons(29, FSharpList<int>.Cons(30, FSharpList<int>.Cons(31, FSharpList<int>.Empty))))))))))))))))))))))))))))));
-        var systemChars = new FSharpSet<char>((IEnumerable<char>)systemCodes);
+        var systemChars = new FSharpSet<char>(systemCodes);
         // This sits innermost in the chain, so every cell checks for cancellation before any other
         // work. That holds even when every option is off.
         FSharpFunc<Cell, Cell> cancellation = new CancellationCheck(token);

@@ -13,7 +13,7 @@ internal static class TrimTableActions
         int totalRows = properties.Item3;
         Field[] fields = properties.Item2;
 
-        int count = action.RowCount.GetIntValue(model.Parameters, (MetaDataset)action.FirstInput).Value;
+        int count = action.RowCount.GetIntValue(model.Parameters, action.FirstInput).Value;
         bool removeRows = action.RemoveRows;
         bool fromBottom = action.ProcessBottomRows;
 

@@ -45,7 +45,7 @@ internal static partial class SharedMemoryColumns
     {
       System.Threading.CancellationToken token = Context.CancellationToken;
       Morph.CSContracts.Parameters.ParameterCollection parameters = Context.Model.Parameters;
-      MetaDataset input = (MetaDataset)Action.FirstInput;
+      MetaDataset input = Action.FirstInput;
       Dataset inputDataset = input.Dataset;
       FSharpRef<Field[]> fields = new FSharpRef<Field[]>(inputDataset.Fields);
       List<string> warnings = new List<string>();

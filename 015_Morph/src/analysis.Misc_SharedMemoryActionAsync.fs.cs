@@ -25,7 +25,7 @@ internal static partial class SharedMemoryColumns {
     // One value cell is added per record, in list order, so the column's row order matches the
     // order of the records list; an empty list gives an empty column.
     ColumnBuilder builder = new global::Morph.FSContracts.ColumnBuilder(name);
-    global::Microsoft.FSharp.Collections.SeqModule.Iterate<SharedMemoryListRecord>(new SharedMemoryColumns.RecordValueAdder(builder), (global::System.Collections.Generic.IEnumerable<SharedMemoryListRecord>)records);
+    global::Microsoft.FSharp.Collections.SeqModule.Iterate<SharedMemoryListRecord>(new SharedMemoryColumns.RecordValueAdder(builder), records);
     Field column = builder.ToField();
     FSharpFunc<Field[], Field[]> duplicator = SharedMemoryColumns.FieldArrayDuplicator.Instance;
     // The new column goes after the existing fields, and the result replaces the whole array held
@@ -55,7 +55,7 @@ internal static partial class SharedMemoryColumns {
       columnName = key;
       break;
     case global::Morph.CSContracts.SharedMemoryColumnNameOption.Custom:
-      columnName = (recall.ColumnName.GetTextValue(parameters, (global::Morph.CSContracts.MetaDataset)action.FirstInput, false));
+      columnName = (recall.ColumnName.GetTextValue(parameters, action.FirstInput, false));
       break;
     default:
       // An option value outside the three handled cases is treated as a system failure rather than
@@ -96,7 +96,7 @@ internal static partial class SharedMemoryColumns {
     ProtoColumn timeColumn = new global::Morph.FSContracts.ProtoColumn(StringLookup.LookupString(-1667739778));
     ColumnBuilder authorBuilder = new global::Morph.FSContracts.ColumnBuilder(StringLookup.LookupString(-1667739795));
     // A single pass fills all four columns, so row i of each column comes from the same record.
-    global::Microsoft.FSharp.Collections.SeqModule.Iterate<SharedMemoryListRecord>(new SharedMemoryColumns.ListRecordColumnFiller(keyColumn, valueBuilder, timeColumn, authorBuilder), (global::System.Collections.Generic.IEnumerable<SharedMemoryListRecord>)records);
+    global::Microsoft.FSharp.Collections.SeqModule.Iterate<SharedMemoryListRecord>(new SharedMemoryColumns.ListRecordColumnFiller(keyColumn, valueBuilder, timeColumn, authorBuilder), records);
     FSharpRef<Field[]> target = fields;
     SharedMemoryAction owner = action;
     ArrayCollector<Field> collector = default(global::Microsoft.FSharp.Core.CompilerServices.ArrayCollector<Field>);

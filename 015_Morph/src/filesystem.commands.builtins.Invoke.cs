@@ -37,7 +37,7 @@ internal static partial class FileOperations
       Field[] outputFields = properties.Item2;
       Project project = Context.Model.Project;
       ParameterCollection parameters = Action.Module.Parameters;
-      MetaDataset input = (MetaDataset)Action.FirstInput;
+      MetaDataset input = Action.FirstInput;
       CancellationToken token = Context.CancellationToken;
       Ply<Unit> step = TplPrimitives.zero;
       string filePath;

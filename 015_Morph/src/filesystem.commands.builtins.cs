@@ -298,7 +298,7 @@ internal static partial class FileOperations{
     {
       // The parent path is resolved against the project, module parameters and first input before
       // its characters are checked; FirstInput must be a MetaDataset or the cast throws.
-      string parentPath = Command.ParentFolderPath.GetAbsolutePathValue(Project, Action.Module.Parameters, (MetaDataset)Action.FirstInput);
+      string parentPath = Command.ParentFolderPath.GetAbsolutePathValue(Project, Action.Module.Parameters, Action.FirstInput);
       if (InvalidPathRegex.IsMatch(parentPath))
       {
         throw new Exception(StringLookup.LookupString(-1667702395));

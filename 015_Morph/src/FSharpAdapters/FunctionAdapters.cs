@@ -28,7 +28,7 @@ namespace FSharpAdapters
           return FSharpOption<Table>.Some(table);
         // A null reference is how FSharpOption represents None, so any non-Table object maps to
         // None.
-        return (FSharpOption<Table>) null;
+        return null;
       }
     }
 
@@ -52,7 +52,7 @@ namespace FSharpAdapters
       public override FSharpFunc<string, string> Invoke(string text)
       {
         FSharpFunc<string, string> partial = this.innerFunction.Invoke(text);
-        return (FSharpFunc<string, string>) new FunctionAdapters.StringFunctionInvoker(partial);
+        return new FunctionAdapters.StringFunctionInvoker(partial);
       }
     }
 
@@ -92,7 +92,7 @@ namespace FSharpAdapters
       public override FSharpFunc<string, string> Invoke(string text)
       {
         FSharpFunc<string, string> partial = this.innerFunction.Invoke(text);
-        return (FSharpFunc<string, string>) new FunctionAdapters.StringFunctionInvokerAlt(partial);
+        return new FunctionAdapters.StringFunctionInvokerAlt(partial);
       }
     }
 
@@ -128,7 +128,7 @@ namespace FSharpAdapters
       public override IEnumerable<ActionBase> Invoke(ModelObject modelObject)
       {
         // The cast is lazy, so an element that is not an ActionBase fails only when enumerated.
-        return SeqModule.Cast<ActionBase>((IEnumerable) modelObject.Actions);
+        return SeqModule.Cast<ActionBase>(modelObject.Actions);
       }
     }
 

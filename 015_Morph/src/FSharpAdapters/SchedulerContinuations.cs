@@ -56,7 +56,7 @@ namespace FSharpAdapters
       {
         this.@this.RunTask(node);
         // Unit is represented by null, so this returns F#'s unit value.
-        return (Unit) null;
+        return null;
       }
     }
   }

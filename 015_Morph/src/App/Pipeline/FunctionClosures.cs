@@ -45,7 +45,7 @@ namespace App.Pipeline
               }
             public override IEnumerable<ActionBase> Invoke(ModelObject x)
             {
-                return SeqModule.Cast<ActionBase>((IEnumerable)x.Actions);
+                return SeqModule.Cast<ActionBase>(x.Actions);
             }
         }
         /// FSharpFunc<T1,TResult> representing an anonymous function /f

@@ -23,7 +23,7 @@ namespace Morph.Engine
         internal static ActionResult RunConcatenateColumns(EvaluationContext context, ConcatenateTextAction action)
         {
             ConcatenateColumnsSettings settings = action.ConcatenateColumnsSettings;
-            Field[] fields = ((MetaDataset)action.FirstInput).Dataset.Fields;
+            Field[] fields = action.FirstInput.Dataset.Fields;
             Field[] joined;
             switch (settings.ColumnsMode)
             {

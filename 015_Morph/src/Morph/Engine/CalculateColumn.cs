@@ -89,7 +89,7 @@ namespace Morph.Engine
       Tuple<Morph.FSContracts.Cell[], Morph.FSContracts.CompressedBitArray> tuple;
       // Slot 0 of the vocabulary is treated as the Nothing entry when the column has Nothing.
       // Nothing is evaluated separately here, and the parallel loop below starts at 1.
-      if (((Morph.FSContracts.ColumnBase)compressedColumn).HasNothing)
+      if (compressedColumn.HasNothing)
       {
         Cell value = formula.Execute.Invoke(0, mockedDataset);
         if (value.Equals(Morph.FSContracts.Cell.Nothing, LanguagePrimitives.GenericEqualityComparer))
@@ -190,7 +190,7 @@ namespace Morph.Engine
       }
       // An empty input gets an empty constant column and no warnings, and the formula is never
       // built or checked.
-      return new Tuple<ColumnBase, string[]>((ColumnBase)ConstantColumn.empty, new string[0]);
+      return new Tuple<ColumnBase, string[]>(ConstantColumn.empty, new string[0]);
     }
     internal static FSharpFunc<FSharpList<Morph.CSContracts.Actions.NameExpressionPair>, Morph.CSContracts.Actions.NameExpressionPair[]> sanitizePairs(FSharpList<Morph.CSContracts.Actions.NameExpressionPair> sanitizedPairs, FSharpList<string> sanitizedNames)
     {
@@ -202,7 +202,7 @@ namespace Morph.Engine
         if (e.TailOrNull is { } list2)
         {
           var single = e.HeadOrDefault;
-          var name = Morph.CSContracts.Util.MorphUtil.SanitizeColumnName(single.Name, (IEnumerable<string>)sanitizedNames);
+          var name = Morph.CSContracts.Util.MorphUtil.SanitizeColumnName(single.Name, sanitizedNames);
           return CalculateColumn.sanitizePairs(FSharpList<Morph.CSContracts.Actions.NameExpressionPair>.Cons(new Morph.CSContracts.Actions.NameExpressionPair(name, single.Expression.Value, single.Expression.Type), sanitizedPairs), FSharpList<string>.Cons(name, sanitizedNames)).Invoke(list2);
         }
         // Pairs were consed in reverse order, so the list is reversed back to keep the user's
@@ -279,7 +279,7 @@ namespace Morph.Engine
     }
     internal static Types.ActionResult replaceColumns(EvaluationContext context, Morph.CSContracts.Actions.ReplaceColumnsAction action)
     {
-      Tuple<Dataset, Field[], int> properties = ((Morph.CSContracts.Actions.ActionBase)action).Properties;
+      Tuple<Dataset, Field[], int> properties = action.Properties;
       var input = properties.Item1;
       var current = properties.Item2;
       var map = new FSharpRef<FSharpMap<string, Morph.CSContracts.TypifiedExpression>>(MapModule.OfSeq<string, Morph.CSContracts.TypifiedExpression>(SeqModule.Map<Morph.CSContracts.Actions.NameExpressionPair, Tuple<string, Morph.CSContracts.TypifiedExpression>>(FuncConvert.FromFunc<Morph.CSContracts.Actions.NameExpressionPair, Tuple<string, Morph.CSContracts.TypifiedExpression>>(pair => new Tuple<string, Morph.CSContracts.TypifiedExpression>(pair.Name, pair.Expression)), action.Columns)));

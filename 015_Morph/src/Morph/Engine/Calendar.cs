@@ -90,7 +90,7 @@ namespace Morph.Engine
             builtFields = fields;
             // Fields are re-created through the action so each carries the action's own field
             // identity; only name and column data are kept from the builders.
-            fields = builtFields.Select<Field,Field>(field => ((ActionBase) action).NewField(field.Name, field.Column, null, null, null)).ToArray();
+            fields = builtFields.Select<Field,Field>(field => action.NewField(field.Name, field.Column, null, null, null)).ToArray();
             return fields;
         }
 

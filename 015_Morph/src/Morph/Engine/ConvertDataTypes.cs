@@ -64,7 +64,7 @@ namespace Morph.Engine
         /// </summary>
         internal static Field[] Run(EvaluationContext context, ConvertDataTypesAction action)
         {
-            MetaDataset input = (MetaDataset)action.FirstInput;
+            MetaDataset input = action.FirstInput;
             Func<Cell, Cell> convert;
             ColumnFormat? format = null;
             switch (action.Conversion)

@@ -184,7 +184,7 @@ namespace Morph.Engine
         // gets labelled here. A non-numeric constant gives index 0 and only sets hasNothing.
         index = GetVocabularyIndex(info, bucketsCount, constant.Constant);
         FillVocabulary(info, bucketsCount, vocabulary, hasNothing, index);
-        builder = Morph.FSContracts.ColumnVectorBuilder.create(((Morph.FSContracts.ColumnBase)constant).Length, index);
+        builder = Morph.FSContracts.ColumnVectorBuilder.create(constant.Length, index);
       }
       else
       {
@@ -266,7 +266,7 @@ namespace Morph.Engine
         FSharpOption<int> bucketIndex = TryGetBucketIndex(info, bucketsCount, constantSource.Constant);
         FSharpFunc<CreateBuckets.Bucket, Morph.FSContracts.Cell> formatLabel = LabelFormatter(info._bucketLabelPattern);
         Morph.FSContracts.Cell label = OptionModule.DefaultWith<Morph.FSContracts.Cell>(nothing, OptionModule.Map<int, Morph.FSContracts.Cell>(new CreateBuckets.ConstantLabelFunc(info, bucketsCount, formatLabel), bucketIndex));
-        return new Morph.FSContracts.ConstantColumn(((Morph.FSContracts.ColumnBase)constantSource).Length, label);
+        return new Morph.FSContracts.ConstantColumn(constantSource.Length, label);
       }
       column = source;
       dict = new Dictionary<int, int>();
@@ -279,7 +279,7 @@ namespace Morph.Engine
       vocabulary = ArrayModule.Create<Morph.FSContracts.Cell>(dict.Count + 1, Morph.FSContracts.Cell.Nothing);
       // Each dictionary entry maps a bucket index (key) to its vocabulary slot (value). Labels are
       // written by slot, so the order of iteration does not matter.
-      SeqModule.Iterate<KeyValuePair<int, int>>(new CreateBuckets.FillLabelVocabularyFunc(info, bucketsCount, vocabulary), (System.Collections.Generic.IEnumerable<KeyValuePair<int, int>>)dict);
+      SeqModule.Iterate<KeyValuePair<int, int>>(new CreateBuckets.FillLabelVocabularyFunc(info, bucketsCount, vocabulary), dict);
       return new Morph.FSContracts.CompressedColumn(vocabulary, vector, hasNothing.contents, true);
     }
 
@@ -307,7 +307,7 @@ namespace Morph.Engine
         // gives Nothing for all three.
         cells = OptionModule.DefaultWith<Tuple<Morph.FSContracts.Cell, Morph.FSContracts.Cell, Morph.FSContracts.Cell>>(CreateBuckets.NothingCellsFunc.Instance, OptionModule.Map<int, Tuple<Morph.FSContracts.Cell, Morph.FSContracts.Cell, Morph.FSContracts.Cell>>(new CreateBuckets.ConstantBoundsFunc(info, bucketsCount), TryGetBucketIndex(info, bucketsCount, constantSource.Constant)));
         Morph.FSContracts.Cell topBound = cells.Item3, label = cells.Item1, bottomBound = cells.Item2;
-        int length = ((Morph.FSContracts.ColumnBase)constantSource).Length;
+        int length = constantSource.Length;
         return new CreateBuckets.BucketColumnWithBounds(new Morph.FSContracts.ConstantColumn(length, label), new Morph.FSContracts.ConstantColumn(length, bottomBound), new Morph.FSContracts.ConstantColumn(length, topBound));
       }
       column = source;
@@ -322,7 +322,7 @@ namespace Morph.Engine
       topBoundHasNothing = new FSharpRef<bool>(false);
       bottomBoundVocabulary = ArrayModule.Create<Morph.FSContracts.Cell>(dict.Count + 1, Morph.FSContracts.Cell.Nothing);
       bottomBoundHasNothing = new FSharpRef<bool>(false);
-      SeqModule.Iterate<KeyValuePair<int, int>>(new CreateBuckets.FillBoundsVocabularyFunc(info, bucketsCount, labelVocabulary, topBoundVocabulary, topBoundHasNothing, bottomBoundVocabulary, bottomBoundHasNothing), (System.Collections.Generic.IEnumerable<KeyValuePair<int, int>>)dict);
+      SeqModule.Iterate<KeyValuePair<int, int>>(new CreateBuckets.FillBoundsVocabularyFunc(info, bucketsCount, labelVocabulary, topBoundVocabulary, topBoundHasNothing, bottomBoundVocabulary, bottomBoundHasNothing), dict);
       Morph.FSContracts.CompressedColumn labelColumn = new Morph.FSContracts.CompressedColumn(labelVocabulary, vector, hasNothing.contents, true);
       bool bottomHasNothing;
       // Rows pointing to slot 0 also read Nothing from the bound columns. A bound column therefore
@@ -385,7 +385,7 @@ namespace Morph.Engine
       System.Nullable<decimal> width = action.BucketWidth.GetDecimalValue(model.Parameters, firstInput);
       System.Nullable<decimal> bottom = action.BottomThreshold.GetDecimalValue(model.Parameters, firstInput);
       System.Nullable<decimal> top = action.UpperThreshold.GetDecimalValue(model.Parameters, firstInput);
-      if (!width.HasValue || width.Value <= new decimal(0, 0, 0, false, (byte)0))
+      if (!width.HasValue || width.Value <= new decimal(0, 0, 0, false, 0))
       {
         return FSharpResult<CreateBuckets.CreateBucketInfo, CreateBuckets.CreateBucketError>.NewError(CreateBuckets.CreateBucketError.NonPositiveWidth);
       }
@@ -435,7 +435,7 @@ namespace Morph.Engine
     /// </summary>
     internal static Morph.FSContracts.Field PadField(CancellationToken token, Morph.FSContracts.ConstantColumn padding, Morph.FSContracts.Field field)
     {
-      Morph.FSContracts.ColumnBase column = Morph.DataServices.ColumnCombinator.addColumns(token, field.Column, (Morph.FSContracts.ColumnBase)padding);
+      Morph.FSContracts.ColumnBase column = Morph.DataServices.ColumnCombinator.addColumns(token, field.Column, padding);
       return new Morph.FSContracts.Field(field, column);
     }
 
@@ -508,13 +508,13 @@ namespace Morph.Engine
       public bool IsBottomBucket => this.Tag == 0;
 
       [CompilationMapping(SourceConstructFlags.UnionCase, 1)]
-      public static CreateBuckets.Bucket NewMiddleBucket(decimal _range, decimal item2) => new CreateBuckets.Bucket(_range, item2, 1, (byte)0);
+      public static CreateBuckets.Bucket NewMiddleBucket(decimal _range, decimal item2) => new CreateBuckets.Bucket(_range, item2, 1, 0);
 
       [DebuggerBrowsable(DebuggerBrowsableState.Never), DebuggerNonUserCode]
       public bool IsMiddleBucket => this.Tag == 1;
 
       [CompilationMapping(SourceConstructFlags.UnionCase, 2)]
-      public static CreateBuckets.Bucket NewTopBucket(decimal _bottomBound) => new CreateBuckets.Bucket(_bottomBound, 2, (sbyte)0);
+      public static CreateBuckets.Bucket NewTopBucket(decimal _bottomBound) => new CreateBuckets.Bucket(_bottomBound, 2, 0);
 
       [DebuggerBrowsable(DebuggerBrowsableState.Never), DebuggerNonUserCode]
       public bool IsTopBucket => this.Tag == 2;
@@ -1011,7 +1011,7 @@ namespace Morph.Engine
                 CreateBuckets.BucketingResult.BucketColumnWithBounds thisBounds = (CreateBuckets.BucketingResult.BucketColumnWithBounds)this;
                 CreateBuckets.BucketingResult.BucketColumnWithBounds otherBounds = (CreateBuckets.BucketingResult.BucketColumnWithBounds)other;
                 CreateBuckets.BucketColumnWithBounds thisItem = thisBounds.item, otherItem = otherBounds.item;
-                return thisItem.Equals((object)otherItem, comp);
+                return thisItem.Equals(otherItem, comp);
               }
             }
             else
@@ -1397,19 +1397,19 @@ namespace Morph.Engine
                   }
                   else
                   {
-                    if (!this._inclusiveMode.Equals((object)other._inclusiveMode, comp))
+                    if (!this._inclusiveMode.Equals(other._inclusiveMode, comp))
                     {
                       return false;
                     }
                     else
                     {
-                      if (!this._emptyBuckets.Equals((object)other._emptyBuckets, comp))
+                      if (!this._emptyBuckets.Equals(other._emptyBuckets, comp))
                       {
                         return false;
                       }
                       else
                       {
-                        if (!this._bucketLabelPattern.Equals((object)other._bucketLabelPattern, comp))
+                        if (!this._bucketLabelPattern.Equals(other._bucketLabelPattern, comp))
                         {
                           return false;
                         }
@@ -1992,7 +1992,7 @@ namespace Morph.Engine
         {
           // The flag is sticky: once one bucket produces a Nothing upper bound, the flag stays
           // true for the rest of the pass.
-          topHasNothing = topBound.Equals((object)Morph.FSContracts.Cell.Nothing, LanguagePrimitives.GenericEqualityComparer);
+          topHasNothing = topBound.Equals(Morph.FSContracts.Cell.Nothing, LanguagePrimitives.GenericEqualityComparer);
         }
 
         this.topBoundHasNothing.contents = topHasNothing;
@@ -2006,7 +2006,7 @@ namespace Morph.Engine
         else
         {
           // This is the same sticky flag, here for the lower-bound column.
-          bottomHasNothing = bottomBound.Equals((object)Morph.FSContracts.Cell.Nothing, LanguagePrimitives.GenericEqualityComparer);
+          bottomHasNothing = bottomBound.Equals(Morph.FSContracts.Cell.Nothing, LanguagePrimitives.GenericEqualityComparer);
         }
 
         this.bottomBoundHasNothing.contents = bottomHasNothing;
@@ -2147,7 +2147,7 @@ namespace Morph.Engine
         }
         Morph.FSContracts.Field[] fields = fieldsAndResult.Item1;
         CreateBuckets.BucketingResult bucketing = fieldsAndResult.Item2;
-        ((Morph.CSContracts.Actions.ActionBase)this.action).InvolvedField(bucketInfo._field);
+        this.action.InvolvedField(bucketInfo._field);
         // The name is resolved against the possibly padded fields. The bound column names below
         // are resolved against the same list.
         string bucketColumnName = Utils.UniqueColumnName(bucketInfo._bucketColumnName, fields);

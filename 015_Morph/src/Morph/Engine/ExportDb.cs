@@ -29,7 +29,7 @@ namespace Morph.Engine
         {
             Field[] newOutputFields;
             if (outputFields != null)
-                newOutputFields = ((ActionBase)action).NewFields(outputFields);
+                newOutputFields = action.NewFields(outputFields);
             else
                 newOutputFields = ((MetaDataset)((ActionBase)action).FirstInput).Dataset.Fields;
             return new Ply.Ply<ActionResult>(new ActionResult(newOutputFields, new string[0], new Warning[0], null));
@@ -112,7 +112,7 @@ namespace Morph.Engine
         /// </summary>
         internal static Field[] onDeleteDbRows(EvaluationContext context, DeleteDbRowsAction action)
         {
-            DbDataConnectorBase dataConnector = context.GetDataConnector<DbDataConnectorBase>((IActionWithDataConnector)action);
+            DbDataConnectorBase dataConnector = context.GetDataConnector<DbDataConnectorBase>(action);
             DataReaderBase dataReader = DataAccessorsFactory.CreateReader(dataConnector);
             // The run's cancellation token and the model's parameters (for the condition) are passed
             // as the built driver takes them.

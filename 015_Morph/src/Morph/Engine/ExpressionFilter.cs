@@ -63,7 +63,7 @@ namespace Morph.Engine
       int row = 0;
       // Scans for the first row whose vocabulary index is 0, so the error can name a real row
       // number.
-      while (row < vector.Length && (object)found == null)
+      while (row < vector.Length && found == null)
       {
         if ((int)ReadVectorValue(vector, row) == 0)
           found = FSharpOption<int>.Some(row);
@@ -80,7 +80,7 @@ namespace Morph.Engine
       FSharpOption<int> found = null;
       int row = 0;
       // The first row holding this vocabulary index gives the row number for the error.
-      while (row < vector.Length && (object)found == null)
+      while (row < vector.Length && found == null)
       {
         if ((int)ReadVectorValue(vector, row) == vocabularyIndex)
           found = FSharpOption<int>.Some(row);
@@ -107,7 +107,7 @@ namespace Morph.Engine
         // Indices are added in order, so the new vector maps position i to vocabulary entry i.
         for (int i = 0; i < count; i++)
           compressor.Add(i);
-        CompressionResult result = ((IntCompressorBase)compressor).FinishCompression(IntCompressorBase.TrimmingMode.Trim);
+        CompressionResult result = compressor.FinishCompression(IntCompressorBase.TrimmingMode.Trim);
         cvec = CompressedBitArray.create(result.Data, result.BitWidth, result.Count);
       }
       else
@@ -143,7 +143,7 @@ namespace Morph.Engine
       }
       // The range is half-open, covering entries 1 to Length - 1.
       var part = Partitioner.Create(1, compressed2.Vocabulary.Length);
-      Parallel.ForEach((Partitioner<Tuple<int, int>>)part, new Action<Tuple<int, int>, ParallelLoopState>(new ParallelFilterContext(ct, formula, compressed2, input1, resvec).FilterRange));
+      Parallel.ForEach(part, new Action<Tuple<int, int>, ParallelLoopState>(new ParallelFilterContext(ct, formula, compressed2, input1, resvec).FilterRange));
       return DatasetModule.Filter(new CompressedColumnRowFilter(compressed2, resvec), ct, input.Fields);
     }
 
@@ -154,7 +154,7 @@ namespace Morph.Engine
       string head = ListModule.Head(SetModule.ToList(formula.MetaInfo.Fields));
       int i;
       var some = ArrayModule.TryFindIndex(new FieldNameMatcher(head), input.Fields);
-      if ((object)some != null)
+      if (some != null)
         i = some.Value;
       else
         i = PrintfModule.PrintFormatToStringThenFail<FSharpFunc<string, int>, int>(new PrintfFormat<FSharpFunc<string, int>, Unit, string, int, string>("No such column: %s")).Invoke(head);
@@ -220,7 +220,7 @@ namespace Morph.Engine
 
     internal static ActionResult RunFilterAction(EvaluationContext context, ExpressionFilterAction action)
     {
-      return RunWith<ExpressionFilterAction>(FSharpOption<ExpressionFilterAction>.Some(action), action.Condition, context.Model, ((MetaDataset)action.FirstInput).Dataset, context.CancellationToken);
+      return RunWith<ExpressionFilterAction>(FSharpOption<ExpressionFilterAction>.Some(action), action.Condition, context.Model, action.FirstInput.Dataset, context.CancellationToken);
     }
 
     internal sealed class FormulaRowFilter : FSharpFunc<int, bool>

@@ -46,7 +46,7 @@ namespace Morph.Engine {
             Microsoft.FSharp.Core.FSharpFunc<System.IO.FileInfo,Microsoft.FSharp.Core.Unit> buildLine = new global::FileInfoColumns.FileColumnFiller(token, columns2);
             // All rows are filled during this call through the folder callback; fields must only
             // be built after it returns.
-            DirectoryTraversal.WalkDirectoryPath(directory, scanDepth, action.IgnoreScanErrors, (Microsoft.FSharp.Core.FSharpFunc<System.IO.DirectoryInfo,Microsoft.FSharp.Core.Unit>)(new FileList.ScanFolder(buildLine)));
+            DirectoryTraversal.WalkDirectoryPath(directory, scanDepth, action.IgnoreScanErrors, (new FileList.ScanFolder(buildLine)));
             Morph.FSContracts.Field[] fields = new Morph.FSContracts.Field[columns2.Length];
             for (int i = 0; i < fields.Length; i++) {
                 // Each builder received exactly one cell per scanned file, so every field built

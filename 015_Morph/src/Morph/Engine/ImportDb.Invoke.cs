@@ -24,7 +24,7 @@ namespace Morph.Engine
             public override Ply<ActionResult> Invoke(Unit unit)
             {
                 DataReaderBase dataReader = DataAccessorsFactory.CreateReader(context.RequireConnector<DbDataConnectorBase>(action));
-                MetaDataset input = (MetaDataset)action.FirstInput;
+                MetaDataset input = action.FirstInput;
                 var driver = new DatabaseSelectMatchingRowsDriver(dataReader, new DatabaseSelectMatchingRowsOptions(action, context.Model.Parameters, input));
                 TaskAwaiter<DbDataset> awaiter = Task.FromResult(driver.RunSelect(input.Dataset, context.CancellationToken)).GetAwaiter();
                 return Binder<ActionResult>.Await<TaskAwaiter<DbDataset>, DbDataset>(ref awaiter, new SelectDbRowsContinuation(action, awaiter));

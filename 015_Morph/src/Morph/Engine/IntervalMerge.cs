@@ -201,7 +201,7 @@ namespace Morph.Engine
                     FSharpFunc<Tuple<int, T>, int>.FromConverter(pair =>
                     {
                         token.ThrowIfCancellationRequested();
-                        return (int)oldVector[pair.Item1];
+                        return oldVector[pair.Item1];
                     }),
                     projection);
                 return new Field(field, new CompressedColumn(vocabulary, vector, hasNothing, decompCol));
@@ -245,7 +245,7 @@ namespace Morph.Engine
                             hasNothing = true;
                             return 0;
                         }
-                        int value = (int)oldVector[i];
+                        int value = oldVector[i];
                         // Code 0 from the source column is also counted as an empty cell.
                         if (value == 0)
                         {

@@ -162,7 +162,7 @@ namespace Morph.Engine
                 return FSharpFunc<string, string>.InvokeFast<ParameterConfiguration>(fail, parameterName, calledModel.Location.Description);
             });
 
-            return SeqModule.ToArray<ParameterConfiguration>(SeqModule.Map<CallParameter, ParameterConfiguration>(fn, (IEnumerable<CallParameter>)incomingCallParameters));
+            return SeqModule.ToArray<ParameterConfiguration>(SeqModule.Map<CallParameter, ParameterConfiguration>(fn, incomingCallParameters));
         }
 
         #endregion
@@ -282,7 +282,7 @@ namespace Morph.Engine
                 else if (resultTable != null)
                 {
                     Table table = resultTable.Value;
-                    Dataset dataset = ((MetaDataset)table.Output).Dataset;
+                    Dataset dataset = table.Output.Dataset;
                     if (parametersWithValues == null)
                     {
                         throw new ArgumentNullException(FSharpString.Create(-1604468466));
@@ -329,7 +329,7 @@ namespace Morph.Engine
                     // TrySelectField is given the name recorded at configuration time. That name
                     // must still exist among the first input's fields for its MetaColumn to be
                     // read.
-                    Field[] fields = ((MetaDataset)tranBase.FirstInput).Dataset.Fields;
+                    Field[] fields = tranBase.FirstInput.Dataset.Fields;
                     Field inputField = Morph.DataServices.DatasetModule.TrySelectField(name, fields);
                     return tranBase.InvolvedField(name, new ConstantColumn(index, constant), inputField.MetaColumn);
                 }
@@ -364,7 +364,7 @@ namespace Morph.Engine
                 string name = constantValue.item2;
                 if (par.assignmentType.Equals(ParameterAssignType.FieldParameter, LanguagePrimitives.GenericEqualityComparer))
                 {
-                    return tranBase.InvolvedField(Morph.DataServices.DatasetModule.TrySelectField(name, ((MetaDataset)tranBase.FirstInput).Dataset.Fields));
+                    return tranBase.InvolvedField(Morph.DataServices.DatasetModule.TrySelectField(name, tranBase.FirstInput.Dataset.Fields));
                 }
                 return tranBase.NewField(name, ConstantColumn.empty, null, default(Nullable<int>), default(Nullable<ColumnFormat>));
             }
@@ -385,7 +385,7 @@ namespace Morph.Engine
                 string name = constantValue.item2;
                 if (par.assignmentType.Equals(ParameterAssignType.FieldParameter, LanguagePrimitives.GenericEqualityComparer))
                 {
-                    return tranBase.InvolvedField(Morph.DataServices.DatasetModule.TrySelectField(name, ((MetaDataset)tranBase.FirstInput).Dataset.Fields));
+                    return tranBase.InvolvedField(Morph.DataServices.DatasetModule.TrySelectField(name, tranBase.FirstInput.Dataset.Fields));
                 }
                 return tranBase.NewField(name, ConstantColumn.empty, null, default(Nullable<int>), default(Nullable<ColumnFormat>));
             }

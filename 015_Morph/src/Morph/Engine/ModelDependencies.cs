@@ -113,7 +113,7 @@ namespace Morph.Engine
             public override bool Invoke(ModelMetaDataset dataset)
             {
                 // Datasets without a table never match.
-                if (!LanguagePrimitives.HashCompare.GenericEqualityIntrinsic(dataset.Table, (Table)null))
+                if (!LanguagePrimitives.HashCompare.GenericEqualityIntrinsic(dataset.Table, null))
                 {
                     // Tables are matched by name only, using ordinal comparison.
                     return string.Equals(dataset.Table.Name, tableFilter.Name);
@@ -223,7 +223,7 @@ namespace Morph.Engine
 
             public override bool Invoke(ModelMetaDataset dataset)
             {
-                if (!LanguagePrimitives.HashCompare.GenericEqualityIntrinsic(dataset.Table, (Table)null))
+                if (!LanguagePrimitives.HashCompare.GenericEqualityIntrinsic(dataset.Table, null))
                 {
                     // This matches on the dataset table's group name, compared with the group's
                     // name.
@@ -389,11 +389,11 @@ namespace Morph.Engine
 
             public override FSharpOption<Tuple<Table, ActionBase>> Invoke(ModelMetaDataset dataset)
             {
-                if (!LanguagePrimitives.HashCompare.GenericEqualityIntrinsic(dataset.Table, (Table)null))
+                if (!LanguagePrimitives.HashCompare.GenericEqualityIntrinsic(dataset.Table, null))
                 {
                     // A dataset without a table, or an action without a table, contributes
                     // nothing. Inputs that read the action's own table are excluded by name.
-                    if (!LanguagePrimitives.HashCompare.GenericEqualityIntrinsic(sourceAction.Table, (Table)null) && !string.Equals(dataset.Table.Name, sourceAction.Table.Name))
+                    if (!LanguagePrimitives.HashCompare.GenericEqualityIntrinsic(sourceAction.Table, null) && !string.Equals(dataset.Table.Name, sourceAction.Table.Name))
                     {
                         bool isOtherGroup;
                         // With no group filter, every other table counts. With a filter, tables
@@ -505,11 +505,11 @@ namespace Morph.Engine
                 {
                     // The name is resolved against the current parameters with no dataset. A
                     // parameter-driven name therefore reflects the values at the time of the call.
-                    callableUnitFilePathOrUnitName = callableUnitDefinition.ModuleName.GetTextValue(parameters, (MetaDataset)null, false);
+                    callableUnitFilePathOrUnitName = callableUnitDefinition.ModuleName.GetTextValue(parameters, null, false);
                 }
                 else
                 {
-                    callableUnitFilePathOrUnitName = callableUnitDefinition.ProjectFileName.GetPathValue(parameters, (MetaDataset)null);
+                    callableUnitFilePathOrUnitName = callableUnitDefinition.ProjectFileName.GetPathValue(parameters, null);
                 }
 
                 if (callers == null)
@@ -709,12 +709,12 @@ namespace Morph.Engine
                     case TypifiedPathType.Path:
                         // The project used for resolving the path is taken from the first action
                         // passed in, not from the group's own action.
-                        paths = new Tuple<string, string>(System.IO.Path.GetFileName(typifiedProgramPath.Value), typifiedProgramPath.GetAbsolutePathValue(actions[0].Project, parameters, (MetaDataset)null));
+                        paths = new Tuple<string, string>(System.IO.Path.GetFileName(typifiedProgramPath.Value), typifiedProgramPath.GetAbsolutePathValue(actions[0].Project, parameters, null));
                         break;
                     case TypifiedPathType.Parameter:
                         // A parameter path is shown as the parameter name in curly braces. The
                         // absolute path is resolved from the current parameter values.
-                        paths = new Tuple<string, string>(StringUtil.InCurlyBraces(typifiedProgramPath.Value), typifiedProgramPath.GetAbsolutePathValue(actions[0].Project, parameters, (MetaDataset)null));
+                        paths = new Tuple<string, string>(StringUtil.InCurlyBraces(typifiedProgramPath.Value), typifiedProgramPath.GetAbsolutePathValue(actions[0].Project, parameters, null));
                         break;
                     case TypifiedPathType.EnvironmentParameter:
                         // An environment parameter is shown in brackets and is not resolved here,
@@ -769,7 +769,7 @@ namespace Morph.Engine
             PathDefinitionType secondPartType;
             string secondPart;
             PathDefinition secondPartDefinition = pathInfo.SecondPartDefinition;
-            if (!LanguagePrimitives.HashCompare.GenericEqualityIntrinsic(secondPartDefinition, (PathDefinition)null))
+            if (!LanguagePrimitives.HashCompare.GenericEqualityIntrinsic(secondPartDefinition, null))
             {
                 secondPart = pathInfo.SecondPartDefinition.ConfigValue;
                 secondPartType = pathInfo.SecondPartDefinition.Type;

@@ -53,7 +53,7 @@ namespace Morph.Engine
                 v = -1640531527 + (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<global::Morph.CSContracts.Parameters.UploadedFileInfo[]>(comp, this.fileInfos) + ((v << 6) + (v >> 2)));
                 // A null parameterName contributes 0 rather than throwing, which matches Equals
                 // treating two null names as equal.
-                v = -1640531527 + ((((global::System.Object)this.parameterName) != null ? ((global::System.Object)this.parameterName).GetHashCode() : 0) + ((v << 6) + (v >> 2)));
+                v = -1640531527 + ((((global::System.Object)this.parameterName) != null ? this.parameterName.GetHashCode() : 0) + ((v << 6) + (v >> 2)));
                 return v;
             }
             return 0;
@@ -64,7 +64,7 @@ namespace Morph.Engine
         {
             if (this != null)
             {
-                if (((global::System.Object)obj) != null)
+                if ((obj) != null)
                 {
                     // String.Equals is an ordinal, case-sensitive comparison where two nulls are
                     // equal. The cheap name check runs first so that the element-wise array walk
@@ -88,7 +88,7 @@ namespace Morph.Engine
             else
             {
                 // The this-null branch mirrors the static rule that null equals only null.
-                return ((global::System.Object)obj) == null;
+                return (obj) == null;
             }
         }
 
@@ -111,7 +111,7 @@ namespace Morph.Engine
         {
             if (this != null)
             {
-                if (((global::System.Object)obj) != null)
+                if ((obj) != null)
                 {
                     if (global::System.String.Equals(this.parameterName, obj.parameterName))
                     {
@@ -131,7 +131,7 @@ namespace Morph.Engine
             }
             else
             {
-                return ((global::System.Object)obj) == null;
+                return (obj) == null;
             }
         }
 
@@ -224,7 +224,7 @@ namespace Morph.Engine
         {
             if (this != null)
             {
-                if (((global::System.Object)obj) != null)
+                if ((obj) != null)
                 {
                     // The comparison recurses into each UploadFilesDescriptor through its
                     // comparer-taking Equals, so slot order matters. The same descriptors in a
@@ -238,7 +238,7 @@ namespace Morph.Engine
             }
             else
             {
-                return ((global::System.Object)obj) == null;
+                return (obj) == null;
             }
         }
 
@@ -272,7 +272,7 @@ namespace Morph.Engine
         {
             if (this != null)
             {
-                if (((global::System.Object)obj) != null)
+                if ((obj) != null)
                 {
                     // Two contexts are equal only when their slot arrays have the same length and
                     // pairwise-equal descriptors. A null array equals only another null array.
@@ -285,7 +285,7 @@ namespace Morph.Engine
             }
             else
             {
-                return ((global::System.Object)obj) == null;
+                return (obj) == null;
             }
         }
 

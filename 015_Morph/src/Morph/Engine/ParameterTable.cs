@@ -24,7 +24,7 @@ namespace Morph.Engine
         {
             FSharpFunc<ParameterBase, Field> toField = new ParameterTable.ParameterToField(action);
             ParameterCollection parameters = context.Model.Parameters;
-            IEnumerable<Field> fields = SeqModule.Map<ParameterBase, Field>(toField, (IEnumerable<ParameterBase>)parameters);
+            IEnumerable<Field> fields = SeqModule.Map<ParameterBase, Field>(toField, parameters);
             // Map is lazy; ToArray forces it, so a missing-result exception surfaces here, with
             // one field per parameter in collection order.
             return SeqModule.ToArray<Field>(fields);

@@ -290,7 +290,7 @@ namespace Morph.Engine
       /// </summary>
       public int GetHashCode(IEqualityComparer comp)
       {
-        if ((object)this != null)
+        if (this != null)
         {
           int num = 0;
           num = -1640531527 + (comp.GetHashCode(this.validationError) + ((num << 6) + (num >> 2)));
@@ -309,9 +309,9 @@ namespace Morph.Engine
 
       public bool Equals(EvaluatedParameterInfo obj, IEqualityComparer comp)
       {
-        if ((object)this != null)
+        if (this != null)
         {
-          if ((object)obj != null)
+          if (obj != null)
           {
             if (comp.Equals(this.parameter, obj.parameter))
             {
@@ -329,7 +329,7 @@ namespace Morph.Engine
           }
           return false;
         }
-        return (object)obj == null;
+        return obj == null;
       }
 
       public bool Equals(object obj, IEqualityComparer comp)
@@ -371,9 +371,9 @@ namespace Morph.Engine
 
       public bool Equals(EvaluatedParameterInfo obj)
       {
-        if ((object)this != null)
+        if (this != null)
         {
-          if ((object)obj != null)
+          if (obj != null)
           {
             if (LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Morph.CSContracts.Parameters.ParameterBase>(this.parameter, obj.parameter))
             {
@@ -391,7 +391,7 @@ namespace Morph.Engine
           }
           return false;
         }
-        return (object)obj == null;
+        return obj == null;
       }
 
       public sealed override bool Equals(object obj)
@@ -496,7 +496,7 @@ namespace Morph.Engine
 
       public int GetHashCode(IEqualityComparer comp)
       {
-        if ((object)this != null)
+        if (this != null)
         {
           int num = 0;
           num = -1640531527 + (comp.GetHashCode(this.usedIn) + ((num << 6) + (num >> 2)));
@@ -513,9 +513,9 @@ namespace Morph.Engine
 
       public bool Equals(ParameterDependency obj, IEqualityComparer comp)
       {
-        if ((object)this != null)
+        if (this != null)
         {
-          if ((object)obj != null)
+          if (obj != null)
           {
             if (comp.Equals(this.parameter, obj.parameter))
             {
@@ -525,7 +525,7 @@ namespace Morph.Engine
           }
           return false;
         }
-        return (object)obj == null;
+        return obj == null;
       }
 
       public bool Equals(object obj, IEqualityComparer comp)
@@ -540,9 +540,9 @@ namespace Morph.Engine
 
       public bool Equals(ParameterDependency obj)
       {
-        if ((object)this != null)
+        if (this != null)
         {
-          if ((object)obj != null)
+          if (obj != null)
           {
             if (LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Morph.CSContracts.Parameters.ParameterBase>(this.parameter, obj.parameter))
             {
@@ -552,7 +552,7 @@ namespace Morph.Engine
           }
           return false;
         }
-        return (object)obj == null;
+        return obj == null;
       }
 
       public sealed override bool Equals(object obj)

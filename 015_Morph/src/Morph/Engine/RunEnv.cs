@@ -45,7 +45,7 @@ namespace Morph.Engine
         {
             // Kept for the shape of F# records. A null receiver throws before this point on an
             // ordinary instance call.
-            if (this == (object)null) { return 0; }
+            if (this == null) { return 0; }
             else
             {
                 int acc = 0;

@@ -22,7 +22,7 @@ namespace Morph.Engine
         {
             // Tag 3 is the Text case, as the cast below shows. Other cell kinds, and empty text,
             // are returned as the same instance.
-            if (cell.Tag == (int)3) 
+            if (cell.Tag == 3) 
             {
                 var text = ((Cell.Text)cell).Item;
                 if (text.Length > 0)
@@ -44,7 +44,7 @@ namespace Morph.Engine
                         }
                     }
 
-                    return Cell.NewText(((object)text3).ToString());
+                    return Cell.NewText(text3.ToString());
                 }
             }
 
@@ -59,7 +59,7 @@ namespace Morph.Engine
         internal static Cell ReplaceCharsWithSpace
           (char[] bannedChars, Cell cell)
         {
-            if (cell.Tag == (int)3)
+            if (cell.Tag == 3)
             {
                 var text = ((Cell.Text)cell).Item;
                 if (text.Length > 0)
@@ -81,7 +81,7 @@ namespace Morph.Engine
                             text3.Append(' ');
                         }
                     }
-                    return  Cell.NewText(((object)text3).ToString());
+                    return  Cell.NewText(text3.ToString());
                 }
             }
 
@@ -95,7 +95,7 @@ namespace Morph.Engine
         internal static Cell RemoveSystemChars
           (FSharpSet<char> systemChars, Cell cell)
         {
-            if (cell.Tag == (int)3)
+            if (cell.Tag == 3)
             {
                 var text = ((Cell.Text)cell).Item;
                 if (text.Length > 0)
@@ -112,7 +112,7 @@ namespace Morph.Engine
                             text3.Append(item);
                         }
                     }
-                    return Cell.NewText(((object)text3).ToString());
+                    return Cell.NewText(text3.ToString());
                 }
             }
 
@@ -141,7 +141,7 @@ namespace Morph.Engine
         internal static Cell StripTags
           (Cell cell)
         {
-            if (cell.Tag == (int)3)
+            if (cell.Tag == 3)
             {
                 var text = ((Cell.Text)cell).Item;
                 if (text.Length > 0)
@@ -179,7 +179,7 @@ namespace Morph.Engine
                         }
                     }
 
-                    return  Cell.NewText(((object)text3).ToString());
+                    return  Cell.NewText(text3.ToString());
                 }
             }
 
@@ -190,7 +190,7 @@ namespace Morph.Engine
         internal static Field[] Execute
           (EvaluationContext context, SanitizeAction action)
         {
-            var source = ((ActionBase)action).Properties.Item2;
+            var source = action.Properties.Item2;
             var cancellationToken = context.CancellationToken;
             // Codes 0–8, 11, 12 and 14–31. Tab (9), line feed (10) and carriage return (13) are
             // left out, so the tab and line-break modes below still decide what happens to them.
@@ -284,10 +284,10 @@ namespace Morph.Engine
             // earlier steps are also trimmed. Cells that are not text pass through unchanged.
             var transformsAvailability10 =
                 Sanitize.ChainIf(action.TrimLeadingSpaces,
-                    FSharpFunc<Cell, Cell>.FromConverter(cell11 => cell11.Tag == (int)3 ? Cell.NewText(((Cell.Text)cell11).Item.TrimStart()) : cell11),
+                    FSharpFunc<Cell, Cell>.FromConverter(cell11 => cell11.Tag == 3 ? Cell.NewText(((Cell.Text)cell11).Item.TrimStart()) : cell11),
                             transformsAvailability9);
 
-            var transformsAvailability11 = Sanitize.ChainIf(action.TrimTrailingSpaces, FSharpFunc<Cell, Cell>.FromConverter(cell12 => cell12.Tag == (int)3 ? Cell.NewText(((Cell.Text)cell12).Item.TrimEnd()) : cell12), transformsAvailability10);
+            var transformsAvailability11 = Sanitize.ChainIf(action.TrimTrailingSpaces, FSharpFunc<Cell, Cell>.FromConverter(cell12 => cell12.Tag == 3 ? Cell.NewText(((Cell.Text)cell12).Item.TrimEnd()) : cell12), transformsAvailability10);
             // Compacting runs last, after all other steps have added or exposed spaces.
             var transformsAvailability12 = Sanitize.ChainIf(action.RemoveRepeatingSpaces, FSharpFunc<Cell, Cell>.FromConverter(cell13 => Morph.DataServices.Expressions.Library.Evaluation.Functions.FunctionsText.funCompact(cell13)), transformsAvailability11);
             
@@ -360,7 +360,7 @@ namespace Morph.Engine
             // Only the chosen columns are cleaned. The results are merged back into the full field
             // array, and all other fields are kept as they were.
             return DatasetModule.ReplaceFieldsIn(source,
-              ((ActionBase)action).InvolvedFields(ArrayModule.Parallel.Map<Field, Field>(func,
+              action.InvolvedFields(ArrayModule.Parallel.Map<Field, Field>(func,
               DatasetModule.TrySelectFields(action.Columns, source))));
         }
 

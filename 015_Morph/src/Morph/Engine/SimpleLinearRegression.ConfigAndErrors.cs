@@ -44,7 +44,7 @@ namespace Morph.Engine
             /// </summary>
             public int GetHashCode(global::System.Collections.IEqualityComparer comp)
             {
-                if ((object)this != null)
+                if (this != null)
                 {
                     // Fields are folded in reverse order, _groupingMode first and _dataset last. Each step adds
                     // the constant, the field hash and (num << 6) + (num >> 2) of the running
@@ -87,10 +87,10 @@ namespace Morph.Engine
             /// </summary>
             public bool Equals(object obj, global::System.Collections.IEqualityComparer comp)
             {
-                if ((object)this != null)
+                if (this != null)
                 {
                     global::Morph.Engine.SimpleLinearRegression.SimpleLinearRegressionConfig other = obj as global::Morph.Engine.SimpleLinearRegression.SimpleLinearRegressionConfig;
-                    if ((object)other != null)
+                    if (other != null)
                     {
                         // The field order matches the hash, and && stops at the first unequal
                         // field, so cheap checks placed later never run once an earlier field
@@ -106,7 +106,7 @@ namespace Morph.Engine
                     }
                     return false;
                 }
-                return (object)obj == null;
+                return obj == null;
             }
 
             /// <summary>
@@ -115,9 +115,9 @@ namespace Morph.Engine
             /// </summary>
             public bool Equals(global::Morph.Engine.SimpleLinearRegression.SimpleLinearRegressionConfig obj)
             {
-                if ((object)this != null)
+                if (this != null)
                 {
-                    if ((object)obj != null)
+                    if (obj != null)
                     {
                         return global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<global::Morph.FSContracts.Field[]>(this._dataset, obj._dataset)
                             && global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<global::Morph.FSContracts.CompressedColumn>(this._categoryColumn, obj._categoryColumn)
@@ -130,7 +130,7 @@ namespace Morph.Engine
                     }
                     return false;
                 }
-                return (object)obj == null;
+                return obj == null;
             }
 
             /// <summary>
@@ -140,7 +140,7 @@ namespace Morph.Engine
             public sealed override bool Equals(object obj)
             {
                 global::Morph.Engine.SimpleLinearRegression.SimpleLinearRegressionConfig other = obj as global::Morph.Engine.SimpleLinearRegression.SimpleLinearRegressionConfig;
-                if ((object)other != null)
+                if (other != null)
                 {
                     return this.Equals(other);
                 }
@@ -263,9 +263,9 @@ namespace Morph.Engine
             /// </summary>
             public int CompareTo(global::Morph.Engine.SimpleLinearRegression.SimpleLinearRegressionError obj)
             {
-                if ((object)this != null)
+                if (this != null)
                 {
-                    if ((object)obj != null)
+                    if (obj != null)
                     {
                         int _tag = this._tag;
                         int _tag2 = obj._tag;
@@ -285,7 +285,7 @@ namespace Morph.Engine
                                     global::System.Collections.IComparer comparer = global::Microsoft.FSharp.Core.LanguagePrimitives.GenericComparer;
                                     global::Morph.FSContracts.Cell item = _this._duplicatedCategory;
                                     global::Morph.FSContracts.Cell item_ = _obj._duplicatedCategory;
-                                    return item.CompareTo((object)item_, comparer);
+                                    return item.CompareTo(item_, comparer);
                                 }
                                 case 1:
                                 {
@@ -316,7 +316,7 @@ namespace Morph.Engine
                     }
                     return 1;
                 }
-                if ((object)obj != null) { return -1; }
+                if (obj != null) { return -1; }
                 return 0;
             }
 
@@ -336,9 +336,9 @@ namespace Morph.Engine
             public int CompareTo(object obj, global::System.Collections.IComparer comp)
             {
                 global::Morph.Engine.SimpleLinearRegression.SimpleLinearRegressionError obj_ = (global::Morph.Engine.SimpleLinearRegression.SimpleLinearRegressionError)obj;
-                if ((object)this != null)
+                if (this != null)
                 {
-                    if ((object)obj_ != null)
+                    if (obj_ != null)
                     {
                         int _tag = this._tag;
                         int _tag2 = obj_._tag;
@@ -352,7 +352,7 @@ namespace Morph.Engine
                                     global::Morph.Engine.SimpleLinearRegression.SimpleLinearRegressionError.DuplicateCategoryValue _obj = (global::Morph.Engine.SimpleLinearRegression.SimpleLinearRegressionError.DuplicateCategoryValue)obj_;
                                     global::Morph.FSContracts.Cell item = _this._duplicatedCategory;
                                     global::Morph.FSContracts.Cell item_ = _obj._duplicatedCategory;
-                                    return item.CompareTo((object)item_, comp);
+                                    return item.CompareTo(item_, comp);
                                 }
                                 case 1:
                                 {
@@ -374,7 +374,7 @@ namespace Morph.Engine
                     }
                     return 1;
                 }
-                if ((object)obj_ != null) { return -1; }
+                if (obj_ != null) { return -1; }
                 return 0;
             }
 
@@ -384,7 +384,7 @@ namespace Morph.Engine
             /// </summary>
             public int GetHashCode(global::System.Collections.IEqualityComparer comp)
             {
-                if ((object)this != null)
+                if (this != null)
                 {
                     int num = 0;
                     switch (this.Tag)
@@ -439,10 +439,10 @@ namespace Morph.Engine
             /// </summary>
             public bool Equals(object obj, global::System.Collections.IEqualityComparer comp)
             {
-                if ((object)this != null)
+                if (this != null)
                 {
                     global::Morph.Engine.SimpleLinearRegression.SimpleLinearRegressionError obj_ = obj as global::Morph.Engine.SimpleLinearRegression.SimpleLinearRegressionError;
-                    if ((object)obj_ != null)
+                    if (obj_ != null)
                     {
                         int _tag = this._tag;
                         int _tag2 = obj_._tag;
@@ -458,7 +458,7 @@ namespace Morph.Engine
                                     global::Morph.FSContracts.Cell item_ = _obj._duplicatedCategory;
                                     // The cell's own comparer-aware Equals receives the same
                                     // comparer, so nested values follow the caller's rules.
-                                    return item.Equals((object)item_, comp);
+                                    return item.Equals(item_, comp);
                                 }
                                 case 1:
                                 {
@@ -483,7 +483,7 @@ namespace Morph.Engine
                     }
                     return false;
                 }
-                return (object)obj == null;
+                return obj == null;
             }
 
             /// <summary>
@@ -492,9 +492,9 @@ namespace Morph.Engine
             /// </summary>
             public bool Equals(global::Morph.Engine.SimpleLinearRegression.SimpleLinearRegressionError obj)
             {
-                if ((object)this != null)
+                if (this != null)
                 {
-                    if ((object)obj != null)
+                    if (obj != null)
                     {
                         int _tag = this._tag;
                         int _tag2 = obj._tag;
@@ -529,7 +529,7 @@ namespace Morph.Engine
                     }
                     return false;
                 }
-                return (object)obj == null;
+                return obj == null;
             }
 
             /// <summary>
@@ -538,7 +538,7 @@ namespace Morph.Engine
             public sealed override bool Equals(object obj)
             {
                 global::Morph.Engine.SimpleLinearRegression.SimpleLinearRegressionError other = obj as global::Morph.Engine.SimpleLinearRegression.SimpleLinearRegressionError;
-                if ((object)other != null)
+                if (other != null)
                 {
                     return this.Equals(other);
                 }
@@ -600,7 +600,7 @@ namespace Morph.Engine
               /// case 0 branches.
               /// </summary>
               [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
-              internal DuplicateCategoryValue(global::Morph.FSContracts.Cell _duplicatedCategory) : base((int)0) { this._duplicatedCategory = _duplicatedCategory; }
+              internal DuplicateCategoryValue(global::Morph.FSContracts.Cell _duplicatedCategory) : base(0) { this._duplicatedCategory = _duplicatedCategory; }
 
               /// <summary>
               /// Field index 0 of union case 0. It is read by F# reflection and %A printing.
@@ -625,7 +625,7 @@ namespace Morph.Engine
               /// by the caller alter equality, ordering and hash.
               /// </summary>
               [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
-              internal LessThanTwoDataPointsInGroup(global::Morph.FSContracts.Cell[] _groupCells) : base((int)1) { this._groupCells = _groupCells; }
+              internal LessThanTwoDataPointsInGroup(global::Morph.FSContracts.Cell[] _groupCells) : base(1) { this._groupCells = _groupCells; }
 
             }
 

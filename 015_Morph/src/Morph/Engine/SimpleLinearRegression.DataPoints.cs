@@ -41,7 +41,7 @@ namespace Morph.Engine
         [DebuggerNonUserCode]
         get
         {
-          return ((object) this) is SimpleLinearRegression.GroupingMode._NoGrouping;
+          return (this) is SimpleLinearRegression.GroupingMode._NoGrouping;
         }
       }
       
@@ -57,7 +57,7 @@ namespace Morph.Engine
         [DebuggerNonUserCode]
         get
         {
-          return ((object) this) is SimpleLinearRegression.GroupingMode.GroupedRegression;
+          return (this) is SimpleLinearRegression.GroupingMode.GroupedRegression;
         }
       }
 
@@ -69,7 +69,7 @@ namespace Morph.Engine
         {
           // Tag 0 is NoGrouping and 1 is GroupedRegression, matching the UnionCase indices on the
           // factory members.
-          return (((object) this) is SimpleLinearRegression.GroupingMode.GroupedRegression) ? 1 : 0;
+          return ((this) is SimpleLinearRegression.GroupingMode.GroupedRegression) ? 1 : 0;
         }
       }
 
@@ -86,7 +86,7 @@ namespace Morph.Engine
         {
           int num = 0;
           SimpleLinearRegression.GroupingMode.GroupedRegression group;
-          if (((object) this) is SimpleLinearRegression.GroupingMode.GroupedRegression)
+          if ((this) is SimpleLinearRegression.GroupingMode.GroupedRegression)
           {
             group = (SimpleLinearRegression.GroupingMode.GroupedRegression) this;
             num = 1;
@@ -96,7 +96,7 @@ namespace Morph.Engine
             return (-1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Field[]>(comp, group._groupFields) + ((num << 6) + (num >> 2))));
           }
           // Only NoGrouping reaches this line, so every NoGrouping hashes to 0.
-          return ((!(((object) this) is SimpleLinearRegression.GroupingMode.GroupedRegression)) ? 0 : 1);
+          return ((!((this) is SimpleLinearRegression.GroupingMode.GroupedRegression)) ? 0 : 1);
         }
         return 0;
       }
@@ -126,7 +126,7 @@ namespace Morph.Engine
             int num2 = (((mode is SimpleLinearRegression.GroupingMode.GroupedRegression)) ? 1 : 0);
             if (num == num2)
             {
-              if (((object) this) is SimpleLinearRegression.GroupingMode.GroupedRegression)
+              if ((this) is SimpleLinearRegression.GroupingMode.GroupedRegression)
               {
                 SimpleLinearRegression.GroupingMode.GroupedRegression grouping = (SimpleLinearRegression.GroupingMode.GroupedRegression) this;
                 SimpleLinearRegression.GroupingMode.GroupedRegression regression2 = (SimpleLinearRegression.GroupingMode.GroupedRegression) mode;
@@ -322,7 +322,7 @@ namespace Morph.Engine
         [DebuggerNonUserCode]
         get
         {
-          return ((object) this) is SimpleLinearRegression.RegressionColumn.TrendColumn;
+          return (this) is SimpleLinearRegression.RegressionColumn.TrendColumn;
         }
       }
       
@@ -338,7 +338,7 @@ namespace Morph.Engine
         [DebuggerNonUserCode]
         get
         {
-          return ((object) this) is SimpleLinearRegression.RegressionColumn.ExtrapolatedColumn;
+          return (this) is SimpleLinearRegression.RegressionColumn.ExtrapolatedColumn;
         }
       }
 
@@ -349,7 +349,7 @@ namespace Morph.Engine
         get
         {
           // Tag 1 is ExtrapolatedColumn. Anything else, including TrendColumn, reports 0.
-          return (((object) this) is SimpleLinearRegression.RegressionColumn.ExtrapolatedColumn) ? 1 : 0;
+          return ((this) is SimpleLinearRegression.RegressionColumn.ExtrapolatedColumn) ? 1 : 0;
         }
       }
             

@@ -241,7 +241,7 @@ namespace Morph.Engine
         action,
         dataset,
         fieldByName,
-        (Unit) null);
+        null);
     }
 
     internal static Morph.FSContracts.Field mkOutputField(
@@ -401,7 +401,7 @@ namespace Morph.Engine
           {
             UndefinedDataPoint undefinedItem1 = ((Undefined) this).item;
             UndefinedDataPoint undefinedItem2 = ((Undefined) obj).item;
-            return undefinedItem1.CompareTo((object) undefinedItem2, comparer);
+            return undefinedItem1.CompareTo(undefinedItem2, comparer);
           }
           if (this is Skipped)
           {
@@ -415,7 +415,7 @@ namespace Morph.Engine
 
         DefinedDataPoint definedItem1 = ((Defined) this).item;
         DefinedDataPoint definedItem2 = ((Defined) obj).item;
-        return definedItem1.CompareTo((object) definedItem2, comparer);
+        return definedItem1.CompareTo(definedItem2, comparer);
       }
 
       public int CompareTo(object obj)
@@ -444,7 +444,7 @@ namespace Morph.Engine
           {
             UndefinedDataPoint undefinedItem1 = ((Undefined) this).item;
             UndefinedDataPoint undefinedItem2 = ((Undefined) dataPoint).item;
-            return undefinedItem1.CompareTo((object) undefinedItem2, comp);
+            return undefinedItem1.CompareTo(undefinedItem2, comp);
           }
           if (this is Skipped)
           {
@@ -458,7 +458,7 @@ namespace Morph.Engine
 
         DefinedDataPoint definedItem1 = ((Defined) this).item;
         DefinedDataPoint definedItem2 = ((Defined) dataPoint).item;
-        return definedItem1.CompareTo((object) definedItem2, comp);
+        return definedItem1.CompareTo(definedItem2, comp);
       }
 
       /// <summary>
@@ -514,7 +514,7 @@ namespace Morph.Engine
           {
             UndefinedDataPoint undefinedItem1 = ((Undefined) this).item;
             UndefinedDataPoint undefinedItem2 = ((Undefined) dataPoint).item;
-            return undefinedItem1.Equals((object) undefinedItem2, comp);
+            return undefinedItem1.Equals(undefinedItem2, comp);
           }
           if (this is Skipped)
             return ((Skipped) this)._index == ((Skipped) dataPoint)._index;
@@ -522,7 +522,7 @@ namespace Morph.Engine
 
         DefinedDataPoint definedItem1 = ((Defined) this).item;
         DefinedDataPoint definedItem2 = ((Defined) dataPoint).item;
-        return definedItem1.Equals((object) definedItem2, comp);
+        return definedItem1.Equals(definedItem2, comp);
       }
 
       public bool Equals(DataPoint obj)

@@ -33,7 +33,7 @@ namespace Morph.Engine
           EvaluationContext context,
           SortAction action)
         {
-            System.Tuple<Dataset, Field[], int> props = ((ActionBase)action).Properties;
+            System.Tuple<Dataset, Field[], int> props = action.Properties;
             Field[] fieldArray1 = props.Item2;
             CancellationToken cancellationToken = context.CancellationToken;
             SortColumnCollection sortColumns1 = action.SortColumns;
@@ -41,7 +41,7 @@ namespace Morph.Engine
             // order fails only when Sorting.Execute enumerates the pairs, not here.
             IEnumerable<Tuple<string, Morph.FSContracts.SortTypes.SortOrder>> tuples = Microsoft.FSharp.Collections.SeqModule.Map<SortColumn, Tuple<string, Morph.FSContracts.SortTypes.SortOrder>>((Microsoft.FSharp.Core.FSharpFunc<SortColumn, Tuple<string, Morph.FSContracts.SortTypes.SortOrder>>)Sort.ColumnSortOrderSelector.Instance, (IEnumerable<SortColumn>)sortColumns1);
             Field[] fieldArray2 = Sorting.Execute(cancellationToken, tuples, fieldArray1);
-            ActionBase actionBase = (ActionBase)action;
+            ActionBase actionBase = action;
             SortColumnCollection sortColumns2 = action.SortColumns;
             // SortColumns is read a second time to name the involved fields. This sequence is also
             // lazy and is consumed by InvolvedFields.

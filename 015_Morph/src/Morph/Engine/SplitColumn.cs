@@ -33,7 +33,7 @@ namespace Morph.Engine
         internal static Field[] Evaluate(EvaluationContext context, SplitDelimitedTextAction action)
         {
             // Getting the output field names
-            HashSet<string> set = new HashSet<string>((IEnumerable<string>)action.SplitColumnNames);
+            HashSet<string> set = new HashSet<string>(action.SplitColumnNames);
             // The remainder column counts as an output only when the option is on. Otherwise an
             // existing field with that name passes through unchanged.
             if (action.PutRemainingSymbolsIntoColumn)

@@ -168,7 +168,7 @@ namespace Morph.Engine {
                         // TableIsNotEmpty, ConditionReferencesFieldWhenTableIsEmpty, OnCondition.
                         IComparer genericComparer = LanguagePrimitives.GenericComparer;
                         PositiveResultReason item = expr.item; PositiveResultReason item2 = positive.item;
-                        return item.CompareTo((object)item2, genericComparer);
+                        return item.CompareTo(item2, genericComparer);
                     }
                     return 0;
                 }
@@ -199,7 +199,7 @@ namespace Morph.Engine {
                                 Positive positive = (Positive)arg;
                                 PositiveResultReason item = expr.item;
                                 PositiveResultReason item2 = positive.item;
-                                return item.CompareTo((object)item2, comp);
+                                return item.CompareTo(item2, comp);
                             }
                             return 0;
                         }
@@ -292,7 +292,7 @@ namespace Morph.Engine {
                                 Positive positive = (Positive)other;
                                 PositiveResultReason item = expr.item;
                                 PositiveResultReason item2 = positive.item;
-                                return item.Equals((object)item2, comp);
+                                return item.Equals(item2, comp);
                             }
                             return true;
                         }
@@ -1127,11 +1127,11 @@ namespace Morph.Engine {
                         // Fields are compared in declaration order, stopping at the first
                         // mismatch. condition uses ordinal string equality, and two null
                         // conditions are equal.
-                        if (this.mode.Equals((object)other.mode, comp)) {
+                        if (this.mode.Equals(other.mode, comp)) {
                             if (string.Equals(this.condition, other.condition)) {
                                 if (LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<ActionBase>(comp, this.action, other.action)) {
                                     if (LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<EvaluationContext>(comp, this.context, other.context)) {
-                                        return this.input.Equals((object)other.input, comp);
+                                        return this.input.Equals(other.input, comp);
                                     }
                                     return false;
                                 }
@@ -1366,11 +1366,11 @@ namespace Morph.Engine {
             // InvalidCastException.
             if (config.input.Tag == 1)
             {
-                table = ((MetaDataset)config.action.SecondInput).Dataset;
+                table = config.action.SecondInput.Dataset;
             }
             else
             {
-                table = ((MetaDataset)config.action.FirstInput).Dataset;
+                table = config.action.FirstInput.Dataset;
             }
             Dataset dataset = table;
             ConditionResult result;

@@ -19,7 +19,7 @@ namespace Morph.Engine
         /// </summary>
         public static void Calculate(Morph.CSContracts.Actions.ActionBase action)
         {
-            Dataset dataset = ((MetaDataset)action.FirstOutput).Dataset;
+            Dataset dataset = action.FirstOutput.Dataset;
             FSharpFunc<Morph.CSContracts.PdfReporting.ColumnTotal, Unit> calcTotal = new Totals.ColumnTotalResolver(dataset);
             List<Morph.CSContracts.PdfReporting.ReportTable> reportTables = action.Module.Report.ReportTables.FindAll(reportTable => reportTable.Table == action.Table);
             SeqModule.Iterate<Morph.CSContracts.PdfReporting.ReportTable>(new Totals.ReportTableTotalsApplier(calcTotal), reportTables);

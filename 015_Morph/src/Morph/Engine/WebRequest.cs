@@ -49,7 +49,7 @@ namespace Morph.Engine
             // The warnings are read when the result is built, so they cover only what was added to
             // the validation context up to this point.
             string[] warnings = webRequestValidationContext.GetWarnings();
-            Field[] localFields2 = ((ActionBase)action).NewFields(localFields);
+            Field[] localFields2 = action.NewFields(localFields);
             WebResponseMode responseMode = action.ResponseMode;
             bool keepColumnsFromInputDataset = action.KeepColumnsFromInputDataset;
             // Input columns are kept only when the response mode is ReturnAsResult and
@@ -88,12 +88,12 @@ namespace Morph.Engine
             Field[][] value = parallelProcessingContext.results;
             // The per-request field arrays are merged in the order of the results array, so the
             // output order follows the slot index rather than the order in which requests finish.
-            return new Ply<Field[]>(Morph.DataServices.DatasetModule.appendMany(context.CancellationToken, (IEnumerable<Field[]>)value));
+            return new Ply<Field[]>(Morph.DataServices.DatasetModule.appendMany(context.CancellationToken, value));
         }
 
         internal static Ply<ActionResult> BuildActionResult(IterateWebRequestAction action, WebRequestValidationContext webRequestValidationContext, Field[] localFields)
         {
-            Field[] localFields2 = ((ActionBase)action).NewFields(localFields);
+            Field[] localFields2 = action.NewFields(localFields);
             string[] warnings = webRequestValidationContext.GetWarnings();
             WebResponseMode responseMode = action.ResponseMode;
             bool keepColumnsFromInputDataset = action.KeepColumnsFromInputDataset;
@@ -123,7 +123,7 @@ namespace Morph.Engine
 
             // Import web API results never merge in the input columns. Only the new fields are
             // returned.
-            return new Ply<ActionResult>(new ActionResult(((ActionBase)action).NewFields(localFields), warnings, new Warning[0], null));
+            return new Ply<ActionResult>(new ActionResult(action.NewFields(localFields), warnings, new Warning[0], null));
         }
 
         internal static Task<ActionResult> Execute(EvaluationContext context, ImportWebApiAction action)
@@ -254,7 +254,7 @@ namespace Morph.Engine
                 int length;
                 WebRequestValidationContext webRequestValidationContext;
                 WebRequestDriver disposable;
-                Tuple<Dataset, Field[], int> properties = ((ActionBase)action).Properties;
+                Tuple<Dataset, Field[], int> properties = action.Properties;
                 length = properties.Item3;
                 // This adds the row count from the action's properties to the counter in
                 // context.Model.StepCount before any request is sent, so the amount is recorded even if
@@ -637,7 +637,7 @@ namespace Morph.Engine
             {
                 WebLocationDataConnector webLocationDataConnector = WebRequest.GetWebLocationDataConnector(context,
                                                                                                           action.DataConnectorDefinition,
-                                                                                                          ((ActionBase)action).Module.Parameters,
+                                                                                                          action.Module.Parameters,
                                                                                                           action.WebLocationDefinition,
                                                                                                           (MetaDataset)((ActionBase)action).FirstInput);
 

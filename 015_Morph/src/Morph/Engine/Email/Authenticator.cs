@@ -40,7 +40,7 @@ namespace Morph.Engine.Email
             Ply<Unit> x;
             // The null check runs before combine, so TokenClosure is never built or run with a
             // null token. A missing token fails synchronously, when this Ply is constructed.
-            if (((object)token) != null)
+            if ((token) != null)
             {
                 x = zero;
             }

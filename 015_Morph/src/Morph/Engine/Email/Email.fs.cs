@@ -126,7 +126,7 @@ namespace Morph.Engine.Email
         internal static Ply<ActionResult> BuildActionResult(SendEmailAction act, string[] emailMessageAttachmentPaths, Unit _unit)
         {
             // The output fields are the first input's fields unchanged, with no warnings attached.
-            return new Ply<ActionResult>(new ActionResult(((MetaDataset)act.FirstInput).Dataset.Fields, emailMessageAttachmentPaths, Array.Empty<Warning>(), null));
+            return new Ply<ActionResult>(new ActionResult(act.FirstInput.Dataset.Fields, emailMessageAttachmentPaths, Array.Empty<Warning>(), null));
         }
 
         [CompilationArgumentCounts(new int[] { 1, 1, 1 })]
@@ -276,7 +276,7 @@ namespace Morph.Engine.Email
             {
                 // Paths are resolved relative to the project directory, using the module's
                 // parameters and the first input dataset.
-                return MorphUtil.GetTypifiedPathValue(path, Context.Project, Action.Module.Parameters, true, (MetaDataset)Action.FirstInput);
+                return MorphUtil.GetTypifiedPathValue(path, Context.Project, Action.Module.Parameters, true, Action.FirstInput);
             }
         }
     }

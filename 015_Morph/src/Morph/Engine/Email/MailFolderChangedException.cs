@@ -39,9 +39,9 @@ namespace Morph.Engine.Email
         /// </summary>
         public virtual bool Equals(object obj, IEqualityComparer comp)
         {
-            if ((object) this != null)
+            if (this != null)
             {
-                if ((object) obj != null)
+                if (obj != null)
                 {
                     Exception obj2 = obj as Exception;
                     if ((object) obj2 != null)
@@ -49,7 +49,7 @@ namespace Morph.Engine.Email
                 }
                 return false;
             }
-            return (object) obj == null;
+            return obj == null;
         }
 
         /// <summary>
@@ -57,13 +57,13 @@ namespace Morph.Engine.Email
         /// </summary>
         public bool Equals(Exception obj)
         {
-            if ((object) this != null)
+            if (this != null)
             {
                 if ((object) obj != null)
                     return LanguagePrimitives.IntrinsicFunctions.TypeTestGeneric<MailFolderChangedException>((object) obj);
                 return false;
             }
-            return (object) obj == null;
+            return obj == null;
         }
         
         public override bool Equals(object obj)

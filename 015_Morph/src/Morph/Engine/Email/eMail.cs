@@ -149,7 +149,7 @@ namespace Morph.Engine.Email
             int result;
             if (this as MessagesFilter != null)
             {
-                if ((object)obj as MessagesFilter != null)
+                if (obj as MessagesFilter != null)
                 {
                     MessagesReadStateFilter messagesReadStateFilter = this.readStateFilter;
                     MessagesReadStateFilter messagesReadStateFilter2 = messagesFilter.readStateFilter;
@@ -179,7 +179,7 @@ namespace Morph.Engine.Email
             }
             else
             {
-                if ((object)obj as MessagesFilter != null)
+                if (obj as MessagesFilter != null)
                 {
                     result = -1;
                     return result;
@@ -468,7 +468,7 @@ namespace Morph.Engine.Email
             MessagesReadStateFilter messagesReadStateFilter = (MessagesReadStateFilter)obj;
             if (this as MessagesReadStateFilter != null)
             {
-                if ((object)obj as MessagesReadStateFilter != null)
+                if (obj as MessagesReadStateFilter != null)
                 {
                     int num = this.caseTag;
                     int num2 = messagesReadStateFilter.caseTag;
@@ -480,7 +480,7 @@ namespace Morph.Engine.Email
                 }
                 return 1;
             }
-            if ((object)obj as MessagesReadStateFilter == null)
+            if (obj as MessagesReadStateFilter == null)
             {
                 return 0;
             }

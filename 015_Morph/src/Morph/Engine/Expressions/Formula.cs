@@ -44,12 +44,12 @@ namespace Morph.Engine.Expressions
             // InvalidCastException here.
             var moduleLocations =
                 ListModule.OfSeq(
-                    model.CallerLocations.Select( v => new Morph.DataServices.Expressions.ModuleLocation( ( (NavigableLocation)v ).ProjectPath, v.ModuleName ) ) );
+                    model.CallerLocations.Select( v => new Morph.DataServices.Expressions.ModuleLocation( ( v ).ProjectPath, v.ModuleName ) ) );
 
             // Map.ofSeq keeps the last value when a parameter name repeats.
             var parameters =
                 MapModule.OfSeq(
-                    ( (IEnumerable<ParameterBase>)model.Parameters ).Select( v => Tuple.Create( v.Name, v.Result ) ) );
+                    ( model.Parameters ).Select( v => Tuple.Create( v.Name, v.Result ) ) );
 
             // Global formulas get no field map; createContext supplies one.
             FSharpOption<FSharpMap<string, FormulaFieldInfo>> fieldMap = null;

@@ -41,7 +41,7 @@ namespace Morph.Engine.RunSession {
             // Task<RunSessionState>; without it the caller would get a task that completes when
             // the session starts, not when it finishes. If runSession.Token is already cancelled,
             // the returned task ends as cancelled without the session running.
-            global::System.Threading.Tasks.Task<RunSessionState> @as = global::System.Threading.Tasks.TaskExtensions.Unwrap(global::System.Threading.Tasks.Task.Factory.StartNew((global::System.Func<global::System.Threading.Tasks.Task<RunSessionState> >)(new global::RunnerHost.SessionRunner(this, runSession).RunListedAsync), runSession.Token, global::System.Threading.Tasks.TaskCreationOptions.LongRunning | global::System.Threading.Tasks.TaskCreationOptions.HideScheduler, this.taskScheduler));
+            global::System.Threading.Tasks.Task<RunSessionState> @as = global::System.Threading.Tasks.TaskExtensions.Unwrap(global::System.Threading.Tasks.Task.Factory.StartNew((new global::RunnerHost.SessionRunner(this, runSession).RunListedAsync), runSession.Token, global::System.Threading.Tasks.TaskCreationOptions.LongRunning | global::System.Threading.Tasks.TaskCreationOptions.HideScheduler, this.taskScheduler));
             TaskScheduler by = taskScheduler;
             v = (by as SmartThreadPoolTaskScheduler);
             // Queue depth can only be read from the SmartThreadPool scheduler; with any other
@@ -301,7 +301,7 @@ namespace Morph.Engine.RunSession {
         [global::System.Diagnostics.DebuggerBrowsableAttribute(global::System.Diagnostics.DebuggerBrowsableState.Never)]
         public bool IsFull {
             [global::System.Diagnostics.DebuggerNonUserCode]
-            get { return (object)this is global::Morph.Engine.RunSession.RunSessionMode.FullMode; }
+            get { return this is global::Morph.Engine.RunSession.RunSessionMode.FullMode; }
         }
         [global::System.Diagnostics.DebuggerNonUserCode]
         [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.UnionCase, 1)]
@@ -312,7 +312,7 @@ namespace Morph.Engine.RunSession {
         [global::System.Diagnostics.DebuggerBrowsableAttribute(global::System.Diagnostics.DebuggerBrowsableState.Never)]
         public bool IsUpToAction {
             [global::System.Diagnostics.DebuggerNonUserCode]
-            get { return (object)this is global::Morph.Engine.RunSession.RunSessionMode.UpToAction; }
+            get { return this is global::Morph.Engine.RunSession.RunSessionMode.UpToAction; }
         }
         [global::System.Diagnostics.DebuggerNonUserCode]
         [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.UnionCase, 2)]
@@ -323,7 +323,7 @@ namespace Morph.Engine.RunSession {
         [global::System.Diagnostics.DebuggerBrowsableAttribute(global::System.Diagnostics.DebuggerBrowsableState.Never)]
         public bool IsOnlyAction {
             [global::System.Diagnostics.DebuggerNonUserCode]
-            get { return (object)this is global::Morph.Engine.RunSession.RunSessionMode.OnlyAction; }
+            get { return this is global::Morph.Engine.RunSession.RunSessionMode.OnlyAction; }
         }
         [global::System.Diagnostics.DebuggerNonUserCode]
         [global::System.Diagnostics.DebuggerBrowsableAttribute(global::System.Diagnostics.DebuggerBrowsableState.Never)]

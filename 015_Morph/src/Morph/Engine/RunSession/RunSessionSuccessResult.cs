@@ -86,7 +86,7 @@ namespace Morph.Engine.RunSession
             if (this is TableResult table)
                 return LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic(comp, table.TableData, ((TableResult)obj).TableData);
             if (this is ScalarResult scalar)
-                return scalar.Value.Equals((object)((ScalarResult)obj).Value, comp);
+                return scalar.Value.Equals(((ScalarResult)obj).Value, comp);
             // Two void results are always equal.
             return true;
         }

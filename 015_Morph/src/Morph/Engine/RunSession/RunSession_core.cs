@@ -114,7 +114,7 @@ namespace Morph.Engine.RunSession
         {
             // Kept for the shape of F# records. It cannot be reached through an ordinary instance
             // call, because a null receiver throws first.
-            if (this == (object)null) { return 0; }
+            if (this == null) { return 0; }
             else
             {
                 int acc = 0;

@@ -96,7 +96,7 @@ namespace Morph.Engine.Statistic
         public static Cell quickSelect(CancellationToken token, int n, List<int> selectionVector, ColumnBase column)
         {
           // Select pivot randomly
-          return StatisticFunctions.quickSelectWith((FSharpFunc<List<int>, FSharpFunc<ColumnBase, Cell>>)StatisticFunctions.RandomPivot.Instance, token, n, selectionVector, column);
+          return StatisticFunctions.quickSelectWith(StatisticFunctions.RandomPivot.Instance, token, n, selectionVector, column);
         }
 
         /// <summary>
@@ -274,19 +274,19 @@ namespace Morph.Engine.Statistic
           ColumnBase column)
         {
             // None from varianceSample stays None. Some v becomes Some sqrt(v).
-            return OptionModule.Map((FSharpFunc<decimal, decimal>)StatisticFunctions.SquareRoot.Instance, varianceSample(token, selectionVector, column));
+            return OptionModule.Map(StatisticFunctions.SquareRoot.Instance, varianceSample(token, selectionVector, column));
         }
 
         public static decimal standardErrorPopulation(CancellationToken token, List<int> selectionVector, ColumnBase column)
         {
           // Standard error is deviation/sqrt(Count). Variance 16 with Count 4 gives 4/2=2.
-          return (Convert.ToDecimal(Math.Sqrt(Convert.ToDouble(variancePopulation(token, selectionVector, column))))) / Convert.ToDecimal(Math.Sqrt((double)selectionVector.Count));
+          return (Convert.ToDecimal(Math.Sqrt(Convert.ToDouble(variancePopulation(token, selectionVector, column))))) / Convert.ToDecimal(Math.Sqrt(selectionVector.Count));
         }
 
         public static FSharpOption<decimal> standardErrorSample(CancellationToken token, List<int> selectionVector, ColumnBase column)
         {
           // Same formula as the population case. The count is read when the option is mapped.
-          return OptionModule.Map((FSharpFunc<decimal, decimal>)new StatisticFunctions.DivideBySqrtCount(selectionVector), StatisticFunctions.standardDeviationSample(token, selectionVector, column));
+          return OptionModule.Map(new StatisticFunctions.DivideBySqrtCount(selectionVector), StatisticFunctions.standardDeviationSample(token, selectionVector, column));
         }
 
         [Serializable]
@@ -338,7 +338,7 @@ namespace Morph.Engine.Statistic
 
             public override decimal Invoke(decimal value)
             {
-                return value / Convert.ToDecimal(Math.Sqrt((double)this.selectionVector.Count));
+                return value / Convert.ToDecimal(Math.Sqrt(this.selectionVector.Count));
             }
         }
     }

@@ -431,7 +431,7 @@ namespace Morph.Engine.Statistic {
         var cell = resultFn(results[i]);
         // This records whether any result cell is itself Nothing. The flag is passed on to
         // DeduplicateVocabulary together with the vocabulary.
-        hasNothing = hasNothing || cell.Equals((object)Cell.Nothing, LanguagePrimitives.GenericEqualityComparer);
+        hasNothing = hasNothing || cell.Equals(Cell.Nothing, LanguagePrimitives.GenericEqualityComparer);
         vocabulary[i + 1] = cell;
       }
       return CompressedColumn.DeduplicateVocabulary(vocabulary, indexes, hasNothing, true);
@@ -831,7 +831,7 @@ namespace Morph.Engine.Statistic {
         if (result != 0) {
           return result;
         }
-        return type.CompareTo((object)obj.type, LanguagePrimitives.GenericComparer);
+        return type.CompareTo(obj.type, LanguagePrimitives.GenericComparer);
       }
       public int CompareTo(object obj) {
         return CompareTo((Percentile)obj);
@@ -845,7 +845,7 @@ namespace Morph.Engine.Statistic {
         if (result != 0) {
           return result;
         }
-        return type.CompareTo((object)other.type, comp);
+        return type.CompareTo(other.type, comp);
       }
       public int GetHashCode(IEqualityComparer comp) {
         var hash = combineHash(0, type.GetHashCode(comp));
@@ -859,7 +859,7 @@ namespace Morph.Engine.Statistic {
         if (other == null) {
           return false;
         }
-        return value == other.value && type.Equals((object)other.type, comp);
+        return value == other.value && type.Equals(other.type, comp);
       }
       public bool Equals(Percentile obj) {
         if (obj == null) {
@@ -1121,7 +1121,7 @@ namespace Morph.Engine.Statistic {
           && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<FSharpOption<SamplingType>>(comp, addStandardDeviation, other.addStandardDeviation)
           && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<FSharpOption<SamplingType>>(comp, addStandardError, other.addStandardError)
           && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<FSharpOption<Percentile>>(comp, addPercentile, other.addPercentile)
-          && groupMode.Equals((object)other.groupMode, comp);
+          && groupMode.Equals(other.groupMode, comp);
       }
       public bool Equals(StatisticalAggregationConfig obj) {
         if (obj == null) {
@@ -1300,23 +1300,23 @@ namespace Morph.Engine.Statistic {
         if (other == null) {
           return 1;
         }
-        var result = variance.CompareTo((object)other.variance, comp);
+        var result = variance.CompareTo(other.variance, comp);
         if (result != 0) {
           return result;
         }
-        result = standardDeviation.CompareTo((object)other.standardDeviation, comp);
+        result = standardDeviation.CompareTo(other.standardDeviation, comp);
         if (result != 0) {
           return result;
         }
-        result = standardError.CompareTo((object)other.standardError, comp);
+        result = standardError.CompareTo(other.standardError, comp);
         if (result != 0) {
           return result;
         }
-        result = median.CompareTo((object)other.median, comp);
+        result = median.CompareTo(other.median, comp);
         if (result != 0) {
           return result;
         }
-        return percentile.CompareTo((object)other.percentile, comp);
+        return percentile.CompareTo(other.percentile, comp);
       }
       public int GetHashCode(IEqualityComparer comp) {
         var hash = combineHash(0, percentile.GetHashCode(comp));
