@@ -48,11 +48,11 @@ namespace Closures
                 }
                 else
                 {
-                    entry = (string)null;
+                    entry = null;
                 }
 
                 protoColumn.AddParse(entry, this.culture, this.separatorChar);
-                return (Unit)null;
+                return null;
             }
         }
 
@@ -84,7 +84,7 @@ namespace Closures
                 T entry;
                 // Missing items become default(T), so the adder must accept that value, null for
                 // reference types.
-                if (num < ((ICollection<T>)this.values).Count)
+                if (num < this.values.Count)
                 {
                     entry = this.values[num];
                 }
@@ -96,7 +96,7 @@ namespace Closures
 
                 // The adder receives the mapped position, not the column index.
                 action.Invoke(entry, num, column);
-                return (Unit)null;
+                return null;
             }
         }
 

@@ -24,7 +24,7 @@ public static class ColumnAnalyzer {
       // A constant column holds one value, so the predicate runs once and the result is either
       // every row or none.
       if (predicate.Invoke(constant.ry)) {
-        return ((ColumnBase)constant).Length;
+        return constant.Length;
       }
       return 0;
     }
@@ -139,7 +139,7 @@ public static class ColumnAnalyzer {
           // Zero does not count towards the base, so the threshold is recomputed from qp minus the
           // zero rows. For example, with qp = 1000, 200 zeros and percent = 5, the threshold drops
           // from 50 to 40. Sign counts gathered before the zero entry are kept.
-          nonZeroCount = (ns_globInt)(profile.qp - profile.qm[index]);
+          nonZeroCount = (profile.qp - profile.qm[index]);
           threshold = (ns_globInt)(Convert.ToDouble(nonZeroCount) * Convert.ToDouble(percent) / 100);
         }
         else if (number.item < 0) {

@@ -75,7 +75,7 @@ namespace Morph.FSContracts
             long bit = 0;
             for (int i = 0; i < count; i++, bit += bitWidth)
             {
-                ulong v = unchecked((ulong)(uint)value(i));
+                ulong v = unchecked((uint)value(i));
                 int word = (int)(bit >> 6);
                 int offset = (int)(bit & 63);
                 words[word] |= v << offset;

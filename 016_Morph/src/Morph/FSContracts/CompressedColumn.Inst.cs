@@ -12,7 +12,7 @@ namespace Morph.FSContracts
             var lenVoc = vocabulary.Length-1;
             int requiredBitWidth = Math.Max(lenVoc, 1) switch {
                 0 => 1, 
-                var x => (int)Math.Floor(Math.Log((Double)x)/BitUtils.Log2) + 1 };
+                var x => (int)Math.Floor(Math.Log(x)/BitUtils.Log2) + 1 };
 
             // Non-exact columns may be packed narrower.
             if (isExact)

@@ -105,7 +105,7 @@ namespace Morph.FSContracts
 
         public static string AsNullableString(this FSharpOption<string> option) => option?.Value;
 
-        public static T? AsNullable<T>(this FSharpOption<T> option) where T : struct => option != null ? option.Value : (T?)null;
+        public static T? AsNullable<T>(this FSharpOption<T> option) where T : struct => option != null ? option.Value : null;
 
         public static FSharpOption<TResult> OptionMap<T, TResult>(this FSharpOption<T> option, Func<T, TResult> map)
             => option != null ? FSharpOption<TResult>.Some(map(option.Value)) : null;

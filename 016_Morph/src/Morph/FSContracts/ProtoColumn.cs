@@ -143,7 +143,7 @@ namespace Morph.FSContracts
                     Add(Convert.ToInt64(value, CultureInfo.InvariantCulture));
                     break;
                 case ulong u:
-                    Add((decimal)u);
+                    Add(u);
                     break;
                 case DateTime dt:
                     Add((decimal)dt.ToOADate());

@@ -94,7 +94,7 @@ namespace Morph.FSContracts
 			{
 				// Mixing the tag with a fixed constant keeps the hash tied only to the tag, so
 				// equal modes always hash alike.
-				return -100157782 ^ ((IStructuralEquatable)this).GetHashCode(LanguagePrimitives.GenericEqualityComparer);
+				return -100157782 ^ this.GetHashCode(LanguagePrimitives.GenericEqualityComparer);
 			}
 
 			public bool Equals(object obj, IEqualityComparer comp)

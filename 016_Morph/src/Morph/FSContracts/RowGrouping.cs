@@ -179,7 +179,7 @@ namespace Morph.FSContracts
                     Dictionary<int, List<int>> dictionary = new Dictionary<int, List<int>>(copyOfStruct_32.rl.Length);
                     // The row count comes from the first column alone, so all columns are expected
                     // to have the same number of rows.
-                    int num2 = ((ColumnBase)columns[0]).Length;
+                    int num2 = (columns[0]).Length;
                     for (i = 0; i < num2; i++)
                     {
                         token.ThrowIfCancellationRequested();

@@ -33,13 +33,13 @@ public static partial class TypeDetector
 		var fSharpTypeFun = new TypeDetector.ArrayLengthTypeFunc();
 		double length = cArr.Length;
 		cArr = ArrayModule.Filter<Cell>(new TypeDetector.IsDateSerial(), cArrSample);
-		var fSharpFuncAction = (FSharpFunc<Cell[], double>) (object) fSharpTypeFun.Specialize<Cell>();
+		var fSharpFuncAction = (FSharpFunc<Cell[], double>) fSharpTypeFun.Specialize<Cell>();
 		double cellCount = cArr.Length;
 		cArr = ArrayModule.Filter<Cell>(new TypeDetector.IsNumber(), cArrSample);
-		var fSharpFuncAction1 = (FSharpFunc<Cell[], double>) (object) fSharpTypeFun.Specialize<Cell>();
+		var fSharpFuncAction1 = (FSharpFunc<Cell[], double>) fSharpTypeFun.Specialize<Cell>();
 		double numberCellCount = cArr.Length;
 		cArr = ArrayModule.Filter<Cell>(new TypeDetector.IsText(), cArrSample);
-		var fSharpFuncAction2 = (FSharpFunc<Cell[], double>) (object) fSharpTypeFun.Specialize<Cell>();
+		var fSharpFuncAction2 = (FSharpFunc<Cell[], double>) fSharpTypeFun.Specialize<Cell>();
 		double textCellCount = cArr.Length;
 		// Checks run in a fixed order: date, then number, then text. Date serials are numbers too,
 		// so Date must be tested first. An empty sample is Mixed. With 10 cells and confidence
@@ -56,7 +56,7 @@ public static partial class TypeDetector
 		}
 
 		[DebuggerNonUserCode]
-		public override object Specialize<T>() => (object) new TypeDetector.ArrayLength<T>(this);
+		public override object Specialize<T>() => new TypeDetector.ArrayLength<T>(this);
 	}
 
 	[Serializable]

@@ -103,7 +103,7 @@ namespace Morph.FSContracts.Catalog
                 var otherFound = (Found)obj;
                 // Found results order by their item, compared structurally with the generic
                 // comparer. The IComparer overload passes the caller's comparer through instead.
-                return found.item.CompareTo((object)otherFound.item, LanguagePrimitives.GenericComparer);
+                return found.item.CompareTo(otherFound.item, LanguagePrimitives.GenericComparer);
             }
 
             var notFound = (NotFound)this;
@@ -146,7 +146,7 @@ namespace Morph.FSContracts.Catalog
             if (this is Found found)
             {
                 var otherFound = (Found)other;
-                return found.item.CompareTo((object)otherFound.item, comp);
+                return found.item.CompareTo(otherFound.item, comp);
             }
 
             var notFound = (NotFound)this;
