@@ -40,7 +40,7 @@ internal static partial class ActionCommandDispatcher
 			for (var i = 0; i < array2.Length; i++)
 			{
 				var field = array[i];
-				array2[i] = action.NewField(field.Name, field.Column, (string) null, (int?) null, (ColumnFormat?) null);
+				array2[i] = action.NewField(field.Name, field.Column, null, null, null);
 			}
 
 			return array2;

@@ -173,7 +173,7 @@ internal static partial class ActionCommandDispatcher
 				// Each returned field is rebuilt through action.NewField so it belongs to this
 				// action, keeping only name and column and dropping any format. Zero returned
 				// fields give an empty result schema rather than an error.
-				array2[i] = action.NewField(field.Name, field.Column, (string) null, (int?) null, (ColumnFormat?) null);
+				array2[i] = action.NewField(field.Name, field.Column, null, null, null);
 			}
 
 			return array2;

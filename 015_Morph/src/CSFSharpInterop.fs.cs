@@ -199,7 +199,7 @@ internal static partial class DateTimeColumnFactory {
     /// </summary>
     internal static DateTimeColumnFactory.DateTimeOptions CreateOptions(Morph.CSContracts.Actions.MakeDateTimeColumnsAction action) {
         Morph.FSContracts.Field sourceField =
-            Morph.DataServices.DatasetModule.TrySelectField(action.ColumnName, ((Morph.CSContracts.MetaDataset)((Morph.CSContracts.Actions.ActionBase)action).FirstInput).Dataset.Fields);
+            Morph.DataServices.DatasetModule.TrySelectField(action.ColumnName, ((action).FirstInput).Dataset.Fields);
         // A format string is carried only when FormattedDate is set. Otherwise it is None, which
         // skips the formatted text column even if Format holds text.
         Microsoft.FSharp.Core.FSharpOption<string> formatString =
@@ -431,7 +431,7 @@ internal static partial class DateTimeColumnFactory {
     /// </summary>
     internal static Morph.FSContracts.Field[] Run(Morph.Engine.EvaluationContext context, Morph.CSContracts.Actions.MakeDateTimeColumnsAction action) {
         DateTimeColumnFactory.DateTimeOptions options = DateTimeColumnFactory.CreateOptions(action);
-        Morph.FSContracts.Field[] fields = ((Morph.CSContracts.MetaDataset)((Morph.CSContracts.Actions.ActionBase)action).FirstInput).Dataset.Fields;
+        Morph.FSContracts.Field[] fields = ((action).FirstInput).Dataset.Fields;
         return Morph.DataServices.DatasetModule.AppendFields(Microsoft.FSharp.Collections.ArrayModule.Map(new DateTimeColumnFactory.ColumnFieldFactory(action, fields, options),
             DateTimeColumnFactory.BuildColumnSpecs<Morph.FSContracts.ColumnBase>(context.CancellationToken, options)), fields);
     }
@@ -552,8 +552,8 @@ internal static partial class DateTimeColumnFactory {
             System.Nullable<Morph.FSContracts.ColumnFormat> format = default;
             // No description, length or format is supplied, so the new field takes whatever
             // defaults NewField applies.
-            return ((Morph.CSContracts.Actions.ActionBase)this.SourceAction).NewField(ActionNavigator.fqx(name, this.Fields),
-                columnFunc.Invoke(this.Options.SourceField.Column), (string)null, length, format);
+            return this.SourceAction.NewField(ActionNavigator.fqx(name, this.Fields),
+                columnFunc.Invoke(this.Options.SourceField.Column), null, length, format);
         }
     }
 

@@ -31,7 +31,7 @@ internal static partial class CatalogItemActionMapper
       Field[] fields = derivedDataset.data;
       // The retrieved fields become new output fields of this action; warnings are copied into a
       // fresh array and no structured warnings are attached.
-      var functionResult = new ActionResult(((ActionBase)act).NewFields(fields), ((IEnumerable<string>)warnings).ToArray(), new Warning[0], null);
+      var functionResult = new ActionResult(act.NewFields(fields), warnings.ToArray(), new Warning[0], null);
       return new Ply<ActionResult>(functionResult);
     }
 
@@ -41,7 +41,7 @@ internal static partial class CatalogItemActionMapper
       string[] warnings = warnings1.ToArray();
       // Pass-through keeps the first input's fields unchanged; FirstInput must be a MetaDataset or
       // the cast throws.
-      var functionResult = new ActionResult(((MetaDataset)((ActionBase)act).FirstInput).Dataset.Fields, warnings, new Warning[0], null);
+      var functionResult = new ActionResult(((act).FirstInput).Dataset.Fields, warnings, new Warning[0], null);
       return new Ply<ActionResult>(functionResult);
     }
   }

@@ -430,7 +430,7 @@ internal static partial class ColumnActions {
 		string[] names;
 		string name;
 		Field[] addedFields, existingFields;
-		Dataset input = ((MetaDataset)((ActionBase)action).FirstInput).Dataset;
+		Dataset input = ((action).FirstInput).Dataset;
 		FSharpList<string> existingNames = input.FieldNames;
 		System.Collections.Generic.List<string> warnings = new System.Collections.Generic.List<string>();
 		NameExpressionPairCollection columns;

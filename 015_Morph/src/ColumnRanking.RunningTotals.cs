@@ -78,7 +78,7 @@ static partial class ColumnRanking
         }
         int? optionalInt = null;
         ColumnFormat? columnFormat = null;
-        return Morph.DataServices.DatasetModule.AppendField(((ActionBase)action).NewField(action.NewColumnName, column, (string)null, optionalInt, columnFormat), fields);
+        return Morph.DataServices.DatasetModule.AppendField(action.NewField(action.NewColumnName, column, null, optionalInt, columnFormat), fields);
     }
 
     /// <summary>

@@ -266,7 +266,7 @@ internal static partial class DependencyAnalysis
             // its action is null.
             if (@as is DeriveTableAction)
             {
-                if (LanguagePrimitives.HashCompare.GenericEqualityIntrinsic(@as.FirstInput, (ModelMetaDataset)null) || LanguagePrimitives.HashCompare.GenericEqualityIntrinsic(@as.FirstInput.Action, (ActionBase)null))
+                if (LanguagePrimitives.HashCompare.GenericEqualityIntrinsic(@as.FirstInput, null) || LanguagePrimitives.HashCompare.GenericEqualityIntrinsic(@as.FirstInput.Action, null))
                 {
                     return new[] { node };
                 }
@@ -302,7 +302,7 @@ internal static partial class DependencyAnalysis
             // A missing second input or a disabled action ends the chain here.
             if (isFirstInTable)
             {
-                if (LanguagePrimitives.HashCompare.GenericEqualityIntrinsic(@as.SecondInput, (ModelMetaDataset)null) || LanguagePrimitives.HashCompare.GenericEqualityIntrinsic(@as.SecondInput.Action, (ActionBase)null) || @as.IsDisabled)
+                if (LanguagePrimitives.HashCompare.GenericEqualityIntrinsic(@as.SecondInput, null) || LanguagePrimitives.HashCompare.GenericEqualityIntrinsic(@as.SecondInput.Action, null) || @as.IsDisabled)
                 {
                     return new[] { node };
                 }
@@ -328,7 +328,7 @@ internal static partial class DependencyAnalysis
         // with the number of nested forks, not with chain length.
         node.IsBranch = true;
         var result = BuildNodeChain(v, nodeOption, ActionNavigator.PreviousAction(@as));
-        if (LanguagePrimitives.HashCompare.GenericEqualityIntrinsic(@as.SecondInput, (ModelMetaDataset)null) || LanguagePrimitives.HashCompare.GenericEqualityIntrinsic(@as.SecondInput.Action, (ActionBase)null))
+        if (LanguagePrimitives.HashCompare.GenericEqualityIntrinsic(@as.SecondInput, null) || LanguagePrimitives.HashCompare.GenericEqualityIntrinsic(@as.SecondInput.Action, null))
         {
             return result;
         }

@@ -149,7 +149,7 @@ internal sealed class EmailFetchContext : global::System.IEquatable<EmailFetchCo
         else messageIdsColumn = global::Microsoft.FSharp.Core.PrintfModule.PrintFormatToStringThenFail<global::Microsoft.FSharp.Core.FSharpFunc<string, string>, string>(new global::Microsoft.FSharp.Core.PrintfFormat<global::Microsoft.FSharp.Core.FSharpFunc<string, string>, global::Microsoft.FSharp.Core.Unit, string, string, string>(global::StringLookup.LookupString(-1667697182))).Invoke(command.GetType().FullName);
 
         // The message ids come from a named column of the action's first input dataset.
-        global::Morph.FSContracts.Field messageIdsField = ((global::Morph.CSContracts.MetaDataset)((global::Morph.CSContracts.Actions.ActionBase)action).FirstInput).Dataset.GetField(messageIdsColumn);
+        global::Morph.FSContracts.Field messageIdsField = ((action).FirstInput).Dataset.GetField(messageIdsColumn);
 
         command = action.Command;
 

@@ -44,7 +44,7 @@ internal static partial class EmailWorkflows
     /// Drives the per-index loop. The condition and the body share one enumerator, so they must be
     /// evaluated in strict alternation.
     /// </summary>
-    internal static Ply.Ply<Unit> WhileLoopPly<T, U>(CancellationToken token, FSharpFunc<int, FSharpFunc<T, Task<U>>> operation, T[] items, U[] results, IEnumerator<int> enumerator) => Ply.TplPrimitives.whileLoop((Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, bool>)new EmailWorkflows.EnumeratorMoveNext(enumerator), (Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, Ply.Ply<Microsoft.FSharp.Core.Unit>>)new EmailWorkflows.WhileLoopBody<T, U>(token, operation, items, results, enumerator));
+    internal static Ply.Ply<Unit> WhileLoopPly<T, U>(CancellationToken token, FSharpFunc<int, FSharpFunc<T, Task<U>>> operation, T[] items, U[] results, IEnumerator<int> enumerator) => Ply.TplPrimitives.whileLoop(new EmailWorkflows.EnumeratorMoveNext(enumerator), new EmailWorkflows.WhileLoopBody<T, U>(token, operation, items, results, enumerator));
     /// <summary>
     /// Maps items through an async operation that also receives each item's index. The index is
     /// what lets failures report their row.
@@ -104,8 +104,8 @@ internal static partial class EmailWorkflows
     internal static Morph.FSContracts.Field BuildFieldFromResults(Morph.FSContracts.Field field, FSharpResult<string, Exception>[] results)
     {
         Morph.FSContracts.ProtoColumn protoColumn = new Morph.FSContracts.ProtoColumn(field.Name);
-        ArrayModule.IterateIndexed<FSharpResult<string, Exception>>((Microsoft.FSharp.Core.FSharpFunc<int, Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.FSharpResult<string, System.Exception>, Microsoft.FSharp.Core.Unit>>)new EmailWorkflows.ColumnCellAdder(field, protoColumn), results);
-        return ((Morph.FSContracts.ProtoColumnBase)protoColumn).ToField();
+        ArrayModule.IterateIndexed<FSharpResult<string, Exception>>(new EmailWorkflows.ColumnCellAdder(field, protoColumn), results);
+        return protoColumn.ToField();
     }
     /// <summary>
     /// Builds a separate status column with a fixed name, recording per row whether the command
@@ -114,8 +114,8 @@ internal static partial class EmailWorkflows
     internal static Morph.FSContracts.Field BuildUnnamedField(FSharpResult<string, Exception>[] results)
     {
         Morph.FSContracts.ProtoColumn protoColumn = new Morph.FSContracts.ProtoColumn(StringLookup.LookupString(-1667696916));
-        ArrayModule.IterateIndexed<FSharpResult<string, Exception>>((Microsoft.FSharp.Core.FSharpFunc<int, Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.FSharpResult<string, System.Exception>, Microsoft.FSharp.Core.Unit>>)new EmailWorkflows.ColumnErrorAdder(protoColumn), results);
-        return ((Morph.FSContracts.ProtoColumnBase)protoColumn).ToField();
+        ArrayModule.IterateIndexed<FSharpResult<string, Exception>>(new EmailWorkflows.ColumnErrorAdder(protoColumn), results);
+        return protoColumn.ToField();
     }
     /// <summary>
     /// Converts provider ids to strings row by row, keeping index positions, so row i of the output
@@ -187,8 +187,8 @@ internal static partial class EmailWorkflows
     /// </summary>
     internal static Ply.Ply<Morph.Engine.Types.ActionResult> ApplyEmailCommand(Morph.CSContracts.Actions.EmailCommandAction action, string[] messages, Morph.FSContracts.Field field, FSharpOption<Morph.FSContracts.Field> extraField)
     {
-        Morph.FSContracts.Field[] inputFields = ((Morph.CSContracts.MetaDataset)((Morph.CSContracts.Actions.ActionBase)action).FirstInput).Dataset.Fields;
-        Morph.FSContracts.Field[] replacedFields = Morph.DataServices.DatasetModule.ReplaceField(((Morph.CSContracts.Actions.ActionBase)action).InvolvedField(field), inputFields);
+        Morph.FSContracts.Field[] inputFields = ((action).FirstInput).Dataset.Fields;
+        Morph.FSContracts.Field[] replacedFields = Morph.DataServices.DatasetModule.ReplaceField(action.InvolvedField(field), inputFields);
         Morph.FSContracts.Field[] resultFields;
         if (extraField == null)
         {
@@ -895,7 +895,7 @@ internal static partial class EmailWorkflows
             // The loop runs inside try/finally so the range enumerator is disposed even when an
             // operation throws, for example through ThrowOnFailure. The array is returned only
             // after the loop completes.
-            return Ply.TplPrimitives.combine<T1[]>(Ply.TplPrimitives.tryFinally<Unit>((Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, Ply.Ply<Microsoft.FSharp.Core.Unit>>)new EmailWorkflows.ArrayMapLoopBody<T0, T1>(this.Token, this.Operation, this.Items, array, iEnumerator), (Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit>)new EmailWorkflows.EnumeratorDisposer(iEnumerator)), (Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, Ply.Ply<T1[]>>)new EmailWorkflows.ArrayResultThunk<T1>(array));
+            return Ply.TplPrimitives.combine<T1[]>(Ply.TplPrimitives.tryFinally<Unit>(new EmailWorkflows.ArrayMapLoopBody<T0, T1>(this.Token, this.Operation, this.Items, array, iEnumerator), new EmailWorkflows.EnumeratorDisposer(iEnumerator)), new EmailWorkflows.ArrayResultThunk<T1>(array));
         }
     }
 

@@ -239,11 +239,11 @@ internal static partial class KeepRemoveMatchingFunctions
 
     internal static Field[] EvaluateKeepRemoveMatching(EvaluationContext context, KeepRemoveMatchingAction action)
     {
-        var leftFields = ((ActionBase)action).Properties.Item2;
-        var rightFields = ((ActionBase)action).Properties2.Item2;
+        var leftFields = action.Properties.Item2;
+        var rightFields = action.Properties2.Item2;
 
         return KeepOrRemoveMatchingRows(context.CancellationToken, action.Mode,
-            FuncConvert.FromFunc<Field[], Field[]>(f => ((ActionBase)action).InvolvedFields(f)),
-            leftFields, rightFields, (NamePairCollection)action.MatchingColumns);
+            FuncConvert.FromFunc<Field[], Field[]>(f => action.InvolvedFields(f)),
+            leftFields, rightFields, action.MatchingColumns);
     }
 }

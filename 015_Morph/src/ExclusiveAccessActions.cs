@@ -181,7 +181,7 @@ static partial class ExclusiveAccessActions
             string[] sb = Messages.ToArray();
             // FirstInput must be a MetaDataset, or the cast throws InvalidCastException.
             var result = new ActionResult(
-                ((MetaDataset)((ActionBase)Action).FirstInput).Dataset.Fields,
+                ((Action).FirstInput).Dataset.Fields,
                 sb,
                 Array.Empty<Warning>(),
                 null);

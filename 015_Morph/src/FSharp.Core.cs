@@ -59,7 +59,7 @@ internal static partial class IssueCommandRunner
     // with only its warnings attached.
     if (result is RetrievalResult.Transparent transparent)
     {
-      actionResult = new ActionResult(((MetaDataset) parameters.FirstInput).Dataset.Fields, Microsoft.FSharp.Collections.SeqModule.ToArray<string>((IEnumerable<string>) transparent.warnings), Array.Empty<Warning>(), null);
+      actionResult = new ActionResult(parameters.FirstInput.Dataset.Fields, Microsoft.FSharp.Collections.SeqModule.ToArray<string>(transparent.warnings), Array.Empty<Warning>(), null);
     }
     else
     {

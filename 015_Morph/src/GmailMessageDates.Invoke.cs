@@ -56,7 +56,7 @@ internal static partial class GmailMessageDates
                 after = ((MessagesSearchMode.AfterDateTime)SearchMode).Item;
             }
             FetchEmailReadState readState = Filter.ReadState.IsRead ? FetchEmailReadState.Read : Filter.ReadState.IsUnread ? FetchEmailReadState.Unread : FetchEmailReadState.Any;
-            TaskAwaiter<GmailMessageIdentity[]> awaiter = Client.Driver.ListMessages(Label.ID, mode, lastMessages, lastHours, after, readState, Operators.DefaultArg(Filter.SenderContains, (string)null), Operators.DefaultArg(Filter.SubjectContains, (string)null), AttachmentsFilter, Token).GetAwaiter();
+            TaskAwaiter<GmailMessageIdentity[]> awaiter = Client.Driver.ListMessages(Label.ID, mode, lastMessages, lastHours, after, readState, Operators.DefaultArg(Filter.SenderContains, null), Operators.DefaultArg(Filter.SubjectContains, null), AttachmentsFilter, Token).GetAwaiter();
             return TplPrimitives.Binder<GmailMessageIdentity[]>.Await<TaskAwaiter<GmailMessageIdentity[]>, GmailMessageIdentity[]>(ref awaiter, new AwaitMessagesStep(awaiter));
         }
     }

@@ -94,7 +94,7 @@ internal static class HaltActionHandler
                 errorMessage = globalFormula.Execute.Invoke().Content;
                 break;
             case HaltWarnMessageType.FirstValue:
-                errorMessage = MetaDataset.GetFirstValue((MetaDataset)((ActionBase)action).FirstInput, action.ErrorColumnName).Content;
+                errorMessage = MetaDataset.GetFirstValue((action).FirstInput, action.ErrorColumnName).Content;
                 break;
             default:
                 throw new UnsupportedEnumValueException(action.ErrorMessageType);

@@ -98,7 +98,7 @@ internal static partial class ImapFolderLookup
     /// The search runs inside tryWith so only FolderNotFoundException is absorbed; cancellation and
     /// connection errors still surface.
     /// </summary>
-    public override Ply<FSharpOption<ImapFolder>> Invoke([In] Unit unitVar0) => Ply.TplPrimitives.tryWith<FSharpOption<ImapFolder>>((FSharpFunc<Unit, Ply<FSharpOption<ImapFolder>>>) new ImapFolderSearchWorkflow(this.Source, this.Token, this.FolderName), (FSharpFunc<Exception, Ply<FSharpOption<ImapFolder>>>) FolderNotFoundHandler.Instance);
+    public override Ply<FSharpOption<ImapFolder>> Invoke([In] Unit unitVar0) => Ply.TplPrimitives.tryWith<FSharpOption<ImapFolder>>(new ImapFolderSearchWorkflow(this.Source, this.Token, this.FolderName), FolderNotFoundHandler.Instance);
   }
 
   [Serializable]

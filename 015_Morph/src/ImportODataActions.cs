@@ -98,7 +98,7 @@ static partial class ImportODataActions {
       // tryFinally disposes the driver whether the import completes, fails or is cancelled. The
       // driver is created before this point, so a failure while resolving the connector leaves
       // nothing to dispose.
-      return TplPrimitives.tryFinally<ActionResult>((FSharpFunc<Unit, Ply.Ply<ActionResult>>)new ExecuteActionClosure(this.Action, ad, by), (FSharpFunc<Unit, Unit>)new DriverDisposer(by));
+      return TplPrimitives.tryFinally<ActionResult>(new ExecuteActionClosure(this.Action, ad, by), new DriverDisposer(by));
     }
   }
 

@@ -114,7 +114,7 @@ internal static class RollUpOperations {
       resultFields = DatasetModule.ReplaceField(action.InvolvedField(new Field(valueField, column)), fields);
       break;
     case Morph.CSContracts.RollUpResultType.NewColumn:
-      resultFields = DatasetModule.AppendField(((ActionBase)action).NewField(action.NewColumnName, column, (string)null, optionalInt, columnFormat), fields);
+      resultFields = DatasetModule.AppendField(action.NewField(action.NewColumnName, column, null, optionalInt, columnFormat), fields);
       break;
     default:
       resultFields = Helper.systemfail<Field[]>(StringLookup.LookupString(-1667739145));

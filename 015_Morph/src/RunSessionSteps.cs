@@ -202,8 +202,8 @@ internal static partial class RunSessionSteps
         /// </summary>
         public override bool Invoke(Morph.CSContracts.Errors.Error v)
         {
-            if ((object) v is Morph.CSContracts.Errors.FailedInputError ||
-                (object) v is Morph.CSContracts.Errors.CanceledError)
+            if (v is Morph.CSContracts.Errors.FailedInputError ||
+                v is Morph.CSContracts.Errors.CanceledError)
                 return false;
             return true;
         }

@@ -45,8 +45,8 @@ internal static partial class SasRecordReader
   static SasRecordReader()
   {
     SasRecordReader.MagicBytes = Encodings.GetBytes(StringLookup.LookupString(-1667706716));
-    SasRecordReader.TagByteA = new byte[1]{ (byte) 51 };
-    SasRecordReader.TagByteB = new byte[1]{ (byte) 51 };
+    SasRecordReader.TagByteA = new byte[1]{ 51 };
+    SasRecordReader.TagByteB = new byte[1]{ 51 };
     // Several distinct tag byte strings map to the same entry kind; the key is a byte array, so
     // lookups need a comparer that compares contents, not references.
     SasRecordReader.KindByTag = ExtraTopLevelOperators.CreateDictionary<byte[], LookupEntry>(

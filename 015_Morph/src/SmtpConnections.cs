@@ -116,7 +116,7 @@ static partial class SmtpConnections {
       SmtpClient @as = new SmtpClient();
       // The connect runs inside tryWith so that a failure disposes the client. The client is
       // returned only when the connect finishes without an exception.
-      return TplPrimitives.combine<SmtpClient>(TplPrimitives.tryWith<Unit>((FSharpFunc<Unit, Ply.Ply<Unit>>)new SmtpConnectBody(this.Cancellation, this.CertificateValidator, this.Connector, ad, @as), (FSharpFunc<Exception, Ply.Ply<Unit>>)new SmtpFailureHandler(@as)), (FSharpFunc<Unit, Ply.Ply<SmtpClient>>)new SmtpClientResult(@as));
+      return TplPrimitives.combine<SmtpClient>(TplPrimitives.tryWith<Unit>(new SmtpConnectBody(this.Cancellation, this.CertificateValidator, this.Connector, ad, @as), new SmtpFailureHandler(@as)), new SmtpClientResult(@as));
     }
   }
 

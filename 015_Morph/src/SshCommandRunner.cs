@@ -50,7 +50,7 @@ internal static class SshCommandRunner
         global::Morph.FSContracts.Field[] outputFields = global::Microsoft.FSharp.Control.FSharpAsync.RunSynchronously<global::Morph.FSContracts.Field[]>(dataSrcAsync, global::Microsoft.FSharp.Core.FSharpOption<int>.Some(-1), global::Microsoft.FSharp.Core.FSharpOption<global::System.Threading.CancellationToken>.Some(cancellationToken));
 
         // Without captured output, the action passes its first input's fields through unchanged.
-        global::Morph.FSContracts.Field[] returnedFields = action.CaptureOutput ? outputFields : ((global::Morph.CSContracts.MetaDataset)((global::Morph.CSContracts.Actions.ActionBase)action).FirstInput).Dataset.Fields;
+        global::Morph.FSContracts.Field[] returnedFields = action.CaptureOutput ? outputFields : ((action).FirstInput).Dataset.Fields;
 
         // Only parse warnings from calculated commands are reported here. The typed warning list
         // is always empty.

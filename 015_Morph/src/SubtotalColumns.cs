@@ -185,7 +185,7 @@ internal static class SubtotalColumns
     }
     // The column is compressed once more before it is wrapped as a field, whichever way it was
     // built.
-    return DatasetModule.AppendField(((ActionBase) action).NewField(action.NewColumnName, Compression.compressColumn(false, ct, column), (string) null, new int?(), new ColumnFormat?()), fieldArray);
+    return DatasetModule.AppendField(action.NewField(action.NewColumnName, Compression.compressColumn(false, ct, column), null, new int?(), new ColumnFormat?()), fieldArray);
   }
 
   /// <summary>

@@ -78,8 +78,8 @@ namespace Morph.Engine
       // vocabulary entry i. Evaluating the formula at row i therefore evaluates it once for that
       // distinct value instead of once per original row.
       CompressedBitArray identity = ColumnVector.init(compressedColumn.IsVocabularyExact, compressedColumn.Vocabulary.Length - 1, compressedColumn.Vocabulary.Length, FuncConvert.FromFunc<int, int>(i => i));
-      CompressedColumn vocabularyColumn = new Morph.FSContracts.CompressedColumn(compressedColumn.Vocabulary, identity, ((Morph.FSContracts.ColumnBase)compressedColumn).HasNothing, true);
-      Morph.FSContracts.Field mcolumn = new Morph.FSContracts.Field(field, (Morph.FSContracts.ColumnBase)vocabularyColumn);
+      CompressedColumn vocabularyColumn = new Morph.FSContracts.CompressedColumn(compressedColumn.Vocabulary, identity, compressedColumn.HasNothing, true);
+      Morph.FSContracts.Field mcolumn = new Morph.FSContracts.Field(field, vocabularyColumn);
       // The mocked dataset repeats the same field vocabIndex + 1 times, so the formula finds the
       // dependent column at the same index it had in the real dataset. Every other slot is only a
       // placeholder, which holds because the formula reads a single column.
@@ -242,11 +242,11 @@ namespace Morph.Engine
     /// <param name="context">Context for calcuation (can we calculate something in parallel and what is tolerance for errrors)</param>
     internal static Types.ActionResult addColumns(EvaluationContext context, Morph.CSContracts.Actions.AddColumnsAction action)
     {
-      Dataset input = ((Morph.CSContracts.MetaDataset)((Morph.CSContracts.Actions.ActionBase)action).FirstInput).Dataset;
+      Dataset input = ((action).FirstInput).Dataset;
       var createColumn = FuncConvert.FromFunc<Morph.CSContracts.Actions.NameExpressionPair, Tuple<Field, string[]>>(pair =>
       {
-        var calculated = CalculateColumn.calculate((Morph.CSContracts.Actions.ActionBase)action, pair.Name, pair.Expression, context, input);
-        return new Tuple<Field, string[]>(((Morph.CSContracts.Actions.ActionBase)action).NewField(pair.Name, calculated.Item1, (string)null, (int?)null, (ColumnFormat?)null), calculated.Item2);
+        var calculated = CalculateColumn.calculate(action, pair.Name, pair.Expression, context, input);
+        return new Tuple<Field, string[]>(action.NewField(pair.Name, calculated.Item1, null, null, null), calculated.Item2);
       });
       FSharpList<Morph.CSContracts.Actions.NameExpressionPair> columns = SeqModule.ToList<Morph.CSContracts.Actions.NameExpressionPair>(action.Columns);
       // Names are sanitized sequentially before the parallel map, because the uniqueness of each
@@ -288,8 +288,8 @@ namespace Morph.Engine
         var expression = map.contents.TryFind(field.Name);
         if (expression == null)
           return new Tuple<Field, string[]>(field, new string[0]);
-        var calculated = CalculateColumn.calculate((Morph.CSContracts.Actions.ActionBase)action, field.Name, expression.Value, context, input);
-        return new Tuple<Field, string[]>(((Morph.CSContracts.Actions.ActionBase)action).InvolvedField(field.Name, calculated.Item1, field.MetaColumn), calculated.Item2);
+        var calculated = CalculateColumn.calculate(action, field.Name, expression.Value, context, input);
+        return new Tuple<Field, string[]>(action.InvolvedField(field.Name, calculated.Item1, field.MetaColumn), calculated.Item2);
       }), current);
       // Every key that matches an existing column is removed. Whatever remains names a column that
       // does not exist.

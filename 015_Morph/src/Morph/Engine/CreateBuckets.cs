@@ -79,13 +79,13 @@ namespace Morph.Engine
     {
       if (bucket.IsMiddleBucket)
       {
-        return string.Format(pattern._middleBucket, (object)Morph.CSContracts.Util.ContractsUtil.FormatNumber(bucket._range, Morph.FSContracts.ColumnFormat.Number, (System.Globalization.CultureInfo)null), (object)Morph.CSContracts.Util.ContractsUtil.FormatNumber(bucket.item2, Morph.FSContracts.ColumnFormat.Number, (System.Globalization.CultureInfo)null));
+        return string.Format(pattern._middleBucket, Morph.CSContracts.Util.ContractsUtil.FormatNumber(bucket._range, Morph.FSContracts.ColumnFormat.Number, null), Morph.CSContracts.Util.ContractsUtil.FormatNumber(bucket.item2, Morph.FSContracts.ColumnFormat.Number, null));
       }
       if (bucket.IsTopBucket)
       {
-        return string.Format(pattern._topBucket, (object)Morph.CSContracts.Util.ContractsUtil.FormatNumber(bucket._bottomBound, Morph.FSContracts.ColumnFormat.Number, (System.Globalization.CultureInfo)null));
+        return string.Format(pattern._topBucket, Morph.CSContracts.Util.ContractsUtil.FormatNumber(bucket._bottomBound, Morph.FSContracts.ColumnFormat.Number, null));
       }
-      return string.Format(pattern._bottomBucket, (object)Morph.CSContracts.Util.ContractsUtil.FormatNumber(bucket._topBound, Morph.FSContracts.ColumnFormat.Number, (System.Globalization.CultureInfo)null));
+      return string.Format(pattern._bottomBucket, Morph.CSContracts.Util.ContractsUtil.FormatNumber(bucket._topBound, Morph.FSContracts.ColumnFormat.Number, null));
     }
 
     internal static FSharpFunc<CreateBuckets.Bucket, Morph.FSContracts.Cell> LabelFormatter(CreateBuckets.BucketLabelPattern pattern) => new CreateBuckets.FormatLabelFunc(pattern);
@@ -381,7 +381,7 @@ namespace Morph.Engine
     /// </summary>
     internal static FSharpResult<CreateBuckets.CreateBucketInfo, CreateBuckets.CreateBucketError> TryCreateBucketInfo(Model model, Morph.CSContracts.Actions.CreateBucketsAction action)
     {
-      Morph.CSContracts.MetaDataset firstInput = (Morph.CSContracts.MetaDataset)((Morph.CSContracts.Actions.ActionBase)action).FirstInput;
+      Morph.CSContracts.MetaDataset firstInput = (action).FirstInput;
       System.Nullable<decimal> width = action.BucketWidth.GetDecimalValue(model.Parameters, firstInput);
       System.Nullable<decimal> bottom = action.BottomThreshold.GetDecimalValue(model.Parameters, firstInput);
       System.Nullable<decimal> top = action.UpperThreshold.GetDecimalValue(model.Parameters, firstInput);
@@ -2170,7 +2170,7 @@ namespace Morph.Engine
         for (int i = 0; i < newFields.Length; i = i + 1)
         {
           Tuple<string, Morph.FSContracts.ColumnBase> newColumn = newColumns[i];
-          newFields[i] = ((Morph.CSContracts.Actions.ActionBase)this.action).NewField(newColumn.Item1, newColumn.Item2, (string)null, noWidth, noFormat);
+          newFields[i] = this.action.NewField(newColumn.Item1, newColumn.Item2, null, noWidth, noFormat);
         }
 
         // The new columns go after all existing fields.

@@ -22,7 +22,7 @@ namespace Morph.Engine
             {
                 DbDataConnectorBase connector = context.RequireConnector<DbDataConnectorBase>(action);
                 var options = new DatabaseExportDriverOptions(action, connector, context.Model.Parameters);
-                var driver = new DatabaseExportDriver(((MetaDataset)((ActionBase)action).FirstInput).Dataset, options);
+                var driver = new DatabaseExportDriver(((action).FirstInput).Dataset, options);
                 TaskAwaiter<Field[]> awaiter = driver.RunExportAsync(context.CancellationToken).GetAwaiter();
                 return Ply.TplPrimitives.Binder<ActionResult>.Await<TaskAwaiter<Field[]>, Field[]>(ref awaiter, new ExportDbAwaitTransferFields(awaiter));
             }
@@ -45,7 +45,7 @@ namespace Morph.Engine
             {
                 DbDataConnectorBase connector = context.RequireConnector<DbDataConnectorBase>(action);
                 var driver = new DatabaseUpdateTableDriver(DataAccessorsFactory.CreateReader(connector), context.CancellationToken);
-                TaskAwaiter awaiter = driver.RunUpdateAsync(((MetaDataset)((ActionBase)action).FirstInput).Dataset, action, context.Model.Parameters).GetAwaiter();
+                TaskAwaiter awaiter = driver.RunUpdateAsync(((action).FirstInput).Dataset, action, context.Model.Parameters).GetAwaiter();
                 return Ply.TplPrimitives.Binder<ActionResult>.Await<TaskAwaiter, Unit>(ref awaiter, new onPredicateUpdate(action, awaiter));
             }
         }
@@ -55,7 +55,7 @@ namespace Morph.Engine
             public override Ply.Ply<ActionResult> Invoke(Unit unit)
             {
                 awt.GetResult();
-                return getExportDbActionResult(((MetaDataset)((ActionBase)action).FirstInput).Dataset.Fields);
+                return getExportDbActionResult(((action).FirstInput).Dataset.Fields);
             }
         }
 
@@ -78,7 +78,7 @@ namespace Morph.Engine
             public override Ply.Ply<ActionResult> Invoke(Unit unit)
             {
                 awt.GetResult();
-                return getExportDbActionResult(((MetaDataset)((ActionBase)action).FirstInput).Dataset.Fields);
+                return getExportDbActionResult(((action).FirstInput).Dataset.Fields);
             }
         }
 

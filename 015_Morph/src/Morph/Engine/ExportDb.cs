@@ -31,7 +31,7 @@ namespace Morph.Engine
             if (outputFields != null)
                 newOutputFields = action.NewFields(outputFields);
             else
-                newOutputFields = ((MetaDataset)((ActionBase)action).FirstInput).Dataset.Fields;
+                newOutputFields = ((action).FirstInput).Dataset.Fields;
             return new Ply.Ply<ActionResult>(new ActionResult(newOutputFields, new string[0], new Warning[0], null));
         }
 
@@ -117,8 +117,8 @@ namespace Morph.Engine
             // The run's cancellation token and the model's parameters (for the condition) are passed
             // as the built driver takes them.
             DatabaseDeleteRowsOnConditionDriver conditionDriver = new DatabaseDeleteRowsOnConditionDriver(dataReader, context.CancellationToken);
-            conditionDriver.RunDelete(action, context.Model.Parameters, (MetaDataset)((ActionBase)action).FirstInput);
-            return ((MetaDataset)((ActionBase)action).FirstInput).Dataset.Fields;
+            conditionDriver.RunDelete(action, context.Model.Parameters, (action).FirstInput);
+            return ((action).FirstInput).Dataset.Fields;
         }
 
         /// <summary>

@@ -40,7 +40,7 @@ namespace Morph.Engine {
             Morph.CSContracts.Actions.FileColumnCollection columns = action.Columns;
             // Column order follows the action's column collection, and each builder is named from
             // the column's enum description, which becomes the field name.
-            Tuple<Morph.CSContracts.FileColumn, Morph.FSContracts.ColumnBuilder>[] columns2 = SeqModule.ToArray(SeqModule.Map<Morph.CSContracts.FileColumn, Tuple<Morph.CSContracts.FileColumn, Morph.FSContracts.ColumnBuilder>>((Microsoft.FSharp.Core.FSharpFunc<Morph.CSContracts.FileColumn, System.Tuple<Morph.CSContracts.FileColumn, Morph.FSContracts.ColumnBuilder>>)(FileList.MakeColumn.Instance), (System.Collections.Generic.IEnumerable<Morph.CSContracts.FileColumn>)columns));
+            Tuple<Morph.CSContracts.FileColumn, Morph.FSContracts.ColumnBuilder>[] columns2 = SeqModule.ToArray(SeqModule.Map<Morph.CSContracts.FileColumn, Tuple<Morph.CSContracts.FileColumn, Morph.FSContracts.ColumnBuilder>>((FileList.MakeColumn.Instance), columns));
             // The file columns are filled by FileInfoColumns.FileColumnFiller (Action_RegExp.cs), the copy that knows
             // every column a local file has (Date last accessed too); BuildLine below is the older copy.
             Microsoft.FSharp.Core.FSharpFunc<System.IO.FileInfo,Microsoft.FSharp.Core.Unit> buildLine = new global::FileInfoColumns.FileColumnFiller(token, columns2);
@@ -58,7 +58,7 @@ namespace Morph.Engine {
                 Morph.FSContracts.Field field = fields[i];
                 string name = field.Name;
                 Morph.FSContracts.ColumnBase column = field.Column;
-                result[i] = action.NewField(name, column, (string)null, (int?)null, (Morph.FSContracts.ColumnFormat?)null);
+                result[i] = action.NewField(name, column, null, null, null);
             }
             return result;
         }

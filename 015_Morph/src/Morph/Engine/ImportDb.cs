@@ -53,7 +53,7 @@ namespace Morph.Engine
             // select all rows, and sorts no column. The row limit then picks rows in whatever
             // order the database returns them, so results may differ between runs. SQL-text
             // queries are never checked.
-            if (query != null && query.QueryType == Morph.CSContracts.SqlQueryType.QueryBuilder && !query.IsConditionDefined && !((SqlQueryModel)query.Model).SelectAllRows && AllItemsUnsorted(((SqlQueryModel)query.Model).SelectItems))
+            if (query != null && query.QueryType == Morph.CSContracts.SqlQueryType.QueryBuilder && !query.IsConditionDefined && !query.Model.SelectAllRows && AllItemsUnsorted(query.Model.SelectItems))
             {
                 warnings.Add(fp.cja(-1604453574));
             }

@@ -139,8 +139,8 @@ namespace Morph.Engine
         {
             FSharpFunc<CallParameter, ParameterConfiguration> fn = FSharpFunc<CallParameter, ParameterConfiguration>.FromConverter(callParameter =>
             {
-                string parameterName = ((CallParameterBase)callParameter).ParameterName;
-                TypifiedText parameterValue = ((CallParameterBase)callParameter).Value;
+                string parameterName = callParameter.ParameterName;
+                TypifiedText parameterValue = callParameter.Value;
                 IEnumerable<ParameterBase> calledParameters = calledModel.Parameters;
                 FSharpOption<ParameterBase> parameterToAssignTo = SeqModule.TryFind<ParameterBase>(FSharpFunc<ParameterBase, bool>.FromConverter(p => string.Equals(p.Name, parameterName)), calledParameters);
                 TypifiedTextType valueType = parameterValue.Type;
@@ -587,7 +587,7 @@ namespace Morph.Engine
             Model invokedModel = CallActionHelpers.LoadCallableModel(currentModel, cup);
             invokedModel.KeepOnlyTables();
 
-            var inputDataset = ((MetaDataset)((ActionBase)iterateTableAction).SecondInput).Dataset;
+            var inputDataset = ((iterateTableAction).SecondInput).Dataset;
             // For table iteration, the second input's dataset becomes the called model's dataset
             // argument.
             invokedModel.InputDataset = FSharpOption<Dataset>.Some(inputDataset);

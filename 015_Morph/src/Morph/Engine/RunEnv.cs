@@ -67,14 +67,14 @@ namespace Morph.Engine
         /// </summary>
         public bool Equals(RunEnv obj, global::System.Collections.IEqualityComparer comp)
         {
-            if (this == (object)null) { return obj == (object)null; }
-            else if (obj != (object)null) { return global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<global::Morph.CSContracts.MutableStates.ISharedMemoryShim>(comp, sharedMemoryShim, obj.sharedMemoryShim); }
+            if (this == null) { return obj == null; }
+            else if (obj != null) { return global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<global::Morph.CSContracts.MutableStates.ISharedMemoryShim>(comp, sharedMemoryShim, obj.sharedMemoryShim); }
             else { return false; }
         }
         public bool Equals(object obj, global::System.Collections.IEqualityComparer comp)
         {
             var tmp = (obj as RunEnv);
-            if (tmp != (object)null) { return Equals((RunEnv)tmp, comp); }
+            if (tmp != null) { return Equals(tmp, comp); }
             else { return false; }
         }
         /// <summary>
@@ -83,8 +83,8 @@ namespace Morph.Engine
         /// </summary>
         public bool Equals(RunEnv obj)
         {
-            if (this == (object)null) { return obj == (object)null; }
-            else if (obj != (object)null)
+            if (this == null) { return obj == null; }
+            else if (obj != null)
             {
                 return global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<global::Morph.CSContracts.MutableStates.ISharedMemoryShim>(sharedMemoryShim, obj.sharedMemoryShim);
             }
@@ -96,7 +96,7 @@ namespace Morph.Engine
         public sealed override bool Equals(object obj)
         {
             var tmp = (obj as RunEnv);
-            if (tmp != (object)null) { return Equals((RunEnv)tmp); }
+            if (tmp != null) { return Equals(tmp); }
             else { return false; }
         }
     }

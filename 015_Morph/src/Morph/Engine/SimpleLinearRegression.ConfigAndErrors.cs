@@ -101,8 +101,8 @@ namespace Morph.Engine
                             && global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<global::Morph.FSContracts.Field>(comp, this._series, other._series)
                             && this._addAlphaColumn == other._addAlphaColumn
                             && this._addBetaColumn == other._addBetaColumn
-                            && this._regressionMode.Equals((object)other._regressionMode, comp)
-                            && this._groupingMode.Equals((object)other._groupingMode, comp);
+                            && this._regressionMode.Equals(other._regressionMode, comp)
+                            && this._groupingMode.Equals(other._groupingMode, comp);
                     }
                     return false;
                 }

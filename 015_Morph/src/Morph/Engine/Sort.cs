@@ -39,13 +39,13 @@ namespace Morph.Engine
             SortColumnCollection sortColumns1 = action.SortColumns;
             // SeqModule.Map is lazy, so it keeps the order of SortColumns. An unmappable sort
             // order fails only when Sorting.Execute enumerates the pairs, not here.
-            IEnumerable<Tuple<string, Morph.FSContracts.SortTypes.SortOrder>> tuples = Microsoft.FSharp.Collections.SeqModule.Map<SortColumn, Tuple<string, Morph.FSContracts.SortTypes.SortOrder>>((Microsoft.FSharp.Core.FSharpFunc<SortColumn, Tuple<string, Morph.FSContracts.SortTypes.SortOrder>>)Sort.ColumnSortOrderSelector.Instance, (IEnumerable<SortColumn>)sortColumns1);
+            IEnumerable<Tuple<string, Morph.FSContracts.SortTypes.SortOrder>> tuples = Microsoft.FSharp.Collections.SeqModule.Map<SortColumn, Tuple<string, Morph.FSContracts.SortTypes.SortOrder>>(Sort.ColumnSortOrderSelector.Instance, sortColumns1);
             Field[] fieldArray2 = Sorting.Execute(cancellationToken, tuples, fieldArray1);
             ActionBase actionBase = action;
             SortColumnCollection sortColumns2 = action.SortColumns;
             // SortColumns is read a second time to name the involved fields. This sequence is also
             // lazy and is consumed by InvolvedFields.
-            IEnumerable<string> strings = Microsoft.FSharp.Collections.SeqModule.Map<SortColumn, string>((Microsoft.FSharp.Core.FSharpFunc<SortColumn, string>)Sort.ColumnNameSelector.Instance, (IEnumerable<SortColumn>)sortColumns2);
+            IEnumerable<string> strings = Microsoft.FSharp.Collections.SeqModule.Map<SortColumn, string>(Sort.ColumnNameSelector.Instance, sortColumns2);
             return actionBase.InvolvedFields(strings, fieldArray2);
         }
 

@@ -25,7 +25,7 @@ namespace Morph.Engine
             int? snapShotPosition = new int?();
             ColumnFormat? format = new ColumnFormat?();
             if (outputNames.Contains(name))
-                return ((ActionBase)action).NewField(name, field.Column, (string)null, snapShotPosition, format);
+                return action.NewField(name, field.Column, null, snapShotPosition, format);
             else
                 return field;
         }
@@ -42,7 +42,7 @@ namespace Morph.Engine
             // Getting the intermediate fields
             DelimitedTextSplitDriverOptions textSplitDriverOptions = new DelimitedTextSplitDriverOptions(action);
             DelimitedTextSplitDriver textSplitDriver = new DelimitedTextSplitDriver(
-              ((MetaDataset)((ActionBase)action).FirstInput).Dataset,
+              ((action).FirstInput).Dataset,
               textSplitDriverOptions,
               context.CancellationToken);
             Field[] intermediateFields = textSplitDriver.LoadDataset().Fields;
@@ -71,7 +71,7 @@ namespace Morph.Engine
             int? snapShotPosition = new int?();
             ColumnFormat? format = new ColumnFormat?();
             if (outputNames.Contains(name))
-                return ((ActionBase)action).NewField(name, field.Column, (string)null, snapShotPosition, format);
+                return action.NewField(name, field.Column, null, snapShotPosition, format);
             else
                 return field;
         }
@@ -84,11 +84,11 @@ namespace Morph.Engine
             Field[] fieldArray;
             // Output names come from each FixedWidthColumn's Name, so duplicate names collapse
             // into one set entry.
-            HashSet<string> hashSet1 = new HashSet<string>((IEnumerable<string>)Microsoft.FSharp.Collections.SeqModule.Map<FixedWidthColumn, string>((Microsoft.FSharp.Core.FSharpFunc<FixedWidthColumn, string>)SplitColumn.FixedWidthColumnName.Instance, (IEnumerable<FixedWidthColumn>)action.Columns));
+            HashSet<string> hashSet1 = new HashSet<string>(Microsoft.FSharp.Collections.SeqModule.Map<FixedWidthColumn, string>(SplitColumn.FixedWidthColumnName.Instance, action.Columns));
             if (action.PutRemainingSymbolsIntoColumn)
                 hashSet1.Add(action.RemainingSymbolsColumnName);
             FixedWidthTextSplitDriverOptions splitDriverOptions = new FixedWidthTextSplitDriverOptions(action);
-            FixedWidthTextSplitDriver widthTextSplitDriver = new FixedWidthTextSplitDriver(splitDriverOptions, ((MetaDataset)((ActionBase)action).FirstInput).Dataset, context.CancellationToken);
+            FixedWidthTextSplitDriver widthTextSplitDriver = new FixedWidthTextSplitDriver(splitDriverOptions, ((action).FirstInput).Dataset, context.CancellationToken);
             Field[] fields = widthTextSplitDriver.LoadDataset().Fields;
             // As in the delimited split, a null field list ends evaluation with
             // ArgumentNullException.

@@ -25,7 +25,7 @@ namespace Morph.Engine
         /// </summary>
         internal static Ply<ActionResult> ExecuteWithDriver(EvaluationContext context, WebRequestAction action, WebRequestValidationContext webRequestValidationContext, WebRequestDriver driver)
         {
-            Morph.DataDrivers.WebRequests.WebRequest webRequest = WebRequestBuilder.Build(action, context.Model.Project, (MetaDataset)((ActionBase)action).FirstInput);
+            Morph.DataDrivers.WebRequests.WebRequest webRequest = WebRequestBuilder.Build(action, context.Model.Project, (action).FirstInput);
             TaskAwaiter<Field[]> awt = driver.Execute(webRequest, webRequestValidationContext, context.CancellationToken).GetAwaiter();
             return TplPrimitives.Binder<ActionResult>.Await<TaskAwaiter<Field[]>, Field[]>(ref awt, new WebRequestResultClosure(context, action, webRequestValidationContext, awt));
         }

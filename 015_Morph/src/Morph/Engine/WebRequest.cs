@@ -60,7 +60,7 @@ namespace Morph.Engine
                 case WebResponseMode.ReturnAsResult:
                     if (keepColumnsFromInputDataset)
                     {
-                        Field[] fields = ((MetaDataset)((ActionBase)action).FirstInput).Dataset.Fields;
+                        Field[] fields = ((action).FirstInput).Dataset.Fields;
                         FSharpFunc<Field[], Field[]> copyFields = CopyFieldsFunc.Instance;
                         // Input fields come first and the response fields follow. For example, 3
                         // input columns and 2 response columns give 5 fields in that order. The
@@ -102,7 +102,7 @@ namespace Morph.Engine
                 case WebResponseMode.ReturnAsResult:
                     if (keepColumnsFromInputDataset)
                     {
-                        Field[] fields = ((MetaDataset)((ActionBase)action).FirstInput).Dataset.Fields;
+                        Field[] fields = ((action).FirstInput).Dataset.Fields;
                         // This keeps the same order as the single request case: input columns
                         // first, then the response columns.
                         return new Ply<ActionResult>(new ActionResult(ArrayModule.Append<Field>(fields, localFields2), warnings, new Warning[0], null));
@@ -280,7 +280,7 @@ namespace Morph.Engine
 
                 // The connector is resolved before the driver is built. An unsupported location
                 // type throws here, and at that point there is nothing to dispose yet.
-                WebLocationDataConnector webLocationDataConnector = WebRequest.GetWebLocationDataConnector(context, action.DataConnectorDefinition, ((ActionBase)action).Module.Parameters, action.WebLocationDefinition, (MetaDataset)((ActionBase)action).FirstInput);
+                WebLocationDataConnector webLocationDataConnector = WebRequest.GetWebLocationDataConnector(context, action.DataConnectorDefinition, action.Module.Parameters, action.WebLocationDefinition, (action).FirstInput);
 
                 disposable = WebRequestDriverBuilder.Build(webLocationDataConnector, webRequestValidationContext, degreeOfParallelism, context.RunSessionConfig.CookieContainer);
 
@@ -533,9 +533,9 @@ namespace Morph.Engine
             {
                 // This resolves the connector first, so a location type that is not supported
                 // fails before any driver is built.
-                WebLocationDataConnector webLocationDataConnector = WebRequest.GetWebLocationDataConnector(context, action.DataConnectorDefinition, ((ActionBase)action).Module.Parameters, action.WebLocationDefinition, (MetaDataset)((ActionBase)action).FirstInput);
+                WebLocationDataConnector webLocationDataConnector = WebRequest.GetWebLocationDataConnector(context, action.DataConnectorDefinition, action.Module.Parameters, action.WebLocationDefinition, (action).FirstInput);
 
-                Morph.DataDrivers.WebRequests.WebRequest webRequest = WebRequestBuilder.Build(action, context.Model.Project, (MetaDataset)((ActionBase)action).FirstInput);
+                Morph.DataDrivers.WebRequests.WebRequest webRequest = WebRequestBuilder.Build(action, context.Model.Project, (action).FirstInput);
 
                 WebRequestValidationContext webRequestValidationContext = new WebRequestValidationContext();
 
@@ -639,7 +639,7 @@ namespace Morph.Engine
                                                                                                           action.DataConnectorDefinition,
                                                                                                           action.Module.Parameters,
                                                                                                           action.WebLocationDefinition,
-                                                                                                          (MetaDataset)((ActionBase)action).FirstInput);
+                                                                                                          (action).FirstInput);
 
                 WebRequestValidationContext webRequestValidationContext =
                                                      new WebRequestValidationContext();

@@ -44,8 +44,8 @@ namespace Morph.Engine.Email
                 if (obj != null)
                 {
                     Exception obj2 = obj as Exception;
-                    if ((object) obj2 != null)
-                        return LanguagePrimitives.IntrinsicFunctions.TypeTestGeneric<MailFolderChangedException>((object) obj2);
+                    if (obj2 != null)
+                        return LanguagePrimitives.IntrinsicFunctions.TypeTestGeneric<MailFolderChangedException>(obj2);
                 }
                 return false;
             }
@@ -59,8 +59,8 @@ namespace Morph.Engine.Email
         {
             if (this != null)
             {
-                if ((object) obj != null)
-                    return LanguagePrimitives.IntrinsicFunctions.TypeTestGeneric<MailFolderChangedException>((object) obj);
+                if (obj != null)
+                    return LanguagePrimitives.IntrinsicFunctions.TypeTestGeneric<MailFolderChangedException>(obj);
                 return false;
             }
             return obj == null;

@@ -330,7 +330,7 @@ namespace Morph.Engine.RunSession {
         public int Tag {
             // OnlyAction is tested first, then UpToAction; anything else, i.e. Full, is 0.
             [global::System.Diagnostics.DebuggerNonUserCode]
-            get { return (int)(((object)this is RunSessionMode.OnlyAction) ? 2 : ((object)this is RunSessionMode.UpToAction) ? 1 : 0); }
+            get { return ((this is RunSessionMode.OnlyAction) ? 2 : (this is RunSessionMode.UpToAction) ? 1 : 0); }
         }
         [global::System.Runtime.CompilerServices.SpecialName]
         [global::System.Diagnostics.DebuggerNonUserCode]
@@ -366,7 +366,7 @@ namespace Morph.Engine.RunSession {
                 else {
                     // Full has no field, so its hash is just its tag, 0.
                     global::Morph.Engine.RunSession.RunSessionMode id = this;
-                    int @if = (int)(((object)id is RunSessionMode.OnlyAction) ? 2 : ((object)id is RunSessionMode.UpToAction) ? 1 : 0);
+                    int @if = ((id is RunSessionMode.OnlyAction) ? 2 : (id is RunSessionMode.UpToAction) ? 1 : 0);
                     return @if;
                 }
             }

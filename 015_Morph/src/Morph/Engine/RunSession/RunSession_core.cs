@@ -144,8 +144,8 @@ namespace Morph.Engine.RunSession
         /// </summary>
         public bool Equals(ProgressProviders obj, global::System.Collections.IEqualityComparer comp)
         {
-            if (this == (object)null) { return obj == (object)null; }
-            else if (obj != (object)null) { if (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<FSharpOption<IProgress<RunSessionProgress<RunProjectStatusEventArgs>>>>(comp, StatusUpdatedProgress, obj.StatusUpdatedProgress)) { if (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<FSharpOption<IProgress<RunSessionProgress<RunActionCompletedEventArgs>>>>(comp, ActionCompletedProgress, obj.ActionCompletedProgress)) { if (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<FSharpOption<IProgress<RunSessionProgress<RunActionEventArgs>>>>(comp, ActionFailedProgress, obj.ActionFailedProgress)) { if (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<FSharpOption<IProgress<RunSessionProgress<RunActionEventArgs>>>>(comp, ActionStartedProgress, obj.ActionStartedProgress)) { return global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<FSharpOption<IProgress<RunSessionProgress<BreakpointEventArgs>>>>(comp, BreakpointProgress, obj.BreakpointProgress); } else { return false; } } else { return false; } } else { return false; } } else { return false; } }
+            if (this == null) { return obj == null; }
+            else if (obj != null) { if (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<FSharpOption<IProgress<RunSessionProgress<RunProjectStatusEventArgs>>>>(comp, StatusUpdatedProgress, obj.StatusUpdatedProgress)) { if (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<FSharpOption<IProgress<RunSessionProgress<RunActionCompletedEventArgs>>>>(comp, ActionCompletedProgress, obj.ActionCompletedProgress)) { if (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<FSharpOption<IProgress<RunSessionProgress<RunActionEventArgs>>>>(comp, ActionFailedProgress, obj.ActionFailedProgress)) { if (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<FSharpOption<IProgress<RunSessionProgress<RunActionEventArgs>>>>(comp, ActionStartedProgress, obj.ActionStartedProgress)) { return global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<FSharpOption<IProgress<RunSessionProgress<BreakpointEventArgs>>>>(comp, BreakpointProgress, obj.BreakpointProgress); } else { return false; } } else { return false; } } else { return false; } } else { return false; } }
             else { return false; }
         }
         /// <summary>
@@ -154,7 +154,7 @@ namespace Morph.Engine.RunSession
         public bool Equals(object obj, global::System.Collections.IEqualityComparer comp)
         {
             var tmp = (obj as ProgressProviders);
-            if (tmp != (object)null) { return Equals((ProgressProviders)tmp, comp); }
+            if (tmp != null) { return Equals(tmp, comp); }
             else { return false; }
         }
         /// <summary>
@@ -172,8 +172,8 @@ namespace Morph.Engine.RunSession
         /// </summary>
         public bool Equals(ProgressProviders obj)
         {
-            if (this == (object)null) { return obj == (object)null; }
-            else if (obj != (object)null)
+            if (this == null) { return obj == null; }
+            else if (obj != null)
             {
                 if (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<FSharpOption<IProgress<RunSessionProgress<RunProjectStatusEventArgs>>>>(StatusUpdatedProgress, obj.StatusUpdatedProgress))
                 {
@@ -217,7 +217,7 @@ namespace Morph.Engine.RunSession
         public sealed override bool Equals(object obj)
         {
             var tmp = (obj as ProgressProviders);
-            if (tmp != (object)null) { return Equals((ProgressProviders)tmp); }
+            if (tmp != null) { return Equals(tmp); }
             else { return false; }
         }
     }

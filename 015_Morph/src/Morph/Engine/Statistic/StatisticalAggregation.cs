@@ -57,7 +57,7 @@ namespace Morph.Engine.Statistic {
     }
 
     internal static FSharpResult<FSharpOption<Percentile>, StatisticalAggregationError> parsePercentile(Model model, StatisticalAggregationAction action) {
-      var threshold = action.PercentileThreshold.GetDecimalValue(model.Parameters, (MetaDataset)((ActionBase)action).FirstInput);
+      var threshold = action.PercentileThreshold.GetDecimalValue(model.Parameters, (action).FirstInput);
       Percentile percentile;
       switch (action.PercentileMode) {
         case PercentileMode.Inclusive:
@@ -103,7 +103,7 @@ namespace Morph.Engine.Statistic {
       if (!action.Variance && !action.Percentile && !action.Median && !action.StandardDeviation && !action.StandardError) {
         return FSharpResult<StatisticalAggregationConfig, StatisticalAggregationError>.NewError(StatisticalAggregationError.NoAggregationsSelected);
       }
-      var fields = ((MetaDataset)((ActionBase)action).FirstInput).Dataset.Fields;
+      var fields = ((action).FirstInput).Dataset.Fields;
       SamplingType samplingType;
       // The sampling type is mapped even when only median or percentile is selected. buildConfig
       // attaches it only to the statistics that use it.
@@ -136,8 +136,8 @@ namespace Morph.Engine.Statistic {
       var addStandardError = action.StandardError ? FSharpOption<SamplingType>.Some(samplingType) : null;
       GroupMode groupMode;
       // An empty GroupColumns list means NotGrouped. Any entries select grouping by those fields.
-      if (((Collection<string>)action.GroupColumns).Count > 0) {
-        groupMode = GroupMode.NewGrouped(DatasetModule.TrySelectFields((IEnumerable<string>)action.GroupColumns, fields));
+      if (action.GroupColumns.Count > 0) {
+        groupMode = GroupMode.NewGrouped(DatasetModule.TrySelectFields(action.GroupColumns, fields));
       } else {
         groupMode = GroupMode.NotGrouped;
       }
@@ -524,7 +524,7 @@ namespace Morph.Engine.Statistic {
     /// </summary>
     internal static Field newResultField(StatisticalAggregationAction action, Field[] fields, Tuple<string, ColumnBase> resultColumn) {
       var name = Utils.UniqueColumnName(resultColumn.Item1, fields);
-      return ((ActionBase)action).NewField(name, resultColumn.Item2, (string)null, (int?)null, (ColumnFormat?)null);
+      return action.NewField(name, resultColumn.Item2, null, null, null);
     }
 
     /// <summary>
@@ -1333,11 +1333,11 @@ namespace Morph.Engine.Statistic {
         if (other == null) {
           return false;
         }
-        return variance.Equals((object)other.variance, comp)
-          && standardDeviation.Equals((object)other.standardDeviation, comp)
-          && standardError.Equals((object)other.standardError, comp)
-          && median.Equals((object)other.median, comp)
-          && percentile.Equals((object)other.percentile, comp);
+        return variance.Equals(other.variance, comp)
+          && standardDeviation.Equals(other.standardDeviation, comp)
+          && standardError.Equals(other.standardError, comp)
+          && median.Equals(other.median, comp)
+          && percentile.Equals(other.percentile, comp);
       }
       public bool Equals(StatisticalAggregationResult obj) {
         if (obj == null) {
