@@ -25,7 +25,7 @@ namespace Morph.FSContracts
             int requested = (uint)capacity > (uint)MaxSize ? MaxSize : capacity;
             int words = Math.Max(1, this.CountWordsFor(requested, this.bitWidth));
             this.store = new ulong[words];
-            this.capacity = (int)((long)words * 64L / (long)this.bitWidth);
+            this.capacity = (int)(words * 64L / this.bitWidth);
             this.earlyDereference = true;
         }
     }

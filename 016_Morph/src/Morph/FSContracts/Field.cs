@@ -178,8 +178,8 @@ namespace Morph.FSContracts
             }
             int uniqueCount = occurrences.Count - (nullCount > 0 ? 1 : 0);
             decimal uniqueness = length == 0 ? 0m : (decimal)uniqueCount / length;
-            decimal? numSum = numCount == 0 ? (decimal?)null : sum;
-            decimal? numAvg = numCount == 0 ? (decimal?)null : sum / numCount;
+            decimal? numSum = numCount == 0 ? null : sum;
+            decimal? numAvg = numCount == 0 ? null : sum / numCount;
             return new ColumnProfile(counts, maxCount, textCount, numCount, integerCount, nonIntegerCount, dateCount, dateTimeCount,
                 boolCount, errorCount, nullCount, uniqueCount, uniqueness, !repeats, minNumber, maxNumber, minTextLength, maxTextLength,
                 numSum, numAvg);
