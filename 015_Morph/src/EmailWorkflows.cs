@@ -969,7 +969,7 @@ internal static partial class EmailWorkflows
         public override string Invoke(int index, Morph.FSContracts.Cell cell)
         {
             // Tag 3 is the Text case of Cell. Only text cells can be used as message ids.
-            bool flag = cell.Tag == 3;
+            bool flag = cell.Tag == Morph.FSContracts.Cell.Tags.Text;
             string result;
             if (flag)
             {

@@ -128,7 +128,7 @@ internal static partial class FillHelpers
 				else
 				{
 					Cell previousCell = Column.Vocabulary[previous];
-					previousEmpty = previousCell.Tag == 3 && ((Cell.Text)previousCell).Item.Length == 0;
+					previousEmpty = previousCell.Tag == Cell.Tags.Text && ((Cell.Text)previousCell).Item.Length == 0;
 				}
 				if (current == 0 && !previousEmpty)
 				{
@@ -137,7 +137,7 @@ internal static partial class FillHelpers
 				else
 				{
 					Cell currentCell = Column.Vocabulary[current];
-					bool currentEmpty = currentCell.Tag == 3 && ((Cell.Text)currentCell).Item.Length == 0;
+					bool currentEmpty = currentCell.Tag == Cell.Tags.Text && ((Cell.Text)currentCell).Item.Length == 0;
 					// Replacing an empty-text code with another code leaves that empty-text entry
 					// possibly unreferenced, so the vocabulary is no longer marked exact.
 					if (currentEmpty && !previousEmpty)
@@ -444,7 +444,7 @@ internal static partial class FillHelpers
 				else
 				{
 					Cell previousCell = Column.Vocabulary[previous];
-					previousEmpty = previousCell.Tag == 3 && ((Cell.Text)previousCell).Item.Length == 0;
+					previousEmpty = previousCell.Tag == Cell.Tags.Text && ((Cell.Text)previousCell).Item.Length == 0;
 				}
 				if (current == 0 && !previousEmpty)
 				{
@@ -453,7 +453,7 @@ internal static partial class FillHelpers
 				else
 				{
 					Cell currentCell = Column.Vocabulary[current];
-					bool currentEmpty = currentCell.Tag == 3 && ((Cell.Text)currentCell).Item.Length == 0;
+					bool currentEmpty = currentCell.Tag == Cell.Tags.Text && ((Cell.Text)currentCell).Item.Length == 0;
 					if (currentEmpty && !previousEmpty)
 					{
 						VocabularyExact.contents = false;
@@ -599,7 +599,7 @@ internal static partial class FillHelpers
 	internal static bool IsEmptyTextAt(Cell[] vocabulary, int code)
 	{
 		Cell cell = vocabulary[code];
-		if (cell.Tag == 3)
+		if (cell.Tag == Cell.Tags.Text)
 		{
 			Cell.Text text = (Cell.Text)cell;
 			if (text.Item.Length == 0)

@@ -560,7 +560,7 @@ internal static class SlidingAggregator
         decimal? constant;
         Cell cell = column.Constant;
         // Tag 4 is the number case, as the cast below shows.
-        if (cell.Tag == 4)
+        if (cell.Tag == Cell.Tags.Number)
         {
             constant = ((Cell.Number)cell).Item;
         }
@@ -834,7 +834,7 @@ internal static class SlidingAggregator
     /// </summary>
     internal static ValueTuple<bool, decimal> TryGetNumber(Cell cell)
     {
-        if (cell.Tag == 4)
+        if (cell.Tag == Cell.Tags.Number)
         {
             return new ValueTuple<bool, decimal>(true, ((Cell.Number)cell).Item);
         }

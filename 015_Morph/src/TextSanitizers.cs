@@ -23,7 +23,7 @@ internal static class TextSanitizers
     /// </summary>
     internal static Cell RemoveChars(char[] chars, Cell cell)
     {
-        if(cell.Tag != 3)
+        if(cell.Tag != Cell.Tags.Text)
             return cell;
         var text = ((Cell.Text) cell).Item;
         // The loop below reads text[0] before testing for the end, so it needs at least one
@@ -63,7 +63,7 @@ internal static class TextSanitizers
     /// </summary>
     internal static Cell ReplaceCharsWithSpace(char[] chars, Cell cell)
     {
-        if(cell.Tag != 3)
+        if(cell.Tag != Cell.Tags.Text)
             return cell;
         var text = ((Cell.Text) cell).Item;
         if(text.Length <= 0)
@@ -114,7 +114,7 @@ internal static class TextSanitizers
     /// </summary>
     internal static Cell RemoveMarkupTags(Cell cell)
     {
-        if(cell.Tag != 3)
+        if(cell.Tag != Cell.Tags.Text)
             return cell;
         var text = ((Cell.Text) cell).Item;
         if(text.Length <= 0)
@@ -238,7 +238,7 @@ internal static class TextSanitizers
         /// </summary>
         public override Cell Invoke(Cell cell)
         {
-            if(cell.Tag != 3)
+            if(cell.Tag != Cell.Tags.Text)
                 return cell;
             var text = ((Cell.Text) cell).Item;
             if(text.Length <= 0)
@@ -388,7 +388,7 @@ internal static class TextSanitizers
         public override Cell Invoke(Cell cell)
         {
             // Tag 3 is the text case. Every other cell passes through untouched.
-            if(cell.Tag != 3)
+            if(cell.Tag != Cell.Tags.Text)
                 return cell;
             var text = ((Cell.Text) cell).Item;
             return Cell.NewText(text.TrimEnd(Array.Empty<char>()));
@@ -585,7 +585,7 @@ internal static class TextSanitizers
         public override Cell Invoke(Cell cell)
         {
             // Tag 3 is the text case. Every other cell passes through untouched.
-            if(cell.Tag != 3)
+            if(cell.Tag != Cell.Tags.Text)
                 return cell;
             var text = ((Cell.Text) cell).Item;
             return Cell.NewText(text.TrimStart(Array.Empty<char>()));

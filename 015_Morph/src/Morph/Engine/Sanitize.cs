@@ -22,7 +22,7 @@ namespace Morph.Engine
         {
             // Tag 3 is the Text case, as the cast below shows. Other cell kinds, and empty text,
             // are returned as the same instance.
-            if (cell.Tag == 3) 
+            if (cell.Tag == Cell.Tags.Text) 
             {
                 var text = ((Cell.Text)cell).Item;
                 if (text.Length > 0)
@@ -59,7 +59,7 @@ namespace Morph.Engine
         internal static Cell ReplaceCharsWithSpace
           (char[] bannedChars, Cell cell)
         {
-            if (cell.Tag == 3)
+            if (cell.Tag == Cell.Tags.Text)
             {
                 var text = ((Cell.Text)cell).Item;
                 if (text.Length > 0)
@@ -95,7 +95,7 @@ namespace Morph.Engine
         internal static Cell RemoveSystemChars
           (FSharpSet<char> systemChars, Cell cell)
         {
-            if (cell.Tag == 3)
+            if (cell.Tag == Cell.Tags.Text)
             {
                 var text = ((Cell.Text)cell).Item;
                 if (text.Length > 0)
@@ -141,7 +141,7 @@ namespace Morph.Engine
         internal static Cell StripTags
           (Cell cell)
         {
-            if (cell.Tag == 3)
+            if (cell.Tag == Cell.Tags.Text)
             {
                 var text = ((Cell.Text)cell).Item;
                 if (text.Length > 0)
@@ -284,10 +284,10 @@ namespace Morph.Engine
             // earlier steps are also trimmed. Cells that are not text pass through unchanged.
             var transformsAvailability10 =
                 Sanitize.ChainIf(action.TrimLeadingSpaces,
-                    FSharpFunc<Cell, Cell>.FromConverter(cell11 => cell11.Tag == 3 ? Cell.NewText(((Cell.Text)cell11).Item.TrimStart()) : cell11),
+                    FSharpFunc<Cell, Cell>.FromConverter(cell11 => cell11.Tag == Cell.Tags.Text ? Cell.NewText(((Cell.Text)cell11).Item.TrimStart()) : cell11),
                             transformsAvailability9);
 
-            var transformsAvailability11 = Sanitize.ChainIf(action.TrimTrailingSpaces, FSharpFunc<Cell, Cell>.FromConverter(cell12 => cell12.Tag == 3 ? Cell.NewText(((Cell.Text)cell12).Item.TrimEnd()) : cell12), transformsAvailability10);
+            var transformsAvailability11 = Sanitize.ChainIf(action.TrimTrailingSpaces, FSharpFunc<Cell, Cell>.FromConverter(cell12 => cell12.Tag == Cell.Tags.Text ? Cell.NewText(((Cell.Text)cell12).Item.TrimEnd()) : cell12), transformsAvailability10);
             // Compacting runs last, after all other steps have added or exposed spaces.
             var transformsAvailability12 = Sanitize.ChainIf(action.RemoveRepeatingSpaces, FSharpFunc<Cell, Cell>.FromConverter(cell13 => Morph.DataServices.Expressions.Library.Evaluation.Functions.FunctionsText.funCompact(cell13)), transformsAvailability11);
             

@@ -146,7 +146,7 @@ namespace Morph.Engine
             // Marked before the series cell is checked. Rows with an empty series value also claim
             // their x value.
             seen[code] = true;
-            if (seriesCell.Tag == 4)
+            if (seriesCell.Tag == Morph.FSContracts.Cell.Tags.Number)
             {
               decimal y = ((Morph.FSContracts.Cell.Number) seriesCell).Item;
               definedCount++;
@@ -242,7 +242,7 @@ namespace Morph.Engine
             decimal x = ((Morph.FSContracts.Cell.Number) category).Item;
             Morph.FSContracts.Cell seriesCell = seriesColumn.GetItem(row);
             seen[code] = true;
-            if (seriesCell.Tag == 4)
+            if (seriesCell.Tag == Morph.FSContracts.Cell.Tags.Number)
             {
               decimal y = ((Morph.FSContracts.Cell.Number) seriesCell).Item;
               definedCount++;

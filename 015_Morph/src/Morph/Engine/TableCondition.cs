@@ -1333,7 +1333,7 @@ namespace Morph.Engine {
                 while (num < count && flag)
                 {
                     Cell calculatedCell = formula.Execute.Invoke(num, table);
-                    if (calculatedCell.Tag != 2)
+                    if (calculatedCell.Tag != Cell.Tags.Boolean)
                     {
                         FSharpFunc<int, FSharpFunc<string, string>> format = PrintfModule.PrintFormatToStringThen<FSharpFunc<int, FSharpFunc<string, string>>>(new Microsoft.FSharp.Core.PrintfFormat<FSharpFunc<int, FSharpFunc<string, string>>, Unit, string, string, Tuple<int, string>>("Row: %d ; Invalid output from function: %s"));
                         // Reported row numbers are 1-based here as well.
@@ -1408,7 +1408,7 @@ namespace Morph.Engine {
                     calculatedCell = formula.Execute.Invoke(0, dataset);
                     // Only a Boolean cell, tag 2, is accepted as the result of a field-free
                     // condition. Any other cell kind throws.
-                    if (calculatedCell.Tag == 2)
+                    if (calculatedCell.Tag == Cell.Tags.Boolean)
                     {
                         Cell.Boolean calculatedBoolean = (Cell.Boolean)calculatedCell;
                         if (calculatedBoolean.Item != false)
@@ -1446,7 +1446,7 @@ namespace Morph.Engine {
                     calculatedCell = formula.Execute.Invoke(0, dataset);
                     // A field-free formula gives the same outcome for all-rows and any-row modes,
                     // because only its single value is checked.
-                    if (calculatedCell.Tag == 2)
+                    if (calculatedCell.Tag == Cell.Tags.Boolean)
                     {
                         Cell.Boolean calculatedBoolean = (Cell.Boolean)calculatedCell;
                         if (calculatedBoolean.Item != false)
