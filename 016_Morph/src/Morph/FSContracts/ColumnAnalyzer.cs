@@ -133,7 +133,7 @@ public static class ColumnAnalyzer {
     while (index < vocabulary.Length && (positives <= threshold || negatives <= threshold)) {
       token.ThrowIfCancellationRequested();
       cell = vocabulary[index];
-      if (cell.Tag == 4) {
+      if (cell.Tag == Cell.Tags.Number) {
         number = ((Cell.Number)cell);
         if (number.item == 0) {
           // Zero does not count towards the base, so the threshold is recomputed from qp minus the
@@ -219,7 +219,7 @@ public static class ColumnAnalyzer {
     while (index < profile.qm.Length && fractionals <= threshold) {
       token.ThrowIfCancellationRequested();
       cell = vocabulary[index];
-      if (cell.Tag == 4) {
+      if (cell.Tag == Cell.Tags.Number) {
         number = ((Cell.Number)cell);
         if (number.item == 0) {
           ns_globInt nonZeroCount = profile.qp - profile.qm[index];
@@ -521,7 +521,7 @@ public static class ColumnAnalyzer {
     internal IsExponentialText() {
     }
     public override Boolean Invoke(Cell cell) {
-      if (cell.Tag == 3) {
+      if (cell.Tag == Cell.Tags.Text) {
         Cell.Text text = ((Cell.Text)cell);
         String value = text.item;
         // Only text containing the marker, ignoring case, is parsed. Double.TryParse without a
@@ -541,7 +541,7 @@ public static class ColumnAnalyzer {
     internal IsTextNumber() {
     }
     public override Boolean Invoke(Cell cell) {
-      if (cell.Tag == 3) {
+      if (cell.Tag == Cell.Tags.Text) {
         Cell.Text text = ((Cell.Text)cell);
         String value = text.item;
         if (value.Length > 0) {
@@ -560,7 +560,7 @@ public static class ColumnAnalyzer {
     internal IsTextNumberWithComma() {
     }
     public override Boolean Invoke(Cell cell) {
-      if (cell.Tag == 3) {
+      if (cell.Tag == Cell.Tags.Text) {
         Cell.Text text = ((Cell.Text)cell);
         if (text.item.Contains(aa.ml(232096405))) {
           String value = text.item;
@@ -579,7 +579,7 @@ public static class ColumnAnalyzer {
     internal HasRepeatingSpaces() {
     }
     public override Boolean Invoke(Cell cell) {
-      if (cell.Tag == 3) {
+      if (cell.Tag == Cell.Tags.Text) {
         Cell.Text text = ((Cell.Text)cell);
         String value = text.item;
         if (value.Length > 1) {
@@ -613,7 +613,7 @@ public static class ColumnAnalyzer {
     internal HasTrailingSpace() {
     }
     public override Boolean Invoke(Cell cell) {
-      if (cell.Tag == 3) {
+      if (cell.Tag == Cell.Tags.Text) {
         Cell.Text text = ((Cell.Text)cell);
         String value = text.item;
         Boolean trailing;
@@ -638,7 +638,7 @@ public static class ColumnAnalyzer {
     internal IsWhitespaceText() {
     }
     public override Boolean Invoke(Cell cell) {
-      if (cell.Tag == 3) {
+      if (cell.Tag == Cell.Tags.Text) {
         Cell.Text text = ((Cell.Text)cell);
         String value = text.item;
         // The empty string is excluded. Only non-empty text made entirely of white space matches.
@@ -655,7 +655,7 @@ public static class ColumnAnalyzer {
     internal IsWrappedInQuotes() {
     }
     public override Boolean Invoke(Cell cell) {
-      if (cell.Tag == 3) {
+      if (cell.Tag == Cell.Tags.Text) {
         Cell.Text text = ((Cell.Text)cell);
         String value = text.item;
         // A single '"' is not counted; the string needs a separate opening and closing quote.
@@ -686,7 +686,7 @@ public static class ColumnAnalyzer {
       this.systemChars = systemChars;
     }
     public override Boolean Invoke(Cell cell) {
-      if (cell.Tag == 3) {
+      if (cell.Tag == Cell.Tags.Text) {
         Cell.Text text = ((Cell.Text)cell);
         String value = text.item;
         if (value.Length > 0) {
@@ -718,7 +718,7 @@ public static class ColumnAnalyzer {
       this.maxPhone = maxPhone;
     }
     public override Boolean Invoke(Cell cell) {
-      if (cell.Tag == 4) {
+      if (cell.Tag == Cell.Tags.Number) {
         Cell.Number number = ((Cell.Number)cell);
         Decimal value = number.item;
         Boolean aboveMin;
