@@ -1,4 +1,4 @@
-// The Invoke bodies of the closures declared in Morph.Engine.FSharp.GoogleSheetsExport.cs.
+// The Invoke bodies of the closures declared in GoogleSheetsExport.cs.
 using System;
 using System.Collections.Generic;
 using System.Linq;
