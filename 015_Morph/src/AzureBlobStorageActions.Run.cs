@@ -1,4 +1,4 @@
-// The command step and the Invoke bodies of the closures declared in analysis.Misc_AzureBlobStorageCommandAction.fs.cs.
+// The command step and the Invoke bodies of the closures declared in AzureBlobStorageActions.cs.
 using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
