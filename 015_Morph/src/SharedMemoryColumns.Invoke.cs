@@ -1,5 +1,5 @@
 // The Invoke bodies of the shared memory action's closures declared in
-// analysis.Misc_SharedMemoryActionAsync.fs.cs: the action runs its one command against the shared
+// SharedMemoryColumns.cs: the action runs its one command against the shared
 // memory of the run's client (the server space's memory on a server run, the global memory
 // otherwise) and then returns the fields the command left (the input's fields unless a recall or
 // list replaced or extended them).
