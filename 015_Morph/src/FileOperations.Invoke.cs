@@ -1,4 +1,4 @@
-// The Invoke bodies of FileCommandWorkflow and TaskAwaiterHolder (filesystem.commands.builtins.cs):
+// The Invoke bodies of FileCommandWorkflow and TaskAwaiterHolder (FileOperations.cs):
 // the file command runs its one command on the file system, through the steps declared beside it,
 // and then passes the action's output fields on.
 using System;
