@@ -1,4 +1,4 @@
-// The Invoke bodies of the run-session shutdown closures declared in Morph_Engine.AppDisposal.fs.cs
+// The Invoke bodies of the run-session shutdown closures declared in RunSessionThunks.cs
 // whose work their fields and the closures beside them show.
 using System;
 using System.Collections.Generic;
