@@ -1,5 +1,5 @@
 // The keep/remove-matching row filter that EvaluateKeepRemoveMatching calls
-// (Evaluation.Actions.Matching.cs), and the default filter FilterCatalog holds.
+// (KeepRemoveMatchingFunctions.cs), and the default filter FilterCatalog holds.
 using System;
 using System.Collections.Concurrent;
 using System.Threading;
