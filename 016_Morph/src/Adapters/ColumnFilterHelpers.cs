@@ -45,7 +45,7 @@ namespace Adapters
                     {
                         Morph.FSContracts.Field field = @enum.Current;
                         state = 2;
-                        current = field.fw;
+                        current = field.Name;
                         return 1;
                     }
                 }
@@ -137,11 +137,11 @@ namespace Adapters
             }
 
             /// <summary>
-            /// Ordinal, case-sensitive match. A null fw matches only a null columnName.
+            /// Ordinal, case-sensitive match. A null Name matches only a null columnName.
             /// </summary>
             public override bool Invoke(Field x)
             {
-                return string.Equals(x.fw, this.columnName);
+                return string.Equals(x.Name, this.columnName);
             }
         }
         [Serializable]
@@ -160,7 +160,7 @@ namespace Adapters
             /// </summary>
             public override bool Invoke(Field x)
             {
-                return string.Equals(x.fw, this.columnName);
+                return string.Equals(x.Name, this.columnName);
             }
         }
         [Serializable]
@@ -186,7 +186,7 @@ namespace Adapters
 
             public override bool Invoke(string n)
             {
-                return string.Equals(n, this.field.fw);
+                return string.Equals(n, this.field.Name);
             }
         }
         [Serializable]
@@ -200,7 +200,7 @@ namespace Adapters
                 this.names = names;
             }
             /// <summary>
-            /// True when no entry of names equals x.fw, so an empty list keeps every field. The
+            /// True when no entry of names equals x.Name, so an empty list keeps every field. The
             /// list is scanned once for each field tested.
             /// </summary>
             public override bool Invoke(Field x)
@@ -220,12 +220,12 @@ namespace Adapters
             }
 
             /// <summary>
-            /// Negation of the ordinal name match. A field with a null fw is kept unless columnName
+            /// Negation of the ordinal name match. A field with a null Name is kept unless columnName
             /// is also null.
             /// </summary>
             public override bool Invoke(Field c)
             {
-                return !string.Equals(c.fw, this.columnName);
+                return !string.Equals(c.Name, this.columnName);
             }
         }
         [Serializable]

@@ -23,7 +23,7 @@ public static class ColumnAnalyzer {
     if (constant != null) {
       // A constant column holds one value, so the predicate runs once and the result is either
       // every row or none.
-      if (predicate.Invoke(constant.ry)) {
+      if (predicate.Invoke(constant.Constant)) {
         return constant.Length;
       }
       return 0;
@@ -35,7 +35,7 @@ public static class ColumnAnalyzer {
       Cell[] vocabulary;
       HashSet<Cell> matches = new HashSet<Cell>();
       count = new FSharpRef<ns_globInt>(0);
-      vocabulary = compressed.rl;
+      vocabulary = compressed.Vocabulary;
       index = 0;
       for (;index < vocabulary.Length; index = index + 1) {
         token.ThrowIfCancellationRequested();

@@ -71,8 +71,6 @@ namespace Morph.FSContracts
 
         public Cell Constant => constant;
 
-        internal Cell ry => constant;
-
         public override int Length => length;
 
         public override Cell GetItem(int index)

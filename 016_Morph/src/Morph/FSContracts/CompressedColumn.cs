@@ -16,10 +16,6 @@ namespace Morph.FSContracts
             this.exactVocabulary = exactVocabulary;
         }
 
-        internal Cell[] rl => vocabulary;
-
-        internal CompressedBitArray rm => vector;
-
         internal CompressedBitArray rowMap => vector;
     }
 }

@@ -39,8 +39,6 @@ namespace Morph.FSContracts
 
         public string Name => name;
 
-        internal string fw => name;
-
         public ColumnBase Column => column;
 
         public MetaColumn MetaColumn => metaColumn;

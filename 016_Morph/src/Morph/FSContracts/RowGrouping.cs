@@ -24,7 +24,7 @@ namespace Morph.FSContracts
             int index = 0;
             while (true)
             {
-                if (index < dataset.Length ? dataset[index].rm[i] == dataset[index].rm[j] : false)
+                if (index < dataset.Length ? dataset[index].Vector[i] == dataset[index].Vector[j] : false)
                 {
                     index = index + 1;
                 }
@@ -112,7 +112,7 @@ namespace Morph.FSContracts
             int hash = 0;
             var loopStart = columns.Length - 1;
             for (var i = loopStart; i >= 0; i--)
-                hash = (hash << 1) + columns[i].rm[rowIndex] + 631 * i;
+                hash = (hash << 1) + columns[i].Vector[rowIndex] + 631 * i;
             return hash;
         }
         
@@ -120,7 +120,7 @@ namespace Morph.FSContracts
         public static global::System.Collections.Generic.IEnumerable<global::System.Collections.Generic.List<int>> groupOneColumn(CancellationToken token, CompressedColumn column)
         {
             int i;
-            int length = column.rl.Length;
+            int length = column.Vocabulary.Length;
             List<int>[] bins;
             if (length < 0)
             {
@@ -140,7 +140,7 @@ namespace Morph.FSContracts
                         token.ThrowIfCancellationRequested();
                         bins_8[value].Add(rowIndex);
                         return null;
-                    })), column.rm);
+                    })), column.Vector);
             return global::Microsoft.FSharp.Collections.SeqModule.Filter<List<int>>(FSharpFunc<List<int>, bool>.FromConverter((bin) => bin.Count > 0), bins_8);
         }
         
@@ -162,11 +162,11 @@ namespace Morph.FSContracts
                     int i;
                     CompressedColumn column = columns[0];
                     var copyOfStruct = column;
-                    int num = copyOfStruct.rl.Length;
+                    int num = copyOfStruct.Vocabulary.Length;
                     for (i = 1; i < columns.Length; i++)
                     {
                         CompressedColumn column_26 = columns[i];
-                        int l2 = column_26.rl.Length;
+                        int l2 = column_26.Vocabulary.Length;
                         if (l2 > num)
                         {
                             num = l2;
@@ -174,9 +174,9 @@ namespace Morph.FSContracts
                         }
                     }
                     var copyOfStruct_32 = column;
-                    // The capacity comes from the longest rl, so it is only a starting size; the
+                    // The capacity comes from the longest Vocabulary, so it is only a starting size; the
                     // dictionary still grows when there are more distinct hashes.
-                    Dictionary<int, List<int>> dictionary = new Dictionary<int, List<int>>(copyOfStruct_32.rl.Length);
+                    Dictionary<int, List<int>> dictionary = new Dictionary<int, List<int>>(copyOfStruct_32.Vocabulary.Length);
                     // The row count comes from the first column alone, so all columns are expected
                     // to have the same number of rows.
                     int num2 = (columns[0]).Length;

@@ -67,17 +67,17 @@ namespace Morph.FSContracts
                 else
                 {
                     CompressedColumn longest = columns[0];
-                    var res = longest.rl.Length;
+                    var res = longest.Vocabulary.Length;
                     for (i = 1; i < columns.Length; i++)
                     {
-                        var num = columns[i].rl.Length;
+                        var num = columns[i].Vocabulary.Length;
                         if (num > res)
                         {
                             res = num;
                             longest = columns[i];
                         }
                     }
-                    hash = new RowHash(FSharpOption<int>.Some(longest.rl.Length));
+                    hash = new RowHash(FSharpOption<int>.Some(longest.Vocabulary.Length));
                 }
                 var fields_12 = fields;
                 // The row count comes from the first field, so every field is expected to have
