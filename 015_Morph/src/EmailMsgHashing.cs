@@ -9,10 +9,10 @@ internal static class EmailMsgHashing
         int num = 0;
         // Each step folds a value in as seed + v + (h << 6) + (h >> 2), overflowing freely; field
         // order changes the result.
-        num = -1640531527 + (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<global::Morph.Engine.Email.EmailAttachment[]>(comparer, msg.mas) + ((num << 6) + (num >> 2)));
+        num = -1640531527 + (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<global::Morph.Engine.Email.EmailAttachment[]>(comparer, msg.AttachmentList) + ((num << 6) + (num >> 2)));
         // The flag adds 1 or 0, so it alone can alter the hash.
-        num = -1640531527 + ((msg.mar ? 1 : 0) + ((num << 6) + (num >> 2)));
-        string text = msg.maq;
+        num = -1640531527 + ((msg.IsBodyHtmlValue ? 1 : 0) + ((num << 6) + (num >> 2)));
+        string text = msg.BodyValue;
         int valueHash1;
         // Null strings hash as 0, so null and a string whose hash is 0 collide, which is allowed
         // for hashing.
@@ -25,7 +25,7 @@ internal static class EmailMsgHashing
             valueHash1 = text.GetHashCode();
         }
         num = -1640531527 + (valueHash1 + ((num << 6) + (num >> 2)));
-        text = msg.mao;
+        text = msg.SubjectValue;
         int valueHash2;
         if (text == null)
         {
@@ -36,7 +36,7 @@ internal static class EmailMsgHashing
             valueHash2 = text.GetHashCode();
         }
         num = -1640531527 + (valueHash2 + ((num << 6) + (num >> 2)));
-        text = msg.man;
+        text = msg.BccRecipientsValue;
         int valueHash3;
         if (text == null)
         {
@@ -47,7 +47,7 @@ internal static class EmailMsgHashing
             valueHash3 = text.GetHashCode();
         }
         num = -1640531527 + (valueHash3 + ((num << 6) + (num >> 2)));
-        text = msg.mam;
+        text = msg.CcRecipientsValue;
         int valueHash4;
         if (text == null)
         {
@@ -58,7 +58,7 @@ internal static class EmailMsgHashing
             valueHash4 = text.GetHashCode();
         }
         num = -1640531527 + (valueHash4 + ((num << 6) + (num >> 2)));
-        text = msg.mal;
+        text = msg.RecipientsValue;
         int valueHash5;
         if (text == null)
         {

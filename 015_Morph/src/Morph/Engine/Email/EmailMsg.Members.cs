@@ -3,20 +3,12 @@ using System;
 namespace Morph.Engine.Email
 {
     /// <summary>
-    /// The names under which the senders and the hashing read the record's fields (the compiled
-    /// field names, the camel-case names of the SMTP sender and the short names of the SMTP
-    /// request): each returns the field of the same position.
+    /// The names under which the senders read the record's fields (the camel-case names of the
+    /// SMTP sender and the short names of the SMTP request): each returns the field of the same
+    /// position.
     /// </summary>
     public sealed partial class EmailMsg
     {
-        internal string mal => this.RecipientsValue;
-        internal string mam => this.CcRecipientsValue;
-        internal string man => this.BccRecipientsValue;
-        internal string mao => this.SubjectValue;
-        internal string maq => this.BodyValue;
-        internal bool mar => this.IsBodyHtmlValue;
-        internal EmailAttachment[] mas => this.AttachmentList;
-
         internal string toList => this.RecipientsValue;
         internal string ccList => this.CcRecipientsValue;
         internal string bccList => this.BccRecipientsValue;
