@@ -504,7 +504,7 @@ internal static partial class ActionRunner
         }
         if (Action is global::Morph.CSContracts.Actions.SlackBotAction slackBotAction)
         {
-            return AwaitResult(global::ActionRunners2.ExecuteSlackBotAsync(Context, slackBotAction));
+            return AwaitResult(global::SlackBotActionRunner.ExecuteSlackBotAsync(Context, slackBotAction));
         }
         if (Action is global::Morph.CSContracts.Actions.SendPushoverMessageAction sendPushoverMessageAction)
         {
@@ -520,11 +520,11 @@ internal static partial class ActionRunner
         }
         if (Action is global::Morph.CSContracts.Actions.DownloadFileAction downloadFileAction)
         {
-            return Finish(global::ActionRunners3.DownloadFile(Context, downloadFileAction));
+            return Finish(global::NetworkActionRunners.DownloadFile(Context, downloadFileAction));
         }
         if (Action is global::Morph.CSContracts.Actions.FileTransferAction fileTransferAction)
         {
-            return AwaitResult(global::ActionRunners3.RunFileTransfer(Context, fileTransferAction));
+            return AwaitResult(global::NetworkActionRunners.RunFileTransfer(Context, fileTransferAction));
         }
         if (Action is global::Morph.CSContracts.Actions.SshCommandAction sshCommandAction)
         {
@@ -704,7 +704,7 @@ internal static partial class ActionRunner
         }
         if (Action is global::Morph.CSContracts.Actions.ConstructHttpResponseAction constructHttpResponseAction)
         {
-            return Finish(global::Morph.Engine.ConstructHttpResponse.cpb(Context, constructHttpResponseAction));
+            return Finish(global::Morph.Engine.ConstructHttpResponse.BuildResponse(Context, constructHttpResponseAction));
         }
         if (Action is global::Morph.CSContracts.Actions.DeriveTableAction deriveTableAction)
         {

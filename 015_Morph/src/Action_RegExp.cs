@@ -144,8 +144,7 @@ internal static class RegExpColumnActions
 		// cb, or the new column and the selected rows no longer line up.
 		int[] newRI = ListExt.toRevArray<int>(selector);
 
-		Field[] newFlds = DatasetModule.AppendField(newField, DatasetModule.SelectRows(newRI, ct, flds));
-		return newFlds;
+		return DatasetModule.AppendField(newField, DatasetModule.SelectRows(newRI, ct, flds));
 	}
 
 	internal static ActionResult ExecuteRegExpAction(EvaluationContext ec, RegExpAction ac)
@@ -158,7 +157,7 @@ internal static class RegExpColumnActions
 		List<string> ws = new List<string>();
 
 		string fldName = ac.ColumnName;
-		string pattern = ac.RegExp.GetTextValue(ec.Model.Parameters, (MetaDataset)ac.FirstInput, false);
+		string pattern = ac.RegExp.GetTextValue(ec.Model.Parameters, ac.FirstInput, false);
 		string newFldName = ac.NewColumnName;
 		Field colOpt = DatasetModule.TrySelectField(fldName, flds);
 		// The regex is built once for the whole column, so any cost of compiling it is spent once

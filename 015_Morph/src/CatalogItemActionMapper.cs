@@ -31,17 +31,17 @@ internal static partial class CatalogItemActionMapper
       Field[] fields = derivedDataset.data;
       // The retrieved fields become new output fields of this action; warnings are copied into a
       // fresh array and no structured warnings are attached.
-      var functionResult = new ActionResult(((ActionBase)act).NewFields(fields), ((IEnumerable<string>)warnings).ToArray(), new Warning[0], null);
+      var functionResult = new ActionResult(act.NewFields(fields), warnings.ToArray(), new Warning[0], null);
       return new Ply<ActionResult>(functionResult);
     }
 
     var derivedDataset1 = ((RetrievalResult.Transparent)retrievalResult);
     {
       string[] warnings1 = derivedDataset1.warnings;
-      string[] warnings = ((IEnumerable<string>)warnings1).ToArray();
+      string[] warnings = warnings1.ToArray();
       // Pass-through keeps the first input's fields unchanged; FirstInput must be a MetaDataset or
       // the cast throws.
-      var functionResult = new ActionResult(((MetaDataset)((ActionBase)act).FirstInput).Dataset.Fields, warnings, new Warning[0], null);
+      var functionResult = new ActionResult(((act).FirstInput).Dataset.Fields, warnings, new Warning[0], null);
       return new Ply<ActionResult>(functionResult);
     }
   }

@@ -27,7 +27,7 @@ static partial class ColumnRanking
         int[][] groups;
         if (action.ResetInsideGroups)
         {
-            Field[] groupFields = Morph.DataServices.DatasetModule.SelectFields((System.Collections.Generic.IEnumerable<string>)action.GroupColumns, fields);
+            Field[] groupFields = Morph.DataServices.DatasetModule.SelectFields(action.GroupColumns, fields);
             groups = Morph.DataServices.RowGrouping.groupFields(rowCount, token, groupFields);
         }
         else
@@ -78,7 +78,7 @@ static partial class ColumnRanking
         }
         int? optionalInt = null;
         ColumnFormat? columnFormat = null;
-        return Morph.DataServices.DatasetModule.AppendField(((ActionBase)action).NewField(action.NewColumnName, column, (string)null, optionalInt, columnFormat), fields);
+        return Morph.DataServices.DatasetModule.AppendField(action.NewField(action.NewColumnName, column, null, optionalInt, columnFormat), fields);
     }
 
     /// <summary>

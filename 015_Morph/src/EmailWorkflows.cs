@@ -39,12 +39,12 @@ internal static partial class EmailWorkflows
         1,
         1
     })]
-    internal static Task<FSharpFunc<CancellationToken, FSharpFunc<TMessageSimpleId, Task<FSharpResult<TMessageSimpleId, Exception>>>>> MoveMessageAsync<TFolder, TMessageSimpleId>(CancellationToken token, EmailFolderRef folderRef, IFoldersService<TFolder> folders, IMessagesService<TFolder, TMessageSimpleId> service) => Ply.TplPrimitives.runAsTask<FSharpFunc<CancellationToken, FSharpFunc<TMessageSimpleId, Task<FSharpResult<TMessageSimpleId, Exception>>>>>((Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, Ply.Ply<FSharpFunc<CancellationToken, FSharpFunc<TMessageSimpleId, Task<FSharpResult<TMessageSimpleId, Exception>>>>>>)new EmailWorkflows.FolderMoveClosure<TFolder, TMessageSimpleId>(token, folderRef, folders, service));
+    internal static Task<FSharpFunc<CancellationToken, FSharpFunc<TMessageSimpleId, Task<FSharpResult<TMessageSimpleId, Exception>>>>> MoveMessageAsync<TFolder, TMessageSimpleId>(CancellationToken token, EmailFolderRef folderRef, IFoldersService<TFolder> folders, IMessagesService<TFolder, TMessageSimpleId> service) => Ply.TplPrimitives.runAsTask<FSharpFunc<CancellationToken, FSharpFunc<TMessageSimpleId, Task<FSharpResult<TMessageSimpleId, Exception>>>>>(new EmailWorkflows.FolderMoveClosure<TFolder, TMessageSimpleId>(token, folderRef, folders, service));
     /// <summary>
     /// Drives the per-index loop. The condition and the body share one enumerator, so they must be
     /// evaluated in strict alternation.
     /// </summary>
-    internal static Ply.Ply<Unit> WhileLoopPly<T, U>(CancellationToken token, FSharpFunc<int, FSharpFunc<T, Task<U>>> operation, T[] items, U[] results, IEnumerator<int> enumerator) => Ply.TplPrimitives.whileLoop((Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, bool>)new EmailWorkflows.EnumeratorMoveNext(enumerator), (Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, Ply.Ply<Microsoft.FSharp.Core.Unit>>)new EmailWorkflows.WhileLoopBody<T, U>(token, operation, items, results, enumerator));
+    internal static Ply.Ply<Unit> WhileLoopPly<T, U>(CancellationToken token, FSharpFunc<int, FSharpFunc<T, Task<U>>> operation, T[] items, U[] results, IEnumerator<int> enumerator) => Ply.TplPrimitives.whileLoop(new EmailWorkflows.EnumeratorMoveNext(enumerator), new EmailWorkflows.WhileLoopBody<T, U>(token, operation, items, results, enumerator));
     /// <summary>
     /// Maps items through an async operation that also receives each item's index. The index is
     /// what lets failures report their row.
@@ -55,7 +55,7 @@ internal static partial class EmailWorkflows
         1,
         1
     })]
-    internal static Task<U[]> MapArrayAsync<T, U>(CancellationToken token, FSharpFunc<int, FSharpFunc<T, Task<U>>> operation, T[] items) => Ply.TplPrimitives.runAsTask<U[]>((Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, Ply.Ply<U[]>>)new EmailWorkflows.ArrayMapAsyncBody<T, U>(token, operation, items));
+    internal static Task<U[]> MapArrayAsync<T, U>(CancellationToken token, FSharpFunc<int, FSharpFunc<T, Task<U>>> operation, T[] items) => Ply.TplPrimitives.runAsTask<U[]>(new EmailWorkflows.ArrayMapAsyncBody<T, U>(token, operation, items));
 
     /// <summary>
     /// Turns a per-message failure into a step failure, but only when the policy is Fail. The index
@@ -90,7 +90,7 @@ internal static partial class EmailWorkflows
         1,
         1
     })]
-    internal static Task<FSharpResult<TMessageSimpleId, Exception>> HandleFailureAsync<TMessageSimpleId>(CancellationToken token, Morph.Engine.Email.MessageFailureHandling failureHandling, FSharpFunc<CancellationToken, FSharpFunc<TMessageSimpleId, Task<FSharpResult<TMessageSimpleId, Exception>>>> operation, int attempt, FSharpResult<TMessageSimpleId, Exception> result) => Ply.TplPrimitives.runAsTask<FSharpResult<TMessageSimpleId, Exception>>((Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, Ply.Ply<FSharpResult<TMessageSimpleId, Exception>>>)new EmailWorkflows.RetryFailureStep<TMessageSimpleId>(token, failureHandling, operation, attempt, result));
+    internal static Task<FSharpResult<TMessageSimpleId, Exception>> HandleFailureAsync<TMessageSimpleId>(CancellationToken token, Morph.Engine.Email.MessageFailureHandling failureHandling, FSharpFunc<CancellationToken, FSharpFunc<TMessageSimpleId, Task<FSharpResult<TMessageSimpleId, Exception>>>> operation, int attempt, FSharpResult<TMessageSimpleId, Exception> result) => Ply.TplPrimitives.runAsTask<FSharpResult<TMessageSimpleId, Exception>>(new EmailWorkflows.RetryFailureStep<TMessageSimpleId>(token, failureHandling, operation, attempt, result));
 
     /// <summary>
     /// Rebuilds the id column under the same name as the source field. The result can then replace
@@ -104,8 +104,8 @@ internal static partial class EmailWorkflows
     internal static Morph.FSContracts.Field BuildFieldFromResults(Morph.FSContracts.Field field, FSharpResult<string, Exception>[] results)
     {
         Morph.FSContracts.ProtoColumn protoColumn = new Morph.FSContracts.ProtoColumn(field.Name);
-        ArrayModule.IterateIndexed<FSharpResult<string, Exception>>((Microsoft.FSharp.Core.FSharpFunc<int, Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.FSharpResult<string, System.Exception>, Microsoft.FSharp.Core.Unit>>)new EmailWorkflows.ColumnCellAdder(field, protoColumn), results);
-        return ((Morph.FSContracts.ProtoColumnBase)protoColumn).ToField();
+        ArrayModule.IterateIndexed<FSharpResult<string, Exception>>(new EmailWorkflows.ColumnCellAdder(field, protoColumn), results);
+        return protoColumn.ToField();
     }
     /// <summary>
     /// Builds a separate status column with a fixed name, recording per row whether the command
@@ -114,8 +114,8 @@ internal static partial class EmailWorkflows
     internal static Morph.FSContracts.Field BuildUnnamedField(FSharpResult<string, Exception>[] results)
     {
         Morph.FSContracts.ProtoColumn protoColumn = new Morph.FSContracts.ProtoColumn(StringLookup.LookupString(-1667696916));
-        ArrayModule.IterateIndexed<FSharpResult<string, Exception>>((Microsoft.FSharp.Core.FSharpFunc<int, Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.FSharpResult<string, System.Exception>, Microsoft.FSharp.Core.Unit>>)new EmailWorkflows.ColumnErrorAdder(protoColumn), results);
-        return ((Morph.FSContracts.ProtoColumnBase)protoColumn).ToField();
+        ArrayModule.IterateIndexed<FSharpResult<string, Exception>>(new EmailWorkflows.ColumnErrorAdder(protoColumn), results);
+        return protoColumn.ToField();
     }
     /// <summary>
     /// Converts provider ids to strings row by row, keeping index positions, so row i of the output
@@ -165,7 +165,7 @@ internal static partial class EmailWorkflows
             target[targetIndex] = mapped;
             num++;
         }
-        return new Ply.Ply<Tuple<string[], Morph.FSContracts.Field, FSharpOption<Morph.FSContracts.Field>>>(EmailWorkflows.dws(folderRef, messageFailureHandling, field2, array));
+        return new Ply.Ply<Tuple<string[], Morph.FSContracts.Field, FSharpOption<Morph.FSContracts.Field>>>(EmailWorkflows.BuildCommandResult(folderRef, messageFailureHandling, field2, array));
     }
     /// <summary>
     /// Builds the provider services from the factory, then runs the configured command over the id
@@ -178,7 +178,7 @@ internal static partial class EmailWorkflows
         1,
         1
     })]
-    internal static Task<Tuple<string[], Morph.FSContracts.Field, FSharpOption<Morph.FSContracts.Field>>> FetchMessagesAsync<TFolder, TMessageId, TMessageSimpleId>(CancellationToken token, IEmailServiceFactory<TFolder, TMessageId, TMessageSimpleId> factory, EmailFetchContext fetch, Morph.FSContracts.Field field) => Ply.TplPrimitives.runAsTask<Tuple<string[], Morph.FSContracts.Field, FSharpOption<Morph.FSContracts.Field>>>((Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, Ply.Ply<Tuple<string[], Morph.FSContracts.Field, FSharpOption<Morph.FSContracts.Field>>>>)new EmailWorkflows.EmailCommandContinuation<TFolder, TMessageId, TMessageSimpleId>(token, factory, fetch, field));
+    internal static Task<Tuple<string[], Morph.FSContracts.Field, FSharpOption<Morph.FSContracts.Field>>> FetchMessagesAsync<TFolder, TMessageId, TMessageSimpleId>(CancellationToken token, IEmailServiceFactory<TFolder, TMessageId, TMessageSimpleId> factory, EmailFetchContext fetch, Morph.FSContracts.Field field) => Ply.TplPrimitives.runAsTask<Tuple<string[], Morph.FSContracts.Field, FSharpOption<Morph.FSContracts.Field>>>(new EmailWorkflows.EmailCommandContinuation<TFolder, TMessageId, TMessageSimpleId>(token, factory, fetch, field));
 
     /// <summary>
     /// The involved field is replaced in place so column positions stay stable. The extra field is
@@ -187,8 +187,8 @@ internal static partial class EmailWorkflows
     /// </summary>
     internal static Ply.Ply<Morph.Engine.Types.ActionResult> ApplyEmailCommand(Morph.CSContracts.Actions.EmailCommandAction action, string[] messages, Morph.FSContracts.Field field, FSharpOption<Morph.FSContracts.Field> extraField)
     {
-        Morph.FSContracts.Field[] inputFields = ((Morph.CSContracts.MetaDataset)((Morph.CSContracts.Actions.ActionBase)action).FirstInput).Dataset.Fields;
-        Morph.FSContracts.Field[] replacedFields = Morph.DataServices.DatasetModule.ReplaceField(((Morph.CSContracts.Actions.ActionBase)action).InvolvedField(field), inputFields);
+        Morph.FSContracts.Field[] inputFields = ((action).FirstInput).Dataset.Fields;
+        Morph.FSContracts.Field[] replacedFields = Morph.DataServices.DatasetModule.ReplaceField(action.InvolvedField(field), inputFields);
         Morph.FSContracts.Field[] resultFields;
         if (extraField == null)
         {
@@ -197,7 +197,7 @@ internal static partial class EmailWorkflows
         else
         {
             Morph.FSContracts.Field value = extraField.Value;
-            resultFields = Morph.DataServices.DatasetModule.AppendField(((Morph.CSContracts.Actions.ActionBase)action).NewField(value), replacedFields);
+            resultFields = Morph.DataServices.DatasetModule.AppendField(action.NewField(value), replacedFields);
         }
         // No warnings are produced here. Per-row problems travel inside the cells rather than as
         // warnings.
@@ -213,7 +213,7 @@ internal static partial class EmailWorkflows
         1,
         1
     })]
-    internal static Task<Morph.Engine.Types.ActionResult> RunEmailCommandAsync(Morph.Engine.EvaluationContext context, Morph.CSContracts.Actions.EmailCommandAction action) => Ply.TplPrimitives.runAsTask<Morph.Engine.Types.ActionResult>((Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, Ply.Ply<Morph.Engine.Types.ActionResult>>)new EmailWorkflows.EmailCommandClosure(context, action));
+    internal static Task<Morph.Engine.Types.ActionResult> RunEmailCommandAsync(Morph.Engine.EvaluationContext context, Morph.CSContracts.Actions.EmailCommandAction action) => Ply.TplPrimitives.runAsTask<Morph.Engine.Types.ActionResult>(new EmailWorkflows.EmailCommandClosure(context, action));
 
     [Serializable]
     internal sealed partial class BatchContinuation<T0> : FSharpFunc<Unit, Ply.Ply<Unit>>
@@ -325,7 +325,7 @@ internal static partial class EmailWorkflows
         /// Reads Current only after EnumeratorMoveNext has returned true in the loop condition.
         /// Evaluating this body without that call first would read an undefined position.
         /// </summary>
-        public override Ply.Ply<Unit> Invoke(Unit unit) => EmailWorkflows.dwv<T0, T1>(this.Token, this.Operation, this.Items, this.Results, this.Enumerator.Current);
+        public override Ply.Ply<Unit> Invoke(Unit unit) => EmailWorkflows.RunMappingStep<T0, T1>(this.Token, this.Operation, this.Items, this.Results, this.Enumerator.Current);
     }
 
     [Serializable]
@@ -387,7 +387,7 @@ internal static partial class EmailWorkflows
         /// Marking as unread yields no new id. The message keeps its id, so success is mapped from
         /// unit back to the same id, and the column stays unchanged for that row.
         /// </summary>
-        public override Task<FSharpResult<T1, Exception>> Invoke(CancellationToken token, T1 messageId) => Morph.FSContracts.Result.mapAsync<Unit, T1, Exception>((Microsoft.FSharp.Core.FSharpFunc<Unit, T1>)new EmailWorkflows.IdentityThunk<T1>(messageId), this.Service.MarkAsUnreadAsync(token, messageId));
+        public override Task<FSharpResult<T1, Exception>> Invoke(CancellationToken token, T1 messageId) => Morph.FSContracts.Result.mapAsync<Unit, T1, Exception>(new EmailWorkflows.IdentityThunk<T1>(messageId), this.Service.MarkAsUnreadAsync(token, messageId));
     }
 
     [Serializable]
@@ -495,7 +495,7 @@ internal static partial class EmailWorkflows
         /// Deletion returns unit. The deleted message's id is returned as the Ok value, so every
         /// operation shares one result shape.
         /// </summary>
-        public override Task<FSharpResult<T1, Exception>> Invoke(CancellationToken token, T1 messageId) => Morph.FSContracts.Result.mapAsync<Unit, T1, Exception>((Microsoft.FSharp.Core.FSharpFunc<Unit, T1>)new EmailWorkflows.ValueThunk<T1>(messageId), this.Service.DeleteAsync(token, messageId));
+        public override Task<FSharpResult<T1, Exception>> Invoke(CancellationToken token, T1 messageId) => Morph.FSContracts.Result.mapAsync<Unit, T1, Exception>(new EmailWorkflows.ValueThunk<T1>(messageId), this.Service.DeleteAsync(token, messageId));
     }
 
     [Serializable]
@@ -567,7 +567,7 @@ internal static partial class EmailWorkflows
                 // therefore have exactly as many entries as the field has cells. With three cells
                 // and results [Ok "a"; Error; Ok "c"], the column becomes "a", original cell 2,
                 // "c".
-                Morph.DataDrivers.Common.ProtoDataset.ProtoColumnExtensions.AddFromCell((Morph.FSContracts.IProtoColumn)this.Column, this.Cells[index]);
+                Morph.DataDrivers.Common.ProtoDataset.ProtoColumnExtensions.AddFromCell(this.Column, this.Cells[index]);
             }
             return null;
         }
@@ -895,7 +895,7 @@ internal static partial class EmailWorkflows
             // The loop runs inside try/finally so the range enumerator is disposed even when an
             // operation throws, for example through ThrowOnFailure. The array is returned only
             // after the loop completes.
-            return Ply.TplPrimitives.combine<T1[]>(Ply.TplPrimitives.tryFinally<Unit>((Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, Ply.Ply<Microsoft.FSharp.Core.Unit>>)new EmailWorkflows.ArrayMapLoopBody<T0, T1>(this.Token, this.Operation, this.Items, array, iEnumerator), (Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit>)new EmailWorkflows.EnumeratorDisposer(iEnumerator)), (Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, Ply.Ply<T1[]>>)new EmailWorkflows.ArrayResultThunk<T1>(array));
+            return Ply.TplPrimitives.combine<T1[]>(Ply.TplPrimitives.tryFinally<Unit>(new EmailWorkflows.ArrayMapLoopBody<T0, T1>(this.Token, this.Operation, this.Items, array, iEnumerator), new EmailWorkflows.EnumeratorDisposer(iEnumerator)), new EmailWorkflows.ArrayResultThunk<T1>(array));
         }
     }
 
@@ -914,7 +914,7 @@ internal static partial class EmailWorkflows
         /// Like marking unread, the read flag leaves the id unchanged, so the input id is reported
         /// on success.
         /// </summary>
-        public override Task<FSharpResult<T1, Exception>> Invoke(CancellationToken token, T1 messageId) => Morph.FSContracts.Result.mapAsync<Unit, T1, Exception>((Microsoft.FSharp.Core.FSharpFunc<Unit, T1>)new EmailWorkflows.ReadValueThunk<T1>(messageId), this.Service.MarkAsReadAsync(token, messageId));
+        public override Task<FSharpResult<T1, Exception>> Invoke(CancellationToken token, T1 messageId) => Morph.FSContracts.Result.mapAsync<Unit, T1, Exception>(new EmailWorkflows.ReadValueThunk<T1>(messageId), this.Service.MarkAsReadAsync(token, messageId));
     }
 
     [Serializable]
@@ -969,7 +969,7 @@ internal static partial class EmailWorkflows
         public override string Invoke(int index, Morph.FSContracts.Cell cell)
         {
             // Tag 3 is the Text case of Cell. Only text cells can be used as message ids.
-            bool flag = cell.Tag == 3;
+            bool flag = cell.Tag == Morph.FSContracts.Cell.Tags.Text;
             string result;
             if (flag)
             {

@@ -59,13 +59,13 @@ internal static partial class IssueCommandRunner
     // with only its warnings attached.
     if (result is RetrievalResult.Transparent transparent)
     {
-      actionResult = new ActionResult(((MetaDataset) parameters.FirstInput).Dataset.Fields, Microsoft.FSharp.Collections.SeqModule.ToArray<string>((IEnumerable<string>) transparent.warnings), Array.Empty<Warning>(), null);
+      actionResult = new ActionResult(parameters.FirstInput.Dataset.Fields, Microsoft.FSharp.Collections.SeqModule.ToArray<string>(transparent.warnings), Array.Empty<Warning>(), null);
     }
     else
     {
       // Any other result is assumed to be the Dataset case; a third case would fail this cast.
       RetrievalResult.Dataset retrieved = (RetrievalResult.Dataset) result;
-      string[] array = Microsoft.FSharp.Collections.SeqModule.ToArray<string>((IEnumerable<string>) retrieved.warnings);
+      string[] array = Microsoft.FSharp.Collections.SeqModule.ToArray<string>(retrieved.warnings);
       // The retrieved data becomes new fields using the action's format settings.
       actionResult = new ActionResult(parameters.NewFieldsWithFormat(retrieved.data), array, Array.Empty<Warning>(), null);
     }

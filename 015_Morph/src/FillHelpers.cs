@@ -128,7 +128,7 @@ internal static partial class FillHelpers
 				else
 				{
 					Cell previousCell = Column.Vocabulary[previous];
-					previousEmpty = previousCell.Tag == 3 && ((Cell.Text)previousCell).Item.Length == 0;
+					previousEmpty = previousCell.Tag == Cell.Tags.Text && ((Cell.Text)previousCell).Item.Length == 0;
 				}
 				if (current == 0 && !previousEmpty)
 				{
@@ -137,7 +137,7 @@ internal static partial class FillHelpers
 				else
 				{
 					Cell currentCell = Column.Vocabulary[current];
-					bool currentEmpty = currentCell.Tag == 3 && ((Cell.Text)currentCell).Item.Length == 0;
+					bool currentEmpty = currentCell.Tag == Cell.Tags.Text && ((Cell.Text)currentCell).Item.Length == 0;
 					// Replacing an empty-text code with another code leaves that empty-text entry
 					// possibly unreferenced, so the vocabulary is no longer marked exact.
 					if (currentEmpty && !previousEmpty)
@@ -444,7 +444,7 @@ internal static partial class FillHelpers
 				else
 				{
 					Cell previousCell = Column.Vocabulary[previous];
-					previousEmpty = previousCell.Tag == 3 && ((Cell.Text)previousCell).Item.Length == 0;
+					previousEmpty = previousCell.Tag == Cell.Tags.Text && ((Cell.Text)previousCell).Item.Length == 0;
 				}
 				if (current == 0 && !previousEmpty)
 				{
@@ -453,7 +453,7 @@ internal static partial class FillHelpers
 				else
 				{
 					Cell currentCell = Column.Vocabulary[current];
-					bool currentEmpty = currentCell.Tag == 3 && ((Cell.Text)currentCell).Item.Length == 0;
+					bool currentEmpty = currentCell.Tag == Cell.Tags.Text && ((Cell.Text)currentCell).Item.Length == 0;
 					if (currentEmpty && !previousEmpty)
 					{
 						VocabularyExact.contents = false;
@@ -575,7 +575,7 @@ internal static partial class FillHelpers
 	/// </summary>
 	internal static GroupingPlan BuildGroupingPlan(Morph.CSContracts.Actions.FillGapsAction action)
 	{
-		Field[] fields = ((MetaDataset)action.FirstInput).Dataset.Fields;
+		Field[] fields = action.FirstInput.Dataset.Fields;
 		StringCollection columnNames = action.ColumnNames;
 		Field[] array = DatasetModule.TrySelectFields(columnNames, fields);
 		GroupingMode mode;
@@ -599,7 +599,7 @@ internal static partial class FillHelpers
 	internal static bool IsEmptyTextAt(Cell[] vocabulary, int code)
 	{
 		Cell cell = vocabulary[code];
-		if (cell.Tag == 3)
+		if (cell.Tag == Cell.Tags.Text)
 		{
 			Cell.Text text = (Cell.Text)cell;
 			if (text.Item.Length == 0)
@@ -799,7 +799,7 @@ internal static partial class FillHelpers
 		Tuple<Dataset, Field[], int> properties = action.Properties;
 		Field[] item = properties.Item2;
 		CancellationToken mdp = context.CancellationToken;
-		int? rowNumber = action.RowNumber.GetIntValue(context.Model.Parameters, (MetaDataset)action.FirstInput);
+		int? rowNumber = action.RowNumber.GetIntValue(context.Model.Parameters, action.FirstInput);
 		if (!rowNumber.HasValue)
 		{
 			throw new Exception(StringLookup.LookupString(-1667701828));

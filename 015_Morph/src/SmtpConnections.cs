@@ -19,7 +19,7 @@ static partial class SmtpConnections {
   /// which the caller then owns, or the exception from the failed connect.
   /// </summary>
   internal static Task<SmtpClient> CreateSmtpClientAsync (System.Threading.CancellationToken v, ISslCertificateValidator ad, ISmtpDataConnector @as) {
-    return TplPrimitives.runAsTask<SmtpClient>((FSharpFunc<Unit, Ply.Ply<SmtpClient>>)new SmtpClientFactory(v, ad, @as));
+    return TplPrimitives.runAsTask<SmtpClient>(new SmtpClientFactory(v, ad, @as));
   }
 
   [Serializable]
@@ -116,7 +116,7 @@ static partial class SmtpConnections {
       SmtpClient @as = new SmtpClient();
       // The connect runs inside tryWith so that a failure disposes the client. The client is
       // returned only when the connect finishes without an exception.
-      return TplPrimitives.combine<SmtpClient>(TplPrimitives.tryWith<Unit>((FSharpFunc<Unit, Ply.Ply<Unit>>)new SmtpConnectBody(this.Cancellation, this.CertificateValidator, this.Connector, ad, @as), (FSharpFunc<Exception, Ply.Ply<Unit>>)new SmtpFailureHandler(@as)), (FSharpFunc<Unit, Ply.Ply<SmtpClient>>)new SmtpClientResult(@as));
+      return TplPrimitives.combine<SmtpClient>(TplPrimitives.tryWith<Unit>(new SmtpConnectBody(this.Cancellation, this.CertificateValidator, this.Connector, ad, @as), new SmtpFailureHandler(@as)), new SmtpClientResult(@as));
     }
   }
 
@@ -137,7 +137,7 @@ static partial class SmtpConnections {
     /// original stack trace. The return is never reached but the signature needs a value.
     /// </summary>
     public override Ply.Ply<Unit> Invoke (Exception v) {
-      ((MailKit.MailService)this.Client).Dispose();
+      this.Client.Dispose();
       ExceptionDispatchInfo.Capture(v).Throw();
       return TplPrimitives.zero;
     }

@@ -23,7 +23,7 @@ internal static class TextSanitizers
     /// </summary>
     internal static Cell RemoveChars(char[] chars, Cell cell)
     {
-        if(cell.Tag != 3)
+        if(cell.Tag != Cell.Tags.Text)
             return cell;
         var text = ((Cell.Text) cell).Item;
         // The loop below reads text[0] before testing for the end, so it needs at least one
@@ -63,7 +63,7 @@ internal static class TextSanitizers
     /// </summary>
     internal static Cell ReplaceCharsWithSpace(char[] chars, Cell cell)
     {
-        if(cell.Tag != 3)
+        if(cell.Tag != Cell.Tags.Text)
             return cell;
         var text = ((Cell.Text) cell).Item;
         if(text.Length <= 0)
@@ -114,7 +114,7 @@ internal static class TextSanitizers
     /// </summary>
     internal static Cell RemoveMarkupTags(Cell cell)
     {
-        if(cell.Tag != 3)
+        if(cell.Tag != Cell.Tags.Text)
             return cell;
         var text = ((Cell.Text) cell).Item;
         if(text.Length <= 0)
@@ -129,10 +129,10 @@ internal static class TextSanitizers
             {
                 var closing = text.IndexOf('>', index + 1);
                 // With no closing '>' the rest of the text from this '<' is passed to
-                // TextHelpers.fzf and scanning stops.
+                // TextHelpers.AppendRest and scanning stops.
                 if(closing == -1)
                 {
-                    TextHelpers.fzf(builder, text, index);
+                    TextHelpers.AppendRest(builder, text, index);
                     index = text.Length;
                 }
                 else
@@ -155,7 +155,7 @@ internal static class TextSanitizers
         // Codes 0 to 31 except 9, 10 and 13. Tab, line feed and carriage return are left out so
         // that the TabsMode and LineBreaksMode settings alone decide what happens to them.
         var systemCodes = ListModule.Map<int, char>(IntToCharConverter.Instance, FSharpList<int>.Cons(0, FSharpList<int>.Cons(1, FSharpList<int>.Cons(2, FSharpList<int>.Cons(3, FSharpList<int>.Cons(4, FSharpList<int>.Cons(5, FSharpList<int>.Cons(6, FSharpList<int>.Cons(7, FSharpList<int>.Cons(8, FSharpList<int>.Cons(11, FSharpList<int>.Cons(12, FSharpList<int>.Cons(14, FSharpList<int>.Cons(15, FSharpList<int>.Cons(16, FSharpList<int>.Cons(17, FSharpList<int>.Cons(18, FSharpList<int>.Cons(19, FSharpList<int>.Cons(20, FSharpList<int>.Cons(21, FSharpList<int>.Cons(22, FSharpList<int>.Cons(23, FSharpList<int>.Cons(24, FSharpList<int>.Cons(25, FSharpList<int>.Cons(26, FSharpList<int>.Cons(27, FSharpList<int>.Cons(28, FSharpList<int>.Cons(29, FSharpList<int>.Cons(30, FSharpList<int>.Cons(31, FSharpList<int>.Empty))))))))))))))))))))))))))))));
-        var systemChars = new FSharpSet<char>((IEnumerable<char>)systemCodes);
+        var systemChars = new FSharpSet<char>(systemCodes);
         // This sits innermost in the chain, so every cell checks for cancellation before any other
         // work. That holds even when every option is off.
         FSharpFunc<Cell, Cell> cancellation = new CancellationCheck(token);
@@ -238,7 +238,7 @@ internal static class TextSanitizers
         /// </summary>
         public override Cell Invoke(Cell cell)
         {
-            if(cell.Tag != 3)
+            if(cell.Tag != Cell.Tags.Text)
                 return cell;
             var text = ((Cell.Text) cell).Item;
             if(text.Length <= 0)
@@ -388,7 +388,7 @@ internal static class TextSanitizers
         public override Cell Invoke(Cell cell)
         {
             // Tag 3 is the text case. Every other cell passes through untouched.
-            if(cell.Tag != 3)
+            if(cell.Tag != Cell.Tags.Text)
                 return cell;
             var text = ((Cell.Text) cell).Item;
             return Cell.NewText(text.TrimEnd(Array.Empty<char>()));
@@ -585,7 +585,7 @@ internal static class TextSanitizers
         public override Cell Invoke(Cell cell)
         {
             // Tag 3 is the text case. Every other cell passes through untouched.
-            if(cell.Tag != 3)
+            if(cell.Tag != Cell.Tags.Text)
                 return cell;
             var text = ((Cell.Text) cell).Item;
             return Cell.NewText(text.TrimStart(Array.Empty<char>()));

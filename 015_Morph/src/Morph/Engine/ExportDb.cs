@@ -29,9 +29,9 @@ namespace Morph.Engine
         {
             Field[] newOutputFields;
             if (outputFields != null)
-                newOutputFields = ((ActionBase)action).NewFields(outputFields);
+                newOutputFields = action.NewFields(outputFields);
             else
-                newOutputFields = ((MetaDataset)((ActionBase)action).FirstInput).Dataset.Fields;
+                newOutputFields = ((action).FirstInput).Dataset.Fields;
             return new Ply.Ply<ActionResult>(new ActionResult(newOutputFields, new string[0], new Warning[0], null));
         }
 
@@ -45,8 +45,7 @@ namespace Morph.Engine
             fromSqlCommand = new onSqlCommandAction(context, action);
             ValueTask<ActionResult> vt = Ply.TplPrimitives.run<ActionResult>(fromSqlCommand);
             if (vt.IsCompletedSuccessfully) {
-                Task<ActionResult> completedTask = Task.FromResult(vt.Result);
-                return completedTask;
+                return Task.FromResult(vt.Result);
             }
             else {
                 return vt.AsTask();
@@ -70,8 +69,7 @@ namespace Morph.Engine
             FSharpFunc<Unit, Ply.Ply<ActionResult>> plyAction = new onExportDbAction(context, action);
             ValueTask<ActionResult> vt = Ply.TplPrimitives.run<ActionResult>(plyAction);
             if (vt.IsCompletedSuccessfully) {
-                Task<ActionResult> completedTask = Task.FromResult(vt.Result);
-                return completedTask;
+                return Task.FromResult(vt.Result);
             }
             else {
                 return vt.AsTask();
@@ -86,8 +84,7 @@ namespace Morph.Engine
             FSharpFunc<Unit, Ply.Ply<ActionResult>> plyAction2 = new onUpdateDbAction(context, action);
             ValueTask<ActionResult> vt = Ply.TplPrimitives.run(plyAction2);
             if (vt.IsCompletedSuccessfully) {
-                Task<ActionResult> completedTask = Task.FromResult(vt.Result);
-                return completedTask; 
+                return Task.FromResult(vt.Result);
             }
             else {
                 return vt.AsTask();
@@ -102,8 +99,7 @@ namespace Morph.Engine
             FSharpFunc<Unit, Ply.Ply<ActionResult>> plyAction = new onDeleteDbRowsByKeysAction(context, action);
             ValueTask<ActionResult> vt = Ply.TplPrimitives.run(plyAction);
             if (vt.IsCompletedSuccessfully) {
-                Task<ActionResult> completedTask = Task.FromResult(vt.Result);
-                return completedTask; 
+                return Task.FromResult(vt.Result);
             }
             else {
                 return vt.AsTask();
@@ -116,13 +112,13 @@ namespace Morph.Engine
         /// </summary>
         internal static Field[] onDeleteDbRows(EvaluationContext context, DeleteDbRowsAction action)
         {
-            DbDataConnectorBase dataConnector = context.GetDataConnector<DbDataConnectorBase>((IActionWithDataConnector)action);
+            DbDataConnectorBase dataConnector = context.GetDataConnector<DbDataConnectorBase>(action);
             DataReaderBase dataReader = DataAccessorsFactory.CreateReader(dataConnector);
             // The run's cancellation token and the model's parameters (for the condition) are passed
             // as the built driver takes them.
             DatabaseDeleteRowsOnConditionDriver conditionDriver = new DatabaseDeleteRowsOnConditionDriver(dataReader, context.CancellationToken);
-            conditionDriver.RunDelete(action, context.Model.Parameters, (MetaDataset)((ActionBase)action).FirstInput);
-            return ((MetaDataset)((ActionBase)action).FirstInput).Dataset.Fields;
+            conditionDriver.RunDelete(action, context.Model.Parameters, (action).FirstInput);
+            return ((action).FirstInput).Dataset.Fields;
         }
 
         /// <summary>

@@ -25,7 +25,7 @@ namespace Morph.Engine
             int? snapShotPosition = new int?();
             ColumnFormat? format = new ColumnFormat?();
             if (outputNames.Contains(name))
-                return ((ActionBase)action).NewField(name, field.Column, (string)null, snapShotPosition, format);
+                return action.NewField(name, field.Column, null, snapShotPosition, format);
             else
                 return field;
         }
@@ -33,7 +33,7 @@ namespace Morph.Engine
         internal static Field[] Evaluate(EvaluationContext context, SplitDelimitedTextAction action)
         {
             // Getting the output field names
-            HashSet<string> set = new HashSet<string>((IEnumerable<string>)action.SplitColumnNames);
+            HashSet<string> set = new HashSet<string>(action.SplitColumnNames);
             // The remainder column counts as an output only when the option is on. Otherwise an
             // existing field with that name passes through unchanged.
             if (action.PutRemainingSymbolsIntoColumn)
@@ -42,7 +42,7 @@ namespace Morph.Engine
             // Getting the intermediate fields
             DelimitedTextSplitDriverOptions textSplitDriverOptions = new DelimitedTextSplitDriverOptions(action);
             DelimitedTextSplitDriver textSplitDriver = new DelimitedTextSplitDriver(
-              ((MetaDataset)((ActionBase)action).FirstInput).Dataset,
+              ((action).FirstInput).Dataset,
               textSplitDriverOptions,
               context.CancellationToken);
             Field[] intermediateFields = textSplitDriver.LoadDataset().Fields;
@@ -71,7 +71,7 @@ namespace Morph.Engine
             int? snapShotPosition = new int?();
             ColumnFormat? format = new ColumnFormat?();
             if (outputNames.Contains(name))
-                return ((ActionBase)action).NewField(name, field.Column, (string)null, snapShotPosition, format);
+                return action.NewField(name, field.Column, null, snapShotPosition, format);
             else
                 return field;
         }
@@ -84,11 +84,11 @@ namespace Morph.Engine
             Field[] fieldArray;
             // Output names come from each FixedWidthColumn's Name, so duplicate names collapse
             // into one set entry.
-            HashSet<string> hashSet1 = new HashSet<string>((IEnumerable<string>)Microsoft.FSharp.Collections.SeqModule.Map<FixedWidthColumn, string>((Microsoft.FSharp.Core.FSharpFunc<FixedWidthColumn, string>)SplitColumn.FixedWidthColumnName.Instance, (IEnumerable<FixedWidthColumn>)action.Columns));
+            HashSet<string> hashSet1 = new HashSet<string>(Microsoft.FSharp.Collections.SeqModule.Map<FixedWidthColumn, string>(SplitColumn.FixedWidthColumnName.Instance, action.Columns));
             if (action.PutRemainingSymbolsIntoColumn)
                 hashSet1.Add(action.RemainingSymbolsColumnName);
             FixedWidthTextSplitDriverOptions splitDriverOptions = new FixedWidthTextSplitDriverOptions(action);
-            FixedWidthTextSplitDriver widthTextSplitDriver = new FixedWidthTextSplitDriver(splitDriverOptions, ((MetaDataset)((ActionBase)action).FirstInput).Dataset, context.CancellationToken);
+            FixedWidthTextSplitDriver widthTextSplitDriver = new FixedWidthTextSplitDriver(splitDriverOptions, ((action).FirstInput).Dataset, context.CancellationToken);
             Field[] fields = widthTextSplitDriver.LoadDataset().Fields;
             // As in the delimited split, a null field list ends evaluation with
             // ArgumentNullException.

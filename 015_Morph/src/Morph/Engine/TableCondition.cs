@@ -168,7 +168,7 @@ namespace Morph.Engine {
                         // TableIsNotEmpty, ConditionReferencesFieldWhenTableIsEmpty, OnCondition.
                         IComparer genericComparer = LanguagePrimitives.GenericComparer;
                         PositiveResultReason item = expr.item; PositiveResultReason item2 = positive.item;
-                        return item.CompareTo((object)item2, genericComparer);
+                        return item.CompareTo(item2, genericComparer);
                     }
                     return 0;
                 }
@@ -199,7 +199,7 @@ namespace Morph.Engine {
                                 Positive positive = (Positive)arg;
                                 PositiveResultReason item = expr.item;
                                 PositiveResultReason item2 = positive.item;
-                                return item.CompareTo((object)item2, comp);
+                                return item.CompareTo(item2, comp);
                             }
                             return 0;
                         }
@@ -292,7 +292,7 @@ namespace Morph.Engine {
                                 Positive positive = (Positive)other;
                                 PositiveResultReason item = expr.item;
                                 PositiveResultReason item2 = positive.item;
-                                return item.Equals((object)item2, comp);
+                                return item.Equals(item2, comp);
                             }
                             return true;
                         }
@@ -770,8 +770,7 @@ namespace Morph.Engine {
                             return num;
                     }
                     // TableEmpty and TableNotEmpty hash to their tags, 0 and 1.
-                    var result = this._tag;
-                    return result;
+                    return this._tag;
                 }
                 return 0;
             }
@@ -1128,11 +1127,11 @@ namespace Morph.Engine {
                         // Fields are compared in declaration order, stopping at the first
                         // mismatch. condition uses ordinal string equality, and two null
                         // conditions are equal.
-                        if (this.mode.Equals((object)other.mode, comp)) {
+                        if (this.mode.Equals(other.mode, comp)) {
                             if (string.Equals(this.condition, other.condition)) {
                                 if (LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<ActionBase>(comp, this.action, other.action)) {
                                     if (LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<EvaluationContext>(comp, this.context, other.context)) {
-                                        return this.input.Equals((object)other.input, comp);
+                                        return this.input.Equals(other.input, comp);
                                     }
                                     return false;
                                 }
@@ -1334,7 +1333,7 @@ namespace Morph.Engine {
                 while (num < count && flag)
                 {
                     Cell calculatedCell = formula.Execute.Invoke(num, table);
-                    if (calculatedCell.Tag != 2)
+                    if (calculatedCell.Tag != Cell.Tags.Boolean)
                     {
                         FSharpFunc<int, FSharpFunc<string, string>> format = PrintfModule.PrintFormatToStringThen<FSharpFunc<int, FSharpFunc<string, string>>>(new Microsoft.FSharp.Core.PrintfFormat<FSharpFunc<int, FSharpFunc<string, string>>, Unit, string, string, Tuple<int, string>>("Row: %d ; Invalid output from function: %s"));
                         // Reported row numbers are 1-based here as well.
@@ -1367,11 +1366,11 @@ namespace Morph.Engine {
             // InvalidCastException.
             if (config.input.Tag == 1)
             {
-                table = ((MetaDataset)config.action.SecondInput).Dataset;
+                table = config.action.SecondInput.Dataset;
             }
             else
             {
-                table = ((MetaDataset)config.action.FirstInput).Dataset;
+                table = config.action.FirstInput.Dataset;
             }
             Dataset dataset = table;
             ConditionResult result;
@@ -1409,7 +1408,7 @@ namespace Morph.Engine {
                     calculatedCell = formula.Execute.Invoke(0, dataset);
                     // Only a Boolean cell, tag 2, is accepted as the result of a field-free
                     // condition. Any other cell kind throws.
-                    if (calculatedCell.Tag == 2)
+                    if (calculatedCell.Tag == Cell.Tags.Boolean)
                     {
                         Cell.Boolean calculatedBoolean = (Cell.Boolean)calculatedCell;
                         if (calculatedBoolean.Item != false)
@@ -1447,7 +1446,7 @@ namespace Morph.Engine {
                     calculatedCell = formula.Execute.Invoke(0, dataset);
                     // A field-free formula gives the same outcome for all-rows and any-row modes,
                     // because only its single value is checked.
-                    if (calculatedCell.Tag == 2)
+                    if (calculatedCell.Tag == Cell.Tags.Boolean)
                     {
                         Cell.Boolean calculatedBoolean = (Cell.Boolean)calculatedCell;
                         if (calculatedBoolean.Item != false)

@@ -49,7 +49,7 @@ namespace Morph.Engine
             // The warnings are read when the result is built, so they cover only what was added to
             // the validation context up to this point.
             string[] warnings = webRequestValidationContext.GetWarnings();
-            Field[] localFields2 = ((ActionBase)action).NewFields(localFields);
+            Field[] localFields2 = action.NewFields(localFields);
             WebResponseMode responseMode = action.ResponseMode;
             bool keepColumnsFromInputDataset = action.KeepColumnsFromInputDataset;
             // Input columns are kept only when the response mode is ReturnAsResult and
@@ -60,7 +60,7 @@ namespace Morph.Engine
                 case WebResponseMode.ReturnAsResult:
                     if (keepColumnsFromInputDataset)
                     {
-                        Field[] fields = ((MetaDataset)((ActionBase)action).FirstInput).Dataset.Fields;
+                        Field[] fields = ((action).FirstInput).Dataset.Fields;
                         FSharpFunc<Field[], Field[]> copyFields = CopyFieldsFunc.Instance;
                         // Input fields come first and the response fields follow. For example, 3
                         // input columns and 2 response columns give 5 fields in that order. The
@@ -88,12 +88,12 @@ namespace Morph.Engine
             Field[][] value = parallelProcessingContext.results;
             // The per-request field arrays are merged in the order of the results array, so the
             // output order follows the slot index rather than the order in which requests finish.
-            return new Ply<Field[]>(Morph.DataServices.DatasetModule.appendMany(context.CancellationToken, (IEnumerable<Field[]>)value));
+            return new Ply<Field[]>(Morph.DataServices.DatasetModule.appendMany(context.CancellationToken, value));
         }
 
         internal static Ply<ActionResult> BuildActionResult(IterateWebRequestAction action, WebRequestValidationContext webRequestValidationContext, Field[] localFields)
         {
-            Field[] localFields2 = ((ActionBase)action).NewFields(localFields);
+            Field[] localFields2 = action.NewFields(localFields);
             string[] warnings = webRequestValidationContext.GetWarnings();
             WebResponseMode responseMode = action.ResponseMode;
             bool keepColumnsFromInputDataset = action.KeepColumnsFromInputDataset;
@@ -102,7 +102,7 @@ namespace Morph.Engine
                 case WebResponseMode.ReturnAsResult:
                     if (keepColumnsFromInputDataset)
                     {
-                        Field[] fields = ((MetaDataset)((ActionBase)action).FirstInput).Dataset.Fields;
+                        Field[] fields = ((action).FirstInput).Dataset.Fields;
                         // This keeps the same order as the single request case: input columns
                         // first, then the response columns.
                         return new Ply<ActionResult>(new ActionResult(ArrayModule.Append<Field>(fields, localFields2), warnings, new Warning[0], null));
@@ -123,7 +123,7 @@ namespace Morph.Engine
 
             // Import web API results never merge in the input columns. Only the new fields are
             // returned.
-            return new Ply<ActionResult>(new ActionResult(((ActionBase)action).NewFields(localFields), warnings, new Warning[0], null));
+            return new Ply<ActionResult>(new ActionResult(action.NewFields(localFields), warnings, new Warning[0], null));
         }
 
         internal static Task<ActionResult> Execute(EvaluationContext context, ImportWebApiAction action)
@@ -254,7 +254,7 @@ namespace Morph.Engine
                 int length;
                 WebRequestValidationContext webRequestValidationContext;
                 WebRequestDriver disposable;
-                Tuple<Dataset, Field[], int> properties = ((ActionBase)action).Properties;
+                Tuple<Dataset, Field[], int> properties = action.Properties;
                 length = properties.Item3;
                 // This adds the row count from the action's properties to the counter in
                 // context.Model.StepCount before any request is sent, so the amount is recorded even if
@@ -280,7 +280,7 @@ namespace Morph.Engine
 
                 // The connector is resolved before the driver is built. An unsupported location
                 // type throws here, and at that point there is nothing to dispose yet.
-                WebLocationDataConnector webLocationDataConnector = WebRequest.GetWebLocationDataConnector(context, action.DataConnectorDefinition, ((ActionBase)action).Module.Parameters, action.WebLocationDefinition, (MetaDataset)((ActionBase)action).FirstInput);
+                WebLocationDataConnector webLocationDataConnector = WebRequest.GetWebLocationDataConnector(context, action.DataConnectorDefinition, action.Module.Parameters, action.WebLocationDefinition, (action).FirstInput);
 
                 disposable = WebRequestDriverBuilder.Build(webLocationDataConnector, webRequestValidationContext, degreeOfParallelism, context.RunSessionConfig.CookieContainer);
 
@@ -533,9 +533,9 @@ namespace Morph.Engine
             {
                 // This resolves the connector first, so a location type that is not supported
                 // fails before any driver is built.
-                WebLocationDataConnector webLocationDataConnector = WebRequest.GetWebLocationDataConnector(context, action.DataConnectorDefinition, ((ActionBase)action).Module.Parameters, action.WebLocationDefinition, (MetaDataset)((ActionBase)action).FirstInput);
+                WebLocationDataConnector webLocationDataConnector = WebRequest.GetWebLocationDataConnector(context, action.DataConnectorDefinition, action.Module.Parameters, action.WebLocationDefinition, (action).FirstInput);
 
-                Morph.DataDrivers.WebRequests.WebRequest webRequest = WebRequestBuilder.Build(action, context.Model.Project, (MetaDataset)((ActionBase)action).FirstInput);
+                Morph.DataDrivers.WebRequests.WebRequest webRequest = WebRequestBuilder.Build(action, context.Model.Project, (action).FirstInput);
 
                 WebRequestValidationContext webRequestValidationContext = new WebRequestValidationContext();
 
@@ -637,9 +637,9 @@ namespace Morph.Engine
             {
                 WebLocationDataConnector webLocationDataConnector = WebRequest.GetWebLocationDataConnector(context,
                                                                                                           action.DataConnectorDefinition,
-                                                                                                          ((ActionBase)action).Module.Parameters,
+                                                                                                          action.Module.Parameters,
                                                                                                           action.WebLocationDefinition,
-                                                                                                          (MetaDataset)((ActionBase)action).FirstInput);
+                                                                                                          (action).FirstInput);
 
                 WebRequestValidationContext webRequestValidationContext =
                                                      new WebRequestValidationContext();

@@ -57,7 +57,7 @@ namespace Morph.Engine.Statistic {
     }
 
     internal static FSharpResult<FSharpOption<Percentile>, StatisticalAggregationError> parsePercentile(Model model, StatisticalAggregationAction action) {
-      var threshold = action.PercentileThreshold.GetDecimalValue(model.Parameters, (MetaDataset)((ActionBase)action).FirstInput);
+      var threshold = action.PercentileThreshold.GetDecimalValue(model.Parameters, (action).FirstInput);
       Percentile percentile;
       switch (action.PercentileMode) {
         case PercentileMode.Inclusive:
@@ -103,7 +103,7 @@ namespace Morph.Engine.Statistic {
       if (!action.Variance && !action.Percentile && !action.Median && !action.StandardDeviation && !action.StandardError) {
         return FSharpResult<StatisticalAggregationConfig, StatisticalAggregationError>.NewError(StatisticalAggregationError.NoAggregationsSelected);
       }
-      var fields = ((MetaDataset)((ActionBase)action).FirstInput).Dataset.Fields;
+      var fields = ((action).FirstInput).Dataset.Fields;
       SamplingType samplingType;
       // The sampling type is mapped even when only median or percentile is selected. buildConfig
       // attaches it only to the statistics that use it.
@@ -136,8 +136,8 @@ namespace Morph.Engine.Statistic {
       var addStandardError = action.StandardError ? FSharpOption<SamplingType>.Some(samplingType) : null;
       GroupMode groupMode;
       // An empty GroupColumns list means NotGrouped. Any entries select grouping by those fields.
-      if (((Collection<string>)action.GroupColumns).Count > 0) {
-        groupMode = GroupMode.NewGrouped(DatasetModule.TrySelectFields((IEnumerable<string>)action.GroupColumns, fields));
+      if (action.GroupColumns.Count > 0) {
+        groupMode = GroupMode.NewGrouped(DatasetModule.TrySelectFields(action.GroupColumns, fields));
       } else {
         groupMode = GroupMode.NotGrouped;
       }
@@ -431,7 +431,7 @@ namespace Morph.Engine.Statistic {
         var cell = resultFn(results[i]);
         // This records whether any result cell is itself Nothing. The flag is passed on to
         // DeduplicateVocabulary together with the vocabulary.
-        hasNothing = hasNothing || cell.Equals((object)Cell.Nothing, LanguagePrimitives.GenericEqualityComparer);
+        hasNothing = hasNothing || cell.Equals(Cell.Nothing, LanguagePrimitives.GenericEqualityComparer);
         vocabulary[i + 1] = cell;
       }
       return CompressedColumn.DeduplicateVocabulary(vocabulary, indexes, hasNothing, true);
@@ -524,7 +524,7 @@ namespace Morph.Engine.Statistic {
     /// </summary>
     internal static Field newResultField(StatisticalAggregationAction action, Field[] fields, Tuple<string, ColumnBase> resultColumn) {
       var name = Utils.UniqueColumnName(resultColumn.Item1, fields);
-      return ((ActionBase)action).NewField(name, resultColumn.Item2, (string)null, (int?)null, (ColumnFormat?)null);
+      return action.NewField(name, resultColumn.Item2, null, null, null);
     }
 
     /// <summary>
@@ -831,7 +831,7 @@ namespace Morph.Engine.Statistic {
         if (result != 0) {
           return result;
         }
-        return type.CompareTo((object)obj.type, LanguagePrimitives.GenericComparer);
+        return type.CompareTo(obj.type, LanguagePrimitives.GenericComparer);
       }
       public int CompareTo(object obj) {
         return CompareTo((Percentile)obj);
@@ -845,7 +845,7 @@ namespace Morph.Engine.Statistic {
         if (result != 0) {
           return result;
         }
-        return type.CompareTo((object)other.type, comp);
+        return type.CompareTo(other.type, comp);
       }
       public int GetHashCode(IEqualityComparer comp) {
         var hash = combineHash(0, type.GetHashCode(comp));
@@ -859,7 +859,7 @@ namespace Morph.Engine.Statistic {
         if (other == null) {
           return false;
         }
-        return value == other.value && type.Equals((object)other.type, comp);
+        return value == other.value && type.Equals(other.type, comp);
       }
       public bool Equals(Percentile obj) {
         if (obj == null) {
@@ -1121,7 +1121,7 @@ namespace Morph.Engine.Statistic {
           && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<FSharpOption<SamplingType>>(comp, addStandardDeviation, other.addStandardDeviation)
           && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<FSharpOption<SamplingType>>(comp, addStandardError, other.addStandardError)
           && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<FSharpOption<Percentile>>(comp, addPercentile, other.addPercentile)
-          && groupMode.Equals((object)other.groupMode, comp);
+          && groupMode.Equals(other.groupMode, comp);
       }
       public bool Equals(StatisticalAggregationConfig obj) {
         if (obj == null) {
@@ -1300,23 +1300,23 @@ namespace Morph.Engine.Statistic {
         if (other == null) {
           return 1;
         }
-        var result = variance.CompareTo((object)other.variance, comp);
+        var result = variance.CompareTo(other.variance, comp);
         if (result != 0) {
           return result;
         }
-        result = standardDeviation.CompareTo((object)other.standardDeviation, comp);
+        result = standardDeviation.CompareTo(other.standardDeviation, comp);
         if (result != 0) {
           return result;
         }
-        result = standardError.CompareTo((object)other.standardError, comp);
+        result = standardError.CompareTo(other.standardError, comp);
         if (result != 0) {
           return result;
         }
-        result = median.CompareTo((object)other.median, comp);
+        result = median.CompareTo(other.median, comp);
         if (result != 0) {
           return result;
         }
-        return percentile.CompareTo((object)other.percentile, comp);
+        return percentile.CompareTo(other.percentile, comp);
       }
       public int GetHashCode(IEqualityComparer comp) {
         var hash = combineHash(0, percentile.GetHashCode(comp));
@@ -1333,11 +1333,11 @@ namespace Morph.Engine.Statistic {
         if (other == null) {
           return false;
         }
-        return variance.Equals((object)other.variance, comp)
-          && standardDeviation.Equals((object)other.standardDeviation, comp)
-          && standardError.Equals((object)other.standardError, comp)
-          && median.Equals((object)other.median, comp)
-          && percentile.Equals((object)other.percentile, comp);
+        return variance.Equals(other.variance, comp)
+          && standardDeviation.Equals(other.standardDeviation, comp)
+          && standardError.Equals(other.standardError, comp)
+          && median.Equals(other.median, comp)
+          && percentile.Equals(other.percentile, comp);
       }
       public bool Equals(StatisticalAggregationResult obj) {
         if (obj == null) {

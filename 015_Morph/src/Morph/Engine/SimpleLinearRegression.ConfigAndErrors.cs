@@ -12,21 +12,21 @@ namespace Morph.Engine
             /// are added or reordered.
             /// </summary>
             [global::Microsoft.FSharp.Core.CompilationMappingAttribute(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 5)]
-            public bool AddBetaColumn { get { return this.exh; } }
+            public bool AddBetaColumn { get { return this._addBetaColumn; } }
 
             /// <summary>
             /// Index 6 in the record's field order. It stays distinct from the indexes on the
             /// neighbouring properties.
             /// </summary>
             [global::Microsoft.FSharp.Core.CompilationMappingAttribute(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 6)]
-            public global::Morph.Engine.SimpleLinearRegression.RegressionMode RegressionMode { get { return this.exi; } }
+            public global::Morph.Engine.SimpleLinearRegression.RegressionMode RegressionMode { get { return this._regressionMode; } }
 
             /// <summary>
-            /// Index 7 is the last position in the record's field order, matching exj being the
+            /// Index 7 is the last position in the record's field order, matching _groupingMode being the
             /// last field compared in Equals.
             /// </summary>
             [global::Microsoft.FSharp.Core.CompilationMappingAttribute(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 7)]
-            public global::Morph.Engine.SimpleLinearRegression.GroupingMode GroupingMode { get { return this.exj; } }
+            public global::Morph.Engine.SimpleLinearRegression.GroupingMode GroupingMode { get { return this._groupingMode; } }
 
             /// <summary>
             /// %A prints the record structurally, one field per line with nested values expanded,
@@ -44,29 +44,29 @@ namespace Morph.Engine
             /// </summary>
             public int GetHashCode(global::System.Collections.IEqualityComparer comp)
             {
-                if ((object)this != null)
+                if (this != null)
                 {
-                    // Fields are folded in reverse order, exj first and exc last. Each step adds
+                    // Fields are folded in reverse order, _groupingMode first and _dataset last. Each step adds
                     // the constant, the field hash and (num << 6) + (num >> 2) of the running
                     // value, and wraps on overflow in the default unchecked context.
                     int num = 0;
                     // With num still 0 both shifts give 0, so this step is just -1640531527 plus
-                    // the hash of exj.
-                    num = -1640531527 + (this.exj.GetHashCode(comp) + ((num << 6) + (num >> 2)));
-                    num = -1640531527 + (this.exi.GetHashCode(comp) + ((num << 6) + (num >> 2)));
-                    // Booleans contribute 1 or 0 directly, so two configs that differ only in exh
+                    // the hash of _groupingMode.
+                    num = -1640531527 + (this._groupingMode.GetHashCode(comp) + ((num << 6) + (num >> 2)));
+                    num = -1640531527 + (this._regressionMode.GetHashCode(comp) + ((num << 6) + (num >> 2)));
+                    // Booleans contribute 1 or 0 directly, so two configs that differ only in _addBetaColumn
                     // still differ after mixing.
-                    num = -1640531527 + ((this.exh ? 1 : 0) + ((num << 6) + (num >> 2)));
-                    num = -1640531527 + ((this.exg ? 1 : 0) + ((num << 6) + (num >> 2)));
+                    num = -1640531527 + ((this._addBetaColumn ? 1 : 0) + ((num << 6) + (num >> 2)));
+                    num = -1640531527 + ((this._addAlphaColumn ? 1 : 0) + ((num << 6) + (num >> 2)));
                     // Field values go through the comparer passed in, so a custom comparer
                     // controls how these nested values hash.
-                    num = -1640531527 + (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<global::Morph.FSContracts.Field>(comp, this.exf) + ((num << 6) + (num >> 2)));
-                    num = -1640531527 + (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<global::Morph.FSContracts.Field>(comp, this.exe) + ((num << 6) + (num >> 2)));
-                    num = -1640531527 + (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<global::Morph.FSContracts.CompressedColumn>(comp, this.exd) + ((num << 6) + (num >> 2)));
+                    num = -1640531527 + (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<global::Morph.FSContracts.Field>(comp, this._series) + ((num << 6) + (num >> 2)));
+                    num = -1640531527 + (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<global::Morph.FSContracts.Field>(comp, this._category) + ((num << 6) + (num >> 2)));
+                    num = -1640531527 + (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<global::Morph.FSContracts.CompressedColumn>(comp, this._categoryColumn) + ((num << 6) + (num >> 2)));
                     // The array is hashed through F# generic hashing, which looks at its elements
                     // rather than its reference. Two arrays with equal contents give the same
                     // hash.
-                    num = -1640531527 + (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<global::Morph.FSContracts.Field[]>(comp, this.exc) + ((num << 6) + (num >> 2)));
+                    num = -1640531527 + (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<global::Morph.FSContracts.Field[]>(comp, this._dataset) + ((num << 6) + (num >> 2)));
                     return num;
                 }
                 return 0;
@@ -87,26 +87,26 @@ namespace Morph.Engine
             /// </summary>
             public bool Equals(object obj, global::System.Collections.IEqualityComparer comp)
             {
-                if ((object)this != null)
+                if (this != null)
                 {
                     global::Morph.Engine.SimpleLinearRegression.SimpleLinearRegressionConfig other = obj as global::Morph.Engine.SimpleLinearRegression.SimpleLinearRegressionConfig;
-                    if ((object)other != null)
+                    if (other != null)
                     {
                         // The field order matches the hash, and && stops at the first unequal
                         // field, so cheap checks placed later never run once an earlier field
                         // differs.
-                        return global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<global::Morph.FSContracts.Field[]>(comp, this.exc, other.exc)
-                            && global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<global::Morph.FSContracts.CompressedColumn>(comp, this.exd, other.exd)
-                            && global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<global::Morph.FSContracts.Field>(comp, this.exe, other.exe)
-                            && global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<global::Morph.FSContracts.Field>(comp, this.exf, other.exf)
-                            && this.exg == other.exg
-                            && this.exh == other.exh
-                            && this.exi.Equals((object)other.exi, comp)
-                            && this.exj.Equals((object)other.exj, comp);
+                        return global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<global::Morph.FSContracts.Field[]>(comp, this._dataset, other._dataset)
+                            && global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<global::Morph.FSContracts.CompressedColumn>(comp, this._categoryColumn, other._categoryColumn)
+                            && global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<global::Morph.FSContracts.Field>(comp, this._category, other._category)
+                            && global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<global::Morph.FSContracts.Field>(comp, this._series, other._series)
+                            && this._addAlphaColumn == other._addAlphaColumn
+                            && this._addBetaColumn == other._addBetaColumn
+                            && this._regressionMode.Equals(other._regressionMode, comp)
+                            && this._groupingMode.Equals(other._groupingMode, comp);
                     }
                     return false;
                 }
-                return (object)obj == null;
+                return obj == null;
             }
 
             /// <summary>
@@ -115,22 +115,22 @@ namespace Morph.Engine
             /// </summary>
             public bool Equals(global::Morph.Engine.SimpleLinearRegression.SimpleLinearRegressionConfig obj)
             {
-                if ((object)this != null)
+                if (this != null)
                 {
-                    if ((object)obj != null)
+                    if (obj != null)
                     {
-                        return global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<global::Morph.FSContracts.Field[]>(this.exc, obj.exc)
-                            && global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<global::Morph.FSContracts.CompressedColumn>(this.exd, obj.exd)
-                            && global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<global::Morph.FSContracts.Field>(this.exe, obj.exe)
-                            && global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<global::Morph.FSContracts.Field>(this.exf, obj.exf)
-                            && this.exg == obj.exg
-                            && this.exh == obj.exh
-                            && this.exi.Equals(obj.exi)
-                            && this.exj.Equals(obj.exj);
+                        return global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<global::Morph.FSContracts.Field[]>(this._dataset, obj._dataset)
+                            && global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<global::Morph.FSContracts.CompressedColumn>(this._categoryColumn, obj._categoryColumn)
+                            && global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<global::Morph.FSContracts.Field>(this._category, obj._category)
+                            && global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<global::Morph.FSContracts.Field>(this._series, obj._series)
+                            && this._addAlphaColumn == obj._addAlphaColumn
+                            && this._addBetaColumn == obj._addBetaColumn
+                            && this._regressionMode.Equals(obj._regressionMode)
+                            && this._groupingMode.Equals(obj._groupingMode);
                     }
                     return false;
                 }
-                return (object)obj == null;
+                return obj == null;
             }
 
             /// <summary>
@@ -140,7 +140,7 @@ namespace Morph.Engine
             public sealed override bool Equals(object obj)
             {
                 global::Morph.Engine.SimpleLinearRegression.SimpleLinearRegressionConfig other = obj as global::Morph.Engine.SimpleLinearRegression.SimpleLinearRegressionConfig;
-                if ((object)other != null)
+                if (other != null)
                 {
                     return this.Equals(other);
                 }
@@ -263,9 +263,9 @@ namespace Morph.Engine
             /// </summary>
             public int CompareTo(global::Morph.Engine.SimpleLinearRegression.SimpleLinearRegressionError obj)
             {
-                if ((object)this != null)
+                if (this != null)
                 {
-                    if ((object)obj != null)
+                    if (obj != null)
                     {
                         int _tag = this._tag;
                         int _tag2 = obj._tag;
@@ -285,7 +285,7 @@ namespace Morph.Engine
                                     global::System.Collections.IComparer comparer = global::Microsoft.FSharp.Core.LanguagePrimitives.GenericComparer;
                                     global::Morph.FSContracts.Cell item = _this._duplicatedCategory;
                                     global::Morph.FSContracts.Cell item_ = _obj._duplicatedCategory;
-                                    return item.CompareTo((object)item_, comparer);
+                                    return item.CompareTo(item_, comparer);
                                 }
                                 case 1:
                                 {
@@ -316,7 +316,7 @@ namespace Morph.Engine
                     }
                     return 1;
                 }
-                if ((object)obj != null) { return -1; }
+                if (obj != null) { return -1; }
                 return 0;
             }
 
@@ -336,9 +336,9 @@ namespace Morph.Engine
             public int CompareTo(object obj, global::System.Collections.IComparer comp)
             {
                 global::Morph.Engine.SimpleLinearRegression.SimpleLinearRegressionError obj_ = (global::Morph.Engine.SimpleLinearRegression.SimpleLinearRegressionError)obj;
-                if ((object)this != null)
+                if (this != null)
                 {
-                    if ((object)obj_ != null)
+                    if (obj_ != null)
                     {
                         int _tag = this._tag;
                         int _tag2 = obj_._tag;
@@ -352,7 +352,7 @@ namespace Morph.Engine
                                     global::Morph.Engine.SimpleLinearRegression.SimpleLinearRegressionError.DuplicateCategoryValue _obj = (global::Morph.Engine.SimpleLinearRegression.SimpleLinearRegressionError.DuplicateCategoryValue)obj_;
                                     global::Morph.FSContracts.Cell item = _this._duplicatedCategory;
                                     global::Morph.FSContracts.Cell item_ = _obj._duplicatedCategory;
-                                    return item.CompareTo((object)item_, comp);
+                                    return item.CompareTo(item_, comp);
                                 }
                                 case 1:
                                 {
@@ -374,7 +374,7 @@ namespace Morph.Engine
                     }
                     return 1;
                 }
-                if ((object)obj_ != null) { return -1; }
+                if (obj_ != null) { return -1; }
                 return 0;
             }
 
@@ -384,7 +384,7 @@ namespace Morph.Engine
             /// </summary>
             public int GetHashCode(global::System.Collections.IEqualityComparer comp)
             {
-                if ((object)this != null)
+                if (this != null)
                 {
                     int num = 0;
                     switch (this.Tag)
@@ -439,10 +439,10 @@ namespace Morph.Engine
             /// </summary>
             public bool Equals(object obj, global::System.Collections.IEqualityComparer comp)
             {
-                if ((object)this != null)
+                if (this != null)
                 {
                     global::Morph.Engine.SimpleLinearRegression.SimpleLinearRegressionError obj_ = obj as global::Morph.Engine.SimpleLinearRegression.SimpleLinearRegressionError;
-                    if ((object)obj_ != null)
+                    if (obj_ != null)
                     {
                         int _tag = this._tag;
                         int _tag2 = obj_._tag;
@@ -458,7 +458,7 @@ namespace Morph.Engine
                                     global::Morph.FSContracts.Cell item_ = _obj._duplicatedCategory;
                                     // The cell's own comparer-aware Equals receives the same
                                     // comparer, so nested values follow the caller's rules.
-                                    return item.Equals((object)item_, comp);
+                                    return item.Equals(item_, comp);
                                 }
                                 case 1:
                                 {
@@ -483,7 +483,7 @@ namespace Morph.Engine
                     }
                     return false;
                 }
-                return (object)obj == null;
+                return obj == null;
             }
 
             /// <summary>
@@ -492,9 +492,9 @@ namespace Morph.Engine
             /// </summary>
             public bool Equals(global::Morph.Engine.SimpleLinearRegression.SimpleLinearRegressionError obj)
             {
-                if ((object)this != null)
+                if (this != null)
                 {
-                    if ((object)obj != null)
+                    if (obj != null)
                     {
                         int _tag = this._tag;
                         int _tag2 = obj._tag;
@@ -529,7 +529,7 @@ namespace Morph.Engine
                     }
                     return false;
                 }
-                return (object)obj == null;
+                return obj == null;
             }
 
             /// <summary>
@@ -538,7 +538,7 @@ namespace Morph.Engine
             public sealed override bool Equals(object obj)
             {
                 global::Morph.Engine.SimpleLinearRegression.SimpleLinearRegressionError other = obj as global::Morph.Engine.SimpleLinearRegression.SimpleLinearRegressionError;
-                if ((object)other != null)
+                if (other != null)
                 {
                     return this.Equals(other);
                 }
@@ -550,11 +550,11 @@ namespace Morph.Engine
             /// points here, so the constructor must keep taking that exact type.
             /// </summary>
             [global::System.Runtime.CompilerServices.SpecialName]
-            internal sealed class marker1_DuplicateCategoryValue {
+            internal sealed class DuplicateCategoryValueDebugView {
               [global::System.Diagnostics.DebuggerBrowsableAttribute(global::System.Diagnostics.DebuggerBrowsableState.Never)]
               internal Morph.Engine.SimpleLinearRegression.SimpleLinearRegressionError.DuplicateCategoryValue item;
               [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
-              public marker1_DuplicateCategoryValue(Morph.Engine.SimpleLinearRegression.SimpleLinearRegressionError.DuplicateCategoryValue item) {
+              public DuplicateCategoryValueDebugView(Morph.Engine.SimpleLinearRegression.SimpleLinearRegressionError.DuplicateCategoryValue item) {
                 this.item = item;
               }
             }
@@ -564,11 +564,11 @@ namespace Morph.Engine
             /// LessThanTwoDataPointsInGroup.
             /// </summary>
             [global::System.Runtime.CompilerServices.SpecialName]
-            internal sealed class marker1_LessThanTwoDataPointsInGroup {
+            internal sealed class LessThanTwoDataPointsInGroupDebugView {
               [global::System.Diagnostics.DebuggerBrowsableAttribute(global::System.Diagnostics.DebuggerBrowsableState.Never)]
               internal Morph.Engine.SimpleLinearRegression.SimpleLinearRegressionError.LessThanTwoDataPointsInGroup item;
               [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
-              public marker1_LessThanTwoDataPointsInGroup(Morph.Engine.SimpleLinearRegression.SimpleLinearRegressionError.LessThanTwoDataPointsInGroup item) {
+              public LessThanTwoDataPointsInGroupDebugView(Morph.Engine.SimpleLinearRegression.SimpleLinearRegressionError.LessThanTwoDataPointsInGroup item) {
                 this.item = item;
               }
             }
@@ -577,11 +577,11 @@ namespace Morph.Engine
             /// Debugger view for case 3. It wraps a NonNumberSeriesValue instance.
             /// </summary>
             [global::System.Runtime.CompilerServices.SpecialName]
-            internal sealed class marker1_NonNumberSeriesValue {
+            internal sealed class NonNumberSeriesValueDebugView {
               [global::System.Diagnostics.DebuggerBrowsableAttribute(global::System.Diagnostics.DebuggerBrowsableState.Never)]
               internal Morph.Engine.SimpleLinearRegression.SimpleLinearRegressionError.NonNumberSeriesValue item;
               [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
-              public marker1_NonNumberSeriesValue(Morph.Engine.SimpleLinearRegression.SimpleLinearRegressionError.NonNumberSeriesValue item) {
+              public NonNumberSeriesValueDebugView(Morph.Engine.SimpleLinearRegression.SimpleLinearRegressionError.NonNumberSeriesValue item) {
                 this.item = item;
               }
             }
@@ -589,7 +589,7 @@ namespace Morph.Engine
             [global::System.Serializable]
             [global::System.Runtime.CompilerServices.SpecialName]
             [global::System.Diagnostics.DebuggerDisplayAttribute("{__DebugDisplay(),nq}")]
-            [global::System.Diagnostics.DebuggerTypeProxyAttribute(typeof(global::Morph.Engine.SimpleLinearRegression.SimpleLinearRegressionError.marker1_DuplicateCategoryValue))]
+            [global::System.Diagnostics.DebuggerTypeProxyAttribute(typeof(global::Morph.Engine.SimpleLinearRegression.SimpleLinearRegressionError.DuplicateCategoryValueDebugView))]
             public class DuplicateCategoryValue : global::Morph.Engine.SimpleLinearRegression.SimpleLinearRegressionError {
 
               [global::System.Diagnostics.DebuggerBrowsableAttribute(global::System.Diagnostics.DebuggerBrowsableState.Never)]
@@ -600,7 +600,7 @@ namespace Morph.Engine
               /// case 0 branches.
               /// </summary>
               [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
-              internal DuplicateCategoryValue(global::Morph.FSContracts.Cell _duplicatedCategory) : base((int)0) { this._duplicatedCategory = _duplicatedCategory; }
+              internal DuplicateCategoryValue(global::Morph.FSContracts.Cell _duplicatedCategory) : base(0) { this._duplicatedCategory = _duplicatedCategory; }
 
               /// <summary>
               /// Field index 0 of union case 0. It is read by F# reflection and %A printing.
@@ -614,7 +614,7 @@ namespace Morph.Engine
             [global::System.Serializable]
             [global::System.Runtime.CompilerServices.SpecialName]
             [global::System.Diagnostics.DebuggerDisplayAttribute("{__DebugDisplay(),nq}")]
-            [global::System.Diagnostics.DebuggerTypeProxyAttribute(typeof(global::Morph.Engine.SimpleLinearRegression.SimpleLinearRegressionError.marker1_LessThanTwoDataPointsInGroup))]
+            [global::System.Diagnostics.DebuggerTypeProxyAttribute(typeof(global::Morph.Engine.SimpleLinearRegression.SimpleLinearRegressionError.LessThanTwoDataPointsInGroupDebugView))]
             public partial class LessThanTwoDataPointsInGroup : global::Morph.Engine.SimpleLinearRegression.SimpleLinearRegressionError {
 
               [global::System.Diagnostics.DebuggerBrowsableAttribute(global::System.Diagnostics.DebuggerBrowsableState.Never)]
@@ -625,7 +625,7 @@ namespace Morph.Engine
               /// by the caller alter equality, ordering and hash.
               /// </summary>
               [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
-              internal LessThanTwoDataPointsInGroup(global::Morph.FSContracts.Cell[] _groupCells) : base((int)1) { this._groupCells = _groupCells; }
+              internal LessThanTwoDataPointsInGroup(global::Morph.FSContracts.Cell[] _groupCells) : base(1) { this._groupCells = _groupCells; }
 
             }
 

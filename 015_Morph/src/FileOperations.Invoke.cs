@@ -1,4 +1,4 @@
-// The Invoke bodies of FileCommandWorkflow and TaskAwaiterHolder (filesystem.commands.builtins.cs):
+// The Invoke bodies of FileCommandWorkflow and TaskAwaiterHolder (FileOperations.cs):
 // the file command runs its one command on the file system, through the steps declared beside it,
 // and then passes the action's output fields on.
 using System;
@@ -37,7 +37,7 @@ internal static partial class FileOperations
       Field[] outputFields = properties.Item2;
       Project project = Context.Model.Project;
       ParameterCollection parameters = Action.Module.Parameters;
-      MetaDataset input = (MetaDataset)Action.FirstInput;
+      MetaDataset input = Action.FirstInput;
       CancellationToken token = Context.CancellationToken;
       Ply<Unit> step = TplPrimitives.zero;
       string filePath;
