@@ -160,7 +160,7 @@ namespace Morph.Controls.Workspace
             else
             {
                 SelectedObjectControl = objCtl;
-                WorkArea.SideBar.SetProjectMode();   // Mantis #770: After clicking the header of a table control, and then on 
+                WorkArea.SideBar.SetProjectMode();   // After clicking the header of a table control, and then on 
             }                                       // another control, the sidebar was erroneously showing actions mode.
 
             // The title is still selected while it is being edited, but no drag starts, so the
@@ -351,7 +351,7 @@ namespace Morph.Controls.Workspace
             // their own mouse handling.
             if (_derivePinManager.GetDerivePinFromPoint(pt) != null)
             {
-                return; // Do not change. Otherwise a prohibited sign will be shown when clicking on a derivepin (#802).
+                return; // Do not change. Otherwise a prohibited sign will be shown when clicking on a derivepin.
             }
 
             // A click on a connector or on empty canvas asks listeners whether the selection may
