@@ -198,15 +198,15 @@ namespace Views
     /// Adds an old/new entry only for each property whose value differs from the command's. If
     /// nothing changed, nothing is added.
     /// </summary>
-    public override void GetPropertyChanges(NamedItemCollection tsd)
+    public override void GetPropertyChanges(NamedItemCollection propertyChanges)
     {
       TypifiedText folderPath = this.GetFolderPath();
       if (!folderPath.Equals(this.GetCommand().FolderPath))
-        tsd.AddItem((object) this.GetCommand(), "FolderPath", (object) this.GetCommand().FolderPath, (object) folderPath);
+        propertyChanges.AddItem((object) this.GetCommand(), "FolderPath", (object) this.GetCommand().FolderPath, (object) folderPath);
       FolderNotFoundOption folderNotFoundOption = this.GetFolderNotFoundOption();
       if (folderNotFoundOption == this.GetCommand().FolderNotFoundOption)
         return;
-      tsd.AddItem((object) this.GetCommand(), "FolderNotFoundOption", (object) this.GetCommand().FolderNotFoundOption, (object) folderNotFoundOption);
+      propertyChanges.AddItem((object) this.GetCommand(), "FolderNotFoundOption", (object) this.GetCommand().FolderNotFoundOption, (object) folderNotFoundOption);
     }
 
     /// <inheritdoc />
@@ -342,15 +342,15 @@ namespace Views
     /// <summary>
     /// Records only the properties that differ from the command, each with its old and new value.
     /// </summary>
-    public override void GetPropertyChanges(NamedItemCollection tsd)
+    public override void GetPropertyChanges(NamedItemCollection propertyChanges)
     {
       TypifiedText remoteFilePath = this.GetRemoteFilePath();
       if (!remoteFilePath.Equals(this.GetCommand().RemoteFilePath))
-        tsd.AddItem((object) this.GetCommand(), "RemoteFilePath", (object) this.GetCommand().RemoteFilePath, (object) remoteFilePath);
+        propertyChanges.AddItem((object) this.GetCommand(), "RemoteFilePath", (object) this.GetCommand().RemoteFilePath, (object) remoteFilePath);
       FileNotFoundOption fileNotFoundOption = this.GetFileNotFoundOption();
       if (fileNotFoundOption == this.GetCommand().FileNotFoundOption)
         return;
-      tsd.AddItem((object) this.GetCommand(), "FileNotFoundOption", (object) this.GetCommand().FileNotFoundOption, (object) fileNotFoundOption);
+      propertyChanges.AddItem((object) this.GetCommand(), "FileNotFoundOption", (object) this.GetCommand().FileNotFoundOption, (object) fileNotFoundOption);
     }
 
     /// <inheritdoc />

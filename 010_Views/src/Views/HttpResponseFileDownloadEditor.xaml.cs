@@ -22,8 +22,8 @@ namespace Views {
         /// Editor panel for an HTTP response action that sends a server file for download. It edits
         /// the path, download name, deletion flag, content type and browser option.
         /// </summary>
-        public HttpResponseFileDownloadEditor(HttpResponseFileDownload obji) : 
-                base(obji) {
+        public HttpResponseFileDownloadEditor(HttpResponseFileDownload response) : 
+                base(response) {
             InitializeComponent();
             this.ServerFilePathEditor.HideListOption();
             // The picker returns the chosen server path, or an empty string when the connection

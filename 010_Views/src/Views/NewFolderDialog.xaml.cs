@@ -123,11 +123,11 @@ namespace Views
         /// <summary>
         /// A null location item opens nothing.
         /// </summary>
-        public static void Open(LocationItem sluc, Window owner)
+        public static void Open(LocationItem locationItem, Window owner)
         {
-            if (sluc != null)
+            if (locationItem != null)
             {
-                Open(sluc.Location, owner);
+                Open(locationItem.Location, owner);
             }
         }
 

@@ -27,15 +27,15 @@ sealed partial class OneDriveFolderEditor {
     /// Records only the properties whose edited value differs from the command, so an unchanged
     /// editor adds no changes.
     /// </summary>
-    public override void GetPropertyChanges(NamedItemCollection pcs) {
+    public override void GetPropertyChanges(NamedItemCollection propertyChanges) {
         if (!GetRemoteFolderPathText().Equals(GetCommand().RemoteFolderPath)) {
-            pcs.AddItem(GetCommand(), nameof(OneDriveCommandListFolders.RemoteFolderPath),
+            propertyChanges.AddItem(GetCommand(), nameof(OneDriveCommandListFolders.RemoteFolderPath),
                 GetCommand().RemoteFolderPath, GetRemoteFolderPathText());
         }
         
         // SequenceEqual compares order as well, so reordered columns count as a change.
         if (!GetCommand().Columns.SequenceEqual(GetListFolderColumns())) {
-            pcs.AddItem(GetCommand(), nameof(OneDriveCommandListFolders.Columns),
+            propertyChanges.AddItem(GetCommand(), nameof(OneDriveCommandListFolders.Columns),
                 GetCommand().Columns, GetListFolderColumns());
         }
     }
