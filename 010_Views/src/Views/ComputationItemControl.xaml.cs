@@ -21,7 +21,7 @@ namespace Views
         private ComputationItem computationItem;
         /// <summary>
         /// The predicate is static, so every item control shares it. When it is null, the expand
-        /// area stays hidden, because UpdateStatus2 treats a missing predicate as false.
+        /// area stays hidden, because UpdateStatus treats a missing predicate as false.
         /// </summary>
         private static Func<string, bool> filterPredicate;
         private readonly System.Windows.Threading.DispatcherTimer timer;
@@ -453,7 +453,7 @@ namespace Views
             }
         }
 
-        private void UpdateStatus2()
+        private void UpdateStatus()
         {
             // Update the computation panel
             if (areaState == AreaState.Failed)
@@ -529,7 +529,7 @@ namespace Views
         private void UpdateImgOverlay(bool isEntering)
         {
             // While the pointer is over the corner, the close button covers both the indicator and
-            // the image. On leave, the same running/not-running split as in UpdateStatus2 comes
+            // the image. On leave, the same running/not-running split as in UpdateStatus comes
             // back.
             WpfUtil.SetVisibility(
                 isEntering,
@@ -597,7 +597,7 @@ namespace Views
             ExplorerAppControl.OpenComputation(GetComputation(), string.Empty);
             // The control repaints after the result opens, so the expand area is evaluated again
             // against the shared predicate.
-            UpdateStatus2();
+            UpdateStatus();
         }
 
         private bool CanOpenComputation()
@@ -693,10 +693,10 @@ namespace Views
         /// </summary>
         private void SetComputationAreaState(AreaState toState)
         {
-            // Every state change repaints, even when the state is unchanged. UpdateStatus2 runs
+            // Every state change repaints, even when the state is unchanged. UpdateStatus runs
             // before UpdateVisibility, and both read the new areaState.
             areaState = toState;
-            UpdateStatus2();
+            UpdateStatus();
             UpdateVisibility();
         }
 
