@@ -163,7 +163,7 @@ namespace Views
     /// </summary>
     private void EditBarSplitter_DragCompleted(object sender, System.Windows.Controls.Primitives.DragCompletedEventArgs e) => this.editBarHeight = this.SplitterRow.Height;
 
-    private void CellEditBar_ColumnRenamed(object sender, StringEventArgs e) => this.DatasetGrid.RenameColumn2(e.Value);
+    private void CellEditBar_ColumnRenamed(object sender, StringEventArgs e) => this.DatasetGrid.RenameColumn(e.Value);
 
     private void OnGridSelectionChanged()
     {
@@ -370,11 +370,11 @@ namespace Views
       else if (name == ResourceStrings.ResolveString(548474380))
         await this.DatasetGrid.InsertRowBelowAsync();
       else if (name == ResourceStrings.ResolveString(548474428))
-        this.DatasetGrid.RemoveSelectedRows2();
+        this.DatasetGrid.RemoveSelectedRows();
       else if (name == ResourceStrings.ResolveString(548474412))
-        this.DatasetGrid.InsertColumns2(1);
+        this.DatasetGrid.InsertColumns(1);
       else if (name == ResourceStrings.ResolveString(548474329))
-        this.DatasetGrid.RemoveSelectedColumns2();
+        this.DatasetGrid.RemoveSelectedColumns();
       else if (name == ResourceStrings.ResolveString(548474310))
         this.DatasetGrid.MoveRowDown();
       else if (name == ResourceStrings.ResolveString(548474271))
@@ -406,7 +406,7 @@ namespace Views
       else if (name == ResourceStrings.ResolveString(548474019))
         this.DatasetGrid.MoveColumnRight();
       else if (name == ResourceStrings.ResolveString(548474355))
-        this.DatasetGrid.InsertColumns2(this.DatasetGrid.GetSelectedColumnIndices().Count);
+        this.DatasetGrid.InsertColumns(this.DatasetGrid.GetSelectedColumnIndices().Count);
       else if (name == ResourceStrings.ResolveString(548667011))
         this.PasteData();
       else if (name == ResourceStrings.ResolveString(548474205))

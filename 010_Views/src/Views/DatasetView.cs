@@ -731,7 +731,7 @@ internal sealed class DatasetView : global::System.Windows.Controls.UserControl
 		return GetGridView().CanSelectRows();
 	}
 
-	public void RemoveSelectedColumns2()
+	public void RemoveSelectedColumns()
 	{
 		try
 		{
@@ -768,7 +768,7 @@ internal sealed class DatasetView : global::System.Windows.Controls.UserControl
 		return GetGridView().CanReorderColumns();
 	}
 
-	public async void RemoveSelectedRows2()
+	public async void RemoveSelectedRows()
 	{
 		// This early return happens before OnEditStarting runs, so no unmatched finished
 		// notification is sent.
@@ -836,7 +836,7 @@ internal sealed class DatasetView : global::System.Windows.Controls.UserControl
 	/// Inserts columns as the neighbors to the right of the current column. The row
 	/// index doesn't change as a result of this operation.
 	/// </summary>
-	public void InsertColumns2(int cols)
+	public void InsertColumns(int cols)
 	{
 		if (!CanInsertColumn())
 		{
@@ -925,8 +925,8 @@ internal sealed class DatasetView : global::System.Windows.Controls.UserControl
 		{
 			return;
 		}
-		// A single column to the right is the same as InsertColumns2 with a count of one.
-		InsertColumns2(1);
+		// A single column to the right is the same as InsertColumns with a count of one.
+		InsertColumns(1);
 	}
 
 	public bool CanInsertRow()
@@ -1311,7 +1311,7 @@ internal sealed class DatasetView : global::System.Windows.Controls.UserControl
 		return GetGridView().GetFooterRowCount() > -1;
 	}
 
-	public void RenameColumn2(string newName)
+	public void RenameColumn(string newName)
 	{
 		if (!HasSelectedColumn())
 		{
