@@ -55,6 +55,6 @@ internal sealed partial class HelpLinksControl2 : UserControl
 
     protected void OnChanged(EventArgs e)
     {
-        this.Changed?.Invoke((object)this, e);
+        this.Changed?.Invoke(this, e);
     }
 }

@@ -172,7 +172,7 @@ namespace Views
 
         private void OnSelectionChanged(object sender, EventArgs e)
         {
-            GetViewModel()?.BuildCommandMenu(((ItemsControl)ItemsList.Menu).Items);
+            GetViewModel()?.BuildCommandMenu(ItemsList.Menu.Items);
         }
 
         private void OnTabRefreshed(object sender, ObjectEventArgs<AnalysisTab> e)
@@ -270,7 +270,7 @@ namespace Views
 
         public void ReapplyBindings()
         {
-            GetViewModel()?.BuildCommandMenu(((ItemsControl)ItemsList.Menu).Items);
+            GetViewModel()?.BuildCommandMenu(ItemsList.Menu.Items);
             if (Commands.IsEmpty())
                 PopulateCommands();
             else

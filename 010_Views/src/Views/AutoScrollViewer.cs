@@ -190,7 +190,7 @@ namespace Views {
                 // kept unchanged.
                 if ((this.ComputedVerticalScrollBarVisibility == Visibility.Visible)) {
 
-                    if (NumberUtil.IsBetween(position.Y, 0d, (double)this.GetEdgeZoneSize(), true, true)) {
+                    if (NumberUtil.IsBetween(position.Y, 0d, this.GetEdgeZoneSize(), true, true)) {
                         scrollDirection = -1;
                     }
                     else {
@@ -209,7 +209,7 @@ namespace Views {
 
                 if ((this.ComputedHorizontalScrollBarVisibility == Visibility.Visible)) {
 
-                    if (NumberUtil.IsBetween(position.X, 0d, (double)this.GetEdgeZoneSize(), true, true)) {
+                    if (NumberUtil.IsBetween(position.X, 0d, this.GetEdgeZoneSize(), true, true)) {
                         scrollDirection = -1;
                     }
                     else {

@@ -642,7 +642,7 @@ namespace Views
                 this.GetSelectedTab().GetView().ApplyFiltersToView(false);
 
                 // Load catalog item
-                CatalogItem loadedItem = await CatalogOperations.GetItemAsync(this.GetSelectedCatalogItem().Id, true, true, true, false, (Window)GlobalAccessor.GetMainWindow());
+                CatalogItem loadedItem = await CatalogOperations.GetItemAsync(this.GetSelectedCatalogItem().Id, true, true, true, false, GlobalAccessor.GetMainWindow());
 
                 // If the item was loaded and user did not cancel.
                 if (loadedItem != null)
@@ -650,7 +650,7 @@ namespace Views
                     // Edit the item and keep the reloading flag it reports.
                     bool runningStateChanged = this.GetSelectedTab().GetIsReloading();
 
-                    if (CatalogEvents.ShowWindow(loadedItem, ref runningStateChanged, true, this.GetSelectedDataset(), this.GetSelectedTab().GetAnalysisView(), (Window)GlobalAccessor.GetMainWindow()))
+                    if (CatalogEvents.ShowWindow(loadedItem, ref runningStateChanged, true, this.GetSelectedDataset(), this.GetSelectedTab().GetAnalysisView(), GlobalAccessor.GetMainWindow()))
                     {
                         this.GetSelectedTab().SetIsReloading(runningStateChanged);
                     }

@@ -72,7 +72,7 @@ abstract class CatalogCommandsControlBase :
             ((Morph.Controls.ImageButton) (sender));
 
         RemoveCommand((
-            (CatalogItemViewModel) (((System.Windows.FrameworkElement) (button)).Tag)));
+            (CatalogItemViewModel) (button.Tag)));
     }
 
     private void
@@ -93,7 +93,7 @@ abstract class CatalogCommandsControlBase :
 
         EditCommand((
             (CatalogItemViewModel)
-            (((System.Windows.FrameworkElement) (button)).Tag)));
+            (button.Tag)));
     }
 
     private void

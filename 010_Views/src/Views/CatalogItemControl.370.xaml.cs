@@ -111,17 +111,17 @@ namespace Views
     public CatalogResultType GetResultType() => this.cbName.SelectedEnumValue<CatalogResultType>();
 
     /// <summary>Sets the selected type.</summary>
-    public void SetResultType(CatalogResultType t) => this.cbName.SelectedValue = (object) t;
+    public void SetResultType(CatalogResultType t) => this.cbName.SelectedValue = t;
 
     /// <summary>Acquires the catalog item chosen in this control.</summary>
     public async Task<CatalogItem> PickItemAsync()
     {
-      CatalogItem c = (CatalogItem) null;
+      CatalogItem c = null;
       if (this.IsLatestSelected())
       {
         if (this.CatalogDocumentTypeSelectionControl.GetSelectedItem() != null)
         {
-          c = await CatalogOperations.GetItemAsync(this.CatalogDocumentTypeSelectionControl.GetSelectedItem().Id, true, true, true, true, Window.GetWindow((DependencyObject) this));
+          c = await CatalogOperations.GetItemAsync(this.CatalogDocumentTypeSelectionControl.GetSelectedItem().Id, true, true, true, true, Window.GetWindow(this));
           // If the stored item's result type differs from the combo's type, its result is replaced
           // with a fresh empty result of the combo's type. The caller then always gets the type
           // shown in the combo.
@@ -151,7 +151,7 @@ namespace Views
     /// <summary>Raises the <see cref="ResultChanged"/> event.</summary>
     protected void RaiseResultChanged(EventArgs e)
     {
-      this.ResultChanged?.Invoke((object) this, e);
+      this.ResultChanged?.Invoke(this, e);
     }
 
     #endregion
@@ -171,7 +171,7 @@ namespace Views
       this.folderPathBox.ShowInputPicker(Global.GetImageSource(ResourceStrings.ResolveString(548614978)), "Enter the folder path to be deleted.", new Func<string, string>(this.ShowFolderDialog));
       // A null exclusion list shows every enum value in declaration order. The selected index and
       // the enum value can then be cast to each other directly.
-      this.notFoundOptionBox.SetEnumOptionsExcept<FolderNotFoundOption>((FolderNotFoundOption[]) null);
+      this.notFoundOptionBox.SetEnumOptionsExcept<FolderNotFoundOption>(null);
     }
 
     /// <summary> Gets the command bound to this control.</summary>
@@ -188,7 +188,7 @@ namespace Views
     {
       // A clone is shown so that edits in the box do not change the command. GetPropertyChanges
       // can then compare against the untouched value.
-      this.SetFolderPath((TypifiedText) this.GetCommand().FolderPath.Clone());
+      this.SetFolderPath(this.GetCommand().FolderPath.Clone());
       this.SetFolderNotFoundOption(this.GetCommand().FolderNotFoundOption);
       // Runs after the path is set, so the input mode fits the current file-browser state.
       this.OnFileBrowserSet();
@@ -202,11 +202,11 @@ namespace Views
     {
       TypifiedText folderPath = this.GetFolderPath();
       if (!folderPath.Equals(this.GetCommand().FolderPath))
-        propertyChanges.AddItem((object) this.GetCommand(), "FolderPath", (object) this.GetCommand().FolderPath, (object) folderPath);
+        propertyChanges.AddItem(this.GetCommand(), "FolderPath", this.GetCommand().FolderPath, folderPath);
       FolderNotFoundOption folderNotFoundOption = this.GetFolderNotFoundOption();
       if (folderNotFoundOption == this.GetCommand().FolderNotFoundOption)
         return;
-      propertyChanges.AddItem((object) this.GetCommand(), "FolderNotFoundOption", (object) this.GetCommand().FolderNotFoundOption, (object) folderNotFoundOption);
+      propertyChanges.AddItem(this.GetCommand(), "FolderNotFoundOption", this.GetCommand().FolderNotFoundOption, folderNotFoundOption);
     }
 
     /// <inheritdoc />
@@ -257,13 +257,13 @@ namespace Views
     {
       // The catalog item's row list is both read and changed directly by the add, remove and set
       // overrides below.
-      return (IEnumerable<CatalogItemCommandBase>) this.GetCatalogItem().RowCommands;
+      return this.GetCatalogItem().RowCommands;
     }
 
     /// <inheritdoc />
     protected override CatalogItemCommandBase CreateCommand()
     {
-      return (CatalogItemCommandBase) new CatalogItemRowCommand();
+      return new CatalogItemRowCommand();
     }
 
     /// <inheritdoc />
@@ -317,7 +317,7 @@ namespace Views
       this.filePathBox.ShowInputPicker(Global.GetImageSource(ResourceStrings.ResolveString(548614978)), "Enter the file path to delete on the local machine.", (Func<string, string>) (vp => this.ShowFileDialog(vp, true, true)));
       // A null exclusion list shows every enum value, so the selected index matches the enum's
       // declaration order.
-      this.TypifiedComboBox.SetEnumOptionsExcept<FileNotFoundOption>((FileNotFoundOption[]) null);
+      this.TypifiedComboBox.SetEnumOptionsExcept<FileNotFoundOption>(null);
     }
 
     /// <summary> Gets the command bound to this control.</summary>
@@ -334,7 +334,7 @@ namespace Views
     {
       // A clone is shown so edits stay in the control until Apply, and GetPropertyChanges compares
       // against the original.
-      this.SetRemoteFilePath((TypifiedText) this.GetCommand().RemoteFilePath.Clone());
+      this.SetRemoteFilePath(this.GetCommand().RemoteFilePath.Clone());
       this.SetFileNotFoundOption(this.GetCommand().FileNotFoundOption);
       this.OnFileBrowserSet();
     }
@@ -346,11 +346,11 @@ namespace Views
     {
       TypifiedText remoteFilePath = this.GetRemoteFilePath();
       if (!remoteFilePath.Equals(this.GetCommand().RemoteFilePath))
-        propertyChanges.AddItem((object) this.GetCommand(), "RemoteFilePath", (object) this.GetCommand().RemoteFilePath, (object) remoteFilePath);
+        propertyChanges.AddItem(this.GetCommand(), "RemoteFilePath", this.GetCommand().RemoteFilePath, remoteFilePath);
       FileNotFoundOption fileNotFoundOption = this.GetFileNotFoundOption();
       if (fileNotFoundOption == this.GetCommand().FileNotFoundOption)
         return;
-      propertyChanges.AddItem((object) this.GetCommand(), "FileNotFoundOption", (object) this.GetCommand().FileNotFoundOption, (object) fileNotFoundOption);
+      propertyChanges.AddItem(this.GetCommand(), "FileNotFoundOption", this.GetCommand().FileNotFoundOption, fileNotFoundOption);
     }
 
     /// <inheritdoc />

@@ -357,7 +357,7 @@ namespace Views
             
             // The selection is cleared only if it held the removed series, so the scroll host
             // never keeps a reference to something no longer in the chart.
-            if (GetSelectedItem() == (object)series)
+            if (GetSelectedItem() == series)
                 SetSelectedItem(null);
 
             RaiseSelectionChangedWithEdit(new PropertyBinding(GetTag(), ResourceStrings.ResolveString(548664106), prevConfig, GetChart().Clone()), true);
@@ -540,7 +540,7 @@ namespace Views
             GetChart().Category.SortColumnName = string.Empty;
             GetChart().Category.SortColumnAggregation = Aggregation.Count;
 
-            if (GetSelectedItem() == (object)GetChart().Category)
+            if (GetSelectedItem() == GetChart().Category)
                 SetSelectedItem(null);
 
             RaiseSelectionChangedWithEdit(new PropertyBinding(GetTag(), ResourceStrings.ResolveString(548664106), prevConfig, GetChart().Clone()), true);

@@ -170,7 +170,7 @@ namespace Views
         /// belongs to other windows.
         /// </summary>
         private void OnComputationUpdated(Morph.CSContracts.Computations.ComputationItem updated, string causalityId) {
-            if ((object)updated != (object)GetComputation() && !string.Equals(causalityId, GetComputationKey())) {
+            if (updated != GetComputation() && !string.Equals(causalityId, GetComputationKey())) {
                 return;
             }
             SetComputation(updated);
@@ -203,7 +203,7 @@ namespace Views
         }
         private void ShowItemInfo() {
             iconImage.Source = IconLibrary.FindImage(GetCatalogItem().IconName);
-            titleText.Text = ((Morph.CSContracts.Catalog.CatalogItemBase)GetCatalogItem()).Name;
+            titleText.Text = GetCatalogItem().Name;
             descriptionText.Text = GetCatalogItem().Description;
             parameterPanel.SetCatalogItem(GetCatalogItem());
             parameterPanel.RefreshDisplay();
@@ -222,7 +222,7 @@ namespace Views
             Morph.Wpf.Common.Utils.WpfUtil.SetVisibility(viewState == ComputationDialog.ViewState.Error, new System.Windows.UIElement[]{errorPanel});
             // The result grid is shared by Computing, Success, Failed and Canceled; Failed shows
             // resultTabs, which lives inside it, for the failed details.
-            Morph.Wpf.Common.Utils.WpfUtil.SetVisibility(Morph.CSContracts.Util.HelperUtil.IsOneOf((object)viewState, new object[]{ComputationDialog.ViewState.Computing, ComputationDialog.ViewState.Success, ComputationDialog.ViewState.Failed, ComputationDialog.ViewState.Canceled}), new System.Windows.UIElement[]{resultGrid});
+            Morph.Wpf.Common.Utils.WpfUtil.SetVisibility(Morph.CSContracts.Util.HelperUtil.IsOneOf(viewState, new object[]{ComputationDialog.ViewState.Computing, ComputationDialog.ViewState.Success, ComputationDialog.ViewState.Failed, ComputationDialog.ViewState.Canceled}), new System.Windows.UIElement[]{resultGrid});
             Morph.Wpf.Common.Utils.WpfUtil.SetVisibility(viewState == ComputationDialog.ViewState.Computing, new System.Windows.UIElement[]{computingPanel});
             // The auto-open toggle is hidden for replacements because those open their result
             // regardless of it.
@@ -243,7 +243,7 @@ namespace Views
             } else if (viewState == ComputationDialog.ViewState.Parameters) {
                 statusLabel.Text = ResourceStrings.ResolveString(548651167);
             }
-            Morph.Wpf.Common.Utils.WpfUtil.SetVisibility(Morph.CSContracts.Util.HelperUtil.IsOneOf((object)viewState, new object[]{ComputationDialog.ViewState.Overview, ComputationDialog.ViewState.Parameters}), new System.Windows.UIElement[]{statusLabel});
+            Morph.Wpf.Common.Utils.WpfUtil.SetVisibility(Morph.CSContracts.Util.HelperUtil.IsOneOf(viewState, new object[]{ComputationDialog.ViewState.Overview, ComputationDialog.ViewState.Parameters}), new System.Windows.UIElement[]{statusLabel});
             // Cancel is enabled only when a computation object exists and the state is Computing.
             Morph.Wpf.Common.Utils.WpfUtil.EnableControls(IsComputing(), new System.Windows.UIElement[]{cancelButton});
         }
@@ -275,7 +275,7 @@ namespace Views
                 // reach the form without a server round trip.
                 System.Tuple<Morph.CSContracts.Parameters.ParameterBase[], bool> ret = new System.Tuple<Morph.CSContracts.Parameters.ParameterBase[], bool>(empty, false);
                 if (GetCatalogItem().HasParameters) {
-                    ret = await GetEntityParametersAsync(((Morph.CSContracts.Catalog.CatalogItemBase)GetCatalogItem()).Id);
+                    ret = await GetEntityParametersAsync(GetCatalogItem().Id);
                 }
                 // Item2 true means GetEntityParametersAsync has already shown its error; nothing
                 // more is done here.
@@ -370,7 +370,7 @@ namespace Views
                     // An input dataset is used when the default source is selected or a path is
                     // typed; an empty custom path means no dataset.
                     bool hasInputDataset = GetCatalogItem().AcceptsInputDataset && (datasetInput.IsDefaultSourceSelected() || !string.IsNullOrEmpty(datasetInput.GetPathText()));
-                    bool hasFileUploads = !Morph.CSContracts.Util.CollectionUtil.IsListNullOrEmpty((System.Collections.IList)parameters) && System.Linq.Enumerable.Any(System.Linq.Enumerable.OfType<Morph.CSContracts.Parameters.FileUploadsParameter>((System.Collections.IEnumerable)parameters));
+                    bool hasFileUploads = !Morph.CSContracts.Util.CollectionUtil.IsListNullOrEmpty((System.Collections.IList)parameters) && System.Linq.Enumerable.Any(System.Linq.Enumerable.OfType<Morph.CSContracts.Parameters.FileUploadsParameter>(parameters));
                     Morph.DataDrivers.MorphServer.IServerConnection connection = null;
                     // One connection is opened only if something has to be sent before the start
                     // call; connection stays null otherwise and is only used under the same flags.
@@ -411,14 +411,14 @@ namespace Views
                         ShowPreparingIndicator();
                         Microsoft.FSharp.Core.FSharpResult<Morph.DataDrivers.ExtendedMorphSdk.Model.FileUploadContext, System.Exception> contextResult = await connection.ApiClient.FileUploadCreateContextAsync(connection.ApiSession, ServerLinkManager.GetSelectedServerLink().SelectedSpaceName, new Morph.DataDrivers.ExtendedMorphSdk.Model.UploadConsumerDefinition {
                                 TargetType = Morph.DataDrivers.ExtendedMorphSdk.Model.UploadConsumerDefinition.ConsumerTypes.CatalogItem,
-                                CatalogEntityId = ((Morph.CSContracts.Catalog.CatalogItemBase)GetCatalogItem()).Id.ToString()
+                                CatalogEntityId = GetCatalogItem().Id.ToString()
                             }, System.Threading.CancellationToken.None);
                         if (contextResult.IsError) {
                             throw contextResult.ErrorValue;
                         }
                         Morph.DataDrivers.ExtendedMorphSdk.Model.FileUploadContext fileUploadContext = contextResult.ResultValue;
                         uploadContextId = fileUploadContext.Id;
-                        foreach (Morph.CSContracts.Parameters.FileUploadsParameter upp in System.Linq.Enumerable.OfType<Morph.CSContracts.Parameters.FileUploadsParameter>((System.Collections.IEnumerable)parameters)) {
+                        foreach (Morph.CSContracts.Parameters.FileUploadsParameter upp in System.Linq.Enumerable.OfType<Morph.CSContracts.Parameters.FileUploadsParameter>(parameters)) {
                             // Each upload parameter must map to exactly one server slot by name;
                             // none or several abort the whole start before any file of that
                             // parameter is sent.
@@ -491,7 +491,7 @@ namespace Views
             }
             SetComputationKey(options.CausalityId);
             GetStatusCallback()?.Invoke(GetComputationKey());
-            return await ServerLinkHub.GetComputationMonitor().StartItem(((Morph.CSContracts.Catalog.CatalogItemBase)GetCatalogItem()).Id, options, System.Threading.CancellationToken.None);
+            return await ServerLinkHub.GetComputationMonitor().StartItem(GetCatalogItem().Id, options, System.Threading.CancellationToken.None);
         }
         /// <summary>
         /// Only a live computation can be cancelled. The computation is cleared after switching to

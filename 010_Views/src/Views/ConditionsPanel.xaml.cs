@@ -1161,7 +1161,7 @@ namespace Views
             }
             catch (Exception ex)
             {
-                Morph.CSContracts.Logging.Loggers.Ui.Error((System.Exception) ex,
+                Morph.CSContracts.Logging.Loggers.Ui.Error(ex,
                     StringTable.GetString(548577625));
                 MessageDialogs.ShowError(StringTable.GetString(548604150) + ex.Message, this);
             }
@@ -1207,7 +1207,7 @@ namespace Views
             }
             catch (Exception ex)
             {
-                Morph.CSContracts.Logging.Loggers.Ui.Error((System.Exception) ex,
+                Morph.CSContracts.Logging.Loggers.Ui.Error(ex,
                     StringTable.GetString(548577547));
                 MessageDialogs.ShowError(StringTable.GetString(548577589) + ex.Message, this);
             }
@@ -1479,7 +1479,7 @@ namespace Views
                         MaxWidth = 1000,
                         TextTrimming = TextTrimming.CharacterEllipsis,
                         FontStyle = FontStyles.Italic,
-                        Foreground = (Brush) Brushes.Gray
+                        Foreground = Brushes.Gray
                     };
                     canvas.Children.Add(noteLabel);
                     Canvas.SetLeft(noteLabel, frameLeft + groupControl.Width + 10);

@@ -145,7 +145,7 @@ namespace Views
 
             if (handler != null)
             {
-                handler((System.Object)this, args);
+                handler(this, args);
             }
         }
 
@@ -155,7 +155,7 @@ namespace Views
 
             if (handler != null)
             {
-                handler((System.Object)this, args);
+                handler(this, args);
             }
         }
     }

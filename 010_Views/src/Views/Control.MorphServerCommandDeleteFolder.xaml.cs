@@ -28,7 +28,7 @@ internal sealed partial class DeleteFolderEditor
         {
             if (null != this.fileBrowser)
             {
-                return FileBrowserDialog.ShowDialog((FileBrowserBase)this.fileBrowser, path, null, null, null, false, false, false, string.Empty, Window.GetWindow(this));
+                return FileBrowserDialog.ShowDialog(this.fileBrowser, path, null, null, null, false, false, false, string.Empty, Window.GetWindow(this));
             }
             return string.Empty;
         });

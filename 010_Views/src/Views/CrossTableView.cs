@@ -406,7 +406,7 @@ internal sealed class CrossTableView : UserControl
                 decimal? num2 = gradientMaximum - gradientMinimum;
                 // The colour count is reused in the decimal variable so the multiplication stays
                 // in decimal arithmetic before truncation to int.
-                value = (decimal)gradientColors.Count;
+                value = gradientColors.Count;
                 // If maximum equals minimum the first colour is used. Values outside the range
                 // give indexes below zero or at or above the list count, which the next line
                 // clamps to the first or last colour.

@@ -106,7 +106,7 @@ namespace Views
       // The grid view and analysis view are released, and the shortcuts are cleared, after
       // settings are saved from the current state.
       this.DatasetGrid.ResetView();
-      this.SetAnalysisView((AnalysisView) null);
+      this.SetAnalysisView(null);
       this.shortcutManager.Clear3();
       base.OnClosed(e);
     }
@@ -195,7 +195,7 @@ namespace Views
 
     private void UpdateControls()
     {
-      WpfUtil.EnableControls(this.DatasetGrid.GetDataset() != null && !this.isEditing, (UIElement) this.DatasetGrid, (UIElement) this.CellEditBar, (UIElement) this.SelectionSummary);
+      WpfUtil.EnableControls(this.DatasetGrid.GetDataset() != null && !this.isEditing, this.DatasetGrid, this.CellEditBar, this.SelectionSummary);
       // While a cell edit is in progress the layout is left as it is. Only the enable state
       // changes, so the panels do not jump mid-edit.
       if (this.isEditing)
@@ -274,7 +274,7 @@ namespace Views
       this.shortcutManager.Register(ResourceStrings.ResolveString(548474310), (UIElement) this.MoveRowDownMenuItem, (System.Windows.Input.KeyGesture) null);
       this.shortcutManager.Register(ResourceStrings.ResolveString(548474391), (UIElement) this.SaveButton, (System.Windows.Input.KeyGesture) null);
       this.shortcutManager.Register(ResourceStrings.ResolveString(548651677), (UIElement) this.CloseButton, (System.Windows.Input.KeyGesture) null);
-      this.shortcutManager.SetHostElement((UIElement) this);
+      this.shortcutManager.SetHostElement(this);
       this.shortcutManager.AddDiagramRequestedHandler(new global::CanExecuteHandler(this.OnCanExecute));
       this.shortcutManager.AddTriggeredHandler(new CommandExecutedHandler((object sender, NamedValueEventArgs e) => this.ExecuteCommand(e)));
       this.RefreshCommands();
@@ -491,7 +491,7 @@ namespace Views
         // here; no busy panel is shown.
         Field[] array = this.DatasetGrid.GetDataset().ToFields(this.cancellationSource.Token);
         this.SetDataset(new Morph.FSContracts.Dataset((IEnumerable<Field>) array));
-        Mouse.OverrideCursor = (System.Windows.Input.Cursor) null;
+        Mouse.OverrideCursor = null;
         return true;
       }
       catch (OperationCanceledException)
@@ -500,8 +500,8 @@ namespace Views
       }
       catch (Exception ex)
       {
-        Mouse.OverrideCursor = (System.Windows.Input.Cursor) null;
-        MessageDialogs.ShowError(ex.Message, (Window) this);
+        Mouse.OverrideCursor = null;
+        MessageDialogs.ShowError(ex.Message, this);
         return false;
       }
     }
@@ -518,7 +518,7 @@ namespace Views
         // An empty AnalysisView is passed when none was loaded, for example for a file that came
         // without one.
         DatasetExportDriver.RunQuickExport(this.GetFilePath(), array, this.GetAnalysisView() == null ? new AnalysisView() : this.GetAnalysisView(), this.cancellationSource.Token);
-        Mouse.OverrideCursor = (System.Windows.Input.Cursor) null;
+        Mouse.OverrideCursor = null;
         return true;
       }
       catch (OperationCanceledException)
@@ -527,8 +527,8 @@ namespace Views
       }
       catch (Exception ex)
       {
-        Mouse.OverrideCursor = (System.Windows.Input.Cursor) null;
-        MessageDialogs.ShowError(ex.Message, (Window) this);
+        Mouse.OverrideCursor = null;
+        MessageDialogs.ShowError(ex.Message, this);
         return false;
       }
     }
@@ -554,18 +554,18 @@ namespace Views
         string directory = tuple.Item1;
         string fileName = tuple.Item2;
         await DatasetExportDriver.RunQuickExportToServerAsync(fields, AnalysisView.IsNullOrEmpty(this.GetAnalysisView()) ? new AnalysisView() : this.GetAnalysisView(), serverConnection, directory, fileName, true, this.cancellationSource.Token);
-        Mouse.OverrideCursor = (System.Windows.Input.Cursor) null;
+        Mouse.OverrideCursor = null;
         result = true;
       }
       catch (OperationCanceledException)
       {
-        Mouse.OverrideCursor = (System.Windows.Input.Cursor) null;
+        Mouse.OverrideCursor = null;
         result = false;
       }
       catch (Exception ex)
       {
-        Mouse.OverrideCursor = (System.Windows.Input.Cursor) null;
-        MessageDialogs.ShowError(ex.Message, (Window) this);
+        Mouse.OverrideCursor = null;
+        MessageDialogs.ShowError(ex.Message, this);
         result = false;
       }
       finally
@@ -580,7 +580,7 @@ namespace Views
 
     private void PasteData()
     {
-      Morph.FSContracts.Dataset dataset = Morph.PasteDataDialog.ShowPasteDataDialog(Morph.Global.Configuration.Preferences.GetNumberSeparator(), false, (System.Windows.Window) this);
+      Morph.FSContracts.Dataset dataset = Morph.PasteDataDialog.ShowPasteDataDialog(Morph.Global.Configuration.Preferences.GetNumberSeparator(), false, this);
       // A null dataset means the paste dialog was dismissed, and nothing is pasted.
       if (dataset == null)
         return;
@@ -633,7 +633,7 @@ namespace Views
     /// Progress events can be raised off the UI thread, so the value is marshalled through the
     /// dispatcher. Invoke blocks the raising thread until the value is set.
     /// </summary>
-    private void OnTransferProgress(object sender, Morph.Server.Sdk.Events.FileTransferProgressEventArgs e) => System.Windows.Application.Current.Dispatcher.Invoke<double?>((System.Func<double?>) (() => this.LocalProgress.Value = e.Percent));
+    private void OnTransferProgress(object sender, Morph.Server.Sdk.Events.FileTransferProgressEventArgs e) => System.Windows.Application.Current.Dispatcher.Invoke<double?>(() => this.LocalProgress.Value = e.Percent);
 
     /// <summary>
     /// Returns true after a successful load, or at once for a new dataset. It returns false on
@@ -649,10 +649,10 @@ namespace Views
         if (this.IsLocalFile())
         {
           this.ShowBusy(ResourceStrings.ResolveString(548474529));
-          DatasetImportResult importResult = (DatasetImportResult) null;
+          DatasetImportResult importResult = null;
           // The local import runs on a worker thread to keep the busy panel responsive. The result
           // is captured through the closure and used only after the await.
-          await Task.Run<DatasetImportResult>((System.Func<DatasetImportResult>) (() => importResult = DatasetImportDriver.RunQuickImport(this.GetFilePath(), true, this.cancellationSource.Token)));
+          await Task.Run<DatasetImportResult>(() => importResult = DatasetImportDriver.RunQuickImport(this.GetFilePath(), true, this.cancellationSource.Token));
           this.SetDataset(new Morph.FSContracts.Dataset((IEnumerable<Field>) importResult.Fields));
           this.SetAnalysisView(importResult.AnalysisView);
           this.HideBusy();
@@ -717,7 +717,7 @@ namespace Views
 
     private void LoadSettings()
     {
-      ConfigurationUtil.ReadWindowLocationAndSize((Window) this, Morph.Global.Configuration.DatasetEditorWindowConfiguration.GetWindowSettings());
+      ConfigurationUtil.ReadWindowLocationAndSize(this, Morph.Global.Configuration.DatasetEditorWindowConfiguration.GetWindowSettings());
       System.Nullable<System.Windows.GridLength> gridLength = ConfigurationUtil.GridLengthFromString(Morph.Global.Configuration.DatasetEditorWindowConfiguration.GetCellEditBarHeight());
       // The default is 100 when no stored height exists or it cannot be parsed.
       this.editBarHeight = gridLength.HasValue ? gridLength.GetValueOrDefault() : new System.Windows.GridLength(100.0);
@@ -728,7 +728,7 @@ namespace Views
 
     private void SaveSettings()
     {
-      ConfigurationUtil.SaveWindowLocationAndSize((Window) this, Morph.Global.Configuration.DatasetEditorWindowConfiguration.GetWindowSettings());
+      ConfigurationUtil.SaveWindowLocationAndSize(this, Morph.Global.Configuration.DatasetEditorWindowConfiguration.GetWindowSettings());
       Morph.Global.Configuration.DatasetEditorWindowConfiguration.SetCellEditBarExpanded(this.IsEditBarExpanded());
       Morph.Global.Configuration.DatasetEditorWindowConfiguration.SetCellEditBarHeight(ConfigurationUtil.GridLengthToString(this.editBarHeight));
     }
@@ -748,10 +748,10 @@ namespace Views
         Morph.FSContracts.Dataset dataset = window.GetDataset();
         // The window's reference is cleared after taking the result, so the returned dataset is
         // held only by the caller.
-        window.SetDataset((Morph.FSContracts.Dataset) null);
+        window.SetDataset(null);
         return dataset;
       }
-      return (Morph.FSContracts.Dataset) null;
+      return null;
     }
 
     /// <summary>
@@ -766,10 +766,10 @@ namespace Views
       if (window.ShowDialog().GetValueOrDefault())
       {
         Morph.FSContracts.Dataset dataset = window.GetDataset();
-        window.SetDataset((Morph.FSContracts.Dataset) null);
+        window.SetDataset(null);
         return dataset;
       }
-      return (Morph.FSContracts.Dataset) null;
+      return null;
     }
 
     /// <summary>
@@ -785,10 +785,10 @@ namespace Views
       if (window.ShowDialog().GetValueOrDefault())
       {
         Morph.FSContracts.Dataset result = window.GetDataset();
-        window.SetDataset((Morph.FSContracts.Dataset) null);
+        window.SetDataset(null);
         return result;
       }
-      return (Morph.FSContracts.Dataset) null;
+      return null;
     }
   }
 }

@@ -127,18 +127,18 @@ namespace Views
                 }
                 else
                 {
-                    HourBox.Value = (decimal?)GetSelectedDateTime().Value.Hour;
+                    HourBox.Value = GetSelectedDateTime().Value.Hour;
                     // Noon keeps the value 12 and is marked PM. Hours 1 to 11 are AM.
                     AmPmSelector.SelectedIndex = GetSelectedDateTime().Value.Hour == ampmEndHour ? 1 : 0;
                 }
             }
             else
             {
-                HourBox.Value = (decimal?)GetSelectedDateTime().Value.Hour;
+                HourBox.Value = GetSelectedDateTime().Value.Hour;
 
             }
-            MinuteBox.Value = (decimal?)GetSelectedDateTime().Value.Minute;
-            SecondBox.Value = (decimal?)GetSelectedDateTime().Value.Second;
+            MinuteBox.Value = GetSelectedDateTime().Value.Minute;
+            SecondBox.Value = GetSelectedDateTime().Value.Second;
         }
 
         private void ResetButtonClick()

@@ -105,7 +105,7 @@ namespace Views
                 this.dataset = driver.LoadPreviewDataset();
                 if (this.dataset != null)
                 {
-                    foreach (string fieldName in (global::System.Collections.Generic.IEnumerable<string>)this.dataset.FieldNames)
+                    foreach (string fieldName in this.dataset.FieldNames)
                     {
                         this.previewGrid.Columns.Add(new global::Morph.Controls.DataGrid.DataGridColumn() { Name = fieldName });
                     }

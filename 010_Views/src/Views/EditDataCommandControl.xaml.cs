@@ -133,17 +133,17 @@ internal sealed partial class EditDataCommandControl : DialogWindowBase
         // current one.
         if (this.ProgressPanelView.HasError())
         {
-            WpfUtil.SetVisibility(true, (UIElement)this.ProgressPanelView);
+            WpfUtil.SetVisibility(true, this.ProgressPanelView);
             WpfUtil.SetVisibility(
                 false,
-                (UIElement)this.editDatabaseData,
-                (UIElement)this.editImportData,
-                (UIElement)this.editImportFilesData,
-                (UIElement)this.editFromHub,
-                (UIElement)this.editFromCatologData,
-                (UIElement)this.GenerateDataPanelView,
-                (UIElement)this.editPasteData,
-                (UIElement)this.editCloudData
+                this.editDatabaseData,
+                this.editImportData,
+                this.editImportFilesData,
+                this.editFromHub,
+                this.editFromCatologData,
+                this.GenerateDataPanelView,
+                this.editPasteData,
+                this.editCloudData
             );
         }
         else
@@ -163,38 +163,38 @@ internal sealed partial class EditDataCommandControl : DialogWindowBase
                 );
                 this.editDataCommandControl.OnUnloaded();
             }
-            WpfUtil.SetVisibility(false, (UIElement)this.ProgressPanelView);
+            WpfUtil.SetVisibility(false, this.ProgressPanelView);
             WpfUtil.SetVisibility(
                 this.CreationMethod == DataSourceKind.ImportFile,
-                (UIElement)this.editImportData
+                this.editImportData
             );
             WpfUtil.SetVisibility(
                 this.CreationMethod == DataSourceKind.ImportFiles,
-                (UIElement)this.editImportFilesData
+                this.editImportFilesData
             );
             WpfUtil.SetVisibility(
                 this.CreationMethod == DataSourceKind.QueryDatabase,
-                (UIElement)this.editDatabaseData
+                this.editDatabaseData
             );
             WpfUtil.SetVisibility(
                 this.CreationMethod == DataSourceKind.RetrieveCatalogAsset,
-                (UIElement)this.editFromCatologData
+                this.editFromCatologData
             );
             WpfUtil.SetVisibility(
                 this.CreationMethod == DataSourceKind.GenerateData,
-                (UIElement)this.GenerateDataPanelView
+                this.GenerateDataPanelView
             );
             WpfUtil.SetVisibility(
                 this.CreationMethod == DataSourceKind.PasteData,
-                (UIElement)this.editPasteData
+                this.editPasteData
             );
             WpfUtil.SetVisibility(
                 this.CreationMethod == DataSourceKind.ImportCloud,
-                (UIElement)this.editCloudData
+                this.editCloudData
             );
             WpfUtil.SetVisibility(
                 this.CreationMethod == DataSourceKind.OpenDatasetFromHub,
-                (UIElement)this.editFromHub
+                this.editFromHub
             );
             // An index with no matching case leaves the previous page current.
             switch (this.CreationMethod)
@@ -242,7 +242,7 @@ internal sealed partial class EditDataCommandControl : DialogWindowBase
         this.RunButton.Content = this.editDataCommandControl?.GetDescription();
         WpfUtil.SetVisibility(
             !string.IsNullOrEmpty(this.editDataCommandControl?.GetDescription()),
-            (UIElement)this.RunButton
+            this.RunButton
         );
     }
 
@@ -266,7 +266,7 @@ internal sealed partial class EditDataCommandControl : DialogWindowBase
     private void InitWindowLocationAndSize()
     {
         ConfigurationUtil.ReadWindowLocationAndSize(
-            (Window)this,
+            this,
             Morph.Global.Configuration.AddDataDialogConfiguration.GetSizeAndPosition()
         );
         // A saved hub choice falls back to importing a file when no configured server link exists,
@@ -286,7 +286,7 @@ internal sealed partial class EditDataCommandControl : DialogWindowBase
     private void SaveSizeAndLocation()
     {
         ConfigurationUtil.SaveWindowLocationAndSize(
-            (Window)this,
+            this,
             Morph.Global.Configuration.AddDataDialogConfiguration.GetSizeAndPosition()
         );
         Morph.Global.Configuration.AddDataDialogConfiguration.SetCreationMethod(
@@ -347,9 +347,9 @@ internal sealed partial class EditDataCommandControl : DialogWindowBase
             caption,
             ResourceLoader.GetImage(imageName),
             new double?(extraWidth),
-            new double?((double)85),
-            new double?((double)24),
-            new double?((double)24),
+            new double?(85),
+            new double?(24),
+            new double?(24),
             true,
             Orientation.Vertical,
             null

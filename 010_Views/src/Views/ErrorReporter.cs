@@ -17,7 +17,7 @@ namespace Views
         public void ReportException(Exception exception)
         {
             // The exception is wrapped as one Error with a null location.
-            ShowEvents(new SingleItemList<RuntimeEvent>(new Error(exception, (Location)null)));
+            ShowEvents(new SingleItemList<RuntimeEvent>(new Error(exception, null)));
         }
 
         protected override RuntimeEventPanelBase CreateControlFor(RuntimeEvent report, ErrorDisplayTarget target, Project p, string integrationName)

@@ -13,7 +13,7 @@ namespace Views
 		{
 			// Insertion is silently skipped while editing is disabled, so menu actions that reach
 			// here after DisableEditing have no effect.
-			if (((System.Windows.UIElement)ExpressionBox).IsEnabled)
+			if (ExpressionBox.IsEnabled)
 			{
 				ExpressionBox.InsertText(text);
 				ExpressionBox.FocusEditor();
@@ -186,7 +186,7 @@ namespace Views
 			// Tag holds the start position stored by UpdateState; it is only set when a parse
 			// error has a location, and the link is only visible in that case, so the unboxing to
 			// int matches what was stored.
-			int location = (int)((System.Windows.FrameworkElement)ErrorLink).Tag;
+			int location = (int)ErrorLink.Tag;
 			// The selection is cleared before moving the caret so the jump lands on a bare caret
 			// at the error start rather than extending an existing selection.
 			ExpressionBox.ClearSelection();
@@ -207,8 +207,8 @@ namespace Views
 			{
 				// Cancel is set whenever ApplyQuote handled the text itself, so the editor's own
 				// insertion does not add it a second time.
-				string obj = ((object)e.Object).ToString();
-				((System.ComponentModel.CancelEventArgs)e).Cancel = TextEditHelper.ApplyQuote(ExpressionBox, obj);
+				string obj = e.Object.ToString();
+				e.Cancel = TextEditHelper.ApplyQuote(ExpressionBox, obj);
 			}
 			catch (System.Exception ex)
 			{
@@ -224,7 +224,7 @@ namespace Views
 		private void OnExpressionFocusWithinChanged(object sender, System.Windows.DependencyPropertyChangedEventArgs e)
 		{
 			// Only gaining focus is reported; losing focus within the editor raises nothing.
-			if (((System.Windows.UIElement)ExpressionBox).IsKeyboardFocusWithin)
+			if (ExpressionBox.IsKeyboardFocusWithin)
 			{
 				RaiseFocusWithinChanged(System.EventArgs.Empty);
 			}
@@ -287,14 +287,14 @@ namespace Views
 			// The whole text is parsed on every change; a null result means no parse error, and
 			// then both error displays are hidden.
 			Morph.DataServices.Expressions.FormulaErrorInfo<string> value = Morph.Engine.Expressions.Formula.getParseError(ExpressionBox.Text)?.Value;
-			if ((object)value != null)
+			if (value != null)
 			{
 				// An error with a location gets the clickable link and an in-editor marker; one
 				// without a location can only be shown as plain text, so any stale marker is
 				// cleared instead.
 				if (value.FormulaLocation != null)
 				{
-					((System.Windows.FrameworkElement)ErrorLink).Tag = value.FormulaLocation.StartPosition;
+					ErrorLink.Tag = value.FormulaLocation.StartPosition;
 					ErrorLink.LinkText = value.Error;
 					((System.Windows.FrameworkElement)ErrorLink).ToolTip = "" + ResourceStrings.ResolveString(548511791) + value.FormulaLocation.StartPosition;
 					Morph.Wpf.Common.Utils.WpfUtil.SetVisibility(true, ErrorLink);
@@ -332,7 +332,7 @@ namespace Views
 
 		public double GetEditorHeight()
 		{
-			return ((System.Windows.FrameworkElement)ExpressionBox).ActualHeight;
+			return ExpressionBox.ActualHeight;
 		}
 
 		public string GetDocumentPath()

@@ -131,7 +131,7 @@ internal sealed partial class FacetFilterView : FacetColumnControl
                 // A count of zero shows "No"; otherwise the count is formatted with group
                 // separators, e.g. 12345 becomes "12,345" in an English culture.
                 string details = string.Format(Localizer.Localize("{0} different values"), ((ListBasedFacetView)GetFacetView()).Length == 0 ? "No" : ((ListBasedFacetView)GetFacetView()).Length.ToString("N0"));
-                FacetButton.ShowMessage(IsFiltered(), HasSelection(), details, ((VocabularyFacetView)GetFacetView()).IsUnique);
+                FacetButton.ShowMessage(IsFiltered(), HasSelection(), details, GetFacetView().IsUnique);
             }
         }
     }
@@ -153,7 +153,7 @@ internal sealed partial class FacetFilterView : FacetColumnControl
     {
         WpfUtil.EnableControls(false, FacetList, FacetButton);
 
-        await ((VocabularyFacetView)GetFacetView()).SetSearchString(SearchBox.Text);
+        await GetFacetView().SetSearchString(SearchBox.Text);
 
         WpfUtil.EnableControls(true, FacetList, FacetButton);
         Apply();

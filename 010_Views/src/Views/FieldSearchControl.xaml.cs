@@ -28,7 +28,7 @@ namespace Views {
     /// Searching is allowed by default. If the delegate is set to null, searching is turned off
     /// entirely.
     /// </summary>
-    private Func<bool> _restoreFindBar = (Func<bool>) (() => true);
+    private Func<bool> _restoreFindBar = () => true;
 
     public FieldSearchControl()
     {
@@ -91,7 +91,7 @@ namespace Views {
       // always case-insensitive.
       if (CollectionUtil.IsListNullOrEmpty((IList) this.GetItems()) || string.IsNullOrEmpty(text))
         return false;
-      return this.GetItems().Any<FieldListItem>((Func<FieldListItem, bool>) (fd => Morph.CSContracts.Util.StringUtil.StringContainsCaseInsensitive(fd.FieldName, text) || checkDescription && Morph.CSContracts.Util.StringUtil.StringContainsCaseInsensitive(fd.Field.Description, text)));
+      return this.GetItems().Any<FieldListItem>(fd => Morph.CSContracts.Util.StringUtil.StringContainsCaseInsensitive(fd.FieldName, text) || checkDescription && Morph.CSContracts.Util.StringUtil.StringContainsCaseInsensitive(fd.Field.Description, text));
     }
 
     /// <summary>
@@ -104,7 +104,7 @@ namespace Views {
       // wrap-around call below from recursing without end.
       if (!this.FieldNameContainsText(text, checkDescription))
       {
-        MessageDialogs.ShowInformation("The string to find was not found at all.", (DependencyObject) this);
+        MessageDialogs.ShowInformation("The string to find was not found at all.", this);
       }
       else
       {
@@ -138,7 +138,7 @@ namespace Views {
           return;
         // The second pass starts at row 0. Because a match is known to exist, that pass always
         // selects a row, possibly the one that was already selected.
-        MessageDialogs.ShowInformation("You reached the end of the list. Continuing at the beginning of the list.", (DependencyObject) this);
+        MessageDialogs.ShowInformation("You reached the end of the list. Continuing at the beginning of the list.", this);
         this.DoFind(text, checkDescription, true);
       }
     }

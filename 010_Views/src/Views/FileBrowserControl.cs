@@ -105,7 +105,7 @@ internal sealed class FileBrowserControl : UserControl
 
         // Only folder items can be loaded; file items and the empty placeholder children, whose
         // Tag is null, return false here.
-        if (((FrameworkElement)item).Tag is not Folder folder)
+        if (item.Tag is not Folder folder)
         {
             return false;
         }
@@ -313,9 +313,9 @@ internal sealed class FileBrowserControl : UserControl
         var selected = treeView.SelectedItem as TreeViewItem;
         // For a selected file, the parent folder is reloaded instead. If the parent is not a
         // TreeViewItem, selected becomes null and LoadChildrenAsync returns false.
-        if (((FrameworkElement)selected).Tag is not Folder)
+        if (selected.Tag is not Folder)
         {
-            selected = ((FrameworkElement)selected).Parent as TreeViewItem;
+            selected = selected.Parent as TreeViewItem;
         }
 
         await LoadChildrenAsync(selected);
@@ -402,7 +402,7 @@ internal sealed class FileBrowserControl : UserControl
     {
         // Recursion stops at files and placeholders, so handlers are attached only to folder
         // items.
-        if (((FrameworkElement)item).Tag is not Folder)
+        if (item.Tag is not Folder)
         {
             return;
         }
@@ -418,7 +418,7 @@ internal sealed class FileBrowserControl : UserControl
 
     private async Task<bool> ExpandFolderAsync(TreeViewItem item)
     {
-        if (((FrameworkElement)item).Tag is Folder)
+        if (item.Tag is Folder)
         {
             // This will update the folder icon.
             ItemTreeView.SetItemImage(item, ResourceLoader.GetImage(GetFolderIconKey()));
@@ -451,7 +451,7 @@ internal sealed class FileBrowserControl : UserControl
 
         var item = (TreeViewItem)e.Source;
 
-        if (((FrameworkElement)item).Tag is not Folder)
+        if (item.Tag is not Folder)
         {
             return;
         }
@@ -469,7 +469,7 @@ internal sealed class FileBrowserControl : UserControl
             return null;
         }
 
-        return ((FrameworkElement)selected).Tag as FileBrowserItem;
+        return selected.Tag as FileBrowserItem;
     }
 
     public Morph.CSContracts.FileBrowser.File GetSelectedFile()

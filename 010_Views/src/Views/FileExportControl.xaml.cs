@@ -197,8 +197,8 @@ namespace Views
             {
                 // Selecting a file adopts its name, and the path shown is the file's own full
                 // path.
-                SetDatasetName(((FileBrowserItem)fileSelector.SelectedFile).NameWithoutExtension);
-                targetPathBox.Text = ((FileBrowserItem)fileSelector.SelectedFile).FullPath;
+                SetDatasetName(fileSelector.SelectedFile.NameWithoutExtension);
+                targetPathBox.Text = fileSelector.SelectedFile.FullPath;
             }
             else if (fileSelector.SelectedFolder != null)
             {
@@ -208,7 +208,7 @@ namespace Views
                 }
                 else
                 {
-                    targetPathBox.Text = ((FileBrowserItem)fileSelector.SelectedFolder).FullPath 
+                    targetPathBox.Text = fileSelector.SelectedFolder.FullPath 
                         + FileBrowserItemConstants.PathSeparator 
                         + _defaultDatasetName 
                         + Import.DatasetFileExtension; 
@@ -267,7 +267,7 @@ namespace Views
 
             if (fileSelector.SelectedFile != null)
             {
-                string path = ((FileBrowserItem)fileSelector.SelectedFile).Path; 
+                string path = fileSelector.SelectedFile.Path; 
                 // An empty parent path means the file sits at the root, so no leading separator is
                 // added, e.g. "" + "data" + extension gives "data" followed by the extension.
                 if (!string.IsNullOrEmpty(path))
@@ -285,7 +285,7 @@ namespace Views
                 else
                 {
                     targetPathBox.Text 
-                        = ((FileBrowserItem)fileSelector.SelectedFolder).FullPath + FileBrowserItemConstants.PathSeparator 
+                        = fileSelector.SelectedFolder.FullPath + FileBrowserItemConstants.PathSeparator 
                         + name + Import.DatasetFileExtension;
                 }
             }
@@ -343,7 +343,7 @@ namespace Views
                 // name is ignored in favour of the typed name; otherwise the selected folder is
                 // used and must not be null, which the SelectedItem check above relies on.
                 string targetFolderPath = fileSelector.SelectedFile != null ? 
-                    ((FileBrowserItem)fileSelector.SelectedFile).Path : ((FileBrowserItem)fileSelector.SelectedFolder!).FullPath;
+                    fileSelector.SelectedFile.Path : fileSelector.SelectedFolder!.FullPath;
                 string path = FileBrowserItem.CombinePath(targetFolderPath, filename, fileSelector.PathSeparator, false);
 
                 // get the server connection
@@ -351,7 +351,7 @@ namespace Views
 
                 // warn if file is already selected
                 bool fileAlreadySelected = fileSelector.SelectedFile != null
-                    && StringUtil.AreStringsEqualCaseInsensitive(((FileBrowserItem)fileSelector.SelectedFile).Name, filename);
+                    && StringUtil.AreStringsEqualCaseInsensitive(fileSelector.SelectedFile.Name, filename);
                 if (fileAlreadySelected)
                 {
                     if (!MessageDialogs.ConfirmYesNo(Strings.Msg_OverwriteExistingFile, this))

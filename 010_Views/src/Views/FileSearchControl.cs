@@ -30,7 +30,7 @@ namespace Views
       this.TargetPathTextBox.ShowInputPicker(Morph.Global.GetImageSource(ResourceStrings.ResolveString(548614978)), ResourceStrings.ResolveString(548614936), (Func<string, string>) (path =>
       {
         if (this._fileBrowser != null)
-          return FileBrowserDialog.ShowDialog((FileBrowserBase) this._fileBrowser, path, (string) null, (string) null, (string) null, false, false, true, string.Empty, Window.GetWindow((DependencyObject) this));
+          return FileBrowserDialog.ShowDialog(this._fileBrowser, path, null, null, null, false, false, true, string.Empty, Window.GetWindow(this));
         return string.Empty;
       }));
     }
@@ -70,7 +70,7 @@ namespace Views
     {
       if (serverSession.IsAlive)
       {
-        this._fileBrowser = new ServerFileBrowser(serverSession, true, (string[]) null);
+        this._fileBrowser = new ServerFileBrowser(serverSession, true, null);
         this.TargetPathTextBox.SetInputDateMode(true);
       }
       else

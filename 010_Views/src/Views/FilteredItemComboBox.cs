@@ -42,7 +42,7 @@ namespace Views
         /// </summary>
         public void LoadFromItems(string selectedValue)
         {
-            List<KeyValuePair<string, string>> items = ((IEnumerable<MissableItem>)this.Items)
+            List<KeyValuePair<string, string>> items = this.Items
                 .Where(item => !string.IsNullOrEmpty(item.Value as string))
                 .Select(item => new KeyValuePair<string, string>((string)item.Value, item.DisplayValue))
                 .ToList();
@@ -72,7 +72,7 @@ namespace Views
                 this.Initialize(
                     missableItems,
                     string.IsNullOrEmpty(selectedValue) ? null : new MissableItem(selectedValue, false),
-                    new MissableItemComparer((IEqualityComparer)StringComparer.OrdinalIgnoreCase),
+                    new MissableItemComparer(StringComparer.OrdinalIgnoreCase),
                     0);
                 this.SelectedValue = this.GetSelectedText();
             }

@@ -43,10 +43,10 @@ namespace Views
         {
             // The warning is shown only when the first input is not calculated, since the column
             // list may then be incomplete.
-            WpfUtil.SetVisibility(!((ActionBase)this.Action).IsFirstInputCalculated, this.FileListWarning);
+            WpfUtil.SetVisibility(!this.Action.IsFirstInputCalculated, this.FileListWarning);
             // The current column name is passed in so that it stays listed even if the input does
             // not report it; the false argument is passed through unchanged.
-            this.FileColumnSelector.LoadItemsFromStrings(MetaDataset.GetKnownColumnNames((MetaDataset)((ActionBase)this.Action).FirstInput, this.GetCommand().FileListColumnName), this.GetCommand().FileListColumnName, false);
+            this.FileColumnSelector.LoadItemsFromStrings(MetaDataset.GetKnownColumnNames(this.Action.FirstInput, this.GetCommand().FileListColumnName), this.GetCommand().FileListColumnName, false);
             this.SetFileNotFoundOption(this.GetCommand().FileNotFoundOption);
             this.OnFileBrowserSet();
         }

@@ -227,12 +227,12 @@ namespace Views {
           }
         }
         #region Generate histogram bars
-        decimal minCount = Decimal.Zero, maxCount = (decimal)_bins.Max(bin => bin.Count);
+        decimal minCount = Decimal.Zero, maxCount = _bins.Max(bin => bin.Count);
         // A count of zero maps to the bottom of the histogram area, which gives the common
         // baseline for every bar.
         int baseY = (int)ChartHelpers.InterpolateCoordinate(minCount, minCount, maxCount, _histogramRect.Top, _histogramRect.Height);
         for (int i = 0; i <= _bins.Length - 1; i++) {
-          decimal count = (decimal)_bins[i].Count;
+          decimal count = _bins[i].Count;
           // Empty bins draw nothing but still use their slot, so later bars keep their positions.
           if (count == Decimal.Zero) {
             continue;
@@ -484,10 +484,10 @@ namespace Views {
           // and show no tooltip.
           if (NumberUtil.IsBetween(binIndex, 0, _bins.Length - 1)) {
             // Get our picked Y value in bin counts
-            decimal minCount = 0M, maxCount = (decimal)_bins.Max(bin => bin.Count);
+            decimal minCount = 0M, maxCount = _bins.Max(bin => bin.Count);
             // The tooltip appears only when the pointer is within the bin's bar height, not in the
             // empty space above it.
-            if (NumberUtil.IsBetween(ChartHelpers.ReverseInterpolateFromEnd(position.Y, _histogramRect.Top, _histogramRect.Height, minCount, maxCount), Decimal.Zero, (decimal)_bins[binIndex].Count)) {
+            if (NumberUtil.IsBetween(ChartHelpers.ReverseInterpolateFromEnd(position.Y, _histogramRect.Top, _histogramRect.Height, minCount, maxCount), Decimal.Zero, _bins[binIndex].Count)) {
               rows.Add(new Tuple<string, string>(ResourceStrings.ResolveString(548427261), _bins[binIndex].Lower.ToString()));
               rows.Add(new Tuple<string, string>(ResourceStrings.ResolveString(548427250), _bins[binIndex].Upper.ToString()));
               rows.Add(new Tuple<string, string>(ResourceStrings.ResolveString(548628981), _bins[binIndex].Count.ToString(ResourceStrings.ResolveString(548645810))));

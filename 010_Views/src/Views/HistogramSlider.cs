@@ -479,7 +479,7 @@ namespace Views
             // translate is set, so they are the untranslated size.
             var yPos = _arrowInfoAreaArrows.Bottom - arrowCopy.Bounds.Height;
 
-            var xPos = valuePixel - arrowCopy.Bounds.Width / (double)2;
+            var xPos = valuePixel - arrowCopy.Bounds.Width / 2;
 
             // Create a transform that moves the geometry to the desired location
             arrowCopy.Transform = new TranslateTransform(xPos, yPos);
@@ -507,7 +507,7 @@ namespace Views
 
             var tmpH = tmpText.Height + 4;
 
-            var tmpX = valuePixel - tmpW / (double)2;
+            var tmpX = valuePixel - tmpW / 2;
 
             var tmpY = yPos - tmpH;
 
@@ -852,7 +852,7 @@ namespace Views
                     minVal = 0;
 
                     decimal maxVal
-                        = (decimal)this._items.Max(x => x.Count);
+                        = this._items.Max(x => x.Count);
 
                     // The pointer Y is turned into a count on the bar scale; the popup shows only
                     // when the pointer is within the bar's height, not above it.
@@ -865,7 +865,7 @@ namespace Views
                                                     maxVal);
 
                     var xValBar = this._items[barIndex].Count;
-                    if (NumberUtil.IsBetween(yVal, 0m, (decimal)xValBar, true, true))
+                    if (NumberUtil.IsBetween(yVal, 0m, xValBar, true, true))
                     {
                         retVal.Add(
                                    new Tuple<string, string>("Lower:",

@@ -46,7 +46,7 @@ namespace Views{
         /// The swatch starts with no Fill, so it stays invisible until a brush is set here.
         /// </summary>
         public void SetIconFill(System.Windows.Media.Brush value) {
-            ((System.Windows.Shapes.Shape)(this.icon)).Fill = value;
+            this.icon.Fill = value;
         }
     }
 }

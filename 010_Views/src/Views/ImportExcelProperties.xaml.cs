@@ -75,12 +75,12 @@ internal sealed partial class ExcelImportOptionsDialog : ActionItemBase
     {
         // The toggle is inverted: checked means OffsetRange is false. The ! on IsChecked assumes
         // the toggle is never left in the indeterminate state.
-        return !((ToggleButton)offsetToggle).IsChecked!.Value;
+        return !offsetToggle.IsChecked!.Value;
     }
 
     public void SetOffsetRange(bool value)
     {
-        ((ToggleButton)offsetToggle).IsChecked = !value;
+        offsetToggle.IsChecked = !value;
     }
 
     public Morph.CSContracts.FloatingPointConversionErrorOption GetFloatingPointOption()

@@ -126,11 +126,11 @@ namespace Views
             // Filters are compared in order with ODataFilterComparer, so reordering counts as a
             // change. Selected columns below are compared as sets, so their order is ignored.
             if (!this.GetFilters().SequenceEqual<ODataFilter>(
-                    (IEnumerable<ODataFilter>)this.GetCommand().ODataFilters, (IEqualityComparer<ODataFilter>)new ODataFilterComparer()))
+                    this.GetCommand().ODataFilters, new ODataFilterComparer()))
             {
                 changes.AddItem(this.GetCommand(), ResourceStrings.ResolveString(548565943), (object)this.GetCommand().ODataFilters, (object)this.GetFilters());
             }
-            if (CollectionUtil.AreSetsEqual<string>((IEnumerable<string>)this.GetCommand().AttributeCollections, (IEnumerable<string>)this.AttributeList.SelectedItems, (IEqualityComparer<string>)null) == false)
+            if (CollectionUtil.AreSetsEqual<string>(this.GetCommand().AttributeCollections, this.AttributeList.SelectedItems, null) == false)
             {
                 changes.AddItem(ResourceStrings.ResolveString(548610787), (object)this.GetCommand().AttributeCollections, (object)new StringCollection((IEnumerable<string>)this.AttributeList.SelectedItems));
             }
@@ -160,7 +160,7 @@ namespace Views
             // command.
             this.FilterEditor.Apply();
             this.GetCommand().ODataFilters = this.GetFilters();
-            this.GetCommand().AttributeCollections = new StringCollection((IEnumerable<string>)this.AttributeList.SelectedItems);
+            this.GetCommand().AttributeCollections = new StringCollection(this.AttributeList.SelectedItems);
             this.GetCommand().ImportSelectedColumns = this.GetImportSelectedColumns();
             this.GetCommand().ImportOnlyTopRows = this.GetImportOnlyTopRows();
             this.GetCommand().TopRowsCount = this.GetTopRowsCount();
@@ -173,21 +173,21 @@ namespace Views
         public override void OnDataChanged()
         {
             this.EntityNameInput.SetPickEnabled(this.connector != null);
-            WpfUtil.SetVisibility(this.isLoading, (UIElement)this.LoadingPanel);
+            WpfUtil.SetVisibility(this.isLoading, this.LoadingPanel);
             // The tabs are disabled while loading and while no entity is named. The overlay panels
             // take their place in the same grid row.
-            WpfUtil.EnableControls(this.isLoading == false && this.GetEntityName().HasValue, (UIElement)this.MainTabs);
-            WpfUtil.SetVisibility(this.isLoading == false && this.GetEntityName().HasValue == false, (UIElement)this.NoEntityPanel);
+            WpfUtil.EnableControls(this.isLoading == false && this.GetEntityName().HasValue, this.MainTabs);
+            WpfUtil.SetVisibility(this.isLoading == false && this.GetEntityName().HasValue == false, this.NoEntityPanel);
             this.FilterEditor.SetAttributesList(this.attributes);
             if (this.GetImportSelectedColumns())
             {
                 // In selected-columns mode the list is rebuilt on every refresh from the loaded
                 // attributes. The checked items are kept from the list's current selection.
-                this.AttributeList.Initialize(this.attributes, new StringCollection((IEnumerable<string>)this.AttributeList.SelectedItems), true);
+                this.AttributeList.Initialize(this.attributes, new StringCollection(this.AttributeList.SelectedItems), true);
             }
-            WpfUtil.SetVisibility(this.GetImportSelectedColumns(), (UIElement)this.AttributeList);
-            WpfUtil.EnableControls(this.GetImportOnlyTopRows(), (UIElement)this.TopRowsInput);
-            WpfUtil.SetVisibility(this.GetEntityName().HasValue, (UIElement)this.MainTabs);
+            WpfUtil.SetVisibility(this.GetImportSelectedColumns(), this.AttributeList);
+            WpfUtil.EnableControls(this.GetImportOnlyTopRows(), this.TopRowsInput);
+            WpfUtil.SetVisibility(this.GetEntityName().HasValue, this.MainTabs);
             this.GetActionContainer().Resize();
         }
 
@@ -237,19 +237,19 @@ namespace Views
                     // instead of an empty list.
                     if (CollectionUtil.IsListNullOrEmpty((IList)strList))
                         throw new Exception(ResourceStrings.ResolveString(548568164));
-                    return new Tuple<IEnumerable, Exception>((IEnumerable)strList, (Exception)null);
+                    return new Tuple<IEnumerable, Exception>(strList, null);
                 }
                 catch (OperationCanceledException)
                 {
                 }
                 catch (Exception ex)
                 {
-                    return new Tuple<IEnumerable, Exception>((IEnumerable)null, ex);
+                    return new Tuple<IEnumerable, Exception>(null, ex);
                 }
             }
             // Both items are null when there is no driver or the load was cancelled. This means
             // there is nothing to show and no error to report.
-            return new Tuple<IEnumerable, Exception>((IEnumerable)null, (Exception)null);
+            return new Tuple<IEnumerable, Exception>(null, null);
         }
 
         private void CancelEntityListLoad()

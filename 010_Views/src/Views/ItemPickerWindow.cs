@@ -212,7 +212,7 @@ namespace Views {
             window.SetItemsLoader(itemsLoader);
             window.SetOnClose(onClose);
             window.SetSelectedObject(selectedObject);
-            window.Title = !string.IsNullOrEmpty(title) ? title : AppUtil.GetApplicationProductName((Assembly)null);
+            window.Title = !string.IsNullOrEmpty(title) ? title : AppUtil.GetApplicationProductName(null);
             if (owner != null) {
                 window.Owner = owner;
             }

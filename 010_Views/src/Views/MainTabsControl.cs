@@ -56,7 +56,7 @@ internal sealed class MainTabsControl : global::System.Windows.Controls.UserCont
         // A weak event manager is used here, so the long-lived computation monitor does not keep
         // this control alive through this subscription.
         global::System.ComponentModel.PropertyChangedEventManager.AddHandler(
-            (global::System.ComponentModel.INotifyPropertyChanged)ServerLinkHub.GetComputationMonitor(),
+            ServerLinkHub.GetComputationMonitor(),
             this.OnComputationMonitorPropertyChanged,
             "gjh(548583994)");
         ServerLinkHub.GetComputationMonitor().ComputationsReloaded += this.OnComputationsReloaded;

@@ -46,7 +46,7 @@ namespace Views
           "Value",
           typeof(decimal?),
           typeof(NumericTextBox),
-          new FrameworkPropertyMetadata((decimal?)null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault,
+          new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault,
             new PropertyChangedCallback(onValueChanged)));
 
         public decimal? Minimum { get; set; }
@@ -554,7 +554,7 @@ namespace Views
         /// <summary>Shows a whole number (none when null), as the connector pages set it.</summary>
         public void SetValueFromInt(int? value)
         {
-            UpdateText(value == null ? null : (decimal)value.Value);
+            UpdateText(value == null ? null : value.Value);
         }
 
         public void UpdateText(decimal? value)
@@ -572,7 +572,7 @@ namespace Views
         public decimal? ParseText()
         {
             decimal dout;
-            return decimal.TryParse(this.Text, out dout) ? dout : (decimal?)null;
+            return decimal.TryParse(this.Text, out dout) ? dout : null;
         }
 
         private static void onValueChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)

@@ -29,10 +29,10 @@ namespace Views
 
         public override void ShowProperties()
         {
-            WpfUtil.SetVisibility(!((ActionBase)Action).IsFirstInputCalculated, FirstInputHintPanel);
+            WpfUtil.SetVisibility(!Action.IsFirstInputCalculated, FirstInputHintPanel);
             // The current column name is passed in so it stays selectable even when the input does
             // not know it.
-            ColumnNameSelector.LoadItemsFromStrings(MetaDataset.GetKnownColumnNames((MetaDataset)((ActionBase)Action).FirstInput, GetDeleteCommand().FileListColumnName), GetDeleteCommand().FileListColumnName, false);
+            ColumnNameSelector.LoadItemsFromStrings(MetaDataset.GetKnownColumnNames(Action.FirstInput, GetDeleteCommand().FileListColumnName), GetDeleteCommand().FileListColumnName, false);
             SetFileNotFoundOption(GetDeleteCommand().FileNotFoundOption);
             OnFileBrowserSet();
         }

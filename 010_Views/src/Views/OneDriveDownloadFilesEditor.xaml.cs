@@ -29,10 +29,10 @@ namespace Views
         {
             // The hint panel is shown only while the first input is not calculated, since column
             // names cannot be listed before then.
-            WpfUtil.SetVisibility(!((ActionBase)Action).IsFirstInputCalculated, FirstInputHintPanel);
+            WpfUtil.SetVisibility(!Action.IsFirstInputCalculated, FirstInputHintPanel);
             // The stored column name goes in alongside the known names, so a saved choice still
             // shows up even when the input does not list it.
-            ColumnNameSelector.LoadItemsFromStrings(MetaDataset.GetKnownColumnNames((MetaDataset)((ActionBase)Action).FirstInput, GetDownloadCommand().FileListColumnName), GetDownloadCommand().FileListColumnName, false);
+            ColumnNameSelector.LoadItemsFromStrings(MetaDataset.GetKnownColumnNames(Action.FirstInput, GetDownloadCommand().FileListColumnName), GetDownloadCommand().FileListColumnName, false);
             // The path is cloned so that edits in the control do not reach the command before
             // Apply, which keeps the comparison in GetPropertyChanges meaningful.
             SetLocalFolderPath(GetDownloadCommand().LocalFolderPath.Clone());

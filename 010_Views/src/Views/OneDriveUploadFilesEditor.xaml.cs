@@ -41,10 +41,10 @@ namespace Views
       public override void ShowProperties()
       {
          // The notice is shown only while the first input has not been calculated.
-         WpfUtil.SetVisibility(!((ActionBase)Action).IsFirstInputCalculated, this.calculationNotice);
+         WpfUtil.SetVisibility(!Action.IsFirstInputCalculated, this.calculationNotice);
          // The current column name is passed so that it can still be offered and selected even
          // when it is not among the input's known columns.
-         this.fileListComboBox.LoadItemsFromStrings(MetaDataset.GetKnownColumnNames((MetaDataset)((ActionBase)Action).FirstInput, GetCommand().FileListColumnName), GetCommand().FileListColumnName, false);
+         this.fileListComboBox.LoadItemsFromStrings(MetaDataset.GetKnownColumnNames(Action.FirstInput, GetCommand().FileListColumnName), GetCommand().FileListColumnName, false);
 
          // The editor receives a clone, so edits stay off the command until Apply assigns them.
          SetRemoteFolderPath(GetCommand().RemoteFolderPath.Clone());

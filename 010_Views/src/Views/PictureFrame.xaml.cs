@@ -17,7 +17,7 @@ namespace Views
 			InitializeComponent();
 
 			// Initially set the image control to show nothing
-			SetPreviewImage((string)null);
+			SetPreviewImage(null);
 		}
 
 		/// <summary>

@@ -73,7 +73,7 @@ namespace Views {
         /// Clears the image strip; the texts stay.
         /// </summary>
         public void ResetPreview() {
-            Dispatcher.Invoke((Action)(() => this.imagePanel.Children.Clear()));
+            Dispatcher.Invoke(() => this.imagePanel.Children.Clear());
         }
     }
 }

@@ -221,7 +221,7 @@ namespace Views
             if (index < 0)
             {
                 GetRadioButtons().ForEach(
-                    rb => rb.IsChecked = (bool?)false);
+                    rb => rb.IsChecked = false);
             }
             else if (GetRadioButtons().Count >= index + 1)
             {

@@ -96,7 +96,7 @@ internal sealed partial class ReportView : ReportPanelBase
       if( table is { IsOutputValid: true } )
       {
          columnTotalsEditor.Bind(
-            ( (MetaDataset)table.Output ).Dataset.FieldNames.ToList(),
+            table.Output.Dataset.FieldNames.ToList(),
             GetReportView().ColumnTotals );
       }
       else

@@ -192,11 +192,11 @@ namespace Views
 				{
 					if (GetOrientation() == Orientation.Vertical)
 					{
-						ScrollToVerticalOffset(base.VerticalOffset + (double)(GetScrollStep() * scrollDirection));
+						ScrollToVerticalOffset(base.VerticalOffset + (GetScrollStep() * scrollDirection));
 					}
 					else
 					{
-						ScrollToHorizontalOffset(base.HorizontalOffset + (double)(GetScrollStep() * scrollDirection));
+						ScrollToHorizontalOffset(base.HorizontalOffset + (GetScrollStep() * scrollDirection));
 					}
 				}
 			};
@@ -232,11 +232,11 @@ namespace Views
 					// Both bounds are inclusive. With zone 50 and viewport 300, Y in 0–50 scrolls
 					// back and Y in 250–300 scrolls forward. Below 100, the zones overlap and the
 					// leading test wins.
-					if (NumberUtil.IsBetween<double>(position.Y, 0.0, (double)GetEdgeZoneSize(), true, true))
+					if (NumberUtil.IsBetween<double>(position.Y, 0.0, GetEdgeZoneSize(), true, true))
 					{
 						scrollDirection = -1;
 					}
-					else if (NumberUtil.IsBetween<double>(position.Y, base.ViewportHeight - (double)GetEdgeZoneSize(), base.ViewportHeight, true, true))
+					else if (NumberUtil.IsBetween<double>(position.Y, base.ViewportHeight - GetEdgeZoneSize(), base.ViewportHeight, true, true))
 					{
 						scrollDirection = 1;
 					}
@@ -252,11 +252,11 @@ namespace Views
 			{
 			case Visibility.Visible:
 				// Same zones as the vertical case, measured along X against ViewportWidth.
-				if (NumberUtil.IsBetween<double>(position.X, 0.0, (double)GetEdgeZoneSize(), true, true))
+				if (NumberUtil.IsBetween<double>(position.X, 0.0, GetEdgeZoneSize(), true, true))
 				{
 					scrollDirection = -1;
 				}
-				else if (NumberUtil.IsBetween<double>(position.X, base.ViewportWidth - (double)GetEdgeZoneSize(), base.ViewportWidth, true, true))
+				else if (NumberUtil.IsBetween<double>(position.X, base.ViewportWidth - GetEdgeZoneSize(), base.ViewportWidth, true, true))
 				{
 					scrollDirection = 1;
 				}

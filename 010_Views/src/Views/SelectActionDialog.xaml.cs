@@ -108,27 +108,27 @@ internal sealed partial class SelectActionDialog : DialogWindowBase
    private void LoadListSelectActionSettings()
    {
       ViewSettings2 configuration = Morph.Global.Configuration.SelectActionDialogConfiguration;
-      ConfigurationUtil.ReadWindowLocationAndSize((Window) this, configuration.GetLocation());
+      ConfigurationUtil.ReadWindowLocationAndSize(this, configuration.GetLocation());
       ColumnWidthConfiguration.ApplyColumnWidths(this.ActionList, configuration.GetIntList());
     }
 
    private void SaveListSelectActionSettings()
    {
       ViewSettings2 configuration = Morph.Global.Configuration.SelectActionDialogConfiguration;
-      ConfigurationUtil.SaveWindowLocationAndSize((Window) this, configuration.GetLocation());
+      ConfigurationUtil.SaveWindowLocationAndSize(this, configuration.GetLocation());
       ColumnWidthConfiguration.SaveColumnWidths(this.ActionList, configuration.GetIntList());
     }
 
    public static ActionBase SelectAction(List<ActionBase> actions, Window owner)
    {
       // Clears any busy cursor left by the caller so the dialog is usable while modal.
-      Mouse.OverrideCursor = (Cursor) null;
+      Mouse.OverrideCursor = null;
       SelectActionDialog selectActionDialog = new SelectActionDialog()
       {
         Owner = owner,
         Actions = actions
       };
       // Returns null when the dialog is cancelled or closed without acceptance.
-      return selectActionDialog.ShowDialog().GetValueOrDefault() ? selectActionDialog.GetSelectedAction() : (ActionBase) null;
+      return selectActionDialog.ShowDialog().GetValueOrDefault() ? selectActionDialog.GetSelectedAction() : null;
     }
 }

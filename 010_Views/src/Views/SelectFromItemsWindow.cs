@@ -82,14 +82,14 @@ namespace Views
 		protected override void OnInitialized(EventArgs e)
 		{
 			base.OnInitialized(e);
-			((Window)this).SizeToContent = SizeToContent.Manual;
-			((Window)this).ResizeMode = ResizeMode.CanResizeWithGrip;
+			this.SizeToContent = SizeToContent.Manual;
+			this.ResizeMode = ResizeMode.CanResizeWithGrip;
 		}
 
 		protected override void OnActivated(EventArgs e)
 		{
 			base.OnActivated(e);
-			WpfUtil.FocusListBoxItem((ListBox)ItemList, ((Selector)ItemList).SelectedItem);
+			WpfUtil.FocusListBoxItem(ItemList, ItemList.SelectedItem);
 		}
 
 		private void dje_z6PHPTE8FC3ETRDA_ejd(object sender, RoutedEventArgs e)
@@ -99,14 +99,14 @@ namespace Views
 
 		private void RefreshItems()
 		{
-			((ItemsControl)ItemList).ItemsSource = FilterItems(GetSourceItems(), FilterBox.Text);
+			ItemList.ItemsSource = FilterItems(GetSourceItems(), FilterBox.Text);
 			if (GetSelectedObject() != null)
 			{
-				((Selector)ItemList).SelectedItem = GetSelectedObject();
+				ItemList.SelectedItem = GetSelectedObject();
 			}
 			else if (GetSelectedPosition() != -1)
 			{
-				((Selector)ItemList).SelectedIndex = GetSelectedPosition();
+				ItemList.SelectedIndex = GetSelectedPosition();
 			}
 			UpdateOkButton();
 		}
@@ -162,16 +162,16 @@ namespace Views
 
 		private void UpdateOkButton()
 		{
-			WpfUtil.EnableControls(((Selector)ItemList).SelectedItem != null, new UIElement[1] { OkButton });
+			WpfUtil.EnableControls(ItemList.SelectedItem != null, new UIElement[1] { OkButton });
 		}
 
 		private void AcceptSelection()
 		{
-			if (((Selector)ItemList).SelectedItem != null)
+			if (ItemList.SelectedItem != null)
 			{
-				SetSelectedObject(((Selector)ItemList).SelectedItem);
-				SetSelectedPosition(((Selector)ItemList).SelectedIndex);
-				((Window)this).DialogResult = true;
+				SetSelectedObject(ItemList.SelectedItem);
+				SetSelectedPosition(ItemList.SelectedIndex);
+				this.DialogResult = true;
 			}
 		}
 
@@ -186,17 +186,17 @@ namespace Views
 			SelectFromItemsWindow window = new SelectFromItemsWindow();
 			window.SetSourceItems(items);
 			window.SetSelectedObject(selected);
-			((Window)window).Title = ((!string.IsNullOrEmpty(title)) ? title : AppUtil.GetApplicationProductName());
+			window.Title = ((!string.IsNullOrEmpty(title)) ? title : AppUtil.GetApplicationProductName());
 			SelectFromItemsWindow dialog = window;
 			if (owner != null)
 			{
-				((Window)dialog).Owner = owner;
+				dialog.Owner = owner;
 			}
 			if (!string.IsNullOrEmpty(filterProperty))
 			{
 				dialog.ApplyFilter(filterProperty);
 			}
-			bool flag = ((Window)dialog).ShowDialog().Value;
+			bool flag = dialog.ShowDialog().Value;
 			if (flag)
 			{
 				selected = dialog.GetSelectedObject();

@@ -51,7 +51,7 @@ namespace Views
 			};
 			if (!string.IsNullOrEmpty(toolTip))
 			{
-				item.ToolTip = (object)toolTip;
+				item.ToolTip = toolTip;
 			}
 			System.Windows.Controls.StackPanel panel = new System.Windows.Controls.StackPanel()
 			{
@@ -61,7 +61,7 @@ namespace Views
 			{
 				// A drag starts only after a press recorded on this tree, with a selection, once
 				// the pointer has moved past the drag distance.
-				if (args.LeftButton == System.Windows.Input.MouseButtonState.Pressed && this.dragStartPoint.HasValue && this.SelectedItem != null && WpfHelpers.IsDragBeyondThreshold(this.dragStartPoint.Value, args.GetPosition((System.Windows.IInputElement)this), default(System.Nullable<double>), default(System.Nullable<double>)))
+				if (args.LeftButton == System.Windows.Input.MouseButtonState.Pressed && this.dragStartPoint.HasValue && this.SelectedItem != null && WpfHelpers.IsDragBeyondThreshold(this.dragStartPoint.Value, args.GetPosition(this), default(System.Nullable<double>), default(System.Nullable<double>)))
 				{
 					// Cleared before raising so further moves during the same press do not raise
 					// again.
@@ -71,7 +71,7 @@ namespace Views
 			});
 			panel.MouseLeftButtonDown += new System.Windows.Input.MouseButtonEventHandler(this.HandleItemMouseLeftButtonDown);
 			System.Windows.Controls.TextBlock textBlock;
-			if ((object)image != null)
+			if (image != null)
 			{
 				System.Windows.Controls.Image imageControl = new System.Windows.Controls.Image()
 				{
@@ -81,7 +81,7 @@ namespace Views
 					Margin = new System.Windows.Thickness(2d),
 					VerticalAlignment = System.Windows.VerticalAlignment.Center
 				};
-				panel.Children.Add((System.Windows.UIElement)imageControl);
+				panel.Children.Add(imageControl);
 			}
 			textBlock = new System.Windows.Controls.TextBlock()
 			{
@@ -89,8 +89,8 @@ namespace Views
 				Margin = new System.Windows.Thickness(0d, 2d, 2d, 2d),
 				VerticalAlignment = System.Windows.VerticalAlignment.Center
 			};
-			panel.Children.Add((System.Windows.UIElement)textBlock);
-			item.Header = (object)panel;
+			panel.Children.Add(textBlock);
+			item.Header = panel;
 			return item;
 		}
 
@@ -135,7 +135,7 @@ namespace Views
 				this.RaiseItemDoubleClicked(new Editors.ItemEventArgs(this.SelectedItem));
 				return;
 			}
-			this.dragStartPoint = new System.Nullable<System.Windows.Point>(args.GetPosition((System.Windows.IInputElement)this));
+			this.dragStartPoint = new System.Nullable<System.Windows.Point>(args.GetPosition(this));
 		}
 
 		public event Editors.ItemEventHandler ItemDoubleClicked;

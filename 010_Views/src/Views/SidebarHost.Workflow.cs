@@ -27,7 +27,7 @@ namespace Views
     private void OnSizeChanged(object sender, SizeChangedEventArgs e)
     {
       if (this.sidebarOpen && e.WidthChanged)
-        this.ExtenderWidthChanged?.Invoke((object) this, EventArgs.Empty);
+        this.ExtenderWidthChanged?.Invoke(this, EventArgs.Empty);
     }
 
     public bool IsExtenderShown() => this.IsSidebarOpen();

@@ -47,12 +47,12 @@ namespace Views
     public SidebarHost()
     {
       this.AllowDrop = true;
-      this.dockPanel = ControlFactory.CreateDockPanel(true, new Thickness?(), (Brush) null);
+      this.dockPanel = ControlFactory.CreateDockPanel(true, new Thickness?(), null);
       this.grid = new Grid();
-      DockPanel.SetDock((UIElement) this.grid, Dock.Left);
+      DockPanel.SetDock(this.grid, Dock.Left);
       this.CreateDropHint();
-      this.dockPanel.Children.Add((UIElement) this.grid);
-      this.Content = (object) this.dockPanel;
+      this.dockPanel.Children.Add(this.grid);
+      this.Content = this.dockPanel;
       this.SizeChanged += new SizeChangedEventHandler(this.OnSizeChanged);
     }
 
@@ -150,15 +150,15 @@ namespace Views
       if (this.currentPanel != null)
       {
         this.GetCurrentPanel().Dispose();
-        this.grid.Children.Remove((UIElement) this.GetCurrentPanel());
+        this.grid.Children.Remove(this.GetCurrentPanel());
       }
       this.currentPanel = value;
-      this.SetCurrentContent((Control) null);
+      this.SetCurrentContent(null);
       if (this.currentPanel != null)
       {
         this.currentPanel.SetWorkArea(this.GetWorkArea());
         this.currentPanel.AddChangedHandler(new EventHandler(this.OnPanelChanged));
-        WpfUtil.AddToGrid((UIElement) this.currentPanel, this.grid, 0, 0, 1, 1);
+        WpfUtil.AddToGrid(this.currentPanel, this.grid, 0, 0, 1, 1);
         this.currentPanel.Refresh();
         this.currentPanel.SetInitialFocus();
       }
@@ -173,12 +173,12 @@ namespace Views
     public void SetCurrentContent(Control value)
     {
       if (this.currentContent != null)
-        this.dockPanel.Children.Remove((UIElement) this.currentContent);
+        this.dockPanel.Children.Remove(this.currentContent);
       this.currentContent = value;
       if (this.currentContent != null)
       {
-        this.dockPanel.Children.Add((UIElement) this.currentContent);
-        DockPanel.SetDock((UIElement) this.currentContent, Dock.Left);
+        this.dockPanel.Children.Add(this.currentContent);
+        DockPanel.SetDock(this.currentContent, Dock.Left);
       }
       else
         this.SetSidebarOpen(false);
@@ -233,7 +233,7 @@ namespace Views
 
     public void ShowTableOverview(bool clearActivity, bool msg, bool chartsTab)
     {
-      WorkspaceTableControl tableControl = (WorkspaceTableControl) null;
+      WorkspaceTableControl tableControl = null;
       // In diagram mode the table comes from the diagram selection, mapped to its table control.
       // If there is no table, nothing changes.
       if (this.workArea.DiagramMode)
@@ -291,9 +291,9 @@ namespace Views
         // callback from the repository load. For that period no panel is shown.
         if (this.workArea.ActiveAction is IActionWithDataConnector)
         {
-          this.SetCurrentPanel((WorkAreaPanelBase) null);
+          this.SetCurrentPanel(null);
           ActionBase action = this.workArea.ActiveAction;
-          RepositoryProgressController.LoadRepository((Action) (() => { if (this.workArea.ActiveAction == action) this.ShowActionContainer(type); }), false, null);
+          RepositoryProgressController.LoadRepository(() => { if (this.workArea.ActiveAction == action) this.ShowActionContainer(type); }, false, null);
         }
         else
           this.ShowActionContainer(type);
@@ -359,7 +359,7 @@ namespace Views
       // never closed here.
       if (this.GetCurrentPanel() is ReportToolbox)
       {
-        WindowHelper.FadeBackground((Control) this.GetCurrentPanel());
+        WindowHelper.FadeBackground(this.GetCurrentPanel());
       }
       else
       {
@@ -383,18 +383,18 @@ namespace Views
       if (this.sidebarOpen)
       {
         if (this.GetCurrentPanel() != null)
-          ((FrameworkElement) this.GetCurrentPanel()).Width = this.ActualWidth;
+          this.GetCurrentPanel().Width = this.ActualWidth;
         this.OnOpened();
       }
       else
       {
         if (this.currentContent != null)
         {
-          this.dockPanel.Children.Remove((UIElement) this.currentContent);
-          this.currentContent = (Control) null;
+          this.dockPanel.Children.Remove(this.currentContent);
+          this.currentContent = null;
         }
         if (this.GetCurrentPanel() != null)
-          ((FrameworkElement) this.GetCurrentPanel()).Width = double.NaN;
+          this.GetCurrentPanel().Width = double.NaN;
         this.OnClosed();
       }
     }
@@ -413,7 +413,7 @@ namespace Views
 
     public void RefreshPanel() => this.GetCurrentPanel()?.Refresh();
 
-    public void ClosePanel() => this.SetCurrentPanel((WorkAreaPanelBase) null);
+    public void ClosePanel() => this.SetCurrentPanel(null);
 
     public bool IsAddActionPanelShown() => this.GetCurrentPanel() is AddActionControl;
 
@@ -445,17 +445,17 @@ namespace Views
 
     public GroupOverviewControl GetGroupOverview()
     {
-      return !this.IsGroupOverviewShown() ? (GroupOverviewControl) null : (GroupOverviewControl) this.GetCurrentPanel();
+      return !this.IsGroupOverviewShown() ? null : (GroupOverviewControl) this.GetCurrentPanel();
     }
 
     public ModuleOverviewControl GetModuleOverview()
     {
-      return !this.IsModuleOverviewShown() ? (ModuleOverviewControl) null : (ModuleOverviewControl) this.GetCurrentPanel();
+      return !this.IsModuleOverviewShown() ? null : (ModuleOverviewControl) this.GetCurrentPanel();
     }
 
     public ActionContainer GetActionContainer()
     {
-      return !this.IsActionEditorShown() ? (ActionContainer) null : (ActionContainer) this.GetCurrentPanel();
+      return !this.IsActionEditorShown() ? null : (ActionContainer) this.GetCurrentPanel();
     }
 
     public ActionEditorBase GetActionContent()
@@ -465,27 +465,27 @@ namespace Views
 
     public SelectedActionsControl GetSelectedActions()
     {
-      return !this.IsSelectedActionsShown() ? (SelectedActionsControl) null : (SelectedActionsControl) this.GetCurrentPanel();
+      return !this.IsSelectedActionsShown() ? null : (SelectedActionsControl) this.GetCurrentPanel();
     }
 
     public TableOverviewControl GetTableOverview()
     {
-      return !this.IsTableOverviewShown() ? (TableOverviewControl) null : (TableOverviewControl) this.GetCurrentPanel();
+      return !this.IsTableOverviewShown() ? null : (TableOverviewControl) this.GetCurrentPanel();
     }
 
     public ChartViewPropertiesControl GetChartProperties()
     {
-      return !this.IsChartPropertiesShown() ? (ChartViewPropertiesControl) null : (ChartViewPropertiesControl) this.GetCurrentPanel();
+      return !this.IsChartPropertiesShown() ? null : (ChartViewPropertiesControl) this.GetCurrentPanel();
     }
 
     public CrossTableViewPropertiesControl GetCrossTableProperties()
     {
-      return !this.IsCrossTablePropertiesShown() ? (CrossTableViewPropertiesControl) null : (CrossTableViewPropertiesControl) this.GetCurrentPanel();
+      return !this.IsCrossTablePropertiesShown() ? null : (CrossTableViewPropertiesControl) this.GetCurrentPanel();
     }
 
     public ReportObjectPanel2 GetReportObject()
     {
-      return !this.IsReportObjectShown() ? (ReportObjectPanel2) null : (ReportObjectPanel2) this.GetCurrentPanel();
+      return !this.IsReportObjectShown() ? null : (ReportObjectPanel2) this.GetCurrentPanel();
     }
 
     public void Dispose()
@@ -530,7 +530,7 @@ namespace Views
           this.GetWorkArea().RemoveSelectedActions();
         e.Handled = true;
       });
-      WpfUtil.AddToGrid((UIElement) this.dropHint, this.grid, 0, 0, 1, 1);
+      WpfUtil.AddToGrid(this.dropHint, this.grid, 0, 0, 1, 1);
     }
 
     public void ShowDropHint(bool dragging)
@@ -538,7 +538,7 @@ namespace Views
       this.dropHint.Text = dragging ? ResourceStrings.ResolveString(548453429) : ResourceStrings.ResolveString(548453385);
       this.dropHint.IsHighlighted = false;
       WpfUtil.SetVisibility(true, this.dropHint);
-      Panel.SetZIndex((UIElement) this.dropHint, 1);
+      Panel.SetZIndex(this.dropHint, 1);
     }
 
     public void HideDropHint() => WpfUtil.SetVisibility(false, this.dropHint);
@@ -558,7 +558,7 @@ namespace Views
       if (!e.Data.GetDataPresent(typeof (List<ActionBase>)))
         return false;
       List<ActionBase> data = (List<ActionBase>) e.Data.GetData(typeof (List<ActionBase>));
-      if (CollectionUtil.IsListNullOrEmpty((IList) data) || (object) data[0].Table == null)
+      if (CollectionUtil.IsListNullOrEmpty((IList) data) || data[0].Table == null)
         return false;
       e.Effects = DragDropEffects.Move;
       return true;
@@ -578,24 +578,24 @@ namespace Views
 
     protected void OnOpened()
     {
-      this.Opened?.Invoke((object) this, EventArgs.Empty);
-      this.ExtenderShownOrHidden?.Invoke((object) this, EventArgs.Empty);
+      this.Opened?.Invoke(this, EventArgs.Empty);
+      this.ExtenderShownOrHidden?.Invoke(this, EventArgs.Empty);
     }
 
     protected void OnClosed()
     {
-      this.Closed?.Invoke((object) this, EventArgs.Empty);
-      this.ExtenderShownOrHidden?.Invoke((object) this, EventArgs.Empty);
+      this.Closed?.Invoke(this, EventArgs.Empty);
+      this.ExtenderShownOrHidden?.Invoke(this, EventArgs.Empty);
     }
 
     protected void OnContentChanged()
     {
-      this.ContentChanged?.Invoke((object) this, EventArgs.Empty);
+      this.ContentChanged?.Invoke(this, EventArgs.Empty);
     }
 
     protected void OnContentUpdated()
     {
-      this.ContentUpdated?.Invoke((object) this, EventArgs.Empty);
+      this.ContentUpdated?.Invoke(this, EventArgs.Empty);
     }
 
     private void OnSelectionChanged(object sender, EventArgs e) => this.UpdateForSelection();

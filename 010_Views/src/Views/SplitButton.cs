@@ -237,7 +237,7 @@ namespace Views
         {
             ButtonBase source = (ButtonBase)sender;
             // Works out which half raised the change, so that only that half's border is restyled.
-            Border border = (object)source == (object)this.button ? this.buttonBorder : this.arrowBorder;
+            Border border = source == this.button ? this.buttonBorder : this.arrowBorder;
 
             if (source.IsPressed)
             {

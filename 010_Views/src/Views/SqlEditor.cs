@@ -31,7 +31,7 @@ namespace Views {
             if (GetSqlDialect() != null) {
                 return GetSqlDialect().InsertParameters(Morph.Global.Module.Parameters, text);
             }
-            return Morph.Global.Module.Parameters.InsertInText(text, true, (Func<ParameterBase, string>)null);
+            return Morph.Global.Module.Parameters.InsertInText(text, true, null);
         }
 
         public bool ValidateRequiredText(Action onInvalid) {

@@ -115,7 +115,7 @@ internal sealed partial class HttpResponseSuccess
     {
         // The first-input hint only shows when a body is returned and the first input is not
         // calculated.
-        WpfUtil.SetVisibility(RxbHasBody && !((ActionBase)Action).IsFirstInputCalculated, FirstInputHintPanel);
+        WpfUtil.SetVisibility(RxbHasBody && !Action.IsFirstInputCalculated, FirstInputHintPanel);
         WpfUtil.SetVisibility(RxbHasBody, ColumnLabel, ColumnNameSelector, UseBodyTypeToggle);
         WpfUtil.SetVisibility(RxbHasBody && ChkUseBodyType, BodyTypeBox, CharsetEditor);
     }

@@ -27,7 +27,7 @@ namespace Views
   internal sealed partial class TableActionsView : UserControl
   {
     /// <summary>Holds the table for this view.</summary>
-    public static readonly DependencyProperty TableProperty = DependencyProperty.Register(nameof (Table), typeof (Table), typeof (TableActionsView), (PropertyMetadata) new FrameworkPropertyMetadata((object) null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
+    public static readonly DependencyProperty TableProperty = DependencyProperty.Register(nameof (Table), typeof (Table), typeof (TableActionsView), new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
 
     public TableActionsView()
     {
@@ -41,7 +41,7 @@ namespace Views
     {
       if (!this.IsLoaded || action == null)
         return;
-      ActionIconView actionIconView = WpfUtil.FindItemControl<ActionIconView>(this.actionList, (object) action, "Action", true);
+      ActionIconView actionIconView = WpfUtil.FindItemControl<ActionIconView>(this.actionList, action, "Action", true);
       if (actionIconView == null)
         return;
       actionIconView.SetIconState(msgType);
@@ -54,7 +54,7 @@ namespace Views
     {
       if (!this.IsLoaded || action == null)
         return;
-      ActionIconView actionIconView = WpfUtil.FindItemControl<ActionIconView>(this.actionList, (object) action, "Action", true);
+      ActionIconView actionIconView = WpfUtil.FindItemControl<ActionIconView>(this.actionList, action, "Action", true);
       if (actionIconView == null)
         return;
       actionIconView.SetHighlighted(true);
@@ -64,7 +64,7 @@ namespace Views
     public Table Table
     {
       get => (Table) this.GetValue(TableActionsView.TableProperty);
-      set => this.SetValue(TableActionsView.TableProperty, (object) value);
+      set => this.SetValue(TableActionsView.TableProperty, value);
     }
   }
 }

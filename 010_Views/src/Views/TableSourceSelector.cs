@@ -55,7 +55,7 @@ namespace Views
       };
       this.optionSelector.SelectionChanged += new EventHandler(this.OnModeChanged);
       this.optionSelector.AddToGrid(grid, 2, 0, 1, 1);
-      this.Content = (object) grid;
+      this.Content = grid;
       // Unloading disposes the panel, so an owned reader is released when the panel leaves the
       // visual tree; it is created again when the panel is loaded back.
       this.Unloaded += new RoutedEventHandler(this.OnUnloaded);
@@ -68,7 +68,7 @@ namespace Views
         return;
       try
       {
-        this.tablesReader = (ITablesListReaderDispatcher) new MetadataReaderDispatcher(this.connector);
+        this.tablesReader = new MetadataReaderDispatcher(this.connector);
       }
       catch (Exception ex)
       {
@@ -83,7 +83,7 @@ namespace Views
       if (!this.ownsTablesReader || this.tablesReader == null)
         return;
       this.tablesReader.CancelAll();
-      ((IDisposable) this.tablesReader).Dispose();
+      this.tablesReader.Dispose();
       this.tablesReader = null;
     }
 
@@ -140,8 +140,8 @@ namespace Views
         return;
       if (this.typifiedText.Type == TypifiedTextType.Text)
       {
-        WpfUtil.SetVisibility(true, (UIElement) this.tableComboBox, (UIElement) this.reloadButton);
-        WpfUtil.SetVisibility(false, (UIElement) this.parameterComboBox);
+        WpfUtil.SetVisibility(true, this.tableComboBox, this.reloadButton);
+        WpfUtil.SetVisibility(false, this.parameterComboBox);
         // When the connector arrived while the source was a parameter, loading was deferred; the
         // first switch to the table option performs it once.
         if (this.loadPending)
@@ -154,8 +154,8 @@ namespace Views
       {
         if (this.typifiedText.Type != TypifiedTextType.Parameter)
           return;
-        WpfUtil.SetVisibility(true, (UIElement) this.parameterComboBox);
-        WpfUtil.SetVisibility(false, (UIElement) this.tableComboBox, (UIElement) this.reloadButton);
+        WpfUtil.SetVisibility(true, this.parameterComboBox);
+        WpfUtil.SetVisibility(false, this.tableComboBox, this.reloadButton);
       }
     }
 
@@ -220,7 +220,7 @@ namespace Views
       else
       {
         this.optionSelector.SelectedOptionIndex = 0;
-        WpfUtil.SetVisibility(false, (UIElement) this.tableComboBox, (UIElement) this.reloadButton, (UIElement) this.parameterComboBox);
+        WpfUtil.SetVisibility(false, this.tableComboBox, this.reloadButton, this.parameterComboBox);
       }
       // ValueChanged is raised only when a previous value existed and differs from the new one;
       // the first assignment and a null previous value stay silent.
@@ -242,9 +242,9 @@ namespace Views
           if (this.typifiedText.Type == TypifiedTextType.Text)
             return this.tableComboBox.GetSelectedTable();
           if (this.typifiedText.Type == TypifiedTextType.Parameter)
-            return !this.typifiedText.HasValue ? new DbTable(string.Empty) : new DbTable(this.typifiedText.SafeGetTextValue(this.GetParametersProvider().GetParameters(), (MetaDataset) null, false));
+            return !this.typifiedText.HasValue ? new DbTable(string.Empty) : new DbTable(this.typifiedText.SafeGetTextValue(this.GetParametersProvider().GetParameters(), null, false));
         }
-        return (DbTable) null;
+        return null;
       }
     }
 
@@ -282,7 +282,7 @@ namespace Views
           // LoadTablesAsync later fills nothing and still returns true.
           try
           {
-            this.tablesReader = (ITablesListReaderDispatcher) new MetadataReaderDispatcher(this.connector);
+            this.tablesReader = new MetadataReaderDispatcher(this.connector);
             this.ownsTablesReader = true;
           }
           catch (Exception ex)
@@ -367,15 +367,15 @@ namespace Views
 
     public event ErrorOccurredHandler ErrorOccurred;
 
-    private void OnValueChanged(EventArgs e) => this.ValueChanged?.Invoke((object) this, e);
+    private void OnValueChanged(EventArgs e) => this.ValueChanged?.Invoke(this, e);
 
     private void OnValueChanged() => this.OnValueChanged(EventArgs.Empty);
 
-    private void OnReloadCompleted(EventArgs e) => this.ReloadCompleted?.Invoke((object) this, e);
+    private void OnReloadCompleted(EventArgs e) => this.ReloadCompleted?.Invoke(this, e);
 
     private void OnReloadCompleted() => this.OnReloadCompleted(EventArgs.Empty);
 
-    private void OnLoading(EventArgs e) => this.Loading?.Invoke((object) this, e);
+    private void OnLoading(EventArgs e) => this.Loading?.Invoke(this, e);
 
     private void OnErrorOccurred(ExceptionEventArgs e) => this.ErrorOccurred?.Invoke(this, e);
 

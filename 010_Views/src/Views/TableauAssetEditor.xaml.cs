@@ -67,7 +67,7 @@ namespace Views
             // item, so an unchanged pick keeps the stored name.
             if (this.connectorBox.GetSelectedItem() != this.connectorBox.GetOriginalItem())
             {
-                this.GetTableauAsset().ConnectorName = ((Morph.CSContracts.DataConnectors.DataConnectorBase)this.GetDataConnector()).Name;
+                this.GetTableauAsset().ConnectorName = this.GetDataConnector().Name;
             }
 
             this.connectorOptions.CopyAssetToFields(this.GetTableauAsset());

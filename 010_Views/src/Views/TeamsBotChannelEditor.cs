@@ -66,7 +66,7 @@ internal sealed class TeamsBotChannelEditor : UserControl
         typeOptions.AddToGrid(grid, 3, 0, 1, 1);
 
         urlTextBox = ControlFactory.CreateActionTextBox(null, null, 24, null, HorizontalAlignment.Stretch, VerticalAlignment.Center, null, false);
-        ((TextBoxBase)urlTextBox).TextChanged += UrlTextBox_TextChanged;
+        urlTextBox.TextChanged += UrlTextBox_TextChanged;
         // The URL box, parameter box, column box and channel box all share column 1;
         // UpdateVisibility keeps only one of them shown at a time.
         urlTextBox.AddToGrid(grid, 1, 0, 1, 1);
@@ -286,13 +286,13 @@ internal sealed class TeamsBotChannelEditor : UserControl
 
         if (selection.Type == TeamsBotChannelSelectionType.PickFromList)
         {
-            ((UIElement)channelTextBox).Focus();
+            channelTextBox.Focus();
             return;
         }
 
         if (selection.Type == TeamsBotChannelSelectionType.ChannelUrl)
         {
-            ((UIElement)urlTextBox).Focus();
+            urlTextBox.Focus();
             return;
         }
 

@@ -121,7 +121,7 @@ namespace Views
                 {
                     // The count is the list length minus one, clamped at zero: a length of 120
                     // shows "119 chars" and an empty list shows "0 chars".
-                    int total = ((ListBasedFacetView)this.GetFacetView()).Length - 1;
+                    int total = this.GetFacetView().Length - 1;
                     if (total < 0) { total = 0; }
                     string totalText = string.Format(Localizer.Localize("{0} chars"), total.ToString());
                     this.Status.ShowMessage(this.IsFiltered(), this.HasSelection(), totalText, null);

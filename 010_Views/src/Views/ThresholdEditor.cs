@@ -165,7 +165,7 @@ internal sealed class ThresholdEditor : UserControl {
                 // Stored values are normalized before display so the box does not show them in a
                 // different decimal form.
                 fixedValue = threshold.FixedValue.HasValue
-                    ? (decimal?)DecimalHelper.normalize(threshold.FixedValue.Value)
+                    ? DecimalHelper.normalize(threshold.FixedValue.Value)
                     : null;
             } else if (threshold.ThresholdType == CatalogMetricThresholdType.SharedMemory) {
                 valuePath = threshold.ValuePath;

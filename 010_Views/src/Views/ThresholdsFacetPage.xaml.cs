@@ -108,7 +108,7 @@ internal sealed partial class ThresholdsFacetPage : FacetColumnControl
         {
             // Reports one less than the list length, clamped to zero below, so an empty list shows
             // 0 instead of -1.
-            var count = ((ListBasedFacetView)GetThresholdsView()).Length - 1;
+            var count = GetThresholdsView().Length - 1;
             if (count < 0)
             {
                 count = 0;

@@ -140,7 +140,7 @@ namespace Views
                 {
                     // One member is held back from the reported count, and the result is clamped
                     // so an empty list shows zero rather than minus one.
-                    var maxVisibleCount = ((ListBasedFacetView)this.GetFacetView()).Length - 1;
+                    var maxVisibleCount = this.GetFacetView().Length - 1;
                     if (maxVisibleCount < 0)
                     {
                         maxVisibleCount = 0;
@@ -202,7 +202,7 @@ namespace Views
                 this.StatusPresenter);
             // The facet view is cast to a vocabulary view here, so this handler assumes the bound
             // view derives from that type.
-            await ((VocabularyFacetView)this.GetFacetView()).SetSearchString(
+            await this.GetFacetView().SetSearchString(
                 this.SearchBox.Text, CancellationToken.None);
 
             WpfUtil.EnableControls(true, this.ViewModel,

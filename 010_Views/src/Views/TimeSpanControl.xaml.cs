@@ -24,11 +24,11 @@ internal sealed class TimeOfDayPicker : UserControl, System.Windows.Markup.IComp
     {
         InitializeComponent();
         useAmPm = Morph.CSContracts.Util.HelperUtil.IsAmPmTimeDesignatorInUse();
-        ((global::System.Windows.Controls.ItemsControl)hourSelector).ItemsSource = (global::System.Collections.IEnumerable)(useAmPm ? Morph.CSContracts.Util.CollectionUtil.IntList(1, 12, 1) : Morph.CSContracts.Util.CollectionUtil.IntList(0, 23, 1));
+        hourSelector.ItemsSource = useAmPm ? Morph.CSContracts.Util.CollectionUtil.IntList(1, 12, 1) : Morph.CSContracts.Util.CollectionUtil.IntList(0, 23, 1);
         ((global::System.Windows.Controls.ItemsControl)minuteSelector).ItemsSource = (global::System.Collections.IEnumerable)((global::System.Collections.Generic.IEnumerable<int>)(object)Morph.CSContracts.Util.CollectionUtil.IntList(0, 55, 5)).Select<int, string>((global::System.Func<int, string>)((int b) => b.ToString(ResourceStrings.ResolveString(548570490))));
-        ((global::System.Windows.Controls.Primitives.Selector)hourSelector).SelectedIndex = 0;
-        ((global::System.Windows.Controls.Primitives.Selector)minuteSelector).SelectedIndex = 0;
-        ((global::System.Windows.Controls.Primitives.Selector)amPmSelector).SelectedIndex = 0;
+        hourSelector.SelectedIndex = 0;
+        minuteSelector.SelectedIndex = 0;
+        amPmSelector.SelectedIndex = 0;
         Morph.Wpf.Common.Utils.WpfUtil.SetVisibility(useAmPm, new UIElement[]
 {
     amPmSelector
@@ -41,10 +41,10 @@ internal sealed class TimeOfDayPicker : UserControl, System.Windows.Markup.IComp
     /// </summary>
     public int GetHour24()
 	{
-		int num = (int)((global::System.Windows.Controls.Primitives.Selector)hourSelector).SelectedItem;
+		int num = (int)hourSelector.SelectedItem;
 		if (useAmPm)
 		{
-			if (((global::System.Windows.Controls.Primitives.Selector)amPmSelector).SelectedIndex == 0)
+			if (amPmSelector.SelectedIndex == 0)
 			{
 				if (num == 12)
 				{
@@ -57,7 +57,7 @@ internal sealed class TimeOfDayPicker : UserControl, System.Windows.Markup.IComp
 			}
 			return num;
 		}
-		return (int)((global::System.Windows.Controls.Primitives.Selector)hourSelector).SelectedItem;
+		return (int)hourSelector.SelectedItem;
 	}
 	
 	/// <summary>
@@ -69,29 +69,29 @@ internal sealed class TimeOfDayPicker : UserControl, System.Windows.Markup.IComp
         {
             if (b == 0)
             {
-                ((global::System.Windows.Controls.Primitives.Selector)hourSelector).SelectedItem = 12;
-                ((global::System.Windows.Controls.Primitives.Selector)amPmSelector).SelectedIndex = 0;
+                hourSelector.SelectedItem = 12;
+                amPmSelector.SelectedIndex = 0;
                 return;
             }
 
             if (b >= 12)
             {
-                ((global::System.Windows.Controls.Primitives.Selector)hourSelector).SelectedItem = b > 12 ? b - 12 : b;
-                ((global::System.Windows.Controls.Primitives.Selector)amPmSelector).SelectedIndex = 1;
+                hourSelector.SelectedItem = b > 12 ? b - 12 : b;
+                amPmSelector.SelectedIndex = 1;
                 return;
             }
 
-            ((global::System.Windows.Controls.Primitives.Selector)hourSelector).SelectedItem = b;
-            ((global::System.Windows.Controls.Primitives.Selector)amPmSelector).SelectedIndex = 0;
+            hourSelector.SelectedItem = b;
+            amPmSelector.SelectedIndex = 0;
             return;
         }
 
-        ((global::System.Windows.Controls.Primitives.Selector)hourSelector).SelectedItem = (int?)b;
+        hourSelector.SelectedItem = (int?)b;
     }
 	
     public int GetMinute()
 	{
-		return System.Convert.ToInt32((object)((global::System.Windows.Controls.Primitives.Selector)minuteSelector).SelectedItem);
+		return System.Convert.ToInt32(minuteSelector.SelectedItem);
 	}
 	
     /// <summary>

@@ -231,10 +231,10 @@ using System.Linq;
             /// </summary>
             public void FocusSelected() {
                 if ((this.selectedIndex > -1)) {
-                    ((global::System.Windows.Controls.Primitives.ToggleButton)(this.GetButtons()[this.selectedIndex])).Focus();
+                    this.GetButtons()[this.selectedIndex].Focus();
                 }
                 else if ((this.GetButtons().Count > 0)) {
-                    ((global::System.Windows.Controls.Primitives.ToggleButton)(this.GetButtons()[0])).Focus();
+                    this.GetButtons()[0].Focus();
                 }
             }
 
@@ -283,7 +283,7 @@ using System.Linq;
                 // Returns null when nothing is selected, and also when the selected button has no
                 // tag.
                 if ((this.SelectedIndex != -1)) {
-                    return ((global::System.Windows.Controls.Primitives.ToggleButton)(this.GetButtons()[this.SelectedIndex])).Tag;
+                    return this.GetButtons()[this.SelectedIndex].Tag;
                 }
                 return null;
             }
@@ -484,7 +484,7 @@ using System.Linq;
             /// when the button was added.
             /// </summary>
             public void SetButtonContent(int index, string content) {
-                ((global::System.Windows.Controls.ContentControl)(this.GetButtons()[index])).Content = content;
+                this.GetButtons()[index].Content = content;
             }
             
             public void SetButtonEnabled(int index, bool enabled) {

@@ -39,7 +39,7 @@ internal sealed partial class UploadFilesCommandControl
         WpfUtil.SetVisibility(!Action.IsFirstInputCalculated, NoticeSection);
         // Passing the current column name lets it appear in the list even if the input dataset
         // does not contain it.
-        ColumnPicker.LoadItemsFromStrings(MetaDataset.GetKnownColumnNames((MetaDataset)Action.FirstInput, GetCommand().FileListColumnName), GetCommand().FileListColumnName, false);
+        ColumnPicker.LoadItemsFromStrings(MetaDataset.GetKnownColumnNames(Action.FirstInput, GetCommand().FileListColumnName), GetCommand().FileListColumnName, false);
         // A clone is edited, so GetPropertyChanges can compare it with the stored path.
         SetFolderPath(GetCommand().RemoteFolderPath.Clone());
         OnContentReady();

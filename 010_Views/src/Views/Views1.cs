@@ -44,7 +44,7 @@ namespace Views {
          Morph.CSContracts.Analysis.AnalysisView view = null;
          if (action is Morph.CSContracts.Actions.IActionWithInputFile fileAction) {
             string path;
-            path = FilePathTextBox.ShowFileDialog(false, true, Morph.Global.Project.FilePath, (fileAction.DefaultExtension), (fileAction.Filter), System.String.Empty, true, true, System.String.Empty, (System.Windows.Window)Morph.Global.MainWindow);
+            path = FilePathTextBox.ShowFileDialog(false, true, Morph.Global.Project.FilePath, (fileAction.DefaultExtension), (fileAction.Filter), System.String.Empty, true, true, System.String.Empty, Morph.Global.MainWindow);
             if (string.IsNullOrEmpty(path)) {
                return false;
             }

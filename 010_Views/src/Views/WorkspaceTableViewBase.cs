@@ -108,7 +108,7 @@ namespace Views
         public IDataset ResolveDataset()
         {
             // Throws when the table's output is not a MetaDataset or no table control is set.
-            return ((MetaDataset)this.GetTableControl().Table.Output).Dataset;
+            return this.GetTableControl().Table.Output.Dataset;
         }
 
         public virtual IDataset Dataset

@@ -28,7 +28,7 @@ namespace Views
         {
             // The current column name is passed into the known-name lookup as well as used as the
             // selection, so a saved name is still offered when the input's columns don't list it.
-            this.ColumnNameSelector.LoadItemsFromStrings(Morph.CSContracts.MetaDataset.GetKnownColumnNames(((Morph.CSContracts.MetaDataset)(((Morph.CSContracts.Actions.ActionBase)this.Action).FirstInput)), this.GetCommand().FileListColumnName), this.GetCommand().FileListColumnName, false);
+            this.ColumnNameSelector.LoadItemsFromStrings(Morph.CSContracts.MetaDataset.GetKnownColumnNames(this.Action.FirstInput, this.GetCommand().FileListColumnName), this.GetCommand().FileListColumnName, false);
             // A clone goes to the control so that edits stay off the command's own path until
             // Apply, and GetPropertyChanges can still compare against the original.
             this.SetArchivePath(this.GetCommand().ArchivePath.Clone());
@@ -64,12 +64,12 @@ namespace Views
 
         private string GetSelectedColumnName()
         {
-            return ((string)(this.ColumnNameSelector.SelectedValue));
+            return this.ColumnNameSelector.SelectedValue;
         }
 
         private Morph.CSContracts.TypifiedPath GetArchivePath()
         {
-            return ((Morph.CSContracts.TypifiedPath)(this.ArchivePathControl.TypifiedPath));
+            return this.ArchivePathControl.TypifiedPath;
         }
 
         private void SetArchivePath(Morph.CSContracts.TypifiedPath path)
