@@ -76,10 +76,10 @@ namespace Views
 
             // The width of the bar is derived from ActualWidth, so it has to be recomputed on
             // every resize.
-            this.SizeChanged += this._ProgDSizeChd;
+            this.SizeChanged += this.ProgressIndicator_SizeChanged;
             // The width is also recomputed when the control becomes visible, because ActualWidth
             // may have been 0 while it was hidden.
-            this.IsVisibleChanged += (s, e) => this._ProgDUpdt();
+            this.IsVisibleChanged += (s, e) => this.UpdateProgressBar();
 
             #endregion Events
         }
@@ -131,7 +131,7 @@ namespace Views
                 // out-of-range value throws before anything changes.
                 if (value != null && !NumberUtil.IsBetween((Double)value, 0, 100, true, true)) throw new ArgumentOutOfRangeException("value", "Passed percentage value is outside expected limit.");
                 _progressBarValue = value;
-                _ProgDUpdt();
+                UpdateProgressBar();
             }
         }
 
@@ -170,7 +170,7 @@ namespace Views
         /// <summary>
         /// Updates the progress bar.
         /// </summary>
-        private void _ProgDUpdt()
+        private void UpdateProgressBar()
         {
             // A null value shows a full bar in a different brush, with zero margin so that the
             // rectangle fills the cell.
@@ -218,9 +218,9 @@ namespace Views
         /// <summary>
         /// Updates the rectangle when the size changes.
         /// </summary>
-        private void _ProgDSizeChd(object sender, SizeChangedEventArgs e)
+        private void ProgressIndicator_SizeChanged(object sender, SizeChangedEventArgs e)
         {
-            _ProgDUpdt();
+            UpdateProgressBar();
         }
 
         #endregion Utilities
