@@ -104,7 +104,7 @@ namespace Morph
         /// </summary>
         public static void ApplyPreferences()
         {
-            LogConfiguration.SetupLogLevelSwitch(Configuration.Preferences.GetShowTotals() ? LogEventLevel.Verbose : (LogEventLevel?)null, null);
+            LogConfiguration.SetupLogLevelSwitch(Configuration.Preferences.GetShowTotals() ? LogEventLevel.Verbose : null, null);
         }
 
         /// <summary>

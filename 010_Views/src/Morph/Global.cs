@@ -442,13 +442,13 @@ namespace Morph
         {
             Exception ex = (Exception)e.ExceptionObject;
             Loggers.App.Fatal(ex, "Unhandled exception");
-            Application.Current.Dispatcher.Invoke((Action)(() =>
+            Application.Current.Dispatcher.Invoke(() =>
             {
                 Errors.UnhandledExceptionDialog.ShowUnhandledExceptionDialog(ex);
                 // IsErrorShutdown is set before the shutdown so that closing windows can tell a crash (exit code 1).
                 IsErrorShutdown = true;
                 Application.Current.Shutdown(1);
-            }));
+            });
         }
 
         private static void application_DispatcherUnhandledException(object sender, DispatcherUnhandledExceptionEventArgs e)

@@ -216,7 +216,7 @@ namespace Morph.Actions
                 if (item.GetColumnType() == null)
                 {
                     // If not, provide a suggestion.
-                    item.SetColumnType((ColumnType)Morph.FSContracts.TypeDetector.SuggestColumnType(_metaDataset.Dataset.Fields[item.GetPosition()]));
+                    item.SetColumnType(Morph.FSContracts.TypeDetector.SuggestColumnType(_metaDataset.Dataset.Fields[item.GetPosition()]));
                 }
             }
         }
@@ -435,7 +435,7 @@ namespace Morph.Actions
                     // Unlike SetDefaultColumnType, this replaces any type the user set, for every
                     // selected non-missing column.
                     if (_items[i].IsSelected && !_items[i].IsMissing)
-                        _items[i].SetColumnType((ColumnType)Morph.FSContracts.TypeDetector.SuggestColumnType(_metaDataset.Dataset.Fields[_items[i].GetPosition()]));
+                        _items[i].SetColumnType(Morph.FSContracts.TypeDetector.SuggestColumnType(_metaDataset.Dataset.Fields[_items[i].GetPosition()]));
                 }
 
                 // Update the control to show the new types.

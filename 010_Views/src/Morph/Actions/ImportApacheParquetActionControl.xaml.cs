@@ -303,7 +303,7 @@ namespace Morph.Actions
       // The checkbox means the opposite of this property. Only an explicit false counts as loading
       // all columns; null (indeterminate) is treated as loading selected columns.
       get => chkLoadSelectedColumns.IsChecked == false;
-      set => chkLoadSelectedColumns.IsChecked = (bool?) !value;
+      set => chkLoadSelectedColumns.IsChecked = !value;
     }
 
     /// <summary>

@@ -38,8 +38,8 @@ namespace Morph.Actions
             // Clones are bound so the editors change copies. The action keeps its original values
             // until Apply, and GetPropertyChanges can compare the two. If Clone returns something
             // other than a TypifiedNumber, "as" yields null.
-            this.SkipLines = CastedAction.SkipLines.Clone() as TypifiedNumber;
-            this.MaxLines = CastedAction.MaxLines.Clone() as TypifiedNumber;
+            this.SkipLines = CastedAction.SkipLines.Clone();
+            this.MaxLines = CastedAction.MaxLines.Clone();
             this.NumericValuesTreatmentOption = CastedAction.NumericValuesTreatmentOption;
         }
 

@@ -38,7 +38,7 @@ namespace Morph.Actions
             {
                 ctlGroupColumns.LimitedMode = false;
                 ctlGroupColumns.Initialize(
-                    ((MetaDataset) ((ActionBase) CastedAction).FirstInput).Dataset.FieldNames,
+                    CastedAction.FirstInput.Dataset.FieldNames,
                     CastedAction.GroupColumns, true);
             }
             else

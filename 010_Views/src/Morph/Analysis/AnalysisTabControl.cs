@@ -226,7 +226,7 @@ namespace Morph.Analysis
       }
       catch (Exception ex)
       {
-        ((System.ComponentModel.CancelEventArgs)e).Cancel = true;
+        e.Cancel = true;
         MessageDialogs.ShowError(ex.Message, this);
       }
     }

@@ -248,14 +248,14 @@ namespace Morph.Charting
 
 			foreach (var series in ChartCore.Series)
 			{
-				((ObjectWrapPanel)pnlSeries).AddItem(series.DisplayName,
+				pnlSeries.AddItem(series.DisplayName,
 					series.ToString(),
 					WpfColorMapper.ToWindowsColor(series.Color),
 					series,
 					series.IsMissing,
 					(ContextMenu)FindResource(SeriesContextMenuResourceKey),
-					(IEnumerable<string>)null,
-					(IEnumerable<string>)null);
+					null,
+					null);
 			}
 		}
 
@@ -340,7 +340,7 @@ namespace Morph.Charting
 
 		private void pnlSeries_ItemDoubleClick(object sender, ObjectEventArgs<ItemChipControl> e)
 		{
-			Series series = (Series)((FrameworkElement)e.Object).Tag;
+			Series series = (Series)e.Object.Tag;
 			// IndexOf yields -1 if the series is not in ChartCore.Series, and that value is passed
 			// on unchanged.
 			int index = ChartCore.Series.IndexOf(series);

@@ -90,6 +90,6 @@ namespace Morph.Charting
       /// <summary>
       /// The cast truncates, so a slider value of 4.7 is stored as 4.
       /// </summary>
-      private int MinPointDistance { get { return (int)this.sldMinPointDistance.Value; } set { this.sldMinPointDistance.Value = (double)value; } }
+      private int MinPointDistance { get { return (int)this.sldMinPointDistance.Value; } set { this.sldMinPointDistance.Value = value; } }
    }
 }

@@ -46,9 +46,9 @@ namespace Morph.Commands
 
             // Each combo gets the known column names of the first input plus the saved name, which
             // is also passed as the selection.
-            this.cboFieldNames.LoadItemsFromStrings(MetaDataset.GetKnownColumnNames((MetaDataset)this.Action.FirstInput!, this.CastedCommand.FieldNameColumnName), this.CastedCommand.FieldNameColumnName, false);
-            this.cboDescriptions.LoadItemsFromStrings(MetaDataset.GetKnownColumnNames((MetaDataset)this.Action.FirstInput!, this.CastedCommand.DescriptionsColumnName), this.CastedCommand.DescriptionsColumnName, false);
-            this.cboIsOptional.LoadItemsFromStrings(MetaDataset.GetKnownColumnNames((MetaDataset)this.Action.FirstInput!, this.CastedCommand.IsOptionalColumnName), this.CastedCommand.IsOptionalColumnName, false);
+            this.cboFieldNames.LoadItemsFromStrings(MetaDataset.GetKnownColumnNames(this.Action.FirstInput!, this.CastedCommand.FieldNameColumnName), this.CastedCommand.FieldNameColumnName, false);
+            this.cboDescriptions.LoadItemsFromStrings(MetaDataset.GetKnownColumnNames(this.Action.FirstInput!, this.CastedCommand.DescriptionsColumnName), this.CastedCommand.DescriptionsColumnName, false);
+            this.cboIsOptional.LoadItemsFromStrings(MetaDataset.GetKnownColumnNames(this.Action.FirstInput!, this.CastedCommand.IsOptionalColumnName), this.CastedCommand.IsOptionalColumnName, false);
 
             // Called explicitly because WPF raises no Checked or Unchecked event when IsChecked is
             // set to the value it already has.

@@ -35,7 +35,7 @@ namespace Morph.Commands
 
         protected override void ShowPropertiesOverride()
         {
-            cboMessageIdsColumnName.LoadItemsFromStrings(MetaDataset.GetKnownColumnNames((MetaDataset)((ActionBase)Action).FirstInput, MessageIdsColumnName), CastedCommand.MessageIdsColumnName, false);
+            cboMessageIdsColumnName.LoadItemsFromStrings(MetaDataset.GetKnownColumnNames(Action.FirstInput, MessageIdsColumnName), CastedCommand.MessageIdsColumnName, false);
             UseInbox = CastedCommand.UseInbox;
             // The control gets a clone, so GetPropertyChanges compares the edited value with the
             // command's own instance rather than with itself.

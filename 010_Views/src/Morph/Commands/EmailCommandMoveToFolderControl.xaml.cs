@@ -38,7 +38,7 @@ namespace Morph.Commands
 
         protected override void ShowPropertiesOverride()
         {
-            cboMessageIdsColumnName.LoadItemsFromStrings(MetaDataset.GetKnownColumnNames((MetaDataset)((ActionBase)Action).FirstInput, MessageIdsColumnName), CastedCommand.MessageIdsColumnName, false);
+            cboMessageIdsColumnName.LoadItemsFromStrings(MetaDataset.GetKnownColumnNames(Action.FirstInput, MessageIdsColumnName), CastedCommand.MessageIdsColumnName, false);
             UseInboxAsSource = CastedCommand.UseInboxAsSource;
             // Clones keep the editors off the command's instances until Apply, so the comparisons
             // in GetPropertyChanges see the original values.

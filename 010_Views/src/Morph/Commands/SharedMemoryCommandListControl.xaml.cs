@@ -61,7 +61,7 @@ namespace Morph.Commands
       /// <summary>
       /// IsChecked is nullable; Value throws if the box is ever indeterminate.
       /// </summary>
-      private bool ShowLastChangedTime { get { return ((ToggleButton)chkShowLastChangedTime).IsChecked.Value; }
-                                         set { ((ToggleButton)chkShowLastChangedTime).IsChecked = value; } }
+      private bool ShowLastChangedTime { get { return chkShowLastChangedTime.IsChecked.Value; }
+                                         set { chkShowLastChangedTime.IsChecked = value; } }
    }
 }

@@ -92,7 +92,7 @@ namespace Morph.Conditions
                 if ((ctlItems.GetCheckedIndices().Count < 2))
                     {
                     ctlItems.FocusFirst();
-                    MessageDialogs.ShowError("Select at least two conditions to group first", (Window)this);
+                    MessageDialogs.ShowError("Select at least two conditions to group first", this);
 
                     return;
                     }
@@ -102,7 +102,7 @@ namespace Morph.Conditions
                 if ((ctlItems.GetCheckedIndices().Count == Group.Items.Count))
                     {
                     ctlItems.FocusFirst();
-                    MessageDialogs.ShowError(string.Format("Cannot {0}, as all conditions are selected", EnumUtil.GetEnumDescription(GroupType)), (Window)this);
+                    MessageDialogs.ShowError(string.Format("Cannot {0}, as all conditions are selected", EnumUtil.GetEnumDescription(GroupType)), this);
 
                     return;
                     }

@@ -117,7 +117,7 @@ namespace Morph.Controls
             }
 
             // If mustExistValue is specified, it must exist in the list.
-            if (!((object)mustExistValue == null))
+            if (!(mustExistValue == null))
             {
                 // When values is null, any non-null mustExistValue counts as missing and is added.
                 if (values == null || !values.Contains(mustExistValue, comparer))

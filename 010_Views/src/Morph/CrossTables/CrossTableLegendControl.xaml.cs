@@ -384,7 +384,7 @@ namespace Morph.CrossTables
 			{
 				foreach (var row in CrossTableCore.Rows)
 				{
-					pnlRows.AddItem(row.Name, row.Name, null, new ColumnBinding(row.Name, ColumnDataType.Row, null), false, _mnuRows, null, (IEnumerable<string>)null);
+					pnlRows.AddItem(row.Name, row.Name, null, new ColumnBinding(row.Name, ColumnDataType.Row, null), false, _mnuRows, null, null);
 				}
 			}
 

@@ -98,7 +98,7 @@ namespace Morph.DataConnectors
 					await driver.CheckConnection(cts.Token);
 				}
 				DialogLauncher.OnDialogClosed();
-				MessageDialogs.ShowInformation(Localize("Cool"), (System.Windows.DependencyObject)this);
+				MessageDialogs.ShowInformation(Localize("Cool"), this);
 			} catch (OperationCanceledException) when (cts.IsCancellationRequested) {
 				DialogLauncher.OnDialogClosed();
 			} catch (Exception ex) {

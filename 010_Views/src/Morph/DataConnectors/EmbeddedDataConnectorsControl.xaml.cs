@@ -69,7 +69,7 @@ namespace Morph.DataConnectors
 		{
 			DataConnectorBase? connection = DataConnectorEditDialog2.ShowEditDialog(dataConnector, Window.GetWindow(this));
 
-			return (object?)connection != null;
+			return connection != null;
 		}
 
 		private bool RemoveDataConnector(DataConnectorBase dataConnector)

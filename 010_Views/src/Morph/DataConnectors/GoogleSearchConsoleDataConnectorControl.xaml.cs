@@ -378,7 +378,7 @@ namespace Morph.DataConnectors
         {
             try
             {
-                if (!MessageDialogs.ConfirmYesNo(Localizer.Localize("Are you sure you want to cancel the current access?"), (DependencyObject)this))
+                if (!MessageDialogs.ConfirmYesNo(Localizer.Localize("Are you sure you want to cancel the current access?"), this))
                 {
                     return;
                 }

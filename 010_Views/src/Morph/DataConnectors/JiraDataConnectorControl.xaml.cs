@@ -410,7 +410,7 @@ namespace Morph.DataConnectors
              // The dialog is closed on success and on failure but not on cancellation, which is
              // assumed to be the dialog closing itself.
              DialogLauncher.OnDialogClosed();
-             MessageDialogs.ShowInformation(Localize("JIRA API call successful!"), (DependencyObject)this);
+             MessageDialogs.ShowInformation(Localize("JIRA API call successful!"), this);
           }
           catch (OperationCanceledException) when (cts.IsCancellationRequested)
           {

@@ -536,7 +536,7 @@ namespace Morph.HomeScreen
             {
                 // IsChecked is read with .Value, so these getters rely on the check boxes never
                 // being in the indeterminate (null) state.
-                return ((ToggleButton)chkContactEmail).IsChecked.Value;
+                return chkContactEmail.IsChecked.Value;
             }
         }
 
@@ -562,7 +562,7 @@ namespace Morph.HomeScreen
         {
             get
             {
-                return ((ToggleButton)chkContactPhone).IsChecked.Value;
+                return chkContactPhone.IsChecked.Value;
             }
         }
 

@@ -28,7 +28,7 @@ namespace Morph.Parameters
 
         public void Initialize()
         {
-            Initialize((string)null);
+            Initialize(null);
         }
 
         public void Initialize(string selectedName)

@@ -601,12 +601,12 @@ namespace Morph.PdfReporting
             bool skipTop = false;
 
             // system assist to set objects into a grid
-            var dleft = objCtl.GetReportObject().Left % (double)_gridStep;
-            if (dleft > 0 && NumberUtil.IsBetween((double)deltaX, -dleft, _gridStep - dleft))
+            var dleft = objCtl.GetReportObject().Left % _gridStep;
+            if (dleft > 0 && NumberUtil.IsBetween(deltaX, -dleft, _gridStep - dleft))
                 skipLeft = true;
 
-            var dtop = objCtl.GetReportObject().Top % (double)_gridStep;
-            if (dtop > 0 && NumberUtil.IsBetween((double)deltaY, -dtop, _gridStep - dtop))
+            var dtop = objCtl.GetReportObject().Top % _gridStep;
+            if (dtop > 0 && NumberUtil.IsBetween(deltaY, -dtop, _gridStep - dtop))
                 skipTop = true;
 
             if (!skipLeft)
@@ -710,7 +710,7 @@ namespace Morph.PdfReporting
                 {
                     // This is the same hold as for moving: an edge that is off the grid stays put
                     // until the mouse leaves its current cell.
-                    var drigth = right % (double)_gridStep;
+                    var drigth = right % _gridStep;
                     if (drigth > 0 && NumberUtil.IsBetween((p.X - right), -drigth, _gridStep - drigth))
                         skipLeft = true;
 
@@ -722,7 +722,7 @@ namespace Morph.PdfReporting
 
                 if (_resizeMode == ResizeAnchor.Left || _resizeMode == ResizeAnchor.TopLeft || _resizeMode == ResizeAnchor.BottomLeft)
                 {
-                    var dleft = ol % (double)_gridStep;
+                    var dleft = ol % _gridStep;
                     if (dleft > 0 && NumberUtil.IsBetween((p.X - ol), -dleft, _gridStep - dleft))
                         skipLeft = true;
 
@@ -760,7 +760,7 @@ namespace Morph.PdfReporting
                 // system assist to set objects into a grid
                 if (_resizeMode == ResizeAnchor.Bottom || _resizeMode == ResizeAnchor.BottomLeft || _resizeMode == ResizeAnchor.BottomRight)
                 {
-                    var dbottom = bottom % (double)_gridStep;
+                    var dbottom = bottom % _gridStep;
                     if (dbottom > 0 && NumberUtil.IsBetween((p.Y - bottom), -dbottom, _gridStep - dbottom))
                         skipBottom = true;
 
@@ -770,7 +770,7 @@ namespace Morph.PdfReporting
 
                 if (_resizeMode == ResizeAnchor.Top || _resizeMode == ResizeAnchor.TopLeft || _resizeMode == ResizeAnchor.TopRight)
                 {
-                    var dtop = to % (double)_gridStep;
+                    var dtop = to % _gridStep;
                     if (dtop > 0 && NumberUtil.IsBetween((p.Y - to), -dtop, _gridStep - dtop))
                         skipBottom = true;
 

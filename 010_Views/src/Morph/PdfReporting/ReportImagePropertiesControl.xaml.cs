@@ -164,7 +164,7 @@ namespace Morph.PdfReporting
             // Clearing an empty image would record a change that does nothing, so it is skipped.
             if (_reportImage.ImageData != null)
             {
-                SetProperty<ReportImage, byte[]>(_ => _.ImageData, _reportImage.ImageData, (byte[])null);
+                SetProperty<ReportImage, byte[]>(_ => _.ImageData, _reportImage.ImageData, null);
 
                 ShowPropertiesOverride();
                 GetHost().HandlePropertyChanged();

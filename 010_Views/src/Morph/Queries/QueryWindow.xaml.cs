@@ -145,7 +145,7 @@ namespace Morph.Queries
 
                 // Detaches the shared recent-queries menu and handler that were added in
                 // window_Loaded, so the global manager does not keep this window alive.
-                Global.RecentQueriesManager.RemoveMenu(((ItemsControl)this.btnOpen.GetMenu()).Items);
+                Global.RecentQueriesManager.RemoveMenu(this.btnOpen.GetMenu().Items);
                 Global.RecentQueriesManager.MenuClick -= this.recentQueriesManager_MenuClick;
 
                 ClipboardMonitor.Instance.ClipboardChanged -= this.clipboardMonitor_ClipboardChanged;
@@ -172,7 +172,7 @@ namespace Morph.Queries
             {
                 QuickTutorialManager.TryShowTip(ActionItem.QueryWindow, this);
 
-                Global.RecentQueriesManager.AddMenu(((ItemsControl)this.btnOpen.GetMenu()).Items);
+                Global.RecentQueriesManager.AddMenu(this.btnOpen.GetMenu().Items);
                 Global.RecentQueriesManager.MenuClick += this.recentQueriesManager_MenuClick;
 
                 this.UpdateCommands();
@@ -730,7 +730,7 @@ namespace Morph.Queries
             try
             {
                 // ignore if dropdown already closed
-                if (((ItemsControl)this.btnOpen.GetMenu()).Items.Contains(e.Object.Item1))
+                if (this.btnOpen.GetMenu().Items.Contains(e.Object.Item1))
                 {
                     if (this.LoadQuery(e.Object.Item2, true))
                     {
@@ -1181,7 +1181,7 @@ namespace Morph.Queries
         /// set through the Module property. Both fields are only assigned in the Query and Module
         /// setters.
         /// </summary>
-        private ParameterEditorBase ParametersProvider { get { return this.Query.UseEmbeddedParameters ? this._queryParametersProvider : (ParameterEditorBase)this._moduleParametersProvider; } }
+        private ParameterEditorBase ParametersProvider { get { return this.Query.UseEmbeddedParameters ? this._queryParametersProvider : this._moduleParametersProvider; } }
 
         /// <summary>
         /// Called when a run completes. It snapshots the current settings into a fresh query so

@@ -33,7 +33,7 @@ namespace Morph.ServerLink
             // Deferred to ApplicationIdle so the first redraw runs after the control is built and
             // loaded, not inside the constructor.
             Dispatcher.BeginInvoke(
-                (Action)ShowServerLink,
+                ShowServerLink,
                 System.Windows.Threading.DispatcherPriority.ApplicationIdle
             );
         }

@@ -262,7 +262,7 @@ static class ActionAccelerator
 		if (ActiveAction.IsOutputValid)
 		{
 			//columnNames2 formed searching names of output columns of arrived table
-			columnNames2 = ((MetaDataset)ActiveAction.FirstOutput).Dataset.FieldNames.ToList();
+			columnNames2 = ActiveAction.FirstOutput.Dataset.FieldNames.ToList();
 		}
 
 		for (int i = 0; i < columnNames.Count; i++)
@@ -292,7 +292,7 @@ static class ActionAccelerator
 		string afterColumnName = columnNames[columnNames.Count - 1];
 		// If the last passed name is already the final column of the output, the new columns go at
 		// the end. Otherwise they go after that name.
-		if (ActiveAction.IsOutputValid && ((MetaDataset)ActiveAction.FirstOutput).Dataset.Fields.Length > 0 && ((MetaDataset)ActiveAction.FirstOutput).Dataset.Fields[^1].Name == afterColumnName)
+		if (ActiveAction.IsOutputValid && ActiveAction.FirstOutput.Dataset.Fields.Length > 0 && ActiveAction.FirstOutput.Dataset.Fields[^1].Name == afterColumnName)
 		{
 			//what was the last column before added columns, add at end
 			action.InsertPosition = new ColumnPositionRule(false) { Position = ColumnPosition.Rightmost };
@@ -325,7 +325,7 @@ static class ActionAccelerator
 		if (ActiveAction.IsOutputValid)
 		{
 			//columnNames2 formed searching names of output columns of arrived table
-			columnNames2 = ((MetaDataset)ActiveAction.FirstOutput).Dataset.FieldNames.ToList();
+			columnNames2 = ActiveAction.FirstOutput.Dataset.FieldNames.ToList();
 		}
 
 		for (int i = 0; i < columnNames.Count; i++)
@@ -380,7 +380,7 @@ static class ActionAccelerator
 		if (ActiveAction.IsOutputValid)
 		{
 			//columnNames2 formed searching names of output columns of arrived table
-			columnNames2 = ((MetaDataset)ActiveAction.FirstOutput).Dataset.FieldNames.ToList();
+			columnNames2 = ActiveAction.FirstOutput.Dataset.FieldNames.ToList();
 		}
 
 		string name = string.Empty;
@@ -921,7 +921,7 @@ static class ActionAccelerator
 			foreach (string colName in columnNames)
 			{
 				//get column type and validate datatype first
-				field = ((MetaDataset)ActiveAction.FirstOutput).Dataset.FindField(colName);
+				field = ActiveAction.FirstOutput.Dataset.FindField(colName);
 				if (field != null && field != Microsoft.FSharp.Core.FSharpOption<Field>.None)
 				{
 					// Columns that look like text are flagged invalid and left out of the
@@ -984,7 +984,7 @@ static class ActionAccelerator
 			case DataTypeConversion.TextToDate:
 				//toDate
 				//detect if any dates or times
-				Tuple<bool, string> formatDetection = ConvertDataTypes.detectFormats(((MetaDataset)ActiveAction.FirstOutput).Dataset,
+				Tuple<bool, string> formatDetection = ConvertDataTypes.detectFormats(ActiveAction.FirstOutput.Dataset,
 					columnNames, conversion);
 				// If a date or time format is detected, it is used and the action is run.
 				// Otherwise the user is told, and the action is only added so they can choose a

@@ -114,7 +114,7 @@ namespace Morph.Actions.AdvancedDataTypes
                 // suggested type.
                 if (chk.IsChecked == true)
                 {
-                    var item = (ColumnViewModel)((FrameworkElement)chk).Tag;
+                    var item = (ColumnViewModel)chk.Tag;
                     SetDefaultDataType(item);
                 }
 

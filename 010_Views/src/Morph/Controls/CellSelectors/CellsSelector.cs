@@ -1041,9 +1041,9 @@ namespace Morph.Controls.CellSelectors
         /// </summary>
         public void SetListHeight(int value)
         {
-            bdrChkSel.Height = (double)value;
-            ctlProgress.Height = (double)value;
-            pnlValues.Height = (double)value;
+            bdrChkSel.Height = value;
+            ctlProgress.Height = value;
+            pnlValues.Height = value;
         }
 
         /// <summary>

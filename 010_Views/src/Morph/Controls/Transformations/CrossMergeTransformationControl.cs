@@ -31,21 +31,21 @@ namespace Morph.Controls.Transformations
       // half-loaded state; they are attached again just before the one explicit ShowColumns call.
       this.cboSecondTable.SelectedItemChanged -= new SelectionChangedEventHandler(this.cboSecondTable_SelectionChanged);
       this.rsMergeAllColumns.SelectionChanged -= new SelectionChangedHandler(this.rsMergeAllColumns_SelectionChanged);
-      this.lblPrevalidation1.Text = (string) null;
+      this.lblPrevalidation1.Text = null;
       // The warning shows only when the project has a single table and no second table name is
       // saved yet, meaning no other table is available to merge in.
-      if (this.GetModule().Tables.Count == 1 && string.IsNullOrEmpty(((ActionBase) this.CastedTransformation).SecondTableName))
+      if (this.GetModule().Tables.Count == 1 && string.IsNullOrEmpty(this.CastedTransformation.SecondTableName))
         this.lblPrevalidation1.Text = ResourceStrings.Lookup(1419644155);
-      WpfUtil.SetVisibility(!string.IsNullOrEmpty(this.lblPrevalidation1.Text), (UIElement) this.lblPrevalidation1);
-      ActionBase castedTransformation1 = (ActionBase) this.CastedTransformation;
+      WpfUtil.SetVisibility(!string.IsNullOrEmpty(this.lblPrevalidation1.Text), this.lblPrevalidation1);
+      ActionBase castedTransformation1 = this.CastedTransformation;
       string secondTableName1 = castedTransformation1.SecondTableName;
       // A saved name with no resolved table means the referenced table is absent from the project,
       // so the chooser starts a new table entry under that name instead of selecting an existing
       // one.
-      if (!string.IsNullOrEmpty(secondTableName1) && (object) castedTransformation1.SecondTable == null)
-        this.cboSecondTable.LoadTables(this.GetModule().Tables, secondTableName1, castedTransformation1.Table, true, (Table) null);
+      if (!string.IsNullOrEmpty(secondTableName1) && castedTransformation1.SecondTable == null)
+        this.cboSecondTable.LoadTables(this.GetModule().Tables, secondTableName1, castedTransformation1.Table, true, null);
       else
-        this.cboSecondTable.LoadTables(this.GetModule().Tables, castedTransformation1.SecondTable, castedTransformation1.Table, (Table) null);
+        this.cboSecondTable.LoadTables(this.GetModule().Tables, castedTransformation1.SecondTable, castedTransformation1.Table, null);
       this.MergeAllColumns = this.CastedTransformation.MergeAllColumns;
       this.cboSecondTable.SelectedItemChanged += new SelectionChangedEventHandler(this.cboSecondTable_SelectionChanged);
       this.rsMergeAllColumns.SelectionChanged += new SelectionChangedHandler(this.rsMergeAllColumns_SelectionChanged);
@@ -60,13 +60,13 @@ namespace Morph.Controls.Transformations
     public override void GetPropertyChangesOverride(PropertyChangeList propertyChanges)
     {
       Table secondTable = this.SecondTable;
-      ActionBase castedTransformation = (ActionBase) this.CastedTransformation;
-      if ((object) secondTable != (object) castedTransformation.SecondTable)
+      ActionBase castedTransformation = this.CastedTransformation;
+      if (secondTable != castedTransformation.SecondTable)
       {
         propertyChanges.Add(ResourceStrings.Lookup(1419644095), (object) castedTransformation.SecondTable, (object) secondTable);
         // The name change is recorded only when a table is now selected; clearing the selection
         // records just the table change.
-        if ((object) this.SecondTable != null)
+        if (this.SecondTable != null)
           propertyChanges.Add(ResourceStrings.Lookup(1419644237), (object) castedTransformation.SecondTableName, (object) ((ModelObject) this.SecondTable).Name);
       }
       if (this.MergeAllColumns != this.CastedTransformation.MergeAllColumns)
@@ -75,16 +75,16 @@ namespace Morph.Controls.Transformations
       // the stored list untouched, so it survives a switch back to chosen columns.
       if (this.MergeAllColumns)
         return;
-      if (!CollectionUtil.AreSetsEqual<string>((IEnumerable<string>) this.CastedTransformation.Columns, (IEnumerable<string>) this.ctlColumns.SelectedItems, (IEqualityComparer<string>) null))
+      if (!CollectionUtil.AreSetsEqual<string>(this.CastedTransformation.Columns, this.ctlColumns.SelectedItems, null))
         propertyChanges.Add(ResourceStrings.Lookup(1419661507), (object) this.CastedTransformation.Columns, (object) new StringCollection((IEnumerable<string>) this.ctlColumns.SelectedItems));
     }
 
     public override void Apply()
     {
-      ((ActionBase) this.CastedTransformation).SecondTable = this.SecondTable;
+      this.CastedTransformation.SecondTable = this.SecondTable;
       this.CastedTransformation.MergeAllColumns = this.MergeAllColumns;
       if (!this.MergeAllColumns)
-        this.CastedTransformation.Columns = new StringCollection((IEnumerable<string>) this.ctlColumns.SelectedItems);
+        this.CastedTransformation.Columns = new StringCollection(this.ctlColumns.SelectedItems);
     }
 
     public override bool Validate()
@@ -103,37 +103,37 @@ namespace Morph.Controls.Transformations
     {
       // Nothing about columns can be shown until a second table is either selected or named in the
       // saved action.
-      if (string.IsNullOrEmpty(((ActionBase) this.CastedTransformation).SecondTableName) && (object) this.SecondTable == null)
+      if (string.IsNullOrEmpty(this.CastedTransformation.SecondTableName) && this.SecondTable == null)
       {
-        WpfUtil.SetVisibility(false, (UIElement) this.rsMergeAllColumns, (UIElement) this.lblPrevalidation2, (UIElement) this.ctlColumns);
+        WpfUtil.SetVisibility(false, this.rsMergeAllColumns, this.lblPrevalidation2, this.ctlColumns);
       }
       else
       {
-        WpfUtil.SetVisibility(true, (UIElement) this.rsMergeAllColumns);
-        WpfUtil.SetVisibility(!this.MergeAllColumns, (UIElement) this.ctlColumns);
+        WpfUtil.SetVisibility(true, this.rsMergeAllColumns);
+        WpfUtil.SetVisibility(!this.MergeAllColumns, this.ctlColumns);
         if (this.MergeAllColumns)
-          WpfUtil.SetVisibility(false, (UIElement) this.lblPrevalidation2);
+          WpfUtil.SetVisibility(false, this.lblPrevalidation2);
         if (!this.MergeAllColumns)
         {
           string str;
           // First warning: the saved name points to a table that neither resolves nor is selected.
           // Second warning: a table is selected but its output has not been calculated, so its
           // field names are unknown.
-          if (!string.IsNullOrEmpty(((ActionBase) this.CastedTransformation).SecondTableName) && (object) ((ActionBase) this.CastedTransformation).SecondTable == null && (object) this.SecondTable == null)
+          if (!string.IsNullOrEmpty(this.CastedTransformation.SecondTableName) && this.CastedTransformation.SecondTable == null && this.SecondTable == null)
             str = ResourceStrings.Lookup(1419644202);
-          else if ((object) this.SecondTable != null && !MetaDataset.IsCalculated((MetaDataset) this.SecondTable.Output))
+          else if (this.SecondTable != null && !MetaDataset.IsCalculated(this.SecondTable.Output))
             str = ResourceStrings.Lookup(1419644405);
           else
-            str = (string) null;
+            str = null;
           this.lblPrevalidation2.Text = str;
-          WpfUtil.SetVisibility(!string.IsNullOrEmpty(this.lblPrevalidation2.Text), (UIElement) this.lblPrevalidation2);
+          WpfUtil.SetVisibility(!string.IsNullOrEmpty(this.lblPrevalidation2.Text), this.lblPrevalidation2);
           // Field names are offered from the second table only when its output is calculated;
           // otherwise the picker switches to local mode and keeps the saved names for manual
           // editing.
-          if ((object) this.SecondTable != null && MetaDataset.IsCalculated((MetaDataset) this.SecondTable.Output))
+          if (this.SecondTable != null && MetaDataset.IsCalculated(this.SecondTable.Output))
           {
             this.ctlColumns.LimitedMode = false;
-            this.ctlColumns.Initialize(((MetaDataset) this.SecondTable.Output).Dataset.FieldNames, this.CastedTransformation.Columns, true);
+            this.ctlColumns.Initialize(this.SecondTable.Output.Dataset.FieldNames, this.CastedTransformation.Columns, true);
           }
           else
           {

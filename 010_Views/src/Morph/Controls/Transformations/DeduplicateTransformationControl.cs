@@ -39,7 +39,7 @@ namespace Morph.Controls.Transformations
         propertyChanges.Add(ResourceStrings.Lookup(1419644444), (object) this.CastedTransformation.CompareAllColumns, (object) this.CompareAllColumns);
       // The column lists are compared even when all columns are compared, so a picker holding
       // different names records a change that Apply then replaces with an empty list.
-      if (!CollectionUtil.AreSetsEqual<string>((IEnumerable<string>) this.CastedTransformation.ColumnNames, (IEnumerable<string>) this.ctlColumns.SelectedItems, (IEqualityComparer<string>) null))
+      if (!CollectionUtil.AreSetsEqual<string>(this.CastedTransformation.ColumnNames, this.ctlColumns.SelectedItems, null))
         propertyChanges.Add(ResourceStrings.Lookup(1419643843), (object) this.CastedTransformation.ColumnNames, (object) new StringCollection((IEnumerable<string>) this.ctlColumns.SelectedItems));
     }
 
@@ -54,7 +54,7 @@ namespace Morph.Controls.Transformations
       }
       else
       {
-        this.CastedTransformation.ColumnNames = new StringCollection((IEnumerable<string>) this.ctlColumns.SelectedItems);
+        this.CastedTransformation.ColumnNames = new StringCollection(this.ctlColumns.SelectedItems);
       }
     }
 
@@ -67,22 +67,22 @@ namespace Morph.Controls.Transformations
     {
       if (this.CompareAllColumns)
       {
-        WpfUtil.SetVisibility(false, (UIElement) this.lblPrevalidation, (UIElement) this.ctlColumns);
+        WpfUtil.SetVisibility(false, this.lblPrevalidation, this.ctlColumns);
       }
       else
       {
-        WpfUtil.SetVisibility(true, (UIElement) this.ctlColumns);
+        WpfUtil.SetVisibility(true, this.ctlColumns);
         // With an uncalculated first input there are no field names to offer, so the warning is
         // shown and the picker works in local mode on the saved names.
         if (!this.Action.IsFirstInputCalculated)
         {
-          WpfUtil.SetVisibility(true, (UIElement) this.lblPrevalidation);
+          WpfUtil.SetVisibility(true, this.lblPrevalidation);
           this.ctlColumns.LimitedMode = true;
           this.ctlColumns.Initialize(null, this.CastedTransformation.ColumnNames, true);
         }
         else
         {
-          WpfUtil.SetVisibility(false, (UIElement) this.lblPrevalidation);
+          WpfUtil.SetVisibility(false, this.lblPrevalidation);
           this.ctlColumns.LimitedMode = false;
           this.ctlColumns.Initialize(this.Action.FirstInput.Dataset.FieldNames, this.CastedTransformation.ColumnNames, true);
         }

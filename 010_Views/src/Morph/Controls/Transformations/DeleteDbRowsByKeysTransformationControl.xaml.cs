@@ -54,7 +54,7 @@ namespace Morph.Controls.Transformations
             this.DeleteNotMatching = CastedTransformation.DeleteNotMatching;
             this.DisableWhenNothingMatched = CastedTransformation.DisableWhenNothingMatched;
             this.ctlMatchingColumns.SetHostPanel(this.Container);
-            this.ctlMatchingColumns.SetSourceMetaDataset(((ActionBase)CastedTransformation).FirstInput);
+            this.ctlMatchingColumns.SetSourceMetaDataset(CastedTransformation.FirstInput);
             this.ctlMatchingColumns.SetSourceName(Res.Get(StringRes.DeleteDbRowsByKeysTransformationDescription4));
             // The stored pair names are offered as target columns before the table is read, so the
             // existing mapping can be shown even when the connection has not returned columns yet.

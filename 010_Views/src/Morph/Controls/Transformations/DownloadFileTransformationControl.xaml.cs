@@ -203,7 +203,7 @@ namespace Morph.Controls.Transformations {
             get {
                 // IsChecked is a nullable bool, and .Value throws if it is null, so the check box
                 // must never be left in the indeterminate state.
-                return (bool)this.chkUseCredentials.IsChecked.Value;
+                return this.chkUseCredentials.IsChecked.Value;
             }
             set {
                 this.chkUseCredentials.IsChecked = value;

@@ -27,11 +27,11 @@ namespace Morph.Controls.Transformations
             // name; otherwise the existing tables are listed.
             if (!string.IsNullOrEmpty(CastedTransformation.TableName) && CastedTransformation.OtherTable is null)
             {
-                cboOtherTable.LoadTables(GetModule().Tables, CastedTransformation.TableName, ((ActionBase)CastedTransformation).Table, true, null);
+                cboOtherTable.LoadTables(GetModule().Tables, CastedTransformation.TableName, CastedTransformation.Table, true, null);
             }
             else
             {
-                cboOtherTable.LoadTables(GetModule().Tables, CastedTransformation.OtherTable, ((ActionBase)CastedTransformation).Table, null);
+                cboOtherTable.LoadTables(GetModule().Tables, CastedTransformation.OtherTable, CastedTransformation.Table, null);
             }
             PrimaryPriority = CastedTransformation.PrimaryPriority;
         }

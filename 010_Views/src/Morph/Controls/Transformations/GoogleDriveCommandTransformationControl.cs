@@ -231,7 +231,7 @@ namespace Morph.Controls.Transformations
             if(_commandControl != null)
             {
                 _commandControl.StopWatchingContent();
-                grid.Children.Remove((UIElement)_commandControl);
+                grid.Children.Remove(_commandControl);
                 _commandControl = null;
             }
             // A command type with no branch here leaves _commandControl null.
@@ -295,7 +295,7 @@ namespace Morph.Controls.Transformations
             {
                 return;
             }
-            WpfUtil.AddToGrid((UIElement)_commandControl, this.grid, row: 0, column: 3, columnSpan: 2);
+            WpfUtil.AddToGrid(_commandControl, this.grid, row: 0, column: 3, columnSpan: 2);
             // The container is set before the editor is filled, so its path boxes have their
             // project context.
             _commandControl.SetActionContainer(Container);

@@ -43,7 +43,7 @@ namespace Morph.Controls.Transformations
             this.InputFileDefinition = this.CastedTransformation.InputFileDefinition.Clone();
             // The editor works on clones, so the transformation stays unchanged until Apply runs
             // and GetPropertyChangesOverride can compare the edited values with the stored ones.
-            var anonDataDrivenDataConnector = this.CastedTransformation.DataConnectorDefinition.Clone() as Morph.CSContracts.DataConnectors.DataConnectorDefinition;
+            var anonDataDrivenDataConnector = this.CastedTransformation.DataConnectorDefinition.Clone();
             // Passing false here sets the reset behaviour; the connector that comes out is the one
             // handed to the selector.
             ConnectorSelection.AutoSelectConnector<Morph.CSContracts.DataConnectors.MorphServerDataConnector>(anonDataDrivenDataConnector, false);

@@ -295,7 +295,7 @@ namespace Morph.Controls.Transformations
                 // A null SkipLines, or one that resolves to no integer against the project
                 // parameters, is turned into an exception. The catch below then shows its message
                 // in lblNoColumns.
-                int? skip = this.SkipLines == null ? null : (int?)this.SkipLines.GetIntValue(this.GetProject().Parameters);
+                int? skip = this.SkipLines == null ? null : this.SkipLines.GetIntValue(this.GetProject().Parameters);
                 if (!skip.HasValue)
                 {
                     throw new Exception("The SkipLines cannot be empty.");

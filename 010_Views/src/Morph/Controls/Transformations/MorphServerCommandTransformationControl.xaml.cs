@@ -232,7 +232,7 @@ namespace Morph.Controls.Transformations
             if (this._commandControl != null)
             {
                 this._commandControl.StopWatching();
-                this.grid.Children.Remove((UIElement)this._commandControl);
+                this.grid.Children.Remove(this._commandControl);
                 this._commandControl = null;
             }
 
@@ -265,7 +265,7 @@ namespace Morph.Controls.Transformations
 
             // Placed in row 3 spanning both columns, below the connector selector, error panel and
             // command type box.
-            WpfUtil.AddToGrid((UIElement)this._commandControl, this.grid, 0, 3, 2, 1);
+            WpfUtil.AddToGrid(this._commandControl, this.grid, 0, 3, 2, 1);
 
             // Each control type is given the command object of its own kind from the
             // transformation, so switching types keeps each kind's settings separate.

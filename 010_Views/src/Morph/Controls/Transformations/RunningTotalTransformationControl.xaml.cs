@@ -61,7 +61,7 @@ namespace Morph.Controls.Transformations
             else
             {
                 ctlGroupColumns.LimitedMode = false;
-                ctlGroupColumns.Initialize(((ActionBase) CastedTransformation).FirstInput.Dataset.FieldNames,
+                ctlGroupColumns.Initialize(CastedTransformation.FirstInput.Dataset.FieldNames,
                     CastedTransformation.GroupColumns, true);
             }
 

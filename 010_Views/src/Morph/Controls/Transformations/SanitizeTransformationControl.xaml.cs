@@ -56,7 +56,7 @@ namespace Morph.Controls.Transformations
             else
             {
                 ctlColumns.LimitedMode = false;
-                ctlColumns.Initialize(((ActionBase) CastedTransformation).FirstInput.Dataset.FieldNames,
+                ctlColumns.Initialize(CastedTransformation.FirstInput.Dataset.FieldNames,
                     CastedTransformation.Columns, true);
             }
 

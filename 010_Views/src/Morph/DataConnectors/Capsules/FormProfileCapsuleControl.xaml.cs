@@ -230,7 +230,7 @@ internal partial class FormProfileCapsuleControl : DataConnectorEditor
             return Task.CompletedTask;
         }
         // Apply the form to a clone so a failed/abandoned test never mutates the live connector.
-        var testConnector = (DbDataConnectorBase)((DataConnectorBase)DataConnector).Clone();
+        var testConnector = (DbDataConnectorBase)DataConnector.Clone();
         // The project is set again on the clone so the test connector resolves against the same
         // project as the live one.
         testConnector.Project = DataConnector.Project;

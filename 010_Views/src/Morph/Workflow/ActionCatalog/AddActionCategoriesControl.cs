@@ -214,7 +214,7 @@ internal class AddActionCategoriesControl : TabControl
         {
             // SingleOrDefault throws if two tabs share the same localized Tag. With no match, null
             // is assigned and the selection is cleared.
-            SelectedItem = Items.OfType<TabItem>().SingleOrDefault(b => ((TabItem)b).Tag.ToString() == categoryName);
+            SelectedItem = Items.OfType<TabItem>().SingleOrDefault(b => b.Tag.ToString() == categoryName);
             if (!string.IsNullOrEmpty(tag))
             {
                 // The tag is applied only in category tabs; the favorites tab ignores it.

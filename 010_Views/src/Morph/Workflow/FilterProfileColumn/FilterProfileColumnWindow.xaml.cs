@@ -204,26 +204,26 @@ namespace Morph.Workflow.FilterProfileColumn
 
                 // Any index other than 0 or 1, including -1, selects the condition panel.
                 if (tsFilterType.SelectedIndex == 0)
-                    _activeControl = ctlSelection as IFilterHost;
+                    _activeControl = ctlSelection;
                 else if (tsFilterType.SelectedIndex == 1)
-                    _activeControl = ctlSearch as IFilterHost;
-                else _activeControl = ctlCondition as IFilterHost;
+                    _activeControl = ctlSearch;
+                else _activeControl = ctlCondition;
             }
             else if (tabControl.SelectedItem == tbiProfile)
             {
-                _activeControl = ctlProfile as IFilterHost;
+                _activeControl = ctlProfile;
             }
             else if (tabControl.SelectedItem == tbiHistogram)
             {
-                _activeControl = ctlHistogram as IFilterHost;
+                _activeControl = ctlHistogram;
             }
             else if (tabControl.SelectedItem == tbiSuggestions)
             {
-                _activeControl = ctlSuggestions as IFilterHost;
+                _activeControl = ctlSuggestions;
             }
             else if (tabControl.SelectedItem == tbiMetadata)
             {
-                _activeControl = ctlMetadata as IFilterHost;
+                _activeControl = ctlMetadata;
             }
 
             // If no tab matched, the previous host stays active and is subscribed again.

@@ -1084,14 +1084,14 @@ namespace Morph.Workflow.ModuleBar
     {
       CommandManager.Reset();
 
-      CommandManager.Register(RenameCommandName, _mnuModuleRename, (KeyGesture)null);
-      CommandManager.Register(CloneCommandName, _mnuModuleClone, (KeyGesture)null);
-      CommandManager.Register(CopyCommandName, _mnuModuleCopy, (KeyGesture)null);
-      CommandManager.Register(PasteCommandName, _mnuModulePaste, (KeyGesture)null);
-      CommandManager.Register(SetStartModuleCommandName, _mnuModuleStart, (KeyGesture)null);
-      CommandManager.Register(RemoveCommandName, _mnuModuleRemove, (KeyGesture)null);
-      CommandManager.Register(AddModuleCommandName, btnAdd, (KeyGesture)null);
-      CommandManager.Register(ReorderCommandName, btnReorder, (KeyGesture)null);
+      CommandManager.Register(RenameCommandName, _mnuModuleRename, null);
+      CommandManager.Register(CloneCommandName, _mnuModuleClone, null);
+      CommandManager.Register(CopyCommandName, _mnuModuleCopy, null);
+      CommandManager.Register(PasteCommandName, _mnuModulePaste, null);
+      CommandManager.Register(SetStartModuleCommandName, _mnuModuleStart, null);
+      CommandManager.Register(RemoveCommandName, _mnuModuleRemove, null);
+      CommandManager.Register(AddModuleCommandName, btnAdd, null);
+      CommandManager.Register(ReorderCommandName, btnReorder, null);
 
       // Commands that need no extra check are always reported as available.
       CommandManager.SetHostElement(this);

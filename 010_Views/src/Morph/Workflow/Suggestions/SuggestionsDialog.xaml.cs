@@ -125,7 +125,7 @@ namespace Morph.Workflow.Suggestions {
         /// </summary>
         private void HandleFieldCalculated(Dataset ds, Field fld, bool calculated) {
             this.calculatedCount++;
-            this.Dispatcher.Invoke(() => this.pbProgress.Value = ((double)(this.calculatedCount) / (double)(ds.Fields.Length)) * 100);
+            this.Dispatcher.Invoke(() => this.pbProgress.Value = ((double)(this.calculatedCount) / ds.Fields.Length) * 100);
         }
 
 

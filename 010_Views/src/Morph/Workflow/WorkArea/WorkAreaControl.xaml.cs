@@ -1498,8 +1498,8 @@ namespace Morph.Workflow.WorkArea
 
         // The dataset is taken over only when the active output is already calculated. Otherwise
         // the sandbox starts without one.
-        if (ac != null && MetaDataset.IsCalculated((MetaDataset)ac.FirstOutput))
-          action.Dataset = ((MetaDataset)ac.FirstOutput).Dataset;
+        if (ac != null && MetaDataset.IsCalculated(ac.FirstOutput))
+          action.Dataset = ac.FirstOutput.Dataset;
 
         TableActions.InsertAction(newTable, action, -1, false);
         AddTable(newTable, false);
@@ -1580,7 +1580,7 @@ namespace Morph.Workflow.WorkArea
 
         Loggers.Ui.Debug(Constants.LogStartSendToSandbox, new object[] { ac.DisplayName, ac.Table.Name, sandboxTable.Name, ac.Module.DisplayName });
 
-        action.Dataset = ((MetaDataset)ac.FirstOutput).Dataset;
+        action.Dataset = ac.FirstOutput.Dataset;
         ModelServices.InvalidateDependentActions(sandboxTable.Module, action);
         UpdateActionOverlays();
 
@@ -3114,7 +3114,7 @@ namespace Morph.Workflow.WorkArea
       // removed below. A null dataset becomes an empty dataset.
       var tblCtl = FindTableControlByTable(table);
       // Get actions to remove
-      Dataset newDataset = ((MetaDataset)table.Actions[index].FirstOutput).Dataset ?? DatasetModule.empty;
+      Dataset newDataset = table.Actions[index].FirstOutput.Dataset ?? DatasetModule.empty;
 
       // Actions 1 to index are removed. Index 0, the sandbox action, stays and takes over the
       // dataset that action index produced. Example: index 3 removes actions 1, 2 and 3, and the

@@ -401,7 +401,7 @@ namespace Morph.Workflow.Workspace
                     }
                     else
                     {
-                        outputDataset = ((MetaDataset)this.ActiveAction.FirstOutput).Dataset;
+                        outputDataset = this.ActiveAction.FirstOutput.Dataset;
 
                         this.AddColumnsToTable(outputDataset);
                         // Filtering is allowed only on computed output; the input fallback below
@@ -445,7 +445,7 @@ namespace Morph.Workflow.Workspace
                     // hidden-grid branch.
                     if (this.ActiveAction.IsInputValid && this.ActiveAction != this.Table.SourceAction)
                     {
-                        inputDataset = ((MetaDataset)this.ActiveAction.FirstInput).Dataset;
+                        inputDataset = this.ActiveAction.FirstInput.Dataset;
 
                         this.AddColumnsToTable(inputDataset);
                         this.DataGrid.SetAlternateRowColor((Color)this.FindResource("Morph.Color.BadDataHighlightInput"));
@@ -738,11 +738,11 @@ namespace Morph.Workflow.Workspace
                 // Error text uses the output brush when override or computed output is shown, and
                 // the input brush when only the input is computed. Otherwise no error brush is
                 // passed.
-                if (this.OverrideDataset != null || MetaDataset.IsCalculated((MetaDataset)this.ActiveAction.FirstOutput))
+                if (this.OverrideDataset != null || MetaDataset.IsCalculated(this.ActiveAction.FirstOutput))
                 {
                     errForeground = ErrorTextBrush;
                 }
-                else if (MetaDataset.IsCalculated((MetaDataset)this.ActiveAction.FirstInput))
+                else if (MetaDataset.IsCalculated(this.ActiveAction.FirstInput))
                 {
                     errForeground = ErrorTextBrushInput;
                 }
@@ -776,13 +776,13 @@ namespace Morph.Workflow.Workspace
             {
                 // Computed output wins over computed input. The result is null when neither is
                 // computed or no action is active.
-                if (MetaDataset.IsCalculated((MetaDataset)this.ActiveAction.FirstOutput))
+                if (MetaDataset.IsCalculated(this.ActiveAction.FirstOutput))
                 {
-                    ds = ((MetaDataset)this.ActiveAction.FirstOutput).Dataset;
+                    ds = this.ActiveAction.FirstOutput.Dataset;
                 }
-                else if (MetaDataset.IsCalculated((MetaDataset)this.ActiveAction.FirstInput))
+                else if (MetaDataset.IsCalculated(this.ActiveAction.FirstInput))
                 {
-                    ds = ((MetaDataset)this.ActiveAction.FirstInput).Dataset;
+                    ds = this.ActiveAction.FirstInput.Dataset;
                 }
             }
 
@@ -812,7 +812,7 @@ namespace Morph.Workflow.Workspace
 
             if (this.ActiveAction != null)
             {
-                return ((MetaDataset)this.ActiveAction.FirstOutput).Dataset;
+                return this.ActiveAction.FirstOutput.Dataset;
             }
 
             return null;
@@ -1865,111 +1865,111 @@ namespace Morph.Workflow.Workspace
             // table's analysis item, and the collapse and select-unselect items carry their
             // separators.
             this.CommandManager.Reset();
-            this.CommandManager.Register(DeriveTableCommandName, this._mnuTableDerive, (KeyGesture)null);
-            this.CommandManager.Register(DeriveTableInNewGroupCommandName, this._mnuTableDeriveInNewGroup, (KeyGesture)null);
-            this.CommandManager.Register(DeriveChartCommandName, this._mnuTableDeriveChart, (KeyGesture)null);
-            this.CommandManager.Register(DeriveChartInNewGroupCommandName, this._mnuTableDeriveChartInNewGroup, (KeyGesture)null);
-            this.CommandManager.Register(DeriveCrossTableCommandName, this._mnuTableDeriveCrossTable, (KeyGesture)null);
-            this.CommandManager.Register(DeriveCrossTableInNewGroupCommandName, this._mnuTableDeriveCrossTableInNewGroup, (KeyGesture)null);
-            this.CommandManager.Register(MergeCommandName, this._mnuTableMerge, (KeyGesture)null);
-            this.CommandManager.Register(DeriveFromCommandName, this._mnuTableDeriveFrom, (KeyGesture)null);
-            this.CommandManager.Register(CopyTableCommandName, this._mnuTableCopy, (KeyGesture)null);
-            this.CommandManager.Register(PasteActionCommandName, this._mnuTablePasteAction, (KeyGesture)null);
-            this.CommandManager.Register(DisableAllActionsCommandName, this._mnuTableDisableAllActions, (KeyGesture)null);
-            this.CommandManager.Register(EnableAllActionsCommandName, this._mnuTableEnableAllActions, (KeyGesture)null);
-            this.CommandManager.Register(DisableAllActionsTemporarilyCommandName, this._mnuTableDisableAllActionsTemporarily, (KeyGesture)null);
-            this.CommandManager.Register(EnableAllActionsTemporarilyCommandName, this._mnuTableEnableAllActionsTemporarily, (KeyGesture)null);
+            this.CommandManager.Register(DeriveTableCommandName, this._mnuTableDerive, null);
+            this.CommandManager.Register(DeriveTableInNewGroupCommandName, this._mnuTableDeriveInNewGroup, null);
+            this.CommandManager.Register(DeriveChartCommandName, this._mnuTableDeriveChart, null);
+            this.CommandManager.Register(DeriveChartInNewGroupCommandName, this._mnuTableDeriveChartInNewGroup, null);
+            this.CommandManager.Register(DeriveCrossTableCommandName, this._mnuTableDeriveCrossTable, null);
+            this.CommandManager.Register(DeriveCrossTableInNewGroupCommandName, this._mnuTableDeriveCrossTableInNewGroup, null);
+            this.CommandManager.Register(MergeCommandName, this._mnuTableMerge, null);
+            this.CommandManager.Register(DeriveFromCommandName, this._mnuTableDeriveFrom, null);
+            this.CommandManager.Register(CopyTableCommandName, this._mnuTableCopy, null);
+            this.CommandManager.Register(PasteActionCommandName, this._mnuTablePasteAction, null);
+            this.CommandManager.Register(DisableAllActionsCommandName, this._mnuTableDisableAllActions, null);
+            this.CommandManager.Register(EnableAllActionsCommandName, this._mnuTableEnableAllActions, null);
+            this.CommandManager.Register(DisableAllActionsTemporarilyCommandName, this._mnuTableDisableAllActionsTemporarily, null);
+            this.CommandManager.Register(EnableAllActionsTemporarilyCommandName, this._mnuTableEnableAllActionsTemporarily, null);
             this.CommandManager.Register(OpenInAnalysisViewCommandName, new UIElement[] { this._mnuTableOpenInAnalysisView, this._mnuActionAnalyze });
-            this.CommandManager.Register(ShowInDiagramCommandName, this._mnuTableShowInDiagram, (KeyGesture)null);
-            this.CommandManager.Register(RenameCommandName, this._mnuTableRename, (KeyGesture)null);
-            this.CommandManager.Register(FitColumnsCommandName, this._mnuTableFitColumns, (KeyGesture)null);
-            this.CommandManager.Register(MoveCommandName, this._mnuTableMove, (KeyGesture)null);
-            this.CommandManager.Register(MoveToNewGroupCommandName, this._mnuTableMoveToNewGroup, (KeyGesture)null);
-            this.CommandManager.Register(ResultCommandName, this._mnuTableResult, (KeyGesture)null);
-            this.CommandManager.Register(RemoveCommandName, this._mnuTableRemove, (KeyGesture)null);
-            this.CommandManager.Register(CopyActionsCommandName, this._mnuActionsCopy, (KeyGesture)null);
-            this.CommandManager.Register(DisableActionsCommandName, this._mnuActionsDisable, (KeyGesture)null);
-            this.CommandManager.Register(EnableActionsCommandName, this._mnuActionsEnable, (KeyGesture)null);
-            this.CommandManager.Register(EnableActionsTemporarilyCommandName, this._mnuActionsEnableTemporarily, (KeyGesture)null);
-            this.CommandManager.Register(DisableActionsTemporarilyCommandName, this._mnuActionsDisableTemporarily, (KeyGesture)null);
-            this.CommandManager.Register(CopyOutActionsCommandName, this._mnuActionsCopyOut, (KeyGesture)null);
-            this.CommandManager.Register(MoveOutActionsCommandName, this._mnuActionsMoveOut, (KeyGesture)null);
-            this.CommandManager.Register(RemoveActionsCommandName, this._mnuActionsRemove, (KeyGesture)null);
-            this.CommandManager.Register(RunActionCommandName, this._mnuActionRun, (KeyGesture)null);
-            this.CommandManager.Register(InvalidateActionCommandName, this._mnuActionInvalidate, (KeyGesture)null);
-            this.CommandManager.Register(DisableActionCommandName, this._mnuActionDisable, (KeyGesture)null);
-            this.CommandManager.Register(EnableActionCommandName, this._mnuActionEnable, (KeyGesture)null);
-            this.CommandManager.Register(DisableActionTemporarilyCommandName, this._mnuActionDisableTemporarily, (KeyGesture)null);
-            this.CommandManager.Register(EnableActionTemporarilyCommandName, this._mnuActionEnableTemporarily, (KeyGesture)null);
-            this.CommandManager.Register(CopyActionCommandName, this._mnuActionCopy, (KeyGesture)null);
-            this.CommandManager.Register(PasteActionAfterCommandName, this._mnuActionPaste, (KeyGesture)null);
-            this.CommandManager.Register(CloneActionCommandName, this._mnuActionClone, (KeyGesture)null);
-            this.CommandManager.Register(AnnotateActionCommandName, this._mnuActionAnnotate, (KeyGesture)null);
-            this.CommandManager.Register(ActionHelpCommandName, this._mnuActionHelp, (KeyGesture)null);
-            this.CommandManager.Register(TableMetadataCommandName, this._mnuActionTableMetadata, (KeyGesture)null);
-            this.CommandManager.Register(SuggestionsCommandName, this._mnuActionSuggestions, (KeyGesture)null);
-            this.CommandManager.Register(SendSaveCommandName, this._mnuActionSendSave, (KeyGesture)null);
+            this.CommandManager.Register(ShowInDiagramCommandName, this._mnuTableShowInDiagram, null);
+            this.CommandManager.Register(RenameCommandName, this._mnuTableRename, null);
+            this.CommandManager.Register(FitColumnsCommandName, this._mnuTableFitColumns, null);
+            this.CommandManager.Register(MoveCommandName, this._mnuTableMove, null);
+            this.CommandManager.Register(MoveToNewGroupCommandName, this._mnuTableMoveToNewGroup, null);
+            this.CommandManager.Register(ResultCommandName, this._mnuTableResult, null);
+            this.CommandManager.Register(RemoveCommandName, this._mnuTableRemove, null);
+            this.CommandManager.Register(CopyActionsCommandName, this._mnuActionsCopy, null);
+            this.CommandManager.Register(DisableActionsCommandName, this._mnuActionsDisable, null);
+            this.CommandManager.Register(EnableActionsCommandName, this._mnuActionsEnable, null);
+            this.CommandManager.Register(EnableActionsTemporarilyCommandName, this._mnuActionsEnableTemporarily, null);
+            this.CommandManager.Register(DisableActionsTemporarilyCommandName, this._mnuActionsDisableTemporarily, null);
+            this.CommandManager.Register(CopyOutActionsCommandName, this._mnuActionsCopyOut, null);
+            this.CommandManager.Register(MoveOutActionsCommandName, this._mnuActionsMoveOut, null);
+            this.CommandManager.Register(RemoveActionsCommandName, this._mnuActionsRemove, null);
+            this.CommandManager.Register(RunActionCommandName, this._mnuActionRun, null);
+            this.CommandManager.Register(InvalidateActionCommandName, this._mnuActionInvalidate, null);
+            this.CommandManager.Register(DisableActionCommandName, this._mnuActionDisable, null);
+            this.CommandManager.Register(EnableActionCommandName, this._mnuActionEnable, null);
+            this.CommandManager.Register(DisableActionTemporarilyCommandName, this._mnuActionDisableTemporarily, null);
+            this.CommandManager.Register(EnableActionTemporarilyCommandName, this._mnuActionEnableTemporarily, null);
+            this.CommandManager.Register(CopyActionCommandName, this._mnuActionCopy, null);
+            this.CommandManager.Register(PasteActionAfterCommandName, this._mnuActionPaste, null);
+            this.CommandManager.Register(CloneActionCommandName, this._mnuActionClone, null);
+            this.CommandManager.Register(AnnotateActionCommandName, this._mnuActionAnnotate, null);
+            this.CommandManager.Register(ActionHelpCommandName, this._mnuActionHelp, null);
+            this.CommandManager.Register(TableMetadataCommandName, this._mnuActionTableMetadata, null);
+            this.CommandManager.Register(SuggestionsCommandName, this._mnuActionSuggestions, null);
+            this.CommandManager.Register(SendSaveCommandName, this._mnuActionSendSave, null);
             this.CommandManager.Register(CollapseCommandName, new UIElement[] { this._mnuActionCollapse, this._sepActionCollapse });
-            this.CommandManager.Register(SplitCommandName, this._mnuActionSplit, (KeyGesture)null);
-            this.CommandManager.Register(RemoveActionsFromCommandName, this._mnuActionRemoveFrom, (KeyGesture)null);
-            this.CommandManager.Register(RemoveActionCommandName, this._mnuActionRemove, (KeyGesture)null);
+            this.CommandManager.Register(SplitCommandName, this._mnuActionSplit, null);
+            this.CommandManager.Register(RemoveActionsFromCommandName, this._mnuActionRemoveFrom, null);
+            this.CommandManager.Register(RemoveActionCommandName, this._mnuActionRemove, null);
             this.CommandManager.Register(CellSelectUnselectCommandName, new UIElement[] { this.mnuCellSelectUnselect, this.sepCellSelectUnselect });
-            this.CommandManager.Register(CellCopyCommandName, this.mnuCellCopy, (KeyGesture)null);
-            this.CommandManager.Register(CellCopyRowCommandName, this.mnuCellCopyRow, (KeyGesture)null);
-            this.CommandManager.Register(CellProfilerCommandName, this.mnuCellProfiler, (KeyGesture)null);
-            this.CommandManager.Register(CellFilterCommandName, this.mnuCellFilter, (KeyGesture)null);
-            this.CommandManager.Register(CellFilterKeepCommandName, this.mnuCellFilterKeep, (KeyGesture)null);
-            this.CommandManager.Register(CellFilterRemoveCommandName, this.mnuCellFilterRemove, (KeyGesture)null);
-            this.CommandManager.Register(CellFilterGreaterCommandName, this.mnuCellFilterGreater, (KeyGesture)null);
-            this.CommandManager.Register(CellFilterLessCommandName, this.mnuCellFilterLess, (KeyGesture)null);
-            this.CommandManager.Register(CellCleanUpCommandName, this.mnuCellCleanUp, (KeyGesture)null);
-            this.CommandManager.Register(CellCleanUpKeepCommandName, this.mnuCellCleanUpKeep, (KeyGesture)null);
-            this.CommandManager.Register(CellCleanUpRemoveCommandName, this.mnuCellCleanUpRemove, (KeyGesture)null);
-            this.CommandManager.Register(CellReplaceCommandName, this.mnuCellReplace, (KeyGesture)null);
-            this.CommandManager.Register(CellTrimCommandName, this.mnuCellTrim, (KeyGesture)null);
-            this.CommandManager.Register(CellTrimAboveRowCommandName, this.mnuCellTrimAboveRow, (KeyGesture)null);
-            this.CommandManager.Register(CellTrimAboveValueCommandName, this.mnuCellTrimAboveValue, (KeyGesture)null);
-            this.CommandManager.Register(CellTrimBelowRowCommandName, this.mnuCellTrimBelowRow, (KeyGesture)null);
-            this.CommandManager.Register(CellTrimBelowValueCommandName, this.mnuCellTrimBelowValue, (KeyGesture)null);
-            this.CommandManager.Register(ColumnFilterProfileCommandName, this.mnuColumnFilterProfile, (KeyGesture)null);
-            this.CommandManager.Register(ColumnFindCommandName, this.mnuColumnFind, (KeyGesture)null);
-            this.CommandManager.Register(ColumnCopyHeadersCommandName, this.mnuColumnCopyHeaders, (KeyGesture)null);
-            this.CommandManager.Register(ColumnCopyValuesCommandName, this.mnuColumnCopyValues, (KeyGesture)null);
-            this.CommandManager.Register(ColumnInsertCommandName, this.mnuColumnInsert, (KeyGesture)null);
-            this.CommandManager.Register(ColumnSelectCommandName, this.mnuColumnSelect, (KeyGesture)null);
-            this.CommandManager.Register(ColumnRenameCommandName, this.mnuColumnRename, (KeyGesture)null);
-            this.CommandManager.Register(ColumnAggregateCommandName, this.mnuColumnAggregate, (KeyGesture)null);
-            this.CommandManager.Register(ColumnAggregateSumCommandName, this.mnuColumnAggregateSum, (KeyGesture)null);
-            this.CommandManager.Register(ColumnAggregateCountCommandName, this.mnuColumnAggregateCount, (KeyGesture)null);
-            this.CommandManager.Register(ColumnAggregateCountDistinctCommandName, this.mnuColumnAggregateCountDistinct, (KeyGesture)null);
-            this.CommandManager.Register(ColumnAggregateAverageCommandName, this.mnuColumnAggregateAverage, (KeyGesture)null);
-            this.CommandManager.Register(ColumnAggregateMinCommandName, this.mnuColumnAggregateMin, (KeyGesture)null);
-            this.CommandManager.Register(ColumnAggregateMaxCommandName, this.mnuColumnAggregateMax, (KeyGesture)null);
-            this.CommandManager.Register(ColumnAggregateAnyCommandName, this.mnuColumnAggregateAny, (KeyGesture)null);
-            this.CommandManager.Register(ColumnAggregateConcatenateCommandName, this.mnuColumnAggregateConcatenate, (KeyGesture)null);
-            this.CommandManager.Register(ColumnConvertCommandName, this.mnuColumnConvert, (KeyGesture)null);
-            this.CommandManager.Register(ColumnConvertTextToDateCommandName, this.mnuColumnConvertTextToDate, (KeyGesture)null);
-            this.CommandManager.Register(ColumnConvertTextToNumberCommandName, this.mnuColumnConvertTextToNumber, (KeyGesture)null);
-            this.CommandManager.Register(ColumnConvertEverythingToTextCommandName, this.mnuColumnConvertEverythingToText, (KeyGesture)null);
-            this.CommandManager.Register(ColumnConvertEmptyToTextOrNumberCommandName, this.mnuColumnConvertEmptyToTextOrNumber, (KeyGesture)null);
-            this.CommandManager.Register(ColumnModifyCommandName, this.mnuColumnModify, (KeyGesture)null);
-            this.CommandManager.Register(ColumnModifyUppercaseCommandName, this.mnuColumnModifyUppercase, (KeyGesture)null);
-            this.CommandManager.Register(ColumnModifyLowercaseCommandName, this.mnuColumnModifyLowercase, (KeyGesture)null);
-            this.CommandManager.Register(ColumnModifyProperCaseCommandName, this.mnuColumnModifyProperCase, (KeyGesture)null);
-            this.CommandManager.Register(ColumnModifyTrimCommandName, this.mnuColumnModifyTrim, (KeyGesture)null);
-            this.CommandManager.Register(ColumnModifyCompactCommandName, this.mnuColumnModifyCompact, (KeyGesture)null);
-            this.CommandManager.Register(ColumnModifySanitizeCommandName, this.mnuColumnModifySanitize, (KeyGesture)null);
-            this.CommandManager.Register(ColumnModifyRemoveLineBreaksCommandName, this.mnuColumnModifyRemoveLineBreaks, (KeyGesture)null);
-            this.CommandManager.Register(ColumnModifyTruncateCommandName, this.mnuColumnModifyTruncate, (KeyGesture)null);
-            this.CommandManager.Register(ColumnModifyRoundUpCommandName, this.mnuColumnModifyRoundUp, (KeyGesture)null);
-            this.CommandManager.Register(ColumnModifyExpressionCommandName, this.mnuColumnModifyExpression, (KeyGesture)null);
-            this.CommandManager.Register(ColumnModifyRuleCommandName, this.mnuColumnModifyRule, (KeyGesture)null);
-            this.CommandManager.Register(ColumnSortCommandName, this.mnuColumnSort, (KeyGesture)null);
-            this.CommandManager.Register(ColumnSortAscCommandName, this.mnuColumnSortAsc, (KeyGesture)null);
-            this.CommandManager.Register(ColumnSortDescCommandName, this.mnuColumnSortDesc, (KeyGesture)null);
-            this.CommandManager.Register(ColumnKeepRowsCommandName, this.mnuColumnKeepRows, (KeyGesture)null);
-            this.CommandManager.Register(ColumnRemoveRowsCommandName, this.mnuColumnRemoveRows, (KeyGesture)null);
-            this.CommandManager.Register(ColumnRemoveCommandName, this.mnuColumnRemove, (KeyGesture)null);
+            this.CommandManager.Register(CellCopyCommandName, this.mnuCellCopy, null);
+            this.CommandManager.Register(CellCopyRowCommandName, this.mnuCellCopyRow, null);
+            this.CommandManager.Register(CellProfilerCommandName, this.mnuCellProfiler, null);
+            this.CommandManager.Register(CellFilterCommandName, this.mnuCellFilter, null);
+            this.CommandManager.Register(CellFilterKeepCommandName, this.mnuCellFilterKeep, null);
+            this.CommandManager.Register(CellFilterRemoveCommandName, this.mnuCellFilterRemove, null);
+            this.CommandManager.Register(CellFilterGreaterCommandName, this.mnuCellFilterGreater, null);
+            this.CommandManager.Register(CellFilterLessCommandName, this.mnuCellFilterLess, null);
+            this.CommandManager.Register(CellCleanUpCommandName, this.mnuCellCleanUp, null);
+            this.CommandManager.Register(CellCleanUpKeepCommandName, this.mnuCellCleanUpKeep, null);
+            this.CommandManager.Register(CellCleanUpRemoveCommandName, this.mnuCellCleanUpRemove, null);
+            this.CommandManager.Register(CellReplaceCommandName, this.mnuCellReplace, null);
+            this.CommandManager.Register(CellTrimCommandName, this.mnuCellTrim, null);
+            this.CommandManager.Register(CellTrimAboveRowCommandName, this.mnuCellTrimAboveRow, null);
+            this.CommandManager.Register(CellTrimAboveValueCommandName, this.mnuCellTrimAboveValue, null);
+            this.CommandManager.Register(CellTrimBelowRowCommandName, this.mnuCellTrimBelowRow, null);
+            this.CommandManager.Register(CellTrimBelowValueCommandName, this.mnuCellTrimBelowValue, null);
+            this.CommandManager.Register(ColumnFilterProfileCommandName, this.mnuColumnFilterProfile, null);
+            this.CommandManager.Register(ColumnFindCommandName, this.mnuColumnFind, null);
+            this.CommandManager.Register(ColumnCopyHeadersCommandName, this.mnuColumnCopyHeaders, null);
+            this.CommandManager.Register(ColumnCopyValuesCommandName, this.mnuColumnCopyValues, null);
+            this.CommandManager.Register(ColumnInsertCommandName, this.mnuColumnInsert, null);
+            this.CommandManager.Register(ColumnSelectCommandName, this.mnuColumnSelect, null);
+            this.CommandManager.Register(ColumnRenameCommandName, this.mnuColumnRename, null);
+            this.CommandManager.Register(ColumnAggregateCommandName, this.mnuColumnAggregate, null);
+            this.CommandManager.Register(ColumnAggregateSumCommandName, this.mnuColumnAggregateSum, null);
+            this.CommandManager.Register(ColumnAggregateCountCommandName, this.mnuColumnAggregateCount, null);
+            this.CommandManager.Register(ColumnAggregateCountDistinctCommandName, this.mnuColumnAggregateCountDistinct, null);
+            this.CommandManager.Register(ColumnAggregateAverageCommandName, this.mnuColumnAggregateAverage, null);
+            this.CommandManager.Register(ColumnAggregateMinCommandName, this.mnuColumnAggregateMin, null);
+            this.CommandManager.Register(ColumnAggregateMaxCommandName, this.mnuColumnAggregateMax, null);
+            this.CommandManager.Register(ColumnAggregateAnyCommandName, this.mnuColumnAggregateAny, null);
+            this.CommandManager.Register(ColumnAggregateConcatenateCommandName, this.mnuColumnAggregateConcatenate, null);
+            this.CommandManager.Register(ColumnConvertCommandName, this.mnuColumnConvert, null);
+            this.CommandManager.Register(ColumnConvertTextToDateCommandName, this.mnuColumnConvertTextToDate, null);
+            this.CommandManager.Register(ColumnConvertTextToNumberCommandName, this.mnuColumnConvertTextToNumber, null);
+            this.CommandManager.Register(ColumnConvertEverythingToTextCommandName, this.mnuColumnConvertEverythingToText, null);
+            this.CommandManager.Register(ColumnConvertEmptyToTextOrNumberCommandName, this.mnuColumnConvertEmptyToTextOrNumber, null);
+            this.CommandManager.Register(ColumnModifyCommandName, this.mnuColumnModify, null);
+            this.CommandManager.Register(ColumnModifyUppercaseCommandName, this.mnuColumnModifyUppercase, null);
+            this.CommandManager.Register(ColumnModifyLowercaseCommandName, this.mnuColumnModifyLowercase, null);
+            this.CommandManager.Register(ColumnModifyProperCaseCommandName, this.mnuColumnModifyProperCase, null);
+            this.CommandManager.Register(ColumnModifyTrimCommandName, this.mnuColumnModifyTrim, null);
+            this.CommandManager.Register(ColumnModifyCompactCommandName, this.mnuColumnModifyCompact, null);
+            this.CommandManager.Register(ColumnModifySanitizeCommandName, this.mnuColumnModifySanitize, null);
+            this.CommandManager.Register(ColumnModifyRemoveLineBreaksCommandName, this.mnuColumnModifyRemoveLineBreaks, null);
+            this.CommandManager.Register(ColumnModifyTruncateCommandName, this.mnuColumnModifyTruncate, null);
+            this.CommandManager.Register(ColumnModifyRoundUpCommandName, this.mnuColumnModifyRoundUp, null);
+            this.CommandManager.Register(ColumnModifyExpressionCommandName, this.mnuColumnModifyExpression, null);
+            this.CommandManager.Register(ColumnModifyRuleCommandName, this.mnuColumnModifyRule, null);
+            this.CommandManager.Register(ColumnSortCommandName, this.mnuColumnSort, null);
+            this.CommandManager.Register(ColumnSortAscCommandName, this.mnuColumnSortAsc, null);
+            this.CommandManager.Register(ColumnSortDescCommandName, this.mnuColumnSortDesc, null);
+            this.CommandManager.Register(ColumnKeepRowsCommandName, this.mnuColumnKeepRows, null);
+            this.CommandManager.Register(ColumnRemoveRowsCommandName, this.mnuColumnRemoveRows, null);
+            this.CommandManager.Register(ColumnRemoveCommandName, this.mnuColumnRemove, null);
             // Enabled state, visibility and execution each come from the matching handler below.
             // UpdateCommands applies the first two before any menu opens.
             this.CommandManager.SetHostElement(this.GetWorkArea());

@@ -1547,10 +1547,10 @@ namespace Morph.Workflow.Workspace
         {
             CommandManager.Reset();
 
-            CommandManager.Register(PasteCommandName, _mnuPaste, (KeyGesture)null);
-            CommandManager.Register(PasteDataCommandName, _mnuPasteData, (KeyGesture)null);
-            CommandManager.Register(PasteActionsCommandName, _mnuPasteActions, (KeyGesture)null);
-            CommandManager.Register(AddActionCommandName, _mnuAddAction, (KeyGesture)null);
+            CommandManager.Register(PasteCommandName, _mnuPaste, null);
+            CommandManager.Register(PasteDataCommandName, _mnuPasteData, null);
+            CommandManager.Register(PasteActionsCommandName, _mnuPasteActions, null);
+            CommandManager.Register(AddActionCommandName, _mnuAddAction, null);
             // The diagram command is bound to both the menu item and the on-canvas button.
             CommandManager.Register(DiagramCommandName, new UIElement[] { _mnuDiagram, btnDiagram });
 
