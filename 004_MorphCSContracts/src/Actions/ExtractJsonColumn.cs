@@ -28,24 +28,24 @@ public class ExtractJsonColumn : IXmlPersistable
 
     #region Public properties
 
-    string bkl = string.Empty;
+    string _jsonPath = string.Empty;
     /// <summary>
     /// Значение (свойство), в печатаемом JSON, под которым будет виднаться значение
     /// </summary>
     public string JsonPath
     {
-        get { return this.bkl; }
-        set { this.bkl = value; }
+        get { return this._jsonPath; }
+        set { this._jsonPath = value; }
     }
 
-    string bkm = string.Empty;
+    string _columnName = string.Empty;
     /// <summary>
     /// Имя колонки, которая будет видна в датасете
     /// </summary>        
     public string ColumnName
     {
-        get { return this.bkm; }
-        set { this.bkm = value; }
+        get { return this._columnName; }
+        set { this._columnName = value; }
     }
 
     #region Constructor B Backend
@@ -226,14 +226,14 @@ public class ExtractJsonColumnComparer : IEqualityComparer<ExtractJsonColumn>
 
     #region Public properties (with backend)
 
-    ExtractJsonColumnNamesMode bkr;
+    ExtractJsonColumnNamesMode _columnNamesMode;
     /// <summary>
     /// Режим заполнения имен столбцов.
     /// </summary>
     public ExtractJsonColumnNamesMode ColumnNamesMode
     {
-        get { return this.bkr; }
-        set { this.bkr = value; }
+        get { return this._columnNamesMode; }
+        set { this._columnNamesMode = value; }
     }
 
     #endregion
