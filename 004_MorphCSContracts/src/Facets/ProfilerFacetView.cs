@@ -43,9 +43,9 @@ namespace Morph.CSContracts.Facets
                                                         facet.getModel());
         }
 
-        internal static ProfilerFacetView Create(DatasetFacetService obw, ProfileFacet cff)
+        internal static ProfilerFacetView Create(DatasetFacetService owner, ProfileFacet cf)
         {
-            return new ProfilerFacetView(obw, cff);
+            return new ProfilerFacetView(owner, cf);
         }
 
         public ProfilerFacetState GetDisplayData()
