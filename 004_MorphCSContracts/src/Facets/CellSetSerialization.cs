@@ -136,14 +136,14 @@ namespace Morph.CSContracts.Facets
 
 				using MemoryStream stream = new MemoryStream(data);
 				using var reader = new BinaryReader(stream);
-				var lce = reader.ReadInt32();
+				var count = reader.ReadInt32();
 				// Capacity is clamped between zero and the remaining byte count, so a negative or
 				// huge count cannot force a large allocation; e.g. a count of 5,000,000 with 800
 				// bytes left reserves 800.
-				var capacity = (int)Math.Min(Math.Max(lce, 0), stream.Length - stream.Position);
+				var capacity = (int)Math.Min(Math.Max(count, 0), stream.Length - stream.Position);
 				ret = new HashSet<Cell>(capacity, CellEqualityComparer.Instance);
 				// A negative count reads no cells; duplicate cells collapse in the set.
-				for(var i = 0; i < lce; i++)
+				for(var i = 0; i < count; i++)
 				{
 					var item = reader.ReadCell();
 					ret.Add(item);
