@@ -213,36 +213,36 @@ public class RuleAction : ActionBase
   
   public override void ReadOverride(XElement data)
   {
-    AddReplaceColumn.Read(data.Element(CT.AddReplaceColumn));    
+    AddReplaceColumn.Read(data.Element(ActionXmlNames.AddReplaceColumn));    
     // A file without the NoMatchOption attribute loads as KeepOriginal, not as the MakeEmpty that
     // a new action starts with.
-    NoMatchOption = XmlUtil.GetXAttributeEnumValue<NoMatchOption>(data, CT.NoMatchOption, NoMatchOption.KeepOriginal);
+    NoMatchOption = XmlUtil.GetXAttributeEnumValue<NoMatchOption>(data, ActionXmlNames.NoMatchOption, NoMatchOption.KeepOriginal);
     
     // DefaultValue is read only for UseDefault, which matches Save. For the other options it keeps
     // whatever value it already had.
     if (NoMatchOption == NoMatchOption.UseDefault)
     {
-      DefaultValue.Read(data.Element(CT.DefaultValue));
+      DefaultValue.Read(data.Element(ActionXmlNames.DefaultValue));
     }
 
-    Rules.Read(data.Element(CT.Rules));
+    Rules.Read(data.Element(ActionXmlNames.Rules));
   }
 
   public override XElement Save(string name)
   {
     XElement res = base.Save(name);
 
-    res.Add(AddReplaceColumn.Save(CT.AddReplaceColumn));
-    res.Add(XmlUtil.CreateAttribute(CT.NoMatchOption, NoMatchOption));
+    res.Add(AddReplaceColumn.Save(ActionXmlNames.AddReplaceColumn));
+    res.Add(XmlUtil.CreateAttribute(ActionXmlNames.NoMatchOption, NoMatchOption));
     
     // The default value is written only when it is used, so switching away from UseDefault and
     // saving drops it from the XML.
     if (NoMatchOption == NoMatchOption.UseDefault)
     {
-      res.Add(DefaultValue.Save(CT.DefaultValue));
+      res.Add(DefaultValue.Save(ActionXmlNames.DefaultValue));
     }
     
-    res.Add(Rules.Save(CT.Rules));
+    res.Add(Rules.Save(ActionXmlNames.Rules));
     
     return res;
   }

@@ -168,34 +168,34 @@ public class RunProgramAction : ActionBase, IActionWithExternalProgram
 
   public override void ReadOverride(XElement data)
   {
-    _programPath.Read(data.Element(CT.ProgramPath));
-    _workingDirectory.Read(data.Element(CT.WorkingDirectory));
+    _programPath.Read(data.Element(ActionXmlNames.ProgramPath));
+    _workingDirectory.Read(data.Element(ActionXmlNames.WorkingDirectory));
 
     // These defaults match the field initializers, so a missing attribute loads the same value a
     // new action has.
-    UseCalculatedArguments = XmlUtil.GetXAttributeBoolValue(data, CT.UseCalculatedArguments, false);
-    Arguments = XmlUtil.GetXElementValue(data, CT.Arguments, string.Empty);
+    UseCalculatedArguments = XmlUtil.GetXAttributeBoolValue(data, ActionXmlNames.UseCalculatedArguments, false);
+    Arguments = XmlUtil.GetXElementValue(data, ActionXmlNames.Arguments, string.Empty);
     // Only the exact text "&amp;lt;" is turned into "&lt;"; no other entity in the arguments is
     // changed.
     Arguments = Arguments.Replace("&amp;lt;", "&lt;");
     
     // A file without this attribute halts on a non-zero exit code.
-    HaltIfExitCodeIsNotZero = XmlUtil.GetXAttributeBoolValue(data, CT.HaltIfExitCodeIsNotZero, true);
-    CaptureOutput = XmlUtil.GetXAttributeBoolValue(data, CT.CaptureOutput, false);
+    HaltIfExitCodeIsNotZero = XmlUtil.GetXAttributeBoolValue(data, ActionXmlNames.HaltIfExitCodeIsNotZero, true);
+    CaptureOutput = XmlUtil.GetXAttributeBoolValue(data, ActionXmlNames.CaptureOutput, false);
   }
 
   public override XElement Save(string name)
   {
     XElement res = base.Save(name);
 
-    res.Add(_programPath.Save(CT.ProgramPath));
-    res.Add(_workingDirectory.Save(CT.WorkingDirectory));
-    res.Add(XmlUtil.CreateAttribute(CT.UseCalculatedArguments, UseCalculatedArguments));
+    res.Add(_programPath.Save(ActionXmlNames.ProgramPath));
+    res.Add(_workingDirectory.Save(ActionXmlNames.WorkingDirectory));
+    res.Add(XmlUtil.CreateAttribute(ActionXmlNames.UseCalculatedArguments, UseCalculatedArguments));
     // The Arguments element is left out when empty, and Read falls back to an empty string, so the
     // round trip keeps it empty.
-    XmlUtil.AddCDataElementIfNotEmpty(res, CT.Arguments, Arguments);
-    res.Add(XmlUtil.CreateAttribute(CT.HaltIfExitCodeIsNotZero, HaltIfExitCodeIsNotZero));
-    res.Add(XmlUtil.CreateAttribute(CT.CaptureOutput, CaptureOutput));
+    XmlUtil.AddCDataElementIfNotEmpty(res, ActionXmlNames.Arguments, Arguments);
+    res.Add(XmlUtil.CreateAttribute(ActionXmlNames.HaltIfExitCodeIsNotZero, HaltIfExitCodeIsNotZero));
+    res.Add(XmlUtil.CreateAttribute(ActionXmlNames.CaptureOutput, CaptureOutput));
 
     return res;
   }

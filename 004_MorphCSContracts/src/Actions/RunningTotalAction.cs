@@ -164,25 +164,25 @@ public class RunningTotalAction : ActionBase, IActionWithInitializableColumn
 
   public override void ReadOverride(XElement data)
   {
-    NewColumnName = XmlUtil.GetXAttributeValue(data, CT.NewColumnName, true, false);
-    TargetColumnName = XmlUtil.GetXAttributeValue(data, CT.TargetColumnName, true, false);
+    NewColumnName = XmlUtil.GetXAttributeValue(data, ActionXmlNames.NewColumnName, true, false);
+    TargetColumnName = XmlUtil.GetXAttributeValue(data, ActionXmlNames.TargetColumnName, true, false);
     // A missing Mode attribute loads as Rank.
-    Mode = XmlUtil.GetXAttributeEnumValue<RunningTotalMode>(data, CT.Mode, RunningTotalMode.Rank);
+    Mode = XmlUtil.GetXAttributeEnumValue<RunningTotalMode>(data, ActionXmlNames.Mode, RunningTotalMode.Rank);
     
     // RankingType is read only for the two rank modes, defaulting to Dense; for other modes it
     // keeps its current value.
     if (Mode.IsOneOf(RunningTotalMode.Rank, RunningTotalMode.RankDescending))
     {
-      RankingType = XmlUtil.GetXAttributeEnumValue<RankingType>(data, CT.RankingType, Morph.CSContracts.RankingType.Dense);
+      RankingType = XmlUtil.GetXAttributeEnumValue<RankingType>(data, ActionXmlNames.RankingType, Morph.CSContracts.RankingType.Dense);
     }
 
-    ResetInsideGroups = XmlUtil.GetXAttributeBoolValue(data, CT.ResetInsideGroups, false);
+    ResetInsideGroups = XmlUtil.GetXAttributeBoolValue(data, ActionXmlNames.ResetInsideGroups, false);
 
     // Group columns are read only when ResetInsideGroups is set, and Save writes them under the
     // same condition.
     if (ResetInsideGroups)
     {
-      GroupColumns.Read(data.Element(CT.GroupColumns));
+      GroupColumns.Read(data.Element(ActionXmlNames.GroupColumns));
     }
   }
 
@@ -190,22 +190,22 @@ public class RunningTotalAction : ActionBase, IActionWithInitializableColumn
   {
     XElement res = base.Save(name);
 
-    XmlUtil.AddStringAttributeIfNotEmpty(res, CT.NewColumnName, NewColumnName, false);
-    XmlUtil.AddStringAttributeIfNotEmpty(res, CT.TargetColumnName, TargetColumnName, false);
-    res.Add(XmlUtil.CreateAttribute(CT.Mode, Mode));
+    XmlUtil.AddStringAttributeIfNotEmpty(res, ActionXmlNames.NewColumnName, NewColumnName, false);
+    XmlUtil.AddStringAttributeIfNotEmpty(res, ActionXmlNames.TargetColumnName, TargetColumnName, false);
+    res.Add(XmlUtil.CreateAttribute(ActionXmlNames.Mode, Mode));
 
     // This is written only for rank modes, matching Read, so a non-rank action never stores a
     // ranking type.
     if (Mode.IsOneOf(RunningTotalMode.Rank, RunningTotalMode.RankDescending))
     {
-      res.Add(XmlUtil.CreateAttribute(CT.RankingType, RankingType));
+      res.Add(XmlUtil.CreateAttribute(ActionXmlNames.RankingType, RankingType));
     }
 
-    res.Add(XmlUtil.CreateAttribute(CT.ResetInsideGroups, ResetInsideGroups));
+    res.Add(XmlUtil.CreateAttribute(ActionXmlNames.ResetInsideGroups, ResetInsideGroups));
 
     if (ResetInsideGroups)
     {
-      res.Add(GroupColumns.Save(CT.GroupColumns));
+      res.Add(GroupColumns.Save(ActionXmlNames.GroupColumns));
     }
 
     return res;

@@ -4,7 +4,7 @@ namespace Morph.CSContracts.Actions
     /// XML element and attribute names of RuleAction, RunProgramAction, RunningTotalAction, SalesforceExportColumn: Save writes and ReadOverride
     /// reads each under the same constant.
     /// </summary>
-    public static class CT
+    public static class ActionXmlNames
     {
         public const string AddReplaceColumn = "AddReplaceColumn";
         public const string Arguments = "Arguments";
