@@ -20,7 +20,7 @@ namespace Morph.CSContracts.DataConnectors
         public const string ClassName = "Qlik Sense";
         private string host = string.Empty;
         private bool useHttps = false;
-        private int port = 80;
+        private int port = DefaultHttpPort;
         private bool useWindowsAuthentication = false;
         private string account = string.Empty;
         private string password = string.Empty;
