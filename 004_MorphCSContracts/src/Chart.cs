@@ -20,7 +20,7 @@ namespace Morph.CSContracts
         public Chart(string name)
         {
             Name = name;
-            Actions = new ActionCollection((Table)null);
+            Actions = new ActionCollection(null);
         }
 
         public override string Name

@@ -35,7 +35,7 @@ namespace Morph.CSContracts
             {
                 return colorGradient.CenterValue.IsSome()
                        ? colorGradient.CenterValue.Value
-                       : (decimal?)null;
+                       : null;
             }
         }
         

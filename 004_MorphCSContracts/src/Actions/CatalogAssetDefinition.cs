@@ -273,7 +273,7 @@ namespace Morph.CSContracts.Actions
                 case CatalogAssetDefinitionType.Text:
                     if (!string.IsNullOrEmpty(fileSystemObjectTypeName))
                     {
-                        p.AddText(StringUtil.AppendIfNotEndsWith(fileSystemObjectTypeName, " ") as string);
+                        p.AddText(StringUtil.AppendIfNotEndsWith(fileSystemObjectTypeName, " "));
                     }
 
                     p.AddFileName(Path);

@@ -75,7 +75,7 @@ namespace Morph.CSContracts.Actions
         public override void HandleSecondTableRename(Table table, string newName)
         {
             // Compared by reference, so only a rename of this exact table object updates the name.
-            if ((object)table == this.SecondTable)
+            if (table == this.SecondTable)
             {
                 this.SecondTableName = newName;
             }

@@ -401,7 +401,7 @@ namespace Morph.CSContracts.DataConnectors
 
             while (enumer1.MoveNext())
             {
-                KeyValuePair csdi = (KeyValuePair)enumer1.Current;
+                KeyValuePair csdi = enumer1.Current;
 
                 if (!String.IsNullOrEmpty(csdi.Value))
                 {
@@ -445,7 +445,7 @@ namespace Morph.CSContracts.DataConnectors
 
             while (enumer.MoveNext())
             {
-                KeyValuePair csdi = (KeyValuePair)enumer.Current;
+                KeyValuePair csdi = enumer.Current;
 
                 if (!String.IsNullOrEmpty(csdi.Value))
                 {

@@ -54,7 +54,7 @@ namespace Morph.CSContracts.Database
 		public static DbColumnComment FromDataReader(DbDataReader reader, ISqlDialect dialect, int nameOrdinal, int commentOrdinal)
 		{
 			// A DBNull comment gives a null Comment; a DBNull name makes GetString throw.
-			string comment = !reader.IsDBNull(commentOrdinal) ? reader.GetString(commentOrdinal) : (string)null;
+			string comment = !reader.IsDBNull(commentOrdinal) ? reader.GetString(commentOrdinal) : null;
 			return new DbColumnComment(reader.GetString(nameOrdinal), comment);
 		}
 	}

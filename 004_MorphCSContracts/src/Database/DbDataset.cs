@@ -28,7 +28,7 @@ namespace Morph.CSContracts.Database
 		public DbDataset(Morph.FSContracts.Dataset dataset, KeyValuePair<string, DbColumnType>[] columns) {
 			// The cast to object makes this a plain reference test that no == overload on Dataset
 			// can change.
-			if((object)dataset == null)
+			if(dataset == null)
 				throw new ArgumentNullException(nameof(dataset));
 			if(columns == null)
 				throw new ArgumentNullException(nameof(columns));

@@ -5,7 +5,7 @@ namespace Morph.CSContracts.Errors;
 
 public class CanceledError : Error
 {
-    public CanceledError() : this((Location?)null)
+    public CanceledError() : this(null)
     {
     }
 

@@ -154,7 +154,7 @@ namespace Morph.CSContracts.Parameters
 
         public string EvaluatedTextValue => EvaluatedCell is Cell.Text t ? t.Item : null;
 
-        public decimal? EvaluatedDecimalNumberValue => EvaluatedCell is Cell.Number n ? n.Item : (decimal?)null;
+        public decimal? EvaluatedDecimalNumberValue => EvaluatedCell is Cell.Number n ? n.Item : null;
 
         /// <summary>
         /// The whole-number result; null for a result that is not a whole number within the int range.
@@ -172,7 +172,7 @@ namespace Morph.CSContracts.Parameters
             }
         }
 
-        public bool? EvaluatedBooleanValue => EvaluatedCell is Cell.Boolean b ? b.Item : (bool?)null;
+        public bool? EvaluatedBooleanValue => EvaluatedCell is Cell.Boolean b ? b.Item : null;
 
         /// <summary>
         /// The number result read as a date; throws when the result is not a number or not a valid date.

@@ -40,7 +40,7 @@ namespace Morph.CSContracts.Util
         /// </summary>
         public static DateTime? ParseISO8601DateNullable(string value)
         {
-            return string.IsNullOrEmpty(value) ? (DateTime?)null : ParseISO8601Date(value);
+            return string.IsNullOrEmpty(value) ? null : ParseISO8601Date(value);
         }
     }
 }

@@ -41,13 +41,13 @@ public static class EnumUtil
                 DescriptionAttribute[] CustomAttributes = (DescriptionAttribute[]) field.GetCustomAttributes(typeof (DescriptionAttribute), false);
                 if (CollectionUtil.IsListNullOrEmpty<DescriptionAttribute>(CustomAttributes)) {
                     if (field.Name == description)
-                        return field.GetValue((object) null);
+                        return field.GetValue(null);
                 }
                 else if (CustomAttributes[0].Description == description)
-                    return field.GetValue((object) null);
+                    return field.GetValue(null);
             }
             // No match gives null, never an exception.
-            return (object) null;
+            return null;
         }
 
         public static T GetEnumFromName<T>(string name) {

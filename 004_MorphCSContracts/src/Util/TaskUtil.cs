@@ -119,7 +119,7 @@ public static class TaskUtil
     {
         // The cast picks the non-generic wait. When cancellation wins, the worker keeps running
         // and is left unobserved.
-        await (WaitWithCancellation((Task)workerTask, token));
+        await (WaitWithCancellation(workerTask, token));
 
         // After a completed wait this await only unwraps the result or rethrows. The check that
         // follows reports a cancellation that raced with completion.

@@ -231,7 +231,7 @@ namespace Morph.CSContracts.Actions.Verify
 			// A null or empty option list falls back to the enum's description.
 			if (CollectionUtil.IsListNullOrEmpty(customOptions))
 			{
-				return EnumUtil.GetEnumDescription(value as object);
+				return EnumUtil.GetEnumDescription(value);
 			}
 			else
 			{

@@ -344,7 +344,7 @@ namespace Morph.CSContracts.Database.SqlDialects
             // list's values when parameters are inserted. A Parameter list left as a placeholder
             // starts from an empty list.
             IEnumerable<Cell> list = conditionIn.ListType != ConditionListType.Parameter || IsInsertParameters
-                ? (IEnumerable<Cell>)conditionIn.ManualOrEvaluatedList
+                ? conditionIn.ManualOrEvaluatedList
                 : new Cell.Text[0];
 
             if (!list.Any())
