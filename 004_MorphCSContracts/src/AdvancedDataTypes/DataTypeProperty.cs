@@ -46,8 +46,7 @@ public abstract class DataTypePropertyValueBase : IXmlPersistable
 
   public virtual XElement Save( string name )
   {
-    XElement data = new( name, XmlUtil.CreateAttribute( "PropertyName", PropertyName ) );
-    return data;
+    return new( name, XmlUtil.CreateAttribute( "PropertyName", PropertyName ) );
   }
 
   /// <summary>

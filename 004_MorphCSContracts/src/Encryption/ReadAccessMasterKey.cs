@@ -101,8 +101,7 @@ namespace Morph.CSContracts.Encryption
                 throw new CryptographicException($"Unlocked master key container was of size {decryptedContainer.Length}, but should be of size {expectedLengthBytes*2}.");
             }
 
-            var raw = FromSerializedPayload(decryptedContainer);          
-            return raw;
+            return FromSerializedPayload(decryptedContainer);
         }
 
 

@@ -129,8 +129,7 @@ namespace Morph.CSContracts.Encryption.Protectors
         {
             var vaultDpapiProvider = SelectProtector(dataProtectionScope);
 
-            var protectedDataRecord = vaultDpapiProvider.Protect(recordSecret, dataProtectionScope);
-            return protectedDataRecord;
+            return vaultDpapiProvider.Protect(recordSecret, dataProtectionScope);
         }
 
 
