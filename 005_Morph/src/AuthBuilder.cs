@@ -19,7 +19,7 @@ public AuthBuilder() {}
 #pragma warning disable MEN001 // String literal contains potentially misspelled words
 "dataConnector"
 #pragma warning restore MEN001 // String literal contains potentially misspelled words
-);if(strategies.Any(strategy =>strategy is OAuth2AuthStrategy oauth&&(object)oauth.GetConnector()==(object)connector
+);if(strategies.Any(strategy =>strategy is OAuth2AuthStrategy oauth&&oauth.GetConnector()==connector
 ))throw new System.Exception(
 #pragma warning disable MEN001 // String literal contains potentially misspelled words
 "OAuth2 authorization with the same connector has already been added"

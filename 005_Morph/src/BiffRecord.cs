@@ -116,7 +116,7 @@ internal class BiffRecord
         int intValue = ((int)rkValue & -4) >> 2;
         if (divideBy100)
         {
-            return (decimal)intValue / 100m;
+            return intValue / 100m;
         }
         return intValue;
     }

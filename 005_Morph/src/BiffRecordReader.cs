@@ -11,7 +11,7 @@ internal sealed class BiffRecordReader
 		using (var stream = new MemoryStream(data))
 		{
 			// The stream starts at the offset held in the token, not at zero.
-			stream.Position = (long)token.GetStreamOffset();
+			stream.Position = token.GetStreamOffset();
 			return ReadAll(stream);
 		}
 	}

@@ -167,7 +167,7 @@ internal sealed class BufferedDbReader : IDisposable
 		if (fieldType == typeof(int))
 		{
 			// Int32 values are widened to long so int and long columns share one representation.
-			column.Add((long)dataReader.GetInt32(iCol));
+			column.Add(dataReader.GetInt32(iCol));
 			return;
 		}
 		if (fieldType == typeof(long))

@@ -989,7 +989,7 @@ internal static partial class CatalogDtoMapper
         item.FullPath = dto.FullPath;
         // Guid.Empty from the server means no parent, so it becomes null and mirrors the
         // GetValueOrDefault used when writing.
-        item.ParentId = dto.ParentId == default(Guid) ? (Guid?)null : dto.ParentId;
+        item.ParentId = dto.ParentId == default(Guid) ? null : dto.ParentId;
         return item;
     }
 

@@ -188,7 +188,7 @@ internal sealed class ClientOptions : System.IEquatable<ClientOptions> {
         builder.Append("SheetsIncluded = ");
         // The list is appended through its own ToString, not item by item. A null value appends
         // nothing after the label.
-        builder.Append((object)GetTags());
+        builder.Append(GetTags());
         builder.Append(", ");
         builder.Append("DataSectionName = ");
         builder.Append((object)GetNotes());

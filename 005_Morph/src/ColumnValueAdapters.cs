@@ -37,7 +37,7 @@ internal static partial class ColumnValueAdapters
     {
         for (var i = 0; i < span.Length; ++i)
         {
-            column.Add((long)span[i]);
+            column.Add(span[i]);
         }
     }
 
@@ -50,7 +50,7 @@ internal static partial class ColumnValueAdapters
     {
         for (var i = 0; i < span.Length; ++i)
         {
-            column.Add((long)span[i]);
+            column.Add(span[i]);
         }
     }
 
@@ -63,7 +63,7 @@ internal static partial class ColumnValueAdapters
     {
         for (var i = 0; i < span.Length; ++i)
         {
-            column.Add((long)span[i]);
+            column.Add(span[i]);
         }
     }
 
@@ -76,7 +76,7 @@ internal static partial class ColumnValueAdapters
     {
         for (var i = 0; i < span.Length; ++i)
         {
-            column.Add((long)span[i]);
+            column.Add(span[i]);
         }
     }
 
@@ -89,7 +89,7 @@ internal static partial class ColumnValueAdapters
     {
         for (var i = 0; i < span.Length; ++i)
         {
-            column.Add((long)span[i]);
+            column.Add(span[i]);
         }
     }
 
@@ -104,7 +104,7 @@ internal static partial class ColumnValueAdapters
         {
             // Widening to long keeps every uint value; ulong goes to decimal because its values
             // above long.MaxValue would not fit.
-            column.Add((long)span[i]);
+            column.Add(span[i]);
         }
     }
 
@@ -130,7 +130,7 @@ internal static partial class ColumnValueAdapters
     {
         for (var i = 0; i < span.Length; ++i)
         {
-            column.Add((decimal)span[i]);
+            column.Add(span[i]);
         }
     }
 

@@ -33,7 +33,7 @@ internal static class JsonPathExtractor
     /// <returns>JsonPathInfo[]</returns>
     public static JsonPathInfo[] GetJsonPaths(Dataset ds, string columnName, ViewOptions options, CancellationToken cancellationOption)
     {
-        if ((object)ds == null)
+        if (ds == null)
         {
             throw new ArgumentNullException("ds");
         }
@@ -64,7 +64,7 @@ internal static class JsonPathExtractor
     /// <returns>JsonPathInfo[]</returns>
     public static JsonPathInfo[] GetJsonPathsFromRoot(Dataset ds, string columnName, string jsonInput, CancellationToken cancellationOption)
     {
-        if ((object)ds == null)
+        if (ds == null)
         {
             throw new ArgumentNullException("ds");
         }

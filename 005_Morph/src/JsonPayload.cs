@@ -68,9 +68,9 @@ internal sealed class JsonPayload : IEquatable<JsonPayload>
         // overflowing while formatting nested content.
         RuntimeHelpers.EnsureSufficientExecutionStack();
         builder.Append(StringResolver.Lookup(-1523453465));
-        builder.Append((object)GetMetadata());
+        builder.Append(GetMetadata());
         builder.Append(StringResolver.Lookup(-1523453485));
-        builder.Append((object)GetItems());
+        builder.Append(GetItems());
         return true;
     }
 

@@ -72,7 +72,7 @@ internal sealed class S3ConnectionInfo
   {
     // Null leaves the request-payer header off; it is only sent when the bucket is configured as
     // requester-pays.
-    return !this.GetConnector().RequesterPays ? (RequestPayer) null : RequestPayer.Requester;
+    return !this.GetConnector().RequesterPays ? null : RequestPayer.Requester;
   }
 }
 
@@ -87,7 +87,7 @@ internal sealed class UShortRecord : BiffRecord
 
   public UShortRecord()
   {
-    this.SetTypeCode((ushort) 153);
+    this.SetTypeCode(153);
   }
 
   public override void ReadBody()
@@ -96,7 +96,7 @@ internal sealed class UShortRecord : BiffRecord
     // throws EndOfStreamException.
     using (MemoryStream memoryStream = new MemoryStream(this.GetPayload()))
     {
-      using (BinaryReader binaryReader = new BinaryReader((Stream) memoryStream))
+      using (BinaryReader binaryReader = new BinaryReader(memoryStream))
         this.Value = binaryReader.ReadUInt16();
     }
   }
@@ -113,7 +113,7 @@ internal sealed class CodeRecord : BiffRecord
 
   public CodeRecord()
   {
-    this.SetTypeCode((ushort) 519);
+    this.SetTypeCode(519);
   }
 
   public string GetCode()
@@ -130,7 +130,7 @@ internal sealed class CodeRecord : BiffRecord
   {
     using (MemoryStream memoryStream = new MemoryStream(this.GetPayload()))
     {
-      using (BinaryReader binaryReader = new BinaryReader((Stream) memoryStream))
+      using (BinaryReader binaryReader = new BinaryReader(memoryStream))
         this.SetCode(this.ReadString(binaryReader, 16 /*0x10*/));
     }
   }

@@ -48,9 +48,9 @@ internal sealed class PageHeaderReader : ExtendedRecord
       reader = new BinaryReader(stream);
       try
       {
-        SetIndex((ushort)reader.ReadUInt16());
-        SetFlags((ushort)reader.ReadUInt16());
-        SetOffset((ushort)reader.ReadUInt16());
+        SetIndex(reader.ReadUInt16());
+        SetFlags(reader.ReadUInt16());
+        SetOffset(reader.ReadUInt16());
         SetValueCount(reader.ReadInt32());
         return;
       }

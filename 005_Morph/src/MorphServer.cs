@@ -76,7 +76,7 @@ internal sealed class Quadruple<T0, T1, T2, T3>
         var tuple = obj as Quadruple<T0, T1, T2, T3>;
         // Matches the same instance or another tuple whose four components all compare equal by
         // their default comparers.
-        return (object) this == (object) tuple || tuple != null && EqualityComparer<T0>.Default.Equals(this.m_Item1, tuple.m_Item1) && EqualityComparer<T1>.Default.Equals(this.m_Item2, tuple.m_Item2) && EqualityComparer<T2>.Default.Equals(this.m_Item3, tuple.m_Item3) && EqualityComparer<T3>.Default.Equals(this.m_Item4, tuple.m_Item4);
+        return this == tuple || tuple != null && EqualityComparer<T0>.Default.Equals(this.m_Item1, tuple.m_Item1) && EqualityComparer<T1>.Default.Equals(this.m_Item2, tuple.m_Item2) && EqualityComparer<T2>.Default.Equals(this.m_Item3, tuple.m_Item3) && EqualityComparer<T3>.Default.Equals(this.m_Item4, tuple.m_Item4);
     }
 
     /// <summary>
@@ -103,7 +103,7 @@ internal sealed class Quadruple<T0, T1, T2, T3>
         objArray[1] = this.m_Item2?.ToString();
         objArray[2] = this.m_Item3?.ToString();
         objArray[3] = this.m_Item4?.ToString();
-        return string.Format((IFormatProvider) null, format, objArray);
+        return string.Format(null, format, objArray);
     }
 }
 
@@ -222,7 +222,7 @@ internal sealed class ServerConnection : IServerConnection, IDisposable
 
     public override string ToString()
     {
-        return $"CONN ({this.ApiSession?.GetType().Name}-{this.uniqueConnectionId}) {(object) this.LocalIdentifier}";
+        return $"CONN ({this.ApiSession?.GetType().Name}-{this.uniqueConnectionId}) {this.LocalIdentifier}";
     }
 
     public void Dispose()

@@ -70,19 +70,19 @@ internal static class ParquetConverterRegistry
             case ParquetExportType.TimestampMillis:
             case ParquetExportType.TimestampMicros:
                 converter = exportColumn.IsOptional
-                    ? (ConverterBase)new TypedConverter<DateTime?>(CellSpanConverters.FillNullableDateTimes)
+                    ? new TypedConverter<DateTime?>(CellSpanConverters.FillNullableDateTimes)
                     : new TypedConverter<DateTime>(CellSpanConverters.FillDateTimes);
                 break;
 
             case ParquetExportType.TimestampNanos:
                 converter = exportColumn.IsOptional
-                    ? (ConverterBase)new TypedConverter<DateTimeNanos?>(CellSpanConverters.FillNullableDateTimeNanos)
+                    ? new TypedConverter<DateTimeNanos?>(CellSpanConverters.FillNullableDateTimeNanos)
                     : new TypedConverter<DateTimeNanos>(CellSpanConverters.FillDateTimeNanos);
                 break;
         
             case ParquetExportType.TimeMillis:
                 converter = exportColumn.IsOptional
-                    ? (ConverterBase)new TypedConverter<TimeSpan?>(CellSpanConverters.FillNullableTimeSpans)
+                    ? new TypedConverter<TimeSpan?>(CellSpanConverters.FillNullableTimeSpans)
                     : new TypedConverter<TimeSpan>(CellSpanConverters.FillTimeSpans);
                 break;
 

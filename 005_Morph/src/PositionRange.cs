@@ -78,7 +78,7 @@ internal sealed partial class PositionRange: IRange {
 		if (false == NumberUtil.IsBetween<short>(dimensions.GetFirstColumn(), 0, 255, true, true)) {
 			throw new ArgumentOutOfRangeException(string.Format("key start={0} has to be between {1} and {2}", dimensions.GetFirstColumn(), 0, 255));
 		}
-		if (false == NumberUtil.IsBetween<int>((int)dimensions.GetLastColumn(), 0, 256, true, true)) {
+		if (false == NumberUtil.IsBetween<int>(dimensions.GetLastColumn(), 0, 256, true, true)) {
 			throw new ArgumentOutOfRangeException(string.Format("key start={0} has to be between {1} and {2}", dimensions.GetLastColumn(), 0, 256));
 		}
 		byte firstSlot = (byte)dimensions.GetFirstColumn();

@@ -8,7 +8,7 @@ internal sealed class ProtoWriterSet : Morph.DataDrivers.Hibc.HIBC01.WriterBase 
     /// test having passed.
     /// </summary>
     public override bool CanWrite(Morph.DataDrivers.Hibc.ItemBase item) {
-        return (object)item is Morph.DataDrivers.Hibc.Items.DatasetItem;
+        return item is Morph.DataDrivers.Hibc.Items.DatasetItem;
     }
     protected override void WriteContent(System.IO.BinaryWriter writer, Morph.DataDrivers.Hibc.ItemBase item, System.Threading.CancellationToken cancellationToken) {
         Morph.DataDrivers.Hibc.ItemBase[] fields = ((object)item as Morph.DataDrivers.Hibc.Items.DatasetItem).Fields;
@@ -22,7 +22,7 @@ internal sealed class ProtoWriterSet : Morph.DataDrivers.Hibc.HIBC01.WriterBase 
             matcher.item = items[i];
             // The first writer whose CanWrite accepts the field wins, so array order sets
             // priority.
-            Morph.DataDrivers.Hibc.HIBC01.WriterBase fieldWriter = System.Linq.Enumerable.FirstOrDefault<Morph.DataDrivers.Hibc.HIBC01.WriterBase>((System.Collections.Generic.IEnumerable<Morph.DataDrivers.Hibc.HIBC01.WriterBase>)writers, new System.Func<Morph.DataDrivers.Hibc.HIBC01.WriterBase, bool>(matcher.Matches));
+            Morph.DataDrivers.Hibc.HIBC01.WriterBase fieldWriter = System.Linq.Enumerable.FirstOrDefault<Morph.DataDrivers.Hibc.HIBC01.WriterBase>(writers, new System.Func<Morph.DataDrivers.Hibc.HIBC01.WriterBase, bool>(matcher.Matches));
             if (fieldWriter != null) {
                 fieldWriter.Write(writer, matcher.item, cancellationToken);
             } else {

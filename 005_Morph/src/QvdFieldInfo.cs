@@ -19,9 +19,9 @@ internal sealed class QvdFieldInfo
         ColumnBase column = Field().Column;
         if (column is CompressedColumn) {
             CompressedColumn compressed = (CompressedColumn)column;
-            vocabulary = ((ColumnBase)compressed).GetVocabulary();
+            vocabulary = compressed.GetVocabulary();
             bitVector = compressed.Vector;
-            hasNothing = ((ColumnBase)compressed).HasNothing;
+            hasNothing = compressed.HasNothing;
             isConstant = false;
         } else if (column is ConstantColumn) {
             vocabulary = column.GetVocabulary();
@@ -92,7 +92,7 @@ internal sealed class QvdFieldInfo
         {
             int i = cells.Length - 1 - 1 - specialOffset;
             if (i != 0) {
-                return (int)Math.Floor(Math.Log((double)i, 2.0)
+                return (int)Math.Floor(Math.Log(i, 2.0)
                     + 1.0);
             } else {
                 return 0;

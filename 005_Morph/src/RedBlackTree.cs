@@ -74,7 +74,7 @@ internal sealed class RedBlackTree<TKey> : SearchTree<TKey, RedBlackNode<TKey>> 
     /// </summary>
     private void DeleteFixup(RedBlackNode<TKey> node)
     {
-        while ((object)node != (object)Root && node.color == NodeColor.Black)
+        while (node != Root && node.color == NodeColor.Black)
         {
             if (node.IsFirstChild())
             {
@@ -166,7 +166,7 @@ internal sealed class RedBlackTree<TKey> : SearchTree<TKey, RedBlackNode<TKey>> 
         // took its place, which may be Nil with its Parent pointing there.
         RedBlackNode<TKey> fixupNode = Root;
         RedBlackNode<TKey> parent = result.Parent;
-        if ((object)parent != (object)GetSentinel())
+        if (parent != GetSentinel())
         {
             fixupNode = result.IsFirstChild() ? parent.FirstChild : parent.LastChild;
         }

@@ -83,7 +83,7 @@ internal class RowObjectMapper<T0, T1> : MapperBase<T0, T1>, IMapperBuilder<T0, 
 
             // Whole numbers are narrowed through int so they carry no fractional scale, e.g. 5.00
             // becomes 5.
-            value = ConverterHelper.decimalCanBeConvertedToInteger(cellNumber.Item) ? (decimal)(int)cellNumber.Item : cellNumber.Item;
+            value = ConverterHelper.decimalCanBeConvertedToInteger(cellNumber.Item) ? (int)cellNumber.Item : cellNumber.Item;
             return true;
         }
         // Error cells are dropped from the row.

@@ -8,7 +8,7 @@ internal partial class SearchTree<TKey, TNode>
     {
         TNode parent = GetSentinel();
         TNode current = Root;
-        while ((object)current != (object)GetSentinel())
+        while (current != GetSentinel())
         {
             parent = current;
             current = node.Payload.CompareTo(current.Payload) < 0 ? current.FirstChild : current.LastChild;
@@ -16,7 +16,7 @@ internal partial class SearchTree<TKey, TNode>
         node.Parent = parent;
         node.FirstChild = GetSentinel();
         node.LastChild = GetSentinel();
-        if ((object)parent == (object)GetSentinel())
+        if (parent == GetSentinel())
         {
             Root = node;
         }

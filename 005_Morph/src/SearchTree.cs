@@ -25,7 +25,7 @@ internal partial class SearchTree<TKey, TNode> where TKey : System.IComparable<T
     {
         // Compares by reference against the sentinel, because FindNode returns the sentinel itself
         // when the key is absent.
-        return !((object)FindNode(Root, key) == (object)GetSentinel());
+        return !(FindNode(Root, key) == GetSentinel());
     }
     public TNode Find(TKey key)
     {
@@ -41,7 +41,7 @@ internal partial class SearchTree<TKey, TNode> where TKey : System.IComparable<T
     public void Remove(TKey key)
     {
         TNode node = FindNode(Root, key);
-        if ((object)node != (object)GetSentinel())
+        if (node != GetSentinel())
         {
             DeleteNode(node);
         }
@@ -59,7 +59,7 @@ internal partial class SearchTree<TKey, TNode> where TKey : System.IComparable<T
     /// </summary>
     public System.Collections.Generic.IEnumerable<TNode> NodesFrom(TNode node)
     {
-        if ((object)node == (object)GetSentinel())
+        if (node == GetSentinel())
         {
             yield break;
         }
@@ -79,7 +79,7 @@ internal partial class SearchTree<TKey, TNode> where TKey : System.IComparable<T
     /// </summary>
     public TNode FindNode(TNode node, TKey key)
     {
-        if ((object)node == (object)GetSentinel())
+        if (node == GetSentinel())
         {
             return node;
         }
@@ -103,24 +103,24 @@ internal partial class SearchTree<TKey, TNode> where TKey : System.IComparable<T
     }
     public TNode Minimum(TNode node)
     {
-        if ((object)node == (object)GetSentinel())
+        if (node == GetSentinel())
         {
             return node;
         }
         TNode current = node;
-        for (; (object)current.FirstChild != (object)GetSentinel(); current = current.FirstChild)
+        for (; current.FirstChild != GetSentinel(); current = current.FirstChild)
         {
         }
         return current;
     }
     public TNode Maximum(TNode node)
     {
-        if ((object)node == (object)GetSentinel())
+        if (node == GetSentinel())
         {
             return node;
         }
         TNode current = node;
-        for (; (object)current.LastChild != (object)GetSentinel(); current = current.LastChild)
+        for (; current.LastChild != GetSentinel(); current = current.LastChild)
         {
         }
         return current;
@@ -132,24 +132,24 @@ internal partial class SearchTree<TKey, TNode> where TKey : System.IComparable<T
     /// </summary>
     protected TNode Successor(TNode node)
     {
-        if ((object)node.LastChild != (object)GetSentinel())
+        if (node.LastChild != GetSentinel())
         {
             return Minimum(node.LastChild);
         }
         TNode parent = node.Parent;
-        for (; (object)parent != (object)GetSentinel() && (object)node == (object)parent.LastChild; node = parent, parent = parent.Parent)
+        for (; parent != GetSentinel() && node == parent.LastChild; node = parent, parent = parent.Parent)
         {
         }
         return parent;
     }
     protected TNode Predecessor(TNode node)
     {
-        if ((object)node.FirstChild != (object)GetSentinel())
+        if (node.FirstChild != GetSentinel())
         {
             return Maximum(node.FirstChild);
         }
         TNode parent = node.Parent;
-        for (; (object)parent != (object)GetSentinel() && (object)node == (object)parent.FirstChild; node = parent, parent = parent.Parent)
+        for (; parent != GetSentinel() && node == parent.FirstChild; node = parent, parent = parent.Parent)
         {
         }
         return parent;
@@ -163,15 +163,15 @@ internal partial class SearchTree<TKey, TNode> where TKey : System.IComparable<T
     {
         TNode pivot = node.LastChild;
         node.LastChild = pivot.FirstChild;
-        if ((object)pivot.FirstChild != (object)GetSentinel())
+        if (pivot.FirstChild != GetSentinel())
         {
             pivot.FirstChild.Parent = node;
         }
-        if ((object)pivot != (object)GetSentinel())
+        if (pivot != GetSentinel())
         {
             pivot.Parent = node.Parent;
         }
-        if ((object)node.Parent != (object)GetSentinel())
+        if (node.Parent != GetSentinel())
         {
             if (node.IsFirstChild())
             {
@@ -187,7 +187,7 @@ internal partial class SearchTree<TKey, TNode> where TKey : System.IComparable<T
             Root = pivot;
         }
         pivot.FirstChild = node;
-        if ((object)node != (object)GetSentinel())
+        if (node != GetSentinel())
         {
             node.Parent = pivot;
         }
@@ -200,15 +200,15 @@ internal partial class SearchTree<TKey, TNode> where TKey : System.IComparable<T
     {
         TNode pivot = node.FirstChild;
         node.FirstChild = pivot.LastChild;
-        if ((object)pivot.LastChild != (object)GetSentinel())
+        if (pivot.LastChild != GetSentinel())
         {
             pivot.LastChild.Parent = node;
         }
-        if ((object)pivot != (object)GetSentinel())
+        if (pivot != GetSentinel())
         {
             pivot.Parent = node.Parent;
         }
-        if ((object)node.Parent != (object)GetSentinel())
+        if (node.Parent != GetSentinel())
         {
             if (node.IsLastChild())
             {
@@ -224,7 +224,7 @@ internal partial class SearchTree<TKey, TNode> where TKey : System.IComparable<T
             Root = pivot;
         }
         pivot.LastChild = node;
-        if ((object)node != (object)GetSentinel())
+        if (node != GetSentinel())
         {
             node.Parent = pivot;
         }
@@ -238,7 +238,7 @@ internal partial class SearchTree<TKey, TNode> where TKey : System.IComparable<T
     public virtual TNode DeleteNode(TNode node)
     {
         TNode removed;
-        if ((object)node.FirstChild == (object)GetSentinel() || (object)node.LastChild == (object)GetSentinel())
+        if (node.FirstChild == GetSentinel() || node.LastChild == GetSentinel())
         {
             removed = node;
         }
@@ -247,7 +247,7 @@ internal partial class SearchTree<TKey, TNode> where TKey : System.IComparable<T
             removed = Successor(node);
         }
         TNode child;
-        if ((object)removed.FirstChild != (object)GetSentinel())
+        if (removed.FirstChild != GetSentinel())
         {
             child = removed.FirstChild;
         }
@@ -255,12 +255,12 @@ internal partial class SearchTree<TKey, TNode> where TKey : System.IComparable<T
         {
             child = removed.LastChild;
         }
-        if ((object)child != (object)GetSentinel())
+        if (child != GetSentinel())
         {
             child.Parent = removed.Parent;
         }
         TNode parent = removed.Parent;
-        if ((object)parent == (object)GetSentinel())
+        if (parent == GetSentinel())
         {
             Root = child;
         }
@@ -272,7 +272,7 @@ internal partial class SearchTree<TKey, TNode> where TKey : System.IComparable<T
         {
             parent.LastChild = child;
         }
-        if ((object)removed != (object)node)
+        if (removed != node)
         {
             // The node object stays in the tree but now holds the successor's key, so references
             // to the removed key's node may now point at a different key.

@@ -130,7 +130,7 @@ internal sealed class SheetsWriter : IDisposable
     /// </summary>
     public Task BatchUpdateAsync(string spreadsheetId, CancellationToken cancellationToken, Request[] requests)
     {
-        return this.BatchUpdateAsync(spreadsheetId, (IList<Request>)requests, cancellationToken);
+        return this.BatchUpdateAsync(spreadsheetId, requests, cancellationToken);
     }
 
     public async Task BatchUpdateAsync(string spreadsheetId, IList<Request> requests, CancellationToken cancellationToken)

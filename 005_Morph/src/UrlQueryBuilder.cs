@@ -35,7 +35,7 @@ internal static class UrlQueryBuilder
 
         // The cast picks the private enumerable overload instead of recursing into the dictionary
         // one.
-        return AppendQuery(url, (IEnumerable<KeyValuePair<string, string>>)new[] { new KeyValuePair<string, string>(key, value) });
+        return AppendQuery(url, new[] { new KeyValuePair<string, string>(key, value) });
     }
 
     /// <summary>

@@ -88,26 +88,26 @@ internal sealed class WorkbookModel
         // Checked before indexing so a bad index gives a descriptive error rather than an index
         // exception.
         if (GetWorkbook().GetEntries().Length < index + 1)
-            throw new Exception(string.Format("Отсутствует элемент {0} в таблице с типлами условного форматирования.", (object)index));
-        ResourceEntry entry = GetWorkbook().GetEntries()[(int)index];
+            throw new Exception(string.Format("Отсутствует элемент {0} в таблице с типлами условного форматирования.", index));
+        ResourceEntry entry = GetWorkbook().GetEntries()[index];
         // ElementAtOrDefault turns an out-of-range index into null, which is reported just below.
-        FlagsRecord flags = GetRelationships().ElementAtOrDefault<FlagsRecord>((int)entry.SupportingBookIndex);
+        FlagsRecord flags = GetRelationships().ElementAtOrDefault<FlagsRecord>(entry.SupportingBookIndex);
         if (flags == null)
-            throw new Exception(string.Format("Отсутствует элемент с индексом (в priority) '{0}' в таблице с дескрипторами условного форматирования.", (object)index));
+            throw new Exception(string.Format("Отсутствует элемент с индексом (в priority) '{0}' в таблице с дескрипторами условного форматирования.", index));
         if (!flags.GetHasExtension())
-            throw new Exception(string.Format("Указанный индекс '{0}' в таблице с типлами указывает на не-ссылочный от  регион (cows unit reference type).", (object)index));
+            throw new Exception(string.Format("Указанный индекс '{0}' в таблице с типлами указывает на не-ссылочный от  регион (cows unit reference type).", index));
         // FirstSheetIndex and LastSheetIndex are an inclusive index range into the sheet list; a reversed pair is
         // rejected.
-        if ((int)entry.FirstSheetIndex > (int)entry.LastSheetIndex)
-            throw new Exception(string.Format("Попытка получить доступ к срезу массиву пуста ('{0}' больше, чем '{1}').", (object)entry.FirstSheetIndex, (object)entry.LastSheetIndex));
+        if (entry.FirstSheetIndex > entry.LastSheetIndex)
+            throw new Exception(string.Format("Попытка получить доступ к срезу массиву пуста ('{0}' больше, чем '{1}').", entry.FirstSheetIndex, entry.LastSheetIndex));
         // Example: FirstSheetIndex 2, LastSheetIndex 4 gives 3 entries.
-        RecordHeader[] cells = new RecordHeader[(int)entry.LastSheetIndex - (int)entry.FirstSheetIndex + 1];
-        for (ushort cellIndex = entry.FirstSheetIndex; (int)cellIndex <= (int)entry.LastSheetIndex; ++cellIndex)
+        RecordHeader[] cells = new RecordHeader[entry.LastSheetIndex - entry.FirstSheetIndex + 1];
+        for (ushort cellIndex = entry.FirstSheetIndex; cellIndex <= entry.LastSheetIndex; ++cellIndex)
         {
-            RecordHeader cell = GetSheets().ElementAtOrDefault<RecordHeader>((int)cellIndex);
+            RecordHeader cell = GetSheets().ElementAtOrDefault<RecordHeader>(cellIndex);
             if (cell == null)
-                throw new Exception(string.Format("Отсутствует элемент с индексом {0}:{1} в таблице с формулами условного форматирования.", (object)index, (object)cellIndex));
-            cells[(int)cellIndex - (int)entry.FirstSheetIndex] = cell;
+                throw new Exception(string.Format("Отсутствует элемент с индексом {0}:{1} в таблице с формулами условного форматирования.", index, cellIndex));
+            cells[cellIndex - entry.FirstSheetIndex] = cell;
         }
         return cells;
     }

@@ -267,7 +267,7 @@ internal sealed class WorksheetReader : WorksheetReaderBase, IDisposable
 
             if (rowChanged)
             {
-                int emptyRows = (int)(Math.Min((uint)rowRecord.GetIndex(), range.GetEndOffset() + 1u) - currentRow - 1L);
+                int emptyRows = (int)(Math.Min(rowRecord.GetIndex(), range.GetEndOffset() + 1u) - currentRow - 1L);
                 if (emptyRows > 0)
                 {
                     DataDriversUtil.AddEmptyRows(columns, emptyRows);
@@ -320,9 +320,9 @@ internal sealed class WorksheetReader : WorksheetReaderBase, IDisposable
             else
             {
                 var cellRecord = rowRecord as ExtendedRecord;
-                if (cellRecord != null && columnMap.ContainsKey((int)cellRecord.GetFlags()))
+                if (cellRecord != null && columnMap.ContainsKey(cellRecord.GetFlags()))
                 {
-                    int target = columnMap[(int)cellRecord.GetFlags()];
+                    int target = columnMap[cellRecord.GetFlags()];
                     IProtoColumn column = columns[target];
                     switch (rowRecord.GetTypeCode())
                     {
@@ -391,7 +391,7 @@ internal sealed class WorksheetReader : WorksheetReaderBase, IDisposable
         int intValue = ((int)rk & -4) >> 2;
         if (divideBy100)
         {
-            column.Add((decimal)intValue / 100m);
+            column.Add(intValue / 100m);
             return;
         }
 

@@ -364,7 +364,7 @@ namespace SpssLib.FileParser
             var value = MetaData.IsLittleEndian
                 ? BinaryPrimitives.ReadDoubleLittleEndian(bytes)
                 : BinaryPrimitives.ReadDoubleBigEndian(bytes);
-            return value == SystemMissing ? null : (object)value;
+            return value == SystemMissing ? null : value;
         }
 
         private object ParseDoubleValue(byte[] bytes) => ParseNumericValue(bytes);

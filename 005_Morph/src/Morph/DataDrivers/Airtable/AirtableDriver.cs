@@ -326,7 +326,7 @@ namespace Morph.DataDrivers.Airtable
                 temp[k] = aux;
             }
 
-            return temp.OrderBy(x => x.Key).Select(x => (Field)x.Value).ToArray();
+            return temp.OrderBy(x => x.Key).Select(x => x.Value).ToArray();
         }
 
         private Cell GetDefaultCell(AirtableFieldDescriptor field)

@@ -307,7 +307,7 @@ public partial class ComputationMonitor : INotifyPropertyChanged, IDisposable, I
 
 				// An explicit reconnect restarts the automatic backoff from its first step.
 				reconnectAttempts = 0;
-				await RecreateHubConnectionAsync(((Morph.Server.Sdk.Client.IMorphServerApiClient)serverConnection.ApiClient).HttpSecurityState, space, tempHandlerRegistrations);
+				await RecreateHubConnectionAsync(serverConnection.ApiClient.HttpSecurityState, space, tempHandlerRegistrations);
 				await AuthenticateHubAsync(serverConnection.ApiSession.AuthToken, space.Space);
 				// New handler registrations are committed only after the hub started and joined
 				// the space. On failure the catch disposes them instead.
@@ -531,7 +531,7 @@ public partial class ComputationMonitor : INotifyPropertyChanged, IDisposable, I
 				await StopHubConnectionIfNeededAsync();
 				serverConnection = await connectionProvider.GetOrOpenConnectionAsync(currentSpace, token);
 				statusMonitor.ClearErrors();
-				await RecreateHubConnectionAsync(((Morph.Server.Sdk.Client.IMorphServerApiClient)serverConnection.ApiClient).HttpSecurityState, currentSpace, tempHandlerRegistrations);
+				await RecreateHubConnectionAsync(serverConnection.ApiClient.HttpSecurityState, currentSpace, tempHandlerRegistrations);
 				await AuthenticateHubAsync(serverConnection.ApiSession.AuthToken, currentSpace.Space);
 				hubHandlerRegistrations = tempHandlerRegistrations;
 				reconnectAttempts = 0;
@@ -776,7 +776,7 @@ public partial class ComputationMonitor : INotifyPropertyChanged, IDisposable, I
 
 		// A duplicate appearance keeps the existing entry, but the event is still raised.
 		var item = this.computations.AddOrUpdate(notif.Computation.ComputationId,
-			_ => ComputationMapper.MapComputationItem((Morph.DataDrivers.ExtendedMorphSdk.Dto.ComputationItemDto)notif.Computation),
+			_ => ComputationMapper.MapComputationItem(notif.Computation),
 			(_, itemOldView)
 				=> itemOldView);
 

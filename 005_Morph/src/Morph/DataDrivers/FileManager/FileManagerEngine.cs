@@ -226,7 +226,7 @@ namespace Morph.DataDrivers.FileManager
 
 				// The first location that passes every filter wins. The order comes from the
 				// dictionary snapshot.
-				return Task.FromResult((ILocation)location);
+				return Task.FromResult(location);
 			}
 
 			return Task.FromResult<ILocation>(null);

@@ -347,7 +347,7 @@ namespace Morph.DataDrivers.FileSplitter
 			// When ChunkSize has a value, rowsRead / colNr is integer division, so rows
 			// 0..ChunkSize-1 map to chunk 0. A zero chunk size would fail here, and the method
 			// throws when there is no value.
-			long? colNr = ChunkSize.HasValue ? (long?)ChunkSize.Value : null;
+			long? colNr = ChunkSize.HasValue ? ChunkSize.Value : null;
 			string headerRowLine;
 			if (!ChunkSize.HasValue)
 			{

@@ -163,7 +163,7 @@ namespace Morph.DataDrivers.Integrators
         public IQueryServiceErrorHandlerBuilder UsingFallbackRetryStrategy(int baseWaitTime, int exponentialWaitTime, int maxRetryCount)
         {
             SetRetryCount(maxRetryCount);
-            retryDelaySelector = (attempt, _, _) => (int)Math.Min(int.MaxValue, baseWaitTime + (long)exponentialWaitTime * (1L << Math.Min(attempt - 1, 20)));
+            retryDelaySelector = (attempt, _, _) => (int)Math.Min(int.MaxValue, baseWaitTime + exponentialWaitTime * (1L << Math.Min(attempt - 1, 20)));
             return this;
         }
 

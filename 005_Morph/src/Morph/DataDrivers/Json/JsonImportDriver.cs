@@ -167,7 +167,7 @@ namespace Morph.DataDrivers.Json
 			// here, so the options hold a concrete path, not a parameter reference.
 			JsonPath = action.JsonPath.GetTextValue(
 				parameters,
-				((ActionBase)action).FirstInput, false);
+				action.FirstInput, false);
 
 			ColumnNamesMode = action.ColumnNamesMode;
 			IsDenseParse = (action.ParsingMode == JsonParsingMode.Dense);

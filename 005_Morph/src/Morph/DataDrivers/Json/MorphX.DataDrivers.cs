@@ -47,7 +47,7 @@ namespace Morph.DataDrivers.Json {
             // All columns are duplicated by rowIndices so that they line up with the split column.
             // The split column is then swapped in for the original.
             Morph.FSContracts.Field[] fields = Morph.DataServices.DatasetModule.SelectRows(rowIndices.ToArray(), cancellationToken, dataset.Fields);
-            return Morph.DataServices.DatasetModule.ReplaceField(registerInvolvedField.Invoke(((Morph.FSContracts.ProtoColumnBase)protoColumn).ToField()), fields);
+            return Morph.DataServices.DatasetModule.ReplaceField(registerInvolvedField.Invoke(protoColumn.ToField()), fields);
         }
         /// <summary>
         /// Appends one value per array element to column and returns how many were appended. An

@@ -304,13 +304,13 @@ namespace Morph.DataDrivers.MorphServer
 
                 ((ColumnAssembler)protoColumns["IsSubscribed"]).Add(task.IsSubscribed);
 
-                ((ColumnAssembler)protoColumns["Cleanup"]).Add(((SpaceTasksListItem)task).Cleanup == null ? null : ((SpaceTasksListItem)task).Cleanup.Type.ToString());
-                ((ColumnAssembler)protoColumns["MemoryLimited"]).Add(((SpaceTasksListItem)task).MemoryLimited == null ? null : ((SpaceTasksListItem)task).MemoryLimited.Max.HasValue);
+                ((ColumnAssembler)protoColumns["Cleanup"]).Add(task.Cleanup == null ? null : task.Cleanup.Type.ToString());
+                ((ColumnAssembler)protoColumns["MemoryLimited"]).Add(task.MemoryLimited == null ? null : task.MemoryLimited.Max.HasValue);
 
                 ((ColumnAssembler)protoColumns["ProjectPath"]).Add("");
-                ((ColumnAssembler)protoColumns["AllowedDatasetNames"]).Add(String.Join(",", ((SpaceTasksListItem)task).AllowedDatasetNames));
-                ((ColumnAssembler)protoColumns["TaskTags"]).Add(String.Join(",", ((SpaceTasksListItem)task).Tags.Select(a => a.Id.ToString())));
-                ((ColumnAssembler)protoColumns["Security"]).Add(((SpaceTasksListItem)task).Security is null ? string.Empty : StringUtil.SerializeJson(((SpaceTasksListItem)task).Security));
+                ((ColumnAssembler)protoColumns["AllowedDatasetNames"]).Add(String.Join(",", task.AllowedDatasetNames));
+                ((ColumnAssembler)protoColumns["TaskTags"]).Add(String.Join(",", task.Tags.Select(a => a.Id.ToString())));
+                ((ColumnAssembler)protoColumns["Security"]).Add(task.Security is null ? string.Empty : StringUtil.SerializeJson(task.Security));
 
                 ((ColumnAssembler)protoColumns["Directive"]).Add(((SpaceTasksListItemWithConfiguration)task).Directive);
                 ((ColumnAssembler)protoColumns["UserDescription"]).Add(((SpaceTasksListItemWithConfiguration)task).UserDescription);
@@ -896,7 +896,7 @@ namespace Morph.DataDrivers.MorphServer
                         column.Item2.Add(Cell.NewText(fileInfo.Extension));
                         return;
                     case FileColumn.Size:
-                        column.Item2.Add(Cell.NewNumber((decimal)fileInfo.FileSizeBytes));
+                        column.Item2.Add(Cell.NewNumber(fileInfo.FileSizeBytes));
                         return;
                     case FileColumn.DateModified:
                         column.Item2.Add(ConverterHelper.convertDateTime(fileInfo.LastModified));
@@ -930,7 +930,7 @@ namespace Morph.DataDrivers.MorphServer
                         column.Item2.Add(Cell.NewText(fileItem.Extension));
                         return;
                     case FileColumn.Size:
-                        column.Item2.Add(Cell.NewNumber((decimal)fileItem.FileSizeBytes));
+                        column.Item2.Add(Cell.NewNumber(fileItem.FileSizeBytes));
                         return;
                     case FileColumn.DateModified:
                         column.Item2.Add(ConverterHelper.convertDateTime(fileItem.LastModified));

@@ -41,7 +41,7 @@ namespace Morph.DataDrivers.MorphServer
 				// live HTTP security state. The connector is optional, so a null one skips this
 				// step. The cast is needed because the state is read through
 				// IMorphServerApiClient.
-				MorphServerDataConnector?.SetHttpSecurityState(MorphHttpSecurityStateMapper.Convert(((IMorphServerApiClient)ApiClient).HttpSecurityState));
+				MorphServerDataConnector?.SetHttpSecurityState(MorphHttpSecurityStateMapper.Convert(ApiClient.HttpSecurityState));
 				// The session is released before the client that it depends on.
 				ApiSession.Dispose();
 				ApiClient.Dispose();

@@ -133,7 +133,7 @@ public sealed class ODataDriver : IDisposable
     /// </summary>
     static void AddJsonValue(JToken token, DynamicProtoColumn column)
     {
-        var jValue = ((IEnumerable<JToken>)token).Value<JValue>();
+        var jValue = token.Value<JValue>();
         JsonValueConverter.AddJValue(column, jValue, false);
         JsonMappingBuilder.ApplyTypeHint(jValue, column);
     }

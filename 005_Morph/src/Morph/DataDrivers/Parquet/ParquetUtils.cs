@@ -261,7 +261,7 @@ namespace Morph.DataDrivers.Parquet
         static List<(ParquetExportType Type, Func<Cell, bool> Pred)> detectList = new ()
         {
             (ParquetExportType.TimestampMillis, a => a is Cell.Number n && Helper.canBeDate(n.Item)),
-            (ParquetExportType.Int64, a => (a is Cell.Number n) && ( n.Item <= ( decimal )long.MaxValue && n.Item >= ( decimal )long.MinValue ) && ( n.Item == decimal.Truncate( n.Item ) ) ),
+            (ParquetExportType.Int64, a => (a is Cell.Number n) && ( n.Item <= long.MaxValue && n.Item >= long.MinValue ) && ( n.Item == decimal.Truncate( n.Item ) ) ),
             (ParquetExportType.Double, a => a is Cell.Number ),
             (ParquetExportType.Bool, a => a.IsBoolean),
             (ParquetExportType.Guid, a => a is Cell.Text t && Guid.TryParse( t.Content, out var g )),

@@ -47,7 +47,7 @@ namespace Morph.DataDrivers.RepositoryProviders
         {
             // The cast to object forces a reference comparison, so any == operator that
             // DataConnectorBase defines cannot change the null test.
-            if ((object)dataConnectorBase == null)
+            if (dataConnectorBase == null)
             {
                 throw new ArgumentNullException(nameof(dataConnectorBase));
             }

@@ -347,15 +347,15 @@ namespace Morph.DataDrivers.Util
     {
       // Comparison is by reference against the static encoding instances, so an equal but
       // separately created encoding falls through to UTF8, as does Encoding.Default.
-      if ((object)enc == Encoding.BigEndianUnicode)
+      if (enc == Encoding.BigEndianUnicode)
         return TextEncodingType.BigEndianUnicode;
-      if ((object)enc == Encoding.Unicode)
+      if (enc == Encoding.Unicode)
         return TextEncodingType.Unicode;
-      if ((object)enc == Encoding.UTF32)
+      if (enc == Encoding.UTF32)
         return TextEncodingType.UTF32;
-      if ((object)enc == Encoding.UTF8)
+      if (enc == Encoding.UTF8)
         return TextEncodingType.UTF8;
-      if ((object)enc == Encoding.UTF7)
+      if (enc == Encoding.UTF7)
         return TextEncodingType.UTF7;
       return TextEncodingType.UTF8;
     }
@@ -459,7 +459,7 @@ namespace Morph.DataDrivers.Util
     public static Dictionary<string, ColumnFormat> GetColumnFormats(IDataset dataset)
     {
       // ToDictionary throws if two fields share a name.
-      return ((IEnumerable<IField>)dataset.Fields).ToDictionary(field => field.Name, field => field.MetaColumn.Format);
+      return dataset.Fields.ToDictionary(field => field.Name, field => field.MetaColumn.Format);
     }
 
     public static ColumnFormat[] GetColumnFormatsArray(Dataset dataset)

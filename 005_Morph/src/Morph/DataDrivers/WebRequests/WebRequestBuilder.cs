@@ -133,7 +133,7 @@ namespace Morph.DataDrivers.WebRequests
             switch(webRequestActionRef.BodyType)
             {
                 case WebRequestBodyType.Text:
-                    var text = (string)webRequestActionRef.Text;
+                    var text = webRequestActionRef.Text;
                     // Sensitive parameters are inserted into the body text as well.
                     text = parameterCollection.InsertInText(text);
                     // An unmapped charset does not throw here (TextEncodingToEncoding falls back to ASCII). The

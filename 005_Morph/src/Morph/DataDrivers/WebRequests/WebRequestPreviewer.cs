@@ -37,7 +37,7 @@ namespace Morph.DataDrivers.WebRequests
             // InvalidCastException.
             var webRequest = WebRequestBuilder.Build(action,
                                                      Project,
-                                                     (MetaDataset)action.FirstInput);
+                                                     action.FirstInput);
 
             var p = WebLocationDataConnectorHelper.BuildFrom(action, _webLocationDataConnector);
 
@@ -62,7 +62,7 @@ namespace Morph.DataDrivers.WebRequests
             // preview are picked up.
             var webRequest = WebRequestBuilder.Build(action,
                                                      Project,
-                                                     (MetaDataset)action.FirstInput);
+                                                     action.FirstInput);
 
             var p = WebLocationDataConnectorHelper.BuildFrom(action, _webLocationDataConnector);
 

@@ -149,7 +149,7 @@ namespace Morph.DataDrivers.WebRequests
             {
                 // A null ContentLength compares false here, so Expect is added only for a known
                 // positive length.
-                if (contentLength > (long)0)
+                if (contentLength > 0)
                 {
                     AppendHttpHeader(previewText, "Expect", "100-continue");
                 }

@@ -153,7 +153,7 @@ namespace Morph.DataDrivers.Xml
 					info.Add(msg);
 				}
 
-				fields = DatasetModule.FromProtoColumns((IProtoColumn[])ptoFields);
+				fields = DatasetModule.FromProtoColumns(ptoFields);
 				fields = Array.ConvertAll(fields, field => new Field(
 					XmlUtil.GetParsedFieldName(field.Name, options.Path,
 						options.ColumnNamesMode), field.Column));

@@ -181,7 +181,7 @@ namespace Morph.DataDrivers.Database.Helpers {
                         throw new Exception(MessagesUtil.ItemNamesWithHave(conflicting, StringResolver.Lookup(-1523325460), StringResolver.Lookup(-1523325471), ContractsUtil.ColumnName)+StringResolver.Lookup(-1523325485)+dataReader.SqlDialect.GetDisplayName()+StringResolver.Lookup(-1523325533));
                     }
                 }
-                if (qm.HavingConditionType == QueryConditionType.ConditionBuilder) qm.ValidateAggregationsForHaving((ConditionTreeItem)null, ee);
+                if (qm.HavingConditionType == QueryConditionType.ConditionBuilder) qm.ValidateAggregationsForHaving(null, ee);
                 // All HAVING aggregation errors are reported together. Only the first
                 // compatibility error is reported.
                 if (ee.Count > 0) throw new Exception(ee.ConcatMessages(StringResolver.Lookup(-1523324490)));

@@ -227,7 +227,7 @@ public static partial class Helpers
             // Close the workbook
             if (WorkbookIsOpen(workbooks, fileName))
             {
-                ((ExcelInterop._Workbook)workbook).Close(saveOnCloseByDefault, Type.Missing, Type.Missing);
+                workbook.Close(saveOnCloseByDefault, Type.Missing, Type.Missing);
             }
         }
         // ReSharper disable once RedundantCatchClause
@@ -239,7 +239,7 @@ public static partial class Helpers
             // changes are not written to disk.
             if (workbook != null && WorkbookIsOpen(workbooks, fileName))
             {
-                ((ExcelInterop._Workbook)workbook).Close(false, Type.Missing, Type.Missing);
+                workbook.Close(false, Type.Missing, Type.Missing);
             }
 
             throw;

@@ -32,7 +32,7 @@ public partial class ServerLinkAdapter : FileManagerAdapter
     {
         // One transfer utility serves the whole batch; it needs the concrete API client type, so
         // the cast fails for a connection exposing another client.
-        DataTransferUtility dataTransferUtility = new DataTransferUtility((IMorphServerApiClient)serverConnection.ApiClient, serverConnection.ApiSession, serverConnection.SpaceName);
+        DataTransferUtility dataTransferUtility = new DataTransferUtility(serverConnection.ApiClient, serverConnection.ApiSession, serverConnection.SpaceName);
         for (int index = 0; index < remoteFilenames.Length; index++)
         {
             string remoteFilename = remoteFilenames[index];
@@ -129,7 +129,7 @@ public partial class ServerLinkAdapter : FileManagerAdapter
 
     protected override async Task UploadFilesCore(string[] sourceFilePaths, OnUploadedFileExists onUploadedFileExists, string destinationFolder)
     {
-        DataTransferUtility dataTransferUtility = new DataTransferUtility((IMorphServerApiClient)serverConnection.ApiClient, serverConnection.ApiSession, serverConnection.SpaceName);
+        DataTransferUtility dataTransferUtility = new DataTransferUtility(serverConnection.ApiClient, serverConnection.ApiSession, serverConnection.SpaceName);
         for (int index = 0; index < sourceFilePaths.Length; index++)
         {
             string sourceFilePath = sourceFilePaths[index];

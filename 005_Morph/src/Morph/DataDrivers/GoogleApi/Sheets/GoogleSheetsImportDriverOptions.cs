@@ -18,7 +18,7 @@ namespace Morph.DataDrivers.GoogleApi.Sheets
         public GoogleSheetsImportDriverOptions(ImportGoogleSheetsAction tran,
             ParameterCollection parameters)
         {
-            SkipLines = (int)(tran.SkipLines.GetIntValue(parameters, tran.FirstInput) ?? 0);
+            SkipLines = tran.SkipLines.GetIntValue(parameters, tran.FirstInput) ?? 0;
             ColumnsDontHaveHeaders = tran.ColumnsDontHaveHeaders;
             LoadAllColumns = tran.LoadAllColumns;
             ColumnNames = new List<string>(tran.ColumnNames);

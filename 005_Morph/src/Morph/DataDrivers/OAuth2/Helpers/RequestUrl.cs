@@ -35,7 +35,7 @@ namespace Morph.DataDrivers.OAuth2.Helpers
 				return this._url;
 			}
 
-			return UrlQueryBuilder.AppendQuery(this._url, (IDictionary<string, string>)dict);
+			return UrlQueryBuilder.AppendQuery(this._url, dict);
 		}
 	}
 }

@@ -48,7 +48,7 @@ namespace Morph.DataDrivers.GoogleApi.Gmail.Dto
 				OtherRecipients = Header("Cc"),
 				Received = message.InternalDate.HasValue
 					? DateTimeOffset.FromUnixTimeMilliseconds(message.InternalDate.Value).LocalDateTime
-					: (DateTime?)null,
+					: null,
 				Subject = Header("Subject"),
 				TextBody = BodyOf(parts, "text/plain"),
 				HtmlBody = BodyOf(parts, "text/html"),

@@ -459,7 +459,7 @@ public partial class WorksheetRangeReader
             case CellKind.Number2:
               try
               {
-                double value = double.Parse(text, (IFormatProvider)CultureInfo.InvariantCulture);
+                double value = double.Parse(text, CultureInfo.InvariantCulture);
                 ProtoColumnExtensions.AddDouble(column, value, outOfRangeDoublesAsText);
               }
               catch (Exception ex)
