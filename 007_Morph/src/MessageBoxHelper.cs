@@ -33,7 +33,7 @@ namespace Morph {
     }
 
     public static void InformationMessageBox(string message) {
-      InformationMessageBox(message, (Window)null);
+      InformationMessageBox(message, null);
     }
 
     /// <summary>
@@ -57,7 +57,7 @@ namespace Morph {
     public static void ErrorMessageBox(string message) {
       // The cast selects the Window overload, because a bare null would match both optional
       // overloads and be ambiguous.
-      ErrorMessageBox(message, (Window)null);
+      ErrorMessageBox(message, null);
     }
 
     public static void ErrorMessageBox(string message, DependencyObject ownerObject = null) {

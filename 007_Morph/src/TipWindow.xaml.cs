@@ -39,14 +39,14 @@ namespace Morph {
       // Closing is posted at idle priority rather than done here, so deactivation can finish
       // first. Hiding first removes the tip at once, and activation goes back to the owner if it
       // has lost it. Owner must be set.
-      Application.Current.Dispatcher.BeginInvoke((Action)(() => {
+      Application.Current.Dispatcher.BeginInvoke(() => {
         Hide();
         if(!Owner.IsActive) {
           Owner.Activate();
           Owner.Focus();
         }
         Close();
-      }), System.Windows.Threading.DispatcherPriority.ApplicationIdle);
+      }, System.Windows.Threading.DispatcherPriority.ApplicationIdle);
       base.OnDeactivated(e);
     }
 

@@ -20,7 +20,7 @@ namespace Morph.Util {
       try {
         // The retry arguments 10, 10 are passed through to WinFormsUtil; their meaning is set
         // there.
-        Wpf.Common.Utils.WinFormsUtil.CopyToClipboard((object)text, 10, 10);
+        Wpf.Common.Utils.WinFormsUtil.CopyToClipboard(text, 10, 10);
       }
       catch(Exception ex) {
         // Failure is reported to the callback first and then shown to the user; no exception gets

@@ -120,7 +120,7 @@ namespace Morph.Wpf.Common.Utils
                 {
                     // Splits the steps by where the center lies. Example: 100 steps, min 0, max
                     // 10, center 2.5 gives 25 for the start side and 75 for the end side.
-                    ssSteps = (int)((decimal)steps * (centerValue.Value - minValue) / (maxValue - minValue));
+                    ssSteps = (int)(steps * (centerValue.Value - minValue) / (maxValue - minValue));
                 }
                 else
                 {

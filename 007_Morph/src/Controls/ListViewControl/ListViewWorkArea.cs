@@ -700,7 +700,7 @@ namespace Morph.Controls.ListViewControl
                 double xi = Math.Floor((double)x);
                 // The image x is floored and the y is ceiled so images land on whole pixels.
                 // Example: row top 40, height 20, ImageSize 16 gives y = 42.
-                double yi = Math.Ceiling((double)y + (itemHeight - (double)ImageSize) / 2);
+                double yi = Math.Ceiling((double)y + (itemHeight - ImageSize) / 2);
 
                 for (int i = 0; i <= images.Length - 1; i++)
                 {
