@@ -57,21 +57,21 @@ namespace Morph.DataDrivers.OAuth2.Helpers
 			};
 
 			// Optional parameters are added only when they have a value.
-			DictionaryExtensions2.AddIfValueNotEmpty(values, OAuth2Constants.Scope, scope);
-			DictionaryExtensions2.AddIfValueNotEmpty(values, OAuth2Constants.RedirectUri, redirectUri);
-			DictionaryExtensions2.AddIfValueNotEmpty(values, OAuth2Constants.State, state);
-			DictionaryExtensions2.AddIfValueNotEmpty(values, OAuth2Constants.Nonce, nonce);
-			DictionaryExtensions2.AddIfValueNotEmpty(values, OAuth2Constants.LoginHint, loginHint);
-			DictionaryExtensions2.AddIfValueNotEmpty(values, OAuth2Constants.AcrValues, acrValues);
-			DictionaryExtensions2.AddIfValueNotEmpty(values, OAuth2Constants.Prompt, prompt);
-			DictionaryExtensions2.AddIfValueNotEmpty(values, OAuth2Constants.ResponseMode, responseMode);
-			DictionaryExtensions2.AddIfValueNotEmpty(values, OAuth2Constants.CodeChallenge, codeChallenge);
-			DictionaryExtensions2.AddIfValueNotEmpty(values, OAuth2Constants.CodeChallengeMethod, codeChallengeMethod);
-			DictionaryExtensions2.AddIfValueNotEmpty(values, OAuth2Constants.Display, display);
+			DictionaryAddExtensions.AddIfValueNotEmpty(values, OAuth2Constants.Scope, scope);
+			DictionaryAddExtensions.AddIfValueNotEmpty(values, OAuth2Constants.RedirectUri, redirectUri);
+			DictionaryAddExtensions.AddIfValueNotEmpty(values, OAuth2Constants.State, state);
+			DictionaryAddExtensions.AddIfValueNotEmpty(values, OAuth2Constants.Nonce, nonce);
+			DictionaryAddExtensions.AddIfValueNotEmpty(values, OAuth2Constants.LoginHint, loginHint);
+			DictionaryAddExtensions.AddIfValueNotEmpty(values, OAuth2Constants.AcrValues, acrValues);
+			DictionaryAddExtensions.AddIfValueNotEmpty(values, OAuth2Constants.Prompt, prompt);
+			DictionaryAddExtensions.AddIfValueNotEmpty(values, OAuth2Constants.ResponseMode, responseMode);
+			DictionaryAddExtensions.AddIfValueNotEmpty(values, OAuth2Constants.CodeChallenge, codeChallenge);
+			DictionaryAddExtensions.AddIfValueNotEmpty(values, OAuth2Constants.CodeChallengeMethod, codeChallengeMethod);
+			DictionaryAddExtensions.AddIfValueNotEmpty(values, OAuth2Constants.Display, display);
 			// A max age of 300 is sent as "300"; null is left out.
-			DictionaryExtensions2.AddIfValueNotEmpty(values, OAuth2Constants.MaximumAge, maxAge?.ToString());
-			DictionaryExtensions2.AddIfValueNotEmpty(values, OAuth2Constants.UiLocales, uiLocales);
-			DictionaryExtensions2.AddIfValueNotEmpty(values, OAuth2Constants.IdTokenHint, idTokenHint);
+			DictionaryAddExtensions.AddIfValueNotEmpty(values, OAuth2Constants.MaximumAge, maxAge?.ToString());
+			DictionaryAddExtensions.AddIfValueNotEmpty(values, OAuth2Constants.UiLocales, uiLocales);
+			DictionaryAddExtensions.AddIfValueNotEmpty(values, OAuth2Constants.IdTokenHint, idTokenHint);
 
 			// On a name clash the explicit parameters win, so extra can add keys but never
 			// override them. Extra is read by property name verbatim and only non-blank strings
@@ -98,9 +98,9 @@ namespace Morph.DataDrivers.OAuth2.Helpers
 			// Every parameter is optional; with none given and no extra, the bare end session URL
 			// is returned.
 			var values = new Dictionary<string, string>();
-			DictionaryExtensions2.AddIfValueNotEmpty(values, OAuth2Constants.IdTokenHint, idTokenHint);
-			DictionaryExtensions2.AddIfValueNotEmpty(values, OAuth2Constants.PostLogoutRedirectUri, postLogoutRedirectUri);
-			DictionaryExtensions2.AddIfValueNotEmpty(values, OAuth2Constants.State, state);
+			DictionaryAddExtensions.AddIfValueNotEmpty(values, OAuth2Constants.IdTokenHint, idTokenHint);
+			DictionaryAddExtensions.AddIfValueNotEmpty(values, OAuth2Constants.PostLogoutRedirectUri, postLogoutRedirectUri);
+			DictionaryAddExtensions.AddIfValueNotEmpty(values, OAuth2Constants.State, state);
 
 			return request.Create(ValuesHelper.Merge(values, ValuesHelper.ObjectToDictionary(extra)));
 		}

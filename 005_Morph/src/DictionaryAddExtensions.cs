@@ -7,7 +7,7 @@ using Morph.DataDrivers.Common.ProtoDataset;
 /// <summary>
 /// Dictionary adds that refuse to overwrite an existing key and treat blank values specially.
 /// </summary>
-internal static class DictionaryExtensions2
+internal static class DictionaryAddExtensions
 {
 	/// <summary>
 	/// Adds <paramref name="key"/> → <paramref name="value"/> only when the value is non-blank.
