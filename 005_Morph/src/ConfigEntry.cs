@@ -17,7 +17,7 @@ internal struct ConfigEntry
     /// spaces removed and becomes the range. Returns false with both outputs null when there is no
     /// space.
     /// </summary>
-    public bool TryParseEntry(out string entryName, out CellRange2 range)
+    public bool TryParseEntry(out string entryName, out CellPositionRange range)
     {
         range = null;
         entryName = null;
@@ -28,7 +28,7 @@ internal struct ConfigEntry
         }
         entryName = SheetHelper.UnquoteValue(rawValue.Substring(0, idx));
         var csEx = rawValue.Substring(idx + 1).Replace(" ", string.Empty);
-        range = new CellRange2(csEx);
+        range = new CellPositionRange(csEx);
         return true;
     }
 }

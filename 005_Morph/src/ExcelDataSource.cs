@@ -71,7 +71,7 @@ internal sealed class ExcelDataSource : WorkbookReaderBase
             throw new Exception("failed to find worksheet " + worksheetName + " not found");
         }
 
-        if (!entry.Value.TryParseEntry(out string target, out CellRange2 range))
+        if (!entry.Value.TryParseEntry(out string target, out CellPositionRange range))
         {
             throw new Exception("failed to find worksheet " + worksheetName + " when exploring type");
         }

@@ -316,7 +316,7 @@ internal sealed class ExcelSheetReader : ISheetSource, IDisposable
         return widths;
     }
 
-    public CellRange2 OpenRowReader(CancellationToken ct)
+    public CellPositionRange OpenRowReader(CancellationToken ct)
     {
         // The scan consumes the reader, so the scope reopens the entry once the range is returned.
         using (ReaderScope scope = new ReaderScope(this))
@@ -361,7 +361,7 @@ internal sealed class ExcelSheetReader : ISheetSource, IDisposable
         return map;
     }
 
-    public void ReadRange(CellRange2 range, WorksheetReaderOptions options, IProtoColumn[] protoColumns, CancellationToken ct)
+    public void ReadRange(CellPositionRange range, WorksheetReaderOptions options, IProtoColumn[] protoColumns, CancellationToken ct)
     {
         using (ReaderScope scope = new ReaderScope(this))
         {

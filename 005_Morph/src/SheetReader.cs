@@ -32,11 +32,11 @@ internal sealed partial class SheetReader : WorksheetReaderBase, IDisposable
     /// Fills the open sides of a partly specified range from the content range; a fully unbounded
     /// range yields an empty range.
     /// </summary>
-    private static CellRange2 ExpandRange(CellRange2 customRange, CellRange2 contentRange)
+    private static CellPositionRange ExpandRange(CellPositionRange customRange, CellPositionRange contentRange)
     {
         if (customRange.IsUnbounded())
         {
-            return CellRange2.CreateEmpty();
+            return CellPositionRange.CreateEmpty();
         }
 
         if (!customRange.IsFinite())
@@ -50,10 +50,10 @@ internal sealed partial class SheetReader : WorksheetReaderBase, IDisposable
             var row = customRange.GetStart().HasRow() ? customRange.GetStart().Row : contentRange.GetStart().Row;
 
             // The end column is offset by the row count and the end row by the column count.
-            return new CellRange2(column, row, column + rowCount - 1, row + columnCount - 1);
+            return new CellPositionRange(column, row, column + rowCount - 1, row + columnCount - 1);
         }
 
-        return customRange.Clone() as CellRange2;
+        return customRange.Clone() as CellPositionRange;
     }
 
     /// <summary>
@@ -61,10 +61,10 @@ internal sealed partial class SheetReader : WorksheetReaderBase, IDisposable
     /// </summary>
     /// <param name="cancellationToken">The cancellation token.</param>
     /// <returns>Range of the sheet.</returns>
-    public CellRange2 GetDimensionRange(CancellationToken cancellationToken)
+    public CellPositionRange GetDimensionRange(CancellationToken cancellationToken)
     {
         var dimension = this.source.GetHeader(cancellationToken).GetName();
-        var range = dimension != null ? new CellRange2(dimension) : null;
+        var range = dimension != null ? new CellPositionRange(dimension) : null;
 
         if (range != null && range.IsFinite() && range.GetColumnCount() > 1)
         {
@@ -83,7 +83,7 @@ internal sealed partial class SheetReader : WorksheetReaderBase, IDisposable
 
     public IRange ResolveRange(NamedValue value, CancellationToken cancellationToken)
     {
-        var range = value.GetOwner() as CellRange2;
+        var range = value.GetOwner() as CellPositionRange;
         if (range == null)
             throw new ArgumentException(StringResolver.Lookup(-1523361389), nameof(value));
 
@@ -91,7 +91,7 @@ internal sealed partial class SheetReader : WorksheetReaderBase, IDisposable
         // content.
         if (!range.IsFinite())
         {
-            var contentRange = this.GetContentRange(cancellationToken) as CellRange2;
+            var contentRange = this.GetContentRange(cancellationToken) as CellPositionRange;
             range = ExpandRange(range, contentRange);
         }
 
@@ -100,7 +100,7 @@ internal sealed partial class SheetReader : WorksheetReaderBase, IDisposable
 
     public void ReadColumns(IRange range, WorksheetReaderOptions options, IProtoColumn[] columns, CancellationToken cancellationToken)
     {
-        var r = range is CellRange2 lr ? lr : throw new ArgumentException(Tokens.WorkSheetRangeIsInvalid, nameof(range));
+        var r = range is CellPositionRange lr ? lr : throw new ArgumentException(Tokens.WorkSheetRangeIsInvalid, nameof(range));
         this.source.ReadRange(r, options, columns, cancellationToken);
     }
 
@@ -130,7 +130,7 @@ internal sealed partial class SheetReader : WorksheetReaderBase, IDisposable
 
         var result = new Dictionary<int, int>();
 
-        var range = this.GetContentRange(cancellationToken) as CellRange2;
+        var range = this.GetContentRange(cancellationToken) as CellPositionRange;
 
         for (var column = range.GetStart().Column; column <= range.GetEnd().Column; column++)
         {
@@ -156,5 +156,5 @@ internal sealed partial class SheetReader : WorksheetReaderBase, IDisposable
     readonly ISheetSource source;
     readonly XmlResultReader resultReader;
     readonly OfferCatalog catalog;
-    CellRange2 contentRange;
+    CellPositionRange contentRange;
 }

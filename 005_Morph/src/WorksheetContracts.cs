@@ -34,8 +34,8 @@ internal interface CatalogDefinition : ISheetInfo
 internal interface ISheetSource : IDisposable
 {
     ValueRecord GetHeader(CancellationToken cancellationToken);
-    CellRange2 OpenRowReader(CancellationToken cancellationToken);
-    void ReadRange(CellRange2 range, WorksheetReaderOptions options, IProtoColumn[] columns, CancellationToken cancellationToken);
+    CellPositionRange OpenRowReader(CancellationToken cancellationToken);
+    void ReadRange(CellPositionRange range, WorksheetReaderOptions options, IProtoColumn[] columns, CancellationToken cancellationToken);
 }
 
 internal interface IRange

@@ -21,7 +21,7 @@ internal static class WorksheetReaderCalls
 
     public static Dictionary<int, string> ReadNotesFromRange(this WorksheetReaderBase reader, IRange range, CancellationToken ct) => reader.GetColumnHeaders(range, ct);
 
-    // IRange: its implementations keep columns where IRange says rows (CellRange2 holds the column
+    // IRange: its implementations keep columns where IRange says rows (CellPositionRange holds the column
     // in LineRange.start, PositionRange the column in its slot), so the column calls map to the row members.
 
     public static IRange WithoutSurroundingEmptyCells(this IRange range) => range.Clone();

@@ -38,7 +38,7 @@ sealed class XmlResultReader
 
 	public Dictionary<int, string> GetFilteredValues(IRange range, OfferCatalog catalog, CancellationToken cancellationToken)
 	{
-		if (range is not CellRange2 cellRange)
+		if (range is not CellPositionRange cellRange)
 			throw new ArgumentException(StringResolver.Lookup(-1523360401), StringResolver.Lookup(-1523360443));
 
 		// An unbounded range would make the row filter below meaningless, so it is rejected up

@@ -61,7 +61,7 @@ public partial class WorksheetRangeReader
       rowNumber = rowNumber + 1;
   }
 
-  internal static CellRange2 ScanRange(XmlReader reader, CancellationToken cancellationToken)
+  internal static CellPositionRange ScanRange(XmlReader reader, CancellationToken cancellationToken)
   {
     var rangeReader = new WorksheetRangeReader(reader, null, DataDrivers.Excel.Import.Model.SharedStringsTable.CreateEmpty(), Array.Empty<IProtoColumn>(), false);
     return rangeReader.Scan(cancellationToken);
@@ -71,7 +71,7 @@ public partial class WorksheetRangeReader
   /// Returns the smallest and largest row and column that hold a cell element; when the sheet has
   /// no rows, or rows without cells, the affected bounds stay -1.
   /// </summary>
-  private CellRange2 Scan(CancellationToken cancellationToken)
+  private CellPositionRange Scan(CancellationToken cancellationToken)
   {
     var state = new ScanState()
     {
@@ -102,7 +102,7 @@ public partial class WorksheetRangeReader
           ScanCell(ref state);
       }
     }
-    return new CellRange2(state.minColumn, firstRow, state.maxColumn, lastRow);
+    return new CellPositionRange(state.minColumn, firstRow, state.maxColumn, lastRow);
   }
 
   /// <summary>

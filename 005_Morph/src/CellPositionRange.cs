@@ -3,25 +3,25 @@ using System;
 /// <summary>
 /// A range of cells given by a start and an end position.
 /// </summary>
-internal sealed class CellRange2 : IRange
+internal sealed class CellPositionRange : IRange
 {
     private LineRange start;
 
     private LineRange end;
 
-    public CellRange2(int startRow, int startColumn, int endRow, int endColumn)
+    public CellPositionRange(int startRow, int startColumn, int endRow, int endColumn)
     {
         this.SetStart(new LineRange(startRow, startColumn));
         this.SetEnd(new LineRange(endRow, endColumn));
     }
 
-    public CellRange2(int? startRow, int? startColumn, int? endRow, int? endColumn)
+    public CellPositionRange(int? startRow, int? startColumn, int? endRow, int? endColumn)
     {
         this.SetStart(new LineRange(startRow.GetValueOrDefault(), startColumn.GetValueOrDefault()));
         this.SetEnd(new LineRange(endRow.GetValueOrDefault(), endColumn.GetValueOrDefault()));
     }
 
-    public CellRange2(string range)
+    public CellPositionRange(string range)
     {
         string[] parts = range.Split(':', StringSplitOptions.None);
         this.SetStart(LineRange.Parse(parts[0]));
@@ -59,9 +59,9 @@ internal sealed class CellRange2 : IRange
         return this.GetStart().IsEmpty() && this.GetEnd().IsEmpty();
     }
 
-    public static CellRange2 CreateEmpty()
+    public static CellPositionRange CreateEmpty()
     {
-        return new CellRange2(-1, -1, -2, -2);
+        return new CellPositionRange(-1, -1, -2, -2);
     }
 
     public int? GetRowCount()
@@ -141,7 +141,7 @@ internal sealed class CellRange2 : IRange
 
     public IRange ToFromOrigin()
     {
-        return new CellRange2(1, 1, this.GetEnd().start, this.GetEnd().end);
+        return new CellPositionRange(1, 1, this.GetEnd().start, this.GetEnd().end);
     }
 
     public IRange ExtendEndColumn(uint count)
@@ -154,7 +154,7 @@ internal sealed class CellRange2 : IRange
                 throw new ArgumentException($"{StringResolver.Lookup(-1523374893)}{count}{StringResolver.Lookup(-1523374911)}{int.MaxValue}{StringResolver.Lookup(-1523374987)}");
             }
 
-            return new CellRange2(this.GetStart().start, (int)newEnd, this.GetEnd().start, this.GetEnd().end);
+            return new CellPositionRange(this.GetStart().start, (int)newEnd, this.GetEnd().start, this.GetEnd().end);
         }
 
         return this.Clone();
@@ -162,12 +162,12 @@ internal sealed class CellRange2 : IRange
 
     public IRange ClampEndColumn()
     {
-        return new CellRange2(this.GetStart().start, this.GetStart().end, this.GetEnd().start, this.GetStart().end);
+        return new CellPositionRange(this.GetStart().start, this.GetStart().end, this.GetEnd().start, this.GetStart().end);
     }
 
     public IRange Clone()
     {
-        return new CellRange2(this.GetStart().start, this.GetStart().end, this.GetEnd().start, this.GetEnd().end);
+        return new CellPositionRange(this.GetStart().start, this.GetStart().end, this.GetEnd().start, this.GetEnd().end);
     }
 
     public override string ToString()
