@@ -154,14 +154,14 @@ internal static class ColumnMappingHelpers {
 		distinctColumns = DistinctVisibleColumns(columns, editableOnly);
 		return Sanitizer.sanitizeColumnNames(distinctColumns.Select<ClientOptions, string>((ClientOptions column) => {
 	return column.GetTitle();
-})).ToArray<string>().Select<string, Pair2<string, ClientOptions>>((string sanitizedName, int index) => {
-	return  new Pair2<string, ClientOptions>(sanitizedName, distinctColumns[index]);
-}).GroupBy<Pair2<string, ClientOptions>, string>((Pair2<string, ClientOptions> pair) => {
+})).ToArray<string>().Select<string, ValuePair<string, ClientOptions>>((string sanitizedName, int index) => {
+	return  new ValuePair<string, ClientOptions>(sanitizedName, distinctColumns[index]);
+}).GroupBy<ValuePair<string, ClientOptions>, string>((ValuePair<string, ClientOptions> pair) => {
 	return pair.First();
-}, StringComparer.OrdinalIgnoreCase).ToDictionary<IGrouping<string, Pair2<string, ClientOptions>>, string, ClientOptions>((IGrouping<string, Pair2<string, ClientOptions>> group) => {
+}, StringComparer.OrdinalIgnoreCase).ToDictionary<IGrouping<string, ValuePair<string, ClientOptions>>, string, ClientOptions>((IGrouping<string, ValuePair<string, ClientOptions>> group) => {
 	return group.Key;
-}, (IGrouping<string, Pair2<string, ClientOptions>> group) => {
-	return group.First<Pair2<string, ClientOptions>>().Second();
+}, (IGrouping<string, ValuePair<string, ClientOptions>> group) => {
+	return group.First<ValuePair<string, ClientOptions>>().Second();
 }, StringComparer.OrdinalIgnoreCase);
 	}
 	/// <summary>
