@@ -6,14 +6,14 @@ using System.Diagnostics;
 /// An immutable pair with value equality based on both items, so it can be used as a dictionary or
 /// set key.
 /// </summary>
-internal sealed class Pair5<T0, T1> {
+internal sealed class EquatablePair<T0, T1> {
     [DebuggerBrowsable(DebuggerBrowsableState.Never)]
     private readonly T0 first;
     [DebuggerBrowsable(DebuggerBrowsableState.Never)]
     private readonly T1 second;
 
     [DebuggerHidden]
-    public Pair5(T0 first, T1 second) {
+    public EquatablePair(T0 first, T1 second) {
         this.first = first;
         this.second = second;
     }
@@ -28,7 +28,7 @@ internal sealed class Pair5<T0, T1> {
 
     [DebuggerHidden]
     public override bool Equals(object obj) {
-        Pair5<T0, T1> other = obj as Pair5<T0, T1>;
+        EquatablePair<T0, T1> other = obj as EquatablePair<T0, T1>;
         // A null or differently typed object is never equal; default comparers handle null items.
         return ReferenceEquals(this, other)
             || other != null
