@@ -48,8 +48,7 @@ namespace Morph.DataDrivers.Database
 
                     var task = RunWithTimeout((token) => LoadTables(reader, schemaFilterName, token), tran.Timeout, true, cancellationToken);
 
-                    Field[] result = await task;
-                    return result;
+                    return await task;
                 }
                 case SqlCommandType.ListFields:
                 {
@@ -60,8 +59,7 @@ namespace Morph.DataDrivers.Database
 
                     var task = RunWithTimeout((token) => LoadTableFields(reader, columnsTableName, token), tran.Timeout, true, cancellationToken);
 
-                    Field[] result = await task;
-                    return result;
+                    return await task;
                 }
                 // The custom statement (its parameters inserted) and the drop and truncate of the named table run
                 // on the reader's own steps and return no data.

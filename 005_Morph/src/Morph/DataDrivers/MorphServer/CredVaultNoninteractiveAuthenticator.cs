@@ -43,15 +43,13 @@ public class CredVaultNoninteractiveAuthenticator : IPersistentAuthenticator {
 				case ServerCredentialsContainer.CredentialType.InternalIdP: {
 					Loggers.Network.Verbose("Identity Provider supports Internal IdP authentication", identifier);
 					InternalIdP idp = lst.Items.OfType<InternalIdP>().FirstOrDefault() ?? throw new InvalidOperationException("Expected Internal Idp");
-					ApiSession session = await client.OpenSessionAsync(idp, credentials.InternalIdpUsername, credentials.InternalIdpPassword, token);
-					return session;
+					return await client.OpenSessionAsync(idp, credentials.InternalIdpUsername, credentials.InternalIdpPassword, token);
 				}
 
 				case ServerCredentialsContainer.CredentialType.AdSeamlessIdP: {
 					Loggers.Network.Verbose("Identity Provider supports AD Seamless authentication", identifier);
 					AdSeamlessIdP idp = lst.Items.OfType<AdSeamlessIdP>().FirstOrDefault() ?? throw new InvalidOperationException("Expected AD Seamless IdP");
-					ApiSession session = await client.OpenSessionAsync(idp, true, token);
-					return session;
+					return await client.OpenSessionAsync(idp, true, token);
 				}
 
 				// Interactive external sign-in needs a user, so it cannot run from stored
@@ -63,8 +61,7 @@ public class CredVaultNoninteractiveAuthenticator : IPersistentAuthenticator {
 				case ServerCredentialsContainer.CredentialType.None: {
 					Loggers.Network.Verbose("Identity Provider supports anonymous authentication", identifier);
 					if (lst.Items.OfType<AnonymousIdP>().Any()) {
-						ApiSession session = await client.OpenAnonymousSessionAsync(token);
-						return session;
+						return await client.OpenAnonymousSessionAsync(token);
 					}
 					throw new InvalidOperationException("Anonymous authentication is not supported");
 				}

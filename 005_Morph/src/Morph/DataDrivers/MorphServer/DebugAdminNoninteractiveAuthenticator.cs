@@ -59,8 +59,7 @@ public class DebugAdminNoninteractiveAuthenticator : IPersistentAuthenticator {
 			}
 			
 			if (lst.Items.OfType<AnonymousIdP>().Any()) {
-				ApiSession session = await client.OpenAnonymousSessionAsync(token);
-				return session;
+				return await client.OpenAnonymousSessionAsync(token);
 			}
 			throw new InvalidOperationException("Anonymous authentication is not supported");
 		}
@@ -69,8 +68,7 @@ public class DebugAdminNoninteractiveAuthenticator : IPersistentAuthenticator {
 		// through the seamless path.
 		AdSeamlessIdP ad = new("Admin Seamless Auth", openId.IdPId, true);
 		Loggers.Network.Verbose("Switching to Administrator account impersonation", identifier);
-		ApiSession curSession = await client.OpenSessionAsync(ad, true, token);
-		return curSession;
+		return await client.OpenSessionAsync(ad, true, token);
 	}
 	#endregion // Implementation of ISessionAuthenticator 
 

@@ -97,8 +97,7 @@ namespace Morph.DataDrivers.SlackBot
                 .ExecuteGetJToken(token);
             // Returns the message timestamp Slack assigns, or null when the response has no "ts"
             // field.
-            string buffer = response.SelectToken("ts")?.Value<string>();
-            return buffer;
+            return response.SelectToken("ts")?.Value<string>();
         }
 
         /// <summary>

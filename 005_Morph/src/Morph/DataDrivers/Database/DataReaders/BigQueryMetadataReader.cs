@@ -148,8 +148,7 @@ namespace Morph.DataDrivers.Database.DataReaders
             // The client takes its project from the table reference, so the reference's project
             // decides where the lookup goes.
             using var client = BigQueryClient.Create(tableReference.ProjectId, credential);
-            TableSchema schema = await GetTableSchemaAsync(client, tableReference, cancellationToken);
-            return schema;
+            return await GetTableSchemaAsync(client, tableReference, cancellationToken);
         }
 
         /// <summary>
@@ -219,8 +218,7 @@ namespace Morph.DataDrivers.Database.DataReaders
         {
             // Datasets are listed in the order the service returns them and then narrowed by the
             // configured filter; no sorting is applied.
-            List<string> result = (await ListDatasetsAsync(credential, ProjectId, token)).Where(IsAllowed).ToList();
-            return result;
+            return (await ListDatasetsAsync(credential, ProjectId, token)).Where(IsAllowed).ToList();
         }
 
         /// <summary>

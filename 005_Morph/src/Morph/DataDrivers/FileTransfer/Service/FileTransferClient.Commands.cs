@@ -238,8 +238,7 @@ public abstract partial class FileTransferClient : IDisposable
         
         // The browseEntityTypes argument is forwarded, so the caller chooses which entity types
         // are listed.
-        ListCloudFilesResult listCloudFilesResult = await ListEntitiesCoreAsync(context, browseEntityTypes, remoteFolderPath, cancellationToken, deeply);
-        return listCloudFilesResult;
+        return await ListEntitiesCoreAsync(context, browseEntityTypes, remoteFolderPath, cancellationToken, deeply);
     }
 
     /// <summary>
