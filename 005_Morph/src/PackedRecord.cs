@@ -52,12 +52,12 @@ internal sealed class PackedRecord : ExtendedRecord
         flags = value;
     }
 
-    public byte[] GetPayload2()
+    public byte[] GetRemainingBytes()
     {
         return payload;
     }
 
-    public void SetPayload2(byte[] value)
+    public void SetRemainingBytes(byte[] value)
     {
         payload = value;
     }
@@ -89,7 +89,7 @@ internal sealed class PackedRecord : ExtendedRecord
             SetFlags(reader.ReadUInt32());
             // Takes every remaining byte, so a short body gives an empty array rather than
             // failing.
-            SetPayload2(reader.ReadBytes((int)(stream.Length - stream.Position)));
+            SetRemainingBytes(reader.ReadBytes((int)(stream.Length - stream.Position)));
         }
     }
 
