@@ -231,7 +231,7 @@ public abstract class NewDelimitedTextImportDriverBase
 			}
 			// Reports progress when the processed row count is a multiple of 32768, which includes
 			// the start at 0.
-			if (datasetBuilder.ProcessedRowsCount % 32768 == 0)
+			if (datasetBuilder.ProcessedRowsCount % ProgressReportingThreshold == 0)
 			{
 				OnRowsProcessed(datasetBuilder.ProcessedRowsCount);
 			}
