@@ -129,7 +129,7 @@ namespace Morph.DataDrivers.FileSplitter
             var index = new Dictionary<string, Tuple<int, string, StreamWriter?>>();
             int stackIndex = 1;
             uint pass = 1;
-            var eli = new UniqueFileNamer(CancellationToken);
+            var fileNamer = new UniqueFileNamer(CancellationToken);
             var result = new List<string>();
             var arrayPipeReader = DelimitedTextFileReader.OpenFile(SourceFile, Encoding, TextSeparator, IgnoreQuoting);
             string headLine;
@@ -172,7 +172,7 @@ namespace Morph.DataDrivers.FileSplitter
                             cacheDistance--;
                             // Called once per distinct value, in order of first appearance, so
                             // names are produced in the same order on every pass.
-                            var escapedKey = eli.MakeUniqueFileName(key);
+                            var escapedKey = fileNamer.MakeUniqueFileName(key);
                             if (stackIndex == 1)
                             {
                                 var outputFilePath = fileNamesProvider.BuildPath(escapedKey);
