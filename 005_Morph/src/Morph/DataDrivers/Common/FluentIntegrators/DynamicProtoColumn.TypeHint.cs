@@ -30,7 +30,7 @@ namespace Morph.DataDrivers.Integrators
         }
 
         /// <summary>True once the column was given a value (a back-filled or padded empty cell is none).</summary>
-        public bool HasAnything => v != null;
+        public bool HasAnything => lastValue != null;
 
         private MappingTypeHint typeHint;
 

@@ -9,7 +9,7 @@ namespace Morph.DataDrivers.Integrators
     public partial class DynamicProtoColumn : ProtoColumn
     {
         private readonly int startingLength;
-        private object v;
+        private object lastValue;
 
         public DynamicProtoColumn(string name, int startingLength) : base(name)
         {
@@ -37,11 +37,11 @@ namespace Morph.DataDrivers.Integrators
         /// Remembers the last non-null value so Postfill knows whether to pad with false or with
         /// empty cells.
         /// </summary>
-        private void HandleLength(object a)
+        private void HandleLength(object value)
         {
-            if (a != null)
+            if (value != null)
             {
-                v = a;
+                lastValue = value;
             }
             // Padding happens only on the first value; once the column has any entries, earlier
             // rows are already covered.
@@ -53,7 +53,7 @@ namespace Morph.DataDrivers.Integrators
             // value at index 3.
             for (int i = 0; i < startingLength; i++)
             {
-                if (a is bool)
+                if (value is bool)
                 {
                     base.Add(false);
                 }
@@ -65,14 +65,14 @@ namespace Morph.DataDrivers.Integrators
         }
 
         /// <summary>
-        /// Pads rows added after the last value; if no value ever arrived, v is null and empty
+        /// Pads rows added after the last value; if no value ever arrived, lastValue is null and empty
         /// cells are used.
         /// </summary>
         public void Postfill(int addedLength)
         {
             for (int i = 0; i < addedLength; i++)
             {
-                if (v is bool)
+                if (lastValue is bool)
                 {
                     base.Add(false);
                 }
