@@ -262,7 +262,7 @@ namespace Morph.Server.BusinessLogic.Catalog
 			get {
 				switch (this.TargetType){
 					case CatalogItemCommandTargetType.Item:
-						return Guid.TryParse(Target,out Guid p) ? p : (Guid?)null;	
+						return Guid.TryParse(Target,out Guid p) ? p : null;	
 					case CatalogItemCommandTargetType.Module:
 						return this.ParentItemId;
 					default:

@@ -399,7 +399,7 @@ namespace Morph.Server.BusinessLogic.Catalog
                     select changes();";
 
                 var changedRowCount = ExecuteScalarInTransaction<int>(updateCommand, transaction, 
-                    new SQLiteParameter("@ParentId", (modifiedItem.ParentId == default) ? (string)null : modifiedItem.ParentId.ToString()),
+                    new SQLiteParameter("@ParentId", (modifiedItem.ParentId == default) ? null : modifiedItem.ParentId.ToString()),
                     new SQLiteParameter("@NewPath", modifiedItem.FullPath),
                     new SQLiteParameter("@Id", modifiedItem.Id.ToString()));
                 // Exactly one row must change; any other count aborts the move.
@@ -1022,7 +1022,7 @@ namespace Morph.Server.BusinessLogic.Catalog
             // The query over-fetches by 10% plus 100 rows. ToSearchResults gets more rows than it
             // returns and cuts the result to the requested limit. For example, a limit of 50
             // fetches 155 rows.
-            var extraLimit = (int)((double)limit *1.1 + 100.0);
+            var extraLimit = (int)(limit *1.1 + 100.0);
             
             var (tokenClause, tokenClauseOrTwo, parameters) = CatalogSearchService.ToSearchClause(tokens, includeDirectories, catalogSearchScope);
             var options = new CatalogRetrievalOptions

@@ -578,7 +578,7 @@ public static class PrivateKeyAccessGranter
 
         // Determine the access mask.
         int accessMask = permission == PrivateKeyAccessPermission.FullControl
-            ? unchecked((int)0x10000000) // GENERIC_ALL
+            ? unchecked(0x10000000) // GENERIC_ALL
             : unchecked((int)0x80000000); // GENERIC_READ
 
         // Replace existing ACEs for the SID with a single allow ACE.

@@ -1086,7 +1086,7 @@ namespace Morph.Server.BusinessLogic.Services
                     DatasetExchangeDefaults.TicketTtl,
                     token).ConfigureAwait(false);
                 // A null ticket leaves the reference as None, so the item starts without input.
-                inputDatasetReference = (ticket as string).SomeIfNotNull();
+                inputDatasetReference = ticket.SomeIfNotNull();
             }
 
             var computation = await _computationsManagementService.StartDataCatalogItemAsync(

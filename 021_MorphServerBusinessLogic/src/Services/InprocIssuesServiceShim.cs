@@ -285,7 +285,7 @@ namespace Morph.Server.BusinessLogic.Services
                     await _issuesService.GetIssuesCountForBoard(space, initiatorContext, board.Id, board.Sections.OfType<IssuesSection>().FirstOrDefault()?.Id, GetIssueCountType.Active, cancellationToken);
                 result["ID"].Add(board.Code);
                 result["Name"].Add(board.DisplayName);
-                result["Active issues"].Add((long)accumulatedIssuesCount);
+                result["Active issues"].Add(accumulatedIssuesCount);
             }
 
             // The returned dataset is built from the board entities through this mapper. Column

@@ -20,7 +20,7 @@ namespace AuthorizationRequirementHandlers {
 
       [System.Diagnostics.DebuggerNonUserCodeAttribute]
       public override Unit Invoke(XElement element) {
-        ((XContainer)this.configuredAuthList).Add((object)element);
+        this.configuredAuthList.Add(element);
         return null;
       }
     }

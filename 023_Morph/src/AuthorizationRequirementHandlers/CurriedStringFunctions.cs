@@ -96,7 +96,7 @@ namespace AuthorizationRequirementHandlers {
       public Morph.Server.FSLogic.Models.Spaces.LocationsCollection @this;
 
       public override Unit Invoke(Morph.Server.FSLogic.Models.Spaces.LocationBase location) {
-        ((Collection<Morph.Server.FSLogic.Models.Spaces.LocationBase>)this.@this).Add(location);
+        this.@this.Add(location);
         return null;
       }
     }
@@ -116,12 +116,12 @@ namespace AuthorizationRequirementHandlers {
         // The comparison is ordinal and case-sensitive, so "localdrive" is not matched and falls
         // through to the failure branch.
         if (string.Equals(x, "LocalDrive"))
-          return (Morph.Server.FSLogic.Models.Spaces.LocationBase)new Morph.Server.FSLogic.Models.Spaces.LocationLocalDrive(Morph.Server.FSLogic.Helpers.Helper.xstr(xloc, "Drive"));
+          return new Morph.Server.FSLogic.Models.Spaces.LocationLocalDrive(Morph.Server.FSLogic.Helpers.Helper.xstr(xloc, "Drive"));
         if (string.Equals(x, "MappedDrive"))
           return Morph.Server.FSLogic.Models.Spaces.LocationMappedDrive.NewFromXml(xloc);
         // PublicFolder takes nothing from the XML. Any other Type, including a missing one, throws
         // an exception with the message "Space location type X is not supported".
-        return !string.Equals(x, "PublicFolder") ? PrintfModule.PrintFormatToStringThenFail<FSharpFunc<string, Morph.Server.FSLogic.Models.Spaces.LocationBase>, Morph.Server.FSLogic.Models.Spaces.LocationBase>(new PrintfFormat<FSharpFunc<string, Morph.Server.FSLogic.Models.Spaces.LocationBase>, Unit, string, Morph.Server.FSLogic.Models.Spaces.LocationBase, string>("Space location type %s is not supported")).Invoke(x) : (Morph.Server.FSLogic.Models.Spaces.LocationBase)new Morph.Server.FSLogic.Models.Spaces.LocationPublicFolder();
+        return !string.Equals(x, "PublicFolder") ? PrintfModule.PrintFormatToStringThenFail<FSharpFunc<string, Morph.Server.FSLogic.Models.Spaces.LocationBase>, Morph.Server.FSLogic.Models.Spaces.LocationBase>(new PrintfFormat<FSharpFunc<string, Morph.Server.FSLogic.Models.Spaces.LocationBase>, Unit, string, Morph.Server.FSLogic.Models.Spaces.LocationBase, string>("Space location type %s is not supported")).Invoke(x) : new Morph.Server.FSLogic.Models.Spaces.LocationPublicFolder();
       }
 
       static LocationXmlParser() {
@@ -142,7 +142,7 @@ namespace AuthorizationRequirementHandlers {
       [System.Diagnostics.DebuggerNonUserCodeAttribute]
       public override Unit Invoke(Morph.Server.FSLogic.Models.Spaces.LocationBase x) {
         XElement content = x.ToXml("Location");
-        ((XContainer)this.elem).Add((object)content);
+        this.elem.Add(content);
         return null;
       }
     }

@@ -85,7 +85,7 @@ internal static class AuthenticationMapping
     /// </summary>
     public override Unit Invoke(XElement content)
     {
-      ((XContainer)configuredAuthList).Add((object)content);
+      configuredAuthList.Add(content);
       return null;
     }
   }

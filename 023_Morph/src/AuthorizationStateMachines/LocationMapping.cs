@@ -179,7 +179,7 @@ internal static class LocationMapping
         return LocationMappedDrive.NewFromXml(xloc);
       }
       // Any other type, including a missing attribute, fails with an error that names the type.
-      return string.Equals(text, "PublicFolder") ? new LocationPublicFolder() : PrintfModule.PrintFormatToStringThenFail<FSharpFunc<string, LocationBase>, LocationBase>((PrintfFormat<FSharpFunc<string, LocationBase>, Unit, string, LocationBase>)new PrintfFormat<FSharpFunc<string, LocationBase>, Unit, string, LocationBase, string>("Space location type %s is not supported")).Invoke(text);
+      return string.Equals(text, "PublicFolder") ? new LocationPublicFolder() : PrintfModule.PrintFormatToStringThenFail<FSharpFunc<string, LocationBase>, LocationBase>(new PrintfFormat<FSharpFunc<string, LocationBase>, Unit, string, LocationBase, string>("Space location type %s is not supported")).Invoke(text);
     }
 
     internal static readonly LocationFromXml Instance = new LocationFromXml();
@@ -196,7 +196,7 @@ internal static class LocationMapping
     /// </summary>
     public override Unit Invoke(LocationBase item)
     {
-      ((Collection<LocationBase>)this.collection).Add(item);
+      this.collection.Add(item);
       return null;
     }
   }
@@ -218,7 +218,7 @@ internal static class LocationMapping
     public override Unit Invoke(LocationBase x)
     {
       XElement content = x.ToXml("Location");
-      ((XContainer)elem).Add((object)content);
+      elem.Add(content);
       return null;
     }
   }

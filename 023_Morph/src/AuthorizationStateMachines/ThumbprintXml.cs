@@ -65,7 +65,7 @@ internal static class ThumbprintXml
     {
       XName name = XName.Get("Thumbprint");
       string content = thumbprint;
-      return new XElement(name, (object)content);
+      return new XElement(name, content);
     }
 
     internal static readonly ThumbprintToXml Instance = new ThumbprintToXml();

@@ -70,11 +70,11 @@ namespace Morph.PostInstall
 		/// </summary>
 		internal static Tuple<string, FSharpList<Tuple<string, string>>> detectSplitBrainCondition(MigrationLogger logger, string targetSysFolder)
 		{
-			logger.stopLog.Log(LogRecordType.Info, PrintfModule.PrintFormatToStringThen((PrintfFormat<FSharpFunc<string, string>, Unit, string, string>)new PrintfFormat<FSharpFunc<string, string>, Unit, string, string, string>("[SplitBrain] Target system folder: %s"))!.Invoke(targetSysFolder!));
+			logger.stopLog.Log(LogRecordType.Info, PrintfModule.PrintFormatToStringThen(new PrintfFormat<FSharpFunc<string, string>, Unit, string, string, string>("[SplitBrain] Target system folder: %s"))!.Invoke(targetSysFolder!));
 			// The legacy settings file is always looked up under the common application data
 			// folder, regardless of the target folder.
 			string programDataRoot = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "TordaNix Server");
-			logger.stopLog.Log(LogRecordType.Info, PrintfModule.PrintFormatToStringThen((PrintfFormat<FSharpFunc<string, string>, Unit, string, string>)new PrintfFormat<FSharpFunc<string, string>, Unit, string, string, string>("[SplitBrain] Program data root: %s"))!.Invoke(programDataRoot!));
+			logger.stopLog.Log(LogRecordType.Info, PrintfModule.PrintFormatToStringThen(new PrintfFormat<FSharpFunc<string, string>, Unit, string, string, string>("[SplitBrain] Program data root: %s"))!.Invoke(programDataRoot!));
 			string settingsXmlPath = Path.Combine(programDataRoot, "config", "settings.xml");
 			FSharpOption<string> legacySystemFolder = tryReadLegacySystemFolder(settingsXmlPath);
 			string resolvedFolder;
@@ -84,13 +84,13 @@ namespace Morph.PostInstall
 			}
 			else
 			{
-				logger.stopLog.Log(LogRecordType.Info, PrintfModule.PrintFormatToStringThen((PrintfFormat<string, Unit, string, string>)new PrintfFormat<string, Unit, string, string, Unit>("[SplitBrain] No legacy SystemFolder in settings.xml, using program data root")));
+				logger.stopLog.Log(LogRecordType.Info, PrintfModule.PrintFormatToStringThen(new PrintfFormat<string, Unit, string, string, Unit>("[SplitBrain] No legacy SystemFolder in settings.xml, using program data root")));
 				// Without a SystemFolder entry the legacy data is assumed to have lived directly
 				// under the program data root.
 				resolvedFolder = programDataRoot;
 			}
 			string legacyFolder = resolvedFolder;
-			logger.stopLog.Log(LogRecordType.Info, PrintfModule.PrintFormatToStringThen((PrintfFormat<FSharpFunc<string, string>, Unit, string, string>)new PrintfFormat<FSharpFunc<string, string>, Unit, string, string, string>("[SplitBrain] Legacy program data folder: %s"))!.Invoke(legacyFolder!));
+			logger.stopLog.Log(LogRecordType.Info, PrintfModule.PrintFormatToStringThen(new PrintfFormat<FSharpFunc<string, string>, Unit, string, string, string>("[SplitBrain] Legacy program data folder: %s"))!.Invoke(legacyFolder!));
 			// Both paths are made absolute and stripped of trailing separators so that "C:\Data\"
 			// and "C:\Data" compare equal; the comparison ignores case.
 			string normalizedLegacy = Path.GetFullPath(legacyFolder!).TrimEnd(new char[2] { Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar });
@@ -107,7 +107,7 @@ namespace Morph.PostInstall
 			// still carries the folder that was examined.
 			if (Directory.Exists(legacyFolder))
 			{
-				logger.stopLog.Log(LogRecordType.Info, PrintfModule.PrintFormatToStringThen((PrintfFormat<FSharpFunc<string, string>, Unit, string, string>)new PrintfFormat<FSharpFunc<string, string>, Unit, string, string, string>("[SplitBrain] Legacy folder exists: %s"))!.Invoke(legacyFolder!));
+				logger.stopLog.Log(LogRecordType.Info, PrintfModule.PrintFormatToStringThen(new PrintfFormat<FSharpFunc<string, string>, Unit, string, string, string>("[SplitBrain] Legacy folder exists: %s"))!.Invoke(legacyFolder!));
 				// Relative paths use a backslash separator, and the mapped.*.xml entry is a
 				// pattern that expandArtifactRelativePaths is given to resolve into concrete
 				// names; the list order sets the order of the reported artifacts.
@@ -116,10 +116,10 @@ namespace Morph.PostInstall
 				// description is never read, and each artifact expands to zero or more hits.
 				FSharpList<Tuple<string, string>> problematicArtifacts = ListModule.Collect<Tuple<string, string>, Tuple<string, string>>(new ArtifactCollector(logger, targetSysFolder, artifactsToCheck), FSharpList<Tuple<string, string>>.Cons(new Tuple<string, string>(legacyFolder, "Legacy ProgramData folder"), FSharpList<Tuple<string, string>>.Empty));
 				int artifactCount = problematicArtifacts!.Length;
-				logger.stopLog.Log(LogRecordType.Info, PrintfModule.PrintFormatToStringThen((PrintfFormat<FSharpFunc<int, string>, Unit, string, string>)new PrintfFormat<FSharpFunc<int, string>, Unit, string, string, int>("[SplitBrain] Total problematic artifacts found: %d"))!.Invoke(artifactCount));
+				logger.stopLog.Log(LogRecordType.Info, PrintfModule.PrintFormatToStringThen(new PrintfFormat<FSharpFunc<int, string>, Unit, string, string, int>("[SplitBrain] Total problematic artifacts found: %d"))!.Invoke(artifactCount));
 				return new Tuple<string, FSharpList<Tuple<string, string>>>(legacyFolder, problematicArtifacts);
 			}
-			logger.stopLog.Log(LogRecordType.Info, PrintfModule.PrintFormatToStringThen((PrintfFormat<FSharpFunc<string, string>, Unit, string, string>)new PrintfFormat<FSharpFunc<string, string>, Unit, string, string, string>("[SplitBrain] Legacy folder does not exist: %s"))!.Invoke(legacyFolder!));
+			logger.stopLog.Log(LogRecordType.Info, PrintfModule.PrintFormatToStringThen(new PrintfFormat<FSharpFunc<string, string>, Unit, string, string, string>("[SplitBrain] Legacy folder does not exist: %s"))!.Invoke(legacyFolder!));
 			// The legacy folder is always returned, even when no artifacts are found, so callers
 			// can report which location was checked.
 			return new Tuple<string, FSharpList<Tuple<string, string>>>(legacyFolder, FSharpList<Tuple<string, string>>.Empty);
@@ -291,14 +291,14 @@ namespace Morph.PostInstall
 				bool existsInTarget = SplitBrainHelpers.pathExists(targetPath);
 				// Both existence results are logged before filtering, so the log records every
 				// path that was checked, including ones that are skipped.
-				logger.stopLog.Log(LogRecordType.Info, PrintfModule.PrintFormatToStringThen((PrintfFormat<FSharpFunc<string, FSharpFunc<string, FSharpFunc<bool, FSharpFunc<bool, string>>>>, Unit, string, string>)new PrintfFormat<FSharpFunc<string, FSharpFunc<string, FSharpFunc<bool, FSharpFunc<bool, string>>>>, Unit, string, string, Tuple<string, string, bool, bool>>("[SplitBrain] Artifact '%s' (%s): in legacy=%b in target=%b"))!.Invoke(description).Invoke(legacyPath)
+				logger.stopLog.Log(LogRecordType.Info, PrintfModule.PrintFormatToStringThen(new PrintfFormat<FSharpFunc<string, FSharpFunc<string, FSharpFunc<bool, FSharpFunc<bool, string>>>>, Unit, string, string, Tuple<string, string, bool, bool>>("[SplitBrain] Artifact '%s' (%s): in legacy=%b in target=%b"))!.Invoke(description).Invoke(legacyPath)
 						.Invoke(existsInLegacy)
 						.Invoke(existsInTarget));
 				if (!existsInLegacy)
 				{
 					return null;
 				}
-				FSharpFunc<string, FSharpFunc<string, string>> formatter = PrintfModule.PrintFormatToStringThen((PrintfFormat<FSharpFunc<string, FSharpFunc<string, string>>, Unit, string, string>)new PrintfFormat<FSharpFunc<string, FSharpFunc<string, string>>, Unit, string, string, Tuple<string, string>>("%s (%s)"));
+				FSharpFunc<string, FSharpFunc<string, string>> formatter = PrintfModule.PrintFormatToStringThen(new PrintfFormat<FSharpFunc<string, FSharpFunc<string, string>>, Unit, string, string, Tuple<string, string>>("%s (%s)"));
 				// The first item combines the legacy path and description, for example
 				// "C:\Old\journal.db (Server journal)"; the second is the matching target path.
 				return FSharpOption<Tuple<string, string>>.Some(new Tuple<string, string>(item1: FSharpFunc<string, string>.InvokeFast(new StringCurriedWrapper(formatter), legacyPath, description), item2: targetPath));
@@ -358,7 +358,7 @@ namespace Morph.PostInstall
 			public override FSharpList<Tuple<string, string>> Invoke(Tuple<string, string> tupledArg)
 			{
 				string legacyFolder = tupledArg.Item1;
-				logger.stopLog.Log(LogRecordType.Info, PrintfModule.PrintFormatToStringThen((PrintfFormat<FSharpFunc<string, string>, Unit, string, string>)new PrintfFormat<FSharpFunc<string, string>, Unit, string, string, string>("[SplitBrain] Checking artifacts in: %s"))!.Invoke(legacyFolder));
+				logger.stopLog.Log(LogRecordType.Info, PrintfModule.PrintFormatToStringThen(new PrintfFormat<FSharpFunc<string, string>, Unit, string, string, string>("[SplitBrain] Checking artifacts in: %s"))!.Invoke(legacyFolder));
 				return ListModule.Collect<Tuple<string, string>, Tuple<string, string>>(new LegacyArtifactExpander(logger, targetSysFolder, legacyFolder), artifactsToCheck);
 			}
 		}

@@ -219,7 +219,7 @@ public static FSharpOption<int> getServicePid(string serviceName)
 		var pidString=queryScProperty("queryex", serviceName, "PID");
 		if (pidString==null)
 			return null;
-		var value=(FSharpOption<string>)pidString;
+		var value=pidString;
 		var pidText=value.Value;
 		int pid;
 		if (int.TryParse(pidText, out pid) && pid>0)

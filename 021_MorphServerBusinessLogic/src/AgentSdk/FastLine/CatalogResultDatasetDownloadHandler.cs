@@ -126,7 +126,7 @@ namespace Morph.Server.BusinessLogic.AgentSdk.FastLine
 						_serverLogger.LogDebug(
 							"Download cancelled for catalog result '" + request.ResultId + "' during finalization: " + ex.Message);
 					}
-					catch (Exception ex) { ((ILogger)_serverLogger).LogException(ex, "Failed to finalize catalog result dataset '" + request.ResultId + "'."); }
+					catch (Exception ex) { _serverLogger.LogException(ex, "Failed to finalize catalog result dataset '" + request.ResultId + "'."); }
 				}
 			}
 		}

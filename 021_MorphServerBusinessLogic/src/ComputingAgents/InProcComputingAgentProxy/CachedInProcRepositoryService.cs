@@ -128,7 +128,7 @@ namespace Morph.Server.BusinessLogic.ComputingAgents.InProcComputingAgentProxy
             var connectors = await GetDataconnectorsAsync(repositoryToken).ConfigureAwait(false);
             // The lookup goes through the same cache rules as GetDataconnectorsAsync, so a
             // user-scoped token projects all connectors before one is picked by name.
-            return OptionExt.SomeIfNotNull(((DataConnectorCollection)connectors).WithRuntimeGuard().FindByKey(connectorName.AsString()));
+            return OptionExt.SomeIfNotNull(connectors.WithRuntimeGuard().FindByKey(connectorName.AsString()));
         }
 
         /// <summary>

@@ -111,7 +111,7 @@ namespace Morph.Server.BusinessLogic.ComputingAgents.RemoteComputingAgentProxy
                 var module = _agentsRPCServicesProxyPool.Get<IAgentIncomingStreamingRPCController>();
                 var result = await StreamingUploadHelper.UploadStreamAsync<ProjectUploadChunk, ProjectUploadMetadata, UploadProjectDataTransferResponseDto>(
                     //Must be cast to stream as F# type Stream isn't understand by .NET framework's logic
-                    (Stream)stream,
+                    stream,
                     metadata,
                     module.UploadProjectStream,
                     (data, meta) => new ProjectUploadChunk { Data = data, Metadata = meta },

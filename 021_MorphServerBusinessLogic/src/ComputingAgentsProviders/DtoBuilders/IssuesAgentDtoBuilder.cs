@@ -66,7 +66,7 @@ namespace Morph.Server.BusinessLogic.ComputingAgentsProviders.DtoBuilders
                     attachment.Type = IssueAttachmentTypeDto.ServerTask;
                     // The first input is cast to MetaDataset, so a different input type makes the
                     // cast throw InvalidCastException here.
-                    attachment.Id = att.ServerTask.GetTaskId(action.Module.Parameters, (MetaDataset)action.FirstInput);
+                    attachment.Id = att.ServerTask.GetTaskId(action.Module.Parameters, action.FirstInput);
                     attachment.ParameterValues = RpcParameterDtoFromValues(att.ServerTaskParameters, action);
                     break;
                 // Any attachment type added later must get its own case, or conversion throws for

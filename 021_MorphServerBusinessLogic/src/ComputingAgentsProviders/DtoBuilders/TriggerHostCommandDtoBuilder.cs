@@ -102,7 +102,7 @@ public static class TriggerHostCommandDtoBuilder
             case ListenerHostCommand.RegisterListener rl:
                 return new ListenerHostCommandDto.RegisterListener
                     {
-                        ListenerConfigurationXml = ((TriggerSourceConfiguration)rl.configuration).ToSerializedString(),
+                        ListenerConfigurationXml = rl.configuration.ToSerializedString(),
                         RepositoryToken = RepositoryTokenDtoBuilder.ToDto(rl.repositoryToken),
                         TriggerExecutionId = rl.executionId.AsString()
                     };
@@ -115,7 +115,7 @@ public static class TriggerHostCommandDtoBuilder
             case ListenerHostCommand.ReconfigureListener rl:
                 return new ListenerHostCommandDto.ReconfigureListener
                     {
-                        ListenerConfigurationXml = ((TriggerSourceConfiguration)rl.Item).ToSerializedString()
+                        ListenerConfigurationXml = rl.Item.ToSerializedString()
                     };
 
             default:

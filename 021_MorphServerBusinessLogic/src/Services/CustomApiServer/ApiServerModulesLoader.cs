@@ -229,7 +229,7 @@ namespace Morph.Server.BusinessLogic.Services.CustomApiServer
                 odataEndpoints: existingModule.ODataEndpoints,
                 spaceName: existingModule.SpaceName, 
                 massEndpointCompilationResult: existingModule.MassEndpointCompilationResult, 
-                state: (SpaceFeatureState<object>)existingModule.State);
+                state: existingModule.State);
         }
         
         /// <summary>

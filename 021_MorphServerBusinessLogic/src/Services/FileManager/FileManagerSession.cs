@@ -53,7 +53,7 @@ public class FileManagerSession : IDisposable
     {
         // The engine is disposed before the pool it was built on.
         _fileManagerEngine.Dispose();
-        ((IDisposable)_sessionPool).Dispose();
+        _sessionPool.Dispose();
     }
 
     /// <summary>

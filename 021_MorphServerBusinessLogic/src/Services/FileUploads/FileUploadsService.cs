@@ -170,7 +170,7 @@ public class FileUploadsService : IFileUploadsService, IDisposable
 
 	private async Task<Dictionary<string, FileUploadSlot>> InitContextSlotsForWebTask(FileUploadContext context, UploadConsumerDefinition.WebTask target, CancellationToken token)
 	{
-		FSharpOption<WebTaskExecution> val = await ((IWebAutomationFeatureResolver)_webAutomationFeatureResolver).Resolve(target.Space).WebTaskExecutions.TryGetAsync(target.ExecutionFqn, token);
+		FSharpOption<WebTaskExecution> val = await _webAutomationFeatureResolver.Resolve(target.Space).WebTaskExecutions.TryGetAsync(target.ExecutionFqn, token);
 		if (OptionExt.IsNone(val))
 		{
 			Loggers.WebConsole.Error("WebTask execution {executionFqn} not found while creating upload", new object[1] { target.ExecutionFqn });

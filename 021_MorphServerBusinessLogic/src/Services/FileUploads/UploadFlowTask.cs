@@ -30,7 +30,7 @@ public class UploadFlowTask {
     /// AwaitableTask support, so you don't need to specify .Completion in the awaits.
     /// </summary>
     public TaskAwaiter GetAwaiter() {
-        return ((Task)Completion).GetAwaiter();
+        return Completion.GetAwaiter();
     }
 
     public static UploadFlowTask LaunchBackground(

@@ -53,7 +53,7 @@ public class TriggerHostCommandDispatcher : ITriggerHostCommandDispatcher
 		}
 		try
 		{
-			return FSharpResult<ILeasedTriggerWorker, Exception>.NewOk((ILeasedTriggerWorker)computingAgentResolvingService.AcquireAgentLease(space));
+			return FSharpResult<ILeasedTriggerWorker, Exception>.NewOk(computingAgentResolvingService.AcquireAgentLease(space));
 		}
 		catch (Exception arg)
 		{

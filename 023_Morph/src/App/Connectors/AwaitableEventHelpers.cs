@@ -16,7 +16,7 @@ namespace App.Connectors
         )
           where TEvent : EventBase
         {
-            object obj = (object)message;
+            object obj = message;
             AwaitableCommandBase awaitableCommandBase = obj as AwaitableCommandBase;
             // Only awaitable commands carry a result to fail; any other event falls through and
             // completes with nothing done.
@@ -31,9 +31,9 @@ namespace App.Connectors
                 int index1 = 0;
                 // The runtime type name is used, so the message names the concrete command class
                 // rather than TEvent.
-                string PType = ((MemberInfo)message.GetType()).Name;
+                string PType = message.GetType().Name;
                 objArr2[index1] = PType;
-                PrintfFormat<string, Unit, string, string, string> printfFormat = new PrintfFormat<string, Unit, string, string, string>(format, objArr1, (Type[])null);
+                PrintfFormat<string, Unit, string, string, string> printfFormat = new PrintfFormat<string, Unit, string, string, string>(format, objArr1, null);
                 Exception exception = new Exception(PrintFormatToStringThen<string>(printfFormat));
                 // TrySet rather than Set, so a result or exception already recorded is left intact
                 // instead of throwing.

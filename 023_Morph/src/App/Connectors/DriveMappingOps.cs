@@ -146,7 +146,7 @@ namespace App.Connectors
             // to the new config.
             if (failedToMapDrive != null && failedToMapDrive.Value.State.IsMapFailed)
               {NetworkDriveState.MapFailed failedState = (NetworkDriveState.MapFailed)failedToMapDrive.Value.State;
-                ((Collection<MappedDriveConfig>)@this.settings.MappedDriveSettings).Remove(failedState._config);}
+                @this.settings.MappedDriveSettings.Remove(failedState._config);}
             return Ply.TplPrimitives.combine<NetworkDrive>(Ply.TplPrimitives.zero, new MapDriveCompletion(@this, request, driveNormalized, failedToMapDrive, driveSetting));
         }
 
@@ -752,7 +752,7 @@ namespace App.Connectors
             public FSharpOption<NetworkDrive> failedToMapDrive;
             public MappedDriveConfig driveSetting;
             public override Ply.Ply<NetworkDrive> Invoke(Unit unitVar) { 
-                ((Collection<MappedDriveConfig>)this.@this.settings.MappedDriveSettings).Add(driveSetting);
+                this.@this.settings.MappedDriveSettings.Add(driveSetting);
                 this.@this.settings.UpdateSettings();
                 NetworkDrive drive = new NetworkDrive(new NetworkDriveInfo(driveNormalized,request.ResourceUnc,System.Guid.NewGuid()),NetworkDriveState.NewMapped(driveSetting),DriveReachability.Unknown);
                 NetworkDrive returnValue;
@@ -858,7 +858,7 @@ namespace App.Connectors
                 switch (matchValue.Tag) {
                     case NetworkDriveState.Tags.Mapped: {
                         MappedDriveConfig config = ((NetworkDriveState.Mapped)matchValue)._config;
-                        ((Collection<MappedDriveConfig>)this.@this.settings.MappedDriveSettings).Remove(config);
+                        this.@this.settings.MappedDriveSettings.Remove(config);
                         mapping.State = NetworkDriveState.NewRemovalCandidate(config);
                         this.@this.settings.UpdateSettings();
                         FSharpFunc<string,string> format = PrintfModule.PrintFormatToStringThen<FSharpFunc<string,string>>(new PrintfFormat<FSharpFunc<string,string>,Unit,string,string,string>("drive %s has been marked as removal candidate "));
@@ -866,7 +866,7 @@ namespace App.Connectors
                         return new Ply.Ply<NetworkDrive>(mapping);}
                     case NetworkDriveState.Tags.MapFailed: {
                         MappedDriveConfig config = ((NetworkDriveState.MapFailed)matchValue)._config;
-                        ((Collection<MappedDriveConfig>)this.@this.settings.MappedDriveSettings).Remove(config);
+                        this.@this.settings.MappedDriveSettings.Remove(config);
                         this.@this.settings.UpdateSettings();
                         this.@this.removeDrive(mapping);
                         mapping.State = NetworkDriveState.Removed;
@@ -1053,7 +1053,7 @@ namespace App.Connectors
                             throw new DriveMapException(format.Invoke(request.Drive));}
                         case NetworkDriveState.Tags.RemovalCandidate: {
                             MappedDriveConfig config = ((NetworkDriveState.RemovalCandidate)matchValue)._config;
-                            ((Collection<MappedDriveConfig>)this.@this.settings.MappedDriveSettings).Add(config);
+                            this.@this.settings.MappedDriveSettings.Add(config);
                             existingMapping.State = NetworkDriveState.NewMapped(config);
                             this.@this.settings.UpdateSettings();
                             FSharpFunc<string,string> format = PrintfModule.PrintFormatToStringThen<FSharpFunc<string,string>>(new PrintfFormat<FSharpFunc<string,string>,Unit,string,string,string>("drive %s has been recovered from RemovalCandidate "));

@@ -120,7 +120,7 @@ namespace App.Connectors
       {
         this.xpar.Add(x);
         // F# represents the unit value as null.
-        return (Unit) null;
+        return null;
       }
     }
   }

@@ -10,7 +10,7 @@ internal static partial class JournalWorkflow
   {
     // Any result that is not a Failure counts as a stored batch. The caller then marks the batch
     // consumed and stops retrying it.
-    bool flag = !((object) result is Morph.Server.FSLogic.Helpers.UnitResult<Morph.Server.FSLogic.Models.JournalDbCommandError>.Failure);
+    bool flag = !(result is Morph.Server.FSLogic.Helpers.UnitResult<Morph.Server.FSLogic.Models.JournalDbCommandError>.Failure);
     if (flag)
     {
       return new Ply.Ply<Morph.Server.FSLogic.Services.DatabaseBackedResult>(Morph.Server.FSLogic.Services.DatabaseBackedResult.EverythingOk);
@@ -691,7 +691,7 @@ internal static Ply.Ply<Morph.Server.FSLogic.Services.Mode> SwitchToOdbcMode(Mor
       // deduplication therefore applies within one batch, and the next batch reports its first
       // error again.
       Microsoft.FSharp.Core.FSharpRef<bool> _batchConsumed = new Microsoft.FSharp.Core.FSharpRef<bool>(false);
-      Microsoft.FSharp.Core.FSharpRef<Microsoft.FSharp.Core.FSharpOption<int>> _lastReportedErrorHash = new Microsoft.FSharp.Core.FSharpRef<Microsoft.FSharp.Core.FSharpOption<int>>((Microsoft.FSharp.Core.FSharpOption<int>) null);
+      Microsoft.FSharp.Core.FSharpRef<Microsoft.FSharp.Core.FSharpOption<int>> _lastReportedErrorHash = new Microsoft.FSharp.Core.FSharpRef<Microsoft.FSharp.Core.FSharpOption<int>>(null);
       return Ply.TplPrimitives.whileLoop(new JournalWorkflow.BatchNotConsumedPredicate(_batchConsumed), new JournalWorkflow.ConsumeBatchBody(this.@this, values, _batchConsumed, _lastReportedErrorHash));
     }
   }

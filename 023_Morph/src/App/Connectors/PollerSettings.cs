@@ -34,7 +34,7 @@ namespace App.Connectors
       // With DTDs prohibited and no resolver, a document with a DTD fails to parse and no external
       // resource is fetched.
       xmlReaderSettings.DtdProcessing = DtdProcessing.Prohibit;
-      xmlReaderSettings.XmlResolver = (XmlResolver) null;
+      xmlReaderSettings.XmlResolver = null;
       WebResponseChangedXmlBodyStrategy.settings = xmlReaderSettings;
       WebResponseChangedXmlBodyStrategy.InitStage = 3;
     }

@@ -30,7 +30,7 @@ namespace App.Connectors
                 // NotApplicable, not Authorize.
                 if (catalogFeature.@switch.Tag == Morph.Server.FSLogic.Models.Spaces.SpaceFeatureToggle.Tags.Disabled)
                 {
-                    return new Ply.Ply<RequirementResult>(RequirementResult.NewDeny(new AuthorizationFailureFeatureDisabled(Microsoft.FSharp.Core.PrintfModule.PrintFormatToStringThen<string>(new Microsoft.FSharp.Core.PrintfFormat<string, Microsoft.FSharp.Core.Unit, string, string, string>("Catalog is not enabled in the space '%P()')", new object[] { ((Morph.Server.FSLogic.IServerSpaceLight)resource.serverSpace).Name }, null)))));
+                    return new Ply.Ply<RequirementResult>(RequirementResult.NewDeny(new AuthorizationFailureFeatureDisabled(Microsoft.FSharp.Core.PrintfModule.PrintFormatToStringThen<string>(new Microsoft.FSharp.Core.PrintfFormat<string, Microsoft.FSharp.Core.Unit, string, string, string>("Catalog is not enabled in the space '%P()')", new object[] { resource.serverSpace.Name }, null)))));
                 }
 
                 // Passing here never grants access. A permission rule still has to authorize.

@@ -65,7 +65,7 @@ namespace App.Connectors
         {
             // Matching tags make the casts on obj below valid, because both values are then the
             // same case.
-            if ((object)(obj) != null && @this._tag == obj._tag)
+            if (obj != null && @this._tag == obj._tag)
             {
                 switch (@this.Tag)
                 {

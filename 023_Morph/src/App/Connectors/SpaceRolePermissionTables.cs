@@ -19,7 +19,7 @@ internal static class SpaceRolePermissionTables
         // NoneFilter. With None plus three real values, for example, the array has three elements.
         // A value added to the enum appears here automatically, but it gets no dependency entry
         // below unless one is added by hand.
-        global::Morph.Server.FSLogic.Models.UserPermissions.SpaceRolePermissionsDependencyResolver.allPermissions = Microsoft.FSharp.Collections.SeqModule.ToArray<global::Morph.Server.FSLogic.Models.UserPermissions.SpaceRolePermission>(Microsoft.FSharp.Collections.SeqModule.Choose<global::Morph.Server.FSLogic.Models.UserPermissions.SpaceRolePermission, global::Morph.Server.FSLogic.Models.UserPermissions.SpaceRolePermission>(global::App.Connectors.SpaceRolePermissionTables.NoneFilter.Instance, Microsoft.FSharp.Collections.SeqModule.Cast<global::Morph.Server.FSLogic.Models.UserPermissions.SpaceRolePermission>((global::System.Collections.IEnumerable)global::System.Enum.GetValues(typeof(global::Morph.Server.FSLogic.Models.UserPermissions.SpaceRolePermission))))!);
+        global::Morph.Server.FSLogic.Models.UserPermissions.SpaceRolePermissionsDependencyResolver.allPermissions = Microsoft.FSharp.Collections.SeqModule.ToArray<global::Morph.Server.FSLogic.Models.UserPermissions.SpaceRolePermission>(Microsoft.FSharp.Collections.SeqModule.Choose<global::Morph.Server.FSLogic.Models.UserPermissions.SpaceRolePermission, global::Morph.Server.FSLogic.Models.UserPermissions.SpaceRolePermission>(global::App.Connectors.SpaceRolePermissionTables.NoneFilter.Instance, Microsoft.FSharp.Collections.SeqModule.Cast<global::Morph.Server.FSLogic.Models.UserPermissions.SpaceRolePermission>(global::System.Enum.GetValues(typeof(global::Morph.Server.FSLogic.Models.UserPermissions.SpaceRolePermission))))!);
         // InitStage records how far this initializer has got. It is 1 once allPermissions is set, 2 once
         // dependencies is set and 3 when readOnlyDict is ready. The check before readOnlyDict
         // depends on these steps running in this order.
@@ -77,7 +77,7 @@ internal static class SpaceRolePermissionTables
                 // permissions.
                 case global::Morph.Server.FSLogic.Models.UserPermissions.SpaceRolePermission.None:
                     // A null FSharpOption is F#'s None, so Seq.choose skips this element.
-                    return (global::Microsoft.FSharp.Core.FSharpOption<global::Morph.Server.FSLogic.Models.UserPermissions.SpaceRolePermission>)null!;
+                    return null!;
                 default:
                     return global::Microsoft.FSharp.Core.FSharpOption<global::Morph.Server.FSLogic.Models.UserPermissions.SpaceRolePermission>.Some(elem);
             }
@@ -109,9 +109,9 @@ internal static class SpaceRolePermissionTables
         {
             // An empty array leaves the set unchanged. A null array makes UnionWith throw
             // ArgumentNullException.
-            result.UnionWith((global::System.Collections.Generic.IEnumerable<global::Morph.Server.FSLogic.Models.UserPermissions.SpaceRolePermission>)other);
+            result.UnionWith(other);
             // A null Unit is F#'s unit value, which an action returns when it has no result.
-            return (global::Microsoft.FSharp.Core.Unit)null!;
+            return null!;
         }
     }
 
@@ -143,7 +143,7 @@ internal static class SpaceRolePermissionTables
                 return global::Microsoft.FSharp.Core.FSharpOption<global::Morph.Server.FSLogic.Models.UserPermissions.SpaceRolePermission[]>.Some(dependsOn);
             }
             // A null option is F#'s None here, meaning this permission has no entry.
-            return (global::Microsoft.FSharp.Core.FSharpOption<global::Morph.Server.FSLogic.Models.UserPermissions.SpaceRolePermission[]>)null!;
+            return null!;
         }
     }
 }

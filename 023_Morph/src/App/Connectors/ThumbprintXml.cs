@@ -15,7 +15,7 @@ namespace App.Connectors {
             public override XElement Invoke(string thumbprint) {
                 // The element name has no namespace, so a reader has to look for the unqualified
                 // name "Thumbprint".
-                return new XElement(XName.Get("Thumbprint"), (object)thumbprint);
+                return new XElement(XName.Get("Thumbprint"), thumbprint);
             }
 
             /// <summary>

@@ -12,7 +12,7 @@ namespace App.Connectors
             {
                 Microsoft.FSharp.Core.FSharpOption<System.Threading.Tasks.TaskCompletionSource<bool>> fSharpOption = @this.allMessagesProcessed;
                 // A null option is None, so there is no waiter to signal.
-                if ((object)fSharpOption == null)
+                if (fSharpOption == null)
                 {
                 }
                 else
@@ -33,7 +33,7 @@ namespace App.Connectors
                 while (!ct.IsCancellationRequested)
                 {
                     // Cancellation is thrown here and ends the loop through the outer catch.
-                    TMessage command = await ((System.Threading.Channels.Channel<TMessage, TMessage>)@this.commandChannel).Reader.ReadAsync(ct);
+                    TMessage command = await @this.commandChannel.Reader.ReadAsync(ct);
                     try
                     {
                         try
@@ -69,7 +69,7 @@ namespace App.Connectors
             // Count before queuing, so the reader never decrements an uncounted message and lets
             // the count reach zero early.
             System.Threading.Interlocked.Increment(ref @this.activeMessageCount);
-            System.Threading.Channels.ChannelWriter<TMessage> commandChannel = ((System.Threading.Channels.Channel<TMessage, TMessage>)@this.commandChannel).Writer;
+            System.Threading.Channels.ChannelWriter<TMessage> commandChannel = @this.commandChannel.Writer;
             System.Threading.CancellationToken ct = new System.Threading.CancellationToken();
             await commandChannel.WriteAsync(command, ct).ConfigureAwait(false);
         }

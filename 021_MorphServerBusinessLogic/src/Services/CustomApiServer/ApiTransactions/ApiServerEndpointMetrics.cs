@@ -105,7 +105,7 @@ namespace Morph.Server.BusinessLogic.Services.CustomApiServer.ApiTransactions
 
             // Only version 1 is accepted; any other version throws instead of loading partial
             // data.
-            var ver = (int) node.GetXAttributeIntValue(nameof(Version));
+            var ver = node.GetXAttributeIntValue(nameof(Version));
             if (ver != Version) throw new Exception("Wrong ApiServerEndpointMetrics xml version");
 
             // Metrics loaded from XML take the default bucket sizes from the constructor before

@@ -357,7 +357,7 @@ namespace Morph.Server.FSLogic.Models
         {
           global::Morph.Server.FSLogic.Models.RoleKind.Unknown unknown = (global::Morph.Server.FSLogic.Models.RoleKind.Unknown)roleKind;
           num = 3;
-          num = ((-1640531527) + ((unknown._name == null) ? 0 : global::System.Collections.StructuralComparisons.StructuralEqualityComparer.GetHashCode((object)unknown._name)) + ((num << 6) + (num >> 2)));
+          num = ((-1640531527) + ((unknown._name == null) ? 0 : global::System.Collections.StructuralComparisons.StructuralEqualityComparer.GetHashCode(unknown._name)) + ((num << 6) + (num >> 2)));
         }
         else
         {

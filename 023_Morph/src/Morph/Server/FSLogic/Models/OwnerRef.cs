@@ -75,7 +75,7 @@ public sealed class OwnerRef : IEquatable<OwnerRef>, IStructuralEquatable, IComp
             {
                 // UserId is compared first, then UserName, then DisplayName; the first non-zero
                 // result decides, so a later field only breaks ties.
-                int compareTo = userId.CompareTo((object)obj.userId, LanguagePrimitives.GenericComparer);
+                int compareTo = userId.CompareTo(obj.userId, LanguagePrimitives.GenericComparer);
                 if (compareTo < 0)
                 {
                     return compareTo;
@@ -84,7 +84,7 @@ public sealed class OwnerRef : IEquatable<OwnerRef>, IStructuralEquatable, IComp
                 {
                     return compareTo;
                 }
-                compareTo = userName.CompareTo((object)obj.userName, LanguagePrimitives.GenericComparer);
+                compareTo = userName.CompareTo(obj.userName, LanguagePrimitives.GenericComparer);
                 if (compareTo < 0)
                 {
                     return compareTo;
@@ -123,7 +123,7 @@ public sealed class OwnerRef : IEquatable<OwnerRef>, IStructuralEquatable, IComp
             {
                 // Same field order as CompareTo(OwnerRef), but the caller's comparer is passed to
                 // the id and name comparisons.
-                int num = userId.CompareTo((object)ownerRef.userId, comp);
+                int num = userId.CompareTo(ownerRef.userId, comp);
                 if (num < 0)
                 {
                     return num;
@@ -132,7 +132,7 @@ public sealed class OwnerRef : IEquatable<OwnerRef>, IStructuralEquatable, IComp
                 {
                     return num;
                 }
-                int num2 = userName.CompareTo((object)ownerRef.userName, comp);
+                int num2 = userName.CompareTo(ownerRef.userName, comp);
                 if (num2 < 0)
                 {
                     return num2;

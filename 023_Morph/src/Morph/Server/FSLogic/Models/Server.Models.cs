@@ -121,7 +121,7 @@ public sealed class OwnerAssignment : global::System.IEquatable<global::Morph.Se
     {
         // Routing through the structural overload with F#'s generic equality comparer gives the
         // plain hash and the structural hash of one value the same result.
-        return ((global::System.Collections.IStructuralEquatable)this).GetHashCode(global::Microsoft.FSharp.Core.LanguagePrimitives.GenericEqualityComparer);
+        return this.GetHashCode(global::Microsoft.FSharp.Core.LanguagePrimitives.GenericEqualityComparer);
     }
 
     public bool Equals(global::Morph.Server.FSLogic.Models.OwnerAssignment obj, global::System.Collections.IEqualityComparer comp)
@@ -319,7 +319,7 @@ public sealed class ServerTaskMode : global::System.IEquatable<global::Morph.Ser
 
     public sealed override int GetHashCode()
     {
-        return ((global::System.Collections.IStructuralEquatable)this).GetHashCode(global::Microsoft.FSharp.Core.LanguagePrimitives.GenericEqualityComparer);
+        return this.GetHashCode(global::Microsoft.FSharp.Core.LanguagePrimitives.GenericEqualityComparer);
     }
 
     public bool Equals(global::Morph.Server.FSLogic.Models.ServerTaskMode obj, global::System.Collections.IEqualityComparer comp)
@@ -602,7 +602,7 @@ public sealed class PythonExecutionSettings : global::System.IEquatable<global::
     /// </summary>
     public sealed override int GetHashCode()
     {
-        return ((global::System.Collections.IStructuralEquatable)this).GetHashCode(global::Microsoft.FSharp.Core.LanguagePrimitives.GenericEqualityComparer);
+        return this.GetHashCode(global::Microsoft.FSharp.Core.LanguagePrimitives.GenericEqualityComparer);
     }
 
     public bool Equals(global::Morph.Server.FSLogic.Models.PythonExecutionSettings obj, global::System.Collections.IEqualityComparer comp)

@@ -24,7 +24,7 @@ public partial class EvaluatedUserIdentitiesService : IEvaluatedUserIdentitiesSe
   /// </summary>
   internal void update(Tuple<MorphUserIdentityBase, EffectivePermissions>[] values)
   {
-    SeqModule.Iterate<EvaluatedUserIdentity>((FSharpFunc<EvaluatedUserIdentity, Unit>) new EvaluatedUserIdentitiesClosures.EvaluatedIdentityRegistration(this), SeqModule.Map<Tuple<MorphUserIdentityBase, EffectivePermissions>, EvaluatedUserIdentity>((FSharpFunc<Tuple<MorphUserIdentityBase, EffectivePermissions>, EvaluatedUserIdentity>) new EvaluatedUserIdentitiesClosures.EvaluatedIdentityMapper(this), (IEnumerable<Tuple<MorphUserIdentityBase, EffectivePermissions>>) values));
+    SeqModule.Iterate<EvaluatedUserIdentity>(new EvaluatedUserIdentitiesClosures.EvaluatedIdentityRegistration(this), SeqModule.Map<Tuple<MorphUserIdentityBase, EffectivePermissions>, EvaluatedUserIdentity>(new EvaluatedUserIdentitiesClosures.EvaluatedIdentityMapper(this), values));
   }
 
   /// <summary>
@@ -33,7 +33,7 @@ public partial class EvaluatedUserIdentitiesService : IEvaluatedUserIdentitiesSe
   /// </summary>
   internal Task<Tuple<MorphUserIdentityBase, EffectivePermissions>[]> build(IEnumerable<UserId> userIds)
   {
-    return TplPrimitives.runAsTask<Tuple<MorphUserIdentityBase, EffectivePermissions>[]>((FSharpFunc<Unit, Ply<Tuple<MorphUserIdentityBase, EffectivePermissions>[]>>) new EvaluatedUserIdentitiesClosures.UserIdentityBuild(this, userIds));
+    return TplPrimitives.runAsTask<Tuple<MorphUserIdentityBase, EffectivePermissions>[]>(new EvaluatedUserIdentitiesClosures.UserIdentityBuild(this, userIds));
   }
 
   internal EvaluatedUserIdentity createEvaluatedUserIdentity(

@@ -40,7 +40,7 @@ namespace Morph.Server.FSLogic.WebHooks
           // the stored error is the thrown object itself.
           if (exception is RuntimeWrappedException)
             exception = (Exception) ((RuntimeWrappedException) exception).WrappedException;
-          Exception ex = (Exception) exception;
+          Exception ex = exception;
           FSharpResult_WebHookMessageContent__Exception_ = FSharpResult<WebHookMessageContent, Exception>.NewError(ex);
         }
         FSharpResult<WebHookMessageContent, Exception> payloadResult = FSharpResult_WebHookMessageContent__Exception_;
@@ -56,7 +56,7 @@ namespace Morph.Server.FSLogic.WebHooks
       List<MarkResult> list = dto.Data;
       // OfSeq forces the lazy map here, so every item is converted immediately and keeps the
       // reply's order.
-      return new AcknowledgeMessagesResult(ArrayModule.OfSeq<WebHookMessageAcknowledgmentResultItem>(Microsoft.FSharp.Collections.SeqModule.Map<MarkResult, WebHookMessageAcknowledgmentResultItem>(AcknowledgmentItemMapper.Instance, (IEnumerable<MarkResult>) list)));
+      return new AcknowledgeMessagesResult(ArrayModule.OfSeq<WebHookMessageAcknowledgmentResultItem>(Microsoft.FSharp.Collections.SeqModule.Map<MarkResult, WebHookMessageAcknowledgmentResultItem>(AcknowledgmentItemMapper.Instance, list)));
     }
   }
 }

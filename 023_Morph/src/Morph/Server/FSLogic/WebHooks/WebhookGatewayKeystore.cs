@@ -135,7 +135,7 @@ using System;
             // The option is null when the key is missing, and that case becomes an Error result.
             if (o is null == false)
             {
-                var o2 = o! as FSharpOption<WebhookGatewayKeyPair>;
+                var o2 = o!;
                 var o3 = o2!;
                 var kp = o3.Value;
                 var kpe = kp.ToXml("KeyPair");

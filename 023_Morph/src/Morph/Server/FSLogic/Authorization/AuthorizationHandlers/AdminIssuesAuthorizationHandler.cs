@@ -21,6 +21,6 @@ public class AdminIssuesAuthorizationHandler : AuthorizationHandler<IssueAuthori
   {
     // The rule receives the context and requirement but not the resource, so its result cannot
     // differ from one space to another.
-    return TplPrimitives.runAsTask<RequirementResult>((FSharpFunc<Unit, Ply<RequirementResult>>) new IssueRequirementRules.IssueEphemeralPermissionCheck(context, requirement));
+    return TplPrimitives.runAsTask<RequirementResult>(new IssueRequirementRules.IssueEphemeralPermissionCheck(context, requirement));
   }
 }

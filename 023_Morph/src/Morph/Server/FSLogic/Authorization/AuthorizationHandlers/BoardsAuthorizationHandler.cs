@@ -21,6 +21,6 @@ public class BoardsAuthorizationHandler : AuthorizationHandler<BoardAuthorizatio
   {
     // The rule receives context, requirement and resource, so unlike the boards feature handler
     // its decision can depend on the caller and the operation.
-    return TplPrimitives.runAsTask<RequirementResult>((FSharpFunc<Unit, Ply<RequirementResult>>) new BoardRequirementRules.BoardPermissionCheck(context, requirement, resource));
+    return TplPrimitives.runAsTask<RequirementResult>(new BoardRequirementRules.BoardPermissionCheck(context, requirement, resource));
   }
 }

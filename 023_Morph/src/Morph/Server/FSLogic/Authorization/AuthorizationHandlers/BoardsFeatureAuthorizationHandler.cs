@@ -21,6 +21,6 @@ public class BoardsFeatureAuthorizationHandler : AuthorizationHandler<BoardAutho
   {
     // Only the resource reaches this rule, so the outcome is the same for every caller and every
     // board requirement in a given space.
-    return TplPrimitives.runAsTask<RequirementResult>((FSharpFunc<Unit, Ply<RequirementResult>>) new BoardRequirementRules.CatalogFeatureDisabledDenial(resource));
+    return TplPrimitives.runAsTask<RequirementResult>(new BoardRequirementRules.CatalogFeatureDisabledDenial(resource));
   }
 }

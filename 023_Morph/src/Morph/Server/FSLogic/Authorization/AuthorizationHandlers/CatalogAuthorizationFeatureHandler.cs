@@ -21,6 +21,6 @@ public class CatalogAuthorizationFeatureHandler : AuthorizationHandler<CatalogAu
   {
     // The rule receives only the resource, not the context or requirement, so its result cannot
     // vary with the caller or the requested operation.
-    return TplPrimitives.runAsTask<RequirementResult>((FSharpFunc<Unit, Ply<RequirementResult>>) new DataCatalogRules.DataCatalogDisabledDenial(resource));
+    return TplPrimitives.runAsTask<RequirementResult>(new DataCatalogRules.DataCatalogDisabledDenial(resource));
   }
 }

@@ -21,6 +21,6 @@ public class CatalogAuthorizationHandler : AuthorizationHandler<CatalogAuthoriza
   {
     // This handler shares its requirement and resource types with the feature handler, but its
     // rule also receives the context and requirement, so the result can depend on the caller.
-    return TplPrimitives.runAsTask<RequirementResult>((FSharpFunc<Unit, Ply<RequirementResult>>) new CatalogRequirementRules.CatalogPermissionCheck(context, requirement, resource));
+    return TplPrimitives.runAsTask<RequirementResult>(new CatalogRequirementRules.CatalogPermissionCheck(context, requirement, resource));
   }
 }

@@ -21,6 +21,6 @@ public class CatalogItemAuthorizationFeatureHandler : AuthorizationHandler<Catal
   {
     // Keyed on a catalog item resource rather than a space, this rule receives only that resource,
     // so its result does not vary with the caller.
-    return TplPrimitives.runAsTask<RequirementResult>((FSharpFunc<Unit, Ply<RequirementResult>>) new AuthorizationRequirementHandlers.DataCatalogItemClosures.CatalogItemDataCatalogCheck(resource));
+    return TplPrimitives.runAsTask<RequirementResult>(new AuthorizationRequirementHandlers.DataCatalogItemClosures.CatalogItemDataCatalogCheck(resource));
   }
 }

@@ -21,6 +21,6 @@ public class DatasetsAuthorizationHandler : AuthorizationHandler<DatasetAuthoriz
   {
     // The rule receives context, requirement and resource, so unlike the datasets feature handler
     // its decision can depend on the caller and the requested operation.
-    return TplPrimitives.runAsTask<RequirementResult>((FSharpFunc<Unit, Ply<RequirementResult>>) new DatasetRequirementRules.DatasetsAccessCheck(context, requirement, resource));
+    return TplPrimitives.runAsTask<RequirementResult>(new DatasetRequirementRules.DatasetsAccessCheck(context, requirement, resource));
   }
 }

@@ -21,6 +21,6 @@ public class DatasetsFeatureAuthorizationHandler : AuthorizationHandler<DatasetA
   {
     // Only the resource reaches this rule, so the outcome is the same for every caller and every
     // dataset requirement in a given space.
-    return TplPrimitives.runAsTask<RequirementResult>((FSharpFunc<Unit, Ply<RequirementResult>>) new DatasetRequirementRules.DatasetsFeatureAccessCheck(resource));
+    return TplPrimitives.runAsTask<RequirementResult>(new DatasetRequirementRules.DatasetsFeatureAccessCheck(resource));
   }
 }

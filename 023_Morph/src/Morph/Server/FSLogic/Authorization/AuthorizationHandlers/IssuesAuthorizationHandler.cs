@@ -21,6 +21,6 @@ public class IssuesAuthorizationHandler : AuthorizationHandler<IssueAuthorizatio
   {
     // The rule receives context, requirement and resource, so the decision can depend on the
     // caller, the requested operation and the space together.
-    return TplPrimitives.runAsTask<RequirementResult>((FSharpFunc<Unit, Ply<RequirementResult>>) new IssueRequirementRules.IssuePermissionCheck(context, requirement, resource));
+    return TplPrimitives.runAsTask<RequirementResult>(new IssueRequirementRules.IssuePermissionCheck(context, requirement, resource));
   }
 }

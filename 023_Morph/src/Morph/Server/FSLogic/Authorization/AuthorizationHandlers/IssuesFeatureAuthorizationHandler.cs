@@ -21,6 +21,6 @@ public class IssuesFeatureAuthorizationHandler : AuthorizationHandler<IssueAutho
   {
     // Only the resource reaches this rule, so the outcome is the same for every caller and every
     // issue requirement in a given space.
-    return TplPrimitives.runAsTask<RequirementResult>((FSharpFunc<Unit, Ply<RequirementResult>>) new IssueRequirementRules.IssueCatalogFeatureDenial(resource));
+    return TplPrimitives.runAsTask<RequirementResult>(new IssueRequirementRules.IssueCatalogFeatureDenial(resource));
   }
 }

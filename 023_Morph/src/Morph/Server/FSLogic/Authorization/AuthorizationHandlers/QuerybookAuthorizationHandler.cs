@@ -21,6 +21,6 @@ public class QuerybookAuthorizationHandler : AuthorizationHandler<QuerybookAutho
   {
     // The rule receives context, requirement and resource, so unlike the querybooks feature
     // handler its decision can depend on the caller and the requested operation.
-    return TplPrimitives.runAsTask<RequirementResult>((FSharpFunc<Unit, Ply<RequirementResult>>) new QuerybookRequirementRules.QuerybookPermissionCheck(context, requirement, resource));
+    return TplPrimitives.runAsTask<RequirementResult>(new QuerybookRequirementRules.QuerybookPermissionCheck(context, requirement, resource));
   }
 }

@@ -21,6 +21,6 @@ public class QuerybooksFeatureAuthorizationHandler : AuthorizationHandler<Queryb
   {
     // Only the resource reaches this rule, so the outcome is the same for every caller and every
     // querybook requirement in a given space.
-    return TplPrimitives.runAsTask<RequirementResult>((FSharpFunc<Unit, Ply<RequirementResult>>) new QuerybookRequirementRules.CatalogDisabledDenial(resource));
+    return TplPrimitives.runAsTask<RequirementResult>(new QuerybookRequirementRules.CatalogDisabledDenial(resource));
   }
 }

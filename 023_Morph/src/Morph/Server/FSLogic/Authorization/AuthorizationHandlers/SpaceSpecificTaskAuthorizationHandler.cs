@@ -21,6 +21,6 @@ public class SpaceSpecificTaskAuthorizationHandler : AuthorizationHandler<Specif
   {
     // The rule receives context, requirement and task resource, so the decision can depend on the
     // caller, the requested operation and the specific task.
-    return TplPrimitives.runAsTask<RequirementResult>((FSharpFunc<Unit, Ply<RequirementResult>>) new SpaceTaskRequirementRules.SpaceTaskAccessCheck(context, requirement, resource));
+    return TplPrimitives.runAsTask<RequirementResult>(new SpaceTaskRequirementRules.SpaceTaskAccessCheck(context, requirement, resource));
   }
 }

@@ -21,6 +21,6 @@ public class SpecificTaskExecutionAuthorizationHandler : AuthorizationHandler<Sp
   {
     // This handler shares SpaceTaskResource with the space task handler but takes a separate
     // execution requirement, so running a task is decided apart from other task access.
-    return TplPrimitives.runAsTask<RequirementResult>((FSharpFunc<Unit, Ply<RequirementResult>>) new AuthorizationRequirementHandlers.TaskExecutionRequirementClosures.SpecificTaskExecutionClosure(context, requirement, resource));
+    return TplPrimitives.runAsTask<RequirementResult>(new AuthorizationRequirementHandlers.TaskExecutionRequirementClosures.SpecificTaskExecutionClosure(context, requirement, resource));
   }
 }

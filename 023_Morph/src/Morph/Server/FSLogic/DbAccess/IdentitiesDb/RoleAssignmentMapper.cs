@@ -33,7 +33,7 @@ namespace Morph.Server.FSLogic.DbAccess.IdentitiesDb
           if ((_variable) != null)
             {userId = FSharpOption<Morph.Server.FSLogic.Models.UserId>.Some(Morph.Server.FSLogic.Models.UserId.FromString(_variable.Value));}
           else
-            {userId = (FSharpOption<Morph.Server.FSLogic.Models.UserId>) null;}
+            {userId = null;}
         }
 
         Microsoft.FSharp.Core.FSharpOption<Morph.Server.FSLogic.Models.UserGroupId> groupId;
@@ -42,7 +42,7 @@ namespace Morph.Server.FSLogic.DbAccess.IdentitiesDb
           if ((_variable2) != null)
             {groupId = FSharpOption<Morph.Server.FSLogic.Models.UserGroupId>.Some(Morph.Server.FSLogic.Models.UserGroupId.FromString(_variable2.Value));}
           else
-            {groupId = (FSharpOption<Morph.Server.FSLogic.Models.UserGroupId>) null;}
+            {groupId = null;}
         }
 
         // RoleIdentity receives the raw optional UserId and GroupId columns, separate from the

@@ -39,10 +39,10 @@ namespace Morph.Server.FSLogic.DbAccess.IdentitiesDb
                   userAccountRef = FSharpOption<Morph.Server.FSLogic.Models.UserAccountRef>.Some(Morph.Server.FSLogic.Models.UserAccountRef.NewUserAccountRef(Morph.Server.FSLogic.Models.UserName.FromString(userName.Value), Morph.Server.FSLogic.Models.UserId.FromString(userId.Value)));
                 }
               else
-                {userAccountRef = (FSharpOption<Morph.Server.FSLogic.Models.UserAccountRef>) null;}
+                {userAccountRef = null;}
             }
           else
-            {userAccountRef = (FSharpOption<Morph.Server.FSLogic.Models.UserAccountRef>) null;}
+            {userAccountRef = null;}
         }
 
         // BadLogonCount is stored as a long and narrowed to int. The optional timestamps map an

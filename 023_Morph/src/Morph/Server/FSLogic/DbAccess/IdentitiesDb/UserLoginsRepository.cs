@@ -59,7 +59,7 @@ namespace Morph.Server.FSLogic.DbAccess.IdentitiesDb
                     throw new ArgumentNullException("array");
                 }
                 
-                var ids = new string[(int)userIds.Length];
+                var ids = new string[userIds.Length];
                 for (var i = 0; i < ids.Length; ++i){
                     ids[i] = userIds[i]._id.ToString();
                 }
@@ -196,7 +196,7 @@ namespace Morph.Server.FSLogic.DbAccess.IdentitiesDb
                 // set below still go onto this same tracked object.
                 entity.DataContext.SubmitChangedEntity(newEntity);
 
-                var newItem = (global::FSharp.Data.Sql.Common.SqlEntity)newEntity;
+                var newItem = newEntity;
 
                 newItem.SetColumn("UserId", request.createdByUserId._id.ToString());
                 newItem.SetColumn("UserLoginId", request.createdUserLoginId._id.ToString());
@@ -323,7 +323,7 @@ namespace Morph.Server.FSLogic.DbAccess.IdentitiesDb
                 }
                 else
                 {
-                    var resultItems = new global::FSharp.Data.Sql.Common.SqlEntity[(int)items.Length];
+                    var resultItems = new global::FSharp.Data.Sql.Common.SqlEntity[items.Length];
                     var i = 0;
                     for (; i < items.Length; ++i)
                     {

@@ -47,7 +47,7 @@ public sealed class IntPasswordHistoryEntity :
             return 1;
         }
 
-        int result = userId.CompareTo((object)obj.userId, LanguagePrimitives.GenericComparer);
+        int result = userId.CompareTo(obj.userId, LanguagePrimitives.GenericComparer);
         if (result != 0)
         {
             return result;
@@ -80,7 +80,7 @@ public sealed class IntPasswordHistoryEntity :
             return 1;
         }
 
-        int result = userId.CompareTo((object)other.userId, comp);
+        int result = userId.CompareTo(other.userId, comp);
         if (result != 0)
         {
             return result;

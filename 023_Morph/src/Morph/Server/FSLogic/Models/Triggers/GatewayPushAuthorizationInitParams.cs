@@ -35,7 +35,7 @@ public abstract class GatewayPushAuthorizationInitParams : global::System.IEquat
 
 
     [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-    public bool IsDropboxInit => (object)this is _DropboxInit;
+    public bool IsDropboxInit => this is _DropboxInit;
     [global::Microsoft.FSharp.Core.CompilationMappingAttribute(global::Microsoft.FSharp.Core.SourceConstructFlags.UnionCase, 1)]
     public static GatewayPushAuthorizationInitParams NewSharePointInit(string _siteUrl)
     {
@@ -43,7 +43,7 @@ public abstract class GatewayPushAuthorizationInitParams : global::System.IEquat
     }
 
     [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-    public bool IsSharePointInit => (object)this is SharePointInit;
+    public bool IsSharePointInit => this is SharePointInit;
     [global::Microsoft.FSharp.Core.CompilationMappingAttribute(global::Microsoft.FSharp.Core.SourceConstructFlags.UnionCase, 2)]
     public static GatewayPushAuthorizationInitParams NewSharePointListInit(string _siteUrl)
     {
@@ -51,7 +51,7 @@ public abstract class GatewayPushAuthorizationInitParams : global::System.IEquat
     }
 
     [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-    public bool IsSharePointListInit => (object)this is SharePointListInit;
+    public bool IsSharePointListInit => this is SharePointListInit;
     [DebuggerBrowsable(DebuggerBrowsableState.Never)]
     public int Tag
     {
@@ -60,8 +60,8 @@ public abstract class GatewayPushAuthorizationInitParams : global::System.IEquat
 
             // Tag order is the same order used for comparing and hashing: 0 Dropbox, 1 SharePoint
             // site, 2 SharePoint list.
-            return ((object)this is SharePointListInit) ? 2
-                : ((object)this is SharePointInit) ? 1
+            return (this is SharePointListInit) ? 2
+                : (this is SharePointInit) ? 1
                 : 0;
         }
     }
@@ -89,14 +89,14 @@ public abstract class GatewayPushAuthorizationInitParams : global::System.IEquat
                 // Both sides are mapped to the same tags that Tag returns: DropboxInit 0,
                 // SharePointInit 1, SharePointListInit 2. Ordering depends on these numbers, so
                 // they must stay in step with Tag.
-                int num = ((!(this is SharePointListInit)) ? (((object)this is SharePointInit) ? 1 : 0) : 2);
-                int num2 = ((!(obj is SharePointListInit)) ? (((object)obj is SharePointInit) ? 1 : 0) : 2);
+                int num = ((!(this is SharePointListInit)) ? ((this is SharePointInit) ? 1 : 0) : 2);
+                int num2 = ((!(obj is SharePointListInit)) ? ((obj is SharePointInit) ? 1 : 0) : 2);
                 if (num == num2)
                 {
                     GatewayPushAuthorizationInitParams gatewayPushAuthorizationInitParams = this;
-                    if (!((object)gatewayPushAuthorizationInitParams is SharePointInit))
+                    if (!(gatewayPushAuthorizationInitParams is SharePointInit))
                     {
-                        if ((object)gatewayPushAuthorizationInitParams is SharePointListInit)
+                        if (gatewayPushAuthorizationInitParams is SharePointListInit)
                         {
                             SharePointListInit sharePointListInit = (SharePointListInit)(object)this;
                             SharePointListInit sharePointListInit2 = (SharePointListInit)(object)obj;
@@ -142,14 +142,14 @@ public abstract class GatewayPushAuthorizationInitParams : global::System.IEquat
         {
             if ((GatewayPushAuthorizationInitParams)obj is not null)
             {
-                int num = ((!(this is SharePointListInit)) ? (((object)this is SharePointInit) ? 1 : 0) : 2);
+                int num = ((!(this is SharePointListInit)) ? ((this is SharePointInit) ? 1 : 0) : 2);
                 int num2 = ((!(other is SharePointListInit)) ? ((other is SharePointInit) ? 1 : 0) : 2);
                 if (num == num2)
                 {
                     GatewayPushAuthorizationInitParams gatewayPushAuthorizationInitParams = this;
-                    if (!((object)gatewayPushAuthorizationInitParams is SharePointInit))
+                    if (!(gatewayPushAuthorizationInitParams is SharePointInit))
                     {
-                        if ((object)gatewayPushAuthorizationInitParams is SharePointListInit)
+                        if (gatewayPushAuthorizationInitParams is SharePointListInit)
                         {
                             SharePointListInit sharePointListInit7 = (SharePointListInit)(object)this;
                             SharePointListInit sharePointListInit8 = (SharePointListInit)(object)other;
@@ -178,9 +178,9 @@ public abstract class GatewayPushAuthorizationInitParams : global::System.IEquat
         {
             int num = 0;
             GatewayPushAuthorizationInitParams gatewayPushAuthorizationInitParams = this;
-            if (!((object)gatewayPushAuthorizationInitParams is SharePointInit))
+            if (!(gatewayPushAuthorizationInitParams is SharePointInit))
             {
-                if ((object)gatewayPushAuthorizationInitParams is SharePointListInit)
+                if (gatewayPushAuthorizationInitParams is SharePointListInit)
                 {
                     SharePointListInit sharePointListInit = (SharePointListInit)(object)this;
                     num = 2;
@@ -192,7 +192,7 @@ public abstract class GatewayPushAuthorizationInitParams : global::System.IEquat
                 }
                 // Only DropboxInit gets here, and it has no fields, so its hash is just its tag,
                 // 0.
-                return (!(this is SharePointListInit)) ? (((object)this is SharePointInit) ? 1 : 0) : 2;
+                return (!(this is SharePointListInit)) ? ((this is SharePointInit) ? 1 : 0) : 2;
             }
             SharePointInit sharePointInit = (SharePointInit)(object)this;
             num = 1;
@@ -217,14 +217,14 @@ public abstract class GatewayPushAuthorizationInitParams : global::System.IEquat
         {
             if (obj is not null)
             {
-                int num = ((!(this is SharePointListInit)) ? (((object)this is SharePointInit) ? 1 : 0) : 2);
-                int num2 = ((!(obj is SharePointListInit)) ? (((object)obj is SharePointInit) ? 1 : 0) : 2);
+                int num = ((!(this is SharePointListInit)) ? ((this is SharePointInit) ? 1 : 0) : 2);
+                int num2 = ((!(obj is SharePointListInit)) ? ((obj is SharePointInit) ? 1 : 0) : 2);
                 if (num == num2)
                 {
                     GatewayPushAuthorizationInitParams gatewayPushAuthorizationInitParams = this;
-                    if (!((object)gatewayPushAuthorizationInitParams is SharePointInit))
+                    if (!(gatewayPushAuthorizationInitParams is SharePointInit))
                     {
-                        if ((object)gatewayPushAuthorizationInitParams is SharePointListInit)
+                        if (gatewayPushAuthorizationInitParams is SharePointListInit)
                         {
                             SharePointListInit sharePointListInit = (SharePointListInit)(object)this;
                             SharePointListInit sharePointListInit2 = (SharePointListInit)(object)obj;
@@ -260,14 +260,14 @@ public abstract class GatewayPushAuthorizationInitParams : global::System.IEquat
         {
             if (obj is not null)
             {
-                int num = ((!(this is SharePointListInit)) ? (((object)this is SharePointInit) ? 1 : 0) : 2);
-                int num2 = ((!(obj is SharePointListInit)) ? (((object)obj is SharePointInit) ? 1 : 0) : 2);
+                int num = ((!(this is SharePointListInit)) ? ((this is SharePointInit) ? 1 : 0) : 2);
+                int num2 = ((!(obj is SharePointListInit)) ? ((obj is SharePointInit) ? 1 : 0) : 2);
                 if (num == num2)
                 {
                     GatewayPushAuthorizationInitParams gatewayPushAuthorizationInitParams = this;
-                    if (!((object)gatewayPushAuthorizationInitParams is SharePointInit))
+                    if (!(gatewayPushAuthorizationInitParams is SharePointInit))
                     {
-                        if ((object)gatewayPushAuthorizationInitParams is SharePointListInit)
+                        if (gatewayPushAuthorizationInitParams is SharePointListInit)
                         {
                             SharePointListInit sharePointListInit = (SharePointListInit)(object)this;
                             SharePointListInit sharePointListInit2 = (SharePointListInit)(object)obj;

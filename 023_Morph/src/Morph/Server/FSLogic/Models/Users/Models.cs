@@ -138,7 +138,7 @@ namespace Morph.Server.FSLogic.Models.IdentitiesEntities
                 return false;
             // The user id is checked first, as the cheapest way to reject most non-matching
             // records before the remaining eight fields are compared.
-            if (!userId.Equals((object)other.userId, comp))
+            if (!userId.Equals(other.userId, comp))
                 return false;
             return EntityComparison.StructuralHelpers.EqualsIntIdentityRestWith(this, other, comp, null);
         }

@@ -234,7 +234,7 @@ namespace Morph.Server.FSLogic.Models.IdentitiesEntities
 				{
 					RoleAssignmentId _RoleAssignmentId = this.roleAssignmentId;
 					RoleAssignmentId _RoleAssignmentId2 = roleAssignmentsEntity.roleAssignmentId;
-					if (_RoleAssignmentId.Equals((object)_RoleAssignmentId2, comp))
+					if (_RoleAssignmentId.Equals(_RoleAssignmentId2, comp))
 					{
 						return StructuralHelpers.EqualsRoleAssignmentsRemainingFieldsWithComparer(this, roleAssignmentsEntity, comp, null);
 					}

@@ -127,7 +127,7 @@ namespace Morph.Server.FSLogic.Models.WebHookGateway
     [DebuggerNonUserCode]
     internal object __DebugDisplay()
     {
-      return (object) ExtraTopLevelOperators.PrintFormatToString(new PrintfFormat<FSharpFunc<ProcessingCycleState, string>, Unit, string, string>("%+0.8A")).Invoke(this);
+      return ExtraTopLevelOperators.PrintFormatToString(new PrintfFormat<FSharpFunc<ProcessingCycleState, string>, Unit, string, string>("%+0.8A")).Invoke(this);
     }
 
     public override string ToString()

@@ -64,7 +64,7 @@ namespace Morph.Server.FSLogic.WebHooks.Executors
     /// gateway field errors become GatewaySyncValidationErrorBase values; the null argument is
     /// passed on to TranslateApiSyncError2 unchanged.
     /// </summary>
-    public GatewayWebSyncError TranslateApiSyncError(Exception ex, CancellationToken cancellationToken) => this.TranslateApiSyncError2(ex, (FSharpFunc<ValidationErrorDto, GatewaySyncValidationErrorBase>)WebSpaceSyncFlows.ValidationErrorMapper.Instance, null, cancellationToken);
+    public GatewayWebSyncError TranslateApiSyncError(Exception ex, CancellationToken cancellationToken) => this.TranslateApiSyncError2(ex, WebSpaceSyncFlows.ValidationErrorMapper.Instance, null, cancellationToken);
 
     /// <summary>
     /// Returns the web space as a result, so callers can read its state after the logo is removed.

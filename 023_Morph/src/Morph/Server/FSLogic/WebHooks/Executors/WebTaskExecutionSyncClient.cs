@@ -91,6 +91,6 @@ namespace Morph.Server.FSLogic.WebHooks.Executors
     /// Uses the task-execution error translator, so validation messages map to task-specific error
     /// types rather than web-space ones.
     /// </summary>
-    public GatewayWebSyncError TranslateApiSyncError(Exception ex, CancellationToken cancellationToken) => this.TranslateApiSyncError2(ex, (FSharpFunc<ValidationErrorDto, GatewaySyncValidationErrorBase>)WebTaskExecutionSyncFlows.WebTaskExecutionSyncErrorTranslator.Instance, null, cancellationToken);
+    public GatewayWebSyncError TranslateApiSyncError(Exception ex, CancellationToken cancellationToken) => this.TranslateApiSyncError2(ex, WebTaskExecutionSyncFlows.WebTaskExecutionSyncErrorTranslator.Instance, null, cancellationToken);
   }
 }

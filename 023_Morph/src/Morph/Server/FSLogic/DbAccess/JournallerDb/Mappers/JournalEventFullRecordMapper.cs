@@ -68,7 +68,7 @@ namespace Morph.Server.FSLogic.DbAccess.JournallerDb.Mappers
             {
                 var columnOrdinal = dataReader.GetOrdinal(columnName);
                 var value = dataReader.IsDBNull(columnOrdinal)
-                    ? (FSharpOption<string>)null
+                    ? null
                     : FSharpOption<string>.Some(dataReader.GetString(columnOrdinal));
                 return value;
             });

@@ -21,7 +21,7 @@ namespace Morph.Server.FSLogic.Models.Triggers.TriggerFilters
       [global::System.Runtime.CompilerServices.SpecialName]
       internal object __DebugDisplay()
       {
-        return global::Microsoft.FSharp.Core.ExtraTopLevelOperators.PrintFormatToString<global::Microsoft.FSharp.Core.FSharpFunc<global::Morph.Server.FSLogic.Models.Triggers.TriggerFilters.BodyStatus, string>>((global::Microsoft.FSharp.Core.PrintfFormat<global::Microsoft.FSharp.Core.FSharpFunc<global::Morph.Server.FSLogic.Models.Triggers.TriggerFilters.BodyStatus, string>, global::Microsoft.FSharp.Core.Unit, string, string>)new global::Microsoft.FSharp.Core.PrintfFormat<global::Microsoft.FSharp.Core.FSharpFunc<global::Morph.Server.FSLogic.Models.Triggers.TriggerFilters.BodyStatus, string>, global::Microsoft.FSharp.Core.Unit, string, string, string>("%+0.8A")).Invoke(this);
+        return global::Microsoft.FSharp.Core.ExtraTopLevelOperators.PrintFormatToString<global::Microsoft.FSharp.Core.FSharpFunc<global::Morph.Server.FSLogic.Models.Triggers.TriggerFilters.BodyStatus, string>>(new global::Microsoft.FSharp.Core.PrintfFormat<global::Microsoft.FSharp.Core.FSharpFunc<global::Morph.Server.FSLogic.Models.Triggers.TriggerFilters.BodyStatus, string>, global::Microsoft.FSharp.Core.Unit, string, string, string>("%+0.8A")).Invoke(this);
       }
 
       /// <summary>
@@ -29,7 +29,7 @@ namespace Morph.Server.FSLogic.Models.Triggers.TriggerFilters
       /// </summary>
       public override string ToString()
       {
-        return global::Microsoft.FSharp.Core.ExtraTopLevelOperators.PrintFormatToString<global::Microsoft.FSharp.Core.FSharpFunc<global::Morph.Server.FSLogic.Models.Triggers.TriggerFilters.BodyStatus, string>>((global::Microsoft.FSharp.Core.PrintfFormat<global::Microsoft.FSharp.Core.FSharpFunc<global::Morph.Server.FSLogic.Models.Triggers.TriggerFilters.BodyStatus, string>, global::Microsoft.FSharp.Core.Unit, string, string>)new global::Microsoft.FSharp.Core.PrintfFormat<global::Microsoft.FSharp.Core.FSharpFunc<global::Morph.Server.FSLogic.Models.Triggers.TriggerFilters.BodyStatus, string>, global::Microsoft.FSharp.Core.Unit, string, string, global::Morph.Server.FSLogic.Models.Triggers.TriggerFilters.BodyStatus>("%+A")).Invoke(this);
+        return global::Microsoft.FSharp.Core.ExtraTopLevelOperators.PrintFormatToString<global::Microsoft.FSharp.Core.FSharpFunc<global::Morph.Server.FSLogic.Models.Triggers.TriggerFilters.BodyStatus, string>>(new global::Microsoft.FSharp.Core.PrintfFormat<global::Microsoft.FSharp.Core.FSharpFunc<global::Morph.Server.FSLogic.Models.Triggers.TriggerFilters.BodyStatus, string>, global::Microsoft.FSharp.Core.Unit, string, string, global::Morph.Server.FSLogic.Models.Triggers.TriggerFilters.BodyStatus>("%+A")).Invoke(this);
       }
 
       /// <summary>
@@ -185,10 +185,10 @@ namespace Morph.Server.FSLogic.Models.Triggers.TriggerFilters
         if (string.Equals(str, "NotEmpty"))
           return global::Morph.Server.FSLogic.Models.Triggers.TriggerFilters.BodyStatus.NotEmpty;
         // The message quotes the rejected text, e.g. Invalid BodyStatus value: 'Full'.
-        string str1 = global::Microsoft.FSharp.Core.PrintfModule.PrintFormatToStringThen<string>((global::Microsoft.FSharp.Core.PrintfFormat<string, global::Microsoft.FSharp.Core.Unit, string, string>)new global::Microsoft.FSharp.Core.PrintfFormat<string, global::Microsoft.FSharp.Core.Unit, string, string, string>("Invalid BodyStatus value: '%P()'", new object[1]
+        string str1 = global::Microsoft.FSharp.Core.PrintfModule.PrintFormatToStringThen<string>(new global::Microsoft.FSharp.Core.PrintfFormat<string, global::Microsoft.FSharp.Core.Unit, string, string, string>("Invalid BodyStatus value: '%P()'", new object[1]
         {
-          (object) str
-        }, (global::System.Type[]) null));
+          str
+        }, null));
         // A plain Exception is thrown, so callers cannot catch this case by a more specific type.
         throw new global::System.Exception(str1);
       }
