@@ -94,8 +94,7 @@ namespace Morph.Server.BusinessLogic.Services
         {
             return SaveResultInternal(async target =>
             {
-                long estimatedSize = await datasetStream.CopyToStreamAsync(target, token);
-                return estimatedSize;
+                return await datasetStream.CopyToStreamAsync(target, token);
             }, defaultFilename, spaceNameNormalized, DateTime.UtcNow + _resultExpireTime, token);
         }
 
@@ -127,8 +126,7 @@ namespace Morph.Server.BusinessLogic.Services
 
             (var parentKey, var parentRecord) = await BuildResultRecordAsync(async target =>
             {
-                long estimatedSize = await datasetStream.CopyToStreamAsync(target, token);
-                return estimatedSize;
+                return await datasetStream.CopyToStreamAsync(target, token);
             }, defaultFilename, spaceNameNormalized, expires, token);
 
             // Without a child stream, the parent is published alone and ChildResultId stays unset.
@@ -147,8 +145,7 @@ namespace Morph.Server.BusinessLogic.Services
                 (var childKey, var childRecord) = await BuildResultRecordAsync(
                     async target =>
                     {
-                        long estimatedChildSize = await childDatasetStream.CopyToStreamAsync(target, token);
-                        return estimatedChildSize;
+                        return await childDatasetStream.CopyToStreamAsync(target, token);
                     }, childDefaultFilename, spaceNameNormalized, expires, token);
                 childResult = (childKey, childRecord);
             }

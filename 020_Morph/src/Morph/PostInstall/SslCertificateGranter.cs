@@ -94,8 +94,7 @@ namespace Morph.PostInstall
 
       public override Tuple<string, string> Invoke(string text)
       {
-        Tuple<string, string> result = Utils.splitParameter(text);
-        return result;
+        return Utils.splitParameter(text);
       }
 
       internal static readonly SplitParameterFunc Instance = new SplitParameterFunc();
@@ -159,8 +158,7 @@ namespace Morph.PostInstall
       public override FSharpFunc<string, string> Invoke(string arg10)
       {
         FSharpFunc<string, string> fsharpFunc = this.FirstFunc.Invoke(arg10);
-        FSharpFunc<string, string> result = new SslCertificateGranter.StringPipeA(fsharpFunc);
-        return result;
+        return new SslCertificateGranter.StringPipeA(fsharpFunc);
       }
 
       [DebuggerBrowsable(DebuggerBrowsableState.Never)]
@@ -197,8 +195,7 @@ namespace Morph.PostInstall
       public override FSharpFunc<string, string> Invoke(string arg10)
       {
         FSharpFunc<string, string> fsharpFunc = this.FirstFunc.Invoke(arg10);
-        FSharpFunc<string, string> result = new SslCertificateGranter.StringPipeB(fsharpFunc);
-        return result;
+        return new SslCertificateGranter.StringPipeB(fsharpFunc);
       }
 
       [DebuggerBrowsable(DebuggerBrowsableState.Never)]
@@ -235,8 +232,7 @@ namespace Morph.PostInstall
       public override FSharpFunc<string, string> Invoke(string arg10)
       {
         FSharpFunc<string, string> fsharpFunc = this.FirstFunc.Invoke(arg10);
-        FSharpFunc<string, string> result = new SslCertificateGranter.StringPipeC(fsharpFunc);
-        return result;
+        return new SslCertificateGranter.StringPipeC(fsharpFunc);
       }
 
       [DebuggerBrowsable(DebuggerBrowsableState.Never)]
@@ -273,8 +269,7 @@ namespace Morph.PostInstall
       public override FSharpFunc<string, string> Invoke(string arg10)
       {
         FSharpFunc<string, string> fsharpFunc = this.FirstFunc.Invoke(arg10);
-        FSharpFunc<string, string> result = new SslCertificateGranter.StringPipeD(fsharpFunc);
-        return result;
+        return new SslCertificateGranter.StringPipeD(fsharpFunc);
       }
 
       [DebuggerBrowsable(DebuggerBrowsableState.Never)]
@@ -311,8 +306,7 @@ namespace Morph.PostInstall
       public override FSharpFunc<string, string> Invoke(string arg10)
       {
         FSharpFunc<string, string> fsharpFunc = this.FirstFunc.Invoke(arg10);
-        FSharpFunc<string, string> result = new SslCertificateGranter.StringPipeE(fsharpFunc);
-        return result;
+        return new SslCertificateGranter.StringPipeE(fsharpFunc);
       }
 
       [DebuggerBrowsable(DebuggerBrowsableState.Never)]
@@ -349,8 +343,7 @@ namespace Morph.PostInstall
       public override FSharpFunc<string, string> Invoke(string arg10)
       {
         FSharpFunc<string, string> fsharpFunc = this.FirstFunc.Invoke(arg10);
-        FSharpFunc<string, string> result = new SslCertificateGranter.StringPipeF(fsharpFunc);
-        return result;
+        return new SslCertificateGranter.StringPipeF(fsharpFunc);
       }
 
       [DebuggerBrowsable(DebuggerBrowsableState.Never)]

@@ -282,9 +282,7 @@ namespace Morph.Server.BusinessLogic.AgentSdk.RPCControllers
             var result = resolution.Kind == EffectiveMutableStateProviderResolutionKind.Capsule
                 ? await resolution.Provider!.ListStates(key.ConnectorId, key.StaticTypeId, key.DynamicId, offset, limit + 1, context.CancellationToken).ConfigureAwait(false)
                 : await _mutableStateService.ListStates(serverSpace, key.ConnectorId, key.StaticTypeId, key.DynamicId, limit + 1, offset, context.CancellationToken).ConfigureAwait(false);
-            var dto = MutableStateDtoBuilder.ToDto(result, limit);
-            
-            return dto;
+            return MutableStateDtoBuilder.ToDto(result, limit);
         }
         
         public async Task<MutableStateSnapshotDto> GetMutableStateSnapshot(GetMutableStateSnapshotRequestDto request, CallContext context = default)
@@ -303,9 +301,7 @@ namespace Morph.Server.BusinessLogic.AgentSdk.RPCControllers
             var snapshot = resolution.Kind == EffectiveMutableStateProviderResolutionKind.Capsule
                 ? await resolution.Provider!.GetStatesSnapshot(connectorId, context.CancellationToken).ConfigureAwait(false)
                 : await _mutableStateService.GetSnapshot(serverSpace, connectorId, context.CancellationToken).ConfigureAwait(false);
-            var dto = MutableStateDtoBuilder.ToDto(snapshot);
-            
-            return dto;
+            return MutableStateDtoBuilder.ToDto(snapshot);
         }
     }
 }

@@ -514,9 +514,7 @@ namespace Morph.Server.BusinessLogic.ComputingAgents.RemoteComputingAgentProxy
         FilePath = filePath
       };
 
-      var response = await servicesProxyPool.Get<IFilesRPCController>().OpenRead(request, cancellationToken.AsCallContext()).ConfigureAwait(false);
-
-      return response;
+      return await servicesProxyPool.Get<IFilesRPCController>().OpenRead(request, cancellationToken.AsCallContext()).ConfigureAwait(false);
     }
 
     public async Task CloseFileHandleAsync(MMFFileHandleDto mMFFileHandle, CancellationToken cancellationToken = default)

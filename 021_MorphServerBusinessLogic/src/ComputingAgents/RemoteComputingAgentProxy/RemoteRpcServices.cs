@@ -78,9 +78,7 @@ namespace Morph.Server.BusinessLogic.ComputingAgents.RemoteComputingAgentProxy
             };
 
             // Convert the RPC DTO back to domain result
-            var rpcResponse = DatasetOpsDtoBuilder.FromCreateChartDatasetResultDto(rpcResponseDto);
-
-            return rpcResponse;
+            return DatasetOpsDtoBuilder.FromCreateChartDatasetResultDto(rpcResponseDto);
         }
         
         /// <summary>

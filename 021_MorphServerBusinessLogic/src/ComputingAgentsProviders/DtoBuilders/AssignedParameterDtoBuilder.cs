@@ -29,9 +29,7 @@ namespace Morph.Server.BusinessLogic.ComputingAgentsProviders.DtoBuilders
             if (dto is null)
                 throw new ArgumentNullException(nameof(dto));
 
-            var model = new AssignedParameter(dto.Name, dto.Value);
-
-            return model;
+            return new AssignedParameter(dto.Name, dto.Value);
         }
     }
 }

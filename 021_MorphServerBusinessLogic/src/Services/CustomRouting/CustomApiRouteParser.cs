@@ -55,9 +55,7 @@ public class CustomApiRouteParser : ICustomApiRouteParser
             // repeated values, which Parse reports as duplicates.
             vars[varName] = mappingValue;
 
-            string parameter = VariableTokenPatternStart + varName + VariableTokenPatternEnd;
-            
-            return parameter;
+            return VariableTokenPatternStart + varName + VariableTokenPatternEnd;
         });
 
         // a final regex matching expression
@@ -235,8 +233,7 @@ public class CustomApiRouteParser : ICustomApiRouteParser
         }
 
 
-        bool containLeadingOrDoubledOrEndingSlashes = _noLeadingOrMultipleOrEndingSlashesRegex.IsMatch(urlPathPrepared);
-        return containLeadingOrDoubledOrEndingSlashes;
+        return _noLeadingOrMultipleOrEndingSlashesRegex.IsMatch(urlPathPrepared);
     }
 
     private bool HasOnlyDotsInUrlSegments(string urlPath)

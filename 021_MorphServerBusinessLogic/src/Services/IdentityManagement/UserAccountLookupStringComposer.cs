@@ -101,9 +101,7 @@ namespace Morph.Server.BusinessLogic.Services.IdentityManagement
 
             // Every source entry asks for 5 characters, so with 4 account fields and 2 entries per
             // login, 3 logins give 10 entries, up to 50 characters before the 1024 limit.
-            string result = BuildSearchLookup(lookupSource, ResultStringMaxSize);
-            
-            return result;
+            return BuildSearchLookup(lookupSource, ResultStringMaxSize);
         }
 
         private static void AddAccountContent(List<(string,int)> lookupSource, UserAccountContent content)

@@ -79,9 +79,7 @@ namespace Morph.Server.BusinessLogic.Services.IdentityManagement
                 });
             }
 
-            string result = BuildSearchLookup(lookupSource, ResultStringMaxSize);
-            
-            return result;
+            return BuildSearchLookup(lookupSource, ResultStringMaxSize);
         }
 
         private static void AddContent(List<(string, int)> lookupSource, UserGroupContent content)

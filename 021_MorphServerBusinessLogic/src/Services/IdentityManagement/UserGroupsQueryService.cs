@@ -130,8 +130,7 @@ namespace Morph.Server.BusinessLogic.Services.IdentityManagement
                 reader =>
                 {
                     UserGroupEntityNativeRepresentation native = _userGroupsSqlBuilder.GetNativeEntity(reader);
-                    UserGroupEntity entity = UserGroupMapper.mapEntityNativeRepresentation(key, native);
-                    return entity;
+                    return UserGroupMapper.mapEntityNativeRepresentation(key, native);
                 },
                 cancellationToken);
             // HasMore comes from the executor, so callers page without a total count.

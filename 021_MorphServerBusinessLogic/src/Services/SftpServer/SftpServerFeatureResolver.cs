@@ -30,9 +30,7 @@ public class SftpServerFeatureResolver : ISftpServerFeatureResolver
             throw new Exception("Sftp server feature not found");
 
         // A feature that is registered but not yet ready throws, just like a missing one.
-        var feature = featureOption.Value.FeatureState.GetData().ValueOrRaiseException(new Exception("Feature is not ready"));
-
-        return feature;
+        return featureOption.Value.FeatureState.GetData().ValueOrRaiseException(new Exception("Feature is not ready"));
     }
 
     public ISftpServerFeature[] GetAllActiveSftpFeatures()

@@ -168,9 +168,7 @@ namespace Morph.Server.BusinessLogic.Services.CustomApiServer.ApiTransactions
             // parsing fail.
             var buckets = el.Elements().Select(BucketItem.FromXml).ToArray();
 
-            var wd = new TimeBuckets(bmins, wmins, buckets);
-
-            return wd;
+            return new TimeBuckets(bmins, wmins, buckets);
         }
     }
 }

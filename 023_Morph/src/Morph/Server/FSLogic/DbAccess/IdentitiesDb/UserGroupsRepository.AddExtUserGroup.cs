@@ -54,9 +54,7 @@ namespace Morph.Server.FSLogic.DbAccess.IdentitiesDb
 
                 // setSignature runs after every column is set, so it sees the final values; its
                 // result is what gets mapped.
-                UserGroupEntity result = UserGroupMapper.mapEntity(signatureKey, UserGroupMapper.setSignature(signatureKey, sqlentity));
-
-                return result;
+                return UserGroupMapper.mapEntity(signatureKey, UserGroupMapper.setSignature(signatureKey, sqlentity));
             }
             finally
             {

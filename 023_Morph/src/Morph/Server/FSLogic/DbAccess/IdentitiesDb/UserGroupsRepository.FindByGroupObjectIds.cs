@@ -25,9 +25,7 @@ namespace Morph.Server.FSLogic.DbAccess.IdentitiesDb
 
             byte[] signatureKey = dbSignatureKeyConfiguration.GetUserIdentitiesSignatureKey();
 
-            UserGroupEntity[] results = queryResult.AsEnumerable().Select(x => UserGroupMapper.mapEntity(signatureKey, x)).ToArray();
-
-            return results;
+            return queryResult.AsEnumerable().Select(x => UserGroupMapper.mapEntity(signatureKey, x)).ToArray();
         }
     }
 }

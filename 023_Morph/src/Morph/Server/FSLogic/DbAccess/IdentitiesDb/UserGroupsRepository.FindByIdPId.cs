@@ -18,9 +18,7 @@ namespace Morph.Server.FSLogic.DbAccess.IdentitiesDb
 
             var signatureKey = dbSignatureKeyConfiguration.GetUserIdentitiesSignatureKey();
 
-            UserGroupEntity[] result = queryResult.AsEnumerable().Select(x => UserGroupMapper.mapEntity(signatureKey, x)).ToArray();
-
-            return result;
+            return queryResult.AsEnumerable().Select(x => UserGroupMapper.mapEntity(signatureKey, x)).ToArray();
         }
     }
 }

@@ -32,9 +32,7 @@ namespace Morph.Server.FSLogic.DbAccess.IdentitiesDb
                     res.SetColumn("SearchLookup", request.SearchLookup);
 
                     // Re-signed after the edits so the signature matches the new values.
-                    UserGroupEntity result = UserGroupMapper.mapEntity(signatureKey, UserGroupMapper.setSignature(signatureKey, res));
-
-                    return result;
+                    return UserGroupMapper.mapEntity(signatureKey, UserGroupMapper.setSignature(signatureKey, res));
                 }
                 else
                 {

@@ -101,9 +101,7 @@ public static class ConnectionHelpers
         connector.CommandTimeout = 30;
         connector.SelectTimeout = 180;
 
-        var item = new Tuple<DbDataConnectorBase, SqlDialectBase>(connector, dialect);
-
-        return item;
+        return new Tuple<DbDataConnectorBase, SqlDialectBase>(connector, dialect);
     }
 
     public static async Task<FSharpResult<DbConnection, JournalDbCommandError>>
@@ -271,9 +269,7 @@ public static class ConnectionHelpers
     {
         try
         {
-            var result = await mapper.Invoke(cancellationToken).Invoke(reader);
-
-            return result;
+            return await mapper.Invoke(cancellationToken).Invoke(reader);
         }
         finally
         {
@@ -301,9 +297,7 @@ public static class ConnectionHelpers
                 await command.ExecuteReaderAsync(
                     cancellationToken);
 
-            var result = await ReadAndCloseReader(cancellationToken, mapper, reader);
-
-            return result;
+            return await ReadAndCloseReader(cancellationToken, mapper, reader);
         }
         finally
         {

@@ -32,9 +32,7 @@ namespace Morph.Server.FSLogic.Triggers.Executors
                 // The file listener receives only the context and its configuration; it takes
                 // nothing from the service provider.
                 case FileSystemListenerConfiguration fileEventsConfig:
-                    var fileListener = new FileEventsListenerExecutor(executionContext, fileEventsConfig);
-
-                    return fileListener;
+                    return new FileEventsListenerExecutor(executionContext, fileEventsConfig);
 
                 case FakeListenerConfiguration fakeBinaryTriggerConfig:
                     return new FakeListenerExecutor(executionContext, fakeBinaryTriggerConfig);

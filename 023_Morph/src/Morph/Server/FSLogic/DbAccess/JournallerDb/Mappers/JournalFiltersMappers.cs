@@ -23,8 +23,7 @@ namespace Morph.Server.FSLogic.DbAccess.JournallerDb.Mappers
             {
                 FilterTarget.Space t = (FilterTarget.Space)target;
                 string SpaceName = t._spaceName;
-                ConditionTreeItem[] items = new ConditionTreeItem[] { ConditionsBuilder.createTextEqualsCondition("space_name", SpaceName) };
-                return items;
+                return new ConditionTreeItem[] { ConditionsBuilder.createTextEqualsCondition("space_name", SpaceName) };
             }
             else if (target.IsTask)
             {
