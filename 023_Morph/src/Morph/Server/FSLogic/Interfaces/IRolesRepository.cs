@@ -21,7 +21,7 @@ public interface IRolesRepository
     /// <summary>
     /// Lookups that ignore role scope.
     /// </summary>
-    RoleEntity[] GetNonScopedByIds(IEnumerable<RoleId> p0);
+    RoleEntity[] GetNonScopedByIds(IEnumerable<RoleId> roleIds);
 
     RoleEntity[] GetNonScopedByRoleKind(IEnumerable<RoleKind> roleKinds);
     RoleEntity[] GetAllByRoleScope(RoleScope roleScope);

@@ -16,7 +16,7 @@ public interface ISpaceSharedConnectorsService : IFreezableService
     /// <summary>
     /// Reports how the space's connector repository is cached.
     /// </summary>
-    FSharpResult<RepositoryCachingDetails, System.Exception> GetRepositoryCachingDetails(IServerSpace p0);
+    FSharpResult<RepositoryCachingDetails, System.Exception> GetRepositoryCachingDetails(IServerSpace serverSpace);
 
     FSharpResult<SharedConnectorsGetListResponse, Exception> GetList(IServerSpace serverSpace);
 
@@ -53,9 +53,9 @@ public interface ISpaceSharedConnectorsService : IFreezableService
     /// </summary>
     FSharpResult<bool, Exception> IsWritePasswordValid(IServerSpace serverSpace, SharedConnectorValidateWritePasswordRequest request);
 
-    void CreateConnectorsRepository(CreateSharedRepositoryRequest p0, InitiatorContext initiator);
+    void CreateConnectorsRepository(CreateSharedRepositoryRequest request, InitiatorContext initiator);
 
-    void UseConnectorsRepository(UseSharedRepositoryRequest p0, InitiatorContext initiator);
+    void UseConnectorsRepository(UseSharedRepositoryRequest request, InitiatorContext initiator);
 
     RepositoryMetadata GetSpaceRepositoryMetadata(IServerSpace serverSpace);
 

@@ -19,7 +19,7 @@ using Microsoft.FSharp.Core;
 
         Task EnqueueMessageAsync(WebTaskExecutionHandlerMessage request);
 
-        void SetFeedbackChannel(IWebTaskExecutionFeedbackChannel p0);
+        void SetFeedbackChannel(IWebTaskExecutionFeedbackChannel webTaskExecutionFeedbackChannel);
 
         void Dispose();
 

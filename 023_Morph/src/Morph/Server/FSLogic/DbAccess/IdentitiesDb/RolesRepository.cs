@@ -107,9 +107,9 @@ namespace Morph.Server.FSLogic.DbAccess.IdentitiesDb
             return row == null ? null : FSharpOption<RoleEntity>.Some(this.mapper.mapEntity(signatureKey, row));
         });
 
-        public RoleEntity[] GetNonScopedByIds(IEnumerable<RoleId> p0) => this.read(signatureKey =>
+        public RoleEntity[] GetNonScopedByIds(IEnumerable<RoleId> roleIds) => this.read(signatureKey =>
         {
-            var keys = new HashSet<string>(p0.Select(x => x._id.ToString()));
+            var keys = new HashSet<string>(roleIds.Select(x => x._id.ToString()));
             return this.map(signatureKey, this.all().Where(x => keys.Contains(x.GetColumn<string>("RoleId"))));
         });
 
