@@ -10,6 +10,6 @@ namespace Morph.Server.FSLogic.Spaces
     /// </summary>
     [Serializable]
     public delegate void SpaceJobLogEventHandler(
-      object p0,
-      SpaceJobLogEventArgs p1);
+      object sender,
+      SpaceJobLogEventArgs e);
 }

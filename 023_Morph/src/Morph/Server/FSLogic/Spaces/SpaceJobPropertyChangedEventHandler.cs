@@ -20,6 +20,6 @@ namespace Morph.Server.FSLogic.Spaces
     /// </summary>
     [Serializable]
     public delegate void SpaceJobPropertyChangedEventHandler(
-      object p0,
-      SpaceJobPropertyChangedEventArgs p1);
+      object sender,
+      SpaceJobPropertyChangedEventArgs e);
 }

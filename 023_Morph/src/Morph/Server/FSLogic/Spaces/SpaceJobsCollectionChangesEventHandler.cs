@@ -23,7 +23,7 @@ namespace Morph.Server.FSLogic.Spaces
   /// </summary>
   [Serializable]
   [CompilationMapping(SourceConstructFlags.ObjectType)]
-  public delegate void SpaceJobsCollectionChangesEventHandler(object p0, SpaceJobsCollectionChanges p1);
+  public delegate void SpaceJobsCollectionChangesEventHandler(object sender, SpaceJobsCollectionChanges e);
   [Serializable]
   [CompilationMapping(SourceConstructFlags.ObjectType)]
   public class SpaceUpdatedEventArgs
@@ -38,5 +38,5 @@ namespace Morph.Server.FSLogic.Spaces
   }
   [Serializable]
   [CompilationMapping(SourceConstructFlags.ObjectType)]
-  public delegate void SpaceUpdatedEventHandler(object p0, SpaceUpdatedEventArgs p1);
+  public delegate void SpaceUpdatedEventHandler(object sender, SpaceUpdatedEventArgs e);
 }
