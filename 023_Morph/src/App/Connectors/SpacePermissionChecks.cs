@@ -1,6 +1,7 @@
 using System;
 using Microsoft.FSharp.Core;
 using Ply;
+using Morph.Server.FSLogic.Authorization.OperationNames;
 using Morph.Server.FSLogic.Authorization.Requirements;
 using Morph.Server.FSLogic.Authorization.Resources;
 using Morph.Server.FSLogic.Models.AuthorizationModels;
@@ -176,7 +177,7 @@ namespace App.Connectors {
         var a = context.effectivePermissions.EphemeralPermissions.IsServerWebAdmin;
         bool b;
         switch (requirement.operationMame.Tag) {
-          case 0:
+          case WebSpaceAclItemOperationName.Tags.UserUpdate:
             if (a)
               b = true;
             else {
@@ -190,10 +191,10 @@ namespace App.Connectors {
 
             break;
           // Tags 1 and 2 are open only to IsServerWebAdmin holders; a space role is not enough.
-          case 1:
+          case WebSpaceAclItemOperationName.Tags.Suspend:
             b = a;
             break;
-          case 2:
+          case WebSpaceAclItemOperationName.Tags.Activate:
             b = a;
             break;
           // Tags not listed above get the same rule as tag 0, including the suspension test.
@@ -240,14 +241,14 @@ namespace App.Connectors {
         var a = context.effectivePermissions.EphemeralPermissions.IsServerWebAdmin;
         bool b;
         switch (requirement.operationMame.Tag) {
-          case 0:
+          case WebSpacePermittedDomainsOperationName.Tags.RetrieveCurrentConfig:
             if (a)
               b = true;
             else
               b = SpacePermissionChecks.HasWebSpacePermission(resource, context, SpaceRolePermission.WebAutomationManageExternalUsers);
 
             break;
-          case 1:
+          case WebSpacePermittedDomainsOperationName.Tags.ManageAllowList:
             b = a;
             break;
           default:
@@ -287,38 +288,38 @@ namespace App.Connectors {
         var a = context.effectivePermissions.EphemeralPermissions.IsServerWebAdmin;
         bool b;
         switch (requirement.operationMame.Tag) {
-          case 0:
+          case WebSpaceAclOperationName.Tags.ListAcl:
             if (a)
               b = true;
             else
               b = SpacePermissionChecks.HasWebSpaceAclPermission(resource, context, SpaceRolePermission.WebAutomationManageExternalUsers);
 
             break;
-          case 1:
+          case WebSpaceAclOperationName.Tags.AddSingleUser:
             if (a)
               b = true;
             else
               b = SpacePermissionChecks.HasWebSpaceAclPermission(resource, context, SpaceRolePermission.WebAutomationManageExternalUsers);
 
             break;
-          case 2:
+          case WebSpaceAclOperationName.Tags.InitiateUserUpdate:
             if (a)
               b = true;
             else
               b = SpacePermissionChecks.HasWebSpaceAclPermission(resource, context, SpaceRolePermission.WebAutomationManageExternalUsers);
 
             break;
-          case 4:
+          case WebSpaceAclOperationName.Tags.InitiateBatchDelete:
             if (a)
               b = true;
             else
               b = SpacePermissionChecks.HasWebSpaceAclPermission(resource, context, SpaceRolePermission.WebAutomationManageExternalUsers);
 
             break;
-          case 5:
+          case WebSpaceAclOperationName.Tags.InitiateBatchSuspend:
             b = a;
             break;
-          case 6:
+          case WebSpaceAclOperationName.Tags.InitiateBatchActivation:
             b = a;
             break;
           default:
@@ -359,23 +360,23 @@ namespace App.Connectors {
         var a = context.effectivePermissions.EphemeralPermissions.IsServerWebAdmin;
         bool b;
         switch (requirement.operationMame.Tag) {
-          case 0:
+          case WebSpaceManagementOperationName.Tags.RetrieveWebSpaceConfig:
             if (a)
               b = true;
             else
               b = a;
 
             break;
-          case 1:
+          case WebSpaceManagementOperationName.Tags.RemoveWebSpace:
             b = a;
             break;
-          case 2:
+          case WebSpaceManagementOperationName.Tags.UpdateWebSpace:
             b = a;
             break;
-          case 3:
+          case WebSpaceManagementOperationName.Tags.UploadLogo:
             b = a;
             break;
-          case 4:
+          case WebSpaceManagementOperationName.Tags.RemoveLogo:
             b = a;
             break;
           default:
