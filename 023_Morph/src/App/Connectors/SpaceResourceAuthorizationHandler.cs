@@ -5,6 +5,7 @@ using Ply;
 using Microsoft.FSharp.Core;
 using Morph.Server.FSLogic.Models.AuthorizationModels;
 using Morph.Server.FSLogic.Models.UserPermissions;
+using Morph.Server.FSLogic.Authorization.OperationNames;
 using Morph.Server.FSLogic.Authorization.Requirements;
 using Morph.Server.FSLogic.Authorization.Resources;
 
@@ -63,28 +64,28 @@ namespace App.Connectors
       // operation tag.
       switch (operation.Tag)
       {
-        case 0:
+        case SharedConnectorOperationName.Tags.CopyToClipboardConnector:
           // Tag 0 needs read together with copy, so copy alone grants nothing.
           authorized = effectivePermsInSpace.effectivePermissions.Contains(SpaceRolePermission.RepositoryReadConnectors) && effectivePermsInSpace.effectivePermissions.Contains(SpaceRolePermission.RepositoryCopyConnectors);
           break;
-        case 1:
+        case SharedConnectorOperationName.Tags.ListConnectors:
           authorized = effectivePermsInSpace.effectivePermissions.Contains(SpaceRolePermission.RepositoryReadConnectors);
           break;
-        case 2:
+        case SharedConnectorOperationName.Tags.CreateConnector:
           authorized = effectivePermsInSpace.effectivePermissions.Contains(SpaceRolePermission.RepositoryReadConnectors) && (effectivePermsInSpace.effectivePermissions.Contains(SpaceRolePermission.RepositoryCreateEditDeleteConnectors) || effectivePermsInSpace.effectivePermissions.Contains(SpaceRolePermission.RepositoryConfigureBaseSettings));
           break;
-        case 3:
+        case SharedConnectorOperationName.Tags.DeleteConnector:
           authorized = effectivePermsInSpace.effectivePermissions.Contains(SpaceRolePermission.RepositoryReadConnectors) && (effectivePermsInSpace.effectivePermissions.Contains(SpaceRolePermission.RepositoryCreateEditDeleteConnectors) || effectivePermsInSpace.effectivePermissions.Contains(SpaceRolePermission.RepositoryConfigureBaseSettings));
           break;
-        case 4:
+        case SharedConnectorOperationName.Tags.UpdateConnector:
           // Tag 4 is the widest case: read plus any one of edit, base settings, per-space or
           // per-user authorization.
           authorized = effectivePermsInSpace.effectivePermissions.Contains(SpaceRolePermission.RepositoryReadConnectors) && (effectivePermsInSpace.effectivePermissions.Contains(SpaceRolePermission.RepositoryCreateEditDeleteConnectors) || effectivePermsInSpace.effectivePermissions.Contains(SpaceRolePermission.RepositoryConfigureBaseSettings) || effectivePermsInSpace.effectivePermissions.Contains(SpaceRolePermission.RepositoryAuthorizePerSpace) || effectivePermsInSpace.effectivePermissions.Contains(SpaceRolePermission.RepositoryAuthorizePerUser));
           break;
-        case 5:
+        case SharedConnectorOperationName.Tags.ConfigureBaseSettings:
           authorized = effectivePermsInSpace.effectivePermissions.Contains(SpaceRolePermission.RepositoryReadConnectors) && (effectivePermsInSpace.effectivePermissions.Contains(SpaceRolePermission.RepositoryConfigureBaseSettings) || effectivePermsInSpace.effectivePermissions.Contains(SpaceRolePermission.RepositoryCreateEditDeleteConnectors));
           break;
-        case 6:
+        case SharedConnectorOperationName.Tags.AuthorizePerSpace:
           authorized = effectivePermsInSpace.effectivePermissions.Contains(SpaceRolePermission.RepositoryReadConnectors) && (effectivePermsInSpace.effectivePermissions.Contains(SpaceRolePermission.RepositoryAuthorizePerSpace) || effectivePermsInSpace.effectivePermissions.Contains(SpaceRolePermission.RepositoryCreateEditDeleteConnectors));
           break;
         // Any tag above 6 lands here, so a new operation added to the union gets the tag 7 rule
@@ -262,28 +263,28 @@ namespace App.Connectors
       bool authorized;
       switch (operation.Tag)
       {
-        case 0:
+        case SftpServerOperationName.Tags.CreateDirectory:
           authorized = effectivePermsInSpace.effectivePermissions.Contains(SpaceRolePermission.SftpServerList) && effectivePermsInSpace.effectivePermissions.Contains(SpaceRolePermission.SftpServerUploadAndDelete);
           break;
-        case 1:
+        case SftpServerOperationName.Tags.ListFileAndDirectories:
           authorized = effectivePermsInSpace.effectivePermissions.Contains(SpaceRolePermission.SftpServerList);
           break;
-        case 2:
+        case SftpServerOperationName.Tags.DeleteDirectory:
           authorized = effectivePermsInSpace.effectivePermissions.Contains(SpaceRolePermission.SftpServerList) && effectivePermsInSpace.effectivePermissions.Contains(SpaceRolePermission.SftpServerUploadAndDelete);
           break;
-        case 3:
+        case SftpServerOperationName.Tags.RenameDirectory:
           authorized = effectivePermsInSpace.effectivePermissions.Contains(SpaceRolePermission.SftpServerList) && effectivePermsInSpace.effectivePermissions.Contains(SpaceRolePermission.SftpServerUploadAndDelete);
           break;
-        case 4:
+        case SftpServerOperationName.Tags.DeleteFile:
           authorized = effectivePermsInSpace.effectivePermissions.Contains(SpaceRolePermission.SftpServerList) && effectivePermsInSpace.effectivePermissions.Contains(SpaceRolePermission.SftpServerUploadAndDelete);
           break;
-        case 5:
+        case SftpServerOperationName.Tags.CreateFile:
           authorized = effectivePermsInSpace.effectivePermissions.Contains(SpaceRolePermission.SftpServerList) && effectivePermsInSpace.effectivePermissions.Contains(SpaceRolePermission.SftpServerUploadAndDelete);
           break;
-        case 6:
+        case SftpServerOperationName.Tags.UploadFile:
           authorized = effectivePermsInSpace.effectivePermissions.Contains(SpaceRolePermission.SftpServerList) && effectivePermsInSpace.effectivePermissions.Contains(SpaceRolePermission.SftpServerUploadAndDelete);
           break;
-        case 7:
+        case SftpServerOperationName.Tags.RetrieveFile:
           // Tag 7 is the only operation that needs Download instead of UploadAndDelete.
           authorized = effectivePermsInSpace.effectivePermissions.Contains(SpaceRolePermission.SftpServerList) && effectivePermsInSpace.effectivePermissions.Contains(SpaceRolePermission.SftpServerDownload);
           break;
@@ -337,34 +338,34 @@ namespace App.Connectors
       // FilesSeeHideUnHideFolders.
       switch (operation.Tag)
       {
-        case 0:
+        case FilesOperationName.Tags.FilesList:
           // Tag 0 accepts either download or upload, so upload-only users pass this check too.
           authorized = effectivePermsInSpace.effectivePermissions.Contains(SpaceRolePermission.FilesDownload) || effectivePermsInSpace.effectivePermissions.Contains(SpaceRolePermission.FilesUploadAndDelete);
           break;
-        case 1:
+        case FilesOperationName.Tags.FileUpload:
           authorized = effectivePermsInSpace.effectivePermissions.Contains(SpaceRolePermission.FilesUploadAndDelete);
           break;
-        case 2:
+        case FilesOperationName.Tags.FileDownload:
           authorized = effectivePermsInSpace.effectivePermissions.Contains(SpaceRolePermission.FilesDownload);
           break;
-        case 3:
+        case FilesOperationName.Tags.FileRename:
           authorized = effectivePermsInSpace.effectivePermissions.Contains(SpaceRolePermission.FilesUploadAndDelete);
           break;
-        case 4:
+        case FilesOperationName.Tags.FileDeletion:
           authorized = effectivePermsInSpace.effectivePermissions.Contains(SpaceRolePermission.FilesUploadAndDelete);
           break;
-        case 5:
+        case FilesOperationName.Tags.SeeHiddenFilesAndFolders:
           // Either file permission alone is not enough here; folder visibility control is required
           // as well, e.g. Download without FilesSeeHideUnHideFolders is refused.
           authorized = (effectivePermsInSpace.effectivePermissions.Contains(SpaceRolePermission.FilesDownload) || effectivePermsInSpace.effectivePermissions.Contains(SpaceRolePermission.FilesUploadAndDelete)) && effectivePermsInSpace.effectivePermissions.Contains(SpaceRolePermission.FilesSeeHideUnHideFolders);
           break;
-        case 6:
+        case FilesOperationName.Tags.HideAndUnHideFolders:
           authorized = (effectivePermsInSpace.effectivePermissions.Contains(SpaceRolePermission.FilesDownload) || effectivePermsInSpace.effectivePermissions.Contains(SpaceRolePermission.FilesUploadAndDelete)) && effectivePermsInSpace.effectivePermissions.Contains(SpaceRolePermission.FilesSeeHideUnHideFolders);
           break;
-        case 7:
+        case FilesOperationName.Tags.FolderCreate:
           authorized = effectivePermsInSpace.effectivePermissions.Contains(SpaceRolePermission.FilesUploadAndDelete);
           break;
-        case 8:
+        case FilesOperationName.Tags.FolderRename:
           authorized = effectivePermsInSpace.effectivePermissions.Contains(SpaceRolePermission.FilesUploadAndDelete);
           break;
         // Tags 9 and above fall here and need FilesUploadAndDelete.
