@@ -412,18 +412,18 @@ namespace AuthorizationRequirementHandlers
                     {
                         // Read and Copy are both required, and && stops at Read when it is
                         // missing.
-                        case 0:
+                        case global::Morph.Server.FSLogic.Authorization.OperationNames.SharedConnectorOperationName.Tags.CopyToClipboardConnector:
                             flag = x.effectivePermissions.Contains(global::Morph.Server.FSLogic.Models.UserPermissions.SpaceRolePermission.RepositoryReadConnectors) && x.effectivePermissions.Contains(global::Morph.Server.FSLogic.Models.UserPermissions.SpaceRolePermission.RepositoryCopyConnectors);
                             break;
                             
                         // Read alone is enough for this operation.
-                        case 1:
+                        case global::Morph.Server.FSLogic.Authorization.OperationNames.SharedConnectorOperationName.Tags.ListConnectors:
                             flag = x.effectivePermissions.Contains(global::Morph.Server.FSLogic.Models.UserPermissions.SpaceRolePermission.RepositoryReadConnectors);
                             break;
                             
                         // Edit-type operations need Read first. Holding CreateEditDelete without
                         // Read still yields false.
-                        case 2:
+                        case global::Morph.Server.FSLogic.Authorization.OperationNames.SharedConnectorOperationName.Tags.CreateConnector:
                             if (x.effectivePermissions.Contains(global::Morph.Server.FSLogic.Models.UserPermissions.SpaceRolePermission.RepositoryReadConnectors))
                             {
                                 flag = x.effectivePermissions.Contains(global::Morph.Server.FSLogic.Models.UserPermissions.SpaceRolePermission.RepositoryCreateEditDeleteConnectors);
@@ -435,7 +435,7 @@ namespace AuthorizationRequirementHandlers
                             break;
                             
                         // Same rule as tag 2: Read and CreateEditDelete are both required.
-                        case 3:
+                        case global::Morph.Server.FSLogic.Authorization.OperationNames.SharedConnectorOperationName.Tags.DeleteConnector:
                             if (x.effectivePermissions.Contains(global::Morph.Server.FSLogic.Models.UserPermissions.SpaceRolePermission.RepositoryReadConnectors))
                             {
                                 flag = x.effectivePermissions.Contains(global::Morph.Server.FSLogic.Models.UserPermissions.SpaceRolePermission.RepositoryCreateEditDeleteConnectors);
@@ -447,7 +447,7 @@ namespace AuthorizationRequirementHandlers
                             break;
                             
                         // Same rule as tag 2: Read and CreateEditDelete are both required.
-                        case 4:
+                        case global::Morph.Server.FSLogic.Authorization.OperationNames.SharedConnectorOperationName.Tags.UpdateConnector:
                             if (x.effectivePermissions.Contains(global::Morph.Server.FSLogic.Models.UserPermissions.SpaceRolePermission.RepositoryReadConnectors))
                             {
                                 flag = x.effectivePermissions.Contains(global::Morph.Server.FSLogic.Models.UserPermissions.SpaceRolePermission.RepositoryCreateEditDeleteConnectors);

@@ -1,3 +1,4 @@
+using Morph.Server.FSLogic.Authorization.OperationNames;
 using Morph.Server.FSLogic.Authorization.Requirements;
 using Morph.Server.FSLogic.Authorization.Resources;
 using Morph.Server.FSLogic.Models.AuthorizationModels;
@@ -38,15 +39,15 @@ namespace App.Connectors
                 bool hasPermission;
                 switch (requirement.operationName.Tag)
                 {
-                    case 0:
-                    case 1:
+                    case DatasetsOperationName.Tags.GetSourceDsetAnalysisView:
+                    case DatasetsOperationName.Tags.GetSourceCatalogAnalysisView:
                         hasPermission = permissions.Contains(SpaceRolePermission.BoardsSee) || permissions.Contains(SpaceRolePermission.CatalogReadAssets);
                         break;
-                    case 2:
-                    case 3:
+                    case DatasetsOperationName.Tags.GetChartDatasetRequest:
+                    case DatasetsOperationName.Tags.GetBoardSectionDataset:
                         hasPermission = permissions.Contains(SpaceRolePermission.BoardsSee);
                         break;
-                    case 5:
+                    case DatasetsOperationName.Tags.SaveAnalysisView:
                         // A view is saved on the asset it belongs to (computed datasets and database queries, or static
                         // datasets): the permission to change assets of the space's catalog.
                         hasPermission = permissions.Contains(SpaceRolePermission.CatalogCreateComputedAssets) || permissions.Contains(SpaceRolePermission.CatalogCreateStaticAssets);

@@ -1,3 +1,4 @@
+using Morph.Server.FSLogic.Authorization.OperationNames;
 using Morph.Server.FSLogic.Authorization.Requirements;
 using Morph.Server.FSLogic.Authorization.Resources;
 using Morph.Server.FSLogic.Models;
@@ -20,23 +21,23 @@ namespace App.Connectors
             switch (requirement.operationName.Tag)
             {
                 // Cases 0, 1, 3 and 4 need BoardsSee plus IssuesCreateModifyForwardSnooze.
-                case 0:
-                case 1:
-                case 3:
-                case 4:
+                case IssuesOperationName.Tags.IssuesCreate:
+                case IssuesOperationName.Tags.IssuesModify:
+                case IssuesOperationName.Tags.IssuesSnooze:
+                case IssuesOperationName.Tags.IssuesForward:
                     hasPermission = spacePermissions.effectivePermissions.Contains(SpaceRolePermission.BoardsSee)
                         && spacePermissions.effectivePermissions.Contains(SpaceRolePermission.IssuesCreateModifyForwardSnooze);
                     break;
                 // Cases 5 to 7 need BoardsSee plus IssuesArchiveAndRestore.
-                case 5:
-                case 6:
-                case 7:
+                case IssuesOperationName.Tags.IssuesArchive:
+                case IssuesOperationName.Tags.IssuesRestore:
+                case IssuesOperationName.Tags.IssuesDelete:
                     hasPermission = spacePermissions.effectivePermissions.Contains(SpaceRolePermission.BoardsSee)
                         && spacePermissions.effectivePermissions.Contains(SpaceRolePermission.IssuesArchiveAndRestore);
                     break;
                 // Case 9 is never granted through space permissions. The ephemeral check can still
                 // authorize it.
-                case 9:
+                case IssuesOperationName.Tags.IssuesSetSettings:
                     hasPermission = false;
                     break;
                 // Remaining cases, such as 2 and 8, need only BoardsSee.
