@@ -1,3 +1,4 @@
+using Morph.Server.FSLogic.Authorization.OperationNames;
 using Morph.Server.FSLogic.Authorization.Requirements;
 using Morph.Server.FSLogic.Authorization.Resources;
 using Morph.Server.FSLogic.Models;
@@ -41,9 +42,9 @@ namespace App.Connectors
                     // other case, including any added later, needs only BoardsSee.
                     switch (requirement.operationName.Tag)
                     {
-                        case 1:
-                        case 2:
-                        case 3:
+                        case BoardsOperationName.Tags.BoardsCreate:
+                        case BoardsOperationName.Tags.BoardsDelete:
+                        case BoardsOperationName.Tags.BoardsEdit:
                             hasPermission = spacePermissions.effectivePermissions.Contains(SpaceRolePermission.BoardsSee)
                                 && spacePermissions.effectivePermissions.Contains(SpaceRolePermission.BoardsCreateEditDelete);
                             break;

@@ -1,4 +1,5 @@
 using Morph.Server.FSLogic.Authorization.AuthorizationHandlers;
+using Morph.Server.FSLogic.Authorization.OperationNames;
 using Morph.Server.FSLogic.Authorization.Requirements;
 using Morph.Server.FSLogic.Authorization.Resources;
 using Morph.Server.FSLogic.Models.AuthorizationModels;
@@ -41,7 +42,7 @@ namespace App.Connectors
                     // including new ones, needs CatalogReadAssets.
                     switch (requirement.catalogOperationName.Tag)
                     {
-                        case 0:
+                        case CatalogOperationName.Tags.RetrieveEnvironment:
                             // The checks use OR, so BoardsSee alone is enough for case 0 even
                             // without any catalog permission.
                             hasPermission = spacePermissions.effectivePermissions.Contains(SpaceRolePermission.BoardsSee)

@@ -1,3 +1,4 @@
+using Morph.Server.FSLogic.Authorization.OperationNames;
 using Morph.Server.FSLogic.Authorization.Requirements;
 using Morph.Server.FSLogic.Authorization.Resources;
 using Morph.Server.FSLogic.Models.AuthorizationModels;
@@ -33,8 +34,8 @@ namespace App.Connectors
                     // others abstain.
                     switch (requirement.operationName.Tag)
                     {
-                        case 8:
-                        case 9:
+                        case IssuesOperationName.Tags.IssuesGetSettings:
+                        case IssuesOperationName.Tags.IssuesSetSettings:
                             return new Ply.Ply<RequirementResult>(RequirementResult.Authorize);
                         default:
                             return new Ply.Ply<RequirementResult>(RequirementResult.NotApplicable);

@@ -1,3 +1,4 @@
+using Morph.Server.FSLogic.Authorization.OperationNames;
 using Morph.Server.FSLogic.Authorization.Requirements;
 using Morph.Server.FSLogic.Authorization.Resources;
 using Morph.Server.FSLogic.Models;
@@ -43,10 +44,10 @@ namespace App.Connectors
                     // back to QuerybooksOpenAndRunQueries.
                     switch (requirement.operationName.Tag)
                     {
-                        case 1:
+                        case QuerybookOperationName.Tags.ModifyQuerybook:
                             hasPermission = spacePermissions.effectivePermissions.Contains(SpaceRolePermission.QuerybooksModify);
                             break;
-                        case 2:
+                        case QuerybookOperationName.Tags.ModifyAndSaveQuerybook:
                             hasPermission = spacePermissions.effectivePermissions.Contains(SpaceRolePermission.QuerybooksModifyAndSave);
                             break;
                         default:
