@@ -15,7 +15,7 @@ namespace App.Connectors
             int tag = 0;
             switch (@this.Tag)
             {
-                case 2:
+                case SpaceFeatureState<model>.Tags.Operating:
                 {
                     var case2 = (SpaceFeatureState<model>.Operating)@this;
                     tag = 2;
@@ -23,14 +23,14 @@ namespace App.Connectors
                     // << 6) + (2 >> 2) = 128.
                     var hash0 = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, case2.item)) + ((tag << 6) + (tag >> 2)); return hash0;
                 }
-                case 3:
+                case SpaceFeatureState<model>.Tags.Reloading:
                 {
                     var case3 = (SpaceFeatureState<model>.Reloading)@this;
                     tag = 3;
                     var item0 = case3.item;
                     var hash = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, item0)) + ((tag << 6) + (tag >> 2)); return hash;
                 }
-                case 4:
+                case SpaceFeatureState<model>.Tags.NotLicensed:
                 {
                     var case4 = (SpaceFeatureState<model>.NotLicensed)@this;
                     tag = 4;
@@ -38,13 +38,13 @@ namespace App.Connectors
                     // item.
                     var hash2 = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<string[]>(comp, case4._reason)) + ((tag << 6) + (tag >> 2)); return hash2;
                 }
-                case 5:
+                case SpaceFeatureState<model>.Tags.ConfigurationError:
                 {
                     var case5 = (SpaceFeatureState<model>.ConfigurationError)@this;
                     tag = 5;
                     var hash3 = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, case5.item)) + ((tag << 6) + (tag >> 2)); return hash3;
                 }
-                case 6:
+                case SpaceFeatureState<model>.Tags.FatalLoadError:
                 {
                     var case6 = (SpaceFeatureState<model>.FatalLoadError)@this;
                     tag = 6;
@@ -69,31 +69,31 @@ namespace App.Connectors
             {
                 switch (@this.Tag)
                 {
-                    case 2:
+                    case SpaceFeatureState<model>.Tags.Operating:
                     {
                         var i = (SpaceFeatureState<model>.Operating)@this;
                         var i_ = (SpaceFeatureState<model>.Operating)obj;
                         return LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic(comp, i.item, i_.item);
                     }
-                    case 3:
+                    case SpaceFeatureState<model>.Tags.Reloading:
                     {
                         var j = (SpaceFeatureState<model>.Reloading)@this;
                         var j_ = (SpaceFeatureState<model>.Reloading)obj;
                         return LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic(comp, j.item, j_.item);
                     }
-                    case 4:
+                    case SpaceFeatureState<model>.Tags.NotLicensed:
                     {
                         var k = (SpaceFeatureState<model>.NotLicensed)@this;
                         var k_ = (SpaceFeatureState<model>.NotLicensed)obj;
                         return LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic(comp, k._reason, k_._reason);
                     }
-                    case 5:
+                    case SpaceFeatureState<model>.Tags.ConfigurationError:
                     {
                         var x = (SpaceFeatureState<model>.ConfigurationError)@this;
                         var x_ = (SpaceFeatureState<model>.ConfigurationError)obj;
                         return LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic(comp, x.item, x_.item);
                     }
-                    case 6:
+                    case SpaceFeatureState<model>.Tags.FatalLoadError:
                     {
                         var fatalLoadError = (SpaceFeatureState<model>.FatalLoadError)@this;
                         var fatalLoadError_ = (SpaceFeatureState<model>.FatalLoadError)obj;
