@@ -21,14 +21,14 @@ namespace App.Connectors
                     tag = 2;
                     // -1640531527 is the signed form of 0x9E3779B9; for tag 2 the shift term is (2
                     // << 6) + (2 >> 2) = 128.
-                    var hash0 = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, case2.item)) + ((tag << 6) + (tag >> 2)); return hash0;
+                    return -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, case2.item)) + ((tag << 6) + (tag >> 2));
                 }
                 case SpaceFeatureState<model>.Tags.Reloading:
                 {
                     var case3 = (SpaceFeatureState<model>.Reloading)@this;
                     tag = 3;
                     var item0 = case3.item;
-                    var hash = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, item0)) + ((tag << 6) + (tag >> 2)); return hash;
+                    return -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, item0)) + ((tag << 6) + (tag >> 2));
                 }
                 case SpaceFeatureState<model>.Tags.NotLicensed:
                 {
@@ -36,19 +36,19 @@ namespace App.Connectors
                     tag = 4;
                     // This case hashes the string array _reason; the others hash a field named
                     // item.
-                    var hash2 = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<string[]>(comp, case4._reason)) + ((tag << 6) + (tag >> 2)); return hash2;
+                    return -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<string[]>(comp, case4._reason)) + ((tag << 6) + (tag >> 2));
                 }
                 case SpaceFeatureState<model>.Tags.ConfigurationError:
                 {
                     var case5 = (SpaceFeatureState<model>.ConfigurationError)@this;
                     tag = 5;
-                    var hash3 = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, case5.item)) + ((tag << 6) + (tag >> 2)); return hash3;
+                    return -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, case5.item)) + ((tag << 6) + (tag >> 2));
                 }
                 case SpaceFeatureState<model>.Tags.FatalLoadError:
                 {
                     var case6 = (SpaceFeatureState<model>.FatalLoadError)@this;
                     tag = 6;
-                    var hash4 = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, case6.item)) + ((tag << 6) + (tag >> 2)); return hash4;
+                    return -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, case6.item)) + ((tag << 6) + (tag >> 2));
                 }
                 // Cases without a payload hash to their tag alone, so states with equal tags
                 // always hash the same.
