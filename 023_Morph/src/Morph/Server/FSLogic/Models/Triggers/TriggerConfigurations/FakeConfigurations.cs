@@ -71,7 +71,7 @@ namespace Morph.Server.FSLogic.Models.Triggers.TriggerConfigurations
 namespace Morph.Server.FSLogic.Models.Triggers
 {
     /// <summary>
-    /// The test poller's filter (its field and sameness in 6.1.0.3_triggers.cs); its type text is its name, as for the
+    /// The test poller's filter (its field and sameness in FakeTriggerFilters.cs); its type text is its name, as for the
     /// other filters.
     /// </summary>
     public sealed partial class FakePollerFilter
@@ -90,7 +90,7 @@ namespace Morph.Server.FSLogic.Models.Triggers
 namespace Morph.Server.FSLogic.Models.Triggers.TriggerFilters
 {
     /// <summary>
-    /// The test listener's filter (its field and sameness in 6.1.0.3_triggers.cs).
+    /// The test listener's filter (its field and sameness in FakeTriggerFilters.cs).
     /// </summary>
     public sealed partial class FakeListenerFilter
     {
