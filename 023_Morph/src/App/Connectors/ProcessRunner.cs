@@ -14,7 +14,7 @@ namespace App.Connectors
     /// <summary>
     /// 运行外部命令的工具：进程管理、输出捕获、超时处理等。
     /// </summary>
-    internal static class ProcessRunner2
+    internal static class ProcessRunner
     {
         /// <summary>
         /// 等待外部进程退出，超时或被取消时中断。
