@@ -13,8 +13,8 @@ namespace Morph.Server.FSLogic.Triggers
 {
     /// <summary>
     /// The trigger coordinator of the service triggers of one space (the file watches of the file monitor service):
-    /// its one trigger source is a listener controller. The pieces in TaskTriggerCoordinator.cs (the notifications) and
-    /// TaskTriggerCoordinator.Mailbox.cs (the event loop) read the fields held here; the interface members forward to
+    /// its one trigger source is a listener controller. The pieces in SpaceServiceNotificationCoordinator.Notifications.cs (the notifications) and
+    /// SpaceServiceNotificationCoordinator.EventLoop.cs (the event loop) read the fields held here; the interface members forward to
     /// them, and a message of the mailbox reaches the event loop once processing has started.
     /// </summary>
     public partial class SpaceServiceNotificationCoordinator : ISpaceServiceNotificationCoordinator,
