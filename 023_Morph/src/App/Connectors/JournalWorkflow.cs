@@ -26,14 +26,14 @@ internal static partial class JournalWorkflow
     switch (errorValue.Tag)
     {
       
-      case 0:
+      case Morph.Server.FSLogic.Models.JournalDbCommandError.Tags.ConnectionError:
       {
         var item = ((Morph.Server.FSLogic.Models.JournalDbCommandError.ConnectionError) errorValue).item;
         errExInfo = item;
         itemIsDBPoolError = false;
         break;
       }
-      case 2:
+      case Morph.Server.FSLogic.Models.JournalDbCommandError.Tags.CommandExecutionError:
       {
         var item = ((Morph.Server.FSLogic.Models.JournalDbCommandError.CommandExecutionError) errorValue).item;
         errExInfo = item;
@@ -42,7 +42,7 @@ internal static partial class JournalWorkflow
       }
       // Command creation errors cause a discard rather than a retry. Rebuilding the same command
       // from the same records would presumably fail in the same way.
-      case 1:
+      case Morph.Server.FSLogic.Models.JournalDbCommandError.Tags.CommandCreationError:
       {
         var item = ((Morph.Server.FSLogic.Models.JournalDbCommandError.CommandCreationError) errorValue).item;
         errExInfo = item;
@@ -51,7 +51,7 @@ internal static partial class JournalWorkflow
       }
       // The default label shares this branch, so an unknown tag is cast as CommandCanceled.
       // Canceled commands are retried, not discarded.
-      case 3: default:
+      case Morph.Server.FSLogic.Models.JournalDbCommandError.Tags.CommandCanceled: default:
       {
         var item = ((Morph.Server.FSLogic.Models.JournalDbCommandError.CommandCanceled) errorValue).item;
         errExInfo = item;
@@ -59,7 +59,7 @@ internal static partial class JournalWorkflow
         break;
       }
       // OtherError also causes a discard, like CommandCreationError.
-      case 4:
+      case Morph.Server.FSLogic.Models.JournalDbCommandError.Tags.OtherError:
       {
         var item = ((Morph.Server.FSLogic.Models.JournalDbCommandError.OtherError) errorValue).item;
         errExInfo = item;
@@ -127,7 +127,7 @@ internal static int GetModeHashCode(System.Collections.IEqualityComparer comp, M
     int hash = 0;
     switch (@this.Tag)
     {
-      case 1:
+      case Morph.Server.FSLogic.Services.Mode.Tags.InternalNormalBackend:
       {
         var _unboundMatchValue = (Morph.Server.FSLogic.Services.Mode.InternalNormalBackend) @this;
         // Each case seeds the hash with its own tag number. Modes of different kinds with equal
@@ -139,7 +139,7 @@ internal static int GetModeHashCode(System.Collections.IEqualityComparer comp, M
         tagHash = ((-1640531527 + Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Morph.Server.FSLogic.Services.InternalDatabaseBackend>(comp, _unboundMatchValue._internalBackend)) + ((tagHash << 6) + (tagHash >> 2)));
         return tagHash;
       }
-      case 2:
+      case Morph.Server.FSLogic.Services.Mode.Tags.InternalRetryMode:
       {
         var _unboundMatchValue = (Morph.Server.FSLogic.Services.Mode.InternalRetryMode) @this;
         int tagHash = 2;
@@ -149,7 +149,7 @@ internal static int GetModeHashCode(System.Collections.IEqualityComparer comp, M
         tagHash = ((-1640531527 + Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Morph.Server.FSLogic.Services.InternalDatabaseBackend>(comp, _unboundMatchValue._internalBackend)) + ((tagHash << 6) + (tagHash >> 2)));
         return tagHash;
       }
-      case 3:
+      case Morph.Server.FSLogic.Services.Mode.Tags.ExternalFallbackBackend:
       {
         var _unboundMatchValue = (Morph.Server.FSLogic.Services.Mode.ExternalFallbackBackend) @this;
         int tagHash = 3;
@@ -160,7 +160,7 @@ internal static int GetModeHashCode(System.Collections.IEqualityComparer comp, M
         tagHash = ((-1640531527 + Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Morph.Server.FSLogic.Services.InternalDatabaseBackend>(comp, _unboundMatchValue._internalBackend)) + ((tagHash << 6) + (tagHash >> 2)));
         return tagHash;
       }
-      case 4:
+      case Morph.Server.FSLogic.Services.Mode.Tags.ExternalOdbcBackend:
       {
         var _unboundMatchValue = (Morph.Server.FSLogic.Services.Mode.ExternalOdbcBackend) @this;
         int tagHash = 4;
@@ -168,7 +168,7 @@ internal static int GetModeHashCode(System.Collections.IEqualityComparer comp, M
         tagHash = ((-1640531527 + Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Morph.Server.FSLogic.Services.InternalDatabaseBackend>(comp, _unboundMatchValue._internalBackend)) + ((tagHash << 6) + (tagHash >> 2)));
         return tagHash;
       }
-      case 5:
+      case Morph.Server.FSLogic.Services.Mode.Tags.FatalStartup:
       {
         var _unboundMatchValue = (Morph.Server.FSLogic.Services.Mode.FatalStartup) @this;
         int tagHash = 5;
@@ -193,13 +193,13 @@ internal static bool ModeEqualsWithComparer(Morph.Server.FSLogic.Services.Mode @
   {
     switch (@this.Tag)
     {
-      case 1:
+      case Morph.Server.FSLogic.Services.Mode.Tags.InternalNormalBackend:
       {
         var _unboundMatchValue = (Morph.Server.FSLogic.Services.Mode.InternalNormalBackend) @this;
         var _unboundMatchValueObj = (Morph.Server.FSLogic.Services.Mode.InternalNormalBackend) obj;
         return Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<Morph.Server.FSLogic.Services.InternalDatabaseBackend>(comp, _unboundMatchValue._internalBackend, _unboundMatchValueObj._internalBackend);
       }
-      case 2:
+      case Morph.Server.FSLogic.Services.Mode.Tags.InternalRetryMode:
       {
         var _unboundMatchValue = (Morph.Server.FSLogic.Services.Mode.InternalRetryMode) @this;
         var _unboundMatchValueObj = (Morph.Server.FSLogic.Services.Mode.InternalRetryMode) obj;
@@ -208,7 +208,7 @@ internal static bool ModeEqualsWithComparer(Morph.Server.FSLogic.Services.Mode @
         bool res = Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<Morph.Server.FSLogic.Services.InternalDatabaseBackend>(comp, _unboundMatchValue._internalBackend, _unboundMatchValueObj._internalBackend);
         return res ? Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<System.Runtime.ExceptionServices.ExceptionDispatchInfo>(comp, _unboundMatchValue._retryReason, _unboundMatchValueObj._retryReason) : false;
       }
-      case 3:
+      case Morph.Server.FSLogic.Services.Mode.Tags.ExternalFallbackBackend:
       {
         var _unboundMatchValue = (Morph.Server.FSLogic.Services.Mode.ExternalFallbackBackend) @this;
         var _unboundMatchValueObj = (Morph.Server.FSLogic.Services.Mode.ExternalFallbackBackend) obj;
@@ -226,14 +226,14 @@ internal static bool ModeEqualsWithComparer(Morph.Server.FSLogic.Services.Mode @
           return false;
         }
       }
-      case 4:
+      case Morph.Server.FSLogic.Services.Mode.Tags.ExternalOdbcBackend:
       {
         var _unboundMatchValue = (Morph.Server.FSLogic.Services.Mode.ExternalOdbcBackend) @this;
         var _unboundMatchValueObj = (Morph.Server.FSLogic.Services.Mode.ExternalOdbcBackend) obj;
         bool res = Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<Morph.Server.FSLogic.Services.InternalDatabaseBackend>(comp, _unboundMatchValue._internalBackend, _unboundMatchValueObj._internalBackend);
         return res ? Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<Morph.Server.FSLogic.Services.ExternalOdbcDatabaseBackend>(comp, _unboundMatchValue._externalBackend, _unboundMatchValueObj._externalBackend) : false;
       }
-      case 5:
+      case Morph.Server.FSLogic.Services.Mode.Tags.FatalStartup:
       {
         var _unboundMatchValue = (Morph.Server.FSLogic.Services.Mode.FatalStartup) @this;
         var _unboundMatchValueObj = (Morph.Server.FSLogic.Services.Mode.FatalStartup) obj;
@@ -256,20 +256,20 @@ internal static bool ModeEquals(Morph.Server.FSLogic.Services.Mode @this, Morph.
   {
     switch (@this.Tag)
     {
-      case 1:
+      case Morph.Server.FSLogic.Services.Mode.Tags.InternalNormalBackend:
       {
         var _unboundMatchValue = (Morph.Server.FSLogic.Services.Mode.InternalNormalBackend) @this;
         var _unboundMatchValueObj = (Morph.Server.FSLogic.Services.Mode.InternalNormalBackend) obj;
         return Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Morph.Server.FSLogic.Services.InternalDatabaseBackend>(_unboundMatchValue._internalBackend, _unboundMatchValueObj._internalBackend);
       }
-      case 2:
+      case Morph.Server.FSLogic.Services.Mode.Tags.InternalRetryMode:
       {
         var _unboundMatchValue = (Morph.Server.FSLogic.Services.Mode.InternalRetryMode) @this;
         var _unboundMatchValueObj = (Morph.Server.FSLogic.Services.Mode.InternalRetryMode) obj;
         bool res = Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Morph.Server.FSLogic.Services.InternalDatabaseBackend>(_unboundMatchValue._internalBackend, _unboundMatchValueObj._internalBackend);
         return res ? Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<System.Runtime.ExceptionServices.ExceptionDispatchInfo>(_unboundMatchValue._retryReason, _unboundMatchValueObj._retryReason) : false;
       }
-      case 3:
+      case Morph.Server.FSLogic.Services.Mode.Tags.ExternalFallbackBackend:
       {
         var _unboundMatchValue = (Morph.Server.FSLogic.Services.Mode.ExternalFallbackBackend) @this;
         var _unboundMatchValueObj = (Morph.Server.FSLogic.Services.Mode.ExternalFallbackBackend) obj;
@@ -285,14 +285,14 @@ internal static bool ModeEquals(Morph.Server.FSLogic.Services.Mode @this, Morph.
           return false;
         }
       }
-      case 4:
+      case Morph.Server.FSLogic.Services.Mode.Tags.ExternalOdbcBackend:
       {
         var _unboundMatchValue = (Morph.Server.FSLogic.Services.Mode.ExternalOdbcBackend) @this;
         var _unboundMatchValueObj = (Morph.Server.FSLogic.Services.Mode.ExternalOdbcBackend) obj;
         bool res = Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Morph.Server.FSLogic.Services.InternalDatabaseBackend>(_unboundMatchValue._internalBackend, _unboundMatchValueObj._internalBackend);
         return res ? Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Morph.Server.FSLogic.Services.ExternalOdbcDatabaseBackend>(_unboundMatchValue._externalBackend, _unboundMatchValueObj._externalBackend) : false;
       }
-      case 5:
+      case Morph.Server.FSLogic.Services.Mode.Tags.FatalStartup:
       {
         var _unboundMatchValue = (Morph.Server.FSLogic.Services.Mode.FatalStartup) @this;
         var _unboundMatchValueObj = (Morph.Server.FSLogic.Services.Mode.FatalStartup) obj;
@@ -535,30 +535,30 @@ internal static Ply.Ply<Morph.Server.FSLogic.Services.Mode> SwitchToOdbcMode(Mor
       {
         // Tags 0 (NotConfigured) and 2 (InternalRetryMode) keep the current mode. The newly built
         // ODBC backend is then not used.
-        case 0: case 2:
+        case Morph.Server.FSLogic.Services.Mode.Tags.NotConfigured: case Morph.Server.FSLogic.Services.Mode.Tags.InternalRetryMode:
         {
           return new Ply.Ply<Morph.Server.FSLogic.Services.Mode>(currentMode);
         }
-        case 1:
+        case Morph.Server.FSLogic.Services.Mode.Tags.InternalNormalBackend:
         {
           var _unboundMatchValue = (Morph.Server.FSLogic.Services.Mode.InternalNormalBackend) currentMode;
           var i = _unboundMatchValue._internalBackend;
           return new Ply.Ply<Morph.Server.FSLogic.Services.Mode>(Morph.Server.FSLogic.Services.Mode.NewExternalOdbcBackend(i, eb));
         }
-        case 3:
+        case Morph.Server.FSLogic.Services.Mode.Tags.ExternalFallbackBackend:
         {
           var _unboundMatchValue2 = (Morph.Server.FSLogic.Services.Mode.ExternalFallbackBackend) currentMode;
           var i1 = _unboundMatchValue2._internalBackend;
           return new Ply.Ply<Morph.Server.FSLogic.Services.Mode>(Morph.Server.FSLogic.Services.Mode.NewExternalOdbcBackend(i1, eb));
         }
-        case 4:
+        case Morph.Server.FSLogic.Services.Mode.Tags.ExternalOdbcBackend:
         {
           var _unboundMatchValue3 = (Morph.Server.FSLogic.Services.Mode.ExternalOdbcBackend) currentMode;
           var i2 = _unboundMatchValue3._internalBackend;
           return new Ply.Ply<Morph.Server.FSLogic.Services.Mode>(Morph.Server.FSLogic.Services.Mode.NewExternalOdbcBackend(i2, eb));
         }
         // FatalStartup and unknown tags also keep the current mode.
-        case 5: default:
+        case Morph.Server.FSLogic.Services.Mode.Tags.FatalStartup: default:
         {
           return new Ply.Ply<Morph.Server.FSLogic.Services.Mode>(currentMode);
         }
