@@ -78,7 +78,7 @@ namespace App.Connectors {
             // Each case with data starts the mix from its tag number, so equal payloads in
             // different cases give different hashes.
             switch (@this.Tag) {
-                case 1: {
+                case Morph.Server.FSLogic.Models.CustomApiServer.ParameterBindingSource.Tags.UrlQueryParameter: {
                         Morph.Server.FSLogic.Models.CustomApiServer.ParameterBindingSource.UrlQueryParameter _ParameterBindingSource = ((Morph.Server.FSLogic.Models.CustomApiServer.ParameterBindingSource.UrlQueryParameter)@this);
                         num = 1;
                         int num_1 = -1640531527;
@@ -95,7 +95,7 @@ namespace App.Connectors {
                         num = num_1 + (num_2 + ((num << 6) + (num >> 2)));
                         return num;
                     }
-                case 2: {
+                case Morph.Server.FSLogic.Models.CustomApiServer.ParameterBindingSource.Tags.RequestHeader: {
                         Morph.Server.FSLogic.Models.CustomApiServer.ParameterBindingSource.RequestHeader _ParameterBindingSource_1 = ((Morph.Server.FSLogic.Models.CustomApiServer.ParameterBindingSource.RequestHeader)@this);
                         num = 2;
                         int num_3 = -1640531527;
@@ -110,7 +110,7 @@ namespace App.Connectors {
                         num = num_3 + (num_4 + ((num << 6) + (num >> 2)));
                         return num;
                     }
-                case 7: {
+                case Morph.Server.FSLogic.Models.CustomApiServer.ParameterBindingSource.Tags.CustomValue: {
                         Morph.Server.FSLogic.Models.CustomApiServer.ParameterBindingSource.CustomValue _ParameterBindingSource_2 = ((Morph.Server.FSLogic.Models.CustomApiServer.ParameterBindingSource.CustomValue)@this);
                         num = 7;
                         int num_5 = -1640531527;
@@ -125,7 +125,7 @@ namespace App.Connectors {
                         num = num_5 + (num_6 + ((num << 6) + (num >> 2)));
                         return num;
                     }
-                case 9: {
+                case Morph.Server.FSLogic.Models.CustomApiServer.ParameterBindingSource.Tags.UnknownSource: {
                         Morph.Server.FSLogic.Models.CustomApiServer.ParameterBindingSource.UnknownSource _ParameterBindingSource_3 = ((Morph.Server.FSLogic.Models.CustomApiServer.ParameterBindingSource.UnknownSource)@this);
                         num = 9;
                         // The XML content is hashed through the supplied comparer, not by
