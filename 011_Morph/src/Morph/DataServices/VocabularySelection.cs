@@ -210,8 +210,7 @@ namespace Morph.DataServices
                 }
                 
                 VocabularySelection vocabularySelection = this;
-                int result = vocabularySelection is VocabularySelection.Partial ? 1 : 0;
-                return result;
+                return vocabularySelection is VocabularySelection.Partial ? 1 : 0;
             }
             return 0;
         }

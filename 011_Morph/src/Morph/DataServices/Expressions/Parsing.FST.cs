@@ -63,8 +63,7 @@ namespace Morph.DataServices.Expressions
           var num = string.CompareOrdinal(this.fieldName, obj.fieldName);
           if (num != 0)
           {
-            var num2 = num;
-            return num2;
+            return num;
           }
           var index = this.fieldIndex;
           var index2 = obj.fieldIndex;
@@ -72,8 +71,7 @@ namespace Morph.DataServices.Expressions
           var num3 = index > index2 ? 1 : (index < index2 ? -1 : 0);
           if (num3 != 0)
           {
-            var num4 = num3;
-            return num4;
+            return num3;
           }
           return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic(LanguagePrimitives.GenericComparer, this.ConstantValue, obj.ConstantValue);
         }
@@ -106,16 +104,14 @@ namespace Morph.DataServices.Expressions
           var num = string.CompareOrdinal(this.fieldName, formulaFieldInfo.fieldName);
           if (num != 0)
           {
-            var num2 = num;
-            return num2;
+            return num;
           }
           var index = this.fieldIndex;
           var index2 = formulaFieldInfo.fieldIndex;
           var num3 = index > index2 ? 1 : (index < index2 ? -1 : 0);
           if (num3 != 0)
           {
-            var num4 = num3;
-            return num4;
+            return num3;
           }
           // The supplied comparer applies only to the constant value; name and index are always
           // compared ordinally and numerically.
@@ -305,8 +301,7 @@ namespace Morph.DataServices.Expressions
           num = num2 > num3 ? 1 : (num2 < num3 ? -1 : 0);
           if (num != 0)
           {
-            var num4 = num;
-            return num4;
+            return num;
           }
           num2 = this.endPosition;
           num3 = obj.endPosition;
@@ -342,8 +337,7 @@ namespace Morph.DataServices.Expressions
           var num = num2 > num3 ? 1 : (num2 < num3 ? -1 : 0);
           if (num != 0)
           {
-            var num4 = num;
-            return num4;
+            return num;
           }
           num2 = this.endPosition;
           num3 = formulaLocation.endPosition;

@@ -42,12 +42,10 @@ namespace Morph.FSContracts.Profiling.Domain {
                     DatasetSorting datasetSorting = obj;
                     int num = this.SortInfo.CompareTo((object)datasetSorting.SortInfo, LanguagePrimitives.GenericComparer);
                     if (num < 0) {
-                        int num2 = num;
-                        return num2;
+                        return num;
                     }
                     if (num > 0) {
-                        int num2 = num;
-                        return num2;
+                        return num;
                     }
                     // F# generic comparison of arrays checks length before elements. So [9] sorts
                     // before [1; 2], and [1; 3] sorts after [1; 2].
@@ -78,12 +76,10 @@ namespace Morph.FSContracts.Profiling.Domain {
                 if (datasetSorting != null) {
                     int num = this.SortInfo.CompareTo((object)datasetSorting.SortInfo, comp);
                     if (num < 0) {
-                        int num2 = num;
-                        return num2;
+                        return num;
                     }
                     if (num > 0) {
-                        int num2 = num;
-                        return num2;
+                        return num;
                     }
                     return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<int[]>(comp, this.SortVector, datasetSorting.SortVector);
                 }
