@@ -30,12 +30,11 @@ namespace Morph.Server.WebConsole.Hubs
     {
       if (initiatorContext == null) throw new ArgumentNullException(nameof(initiatorContext));
 
-      var result = new List<string>()
+      return new List<string>()
                    {
                      NotificationHubGroups.AllSpacesAllCatalogComputationsEventsGroup(groupsWithCausality),
                      NotificationHubGroups.SingleSpaceAllCatalogComputationsByUserIdEventsGroup(spaceName, initiatorContext.UserIdentity.UserId, groupsWithCausality)
                    };
-      return result;
     }
 
     public List<string> ResolveComputationNotificationGroups(Computation computation, bool groupsWithCausality)
@@ -57,11 +56,10 @@ namespace Morph.Server.WebConsole.Hubs
     {
       if (initiatorContext == null) throw new ArgumentNullException(nameof(initiatorContext));
 
-      var result = new List<string>()
+      return new List<string>()
                    {
                      NotificationHubGroups.AllSpacesAllCustomApiServerComputationsEventsGroup(groupsWithCausality),
                    };
-      return result;
     }
   }
 }

@@ -409,7 +409,7 @@ public static class BoardsDtoBuilder
         (UpdateBoardRequestDto dto, string userName, InitiatorContext initiator)
     {
         
-        var result = new UpdateBoardRequest()
+        return new UpdateBoardRequest()
         {
             Id = dto.Id,
             DisplayName = dto.DisplayName,
@@ -419,7 +419,6 @@ public static class BoardsDtoBuilder
 
             Sections = dto.Sections?.Select(FromSectionDto).ToList() ?? new List<BoardSection>()
         };
-        return result;
     }
 
     public static UpdateBoardSectionRequest ToUpdateBoardSectionRequest(BoardSectionDto dto, Guid boardId, string userName, InitiatorContext currentContextInitiatorContext)

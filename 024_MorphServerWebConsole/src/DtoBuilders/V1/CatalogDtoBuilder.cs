@@ -73,7 +73,7 @@ namespace Morph.Server.WebConsole.DtoBuilders.V1
         
         public static CatalogItemCommandDto ToCommandItemDto(CatalogItemCommandEntity itemCommand)
         {
-            var dto = new CatalogItemCommandDto
+            return new CatalogItemCommandDto
             {
                 Id = itemCommand.Id,
                 ParentDirId = itemCommand.ParentDirId,
@@ -90,7 +90,6 @@ namespace Morph.Server.WebConsole.DtoBuilders.V1
                 CreatedUTC = itemCommand.CreatedUTC,
                 UpdatedUTC = itemCommand.UpdatedUTC,
             };
-            return dto;
         }
 
         private static CatalogItemCommandParameterMappingDto ToDto(KeyValuePair<string, CatalogItemCommandParameterMapping> mapping)

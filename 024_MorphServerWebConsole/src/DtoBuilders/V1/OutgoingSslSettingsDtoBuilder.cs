@@ -52,10 +52,9 @@ namespace Morph.Server.WebConsole.DtoBuilders.V1
                 : dto.Allowlist.Select(MapAllowListItem).ToArray();
             // Protocols and the certificate behaviour are always taken from the request. Any
             // unknown enum value aborts the whole conversion.
-            var settings = new OutgoingSslSettings(dto.PermittedProtocols.Select(MapPermittedProtocol).ToArray(),
+            return new OutgoingSslSettings(dto.PermittedProtocols.Select(MapPermittedProtocol).ToArray(),
                                                    MapWrongCertificatesBehaviour(dto.WrongCertificatesBehaviour),
                                                    newAllowList);
-            return settings;
         }
 
         /// <summary>

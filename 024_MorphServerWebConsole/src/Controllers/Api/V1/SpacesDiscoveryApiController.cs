@@ -82,12 +82,11 @@ public class SpacesDiscoveryApiController : BaseApiController {
 	private static SpaceEnumerationItemDto _BuildEnumerationSpaceItem( IServerSpace space, bool isActiveDirectoryEnabled ) {
 		if (space == null) throw new ArgumentNullException( nameof( space ) );
 
-		var dto = new SpaceEnumerationItemDto {
+		return new SpaceEnumerationItemDto {
 			IsPublic = space.SpaceAccessConfig.AllowAnonymousAccess,
 			SpaceName = space.Name,
 			SpaceAccessRestriction = LegacySpaceAccessRestrictionSerializer.ToDto( space.SpaceAccessConfig, isActiveDirectoryEnabled ),
 			AuthenticationProviders = AuthenticationProvidersMapper.EnumerateAuthenticationProviders( space.SpaceAccessConfig, isActiveDirectoryEnabled ), };
-		return dto;
 	}
 
 	[HttpPost( "list/lookup" )]

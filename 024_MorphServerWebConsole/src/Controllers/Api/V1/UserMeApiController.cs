@@ -114,7 +114,7 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
                 userId = r.UserId.AsString();
             }
 
-            var result = new UserMeDto
+            return new UserMeDto
             {
                 IdentityName = User.Identity.Name,
                 DisplayName = isAnonymous ? string.Empty : User.Identity.Name,
@@ -131,7 +131,6 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
                     IsLocalRequest = HttpContext.IsLocal()
                 }
             };
-            return result;
         }
 
         /// <summary>

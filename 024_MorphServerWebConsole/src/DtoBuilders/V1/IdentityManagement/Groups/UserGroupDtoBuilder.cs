@@ -28,7 +28,7 @@ public static class UserGroupDtoBuilder
 
     var (userGroupState, isSignatureValid) = UserGroupStateDtoBuilder.ToDto(groupEntity.State);
 
-    UserGroupDto dto = new()
+    return new UserGroupDto()
     {
       GroupId = groupEntity.UserGroupId.AsString(),
       IdPDefinition = IdPDefinitionDtoBuilder.ToDto(idPDefinitionResolver.GetDefinitionOrFallbackValue(groupEntity.IdPId)),
@@ -37,7 +37,6 @@ public static class UserGroupDtoBuilder
       Notes = groupEntity.Notes.NoneAsEmptyString(),
       DisplayName = groupEntity.DisplayName
     };
-    return dto;
   }
 
   /// <summary>
@@ -50,11 +49,10 @@ public static class UserGroupDtoBuilder
       throw new ArgumentNullException(nameof(userGroupEntity));
     }
 
-    UserGroupUpdateRequestDto dto = new()
+    return new UserGroupUpdateRequestDto()
     {
       Notes = userGroupEntity.Notes.NoneAsEmptyString(),
     };
-    return dto;
   }
 
   /// <summary>

@@ -22,11 +22,10 @@ namespace Morph.Server.WebConsole.DtoBuilders.V1.IdentityManagement.Providers
             }
 
             var values = integrationProviders.Select(ConfiguredProvidersListItemDtoBuilder.ToDto).ToArray();
-            var dto = new ConfiguredProvidersListDto()
+            return new ConfiguredProvidersListDto()
             {
                 Values = values
             };
-            return dto;
         }
     }
 }

@@ -21,7 +21,7 @@ namespace Morph.Server.WebConsole.DtoBuilders.V1.IdentityManagement.Providers
 
             // Both group and user fields go through the same field conversion; a null field list
             // throws.
-            var dto = new ConfiguredProvidersListItemDto()
+            return new ConfiguredProvidersListItemDto()
             {
                 IdPDefinition = IdPDefinitionDtoBuilder.ToDto(integration.IdPIdDefinition),
                 SupportGroups = integration.CanResolveGroup,
@@ -29,7 +29,6 @@ namespace Morph.Server.WebConsole.DtoBuilders.V1.IdentityManagement.Providers
                 GroupFields = integration.GroupFields.Select(ToGroupDto).ToArray(),
                 UserFields = integration.UserFields.Select(ToGroupDto).ToArray(),
             };
-            return dto;
         }
 
         /// <summary>

@@ -58,7 +58,7 @@ public static class EntraDtoBuilder
   public static EntraSettingsDto ToDto(EntraIdP idP, int activeSessionsCount)
   {
     var model = idP.Credentials;
-    var dto = new EntraSettingsDto
+    return new EntraSettingsDto
     {
       Id = model.IdPId.AsString(),
       Name = model.Name,
@@ -74,13 +74,12 @@ public static class EntraDtoBuilder
       LastError = idP.LastResult.LastError.AsNullableString(),
       ActiveSessionsCount = activeSessionsCount
     };
-    return dto;
   }
 
   public static UpsertEntraSettingsDto AsUpsertDto(this EntraIdP idP)
   {
     var model = idP.Credentials;
-    var dto = new UpsertEntraSettingsDto
+    return new UpsertEntraSettingsDto
     {
       Name = model.Name,
       IsEnabled = model.IsEnabled,
@@ -91,6 +90,5 @@ public static class EntraDtoBuilder
       RedirectPort = model.RedirectPort.AsNullable(),
       RedirectUseSSL = model.RedirectUseSSL
     };
-    return dto;
   }
 }

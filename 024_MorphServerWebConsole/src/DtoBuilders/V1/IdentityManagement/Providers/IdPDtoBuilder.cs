@@ -29,7 +29,7 @@ public static class IdPDtoBuilder
   /// </summary>
   public static ConfigurableIdPDto ToDto(IConfigurableIdPIntegration integration)
   {
-    ConfigurableIdPDto dto = new()
+    return new ConfigurableIdPDto()
     {
       Id = integration.Credentials.IdPId.AsString(),
       Name = integration.Credentials.Name,
@@ -39,6 +39,5 @@ public static class IdPDtoBuilder
       LastError = integration.LastResult.LastError.AsNullableString(),
       CanBeDeleted = integration.CanBeDeleted
     };
-    return dto;
   }
 }

@@ -15,7 +15,7 @@ public static class IntIdPDtoBuilder
   {
     // Each nested section of the form must be present, or reading its fields throws
     // NullReferenceException.
-    IntIdPSettings model = new()
+    return new IntIdPSettings()
     {
       IsEnabled = dto.IsEnabled,
       IsAdminLockApplicable = dto.AdminAccountLock.IsApplicable,
@@ -25,7 +25,6 @@ public static class IntIdPDtoBuilder
       ShouldPasswordHistoryBeChecked = dto.PasswordHistory.ShouldBeChecked,
       PasswordHistoryCheckDepth = dto.PasswordHistory.CheckDepth
     };
-    return model;
   }
 
   /// <summary>
@@ -34,7 +33,7 @@ public static class IntIdPDtoBuilder
   public static IntIdPSettingsDto ToDto(IntIdP idP, int activeSessionsCount)
   {
     var model = idP.Credentials;
-    var dto = new IntIdPSettingsDto
+    return new IntIdPSettingsDto
     {
       Id = model.IdPId.AsString(),
       Name = model.Name,
@@ -58,7 +57,6 @@ public static class IntIdPDtoBuilder
         CheckDepth = model.PasswordHistoryCheckDepth
       }
     };
-    return dto;
   }
 
   /// <summary>
@@ -68,7 +66,7 @@ public static class IntIdPDtoBuilder
   public static UpsertIntIdPSettingsDto AsUpsertDto(IntIdP idP)
   {
     var model = idP.Credentials;
-    var dto = new UpsertIntIdPSettingsDto
+    return new UpsertIntIdPSettingsDto
     {
       IsEnabled = model.IsEnabled,
       AdminAccountLock = new AccountLockParametersDto
@@ -87,6 +85,5 @@ public static class IntIdPDtoBuilder
         CheckDepth = model.PasswordHistoryCheckDepth
       }
     };
-    return dto;
   }
 }
