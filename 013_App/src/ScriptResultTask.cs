@@ -53,10 +53,10 @@ internal sealed class ScriptResultTask
 		return null;
 	}
 
-	protected override void InitializeActionButton(IconTextControl cch)
+	protected override void InitializeActionButton(IconTextControl button)
 	{
-		cch.Text = Morph.CSContracts.Localization.Localizer.Localize(StringTable.Get(-1182728252));
-		cch.ToolTip = Morph.CSContracts.Localization.Localizer.Localize(StringTable.Get(-1182728671));
+		button.Text = Morph.CSContracts.Localization.Localizer.Localize(StringTable.Get(-1182728252));
+		button.ToolTip = Morph.CSContracts.Localization.Localizer.Localize(StringTable.Get(-1182728671));
 	}
 
 	protected override void OnSessionChanged()

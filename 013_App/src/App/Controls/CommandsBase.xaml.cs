@@ -199,9 +199,9 @@ namespace App.Controls
         }
 
         public ScheduledJob Job() => _currentTask;
-        public void Job(ScheduledJob ddt) 
+        public void Job(ScheduledJob job) 
         { 
-            _currentTask = ddt;
+            _currentTask = job;
             // A null job gives an empty list, so the placeholder text is shown instead of the
             // items.
             System.Collections.ObjectModel.ObservableCollection<CommandViewModel> vms = _currentTask != null ? new ObservableCollection<CommandViewModel>(GetCommandsFromTask().Select(x => new CommandViewModel(x))) :
