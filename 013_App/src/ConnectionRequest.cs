@@ -3,7 +3,7 @@ using Morph.CSContracts.ServerLink;
 /// <summary>
 /// The server and space the launcher talks to: the selected server link of the configuration (AppState loads it
 /// through ServerConfigurationReader), and the space identifier its connections are opened for
-/// (ServerConnectionHolder, ServerConnectionProvider2).
+/// (ServerConnectionHolder, LauncherServerConnectionProvider).
 /// </summary>
 internal static class ConnectionRequest
 {

@@ -632,7 +632,7 @@ namespace App.Controls
                 }
                 AssignedParameter[] assignedParameters = values.Select(pair => new AssignedParameter(pair.Key, pair.Value)).ToArray();
                 RunSessionExpectedResult expectedResult = GetExpectedResult();
-                runCommand = CreateRunCommand(new Model(project.StartModule), ApplicationState.GetDataConnectors().Clone(), assignedParameters, expectedResult, ServerConnectionProvider2.CreateSharedMemory(ApplicationState.GetStateProvider()), ApplicationState.GetStateProvider(), SslManager.Instance);
+                runCommand = CreateRunCommand(new Model(project.StartModule), ApplicationState.GetDataConnectors().Clone(), assignedParameters, expectedResult, LauncherServerConnectionProvider.CreateSharedMemory(ApplicationState.GetStateProvider()), ApplicationState.GetStateProvider(), SslManager.Instance);
                 // RunSessionFactory.create runs on a worker thread so the UI stays responsive
                 // while the session is prepared; the await brings the rest of this method back to
                 // the calling thread. Warnings from preparation are logged even when the result is

@@ -6,7 +6,7 @@ using Morph.DataDrivers.MorphServer;
 /// <summary>
 /// Provides connections to the server.
 /// </summary>
-public sealed class ServerConnectionProvider2
+public sealed class LauncherServerConnectionProvider
 {
     public static async System.Threading.Tasks.Task<Morph.DataDrivers.MorphServer.IServerConnection> AppGetServerConnectionAsync(System.Threading.CancellationToken ct)
     {
