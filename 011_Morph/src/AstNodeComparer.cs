@@ -85,7 +85,7 @@ internal static class AstNodeComparer
         AstNode.Argument argument2 = (AstNode.Argument) right;
         Cell cell1 = argument1._value;
         Cell cell2 = argument2._value;
-        return cell1.Equals((object) cell2, comparer);
+        return cell1.Equals(cell2, comparer);
       case 1:
         AstNode.RefField refField1 = (AstNode.RefField) left;
         AstNode.RefField refField2 = (AstNode.RefField) right;

@@ -36,9 +36,9 @@ internal static class WebFunctionRegistry
     {
         // The dictionary that CreateDictionary returns is read-only, so adding entries later
         // throws.
-        FunctionTable = ExtraTopLevelOperators.CreateDictionary<string, byte>((IEnumerable<Tuple<string, byte>>)new FunctionsWeb.ByteHexTupleSequence(0, null, 0, null));
+        FunctionTable = ExtraTopLevelOperators.CreateDictionary<string, byte>(new FunctionsWeb.ByteHexTupleSequence(0, null, 0, null));
         EmbeddedTextReader = new StringReader(FormatStringSource.awh(-1288354205));
-        DummyDocumentNavigator = new XPathDocument((TextReader)FunctionsWeb.dummyReader).CreateNavigator();
+        DummyDocumentNavigator = new XPathDocument(FunctionsWeb.dummyReader).CreateNavigator();
         NamespaceResolver = new XmlNamespaceManager(FunctionsWeb.dummyNavigator.NameTable);
     }
 }

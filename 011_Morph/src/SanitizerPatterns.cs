@@ -26,7 +26,7 @@ internal static class SanitizerPatterns
   /// Code points 0 through 31 inclusive: RangeInt32 with step 1 yields 32 values.
   /// </summary>
   [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-  internal static readonly IEnumerable<char> ControlCharacters = SeqModule.Map<int, char>(Sanitizer.IntToCharFunc.Instance, (IEnumerable<int>) Operators.OperatorIntrinsics.RangeInt32(0, 1, 31));
+  internal static readonly IEnumerable<char> ControlCharacters = SeqModule.Map<int, char>(Sanitizer.IntToCharFunc.Instance, Operators.OperatorIntrinsics.RangeInt32(0, 1, 31));
 
   [DebuggerBrowsable(DebuggerBrowsableState.Never)]
   internal static readonly IEnumerable<char> ExtraCharacters = Sanitizer.ControlCharSequence;

@@ -28,7 +28,7 @@ namespace FieldProfiling
       IComparer genericComparer1 = LanguagePrimitives.GenericComparer;
       Cell obj3 = obj1.value;
       Cell cell = obj2.value;
-      int num1 = obj3.CompareTo((object) cell, genericComparer1);
+      int num1 = obj3.CompareTo(cell, genericComparer1);
       if (num1 < 0)
         return num1;
       if (num1 > 0)
@@ -71,7 +71,7 @@ namespace FieldProfiling
       {
         Cell value = obj1.value;
         Cell cell = obj3.value;
-        int num1 = value.CompareTo((object) cell, comparer);
+        int num1 = value.CompareTo(cell, comparer);
         if (num1 < 0)
           return num1;
         if (num1 > 0)
@@ -373,7 +373,7 @@ namespace FieldProfiling
       internal void AddLength(int length)
       {
         lock (this.outputLength)
-          this.outputLength.Value += (long) length;
+          this.outputLength.Value += length;
       }
     }
 
@@ -430,7 +430,7 @@ namespace FieldProfiling
       internal void AddLength(int length)
       {
         lock (this.outputLength)
-          this.outputLength.Value += (long) length;
+          this.outputLength.Value += length;
       }
     }
 
@@ -487,7 +487,7 @@ namespace FieldProfiling
       internal void AddLength(int length)
       {
         lock (this.outputLength)
-          this.outputLength.Value += (long) length;
+          this.outputLength.Value += length;
       }
     }
 

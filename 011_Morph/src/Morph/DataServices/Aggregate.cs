@@ -145,7 +145,7 @@ namespace Morph.DataServices
                     return AggregationType.NewNumberAggregation(FSharpFunc<int[], decimal?>.FromConverter(rows =>
                     {
                         decimal[] values = numbers(rows).ToArray();
-                        return values.Length == 0 ? (decimal?)null : values.Sum() / values.Length;
+                        return values.Length == 0 ? null : values.Sum() / values.Length;
                     }));
                 case AggregationMode.Tags.Median:
                     return AggregationType.NewNumberAggregation(FSharpFunc<int[], decimal?>.FromConverter(rows =>
@@ -188,7 +188,7 @@ namespace Morph.DataServices
                         break;
                     case AggregationType.IntAggregation count:
                         int? n = count.Item.Invoke(groups[i]);
-                        result[i] = n.HasValue ? Cell.NewNumber((decimal)n.Value) : Cell.Nothing;
+                        result[i] = n.HasValue ? Cell.NewNumber(n.Value) : Cell.Nothing;
                         break;
                     case AggregationType.CellAggregation cell:
                         result[i] = cell.Item.Invoke(groups[i]);

@@ -97,9 +97,9 @@ namespace Morph.DataServices
     /// </summary>
     public int CompareTo(DatasetIndexSelection obj)
     {
-      if ((object)this != null)
+      if (this != null)
       {
-        if ((object)obj != null)
+        if (obj != null)
         {
           int num = (LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<FSharpOption<SortInfo>>(LanguagePrimitives.GenericComparer, this.sorting, obj.sorting));
           if (num < 0)
@@ -144,7 +144,7 @@ namespace Morph.DataServices
         }
         return 1;
       }
-      if ((object)obj != null)
+      if (obj != null)
       {
         return -1;
       }
@@ -160,9 +160,9 @@ namespace Morph.DataServices
     public int CompareTo(object obj, IComparer comp)
     {
       DatasetIndexSelection sourceIndexInfo = (DatasetIndexSelection)obj;
-      if ((object)this != null)
+      if (this != null)
       {
-        if ((object)sourceIndexInfo != null)
+        if (sourceIndexInfo != null)
         {
           int num = (LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<FSharpOption<SortInfo>>(comp, this.sorting, sourceIndexInfo.sorting));
           if (num < 0)
@@ -207,7 +207,7 @@ namespace Morph.DataServices
         }
         return 1;
       }
-      if ((object)sourceIndexInfo != null)
+      if (sourceIndexInfo != null)
       {
         return -1;
       }
@@ -220,7 +220,7 @@ namespace Morph.DataServices
     /// </summary>
     public int GetHashCode(IEqualityComparer comp)
     {
-      if ((object)this != null)
+      if (this != null)
       {
         int num = 0;
         num = -1640531527 + (this.length + ((num << 6) + (num >> 2)));
@@ -243,9 +243,9 @@ namespace Morph.DataServices
     /// </summary>
     public bool Equals(DatasetIndexSelection obj, IEqualityComparer comp)
     {
-      if ((object)this != null)
+      if (this != null)
       {
-        if ((object)obj != null)
+        if (obj != null)
         {
           if (!(LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<FSharpOption<SortInfo>>(comp, this.sorting, obj.sorting)))
           {
@@ -267,7 +267,7 @@ namespace Morph.DataServices
         }
         return false;
       }
-      return !((object)obj != null);
+      return !(obj != null);
     }
 
     /// <summary>
@@ -353,7 +353,7 @@ namespace Morph.DataServices
             // unchanged. For example, a vocabLength of 12 against a 13-entry vocabulary fails.
             CompressedColumn compressedColumn = column as CompressedColumn;
             CompressedColumn compressedColumn2;
-            if ((object)(compressedColumn2 = compressedColumn) != null)
+            if ((compressedColumn2 = compressedColumn) != null)
             {
               CompressedColumn _ = compressedColumn2;
               flag3 = flag && (_.Vocabulary.Length == vocabIndexSelection.vocabLength);
@@ -381,9 +381,9 @@ namespace Morph.DataServices
 
     public bool Equals(DatasetIndexSelection obj)
     {
-      if ((object)this != null)
+      if (this != null)
       {
-        if ((object)obj != null)
+        if (obj != null)
         {
           // Uses F# equivalence-relation equality, so a value always equals itself, which
           // dictionary keys need.
@@ -407,7 +407,7 @@ namespace Morph.DataServices
         }
         return false;
       }
-      return !((object)obj != null);
+      return !(obj != null);
     }
 
     public sealed override bool Equals(object obj)

@@ -67,7 +67,7 @@ namespace Morph.DataServices
     }
 
     private static readonly System.Collections.Generic.IComparer<Cell> CellComparer =
-      System.Collections.Generic.Comparer<Cell>.Create((x, y) => x.CompareTo((object)y, LanguagePrimitives.GenericComparer));
+      System.Collections.Generic.Comparer<Cell>.Create((x, y) => x.CompareTo(y, LanguagePrimitives.GenericComparer));
 
     /// <summary>One column per label (with its label cell), one row per group.</summary>
     internal static Tuple<Cell, ColumnBase>[] PivotColumns(CancellationToken token, FSharpOption<MetricAggregation> aggregation, int[][] groups, Field dataField, LabelsInfo labelsInfo)

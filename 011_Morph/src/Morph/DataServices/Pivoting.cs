@@ -74,7 +74,7 @@ namespace Morph.DataServices
         // Without a Nothing entry, vocabulary slot 0 is not a label, so there is one label fewer.
         // A vocabulary of 4 entries with no Nothing gives 3 labels, and stored code 2 becomes
         // label 1, which selects Vocabulary[2] again.
-        int distinctCount = ((ColumnBase)compressed).HasNothing ? compressed.Vocabulary.Length : compressed.Vocabulary.Length - 1;
+        int distinctCount = compressed.HasNothing ? compressed.Vocabulary.Length : compressed.Vocabulary.Length - 1;
         // Exactly 100000 labels are still accepted; only a larger count is rejected.
         if (distinctCount > 100000)
         {
@@ -85,10 +85,10 @@ namespace Morph.DataServices
         FSharpFunc<int, int> getLabelNo;
         // The decoder and the cell selector must apply the same offset, or a row's label would
         // name a different vocabulary entry.
-        if (((ColumnBase)compressed).HasNothing) getLabelNo = new VocabularyIndexDecoder(compressed);
+        if (compressed.HasNothing) getLabelNo = new VocabularyIndexDecoder(compressed);
         else getLabelNo = new OffsetVocabularyIndexDecoder(compressed);
         FSharpFunc<int, Cell> getLabelCell;
-        if (((ColumnBase)compressed).HasNothing) getLabelCell = new VocabularyCellSelector(compressed);
+        if (compressed.HasNothing) getLabelCell = new VocabularyCellSelector(compressed);
         else getLabelCell = new OffsetVocabularyCellSelector(compressed);
         return new LabelsInfo(count, getLabelNo, getLabelCell);
       }
@@ -225,12 +225,12 @@ namespace Morph.DataServices
       if (column is CompressedColumn && ((CompressedColumn)column).IsVocabularyExact)
       {
         CompressedColumn compressed = (CompressedColumn)column;
-        Cell[] vocabulary = ((ColumnBase)compressed).GetVocabulary();
+        Cell[] vocabulary = compressed.GetVocabulary();
         bool[] seen = ArrayModule.ZeroCreate<bool>(vocabulary.Length);
         List<int> indices = new List<int>(vocabulary.Length);
         // This is the same -1 offset that OffsetVocabularyIndexDecoder applies, so the returned
         // numbers are label numbers, not vocabulary slots.
-        int offset = ((ColumnBase)compressed).HasNothing ? 0 : -1;
+        int offset = compressed.HasNothing ? 0 : -1;
         CompressedBitArray vector = compressed.Vector;
         Aux.Utils.BatchCompressedIntReader reader = new Aux.Utils.BatchCompressedIntReader(vector.Array, vector.BitWidth, vector.Length);
         int[] buffer = reader.Buffer;
@@ -565,7 +565,7 @@ namespace Morph.DataServices
         {
           addToProtoColumnFn.Invoke(column, values[i]);
         }
-        return new Tuple<Cell, ColumnBase>(label, ((ProtoColumnBase)column).ToField().Column);
+        return new Tuple<Cell, ColumnBase>(label, column.ToField().Column);
       }
     }
 
@@ -710,7 +710,7 @@ namespace Morph.DataServices
           if (count > 0) column.Add(sums[i] / Convert.ToDecimal(count));
           else column.AddNothing();
         }
-        Field field = ((ProtoColumnBase)column).ToField();
+        Field field = column.ToField();
         return new Tuple<Cell, ColumnBase>(label, field.Column);
       }
     }
@@ -766,7 +766,7 @@ namespace Morph.DataServices
           if (count > 0) newColumn.Add(Convert.ToDecimal(count));
           else newColumn.AddNothing();
         }
-        Field field = ((ProtoColumnBase)newColumn).ToField();
+        Field field = newColumn.ToField();
         return new Tuple<Cell, ColumnBase>(label, field.Column);
       }
     }

@@ -192,7 +192,7 @@ namespace Morph.DataServices
       // With no suffix match the start is 1, so the first candidate uses 2. If the map already
       // holds 3 for the base, the first candidate uses 4. F# None is null at runtime, hence the
       // object cast.
-      int newSuffix = (object)suffixInMap == null ? suffix : suffixInMap.Value;
+      int newSuffix = suffixInMap == null ? suffix : suffixInMap.Value;
       while (uniqueNames.Contains(newName))
       {
         newSuffix = newSuffix + 1;
@@ -386,7 +386,7 @@ namespace Morph.DataServices
       string key = baseName.ToLower() + extension.ToLower();
       string newFilePath = fullPath;
       FSharpOption<int> suffixInMap = MapModule.TryFind<string, int>(key, baseNames.contents);
-      int newSuffix = (object)suffixInMap == null ? suffix : suffixInMap.Value;
+      int newSuffix = suffixInMap == null ? suffix : suffixInMap.Value;
       // uniqueNames holds lowercased paths, so this lookup ignores case.
       while (uniqueNames.Contains(newFilePath.ToLower()))
       {

@@ -75,7 +75,7 @@ namespace Morph.DataServices
                     object[] args =
                     {
                         LanguagePrimitives.ErrorStrings.InputMustBeNonNegativeString, FormatStringSource.awh(-1288353294),
-                        (object) length
+                        length
                     };
                     string msg = string.Format(FormatStringSource.awh(-1288353282), args);
                     throw new ArgumentException(msg, FormatStringSource.awh(-1288353294));

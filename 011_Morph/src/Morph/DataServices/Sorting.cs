@@ -130,7 +130,7 @@ namespace Morph.DataServices
             FSharpRef<int> offset = new FSharpRef<int>(0);
             for (int i = 0; i < field.sortColumn.Length; i = i + 1)
             {
-                int num = (int) field.sortColumn.Vector[i];
+                int num = field.sortColumn.Vector[i];
                 array[num] = array[num] + 1;
             }
             // Turns each count into the first output position for its code, walking codes in
@@ -141,7 +141,7 @@ namespace Morph.DataServices
             // equal values therefore keep their input order.
             for (int i = 0; i < field.sortColumn.Length; i = i + 1)
             {
-                int num = (int) field.sortColumn.Vector[i];
+                int num = field.sortColumn.Vector[i];
                 int num2 = array[num];
                 array3[num2] = i;
                 array[num] = num2 + 1;
@@ -408,7 +408,7 @@ namespace Morph.DataServices
                 this.token.ThrowIfCancellationRequested();
                 int i = 0;
                 while (i < this.fields.Length &&
-                    (int)this.fields[i].sortColumn.Vector[left] == (int)this.fields[i].sortColumn.Vector[right])
+                    this.fields[i].sortColumn.Vector[left] == this.fields[i].sortColumn.Vector[right])
                 {
                     i++;
                 }

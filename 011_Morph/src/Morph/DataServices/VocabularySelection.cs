@@ -174,7 +174,7 @@ namespace Morph.DataServices
                         {
                             VocabularySelection.Partial partial = (VocabularySelection.Partial)(object)this;
                             VocabularySelection.Partial partial2 = (VocabularySelection.Partial)(object)obj2;
-                            return ((IStructuralComparable)(partial.item)).CompareTo(partial2.item, comp);
+                            return partial.item.CompareTo(partial2.item, comp);
                         }
                         return 0;
                     }
@@ -205,7 +205,7 @@ namespace Morph.DataServices
                     num = 1;
                     // With tag 1, the shift term is (1 << 6) + (1 >> 2) = 64, so a bit-set hash of
                     // 0 gives -1640531527 + 64 = -1640531463.
-                    num = -1640531527 + (((IStructuralEquatable)(partial.item)).GetHashCode(comp) + ((num << 6) + (num >> 2)));
+                    num = -1640531527 + (partial.item.GetHashCode(comp) + ((num << 6) + (num >> 2)));
                     return num;
                 }
                 
@@ -245,7 +245,7 @@ namespace Morph.DataServices
                         {
                             VocabularySelection.Partial partial = (VocabularySelection.Partial)(object)this;
                             VocabularySelection.Partial partial2 = (VocabularySelection.Partial)(object)obj;
-                            return ((IStructuralEquatable)(partial.item)).Equals(partial2.item, comp);
+                            return partial.item.Equals(partial2.item, comp);
                         }
                         return true;
                     }

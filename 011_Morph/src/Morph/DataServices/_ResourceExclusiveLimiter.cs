@@ -225,7 +225,7 @@ namespace Morph.DataServices
     /// </summary>
     internal bool IsOwnedBy<TOwner>(TOwner candidate)
     {
-      return object.ReferenceEquals(this.owner, (object) candidate);
+      return object.ReferenceEquals(this.owner, candidate);
     }
 
     internal bool IsHeld()
@@ -241,7 +241,7 @@ namespace Morph.DataServices
     {
       if (object.ReferenceEquals(this.owner, null))
         return ReleaseExclusiveAccessResult.WasNotAcquired;
-      if (object.ReferenceEquals(this.owner, (object) owner))
+      if (object.ReferenceEquals(this.owner, owner))
       {
         // Clearing the owner comes first, so the entry reads as free even if ReleaseMutex throws.
         // It throws when the calling thread does not hold the mutex.

@@ -56,7 +56,7 @@ namespace Morph.DataServices.Expressions
                 BinaryOperation objB = objA; 
                 // Goes through the comparer overload, so OperatorType kinds are compared with F#
                 // generic equality.
-                return this.Type.Equals((object) objB.Type, Microsoft.FSharp.Core.LanguagePrimitives.GenericEqualityComparer); 
+                return this.Type.Equals(objB.Type, Microsoft.FSharp.Core.LanguagePrimitives.GenericEqualityComparer); 
             } 
             return false;
         }

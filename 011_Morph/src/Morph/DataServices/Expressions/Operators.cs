@@ -197,7 +197,7 @@ namespace Morph.DataServices.Expressions
       var that = yobj as Morph.DataServices.Expressions.UnaryOperation;
       // Equality looks only at the operation type, so two operations with the same type but
       // different compile or evaluate functions count as equal and hash alike.
-      return (that != null) && this.operationType.Equals((object)that.operationType, LanguagePrimitives.GenericEqualityComparer);
+      return (that != null) && this.operationType.Equals(that.operationType, LanguagePrimitives.GenericEqualityComparer);
     }
 
     /// <summary>
@@ -348,7 +348,7 @@ namespace Morph.DataServices.Expressions
       (that != null && this.Tag == that.Tag)
       ? this is FunctionType
         ? string.Equals(((FunctionType)this).item, ((FunctionType)that).item)
-        : ((OperatorType)this).item.Equals((object)((OperatorType)that).item, comp)
+        : ((OperatorType)this).item.Equals(((OperatorType)that).item, comp)
       : false;
     }
 

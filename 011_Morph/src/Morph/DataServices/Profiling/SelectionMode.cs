@@ -121,12 +121,12 @@ public class SelectionMode : IEquatable<SelectionMode>, IStructuralEquatable, IC
                 var y = (TableMetadataSelection)other;
                 // Compares the metadata selection first. The mode decides only when the selections
                 // are equal.
-                int result = x._metadataSelection.CompareTo((object)y._metadataSelection, comp);
+                int result = x._metadataSelection.CompareTo(y._metadataSelection, comp);
                 if (result != 0)
                 {
                     return result;
                 }
-                return x._metadataSelectionMode.CompareTo((object)y._metadataSelectionMode, comp);
+                return x._metadataSelectionMode.CompareTo(y._metadataSelectionMode, comp);
             }
             default:
                 return 0;

@@ -31,7 +31,7 @@ public static class CardinalityFilter {
         if (column is CompressedColumn ccx && ccx.IsVocabularyExact) {
             // The vocabulary count minus one is divided by the vector length, e.g. 10 entries over
             // 9 rows gives 1.0.
-            return FSharpOption<double>.Some(((double)(ccx.Vocabulary.Length - 1)) / ((double)ccx.Vector.Length));
+            return FSharpOption<double>.Some(((double)(ccx.Vocabulary.Length - 1)) / ccx.Vector.Length);
         }
 
         return null;

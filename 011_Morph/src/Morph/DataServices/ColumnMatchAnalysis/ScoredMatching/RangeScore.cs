@@ -117,8 +117,8 @@ namespace Morph.DataServices.ColumnMatchAnalysis.ScoredMatching
                     int num = 0;
                     // The hash mixes End and then Start, the same two fields that Equals compares,
                     // so equal ranges hash alike.
-                    num = -1640531527 + (comp.GetHashCode((object)_.End) + ((num << 6) + (num >> 2)));
-                    num = -1640531527 + (comp.GetHashCode((object)_.Start) + ((num << 6) + (num >> 2)));
+                    num = -1640531527 + (comp.GetHashCode(_.End) + ((num << 6) + (num >> 2)));
+                    num = -1640531527 + (comp.GetHashCode(_.Start) + ((num << 6) + (num >> 2)));
                     return num;
                 }
                 return 0;

@@ -64,7 +64,7 @@ namespace Morph.DataServices.Expressions.Compilation {
             /// Equals checks the same two fields.
             /// </summary>
             public global::System.Int32 GetHashCode(global::System.Collections.IEqualityComparer comp) {
-                if ((object) this != null) {
+                if (this != null) {
                     global::System.Int32 num = 0;
                     num = -1640531527 + (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<global::System.Linq.Expressions.ParameterExpression>(comp, this.rowIndexParameter) + ((num << 6) + (num >> 2)));
                     num = -1640531527 + (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<global::System.Linq.Expressions.ParameterExpression>(comp, this.datasetParameter) + ((num << 6) + (num >> 2)));
@@ -79,8 +79,8 @@ namespace Morph.DataServices.Expressions.Compilation {
             }
 
             public global::System.Boolean Equals(global::Morph.DataServices.Expressions.Compilation.Compiler.LambdaParameters obj, global::System.Collections.IEqualityComparer comp) {
-                if ((object) this != null) {
-                    if ((object) obj != null) {
+                if (this != null) {
+                    if (obj != null) {
                         // ParameterExpression keeps reference equality, so two records are equal
                         // only when they hold the very same parameter objects, not just equal
                         // names or types.
@@ -103,8 +103,8 @@ namespace Morph.DataServices.Expressions.Compilation {
             }
 
             public global::System.Boolean Equals(global::Morph.DataServices.Expressions.Compilation.Compiler.LambdaParameters obj) {
-                if ((object) this != null) {
-                    if ((object) obj != null) {
+                if (this != null) {
+                    if (obj != null) {
                         return (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<global::System.Linq.Expressions.ParameterExpression>(this.datasetParameter, obj.Dataset)) && (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<global::System.Linq.Expressions.ParameterExpression>(this.rowIndexParameter, obj.RowIndex));
                     } else {
                         return false;
@@ -365,7 +365,7 @@ namespace Morph.DataServices.Expressions.Compilation {
                 // The boolean test runs first, so a non-boolean value fails with the fixed message
                 // before the user's message is used. A false boolean throws with the compiled
                 // message.
-                ConditionalExpression gExpressionExprConv = Expression.IfThenElse(CompileHelpers.CellExpressions.IsBoolean(block.resultExpression), (Expression)assumeExpr, (Expression)idExpr);
+                ConditionalExpression gExpressionExprConv = Expression.IfThenElse(CompileHelpers.CellExpressions.IsBoolean(block.resultExpression), assumeExpr, idExpr);
                 // The check is also listed as an assignment expression, so it runs as a statement
                 // in the final block even though its value is not the formula result.
                 return Tuple.Create(variables, ExpressionBlockModule.merge(new ExpressionBlock(gExpressionExprConv, FSharpList<ParameterExpression>.Empty, FSharpList<Expression>.Cons(gExpressionExprConv, FSharpList<Expression>.Empty)), ExpressionBlockModule.merge(messageBlock, block)));
@@ -462,7 +462,7 @@ namespace Morph.DataServices.Expressions.Compilation {
         public static Func<int, Dataset, Cell> compile(FormulaContext expressionContext, FormulaMetaInfo metaInfo, global::Morph.DataServices.Expressions.Parsing.ParsedFormula formula) {
             // A context without dataset field infos is reported through systemfail before any
             // expression is built.
-            if ((object)expressionContext.contextDataset == null)
+            if (expressionContext.contextDataset == null)
             {
                 Helper.systemfail<Unit>("Global rules omitted!");
             }

@@ -77,7 +77,7 @@ namespace Morph.DataServices.Expressions.Optimization {
     [DebuggerNonUserCode]
     [Microsoft.FSharp.Core.CompilationMapping(Microsoft.FSharp.Core.SourceConstructFlags.UnionCase, 3)]
     public static OptimizationError NewCannotParseEvalFormula(ParseError item) {
-      return (OptimizationError) new OptimizationError.CannotParseEvalFormula(item);
+      return new OptimizationError.CannotParseEvalFormula(item);
     }
 
     [DebuggerNonUserCode]
@@ -102,7 +102,7 @@ namespace Morph.DataServices.Expressions.Optimization {
     [DebuggerNonUserCode]
     [Microsoft.FSharp.Core.CompilationMapping(Microsoft.FSharp.Core.SourceConstructFlags.UnionCase, 5)]
     public static OptimizationError NewCannotFindField(string _fieldName) {
-      return (OptimizationError) new OptimizationError.CannotFindField(_fieldName);
+      return new OptimizationError.CannotFindField(_fieldName);
     }
 
     [DebuggerNonUserCode]
@@ -114,7 +114,7 @@ namespace Morph.DataServices.Expressions.Optimization {
     [DebuggerNonUserCode]
     [Microsoft.FSharp.Core.CompilationMapping(Microsoft.FSharp.Core.SourceConstructFlags.UnionCase, 6)]
     public static OptimizationError NewCannotFindParameter(string _parameterName) {
-      return (OptimizationError) new OptimizationError.CannotFindParameter(_parameterName);
+      return new OptimizationError.CannotFindParameter(_parameterName);
     }
 
     [DebuggerNonUserCode]
@@ -126,7 +126,7 @@ namespace Morph.DataServices.Expressions.Optimization {
     [DebuggerNonUserCode]
     [Microsoft.FSharp.Core.CompilationMapping(Microsoft.FSharp.Core.SourceConstructFlags.UnionCase, 7)]
     public static OptimizationError NewParameterNotEvaluated(string _parameterName) {
-      return (OptimizationError) new OptimizationError.ParameterNotEvaluated(_parameterName);
+      return new OptimizationError.ParameterNotEvaluated(_parameterName);
     }
 
     [DebuggerNonUserCode]
@@ -138,7 +138,7 @@ namespace Morph.DataServices.Expressions.Optimization {
     [DebuggerNonUserCode]
     [Microsoft.FSharp.Core.CompilationMapping(Microsoft.FSharp.Core.SourceConstructFlags.UnionCase, 8)]
     public static OptimizationError NewFieldReferenceInGlobalFormula(string _fieldName) {
-      return (OptimizationError) new OptimizationError.FieldReferenceInGlobalFormula(_fieldName);
+      return new OptimizationError.FieldReferenceInGlobalFormula(_fieldName);
     }
 
     [DebuggerNonUserCode]
@@ -150,7 +150,7 @@ namespace Morph.DataServices.Expressions.Optimization {
     [DebuggerNonUserCode]
     [Microsoft.FSharp.Core.CompilationMapping(Microsoft.FSharp.Core.SourceConstructFlags.UnionCase, 9)]
     public static OptimizationError NewInvalidFunctionUsageError(Morph.DataServices.Expressions.Library.InvalidFunctionUsageError item) {
-      return (OptimizationError) new OptimizationError.InvalidFunctionUsageError(item);
+      return new OptimizationError.InvalidFunctionUsageError(item);
     }
 
     [DebuggerNonUserCode]
@@ -187,7 +187,7 @@ namespace Morph.DataServices.Expressions.Optimization {
           // Only errors of the same case reach the payload comparison. For cases without a
           // payload, the shared instances make every value of that case equal.
           if (tag == num)
-            return OptimizationErrorStructural.Compare(this, obj, (Unit) null);
+            return OptimizationErrorStructural.Compare(this, obj, null);
           // Cases with different tags are ordered by tag number, so the order of tags sets the
           // sort order across cases. For example, CannotFindField (5) against
           // ParameterNotEvaluated (7) gives 5 - 7 = -2. Renumbering a case changes how existing
@@ -212,11 +212,11 @@ namespace Morph.DataServices.Expressions.Optimization {
       // instead of ordering by type.
       OptimizationError optimizationError = (OptimizationError) obj;
       if (this != null) {
-        if ((object) optimizationError != null)
-          return OptimizationErrorStructural.Compare(comp, this, optimizationError, (Unit) null);
+        if (optimizationError != null)
+          return OptimizationErrorStructural.Compare(comp, this, optimizationError, null);
         return 1;
       }
-      if ((object) optimizationError != null)
+      if (optimizationError != null)
         return -1;
       return 0;
     }
@@ -224,7 +224,7 @@ namespace Morph.DataServices.Expressions.Optimization {
     public int GetHashCode(IEqualityComparer comp) {
       // A null receiver hashes to 0, which is consistent with two nulls being equal.
       if (this != null)
-        return OptimizationErrorStructural.HashOf(comp, this, (Unit) null);
+        return OptimizationErrorStructural.HashOf(comp, this, null);
       return 0;
     }
 
@@ -238,7 +238,7 @@ namespace Morph.DataServices.Expressions.Optimization {
       // Null is equal only to null, and a non-null value is never equal to null.
       if (this != null) {
         if (obj != null)
-          return OptimizationErrorStructural.Equals(this, obj, comp, (Unit) null);
+          return OptimizationErrorStructural.Equals(this, obj, comp, null);
         return false;
       }
       return obj == null;
@@ -258,7 +258,7 @@ namespace Morph.DataServices.Expressions.Optimization {
       // Uses the comparer-free equality path. Equals(object) and the hash must stay consistent
       // with it.
       if (this != null)
-        return OptimizationErrorStructural.Equals(this, obj, (Unit) null);
+        return OptimizationErrorStructural.Equals(this, obj, null);
       return obj == null;
     }
 

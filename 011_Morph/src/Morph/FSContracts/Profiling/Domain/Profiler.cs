@@ -40,7 +40,7 @@ namespace Morph.FSContracts.Profiling.Domain {
             if (this != null) {
                 if (obj != null) {
                     DatasetSorting datasetSorting = obj;
-                    int num = this.SortInfo.CompareTo((object)datasetSorting.SortInfo, LanguagePrimitives.GenericComparer);
+                    int num = this.SortInfo.CompareTo(datasetSorting.SortInfo, LanguagePrimitives.GenericComparer);
                     if (num < 0) {
                         return num;
                     }
@@ -64,7 +64,7 @@ namespace Morph.FSContracts.Profiling.Domain {
         /// returning a result.
         /// </summary>
         public int CompareTo(object obj)
-            => ((IComparable<DatasetSorting>)this).CompareTo((DatasetSorting)obj);
+            => this.CompareTo((DatasetSorting)obj);
 
         /// <summary>
         /// The supplied comparer is passed down to both SortInfo and the array, so custom
@@ -74,7 +74,7 @@ namespace Morph.FSContracts.Profiling.Domain {
             DatasetSorting datasetSorting = (DatasetSorting)obj;
             if (!(this is null)) {
                 if (datasetSorting != null) {
-                    int num = this.SortInfo.CompareTo((object)datasetSorting.SortInfo, comp);
+                    int num = this.SortInfo.CompareTo(datasetSorting.SortInfo, comp);
                     if (num < 0) {
                         return num;
                     }
@@ -112,7 +112,7 @@ namespace Morph.FSContracts.Profiling.Domain {
         /// for arrays with equal contents.
         /// </summary>
         public override int GetHashCode()
-            => ((IStructuralEquatable)this).GetHashCode(LanguagePrimitives.GenericEqualityComparer);
+            => this.GetHashCode(LanguagePrimitives.GenericEqualityComparer);
 
         public bool Equals(object obj, IEqualityComparer comp) {
             DatasetSorting datasetSorting = obj as DatasetSorting;
@@ -161,7 +161,7 @@ namespace Morph.FSContracts.Profiling.Domain {
         public override bool Equals(object obj) {
             DatasetSorting datasetSorting = obj as DatasetSorting;
             if (!(datasetSorting is null))
-                return ((IEquatable<DatasetSorting>)this).Equals(datasetSorting);
+                return this.Equals(datasetSorting);
             return false;
         }
     }
@@ -235,7 +235,7 @@ namespace Morph.FSContracts.Profiling.Domain {
         }
 
         public override int GetHashCode()
-            => ((IStructuralEquatable)this).GetHashCode(LanguagePrimitives.GenericEqualityComparer);
+            => this.GetHashCode(LanguagePrimitives.GenericEqualityComparer);
 
         public bool Equals(FieldProfileInfo obj, IEqualityComparer comp) {
             if (this != null) {
@@ -293,7 +293,7 @@ namespace Morph.FSContracts.Profiling.Domain {
             // Null or a different runtime type yields false.
             FieldProfileInfo other = obj as FieldProfileInfo;
             if (!(other is null))
-                return ((IEquatable<FieldProfileInfo>)this).Equals(other);
+                return this.Equals(other);
             return false;
         }
     }

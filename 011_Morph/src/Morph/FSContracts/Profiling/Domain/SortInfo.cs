@@ -84,7 +84,7 @@ namespace Morph.FSContracts.Profiling.Domain
     }
     public int CompareTo(object obj, IComparer comp)
     {
-      SortInfo objTemp = (SortInfo)((object)obj);
+      SortInfo objTemp = (SortInfo)(obj);
       SortInfo objTemp1 = this;
       if (objTemp1 != null)
       {
@@ -165,7 +165,7 @@ namespace Morph.FSContracts.Profiling.Domain
     public bool Equals(object obj, IEqualityComparer comp)
     {
       var objTemp = this;
-      return objTemp.Equals(obj as SortInfo, (IEqualityComparer)comp);
+      return objTemp.Equals(obj as SortInfo, comp);
     }
     public bool Equals(SortInfo obj)
     {

@@ -81,7 +81,7 @@ namespace Morph.FSContracts.Profiling.Domain {
     public int Tag {
       [DebuggerNonUserCode]
       get {
-        return (int) this._tag;
+        return this._tag;
       }
     }
 
@@ -101,14 +101,14 @@ namespace Morph.FSContracts.Profiling.Domain {
     /// difference, so Asc.CompareTo(Desc) is 0 - 1 = -1.
     /// </summary>
     public int CompareTo([In] SortOrder obj) {
-      if ((object) this == null) {
-        if ((object) obj == null) {
+      if (this == null) {
+        if (obj == null) {
           return 0;
         } else {
           return -1;
         }
       } else {
-        if ((object) obj == null) {
+        if (obj == null) {
           return 1;
         } else {
           int i = this._tag;
@@ -136,14 +136,14 @@ namespace Morph.FSContracts.Profiling.Domain {
     public int CompareTo(
       [In] object obj, [In] IComparer comp) {
       SortOrder _obj = (SortOrder) obj;
-      if ((object) this == null) {
-        if ((object) (SortOrder) obj == null) {
+      if (this == null) {
+        if ((SortOrder) obj == null) {
           return 0;
         } else {
           return -1;
         }
       } else {
-        if ((object) (SortOrder) obj == null) {
+        if ((SortOrder) obj == null) {
           return 1;
         } else {
           int i = this._tag;
@@ -161,10 +161,10 @@ namespace Morph.FSContracts.Profiling.Domain {
     /// The hash is the tag itself: Asc hashes to 0 and Desc to 1.
     /// </summary>
     public int GetHashCode([In] IEqualityComparer comp) {
-      if ((object) this == null) {
+      if (this == null) {
         return 0;
       } else {
-        return (int) this._tag;
+        return this._tag;
       }
     }
 
@@ -173,10 +173,10 @@ namespace Morph.FSContracts.Profiling.Domain {
     }
 
     public bool Equals([In] SortOrder obj, [In] IEqualityComparer comp) {
-      if ((object) this == null) {
-        return (object) obj == null;
+      if (this == null) {
+        return obj == null;
       } else {
-        if ((object) obj == null) {
+        if (obj == null) {
           return false;
         } else {
           int i = this._tag;
@@ -192,7 +192,7 @@ namespace Morph.FSContracts.Profiling.Domain {
     public bool Equals([In] object obj, [In] IEqualityComparer comp) {
       SortOrder _obj = this;
       SortOrder _objAsUnion = obj as SortOrder;
-      if ((object) _objAsUnion == null) {
+      if (_objAsUnion == null) {
         return false;
       } else {
         return _obj.Equals(_objAsUnion, comp);
@@ -200,10 +200,10 @@ namespace Morph.FSContracts.Profiling.Domain {
     }
 
     public bool Equals([In] SortOrder obj) {
-      if ((object) this == null) {
-        return (object) obj == null;
+      if (this == null) {
+        return obj == null;
       } else {
-        if ((object) obj == null) {
+        if (obj == null) {
           return false;
         } else {
           int i = this._tag;
@@ -215,7 +215,7 @@ namespace Morph.FSContracts.Profiling.Domain {
 
     public sealed override bool Equals([In] object obj) {
       SortOrder _obj = obj as SortOrder;
-      if ((object) _obj == null) {
+      if (_obj == null) {
         return false;
       } else {
         return this.Equals(_obj);

@@ -46,7 +46,7 @@ namespace Morph.FSContracts.Profiling.Domain {
       [DebuggerNonUserCode]
       get {
         // The case is read from the runtime type, because no tag field is stored.
-        return (object) this is VocabularySelection.AllCase;
+        return this is VocabularySelection.AllCase;
       }
     }
 
@@ -61,7 +61,7 @@ namespace Morph.FSContracts.Profiling.Domain {
     public bool IsPartial {
       [DebuggerNonUserCode]
       get {
-        return (object) this is VocabularySelection.Partial;
+        return this is VocabularySelection.Partial;
       }
     }
 
@@ -71,7 +71,7 @@ namespace Morph.FSContracts.Profiling.Domain {
       [DebuggerNonUserCode]
       get {
         // Anything that is not Partial reports tag 0, which is All.
-        if ((object) this is VocabularySelection.Partial) {
+        if (this is VocabularySelection.Partial) {
           return 1;
         } else {
           return 0;
@@ -157,37 +157,37 @@ namespace Morph.FSContracts.Profiling.Domain {
     /// bit arrays, and two Alls compare equal.
     /// </summary>
     public int CompareTo([In] VocabularySelection obj) {
-      if ((object) this == null) {
-        if ((object) obj == null) {
+      if (this == null) {
+        if (obj == null) {
           return 0;
         } else {
           return -1;
         }
       } else {
-        if ((object) obj == null) {
+        if (obj == null) {
           return 1;
         } else {
           int i;
           int j2;
-          VocabularySelection _this1 = (VocabularySelection) this;
-          if ((object) _this1 is VocabularySelection.Partial) {
+          VocabularySelection _this1 = this;
+          if (_this1 is VocabularySelection.Partial) {
             i = 1;
           } else {
             i = 0;
           }
-          if ((object) obj is VocabularySelection.Partial) {
+          if (obj is VocabularySelection.Partial) {
             j2 = 1;
           } else {
             j2 = 0;
           }
           int j = j2;
           if (i == j) {
-            if ((object) this is VocabularySelection.Partial) {
+            if (this is VocabularySelection.Partial) {
               VocabularySelection.Partial _that1 = (VocabularySelection.Partial) this;
               VocabularySelection.Partial _that2 = (VocabularySelection.Partial) obj;
               // This overload always uses the F# generic comparer for the bit arrays. The
               // IComparer overload passes the caller's comparer instead.
-              return _that1.item.CompareTo((object) _that2.item, (IComparer) LanguagePrimitives.GenericComparer);
+              return _that1.item.CompareTo(_that2.item, LanguagePrimitives.GenericComparer);
             } else {
               return 0;
             }
@@ -207,35 +207,35 @@ namespace Morph.FSContracts.Profiling.Domain {
       // An argument of another type makes the cast throw InvalidCastException. A null argument
       // takes the null branches.
       VocabularySelection _obj = (VocabularySelection) obj;
-      if ((object) this == null) {
-        if ((object) (VocabularySelection) obj == null) {
+      if (this == null) {
+        if ((VocabularySelection) obj == null) {
           return 0;
         } else {
           return -1;
         }
       } else {
-        if ((object) (VocabularySelection) obj == null) {
+        if ((VocabularySelection) obj == null) {
           return 1;
         } else {
           int i;
           int j2;
           VocabularySelection _this1 = this;
-          if ((object) _this1 is VocabularySelection.Partial) {
+          if (_this1 is VocabularySelection.Partial) {
             i = 1;
           } else {
             i = 0;
           }
-          if ((object) _obj is VocabularySelection.Partial) {
+          if (_obj is VocabularySelection.Partial) {
             j2 = 1;
           } else {
             j2 = 0;
           }
           int j = j2;
           if (i == j) {
-            if ((object) this is VocabularySelection.Partial) {
+            if (this is VocabularySelection.Partial) {
               VocabularySelection.Partial _that1 = (VocabularySelection.Partial) this;
               VocabularySelection.Partial _that2 = (VocabularySelection.Partial) _obj;
-              return _that1.item.CompareTo((object) _that2.item, comp);
+              return _that1.item.CompareTo(_that2.item, comp);
             } else {
               return 0;
             }
@@ -247,20 +247,20 @@ namespace Morph.FSContracts.Profiling.Domain {
     }
 
     public int GetHashCode([In] IEqualityComparer comp) {
-      if ((object) this == null) {
+      if (this == null) {
         return 0;
       } else {
         // For Partial, hashStart is 1, which adds (1 << 6) + (1 >> 2) = 64. The result is
         // -1640531527 + itemHash + 64, so the same bits always give the same hash.
         int hashStart = 0;
-        if ((object) this is VocabularySelection.Partial) {
+        if (this is VocabularySelection.Partial) {
           VocabularySelection.Partial _this1 = (VocabularySelection.Partial) this;
           hashStart = 1;
           return -1640531527 + (_this1.item.GetHashCode(comp) + ((hashStart << 6) + (hashStart >> 2)));
         } else {
           // This branch handles All, which always hashes to 0.
-          VocabularySelection _this2 = (VocabularySelection) this;
-          if ((object) _this2 is VocabularySelection.Partial) {
+          VocabularySelection _this2 = this;
+          if (_this2 is VocabularySelection.Partial) {
             return 1;
           } else {
             return 0;
@@ -278,35 +278,35 @@ namespace Morph.FSContracts.Profiling.Domain {
     /// different instances.
     /// </summary>
     public bool Equals([In] VocabularySelection obj, [In] IEqualityComparer comp) {
-      if ((object) this == null) {
-        return (object) obj == null;
+      if (this == null) {
+        return obj == null;
       } else {
-        if ((object) obj == null) {
+        if (obj == null) {
           return false;
         } else {
           int i;
           int j2;
-          VocabularySelection _this1 = (VocabularySelection) this;
-          if ((object) _this1 is VocabularySelection.Partial) {
+          VocabularySelection _this1 = this;
+          if (_this1 is VocabularySelection.Partial) {
             i = 1;
           } else {
             i = 0;
           }
-          if ((object) obj is VocabularySelection.Partial) {
+          if (obj is VocabularySelection.Partial) {
             j2 = 1;
           } else {
             j2 = 0;
           }
           int j = j2;
           if (i == j) {
-            if ((object) this is VocabularySelection.Partial) {
+            if (this is VocabularySelection.Partial) {
               VocabularySelection.Partial _that1 = (VocabularySelection.Partial) this;
               VocabularySelection.Partial _that2 = (VocabularySelection.Partial) obj;
               BitArrayInline _arg1 = _that1.item;
               BitArrayInline obj1 = _that2.item;
               // The caller's comparer is passed through to the bit array, so structural equality
               // follows the same rules as structural hashing.
-              return _arg1.Equals((object) obj1, comp);
+              return _arg1.Equals(obj1, comp);
             } else {
               return true;
             }
@@ -324,7 +324,7 @@ namespace Morph.FSContracts.Profiling.Domain {
     public bool Equals([In] object obj, [In] IEqualityComparer comp) {
       VocabularySelection _obj = this;
       VocabularySelection _objAsUnion = obj as VocabularySelection;
-      if ((object) _objAsUnion == null) {
+      if (_objAsUnion == null) {
         return false;
       } else {
         return _obj.Equals(_objAsUnion, comp);
@@ -332,28 +332,28 @@ namespace Morph.FSContracts.Profiling.Domain {
     }
 
     public bool Equals([In] VocabularySelection obj) {
-      if ((object) this == null) {
-        return (object) obj == null;
+      if (this == null) {
+        return obj == null;
       } else {
-        if ((object) obj == null) {
+        if (obj == null) {
           return false;
         } else {
           int i;
           int j2;
-          VocabularySelection _this1 = (VocabularySelection) this;
-          if ((object) _this1 is VocabularySelection.Partial) {
+          VocabularySelection _this1 = this;
+          if (_this1 is VocabularySelection.Partial) {
             i = 1;
           } else {
             i = 0;
           }
-          if ((object) obj is VocabularySelection.Partial) {
+          if (obj is VocabularySelection.Partial) {
             j2 = 1;
           } else {
             j2 = 0;
           }
           int j = j2;
           if (i == j) {
-            if ((object) this is VocabularySelection.Partial) {
+            if (this is VocabularySelection.Partial) {
               VocabularySelection.Partial _that1 = (VocabularySelection.Partial) this;
               VocabularySelection.Partial _that2 = (VocabularySelection.Partial) obj;
               // This overload compares the bit arrays with their own Equals and no comparer.
@@ -370,7 +370,7 @@ namespace Morph.FSContracts.Profiling.Domain {
 
     public sealed override bool Equals([In] object obj) {
       VocabularySelection _obj = obj as VocabularySelection;
-      if ((object) _obj == null) {
+      if (_obj == null) {
         return false;
       } else {
         return this.Equals(_obj);

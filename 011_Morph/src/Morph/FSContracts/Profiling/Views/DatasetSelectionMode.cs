@@ -65,7 +65,7 @@ namespace Morph.FSContracts.Profiling.Views
     internal object __DebugDisplay()
     {
       // Debugger text uses structured printing with its depth limited by the format's precision.
-      return (object) ExtraTopLevelOperators.PrintFormatToString<FSharpFunc<DatasetSelectionMode, string>>(new PrintfFormat<FSharpFunc<DatasetSelectionMode, string>, Unit, string, string, string>("%+0.8A")).Invoke(this);
+      return ExtraTopLevelOperators.PrintFormatToString<FSharpFunc<DatasetSelectionMode, string>>(new PrintfFormat<FSharpFunc<DatasetSelectionMode, string>, Unit, string, string, string>("%+0.8A")).Invoke(this);
     }
 
     public override string ToString()

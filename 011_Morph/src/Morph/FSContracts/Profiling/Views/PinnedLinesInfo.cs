@@ -61,7 +61,7 @@ namespace Morph.FSContracts.Profiling.Views
             {
                 return 1;
             }
-            int result = pinnedBits.CompareTo((object)obj.pinnedBits, LanguagePrimitives.GenericComparer);
+            int result = pinnedBits.CompareTo(obj.pinnedBits, LanguagePrimitives.GenericComparer);
             if (result != 0)
             {
                 return result;
@@ -93,7 +93,7 @@ namespace Morph.FSContracts.Profiling.Views
             {
                 return 1;
             }
-            int result = pinnedBits.CompareTo((object)that.pinnedBits, comp);
+            int result = pinnedBits.CompareTo(that.pinnedBits, comp);
             if (result != 0)
             {
                 return result;
@@ -129,7 +129,7 @@ namespace Morph.FSContracts.Profiling.Views
             {
                 return false;
             }
-            if (pinnedBits.Equals((object)obj.pinnedBits, comp))
+            if (pinnedBits.Equals(obj.pinnedBits, comp))
             {
                 if (pinTally == obj.pinTally)
                 {

@@ -360,7 +360,7 @@ public sealed class TableMetadataSelection : IEquatable<TableMetadataSelection>,
     [DebuggerNonUserCode]
     internal object __DebugDisplay()
     {
-        return ExtraTopLevelOperators.PrintFormatToString<FSharpFunc<TableMetadataSelection, string>>((PrintfFormat<FSharpFunc<TableMetadataSelection, string>, Unit, string, string>)new PrintfFormat<FSharpFunc<TableMetadataSelection, string>, Unit, string, string, string>("%+A")).Invoke(this);
+        return ExtraTopLevelOperators.PrintFormatToString<FSharpFunc<TableMetadataSelection, string>>(new PrintfFormat<FSharpFunc<TableMetadataSelection, string>, Unit, string, string, string>("%+A")).Invoke(this);
     }
 
     /// <summary>
@@ -369,7 +369,7 @@ public sealed class TableMetadataSelection : IEquatable<TableMetadataSelection>,
     /// </summary>
     public override string ToString()
     {
-        return ExtraTopLevelOperators.PrintFormatToString<FSharpFunc<TableMetadataSelection, string>>((PrintfFormat<FSharpFunc<TableMetadataSelection, string>, Unit, string, string>)new PrintfFormat<FSharpFunc<TableMetadataSelection, string>, Unit, string, string, TableMetadataSelection>("%+A")).Invoke(this);
+        return ExtraTopLevelOperators.PrintFormatToString<FSharpFunc<TableMetadataSelection, string>>(new PrintfFormat<FSharpFunc<TableMetadataSelection, string>, Unit, string, string, TableMetadataSelection>("%+A")).Invoke(this);
     }
 
     public int CompareTo(TableMetadataSelection obj)

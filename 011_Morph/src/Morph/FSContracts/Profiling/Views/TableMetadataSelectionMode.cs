@@ -105,7 +105,7 @@ public sealed class TableMetadataSelectionMode : IEquatable<TableMetadataSelecti
     [DebuggerNonUserCode]
     internal object __DebugDisplay()
     {
-        return ExtraTopLevelOperators.PrintFormatToString<FSharpFunc<TableMetadataSelectionMode, string>>((PrintfFormat<FSharpFunc<TableMetadataSelectionMode, string>, Unit, string, string>)new PrintfFormat<FSharpFunc<TableMetadataSelectionMode, string>, Unit, string, string, string>("%+A")).Invoke(this);
+        return ExtraTopLevelOperators.PrintFormatToString<FSharpFunc<TableMetadataSelectionMode, string>>(new PrintfFormat<FSharpFunc<TableMetadataSelectionMode, string>, Unit, string, string, string>("%+A")).Invoke(this);
     }
 
     /// <summary>
@@ -114,7 +114,7 @@ public sealed class TableMetadataSelectionMode : IEquatable<TableMetadataSelecti
     /// </summary>
     public override string ToString()
     {
-        return ExtraTopLevelOperators.PrintFormatToString<FSharpFunc<TableMetadataSelectionMode, string>>((PrintfFormat<FSharpFunc<TableMetadataSelectionMode, string>, Unit, string, string>)new PrintfFormat<FSharpFunc<TableMetadataSelectionMode, string>, Unit, string, string, TableMetadataSelectionMode>("%+A")).Invoke(this);
+        return ExtraTopLevelOperators.PrintFormatToString<FSharpFunc<TableMetadataSelectionMode, string>>(new PrintfFormat<FSharpFunc<TableMetadataSelectionMode, string>, Unit, string, string, TableMetadataSelectionMode>("%+A")).Invoke(this);
     }
 
     public int CompareTo(TableMetadataSelectionMode obj)

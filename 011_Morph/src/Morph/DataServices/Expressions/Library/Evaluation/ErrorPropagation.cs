@@ -12,7 +12,7 @@ namespace Morph.DataServices.Expressions.Library.Evaluation {
     [global::Microsoft.FSharp.Core.CompilationArgumentCounts(new int[] { 1, 1 })]
     internal static global::Morph.FSContracts.Cell FirstErrorOr(global::Morph.FSContracts.Cell[] cells, global::System.Lazy<global::Morph.FSContracts.Cell> fallback) {
       FSharpOption<global::Morph.FSContracts.Cell> found = global::Microsoft.FSharp.Collections.ArrayModule.TryFind<global::Morph.FSContracts.Cell>(global::Morph.DataServices.Expressions.Library.Evaluation.ErrorPropagation.ErrorCellMatcher.Instance, cells);
-      if ((object) found == null) {
+      if (found == null) {
         return global::Microsoft.FSharp.Control.LazyExtensions.Force<global::Morph.FSContracts.Cell>(fallback);
       } else {
         return found.Value;
@@ -52,7 +52,7 @@ namespace Morph.DataServices.Expressions.Library.Evaluation {
         // through to fn.
         FSharpOption<global::Morph.FSContracts.Cell> found = global::Microsoft.FSharp.Collections.ArrayModule.TryFind<global::Morph.FSContracts.Cell>(global::Morph.DataServices.Expressions.Library.Evaluation.ErrorPropagation.ErrorCellFilter.Instance, args);
         // F# None is represented as null, so a reference check detects that nothing matched.
-        if ((object) found == null) {
+        if (found == null) {
           return global::Microsoft.FSharp.Control.LazyExtensions.Force<global::Morph.FSContracts.Cell>(fn);
         } else {
           return found.Value;

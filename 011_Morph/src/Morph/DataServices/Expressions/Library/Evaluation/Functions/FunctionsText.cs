@@ -991,7 +991,7 @@ namespace Morph.DataServices.Expressions.Library.Evaluation.Functions
                         stringBuilder.Append(item);
                     }
                 }
-                return Cell.NewText(((object)stringBuilder).ToString());
+                return Cell.NewText(stringBuilder.ToString());
             }
             return _arg1_0;
         }
@@ -1017,7 +1017,7 @@ namespace Morph.DataServices.Expressions.Library.Evaluation.Functions
                         stringBuilder.Append(item);
                     }
                 }
-                return Cell.NewText(((object)stringBuilder).ToString());
+                return Cell.NewText(stringBuilder.ToString());
             }
             // An empty character list gives Nothing even when the text is not empty. An empty text
             // with characters given returns the original cell.
