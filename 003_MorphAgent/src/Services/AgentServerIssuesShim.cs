@@ -75,7 +75,7 @@ internal class AgentServerIssuesShim : IIssuesServiceShim
             IdempotencyKey = action.GetEffectiveIdempotencyKey(),
             CustomProperties = [],
             InitiatorContextDescriptor =
-                OptionExt.OptionMapWithDefault(initiatorContextDescriptor, x => x.Serialize(), null as string)
+                OptionExt.OptionMapWithDefault(initiatorContextDescriptor, x => x.Serialize(), null)
         };
 
         // The assignee is resolved against the current parameters and first input, so the result
@@ -128,7 +128,7 @@ internal class AgentServerIssuesShim : IIssuesServiceShim
             {
                 SpaceName = spaceNameString,
                 InitiatorContextDescriptor =
-                    OptionExt.OptionMapWithDefault(initiatorContextDescriptor, x => x.Serialize(), null as string)
+                    OptionExt.OptionMapWithDefault(initiatorContextDescriptor, x => x.Serialize(), null)
             })
             .ConfigureAwait(false);
 
@@ -164,7 +164,7 @@ internal class AgentServerIssuesShim : IIssuesServiceShim
                 IncludeArchived = action.IncludeArchived,
                 IncludeSnoozed = action.IncludeSnoozed,
                 InitiatorContextDescriptor =
-                    OptionExt.OptionMapWithDefault(initiatorContextDescriptor, x => x.Serialize(), null as string)
+                    OptionExt.OptionMapWithDefault(initiatorContextDescriptor, x => x.Serialize(), null)
             })
             .ConfigureAwait(false);
 
@@ -225,7 +225,7 @@ internal class AgentServerIssuesShim : IIssuesServiceShim
                     InitiatorContextDescriptor = OptionExt.OptionMapWithDefault(
                         initiatorContextDescriptor,
                         x => x.Serialize(),
-                        null as string)
+                        null)
                 })
             .ConfigureAwait(false);
 
