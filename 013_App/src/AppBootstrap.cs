@@ -43,8 +43,8 @@ internal static partial class AppState
 
     SetMainWindow(new App.Controls.MainWindow());
     // The main window becomes the default owner for windows created later.
-    App.Controls.BaseWindow.SetDefaultOwner((System.Windows.Window)GetMainWindow());
-    MainWindowState.Initialize((System.Windows.Window)GetMainWindow());
+    App.Controls.BaseWindow.SetDefaultOwner(GetMainWindow());
+    MainWindowState.Initialize(GetMainWindow());
 
     if (startHidden)
     {

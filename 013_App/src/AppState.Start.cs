@@ -101,20 +101,20 @@ internal static partial class AppState
 
   private static void OnDomainUnhandledException(object sender, UnhandledExceptionEventArgs e)
   {
-    Application.Current.Dispatcher.Invoke((Action)(() =>
+    Application.Current.Dispatcher.Invoke(() =>
     {
       Mouse.OverrideCursor = null;
-      MessageDialogs.ShowException((Exception)e.ExceptionObject, (Window)null);
+      MessageDialogs.ShowException((Exception)e.ExceptionObject, null);
       isErrorShutdown = true;
       Application.Current.Shutdown(1);
-    }));
+    });
   }
 
   private static void OnDispatcherUnhandledException(object sender, DispatcherUnhandledExceptionEventArgs e)
   {
     Mouse.OverrideCursor = null;
     e.Handled = true;
-    MessageDialogs.ShowException(e.Exception, (Window)null);
+    MessageDialogs.ShowException(e.Exception, null);
     isErrorShutdown = true;
     Application.Current?.Shutdown();
   }
@@ -162,7 +162,7 @@ internal static partial class AppState
     }
     catch (Exception ex)
     {
-      MessageDialogs.ShowException(ex, (Window)null);
+      MessageDialogs.ShowException(ex, null);
     }
   }
 
@@ -187,7 +187,7 @@ internal static partial class AppState
     }
     catch (Exception ex)
     {
-      MessageDialogs.ShowException(ex, (Window)null);
+      MessageDialogs.ShowException(ex, null);
     }
   }
 

@@ -60,7 +60,7 @@ internal sealed class ProjectRunTask : App.Controls.RunSessionTabItem
         if (GetProjectSettings() != null)
         {
             // Reopens the project from its path with no extra argument and no owner window.
-            AppState.OpenProject(GetProjectSettings().ProjectPath, (string)null, (System.Windows.Window)null);
+            AppState.OpenProject(GetProjectSettings().ProjectPath, null, null);
         }
     }
 }

@@ -151,7 +151,7 @@ internal sealed partial class ReorderableItemsPanel<T> : DragScrollViewer
             var border = new DraggableItemBorder { Tag = entry };
             border.SetText(entry.GetText());
             border.Image = entry.Image;
-            border.SetToolTip((object)entry.GetSubText());
+            border.SetToolTip(entry.GetSubText());
 
             // Placeholder entries are drawn in italics with a separate brush so they stand apart
             // from real names.
@@ -367,7 +367,7 @@ internal sealed partial class ReorderableItemsPanel<T> : DragScrollViewer
     {
         // Matches by reference on Tag; SingleOrDefault throws if two borders share an entry.
         return itemsPanel.Children.OfType<DraggableItemBorder>()
-            .SingleOrDefault(x => x.Tag == (object)entry);
+            .SingleOrDefault(x => x.Tag == entry);
     }
 
     public IList<T> GetItems()

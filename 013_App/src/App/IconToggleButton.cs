@@ -87,7 +87,7 @@ namespace App
         {
             // The pointer over the control or a child such as the caption or glyph counts as over
             // the button, so the click's own toggle unchecks it.
-            if ((object)this != Mouse.DirectlyOver && !(Mouse.DirectlyOver is System.Windows.Media.Visual over && this.IsAncestorOf(over)))
+            if (this != Mouse.DirectlyOver && !(Mouse.DirectlyOver is System.Windows.Media.Visual over && this.IsAncestorOf(over)))
             {
                 this.IsChecked = new bool?(false);
             }
@@ -170,7 +170,7 @@ namespace App
                 this.iconSpacing = value;
                 // The margin is computed from the orientation at the time of setting;
                 // SetOrientation does not recompute it, so set the orientation before the spacing.
-                this.image.Margin = ((this.GetOrientation() == Orientation.Horizontal) ? new Thickness((double)this.iconSpacing, 0.0, 0.0, 0.0) : new Thickness(0.0, (double)this.iconSpacing, 0.0, 0.0));
+                this.image.Margin = ((this.GetOrientation() == Orientation.Horizontal) ? new Thickness(this.iconSpacing, 0.0, 0.0, 0.0) : new Thickness(0.0, this.iconSpacing, 0.0, 0.0));
             }
         }
         public int CaptionSpacing
@@ -185,7 +185,7 @@ namespace App
                 // Horizontal puts the spacing on both sides with 2 above and below; vertical puts
                 // it only on top with 2 on the sides. For example, spacing 4 horizontal gives
                 // margin (4, 2, 4, 2).
-                this.caption.Margin = ((this.GetOrientation() == Orientation.Horizontal) ? new Thickness((double)this.captionSpacing, 2.0, (double)this.captionSpacing, 2.0) : new Thickness(2.0, (double)this.captionSpacing, 2.0, 0.0));
+                this.caption.Margin = ((this.GetOrientation() == Orientation.Horizontal) ? new Thickness(this.captionSpacing, 2.0, this.captionSpacing, 2.0) : new Thickness(2.0, this.captionSpacing, 2.0, 0.0));
             }
         }
         public int GlyphSpacing()
@@ -197,7 +197,7 @@ namespace App
             this.glyphSpacing = e;
             // The spacing applies only to the right side; the left side is always 2. For example,
             // the constructor's value 5 gives margin (2, 0, 5, 0).
-            this.glyph.Margin = new Thickness(2.0, 0.0, (double)this.glyphSpacing, 0.0);
+            this.glyph.Margin = new Thickness(2.0, 0.0, this.glyphSpacing, 0.0);
         }
         public Brush GetGlyphFill()
         {

@@ -83,7 +83,7 @@ internal sealed partial class ItemPickerDialog : DialogWindow {
           arrayList.Add(obj1);
       }
     }
-    return (IEnumerable) arrayList;
+    return arrayList;
   }
 
   private void SearchBox_TextChanged(

@@ -21,14 +21,14 @@ internal sealed class ActionErrorSource : RuntimeEventPanel
         var errors = action.GetErrors();
         // Cast rather than conversion: GetErrors must already return a sequence of RuntimeEvent or
         // this throws.
-        ShowEvents((IEnumerable<RuntimeEvent>)errors);
+        ShowEvents(errors);
     }
 
     public void OnException(Exception err)
     {
         // A bare exception is wrapped as one Error without location so it follows the same path as
         // action errors.
-        ShowEvents(new SingleItemList<RuntimeEvent>(new Error(err, (Location)null)));
+        ShowEvents(new SingleItemList<RuntimeEvent>(new Error(err, null)));
     }
 
     protected override RuntimeEventPanelBase CreateControlFor(RuntimeEvent action, ErrorDisplayTarget viewItem, Project project, string instanceResult)

@@ -119,7 +119,7 @@ namespace App.Controls
                 var vm = new CommandViewModel(cmd);
                 Items().Add(vm);
 
-                WpfUtil.ScrollToItem((ItemsControl)ItemsList, vm);
+                WpfUtil.ScrollToItem(ItemsList, vm);
 
                 ToggleControlsVisibility();
 

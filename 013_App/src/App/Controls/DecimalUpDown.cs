@@ -719,7 +719,7 @@ namespace App.Controls
                 // an exception.
                 return
                     Value == null
-                        ? (int?)null
+                        ? null
                         : Convert.ToInt32(Value, CultureInfo.InvariantCulture);
             }
             catch
@@ -735,7 +735,7 @@ namespace App.Controls
         /// <param name="value"> The value. </param>
         public void SetIntValue(int? value)
         {
-            SetTextFromValue(value.HasValue ? value.Value : (decimal?)null);
+            SetTextFromValue(value.HasValue ? value.Value : null);
         }
 
         private static void CoerceValue(DependencyObject o, DependencyPropertyChangedEventArgs e)

@@ -23,7 +23,7 @@ namespace App.Controls
             {
                 // Icon is assumed to be the Image built by the setter; any other Icon object makes
                 // this cast throw.
-                return this.Icon == null ? (ImageSource)null : ((Image)this.Icon).Source;
+                return this.Icon == null ? null : ((Image)this.Icon).Source;
             }
             set
             {
@@ -31,7 +31,7 @@ namespace App.Controls
                 // 32x32 bitmap at any DPI gives a 32x32 image.
                 if (value is BitmapSource bitmapSource)
                 {
-                    this.Icon = (object)Morph.Util.ControlFactories.CreateImage((ImageSource)bitmapSource, bitmapSource.PixelWidth, bitmapSource.PixelHeight, new Thickness?(), HorizontalAlignment.Left, VerticalAlignment.Center);
+                    this.Icon = Morph.Util.ControlFactories.CreateImage(bitmapSource, bitmapSource.PixelWidth, bitmapSource.PixelHeight, new Thickness?(), HorizontalAlignment.Left, VerticalAlignment.Center);
                 }
                 else
                 {
@@ -74,7 +74,7 @@ namespace App.Controls
             // instead of widening the menu.
             var textBlock = ControlFactory.CreateTextLabel(value, new Thickness?(), HorizontalAlignment.Stretch, VerticalAlignment.Center, false, true, false, 11d);
             textBlock.MaxWidth = maxWidth;
-            this.Header = (object)textBlock;
+            this.Header = textBlock;
         }
     }
 

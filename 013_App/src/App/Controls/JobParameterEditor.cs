@@ -44,7 +44,7 @@ internal sealed class JobParameterEditor : UserControl
 
         //Popisek
         var label = ControlFactory.CreateTextBlock(Localize(ResourceStrings.aau(-1182743407)), new Thickness(5),
-            HorizontalAlignment.Stretch, VerticalAlignment.Center, false, false, false, (Brush)null, (double?)null);
+            HorizontalAlignment.Stretch, VerticalAlignment.Center, false, false, false, null, null);
 
         WpfUtil.AddToGrid(label, _mainGrid, 0, 0);
 
@@ -62,7 +62,7 @@ internal sealed class JobParameterEditor : UserControl
         //Tlacitko pro uchovani
         var keepButton = ControlFactory.CreateImageButton(IconLoader.Load(ResourceStrings.aau(-1182736589)),
             Localize(ResourceStrings.aau(-1182731530)), 24, 24, 16d, 16d, new Thickness(5), (Thickness?)null,
-            (double?)null, true, HorizontalAlignment.Left, VerticalAlignment.Top, (string)null, (object)null,
+            null, true, HorizontalAlignment.Left, VerticalAlignment.Top, null, (object)null,
             new RoutedEventHandler(OnKeepButtonClick));
 
         keepButton.ImageMargin = 0;
@@ -71,13 +71,13 @@ internal sealed class JobParameterEditor : UserControl
 
         //Border pro parametr
         _parameterBorder = ControlFactory.CreateBorder((UIElement)null, ResourceStrings.aau(-1182742828), ResourceStrings.aau(-1182743248),
-            new Thickness(0, 1, 0, 0), (Thickness?)null, (CornerRadius?)null, (Thickness?)null);
+            new Thickness(0, 1, 0, 0), null, null, null);
         // The parameter border spans three columns and one row, starting at column 0, row 1.
         WpfUtil.AddToGrid(_parameterBorder, _mainGrid, 0, 1, 3, 1);
 
         //Vnejsi border
         _outerBorder = ControlFactory.CreateBorder(_mainGrid, ResourceStrings.aau(-1182731569), ResourceStrings.aau(-1182743248),
-            new Thickness(1, 1, 1, 0), new Thickness(0, 0, 5, 0), (CornerRadius?)null, (Thickness?)null);
+            new Thickness(1, 1, 1, 0), new Thickness(0, 0, 5, 0), null, null);
         // The outer border has no bottom edge by default so stacked editors do not draw a double
         // line; SetBottomBorderVisible adds it for the last one.
         Content = _outerBorder;

@@ -58,7 +58,7 @@ namespace App.Controls
             if (byName != null)
                 p.Value = byName.Value;
             this.GetItems().Add(p);
-            WpfUtil.ScrollToItem(this.itemsList, (object)p);
+            WpfUtil.ScrollToItem(this.itemsList, p);
         }
 
         private void OnSortButtonClick(object sender, RoutedEventArgs e) => SelectionDialog<NameValueSetting>.ShowSelector(this.GetItems(), ResourceStrings.aau(-1182743528), null, ResourceStrings.aau(-1182743602), new Func<NameValueSetting, ImageSource>(this.GetParameterImage), new Func<NameValueSetting, string>(this.GetParameterDescription), Window.GetWindow((DependencyObject)this));
@@ -70,7 +70,7 @@ namespace App.Controls
                 ParameterBase byName = this.GetWriteableParameters().FindByName(p.Name);
                 return byName == null ? IconLoader.Load(ResourceStrings.aau(-1182738598)) : Morph.Parameters.ParameterComboBoxItem.GetParameterImage(byName);
             }
-            return (ImageSource)null;
+            return null;
         }
 
         private string GetParameterDescription(NameValueSetting p)
@@ -80,15 +80,15 @@ namespace App.Controls
                 ParameterBase byName = this.GetWriteableParameters().FindByName(p.Name);
                 return byName == null ? ResourceStrings.aau(-1182738520) : byName.Description;
             }
-            return (string)null;
+            return null;
         }
 
         public JobParameterList GetItems() => (JobParameterList)this.itemsList.ItemsSource;
 
         public void SetItems(JobParameterList value)
         {
-            this.itemsList.ItemsSource = (IEnumerable)null;
-            this.itemsList.ItemsSource = (IEnumerable)value;
+            this.itemsList.ItemsSource = null;
+            this.itemsList.ItemsSource = value;
             this.UpdateButtonStates();
         }
 
@@ -103,7 +103,7 @@ namespace App.Controls
                 if (itemControl != null)
                 {
                     itemControl.SetProject(this.project);
-                    itemControl.SetBottomBorderVisible((object)dataContext == this.itemsList.Items[this.itemsList.Items.Count - 1]);
+                    itemControl.SetBottomBorderVisible(dataContext == this.itemsList.Items[this.itemsList.Items.Count - 1]);
                 }
             }
         }
@@ -152,7 +152,7 @@ namespace App.Controls
             return DuplicateNameValidator.ValidateNames(this.GetItems().Select<NameValueSetting, string>(item => item.Name), new Func<string, Control>(this.FindEditorByName), ResourceStrings.aau(-1182731955), ResourceStrings.aau(-1182743577), focus);
         }
 
-        private string Localize(string aStr) => Localizer.Localize((object)this, aStr);
+        private string Localize(string aStr) => Localizer.Localize(this, aStr);
 
         [DebuggerNonUserCode]
         [GeneratedCode("PresentationBuildTasks", "10.0.14.0")]

@@ -92,7 +92,7 @@ namespace App.Controls
             }
             catch (Exception ex)
             {
-                MessageDialogs.ShowException(ex, null, (Window)null);
+                MessageDialogs.ShowException(ex, null, null);
             }
         }
 

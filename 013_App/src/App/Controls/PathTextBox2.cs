@@ -135,7 +135,7 @@ namespace App.Controls
             // Arguments map by position, not by parameter name: the required flag goes into
             // onlyFolders, the filter into startingFolder, and so on. Reorder them only together
             // with the signature.
-            string folder = PathTextBox2.ComputeSelectedPath(this.IsRequired(), this.CanMakeRelative, this.GetBasePath(), this.DialogFilter, this.DialogTitle, text, this.IsCheckExists(), this.IsRestoreDirectory(), this.GetDefaultExtension(), Window.GetWindow((DependencyObject)this));
+            string folder = PathTextBox2.ComputeSelectedPath(this.IsRequired(), this.CanMakeRelative, this.GetBasePath(), this.DialogFilter, this.DialogTitle, text, this.IsCheckExists(), this.IsRestoreDirectory(), this.GetDefaultExtension(), Window.GetWindow(this));
             // A cancelled or empty result leaves the text unchanged and raises no PathChanged.
             if (string.IsNullOrEmpty(folder))
                 return;
@@ -201,7 +201,7 @@ namespace App.Controls
                 }
                 catch (Exception ex)
                 {
-                    MessageDialogs.ShowError(ex.Message, (DependencyObject)this);
+                    MessageDialogs.ShowError(ex.Message, this);
                 }
             }
         }
@@ -255,7 +255,7 @@ namespace App.Controls
             this.ApplyTemplate();
             if (this.relativeBorder == null)
                 return;
-            WpfUtil.SetVisibility(this.CanMakeRelative && !this.IsReadOnly, (UIElement)this.relativeBorder);
+            WpfUtil.SetVisibility(this.CanMakeRelative && !this.IsReadOnly, this.relativeBorder);
         }
 
         /// <summary>
@@ -288,12 +288,12 @@ namespace App.Controls
             this.IsReadOnly = value;
             this.ApplyTemplate();
             if (this.browseBorder != null)
-                WpfUtil.SetVisibility(!value, (UIElement)this.browseBorder);
+                WpfUtil.SetVisibility(!value, this.browseBorder);
             if (this.relativeBorder == null)
                 return;
             // The relative toggle stays hidden while read-only, and also while CanMakeRelative is
             // false.
-            WpfUtil.SetVisibility(!value && this.canMakeRelative, (UIElement)this.relativeBorder);
+            WpfUtil.SetVisibility(!value && this.canMakeRelative, this.relativeBorder);
         }
 
         public void SetBorderBackground(Brush value)

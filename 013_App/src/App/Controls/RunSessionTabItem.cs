@@ -183,7 +183,7 @@ namespace App.Controls
             actionSelector.SetCanCopyCellProvider(HasCommandsAt);
             actionSelector.GetRowContextMenu().Opened += (sender, e) => RebuildActionMenu();
             InitializeActionButton(exportQlikButton);
-            AddCommandItems(((ItemsControl)parameterList.ItemsList).Items, GetTaskItem().LinkedJobs, false);
+            AddCommandItems(parameterList.ItemsList.Items, GetTaskItem().LinkedJobs, false);
             RegisterCommands();
             UpdateLayoutState();
         }
@@ -783,7 +783,7 @@ namespace App.Controls
                     {
                         var table = tableResult.Item.Table;
                         tableName = table.Name;
-                        resultDataset = ((MetaDataset)table.Output).Dataset;
+                        resultDataset = table.Output.Dataset;
                     }
                     // Invoke is synchronous. The results are in the grid before the success line
                     // is logged and before the session is released.
@@ -830,7 +830,7 @@ namespace App.Controls
             statusLabel.Content = "Errors";
             errorList.SetProject(project);
             errorList.SetContextText(AppState.GetEnvironment());
-            errorList.ShowEvents((IEnumerable<RuntimeEvent>)runErrors);
+            errorList.ShowEvents(runErrors);
             if (HasRunErrors())
             {
                 statusImage.ToolTip = ContractsUtil.QuantityString(runErrors.Count, "error");
@@ -1152,7 +1152,7 @@ namespace App.Controls
 
         public void RefreshItems()
         {
-            AddCommandItems(((ItemsControl)parameterList.ItemsList).Items, GetTaskItem().LinkedJobs, false);
+            AddCommandItems(parameterList.ItemsList.Items, GetTaskItem().LinkedJobs, false);
             UpdateCommands();
             BuildStepIndex();
             actionSelector.RefreshGrid();

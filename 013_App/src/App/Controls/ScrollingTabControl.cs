@@ -50,7 +50,7 @@ namespace App.Controls
 
         private void OnScrollChanged(object sender, ScrollChangedEventArgs e)
         {
-            WpfUtil.SetVisibility(this.HasOverflow(), (UIElement)this.scrollLeftButton, (UIElement)this.scrollRightButton);
+            WpfUtil.SetVisibility(this.HasOverflow(), this.scrollLeftButton, this.scrollRightButton);
             // Left is enabled once scrolled at all; right is enabled until the offset reaches
             // extent minus viewport, for example up to 300 when the extent is 800 and the viewport
             // is 500.
@@ -66,7 +66,7 @@ namespace App.Controls
         {
             this.ApplyTemplate();
             // A single tab never counts as overflow, even if it is wider than the viewport.
-            return ((System.Collections.ICollection)this.Items).Count > 1 && this.scrollViewer.ViewportWidth < this.scrollViewer.ExtentWidth;
+            return this.Items.Count > 1 && this.scrollViewer.ViewportWidth < this.scrollViewer.ExtentWidth;
         }
     }
 }

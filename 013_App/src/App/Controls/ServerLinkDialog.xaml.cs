@@ -45,7 +45,7 @@ namespace App.Controls
             }
             catch (Exception e)
             {
-                MessageDialogs.ShowException(e, "Initialize server connection settings window", (Window)null);
+                MessageDialogs.ShowException(e, "Initialize server connection settings window", null);
             }
         }
 
@@ -88,7 +88,7 @@ namespace App.Controls
             }
             catch (Exception e)
             {
-                MessageDialogs.ShowException(e, "Saving changes to server connection", (Window)null);
+                MessageDialogs.ShowException(e, "Saving changes to server connection", null);
             }
         }
 

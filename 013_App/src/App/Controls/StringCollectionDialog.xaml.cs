@@ -58,7 +58,7 @@ namespace App.Controls {
             }
             catch (System.Exception e)
             {
-                MessageDialogs.ShowException(e, (System.Windows.Window)null);
+                MessageDialogs.ShowException(e, null);
             }
         }
 

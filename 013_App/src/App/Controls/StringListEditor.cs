@@ -88,14 +88,14 @@ internal sealed partial class StringListEditor : UserControl
     {
         // The old collection is detached so it no longer rebuilds this control once it is
         // replaced.
-        if (_dataList != null) ((ObservableCollection<string>)_dataList).CollectionChanged -= OnItemsSourceCollectionChanged;
+        if (_dataList != null) _dataList.CollectionChanged -= OnItemsSourceCollectionChanged;
 
         _dataList = value;
         RefreshItems();
 
         if (_dataList != null)
         {
-            ((ObservableCollection<string>)_dataList).CollectionChanged += OnItemsSourceCollectionChanged;
+            _dataList.CollectionChanged += OnItemsSourceCollectionChanged;
         }
 
         // RefreshItems recreates every row, so a read-only state set earlier is applied again to
@@ -390,7 +390,7 @@ internal sealed partial class StringListEditor : UserControl
     /// <param name="e"></param>
     private async void OnAddItemClicked(object sender, RoutedEventArgs e)
     {
-        ((ObservableCollection<string>)_dataList).CollectionChanged -= OnItemsSourceCollectionChanged;
+        _dataList.CollectionChanged -= OnItemsSourceCollectionChanged;
 
         string value = string.Empty;
         if (GetItemProvider() != null)
@@ -401,7 +401,7 @@ internal sealed partial class StringListEditor : UserControl
             }
             catch
             {
-                ((ObservableCollection<string>)_dataList).CollectionChanged += OnItemsSourceCollectionChanged;
+                _dataList.CollectionChanged += OnItemsSourceCollectionChanged;
                 throw;
             }
             // A null or empty result from the provider cancels the add. The listener must be
@@ -409,14 +409,14 @@ internal sealed partial class StringListEditor : UserControl
             // refresh the rows.
             if (string.IsNullOrEmpty(value))
             {
-                ((ObservableCollection<string>)_dataList).CollectionChanged += OnItemsSourceCollectionChanged;
+                _dataList.CollectionChanged += OnItemsSourceCollectionChanged;
                 return;
             }
         }
 
-        ((Collection<string>)_dataList).Add(value);
+        _dataList.Add(value);
         AddFld(value);
-        ((ObservableCollection<string>)_dataList).CollectionChanged += OnItemsSourceCollectionChanged;
+        _dataList.CollectionChanged += OnItemsSourceCollectionChanged;
 
         UpdateDataCollection();
         OnListChanged(EventArgs.Empty);
@@ -430,7 +430,7 @@ internal sealed partial class StringListEditor : UserControl
     /// <param name="e"></param>
     private void OnDataRemoved(object sender, RoutedEventArgs e)
     {
-        ((ObservableCollection<string>)_dataList).CollectionChanged -= OnItemsSourceCollectionChanged;
+        _dataList.CollectionChanged -= OnItemsSourceCollectionChanged;
 
         // NOTE: sender here is the BUTTON created for each row
         var button = (ImageButton)sender;
@@ -443,7 +443,7 @@ internal sealed partial class StringListEditor : UserControl
 
         _panel.Children.Remove(dockPanel);
 
-        ((ObservableCollection<string>)_dataList).CollectionChanged += OnItemsSourceCollectionChanged;
+        _dataList.CollectionChanged += OnItemsSourceCollectionChanged;
 
         UpdateDataCollection();
         OnListChanged(EventArgs.Empty);
@@ -451,7 +451,7 @@ internal sealed partial class StringListEditor : UserControl
 
     private void OnTextChanged(object sender, TextChangedEventArgs e)
     {
-        ((ObservableCollection<string>)_dataList).CollectionChanged -= OnItemsSourceCollectionChanged;
+        _dataList.CollectionChanged -= OnItemsSourceCollectionChanged;
 
         var box = (ActionTextBox)sender;
         var dockPanel = (DockPanel)box.Parent;
@@ -463,7 +463,7 @@ internal sealed partial class StringListEditor : UserControl
         // save the text data
         _dataList[index] = box.Text;
 
-        ((ObservableCollection<string>)_dataList).CollectionChanged += OnItemsSourceCollectionChanged;
+        _dataList.CollectionChanged += OnItemsSourceCollectionChanged;
 
         OnItemsChanged(EventArgs.Empty);
     }

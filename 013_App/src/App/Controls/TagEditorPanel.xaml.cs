@@ -34,7 +34,7 @@ internal sealed partial class TagEditorPanel : UserControl
 		List<string> list = new List<string>();
 		foreach (string tag in AppState.GetConfiguration().Tags)
 		{
-			if (((Collection<string>)this.originalTags).Contains(tag))
+			if (this.originalTags.Contains(tag))
 			{
 				list.Add(tag);
 			}

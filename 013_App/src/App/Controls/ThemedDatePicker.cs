@@ -86,7 +86,7 @@ namespace App.Controls
             this.textLocked = value;
             this.ApplyTemplate();
             if (this.dropDownButton != null)
-                WpfUtil.SetVisibility(!value, (UIElement)this.dropDownButton);
+                WpfUtil.SetVisibility(!value, this.dropDownButton);
             if (this.textBox == null)
                 return;
             this.textBox.Background = value ? (Brush)this.FindResource((object)ResourceStrings.aau(-1182740720)) : (Brush)this.FindResource((object)ResourceStrings.aau(-1182742828));

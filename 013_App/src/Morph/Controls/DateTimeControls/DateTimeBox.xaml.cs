@@ -19,7 +19,7 @@ namespace Morph.Controls.DateTimeControls
             {
                 // Only the date part of the picker is used, the time comes from the time box, and
                 // seconds are always 0.
-                return ctlDate.SelectedDate.HasValue ? new DateTime(ctlDate.SelectedDate.Value.Year, ctlDate.SelectedDate.Value.Month, ctlDate.SelectedDate.Value.Day, ctlTime.Hour, ctlTime.Minute, 0) : (DateTime?)null;
+                return ctlDate.SelectedDate.HasValue ? new DateTime(ctlDate.SelectedDate.Value.Year, ctlDate.SelectedDate.Value.Month, ctlDate.SelectedDate.Value.Day, ctlTime.Hour, ctlTime.Minute, 0) : null;
             }
             set
             {
