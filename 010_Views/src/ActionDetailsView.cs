@@ -399,7 +399,7 @@ internal sealed class ActionDetailsView : TooltipPopup
   {
     // Expects a row built by CreateFooterLine; any other layout breaks the fixed inline positions
     // used below.
-    var label = (TextBlock)presentationLine.Children.OfType<TextBlock>().First();
+    var label = presentationLine.Children.OfType<TextBlock>().First();
 
     var fieldCountRun = (Run)label.Inlines.ElementAt(0);
     // Both counts use the same resolved format string.

@@ -168,7 +168,7 @@ internal sealed class ActionDragDropHandler {
 
         // Obtain correct values
         List<ActionBase> draggedList = (List<ActionBase>)eventArgs.Data.GetData(typeof(List<ActionBase>));
-        ActionBase draggedAction = (ActionBase)((FrameworkElement)allowedDragControl).Tag;
+        ActionBase draggedAction = (ActionBase)allowedDragControl.Tag;
 
         // Don't allow drag for same tag
         if (draggedList.Contains(draggedAction) && isCopyOperation == false) {
@@ -243,7 +243,7 @@ internal sealed class ActionDragDropHandler {
 
         // Get the list of actions being dragged 
         List<ActionBase> draggedList = (List<ActionBase>)eventArgs.Data.GetData(typeof(List<ActionBase>));
-        ActionBase insertAfterControlAction = (ActionBase)((FrameworkElement)allowedDragControl).Tag;
+        ActionBase insertAfterControlAction = (ActionBase)allowedDragControl.Tag;
 
         bool isCopyOperation = (eventArgs.KeyStates & DragDropKeyStates.ControlKey) != 0;
         Table dragTable = draggedList[0].Table;

@@ -18,7 +18,7 @@ internal sealed class CatalogFileBrowser : FileBrowserBase
     private bool computedOnly;
     private ResultPicker.ResultFilter resultTypeFilter;
 
-    public CatalogFileBrowser(bool allowFiles, Window owner) : base(allowFiles, (string[])null)
+    public CatalogFileBrowser(bool allowFiles, Window owner) : base(allowFiles, null)
     {
         this.owner = owner;
     }
@@ -52,7 +52,7 @@ internal sealed class CatalogFileBrowser : FileBrowserBase
     {
         CatalogDirectory directory = folder.Tag as CatalogDirectory;
         // The root folder carries no directory tag, so a null id lists the top level.
-        Guid? directoryId = directory == null ? (Guid?)null : directory.Id;
+        Guid? directoryId = directory == null ? null : directory.Id;
 
         using (BusyCursorScope.Begin())
         {

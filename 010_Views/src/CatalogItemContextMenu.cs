@@ -295,7 +295,7 @@ internal sealed class CatalogItemContextMenu : Views.AnalysisWorkspace
             {
                 // Command items are recognised by a command object in Tag, as set when they were
                 // created.
-                if (((FrameworkElement)menuItem).Tag is CatalogItemCommandBase)
+                if (menuItem.Tag is CatalogItemCommandBase)
                 {
                     itemCollection.RemoveAt(i);
                 }

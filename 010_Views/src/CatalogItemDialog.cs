@@ -40,7 +40,7 @@ internal sealed class CatalogItemDialog : ComputationDialog
 
 	private Action<CatalogItemCommandBase, ComputationItem> onCompleted;
 
-	public CatalogItemDialog(CatalogItem item) : base(item, (ComputationItem)null)
+	public CatalogItemDialog(CatalogItem item) : base(item, null)
     {
 		SetCatalogItem(item);
 	}

@@ -227,7 +227,7 @@ internal static class CatalogOperations
             // the shared connection reaches onProgress only while this runs.
             try
             {
-                ((IMorphServerApiClient)conn.ApiClient).OnDataDownloadProgress += fileTransferProgressSubscriber;
+                conn.ApiClient.OnDataDownloadProgress += fileTransferProgressSubscriber;
                 DatasetImportDriver driver = new DatasetImportDriver(cancelToken);
                 // The driver runs on the thread pool so reconstructing the dataset does not block
                 // the UI thread. onProgress may then be raised off the UI thread, so callers that
@@ -238,7 +238,7 @@ internal static class CatalogOperations
             {
                 if (conn.ApiClient is not null)
                 {
-                    ((IMorphServerApiClient)conn.ApiClient).OnDataDownloadProgress -= fileTransferProgressSubscriber;
+                    conn.ApiClient.OnDataDownloadProgress -= fileTransferProgressSubscriber;
                 }
             }
 
@@ -296,7 +296,7 @@ internal static class CatalogOperations
 
             try
             {
-                ((IMorphServerApiClient)conn.ApiClient!).OnDataDownloadProgress += fileTransferProgressSubscriber;
+                conn.ApiClient!.OnDataDownloadProgress += fileTransferProgressSubscriber;
                 // Uses CancellationToken.None, so this download cannot be cancelled. Only
                 // ImportDatasetAsync accepts a cancellation source.
                 DatasetImportDriver driver = new DatasetImportDriver(CancellationToken.None);
@@ -309,7 +309,7 @@ internal static class CatalogOperations
                 // on this connection would keep calling this method's onProgress.
                 if (conn.ApiClient is not null)
                 {
-                    ((IMorphServerApiClient)conn.ApiClient).OnDataDownloadProgress -= fileTransferProgressSubscriber;
+                    conn.ApiClient.OnDataDownloadProgress -= fileTransferProgressSubscriber;
                 }
             }
 

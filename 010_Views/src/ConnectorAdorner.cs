@@ -60,14 +60,14 @@ internal sealed class ConnectorAdorner : global::ConnectorSelectorBase {
 	/// </summary>
 	public override void CreateVisuals() {
 		int left = (int)global::System.Windows.Controls.Canvas.GetLeft(GetTargetTable());
-		global::Morph.CSContracts.Actions.ActionBase actionBase = ((global::System.Windows.FrameworkElement)GetActionHandle()).Tag as global::Morph.CSContracts.Actions.ActionBase;
+		global::Morph.CSContracts.Actions.ActionBase actionBase = GetActionHandle().Tag as global::Morph.CSContracts.Actions.ActionBase;
 		if (actionBase != null) {
 			// Only actions carried in the handle's Tag shift the line sideways to their own
 			// connector slot.
 			left += global::ActionConnector.GetConnectorOffset(GetTargetTable(), actionBase);
 		}
 		int top = (int)global::System.Windows.Controls.Canvas.GetTop(GetTargetTable());
-		global::System.Windows.Point startPoint = new global::System.Windows.Point((double)left - 0.5, (double)(top - 25));
+		global::System.Windows.Point startPoint = new global::System.Windows.Point(left - 0.5, top - 25);
 		global::System.Windows.Point endPoint = new global::System.Windows.Point(startPoint.X, top);
 		global::System.Windows.Media.PathFigure pathFigure = new global::System.Windows.Media.PathFigure
 		{

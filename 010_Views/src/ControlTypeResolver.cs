@@ -25,7 +25,7 @@ internal static class ControlTypeResolver
 
         // Without a router type for the connector type, including when definition is null, the
         // registry is not consulted.
-        if ((object)CapsuleRouterCache.GetRouter(definition?.DataConnectorType) == null)
+        if (CapsuleRouterCache.GetRouter(definition?.DataConnectorType) == null)
         {
             return typeof(Morph.DataConnectors.UnsupportedCapsuleEditorControl);
         }

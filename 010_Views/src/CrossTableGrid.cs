@@ -215,7 +215,7 @@ internal sealed class CrossTableGrid : ReportElement
 				decimal? range = gradientMax - gradientMin;
 				// If max equals min the range is zero, so the first colour is used.
 				decimal? ratio = range == 0 ? 0m : offset / range;
-				decimal? position = ratio * (decimal)gradientColors.Count;
+				decimal? position = ratio * gradientColors.Count;
 				int index = (int)position.Value;
 				// Values outside the bounds give indexes out of range, so the index is clamped to
 				// the first or last colour.

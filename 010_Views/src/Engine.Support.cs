@@ -141,7 +141,7 @@ internal sealed class RunSessionCoordinator
                     if (success.Item is RunSessionSuccessResult.TableResult tableResult)
                     {
                         var resultTable = tableResult.Item.Table;
-                        returnResult.SetDataset(((MetaDataset)resultTable.Output).Dataset);
+                        returnResult.SetDataset(resultTable.Output.Dataset);
                     }
                 }
                 else if (state is RunSessionState.Failure failure)

@@ -77,7 +77,7 @@ internal static class FileOperationService
 			return;
 		}
 		// Invoke blocks the engine's raising thread until the UI update finishes.
-		Application.Current.Dispatcher.Invoke((Action)delegate
+		Application.Current.Dispatcher.Invoke(delegate
 		{
 			FileOperationService.GetEngine().mainScreen.UpdateOperationCount();
 		});
@@ -150,7 +150,7 @@ internal static class FileOperationService
 		{
 			return;
 		}
-		Application.Current.Dispatcher.Invoke((Action)delegate
+		Application.Current.Dispatcher.Invoke(delegate
 		{
 			// The progress sink may be absent, so the state is passed on only when present.
 			job.GetProgressSink()?.OnTaskPropertyChanged(state);
@@ -171,7 +171,7 @@ internal static class FileOperationService
 		{
 			return;
 		}
-		Application.Current.Dispatcher.Invoke((Action)delegate
+		Application.Current.Dispatcher.Invoke(delegate
 		{
 			// Unlike the state handler, the progress sink is not null-checked here.
 			job.GetProgressSink().ReportProgress(progress);
@@ -261,7 +261,7 @@ internal static class FileOperationService
 		{
 			// The opened location is kept as the target location so the finished handler refreshes
 			// it instead of opening a local folder.
-			FileTransferJob job = new FileTransferJob(fileTask, DropAction.DownloadFiles, dlg.Location, (ILocation)null, dlg, new Views.FileTaskStatusView(GetTasksControl()), cts);
+			FileTransferJob job = new FileTransferJob(fileTask, DropAction.DownloadFiles, dlg.Location, null, dlg, new Views.FileTaskStatusView(GetTasksControl()), cts);
 			job.SetTargetLocation(location);
 			return job;
 		}).DownloadFiles(location, new string[1] { text2 }, targetNixPath, dlg.GetConflictChoice(), cts.Token);
@@ -280,7 +280,7 @@ internal static class FileOperationService
 		// The location is opened before the task exists, so cancelling cts cannot stop this step
 		// once it has completed.
 		ILocation location = dlg.GetLocationType().GetValueOrDefault() == LocationType.ServerLink ? await FileManagerEngineProvider.GetEngine().GetOrOpenLocation(dlg.GetLocationType().Value, openLocationOptions, cts.Token) : await FileManagerEngineProvider.GetEngine().GetOrOpenLocation(dlg.GetLocationType().Value, dlg.DataConnector, openLocationOptions, cts.Token);
-		return FileManagerEngineProvider.GetEngine().UseTagBuilder((FileTask fileTask) => new FileTransferJob(fileTask, DropAction.UploadFiles, dlg.Location, (ILocation)null, dlg, new Views.FileTaskStatusView(GetTasksControl()), cts, location)).UploadFiles(location, dlg.GetSelectedPaths().ToArray(), dlg.GetConflictOption(), cts.Token);
+		return FileManagerEngineProvider.GetEngine().UseTagBuilder((FileTask fileTask) => new FileTransferJob(fileTask, DropAction.UploadFiles, dlg.Location, null, dlg, new Views.FileTaskStatusView(GetTasksControl()), cts, location)).UploadFiles(location, dlg.GetSelectedPaths().ToArray(), dlg.GetConflictOption(), cts.Token);
 	}
 
 	public static FileTask? UploadFiles(Views.UploadConflictWindow dlg)
@@ -288,7 +288,7 @@ internal static class FileOperationService
 		Views.UploadConflictWindow dlg2 = dlg;
 		CancellationTokenSource cts = new CancellationTokenSource();
 		GetEngine().SelectLocation(dlg2.GetLocation());
-		FileTaskBuilder taggedEngine = FileManagerEngineProvider.GetEngine().UseTagBuilder((FileTask fileTask) => new FileTransferJob(fileTask, DropAction.UploadFiles, dlg2.Location, (ILocation)null, dlg2, new Views.FileTaskStatusView(GetTasksControl()), cts, dlg2.GetLocation()));
+		FileTaskBuilder taggedEngine = FileManagerEngineProvider.GetEngine().UseTagBuilder((FileTask fileTask) => new FileTransferJob(fileTask, DropAction.UploadFiles, dlg2.Location, null, dlg2, new Views.FileTaskStatusView(GetTasksControl()), cts, dlg2.GetLocation()));
 		FileTaskBuilder fileTasksRunner = taggedEngine;
 		var location = dlg2.GetLocation();
 		return fileTasksRunner.UploadFiles(location, dlg2.GetFileNames().ToArray(), dlg2.GetConflictOption(), cts.Token);
@@ -299,7 +299,7 @@ internal static class FileOperationService
 		Views.LocationDialog2 dlg2 = dlg;
 		CancellationTokenSource cts = new CancellationTokenSource();
 		GetEngine().SelectLocation(dlg2.GetLocation());
-		FileTaskBuilder taggedEngine = FileManagerEngineProvider.GetEngine().UseTagBuilder((FileTask fileTask) => new FileTransferJob(fileTask, DropAction.UploadFiles, dlg2.Location, (ILocation)null, dlg2, new Views.FileTaskStatusView(GetTasksControl()), cts, dlg2.GetLocation()));
+		FileTaskBuilder taggedEngine = FileManagerEngineProvider.GetEngine().UseTagBuilder((FileTask fileTask) => new FileTransferJob(fileTask, DropAction.UploadFiles, dlg2.Location, null, dlg2, new Views.FileTaskStatusView(GetTasksControl()), cts, dlg2.GetLocation()));
 		FileTaskBuilder fileTasksRunner = taggedEngine;
 		var location = dlg2.GetLocation();
 		string[] removableDrivePaths = new string[1] { dlg2.GetPath() };
@@ -310,7 +310,7 @@ internal static class FileOperationService
 	{
 		Views.FileTaskWindow dlg2 = dlg;
 		CancellationTokenSource cts = new CancellationTokenSource();
-		FileTaskBuilder taggedEngine = FileManagerEngineProvider.GetEngine().UseTagBuilder((FileTask fileTask) => new FileTransferJob(fileTask, DropAction.DeleteFiles, dlg2.Location, (ILocation)null, dlg2, new Views.FileTaskStatusView(GetTasksControl()), cts));
+		FileTaskBuilder taggedEngine = FileManagerEngineProvider.GetEngine().UseTagBuilder((FileTask fileTask) => new FileTransferJob(fileTask, DropAction.DeleteFiles, dlg2.Location, null, dlg2, new Views.FileTaskStatusView(GetTasksControl()), cts));
 		FileTaskBuilder fileManagerEngine = taggedEngine;
 		var location = dlg2.Location;
 		string[] filesToDelete = dlg2.GetFiles().ToArray();
@@ -323,7 +323,7 @@ internal static class FileOperationService
 	{
 		Views.NewFolderDialog dlg2 = dlg;
 		CancellationTokenSource cts = new CancellationTokenSource();
-		FileTaskBuilder taggedEngine = FileManagerEngineProvider.GetEngine().UseTagBuilder((FileTask fileTask) => new FileTransferJob(fileTask, DropAction.CreateFolder, dlg2.Location, (ILocation)null, dlg2, new Views.FileTaskStatusView(GetTasksControl()), cts));
+		FileTaskBuilder taggedEngine = FileManagerEngineProvider.GetEngine().UseTagBuilder((FileTask fileTask) => new FileTransferJob(fileTask, DropAction.CreateFolder, dlg2.Location, null, dlg2, new Views.FileTaskStatusView(GetTasksControl()), cts));
 		FileTaskBuilder fileTasksRunner = taggedEngine;
 		var location = dlg2.Location;
 		return fileTasksRunner.CreateFolder(location, dlg2.GetFolderName(), cts.Token);
@@ -343,7 +343,7 @@ internal static class FileOperationService
 	{
 		Views.EditNameWindow dlg2 = dlg;
 		CancellationTokenSource cts = new CancellationTokenSource();
-		FileTaskBuilder taggedEngine = FileManagerEngineProvider.GetEngine().UseTagBuilder((FileTask fileTask) => new FileTransferJob(fileTask, DropAction.RenameFolder, dlg2.Location, (ILocation)null, dlg2, new Views.FileTaskStatusView(GetTasksControl()), cts));
+		FileTaskBuilder taggedEngine = FileManagerEngineProvider.GetEngine().UseTagBuilder((FileTask fileTask) => new FileTransferJob(fileTask, DropAction.RenameFolder, dlg2.Location, null, dlg2, new Views.FileTaskStatusView(GetTasksControl()), cts));
 		FileTaskBuilder fileTasksRunner = taggedEngine;
 		var location = dlg2.Location;
 		return fileTasksRunner.RenameFolder(location, dlg2.GetCurrentName(), dlg2.GetNameText(), cts.Token);
@@ -353,7 +353,7 @@ internal static class FileOperationService
 	{
 		Views.FileNameDialog dlg2 = dlg;
 		CancellationTokenSource cts = new CancellationTokenSource();
-		FileTaskBuilder taggedEngine = FileManagerEngineProvider.GetEngine().UseTagBuilder((FileTask fileTask) => new FileTransferJob(fileTask, DropAction.RenameFile, dlg2.Location, (ILocation)null, dlg2, new Views.FileTaskStatusView(GetTasksControl()), cts));
+		FileTaskBuilder taggedEngine = FileManagerEngineProvider.GetEngine().UseTagBuilder((FileTask fileTask) => new FileTransferJob(fileTask, DropAction.RenameFile, dlg2.Location, null, dlg2, new Views.FileTaskStatusView(GetTasksControl()), cts));
 		FileTaskBuilder fileTasksRunner = taggedEngine;
 		var location = dlg2.Location;
 		return fileTasksRunner.RenameFile(location, dlg2.GetOriginalName(), dlg2.GetNameInput(), cts.Token);
@@ -367,7 +367,7 @@ internal static class FileOperationService
 		// then combined with the location's display path.
 		string zipFilePath = StringUtil.AppendIfNotEndsWith(dlg2.GetFileName(), ResourceStrings.ResolveString(548516731), false);
 		zipFilePath = System.IO.Path.Combine(dlg2.Location.DisplayPath, zipFilePath);
-		FileTaskBuilder taggedEngine = FileManagerEngineProvider.GetEngine().UseTagBuilder((FileTask fileTask) => new FileTransferJob(fileTask, DropAction.ZipFiles, dlg2.Location, (ILocation)null, dlg2, new Views.FileTaskStatusView(GetTasksControl()), cts));
+		FileTaskBuilder taggedEngine = FileManagerEngineProvider.GetEngine().UseTagBuilder((FileTask fileTask) => new FileTransferJob(fileTask, DropAction.ZipFiles, dlg2.Location, null, dlg2, new Views.FileTaskStatusView(GetTasksControl()), cts));
 		FileTaskBuilder fileTasksRunner = taggedEngine;
 		var location = dlg2.Location;
 		string[] itemsToAddToTheZip = dlg2.GetSelectedFiles().ToArray();
@@ -380,7 +380,7 @@ internal static class FileOperationService
 		CancellationTokenSource cts = new CancellationTokenSource();
 		string zipFilePath = StringUtil.AppendIfNotEndsWith(dlg2.GetFileName(), ResourceStrings.ResolveString(548516731), false);
 		zipFilePath = System.IO.Path.Combine(dlg2.Location.DisplayPath, zipFilePath);
-		FileTaskBuilder taggedEngine = FileManagerEngineProvider.GetEngine().UseTagBuilder((FileTask fileTask) => new FileTransferJob(fileTask, DropAction.ZipFolder, dlg2.Location, (ILocation)null, dlg2, new Views.FileTaskStatusView(GetTasksControl()), cts));
+		FileTaskBuilder taggedEngine = FileManagerEngineProvider.GetEngine().UseTagBuilder((FileTask fileTask) => new FileTransferJob(fileTask, DropAction.ZipFolder, dlg2.Location, null, dlg2, new Views.FileTaskStatusView(GetTasksControl()), cts));
 		FileTaskBuilder fileTasksRunner = taggedEngine;
 		var location = dlg2.Location;
 		var pathsToZip = dlg2.GetInitialText();
@@ -392,7 +392,7 @@ internal static class FileOperationService
 		Views.UnzipFileDialog dlg2 = dlg;
 		CancellationTokenSource cts = new CancellationTokenSource();
 		// Tagged as ZipFolder, so a finished unzip refreshes the same location as a zip.
-		FileTaskBuilder taggedEngine = FileManagerEngineProvider.GetEngine().UseTagBuilder((FileTask fileTask) => new FileTransferJob(fileTask, DropAction.ZipFolder, dlg2.Location, (ILocation)null, dlg2, new Views.FileTaskStatusView(GetTasksControl()), cts));
+		FileTaskBuilder taggedEngine = FileManagerEngineProvider.GetEngine().UseTagBuilder((FileTask fileTask) => new FileTransferJob(fileTask, DropAction.ZipFolder, dlg2.Location, null, dlg2, new Views.FileTaskStatusView(GetTasksControl()), cts));
 		FileTaskBuilder fileTasksRunner = taggedEngine;
 		var location = dlg2.Location;
 		string zipFilePath = dlg2.GetTargetPath();
@@ -432,7 +432,7 @@ internal static class FileOperationService
 		Views.DownloadFolderDialog dlg2 = dlg;
 		CancellationTokenSource cts = new CancellationTokenSource();
 		GetEngine().SelectLocation(dlg2.GetLocation());
-		FileTaskBuilder taggedEngine = FileManagerEngineProvider.GetEngine().UseTagBuilder((FileTask fileTask) => new FileTransferJob(fileTask, DropAction.UploadFolder, dlg2.Location, (ILocation)null, dlg2, new Views.FileTaskStatusView(GetTasksControl()), cts, dlg2.GetLocation()));
+		FileTaskBuilder taggedEngine = FileManagerEngineProvider.GetEngine().UseTagBuilder((FileTask fileTask) => new FileTransferJob(fileTask, DropAction.UploadFolder, dlg2.Location, null, dlg2, new Views.FileTaskStatusView(GetTasksControl()), cts, dlg2.GetLocation()));
 		FileTaskBuilder fileTasksRunner = taggedEngine;
 		var location = dlg2.GetLocation();
 		return fileTasksRunner.UploadFolder(location, dlg2.GetDestinationPath(), dlg2.GetConflictOption(), cts.Token);

@@ -551,7 +551,7 @@ internal abstract class FilterableDropDown<T> : UserControl where T : class
 		// closing. When the mouse is over the button, its own click toggles it off; resetting it
 		// here would let that click check it again and reopen the popup.
 		btnDropDown.Unchecked -= btnDropDown_Unchecked;
-		if ((object)btnDropDown != Mouse.DirectlyOver)
+		if (btnDropDown != Mouse.DirectlyOver)
 		{
 			btnDropDown.IsChecked = false;
 		}
@@ -803,7 +803,7 @@ internal abstract class FilterableDropDown<T> : UserControl where T : class
 
 		// The event arguments are built before selectedValue changes, so the removed item is the
 		// old value.
-		if ((object)selectedValue != lstSearch.GetSelectedItem())
+		if (selectedValue != lstSearch.GetSelectedItem())
 		{
 			var args = new SelectionChangedEventArgs(Selector.SelectionChangedEvent, new ArrayList { selectedValue }, new ArrayList { lstSearch.GetSelectedItem() });
 			selectedValue = GetCurrentSelection();
@@ -907,7 +907,7 @@ internal abstract class FilterableDropDown<T> : UserControl where T : class
 		}
 
 		// Also raised after a programmatic selection, including clearing it to null.
-		if ((object)selectedValue != lstSearch.GetSelectedItem())
+		if (selectedValue != lstSearch.GetSelectedItem())
 		{
 			var args = new SelectionChangedEventArgs(Selector.SelectionChangedEvent, new ArrayList { selectedValue }, new ArrayList { lstSearch.GetSelectedItem() });
 			selectedValue = lstSearch.GetSelectedItem() as T;

@@ -140,7 +140,7 @@ internal sealed class ItemChipControl : UserControl
     {
         if (mappings != null && mappings.Count() > 1)
         {
-            _mappingButton.SetItems((IEnumerable)mappings, isDisplayedAsSelected);
+            _mappingButton.SetItems(mappings, isDisplayedAsSelected);
         }
     }
 

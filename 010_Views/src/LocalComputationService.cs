@@ -108,7 +108,7 @@ public sealed class LocalComputationService : ILocalComputationShim
                         {
                             var table = tableResult.Item.Table;
                             // The table output is read as a MetaDataset to obtain the dataset.
-                            successComputationState.Dataset = ((MetaDataset) table.Output).Dataset;
+                            successComputationState.Dataset = table.Output.Dataset;
                             successComputationState.AnalysisView = table.AnalysisView;
                             successComputationState.TableName = table.Name;
                         }

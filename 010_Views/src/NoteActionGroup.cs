@@ -24,14 +24,14 @@ internal sealed class NoteActionGroup : WorkAreaAction
                 continue;
             }
 
-            var nextPropertyDescriptor = new NamedItemCollection((object)action);
+            var nextPropertyDescriptor = new NamedItemCollection(action);
             // Each entry records the note going to empty and the state going from Unmodified to
             // Modified.
             nextPropertyDescriptor.AddItem(ResourceStrings.ResolveString(548574720), (object)action.Note, (object)string.Empty);
             nextPropertyDescriptor.AddItem(
                 ResourceStrings.ResolveString(548612258),
-                (object)ModificationState.Unmodified,
-                (object)ModificationState.Modified);
+                ModificationState.Unmodified,
+                ModificationState.Modified);
 
             _propertyMetadatas.Add(new NavigationCommand(nextPropertyDescriptor, null));
         }

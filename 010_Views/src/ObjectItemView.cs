@@ -14,11 +14,11 @@ internal sealed class ObjectItemView : ConnectorItem {
     SetTitleBlock(title);
     SetSubtitleBlock(subtitle);
     SetContentElement(content);
-    ((System.Windows.FrameworkElement)TitleBlock()).Tag = this;
-    ((System.Windows.FrameworkElement)ContentElement()).Tag = this;
+    TitleBlock().Tag = this;
+    ContentElement().Tag = this;
     // The subtitle is optional; the title and content elements are required and throw if null.
     if (SubtitleBlock() != null) {
-      ((System.Windows.FrameworkElement)SubtitleBlock()).Tag = this;
+      SubtitleBlock().Tag = this;
     }
 
     TitleBlock().Text = Title;

@@ -63,6 +63,6 @@ sealed class Pair<T0, T1> {
 	/// </summary>
 	/// <returns>Value of the tuple rendered as a string.</returns>
 	public override string ToString() {
-		return string.Format("({0}; {1})", (object)this.first, (object)this.second);
+		return string.Format("({0}; {1})", this.first, this.second);
 	}
 }

@@ -198,12 +198,12 @@ internal sealed class SortableListView : System.Windows.Controls.ListView {
   /// </summary>
   public void SetItemHeight(double height) {
     if (base.ItemContainerStyle != null) {
-      base.ItemContainerStyle.Setters.Add((System.Windows.SetterBase)new System.Windows.Setter(System.Windows.FrameworkElement.HeightProperty, height));
+      base.ItemContainerStyle.Setters.Add(new System.Windows.Setter(System.Windows.FrameworkElement.HeightProperty, height));
     }
   }
   public void SetItemContextMenu(System.Windows.Controls.ContextMenu contextMenu) {
     if (base.ItemContainerStyle != null) {
-      base.ItemContainerStyle.Setters.Add((System.Windows.SetterBase)new System.Windows.Setter(System.Windows.FrameworkElement.ContextMenuProperty, contextMenu));
+      base.ItemContainerStyle.Setters.Add(new System.Windows.Setter(System.Windows.FrameworkElement.ContextMenuProperty, contextMenu));
     }
   }
   /// <summary>
@@ -266,7 +266,7 @@ internal sealed class SortableListView : System.Windows.Controls.ListView {
     if (header == null || header.Role == System.Windows.Controls.GridViewColumnHeaderRole.Padding) {
       return;
     }
-    if (((System.Windows.FrameworkElement)header).Tag == null) {
+    if (header.Tag == null) {
       return;
     }
     // A new column always starts ascending; clicking the same column again flips the direction.
@@ -281,7 +281,7 @@ internal sealed class SortableListView : System.Windows.Controls.ListView {
       }
       SetSortDirection(listSortDirection);
     }
-    SetSortPropertyName((string)((System.Windows.FrameworkElement)header).Tag);
+    SetSortPropertyName((string)header.Tag);
     Morph.Wpf.Common.Utils.WpfUtil.SortItemsControl(this, SortPropertyName(), SortDirection());
     header.Column.HeaderTemplate = (SortDirection() == System.ComponentModel.ListSortDirection.Ascending) ? (System.Windows.DataTemplate)base.FindResource(ResourceStrings.ResolveString(548573560)) : (System.Windows.DataTemplate)base.FindResource(ResourceStrings.ResolveString(548573534));
     // The previously sorted column gets the neutral header template so only one column shows a

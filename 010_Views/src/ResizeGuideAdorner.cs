@@ -17,7 +17,7 @@ internal sealed class ResizeGuideAdorner : Adorner
     /// When the first flag is true, the line is drawn at the bottom edge of the adorned element
     /// rather than at its top.
     /// </summary>
-    public ResizeGuideAdorner(UIElement adornedElement, bool sizeAdorndedElement = false, double horizontalOffset = (double)0, double verticalOffset = (double)0, double? width = null)
+    public ResizeGuideAdorner(UIElement adornedElement, bool sizeAdorndedElement = false, double horizontalOffset = 0, double verticalOffset = 0, double? width = null)
         : base(adornedElement)
     {
         // The guide is only visual, so it must not take mouse input from the elements underneath.
@@ -58,7 +58,7 @@ internal sealed class ResizeGuideAdorner : Adorner
         // = 39, inside the element.
         double sizeOffset = this.AdornedElement.RenderSize.Height - 1d;
         double x = this.HorizontalOffset;
-        double y = (this.GetBottomAligned() ? sizeOffset : (double)0) + this.VerticalOffset;
+        double y = (this.GetBottomAligned() ? sizeOffset : 0) + this.VerticalOffset;
         Point p1 = new Point(x, y);
         Point p2 = new Point((x + height), y);
         Brush stroke = (Brush)this.FindResource("MorphBlackStrokeBrush");

@@ -42,11 +42,11 @@ public sealed class ShortcutManager
 
     public void Register(string name, UIElement[] controls) {
         // Controls only, with no gestures, so TryHandleKey never fires this group.
-        Register(new ControlGroup(name, controls.ToList(), (List<KeyGesture>?) null));
+        Register(new ControlGroup(name, controls.ToList(), null));
     }
 
     public void Register(string name, UIElement control) {
-        Register(name, control, (KeyGesture?) null);
+        Register(name, control, null);
     }
 
     public void Register(string name, KeyGesture keyGesture) {

@@ -425,13 +425,13 @@ internal sealed partial class SortableListBox<T> : ScrollHost
 
             // Only remove the insert indicator when the drag has not entered another item meanwhile.
             //
-            source.Dispatcher.BeginInvoke((Action)(() =>
+            source.Dispatcher.BeginInvoke(() =>
             {
                 if (!isDropping)
                 {
                     HideDropIndicator();
                 }
-            }), Array.Empty<object>());
+            }, Array.Empty<object>());
             e.Handled = true;
         }
     }

@@ -34,7 +34,7 @@ internal sealed class TextPropertyEditor2 : ParameterEditor2
         this.textBox.TextChanged += this.TextBox_TextChanged;
         // A labeled editor puts the text box inside a labeled row; otherwise the text box is the
         // whole content.
-        this.Content = labeled ? (object)CreateLabeledRow(this.textBox) : this.textBox;
+        this.Content = labeled ? CreateLabeledRow(this.textBox) : this.textBox;
     }
 
     /// <summary>

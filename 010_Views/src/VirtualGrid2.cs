@@ -3200,7 +3200,7 @@ internal sealed class VirtualGrid2 : Canvas, IScrollInfo
 			0,
 			text.Length,
 			1000,
-			(length, width) => WpfUtil.MeasureTextWidth(text.Substring(0, length + 1), fontFamily, fontSize, false).CompareTo((double)width));
+			(length, width) => WpfUtil.MeasureTextWidth(text.Substring(0, length + 1), fontFamily, fontSize, false).CompareTo(width));
 		count = index < 0 ? ~index : index + 1;
 		fittingCharCounts[key] = count;
 		return count;

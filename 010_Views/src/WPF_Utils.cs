@@ -25,7 +25,7 @@ sealed class ReadOnlyArrayWrapper<T> : System.Collections.IEnumerable, System.Co
     /// </summary>
     System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
     {
-        return ((System.Collections.IEnumerable)this.m_array).GetEnumerator();
+        return this.m_array.GetEnumerator();
     }
 
     int System.Collections.ICollection.Count
@@ -48,7 +48,7 @@ sealed class ReadOnlyArrayWrapper<T> : System.Collections.IEnumerable, System.Co
 
     void System.Collections.ICollection.CopyTo(Array array, int index)
     {
-        ((System.Collections.ICollection)this.m_array).CopyTo(array, index);
+        this.m_array.CopyTo(array, index);
     }
 
     /// <summary>

@@ -39,7 +39,7 @@ internal static partial class WindowHelper
 
 	public static void UpdateOverlayImage(SelectableImageTile tile)
 	{
-		ActionBase actionBase = ((FrameworkElement)tile).Tag as ActionBase;
+		ActionBase actionBase = tile.Tag as ActionBase;
 		if (actionBase != null)
 		{
 			tile.SetIcon(GetOverlayImage(actionBase));
@@ -48,7 +48,7 @@ internal static partial class WindowHelper
 
 	public static void UpdateNoteIndicator(SelectableImageTile tile)
 	{
-		ActionBase actionBase = ((FrameworkElement)tile).Tag as ActionBase;
+		ActionBase actionBase = tile.Tag as ActionBase;
 		if (actionBase != null)
 		{
 			tile.SetIsActive(!string.IsNullOrEmpty(actionBase.Note));

@@ -31,7 +31,7 @@ internal static partial class WindowHelper
 		// Offsets run from 1 to 99 so a new item never lands exactly on its origin.
 		int offsetX = random.Next(1, 100);
 		int offsetY = random.Next(1, 100);
-		return new Point(origin.Value.X + (double)offsetX, origin.Value.Y + (double)offsetY);
+		return new Point(origin.Value.X + offsetX, origin.Value.Y + offsetY);
 	}
 
 	public static string EvaluateExpression(TypifiedExpression expression, Project project)
@@ -69,14 +69,14 @@ internal static partial class WindowHelper
 
 	public static double RoundToMultiple(double value, int step)
 	{
-		double num = Math.Round(value / (double)step);
+		double num = Math.Round(value / step);
 		// Negative results clamp to zero: -7 with a step of 5 gives 0, and 12 with a step of 5
 		// gives 10.
 		if (num < 0.0)
 		{
 			num = 0.0;
 		}
-		return num * (double)step;
+		return num * step;
 	}
 
 	public static void OffsetWindowFromOwner(Window window, int maxOffset, int margin)
@@ -86,21 +86,21 @@ internal static partial class WindowHelper
 			Random random = new Random();
 			int num = random.Next(1, maxOffset);
 			int num2 = random.Next(1, maxOffset);
-			double num3 = window.Owner.Left + (double)num;
-			double num4 = window.Owner.Top + (double)num2;
+			double num3 = window.Owner.Left + num;
+			double num4 = window.Owner.Top + num2;
 			// Near the right or bottom edge, the window is offset to the other side of the owner
 			// instead.
-			if (num3 >= SystemParameters.VirtualScreenWidth - (double)margin)
+			if (num3 >= SystemParameters.VirtualScreenWidth - margin)
 			{
-				num3 = window.Owner.Left - (double)num;
+				num3 = window.Owner.Left - num;
 			}
 			if (num3 <= SystemParameters.VirtualScreenLeft - window.Width)
 			{
 				num3 = 0.0;
 			}
-			if (num4 >= SystemParameters.VirtualScreenHeight - (double)margin)
+			if (num4 >= SystemParameters.VirtualScreenHeight - margin)
 			{
-				num4 = window.Owner.Top - (double)num2;
+				num4 = window.Owner.Top - num2;
 			}
 			if (num4 <= SystemParameters.VirtualScreenTop - window.Height)
 			{

@@ -24,8 +24,8 @@ namespace App {
       hyperlink.PreviewMouseUp += new System.Windows.Input.MouseButtonEventHandler(OnLinkPreviewMouseUp);
       hyperlink.PreviewMouseMove += new System.Windows.Input.MouseEventHandler(OnLinkPreviewMouseMove);
       linkRun = new System.Windows.Documents.Run(ResourceStrings.auk(-1152325625));
-      hyperlink.Inlines.Add((System.Windows.Documents.Inline) linkRun);
-      Inlines.Add((System.Windows.Documents.Inline) hyperlink);
+      hyperlink.Inlines.Add(linkRun);
+      Inlines.Add(hyperlink);
     }
 
     /// <summary>
@@ -54,7 +54,7 @@ namespace App {
       {
         // The press is recorded relative to the hyperlink, while moves are measured relative to
         // this TextBlock.
-        dragStartPoint = new System.Nullable<System.Windows.Point>(s.GetPosition((System.Windows.IInputElement) hyperlink));
+        dragStartPoint = new System.Nullable<System.Windows.Point>(s.GetPosition(hyperlink));
       }
     }
     
@@ -69,7 +69,7 @@ namespace App {
     {
       // A drag starts only while the left button is still held and a press was recorded on the
       // link; ControlsUtil.IsBigMouseMove is given the start point, the current point and 20 for both axes.
-      if(s.LeftButton == System.Windows.Input.MouseButtonState.Pressed && dragStartPoint.HasValue && Morph.Util.ControlsUtil.IsBigMouseMove(dragStartPoint.Value, s.GetPosition((System.Windows.IInputElement) this), new System.Nullable<double>(20), new System.Nullable<double>(20)))
+      if(s.LeftButton == System.Windows.Input.MouseButtonState.Pressed && dragStartPoint.HasValue && Morph.Util.ControlsUtil.IsBigMouseMove(dragStartPoint.Value, s.GetPosition(this), new System.Nullable<double>(20), new System.Nullable<double>(20)))
       {
         // Clearing the start point first means one press raises at most one drag start, however
         // far the mouse moves afterwards.

@@ -89,7 +89,7 @@ namespace Editors
                     string.Format(
                         Morph.Properties.Resources.FIELD_CANNOT_BE_EMPTY_MESSAGE,
                         errorMessage),
-                    (string)null);
+                    null);
                 return false;
             }
 

@@ -312,7 +312,7 @@ namespace Editors {
         public int? ToIntOrNull() {
             try {
                 // Convert.ToInt32 rounds to even and throws on overflow; an overflow gives null.
-                return Value.HasValue ? Convert.ToInt32(Value) : (int?)null;
+                return Value.HasValue ? Convert.ToInt32(Value) : null;
             }
             catch (Exception) {
                 return null;

@@ -44,7 +44,7 @@ namespace Editors
 
         public void SetColumns(FixedWidthColumnCollection e)
         {
-            columnList.ItemsSource = (System.Collections.IEnumerable)e;
+            columnList.ItemsSource = e;
             UpdateEmptyState();
         }
 

@@ -49,13 +49,13 @@ namespace Editors
 			{
 				return;
 			}
-			((Morph.CSContracts.Boards.BoardSection)GetSection()).DisplayName = GetText();
+			GetSection().DisplayName = GetText();
 			DialogResult = true;
 		}
 
 		private void LoadValues()
 		{
-			SetText(((Morph.CSContracts.Boards.BoardSection)GetSection()).DisplayName);
+			SetText(GetSection().DisplayName);
 		}
 
 		private bool ValidateInput()

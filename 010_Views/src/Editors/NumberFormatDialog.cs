@@ -18,8 +18,8 @@ namespace Editors
         public NumberFormatDialog(ClipboardMonitor clipboardMonitor, DecimalSeparator decimalSeparator = default(DecimalSeparator))
         {
             this.InitializeComponent();
-            this.decimalSeparatorBox.Initialize<DecimalSeparator>(decimalSeparator, (DecimalSeparator[])null);
-            this.thousandSeparatorBox.Initialize<ThousandSeparator>(default(ThousandSeparator), (ThousandSeparator[])null);
+            this.decimalSeparatorBox.Initialize<DecimalSeparator>(decimalSeparator, null);
+            this.thousandSeparatorBox.Initialize<ThousandSeparator>(default(ThousandSeparator), null);
             this.clipboardMonitor = clipboardMonitor;
             if (this.clipboardMonitor != null)
                 this.clipboardMonitor.ClipboardChanged += new EventHandler(this.OnClipboardChanged);

@@ -15,7 +15,7 @@ namespace Editors
             InitializeComponent();
             // The main window is the default owner; ShowLines replaces it when a caller passes a
             // non-null owner.
-            this.Owner = (System.Windows.Window)Morph.Global.MainWindow;
+            this.Owner = Morph.Global.MainWindow;
             this.Icon = Morph.Global.Icon;
         }
         public System.Collections.Generic.List<string> GetLines() {

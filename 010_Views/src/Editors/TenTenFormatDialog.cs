@@ -144,7 +144,7 @@ namespace Editors {
                 return widthBox.ToIntOrNull();
             }
             set {
-                widthBox.Value = value.HasValue ? (decimal)value : (decimal?)null;
+                widthBox.Value = value.HasValue ? (decimal)value : null;
             }
         }
 
@@ -153,7 +153,7 @@ namespace Editors {
         /// </summary>
         public int? GetDecimals() {
             // Index 0 maps to null (Auto); index n maps to n - 1, so index 3 gives 2.
-            return decimalsCombo.SelectedIndex == 0 ? (int?)null : decimalsCombo.SelectedIndex - 1;
+            return decimalsCombo.SelectedIndex == 0 ? null : decimalsCombo.SelectedIndex - 1;
         }
 
         public void SetDecimals(int? decimals) {

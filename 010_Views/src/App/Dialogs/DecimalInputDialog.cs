@@ -39,8 +39,8 @@ namespace App.Dialogs
 
     private void Window_Loaded(object sender, RoutedEventArgs e)
     {
-      WpfUtil.RemoveWindowMaximizeButton((Window) this);
-      WpfUtil.RemoveWindowMinimizeButton((Window) this);
+      WpfUtil.RemoveWindowMaximizeButton(this);
+      WpfUtil.RemoveWindowMinimizeButton(this);
     }
 
     private void OkButton_Click(object sender, RoutedEventArgs e)

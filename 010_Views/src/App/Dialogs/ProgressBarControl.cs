@@ -23,7 +23,7 @@ namespace App.Dialogs
     public ProgressBarControl()
     {
       Grid grid = new Grid();
-      this.border = ControlFactory.CreateBorder((Panel) grid, "PrimaryHueLightBrush", "PrimaryHueMidBrush", new Thickness?(), new Thickness?(), new CornerRadius?(), new Thickness?());
+      this.border = ControlFactory.CreateBorder(grid, "PrimaryHueLightBrush", "PrimaryHueMidBrush", new Thickness?(), new Thickness?(), new CornerRadius?(), new Thickness?());
       this.Content = this.border;
       this.textBlock = ControlFactory.CreateTextBlock(string.Empty, new Thickness?(new Thickness(2.0)), HorizontalAlignment.Center, VerticalAlignment.Center, false, true, false);
       this.fillRectangle = new Rectangle()
@@ -59,7 +59,7 @@ namespace App.Dialogs
       {
         this.textBlock.Text = value;
         // The tooltip repeats the text so a label cut off in a narrow bar can still be read.
-        this.ToolTip = (object) value;
+        this.ToolTip = value;
       }
     }
 
@@ -121,7 +121,7 @@ namespace App.Dialogs
         // The flag makes the brush swap happen only on a state change, not on every update.
         if (!this.isIndeterminate)
         {
-          this.fillRectangle.Fill = (Brush) this.FindResource((object) "MaterialDesignDivider");
+          this.fillRectangle.Fill = (Brush) this.FindResource("MaterialDesignDivider");
           this.fillRectangle.Margin = new Thickness(0.0, 0.0, 0.0, 0.0);
           this.isIndeterminate = true;
         }
@@ -131,7 +131,7 @@ namespace App.Dialogs
         if (this.isIndeterminate)
         {
           // Restores the theme brush, which replaces any brush set through SetFillBrush.
-          this.fillRectangle.Fill = (Brush) this.FindResource((object) "PrimaryHueMidBrush");
+          this.fillRectangle.Fill = (Brush) this.FindResource("PrimaryHueMidBrush");
           this.isIndeterminate = false;
         }
         // Width is in pixels, e.g. 25 on a 200 px bar gives 50.

@@ -112,11 +112,11 @@ namespace App.Dialogs
     {
       if (this.typifiedItemsControl.ItemContainerGenerator.Status != GeneratorStatus.ContainersGenerated)
         return;
-      foreach (TypifiedPath path in (IEnumerable) this.typifiedItemsControl.Items)
+      foreach (TypifiedPath path in this.typifiedItemsControl.Items)
       {
         // The final true differs from the validation calls below, which pass false; rows whose
         // container is not found are skipped silently.
-        TypifiedFilePathControl pathControl = WpfUtil.FindItemControl<TypifiedFilePathControl>(this.typifiedItemsControl, (object) path, "filepath", true);
+        TypifiedFilePathControl pathControl = WpfUtil.FindItemControl<TypifiedFilePathControl>(this.typifiedItemsControl, path, "filepath", true);
         if (pathControl != null)
         {
           pathControl.NewParameterName = this.NewParameterName;
@@ -165,7 +165,7 @@ namespace App.Dialogs
     {
       foreach (TypifiedPath path in (Collection<TypifiedPath>) this.GetPaths())
       {
-        TypifiedFilePathControl pathControl = WpfUtil.FindItemControl<TypifiedFilePathControl>(this.typifiedItemsControl, (object) path, "filepath", false);
+        TypifiedFilePathControl pathControl = WpfUtil.FindItemControl<TypifiedFilePathControl>(this.typifiedItemsControl, path, "filepath", false);
         if (pathControl != null && !pathControl.Validate(this.GetRootPath(), null))
           return false;
       }
@@ -176,7 +176,7 @@ namespace App.Dialogs
     {
       foreach (TypifiedPath path in (Collection<TypifiedPath>) this.GetPaths())
       {
-        TypifiedFilePathControl pathControl = WpfUtil.FindItemControl<TypifiedFilePathControl>(this.typifiedItemsControl, (object) path, "filepath", false);
+        TypifiedFilePathControl pathControl = WpfUtil.FindItemControl<TypifiedFilePathControl>(this.typifiedItemsControl, path, "filepath", false);
         if (pathControl != null && !pathControl.ValidateRelativePath())
           return false;
       }
@@ -194,8 +194,8 @@ namespace App.Dialogs
     {
       // Clearing first forces the control to rebuild its rows even when the same collection is set
       // again.
-      this.typifiedItemsControl.ItemsSource = (IEnumerable) null;
-      this.typifiedItemsControl.ItemsSource = (IEnumerable) value;
+      this.typifiedItemsControl.ItemsSource = null;
+      this.typifiedItemsControl.ItemsSource = value;
       this.OnItemsChanged();
     }
 
@@ -232,7 +232,7 @@ namespace App.Dialogs
       do
       {
         previous = current;
-        EventHandler combined = (EventHandler) Delegate.Combine((Delegate) previous, (Delegate) handler);
+        EventHandler combined = (EventHandler) Delegate.Combine(previous, handler);
         current = System.Threading.Interlocked.CompareExchange<EventHandler>(ref this.dataChanged, combined, previous);
       }
       while (current != previous);
@@ -245,7 +245,7 @@ namespace App.Dialogs
       do
       {
         previous = current;
-        EventHandler remaining = (EventHandler) Delegate.Remove((Delegate) previous, (Delegate) handler);
+        EventHandler remaining = (EventHandler) Delegate.Remove(previous, handler);
         current = System.Threading.Interlocked.CompareExchange<EventHandler>(ref this.dataChanged, remaining, previous);
       }
       while (current != previous);
@@ -263,7 +263,7 @@ namespace App.Dialogs
         do
         {
           previous = current;
-          EventHandler combined = (EventHandler) Delegate.Combine((Delegate) previous, (Delegate) value);
+          EventHandler combined = (EventHandler) Delegate.Combine(previous, value);
           current = System.Threading.Interlocked.CompareExchange<EventHandler>(ref this.changed, combined, previous);
         }
         while (current != previous);
@@ -275,7 +275,7 @@ namespace App.Dialogs
         do
         {
           previous = current;
-          EventHandler remaining = (EventHandler) Delegate.Remove((Delegate) previous, (Delegate) value);
+          EventHandler remaining = (EventHandler) Delegate.Remove(previous, value);
           current = System.Threading.Interlocked.CompareExchange<EventHandler>(ref this.changed, remaining, previous);
         }
         while (current != previous);

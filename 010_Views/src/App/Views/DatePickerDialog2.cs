@@ -17,7 +17,7 @@ namespace App.Views
       // Day buttons get a derived style so a double-click on a day confirms the dialog like OK.
       this.CalendarControl.CalendarDayButtonStyle = new Style(typeof (System.Windows.Controls.Primitives.CalendarDayButton));
       this.CalendarControl.CalendarDayButtonStyle.BasedOn = (Style) this.FindResource((object) StringResources.Get(1620416411));
-      this.CalendarControl.CalendarDayButtonStyle.Setters.Add((SetterBase) new EventSetter((RoutedEvent) Control.MouseDoubleClickEvent, (Delegate) new MouseButtonEventHandler(this.OnDayButtonDoubleClick)));
+      this.CalendarControl.CalendarDayButtonStyle.Setters.Add(new EventSetter(Control.MouseDoubleClickEvent, new MouseButtonEventHandler(this.OnDayButtonDoubleClick)));
     }
 
     public DateTime? GetSelectedDate()
@@ -38,7 +38,7 @@ namespace App.Views
       }
       catch (Exception ex)
       {
-        this.OnError(ex, (string) null);
+        this.OnError(ex, null);
       }
     }
 
@@ -60,7 +60,7 @@ namespace App.Views
     {
       // Releases the mouse capture the calendar takes on selection, so the next click reaches
       // other controls such as OK.
-      Mouse.Capture((IInputElement) null);
+      Mouse.Capture(null);
     }
 
     /// <summary>
@@ -89,7 +89,7 @@ namespace App.Views
       }
       catch (Exception ex)
       {
-        this.OnError(ex, (string) null);
+        this.OnError(ex, null);
         return false;
       }
     }

@@ -21,14 +21,14 @@ namespace App.Views
       this.IsEnabledChanged += (DependencyPropertyChangedEventHandler) ((e, s) => this.Foreground = this.IsEnabled ? (System.Windows.Media.Brush) this.FindResource((object) StringResources.Get(1620345299)) : (System.Windows.Media.Brush) this.FindResource((object) StringResources.Get(1620344875)));
       // Text has no change event on TextBlock, so the dependency-property descriptor is used to
       // hear Text changes while the block is loaded.
-      this.Loaded += (RoutedEventHandler) ((e, s) =>
+      this.Loaded += (e, s) =>
       {
         DependencyPropertyDescriptor descriptor = DependencyPropertyDescriptor.FromProperty(TextBlock.TextProperty, typeof (TextBlock));
         descriptor.RemoveValueChanged(this, new EventHandler(this.OnTextChanged));
         descriptor.AddValueChanged(this, new EventHandler(this.OnTextChanged));
         this.UpdateToolTip(this);
-      });
-      this.Unloaded += (RoutedEventHandler) ((e, s) => DependencyPropertyDescriptor.FromProperty(TextBlock.TextProperty, typeof (TextBlock)).RemoveValueChanged(this, new EventHandler(this.OnTextChanged)));
+      };
+      this.Unloaded += (e, s) => DependencyPropertyDescriptor.FromProperty(TextBlock.TextProperty, typeof (TextBlock)).RemoveValueChanged(this, new EventHandler(this.OnTextChanged));
     }
 
     private object autoToolTip;
@@ -64,12 +64,12 @@ namespace App.Views
 
     private void OnSizeChanged(object e, SizeChangedEventArgs s)
     {
-      this.UpdateToolTip((TextBlock) this);
+      this.UpdateToolTip(this);
     }
 
     private void OnTextChanged(object e, EventArgs s)
     {
-      this.UpdateToolTip((TextBlock) this);
+      this.UpdateToolTip(this);
     }
   }
 }

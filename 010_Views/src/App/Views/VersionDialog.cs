@@ -51,7 +51,7 @@ namespace App.Views
             created.SetCurrentVersion(current);
             created.SetAvailableVersion(available);
             VersionDialog dialog = created;
-            if ((object)owner != null)
+            if (owner != null)
             {
                 dialog.Owner = owner;
             }
