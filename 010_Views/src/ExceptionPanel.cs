@@ -9,12 +9,12 @@ using Views;
 /// Shows an exception and every inner exception as a vertical list of error sections inside a
 /// bordered scroll area.
 /// </summary>
-internal sealed class ErrorPanel3 : UserControl
+internal sealed class ExceptionPanel : UserControl
 {
 	private readonly Border border;
 	private readonly StackPanel stackPanel = new StackPanel();
 
-	public ErrorPanel3()
+	public ExceptionPanel()
 	{
 		var scrollViewer = ControlFactory.CreateContentScroller(this.stackPanel,
 			false,
