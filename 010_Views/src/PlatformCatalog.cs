@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 using System.Xml.Linq;
 
 /// <summary>
-/// The releases that the update check's version page lists, one per platform (UpdateChecker3 reads the page's text
+/// The releases that the update check's version page lists, one per platform (UpdateCheckerBase reads the page's text
 /// into it): an XML document whose root holds a release element for each processor architecture, named as .NET names
 /// the architecture (X64, X86, Arm64 ...).
 /// </summary>

@@ -116,7 +116,7 @@ namespace Morph
         public XmlPersistedOptions News { get; } = new XmlPersistedOptions("News");
 
         /// <summary>
-        /// When and how the desktop last looked for updates (UpdateChecker2).
+        /// When and how the desktop last looked for updates (DesktopUpdateChecker).
         /// </summary>
         public UpdateSettings CheckUpdatesConfiguration { get; } = new UpdateSettings("CheckUpdatesConfiguration");
 

@@ -39,7 +39,7 @@ namespace Morph
         /// The check for new versions that the main window runs when it is loaded (the daily automatic check) and from its
         /// update command (the manual check).
         /// </summary>
-        public static UpdateChecker2 UpdateChecker { get; } = new UpdateChecker2();
+        public static DesktopUpdateChecker UpdateChecker { get; } = new DesktopUpdateChecker();
 
         /// <summary>
         /// The splash screen of a plain launch (ShowSplashScreen); Start closes it once the main window shows.

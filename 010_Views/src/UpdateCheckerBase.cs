@@ -14,7 +14,7 @@ using Serilog;
 /// <summary>
 /// Checks the web for application updates
 /// </summary>
-internal abstract class UpdateChecker3
+internal abstract class UpdateCheckerBase
 {
     /// <summary>
     /// Each automatic check replaces this worker with a new one.

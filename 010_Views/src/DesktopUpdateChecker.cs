@@ -3,9 +3,9 @@ using System.Windows;
 using Morph;
 using Morph.CSContracts.Logging;
 
-internal sealed class UpdateChecker2
+internal sealed class DesktopUpdateChecker
 	:
-	UpdateChecker3
+	UpdateCheckerBase
 {
 	[System.Runtime.CompilerServices.SpecialName]
 	protected override string GetVersionUrlPrefix()
