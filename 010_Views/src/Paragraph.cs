@@ -69,7 +69,7 @@ internal sealed class Paragraph
             {
                 if (!inSpace)
                 {
-                    token = new NamedItem2();
+                    token = new WhitespaceToken();
                     line.GetSegments().Add(token);
                     GetTokens().Add(token);
                     token.SetContext(line);

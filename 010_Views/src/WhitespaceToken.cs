@@ -1,19 +1,19 @@
 /// <summary>
 /// A text buffer item that can be created empty or with an initial text.
 /// </summary>
-internal sealed class NamedItem2 : TextBuffer
+internal sealed class WhitespaceToken : TextBuffer
 {
     /// <summary>
     /// Creates an item with no initial text.
     /// </summary>
-    public NamedItem2()
+    public WhitespaceToken()
     {
     }
 
     /// <summary>
     /// Creates an item holding the given text.
     /// </summary>
-    public NamedItem2(string text) : base(text)
+    public WhitespaceToken(string text) : base(text)
     {
     }
 }
