@@ -2,7 +2,7 @@ using System.Collections.ObjectModel;
 
 /// <summary>
 /// The lines of a paragraph: keeps each line's owner in step with membership, set on insert, cleared on removal
-/// (as OwnedItemCollection2 does for the paragraph's tokens).
+/// (as ParagraphTokenCollection does for the paragraph's tokens).
 /// </summary>
 internal sealed class OwnedItemCollection : Collection<TextSegmentList>
 {

@@ -11,13 +11,13 @@ internal sealed class Paragraph
     /// Lines group the tokens for display. The token list holds every token in text order.
     /// </summary>
     private OwnedItemCollection lines;
-    private OwnedItemCollection2 tokens;
+    private ParagraphTokenCollection tokens;
 
     public Paragraph()
     {
         // A new paragraph starts with one empty line, so it always has a last line.
         SetLines(new OwnedItemCollection(this) { new TextSegmentList() });
-        SetTokens(new OwnedItemCollection2(this));
+        SetTokens(new ParagraphTokenCollection(this));
     }
 
     public string Text { get; set; } = string.Empty;
@@ -32,12 +32,12 @@ internal sealed class Paragraph
         lines = value;
     }
 
-    public OwnedItemCollection2 GetTokens()
+    public ParagraphTokenCollection GetTokens()
     {
         return tokens;
     }
 
-    public void SetTokens(OwnedItemCollection2 value)
+    public void SetTokens(ParagraphTokenCollection value)
     {
         tokens = value;
     }

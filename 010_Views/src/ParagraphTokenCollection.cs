@@ -3,11 +3,11 @@ using System.Collections.ObjectModel;
 /// <summary>
 /// Keeps each buffer's owner in step with membership: set on insert, cleared on removal.
 /// </summary>
-internal sealed class OwnedItemCollection2 : Collection<TextBuffer>
+internal sealed class ParagraphTokenCollection : Collection<TextBuffer>
 {
     private Paragraph _owner;
 
-    public OwnedItemCollection2(Paragraph owner)
+    public ParagraphTokenCollection(Paragraph owner)
     {
         SetOwner(owner);
     }
