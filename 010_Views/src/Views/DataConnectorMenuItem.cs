@@ -30,7 +30,7 @@ namespace Views
 
 
         private void OnItemClick(int index) =>
-            DataConnectorEditDialog2.ShowEditDialog(
+            ProjectDataConnectorEditDialog.ShowEditDialog(
                 popupList.GetDataConnector(index),
                 System.Windows.Window.GetWindow(this));
 

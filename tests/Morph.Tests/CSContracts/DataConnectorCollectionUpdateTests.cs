@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Morph.Tests.CSContracts;
 
-// The connector dialog renames a connector in place and then calls Update with its old name (DataConnectorEditDialog2):
+// The connector dialog renames a connector in place and then calls Update with its old name (ProjectDataConnectorEditDialog):
 // the collection drops the old key and holds the connector under its new name only.
 public sealed class DataConnectorCollectionUpdateTests
 {

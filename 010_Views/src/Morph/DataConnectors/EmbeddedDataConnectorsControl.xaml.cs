@@ -56,7 +56,7 @@ namespace Morph.DataConnectors
 		{
 			// Owner is the window hosting this control, so the dialog stays modal to it; a null
 			// result is passed to the list unchanged.
-			DataConnectorBase connector = DataConnectorEditDialog2.ShowNewDialog(mapping, Window.GetWindow(this));
+			DataConnectorBase connector = ProjectDataConnectorEditDialog.ShowNewDialog(mapping, Window.GetWindow(this));
 
 			return connector;
 		}
@@ -67,7 +67,7 @@ namespace Morph.DataConnectors
 		/// </summary>
 		private bool ConfigureDataConnector(DataConnectorBase dataConnector, Func<bool> beforeChangeCallback)
 		{
-			DataConnectorBase? connection = DataConnectorEditDialog2.ShowEditDialog(dataConnector, Window.GetWindow(this));
+			DataConnectorBase? connection = ProjectDataConnectorEditDialog.ShowEditDialog(dataConnector, Window.GetWindow(this));
 
 			return (object?)connection != null;
 		}

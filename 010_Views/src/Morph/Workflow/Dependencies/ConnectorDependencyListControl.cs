@@ -90,7 +90,7 @@ namespace Morph.Workflow.Dependencies
         {
             try
             {
-                DataConnectorEditDialog2.ShowEditDialog(dataConnectorDefinition.GetDataConnector(
+                ProjectDataConnectorEditDialog.ShowEditDialog(dataConnectorDefinition.GetDataConnector(
                     DataConnectorRepositoryManager.SafeGetDataConnectorCollection(),
                     proj.DataConnectors,
                     module.Parameters), owner);

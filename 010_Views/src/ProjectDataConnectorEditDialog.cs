@@ -9,7 +9,7 @@ using Morph.CSContracts.Logging;
 /// Adds or edits a data connector in the global project and marks the project as changed on either
 /// path.
 /// </summary>
-internal sealed class DataConnectorEditDialog2 : Morph.DataConnectors.DataConnectorDialogBase
+internal sealed class ProjectDataConnectorEditDialog : Morph.DataConnectors.DataConnectorDialogBase
 {
     /// <summary>
     /// Holds the connector's name as it was when the dialog opened, so an update can still find the
@@ -17,7 +17,7 @@ internal sealed class DataConnectorEditDialog2 : Morph.DataConnectors.DataConnec
     /// </summary>
     private readonly string? _Label = string.Empty;
     
-    public DataConnectorEditDialog2(ConnectorDefinition definition, DataConnectorBase? connector) : base(definition, connector, Global.Project, null, default)
+    public ProjectDataConnectorEditDialog(ConnectorDefinition definition, DataConnectorBase? connector) : base(definition, connector, Global.Project, null, default)
     {
         if (connector is not null)
         {
@@ -47,7 +47,7 @@ internal sealed class DataConnectorEditDialog2 : Morph.DataConnectors.DataConnec
     
     public static DataConnectorBase? ShowNewDialog(ConnectorDefinition definition, Window owner)
     {
-        var dialog = new DataConnectorEditDialog2(definition, null) { Owner = owner };
+        var dialog = new ProjectDataConnectorEditDialog(definition, null) { Owner = owner };
         
         // Only an accepted dialog returns the connector; cancel or close returns null.
         return dialog.ShowDialog() == true ? dialog.DataConnector : null;
@@ -57,7 +57,7 @@ internal sealed class DataConnectorEditDialog2 : Morph.DataConnectors.DataConnec
     {
         // The definition is looked up from the connector's runtime type, so the dialog matches the
         // concrete connector kind.
-        var dialog = new DataConnectorEditDialog2(DataConnectorRegistry.GetConnector(dataConnector.GetType()), dataConnector) { Owner = owner };
+        var dialog = new ProjectDataConnectorEditDialog(DataConnectorRegistry.GetConnector(dataConnector.GetType()), dataConnector) { Owner = owner };
         
         return dialog.ShowDialog() == true ? dialog.DataConnector : null;
     }
