@@ -47,7 +47,7 @@ abstract class CatalogCommandsControlBase :
         CaptionText.Text = GetCaption();
 
         SetCommandItems(
-            new System.Collections.ObjectModel.ObservableCollection<CatalogItemViewModel>());
+            new System.Collections.ObjectModel.ObservableCollection<CatalogItemCommandViewModel>());
     }
 
     private void UpdateControls()
@@ -72,7 +72,7 @@ abstract class CatalogCommandsControlBase :
             ((Morph.Controls.ImageButton) (sender));
 
         RemoveCommand((
-            (CatalogItemViewModel) (((System.Windows.FrameworkElement) (button)).Tag)));
+            (CatalogItemCommandViewModel) (((System.Windows.FrameworkElement) (button)).Tag)));
     }
 
     private void
@@ -92,7 +92,7 @@ abstract class CatalogCommandsControlBase :
             ((Morph.Controls.ImageButton) (sender));
 
         EditCommand((
-            (CatalogItemViewModel)
+            (CatalogItemCommandViewModel)
             (((System.Windows.FrameworkElement) (button)).Tag)));
     }
 
@@ -107,7 +107,7 @@ abstract class CatalogCommandsControlBase :
     private bool ReorderCommands()
     {
         if (
-            ListReorderDialog<CatalogItemViewModel>.Reorder(
+            ListReorderDialog<CatalogItemCommandViewModel>.Reorder(
                 GetCommandItems(),
                 "Run any pending asynchronous batch operations before saving.",
                 null,
@@ -146,7 +146,7 @@ abstract class CatalogCommandsControlBase :
         {
             OnCommandAdded(command);
 
-            CatalogItemViewModel item = new CatalogItemViewModel(command);
+            CatalogItemCommandViewModel item = new CatalogItemCommandViewModel(command);
 
             GetCommandItems().Add(item);
 
@@ -161,7 +161,7 @@ abstract class CatalogCommandsControlBase :
 
     private
         void
-        EditCommand(CatalogItemViewModel item)
+        EditCommand(CatalogItemCommandViewModel item)
     {
         if (item.Command.Action ==
             Morph.CSContracts.Catalog.CatalogItemCommandActionType.Unit)
@@ -191,7 +191,7 @@ abstract class CatalogCommandsControlBase :
 
     private
         void
-        RemoveCommand(CatalogItemViewModel item)
+        RemoveCommand(CatalogItemCommandViewModel item)
     {
         OnCommandRemoved(item.Command);
 
@@ -204,19 +204,19 @@ abstract class CatalogCommandsControlBase :
 
     public
     System.Collections.ObjectModel.
-    ObservableCollection<CatalogItemViewModel>
+    ObservableCollection<CatalogItemCommandViewModel>
     GetCommandItems()
     {
         return CommandList.ItemsSource as
             System.Collections.ObjectModel.
-            ObservableCollection<CatalogItemViewModel>;
+            ObservableCollection<CatalogItemCommandViewModel>;
     }
 
     public
         void
         SetCommandItems(
             System.Collections.ObjectModel.
-            ObservableCollection<CatalogItemViewModel> items)
+            ObservableCollection<CatalogItemCommandViewModel> items)
     {
         CommandList.ItemsSource = items;
 
@@ -243,15 +243,15 @@ abstract class CatalogCommandsControlBase :
                 ?
                     new
                         System.Collections.ObjectModel.
-                        ObservableCollection<CatalogItemViewModel>(
+                        ObservableCollection<CatalogItemCommandViewModel>(
                         System.Linq.Enumerable.Select(
                             GetCommands(),
-                            command => new CatalogItemViewModel(
+                            command => new CatalogItemCommandViewModel(
                                 command)))
                 :
                     new
                         System.Collections.ObjectModel.
-                        ObservableCollection<CatalogItemViewModel>());
+                        ObservableCollection<CatalogItemCommandViewModel>());
     }
 
     public event System.EventHandler CommandsChanged;

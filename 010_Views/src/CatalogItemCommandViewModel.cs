@@ -2,7 +2,7 @@ using Morph.CSContracts.Catalog.Commands;
 using System.ComponentModel;
 using System.Windows.Media;
 
-internal sealed class CatalogItemViewModel : INotifyPropertyChanged
+internal sealed class CatalogItemCommandViewModel : INotifyPropertyChanged
 {
     private CatalogItemCommandBase? _command;
     private ImageSource? _image;
@@ -11,7 +11,7 @@ internal sealed class CatalogItemViewModel : INotifyPropertyChanged
     /// <summary>
     /// Setting Command triggers Refresh, so Name and Image are filled in at construction.
     /// </summary>
-    public CatalogItemViewModel(CatalogItemCommandBase command)
+    public CatalogItemCommandViewModel(CatalogItemCommandBase command)
     {
         Command = command;
     }
