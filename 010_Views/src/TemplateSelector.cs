@@ -29,7 +29,7 @@ internal sealed class TemplateSelector : DataTemplateSelector
  /// </summary>
  public override DataTemplate SelectTemplate(object item, DependencyObject container)
  {
-  CatalogItemViewModel2 viewModel = item as CatalogItemViewModel2;
+  CatalogItemViewModel viewModel = item as CatalogItemViewModel;
   if(viewModel != null)
   {
    if(viewModel.IsUnknown())
@@ -45,7 +45,7 @@ internal sealed class TemplateSelector : DataTemplateSelector
     return(m_template3);
    }
   }
-  // This is also returned for null and for items that are not CatalogItemViewModel2.
+  // This is also returned for null and for items that are not CatalogItemViewModel.
   return(m_defaultTemplate);
  }
  #endregion Overrides

@@ -79,7 +79,7 @@ public enum CatalogResultType
 	DataConnectorRepository = 21,
 	[Description("Workflow process")]
 	WorkflowProcess = 22,
-	// The analysis results the catalog browser's item list previews (CatalogItemViewModel2.IsPreviewable); new values after the last.
+	// The analysis results the catalog browser's item list previews (CatalogItemViewModel.IsPreviewable); new values after the last.
 	[Description("Table")]
 	Table = 23,
 	[Description("Chart")]

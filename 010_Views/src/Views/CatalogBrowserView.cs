@@ -112,9 +112,9 @@ namespace Views
                 directories = records.OfType<CatalogDirectory>().ToList();
                 items = records.Where(((record) => !(record is CatalogDirectory))).ToList();
                 List<CatalogDirectoryItem> directoryEntries = directories.Select(((directory) => new CatalogDirectoryItem(directory))).ToList();
-                List<CatalogItemViewModel2> itemEntries = items.Select(((item) => new CatalogItemViewModel2(item))).ToList();
+                List<CatalogItemViewModel> itemEntries = items.Select(((item) => new CatalogItemViewModel(item))).ToList();
                 directoryTree.SetItems(directoryEntries.Where(IsInCurrentFolder).ToList());
-                List<CatalogItemViewModel2> visibleItems = itemEntries.Where(((entry) => entry.GetParentId() == CurrentFolderId())).ToList();
+                List<CatalogItemViewModel> visibleItems = itemEntries.Where(((entry) => entry.GetParentId() == CurrentFolderId())).ToList();
                 switch (GetViewMode())
                 {
                     case CatalogViewMode.All:

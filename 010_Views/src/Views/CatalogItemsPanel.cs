@@ -3,7 +3,7 @@ using System.Linq;
 namespace Views;
 internal sealed class CatalogItemsPanel : System.Windows.Controls.UserControl, System.Windows.Markup.IComponentConnector, System.Windows.Markup.IStyleConnector
 {
-    private CatalogItemViewModel2 selectedItem;
+    private CatalogItemViewModel selectedItem;
         private System.Windows.Controls.ContextMenu contextMenu;
         private System.Windows.Controls.MenuItem openMenuItem;
         private System.Windows.Controls.MenuItem editMenuItem;
@@ -175,16 +175,16 @@ internal sealed class CatalogItemsPanel : System.Windows.Controls.UserControl, S
         private void OnContextMenuOpened(object b, System.Windows.RoutedEventArgs d)
         {
             var e = (System.Windows.Controls.ContextMenu)b;
-            selectedItem = (CatalogItemViewModel2)e.DataContext;
+            selectedItem = (CatalogItemViewModel)e.DataContext;
             RefreshCommands();
         }
 
-        public System.Collections.Generic.List<CatalogItemViewModel2> GetItems()
+        public System.Collections.Generic.List<CatalogItemViewModel> GetItems()
         {
-            return (itemsList.ItemsSource as System.Collections.Generic.List<CatalogItemViewModel2>);
+            return (itemsList.ItemsSource as System.Collections.Generic.List<CatalogItemViewModel>);
         }
 
-        public void SetItems(System.Collections.Generic.List<CatalogItemViewModel2> b)
+        public void SetItems(System.Collections.Generic.List<CatalogItemViewModel> b)
         {
             itemsList.ItemsSource = b;
             UpdateVisibility();
@@ -201,7 +201,7 @@ internal sealed class CatalogItemsPanel : System.Windows.Controls.UserControl, S
             Morph.Wpf.Common.Utils.WpfUtil.SetVisibility((HasItems() == false), emptyMessage);
         }
 
-        private static CatalogItemViewModel2 GetItemFromSender(object b)
+        private static CatalogItemViewModel GetItemFromSender(object b)
         {
             var d = (b as System.Windows.FrameworkElement);
             if ((d == null))
@@ -209,7 +209,7 @@ internal sealed class CatalogItemsPanel : System.Windows.Controls.UserControl, S
                 return null;
             }
 
-            return (d.Tag as CatalogItemViewModel2);
+            return (d.Tag as CatalogItemViewModel);
         }
 
         private void OpenSelected()
@@ -277,7 +277,7 @@ internal sealed class CatalogItemsPanel : System.Windows.Controls.UserControl, S
             var e = (b as System.Windows.Controls.Grid);
             if ((e != null))
             {
-                var r = (e.Tag as CatalogItemViewModel2);
+                var r = (e.Tag as CatalogItemViewModel);
                 if ((r != null))
                 {
                     if ((string.IsNullOrEmpty(r.Description) == false))
@@ -301,7 +301,7 @@ internal sealed class CatalogItemsPanel : System.Windows.Controls.UserControl, S
             var e = (b as System.Windows.Controls.Grid);
             if ((e != null))
             {
-                var r = (e.Tag as CatalogItemViewModel2);
+                var r = (e.Tag as CatalogItemViewModel);
                 if ((r != null))
                 {
                     if ((string.IsNullOrEmpty(r.Description) == false))

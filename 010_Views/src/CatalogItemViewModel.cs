@@ -7,13 +7,13 @@ using Morph.CSContracts.Util;
 /// <summary>
 /// Exposes a catalog item, its computed metric and its computed state for display.
 /// </summary>
-internal sealed class CatalogItemViewModel2
+internal sealed class CatalogItemViewModel
 {
     private CatalogItemBase item;
     private CatalogItem catalogItem;
     private ImageSource image;
 
-    public CatalogItemViewModel2(CatalogItemBase item)
+    public CatalogItemViewModel(CatalogItemBase item)
     {
         SetItem(item);
         // Only a CatalogItem supplies an icon and the catalog fields; for any other item
