@@ -106,9 +106,9 @@ internal abstract class DataPanelBase : UserControl
         return this.actionContainer;
     }
 
-    public void SetActions(ActionContainer? b)
+    public void SetActions(ActionContainer? actionContainer)
     {
-        this.actionContainer = b;
+        this.actionContainer = actionContainer;
         // Properties are initialised against the current Content, so Content should already be
         // set. Passing null clears the container without initialising anything.
         this.actionContainer?.AutoInitializeProperties(this.Content);

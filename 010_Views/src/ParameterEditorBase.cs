@@ -19,19 +19,19 @@ internal abstract class ParameterEditorBase
     {
     }
 
-    public void AddChangeHandler(EventHandler b)
+    public void AddChangeHandler(EventHandler handler)
     {
-        this.changed += b;
+        this.changed += handler;
     }
 
-    public void RemoveChangeHandler(EventHandler b)
+    public void RemoveChangeHandler(EventHandler handler)
     {
-        this.changed -= b;
+        this.changed -= handler;
     }
 
-    protected void RaiseChanged(object b, EventArgs d)
+    protected void RaiseChanged(object sender, EventArgs e)
     {
         // Does nothing when no handler is subscribed.
-        this.changed?.Invoke(b, d);
+        this.changed?.Invoke(sender, e);
     }
 }

@@ -24,9 +24,9 @@ internal sealed class TableWindow : TableWindowBase
         return this.wtc!;
     }
 
-    private void SetWorkspaceTable(WorkspaceTableControl b)
+    private void SetWorkspaceTable(WorkspaceTableControl workspaceTable)
     {
-        this.wtc = b;
+        this.wtc = workspaceTable;
     }
 
     private NamedItemCollection BuildPropertyChanges()

@@ -197,9 +197,9 @@ namespace Editors
 			return _customColors;
 		}
 
-		public void SetCustomColors(int[] e)
+		public void SetCustomColors(int[] customColors)
 		{
-			_customColors = e;
+			_customColors = customColors;
 		}
 
 		public bool CanChangeRainbowButtonVisibility

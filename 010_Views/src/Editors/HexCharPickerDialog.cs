@@ -25,7 +25,7 @@ namespace Editors {
 			this.BuildCharGrid();
 			this.UpdateButtons();
 		}
-		private void OnLoaded(object e, RoutedEventArgs s) {
+		private void OnLoaded(object sender, RoutedEventArgs e) {
 			WpfUtil.RemoveWindowMinimizeButton(this);
 			WpfUtil.RemoveWindowMaximizeButton(this);
 			// Width is fixed to the laid-out width after load; the resize grip then only changes
@@ -66,12 +66,12 @@ namespace Editors {
 				}
 			}
 		}
-		private void OnCharClick(object e, RoutedEventArgs s) {
-			Int32 code = ((Int32)(((Button)(e)).Tag));
+		private void OnCharClick(object sender, RoutedEventArgs e) {
+			Int32 code = ((Int32)(((Button)(sender)).Tag));
 			this.AddSelectedChar(((char)(code)));
 			this.UpdateButtons();
 		}
-		private void OnBackspaceClick(object e, RoutedEventArgs s) {
+		private void OnBackspaceClick(object sender, RoutedEventArgs e) {
 			if ((this.selectedPanel.Children.Count > 0)) {
 				this.selectedPanel.Children.RemoveAt((this.selectedPanel.Children.Count - 1));
 				this.UpdateButtons();
@@ -81,7 +81,7 @@ namespace Editors {
 			this.backspaceButton.IsEnabled = (this.selectedPanel.Children.Count > 0);
 			this.okButton.IsEnabled = this.backspaceButton.IsEnabled;
 		}
-		private void OnOkClick(object e, RoutedEventArgs s) {
+		private void OnOkClick(object sender, RoutedEventArgs e) {
 			this.DialogResult = true;
 		}
 		private void AddSelectedChar(char character) {

@@ -55,33 +55,33 @@ namespace Editors
             set { hyperlink.Style = value; }
         }
 
-        private void HyperlinkPreviewMouseDown(object e, MouseButtonEventArgs s)
+        private void HyperlinkPreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
-            if (s.LeftButton == MouseButtonState.Pressed)
+            if (e.LeftButton == MouseButtonState.Pressed)
             {
                 // Only a left press arms a drag; the start point is taken relative to the
                 // hyperlink.
-                dragStart = s.GetPosition(hyperlink);
+                dragStart = e.GetPosition(hyperlink);
             }
         }
 
-        private void HyperlinkPreviewMouseUp(object e, MouseButtonEventArgs s)
+        private void HyperlinkPreviewMouseUp(object sender, MouseButtonEventArgs e)
         {
             // Any button release disarms the drag, so a later move without a fresh press never
             // starts one.
             dragStart = null;
         }
 
-        private void HyperlinkPreviewMouseMove(object e, MouseEventArgs s)
+        private void HyperlinkPreviewMouseMove(object sender, MouseEventArgs e)
         {
             // The start point is relative to the hyperlink but the current point is relative to
             // this block; both arguments of 20 are passed to the proximity test as they stand.
-            if (s.LeftButton == MouseButtonState.Pressed && dragStart.HasValue && Morph.Util.ControlsUtil.IsBigMouseMove(dragStart.Value, s.GetPosition(this), 20.0, 20.0))
+            if (e.LeftButton == MouseButtonState.Pressed && dragStart.HasValue && Morph.Util.ControlsUtil.IsBigMouseMove(dragStart.Value, e.GetPosition(this), 20.0, 20.0))
             {
                 // Clearing the start point first makes a single press raise the drag event at most
                 // once.
                 dragStart = null;
-                OnDragStarted(s);
+                OnDragStarted(e);
             }
         }
 
@@ -238,14 +238,14 @@ namespace Editors
             }
         }
 
-        private void HyperlinkClick(object e, RoutedEventArgs s)
+        private void HyperlinkClick(object sender, RoutedEventArgs e)
         {
-            OnActivated(s);
+            OnActivated(e);
         }
 
-        private void HyperlinkKeyDown(object e, KeyEventArgs s)
+        private void HyperlinkKeyDown(object sender, KeyEventArgs e)
         {
-            OnKeyPressed(s);
+            OnKeyPressed(e);
         }
     }
 }

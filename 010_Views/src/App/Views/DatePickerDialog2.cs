@@ -25,12 +25,12 @@ namespace App.Views
       return this.selectedDate;
     }
 
-    public void SetSelectedDate(DateTime? e)
+    public void SetSelectedDate(DateTime? selectedDate)
     {
-      this.selectedDate = e;
+      this.selectedDate = selectedDate;
     }
 
-    private void OnLoaded(object e, RoutedEventArgs s)
+    private void OnLoaded(object sender, RoutedEventArgs e)
     {
       try
       {
@@ -42,21 +42,21 @@ namespace App.Views
       }
     }
 
-    private void OnOkClick(object e, RoutedEventArgs s)
+    private void OnOkClick(object sender, RoutedEventArgs e)
     {
       if (!this.TryAcceptSelection())
         return;
       this.DialogResult = new bool?(true);
     }
 
-    private void OnDayButtonDoubleClick(object e, MouseButtonEventArgs s)
+    private void OnDayButtonDoubleClick(object sender, MouseButtonEventArgs e)
     {
       if (!this.TryAcceptSelection())
         return;
       this.DialogResult = new bool?(true);
     }
 
-    private void OnCalendarSelectedDatesChanged(object e, SelectionChangedEventArgs s)
+    private void OnCalendarSelectedDatesChanged(object sender, SelectionChangedEventArgs e)
     {
       // Releases the mouse capture the calendar takes on selection, so the next click reaches
       // other controls such as OK.

@@ -62,12 +62,12 @@ namespace App.Views
       this.autoToolTip = null;
     }
 
-    private void OnSizeChanged(object e, SizeChangedEventArgs s)
+    private void OnSizeChanged(object sender, SizeChangedEventArgs e)
     {
       this.UpdateToolTip(this);
     }
 
-    private void OnTextChanged(object e, EventArgs s)
+    private void OnTextChanged(object sender, EventArgs e)
     {
       this.UpdateToolTip(this);
     }
