@@ -82,21 +82,21 @@ abstract class CatalogCommandControl2 : UserControl
 
     #region ActionProperties
 
-    ActionContainer ap;
+    ActionContainer actionContainer;
 
     public virtual ActionContainer GetActionContainer()
     {
-        return ap;
+        return actionContainer;
     }
 
-    public virtual void SetActionContainer(ActionContainer ap)
+    public virtual void SetActionContainer(ActionContainer actionContainer)
     {
         // The container is stored even when it is null. Properties are initialized only for a
         // non-null container.
-        this.ap = ap;
+        this.actionContainer = actionContainer;
         // Binds the container's properties to the controls inside Content, so Content must already
         // be built.
-        ap?.AutoInitializeProperties(this.Content);
+        actionContainer?.AutoInitializeProperties(this.Content);
     }
     #endregion
 

@@ -90,19 +90,19 @@ abstract class SalesforceCommandControl : UserControl
 
     #region ActionProperties
 
-    ActionContainer ap;
+    ActionContainer actionContainer;
 
     public ActionContainer GetActionContainer()
     {
-        return ap;
+        return actionContainer;
     }
 
-    public void SetActionContainer(ActionContainer ap)
+    public void SetActionContainer(ActionContainer actionContainer)
     {
-        this.ap = ap;
+        this.actionContainer = actionContainer;
         // Content must exist before the container is set, because properties bind to its child
         // controls.
-        ap?.AutoInitializeProperties(this.Content);
+        actionContainer?.AutoInitializeProperties(this.Content);
     }
     #endregion
 }

@@ -85,19 +85,19 @@ abstract class ZendeskCommandControl : UserControl
 
     #region ActionProperties
 
-    ActionContainer ap;
+    ActionContainer actionContainer;
 
     public ActionContainer GetActionContainer()
     {
-        return ap;
+        return actionContainer;
     }
 
-    public void SetActionContainer(ActionContainer ap)
+    public void SetActionContainer(ActionContainer actionContainer)
     {
-        this.ap = ap;
+        this.actionContainer = actionContainer;
         // Binds container properties to the controls in Content. A null container only clears the
         // field.
-        ap?.AutoInitializeProperties(this.Content);
+        actionContainer?.AutoInitializeProperties(this.Content);
     }
     #endregion
 }
