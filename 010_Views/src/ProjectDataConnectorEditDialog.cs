@@ -15,13 +15,13 @@ internal sealed class ProjectDataConnectorEditDialog : Morph.DataConnectors.Data
     /// Holds the connector's name as it was when the dialog opened, so an update can still find the
     /// entry after the name is edited.
     /// </summary>
-    private readonly string? _Label = string.Empty;
+    private readonly string? _originalName = string.Empty;
     
     public ProjectDataConnectorEditDialog(ConnectorDefinition definition, DataConnectorBase? connector) : base(definition, connector, Global.Project, null, default)
     {
         if (connector is not null)
         {
-            _Label = connector.Name;
+            _originalName = connector.Name;
         }
     }
     
@@ -38,7 +38,7 @@ internal sealed class ProjectDataConnectorEditDialog : Morph.DataConnectors.Data
     {
         // Looks up the entry by the name captured at construction rather than the current name,
         // which the dialog may have changed.
-        Global.Project.DataConnectors.Update(_Label, this.DataConnector);
+        Global.Project.DataConnectors.Update(_originalName, this.DataConnector);
     
         Global.Project.IsChanged = true;
     
