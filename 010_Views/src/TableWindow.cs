@@ -10,7 +10,7 @@ using Morph.Workflow.Workspace;
 
 internal sealed class TableWindow : TableWindowBase
 {
-    private WorkspaceTableControl? wtc;
+    private WorkspaceTableControl? workspaceTable;
 
     private CrossTableCore? core;
 
@@ -21,12 +21,12 @@ internal sealed class TableWindow : TableWindowBase
 
     public WorkspaceTableControl GetWorkspaceTable()
     {
-        return this.wtc!;
+        return this.workspaceTable!;
     }
 
     private void SetWorkspaceTable(WorkspaceTableControl workspaceTable)
     {
-        this.wtc = workspaceTable;
+        this.workspaceTable = workspaceTable;
     }
 
     private NamedItemCollection BuildPropertyChanges()
