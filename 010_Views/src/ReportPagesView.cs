@@ -692,7 +692,7 @@ internal sealed class ReportPagesView : ReorderableTabControl
             if (!CollectionUtil.IsListNullOrEmpty(page.ReportObjects) && !MessageDialogs.ConfirmYesNo(ResourceStrings.GetString(548520303), this))
                 return;
             Loggers.Ui.Debug(ResourceStrings.GetString(548520254), page.Name, page.Module.DisplayName);
-            UndoRedoManager.Push(new ReportPageAction2(page, index));
+            UndoRedoManager.Push(new ReportPageDeleteAction(page, index));
             RemovePage(page);
         }
         catch (Exception ex)

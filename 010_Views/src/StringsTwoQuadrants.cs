@@ -1,5 +1,5 @@
 /// <summary>
-/// The resource keys the report page undo entry (ReportPageAction2, its description) localizes by name: each key
+/// The resource keys the report page undo entry (ReportPageDeleteAction, its description) localizes by name: each key
 /// is its own name, as in Morph.CSContracts.Strings.
 /// </summary>
 internal static class StringsTwoQuadrants

@@ -8,18 +8,18 @@ using MorphModule = Morph.CSContracts.Module;
 /// <summary>
 /// Action that selects a report page of a module.
 /// </summary>
-internal sealed class ReportPageAction2 : WorkAreaAction
+internal sealed class ReportPageDeleteAction : WorkAreaAction
 {
     private readonly ReportPage _reportPage;
 
     private readonly int _nodeIndex;        
 
     /// <summary>
-    /// Initializes a new instance of the ReportPageAction2 class.
+    /// Initializes a new instance of the ReportPageDeleteAction class.
     /// </summary>
     /// <param name="reportPage">The report.</param>
     /// <param name="nodeIndex">Index of the node.</param>
-    public ReportPageAction2(ReportPage reportPage, int nodeIndex)
+    public ReportPageDeleteAction(ReportPage reportPage, int nodeIndex)
     {                  
         this._reportPage = reportPage;
         this._nodeIndex = nodeIndex;            
