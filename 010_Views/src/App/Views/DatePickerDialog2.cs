@@ -17,7 +17,7 @@ namespace App.Views
       // Day buttons get a derived style so a double-click on a day confirms the dialog like OK.
       this.CalendarControl.CalendarDayButtonStyle = new Style(typeof (System.Windows.Controls.Primitives.CalendarDayButton));
       this.CalendarControl.CalendarDayButtonStyle.BasedOn = (Style) this.FindResource((object) StringResources.Get(1620416411));
-      this.CalendarControl.CalendarDayButtonStyle.Setters.Add((SetterBase) new EventSetter((RoutedEvent) Control.MouseDoubleClickEvent, (Delegate) new MouseButtonEventHandler(this.OnDayButtonDoubleClick)));
+      this.CalendarControl.CalendarDayButtonStyle.Setters.Add(new EventSetter(Control.MouseDoubleClickEvent, new MouseButtonEventHandler(this.OnDayButtonDoubleClick)));
     }
 
     public DateTime? GetSelectedDate()
@@ -25,12 +25,12 @@ namespace App.Views
       return this.selectedDate;
     }
 
-    public void SetSelectedDate(DateTime? e)
+    public void SetSelectedDate(DateTime? selectedDate)
     {
-      this.selectedDate = e;
+      this.selectedDate = selectedDate;
     }
 
-    private void OnLoaded(object e, RoutedEventArgs s)
+    private void OnLoaded(object sender, RoutedEventArgs e)
     {
       try
       {
@@ -38,29 +38,29 @@ namespace App.Views
       }
       catch (Exception ex)
       {
-        this.OnError(ex, (string) null);
+        this.OnError(ex, null);
       }
     }
 
-    private void OnOkClick(object e, RoutedEventArgs s)
+    private void OnOkClick(object sender, RoutedEventArgs e)
     {
       if (!this.TryAcceptSelection())
         return;
       this.DialogResult = new bool?(true);
     }
 
-    private void OnDayButtonDoubleClick(object e, MouseButtonEventArgs s)
+    private void OnDayButtonDoubleClick(object sender, MouseButtonEventArgs e)
     {
       if (!this.TryAcceptSelection())
         return;
       this.DialogResult = new bool?(true);
     }
 
-    private void OnCalendarSelectedDatesChanged(object e, SelectionChangedEventArgs s)
+    private void OnCalendarSelectedDatesChanged(object sender, SelectionChangedEventArgs e)
     {
       // Releases the mouse capture the calendar takes on selection, so the next click reaches
       // other controls such as OK.
-      Mouse.Capture((IInputElement) null);
+      Mouse.Capture(null);
     }
 
     /// <summary>
@@ -89,7 +89,7 @@ namespace App.Views
       }
       catch (Exception ex)
       {
-        this.OnError(ex, (string) null);
+        this.OnError(ex, null);
         return false;
       }
     }
