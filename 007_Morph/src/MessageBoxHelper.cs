@@ -55,8 +55,8 @@ namespace Morph {
     }
 
     public static void ErrorMessageBox(string message) {
-      // The cast selects the Window overload, because a bare null would match both optional
-      // overloads and be ambiguous.
+      // A bare null selects the Window overload, the more specific of the two optional
+      // overloads (Window derives from DependencyObject).
       ErrorMessageBox(message, null);
     }
 
