@@ -214,8 +214,7 @@ namespace Morph.CSContracts
 
         public string GetTextValue(ActionBase action)
         {
-            // This assumes the action's first input is a MetaDataset; any other input type makes
-            // the cast throw.
+            // The action's first input, a ModelMetaDataset, passes as the MetaDataset as it is.
             return GetTextValue(action.Module.Parameters, action.FirstInput);
         }
 

@@ -279,7 +279,7 @@ namespace Morph.CSContracts
 
         public string GetTextValue(Actions.ActionBase action)
         {
-            // FirstInput is cast explicitly, so an input that is not a MetaDataset throws here.
+            // FirstInput, a ModelMetaDataset, passes as the MetaDataset as it is.
             return GetTextValue(action.Module.Parameters, action.FirstInput);
         }
 

@@ -214,7 +214,7 @@ namespace Morph.CSContracts.Actions
 
         public object GetCallableUnit(ActionBase action)
         {
-            // FirstInput must be null or a MetaDataset; any other type makes this cast throw.
+            // FirstInput is a ModelMetaDataset, which passes as the MetaDataset as it is.
             return (GetCallableUnit(action.Project, action.Module.Parameters, action.FirstInput));
         }
 

@@ -117,8 +117,7 @@ public class DistributeTotalAction : ActionBase
     {
         base.InitializeProperties(table);
         // Matching pairs are seeded from both inputs only once a weights table is attached. This
-        // replaces any existing MatchingColumns. Both inputs must be MetaDataset, or the casts
-        // throw InvalidCastException.
+        // replaces any existing MatchingColumns.
         if ( SecondTable != null )
         {
             MatchingColumns = MorphUtil.InitializeMatchingColumns(FirstInput, SecondTable.Output);

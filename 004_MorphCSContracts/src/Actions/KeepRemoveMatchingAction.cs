@@ -96,7 +96,7 @@ public class KeepRemoveMatchingAction : ActionBase
     {
         base.InitializeProperties(table);
         // Column pairs are rebuilt from both inputs only when a second table is linked; otherwise
-        // the existing pairs are kept. Both inputs are cast to MetaDataset.
+        // the existing pairs are kept.
         if (SecondTable is not null)
             MatchingColumns = InitializeMatchingColumns(FirstInput, SecondTable.Output);
     }

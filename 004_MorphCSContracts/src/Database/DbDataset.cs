@@ -26,8 +26,7 @@ namespace Morph.CSContracts.Database
 		/// checked, not the names.
 		/// </summary>
 		public DbDataset(Morph.FSContracts.Dataset dataset, KeyValuePair<string, DbColumnType>[] columns) {
-			// The cast to object makes this a plain reference test that no == overload on Dataset
-			// can change.
+			// A plain reference test: Dataset defines no == operator.
 			if(dataset == null)
 				throw new ArgumentNullException(nameof(dataset));
 			if(columns == null)

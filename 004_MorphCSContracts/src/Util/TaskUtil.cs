@@ -117,8 +117,8 @@ public static class TaskUtil
     /// </summary>
     public static async Task<TResult> AddCancellation<TResult>(Task<TResult> workerTask, CancellationToken token)
     {
-        // The cast picks the non-generic wait. When cancellation wins, the worker keeps running
-        // and is left unobserved.
+        // The worker is awaited through the non-generic wait. When cancellation wins, the worker
+        // keeps running and is left unobserved.
         await (WaitWithCancellation(workerTask, token));
 
         // After a completed wait this await only unwraps the result or rethrows. The check that
