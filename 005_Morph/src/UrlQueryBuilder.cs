@@ -33,8 +33,8 @@ internal static class UrlQueryBuilder
             throw new ArgumentNullException(nameof(value));
         }
 
-        // The cast picks the private enumerable overload instead of recursing into the dictionary
-        // one.
+        // An array is no IDictionary, so this calls the private enumerable overload, not the
+        // dictionary one.
         return AppendQuery(url, new[] { new KeyValuePair<string, string>(key, value) });
     }
 

@@ -283,7 +283,7 @@ namespace Morph.DataDrivers.MorphServer
             IServerConnection connection = await serverConnectionProvider.GetOrOpenConnectionAsync(ConnectorConnectionSpec.From(connector), cancellationToken);
             var result = await connection.ApiClient.SpaceTaskListTasksAsync(connection.ApiSession, connection.SpaceName, cancellationToken);
 
-            // Every item is cast to SpaceTasksListItem and SpaceTasksListItemWithConfiguration. An
+            // Every item is a SpaceTasksListItem and is cast to SpaceTasksListItemWithConfiguration. An
             // item of another type makes the listing throw InvalidCastException.
             foreach (var task in result.Items)
             {

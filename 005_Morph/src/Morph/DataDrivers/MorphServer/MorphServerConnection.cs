@@ -39,8 +39,8 @@ namespace Morph.DataDrivers.MorphServer
 				{
 				// Runs before the session and client are disposed, because it reads the client's
 				// live HTTP security state. The connector is optional, so a null one skips this
-				// step. The cast is needed because the state is read through
-				// IMorphServerApiClient.
+				// step. The state is the one IMorphServerApiClient exposes, which
+				// IExtendedMorphServerApiClient extends.
 				MorphServerDataConnector?.SetHttpSecurityState(MorphHttpSecurityStateMapper.Convert(ApiClient.HttpSecurityState));
 				// The session is released before the client that it depends on.
 				ApiSession.Dispose();

@@ -45,8 +45,7 @@ namespace Morph.DataDrivers.RepositoryProviders
             DataConnectorBase dataConnectorBase, 
             IDataConnectorBaseSerializer dataConnectorBaseSerializer)
         {
-            // The cast to object forces a reference comparison, so any == operator that
-            // DataConnectorBase defines cannot change the null test.
+            // A plain reference null test: DataConnectorBase defines no == operator.
             if (dataConnectorBase == null)
             {
                 throw new ArgumentNullException(nameof(dataConnectorBase));

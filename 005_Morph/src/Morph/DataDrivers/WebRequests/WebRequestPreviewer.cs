@@ -33,8 +33,7 @@ namespace Morph.DataDrivers.WebRequests
         /// </returns>
         public override async Task<(string, Warning[])> PreviewRequestAsync(CancellationToken cancellationToken)
         {
-            // The action's first input must be a MetaDataset, or this cast throws
-            // InvalidCastException.
+            // The action's first input, a ModelMetaDataset, passes as the MetaDataset as it is.
             var webRequest = WebRequestBuilder.Build(action,
                                                      Project,
                                                      action.FirstInput);

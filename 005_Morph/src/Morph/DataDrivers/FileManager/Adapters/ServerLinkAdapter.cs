@@ -30,8 +30,8 @@ public partial class ServerLinkAdapter : FileManagerAdapter
 
     protected override async Task DownloadFilesCore(string[] remoteFilenames, OnDownloadedFileExists onDownloadedFileExists, string localDestinationFolder)
     {
-        // One transfer utility serves the whole batch; it needs the concrete API client type, so
-        // the cast fails for a connection exposing another client.
+        // One transfer utility serves the whole batch; it takes the connection's API client as the
+        // IMorphServerApiClient that it extends.
         DataTransferUtility dataTransferUtility = new DataTransferUtility(serverConnection.ApiClient, serverConnection.ApiSession, serverConnection.SpaceName);
         for (int index = 0; index < remoteFilenames.Length; index++)
         {
