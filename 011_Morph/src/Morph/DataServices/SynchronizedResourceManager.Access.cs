@@ -1,6 +1,6 @@
 // The lock manager behind the exclusive-access step, whose constructor, disposal, requests and worker steps stood
 // nowhere: written from the fields and helpers of SynchronizedResourceManager.cs, _ResourceExclusiveLimiter.cs,
-// ResourceHelpers.cs and ResourceHelpers.2.cs. A request to take or give back a named resource is queued per name
+// ResourceHelpers.cs and ResourceHelpers.Closures.cs. A request to take or give back a named resource is queued per name
 // (one request per owner); the one worker thread serves the queues, since a named mutex is released by the thread
 // that took it. A resource held by another owner of this process, or by another process (its named mutex), keeps
 // its takers waiting in arrival order until it is given back; a request whose token is cancelled leaves the queue.
