@@ -10,7 +10,7 @@ using Morph.FSContracts;
 internal static class CompressedBitArrayComparer
 {
 	/// <summary>
-	/// Orders by ru, then rv, rw and rx, and the first unequal field decides. Compare below gives
+	/// Orders by _length, then _countUL, _bitWidthUL and _mask, and the first unequal field decides. Compare below gives
 	/// the same result for any pair.
 	/// </summary>
 	[SpecialName]
