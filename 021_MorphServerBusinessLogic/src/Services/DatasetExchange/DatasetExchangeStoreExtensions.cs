@@ -21,7 +21,7 @@ public static class DatasetExchangeStoreExtensions
 		ArgumentNullException.ThrowIfNull(store);
 		ArgumentNullException.ThrowIfNull(dataset);
 		// Rough size estimate used to size the scratch storage.
-		long estimate = dataset.Length * dataset.Width * 40L;
+		long estimate = (long)dataset.Length * (long)dataset.Width * 40L;
 		await using var scratch = SeekableStreamStorage.CreateSeekableScratch(estimate, token);
 		var export = new DatasetExportDriver(dataset);
 		export.ExportToStream(scratch.Stream, token);
