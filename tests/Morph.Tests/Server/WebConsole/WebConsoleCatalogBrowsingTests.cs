@@ -78,7 +78,7 @@ public class WebConsoleCatalogBrowsingTests
     }
 
     // The parameters of a project of the space that a catalog item would run (the desktop's catalog item parameter
-    // editor, 010 CatalogItemParameterProperties): the project's own parameters, read by the space's computing agent.
+    // editor, 010 ParameterNamesDialog): the project's own parameters, read by the space's computing agent.
     [Fact]
     public async Task The_parameters_of_a_space_project_are_read_for_a_catalog_item()
     {
