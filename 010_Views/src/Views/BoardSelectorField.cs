@@ -176,7 +176,7 @@ namespace Views
                 original = handler;
                 EventHandler newHandler = (EventHandler)Delegate.Combine(original, g);
                 handler = Interlocked.CompareExchange(ref this._completed, newHandler, original);
-            } while (handler != original);
+            } while ((object)handler != (object)original);
         }
 
         /// <summary>
@@ -191,7 +191,7 @@ namespace Views
                 original = handler;
                 EventHandler newHandler = (EventHandler)Delegate.Remove(original, g);
                 handler = Interlocked.CompareExchange(ref this._completed, newHandler, original);
-            } while (handler != original);
+            } while ((object)handler != (object)original);
         }
 
         private void RaiseCompleted(EventArgs e)

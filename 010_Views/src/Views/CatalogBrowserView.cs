@@ -581,7 +581,7 @@ namespace Views
                     EventHandler combined = (EventHandler)Delegate.Combine(previous, value);
                     current = Interlocked.CompareExchange(ref loadedHandler, combined, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
             remove
             {
@@ -593,7 +593,7 @@ namespace Views
                     EventHandler combined = (EventHandler)Delegate.Remove(previous, value);
                     current = Interlocked.CompareExchange(ref loadedHandler, combined, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
         }
 
@@ -609,7 +609,7 @@ namespace Views
                     ObjectEventHandler<CatalogItem> combined = (ObjectEventHandler<CatalogItem>)Delegate.Combine(previous, value);
                     current = Interlocked.CompareExchange(ref itemActivatedHandler, combined, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
             remove
             {
@@ -621,7 +621,7 @@ namespace Views
                     ObjectEventHandler<CatalogItem> combined = (ObjectEventHandler<CatalogItem>)Delegate.Remove(previous, value);
                     current = Interlocked.CompareExchange(ref itemActivatedHandler, combined, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
         }
 
@@ -637,7 +637,7 @@ namespace Views
                     ObjectEventHandler<CatalogItem> combined = (ObjectEventHandler<CatalogItem>)Delegate.Combine(previous, value);
                     current = Interlocked.CompareExchange(ref itemCopiedHandler, combined, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
             remove
             {
@@ -649,7 +649,7 @@ namespace Views
                     ObjectEventHandler<CatalogItem> combined = (ObjectEventHandler<CatalogItem>)Delegate.Remove(previous, value);
                     current = Interlocked.CompareExchange(ref itemCopiedHandler, combined, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
         }
 
@@ -665,7 +665,7 @@ namespace Views
                     ObjectEventHandler<CatalogItem> combined = (ObjectEventHandler<CatalogItem>)Delegate.Combine(previous, value);
                     current = Interlocked.CompareExchange(ref itemDeleteRequestedHandler, combined, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
             remove
             {
@@ -677,7 +677,7 @@ namespace Views
                     ObjectEventHandler<CatalogItem> combined = (ObjectEventHandler<CatalogItem>)Delegate.Remove(previous, value);
                     current = Interlocked.CompareExchange(ref itemDeleteRequestedHandler, combined, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
         }
 
@@ -693,7 +693,7 @@ namespace Views
                     ObjectEventHandler<CatalogItem> combined = (ObjectEventHandler<CatalogItem>)Delegate.Combine(previous, value);
                     current = Interlocked.CompareExchange(ref itemMoveRequestedHandler, combined, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
             remove
             {
@@ -705,7 +705,7 @@ namespace Views
                     ObjectEventHandler<CatalogItem> combined = (ObjectEventHandler<CatalogItem>)Delegate.Remove(previous, value);
                     current = Interlocked.CompareExchange(ref itemMoveRequestedHandler, combined, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
         }
 
@@ -721,7 +721,7 @@ namespace Views
                     ObjectEventHandler<CatalogItem> combined = (ObjectEventHandler<CatalogItem>)Delegate.Combine(previous, value);
                     current = Interlocked.CompareExchange(ref itemRenameRequestedHandler, combined, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
             remove
             {
@@ -733,7 +733,7 @@ namespace Views
                     ObjectEventHandler<CatalogItem> combined = (ObjectEventHandler<CatalogItem>)Delegate.Remove(previous, value);
                     current = Interlocked.CompareExchange(ref itemRenameRequestedHandler, combined, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
         }
 
@@ -749,7 +749,7 @@ namespace Views
                     ObjectEventHandler<CatalogItem> combined = (ObjectEventHandler<CatalogItem>)Delegate.Combine(previous, value);
                     current = Interlocked.CompareExchange(ref itemUploadRequestedHandler, combined, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
             remove
             {
@@ -761,7 +761,7 @@ namespace Views
                     ObjectEventHandler<CatalogItem> combined = (ObjectEventHandler<CatalogItem>)Delegate.Remove(previous, value);
                     current = Interlocked.CompareExchange(ref itemUploadRequestedHandler, combined, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
         }
 
@@ -777,7 +777,7 @@ namespace Views
                     ObjectEventHandler<CatalogDirectory> combined = (ObjectEventHandler<CatalogDirectory>)Delegate.Combine(previous, value);
                     current = Interlocked.CompareExchange(ref directoryOpenedHandler, combined, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
             remove
             {
@@ -789,7 +789,7 @@ namespace Views
                     ObjectEventHandler<CatalogDirectory> combined = (ObjectEventHandler<CatalogDirectory>)Delegate.Remove(previous, value);
                     current = Interlocked.CompareExchange(ref directoryOpenedHandler, combined, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
         }
 
@@ -803,7 +803,7 @@ namespace Views
                 ObjectEventHandler<CatalogItemBase> combined = (ObjectEventHandler<CatalogItemBase>)Delegate.Combine(previous, handler);
                 current = Interlocked.CompareExchange(ref baseItemSelectedHandler, combined, previous);
             }
-            while (current != previous);
+            while ((object)current != (object)previous);
         }
 
         public void RemoveBaseItemSelectedHandler(ObjectEventHandler<CatalogItemBase> handler)
@@ -816,7 +816,7 @@ namespace Views
                 ObjectEventHandler<CatalogItemBase> combined = (ObjectEventHandler<CatalogItemBase>)Delegate.Remove(previous, handler);
                 current = Interlocked.CompareExchange(ref baseItemSelectedHandler, combined, previous);
             }
-            while (current != previous);
+            while ((object)current != (object)previous);
         }
 
         public event ObjectEventHandler<Tuple<CatalogItemBase, CatalogDirectory>> ItemPlaced
@@ -831,7 +831,7 @@ namespace Views
                     ObjectEventHandler<Tuple<CatalogItemBase, CatalogDirectory>> combined = (ObjectEventHandler<Tuple<CatalogItemBase, CatalogDirectory>>)Delegate.Combine(previous, value);
                     current = Interlocked.CompareExchange(ref itemPlacedHandler, combined, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
             remove
             {
@@ -843,7 +843,7 @@ namespace Views
                     ObjectEventHandler<Tuple<CatalogItemBase, CatalogDirectory>> combined = (ObjectEventHandler<Tuple<CatalogItemBase, CatalogDirectory>>)Delegate.Remove(previous, value);
                     current = Interlocked.CompareExchange(ref itemPlacedHandler, combined, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
         }
 
@@ -859,7 +859,7 @@ namespace Views
                     ObjectEventHandler<CatalogItemBase> combined = (ObjectEventHandler<CatalogItemBase>)Delegate.Combine(previous, value);
                     current = Interlocked.CompareExchange(ref itemRemovedHandler, combined, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
             remove
             {
@@ -871,7 +871,7 @@ namespace Views
                     ObjectEventHandler<CatalogItemBase> combined = (ObjectEventHandler<CatalogItemBase>)Delegate.Remove(previous, value);
                     current = Interlocked.CompareExchange(ref itemRemovedHandler, combined, previous);
                 }
-                while (current != previous);
+                while ((object)current != (object)previous);
             }
         }
         protected void OnLoaded(EventArgs e)

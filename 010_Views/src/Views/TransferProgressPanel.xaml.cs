@@ -182,7 +182,7 @@ namespace Views
                 EventHandler combined = previous + handler;
                 current = System.Threading.Interlocked.CompareExchange<EventHandler>(ref cancelledHandler, combined, previous);
             }
-            while (current != previous);
+            while ((object)current != (object)previous);
         }
 
         public void RemoveCancelled(EventHandler handler)
@@ -195,7 +195,7 @@ namespace Views
                 EventHandler remaining = previous - handler;
                 current = System.Threading.Interlocked.CompareExchange<EventHandler>(ref cancelledHandler, remaining, previous);
             }
-            while (current != previous);
+            while ((object)current != (object)previous);
         }
 
         public void AddRetried(EventHandler handler)
@@ -208,7 +208,7 @@ namespace Views
                 EventHandler combined = previous + handler;
                 current = System.Threading.Interlocked.CompareExchange<EventHandler>(ref retriedHandler, combined, previous);
             }
-            while (current != previous);
+            while ((object)current != (object)previous);
         }
 
         /// <summary>
@@ -225,7 +225,7 @@ namespace Views
                 EventHandler remaining = previous - handler;
                 current = System.Threading.Interlocked.CompareExchange<EventHandler>(ref retriedHandler, remaining, previous);
             }
-            while (current != previous);
+            while ((object)current != (object)previous);
         }
 
         protected void OnCancelled(EventArgs e)
