@@ -69,7 +69,7 @@ namespace Views
                 if (total > 0)
                 {
 
-                    ProgressBar.Value = current / total * 100;
+                    ProgressBar.Value = (double)current / (double)total * 100;
                 }
             }));
             
