@@ -169,7 +169,7 @@ namespace Morph.CSContracts.Actions
 
         /// <summary>
         /// Children get the same column type and version flag as the group, and the result is
-        /// wrapped as " (...)".
+        /// the group's own operator followed by " (...)".
         /// </summary>
         private string GetGroupFilterQuery(ActionBase action, ODataColumnType columnType, bool usingODataV4)
         {
@@ -181,15 +181,16 @@ namespace Morph.CSContracts.Actions
             }
 
             var subOp = FilterOperator == ODataFilterOperator.And ? "and" : "or";
+            subOp = FilterOperator == ODataFilterOperator.None ? string.Empty : subOp;
 
             // Generate filter query parts for each group filter
             var queryParts = GroupFilter.Select(filter => filter.GetQueryPart(action, columnType, usingODataV4));
 
-            // Combine the query parts using the filter operator
-            var combinedQuery = string.Join(subOp, queryParts);
+            // Each part begins with its own operator, so the parts are joined by a space alone
+            var combinedQuery = string.Join(" ", queryParts);
 
-            // Return the final group filter query
-            return $" ({combinedQuery})";
+            // Return the final group filter query, linked by the group's own operator
+            return $"{subOp} ({combinedQuery})";
         }
 
         private string GetTextValue(TypifiedTextDate comparisonValue, ActionBase action, bool usingODataV4, ODataColumnType columnType)

@@ -35,4 +35,22 @@ public sealed class ODataFilterOperatorTests
 
         Assert.Equal("and substringof('abc', Name)", filter.GetQueryPart(null, ODataColumnType.String, false));
     }
+
+    // A group is linked by its own operator, and its children, each led by theirs, are joined by a space.
+    [Fact]
+    public void Group_of_filters_keeps_each_child_operator_apart()
+    {
+        var group = new ODataFilter
+        {
+            FilterType = ODataFilterType.GroupOfFilters,
+            FilterOperator = ODataFilterOperator.And,
+            GroupFilter =
+            [
+                new ODataFilter { SelectedField = "Id", Condition = ODataFilterComparisonOperator.GreaterThan, ComparisonValue = new TypifiedTextDate("2", TypifiedTextDateType.Text), FilterOperator = ODataFilterOperator.None },
+                new ODataFilter { SelectedField = "Id", Condition = ODataFilterComparisonOperator.LessThan, ComparisonValue = new TypifiedTextDate("5", TypifiedTextDateType.Text), FilterOperator = ODataFilterOperator.Or },
+            ],
+        };
+
+        Assert.Equal("and ( Id gt 2L or Id lt 5L)", group.GetQueryPart(null, ODataColumnType.Int64));
+    }
 }
