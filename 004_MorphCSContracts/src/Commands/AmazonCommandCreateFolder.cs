@@ -42,7 +42,7 @@ namespace Morph.CSContracts.Commands
         public override void ValidateProperties(ErrorCollection res, ParameterCollection parameters)
         {
             base.ValidateProperties(res, parameters);
-            this.FolderName.ValidateProperties(res, "folder name", isRequired: false, parameters, this.FirstInput);
+            this.FolderName.ValidateProperties(res, "folder name", isRequired: true, parameters, this.FirstInput);
         }
 
         public override string GetDescription()

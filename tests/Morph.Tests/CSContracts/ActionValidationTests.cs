@@ -276,4 +276,18 @@ public class ActionValidationTests
 
         Assert.Equal(ValidationUtil.ValidateTenTenDataTablePath("a..b"), Assert.Single(action.ValidateProperties().Value).Message);
     }
+
+    // An Amazon S3 create-folder step with no folder name would only aim at its parent folder (the runner joins the
+    // two), so the name is required, as in the other create-folder commands.
+    [Fact]
+    public void Amazon_create_folder_without_a_folder_name_is_reported()
+    {
+        var action = Place(new AmazonCommandAction { CommandType = AmazonCommandType.CreateFolder });
+        action.SetDataConnectorReference("s3", true);
+        action.CommandCreateFolder.ParentFolderPath = new TypifiedText("reports", TypifiedTextType.Text);
+
+        var error = Assert.Single(action.ValidateProperties().Value);
+
+        Assert.Equal("folder name", Assert.IsType<MissingPropertyValueError>(error).PropertyName);
+    }
 }
