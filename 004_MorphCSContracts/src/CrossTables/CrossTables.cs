@@ -229,7 +229,7 @@ namespace Morph.CSContracts.CrossTables {
 			return x is object && y is object && x.ColumnName == y.ColumnName && x.Aggregation == y.Aggregation && ColorGradientHelper.AreEqual(x.BackgroundGradient, y.BackgroundGradient);
 		}
 
-		public int GetHashCode(CrossTableMetric obj) => obj.GetHashCode();
+		public int GetHashCode(CrossTableMetric obj) => (obj.ColumnName ?? string.Empty).GetHashCode() ^ obj.Aggregation.GetHashCode();
 	}
 
 	/// <summary>
