@@ -20,14 +20,12 @@ namespace Morph.CSContracts.DataConnectors
             {
                 if (ScopeReadonly)
                 {
-                    // The read-only flag yields the full mail scope, and ScopeAll yields the
-                    // read-only scope; keep these pairings in mind before changing either.
-                    yield return "https://mail.google.com/";
+                    yield return "https://www.googleapis.com/auth/gmail.readonly";
                 }
 
                 if (ScopeAll)
                 {
-                    yield return "https://www.googleapis.com/auth/gmail.readonly";
+                    yield return "https://mail.google.com/";
                 }
 
                 if (ScopeModify)
