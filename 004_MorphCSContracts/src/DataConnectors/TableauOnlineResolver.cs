@@ -26,7 +26,7 @@ public static class TableauOnlineResolver
             // The cookie container carries the session from each step to the next; the post-back
             // in particular depends on cookies set during login.
             using var httpClientHandler = new HttpClientHandler { CookieContainer = cookieContainer, AllowAutoRedirect = true };
-            using var httpClient = new HttpClient(httpClientHandler);
+            using var httpClient = new HttpClient(httpClientHandler) { BaseAddress = new Uri("https://online.tableau.com/") };
             httpClient.DefaultRequestHeaders.Add("User-Agent", "Microsoft.PowerBI.DataConnectivity.Tableau");
 
             // The steps must run in this order: each one uses the address or document returned by
@@ -67,9 +67,8 @@ public static class TableauOnlineResolver
         HttpResponseMessage result;
         try
         {
-            // The address is relative, so the client must have a BaseAddress; as built above it
-            // has none and GetAsync throws InvalidOperationException, which only the generic
-            // handler catches. Only HttpRequestException is reported as unreachable.
+            // The address is relative to the client's BaseAddress, the Tableau Online host. Only
+            // HttpRequestException is reported as unreachable.
             result = await httpClient.GetAsync("auth/azure", cancellationToken);
         }
         catch (HttpRequestException ex)
