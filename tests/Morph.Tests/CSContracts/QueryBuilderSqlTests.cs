@@ -40,4 +40,17 @@ public class QueryBuilderSqlTests
 
         Assert.EndsWith("WHERE \"id\" IN (2)", sql.Trim());
     }
+
+    // Access keeps the row limit in the ordered query itself, so TOP takes the first rows of that order.
+    [Fact]
+    public void An_access_row_limit_takes_the_first_rows_of_the_order()
+    {
+        var model = new SqlQueryModel { AreColumnAndExpressionTypesValid = true, SelectAllRows = false, Rows = new TypifiedNumber(5) };
+        model.TableName = new TypifiedText("people");
+        model.SelectItems.Add(new SqlSelectItem("name", SqlSortOrder.Ascending, SqlAggregationType.None));
+
+        string sql = new AccessDialect().GenerateSql(new SqlQueryModelWrapper(model), true);
+
+        Assert.Equal("SELECT TOP 5 [name] FROM [people] ORDER BY [name] ASC", sql.Trim());
+    }
 }

@@ -147,22 +147,15 @@ namespace Morph.CSContracts.Database.SqlDialects
             var model = modelWrapper.Model;
 
             // Clauses are appended in the order SQL requires. Reordering these calls produces
-            // invalid SQL.
-            string sql = GetSelect(model);
+            // invalid SQL. The row limit goes in as TOP straight after the SELECT keyword, so TOP
+            // counts rows after WHERE, GROUP BY, HAVING and ORDER BY have been applied.
+            string sql = GetSelect(model) + GetTop(modelWrapper);
             sql += GetSelectColumns(model);
             sql += GetFrom(modelWrapper);
             sql += GetWhere(modelWrapper, insertParameters);
             sql += GetGroupBy(model);
             sql += GetHaving(modelWrapper, insertParameters);
             sql += GetOrderByColumns(model);
-
-            var rowsLimit = modelWrapper.GetRowsLimit();
-            if (rowsLimit != null)
-            {
-                // The limit wraps the complete query as a derived table, so TOP counts rows after
-                // WHERE, GROUP BY, HAVING and ORDER BY have been applied.
-                sql = "SELECT TOP " + rowsLimit + " * FROM (" + sql + ") AS derived";
-            }
 
             return sql;
         }
