@@ -191,8 +191,8 @@ namespace Morph.CSContracts.Database.SqlDialects
 		//------------------------------------------------------------------
 		public override string GenerateTruncateTableCommand(DbTable table)
 		{
-			// Db2ForIDialect overrides this with DELETE FROM.
-			return String.Format("TRUNCATE TABLE {0}", WrapDbTableName(table));
+			// Db2ForIDialect overrides this with DELETE FROM. DB2 requires IMMEDIATE.
+			return String.Format("TRUNCATE TABLE {0} IMMEDIATE", WrapDbTableName(table));
 		}
 
 
