@@ -182,6 +182,7 @@ namespace Morph.CSContracts.DataConnectors.SqlDialects
                 new DataType("bool"),
                 new DataType("boolean"),
                 new DataType("date"),
+                new DataType("timestamp"),
                 new DataType("timestamp with time zone"),
             };
         }
