@@ -147,15 +147,22 @@ namespace Morph.CSContracts.Database.SqlDialects
             var model = modelWrapper.Model;
 
             // Clauses are appended in the order SQL requires. Reordering these calls produces
-            // invalid SQL. The row limit goes in as TOP straight after the SELECT keyword, so TOP
-            // counts rows after WHERE, GROUP BY, HAVING and ORDER BY have been applied.
-            string sql = GetSelect(model) + GetTop(modelWrapper);
+            // invalid SQL.
+            string sql = GetSelect(model);
             sql += GetSelectColumns(model);
             sql += GetFrom(modelWrapper);
             sql += GetWhere(modelWrapper, insertParameters);
             sql += GetGroupBy(model);
             sql += GetHaving(modelWrapper, insertParameters);
             sql += GetOrderByColumns(model);
+
+            var rowsLimit = modelWrapper.GetRowsLimit();
+            if (rowsLimit != null)
+            {
+                // TOP goes straight after the SELECT keyword (as GetTop gives it), so it counts rows
+                // after WHERE, GROUP BY, HAVING and ORDER BY have been applied.
+                sql = sql.Insert(GetSelect(model).Length, GetTop(modelWrapper));
+            }
 
             return sql;
         }
