@@ -40,4 +40,28 @@ public class AzureAccessTokenStateTests
             Directory.Delete(folder, true);
         }
     }
+
+    [Fact]
+    public void A_transient_token_is_gone_after_removal_while_mutable_state_is_off()
+    {
+        var folder = Directory.CreateTempSubdirectory("morph-azure-token").FullName;
+        try
+        {
+            var repository = new DataConnectorRepository();
+            repository.Create(Path.Combine(folder, "repo.sqlite"), "read-pw", "write-pw");
+            var connector = new PowerBiDataConnector { UseMutableState = false };
+            connector.InitializeMutableStateAsync(LocalMutableStateProvider.ForSqliteRepository(repository, repository.CreateMutableStateEncryption()), CancellationToken.None).GetAwaiter().GetResult();
+            var broker = new MsalMutableStateBroker(connector);
+            broker.SetAccessTokenAsync("token-1", true, CancellationToken.None).GetAwaiter().GetResult();
+
+            broker.RemoveAccessTokenAsync(CancellationToken.None).GetAwaiter().GetResult();
+
+            Assert.Null(broker.GetAccessTokenAsync(true, null, CancellationToken.None).GetAwaiter().GetResult());
+        }
+        finally
+        {
+            System.Data.SQLite.SQLiteConnection.ClearAllPools();
+            Directory.Delete(folder, true);
+        }
+    }
 }

@@ -163,11 +163,11 @@ namespace Morph.DataDrivers.Common.Azure
 
         public override async Task RemoveAccessTokenAsync(CancellationToken cancellationToken)
         {
-            // The transient copy is removed and the persistent one is overwritten with a null
-            // token, so neither store returns the old token.
+            // The transient copy is removed whatever the mutable state flags, and the persistent one
+            // is overwritten with a null token, so neither store returns the old token.
+            connector.RemoveTransientState(MutableStateHolderKeys.AzureAccessTokenVolatileState);
             if (connector.UseMutableState && connector.IsMutableStateAvailable)
             {
-                connector.RemoveTransientState(MutableStateHolderKeys.AzureAccessTokenVolatileState);
                 await connector.SetMutableStateAsync(new AzureAccessTokenMutableState
                 {
                     AccessToken = null,
