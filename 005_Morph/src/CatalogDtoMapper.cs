@@ -886,6 +886,8 @@ internal static partial class CatalogDtoMapper
                 return CatalogResultType.TableauAsset;
             case "PowerBi":
                 return CatalogResultType.PowerBiAsset;
+            case "Transformer":
+                return CatalogResultType.Transformer;
             // "Directory" is a valid entity code but has no result type. It throws only when
             // skipErrors is false. Any other unknown code, including null, gives null either way.
             case "Directory":
