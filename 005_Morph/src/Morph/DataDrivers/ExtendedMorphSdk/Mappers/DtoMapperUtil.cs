@@ -27,7 +27,7 @@ public static class DtoMapperUtil
     }
 
     /// <summary>
-    /// The pattern yields the year, then day, then month, for example "2024/31/12".
+    /// The pattern yields the year, then month, then day, for example "2024/12/31".
     /// </summary>
-    public static string ToLocalDateString(this DateTime dt) => dt.ToLocalTime().ToString("yyy/dd/MM");
+    public static string ToLocalDateString(this DateTime dt) => dt.ToLocalTime().ToString("yyyy/MM/dd");
 }
