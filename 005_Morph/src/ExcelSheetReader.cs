@@ -133,9 +133,9 @@ internal sealed class ExcelSheetReader : ISheetSource, IDisposable
         }
 
         ZipDocumentStore.ZipEntryStream entryStream = this._document.OpenEntry(EntryPath());
-        // Here the prefetch wraps the entry's base stream, while the constructor wraps the entry
-        // stream itself.
-        PrefetchProxyStream stream = new PrefetchProxyStream(entryStream.GetBaseStream(), bufferSize: 1048576);
+        // As in the constructor, the prefetch wraps the entry stream itself, so disposing it
+        // also releases the entry's archive.
+        PrefetchProxyStream stream = new PrefetchProxyStream(entryStream, bufferSize: 1048576);
         this._prefetchStream = stream;
         this._reader = CreateReader(stream);
     }
