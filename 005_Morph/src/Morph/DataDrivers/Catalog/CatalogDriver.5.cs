@@ -33,15 +33,15 @@ namespace Morph.DataDrivers.Catalog
             // Maps every listed item that is a CatalogItem to one row with these nine named
             // columns; items of other types are dropped by OfType.
             return RetrievalResult.NewDataset(new CatalogItemDatasetMapper<CatalogItem>(
-                ("ID", (CatalogItem a) => a.ParentPath),
-                ("Name", (CatalogItem a) => a.Name),
-                ("Namespace", (CatalogItem a) => a.ResultType),
-                ("QualifiedName", (CatalogItem a) => a.LastEdited),
-                ("Type", a => a.ResultSource),
-                ("Connection", a => a.ParameterNames),
-                ("Owner", a => a.QueryConnector),
-                ("CreatedAt", a => a.Description),
-                ("ModifiedAt", a => a.LongDescription)
+                ("Directory", (CatalogItem a) => a.ParentPath),
+                ("Item name", (CatalogItem a) => a.Name),
+                ("Item type", (CatalogItem a) => a.ResultType),
+                ("Last modified", (CatalogItem a) => a.LastEdited),
+                ("Definition", a => a.ResultSource),
+                ("Parameters", a => a.ParameterNames),
+                ("Connector", a => a.QueryConnector),
+                ("Short description", a => a.Description),
+                ("Long description", a => a.LongDescription)
                 ).Map(items.OfType<CatalogItem>()));
         }
 
