@@ -147,4 +147,30 @@ public class DatasetFileTests
             System.IO.File.Delete(path);
         }
     }
+
+    // An append that ignores the dataset's columns absent from the base file (IgnoreAndWarn) writes the base columns
+    // only, so the rewritten file's header names those alone.
+    [Fact]
+    public void Columns_ignored_by_an_append_are_left_out_of_the_file_header()
+    {
+        var path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".dataset");
+        var token = CancellationToken.None;
+        var encryption = new DatasetEncryptionSetting("pw");
+        Field Column(string name) => new Field(name, new UncompressedColumn(new[] { Cell.NewText(name + "1"), Cell.NewText(name + "2") }));
+        try
+        {
+            new DatasetExportDriver(new Dataset(new[] { Column("A") }), encryption).ExportToFile(path, Morph.CSContracts.FileExistsOptionWithRename.Overwrite, token);
+            var warnings = new DatasetExportDriver(new Dataset(new[] { Column("A"), Column("B") }), encryption).AppendToFile(path, Morph.CSContracts.DatasetAppendMode.IgnoreAndWarn, token);
+
+            var file = HIBCDeserializer.CreateDefault("pw", new string[0]).ReadFromFile(path, token);
+            Assert.NotEmpty(warnings);
+            Assert.Equal(new[] { "A" }, file.ToDataFields().Select(f => f.Name).ToArray());
+            Assert.Equal(new[] { "A" }, file.Items.OfType<ColumnsMetadataItem>().Single().MetaColumns.Select(c => c.OriginalName).ToArray());
+            Assert.Equal(1, file.Items.OfType<FileMetadataItem>().Single().FileMetadata.TotalColumns);
+        }
+        finally
+        {
+            System.IO.File.Delete(path);
+        }
+    }
 }

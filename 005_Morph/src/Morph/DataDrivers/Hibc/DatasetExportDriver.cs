@@ -592,8 +592,10 @@ public class DatasetExportDriver
             var columns = HIBCDeserializer.GetColumnInfos(fileStream, token);
             var newColumns = Array.ConvertAll(thisDatasetFields, x => x.MetaColumn.Rename(x.Name));
             var baseFieldNames = columns.Select(x => x.Name).ToList();
+            // Only AddNewColumns writes this dataset's columns that the base file lacks, so only
+            // then do they enter the column metadata and the column count.
             var columnsToWrite =
-                newColumns.Where(metaColumn => !baseFieldNames.Contains(metaColumn.OriginalName))
+                newColumns.Where(metaColumn => appendMode == DatasetAppendMode.AddNewColumns && !baseFieldNames.Contains(metaColumn.OriginalName))
                     .ToList();
 
             // DistinctBy keeps the first entry for each original name, so base column metadata
@@ -648,8 +650,7 @@ public class DatasetExportDriver
 
                     break;
                 case DatasetAppendMode.IgnoreAndWarn:
-                    // IgnoreAndWarn mode drops the new columns. The header was already written with a
-                    // column count that includes them.
+                    // IgnoreAndWarn mode drops the new columns; the header was written without them.
                     warnings.Add("Additional fields were ignored by the append setting XOR");
                     break;
                 case DatasetAppendMode.Fail:
