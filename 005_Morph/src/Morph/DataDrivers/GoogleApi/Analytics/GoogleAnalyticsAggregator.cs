@@ -49,20 +49,21 @@ namespace Morph.DataDrivers.GoogleApi.Analytics
             await loginSyncer.WaitAsync(token);
             try
             {
-                // Under the lock only the connector is compared, not the driver, so a caller that
-                // lost the race to the same connector returns without building a second driver.
-                if (this.connector == connector)
+                // Under the lock the same check runs again, so a caller that lost the race to the
+                // same connector returns without building a second driver.
+                if (this.connector == connector && driver != null)
                 {
                     return;
                 }
 
                 // The connector is stored before the driver is built. If the constructor throws,
-                // or the version is unknown, the connector is set while the old driver is already
-                // disposed, and later calls still run against that disposed driver.
+                // or the version is unknown, no driver is left, so the aggregator is unavailable
+                // and the next call with that connector builds its driver again.
                 this.connector = connector;
-                // The previous driver is disposed before the replacement is made, so the two
-                // backends never live side by side.
+                // The previous driver is disposed and dropped before the replacement is made, so
+                // the two backends never live side by side.
                 driver?.Dispose();
+                driver = null;
 
                 switch (connector.ServiceVersion)
                 {
@@ -258,8 +259,8 @@ namespace Morph.DataDrivers.GoogleApi.Analytics
 
         /// <summary>
         /// Does not take the semaphore and does not dispose it. The connector reference stays set,
-        /// so IsAvailable turns false, and a later UseConnectorAsync with the same connector does
-        /// not rebuild the driver because the locked check compares only the connector.
+        /// so IsAvailable turns false, and a later UseConnectorAsync with the same connector
+        /// rebuilds the driver because the locked check also asks for a driver.
         /// </summary>
         public void Dispose()
         {
