@@ -111,6 +111,9 @@ namespace Morph.DataDrivers
 
             if (redirectStandartIo)
             {
+                // The process has exited; the parameterless wait also waits until both redirected
+                // streams are read to their end, so the last lines are in the builders.
+                process.WaitForExit();
                 standartOutput = outputBuilder.ToString();
                 standartError = errorBuilder.ToString();
             }
