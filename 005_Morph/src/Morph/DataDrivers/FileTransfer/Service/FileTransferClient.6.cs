@@ -294,15 +294,15 @@ namespace Morph.DataDrivers.FileTransfer.Service
 					}
 					else if (fileExistsOption == FileExistsOption.ReplaceExistingFile)
 					{
-						// When the target exists, ReplaceExistingFile is rejected here, so a
-						// rename never overwrites an existing remote file through this path.
-						throw new ArgumentOutOfRangeException(nameof(fileExistsOption), $"Parameter '{nameof(fileExistsOption)}' can only be set to {FileExistsOption.ReturnError} or {FileExistsOption.ReplaceExistingFile} but receives value '{fileExistsOption}");
+						// When the target exists, ReplaceExistingFile deletes it first, because the
+						// handlers' rename does not overwrite an existing remote file.
+						await this._handler.GetFeature<ICanDeleteFileAsync>().DeleteFileAsync(handlerContext, newFilePath, cancellationToken);
 					}
 				}
 			}
 
-			// The rename runs only when the target is absent, the existence check is unavailable,
-			// or no listed option matched.
+			// The rename runs only when the target is absent or deleted, the existence check is
+			// unavailable, or no listed option matched.
 			if (this._handler.TryResolveFeature<ICanRenameFileAsync>(out var renameFileFeature))
 			{
 				// try with rename feature
