@@ -50,21 +50,14 @@ public abstract partial class FileTransferClient : IDisposable
         }
         else
         {
-            // The fallback enumerates serverFilesPath with the local file system, so it must be a
-            // local directory; a missing one fails here before any file is written.
-            if (!Directory.Exists(serverFilesPath))
-            {
-                throw new DirectoryNotFoundException(serverFilesPath);
-            }
-            // localFolderPath is passed as the search mask, not as a destination. A blank value
-            // lists every top-level file; subfolders are never included.
-            var files = this.GetLocalFiles(serverFilesPath, localFolderPath);
+            // The fallback lists the files of the remote folder serverFilesPath through the
+            // handler and downloads each into localFolderPath; subfolders are never included.
+            var files = (await ListFilesAsync(commandContext, serverFilesPath, cancellationToken)).Files.Select(file => file.Path).ToArray();
 
             foreach (var sourceFile in files)
             {
-                // Each file is written into its own source folder, so the target name is the
-                // file's own path.
-                var targetFolder = Path.GetDirectoryName(sourceFile);
+                // Every file is written into the local folder under its remote name.
+                var targetFolder = localFolderPath;
 
                 try
                 {
