@@ -422,11 +422,16 @@ public abstract partial class FileTransferClient : IDisposable
     /// </summary>
     public async Task DownloadFolderAsync(FileTransferCommandContextBase commandContext, string localFolder, string remoteFolderPath, DownloadFolderExistsOption downloadFolderExistsOption, CancellationToken cancellationToken)
     {
-        // Unlike the native call, this path ignores the failure count in the handler's result.
+        // As in the native call, a failure count above zero in the handler's result turns into an
+        // exception.
         if (_handler.TryResolveFeature<ICanDownloadFolderAsync>(out var svc))
         {
             var context = FileTransferHandlerContext.BuildFromCommandContext(commandContext, _handler);
             var downloadResult = await svc.DownloadFolderAsync(context, localFolder, remoteFolderPath, cancellationToken);
+            if (downloadResult.numberOfFailedFilesUpload > 0)
+            {
+                throw new FileManagerException($"Failed to download files from {remoteFolderPath} to {localFolder}");
+            }
         }
         else
         {
