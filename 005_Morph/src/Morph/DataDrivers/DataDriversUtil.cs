@@ -432,6 +432,11 @@ namespace Morph.DataDrivers
             {
                 return Encoding.BigEndianUnicode;
             }
+            // The little-endian UTF-32 mark (the UTF-32 export's) starts as the Unicode mark FF FE.
+            else if (bom[0] == 0xff && bom[1] == 0xfe && bom[2] == 0 && bom[3] == 0)
+            {
+                return Encoding.UTF32;
+            }
             else if (bom[0] == 0xff && bom[1] == 0xfe)
             {
                 return Encoding.Unicode;
