@@ -59,11 +59,12 @@ namespace Morph.DataDrivers.Json
             {
                 cancellationToken.ThrowIfCancellationRequested();
 
-                // Only text cells are accepted; a null, error or other typed cell fails the row
-                // instead of being passed on.
+                // Only text cells are modified; a null, error or other typed cell is passed on
+                // unchanged.
                 if (!(this.field[rowNum] is Cell.Text data))
                 {
-                    throw new JsonModifyException(rowNum, "Not Text Format");
+                    newColumn.Add(this.field[rowNum]);
+                    continue;
                 }
 
                 try
