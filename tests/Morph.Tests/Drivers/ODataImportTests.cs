@@ -148,6 +148,26 @@ public class ODataImportTests
         Assert.Equal("Id gt 2L and Name eq 'Bob'", await served);
     }
 
+    /// <summary>The attribute import of an entity set gives one row per property of its type, with the property's attributes as columns.</summary>
+    [Fact]
+    public async Task Entity_attribute_import_lists_the_properties_of_the_type()
+    {
+        var (listener, baseUrl) = Listen();
+        using var _ = listener;
+        var served = Task.Run(async () => await Reply(await listener.GetContextAsync(), "application/xml", Metadata));
+        var entity = PeopleCommand();
+        var command = new ImportODataCommandEntityAttributes(entity.Action) { EntityName = entity.EntityName };
+        using var driver = new ODataDriver(new WebLocationDataConnector { BaseUrl = baseUrl });
+
+        var fields = await driver.ImportEntityAttributes(command, CancellationToken.None);
+
+        await served;
+        var names = fields.Single(f => f.Name == "Name");
+        var types = fields.Single(f => f.Name == "Type");
+        Assert.Equal(new[] { "Id", "Name" }, Enumerable.Range(0, names.Length).Select(i => ((Cell.Text)names[i]).Item));
+        Assert.Equal(new[] { "Edm.Int64", "Edm.String" }, Enumerable.Range(0, types.Length).Select(i => ((Cell.Text)types[i]).Item));
+    }
+
     /// <summary>An entity set that $metadata does not name is refused before it is asked for.</summary>
     [Fact]
     public async Task Entity_missing_from_the_metadata_is_refused()

@@ -321,8 +321,8 @@ public sealed class ODataDriver : IDisposable
         var entityType = ODataMetadataHelper.ResolveTypeForPath(doc, entityName);
 
         var inlineNavigationNames = new HashSet<string>(GetInlineNavigationPropertyNames(doc, entityType), StringComparer.OrdinalIgnoreCase);
-        // Only elements named "Key" are selected here.
-        var propertyElements = entityType.Elements().Where(x => x.Name.LocalName == "Key").ToList();
+        // Only elements named "Property" are selected here.
+        var propertyElements = entityType.Elements().Where(x => x.Name.LocalName == "Property").ToList();
 
         // keyNames uses ordinal, case-sensitive comparison, unlike the case-insensitive row
         // dictionaries.
