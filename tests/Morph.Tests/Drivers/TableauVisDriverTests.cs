@@ -2,6 +2,7 @@ using System.Net;
 using System.Text;
 using Morph.CSContracts.DataConnectors;
 using Morph.DataDrivers.Tableau;
+using Morph.DataDrivers.Tableau.RestApi;
 using Morph.DataDrivers.Tableau.RestApi.Exceptions;
 using Xunit;
 
@@ -89,6 +90,27 @@ public class TableauVisDriverTests
         Assert.Equal(new[] { "GET /api/2.4/serverinfo", "GET /api/3.19/sites/site-9/views/v-7 t0", "POST /api/3.19/auth/signin" }, log.Take(3));
         Assert.Equal("GET /api/3.19/sites/site-9/views/v-7 t1", log[4]);
         Assert.Equal("t1", connector.AuthData!.AuthToken);
+    }
+
+    /// <summary>A view the server reports as not found is no view, not a failure.</summary>
+    [Fact]
+    public async Task View_the_server_does_not_find_is_returned_as_none()
+    {
+        var (listener, host) = Morph.Tests.Engine.ConnectorRunnerTests.Listen();
+        using var _ = listener;
+        var served = Task.Run(async () =>
+        {
+            await Reply(await listener.GetContextAsync(), 200, $"<tsResponse xmlns=\"{Ns}\"><serverInfo><productVersion build=\"1\">2023.1.0</productVersion><restApiVersion>3.19</restApiVersion></serverInfo></tsResponse>");
+            await Reply(await listener.GetContextAsync(), 200, $"<tsResponse xmlns=\"{Ns}\"><credentials token=\"t1\"><site id=\"site-9\" contentUrl=\"sales\"/><user id=\"u-1\"/></credentials></tsResponse>");
+            await Reply(await listener.GetContextAsync(), 404, $"<tsResponse xmlns=\"{Ns}\"><error code=\"404011\"><summary>Resource Not Found</summary><detail>View 'v-8' could not be found.</detail></error></tsResponse>");
+        });
+        var connector = new TableauDataConnector { Host = host, Account = "ann", Password = "pw", SiteID = "sales" };
+
+        var client = await RestApiClient.CreateAuthorizedAsync(connector, CancellationToken.None);
+        var view = await client.GetViewIfExistsAsync("v-8", CancellationToken.None);
+
+        await served;
+        Assert.Null(view);
     }
 
     /// <summary>Refused credentials surface as the server's error, with its code.</summary>

@@ -23,7 +23,7 @@ public class RestApiConstants
 
 		public const string WORKBOOK_NOT_FOUND = "404006";
 
-		public const string VIEW_NOT_FOUND = "404006";
+		public const string VIEW_NOT_FOUND = "404011";
 
 		public const string FLOW_NOT_FOUND = "404027";
 	}
