@@ -148,6 +148,30 @@ public class ODataImportTests
         Assert.Equal("Id gt 2L and Name eq 'Bob'", await served);
     }
 
+    /// <summary>An import of the top rows asks the service for that many rows with $top.</summary>
+    [Fact]
+    public async Task Top_rows_import_asks_for_the_rows_with_top()
+    {
+        var (listener, baseUrl) = Listen();
+        using var _ = listener;
+        var served = Task.Run(async () =>
+        {
+            await Reply(await listener.GetContextAsync(), "application/xml", Metadata);
+            var query = await listener.GetContextAsync();
+            var url = query.Request.RawUrl;
+            await Reply(query, "application/json", "{\"value\":[{\"Id\":1,\"Name\":\"Ann\"},{\"Id\":2,\"Name\":\"Bob\"}]}");
+            return url;
+        });
+        var command = PeopleCommand();
+        command.ImportOnlyTopRows = true;
+        command.TopRowsCount = new TypifiedNumber(2);
+        using var driver = new ODataDriver(new WebLocationDataConnector { BaseUrl = baseUrl });
+
+        await driver.ImportEntity(command, CancellationToken.None);
+
+        Assert.Equal("/odata/People?$top=2", Uri.UnescapeDataString(await served));
+    }
+
     /// <summary>The attribute import of an entity set gives one row per property of its type, with the property's attributes as columns.</summary>
     [Fact]
     public async Task Entity_attribute_import_lists_the_properties_of_the_type()

@@ -492,7 +492,7 @@ public sealed class ODataDriver : IDisposable
         => ODataTypeMapper.ToODataType(ODataMetadataHelper.GetEdmTypeForProperty(metadataXml, entityPath, columnName));
 
     /// <summary>
-    /// Builds the relative entity URL with $filter, $select and $count options and reads all pages
+    /// Builds the relative entity URL with $filter, $select and $top options and reads all pages
     /// into fields. The top-rows count is also passed to the reader as a row limit.
     /// </summary>
     public async Task<Field[]> ImportEntity(ImportODataCommandEntity command, CancellationToken token)
@@ -543,7 +543,7 @@ public sealed class ODataDriver : IDisposable
         var countValue = command.TopRowsCount.GetIntValue(command.Action.Module.Parameters, command.Action.FirstInput);
 
         if (command.ImportOnlyTopRows) {
-            args.Add(new ("$count", countValue.ToString()));
+            args.Add(new ("$top", countValue.ToString()));
 
             // For Microsoft Graph, the flag stops nextLink paging after the first page.
             if (ODataMetadataHelper.IsMicrosoftGraphFromMetadata(doc)) {
