@@ -718,11 +718,11 @@ namespace Morph.DataDrivers.OneDrive
 
 			var fileId = response.SelectToken("id")?.ToString();
 
-			// The final request addresses the file by id and sets its parentReference to the
-			// folder id.
+			// The final request calls the copy action of the file, addressed by id, with the
+			// folder id as the parentReference of the copy.
 			var data = new JObject { ["parentReference"] = new JObject { ["id"] = folderId } };
-			var url = $"{ServiceBaseUri}/{ServiceVersion}{TopLevelResource}/items/{fileId}";
-			await service.CustomRequest(url, new HttpMethod("PATCH")).WithBody(data).ExecuteGetHeaders(cancellationToken);
+			var url = $"{ServiceBaseUri}/{ServiceVersion}{TopLevelResource}/items/{fileId}/copy";
+			await service.CustomRequest(url, new HttpMethod("POST")).WithBody(data).ExecuteGetHeaders(cancellationToken);
 		}
 
 		/// <summary>
