@@ -204,7 +204,7 @@ namespace Morph.DataDrivers.Tableau.RestApi
             if (currentApiVersion < new Version(2, 4))
                 throw new NotSupportedException($"Inapplicable Current API version {currentApiVersion}.");
 
-            string url = "serverinfo";
+            string url = string.Format("{0}.{1}/serverinfo", currentApiVersion.Major, currentApiVersion.Minor);
             var doc = await InvokeAndParseAsync(HttpMethod.Get, url, null, token);
             return ServerInfo.Parse(doc);
         }

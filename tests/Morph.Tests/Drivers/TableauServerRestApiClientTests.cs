@@ -1,0 +1,52 @@
+using System.Net;
+using System.Text;
+using Morph.DataDrivers.Tableau.RestApi;
+using Morph.DataDrivers.Tableau.RestApi.DTO;
+using Morph.Tests.Engine;
+using Xunit;
+
+namespace Morph.Tests.Drivers;
+
+public class TableauServerRestApiClientTests
+{
+    private const string Ns = "http://tableau.com/api";
+
+    /// <summary>
+    /// A Tableau Server on 127.0.0.1 that answers the one path given with the body given, and every other
+    /// path with 404; the paths requested are logged.
+    /// </summary>
+    private static (List<string> log, Task served) Serve(HttpListener listener, string path, string body)
+    {
+        var log = new List<string>();
+        var served = Task.Run(async () =>
+        {
+            var context = await listener.GetContextAsync();
+            var requested = context.Request.Url!.AbsolutePath;
+            log.Add(requested);
+            context.Response.StatusCode = requested == path ? 200 : 404;
+            context.Response.ContentType = "application/xml";
+            var bytes = Encoding.UTF8.GetBytes(requested == path
+                ? $"<tsResponse xmlns=\"{Ns}\">{body}</tsResponse>"
+                : $"<tsResponse xmlns=\"{Ns}\"><error code=\"404000\"><summary>Resource Not Found</summary><detail>Not served here.</detail></error></tsResponse>");
+            await context.Response.OutputStream.WriteAsync(bytes);
+            context.Response.Close();
+        });
+        return (log, served);
+    }
+
+    [Fact]
+    public async Task Server_info_is_asked_under_the_api_version_given()
+    {
+        var (listener, baseUrl) = ConnectorRunnerTests.Listen();
+        using var server = listener;
+        var (log, served) = Serve(listener, "/api/3.19/serverinfo",
+            "<serverInfo><productVersion build=\"20231.0\">2023.1.0</productVersion><restApiVersion>3.19</restApiVersion></serverInfo>");
+        var client = new TableauServerRestApiClient(new Uri(baseUrl), 30);
+
+        var info = await client.ServerInfoAsync(new Version(3, 19), CancellationToken.None);
+        await served;
+
+        Assert.Equal(new[] { "/api/3.19/serverinfo" }, log);
+        Assert.Equal(new Version(3, 19), info.RestApiVersion);
+    }
+}
