@@ -19,10 +19,10 @@ namespace Morph.DataDrivers.Xml
 
         public void RemoveDescendantPaths(string path)
         {
-            // StartsWith is a plain prefix match, so the path itself is removed too, as are
-            // siblings that share its prefix, such as "ab" for "a". ToList copies the keys first
-            // so removing them does not break the enumeration.
-            foreach (var descendantPath in Keys.Where(k => k.StartsWith(path)).ToList())
+            // The path itself is removed too, and so is every path under it, "a/b" for "a"; a
+            // sibling that only shares its prefix, such as "ab" for "a", stays. ToList copies the
+            // keys first so removing them does not break the enumeration.
+            foreach (var descendantPath in Keys.Where(k => k == path || k.StartsWith(path.TrimEnd('/') + "/")).ToList())
             {
                 Remove(descendantPath);
             }
