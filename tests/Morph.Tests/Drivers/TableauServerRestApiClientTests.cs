@@ -49,4 +49,20 @@ public class TableauServerRestApiClientTests
         Assert.Equal(new[] { "/api/3.19/serverinfo" }, log);
         Assert.Equal(new Version(3, 19), info.RestApiVersion);
     }
+
+    [Fact]
+    public async Task A_flow_is_asked_under_the_api_version_and_the_site_given()
+    {
+        var (listener, baseUrl) = ConnectorRunnerTests.Listen();
+        using var server = listener;
+        var (log, served) = Serve(listener, "/api/3.19/sites/site-9/flows/f-1",
+            "<flow id=\"f-1\" name=\"Clean\" description=\"Cleans the orders\" webpageUrl=\"http://tableau/#/flows/1\"/>");
+        var client = new TableauServerRestApiClient(new Uri(baseUrl), 30);
+
+        var flow = await client.QueryFlowAsync(new Version(3, 19), new AuthData("t1", "site-9", "u-1"), "f-1", CancellationToken.None);
+        await served;
+
+        Assert.Equal(new[] { "/api/3.19/sites/site-9/flows/f-1" }, log);
+        Assert.Equal("Clean", flow!.Value.Name);
+    }
 }

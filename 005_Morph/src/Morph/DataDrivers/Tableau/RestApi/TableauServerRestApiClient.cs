@@ -589,7 +589,7 @@ namespace Morph.DataDrivers.Tableau.RestApi
                 throw new MethodNotSupportedException("@{res:MethodNotSupportedArg}", new Version(3, 3));
 
             StringUtil.EnsureNonEmptyStringArgument(flowId, "flowId");
-            string url = $"{authData.SiteId}/flows/{flowId}";
+            string url = string.Format("{0}.{1}/sites/{2}/flows/{3}", currentApiVersion.Major, currentApiVersion.Minor, authData.SiteId, flowId);
 
             try
             {
@@ -633,7 +633,7 @@ namespace Morph.DataDrivers.Tableau.RestApi
             if (currentApiVersion < new Version(3, 3))
                 throw new MethodNotSupportedException("@{res:MethodNotSupportedArg}", new Version(3, 3));
 
-            var url = $"{authData.SiteId}/flows";
+            var url = string.Format("{0}.{1}/sites/{2}/flows", currentApiVersion.Major, currentApiVersion.Minor, authData.SiteId);
             var queryParameters = new KeyValuePairCollection();
             if (pageNumber > 1)
                 queryParameters.Add("pageNumber", pageNumber.ToString());
@@ -654,7 +654,7 @@ namespace Morph.DataDrivers.Tableau.RestApi
 
             // Link to API (TS 2022.4.1): https://help.tableau.com/current/api/rest_api/en-us/REST/rest_api_ref_flow.htm#run_flow_now
             // >>> API Error 400019 (version 3.13): Only flows published from Tableau Prep Builder can be run on Tableau Server. To run a flow from Tableau Prep Builder, connect Tableau Prep Builder to Tableau Server. For details and instructions, see https://help.tableau.com/current/prep/en-us/prep_scheduling.htm#schedule-run-manual-server in the Tableau Prep Builder online help.
-            var url = $"{authData.SiteId}/flows/{flowId}/run";
+            var url = string.Format("{0}.{1}/sites/{2}/flows/{3}/run", currentApiVersion.Major, currentApiVersion.Minor, authData.SiteId, flowId);
 
             // Empty content, otherwise yield error "405 Method Not Allowed".
             var xml = new XDocument(new XElement(NetworkUtil.Xml.Tsr));
