@@ -12,24 +12,28 @@ public class TableauServerRestApiClientTests
     private const string Ns = "http://tableau.com/api";
 
     /// <summary>
-    /// A Tableau Server on 127.0.0.1 that answers the one path given with the body given, and every other
-    /// path with 404; the paths requested are logged.
+    /// A Tableau Server on 127.0.0.1 that answers one request per answer given: a path given with its body,
+    /// and every other path with 404; the paths requested are logged.
     /// </summary>
-    private static (List<string> log, Task served) Serve(HttpListener listener, string path, string body)
+    private static (List<string> log, Task served) Serve(HttpListener listener, params (string Path, string Body)[] answers)
     {
         var log = new List<string>();
         var served = Task.Run(async () =>
         {
-            var context = await listener.GetContextAsync();
-            var requested = context.Request.Url!.AbsolutePath;
-            log.Add(requested);
-            context.Response.StatusCode = requested == path ? 200 : 404;
-            context.Response.ContentType = "application/xml";
-            var bytes = Encoding.UTF8.GetBytes(requested == path
-                ? $"<tsResponse xmlns=\"{Ns}\">{body}</tsResponse>"
-                : $"<tsResponse xmlns=\"{Ns}\"><error code=\"404000\"><summary>Resource Not Found</summary><detail>Not served here.</detail></error></tsResponse>");
-            await context.Response.OutputStream.WriteAsync(bytes);
-            context.Response.Close();
+            foreach (var _ in answers)
+            {
+                var context = await listener.GetContextAsync();
+                var requested = context.Request.Url!.AbsolutePath;
+                log.Add(requested);
+                var answer = answers.FirstOrDefault(a => a.Path == requested);
+                context.Response.StatusCode = answer.Path != null ? 200 : 404;
+                context.Response.ContentType = "application/xml";
+                var bytes = Encoding.UTF8.GetBytes(answer.Path != null
+                    ? $"<tsResponse xmlns=\"{Ns}\">{answer.Body}</tsResponse>"
+                    : $"<tsResponse xmlns=\"{Ns}\"><error code=\"404000\"><summary>Resource Not Found</summary><detail>Not served here.</detail></error></tsResponse>");
+                await context.Response.OutputStream.WriteAsync(bytes);
+                context.Response.Close();
+            }
         });
         return (log, served);
     }
@@ -39,8 +43,8 @@ public class TableauServerRestApiClientTests
     {
         var (listener, baseUrl) = ConnectorRunnerTests.Listen();
         using var server = listener;
-        var (log, served) = Serve(listener, "/api/3.19/serverinfo",
-            "<serverInfo><productVersion build=\"20231.0\">2023.1.0</productVersion><restApiVersion>3.19</restApiVersion></serverInfo>");
+        var (log, served) = Serve(listener, ("/api/3.19/serverinfo",
+            "<serverInfo><productVersion build=\"20231.0\">2023.1.0</productVersion><restApiVersion>3.19</restApiVersion></serverInfo>"));
         var client = new TableauServerRestApiClient(new Uri(baseUrl), 30);
 
         var info = await client.ServerInfoAsync(new Version(3, 19), CancellationToken.None);
@@ -55,8 +59,8 @@ public class TableauServerRestApiClientTests
     {
         var (listener, baseUrl) = ConnectorRunnerTests.Listen();
         using var server = listener;
-        var (log, served) = Serve(listener, "/api/3.19/sites/site-9/flows/f-1",
-            "<flow id=\"f-1\" name=\"Clean\" description=\"Cleans the orders\" webpageUrl=\"http://tableau/#/flows/1\"/>");
+        var (log, served) = Serve(listener, ("/api/3.19/sites/site-9/flows/f-1",
+            "<flow id=\"f-1\" name=\"Clean\" description=\"Cleans the orders\" webpageUrl=\"http://tableau/#/flows/1\"/>"));
         var client = new TableauServerRestApiClient(new Uri(baseUrl), 30);
 
         var flow = await client.QueryFlowAsync(new Version(3, 19), new AuthData("t1", "site-9", "u-1"), "f-1", CancellationToken.None);
@@ -64,5 +68,28 @@ public class TableauServerRestApiClientTests
 
         Assert.Equal(new[] { "/api/3.19/sites/site-9/flows/f-1" }, log);
         Assert.Equal("Clean", flow!.Value.Name);
+    }
+
+    [Fact]
+    public async Task A_data_source_is_uploaded_published_and_signed_out_under_the_site()
+    {
+        var (listener, baseUrl) = ConnectorRunnerTests.Listen();
+        using var server = listener;
+        var (log, served) = Serve(listener,
+            ("/api/2.0/sites/site-9/fileUploads", "<fileUpload uploadSessionId=\"up-1\" fileSize=\"0\"/>"),
+            ("/api/2.0/sites/site-9/fileUploads/up-1", "<fileUpload uploadSessionId=\"up-1\" fileSize=\"3\"/>"),
+            ("/api/2.0/sites/site-9/datasources", "<datasource id=\"ds-1\" name=\"Orders\" type=\"hyper\"><project id=\"p-1\" name=\"Sales\"/></datasource>"),
+            ("/api/2.0/auth/signout", ""));
+        var client = new TableauServerRestApiClient(new Uri(baseUrl), 30);
+        var authData = new AuthData("t1", "site-9", "u-1");
+
+        var upload = await client.InitiateFileUploadAsync(authData, CancellationToken.None);
+        upload = await client.AppendToFileUploadAsync(authData, upload, new byte[] { 1, 2, 3 }, 3, CancellationToken.None);
+        var datasource = await client.PublishDataSourceAsync(authData, upload, "p-1", "Orders", "hyper", "", true, false, CancellationToken.None);
+        await client.SignOutAsync(authData.AuthToken, CancellationToken.None);
+        await served;
+
+        Assert.Equal(new[] { "/api/2.0/sites/site-9/fileUploads", "/api/2.0/sites/site-9/fileUploads/up-1", "/api/2.0/sites/site-9/datasources", "/api/2.0/auth/signout" }, log);
+        Assert.Equal("ds-1", datasource.Id);
     }
 }

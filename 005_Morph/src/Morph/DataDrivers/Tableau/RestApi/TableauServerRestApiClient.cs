@@ -289,7 +289,7 @@ namespace Morph.DataDrivers.Tableau.RestApi
             token.ThrowIfCancellationRequested();
             var headers = new HttpRequestMessage();
             headers.Headers.Add(NetworkUtil.Headers.AuthToken, authToken);
-            await InvokeAsync(HttpMethod.Post, "auth/signout", authToken, token);
+            await InvokeAsync(HttpMethod.Post, "2.0/auth/signout", authToken, token);
         }
 
         public async Task<Version> ResolveApiVersionAsync(CancellationToken token)
@@ -394,9 +394,8 @@ namespace Morph.DataDrivers.Tableau.RestApi
             if (projectDescription == null)
                 projectDescription = string.Empty;
 
-            // Unlike the query URLs, this path has no version prefix and is resolved directly
-            // under the "api/" base.
-            var url = $"{authData.SiteId}/projects";
+            // Like the plain sign-in that gives the auth data, this path is under API version 2.0.
+            var url = $"2.0/sites/{authData.SiteId}/projects";
             var xml = new XDocument(
                 new XElement(NetworkUtil.Xml.Tsr,
                     new XElement(NetworkUtil.Xml.TsrProject,
@@ -467,7 +466,7 @@ namespace Morph.DataDrivers.Tableau.RestApi
             // The upload session ID refers to a file uploaded earlier through
             // InitiateFileUploadAsync and AppendToFileUploadAsync. The booleans are written as
             // "True" or "False" through string.Format.
-            var url = authData.SiteId + "/datasources?uploadSessionId=" + fileUpload.UploadSessionId + "&datasourceType=" + datasourceFileType + string.Format("&overwrite={0}", overwrite) + string.Format("&append={0}", append);
+            var url = "2.0/sites/" + authData.SiteId + "/datasources?uploadSessionId=" + fileUpload.UploadSessionId + "&datasourceType=" + datasourceFileType + string.Format("&overwrite={0}", overwrite) + string.Format("&append={0}", append);
             var boundary = Guid.NewGuid().ToString("N");
             var mimePart = new StringContent(new XElement(NetworkUtil.Xml.Tsr,
                 new XElement(NetworkUtil.Xml.TsrDatasource,
@@ -691,7 +690,7 @@ namespace Morph.DataDrivers.Tableau.RestApi
         public async Task<FileUpload> InitiateFileUploadAsync(AuthData authData, CancellationToken token)
         {
             token.ThrowIfCancellationRequested();
-            var url = $"{authData.SiteId}/fileUploads";
+            var url = $"2.0/sites/{authData.SiteId}/fileUploads";
             var doc = await InvokeAndParseAsync(HttpMethod.Post, url, authData.AuthToken, token);
             var tsxsd = doc.Root.GetDefaultNamespace();
             return FileUpload.Parse(doc.Root.Element(tsxsd + "fileUpload"));
@@ -738,7 +737,7 @@ namespace Morph.DataDrivers.Tableau.RestApi
             if (bytes.Length < bytesCount)
                 throw new ArgumentException("bytesCount shouldn't exceed the length of bytes", "bytesCount");
             token.ThrowIfCancellationRequested();
-            var url = $"{authData.SiteId}/fileUploads/{fileUpload.UploadSessionId}";
+            var url = $"2.0/sites/{authData.SiteId}/fileUploads/{fileUpload.UploadSessionId}";
             var boundary = Guid.NewGuid().ToString("N");
             // The XML part is empty because chunk appends carry no request payload; only the
             // part's presence and its name matter.
