@@ -92,4 +92,20 @@ public class TableauServerRestApiClientTests
         Assert.Equal(new[] { "/api/2.0/sites/site-9/fileUploads", "/api/2.0/sites/site-9/fileUploads/up-1", "/api/2.0/sites/site-9/datasources", "/api/2.0/auth/signout" }, log);
         Assert.Equal("ds-1", datasource.Id);
     }
+
+    [Fact]
+    public async Task The_api_version_is_read_from_the_server_info_of_api_2_4()
+    {
+        var (listener, baseUrl) = ConnectorRunnerTests.Listen();
+        using var server = listener;
+        var (log, served) = Serve(listener, ("/api/2.4/serverinfo",
+            "<serverInfo><productVersion build=\"20231.0\">2023.1.0</productVersion><restApiVersion>3.19</restApiVersion></serverInfo>"));
+        var client = new TableauServerRestApiClient(new Uri(baseUrl), 5);
+
+        var version = await client.ResolveApiVersionAsync(CancellationToken.None);
+        await served;
+
+        Assert.Equal(new[] { "/api/2.4/serverinfo" }, log);
+        Assert.Equal(new Version(3, 19), version);
+    }
 }

@@ -294,14 +294,14 @@ namespace Morph.DataDrivers.Tableau.RestApi
 
         public async Task<Version> ResolveApiVersionAsync(CancellationToken token)
         {
-            using var response = await InvokeAsync("serverinfo", HttpMethod.Get, null, null, null, token);
+            using var response = await InvokeAsync("2.4/serverinfo", HttpMethod.Get, null, null, null, token);
             if (response.IsSuccessStatusCode)
             {
                 var doc = await GetResponseContentAsXmlAsync(response);
                 var xsd = doc.Root.GetDefaultNamespace();
-                // The version is taken from the first "version" element in the response's default
-                // namespace, and it must parse as a Version.
-                return Version.Parse(doc.Descendants(xsd + "version").First().Value);
+                // The version is taken from the first "restApiVersion" element in the response's
+                // default namespace, and it must parse as a Version.
+                return Version.Parse(doc.Descendants(xsd + "restApiVersion").First().Value);
             }
 
             // Old servers are probed in ascending order, and the probe stops at the first 404. The
