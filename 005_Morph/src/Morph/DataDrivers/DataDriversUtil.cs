@@ -111,6 +111,9 @@ namespace Morph.DataDrivers
 
             if (redirectStandartIo)
             {
+                // The process has exited; the parameterless wait also waits until both redirected
+                // streams are read to their end, so the last lines are in the builders.
+                process.WaitForExit();
                 standartOutput = outputBuilder.ToString();
                 standartError = errorBuilder.ToString();
             }
@@ -428,6 +431,11 @@ namespace Morph.DataDrivers
             else if (bom[0] == 0xfe && bom[1] == 0xff)
             {
                 return Encoding.BigEndianUnicode;
+            }
+            // The little-endian UTF-32 mark (the UTF-32 export's) starts as the Unicode mark FF FE.
+            else if (bom[0] == 0xff && bom[1] == 0xfe && bom[2] == 0 && bom[3] == 0)
+            {
+                return Encoding.UTF32;
             }
             else if (bom[0] == 0xff && bom[1] == 0xfe)
             {

@@ -204,7 +204,7 @@ namespace Morph.DataDrivers.Tableau.RestApi
             if (currentApiVersion < new Version(2, 4))
                 throw new NotSupportedException($"Inapplicable Current API version {currentApiVersion}.");
 
-            string url = "serverinfo";
+            string url = string.Format("{0}.{1}/serverinfo", currentApiVersion.Major, currentApiVersion.Minor);
             var doc = await InvokeAndParseAsync(HttpMethod.Get, url, null, token);
             return ServerInfo.Parse(doc);
         }
@@ -289,19 +289,19 @@ namespace Morph.DataDrivers.Tableau.RestApi
             token.ThrowIfCancellationRequested();
             var headers = new HttpRequestMessage();
             headers.Headers.Add(NetworkUtil.Headers.AuthToken, authToken);
-            await InvokeAsync(HttpMethod.Post, "auth/signout", authToken, token);
+            await InvokeAsync(HttpMethod.Post, "2.0/auth/signout", authToken, token);
         }
 
         public async Task<Version> ResolveApiVersionAsync(CancellationToken token)
         {
-            using var response = await InvokeAsync("serverinfo", HttpMethod.Get, null, null, null, token);
+            using var response = await InvokeAsync("2.4/serverinfo", HttpMethod.Get, null, null, null, token);
             if (response.IsSuccessStatusCode)
             {
                 var doc = await GetResponseContentAsXmlAsync(response);
                 var xsd = doc.Root.GetDefaultNamespace();
-                // The version is taken from the first "version" element in the response's default
-                // namespace, and it must parse as a Version.
-                return Version.Parse(doc.Descendants(xsd + "version").First().Value);
+                // The version is taken from the first "restApiVersion" element in the response's
+                // default namespace, and it must parse as a Version.
+                return Version.Parse(doc.Descendants(xsd + "restApiVersion").First().Value);
             }
 
             // Old servers are probed in ascending order, and the probe stops at the first 404. The
@@ -394,9 +394,8 @@ namespace Morph.DataDrivers.Tableau.RestApi
             if (projectDescription == null)
                 projectDescription = string.Empty;
 
-            // Unlike the query URLs, this path has no version prefix and is resolved directly
-            // under the "api/" base.
-            var url = $"{authData.SiteId}/projects";
+            // Like the plain sign-in that gives the auth data, this path is under API version 2.0.
+            var url = $"2.0/sites/{authData.SiteId}/projects";
             var xml = new XDocument(
                 new XElement(NetworkUtil.Xml.Tsr,
                     new XElement(NetworkUtil.Xml.TsrProject,
@@ -467,7 +466,7 @@ namespace Morph.DataDrivers.Tableau.RestApi
             // The upload session ID refers to a file uploaded earlier through
             // InitiateFileUploadAsync and AppendToFileUploadAsync. The booleans are written as
             // "True" or "False" through string.Format.
-            var url = authData.SiteId + "/datasources?uploadSessionId=" + fileUpload.UploadSessionId + "&datasourceType=" + datasourceFileType + string.Format("&overwrite={0}", overwrite) + string.Format("&append={0}", append);
+            var url = "2.0/sites/" + authData.SiteId + "/datasources?uploadSessionId=" + fileUpload.UploadSessionId + "&datasourceType=" + datasourceFileType + string.Format("&overwrite={0}", overwrite) + string.Format("&append={0}", append);
             var boundary = Guid.NewGuid().ToString("N");
             var mimePart = new StringContent(new XElement(NetworkUtil.Xml.Tsr,
                 new XElement(NetworkUtil.Xml.TsrDatasource,
@@ -589,7 +588,7 @@ namespace Morph.DataDrivers.Tableau.RestApi
                 throw new MethodNotSupportedException("@{res:MethodNotSupportedArg}", new Version(3, 3));
 
             StringUtil.EnsureNonEmptyStringArgument(flowId, "flowId");
-            string url = $"{authData.SiteId}/flows/{flowId}";
+            string url = string.Format("{0}.{1}/sites/{2}/flows/{3}", currentApiVersion.Major, currentApiVersion.Minor, authData.SiteId, flowId);
 
             try
             {
@@ -633,7 +632,7 @@ namespace Morph.DataDrivers.Tableau.RestApi
             if (currentApiVersion < new Version(3, 3))
                 throw new MethodNotSupportedException("@{res:MethodNotSupportedArg}", new Version(3, 3));
 
-            var url = $"{authData.SiteId}/flows";
+            var url = string.Format("{0}.{1}/sites/{2}/flows", currentApiVersion.Major, currentApiVersion.Minor, authData.SiteId);
             var queryParameters = new KeyValuePairCollection();
             if (pageNumber > 1)
                 queryParameters.Add("pageNumber", pageNumber.ToString());
@@ -654,7 +653,7 @@ namespace Morph.DataDrivers.Tableau.RestApi
 
             // Link to API (TS 2022.4.1): https://help.tableau.com/current/api/rest_api/en-us/REST/rest_api_ref_flow.htm#run_flow_now
             // >>> API Error 400019 (version 3.13): Only flows published from Tableau Prep Builder can be run on Tableau Server. To run a flow from Tableau Prep Builder, connect Tableau Prep Builder to Tableau Server. For details and instructions, see https://help.tableau.com/current/prep/en-us/prep_scheduling.htm#schedule-run-manual-server in the Tableau Prep Builder online help.
-            var url = $"{authData.SiteId}/flows/{flowId}/run";
+            var url = string.Format("{0}.{1}/sites/{2}/flows/{3}/run", currentApiVersion.Major, currentApiVersion.Minor, authData.SiteId, flowId);
 
             // Empty content, otherwise yield error "405 Method Not Allowed".
             var xml = new XDocument(new XElement(NetworkUtil.Xml.Tsr));
@@ -691,7 +690,7 @@ namespace Morph.DataDrivers.Tableau.RestApi
         public async Task<FileUpload> InitiateFileUploadAsync(AuthData authData, CancellationToken token)
         {
             token.ThrowIfCancellationRequested();
-            var url = $"{authData.SiteId}/fileUploads";
+            var url = $"2.0/sites/{authData.SiteId}/fileUploads";
             var doc = await InvokeAndParseAsync(HttpMethod.Post, url, authData.AuthToken, token);
             var tsxsd = doc.Root.GetDefaultNamespace();
             return FileUpload.Parse(doc.Root.Element(tsxsd + "fileUpload"));
@@ -738,7 +737,7 @@ namespace Morph.DataDrivers.Tableau.RestApi
             if (bytes.Length < bytesCount)
                 throw new ArgumentException("bytesCount shouldn't exceed the length of bytes", "bytesCount");
             token.ThrowIfCancellationRequested();
-            var url = $"{authData.SiteId}/fileUploads/{fileUpload.UploadSessionId}";
+            var url = $"2.0/sites/{authData.SiteId}/fileUploads/{fileUpload.UploadSessionId}";
             var boundary = Guid.NewGuid().ToString("N");
             // The XML part is empty because chunk appends carry no request payload; only the
             // part's presence and its name matter.
