@@ -205,7 +205,7 @@ public abstract class VocabularyFacetView : ListBasedFacetView
   public List<Cell> GetSelectedCellsBelow(int lineIndex)
   {
     CheckValidity();
-    return FacetStringBased.GetSelectedCellsAbove(lineIndex);
+    return FacetStringBased.GetSelectedCellsBelow(lineIndex);
   }
 
   #endregion
