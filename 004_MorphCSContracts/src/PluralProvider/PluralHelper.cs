@@ -104,9 +104,9 @@ namespace Morph.CSContracts.PluralProvider
             switch (twoLetter)
             {
                 case "da":
-                    return new ZeroToTwoExcludedProvider();
-                case "fr":
                     return new OnlyOneProvider();
+                case "fr":
+                    return new ZeroToTwoExcludedProvider();
             }
 
             return new OtherProvider();
