@@ -107,7 +107,7 @@ public sealed class LocalComputationService : ILocalComputationShim
                         if (success.Item is RunSessionSuccessResult.TableResult tableResult)
                         {
                             var table = tableResult.Item.Table;
-                            // The table output is read as a MetaDataset to obtain the dataset.
+                            // The dataset is taken from the table's output.
                             successComputationState.Dataset = table.Output.Dataset;
                             successComputationState.AnalysisView = table.AnalysisView;
                             successComputationState.TableName = table.Name;

@@ -417,6 +417,6 @@ namespace Morph.CSContracts.CrossTables {
 			return x is object && y is object && x.Name == y.Name;
 		}
 
-		public int GetHashCode(CrossTableRowsColumn obj) => obj.GetHashCode();
+		public int GetHashCode(CrossTableRowsColumn obj) => (obj.Name ?? string.Empty).GetHashCode();
 	}
 }

@@ -5,6 +5,6 @@ public partial class TableauOnlineDataConnector : TableauDataConnectorBase
     /// <summary>
     /// Tableau Cloud is reached over HTTPS only, at https://{zone}.online.tableau.com.
     /// </summary>
-    private const string Protocol = "https";
-    private const string HostBase = "online.tableau.com";
+    internal const string Protocol = "https";
+    internal const string HostBase = "online.tableau.com";
 }

@@ -26,7 +26,7 @@ public static class TableauOnlineResolver
             // The cookie container carries the session from each step to the next; the post-back
             // in particular depends on cookies set during login.
             using var httpClientHandler = new HttpClientHandler { CookieContainer = cookieContainer, AllowAutoRedirect = true };
-            using var httpClient = new HttpClient(httpClientHandler) { BaseAddress = new Uri("https://online.tableau.com/") };
+            using var httpClient = new HttpClient(httpClientHandler) { BaseAddress = new Uri($"{TableauOnlineDataConnector.Protocol}://{TableauOnlineDataConnector.HostBase}/") };
             httpClient.DefaultRequestHeaders.Add("User-Agent", "Microsoft.PowerBI.DataConnectivity.Tableau");
 
             // The steps must run in this order: each one uses the address or document returned by

@@ -200,8 +200,8 @@ namespace Views
         {
             WpfUtil.EnableControls(false, this.ViewModel,
                 this.StatusPresenter);
-            // The facet view is cast to a vocabulary view here, so this handler assumes the bound
-            // view derives from that type.
+            // The bound facet view is a TimePeriodsFacetView, which derives from the vocabulary
+            // view that sets the search string.
             await this.GetFacetView().SetSearchString(
                 this.SearchBox.Text, CancellationToken.None);
 

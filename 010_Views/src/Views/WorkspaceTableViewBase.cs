@@ -107,7 +107,7 @@ namespace Views
 
         public IDataset ResolveDataset()
         {
-            // Throws when the table's output is not a MetaDataset or no table control is set.
+            // Throws when no table control is set.
             return this.GetTableControl().Table.Output.Dataset;
         }
 

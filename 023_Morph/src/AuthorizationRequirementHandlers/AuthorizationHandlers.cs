@@ -293,10 +293,10 @@ namespace AuthorizationRequirementHandlers
                     global::Morph.Server.FSLogic.Models.InitiatorType.System systemInitiator = (global::Morph.Server.FSLogic.Models.InitiatorType.System)initiator;
                     global::Morph.Server.FSLogic.Models.SystemInitiatorDetail detail = systemInitiator._e;
                     global::Morph.Server.FSLogic.Models.InitiatorSystemSubtype subtype = detail.subtype;
-                    // Only subtype tag 5 (SystemModule) can be authorized here. Every other system
+                    // Only subtype tag 6 (SystemModule) can be authorized here. Every other system
                     // subtype falls through to NotApplicable, and the ephemeral IsAdminRescueSignedIn flag is never
                     // consulted for system initiators.
-                    if (subtype.Tag == 5)
+                    if (subtype.Tag == global::Morph.Server.FSLogic.Models.InitiatorSystemSubtype.Tags.SystemModule)
                     {
                         global::Morph.Server.FSLogic.Models.InitiatorSystemSubtype.SystemModule systemModule = (global::Morph.Server.FSLogic.Models.InitiatorSystemSubtype.SystemModule)subtype;
                         string moduleName = systemModule._name;

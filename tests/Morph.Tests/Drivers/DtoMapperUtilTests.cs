@@ -13,7 +13,7 @@ public class DtoMapperUtilTests
         var saved = CultureInfo.CurrentCulture;
         try
         {
-            CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
             var date = new DateTime(2024, 12, 31, 12, 0, 0, DateTimeKind.Local);
 
             Assert.Equal("2024/12/31", DtoMapperUtil.ToLocalDateString(date));

@@ -112,8 +112,9 @@ namespace Morph.DataDrivers
             if (redirectStandartIo)
             {
                 // The process has exited; the parameterless wait also waits until both redirected
-                // streams are read to their end, so the last lines are in the builders.
-                process.WaitForExit();
+                // streams are read to their end, so the last lines are in the builders. It runs on
+                // a pool thread so the token can still end it.
+                Task.Run(() => process.WaitForExit()).Wait(token);
                 standartOutput = outputBuilder.ToString();
                 standartError = errorBuilder.ToString();
             }

@@ -36,8 +36,8 @@ namespace Morph.Actions
             this.DecimalSeparator = CastedAction.DecimalSeparator;
             this.ThousandSeparator = CastedAction.ThousandSeparator;
             // Clones are bound so the editors change copies. The action keeps its original values
-            // until Apply, and GetPropertyChanges can compare the two. If Clone returns something
-            // other than a TypifiedNumber, "as" yields null.
+            // until Apply, and GetPropertyChanges can compare the two. Clone returns a
+            // TypifiedNumber, so no cast is needed.
             this.SkipLines = CastedAction.SkipLines.Clone();
             this.MaxLines = CastedAction.MaxLines.Clone();
             this.NumericValuesTreatmentOption = CastedAction.NumericValuesTreatmentOption;

@@ -190,8 +190,8 @@ namespace Morph.DataServices
       FSharpOption<int> suffixInMap = MapModule.TryFind<string, int>(baseName, baseNames.contents);
       // A base seen before resumes from its last recorded suffix instead of the one in the name.
       // With no suffix match the start is 1, so the first candidate uses 2. If the map already
-      // holds 3 for the base, the first candidate uses 4. F# None is null at runtime, hence the
-      // object cast.
+      // holds 3 for the base, the first candidate uses 4. F# None is null at runtime, so None
+      // tests equal to null.
       int newSuffix = suffixInMap == null ? suffix : suffixInMap.Value;
       while (uniqueNames.Contains(newName))
       {

@@ -19,8 +19,8 @@ internal sealed class ActionErrorSource : RuntimeEventPanel
     public void OnActionCompleted(ActionBase action)
     {
         var errors = action.GetErrors();
-        // Cast rather than conversion: GetErrors must already return a sequence of RuntimeEvent or
-        // this throws.
+        // GetErrors returns an Error[], which passes as a sequence of RuntimeEvent by array
+        // covariance.
         ShowEvents(errors);
     }
 

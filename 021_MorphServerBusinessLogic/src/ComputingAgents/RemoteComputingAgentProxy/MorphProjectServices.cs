@@ -110,7 +110,7 @@ namespace Morph.Server.BusinessLogic.ComputingAgents.RemoteComputingAgentProxy
                 var metadata = new ProjectUploadMetadata();
                 var module = _agentsRPCServicesProxyPool.Get<IAgentIncomingStreamingRPCController>();
                 var result = await StreamingUploadHelper.UploadStreamAsync<ProjectUploadChunk, ProjectUploadMetadata, UploadProjectDataTransferResponseDto>(
-                    //Must be cast to stream as F# type Stream isn't understand by .NET framework's logic
+                    // The explicit type arguments take the stream as a Stream, so it needs no cast
                     stream,
                     metadata,
                     module.UploadProjectStream,

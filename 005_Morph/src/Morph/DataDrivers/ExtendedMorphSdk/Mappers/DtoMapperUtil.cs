@@ -29,5 +29,5 @@ public static class DtoMapperUtil
     /// <summary>
     /// The pattern yields the year, then month, then day, for example "2024/12/31".
     /// </summary>
-    public static string ToLocalDateString(this DateTime dt) => dt.ToLocalTime().ToString("yyyy/MM/dd");
+    public static string ToLocalDateString(this DateTime dt) => dt.ToLocalTime().ToString("yyyy/MM/dd", CultureInfo.InvariantCulture);
 }

@@ -1,5 +1,7 @@
 using Morph.CSContracts;
+using Morph.CSContracts.Actions;
 using Morph.CSContracts.Capabilities;
+using Morph.CSContracts.Util;
 using Morph.DataDrivers.FileTransfer.Capabilities;
 using Morph.DataDrivers.FileTransfer.Extensions;
 using Morph.DataDrivers.FileTransfer.Handlers;
@@ -50,9 +52,11 @@ public abstract partial class FileTransferClient : IDisposable
         }
         else
         {
-            // The fallback lists the files of the remote folder serverFilesPath through the
-            // handler and downloads each into localFolderPath; subfolders are never included.
-            var files = (await ListFilesAsync(commandContext, serverFilesPath, cancellationToken)).Files.Select(file => file.Path).ToArray();
+            // The fallback splits serverFilesPath into the remote folder and the name pattern of its
+            // last segment, lists the folder's files through the handler and downloads each match
+            // into localFolderPath; subfolders are never included.
+            var (remoteFolderPath, searchPattern) = NixBasedPathUtil.SplitPath(serverFilesPath);
+            var files = FilesFilterUtil.FilterFilesList((await ListFilesAsync(commandContext, remoteFolderPath, cancellationToken)).Files, file => file.Name, InputFileSearchMode.WildCard, searchPattern, false).Select(file => file.Path).ToArray();
 
             foreach (var sourceFile in files)
             {
