@@ -79,6 +79,10 @@ switch (b) {
 					return ResourceStrings.ResolveString(548518178);
 				case DropAction.DownloadFolder:
 					return ResourceStrings.ResolveString(548518094);
+				case DropAction.CopyFolder:
+					return Morph.Global.FileManager.ResolveDropCopyFolderAction;
+				case DropAction.CopyListOfFiles:
+					return Morph.Global.Morph.ResolveDropHtmlSelectionAction;
 				default:
 					return null;}}
 public static LocationType? GetLocationTypeForSource(LocationSource b,DataConnectorBase d)
