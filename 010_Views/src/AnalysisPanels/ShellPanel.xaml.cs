@@ -392,13 +392,13 @@ namespace AnalysisPanels
         public void LoadViewMode()
         {
             StartScreen.ViewMode = AppContext.GetSettings().ViewMode;
-            Project.SaveState();
+            Project.RestoreState();
         }
 
         public void SaveViewMode()
         {
             AppContext.GetSettings().ViewMode = StartScreen.ViewMode;
-            Project.RestoreState();
+            Project.SaveState();
         }
 
         #endregion
