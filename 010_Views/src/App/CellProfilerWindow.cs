@@ -86,7 +86,7 @@ namespace App
 
 		private void SaveWindow()
 		{
-			WindowPlacement.CloseWindow(this, AppServices.GetSettings().CellProfilerWindowLocationAndSize);
+			WindowPlacement.Save(this, AppServices.GetSettings().CellProfilerWindowLocationAndSize);
 		}
 	}
 }
