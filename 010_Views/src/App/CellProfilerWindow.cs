@@ -81,7 +81,7 @@ namespace App
 
 		private void LoadWindow()
 		{
-			WindowPlacement.ShowAsOwnedBy(this, AppServices.GetSettings().CellProfilerWindowLocationAndSize, true);
+			WindowPlacement.Restore(this, AppServices.GetSettings().CellProfilerWindowLocationAndSize, true);
 		}
 
 		private void SaveWindow()
