@@ -142,9 +142,10 @@ namespace Views
             metric.Format.NumberCustomPostfix = GetNumberPostfix();
             metric.Thresholds = ThresholdZonesEditor.GetThresholds();
             metric.Zones = ThresholdZonesEditor.GetZones();
-            // This replaces the Format whose prefix and postfix were just set, so the preview uses
-            // the edited metric's format object.
-            metric.Format = GetMetricResult().Format;
+            // The preview takes the number format of the edited metric's Format with the prefix and
+            // postfix just set from the boxes, in a copy of its own that leaves the edited metric alone.
+            var format = GetMetricResult().Format;
+            metric.Format = new MetricFormatDefinition { NoFormatting = format.NoFormatting, DecimalSeparator = format.DecimalSeparator, DecimalPlaces = format.DecimalPlaces, ThousandSeparator = format.ThousandSeparator, NegativeNumberFormat = format.NegativeNumberFormat, NoScaling = format.NoScaling, ThousandsScalingPrefix = format.ThousandsScalingPrefix, MillionsScalingPrefix = format.MillionsScalingPrefix, BillionsScalingPrefix = format.BillionsScalingPrefix, NumberCustomPrefix = metric.Format.NumberCustomPrefix, NumberCustomPostfix = metric.Format.NumberCustomPostfix };
 
             _cts = new CancellationTokenSource();
             var r = await CatalogItemService.PreviewMetricAsync(result, Window.GetWindow(this), _cts);

@@ -125,11 +125,12 @@ namespace a
                 result.Format.NumberCustomPostfix = this.GetPostfix();
                 result.Thresholds = this.thresholdsEditor.aeud();
                 result.Zones = this.thresholdsEditor.aeul();
-                // Copies the metric's own Format object over the Format set up above, so the
-                // prefix and postfix written to it two lines earlier are discarded; the preview
-                // uses the metric's stored prefix and postfix, not the ones typed in the boxes.
+                // Copies the number format of the metric's own Format into the Format set up
+                // above, keeping the prefix and postfix typed in the boxes, so the preview shows
+                // them and the metric is not touched.
                 // This dereferences the metric, so a preview with a value path set needs a metric.
-                result.Format = this.metric.Format;
+                MetricFormatDefinition format = this.metric.Format;
+                result.Format = new MetricFormatDefinition { NoFormatting = format.NoFormatting, DecimalSeparator = format.DecimalSeparator, DecimalPlaces = format.DecimalPlaces, ThousandSeparator = format.ThousandSeparator, NegativeNumberFormat = format.NegativeNumberFormat, NoScaling = format.NoScaling, ThousandsScalingPrefix = format.ThousandsScalingPrefix, MillionsScalingPrefix = format.MillionsScalingPrefix, BillionsScalingPrefix = format.BillionsScalingPrefix, NumberCustomPrefix = result.Format.NumberCustomPrefix, NumberCustomPostfix = result.Format.NumberCustomPostfix };
                 this.cancellationSource = new CancellationTokenSource();
                 // Each run gets a fresh token source, and the next call to wub or wuc cancels it.
                 // A null result leaves the preview as it was.

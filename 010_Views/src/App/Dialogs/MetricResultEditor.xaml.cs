@@ -139,10 +139,11 @@ namespace App.Dialogs
             metric.Format.NumberCustomPostfix = this.GetPostfix();
             metric.Thresholds = this.ThresholdEditor.GetThresholds();
             metric.Zones = this.ThresholdEditor.GetZones();
-            // This replaces the Format object whose prefix and postfix were just set, so the
-            // preview uses the edited result's Format; the box values are written into it only in
-            // GetPropertyChanges.
-            metric.Format = this.GetMetricResult().Format;
+            // The preview takes the number format of the edited result's Format (set by the format
+            // dialog) with the prefix and postfix just set from the boxes, in a copy of its own: the
+            // box values are written into the edited result only in GetPropertyChanges.
+            MetricFormatDefinition format = this.GetMetricResult().Format;
+            metric.Format = new MetricFormatDefinition() { NoFormatting = format.NoFormatting, DecimalSeparator = format.DecimalSeparator, DecimalPlaces = format.DecimalPlaces, ThousandSeparator = format.ThousandSeparator, NegativeNumberFormat = format.NegativeNumberFormat, NoScaling = format.NoScaling, ThousandsScalingPrefix = format.ThousandsScalingPrefix, MillionsScalingPrefix = format.MillionsScalingPrefix, BillionsScalingPrefix = format.BillionsScalingPrefix, NumberCustomPrefix = metric.Format.NumberCustomPrefix, NumberCustomPostfix = metric.Format.NumberCustomPostfix };
 
             this.refreshCancellation = new CancellationTokenSource();
             CatalogItemComputedMetric computed = await MetricComputer.ComputeAsync(item, Window.GetWindow((DependencyObject) this), this.refreshCancellation);
