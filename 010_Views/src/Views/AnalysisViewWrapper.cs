@@ -74,20 +74,25 @@ namespace Views
       }
 
       /// <summary>
-      /// This only selects the object and refreshes; no delete call is made here.
+      /// A row's properties button lands here (AnalysisObjectListControl.RefreshRows wires it so, as
+      /// WorkspaceAnalysisHost reads it): the object is selected and its properties dialog shown; no
+      /// delete call is made here.
       /// </summary>
       protected override void OnObjectDeleteRequested(AnalysisObject analysisObject)
       {
          this.GetAnalysisHost().ToggleTopPanel();
          this.GetObjectPanel().SetSelectedObject(analysisObject);
-         this.RefreshList();
+         this.GetObjectPanel().EditObjectPropertiesAsync();
       }
 
+      /// <summary>
+      /// A row's delete button lands here: the object is removed.
+      /// </summary>
       protected override void OnObjectEditRequested(AnalysisObject analysisObject)
       {
          this.GetAnalysisHost().ToggleTopPanel();
          this.GetObjectPanel().SetSelectedObject(analysisObject);
-         this.GetObjectPanel().EditObjectPropertiesAsync();
+         this.GetObjectPanel().RemoveObject(analysisObject);
       }
 
       protected override void OnObjectOpenRequested(AnalysisObject analysisObject)
