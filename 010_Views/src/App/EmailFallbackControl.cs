@@ -42,7 +42,8 @@ namespace App
         {
             if (!string.IsNullOrWhiteSpace(this.GetRecipient()))
             {
-                // All three link handlers pass their own field's text to GoToEmail.
+                // Only the recipient opens an email; the subject and message buttons copy their
+                // field's text.
                 MiscTasksUc.GoToEmail(this.GetRecipient());
             }
         }
@@ -51,7 +52,7 @@ namespace App
         {
             if (!string.IsNullOrWhiteSpace(this.GetSubject()))
             {
-                MiscTasksUc.GoToEmail(this.GetSubject());
+                Morph.Util.ClipboardHelper.Copy(this.GetSubject(), this);
             }
         }
 
@@ -59,7 +60,7 @@ namespace App
         {
             if (!string.IsNullOrWhiteSpace(this.GetMessage()))
             {
-                MiscTasksUc.GoToEmail(this.GetMessage());
+                Morph.Util.ClipboardHelper.Copy(this.GetMessage(), this);
             }
         }
 
