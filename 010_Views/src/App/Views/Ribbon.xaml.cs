@@ -205,7 +205,7 @@ namespace App.Views
 
         private static void OnClearMruListClick(Object sender, RoutedEventArgs e)
         {
-            Action action = delegate { QueryWindow.OpenConnectorWindow(String.Empty, null); };
+            Action action = delegate { AppContext2.GetProject().GetRecentProjectList().Clear(); };
             UiDispatcher.Run(action, true, null);
         }
 
