@@ -287,8 +287,9 @@ namespace App.Views
                 FileListAction fileListAction = selectedAction as FileListAction;
                 if (fileListAction != null)
                 {
-                    // FileListAction uses the file dialog and stores the result in FolderPath.
-                    String filePath = FileDialogs.GetFilePath("All files|*.*", true, String.Empty);
+                    // FileListAction lists the files of a folder, so a folder is chosen and stored
+                    // in FolderPath.
+                    String filePath = PathTextBox.BrowseForPath(createNotChoose: false, isForFileNotFolder: false, lastFoldersOrFilesPath: AppContext2.GetProjectSettings().FilePath, defaultExt: String.Empty, filter: String.Empty, message: String.Empty, displayReadOnly: false, fileNameDefault: String.Empty, owner: (Window)AppContext2.GetMainWindow());
                     if (String.IsNullOrEmpty(filePath))
                     {
                         return;
