@@ -43,8 +43,9 @@ namespace Views
 
         protected override async Task RefreshAsync()
         {
-            // Finishes at once when there is no table, work area or analysis panel.
-            Task recalculation = WorkAreaControl()?.AnalysisPanel?.RecalculateAsync();
+            // The add button lands here: the analysis panel asks for the columns to filter and adds
+            // them. Finishes at once when there is no table, work area or analysis panel.
+            Task recalculation = WorkAreaControl()?.AnalysisPanel?.AddFiltersAsync();
             if (recalculation != null)
             {
                 await recalculation;
