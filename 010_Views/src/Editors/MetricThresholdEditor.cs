@@ -154,17 +154,11 @@ namespace Editors
             }
             else
             {
-                if (thresholdDefinition.ThresholdType == CatalogMetricThresholdType.Fixed)
-                {
-                    // Only the value for the current type is refreshed; the other cached field
-                    // keeps its earlier value, so switching type later restores what the user last
-                    // typed there.
-                    this.fixedValue = thresholdDefinition.FixedValue != null ? DecimalHelper.normalize(thresholdDefinition.FixedValue.Value) : (decimal?)null;
-                }
-                else if (thresholdDefinition.ThresholdType == CatalogMetricThresholdType.InternalPath)
-                {
-                    this.valuePath = thresholdDefinition.ValuePath;
-                }
+                // Both cached fields are refreshed from the new definition, which keeps a value for
+                // each type, so switching type later restores this definition's own value, not one
+                // left from an earlier definition.
+                this.fixedValue = thresholdDefinition.FixedValue != null ? DecimalHelper.normalize(thresholdDefinition.FixedValue.Value) : (decimal?)null;
+                this.valuePath = thresholdDefinition.ValuePath;
                 // SetThresholdType must run before SetComponentVisibility so the selector shows
                 // the type whose input is about to be made visible.
                 SetThresholdType();

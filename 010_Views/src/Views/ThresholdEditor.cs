@@ -158,18 +158,15 @@ internal sealed class ThresholdEditor : UserControl {
     public void LoadThreshold(MetricThresholdDefinition value) {
         threshold = value;
 
-        // Only the field for the current type is refreshed; the other keeps its last value, so
-        // switching the type restores what was typed earlier.
+        // Both fields are refreshed from the new threshold, which keeps a value for each type, so
+        // switching the type restores this threshold's own value, not one left from an earlier one.
         if (threshold != null) {
-            if (threshold.ThresholdType == CatalogMetricThresholdType.Fixed) {
-                // Stored values are normalized before display so the box does not show them in a
-                // different decimal form.
-                fixedValue = threshold.FixedValue.HasValue
-                    ? DecimalHelper.normalize(threshold.FixedValue.Value)
-                    : null;
-            } else if (threshold.ThresholdType == CatalogMetricThresholdType.SharedMemory) {
-                valuePath = threshold.ValuePath;
-            }
+            // Stored values are normalized before display so the box does not show them in a
+            // different decimal form.
+            fixedValue = threshold.FixedValue.HasValue
+                ? DecimalHelper.normalize(threshold.FixedValue.Value)
+                : null;
+            valuePath = threshold.ValuePath;
 
             UpdateSelectedOption();
             UpdateInputVisibility();
