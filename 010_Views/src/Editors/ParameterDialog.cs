@@ -175,6 +175,7 @@ namespace Editors
             return;
             case 2:
             this.ParameterModeChooser = ((FormatToggleControl)(target));
+            this.ParameterModeChooser.FormatChanged += this.OnModeChanged;
             return;
             case 3:
             this.IncludeCheckBox = ((CheckBox)(target));
