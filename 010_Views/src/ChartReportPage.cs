@@ -161,6 +161,7 @@ internal sealed class ChartReportPage : ReportHostControl
 			{
 				GetChartCore().BuildColumnNameMappings();
 				Morph.FSContracts.Field[]? result = null;
+				Error[]? calculationErrors = null;
 				try
 				{
 					// Cancellation is swallowed here, which leaves result null. The chart is then
@@ -172,7 +173,8 @@ internal sealed class ChartReportPage : ReportHostControl
 				}
 				catch (Exception ex)
 				{
-					_ExpressionProvider.SetErrors([new Error(ex)]);
+					// The error goes to the builder made below, which shows it in place of the chart.
+					calculationErrors = [new Error(ex)];
 				}
 
 				Morph.FSContracts.Dataset? chartDataset = result is not null ? new Morph.FSContracts.Dataset(result) : null;
@@ -180,6 +182,7 @@ internal sealed class ChartReportPage : ReportHostControl
 				var builder = new ChartSeriesBuilder(_ImageControl, GetChartCore());
 				builder.SetDataset(GetSourceDataset().Dataset);
 				builder.SetCategoryDataset(chartDataset);
+				builder.SetErrors(calculationErrors);
 				_ExpressionProvider = builder;
 				_ExpressionProvider.BuildChart();
 
