@@ -75,6 +75,9 @@ namespace Editors
             {
                 clientControl.Height = 24;
                 clientControl.SetParameter(parameter);
+                // Hooked after SetParameter, so only edits made from here on reach the handlers
+                // registered through AddValueChanged.
+                clientControl.AddChangedHandler((sender, e) => RaiseValueChanged(e));
                 WpfUtil.AddToGrid(clientControl, gridContent, 0, 0, 1, 1);
                 // Return early so the fallback text box and message are only built when no typed
                 // editor exists.
