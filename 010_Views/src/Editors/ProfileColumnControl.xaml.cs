@@ -418,14 +418,14 @@ namespace Editors
 
         private void ToggleCurrentRow()
         {
-            if (!NumberUtil.IsBetween(valueGrid.GetColumnCount(), 0, GetFieldView().Length - 1, true, true))
+            if (!NumberUtil.IsBetween(valueGrid.GetHoveredRow(), 0, GetFieldView().Length - 1, true, true))
             {
                 return;
             }
 
-            if (Keyboard.Modifiers == ModifierKeys.Shift && valueGrid.GetColumnCount() != lastClickedRow)
+            if (Keyboard.Modifiers == ModifierKeys.Shift && valueGrid.GetHoveredRow() != lastClickedRow)
             {
-                int first = valueGrid.GetColumnCount();
+                int first = valueGrid.GetHoveredRow();
                 int last = lastClickedRow;
                 if (first > last)
                 {
@@ -436,9 +436,9 @@ namespace Editors
             }
             else
             {
-                SelectionMode rowMode = SelectionMode.NewRow(valueGrid.GetColumnCount(), !GetFieldView().IsSelected(valueGrid.GetColumnCount()));
+                SelectionMode rowMode = SelectionMode.NewRow(valueGrid.GetHoveredRow(), !GetFieldView().IsSelected(valueGrid.GetHoveredRow()));
                 GetFieldView().Select(rowMode, CancellationToken.None);
-                lastClickedRow = valueGrid.GetColumnCount();
+                lastClickedRow = valueGrid.GetHoveredRow();
             }
             valueGrid.ClearSelection();
             UpdateBorders();
