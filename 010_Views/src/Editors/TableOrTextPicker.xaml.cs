@@ -76,11 +76,13 @@ namespace Editors
             grid0.ColumnDefinitions.Add(new ColumnDefinition() { Width = System.Windows.GridLength.Auto }); //Used a button for database connection
             grid0.ColumnDefinitions.Add(new ColumnDefinition() { Width = System.Windows.GridLength.Auto });
             this.tableList = new DbTableListEditor() { Height = 24 };
+            this.tableList.SelectedItemChanged += this.OnTableNameChanged;
             WpfUtil.AddToGrid(this.tableList, grid0, 0, 0, 1, 1);
             this.parameterBox = new ParameterNameComboBox() { Height = 24 };
             // Parameter names are read once, here, from the project that is current at
             // construction.
             this.parameterBox.LoadItems(AppActions.CurrentProject().Parameters.Names, null);
+            this.parameterBox.SelectionChanged += this.OnParameterChanged;
             // This uses the same cell as the table list, and only one of the two is visible at a
             // time.
             WpfUtil.AddToGrid(this.parameterBox, grid0, 0, 0, 1, 1);
