@@ -308,17 +308,17 @@ namespace Morph.ActionCatalog
 				switch (descriptor.Value.GetKind())
 				{
 					case ActionDescriptor.DescriptorKind.Plain:
-						btn.SetHeaderForDescriptor("AddActionDescriptor::Plain");
+						btn.SetHeaderForDescriptor(Localizer.Localize("AddActionDescriptor::Plain"));
 						break;
 
 					case ActionDescriptor.DescriptorKind.OutputLeft:
 						// For the output kinds, the header text is built with the descriptor's
 						// value.
-						btn.SetHeaderForDescriptor(string.Format("AddActionDescriptor::OutputLeft", descriptor.Value.GetValue()));
+						btn.SetHeaderForDescriptor(string.Format(Localizer.Localize("AddActionDescriptor::OutputLeft"), descriptor.Value.GetValue()));
 						break;
 
 					case ActionDescriptor.DescriptorKind.OutputRight:
-						btn.SetHeaderForDescriptor(string.Format("AddActionDescriptor::OutputRight", descriptor.Value.GetValue()));
+						btn.SetHeaderForDescriptor(string.Format(Localizer.Localize("AddActionDescriptor::OutputRight"), descriptor.Value.GetValue()));
 						break;
 				}
 			}
