@@ -49,8 +49,8 @@ namespace Morph.Controls.Dependencies
         }
 
         /// <summary>
-        /// IsShared decides the path: shared connectors go through the password check and reload,
-        /// embedded ones are opened directly.
+        /// IsShared decides the path: shared connectors open in the edit dialog behind the password
+        /// check and reload, embedded ones are opened directly.
         /// </summary>
         public static void OpenConnector(ConnectorDependency connectorDependency, Project proj, Module module,
             Window owner)
@@ -74,10 +74,10 @@ namespace Morph.Controls.Dependencies
                 var dataConnectorCollection = DataConnectorRepositoryManager.SafeGetDataConnectorCollection();
                 var sharedDataConnector = dataConnectorDefinition.GetDataConnector(dataConnectorCollection,
                     proj.DataConnectors, module.Parameters);
-                // A null result from the password check means no reload is triggered.
-                sharedDataConnector = DataConnectorAccessHelper.CheckPassword(sharedDataConnector,
+                // A null result from the edit dialog (cancelled) means no reload is triggered.
+                sharedDataConnector = DataConnectorEditDialog.ShowEditDialog(sharedDataConnector,
                     () => DataConnectorRepositoryManager.CheckPassword(ownerVar), ownerVar);
-                // Connectors are reloaded only after a connector passed the password check.
+                // Connectors are reloaded only after the edit dialog accepted a connector.
                 if (sharedDataConnector != null)
                     LauncherClient.ReloadDataConnectors();
             }
