@@ -193,9 +193,7 @@ namespace App.Views {
             return;
             case 2:
             this.groupTypeCombo = ((OptionComboBox)(target));
-            
             this.groupTypeCombo.SelectedIndexChanged += new Morph.CSContracts.StringEventHandler(this.OnGroupTypeChanged);
-            
             return;
             case 3:
             this.groupListBorder = ((System.Windows.Controls.Border)(target));
