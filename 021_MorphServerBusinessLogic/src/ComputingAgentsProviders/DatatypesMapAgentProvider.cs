@@ -17,10 +17,15 @@ public class DatatypesMapAgentProvider : IDatatypesMapAgentProvider
         await dataTypesMap.ReadStreamAsync(datatypesMapContent, cancellationToken).ConfigureAwait(false);
 
         // The holder takes one map per process (as morph-cmd stores it): an in-process agent shares
-        // the process with the server, so the first map stored stays.
-        if (!DataTypesMapStorage.IsDataTypesMapStored)
+        // the process with the server, so the first map stored stays. The check and the store are
+        // one step under the holder's type, as agents that start together (or anything else in the
+        // process that stores the map) would otherwise both find the holder empty.
+        lock (typeof(DataTypesMapStorage))
         {
-            DataTypesMapStorage.StoreDataTypesMap(dataTypesMap);
+            if (!DataTypesMapStorage.IsDataTypesMapStored)
+            {
+                DataTypesMapStorage.StoreDataTypesMap(dataTypesMap);
+            }
         }
     }
 }

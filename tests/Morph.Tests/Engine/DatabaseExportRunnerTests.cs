@@ -162,7 +162,8 @@ public class DatabaseExportRunnerTests : IDisposable
         action.CommandCreate.SimpleColumns.Add(new ExportColumn("name", ColumnType.Text));
         var context = Place(action);
         // The programs store the data types map at their start (morph-cmd the empty one).
-        if (!DataTypesMapStorage.IsDataTypesMapStored) DataTypesMapStorage.StoreDataTypesMap(new DataTypesMap());
+        lock (typeof(DataTypesMapStorage))
+            if (!DataTypesMapStorage.IsDataTypesMapStored) DataTypesMapStorage.StoreDataTypesMap(new DataTypesMap());
 
         DispatchedRunnerTests.Dispatch(action, context);
 
