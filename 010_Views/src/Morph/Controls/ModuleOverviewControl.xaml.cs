@@ -49,9 +49,8 @@ namespace Morph.Controls
                 // Puts the tab header back on the current item, since cancelling alone can leave
                 // the tab strip showing the new tab.
                 tabControl.SelectedItem = collectionView.CurrentItem;
+                collectionView.Refresh();
             }
-
-            collectionView.Refresh();
 
             tabControl.FocusSelectedItem();
         }

@@ -98,8 +98,8 @@ namespace Morph.Controls.WorkArea.Sidebar
 			{
 				e.Cancel = true;
 				tabControl.SelectedItem = cw.CurrentItem;
+				cw.Refresh();
 			}
-			cw.Refresh();
 			tabControl.FocusSelectedItem(); // focus the newly selected item manually, because it doesn't do so sometimes!
 		}
 

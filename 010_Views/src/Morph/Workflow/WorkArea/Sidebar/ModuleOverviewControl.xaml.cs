@@ -48,9 +48,8 @@ namespace Morph.Workflow.WorkArea.Sidebar
                 // new tab. Reselecting the current item keeps the two in step.
                 e.Cancel = true;
                 this.tabControl.SelectedItem = cv.CurrentItem;
+                cv.Refresh();
             }
-
-            cv.Refresh();
             this.tabControl.FocusSelectedItem();
         }
 
