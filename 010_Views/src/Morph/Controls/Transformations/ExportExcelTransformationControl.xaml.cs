@@ -234,8 +234,8 @@ namespace Morph.Controls.Transformations
                 if (toExisting)
                 {
                     // apply default type for selecting by name
-                    if (WorksheetName.Type == TypifiedTextType.Text)
-                        WorksheetName.Type = TypifiedTextType.Expression;
+                    if (WorksheetName.Type == TypifiedTextType.Expression)
+                        WorksheetName.Type = TypifiedTextType.Text;
 
                     ctlWorksheetName.SelectLiteralLabel();
                 }
