@@ -345,15 +345,15 @@ namespace Morph.Controls.Transformations
                 btnRefreshWorksheets.ActivateIcon();
                 // if the task fails (or just gets canceled which we don't do here), get out immediately without further handling this transformation
                 _cts = new CancellationTokenSource();
-                // The driver is created lazily inside the background task and cached for later
-                // column loads. It stays null if opening fails, so the next refresh tries to open
-                // the file again.
-                var worksheetNames = await TaskUtil.AddCancellationAndRun(() =>
-                {
-                    if (_importDriver == null)
-                        _importDriver = ExcelImportDriverFactory.OpenFile(filePath, _cts.Token);
-                    return _importDriver.GetWorksheetAndRangeNames(_cts.Token);
-                }, _cts.Token);
+                var token = _cts.Token;
+                // The driver is opened lazily in the background and cached for later column loads;
+                // it is stored here on the UI thread only when this load was not cancelled, so a
+                // load for an earlier file never leaves its driver behind. It stays null if opening
+                // fails, so the next refresh tries to open the file again.
+                if (_importDriver == null)
+                    _importDriver = await TaskUtil.AddCancellationAndRun(() => ExcelImportDriverFactory.OpenFile(filePath, token), token);
+                var importDriver = _importDriver;
+                var worksheetNames = await TaskUtil.AddCancellationAndRun(() => importDriver.GetWorksheetAndRangeNames(token), token);
 
                 // put available worksheet names into ListBox - I don't touch the selected item to avoid any confusions related to the user input: just update the available item names
                 if (!worksheetNames.IsListNullOrEmpty())
@@ -433,6 +433,10 @@ namespace Morph.Controls.Transformations
                     _cts = new CancellationTokenSource();
                     _ctsProgress = new CancellationTokenSource();
                     ShowColumnsProgressIndicator(_ctsProgress.Token);
+                    // The task works on the driver and token of this load, so once cancelled it
+                    // never reads a driver or token that a later load put in the fields.
+                    var importDriver = _importDriver;
+                    var token = _cts.Token;
 
                     // if the task fails (or just gets canceled which we don't do here), get out immediately without further handling this transformation
                     var columnNames = await TaskUtil.AddCancellationAndRun(() =>
@@ -440,18 +444,18 @@ namespace Morph.Controls.Transformations
                         // A null driver yields null, which is handled below as an empty column
                         // list. This happens when worksheets were never read for the current file,
                         // for example when the folder path was missing.
-                        if (_importDriver != null)
+                        if (importDriver != null)
                         {
-                            _importDriver.WorksheetName = worksheetName;
-                            _importDriver.SkipLines = skipLines.Value;
-                            _importDriver.ColumnsDontHaveHeaders = columnsDontHaveHeaders;
-                            _importDriver.FloatingPointConversionErrorOption = conversionOption;
-                            _importDriver.OffsetRange = offsetRange;
-                            return _importDriver.GetColumnNames(_cts.Token);
+                            importDriver.WorksheetName = worksheetName;
+                            importDriver.SkipLines = skipLines.Value;
+                            importDriver.ColumnsDontHaveHeaders = columnsDontHaveHeaders;
+                            importDriver.FloatingPointConversionErrorOption = conversionOption;
+                            importDriver.OffsetRange = offsetRange;
+                            return importDriver.GetColumnNames(token);
                         }
                         else
                             return null;
-                    }, _cts.Token);
+                    }, token);
 
                     // A null or empty result means the worksheet is empty or its first row has no
                     // column names. The list switches to local mode and keeps the configured names
@@ -551,7 +555,8 @@ namespace Morph.Controls.Transformations
         /// <param name="e">Event arguments.</param>
         private async void ctlInputFile_PropertyChanged(object sender, EventArgs e)
         {
-            // dispose current import driver instance in case it was created before
+            // cancel the loads still running on the current import driver, then dispose it in case it was created before
+            CancelAsyncOperations();
             DisposeImportDriver();
 
             // show the preview controls of the transformation
@@ -590,7 +595,8 @@ namespace Morph.Controls.Transformations
         /// <param name="e">Event arguments.</param>
         private async void btnRefreshWorksheets_Click(object sender, RoutedEventArgs e)
         {
-            // dispose current import driver instance in case it was created before
+            // cancel the loads still running on the current import driver, then dispose it in case it was created before
+            CancelAsyncOperations();
             DisposeImportDriver();
 
             // show the preview controls of the transformation
