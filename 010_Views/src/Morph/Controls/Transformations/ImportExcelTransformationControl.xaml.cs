@@ -296,8 +296,10 @@ namespace Morph.Controls.Transformations
             // their own exceptions, which keeps the flag consistent.
             _isShowingWorksheetsAndColumns = true;
             // Earlier worksheet or column loads are cancelled first, so a stale result cannot
-            // overwrite the new one.
+            // overwrite the new one; then the driver they used is disposed, so the worksheets are
+            // read from the file shown now and not from one picked earlier but never applied.
             CancelAsyncOperations();
+            DisposeImportDriver();
             var showAllColumns = await ShowWorksheets();
             // Columns are loaded only when the worksheet step was not cancelled and a worksheet
             // name is known. The name may have been filled in by default just before this point.

@@ -74,6 +74,10 @@ namespace Morph.Controls.Transformations
             // wait, it does not start a second load on top of the running one.
             if (!_isShowingPathsAndColumns)
             {
+                // The cached document was parsed from the file the editor showed, not from the
+                // saved one restored above, so the paths are read from the saved file again.
+                if (isInputDefinitionEmptyOrDifferent)
+                    _xmlDocument = null;
                 // A new file or a new path can change both the path list and the columns. When
                 // only the column choice differs, reloading the columns is enough.
                 if (isInputDefinitionEmptyOrDifferent || isPathChanged)
