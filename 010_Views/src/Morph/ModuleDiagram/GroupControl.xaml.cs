@@ -415,8 +415,8 @@ namespace Morph.ModuleDiagram
 
             WorkArea.SideBar.SuspendUpdates(false);
 
-            // Update tab header = Module name
-            WorkArea.TabControl.SetModTabHeader();
+            // Remove the selected group (this one) and its tab
+            WorkArea.TabControl.RemoveSelectedTab();
 
             // Refresh the module diagram
             ModuleDiagram.Refresh();
