@@ -42,18 +42,17 @@ namespace Morph.ServerLink
         #region public functions
 
         /// <summary>
-        /// _spaces and the bound collection are the same instance here, so HasChanges only differs
-        /// if a caller later rebinds ItemsSource to another collection.
+        /// The list shows a clone of spaces, so edits never touch _spaces and HasChanges compares
+        /// the two.
         /// </summary>
         public void Initialize(ServerSpaceCollection spaces, ServerSpaceCollection availableSpaces)
         {
             _availableSpaces = availableSpaces;
             _spaces = spaces;
-            // Clearing ItemsSource first forces the items to be regenerated even when the same
-            // collection instance is passed again, so the combo boxes reload against the new
-            // available list.
+            // Clearing ItemsSource first forces the items to be regenerated, so the combo boxes
+            // reload against the new available list.
             ctlItems.ItemsSource = null;
-            ctlItems.ItemsSource = _spaces;
+            ctlItems.ItemsSource = _spaces.Clone();
 
             SetAvailabilityOfControls();
         }
