@@ -1,3 +1,4 @@
+using Morph.CSContracts.Localization;
 using Morph.CSContracts.PdfReporting;
 
 internal sealed class PastePageAction : ReportPageAction
@@ -11,5 +12,5 @@ internal sealed class PastePageAction : ReportPageAction
 	/// The description includes the page name and the owning module name; Page.Report and its
 	/// Module must be non-null.
 	/// </summary>
-	public override string Description => "ReportPageTreeViewItemDesc" + Page.Name + "ReportPageTreeViewItemDesc2" + Page.Report.Module.Name;
+	public override string Description => Localizer.Localize("ReportPageTreeViewItemDesc") + Page.Name + Localizer.Localize("ReportPageTreeViewItemDesc2") + Page.Report.Module.Name;
 }
